@@ -1,0 +1,759 @@
+using System;
+using EvmeDex.Platform.Answers;
+using EvmeDex.Platform.Components;
+using EvmeDex.Platform.FormProc;
+using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.Parser.CalcExpertOrder;
+using EvmeDex.Platform.Parser.Modifiers;
+using EvmeDex.Platform.Utility;
+using Parser_Resources = EvmeDex.Platform.Parser.Properties.Resources;
+
+namespace EvmeDex.Core.Assembler.Parsers
+{
+  internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
+  {
+    /// <summary>
+    /// Parses ERASE. Three cases: a local name or parameter of the script is reset to an unknown
+    /// value, a column name of the option source is rejected, and anything else is parsed as a
+    /// component whose stored answers are cleared. Clearing happens only while evaluation is on, so
+    /// erases inside untaken branches are parsed but have no effect.
+    /// </summary>
+    protected override void EraseStatement()
+    {
+      this.GetNextToken(true);
+
+      bool bParam;
+      int paramIndex;
+      // Local names are checked before component lookup, so a local variable or parameter shadows
+      // a component with the same name inside a script.
+      if ((this._localVals != null) && (this._token == Token.tIdentifier) && this.InScriptParseContext() && this._localVals.IsLocalName(this.GetTokenText(), out bParam, out paramIndex))
+      {
+        // Setting a dummy Unknown value makes the local type-neutral, so later expressions that
+        // use it are not reported as type errors.
+        if (this.EvalOn())
+          this._localVals.SetValParam(bParam, paramIndex, Value.DummyValue(ValType.Unknown));
+        this.GetNextToken(true);
+      }
+      else if ((this._optSrcComp != null) && (this._token == Token.tIdentifier) && (this.InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out paramIndex)))
+      {
+        this.SetError(Parser_Resources.DA_NO_COLUMN_EXPECTED, this.GetTokenRange());
+      }
+      else
+      {
+        Component comp = this.ParseComponent(CompMask.EraseTargets, (string) null);
+        if ((comp != null) && this.EvalOn())
+        {
+          Answer answer;
+          // Erasing a dialog clears each of its items and then the dialog's own answer. Items
+          // whose type is Answer are skipped, and GetVar may return null for a slot.
+          if (comp.CompType == CompType.Dialog)
+          {
+            Dialog dialog = (Dialog) comp;
+            for (int subItemNo = 0; subItemNo < dialog.ItemsCount; ++subItemNo)
+            {
+              Component var = this.GetVar(dialog, subItemNo);
+              if ((var != null) && (var.CompType != CompType.Answer))
+              {
+                // A null repeat stack is passed, so the answer is fetched without repeat indexes.
+                // AnswerUsage.NotTested keeps the erase from being counted as a test of the
+                // answer.
+                answer = this.GetAnswer((Variable) var, (RepeatPtrStack) null, AnswerUsage.NotTested);
+                if (answer != null)
+                  answer.ClearValue();
+              }
+            }
+            answer = this.GetAnswer((Variable) dialog, (RepeatPtrStack) null, AnswerUsage.NotTested);
+            if (answer != null)
+              answer.ClearValue();
+          }
+          else
+          {
+            answer = this.GetAnswer((Variable) comp, (RepeatPtrStack) null, AnswerUsage.NotTested);
+            if (answer != null)
+              answer.ClearValue();
+          }
+        }
+        this.GetNextToken(true);
+      }
+    }
+
+    /// <summary>
+    /// Parses a bare expression statement. Inside a computed-variable script this is the statement
+    /// that supplies the result. Its type must match the declared output type and any type already
+    /// assigned by an earlier statement. Records and lists are always rejected as results.
+    /// </summary>
+    protected override void ExpressionStatement()
+    {
+      int startPos = this.GetTokenStart();
+      // In a computed-variable script the declared type of the script component is the target.
+      // Otherwise the target is the type collected so far, which may be WorkInProgress or Unknown.
+      ValType pOutputType = !this.ParsingCompVarScript() ? this._compVarType : this._scriptComp.ValType;
+      Value pResult = this.OrExpression(pOutputType);
+      if (pResult == null)
+        return;
+
+      if (pResult.Type() == ValType.Record)
+      {
+        this.SetError(Parser_Resources.WRONG_RECORD_VALUE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()));
+      }
+      else if (Value.IsListType(pResult.Type()))
+      {
+        this.SetError(Parser_Resources.WRONG_LIST_VALUE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()));
+      }
+      else if (this.ParsingCompVarScript() && (pOutputType != ValType.Missing && pResult.Type() != ValType.Missing))
+      {
+        ValType valType = pResult.Type();
+        if (valType != ValType.Unknown && valType != ValType.Bool && valType != ValType.Numeric && valType != ValType.Date && valType != ValType.Text && valType != ValType.MultipleChoice)
+        {
+          this.SetError(Parser_Resources.WRONG_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()));
+          pResult = (Value) null;
+        }
+        else
+        {
+          if (valType == ValType.MultipleChoice)
+          {
+            // A multiple-choice result is turned into text before the type check, so a text-typed
+            // computation can end with a multiple-choice value.
+            pResult = Value.MultipleChoiceToText((MultipleChoiceValue) pResult);
+            valType = ValType.Text;
+          }
+          // An Unknown result is always accepted, because it comes from parsing with evaluation
+          // off or from an unanswered value. Any other type must equal the declared output type.
+          if (valType != ValType.Unknown && valType != pOutputType)
+          {
+            if (this.EvalOn())
+              this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(pOutputType));
+            pResult = (Value) null;
+          }
+          else if (this._compVarType == ValType.WorkInProgress || this._compVarType == ValType.Unknown)
+          {
+            if (this.EvalOn())
+            {
+              this._compVarResult = pResult;
+              this._compVarType = valType;
+            }
+            else
+              pResult = (Value) null;
+          }
+          else if (valType != ValType.Unknown && valType != this._compVarType)
+          {
+            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(this._compVarType));
+            pResult = (Value) null;
+          }
+          else
+          {
+            if (this.EvalOn())
+            {
+              this._compVarResult = pResult;
+              this._compVarType = valType;
+            }
+            else
+              pResult = (Value) null;
+          }
+          // The variable counts as assigned even when evaluation is off, so parse-only paths still
+          // count as producing a result.
+          this._compVarAssigned = true;
+        }
+      }
+      else
+        pResult = (Value) null;
+    }
+
+    /// <summary>
+    /// Parses IF / ELSEIF / ELSE / ENDIF. Bit 1 of the top condition flags records that a branch
+    /// has already been taken, or that the whole IF is in skipped code. While it is set, later
+    /// branches are parsed with evaluation off, so at most one branch runs.
+    /// </summary>
+    protected override void IfStatement()
+    {
+      ScriptRange fullRange = this.GetTokenRange();
+      // When the enclosing code is not being evaluated, the bit is set before the loop so that no
+      // branch of this IF is evaluated.
+      if (this.EvalOff())
+        this.SetTopCondFlags((byte) 1);
+      do
+      {
+        this.SetEval((this.GetTopCondFlags() & 1) == 0);
+        this.GetNextToken(true);
+        int startPos = this.GetTokenStart();
+        Value condVal = this.OrExpression(ValType.Bool);
+        if (condVal != null)
+        {
+          ValType valType = condVal.Type();
+          // A text condition is true when it is non-empty: "" is false and "x" is true.
+          if (valType == ValType.Text)
+          {
+            condVal = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
+            valType = ValType.Bool;
+          }
+          if (valType != ValType.Bool && valType != ValType.Unknown)
+          {
+            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(ValType.Bool));
+            condVal = (Value) null;
+          }
+          else
+          {
+            // ProcessBranchCond is called only when evaluation is on. The branch body is parsed
+            // either way, so every branch is syntax-checked.
+            if (this.EvalOn())
+              this.ProcessBranchCond(condVal);
+            condVal = (Value) null;
+            this.Statements();
+          }
+        }
+      }
+      while (this.ContParsing() && this._token == Token.ELSEIF);
+      if (this.ContParsing() && this._token == Token.ELSE)
+      {
+        this.SetEval((this.GetTopCondFlags() & 1) == 0);
+        this.GetNextToken(true);
+        this.Statements();
+      }
+      if (!this.ContParsing())
+        return;
+
+      if (this._token == Token.ENDIF)
+        this.GetNextToken(true);
+      else if (this._token == Token.tEnd)
+        this.SetError(Parser_Resources.DA_NO_MATCHING_ENDIF, fullRange);
+      else
+        this.SetSyntaxError(Parser_Resources.DA_EXPECT_ENDIF);
+    }
+
+    protected override void IncrementStatement() { this.ParseIncrementDecrement(); }
+
+    /// <summary>
+    /// At most one insert may be evaluated per script. An insert in a skipped branch is parsed
+    /// without counting. Inserts are never allowed in server scripts.
+    /// </summary>
+    protected override void InsertStatement()
+    {
+      if (this._baseParseItem.ParseItemType == ParseItemType.ServerScript)
+        this.SetError(Parser_Resources.CPT_COMP_INSERT_NOT_ALLOWED_IN_SERVER, this.GetTokenRange(), (object) this.GetTokenText());
+      else if (this.EvalOn() && this._scriptInsertType != EvaluationParser.InsertType.None)
+      {
+        this.SetError(Parser_Resources.DA_TOO_MANY_INSERTS, this.GetTokenRange());
+      }
+      else
+      {
+        this.ParseInsert(ref this._scriptInsertType, ref this._scriptInsertObject, ref this._scriptInsertOptions);
+      }
+    }
+
+    protected override void LimitStatement() { }
+
+    /// <summary>
+    /// Parses REPEAT comp [IN "format"] [ASCEND|DESCEND key]{0..2} [WITH filter] ... ENDREPEAT.
+    /// optParams slot 0 holds the list format, slots 1 and 2 the sort keys, and slot 3 the filter
+    /// name.
+    /// </summary>
+    protected override void RepeatStatement()
+    {
+      ScriptRange fullRange = this.GetTokenRange();
+      this.GetNextToken(true);
+      Component compRpt = this.ParseRepeatComponent();
+      if (compRpt == null)
+        return;
+
+      this.GetNextToken(true);
+      HDStringTable optParams = new HDStringTable();
+      // IN followed by '(' belongs to an expression and is not a list format, so the current
+      // character is checked before IN is consumed.
+      if ((this._token == Token.IN) && (this._scanner.GetCurrentChar() != '('))
+      {
+        this.GetNextToken(true);
+        if (this._token == Token.tString)
+        {
+          optParams[0] = this.GetTokenText();
+          this.GetNextToken(true);
+        }
+        else
+        {
+          this.SetSyntaxError(Parser_Resources.DA_EXPECT_LIST_FORMAT);
+          return;
+        }
+      }
+      for (int sortKeyNo = 1; (sortKeyNo <= 2) && ((this._token == Token.ASCEND) || (this._token == Token.DESCEND)); ++sortKeyNo)
+      {
+        // A sort key is stored as a direction prefix plus the key name. ASCEND with key Name gives
+        // ">Name".
+        optParams[sortKeyNo] = this._token == Token.ASCEND ? ">" : "<";
+        this.GetNextToken(true);
+        if (this._token != Token.tIdentifier)
+        {
+          this.SetSyntaxError(Parser_Resources.DA_EXPECT_LIST_SORT_KEY);
+          return;
+        }
+        bool bParam;
+        int paramIndex;
+        if ((this._localVals != null) && (this.InScriptParseContext() && this._localVals.IsLocalName(this.GetTokenText(), out bParam, out paramIndex)))
+        {
+          this.SetError(!bParam ? Parser_Resources.DA_NO_LOCALVARS_EXPECTED : Parser_Resources.DA_NO_PARAMS_EXPECTED, this.GetTokenRange());
+          return;
+        }
+        if ((this._optSrcComp != null) && (this.InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out paramIndex)))
+        {
+          this.SetError(Parser_Resources.DA_NO_COLUMN_EXPECTED, this.GetTokenRange());
+          return;
+        }
+        if (this.ParseComponent(CompMask.SortKeys, (string) null) == null)
+          return;
+
+        optParams[sortKeyNo] += this.GetTokenText();
+        this.GetNextToken(true);
+      }
+      if (this._token == Token.WITH)
+      {
+        this.GetNextToken(true);
+        if (this._token == Token.tIdentifier)
+        {
+          bool bParam;
+          int paramIndex;
+          if ((this._localVals != null) && (this.InScriptParseContext() && this._localVals.IsLocalName(this.GetTokenText(), out bParam, out paramIndex)))
+          {
+            this.SetError(!bParam ? Parser_Resources.DA_NO_LOCALVARS_EXPECTED : Parser_Resources.DA_NO_PARAMS_EXPECTED, this.GetTokenRange());
+            return;
+          }
+          if ((this._optSrcComp != null) && (this.InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out paramIndex)))
+          {
+            this.SetError(Parser_Resources.DA_NO_COLUMN_EXPECTED, this.GetTokenRange());
+            return;
+          }
+          Component filter = this.ParseComponent(CompMask.Filters, (string) null);
+          if (filter != null)
+          {
+            // A filter must be a Boolean with no parameters. A computed filter with parameters or
+            // a non-Boolean type is rejected, and so is a non-Boolean list.
+            if (filter.CompType == CompType.ComputedVariable && (((ComputedVariable) filter).HasParameters() || filter.ValType != ValType.Bool))
+            {
+              this.SetError(Parser_Resources.DA_BAD_FILTER, this.GetTokenRange());
+              return;
+            }
+            if (filter.CompType == CompType.List && filter.ValType != ValType.Bool)
+            {
+              this.SetError(Parser_Resources.DA_BAD_FILTER_VAR, this.GetTokenRange());
+              return;
+            }
+            optParams[3] = this.GetTokenText();
+            this.GetNextToken(true);
+          }
+          else
+            return;
+        }
+        else
+        {
+          this.SetSyntaxError(Parser_Resources.DA_EXPECT_FILTER);
+          return;
+        }
+      }
+      if (!this.ContParsing() || !this.PushRepeatLevel(compRpt, optParams, false))
+        return;
+
+      // With evaluation on, the body is re-scanned from startPos once per repeat index. After the
+      // loop, Statements() runs once more from the current position to reach ENDREPEAT. With
+      // evaluation off, that single pass is the only parse of the body.
+      if (this.EvalOn())
+      {
+        int startPos = this.GetTokenStart();
+        REPEAT_DATA_STRUCT repeatData = this._pRptDataStack.GetTopLevelData();
+        while (this.ContParsing() && repeatData._repeatInd < repeatData._repeatCnt)
+        {
+          if (repeatData._repeatInd > 0)
+          {
+            // Inter-repeat punctuation is added to the collected text result before every
+            // iteration except the first. A non-text result cannot take punctuation and is
+            // reported as an error.
+            string strPunct = this.GetInterRepeatPunctuation();
+            if (!string.IsNullOrEmpty(strPunct) && this._compVarType != ValType.Unknown && this._compVarType != ValType.WorkInProgress)
+            {
+              if (this._compVarType != ValType.Text)
+              {
+                this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, this.GetTokenRange(), (object) Value.ValueName(this._compVarType), (object) Value.ValueName(ValType.Text));
+              }
+              else
+              {
+                string text = ((TextValue) this._compVarResult).GetText();
+                int length = text.Length;
+                string str = text + strPunct;
+                // When the joined text has a newline at index length-1, the two characters before
+                // the original end are cut and "\r\n" is appended in their place.
+                if (length > 1 && str[length - 1] == '\n')
+                {
+                  str = str.Substring(0, length - 2);
+                  str += "\r\n";
+                }
+                this._compVarResult = (Value) new TextValue(str);
+              }
+            }
+          }
+          if (!this.ContParsing())
+            return;
+
+          this.SetScanPosition(startPos);
+          this.GetNextToken(true);
+          this.Statements();
+          if (this.ContParsing())
+            this.IncrementRepeatIndex();
+        }
+      }
+      this.Statements();
+      if (!this.ContParsing())
+        return;
+
+      // PopRepeatLevel is reached only when ENDREPEAT is found. On error paths the level stays
+      // pushed.
+      if (this._token == Token.ENDREPEAT)
+      {
+        this.EvalOn();
+        this.PopRepeatLevel();
+        this.GetNextToken(true);
+      }
+      else if (this._token == Token.tEnd)
+        this.SetError(Parser_Resources.DA_NO_MATCHING_ENDREPEAT, fullRange);
+      else
+        this.SetSyntaxError(Parser_Resources.DA_EXPECT_ENDREPEAT);
+    }
+
+    protected override void SetStatement() { this.ParseSet(); }
+
+    protected override void StepStatement()
+    {
+      this.GetNextToken(true);
+      if (this._token != Token.INTO && this._token != Token.OUTOF)
+        return;
+
+      this.GetNextToken(true);
+    }
+
+    protected override void DebugStatement() { this.GetNextToken(true); }
+
+    protected override void VariableModifierStatement() { }
+
+    /// <summary>
+    /// Parses WHILE ... ENDWHILE by rescanning the condition each pass. The pass count is capped by
+    /// both the item's MaxRepeatCountPref and CParseItem.MaxRepeatCountLimit, and going past either
+    /// is reported as an error.
+    /// </summary>
+    protected override void WhileStatement()
+    {
+      if (!this.PushWhile())
+        return;
+
+      ScriptRange fullRange = this.GetTokenRange();
+      this.GetNextToken(true);
+      int condStart = this.GetTokenStart();
+      int endStart = -1;
+      int cntLoop = 0;
+      bool bExitLoop = false;
+      do
+      {
+        ++cntLoop;
+        // Each pass returns the scanner to the condition so that it is evaluated again with the
+        // current values.
+        this.SetScanPosition(condStart);
+        this.GetNextToken(true);
+        Value condVal = this.OrExpression(ValType.Bool);
+        if (condVal != null)
+        {
+          if (condVal.Type() == ValType.Text)
+            condVal = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
+          if (condVal.Type() != ValType.Bool && condVal.Type() != ValType.Unknown)
+          {
+            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(condStart, this.GetPrevTokenEnd()), (object) Value.ValueName(condVal.Type()), (object) Value.ValueName(ValType.Bool));
+          }
+          else
+          {
+            if (this.EvalOn() && (condVal.Type() == ValType.Bool && ((TrueFalseValue) condVal).GetBool()))
+            {
+              if (cntLoop <= this._parseItem.MaxRepeatCountPref && cntLoop <= CParseItem.MaxRepeatCountLimit)
+              {
+                this.Statements();
+                // endStart records where the body ended, so that when the condition later turns
+                // false the scanner can jump straight to ENDWHILE without parsing the body again.
+                endStart = this.GetTokenStart();
+              }
+              else
+              {
+                string empty = string.Empty;
+                if (cntLoop > this._parseItem.MaxRepeatCountPref)
+                {
+                  empty = string.Format(Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED1, (object) this._parseItem.MaxRepeatCountPref);
+                  empty += Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED2;
+                }
+                else if (cntLoop > CParseItem.MaxRepeatCountLimit)
+                  empty = string.Format(Parser_Resources.MAX_WHILE_COUNT_SETTING_EXCEEDED, (object) CParseItem.MaxRepeatCountLimit);
+                this.SetError(empty, ScriptRange.Create(condStart, this.GetPrevTokenEnd()));
+              }
+            }
+            else
+            {
+              // If the condition is false on the first pass, the body has never been scanned, so
+              // it is parsed once with evaluation off to reach ENDWHILE and report syntax errors.
+              if (cntLoop == 1)
+              {
+                bool prevEval = this.EvalOn();
+                this.SetEval(false);
+                this.Statements();
+                this.SetEval(prevEval);
+              }
+              else
+              {
+                this.SetScanPosition(endStart);
+                this.GetNextToken(true);
+              }
+              bExitLoop = true;
+            }
+            condVal = (Value) null;
+          }
+        }
+      }
+      while (this.ContParsing() && !bExitLoop);
+      if (!this.ContParsing())
+        return;
+
+      if (this._token == Token.ENDWHILE)
+      {
+        this.PopWhile();
+        this.GetNextToken(true);
+      }
+      else if (this._token == Token.tEnd)
+        this.SetError(Parser_Resources.DA_NO_MATCHING_ENDWHILE, fullRange);
+      else
+        this.SetSyntaxError(Parser_Resources.DA_EXPECT_ENDWHILE);
+    }
+
+    /// <summary>
+    /// Formattable is a pseudo-type. The expression is parsed with no fixed type and then accepted
+    /// when its type is any formattable type. A division by zero raised while evaluating becomes a
+    /// script error.
+    /// </summary>
+    protected override Value Expression(ValType expectedValType)
+    {
+      Value pResult = (Value) null;
+      int startPos = this.GetTokenStart();
+      try
+      {
+        bool wantFormattable = expectedValType == ValType.Formattable;
+        pResult = this.OrExpression(!wantFormattable ? expectedValType : ValType.WorkInProgress);
+        if (pResult != null)
+        {
+          ValType valType = pResult.Type();
+          if (!wantFormattable && expectedValType == ValType.Bool && valType == ValType.Text)
+          {
+            pResult = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) pResult).GetText()));
+            valType = ValType.Bool;
+          }
+          bool flag = wantFormattable ? !Value.IsFormattableType(valType) : valType != expectedValType;
+          // A WorkInProgress expectation accepts any type, and an Unknown result is never
+          // reported.
+          if (expectedValType != ValType.WorkInProgress && valType != ValType.Unknown & flag)
+            this.SetError(Parser_Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(pResult.Type()), (object) Value.ValueName(expectedValType));
+        }
+      }
+      catch (EVMEDEX_DIVZERO)
+      {
+        this.SetError(Parser_Resources.FP_ZERO_DIVIDE, this.GetTokenRange());
+      }
+      if (!this.ContParsing())
+        pResult = (Value) null;
+      return pResult;
+    }
+
+    protected override Value OrExpression(ValType expectedValType)
+    {
+      Value opOperand = this.AndExpression(expectedValType);
+      while (opOperand != null && this._token == Token.OR)
+      {
+        ScriptRange fullRange = this.GetTokenRange();
+        this.GetNextToken(true);
+        Value value = opOperand;
+        // Short-circuit: once the left operand is true, or Unknown, the right side is parsed with
+        // evaluation off and the left value is kept. Evaluation is switched back on after the
+        // right side is parsed.
+        bool flag = this.EvalOn() && (value.Type() == ValType.Unknown || value.Type() == ValType.Bool && ((TrueFalseValue) value).GetBool());
+        if (flag)
+          this.SetEval(false);
+        Value rightOperand = this.AndExpression(value.Type());
+        if (rightOperand != null)
+        {
+          // A Missing right operand skips the shortcut, so Or still decides how a missing value is
+          // combined.
+          if (flag && rightOperand.Type() != ValType.Missing)
+            opOperand = value.ValueCopy();
+          else if ((opOperand = value.Or(rightOperand)) == null)
+            this.BinaryOpError(value.Type(), Token.OR, rightOperand.Type(), fullRange);
+        }
+        else
+          opOperand = (Value) null;
+        if (flag)
+          this.SetEval(true);
+      }
+      return opOperand;
+    }
+
+    protected override Value AndExpression(ValType expectedValType)
+    {
+      Value opOperand = this.ComparisonExpression(expectedValType);
+      while (opOperand != null && this._token == Token.AND)
+      {
+        ScriptRange fullRange = this.GetTokenRange();
+        this.GetNextToken(true);
+        Value value = opOperand;
+        // Short-circuit for AND mirrors OR: a false or Unknown left side disables evaluation of
+        // the right side.
+        bool flag = this.EvalOn() && (value.Type() == ValType.Unknown || value.Type() == ValType.Bool && !((TrueFalseValue) value).GetBool());
+        if (flag)
+          this.SetEval(false);
+        Value rightOperand = this.ComparisonExpression(value.Type());
+        if (rightOperand != null)
+        {
+          if (flag && rightOperand.Type() != ValType.Missing)
+            opOperand = value.ValueCopy();
+          else if ((opOperand = value.And(rightOperand)) == null)
+            this.BinaryOpError(value.Type(), Token.AND, rightOperand.Type(), fullRange);
+        }
+        else
+          opOperand = (Value) null;
+        if (flag)
+          this.SetEval(true);
+      }
+      return opOperand;
+    }
+
+    protected override Value ComparisonExpression(ValType expectedValType)
+    {
+      Value value = (Value) null;
+      Value compareValue = this.TermExpression(expectedValType);
+      if (compareValue != null)
+      {
+        if (this._token == Token.EQUAL || this._token == Token.NOTEQUAL || this._token == Token.LESS || this._token == Token.LESSEQUAL || this._token == Token.GREATER || this._token == Token.GREATEREQUAL || this._token == Token.CONTAINS || this._token == Token.STARTSWITH || this._token == Token.ENDSWITH)
+        {
+          Token eOperator = this._token;
+          ScriptRange fullRange = this.GetTokenRange();
+          this.GetNextToken(true);
+          // The right side is parsed with the left side's type as its expected type. Comparisons
+          // do not chain, so "a = b = c" stops after the first comparison.
+          Value opOperand = this.TermExpression(compareValue.Type());
+          if (opOperand != null)
+          {
+            switch (eOperator)
+            {
+              case Token.EQUAL:
+              case Token.NOTEQUAL:
+                // Equality is computed only while parsing continues. Parsing the right side may
+                // already have stopped it.
+                if (this.ContParsing())
+                {
+                  value = eOperator == Token.EQUAL ? compareValue.Equal(opOperand) : compareValue.NotEqual(opOperand);
+                  break;
+                }
+                break;
+              case Token.LESS:
+                value = compareValue.LessThan(opOperand);
+                break;
+              case Token.LESSEQUAL:
+                value = compareValue.LessThanEqual(opOperand);
+                break;
+              case Token.GREATER:
+                value = compareValue.GreaterThan(opOperand);
+                break;
+              case Token.GREATEREQUAL:
+                value = compareValue.GreaterThanEqual(opOperand);
+                break;
+              case Token.CONTAINS:
+                value = compareValue.Contains(opOperand);
+                break;
+              case Token.STARTSWITH:
+                value = compareValue.StartsWith(opOperand);
+                break;
+              case Token.ENDSWITH:
+                value = compareValue.EndsWith(opOperand);
+                break;
+            }
+            if (this.ContParsing() && value == null)
+              this.BinaryOpError(compareValue.Type(), eOperator, opOperand.Type(), fullRange);
+            opOperand = (Value) null;
+          }
+          compareValue = (Value) null;
+        }
+        else
+          value = compareValue;
+      }
+      return value;
+    }
+
+    protected override Value TermExpression(ValType expectedValType)
+    {
+      Value operand = this.FactorExpression(expectedValType);
+      while (operand != null && (this._token == Token.PLUS || this._token == Token.MINUS))
+      {
+        Token eOperator = this._token;
+        ScriptRange fullRange = this.GetTokenRange();
+        this.GetNextToken(true);
+        Value value = operand;
+        // For date plus or minus, the right side is expected to be a DateSpan, as in a date plus a
+        // number of days.
+        Value opOperand = this.FactorExpression(value.Type() == ValType.Date ? ValType.DateSpan : value.Type());
+        if (opOperand != null)
+        {
+          if (eOperator == Token.PLUS)
+          {
+            string strError;
+            // Two record lists are concatenated only when CanConcatRecordListValues allows it.
+            // Otherwise its message is reported and the result is null.
+            if (value.Type() == ValType.RecordList && opOperand.Type() == ValType.RecordList && !this.CanConcatRecordListValues((RecordListValue) value, (RecordListValue) opOperand, out strError))
+            {
+              this.SetError(strError, fullRange);
+              operand = (Value) null;
+            }
+            else
+              operand = value.Plus(opOperand);
+          }
+          else
+            operand = value.Minus(opOperand);
+          if (this.ContParsing() && operand == null)
+            this.BinaryOpError(value.Type(), eOperator, opOperand.Type(), fullRange);
+          opOperand = (Value) null;
+        }
+        else
+          operand = (Value) null;
+        value = (Value) null;
+      }
+      return operand;
+    }
+
+    protected override Value FactorExpression(ValType expectedValType)
+    {
+      Value operand = this.UnaryExpression(expectedValType);
+      while (operand != null && (this._token == Token.MULTIPLY || this._token == Token.DIVIDE))
+      {
+        Token eOperator = this._token;
+        ScriptRange fullRange = this.GetTokenRange();
+        this.GetNextToken(true);
+        Value value = operand;
+        Value opOperand = this.UnaryExpression(value.Type());
+        if (opOperand != null)
+        {
+          operand = eOperator != Token.MULTIPLY ? value.Divide(opOperand) : value.Multiply(opOperand);
+          if (operand == null)
+            this.BinaryOpError(value.Type(), eOperator, opOperand.Type(), fullRange);
+          opOperand = (Value) null;
+        }
+        else
+          operand = (Value) null;
+        value = (Value) null;
+      }
+      return operand;
+    }
+
+    protected override Value UnaryExpression(ValType expectedValType)
+    {
+      // NOT, MINUS, PLUS and MOD start a prefix expression. A value-conversion postfix such as
+      // TEXTVALOF may follow any operand.
+      Value result = this._token != Token.NOT && this._token != Token.MINUS && (this._token != Token.PLUS && this._token != Token.MOD) ? this.Operand(expectedValType) : this.PrefixExpression();
+      if (result != null && (this._token == Token.BOOLVALOF || this._token == Token.TEXTVALOF || this._token == Token.NUMVALOF || this._token == Token.DATEVALOF))
+        result = this.PostfixExpression(result);
+      return result;
+    }
+  }
+}

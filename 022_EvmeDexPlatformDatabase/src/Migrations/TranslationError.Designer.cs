@@ -1,0 +1,28 @@
+namespace EvmeDex.Platform.Database.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class TranslationError : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(TranslationError));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201711282333017_TranslationError"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using EvmeDex.Platform.Utility;
+
+namespace EvmeDex.Platform.FormProc
+{
+    /// <summary>
+    /// Gives callers the underlying character file of a text processor.
+    /// </summary>
+    internal interface ITextFromProcExtender
+    {
+        TCharVFile GetVFile();
+    }
+}

@@ -1,0 +1,628 @@
+using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Components.DialogElements;
+using EvmeDex.Platform.FormProc;
+using EvmeDex.Platform.FormProc.OpenXml;
+using EvmeDex.Platform.Language;
+using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.Utility;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Text;
+namespace EvmeDex.Platform.Import
+{
+    public class ComponentCollectionConverter
+    {
+        private readonly EvmeDex.Platform.Components.ComponentCollection _componentCollection;
+        private readonly ISet<FileDependency> _dependencies;
+        private readonly string _sourceFolderPath;
+        private readonly IConversionLog _reportLog;
+        private readonly InstructionImporter _instructionImporter;
+        private readonly IScanner _scanner;
+        public ComponentCollectionConverter(
+          EvmeDex.Platform.Components.ComponentCollection componentCollection,
+          ISet<FileDependency> dependencies,
+          string sourceFolderPath,
+          IConversionLog reportLog)
+        {
+            this._componentCollection = componentCollection != null ? componentCollection : throw new ArgumentNullException(nameof(componentCollection));
+            this._dependencies = dependencies != null ? dependencies : throw new ArgumentNullException(nameof(dependencies));
+            this._sourceFolderPath = sourceFolderPath != null ? sourceFolderPath : throw new ArgumentNullException(nameof(sourceFolderPath));
+            this._reportLog = reportLog != null ? reportLog : throw new ArgumentNullException(nameof(reportLog));
+            this._instructionImporter = new InstructionImporter(dependencies, sourceFolderPath);
+            this._scanner = ScannerFactory.CreateTextScanner11("");
+        }
+
+        public void Convert()
+        {
+            string invalidComponentNames;
+            string invalidComponentNamesAsLegacyReferences;
+            // Validation is against version 12 so the names reported here are the ones that
+            // version would reject; both strings are concatenated into a single warning.
+            _componentCollection.GetComponentFileConversionErrorsAndWarnings(SaveAsVersion.Version12, out invalidComponentNames, out invalidComponentNamesAsLegacyReferences);
+            if (!string.IsNullOrEmpty(invalidComponentNames) || !string.IsNullOrEmpty(invalidComponentNamesAsLegacyReferences))
+                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.Invalid_Component_Names, (object)(invalidComponentNames + invalidComponentNamesAsLegacyReferences)));
+            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.Clause)))
+                _reportLog.AddErrorEntry(ImportReportMessages.UnsupportedClauseComponent);
+            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.DBRow)))
+                _reportLog.AddErrorEntry(ImportReportMessages.UnsupportedDatabaseComponent);
+            // The span list is copied with ToList before removal, because removing components
+            // while enumerating the live collection would invalidate the enumerator. The same
+            // reason applies to every other ToList before a removal or add in this class.
+            List<Component> list1 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.Span)).ToList<Component>();
+            foreach (Component component in list1)
+            {
+                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedSpanComponent, (object)component.Name));
+                _componentCollection.RemoveComponent(component);
+            }
+            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.MultipleChoice)))
+                _reportLog.AddWarningEntry(ImportReportMessages.MultipleChoiceDeprecatedWarning);
+            // Renaming runs before the text and script conversions below, so those conversions see
+            // the new names and the dialog scripts already refer to them.
+            RenameDialogElementsWithIllegalChars();
+            // Application links are dropped, and each is replaced by a text element with the same
+            // name, so dialogs that list the name still resolve to a component. Its settings are
+            // kept both in the log and in the new element's notes.
+            List<ApplicationLinkDialogElement> list2 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.DialogElement)).Where<Component>((Func<Component, bool>)(c => c is ApplicationLinkDialogElement)).OfType<ApplicationLinkDialogElement>().ToList<ApplicationLinkDialogElement>();
+            foreach (ApplicationLinkDialogElement applicationLinkDialogElement in list2)
+            {
+                IConversionLog reportLog = this._reportLog;
+                // The warning is built from 15 parts in a fixed order: message, executable,
+                // optional caption, display type, style and environment, then width and height
+                // only for buttons, image file only for image style, and the notes only when they
+                // are not empty.
+                string[] strArray = new string[15];
+                strArray[0] = string.Format(ImportReportMessages.RemoveUnsupportedAppLink_LogMsg, (object)applicationLinkDialogElement.Name);
+                strArray[1] = "***Executable file: ";
+                strArray[2] = applicationLinkDialogElement.ExecutableFile;
+                strArray[3] = "\n";
+                strArray[4] = string.IsNullOrEmpty(((LinkDialogElement)applicationLinkDialogElement).Caption) ? string.Empty : "***Link text:\n" + ((LinkDialogElement)applicationLinkDialogElement).Caption + "\n";
+                strArray[5] = "***Display as: ";
+                int index1 = 6;
+                LinkDisplayType linkDisplayType = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType;
+                string str1 = linkDisplayType.ToString();
+                strArray[index1] = str1;
+                strArray[7] = "\n***Display using: ";
+                int index2 = 8;
+                LinkDisplayStyle linkDisplayStyle = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle;
+                string str2 = linkDisplayStyle.ToString();
+                strArray[index2] = str2;
+                strArray[9] = "\n***Display in: ";
+                int index3 = 10;
+                LinkDisplayEnvironment linkDisplayEnvironment = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayEnvironment;
+                string str3 = linkDisplayEnvironment.ToString();
+                strArray[index3] = str3;
+                strArray[11] = "\n";
+                linkDisplayType = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType;
+                string str4;
+                if (linkDisplayType != LinkDisplayType.Button)
+                {
+                    str4 = "";
+                }
+                else
+                {
+                    object[] objArray = new object[2]
+                    {
+            (object) ((LinkDialogElement) applicationLinkDialogElement).ButtonWidth,
+            (object) ((LinkDialogElement) applicationLinkDialogElement).ButtonHeight
+                    };
+                    str4 = string.Format("***Width: {0}\n***Height: {1}\n", objArray);
+                }
+                strArray[12] = str4;
+                linkDisplayStyle = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle;
+                strArray[13] = linkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + ((LinkDialogElement)applicationLinkDialogElement).ImageFile + "\n" : "";
+                strArray[14] = string.IsNullOrEmpty(((Component)applicationLinkDialogElement).Annotation) ? "" : "***Notes:\n" + ((Component)applicationLinkDialogElement).Annotation;
+                string str5 = string.Concat(strArray);
+                reportLog.AddWarningEntry(str5);
+                // The old element is removed before the replacement is added, because both share
+                // one name and the collection looks components up by name.
+                _componentCollection.RemoveComponent((Component)applicationLinkDialogElement);
+                Component component1 = (Component)new TextDialogElement(((Component)applicationLinkDialogElement).Name);
+                // The annotation repeats the logged details under a note header, so the settings
+                // stay visible in the converted file after the warning log is gone.
+                component1.Annotation = ImportReportMessages.RemoveUnsupportedAppLink_Note + "***Executable file: " + applicationLinkDialogElement.ExecutableFile + "\n" + (string.IsNullOrEmpty(((LinkDialogElement)applicationLinkDialogElement).Caption) ? string.Empty : "***Link text:\n" + ((LinkDialogElement)applicationLinkDialogElement).Caption + "\n") + "***Display as: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType + "\n***Display using: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle + "\n***Display in: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayEnvironment + "\n" + (((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType == LinkDisplayType.Button ? string.Format("***Width: {0}\n***Height: {1}\n", (object)((LinkDialogElement)applicationLinkDialogElement).ButtonWidth, (object)((LinkDialogElement)applicationLinkDialogElement).ButtonHeight) : string.Empty) + (((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + ((LinkDialogElement)applicationLinkDialogElement).ImageFile + "\n" : "") + (string.IsNullOrEmpty(((Component)applicationLinkDialogElement).Annotation) ? string.Empty : "***Notes:\n" + ((Component)applicationLinkDialogElement).Annotation);
+                Component component2 = component1;
+                this._componentCollection.AddComponent(component2);
+            }
+            // Only web, script and interview event links set to display in the answer file are
+            // warned about. They are kept unchanged.
+            List<LinkDialogElement> list3 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.DialogElement)).Where<Component>((Func<Component, bool>)(c => c is WebLinkDialogElement || c is ScriptLinkDialogElement || c is InterviewEventDialogElement)).Cast<LinkDialogElement>().Where<LinkDialogElement>((Func<LinkDialogElement, bool>)(c => c.LinkDisplayEnvironment == LinkDisplayEnvironment.InAnswerFile)).ToList<LinkDialogElement>();
+            foreach (LinkDialogElement linkDialogElement in list3)
+                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.LinkDisplayEnvironmentWarning, (object)((Component)linkDialogElement).Name));
+            // Answer sources are cleared after the warning, so the dialog keeps no reference to
+            // the old source.
+            foreach (Dialog dialog in _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.Dialog)).Cast<Dialog>().Where<Dialog>((Func<Dialog, bool>)(c => !string.IsNullOrEmpty(c.AnswerSource))).ToList<Dialog>())
+            {
+                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.AnswerSourceWarning, (object)((Component)dialog).Name, (object)dialog.AnswerSource));
+                dialog.AnswerSource = string.Empty;
+            }
+            // This is a single pass that converts every piece of field-bearing text. It runs after
+            // all removals and replacements above, so removed components are not converted and
+            // replacement text elements are included.
+            foreach (Component allComponent in _componentCollection)
+            {
+                allComponent.Title = ConvertTextContainingFields(allComponent.Title, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.ComponentTitle_DisplayName));
+                if (allComponent is Variable variable)
+                {
+                    // Legacy help resources are stripped before the resource text is converted, so
+                    // only the kept text and URL resources are converted.
+                    RemoveLegacyResourceFromVariable(variable);
+                    variable.Prompt = ConvertTextContainingFields(variable.Prompt, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.VariablePrompt_DisplayName));
+                    if (variable.HasResource())
+                        variable.Resource.Text = ConvertTextContainingFields(variable.Resource.Text, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.VariableResource_DisplayName));
+                    // A default format that names a format component is swapped for that format's
+                    // text. This must happen before RemoveLecacyFormatComponents deletes those
+                    // components, or the lookup would fail.
+                    if (!string.IsNullOrEmpty(variable.DefFormat) && _componentCollection.FindComponent(variable.DefFormat, CompMask.TextFormat | CompMask.NumberFormat | CompMask.DateFormat | CompMask.TrueFalseFormat | CompMask.GroupFormat) is Format format3)
+                        variable.DefFormat = format3.Text;
+                    if (variable is MultipleChoiceVariable mcVar)
+                    {
+                        foreach (Option option in (Collection<Option>)mcVar.Options)
+                        {
+                            RemoveLegacyResourcesFromMCOptions(mcVar, option);
+                            option.Prompt = ConvertTextContainingFields(option.Prompt, GetLocation(allComponent, "Option '" + option.Name + "' " + EvmeDex.Platform.Components.Properties.Resources.VariablePrompt_DisplayName));
+                            if (option.HasResource())
+                                option.Resource.Text = ConvertTextContainingFields(option.Resource.Text, GetLocation(allComponent, "Option '" + option.Name + "' " + EvmeDex.Platform.Components.Properties.Resources.VariableResource_DisplayName));
+                        }
+                    }
+                    if (variable is ComputedVariable computedVariable)
+                        ConvertVariableScript((IScriptComponent)computedVariable);
+                    else if (variable is Dialog componentDialog)
+                    {
+                        // OMIT-style lines are commented out before the script conversion, so the
+                        // converter scans the script with those lines already disabled.
+                        CommentOutOMIT(componentDialog);
+                        ConvertVariableScript((IScriptComponent)componentDialog);
+                        componentDialog.RepeatTitle = ConvertTextContainingFields(componentDialog.RepeatTitle, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DI_RepeatTitle_DisplayName));
+                        componentDialog.AddIterationButtonText = ConvertTextContainingFields(componentDialog.AddIterationButtonText, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DI_AddIterationButtonText_DisplayName));
+                        componentDialog.ChildPrompt = ConvertTextContainingFields(componentDialog.ChildPrompt, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DI_ChildPrompt_DisplayName));
+                    }
+                }
+                if (allComponent is DialogElement dialogElement)
+                {
+                    if (dialogElement is TextDialogElement textDialogElement)
+                        textDialogElement.Text = ConvertTextContainingFields(textDialogElement.Text, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Text_DisplayName));
+                    if (dialogElement is HorizontalDividerDialogElement dividerDialogElement)
+                        dividerDialogElement.Caption = ConvertTextContainingFields(dividerDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
+                    // Button, link and image items are cast to LinkDialogElement; this relies on
+                    // those item types always being link elements.
+                    if (dialogElement.Type == DialogItemType.Button || dialogElement.Type == DialogItemType.Link || dialogElement.Type == DialogItemType.Image)
+                    {
+                        LinkDialogElement linkDialogElement = (LinkDialogElement)dialogElement;
+                        linkDialogElement.Caption = ConvertTextContainingFields(linkDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
+                        if (!string.IsNullOrEmpty(linkDialogElement.ImageFile))
+                            linkDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(linkDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.LinkFile, _dependencies, _sourceFolderPath, _reportLog);
+                    }
+                    else if (dialogElement.Type == DialogItemType.Picture)
+                    {
+                        ImageDialogElement imageDialogElement = (ImageDialogElement)dialogElement;
+                        if (!string.IsNullOrEmpty(imageDialogElement.ImageFile))
+                            imageDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(imageDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.LinkFile, _dependencies, _sourceFolderPath, _reportLog);
+                    }
+                }
+                if (allComponent is MultipleChoiceFormat multipleChoiceFormat)
+                {
+                    // Choice numbers in the location are 1-based, so the first choice is reported
+                    // as "Choice 1".
+                    for (int index = 0; index < multipleChoiceFormat.ChoicesCount; ++index)
+                        multipleChoiceFormat.Choices[index] = ConvertTextContainingFields(multipleChoiceFormat.Choices[index], GetLocation(allComponent, string.Format("Choice {0}", (object)(index + 1))));
+                }
+            }
+            // Formats are removed only after the DefFormat lookup above has copied their text into
+            // the variables.
+            RemoveLecacyFormatComponents();
+            RemoveLecacyTextPatternComponents();
+            // Brace checking runs last, on the final names, and only logs errors; no name is
+            // changed here.
+            CheckNamesForBraceChars();
+            foreach (string hD11PreferenceName in TemplateProperties.GetObsoleteHD11PreferenceNames())
+                _componentCollection.RemovePref(hD11PreferenceName);
+            // The register preference is removed only when it exists and its value is empty; a set
+            // value is kept.
+            if (_componentCollection.ContainsPref("(REGISTER)") && string.IsNullOrEmpty(_componentCollection.GetPrefString("(REGISTER)", "")))
+                _componentCollection.RemovePref("(REGISTER)");
+            // The version is set last, after all content has been converted to the version 12
+            // form.
+            _componentCollection.SaveAsVersion = SaveAsVersion.Version12;
+            SetFileVersion(_componentCollection, 12);
+        }
+        private static void SetFileVersion(
+          EvmeDex.Platform.Components.ComponentCollection componentCollection,
+          int fileVersion)
+        {
+            // FileVersion is set through reflection because it is not publicly settable;
+            // GetProperty returns null if it is not found, and the call then throws.
+            componentCollection.GetType().GetProperty("FileVersion", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public).SetValue((object)componentCollection, (object)fileVersion, (object[])null);
+        }
+        private static string GetReadableResourceType(ResourceType type)
+        {
+            switch (type)
+            {
+                case ResourceType.HTMLHelp:
+                    return ImportReportMessages.ReadableResourceTypeName_HTMLHelp;
+                case ResourceType.CustomProgram:
+                    return ImportReportMessages.ReadableResourceTypeName_CustomProgram;
+                case ResourceType.FolioInfobase:
+                    return ImportReportMessages.ReadableResourceTypeName_FolioInfobase;
+                case ResourceType.None:
+                    return ImportReportMessages.ReadableResourceTypeName_Text;
+                case ResourceType.URL:
+                    return ImportReportMessages.ReadableResourceTypeName_Url;
+                case ResourceType.WindowsHelp:
+                    return ImportReportMessages.ReadableResourceTypeName_WindowsHelp;
+                default:
+                    return string.Empty;
+            }
+        }
+        /// <summary>
+        /// The location reads as full type name, quoted name, and an optional property, such as
+        /// "&lt;type&gt; 'Name', Prompt".
+        /// </summary>
+        private static string GetLocation(IComponent comp, string propName = null)
+        {
+            string str = Component.CompTypeNameFull(comp.CompType) + " '" + comp.Name + "'";
+            if (!string.IsNullOrEmpty(propName))
+                str = str + ", " + propName;
+            return str;
+        }
+        private void ConvertVariableScript(IScriptComponent variable)
+        {
+            // Only computed variables and dialogs carry scripts that are converted; other types
+            // return unchanged.
+            if (variable.CompType != CompType.Computed && variable.CompType != CompType.Dialog)
+                return;
+            string str = variable.Script ?? string.Empty;
+            if (string.IsNullOrWhiteSpace(str))
+                return;
+            string location1 = GetLocation((IComponent)variable);
+            // The shared scanner is reset here, so this method must not run while another method
+            // is still scanning.
+            _scanner.SetSourceText(str);
+            for (Token token = _scanner.GetToken(true); token != Token.EOF; token = _scanner.GetToken(true))
+            {
+                switch (token)
+                {
+                    case Token.AssembleKeyword:
+                        _instructionImporter.ConvertAssembleInstruction(_scanner, _reportLog, false, location1);
+                        continue;
+                    case Token.InsertKeyword:
+                        _instructionImporter.ConvertInsertInstruction(_scanner, _reportLog, false, location1);
+                        continue;
+                    case Token.LeftBracket:
+                        InstructionImporter.ConvertAskInstruction(_scanner, _reportLog, false, location1);
+                        continue;
+                    case Token.Text:
+                        string unescapedToken = _scanner.GetTokenText();
+                        // The reported line is 1-based, hence the +1 on the 0-based line number.
+                        string str2 = ConvertTextContainingFields(unescapedToken, string.Format("{0}, text literal on line {1}", (object)location1, (object)(Util.GetLineNumber(_scanner.GetSourceText(), _scanner.GetTokenStart()) + 1)));
+                        if (unescapedToken != str2)
+                        {
+                            // Changed literals are re-escaped as script literals; unchanged ones
+                            // are left untouched so the script is not marked as modified.
+                            _scanner.SetTokenText(Util.StrToHDScriptLiteral(str2));
+                            continue;
+                        }
+                        continue;
+                    default:
+                        continue;
+                }
+            }
+            // The script is written back only if some token was replaced, which keeps the original
+            // text and formatting otherwise.
+            if (_scanner.SourceTextModified())
+                variable.Script = _scanner.GetSourceText();
+        }
+        /// <summary>
+        /// Comments out a keyword such as TO, OMIT, QUESTION or VALUE when it is followed by an
+        /// identifier, text or assignment. The rest of the script is copied unchanged, and the
+        /// output is assigned only if at least one instruction was commented.
+        /// </summary>
+        private void CommentOutOMIT(Dialog dialog)
+        {
+            string str1 = dialog.Script ?? string.Empty;
+            // num1 marks the end of the source text already copied into the builder; each copy
+            // uses the range from num1 up to a token start.
+            StringBuilder stringBuilder = new StringBuilder(str1.Length);
+            bool flag = false;
+            int num1 = 0;
+            if (string.IsNullOrWhiteSpace(str1))
+                return;
+            _scanner.SetSourceText(str1);
+            Token token1 = _scanner.GetToken(true);
+            while (token1 != Token.EOF)
+            {
+                Token token2;
+                if (token1 == Token.ToKeyword || token1 == Token.OmitKeyword || token1 == Token.QuestionKeyword || token1 == Token.ValueKeyword)
+                {
+                    int tokenStart = _scanner.GetTokenStart();
+                    string tokenText1 = _scanner.GetTokenText();
+                    Token token3 = _scanner.GetToken(true);
+                    if (token3 == Token.Identifier || token3 == Token.Text || token3 == Token.AssignOp)
+                    {
+                        flag = true;
+                        int num2 = _scanner.GetTokenStart();
+                        string tokenText2 = _scanner.GetTokenText();
+                        stringBuilder.Append(str1.Substring(num1, tokenStart - num1));
+                        num1 = tokenStart;
+                        stringBuilder.Append("//");
+                        stringBuilder.Append(str1.Substring(num1, num2 - num1));
+                        num1 = num2;
+                        int lineNumber1 = Util.GetLineNumber(str1, tokenStart);
+                        int lineNumber2 = Util.GetLineNumber(str1, num2);
+                        // When the keyword and its operand are on different lines, a second "//"
+                        // is needed so the operand line is commented too.
+                        if (lineNumber1 != lineNumber2)
+                            stringBuilder.Append("//");
+                        Token token4 = _scanner.GetToken(true);
+                        if (token4 != Token.EOF && token4 != Token.Comment)
+                        {
+                            int tokenStart2 = _scanner.GetTokenStart();
+                            int lineNumber3 = Util.GetLineNumber(str1, tokenStart2);
+                            // When the next instruction shares the operand's line, a line break is
+                            // inserted before it, so that instruction is not swallowed by the
+                            // comment.
+                            if (lineNumber2 == lineNumber3)
+                            {
+                                stringBuilder.Append(str1.Substring(num1, tokenStart2 - num1));
+                                num1 = tokenStart2;
+                                stringBuilder.AppendLine();
+                            }
+                            // The token just read is reused as the next loop token, so it is not
+                            // skipped.
+                            token2 = token4;
+                        }
+                        else
+                            token2 = token4;
+                        _reportLog.AddInfoEntry(string.Format(ImportReportMessages.CommentedOutOMIT, (object)Component.CompTypeNameFull(dialog.CompType), (object)dialog.Name, (object)(lineNumber1 + 1), (object)(tokenText1 + " " + tokenText2)));
+                    }
+                    else
+                        token2 = _scanner.GetToken(true);
+                }
+                else
+                    token2 = _scanner.GetToken(true);
+                token1 = token2;
+            }
+            if (!flag)
+                return;
+            // Appends the tail after the last commented instruction; if nothing was changed, the
+            // method returned above and the script is untouched.
+            stringBuilder.Append(str1.Substring(num1));
+            dialog.Script = stringBuilder.ToString();
+        }
+        private string ConvertTextContainingFields(string text, string location)
+        {
+            // Empty or whitespace text is returned as is, including null.
+            if (string.IsNullOrWhiteSpace(text))
+                return text;
+            try
+            {
+                using (PlainTextConverterFormProc formProc = new PlainTextConverterFormProc())
+                {
+                    formProc.SetText(text);
+                    new TextTemplateConverter(formProc, _componentCollection, _dependencies, _sourceFolderPath, _reportLog, false, location).ConvertFrom11To12();
+                    return formProc.GetText();
+                }
+            }
+            catch (Exception)
+            {
+                _reportLog.AddErrorEntry(ImportReportMessages.UnknownError_TextFieldConversions);
+            }
+            return text;
+        }
+        private void RemoveLegacyResourceFromVariable(Variable variable)
+        {
+            // Only HTML Help, custom program, Folio infobase and Windows Help resources are
+            // removed; text and URL resources are kept.
+            if (!variable.HasResource() || variable.Resource.ResourceType != ResourceType.HTMLHelp && variable.Resource.ResourceType != ResourceType.CustomProgram && variable.Resource.ResourceType != ResourceType.FolioInfobase && variable.Resource.ResourceType != ResourceType.WindowsHelp)
+                return;
+            Resource resource = variable.Resource;
+            // The topic label depends on the type (Topic, Link or Parameters), and custom view is
+            // shown only for HTML Help and Folio infobase.
+            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResource_LogMsg, (object)((Component)variable).Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
+            Component componentBase = (Component)variable;
+            // Existing notes are kept and the removed resource details are appended on a new line.
+            componentBase.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + ImportReportMessages.RemoveUnsupportedResource_Note + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
+            // The resource is replaced with an empty Resource rather than null.
+            variable.Resource = new Resource();
+        }
+        private void RemoveLegacyResourcesFromMCOptions(
+          MultipleChoiceVariable variable,
+          Option o)
+        {
+            if (!o.HasResource() || o.Resource.ResourceType != ResourceType.HTMLHelp && o.Resource.ResourceType != ResourceType.CustomProgram && o.Resource.ResourceType != ResourceType.FolioInfobase && o.Resource.ResourceType != ResourceType.WindowsHelp)
+                return;
+            Resource resource = o.Resource;
+            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_LogMsg, (object)((Component)variable).Name, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
+            Component componentBase = (Component)variable;
+            componentBase.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_Note, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
+            o.Resource = new Resource();
+        }
+        private IEnumerable<string> GetActualDateFormats(IEnumerable<string> formats)
+        {
+            int inputDateWords;
+            List<string> stringList = new List<string>();
+            // The date detection setting picks the language: "Day Month Year" (ignoring case)
+            // selects UK English, and any other value, including the "Month Day Year" default,
+            // selects US English.
+            LangInfo langInfo = Lang.GetLangInfo(string.Equals(Util.GetHD11RegString("Interview", "Date Detection", "Month Day Year"), "Day Month Year", StringComparison.OrdinalIgnoreCase) ? LanguageCode.English_UK : LanguageCode.English_US);
+            // With no language info the raw sample strings are returned, so matching falls back to
+            // exact text comparison.
+            if (langInfo == null)
+                return formats;
+            string Date1String = Util.GetHD11RegString("Assembly", "Default Date Format", "June 3, 1990");
+            if (string.IsNullOrEmpty(Date1String))
+                Date1String = "June 3, 1990";
+            DateTime? nullable = new DateTime?(DateTime.Today);
+            // If the default date string cannot be decoded, the sample falls back to 3 June 1990,
+            // so every format is still rendered against a fixed date instead of today.
+            if (!Lang.DecodeDate(Date1String, langInfo, ref nullable, null))
+                nullable = Util.CreateDate(3, 6, 1990);
+            foreach (string format in formats)
+            {
+                if (!string.IsNullOrEmpty(format))
+                {
+                    // Each legacy format is reduced to its pattern and then re-rendered with the
+                    // sample date, so "6/3/90" under US English stays "6/3/90" but may differ
+                    // under UK English; empty entries are skipped and never added to the set.
+                    Lang.ExtractDateFormat(format, out string str1, langInfo, out inputDateWords);
+                    Lang.FormatDate(str1, nullable, out string str2, langInfo, inputDateWords);
+                    stringList.Add(str2);
+                }
+            }
+            return (IEnumerable<string>)stringList;
+        }
+        private void RemoveLecacyFormatComponents()
+        {
+            // These sets list the built-in sample formats; a format whose text is in its set is
+            // removed without an info entry, any other is removed with one. Every format component
+            // of these five types is removed either way.
+            string[] strArray1 = "LIKE THIS~Like This~Like this~like this~Like a This".Split('~');
+            string[] strArray2 = "9999~9,999.00~9.9~9.9.a~abc~IX~9th~9 1/8~ninth~Nine Dollars and Twelve Cents~NINE~09~NONE~ZERO".Split('~');
+            string[] strArray3 = "June 3, 1990~3 June 1990~03 JUN 90~6/3/90~06/03/90~3rd day of June, 1990~Third day of June, 1990~June Third, One Thousand Nine Hundred and Ninety~June 3rd~Sunday~Sunday, June 3, 1990".Split('~');
+            string[] strArray4 = "yes/no~true/false~x/~/x".Split('~');
+            string[] strArray5 = "a, b and c~A, b and c~A, B and C~A, B AND C~a, b or c~a, b, and c~a; b; and c~a, and b~a, b".Split('~');
+            HashSet<string> harshSet1 = new HashSet<string>((IEnumerable<string>)strArray1);
+            HashSet<string> harshSet2 = new HashSet<string>((IEnumerable<string>)strArray2);
+            // Date formats are matched after being rendered through GetActualDateFormats, because
+            // stored date format text is the sample date as it was displayed, which depends on the
+            // date detection order and default date settings.
+            HashSet<string> harshSet3 = new HashSet<string>(this.GetActualDateFormats((IEnumerable<string>)strArray3));
+            HashSet<string> harshSet4 = new HashSet<string>((IEnumerable<string>)strArray4);
+            HashSet<string> harshSet5 = new HashSet<string>((IEnumerable<string>)strArray5);
+            foreach (TextFormat textFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.TextFormat)).Cast<TextFormat>().ToList<TextFormat>())
+            {
+                string str1 = Component.CompTypeNameFull(((Component)textFormat).CompType);
+                if (!harshSet1.Contains(((Format)textFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)textFormat).Text == ((Component)textFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str1, (object)((Format)textFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str1, (object)((Format)textFormat).Text, (object)((Component)textFormat).Name));
+                this._componentCollection.RemoveComponent((Component)textFormat);
+            }
+            foreach (NumberFormat numberFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.NumberFormat)).Cast<NumberFormat>().ToList<NumberFormat>())
+            {
+                string str2 = Component.CompTypeNameFull(((Component)numberFormat).CompType);
+                if (!harshSet2.Contains(((Format)numberFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)numberFormat).Text == ((Component)numberFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str2, (object)((Format)numberFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str2, (object)((Format)numberFormat).Text, (object)((Component)numberFormat).Name));
+                this._componentCollection.RemoveComponent((Component)numberFormat);
+            }
+            foreach (DateFormat dateFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.DateFormat)).Cast<DateFormat>().ToList<DateFormat>())
+            {
+                string str3 = Component.CompTypeNameFull(((Component)dateFormat).CompType);
+                if (!harshSet3.Contains(((Format)dateFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)dateFormat).Text == ((Component)dateFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str3, (object)((Format)dateFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str3, (object)((Format)dateFormat).Text, (object)((Component)dateFormat).Name));
+                this._componentCollection.RemoveComponent((Component)dateFormat);
+            }
+            foreach (TrueFalseFormat trueFalseFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.TrueFalseFormat)).Cast<TrueFalseFormat>().ToList<TrueFalseFormat>())
+            {
+                string str4 = Component.CompTypeNameFull(((Component)trueFalseFormat).CompType);
+                if (!harshSet4.Contains(((Format)trueFalseFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)trueFalseFormat).Text == ((Component)trueFalseFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str4, (object)((Format)trueFalseFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str4, (object)((Format)trueFalseFormat).Text, (object)((Component)trueFalseFormat).Name));
+                this._componentCollection.RemoveComponent((Component)trueFalseFormat);
+            }
+            foreach (GroupFormat groupFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.GroupFormat)).Cast<GroupFormat>().ToList<GroupFormat>())
+            {
+                string str5 = Component.CompTypeNameFull(((Component)groupFormat).CompType);
+                if (!harshSet5.Contains(((Format)groupFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)groupFormat).Text == ((Component)groupFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str5, (object)((Format)groupFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str5, (object)((Format)groupFormat).Text, (object)((Component)groupFormat).Name));
+                this._componentCollection.RemoveComponent((Component)groupFormat);
+            }
+        }
+        private void RemoveLecacyTextPatternComponents()
+        {
+            // Text patterns are matched by name, not text; every text validation component is
+            // removed, and only names outside this list produce an info entry.
+            string[] strArray = "999-99-9999~(999) 999-9999~99:99 am~99:99 a.m.~99:99".Split('~');
+            HashSet<string> harshSet = new HashSet<string>((IEnumerable<string>)strArray);
+            foreach (TextValidation textValidation in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.TextValidation)).Cast<TextValidation>().ToList<TextValidation>())
+            {
+                string typeName = "Text Pattern";
+                if (!harshSet.Contains(((Component)textValidation).Name))
+                    this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Component)textValidation).Name));
+                this._componentCollection.RemoveComponent((Component)textValidation);
+            }
+        }
+        private static bool ContainsBraceChar(string s)
+        {
+            if (string.IsNullOrEmpty(s))
+                return false;
+            return s.IndexOf('{') >= 0 || s.IndexOf('}') >= 0;
+        }
+        private void RenameDialogElement(Component comp, string newName)
+        {
+            string str1 = comp.Name;
+            // The element is re-created as a copy under the new name, because the collection is
+            // keyed by name; the old element is removed before the copy is added.
+            Component component = comp.DeepCopy(false);
+            component.Name = newName;
+            this._componentCollection.RemoveComponent(comp);
+            this._componentCollection.AddComponent(component);
+            // Every dialog's item list and script are updated to the new name. Text literals are
+            // renamed only when they follow one of these keywords, so unrelated strings that match
+            // the name are left alone.
+            foreach (Dialog dialog in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.Dialog)).Cast<Dialog>().ToList<Dialog>())
+            {
+                foreach (DialogItemInfo dialogItemInfo in (Collection<DialogItemInfo>)dialog.Items)
+                {
+                    if (dialogItemInfo.Name == str1)
+                        dialogItemInfo.Name = newName;
+                }
+                this._scanner.SetSourceText(dialog.Script);
+                Token token1 = default(Token);
+                Token token2;
+                for (Token token3 = this._scanner.GetToken(true); token3 != Token.EOF; token3 = token2)
+                {
+                    if (token3 == Token.Identifier && this._scanner.GetTokenText() == str1)
+                        this._scanner.SetTokenText(newName);
+                    else if (token3 == Token.Text && (token1 == Token.CreateKeyword || token1 == Token.CURKeyword || token1 == Token.HideKeyword || token1 == Token.REMKeyword || token1 == Token.UnhideKeyword || token1 == Token.OmitKeyword || token1 == Token.ToKeyword || token1 == Token.QuestionKeyword || token1 == Token.ValueKeyword) && this._scanner.GetTokenText() == str1)
+                        this._scanner.SetTokenText(Util.StrToHDScriptLiteral(newName));
+                    // The previous token is tracked so that a literal is renamed only when it
+                    // directly follows a keyword.
+                    token1 = token3;
+                    token2 = this._scanner.GetToken(true);
+                }
+                if (this._scanner.SourceTextModified())
+                    dialog.Script = this._scanner.GetSourceText();
+            }
+        }
+        private static string FindUniqueName(IComponentCollection collection, string oldName)
+        {
+            string str1 = oldName;
+            int num = 2;
+            while (collection.FindComponent(str1) != null)
+            {
+                // Suffixes start at _2 and the name is clipped so the result stays within 100
+                // characters, such as a 99-character name plus "_2" giving 97 characters plus
+                // "_2".
+                string str2 = string.Format("_{0}", (object)num++);
+                str1 = Util.Clip(oldName, 100 - str2.Length) + str2;
+            }
+            return str1;
+        }
+        private void RenameDialogElementsWithIllegalChars()
+        {
+            foreach (Component component in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.DialogElement)).ToList<Component>())
+            {
+                string newName = component.Name;
+                // The valid name is made unique first; the log records the original name and the
+                // name it ended up with.
+                string str = NameChecker.FindValidName(newName);
+                if (newName != str)
+                {
+                    string oldName = FindUniqueName(this._componentCollection, str);
+                    this.RenameDialogElement(component, oldName);
+                    this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RenamedDialogElementWithIllegalChars, (object)Component.CompTypeNameFull(component.CompType), (object)newName, (object)oldName));
+                }
+            }
+        }
+        private void CheckNamesForBraceChars()
+        {
+            foreach (Component component in this._componentCollection)
+            {
+                if (ContainsBraceChar(component.Name))
+                {
+                    string compTypeNameFull = Component.CompTypeNameFull(component.CompType);
+                    this._reportLog.AddErrorEntry(string.Format(ImportReportMessages.ComponentNameContainsBrace, (object)compTypeNameFull, (object)component.Name));
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EvmeDex.Platform.Utility
+{
+    public enum NameKind
+    {
+        Component,
+        Parameter,
+        LocalVariable,
+        RecordField,
+        TableColumn
+    }
+}

@@ -1,0 +1,8 @@
+namespace EvmeDex.Platform.Utility
+{
+    public enum TemplateHubType
+    {
+        EvmeDexClassic,
+        EvmeDexAdvance
+    }
+}

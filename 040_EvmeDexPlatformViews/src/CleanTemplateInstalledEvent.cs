@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace EvmeDex.Platform.Views
+{
+	/// <summary>
+	/// Prism event whose payload is a single string.
+	/// </summary>
+	public class CleanTemplateInstalledEvent: PubSubEvent<string>
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace EvmeDex.Platform.Views {
+    /// <summary>
+    /// Prism event with no payload; subscribers act on the signal alone.
+    /// </summary>
+    public class CloseTutorialPaneEvent : PubSubEvent { }
+}

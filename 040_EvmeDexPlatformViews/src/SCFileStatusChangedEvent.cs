@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace EvmeDex.Platform.Views
+{
+	/// <summary>
+	/// Prism event with no payload.
+	/// </summary>
+	public class SCFileStatusChangedEvent: PubSubEvent
+	{
+	}
+}

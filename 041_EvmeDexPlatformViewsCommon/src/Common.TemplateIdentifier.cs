@@ -1,0 +1,10 @@
+namespace EvmeDex.Platform.Views.Common
+{
+    /// <summary>
+    /// Names a template by file name only.
+    /// </summary>
+    public class TemplateIdentifier
+    {
+    	public string FileName { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace EvmeDex.Platform.Views.Developer.ComponentStudio
+{
+	using System.Windows.Controls;
+
+	public partial class IdentityPropertiesCoreMCView : UserControl
+	{
+		public IdentityPropertiesCoreMCView()
+		{
+			this.InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,116 @@
+using System;
+using EvmeDex.Platform.Answers;
+using EvmeDex.Platform.Components;
+
+namespace EvmeDex.Platform.Views.Developer.Common
+{
+	public class ComponentHelper
+	{
+		/// <summary>
+		/// With no column given, uses the first key column of the option source; a missing variable
+		/// or source gives UNKNOWN.
+		/// </summary>
+		public static ValType GetEffectiveSingleSelectValueType(Func<string, CompMask, Component> findComponent, string variableName, string selVarColumn)
+		{
+			var svComponent = findComponent(variableName, CompMask.cmpSVar) as SingleSelectVariable;
+
+			var os = GetSelectionVariableOptionSource(findComponent, svComponent);
+
+			// NOTE: Setting SelectionVariableColumn=null causes the calculation
+			// in the next block to determine a default column and return a value.
+			string selVarColumnName = selVarColumn;
+
+			if (string.IsNullOrWhiteSpace(selVarColumnName) && os != null)
+			{
+				selVarColumnName = CalcDefaultColumn(os);
+			}
+
+			// Calculate the underlying SelVar value type.
+			return GetLocalType(findComponent, os, GetLocalIndex(os, selVarColumnName));
+		}
+
+		/// <summary>
+		/// Maps the element type to its set type; more than one key column always gives
+		/// SET_COMPOSITE.
+		/// </summary>
+		public static ValType GetEffectiveMultiSelectValueType(Func<string, CompMask, Component> findComponent, string variableName)
+		{
+			var msComponent = findComponent(variableName, CompMask.cmpMSVar) as MultiSelectVariable;
+
+			var os = GetSelectionVariableOptionSource(findComponent, msComponent);
+
+			var defaultColumn = CalcDefaultColumn(os);
+
+			if (os != null && os.KeyCount > 1)
+			{
+				return ValType.SET_COMPOSITE;
+			}
+
+			// A column type not listed here throws rather than guessing a set type.
+			switch (GetLocalType(findComponent, os, GetLocalIndex(os, defaultColumn)))
+			{
+				case ValType.BOOLEAN: return ValType.SET_BOOLEAN;
+				case ValType.TEXT: return ValType.SET_TEXT;
+				case ValType.NUMBER: return ValType.SET_NUMBER;
+				case ValType.DATETIME: return ValType.SET_DATE;
+				case ValType.COMPOSITE: return ValType.SET_COMPOSITE;
+				case ValType.UNKNOWN: return ValType.UNKNOWN;
+				default: throw new Exception("Unsupported column type.");
+			}
+		}
+
+		/// <summary>
+		/// Returns null when there is no variable or OptionSource; the built-in marker name selects
+		/// the variable's own table.
+		/// </summary>
+		private static IOptionSourceComponent GetSelectionVariableOptionSource(Func<string, CompMask, Component> findComponent, SelectionVariable variable)
+		{
+			if (variable == null) return null;
+			if (string.IsNullOrWhiteSpace(variable.OptionSource)) return null;
+			if (variable.OptionSource == BuiltInTableComponentDescriptor.InternalName) return variable.BuiltIn;
+			return findComponent(variable.OptionSource, CompMask.cmpOptionSource) as IOptionSourceComponent;
+		}
+
+		/// <summary>
+		/// Returns an empty string when there is no source or key, which later resolves to index -1
+		/// and UNKNOWN.
+		/// </summary>
+		private static string CalcDefaultColumn(IOptionSourceComponent optionSource)
+		{
+			if (optionSource != null && optionSource.HasAnyKey)
+			{
+				return optionSource.GetLocalName(optionSource.FirstKeyIndex);
+			}
+			return string.Empty;
+		}
+
+		/// <summary>
+		/// -1 means the name is not a local column of the source.
+		/// </summary>
+		private static int GetLocalIndex(IOptionSourceComponent optSrcComp, string name)
+		{
+			int result = -1;
+			if (optSrcComp != null && optSrcComp.IsLocalName(name, out result)) { return result; }
+			return -1;
+		}
+
+		/// <summary>
+		/// Only record components and dialogs can report column types; any other source gives
+		/// UNKNOWN.
+		/// </summary>
+		private static ValType GetLocalType(Func<string, CompMask, Component> findComponent, IOptionSourceComponent optSrcComp, int index)
+		{
+			if (index == -1) { return ValType.UNKNOWN; }
+
+			var optSrcRecord = optSrcComp as IRecordComponent;
+			if (optSrcRecord != null) { return optSrcRecord.GetLocalType(index); }
+
+			var optSrcDialog = optSrcComp as Dialog;
+			// Dialogs may look up other components to resolve a column type, so the finder is
+			// passed along.
+			if (optSrcDialog != null) { return optSrcDialog.GetLocalType(index, (name, mask) => findComponent.Invoke(name, mask)); }
+
+			return ValType.UNKNOWN;
+		}
+	}
+}

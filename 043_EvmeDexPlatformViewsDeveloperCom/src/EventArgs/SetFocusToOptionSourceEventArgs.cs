@@ -1,0 +1,6 @@
+namespace EvmeDex.Platform.Views.Developer.Common.EventArgs
+{
+    public class SetFocusToOptionSourceEventArgs : System.EventArgs
+    {
+    }
+}

@@ -1,0 +1,68 @@
+using EvmeDex.Platform.Components;
+using System;
+
+namespace EvmeDex.Platform.Views.Developer.Common
+{
+    /// <summary>
+    /// Maps expression field types to component kinds.
+    /// </summary>
+    public static class ExpressionTypeComponentMap
+    {
+        /// <summary>
+        /// Turns an expression field type into the component type it creates.
+        /// </summary>
+        public static CompType GetCompType(ExpressionValueFieldType fieldType)
+        {
+            switch (fieldType)
+            {
+                case ExpressionValueFieldType.textVarType:
+                    return CompType.TEXT;
+                case ExpressionValueFieldType.numberVarType:
+                    return CompType.NUMBER;
+                case ExpressionValueFieldType.dateVarType:
+                    return CompType.DATE;
+                case ExpressionValueFieldType.imageVarType:
+                    return CompType.IMAGE;
+                case ExpressionValueFieldType.trueFalseVarType:
+                    return CompType.TRUEFALSE;
+                case ExpressionValueFieldType.multChoiceVarType:
+                    return CompType.MULTIPLE_CHOICE;
+                case ExpressionValueFieldType.compVarType:
+                    return CompType.COMPOUND;
+                case ExpressionValueFieldType.singleSelectVarType:
+                    return CompType.SINGLE_SELECT;
+                case ExpressionValueFieldType.multiSelectVarType:
+                    return CompType.MULTI_SELECT;
+                // A field with no type becomes boilerplate rather than a variable.
+                case ExpressionValueFieldType.none:
+                    return CompType.BOILERPLATE;
+                default:
+                    // Any value added to the enum but not listed here fails at this point.
+                    throw new ArgumentException(string.Format("The field type {0} does not map to a component type.", fieldType), nameof(fieldType));
+            }
+        }
+
+        /// <summary>
+        /// True for every typed field that maps to a variable component. none and unlisted values
+        /// are false.
+        /// </summary>
+        public static bool IsVarType(ExpressionValueFieldType fieldType)
+        {
+            switch (fieldType)
+            {
+                case ExpressionValueFieldType.textVarType:
+                case ExpressionValueFieldType.numberVarType:
+                case ExpressionValueFieldType.dateVarType:
+                case ExpressionValueFieldType.imageVarType:
+                case ExpressionValueFieldType.trueFalseVarType:
+                case ExpressionValueFieldType.multChoiceVarType:
+                case ExpressionValueFieldType.compVarType:
+                case ExpressionValueFieldType.singleSelectVarType:
+                case ExpressionValueFieldType.multiSelectVarType:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+    }
+}

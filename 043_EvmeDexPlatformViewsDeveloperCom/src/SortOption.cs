@@ -1,0 +1,15 @@
+namespace EvmeDex.Platform.Views.Developer.Common
+{
+	/// <summary>
+	/// Keys by which item lists can be sorted.
+	/// </summary>
+	public enum SortOption
+	{
+		Title,
+		Type,
+		Status,
+		FileName,
+		RecentlyModified,
+		Name
+	}
+}

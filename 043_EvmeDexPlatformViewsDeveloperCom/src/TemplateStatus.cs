@@ -1,0 +1,12 @@
+namespace EvmeDex.Platform.Views.Developer.Common
+{
+	/// <summary>
+	/// OK is zero, so a default TemplateStatus counts as valid.
+	/// </summary>
+	public enum TemplateStatus
+	{
+		OK,
+		Error,
+		DependencyError
+	}
+}

@@ -1,0 +1,12 @@
+namespace EvmeDex.Platform.Views.Developer.Common
+{
+	/// <summary>
+	/// Which editing context the toolbar serves.
+	/// </summary>
+	public enum ToolbarModeType
+	{
+		Computation,
+		Dialog,
+		Expression
+	}
+}

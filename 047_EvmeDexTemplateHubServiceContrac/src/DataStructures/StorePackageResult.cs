@@ -1,0 +1,9 @@
+namespace EvmeDex.TemplateHubServiceContracts.DataStructures
+{
+	public class StorePackageResult
+	{
+		public bool WasSuccessful { get; set; }
+
+		public string UploadSessionId { get; set; }
+	}
+}

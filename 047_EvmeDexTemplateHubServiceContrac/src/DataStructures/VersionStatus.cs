@@ -1,0 +1,10 @@
+namespace EvmeDex.TemplateHubServiceContracts.DataStructures
+{
+	public enum VersionStatus
+	{
+		Deleted,
+		Pending,
+		Live,
+		Expired
+	}
+}

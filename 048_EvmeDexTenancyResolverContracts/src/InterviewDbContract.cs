@@ -1,0 +1,14 @@
+using System;
+
+namespace EvmeDex.TenancyResolver.Contracts
+{
+    /// <summary>
+    /// Database connection for a tenant's interview store, paired with an identifier for that
+    /// connection.
+    /// </summary>
+    public class InterviewDbContract
+    {
+        public Guid Id { get; set; }
+        public string ConnectionString { get; set; }
+    }
+}
