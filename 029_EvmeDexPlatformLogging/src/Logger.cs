@@ -1356,37 +1356,37 @@ namespace EvmeDex.Platform.Logging
         #region Word Add-In
         public void BeginLoadingWordAddIn()
         {
-            Info(SubSystem.WordAddIn, "Begin loading Word add-in");
+            Info(SubSystem.WordProcess, "Begin loading Word add-in");
         }
 
         public void WordAddInLoaded()
         {
-            Info(SubSystem.WordAddIn, "Word add-in loaded");
+            Info(SubSystem.WordProcess, "Word add-in loaded");
         }
 
         public void WordAddInUnloaded()
         {
-            Info(SubSystem.WordAddIn, "Word add-in unloaded");
+            Info(SubSystem.WordProcess, "Word add-in unloaded");
         }
 
         public void CreatingWordEditorWindow()
         {
-            Info(SubSystem.WordAddIn, "Creating Word editor window");
+            Info(SubSystem.WordProcess, "Creating Word editor window");
         }
 
         public void ClosingWordEditorWindow()
         {
-            Info(SubSystem.WordAddIn, "Closing Word editor window");
+            Info(SubSystem.WordProcess, "Closing Word editor window");
         }
 
         public void OpeningWordTemplate(string templateFilePath)
         {
-            Info(SubSystem.WordAddIn, "Opening the Word template file {TemplateFilePath}", templateFilePath);
+            Info(SubSystem.WordProcess, "Opening the Word template file {TemplateFilePath}", templateFilePath);
         }
 
         public void ClosingWordTemplate(string templateFilePath)
         {
-            Info(SubSystem.WordAddIn, "Closing the Word template file {TemplateFilePath}", templateFilePath);
+            Info(SubSystem.WordProcess, "Closing the Word template file {TemplateFilePath}", templateFilePath);
         }
         #endregion
 
