@@ -481,7 +481,7 @@ namespace EvmeDex.Platform.Composer
 		/// </summary>
 		private async void Test()
 		{
-			Logger.Log.Debug(SubSystem.Misc, "Show Test Assemble Window");
+			Logger.Log.Debug(SubSystem.ComposerProcess, "Show Test Assemble Window");
 
 			try
 			{

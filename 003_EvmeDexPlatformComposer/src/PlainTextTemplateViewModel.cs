@@ -493,7 +493,7 @@ namespace EvmeDex.Platform.Composer
         /// </summary>
         private void Find()
         {
-            Logger.Log.Debug(SubSystem.SourceCodeEditor, "Executing the Find command.");
+            Logger.Log.Debug(SubSystem.TemplateEditing, "Executing the Find command.");
 
             // Results and replace text are reset only when the dialog is opening. Invoking Find
             // while it is already open keeps what the author typed.
@@ -537,7 +537,7 @@ namespace EvmeDex.Platform.Composer
                 Document.FindNext(FindText, Document.Selection.Start, MatchCase, WholeWord);
             }
 
-            Logger.Log.Debug(SubSystem.SourceCodeEditor, "Executing the Find Next command.");
+            Logger.Log.Debug(SubSystem.TemplateEditing, "Executing the Find Next command.");
         }
 
         /// <summary>
@@ -554,7 +554,7 @@ namespace EvmeDex.Platform.Composer
         /// </summary>
         private void Replace()
         {
-            Logger.Log.Debug(SubSystem.SourceCodeEditor, "Executing the Replace command.");
+            Logger.Log.Debug(SubSystem.TemplateEditing, "Executing the Replace command.");
 
             if (!IsFindDialogVisible)
             {
@@ -602,7 +602,7 @@ namespace EvmeDex.Platform.Composer
                 Document.ReplaceCurrentAndFindNext(FindText, ReplaceText, Document.Selection.Start, MatchCase, WholeWord);
             }
 
-            Logger.Log.Debug(SubSystem.SourceCodeEditor, "Executing the ReplaceNext command.");
+            Logger.Log.Debug(SubSystem.TemplateEditing, "Executing the ReplaceNext command.");
         }
 
         /// <summary>
@@ -635,7 +635,7 @@ namespace EvmeDex.Platform.Composer
                 while (Document.ReplaceCurrentAndFindNext(FindText, ReplaceText, cursor, MatchCase, WholeWord)) { }
             }
 
-            Logger.Log.Debug(SubSystem.SourceCodeEditor, "Executing the Replace All command.");
+            Logger.Log.Debug(SubSystem.TemplateEditing, "Executing the Replace All command.");
         }
         /// <summary>
         /// Clears the find expression field.

@@ -110,7 +110,7 @@ namespace EvmeDex.Core.Assembler
 
             try
             {
-                Logger.Log.Info(SubSystem.Assembler, "Assembling document {OutputDocumentType} from template file {TemplateFileName}.", outputDocumentType, templateFileName);
+                Logger.Log.Info(SubSystem.DocumentAssembly, "Assembling document {OutputDocumentType} from template file {TemplateFileName}.", outputDocumentType, templateFileName);
 
                 // The pipeline is disposed when this block ends, including on an early return or
                 // an exception.
@@ -139,10 +139,10 @@ namespace EvmeDex.Core.Assembler
                         // On failure the partly built document is disposed here because the result
                         // returned does not carry it.
                         pipelineResult.AssembledDocument?.Dispose();
-                        Logger.Log.Error(SubSystem.Assembler, "Failed to assemble template {TemplateFileName} with error {Message}.", templateFileName, error.Message);
+                        Logger.Log.Error(SubSystem.DocumentAssembly, "Failed to assemble template {TemplateFileName} with error {Message}.", templateFileName, error.Message);
                         return new AssemblyResult(error.Message, CParser.ToParserStackEntries(error.ParserStack));
                     }
-                    Logger.Log.Debug(SubSystem.Assembler, "Assembly started at {StartTime} and completed at {EndTime} for template file {TemplateFileName}.", assemblyStart, assemblyEnd, templateFileName);
+                    Logger.Log.Debug(SubSystem.DocumentAssembly, "Assembly started at {StartTime} and completed at {EndTime} for template file {TemplateFileName}.", assemblyStart, assemblyEnd, templateFileName);
 
 
                     var answers = answerSet.GetXML();

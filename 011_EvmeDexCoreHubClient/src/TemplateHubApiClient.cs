@@ -125,7 +125,7 @@ namespace EvmeDex.Core.HubClient
             // NotAuthorizedException, and any other failure becomes HttpRequestException.
             if (!response.IsSuccessStatusCode)
             {
-                Logger.Log.Error(SubSystem.CoreModelUI,
+                Logger.Log.Error(SubSystem.TemplatePackaging,
                     "Uploading the package to {Uri} failed with {StatusCode} {Content}. Package size is {PackageSize} bytes",
                     response.RequestMessage.RequestUri, response.StatusCode, await response.Content.ReadAsStringAsync(),
                     package.PackageContent.Length);
@@ -268,7 +268,7 @@ namespace EvmeDex.Core.HubClient
             var message =
                 $"Error response {response.ReasonPhrase} received while retrieving package from uri '{packageUri}'. Error content: \n{content}";
 
-            Logger.Log.Warning(SubSystem.Networking, message);
+            Logger.Log.Warning(SubSystem.TemplatePackaging, message);
 
             // NotAuthorizedException and BadRequestException both derive from
             // FailedRequestException. Catching FailedRequestException therefore covers every
@@ -317,7 +317,7 @@ namespace EvmeDex.Core.HubClient
                 var message =
                     $"Error response {response.ReasonPhrase} received while verifying package from uri '{packageUri}'. Error content: \n{content}";
 
-                Logger.Log.Warning(SubSystem.Networking, message);
+                Logger.Log.Warning(SubSystem.TemplatePackaging, message);
 
                 if (response.StatusCode == HttpStatusCode.Unauthorized ||
                     response.StatusCode == HttpStatusCode.Forbidden)
@@ -347,7 +347,7 @@ namespace EvmeDex.Core.HubClient
             catch (Exception ex)
             {
                 stopWatch.Stop();
-                Logger.Log.Warning(SubSystem.Networking, ex,
+                Logger.Log.Warning(SubSystem.TemplatePackaging, ex,
                     "Caught exception {ExceptionType} for request {RequestDescription} - canceled after: {RequestElapsedTime} ms",
                     ex.GetType(), requestDescription, stopWatch.ElapsedMilliseconds);
 

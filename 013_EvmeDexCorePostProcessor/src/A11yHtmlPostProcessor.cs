@@ -52,7 +52,7 @@ namespace EvmeDex.Core.PostProcessor
             finally
             {
                 stopwatch.Stop();
-                Logger.Log.Verbose(SubSystem.PostProcessor, "PostProcessHtml made {ChangesMade} changes and took {ElapsedMilliSeconds} ms",
+                Logger.Log.Verbose(SubSystem.A11yPostProcessor, "PostProcessHtml made {ChangesMade} changes and took {ElapsedMilliSeconds} ms",
                     changesMade, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
             }
         }
@@ -81,7 +81,7 @@ namespace EvmeDex.Core.PostProcessor
                     // The title is removed from the div so the text is not exposed twice.
                     parentNode.Attributes.Remove("title");
 
-                    Logger.Log.Error(SubSystem.PostProcessor, "Updating for title " + titleValue);
+                    Logger.Log.Error(SubSystem.A11yPostProcessor, "Updating for title " + titleValue);
                 }
 
                 return imgTags.Count();
@@ -108,7 +108,7 @@ namespace EvmeDex.Core.PostProcessor
             var hasMatchingTitleValue = parentNode.GetAttributeValue("title", null) != null;
             var isTheOnlyChildInParent = parentNode.ChildNodes.Count == 1;
 
-            Logger.Log.Error(SubSystem.PostProcessor, $"Parent Title {titleValue} // Processing: {missingAltValue} - {hasMatchingTitleValue} - {isTheOnlyChildInParent}");
+            Logger.Log.Error(SubSystem.A11yPostProcessor, $"Parent Title {titleValue} // Processing: {missingAltValue} - {hasMatchingTitleValue} - {isTheOnlyChildInParent}");
 
             return missingAltValue && hasMatchingTitleValue && isTheOnlyChildInParent;
         }

@@ -226,7 +226,7 @@ namespace EvmeDex.Core.PostProcessor
             finally
             {
                 stopwatch.Stop();
-                Logger.Log.Verbose(SubSystem.ConvertRtf, @"UpdateTOC for {Document} took {ElapsedMilliSeconds} ms", fileName, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
+                Logger.Log.Verbose(SubSystem.Converter, @"UpdateTOC for {Document} took {ElapsedMilliSeconds} ms", fileName, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
             }
         }
 
@@ -360,7 +360,7 @@ namespace EvmeDex.Core.PostProcessor
             {
                 stopwatch.Stop();
                 // The Document placeholder receives the stream object itself, not a file name.
-                Logger.Log.Verbose(SubSystem.ConvertRtf, @"ConvertRtfToPdf for {Document} took {ElapsedMilliSeconds} ms", source, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
+                Logger.Log.Verbose(SubSystem.Converter, @"ConvertRtfToPdf for {Document} took {ElapsedMilliSeconds} ms", source, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
             }
         }
 
@@ -420,7 +420,7 @@ namespace EvmeDex.Core.PostProcessor
             finally
             {
                 stopwatch.Stop();
-                Logger.Log.Verbose(SubSystem.ConvertRtf, @"ConvertRtfToText for {Document} took {ElapsedMilliSeconds} ms", source, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
+                Logger.Log.Verbose(SubSystem.Converter, @"ConvertRtfToText for {Document} took {ElapsedMilliSeconds} ms", source, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
             }
         }
 
@@ -517,7 +517,7 @@ namespace EvmeDex.Core.PostProcessor
             finally
             {
                 stopwatch.Stop();
-                Logger.Log.Verbose(SubSystem.ConvertRtf, @"ConvertRtfDocxToHtml for {Document} took {ElapsedMilliSeconds} ms", source, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
+                Logger.Log.Verbose(SubSystem.Converter, @"ConvertRtfDocxToHtml for {Document} took {ElapsedMilliSeconds} ms", source, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
             }
         }
 
@@ -551,7 +551,7 @@ namespace EvmeDex.Core.PostProcessor
             finally
             {
                 stopwatch.Stop();
-                Logger.Log.Verbose(SubSystem.ConvertRtf, @"ConvertHtmlToRtfDocx for {Document} took {ElapsedMilliSeconds} ms", source, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
+                Logger.Log.Verbose(SubSystem.Converter, @"ConvertHtmlToRtfDocx for {Document} took {ElapsedMilliSeconds} ms", source, stopwatch.ElapsedTicks / (double)Stopwatch.Frequency * 1000);
             }
         }
 

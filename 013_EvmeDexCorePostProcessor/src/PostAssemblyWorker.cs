@@ -73,7 +73,7 @@ namespace EvmeDex.Core.PostProcessor
                 // wrapped like any other conversion failure.
                 var inputFileType = DocumentTypeToFileType(inputDocumentType);
                 var outputFileType = DocumentTypeToFileType(outputDocumentType);
-                Logger.Log.Info(SubSystem.CORE_COMPOSITION, "Converting document from {InputDocumentType:l} to {OutputDocumentType:l}.",
+                Logger.Log.Info(SubSystem.PostDocumentAssembly, "Converting document from {InputDocumentType:l} to {OutputDocumentType:l}.",
                     Util.GetFileTypeName(inputFileType), Util.GetFileTypeName(outputFileType));
 
                 // Fragment and MIME output are built from an intermediate HTML file. Each call
@@ -116,7 +116,7 @@ namespace EvmeDex.Core.PostProcessor
                         // directory is deleted.
                         var htmlResult = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(htmlString));
 
-                        Logger.Log.Debug(SubSystem.CORE_COMPOSITION, "Finished document conversion from {InputDocumentType:l} to {OutputDocumentType:l}.",
+                        Logger.Log.Debug(SubSystem.PostDocumentAssembly, "Finished document conversion from {InputDocumentType:l} to {OutputDocumentType:l}.",
                             Util.GetFileTypeName(inputFileType), Util.GetFileTypeName(outputFileType));
 
                         return Task.FromResult<Stream>(htmlResult);
@@ -146,7 +146,7 @@ namespace EvmeDex.Core.PostProcessor
                     FileShare.None, 4096, FileOptions.Asynchronous | FileOptions.DeleteOnClose |
                     FileOptions.SequentialScan);
 
-                Logger.Log.Debug(SubSystem.CORE_COMPOSITION, "Finished document conversion from {InputDocumentType:l} to {OutputDocumentType:l}.",
+                Logger.Log.Debug(SubSystem.PostDocumentAssembly, "Finished document conversion from {InputDocumentType:l} to {OutputDocumentType:l}.",
                     Util.GetFileTypeName(inputFileType), Util.GetFileTypeName(outputFileType));
 
                 return Task.FromResult<Stream>(result);
@@ -197,7 +197,7 @@ namespace EvmeDex.Core.PostProcessor
             try
             {
                 var inputFileType = DocumentTypeToFileType(inputDocumentType);
-                Logger.Log.Info(SubSystem.CORE_COMPOSITION, "Updating fields in {InputDocumentType:l} document.",
+                Logger.Log.Info(SubSystem.PostDocumentAssembly, "Updating fields in {InputDocumentType:l} document.",
                     Util.GetFileTypeName(inputFileType));
 
                 inputFilePath = Path.Combine(TemporaryFilesPath, string.Format("{0}{1}",
@@ -219,7 +219,7 @@ namespace EvmeDex.Core.PostProcessor
                     FileShare.None, 4096, FileOptions.Asynchronous | FileOptions.DeleteOnClose |
                     FileOptions.SequentialScan);
 
-                Logger.Log.Debug(SubSystem.CORE_COMPOSITION, "Finished updating fields {InputDocumentType:l} document.",
+                Logger.Log.Debug(SubSystem.PostDocumentAssembly, "Finished updating fields {InputDocumentType:l} document.",
                     Util.GetFileTypeName(inputFileType));
 
                 return result;

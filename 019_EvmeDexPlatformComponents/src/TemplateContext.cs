@@ -540,7 +540,7 @@ namespace EvmeDex.Platform.Components
 			if (propertiesDescriptor != null)
 				Logger.Log.TemplateContext(filePath, propertiesDescriptor.Properties?.TemplateId, propertiesDescriptor.Properties?.AdditionalTemplates.Count().ToString());
 			else
-				Logger.Log.Error(SubSystem.TemplateContext, "TemplateContext() properties descriptor for template {filePath} is null", filePath);
+				Logger.Log.Error(SubSystem.Components, "TemplateContext() properties descriptor for template {filePath} is null", filePath);
 
 		    _filePath = filePath;
 			_propertiesDescriptor = propertiesDescriptor;

@@ -85,7 +85,7 @@ namespace EvmeDex.Platform.Controls
             {
                 return true;
             }
-            Logger.Log.Debug(SubSystem.Unknown, "Unexpected -- HDScriptClipboareData Object Has neither Value or Reference result. DisplayText:{DisplayText}, PasteText:{PasteText}", data.DisplayText, data.PasteText);
+            Logger.Log.Debug(SubSystem.TemplateEditing, "Unexpected -- HDScriptClipboareData Object Has neither Value or Reference result. DisplayText:{DisplayText}, PasteText:{PasteText}", data.DisplayText, data.PasteText);
             return false;
         }
 

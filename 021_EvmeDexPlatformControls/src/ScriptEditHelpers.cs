@@ -96,7 +96,7 @@ namespace EvmeDex.Platform.Controls
             ScriptEditContext editContext = Document.LanguageData as ScriptEditContext;
             if (editContext == null)
             {
-                Logger.Log.Debug(SubSystem.Editor, "ScriptEditContext null in HDTokenTagger");
+                Logger.Log.Debug(SubSystem.TemplateEditing, "ScriptEditContext null in HDTokenTagger");
                 return null;
             }
 

@@ -54,7 +54,7 @@ namespace EvmeDex.Platform.Database
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log.Error(SubSystem.Database, "Failed to Create Dependency DataBase Context: {0}", ex.Message);
+                    Logger.Log.Error(SubSystem.ComponentDatabase, "Failed to Create Dependency DataBase Context: {0}", ex.Message);
                 }
             }
             return trackingContext;
@@ -90,7 +90,7 @@ namespace EvmeDex.Platform.Database
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log.Error(SubSystem.Database, ex.Message);
+                    Logger.Log.Error(SubSystem.ComponentDatabase, ex.Message);
                     try
                     {
                         // Only delete the database if it exists
@@ -105,7 +105,7 @@ namespace EvmeDex.Platform.Database
                     }
                     catch (Exception exx)
                     {
-                        Logger.Log.Error(SubSystem.Database, exx.Message);
+                        Logger.Log.Error(SubSystem.ComponentDatabase, exx.Message);
                         throw exx;
                     }
                 }
@@ -169,7 +169,7 @@ namespace EvmeDex.Platform.Database
             }
             catch(Exception ex)
             {
-                Logger.Log.Error(SubSystem.Database, ex.Message);
+                Logger.Log.Error(SubSystem.ComponentDatabase, ex.Message);
                 throw ex;
             }
 
@@ -345,7 +345,7 @@ namespace EvmeDex.Platform.Database
             }
             catch (Exception ex)
             {
-                Logger.Log.Error(SubSystem.Database, ex.Message);
+                Logger.Log.Error(SubSystem.ComponentDatabase, ex.Message);
                 databaseExists = false;
             }
 
@@ -374,7 +374,7 @@ namespace EvmeDex.Platform.Database
 
         public void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
         {
-            Logger.Log.Debug(SubSystem.Database, "Executing command: {CommandText}", command.CommandText);
+            Logger.Log.Debug(SubSystem.ComponentDatabase, "Executing command: {CommandText}", command.CommandText);
         }
 
         public void ReaderExecuted(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
@@ -383,7 +383,7 @@ namespace EvmeDex.Platform.Database
 
         public void ReaderExecuting(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
         {
-            Logger.Log.Debug(SubSystem.Database, "Executing command: {CommandText}", command.CommandText);
+            Logger.Log.Debug(SubSystem.ComponentDatabase, "Executing command: {CommandText}", command.CommandText);
         }
 
         public void ScalarExecuted(DbCommand command, DbCommandInterceptionContext<object> interceptionContext)
@@ -392,7 +392,7 @@ namespace EvmeDex.Platform.Database
 
         public void ScalarExecuting(DbCommand command, DbCommandInterceptionContext<object> interceptionContext)
         {
-            Logger.Log.Debug(SubSystem.Database, "Executing command: {CommandText}", command.CommandText);
+            Logger.Log.Debug(SubSystem.ComponentDatabase, "Executing command: {CommandText}", command.CommandText);
 
         }
     }

@@ -122,7 +122,7 @@ namespace EvmeDex.Platform.Database
             catch (Exception ex)
             {
                 IpcProcess.RemoveRecent<P>(process);
-                Logger.Log.Error(SubSystem.WorkspaceServer, ex.Message);
+                Logger.Log.Error(SubSystem.WorkspaceServices, ex.Message);
             }
         }
 
@@ -143,7 +143,7 @@ namespace EvmeDex.Platform.Database
                 // Dropping the process removes it from the recent list, so later lookups of this
                 // type no longer find it; only the exception message is logged.
                 IpcProcess.RemoveRecent<P>(process);
-                Logger.Log.Error(SubSystem.WorkspaceServer, ex.Message);
+                Logger.Log.Error(SubSystem.WorkspaceServices, ex.Message);
             }
         }
     }

@@ -11,17 +11,17 @@ namespace EvmeDex.Platform.FileSystemContent
 	{
 		public MalformedVariableDictionaryException()
 		{
-			Logger.Log.Debug(SubSystem.General, "The variable dictionary definition is misconfigured. Please check the format of the dictionary CSV file.");
+			Logger.Log.Debug(SubSystem.Components, "The variable dictionary definition is misconfigured. Please check the format of the dictionary CSV file.");
 		}
 
 		public MalformedVariableDictionaryException(string message) : base(message)
 		{
-			Logger.Log.Debug(SubSystem.General, message);
+			Logger.Log.Debug(SubSystem.Components, message);
 		}
 
 		public MalformedVariableDictionaryException(string message, Exception inner) : base(message, inner)
 		{
-			Logger.Log.Debug(SubSystem.General, message);
+			Logger.Log.Debug(SubSystem.Components, message);
 			Logger.Log.Exception(inner);
 		}
 	}

@@ -174,12 +174,12 @@ namespace EvmeDex.Platform.Ipc
         listeningCompletionSource = new TaskCompletionSource<bool>();
         listeningHandler = m =>
         {
-          Logger.Log.Verbose(SubSystem.Ipc, "Received '{MessageType}' message from '{IpcProcess:l}'.", IpcMessageType.Listening,
+          Logger.Log.Verbose(SubSystem.IPC, "Received '{MessageType}' message from '{IpcProcess:l}'.", IpcMessageType.Listening,
                              process.Type);
           listeningCompletionSource.TrySetResult(true);
         };
 
-        Logger.Log.Verbose(SubSystem.Ipc, "Registering '{MessageType}' message for '{IpcProcess:l}'.", IpcMessageType.Listening,
+        Logger.Log.Verbose(SubSystem.IPC, "Registering '{MessageType}' message for '{IpcProcess:l}'.", IpcMessageType.Listening,
                            process.Type);
         // The handler is registered before Process.Start so that a Listening message sent early by
         // the child is not missed.
@@ -205,7 +205,7 @@ namespace EvmeDex.Platform.Ipc
           startupInfo.WorkingDirectory = Path.GetDirectoryName(exePath);
         }
 
-        Logger.Log.Info(SubSystem.Ipc, "Launching {FileName} using command line {CommandLine}.", startupInfo.FileName, startupInfo.Arguments);
+        Logger.Log.Info(SubSystem.IPC, "Launching {FileName} using command line {CommandLine}.", startupInfo.FileName, startupInfo.Arguments);
 
         childProcess = Process.Start(startupInfo);
         // A process that failed to launch or exited at once is rejected before any waiting starts.
@@ -222,12 +222,12 @@ namespace EvmeDex.Platform.Ipc
         var completedTask = await Task.WhenAny(listeningCompletionSource.Task, processExitedTask, timeOutTask);
         if (completedTask == processExitedTask)
         {
-          Logger.Log.Warning(SubSystem.Ipc, "'{IpcProcess:l}' was exited by the user.", process.Type);
+          Logger.Log.Warning(SubSystem.IPC, "'{IpcProcess:l}' was exited by the user.", process.Type);
           throw new IpcProcessTerminatedException(string.Format(Resources.ExecutableFileExited, process.Type));
         }
         if (completedTask == timeOutTask)
         {
-          Logger.Log.Warning(SubSystem.Ipc, "Waiting for a response to the '{MessageType}' message timed-out. The '{IpcProcess:l}' application failed to start quickly enough.", IpcMessageType.Listening,
+          Logger.Log.Warning(SubSystem.IPC, "Waiting for a response to the '{MessageType}' message timed-out. The '{IpcProcess:l}' application failed to start quickly enough.", IpcMessageType.Listening,
                              process.Type);
           throw new TimeoutException(string.Format(Resources.ExecutableFileStartupTimedOut, process.Type));
         }
@@ -240,7 +240,7 @@ namespace EvmeDex.Platform.Ipc
         {
           if (listeningHandler != null)
           {
-            Logger.Log.Verbose(SubSystem.Ipc, "Unregistering '{MessageType}' message for '{IpcProcess:l}'.", IpcMessageType.Listening, process.Type);
+            Logger.Log.Verbose(SubSystem.IPC, "Unregistering '{MessageType}' message for '{IpcProcess:l}'.", IpcMessageType.Listening, process.Type);
             IpcListener.Unregister(IpcMessageType.Listening, process.Type, listeningHandler);
           }
 
@@ -619,11 +619,11 @@ namespace EvmeDex.Platform.Ipc
         responseCompletionSource = new TaskCompletionSource<IpcMessage>();
         responseHandler = m =>
         {
-          Logger.Log.Verbose(SubSystem.Ipc, "Received '{MessageType}' message from '{IpcProcess:l}'.", messageType, Type);
+          Logger.Log.Verbose(SubSystem.IPC, "Received '{MessageType}' message from '{IpcProcess:l}'.", messageType, Type);
           responseCompletionSource.TrySetResult(m);
         };
 
-        Logger.Log.Verbose(SubSystem.Ipc, "Registering '{MessageType}' message for '{IpcProcess:l}'.", messageType, Type);
+        Logger.Log.Verbose(SubSystem.IPC, "Registering '{MessageType}' message for '{IpcProcess:l}'.", messageType, Type);
         IpcListener.Register(responseType, Type, responseHandler);
 
         // The Process property returns null if the target is no longer found. In that case the
@@ -639,12 +639,12 @@ namespace EvmeDex.Platform.Ipc
         var completedTask = await Task.WhenAny(responseCompletionSource.Task, processExitedTask, timeOutTask);
         if (completedTask == processExitedTask)
         {
-          Logger.Log.Warning(SubSystem.Ipc, "'{IpcProcess:l}' was exited by the user.", Type);
+          Logger.Log.Warning(SubSystem.IPC, "'{IpcProcess:l}' was exited by the user.", Type);
           throw new IpcProcessTerminatedException(string.Format(Resources.ExecutableFileExited, Type));
         }
         if (completedTask == timeOutTask)
         {
-          Logger.Log.Warning(SubSystem.Ipc, "Waiting for a response to the '{MessageType}' message timed-out.", messageType);
+          Logger.Log.Warning(SubSystem.IPC, "Waiting for a response to the '{MessageType}' message timed-out.", messageType);
           throw new TimeoutException(string.Format(Resources.IPCMessageResponseTimedOut, Type));
         }
 
@@ -659,7 +659,7 @@ namespace EvmeDex.Platform.Ipc
         {
           if (responseHandler != null)
           {
-            Logger.Log.Verbose(SubSystem.Ipc, "Unregistering '{MessageType}' message for '{IpcProcess:l}'.", messageType, Type);
+            Logger.Log.Verbose(SubSystem.IPC, "Unregistering '{MessageType}' message for '{IpcProcess:l}'.", messageType, Type);
             IpcListener.Unregister(responseType, Type, responseHandler);
           }
 
@@ -700,17 +700,17 @@ namespace EvmeDex.Platform.Ipc
       // and returns.
       if (!IpcListener.IsRunning)
       {
-        Logger.Log.Error(SubSystem.Ipc, "IpcListener is no longer running.");
+        Logger.Log.Error(SubSystem.IPC, "IpcListener is no longer running.");
         return;
       }
 
-      Logger.Log.Verbose(SubSystem.Ipc, "Creating outgoing connection to '{Recipient:l}'.", recipient);
+      Logger.Log.Verbose(SubSystem.IPC, "Creating outgoing connection to '{Recipient:l}'.", recipient);
       using (var outgoingConnection = new OutgoingConnection(recipient))
       {
-        Logger.Log.Debug(SubSystem.Ipc, "Successfully created outgoing connection to '{Recipient:l}'.", recipient);
-        Logger.Log.Verbose(SubSystem.Ipc, "Posting '{MessageType}' message to '{Recipient:l}'.", type, recipient);
+        Logger.Log.Debug(SubSystem.IPC, "Successfully created outgoing connection to '{Recipient:l}'.", recipient);
+        Logger.Log.Verbose(SubSystem.IPC, "Posting '{MessageType}' message to '{Recipient:l}'.", type, recipient);
         await outgoingConnection.PostAsync(type, payload, cancellationToken);
-        Logger.Log.Verbose(SubSystem.Ipc, "Return from posting '{MessageType}' message to '{Recipient:l}'.", type, recipient);
+        Logger.Log.Verbose(SubSystem.IPC, "Return from posting '{MessageType}' message to '{Recipient:l}'.", type, recipient);
       }
     }
 
@@ -725,21 +725,21 @@ namespace EvmeDex.Platform.Ipc
     {
       if (!IpcListener.IsRunning)
       {
-        Logger.Log.Error(SubSystem.Ipc, "IpcListener is no longer running.");
+        Logger.Log.Error(SubSystem.IPC, "IpcListener is no longer running.");
         return;
       }
 
-      Logger.Log.Verbose(SubSystem.Ipc, "Creating outgoing connection to '{Recipient:l}'.", recipient);
+      Logger.Log.Verbose(SubSystem.IPC, "Creating outgoing connection to '{Recipient:l}'.", recipient);
       using (var outgoingConnection = new OutgoingConnection(recipient))
       {
-        Logger.Log.Debug(SubSystem.Ipc, "Successfully created outgoing connection to '{Recipient:l}'.", recipient);
+        Logger.Log.Debug(SubSystem.IPC, "Successfully created outgoing connection to '{Recipient:l}'.", recipient);
         // All messages go over one connection in order. If one post fails, the ones after it are
         // not sent.
         foreach (var message in messages)
         {
-          Logger.Log.Verbose(SubSystem.Ipc, "Posting '{MessageType}' message to '{Recipient:l}'.", message.Item1, recipient);
+          Logger.Log.Verbose(SubSystem.IPC, "Posting '{MessageType}' message to '{Recipient:l}'.", message.Item1, recipient);
           await outgoingConnection.PostAsync(message.Item1, message.Item2, cancellationToken);
-          Logger.Log.Verbose(SubSystem.Ipc, "Return from posting '{MessageType}' message to '{Recipient:l}'.", message.Item1, recipient);
+          Logger.Log.Verbose(SubSystem.IPC, "Return from posting '{MessageType}' message to '{Recipient:l}'.", message.Item1, recipient);
         }
       }
     }
@@ -778,7 +778,7 @@ namespace EvmeDex.Platform.Ipc
       }
       catch (Exception ex)
       {
-        Logger.Log.Debug(SubSystem.Ipc, ex, "IPC process monitor error.");
+        Logger.Log.Debug(SubSystem.IPC, ex, "IPC process monitor error.");
       }
     }
 

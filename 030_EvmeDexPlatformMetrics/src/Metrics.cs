@@ -37,7 +37,7 @@ namespace EvmeDex.Platform.Metrics
             }
             catch (Exception ex)
             {
-                Logger.Log.Error(SubSystem.METRICS, ex, "Exception when trying to send track assembly event to Pendo");
+                Logger.Log.Error(SubSystem.Metrics, ex, "Exception when trying to send track assembly event to Pendo");
             }           
         }
 
@@ -54,7 +54,7 @@ namespace EvmeDex.Platform.Metrics
             }
             catch (Exception ex)
             {
-                Logger.Log.Error(SubSystem.METRICS, ex, "Exception when trying to send track legacy assembly event to Pendo");
+                Logger.Log.Error(SubSystem.Metrics, ex, "Exception when trying to send track legacy assembly event to Pendo");
             }          
         }
 
@@ -179,7 +179,7 @@ namespace EvmeDex.Platform.Metrics
             }
             catch (Exception ex)
             {
-                Logger.Log.Error(SubSystem.METRICS, ex, "Exception when trying to read jwt token.");
+                Logger.Log.Error(SubSystem.Metrics, ex, "Exception when trying to read jwt token.");
                 return null;
             }
         }

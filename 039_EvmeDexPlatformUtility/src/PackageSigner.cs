@@ -95,7 +95,7 @@ namespace EvmeDex.Platform.Utility
 
             using (var stream = openStream(filePath))
             {
-              Logger.Log.Verbose(SubSystem.Assembler, "Signing file {file}, length is {length}", filePath, stream.Length);
+              Logger.Log.Verbose(SubSystem.TemplatePackaging, "Signing file {file}, length is {length}", filePath, stream.Length);
               fileStatus?.AppendLine($"\t{stream.Length}");
 
               int bytesRead = 0;

@@ -441,7 +441,7 @@ namespace EvmeDex.Platform.Utility
         {
             // The change is only logged, and the caller still goes ahead and records it.
             if (_barrierLevel > 0)
-                Logger.Log.Error(SubSystem.UndoSubSystem, "An attempt was made to initiate a document change while inside an event handler of an event raised by the document. Such changes can mess up the undo history and should be avoided.");
+                Logger.Log.Error(SubSystem.TemplateEditing, "An attempt was made to initiate a document change while inside an event handler of an event raised by the document. Such changes can mess up the undo history and should be avoided.");
         }
         #endregion //change barrier
 
@@ -456,7 +456,7 @@ namespace EvmeDex.Platform.Utility
         {
             string gripe = "Internal error: raising a " + className + "." + eventName
                 + " event threw an exception: " + ex.Message;
-            Logger.Log.Error(SubSystem.UndoSubSystem, gripe + "\nstack trace: " + ex.StackTrace);
+            Logger.Log.Error(SubSystem.TemplateEditing, gripe + "\nstack trace: " + ex.StackTrace);
         }
 
         private void OnItemAdded()

@@ -160,7 +160,7 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			if (!WindowManager.BringWindowToForeGround(windowHandle))
 			{
-				Logger.Log.Warning(SubSystem.MemCode, "Unable to bring window {Handle} to the foreground for message '{MessageType}'.", windowHandle, message.ToString());
+				Logger.Log.Warning(SubSystem.TemplateEditing, "Unable to bring window {Handle} to the foreground for message '{MessageType}'.", windowHandle, message.ToString());
 			}
 		}
 

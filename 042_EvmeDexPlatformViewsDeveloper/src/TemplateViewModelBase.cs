@@ -499,7 +499,7 @@ namespace EvmeDex.Platform.Views.Developer
                 }
                 if (!WindowManager.BringWindowToForeGround(windowHandle))
                 {
-                    Logger.Log.Warning(SubSystem.POINT_FILE, $"Unable to bring window {{Handle}} to the foreground for message '{{MessageType}}' to process '{{IpcProcess:l}}'.", windowHandle, IpcMessageType.OpenWorkspace, ipcProcess.Type);
+                    Logger.Log.Warning(SubSystem.TemplateEditing, $"Unable to bring window {{Handle}} to the foreground for message '{{MessageType}}' to process '{{IpcProcess:l}}'.", windowHandle, IpcMessageType.OpenWorkspace, ipcProcess.Type);
                 }
             }
         }
@@ -890,7 +890,7 @@ namespace EvmeDex.Platform.Views.Developer
 
             if (!window.Activate())
             {
-                EvmeDex.Platform.Logging.Logger.Log.Error(EvmeDex.Platform.Logging.SubSystem.POINT_FILE, "Unable to activate the Component Studio window");
+                EvmeDex.Platform.Logging.Logger.Log.Error(EvmeDex.Platform.Logging.SubSystem.TemplateEditing, "Unable to activate the Component Studio window");
             }
 
             if (Application.Current != null)

@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.TestBrowser
             // calls are logged and dropped.
             if (ViewModel == null)
             {
-                Logging.Logger.Log.Warning(Logging.SubSystem.TEST_BROWSER, "No view-model registered when receiving an 'ContinueAjax' call.");
+                Logging.Logger.Log.Warning(Logging.SubSystem.TestBrowser, "No view-model registered when receiving an 'ContinueAjax' call.");
                 return;
             }
             ViewModel.ContinueAjax(guid);
@@ -33,7 +33,7 @@ namespace EvmeDex.Platform.TestBrowser
         {
             if (ViewModel == null)
             {
-                Logging.Logger.Log.Warning(Logging.SubSystem.TEST_BROWSER, "No view-model registered when receiving an 'EditComponent' call.");
+                Logging.Logger.Log.Warning(Logging.SubSystem.TestBrowser, "No view-model registered when receiving an 'EditComponent' call.");
                 return;
             }
             ViewModel.EditComponent(componentName, componentFileName);

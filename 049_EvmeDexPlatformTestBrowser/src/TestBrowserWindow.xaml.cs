@@ -61,7 +61,7 @@ namespace EvmeDex.Platform.TestBrowser
             // object is never added.
             if (_coreWebView2InitializeTask == null)
             {
-                Logger.Log.Error(SubSystem.TEST_BROWSER, "Test browser web control failed to initialise (missing initialisation task).");
+                Logger.Log.Error(SubSystem.TestBrowser, "Test browser web control failed to initialise (missing initialisation task).");
                 return;
             }
 
@@ -73,7 +73,7 @@ namespace EvmeDex.Platform.TestBrowser
 
             if (!e.IsSuccess)
             {
-                Logger.Log.Error(SubSystem.TEST_BROWSER, $"Test browser web control failed to initialise (task status: {_coreWebView2InitializeTask.Status}).");
+                Logger.Log.Error(SubSystem.TestBrowser, $"Test browser web control failed to initialise (task status: {_coreWebView2InitializeTask.Status}).");
                 return;
             }
 

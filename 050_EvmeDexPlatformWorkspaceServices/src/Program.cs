@@ -210,7 +210,7 @@ namespace EvmeDex.Platform.WorkspaceServices
         /// </summary>
         internal static async void StopServices()
         {
-            Logger.Log.Info(SubSystem.Unknown, "Workspace services is shutting down.");
+            Logger.Log.Info(SubSystem.WorkspaceServices, "Workspace services is shutting down.");
 
             s_applicationContext.DisplayShutdownNotification();
 
@@ -261,7 +261,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             {
                 //surface the error to the user and return it to the IPC caller.
                 DisplayErrorNotification(ex.Message);
-                Logger.Log.Error(SubSystem.Unknown, "Failed to create workspace manager: {Exception}", ex);
+                Logger.Log.Error(SubSystem.WorkspaceServices, "Failed to create workspace manager: {Exception}", ex);
                 returnValue = ex.Message;
             }
             catch (Exception ex)
@@ -269,7 +269,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                 // The user sees a generic message, but the IPC caller still receives the real
                 // exception text.
                 DisplayErrorNotification(string.Format(Resources.UnknownErrorMessage));
-                Logger.Log.Error(SubSystem.Unknown, "Failed to create workspace manager: {Exception}", ex);
+                Logger.Log.Error(SubSystem.WorkspaceServices, "Failed to create workspace manager: {Exception}", ex);
                 returnValue = ex.Message;
             }
 
@@ -287,7 +287,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             catch (Exception ex)
             {
                 DisplayErrorNotification(string.Format(Resources.UnknownErrorMessage));
-                Logger.Log.Error(SubSystem.Unknown, "An unexpected error occurred while responding to a request to get the Web Service base Url: {Exception}", ex);
+                Logger.Log.Error(SubSystem.WorkspaceServices, "An unexpected error occurred while responding to a request to get the Web Service base Url: {Exception}", ex);
             }
         }
 
@@ -311,7 +311,7 @@ namespace EvmeDex.Platform.WorkspaceServices
         {
             var sw = new Stopwatch();
             sw.Start();
-            Logger.Log.Debug(SubSystem.Unknown, "Beginning startup task for EvmeDex assembly service.");
+            Logger.Log.Debug(SubSystem.WorkspaceServices, "Beginning startup task for EvmeDex assembly service.");
 
             // The loop runs while attemptNumber <= 10, so there are up to 11 bind attempts before
             // the final exception.
@@ -416,17 +416,17 @@ namespace EvmeDex.Platform.WorkspaceServices
 
                     // Otherwise, there's a chance there was some different unhandled error
                     // so we throw here.
-                    Logger.Log.Error(SubSystem.Unknown, "The EvmeDex assembly service cannot be started. {0}", ex.InnerException);
+                    Logger.Log.Error(SubSystem.WorkspaceServices, "The EvmeDex assembly service cannot be started. {0}", ex.InnerException);
                     throw new Exception("The EvmeDex assembly service cannot be started.", ex.InnerException);
                 }
                 catch (TargetInvocationException ex) when (ex.InnerException != null)
                 {
-                    Logger.Log.Error(SubSystem.Unknown, "The EvmeDex assembly service cannot be started. {0}", ex.InnerException);
+                    Logger.Log.Error(SubSystem.WorkspaceServices, "The EvmeDex assembly service cannot be started. {0}", ex.InnerException);
                     throw new Exception("The EvmeDex assembly service cannot be started.", ex.InnerException);
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log.Error(SubSystem.Unknown, "The EvmeDex assembly service cannot be started. {0}", ex);
+                    Logger.Log.Error(SubSystem.WorkspaceServices, "The EvmeDex assembly service cannot be started. {0}", ex);
                     throw new Exception("The EvmeDex assembly service cannot be started.", ex);
                 }
                 finally
@@ -434,7 +434,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                     // This finally runs on every attempt, including retries. The stopwatch is
                     // never restarted, so each logged value is the total time since the method
                     // began.
-                    Logger.Log.Debug(SubSystem.Unknown, "Startup task for EvmeDex assembly service completed.");
+                    Logger.Log.Debug(SubSystem.WorkspaceServices, "Startup task for EvmeDex assembly service completed.");
                     sw.Stop();
                     Logger.Log.WorkspaceServicesPerformance("StartEvmeDexService", ((double)sw.ElapsedTicks / Stopwatch.Frequency) * 1000.0);
                 }
@@ -449,7 +449,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             var sw = new Stopwatch();
             sw.Start();
 
-            Logger.Log.Debug(SubSystem.Unknown, "Beginning startup task for template service.");
+            Logger.Log.Debug(SubSystem.WorkspaceServices, "Beginning startup task for template service.");
 
             try
             {
@@ -477,12 +477,12 @@ namespace EvmeDex.Platform.WorkspaceServices
             }
             catch (Exception ex)
             {
-                Logger.Log.Error(SubSystem.Unknown, "The template service cannot be started. {0}", ex);
+                Logger.Log.Error(SubSystem.WorkspaceServices, "The template service cannot be started. {0}", ex);
                 throw new Exception("The template service cannot be started.", ex);
             }
             finally
             {
-                Logger.Log.Debug(SubSystem.Unknown, "Startup task for template service completed.");
+                Logger.Log.Debug(SubSystem.WorkspaceServices, "Startup task for template service completed.");
                 sw.Stop();
                 Logger.Log.WorkspaceServicesPerformance("StartTemplateService", ((double)sw.ElapsedTicks / Stopwatch.Frequency) * 1000.0);
             }
@@ -559,7 +559,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                          IpcProcess.Find<ComposerProcess>() != null ||
                          IpcProcess.Find<TestBrowserProcess>() != null);
 
-                Logger.Log.Info(SubSystem.Unknown, "No other processes are running, workspace services will begin shutting down.");
+                Logger.Log.Info(SubSystem.WorkspaceServices, "No other processes are running, workspace services will begin shutting down.");
 
                 StopServices();
             });

@@ -71,7 +71,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 // Restore the repeat context.  This must be reestablished if we're restarting a job at a point where there are repeats in progress.
                 if (!_pRptDataStack.Restore(_repeatContext, parseItem.ComponentContext.GetEffectiveCollection()))
-                    Logger.Log.Error(SubSystem.ServerParser, $"Cannot restore repeat context for document {parseItem?.ItemFilePath}");
+                    Logger.Log.Error(SubSystem.Parsing, $"Cannot restore repeat context for document {parseItem?.ItemFilePath}");
             }
 
             // Span flags are recomputed on every call, so a flag left from an earlier Assemble on
@@ -113,7 +113,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 if (Util.UsingTestApp)
                     Trace.WriteLine($"Assembly statistics for template file '{docName}':\n{_stats}");
 
-                Logger.Log.Debug(SubSystem.ServerParser, "Assembly statistics for template file {fileName}\n{_stats}", docName, _stats);
+                Logger.Log.Debug(SubSystem.Parsing, "Assembly statistics for template file {fileName}\n{_stats}", docName, _stats);
             }
 
             // Statistics exist only for the length of one Assemble call; clearing them keeps later

@@ -121,11 +121,11 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				var productVersion = await _interviewSessionManager.GetProductVersionAsync(sessionID);
 				if (productVersion == null)
 				{
-					Logger.Log.Error(SubSystem.Web, "GetSession: calling GetProductVersionAsync returned null.");
+					Logger.Log.Error(SubSystem.InterviewService, "GetSession: calling GetProductVersionAsync returned null.");
 					return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.NotFound, "GetSession: calling GetProductVersionAsync returned null."));
 				}
 
-				Logger.Log.Event(SubSystem.WebSvr, "GetSession", new[]
+				Logger.Log.Event(SubSystem.InterviewService, "GetSession", new[]
 				{
 					new LogEventProperty("SessionID", sessionID),
 					new LogEventProperty("ProductVersion", productVersion)
@@ -199,12 +199,12 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			catch (InvalidStateException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "Received a request for an invalid session: {SessionId}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "Received a request for an invalid session: {SessionId}", sessionID);
 				return BadRequest(ex.FriendlyMessage);
 			}
 			catch (Exception ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "Unexpected error occurred while trying to get session with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "Unexpected error occurred while trying to get session with Id {sessionID}", sessionID);
 				return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unexpected error occurred while trying to get session with Id " + sessionID + " : " + ex.Message, ex));
 			}
 		}
@@ -224,11 +224,11 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				var session = await _interviewSessionManager.GetSessionAsync(sessionID);
 				if (session == null)
 				{
-					Logger.Log.Error(SubSystem.Web, "GetSessionState: calling GetSessionAsync returned null.");
+					Logger.Log.Error(SubSystem.InterviewService, "GetSessionState: calling GetSessionAsync returned null.");
 					return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.NotFound, "GetSessionState: calling GetSessionAsync returned null."));
 				}
 
-				Logger.Log.Event(SubSystem.WebSvr, "GetSessionState", new[]
+				Logger.Log.Event(SubSystem.InterviewService, "GetSessionState", new[]
 				{
 					new LogEventProperty("SessionID", sessionID),
 					new LogEventProperty("SessionStatus", session.Status)
@@ -241,7 +241,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 					var templateContentProvider = await _interviewSessionManager.GetTemplateContentProviderAsync(sessionID);
 					if (templateContentProvider == null)
 					{
-						Logger.Log.Error(SubSystem.Web, "GetSessionState: calling GetTemplateContentProviderAsync returned null.");
+						Logger.Log.Error(SubSystem.InterviewService, "GetSessionState: calling GetTemplateContentProviderAsync returned null.");
 						return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.NotFound, "GetSessionState: calling GetTemplateContentProviderAsync returned null."));
 					}
 					var assemblySessionState = new AssemblySessionState
@@ -331,17 +331,17 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			catch (InvalidStateException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "InvalidStateException occurred while trying to get session state with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "InvalidStateException occurred while trying to get session state with Id {sessionID}", sessionID);
 				return BadRequest(ex.FriendlyMessage);
 			}
 			catch (AnswerXmlSerializationException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "AnswerXmlSerializationException occurred while trying to get session state with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "AnswerXmlSerializationException occurred while trying to get session state with Id {sessionID}", sessionID);
 				return BadRequest(ex.Message);
 			}
 			catch (Exception ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "Unexpected error occurred while trying to get session state with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "Unexpected error occurred while trying to get session state with Id {sessionID}", sessionID);
 				return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unexpected error occurred while trying to get session state with Id " + sessionID + " : " + ex.Message, ex));
 			}
 		}
@@ -362,11 +362,11 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				var session = await _interviewSessionManager.GetSessionAsync(sessionID, SessionLock.Write);
 				if (session == null)
 				{
-					Logger.Log.Error(SubSystem.Web, "PutSessionState: calling GetSessionAsync returned null.");
+					Logger.Log.Error(SubSystem.InterviewService, "PutSessionState: calling GetSessionAsync returned null.");
 					return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.NotFound, "PutSessionState: calling GetSessionAsync returned null."));
 				}
 
-				Logger.Log.Event(SubSystem.WebSvr, "PutSessionState", new[]
+				Logger.Log.Event(SubSystem.InterviewService, "PutSessionState", new[]
 				{
 					new LogEventProperty("SessionID", sessionID),
 					new LogEventProperty("SessionStatus", session.Status)
@@ -422,17 +422,17 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			catch (AnswerXmlSerializationException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "AnswerXmlSerializationException occurred while trying to update session state with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "AnswerXmlSerializationException occurred while trying to update session state with Id {sessionID}", sessionID);
 				return BadRequest(ex.Message);
 			}
 			catch (InvalidStateException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "InvalidStateException occurred while trying to update session state with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "InvalidStateException occurred while trying to update session state with Id {sessionID}", sessionID);
 				return BadRequest(ex.FriendlyMessage);
 			}
 			catch (Exception ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "Unexpected error occurred while trying to update session with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "Unexpected error occurred while trying to update session with Id {sessionID}", sessionID);
 				return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unexpected error occurred while trying to update session with Id " + sessionID + " : " + ex.Message, ex));
 			}
 		}
@@ -461,11 +461,11 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			// skips this check.
 			if (contentLength.HasValue && contentLength > _maxImageFileSize)
 			{
-				Logger.Log.Debug(SubSystem.Web, "Image too large: Requested {0}, Max: {1}", contentLength, _maxImageFileSize);
+				Logger.Log.Debug(SubSystem.InterviewService, "Image too large: Requested {0}, Max: {1}", contentLength, _maxImageFileSize);
 				// Reported in millions of bytes: a limit of 10000000 is sent back as 10.
 				var response = new { MaxFileSize = _maxImageFileSize / 1000000.0 };
 
-				Logger.Log.Event(SubSystem.WebSvr, "PostImage_TooLarge", new[]
+				Logger.Log.Event(SubSystem.InterviewService, "PostImage_TooLarge", new[]
 				{
 					new LogEventProperty("SessionID", sessionID),
 					new LogEventProperty("RequestSize", contentLength)
@@ -483,7 +483,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			requestMediaType = Request.Content.Headers.ContentType.MediaType;
 			if (!allowedMediaTypes.Contains(requestMediaType))
 			{
-				Logger.Log.Event(SubSystem.WebSvr, "PostImage_Unsupported", new[]
+				Logger.Log.Event(SubSystem.InterviewService, "PostImage_Unsupported", new[]
 				{
 					new LogEventProperty("SessionID", sessionID),
 					new LogEventProperty("MediaType", requestMediaType)
@@ -491,7 +491,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				return StatusCode(HttpStatusCode.UnsupportedMediaType);
 			}
 
-			Logger.Log.Event(SubSystem.WebSvr, "PostImage", new[]
+			Logger.Log.Event(SubSystem.InterviewService, "PostImage", new[]
 			{
 				new LogEventProperty("SessionID", sessionID),
 				new LogEventProperty("MediaType", requestMediaType),
@@ -503,7 +503,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				var session = await _interviewSessionManager.GetSessionAsync(sessionID);
 				if (session == null)
 				{
-					Logger.Log.Error(SubSystem.Web, "PostImage: calling GetSessionAsync returned null.");
+					Logger.Log.Error(SubSystem.InterviewService, "PostImage: calling GetSessionAsync returned null.");
 					return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.NotFound, "PostImage: calling GetSessionAsync returned null."));
 				}
 
@@ -516,12 +516,12 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			catch (InvalidStateException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "InvalidStateException occurred while trying to post image for session with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "InvalidStateException occurred while trying to post image for session with Id {sessionID}", sessionID);
 				return BadRequest(ex.FriendlyMessage);
 			}
 			catch (System.Exception ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "Unexpected error occurred while trying to post image for session with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "Unexpected error occurred while trying to post image for session with Id {sessionID}", sessionID);
 				return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unexpected error occurred while trying to post image for session with Id " + sessionID + " : " + ex.Message, ex));
 			}
 		}
@@ -535,27 +535,27 @@ namespace EvmeDex.Core.InterviewService.Controllers
 		[ResponseType(typeof(FinishInterviewResponse))]
 		public async Task<IHttpActionResult> PostFinishCurrentInterview(string sessionID)
 		{
-			Logger.Log.Debug(SubSystem.WebSvr, "PostFinishCurrentInterview: started");
+			Logger.Log.Debug(SubSystem.InterviewService, "PostFinishCurrentInterview: started");
 			// The timed event is completed with the queue state only on success. Error paths
 			// dispose it without that property.
-			using (var timedEvent = Logger.Log.StartTimedEvent(SubSystem.WebSvr, "PostFinishCurrentInterview", new LogEventProperty("SessionID", sessionID)))
+			using (var timedEvent = Logger.Log.StartTimedEvent(SubSystem.InterviewService, "PostFinishCurrentInterview", new LogEventProperty("SessionID", sessionID)))
 			{
 				try
 				{
-					Logger.Log.Debug(SubSystem.WebSvr, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync");
+					Logger.Log.Debug(SubSystem.InterviewService, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync");
 					// A null result from the manager means the session was not found and is
 					// answered with 404.
 					var queueResult = await _interviewSessionManager.FinishCurrentInterviewAsync(sessionID);
 
 					if (queueResult == null)
 					{
-						Logger.Log.Debug(SubSystem.WebSvr, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync returned null");
+						Logger.Log.Debug(SubSystem.InterviewService, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync returned null");
 						return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.NotFound, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync returned null"));
 					}
 
-					Logger.Log.Debug(SubSystem.WebSvr, "PostFinishCurrentInterview: queueing response");
+					Logger.Log.Debug(SubSystem.InterviewService, "PostFinishCurrentInterview: queueing response");
 					var finishInterviewResponse = QueueResultToFinishResponse(sessionID, queueResult);
-					Logger.Log.Debug(SubSystem.WebSvr, "PostFinishCurrentInterview: okay");
+					Logger.Log.Debug(SubSystem.InterviewService, "PostFinishCurrentInterview: okay");
 					timedEvent.Complete(new LogEventProperty("QueueState", queueResult.QueueState));
 					// Metrics are tracked after the response is built. A failure here is caught by
 					// the general handler and turns the call into a 500.
@@ -564,17 +564,17 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				}
 				catch (InvalidStateException ex)
 				{
-					Logger.Log.Error(SubSystem.WebSvr, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync threw InvalidStateException: {Message}", ex.FriendlyMessage);
+					Logger.Log.Error(SubSystem.InterviewService, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync threw InvalidStateException: {Message}", ex.FriendlyMessage);
 					return BadRequest(ex.FriendlyMessage);
 				}
 				catch (AnswerXmlSerializationException ex)
 				{
-					Logger.Log.Error(SubSystem.WebSvr, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync threw AnswerXmlSerializationException: {Message}", ex.Message);
+					Logger.Log.Error(SubSystem.InterviewService, "PostFinishCurrentInterview: calling FinishCurrentInterviewAsync threw AnswerXmlSerializationException: {Message}", ex.Message);
 					return BadRequest(ex.Message);
 				}
 				catch (Exception ex)
 				{
-					Logger.Log.Error(SubSystem.WebSvr, ex, "PostFinishCurrentInterview: Unexpected error occurred while trying to finish interview with session with Id {sessionID}", sessionID);
+					Logger.Log.Error(SubSystem.InterviewService, ex, "PostFinishCurrentInterview: Unexpected error occurred while trying to finish interview with session with Id {sessionID}", sessionID);
 					return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unexpected error occurred while trying to finish interview with session with Id " + sessionID + " : " + ex.Message, ex));
 				}
 			}
@@ -589,14 +589,14 @@ namespace EvmeDex.Core.InterviewService.Controllers
 		[ResponseType(typeof(FinishInterviewResponse))]
 		public async Task<IHttpActionResult> PostContinueNextInterview(string sessionID)
 		{
-			Logger.Log.Event(SubSystem.WebSvr, "PostContinueNextInterview", new LogEventProperty("SessionID", sessionID));
+			Logger.Log.Event(SubSystem.InterviewService, "PostContinueNextInterview", new LogEventProperty("SessionID", sessionID));
 			try
 			{
 				var queueResult = await _interviewSessionManager.ContinueNextInterviewAsync(sessionID);
 
 				if (queueResult == null)
 				{
-					Logger.Log.Error(SubSystem.WebSvr, "PostContinueNextInterview: calling ContinueNextInterviewAsync returned null.");
+					Logger.Log.Error(SubSystem.InterviewService, "PostContinueNextInterview: calling ContinueNextInterviewAsync returned null.");
 					return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.NotFound, "PostContinueNextInterview: calling ContinueNextInterviewAsync returned null."));
 				}
 
@@ -607,17 +607,17 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			catch (InvalidStateException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, "PostContinueNextInterview threw InvalidStateException: {Message}", ex.FriendlyMessage);
+				Logger.Log.Error(SubSystem.InterviewService, "PostContinueNextInterview threw InvalidStateException: {Message}", ex.FriendlyMessage);
 				return BadRequest(ex.FriendlyMessage);
 			}
 			catch (AnswerXmlSerializationException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, "PostContinueNextInterview threw AnswerXmlSerializationException: {Message}", ex.Message);
+				Logger.Log.Error(SubSystem.InterviewService, "PostContinueNextInterview threw AnswerXmlSerializationException: {Message}", ex.Message);
 				return BadRequest(ex.Message);
 			}
 			catch (Exception ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "PostContinueNextInterview: Unexpected error occurred while trying to continue to next interview with session with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "PostContinueNextInterview: Unexpected error occurred while trying to continue to next interview with session with Id {sessionID}", sessionID);
 				return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unexpected error occurred while trying to continue to next interview with session with Id " + sessionID + " : " + ex.Message, ex));
 			}
 		}
@@ -631,7 +631,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 		[ResponseType(typeof(FinishInterviewResponse))]
 		public async Task<IHttpActionResult> PostReturnToInterview(string sessionID)
 		{
-			Logger.Log.Event(SubSystem.WebSvr, "PostReturnToInterview", new LogEventProperty("SessionID", sessionID));
+			Logger.Log.Event(SubSystem.InterviewService, "PostReturnToInterview", new LogEventProperty("SessionID", sessionID));
 			try
 			{
 				// Returning to the interview resets the session through the manager. The reply
@@ -640,7 +640,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 
 				if (queueResult == null)
 				{
-					Logger.Log.Error(SubSystem.WebSvr, "PostReturnToInterview: calling ResetInterviewState returned null.");
+					Logger.Log.Error(SubSystem.InterviewService, "PostReturnToInterview: calling ResetInterviewState returned null.");
 					return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.NotFound, "PostReturnToInterview: calling ResetInterviewState returned null."));
 				}
 
@@ -651,12 +651,12 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			catch (InvalidStateException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, "PostReturnToInterview threw InvalidStateException: {Message}", ex.FriendlyMessage);
+				Logger.Log.Error(SubSystem.InterviewService, "PostReturnToInterview threw InvalidStateException: {Message}", ex.FriendlyMessage);
 				return BadRequest(ex.FriendlyMessage);
 			}
 			catch (Exception ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "PostReturnToInterview: Unexpected error occurred while trying to return to interview with session with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "PostReturnToInterview: Unexpected error occurred while trying to return to interview with session with Id {sessionID}", sessionID);
 				return ResponseMessage(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unexpected error occurred while trying to return to interview with session with Id " + sessionID + " : " + ex.Message, ex));
 			}
 		}
@@ -671,7 +671,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 		[Obsolete("This method is deprecated.")]
 		public async Task<HttpResponseMessage> GetInterviewDefDeprecated(string sessionID, string templateName)
 		{
-			Logger.Log.Event(SubSystem.WebSvr, "DeprecatedApi", new LogEventProperty("Controller", "InterviewController"), new LogEventProperty("ApiMethod", "GetInterviewDef"));
+			Logger.Log.Event(SubSystem.InterviewService, "DeprecatedApi", new LogEventProperty("Controller", "InterviewController"), new LogEventProperty("ApiMethod", "GetInterviewDef"));
 			// Kept for the older route that carries the template name in the path. It logs each
 			// use and then delegates unchanged.
 			return await GetInterviewDef(sessionID, templateName);
@@ -691,14 +691,14 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			// other value, or no header at all, gets the uncompressed stream.
 			var acceptEncoding = Request.Headers.AcceptEncoding.FirstOrDefault(x => x.Value.Equals("gzip", StringComparison.OrdinalIgnoreCase))?.Value;
 
-			using (var timedEvent = Logger.Log.StartTimedEvent(SubSystem.WebSvr, "GetInterviewDef"))
+			using (var timedEvent = Logger.Log.StartTimedEvent(SubSystem.InterviewService, "GetInterviewDef"))
 			{
 				try
 				{
 					var interviewDef = await _interviewSessionManager.GetInterviewDefinitionAsync(sessionID, templateName);
 					if (interviewDef == null)
 					{
-						Logger.Log.Error(SubSystem.WebSvr, "GetInterviewDef: calling GetInterviewDefinitionAsync returned null.");
+						Logger.Log.Error(SubSystem.InterviewService, "GetInterviewDef: calling GetInterviewDefinitionAsync returned null.");
 						return Request.CreateErrorResponse(HttpStatusCode.NotFound, "GetInterviewDef: calling GetInterviewDefinitionAsync returned null.");
 					}
 					using (interviewDef)
@@ -760,7 +760,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				}
 				catch (Exception ex)
 				{
-					Logger.Log.Error(SubSystem.WebSvr, ex, "GetInterviewDef threw Exception: {Message}", ex.Message);
+					Logger.Log.Error(SubSystem.InterviewService, ex, "GetInterviewDef threw Exception: {Message}", ex.Message);
 					return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "GetInterviewDef: " + ex.Message);
 				}
 			}
@@ -778,7 +778,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			var templateContentProvider = await _interviewSessionManager.GetTemplateContentProviderAsync(sessionID);
 			if (templateContentProvider == null)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, "GetPackageImage: calling GetTemplateContentProviderAsync returned null.");
+				Logger.Log.Error(SubSystem.InterviewService, "GetPackageImage: calling GetTemplateContentProviderAsync returned null.");
 				return Request.CreateErrorResponse(HttpStatusCode.NotFound, "GetPackageImage: calling GetTemplateContentProviderAsync returned null.");
 			}
 			// A template that has no such file answers 404. The content type is taken from the
@@ -811,7 +811,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				{
 					if (session == null)
 					{
-						Logger.Log.Error(SubSystem.WebSvr, "GetAnswerImage: calling GetSessionAsync returned null.");
+						Logger.Log.Error(SubSystem.InterviewService, "GetAnswerImage: calling GetSessionAsync returned null.");
 						return Request.CreateErrorResponse(HttpStatusCode.NotFound, "GetAnswerImage: calling GetSessionAsync returned null.");
 					}
 					var result = new HttpResponseMessage(HttpStatusCode.OK);
@@ -824,7 +824,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 						if (imageStoredFile == null)
 						{
 							//We couldn't find or generate a thumbnail so fallback to the main image.
-							Logger.Log.Warning(SubSystem.WebSvr, $"GetAnswerImage: Creating or finding thumbnail, failed.  Falling back to full size image session {sessionID} image {imageId}");
+							Logger.Log.Warning(SubSystem.InterviewService, $"GetAnswerImage: Creating or finding thumbnail, failed.  Falling back to full size image session {sessionID} image {imageId}");
 							// The full image is also the fallback when the thumbnail is null. A
 							// 404 results only when both are missing.
 							imageStoredFile = await session.GetImageAsync(imageId);
@@ -850,14 +850,14 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			catch (InvalidStateException ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "InvalidStateException occurred while trying to retrieve image for session with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "InvalidStateException occurred while trying to retrieve image for session with Id {sessionID}", sessionID);
 				// An invalid session here answers 500 with the friendly message, whereas the other
 				// actions answer 400.
 				return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.FriendlyMessage);
 			}
 			catch (System.Exception ex)
 			{
-				Logger.Log.Error(SubSystem.WebSvr, ex, "Unexpected error occurred while trying to retrieve image for session with Id {sessionID}", sessionID);
+				Logger.Log.Error(SubSystem.InterviewService, ex, "Unexpected error occurred while trying to retrieve image for session with Id {sessionID}", sessionID);
 				return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unexpected error occurred while trying to retrieve image for session with Id " + sessionID + " : " + ex.Message, ex);
 			}
 		}

@@ -33,7 +33,7 @@ namespace EvmeDex.Platform.Metrics.Pendo
         {
             if (!_pendoConfiguration.Enabled)
             {
-                Logger.Log.Verbose(SubSystem.METRICS, "Pendo disabled; will not send track event.");
+                Logger.Log.Verbose(SubSystem.Metrics, "Pendo disabled; will not send track event.");
                 return;
             }
 
@@ -45,41 +45,41 @@ namespace EvmeDex.Platform.Metrics.Pendo
                 var statusCode = 0;
                 try
                 {
-                    Logger.Log.Verbose(SubSystem.METRICS, "Sending to Pendo: " + JsonConvert.SerializeObject(trackEventData, Formatting.Indented));
+                    Logger.Log.Verbose(SubSystem.Metrics, "Sending to Pendo: " + JsonConvert.SerializeObject(trackEventData, Formatting.Indented));
                     // The relative path resolves against the configured base address.
                     var response = await _httpClient.PostAsJsonAsync("/data/track", trackEventData);
                     statusCode = (int)response.StatusCode;
-                    Logger.Log.Verbose(SubSystem.METRICS, $"Response code is: {statusCode}");
+                    Logger.Log.Verbose(SubSystem.Metrics, $"Response code is: {statusCode}");
                     response.EnsureSuccessStatusCode();
                     return;
                 }
                 catch (HttpRequestException ex)
                 {
-                    Logger.Log.Error(SubSystem.METRICS, ex, "Exception at Pendo tracking event with response code: {statusCode} 400,401 and 422 will break", statusCode);
+                    Logger.Log.Error(SubSystem.Metrics, ex, "Exception at Pendo tracking event with response code: {statusCode} 400,401 and 422 will break", statusCode);
 
                     // These codes mean the request itself was rejected, so repeating it cannot
                     // succeed.
                     if (statusCode == 400 || statusCode == 401 || statusCode == 422)
                     {
-                        Logger.Log.Error(SubSystem.METRICS, ex, "Exception at PendoService.TrackingEvent, statusCode: {statusCode}", statusCode);
+                        Logger.Log.Error(SubSystem.Metrics, ex, "Exception at PendoService.TrackingEvent, statusCode: {statusCode}", statusCode);
                         break;
                     }
 
-                    Logger.Log.Error(SubSystem.METRICS, ex, "HttpRequestException at PendoService.TrackingEvent, will retry");
+                    Logger.Log.Error(SubSystem.Metrics, ex, "HttpRequestException at PendoService.TrackingEvent, will retry");
                     attempts++;
                     // Linear backoff: 250, 500, 750 ms and so on.
                     await Task.Delay(250 * attempts);
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log.Error(SubSystem.METRICS, ex, "Exception at PendoService.TrackingEvent, will NOT retry");
+                    Logger.Log.Error(SubSystem.Metrics, ex, "Exception at PendoService.TrackingEvent, will NOT retry");
                     break;
                 }
             } while (attempts < _pendoConfiguration.RetryAttempts);
             
             // Reached after any break or when retries are used up; a successful send returns
             // earlier.
-            Logger.Log.Error(SubSystem.METRICS, "Failed to trackEventData Pendo event for object: {trackEventData}", JsonConvert.SerializeObject(trackEventData, Formatting.Indented));
+            Logger.Log.Error(SubSystem.Metrics, "Failed to trackEventData Pendo event for object: {trackEventData}", JsonConvert.SerializeObject(trackEventData, Formatting.Indented));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace EvmeDex.Platform.Metrics.Pendo
         {
             // A missing or non-boolean value leaves Enabled false, so sending is off by default.
             bool.TryParse(GetEnvironmentVariable("AppSettingPendoEnabled"), out Enabled);
-            Logger.Log.Info(SubSystem.METRICS, "Configuring Pendo service; enabled: {enabled}", Enabled);
+            Logger.Log.Info(SubSystem.Metrics, "Configuring Pendo service; enabled: {enabled}", Enabled);
 
             // A missing or non-numeric value gives 5 attempts; zero or negative values still allow
             // one attempt, because the send loop checks the count afterwards.
@@ -45,7 +45,7 @@ namespace EvmeDex.Platform.Metrics.Pendo
             PendoKey = GetEnvironmentVariable("AppSettingPendoKey");
             if (string.IsNullOrEmpty(PendoKey))
             {
-                Logger.Log.Info(SubSystem.METRICS, "Configuring Pendo service; PendoKey setting is empty.");
+                Logger.Log.Info(SubSystem.Metrics, "Configuring Pendo service; PendoKey setting is empty.");
             }
         }
 

@@ -178,7 +178,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                         // ImageFilePath stays unchanged.
                         if (!Util.CopyFile(selectedItemFilePath, destPath, false))
                         {
-                            Logger.Log.Error(SubSystem.FileSystem, "Could not copy image file to the workspace folder.");
+                            Logger.Log.Error(SubSystem.ComponentStudio, "Could not copy image file to the workspace folder.");
                             return;
                         }
                         Util.MakeFileWritable(destPath);

@@ -56,7 +56,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			}
 			catch (Exception ex)
 			{
-				Logger.Log.Error(SubSystem.UI, ex.Message);
+				Logger.Log.Error(SubSystem.ComponentStudio, ex.Message);
 			}
 		}
 

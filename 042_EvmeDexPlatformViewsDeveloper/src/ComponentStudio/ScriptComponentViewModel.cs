@@ -1000,7 +1000,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 else
                 {
                     // An invalid name is only logged; the author gets no message back from here.
-                    Logger.Log.Error(SubSystem.Core, errMsg);
+                    Logger.Log.Error(SubSystem.ComponentStudio, errMsg);
                 }
             }
         }

@@ -267,7 +267,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		#region Command methods
 		private void Find()
 		{
-			Logger.Log.Debug(SubSystem.UI, "Executing the Find command.");
+			Logger.Log.Debug(SubSystem.ComponentStudio, "Executing the Find command.");
 
 			// Message and replace text are reset only when the dialog is newly opened. While it
 			// stays open, a repeated Find keeps the replace text the user typed.
@@ -304,7 +304,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				SetSearchResultMessage(_scriptEditor.ActiveView.Searcher.FindNext(_searchOptions));
 				_searchOptions.SearchUp = currentSearchUpDirection;
 			}
-			Logger.Log.Debug(SubSystem.UI, "Executing the Find Next command.");
+			Logger.Log.Debug(SubSystem.ComponentStudio, "Executing the Find Next command.");
 		}
 
 		private bool CanFindNext()
@@ -314,7 +314,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private void Replace()
 		{
-			Logger.Log.Debug(SubSystem.UI, "Executing the Replace command.");
+			Logger.Log.Debug(SubSystem.ComponentStudio, "Executing the Replace command.");
 
 			if (!IsFindDialogVisible)
 			{
@@ -358,7 +358,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				SetSearchResultMessage(_scriptEditor.ActiveView.Searcher.ReplaceNext(_searchOptions));
 			}
 
-			Logger.Log.Debug(SubSystem.UI, "Executing the ReplaceNext command.");
+			Logger.Log.Debug(SubSystem.ComponentStudio, "Executing the ReplaceNext command.");
 		}
 
 		private bool CanReplaceNextOrAll()
@@ -380,7 +380,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				_scriptEditor.ActiveView.Searcher.ReplaceAll(_searchOptions);
 			}
 
-			Logger.Log.Debug(SubSystem.UI, "Executing the Replace All command.");
+			Logger.Log.Debug(SubSystem.ComponentStudio, "Executing the Replace All command.");
 		}
 
 		private void ClearFindText()

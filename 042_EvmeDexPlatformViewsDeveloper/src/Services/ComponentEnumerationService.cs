@@ -126,7 +126,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
                 // Any failure is logged and swallowed. Lists keep whatever was appended before the
                 // failure, so the results may be partial.
                 Logger.Log.Exception(ex);
-                Logger.Log.Error(SubSystem.DialogEditor, "Failed to populate component lists.");
+                Logger.Log.Error(SubSystem.ComponentStudio, "Failed to populate component lists.");
             } finally {
                 // Release happens only if a context was obtained, including on failure.
                 if (componentRepositoryContext != null) {

@@ -130,7 +130,7 @@ namespace EvmeDex.Platform.Author.Views.Authentication
         /// </summary>
         private void AuthenticationHost_Navigated(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
-            Logger.Log.Debug(SubSystem.General, "AuthenticationHost_Navigated event has fired.");
+            Logger.Log.Debug(SubSystem.AuthorProcess, "AuthenticationHost_Navigated event has fired.");
 
             // A successful navigation, or one after completion was already raised, is only logged.
             if (!e.IsSuccess && !_completionInvoked)
@@ -141,7 +141,7 @@ namespace EvmeDex.Platform.Author.Views.Authentication
                     e.WebErrorStatus == CoreWebView2WebErrorStatus.ValidAuthenticationCredentialsRequired ||
                     e.WebErrorStatus == CoreWebView2WebErrorStatus.Unknown)
                 {
-                    Logger.Log.Debug(SubSystem.General, $"AuthenticationHost_Navigated event returned web error status '{e.WebErrorStatus}' and http error status '{e.HttpStatusCode}'");
+                    Logger.Log.Debug(SubSystem.AuthorProcess, $"AuthenticationHost_Navigated event returned web error status '{e.WebErrorStatus}' and http error status '{e.HttpStatusCode}'");
 
                     // Don't close anything... Just return without doing anything. Apparently this error state is okay to ignore at this point
                     //      and authentication can still be completed successfully.
@@ -155,7 +155,7 @@ namespace EvmeDex.Platform.Author.Views.Authentication
 
         private void AuthenticationHost_Navigating(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
-            Logger.Log.Debug(SubSystem.General, "AuthenticationHost_Navigating event has fired.");
+            Logger.Log.Debug(SubSystem.AuthorProcess, "AuthenticationHost_Navigating event has fired.");
 
             // if current Uri starts with expectedRedirectUri, notify  authentication completion event passing auth token
             if (e.Uri.StartsWith(this.RedirectUri?.ToString() ?? string.Empty, StringComparison.InvariantCultureIgnoreCase))

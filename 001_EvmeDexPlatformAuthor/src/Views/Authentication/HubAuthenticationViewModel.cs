@@ -82,7 +82,7 @@ namespace EvmeDex.Platform.Author.Views.Authentication
         /// </summary>
         private void OnAuthenticationCompleted(AuthenticationCompletedEventArgs obj)
         {
-            Logger.Log.Debug(SubSystem.General, "OnAuthenticationCompleted event has fired.");
+            Logger.Log.Debug(SubSystem.AuthorProcess, "OnAuthenticationCompleted event has fired.");
 
             this.Context.Confirmed = true;
             this.Context.AuthorizationToken = obj.Token;

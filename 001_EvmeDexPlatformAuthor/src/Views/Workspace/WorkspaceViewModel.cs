@@ -674,7 +674,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         string errorMessage;
         if (!UIHelper.Load(out errorMessage))
         {
-            Logger.Log.Error(SubSystem.Workspace, "Error loading UIHelper dll: {ErrorMessage}", errorMessage);
+            Logger.Log.Error(SubSystem.AuthorProcess, "Error loading UIHelper dll: {ErrorMessage}", errorMessage);
             return;
         }
         UIHelper.ShowOptionsDialog(IntPtr.Zero);
@@ -2011,14 +2011,14 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
     {
         if (this.Model == null)
         {
-            Logger.Log.Error(SubSystem.Workspace, "Trying to publish templates; WorkspaceViewModel is null");
+            Logger.Log.Error(SubSystem.AuthorProcess, "Trying to publish templates; WorkspaceViewModel is null");
             return;
         }
 
         var destination = UploadDestinations.FirstOrDefault(d => d.Name == CurrentUploadDestination);
         if (destination == null)
         {
-            Logger.Log.Error(SubSystem.Workspace, "Trying to publish templates; upload destination is null");
+            Logger.Log.Error(SubSystem.AuthorProcess, "Trying to publish templates; upload destination is null");
             return;
         }
 
@@ -2058,28 +2058,28 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
                 RedirectUri = new Uri(destination.ReturnUrl)
             };
 
-            Logger.Log.Debug(SubSystem.Workspace, "Template upload: sending authorization request to Advance using authorization URL {AuthorizationUrl}", destination.AuthorizationUrl);
+            Logger.Log.Debug(SubSystem.AuthorProcess, "Template upload: sending authorization request to Advance using authorization URL {AuthorizationUrl}", destination.AuthorizationUrl);
 
             this._dialogService.ShowNotification("HubAuthenticationView", request, r =>
             {
                 if (!request.Confirmed)
                 {
-                    Logger.Log.Error(SubSystem.Workspace, "Template upload: trying to get authorization token from Advance using authorization URL {AuthorizationUrl}; request not confirmed", destination.AuthorizationUrl);
+                    Logger.Log.Error(SubSystem.AuthorProcess, "Template upload: trying to get authorization token from Advance using authorization URL {AuthorizationUrl}; request not confirmed", destination.AuthorizationUrl);
                     this.RaiseErrorMessageBox(WorkspaceViewModel.s_resourceAccessor.GetLocalizedString("HubAuthorizationError"));
                     return;
                 }
 
-                Logger.Log.Debug(SubSystem.Workspace, "Template upload: authorization request to Advance succeeded.");
+                Logger.Log.Debug(SubSystem.AuthorProcess, "Template upload: authorization request to Advance succeeded.");
 
                 if (!string.IsNullOrWhiteSpace(request.AuthorizationToken))
                 {
                     token = request.AuthorizationToken;
-                    Logger.Log.Debug(SubSystem.Workspace, "Template upload: authorization token received.");
+                    Logger.Log.Debug(SubSystem.AuthorProcess, "Template upload: authorization token received.");
                 }
 
                 if (string.IsNullOrWhiteSpace(token))
                 {
-                    Logger.Log.Error(SubSystem.Workspace, "Template upload: trying to get authorization token from Advance; received token is null or empty");
+                    Logger.Log.Error(SubSystem.AuthorProcess, "Template upload: trying to get authorization token from Advance; received token is null or empty");
                     this.RaiseErrorMessageBox(WorkspaceViewModel.s_resourceAccessor.GetLocalizedString("HubAuthorizationError"));
                 }
             });

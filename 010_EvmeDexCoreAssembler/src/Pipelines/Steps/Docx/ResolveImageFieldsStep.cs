@@ -292,7 +292,7 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.Docx
 			}
 			catch (Exception e)
 			{
-				Logger.Log.Error(SubSystem.Assembler, "Failed to read image stream {ImageId} with error {Message}.", imageAnswer, e.Message);
+				Logger.Log.Error(SubSystem.DocumentAssembly, "Failed to read image stream {ImageId} with error {Message}.", imageAnswer, e.Message);
 				width = 0;
 				height = 0;
 				return false;
