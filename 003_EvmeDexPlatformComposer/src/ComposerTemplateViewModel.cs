@@ -635,7 +635,7 @@ namespace EvmeDex.Platform.Composer
 
 		private void ShowHelp()
 		{
-			HelpFileHelper.ShowHelp(HDHelp.TemplateComposer);
+			HelpFileHelper.ShowHelp(HDHelp.Composer_Main);
 		}
 
 		private void SuggestFeatures()

@@ -203,7 +203,7 @@ namespace EvmeDex.Platform.Controls
                     System.Windows.MessageBox.Show("Not Implemented", "ShowHelpContents()");
             }
             else
-                HelpFileHelper.ShowHelp(HDHelp.Contents);
+                HelpFileHelper.ShowHelp(HDHelp.Automator_Main);
         }
 
 		public void ShowHelpTopic(int helpid)

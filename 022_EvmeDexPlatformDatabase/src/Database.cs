@@ -11,7 +11,7 @@ using System.Diagnostics;
 using System.Data.Entity.Infrastructure.Interception;
 using System.Data.Entity;
 
-using static EvmeDex.Platform.Database.Uility.AuthorWorkspaceUtilities;
+using static EvmeDex.Platform.AuthorWorkspaceUtilities;
 
 namespace EvmeDex.Platform.Database
 {

@@ -298,7 +298,7 @@ namespace EvmeDex.Platform.WordAddIn
 
         private void HelpButton_Click(object sender, Microsoft.Office.Tools.Ribbon.RibbonControlEventArgs e)
         {
-            HelpFileHelper.ShowHelp(HDHelp.Author_Introduction);
+            HelpFileHelper.ShowHelp(HDHelp.Word_Main);
         }
 
         private void TestCommand_CanExecuteChanged(object sender, EventArgs e)

@@ -668,7 +668,7 @@ namespace EvmeDex.Platform.WordAddIn
 				// BeforeSave is forwarded only for Word2010, and for Word2013 or Word2016 when the
 				// save is not an autosave. Any other defined WordVersion never reaches the view
 				// model's BeforeSaveCommand from here.
-				if ((this.WordVersion == WordVersion.Word2010) || ((this.WordVersion == WordVersion.Word2013 || this.WordVersion == WordVersion.Word2016) && (Document.InnerObject.IsInAutosave == false)))
+				if ((this.WordVersion == WordVersion.v2010) || ((this.WordVersion == WordVersion.v2013 || this.WordVersion == WordVersion.v2016) && (Document.InnerObject.IsInAutosave == false)))
 				{
 					WordBeforeSaveArgs eventArgs = new WordBeforeSaveArgs(e);
 					ViewModel.BeforeSaveCommand.Execute(eventArgs);

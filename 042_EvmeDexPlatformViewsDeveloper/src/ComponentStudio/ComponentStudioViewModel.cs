@@ -1763,7 +1763,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         private void ShowHelp()
         {
-            HelpFileHelper.ShowHelp(HDHelp.hdhelpFORMSTUDIOOVERVIEW);
+            HelpFileHelper.ShowHelp(HDHelp.ComponentStudio_Main);
         }
 
 		private void PrimaryDocumentChanged(EventData o)

@@ -889,7 +889,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
     private void ShowHelp()
     {
         this.IsHelpMenuOpen = false;
-        HelpFileHelper.ShowHelp(HDHelp.Contents);
+        HelpFileHelper.ShowHelp(HDHelp.Author_Main);
     }
 
     private void SuggestFeatures()
@@ -1942,7 +1942,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         MessageBoxRequestContext requestContext;
 
         // First see if it's possible to figure out the version of the installed Word application.
-        if (WordUtil.InstalledWordVersion == WordVersion.None)
+        if (WordUtil.InstalledWordVersion == WordVersion.Unknown)
         {
             requestContext = new MessageBoxRequestContext(WorkspaceViewModel.s_resourceAccessor.GetLocalizedString("WordNotInstalledMessage"))
             {
