@@ -223,7 +223,7 @@ namespace EvmeDex.Platform.Utility
             Token tok = t[1].Token;
             int nStart = t[1].TokenStart;
             int nEnd = t[1].TokenEnd;
-            if (ScannerFactory.GetReservedSymbol(tok) != Token.unknownTkn)
+            if (ScannerFactory.GetReservedSymbol(tok) != '\0')
             {
               s = s.Substring(0, nStart) + '_' + s.Substring(nStart + 1);
             }
