@@ -79,8 +79,8 @@ namespace EvmeDex.Platform.Controls {
 
 			string tokText = "";
 			Token token = _scanner.GetToken(true);
-			Token tokBeforeParen = Token.None;
-			while(token != Token.None) {
+			Token tokBeforeParen = Token.noTkn;
+			while(token != Token.noTkn) {
 				tokBeforeParen = token;
 				tokText = _scanner.GetTokenText();
 				token = _scanner.GetToken(true);
@@ -91,7 +91,7 @@ namespace EvmeDex.Platform.Controls {
 			string hintText = "";
 			// Name tokens are looked up as computations in the repository; every other token is
 			// tried as a built-in function.
-			if (tokBeforeParen == Token.Name) {
+			if (tokBeforeParen == Token.identTkn) {
 				var compDef = _componentRepositoryContext.FindComponent(tokText);
 				hintText = GenerateComputationHint(compDef);
 			} else {

@@ -34,7 +34,7 @@ namespace EvmeDex.Platform.Controls
             var tokenText = tkns[idx].TokenText;
             var tokenLoc = tkns[idx].TokenEnd; //we want this regardless where we find an item.
 
-            if (tkns[idx].Token == Token.Unknown)
+            if (tkns[idx].Token == Token.unknownTkn)
             {
                 idx += 1;
                 // A lone Unknown token means nothing precedes it on the line, so every completion
@@ -53,14 +53,14 @@ namespace EvmeDex.Platform.Controls
             {
                 // After a comma or semicolon, a string token before it means a list of selection
                 // values is being typed, so more values are suggested.
-                if (tkns[idx].Token == Token.Comma ||
-                    tkns[idx].Token == Token.Semicolon)
+                if (tkns[idx].Token == Token.commaTkn ||
+                    tkns[idx].Token == Token.semiColonTkn)
                 {
                     idx += 1;
                     if (idx < tkns.Count)
                     {
                         tokenText = tkns[idx].TokenText;
-                        if (tkns[idx].Token == Token.String)
+                        if (tkns[idx].Token == Token.textTkn)
                             return (CompletionSessionItemCategory.SelectionVariableValues, tokenText, tokenLoc);
                     }
                 }
@@ -74,7 +74,7 @@ namespace EvmeDex.Platform.Controls
                     if (idx < tkns.Count)
                     {
                         tokenText = tkns[idx].TokenText;
-                        if (tkns[idx].Token == Token.String)
+                        if (tkns[idx].Token == Token.textTkn)
                             return (CompletionSessionItemCategory.SelectionVariableValues, tokenText, tokenLoc);
                     }
                     // Step back to the Then token so the general checks below see it rather than
@@ -87,7 +87,7 @@ namespace EvmeDex.Platform.Controls
             {
                 // While still inside a string, the replacement starts at the string's start so the
                 // whole literal is replaced.
-                if (tkns[idx].Token == Token.String && !islastCharSpace)
+                if (tkns[idx].Token == Token.textTkn && !islastCharSpace)
                     return (CompletionSessionItemCategory.All, tokenText, tkns[idx].TokenStart);
                 if (islastCharSpace)
                     return (CompletionSessionItemCategory.All, tokenText, tokenLoc);

@@ -630,44 +630,44 @@ namespace EvmeDex.Platform.Controls
             ushort attr = 0;
             switch (token)
             {
-                case Token.AskKw:
-                case Token.SetKw:
-                case Token.IfKw:
-                case Token.ElseIfKw:
-                case Token.ElseKw:
-                case Token.EndIfKw:
-                case Token.RepeatKw:
-                case Token.EndRepeatKw:
-                case Token.WhileKw:
-                case Token.EndWhileKw:
-                case Token.InsertKw:
-                case Token.AssembleKw:
-                case Token.LimitKw:
-                case Token.DefaultKw:
-                case Token.EraseKw:
-                case Token.GrayKw:
-                case Token.UngrayKw:
-                case Token.HideKw:
-                case Token.ShowKw:
-                case Token.RequireKw:
-                case Token.ClearKw:
-                case Token.AddKw:
+                case Token.askTkn:
+                case Token.setTkn:
+                case Token.ifTkn:
+                case Token.elseIfTkn:
+                case Token.elseTkn:
+                case Token.endIfTkn:
+                case Token.repeatTkn:
+                case Token.endRepeatTkn:
+                case Token.whileTkn:
+                case Token.endWhileTkn:
+                case Token.insertTkn:
+                case Token.assembleTkn:
+                case Token.limitTkn:
+                case Token.defaultTkn:
+                case Token.eraseTkn:
+                case Token.grayTkn:
+                case Token.ungrayTkn:
+                case Token.hideTkn:
+                case Token.showTkn:
+                case Token.requireTkn:
+                case Token.clearTkn:
+                case Token.addTkn:
                 case Token.SortKw:
-                case Token.AscendKw:
-                case Token.DescendKw:
-                case Token.FilterKw:
-                case Token.ConcealKw:
-                case Token.QuitKw:
-                case Token.ResultKw:
-                case Token.LanguageKw:
-                case Token.IncrementKw:
-                case Token.DecrementKw:
-                case Token.SpanKw:
-                case Token.EndSpanKw:
-                case Token.DialogKw:
+                case Token.ascendTkn:
+                case Token.descendTkn:
+                case Token.filterTkn:
+                case Token.concealTkn:
+                case Token.endOfSrcTkn:
+                case Token.resultTkn:
+                case Token.languageTkn:
+                case Token.incrementTkn:
+                case Token.decrementTkn:
+                case Token.spanTkn:
+                case Token.endSpanTkn:
+                case Token.varListPHolderTkn:
                 case Token.ScriptKw:
-                case Token.DebugKw:
-                case Token.FormatKw:
+                case Token.debugTkn:
+                case Token.formatTkn:
                 case Token.DefineKw:
                 case Token.LocalKw:
                 case Token.ReturnKw:
@@ -683,40 +683,40 @@ namespace EvmeDex.Platform.Controls
                     attr = HH_SOURCETEXT_ATTR_KEYWORD;
                     break;
 
-                case Token.AbsoluteValueFn:
-                case Token.AgeFn:
-                case Token.AnsweredFn:
-                case Token.CountFn:
-                case Token.CounterFn:
-                case Token.DateOfFn:
-                case Token.DayOfFn:
-                case Token.DayOfWeekFn:
-                case Token.DecimalFn:
-                case Token.FirstFn:
-                case Token.FormatFn:
-                case Token.IntegerFn:
-                case Token.LastFn:
-                case Token.LengthFn:
-                case Token.MaxFn:
-                case Token.MinFn:
-                case Token.MidFn:
-                case Token.MonthOfFn:
-                case Token.MonthsFromFn:
-                case Token.DaysFromFn:
-                case Token.YearsFromFn:
-                case Token.PositionFn:
-                case Token.PowerFn:
-                case Token.RemainderFn:
-                case Token.ReplaceFn:
-                case Token.RoundFn:
-                case Token.SelectionFn:
-                case Token.SquareRootFn:
-                case Token.StripFn:
-                case Token.SumFn:
-                case Token.TruncateFn:
-                case Token.UnansweredFn:
-                case Token.YearOfFn:
-                case Token.ZeroFn:
+                case Token.absValueTkn:
+                case Token.ageTkn:
+                case Token.answeredTkn:
+                case Token.countTkn:
+                case Token.counterTkn:
+                case Token.dateOfTkn:
+                case Token.dayOfTkn:
+                case Token.dayOfWeekTkn:
+                case Token.decimalTkn:
+                case Token.firstTkn:
+                case Token.formatTkn:
+                case Token.integerFuncTkn:
+                case Token.lastTkn:
+                case Token.lengthTkn:
+                case Token.maxTkn:
+                case Token.minTkn:
+                case Token.midTkn:
+                case Token.monthOfTkn:
+                case Token.monthsFromTkn:
+                case Token.daysFromTkn:
+                case Token.yearsFromTkn:
+                case Token.positionTkn:
+                case Token.powerTkn:
+                case Token.remainderTkn:
+                case Token.replaceTkn:
+                case Token.roundTkn:
+                case Token.selectionTkn:
+                case Token.sqrtTkn:
+                case Token.stripTkn:
+                case Token.sumTkn:
+                case Token.truncateTkn:
+                case Token.unansweredTkn:
+                case Token.yearOfTkn:
+                case Token.zeroTkn:
                 case Token.CapitalizeFn:
                 case Token.SpellFn:
                 case Token.UppercaseFn:
@@ -724,15 +724,15 @@ namespace EvmeDex.Platform.Controls
                 case Token.ExistsFn:
                 case Token.ElementFn:
                 case Token.IndexFn:
-                case Token.ContainsFn:
-                case Token.StartsWithFn:
-                case Token.EndsWithFn:
+                case Token.containsTkn:
+                case Token.startsWithTkn:
+                case Token.endsWithTkn:
                 case Token.SubstringFn:
-                case Token.TrimFn:
-                case Token.TextFn:
+                case Token.trimTkn:
+                case Token.textTkn:
                 case Token.NumberFn:
-                case Token.DateFn:
-                case Token.TrueFalseFn:
+                case Token.datePHolderTkn:
+                case Token.trueFalsePHolderTkn:
                 case Token.WeekdayFn:
                 case Token.DaysInMonthFn:
                 case Token.AddDaysFn:
@@ -762,20 +762,18 @@ namespace EvmeDex.Platform.Controls
                         attr = HD_SOURCETEXT_ATTR_UNRECOGNIZED;
                     break;
 
-                case Token.Literal:
+                case Token.textTkn:
                     attr = HD_SOURCETEXT_ATTR_TEXT_VALUE;
                     break;
 
-                case Token.TrueConst:
-                case Token.FalseConst:
+                case Token.trueTkn:
+                case Token.falseTkn:
                 case Token.DateConst:
                 case Token.DateTimeConst:
-                case Token.TrueKw:
-                case Token.FalseKw:
                 case Token.EmptyKw:
-                case Token.YearKw:
+                case Token.yearsTkn:
                 case Token.QuarterKw:
-                case Token.MonthKw:
+                case Token.monthsTkn:
                 case Token.WeekKw:
                 case Token.WeekdayKw:
                 case Token.DayOfMonthKw:
@@ -785,21 +783,21 @@ namespace EvmeDex.Platform.Controls
                 case Token.SecondKw:
                 case Token.MaxYearKw:
                 case Token.MinYearKw:
-                case Token.TodayKw:
+                case Token.todayTkn:
                     attr = HD_SOURCETEXT_ATTR_OTHER_VALUE;
                     break;
 
-                case Token.TextPlaceholder:
-                case Token.NumPlaceholder:
-                case Token.DatePlaceholder:
-                case Token.TfPlaceholder:
-                case Token.McPlaceholder:
-                case Token.VarPlaceholder:
-                case Token.CompPlaceholder:
-                case Token.DlgPlaceholder:
+                case Token.textPHolderTkn:
+                case Token.numberPHolderTkn:
+                case Token.datePHolderTkn:
+                case Token.trueFalsePHolderTkn:
+                case Token.multChoicePHolderTkn:
+                case Token.varPHolderTkn:
+                case Token.computedVarPHolderTkn:
+                case Token.varListPHolderTkn:
                 case Token.TemplatePlaceholder:
                 case Token.FilePlaceholder:
-                case Token.ExprPlaceholder:
+                case Token.expressionPHolderTkn:
                 case Token.InstrPlaceholder:
                 case Token.ValuePlaceholder:
                 case Token.PathPlaceholder:
@@ -808,39 +806,39 @@ namespace EvmeDex.Platform.Controls
                     attr = HD_SOURCETEXT_ATTR_PLACEHOLDER;
                     break;
 
-                case Token.Plus:
-                case Token.Minus:
-                case Token.Times:
-                case Token.Divide:
-                case Token.Equal:
-                case Token.NotEqual:
-                case Token.Less:
-                case Token.Greater:
-                case Token.LessEqual:
-                case Token.GreaterEqual:
-                case Token.AndKw:
-                case Token.OrKw:
-                case Token.NotKw:
-                case Token.ContainsKw:
-                case Token.LeftParen:
-                case Token.RightParen:
-                case Token.Comma:
-                case Token.LeftBracket:
-                case Token.RightBracket:
-                case Token.Colon:
+                case Token.plusTkn:
+                case Token.minusTkn:
+                case Token.multiplyTkn:
+                case Token.divideTkn:
+                case Token.equalTkn:
+                case Token.notEqualTkn:
+                case Token.lessThanTkn:
+                case Token.greaterThanTkn:
+                case Token.lessThanEquTkn:
+                case Token.greaterThanEquTkn:
+                case Token.andTkn:
+                case Token.orTkn:
+                case Token.notTkn:
+                case Token.containsTkn:
+                case Token.leftParenTkn:
+                case Token.rightParenTkn:
+                case Token.commaTkn:
+                case Token.leftSqrBrktTkn:
+                case Token.rightSqrBrktTkn:
+                case Token.colonTkn:
                 // Duration units are coloured as operators, unlike the single date-part keywords
                 // above, which count as values.
-                case Token.YearsKw:
-                case Token.MonthsKw:
+                case Token.yearsTkn:
+                case Token.monthsTkn:
                 case Token.WeeksKw:
-                case Token.DaysKw:
+                case Token.daysTkn:
                 case Token.HoursKw:
                 case Token.MinutesKw:
                 case Token.SecondsKw:
                     attr = HD_SOURCETEXT_ATTR_OPERATOR;
                     break;
 
-                case Token.CommentStr:
+                case Token.commentTkn:
                     attr = HD_SOURCETEXT_ATTR_COMMENT;
                     break;
 
@@ -913,7 +911,7 @@ namespace EvmeDex.Platform.Controls
             var detector = new NameDetector(collection, _scanner, scriptComp);
 
             var token = _scanner.GetToken();
-            while (token != Token.EndOfTokens)
+            while (token != Token.endOfSrcTkn)
             {
                 // This attribute is the base classification. When the name detector recognises the
                 // token, it overrides the attribute below.

@@ -109,7 +109,7 @@ namespace EvmeDex.Platform.Controls
                 return CT_COMPONENT;
             if (token.Id == ID_LOCAL)
                 return CT_LOCAL;
-            if (tok == Token.Identifier || tok == Token.Variable)
+            if (tok == Token.identTkn || tok == Token.varTkn)
                 // should never happen, because attr fortoken determines new tokenId
                 return CT_UNRECOGNIZED;
             // Each attribute value is matched exactly, so a combination of flags falls to the
@@ -277,7 +277,7 @@ namespace EvmeDex.Platform.Controls
                     // Identifiers and variables take the custom ids when their attribute marks a
                     // local or a component, so the tagger can colour them without asking the
                     // context again.
-                    if (range._token == Token.Identifier || range._token == Token.Variable)
+                    if (range._token == Token.identTkn || range._token == Token.varTkn)
                     {
                         if (range._attr == 0x2000)
                             id = HDTokenIdProvider.ID_LOCAL;

@@ -84,23 +84,23 @@ namespace EvmeDex.Platform.Controls {
     /// shape "⟦DATE⟧ &lt;PLUS token&gt; ⟦NUM⟧ DAYS", with the operator text taken from
     /// Keyword.GetTokenString at type initialization.
     /// </summary>
-    public static readonly string DatePlusDays = DatePlaceholder + " " + Keyword.GetTokenString(Token.PLUS) + " " + NumberPlaceholder + " DAYS";
+    public static readonly string DatePlusDays = DatePlaceholder + " " + Keyword.GetTokenString(Token.plusTkn) + " " + NumberPlaceholder + " DAYS";
     /// <summary>
     /// Labels spell the type names bare, but the operator still comes from the token string.
     /// </summary>
-    public static readonly string DatePlusDaysName = "DATE " + Keyword.GetTokenString(Token.PLUS) + " DAYS";
-    public static readonly string DateMinusDays = DatePlaceholder + " " + Keyword.GetTokenString(Token.MINUS) + " " + NumberPlaceholder + " DAYS";
-    public static readonly string DateMinusDaysName = "DATE " + Keyword.GetTokenString(Token.MINUS) + " DAYS";
+    public static readonly string DatePlusDaysName = "DATE " + Keyword.GetTokenString(Token.plusTkn) + " DAYS";
+    public static readonly string DateMinusDays = DatePlaceholder + " " + Keyword.GetTokenString(Token.minusTkn) + " " + NumberPlaceholder + " DAYS";
+    public static readonly string DateMinusDaysName = "DATE " + Keyword.GetTokenString(Token.minusTkn) + " DAYS";
 
-    public static readonly string DatePlusMonths = DatePlaceholder + " " + Keyword.GetTokenString(Token.PLUS) + " " + NumberPlaceholder + " MONTHS";
-    public static readonly string DatePlusMonthsName = "DATE " + Keyword.GetTokenString(Token.PLUS) + " MONTHS";
-    public static readonly string DateMinusMonths = DatePlaceholder + " " + Keyword.GetTokenString(Token.MINUS) + " " + NumberPlaceholder + " MONTHS";
-    public static readonly string DateMinusMonthsName = "DATE " + Keyword.GetTokenString(Token.MINUS) + " MONTHS";
+    public static readonly string DatePlusMonths = DatePlaceholder + " " + Keyword.GetTokenString(Token.plusTkn) + " " + NumberPlaceholder + " MONTHS";
+    public static readonly string DatePlusMonthsName = "DATE " + Keyword.GetTokenString(Token.plusTkn) + " MONTHS";
+    public static readonly string DateMinusMonths = DatePlaceholder + " " + Keyword.GetTokenString(Token.minusTkn) + " " + NumberPlaceholder + " MONTHS";
+    public static readonly string DateMinusMonthsName = "DATE " + Keyword.GetTokenString(Token.minusTkn) + " MONTHS";
 
-    public static readonly string DatePlusYears = DatePlaceholder + " " + Keyword.GetTokenString(Token.PLUS) + " " + NumberPlaceholder + " YEARS";
-    public static readonly string DatePlusYearsName = "DATE " + Keyword.GetTokenString(Token.PLUS) + " YEARS";
-    public static readonly string DateMinusYears = DatePlaceholder + " " + Keyword.GetTokenString(Token.MINUS) + " " + NumberPlaceholder + " YEARS";
-    public static readonly string DateMinusYearsName = "DATE " + Keyword.GetTokenString(Token.MINUS) + " YEARS";
+    public static readonly string DatePlusYears = DatePlaceholder + " " + Keyword.GetTokenString(Token.plusTkn) + " " + NumberPlaceholder + " YEARS";
+    public static readonly string DatePlusYearsName = "DATE " + Keyword.GetTokenString(Token.plusTkn) + " YEARS";
+    public static readonly string DateMinusYears = DatePlaceholder + " " + Keyword.GetTokenString(Token.minusTkn) + " " + NumberPlaceholder + " YEARS";
+    public static readonly string DateMinusYearsName = "DATE " + Keyword.GetTokenString(Token.minusTkn) + " YEARS";
 
     /// <summary>
     /// Template with {0} standing for the operator. It must stay above the fields that format it.
@@ -109,18 +109,18 @@ namespace EvmeDex.Platform.Controls {
     /// </summary>
     private static readonly string s_dateOpDate = DatePlaceholder + " {0} " + DatePlaceholder;
     private static readonly string s_dateOpDateName = "DATE {0} DATE";
-    public static readonly string DateEqualDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.EQ));
-    public static readonly string DateEqualDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.EQ));
-    public static readonly string DateNotEqualDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.NE));
-    public static readonly string DateNotEqualDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.NE));
-    public static readonly string DateLessThanEqualDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.LE));
-    public static readonly string DateLessThanEqualDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.LE));
-    public static readonly string DateLessThanDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.LT));
-    public static readonly string DateLessThanDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.LT));
-    public static readonly string DateGreaterThanEqualDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.GE));
-    public static readonly string DateGreaterThanEqualDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.GE));
-    public static readonly string DateGreaterThanDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.GT));
-    public static readonly string DateGreaterThanDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.GT));
+    public static readonly string DateEqualDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.equalTkn));
+    public static readonly string DateEqualDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.equalTkn));
+    public static readonly string DateNotEqualDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.notEqualTkn));
+    public static readonly string DateNotEqualDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.notEqualTkn));
+    public static readonly string DateLessThanEqualDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.lessThanEquTkn));
+    public static readonly string DateLessThanEqualDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.lessThanEquTkn));
+    public static readonly string DateLessThanDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.lessThanTkn));
+    public static readonly string DateLessThanDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.lessThanTkn));
+    public static readonly string DateGreaterThanEqualDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.greaterThanEquTkn));
+    public static readonly string DateGreaterThanEqualDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.greaterThanEquTkn));
+    public static readonly string DateGreaterThanDate = string.Format(s_dateOpDate, Keyword.GetTokenString(Token.greaterThanTkn));
+    public static readonly string DateGreaterThanDateName = string.Format(s_dateOpDateName, Keyword.GetTokenString(Token.greaterThanTkn));
 
     /// <summary>
     /// AND and OR are literal words here, not token strings.
@@ -132,10 +132,10 @@ namespace EvmeDex.Platform.Controls {
     /// <summary>
     /// Gives "⟦TRUE_FALSE⟧ &lt;EQ token&gt; ⟦TRUE_FALSE⟧".
     /// </summary>
-    public static readonly string TrueFalseEqualTrueFalse = TrueFalsePlaceholder + " " + Keyword.GetTokenString(Token.EQ) + " " + TrueFalsePlaceholder;
-    public static readonly string TrueFalseEqualTrueFalseName = "TRUE_FALSE " + Keyword.GetTokenString(Token.EQ) + " TRUE_FALSE";
-    public static readonly string TrueFalseNotEqualTrueFalse = TrueFalsePlaceholder + " " + Keyword.GetTokenString(Token.NE) + " " + TrueFalsePlaceholder;
-    public static readonly string TrueFalseNotEqualTrueFalseName = "TRUE_FALSE " + Keyword.GetTokenString(Token.NE) + " TRUE_FALSE";
+    public static readonly string TrueFalseEqualTrueFalse = TrueFalsePlaceholder + " " + Keyword.GetTokenString(Token.equalTkn) + " " + TrueFalsePlaceholder;
+    public static readonly string TrueFalseEqualTrueFalseName = "TRUE_FALSE " + Keyword.GetTokenString(Token.equalTkn) + " TRUE_FALSE";
+    public static readonly string TrueFalseNotEqualTrueFalse = TrueFalsePlaceholder + " " + Keyword.GetTokenString(Token.notEqualTkn) + " " + TrueFalsePlaceholder;
+    public static readonly string TrueFalseNotEqualTrueFalseName = "TRUE_FALSE " + Keyword.GetTokenString(Token.notEqualTkn) + " TRUE_FALSE";
 
     /// <summary>
     /// Same pattern for numbers. The arithmetic operators (PLUS, MINUS, TIMES, DIVIDE) reuse it
@@ -143,26 +143,26 @@ namespace EvmeDex.Platform.Controls {
     /// </summary>
     private static readonly string s_numOpNum = NumberPlaceholder + " {0} " + NumberPlaceholder;
     private static readonly string s_numOpNumName = "NUM {0} NUM";
-    public static readonly string NumEqualNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.EQ));
-    public static readonly string NumEqualNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.EQ));
-    public static readonly string NumNotEqualNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.NE));
-    public static readonly string NumNotEqualNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.NE));
-    public static readonly string NumLessThanEqualNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.LE));
-    public static readonly string NumLessThanEqualNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.LE));
-    public static readonly string NumLessThanNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.LT));
-    public static readonly string NumLessThanNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.LT));
-    public static readonly string NumGreaterThanEqualNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.GE));
-    public static readonly string NumGreaterThanEqualNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.GE));
-    public static readonly string NumGreaterThanNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.GT));
-    public static readonly string NumGreaterThanNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.GT));
-    public static readonly string NumPlusNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.PLUS));
-    public static readonly string NumPlusNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.PLUS));
-    public static readonly string NumMinusNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.MINUS));
-    public static readonly string NumMinusNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.MINUS));
-    public static readonly string NumMultiplyNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.TIMES));
-    public static readonly string NumMultiplyNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.TIMES));
-    public static readonly string NumDivideNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.DIVIDE));
-    public static readonly string NumDivideNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.DIVIDE));
+    public static readonly string NumEqualNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.equalTkn));
+    public static readonly string NumEqualNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.equalTkn));
+    public static readonly string NumNotEqualNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.notEqualTkn));
+    public static readonly string NumNotEqualNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.notEqualTkn));
+    public static readonly string NumLessThanEqualNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.lessThanEquTkn));
+    public static readonly string NumLessThanEqualNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.lessThanEquTkn));
+    public static readonly string NumLessThanNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.lessThanTkn));
+    public static readonly string NumLessThanNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.lessThanTkn));
+    public static readonly string NumGreaterThanEqualNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.greaterThanEquTkn));
+    public static readonly string NumGreaterThanEqualNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.greaterThanEquTkn));
+    public static readonly string NumGreaterThanNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.greaterThanTkn));
+    public static readonly string NumGreaterThanNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.greaterThanTkn));
+    public static readonly string NumPlusNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.plusTkn));
+    public static readonly string NumPlusNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.plusTkn));
+    public static readonly string NumMinusNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.minusTkn));
+    public static readonly string NumMinusNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.minusTkn));
+    public static readonly string NumMultiplyNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.multiplyTkn));
+    public static readonly string NumMultiplyNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.multiplyTkn));
+    public static readonly string NumDivideNum = string.Format(s_numOpNum, Keyword.GetTokenString(Token.divideTkn));
+    public static readonly string NumDivideNumName = string.Format(s_numOpNumName, Keyword.GetTokenString(Token.divideTkn));
 
     /// <summary>
     /// The text comparisons reuse s_textOpText. Only ListContainsExpr uses s_listOpExpr, which has
@@ -173,20 +173,20 @@ namespace EvmeDex.Platform.Controls {
     private static readonly string s_listOpExpr = ListPlaceholder + " {0} " + ExpressionPlaceholder;
     private static readonly string s_listOpExprName = "LIST {0} EXPRESSION";
 
-    public static readonly string TextPlusText = string.Format(s_textOpText, Keyword.GetTokenString(Token.PLUS));
-    public static readonly string TextPlusTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.PLUS));
-    public static readonly string TextEqualText = string.Format(s_textOpText, Keyword.GetTokenString(Token.EQ));
-    public static readonly string TextEqualTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.EQ));
-    public static readonly string TextNotEqualText = string.Format(s_textOpText, Keyword.GetTokenString(Token.NE));
-    public static readonly string TextNotEqualTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.NE));
-    public static readonly string TextLessThanEqualText = string.Format(s_textOpText, Keyword.GetTokenString(Token.LE));
-    public static readonly string TextLessThanEqualTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.LE));
-    public static readonly string TextLessThanText = string.Format(s_textOpText, Keyword.GetTokenString(Token.LT));
-    public static readonly string TextLessThanTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.LT));
-    public static readonly string TextGreaterThanEqualText = string.Format(s_textOpText, Keyword.GetTokenString(Token.GE));
-    public static readonly string TextGreaterThanEqualTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.GE));
-    public static readonly string TextGreaterThanText = string.Format(s_textOpText, Keyword.GetTokenString(Token.GT));
-    public static readonly string TextGreaterThanTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.GT));
+    public static readonly string TextPlusText = string.Format(s_textOpText, Keyword.GetTokenString(Token.plusTkn));
+    public static readonly string TextPlusTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.plusTkn));
+    public static readonly string TextEqualText = string.Format(s_textOpText, Keyword.GetTokenString(Token.equalTkn));
+    public static readonly string TextEqualTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.equalTkn));
+    public static readonly string TextNotEqualText = string.Format(s_textOpText, Keyword.GetTokenString(Token.notEqualTkn));
+    public static readonly string TextNotEqualTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.notEqualTkn));
+    public static readonly string TextLessThanEqualText = string.Format(s_textOpText, Keyword.GetTokenString(Token.lessThanEquTkn));
+    public static readonly string TextLessThanEqualTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.lessThanEquTkn));
+    public static readonly string TextLessThanText = string.Format(s_textOpText, Keyword.GetTokenString(Token.lessThanTkn));
+    public static readonly string TextLessThanTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.lessThanTkn));
+    public static readonly string TextGreaterThanEqualText = string.Format(s_textOpText, Keyword.GetTokenString(Token.greaterThanEquTkn));
+    public static readonly string TextGreaterThanEqualTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.greaterThanEquTkn));
+    public static readonly string TextGreaterThanText = string.Format(s_textOpText, Keyword.GetTokenString(Token.greaterThanTkn));
+    public static readonly string TextGreaterThanTextName = string.Format(s_textOpTextName, Keyword.GetTokenString(Token.greaterThanTkn));
 
     /// <summary>
     /// Word operators are passed in literally. For example, TextStartsWithText is "⟦TEXT⟧ STARTS
@@ -208,9 +208,9 @@ namespace EvmeDex.Platform.Controls {
     /// Mixed types: a ⟦MULT_CHOICE⟧ slot on the left and ⟦TEXT⟧ on the right. The label writes
     /// MULT_CHOICE without brackets.
     /// </summary>
-    public static readonly string MCEqualText = MCPlaceholder + " " + Keyword.GetTokenString(Token.EQ) + " " + TextPlaceholder;
-    public static readonly string MCEqualTextName = "MULT_CHOICE " + Keyword.GetTokenString(Token.EQ) + " TEXT";
-    public static readonly string MCNotEqualText = MCPlaceholder + " " + Keyword.GetTokenString(Token.NE) + " " + TextPlaceholder;
-    public static readonly string MCNotEqualTextName = "MULT_CHOICE " + Keyword.GetTokenString(Token.NE) + " TEXT";
+    public static readonly string MCEqualText = MCPlaceholder + " " + Keyword.GetTokenString(Token.equalTkn) + " " + TextPlaceholder;
+    public static readonly string MCEqualTextName = "MULT_CHOICE " + Keyword.GetTokenString(Token.equalTkn) + " TEXT";
+    public static readonly string MCNotEqualText = MCPlaceholder + " " + Keyword.GetTokenString(Token.notEqualTkn) + " " + TextPlaceholder;
+    public static readonly string MCNotEqualTextName = "MULT_CHOICE " + Keyword.GetTokenString(Token.notEqualTkn) + " TEXT";
   }
 }

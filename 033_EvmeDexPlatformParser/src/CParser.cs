@@ -331,7 +331,7 @@ namespace EvmeDex.Platform.Parser
 			_formProcFactory = null;
 			_formProc = null;
 			_scanner = null;
-			_token = Token.Unknown;
+			_token = Token.unknownTkn;
 
 			_condStack.Clear();
 			_repeatStack.Clear();
@@ -1348,77 +1348,77 @@ namespace EvmeDex.Platform.Parser
 			_stats?.TemplateField();
 			switch (_token)
 			{
-				case Token.ASK:
+				case Token.askTkn:
 					AskField();
 					break;
 
-				case Token.ASSEMBLE:
+				case Token.assembleTkn:
 					AssembleField();
 					break;
 
-				case Token.DECREMENT:
+				case Token.decrementTkn:
 					DecrementField();
 					break;
 
-				case Token.IF:
+				case Token.ifTkn:
 					if (PreParseIf())
 					{
 						IfField();
 					}
 					break;
 
-				case Token.ELSIF:
+				case Token.elseIfTkn:
 					if (PreParseElseIf())
 					{
 						ElseIfField();
 					}
 					break;
 
-				case Token.ELSE:
+				case Token.elseTkn:
 					if (PreParseElse())
 					{
 						ElseField();
 					}
 					break;
 
-				case Token.ENDIF:
+				case Token.endIfTkn:
 					if (PreParseEndIf())
 					{
 						EndIfField();
 					}
 					break;
 
-				case Token.INCREMENT:
+				case Token.incrementTkn:
 					IncrementField();
 					break;
 
-				case Token.INSERT:
+				case Token.insertTkn:
 					InsertField();
 					break;
 
-				case Token.ENDINSERT:
+				case Token.endInsertTkn:
 					EndInsertField();
 					break;
 
-				case Token.PLAY:
+				case Token.playTkn:
 					PlayField();
 					break;
 
-				case Token.SET:
+				case Token.setTkn:
 				case Token.SETCOUNT:
 					SetField();
 					break;
 
-				case Token.LANGUAGE:
+				case Token.languageTkn:
 					LanguageField();
 					break;
 
-				case Token.REPEAT:
+				case Token.repeatTkn:
 					if (RepeatField())
 						PushRepeatParseContext();
 					break;
 
-				case Token.NEXT:
+				case Token.nextTkn:
 					if (PreParseNextRepeat())
 					{
 						NextField();
@@ -1426,7 +1426,7 @@ namespace EvmeDex.Platform.Parser
 					}
 					break;
 
-				case Token.ENDREPEAT:
+				case Token.endRepeatTkn:
 					if (PreParseNextRepeat())
 					{
 						EndRepeatField();
@@ -1435,7 +1435,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 
 				case Token.PARANUM10:
-				case Token.PARANUM1:
+				case Token.paraNum1Tkn:
 				case Token.PARANUMA:
 				case Token.PARANUMa:
 				case Token.PARANUMI:
@@ -1446,13 +1446,13 @@ namespace EvmeDex.Platform.Parser
 					ParaNumField();
 					break;
 
-				case Token.DEBUG:
+				case Token.debugTkn:
 					DebugField();
 					break;
 
 				// SPAN and END SPAN are block fields only in text form processors. In any other
 				// processor they are parsed as merge fields.
-				case Token.SPAN:
+				case Token.spanTkn:
 					// This case logic is exactly the same as the script code in the default case.
 					// It will remain here to make the distinction of what happens in each case easier.
 					if (_formProc.GetClass() != FORMPROC_CLASS.Text)
@@ -1463,7 +1463,7 @@ namespace EvmeDex.Platform.Parser
 						SpanField();
 					break;
 
-				case Token.ENDSPAN:
+				case Token.endSpanTkn:
 					// This case logic is exactly the same as the script code in the default case.
 					// It will remain here to make the distinction of what happens in each case easier.
 					if (_formProc.GetClass() != FORMPROC_CLASS.Text)
@@ -1488,7 +1488,7 @@ namespace EvmeDex.Platform.Parser
 			}
 			// After the handler returns, only the end of the field or a trailing comment may
 			// remain. Anything else is a syntax error.
-			if (ContParsing() && _token != Token.EOF && _token != Token.COMMENT)
+			if (ContParsing() && _token != Token.endOfSrcTkn && _token != Token.commentTkn)
 			{
 				SetSyntaxError(Resources.DA_EXPECT_FIELD_END);
 			}
@@ -1505,65 +1505,65 @@ namespace EvmeDex.Platform.Parser
 				// Default token processing
 				switch (_token)
 				{
-					case Token.ASK:
+					case Token.askTkn:
 						AskField();
 						break;
 
-					case Token.ASSEMBLE:
+					case Token.assembleTkn:
 						AssembleField();
 						break;
 
-					case Token.DECREMENT:
+					case Token.decrementTkn:
 						DecrementField();
 						break;
 
-					case Token.IF:
+					case Token.ifTkn:
 						if (PreParseIf())
 						{
 							IfField();
 						}
 						break;
 
-					case Token.ELSIF:
+					case Token.elseIfTkn:
 						if (PreParseElseIf())
 						{
 							ElseIfField();
 						}
 						break;
 
-					case Token.ELSE:
+					case Token.elseTkn:
 						if (PreParseElse())
 						{
 							ElseField();
 						}
 						break;
 
-					case Token.ENDIF:
+					case Token.endIfTkn:
 						if (PreParseEndIf())
 						{
 							EndIfField();
 						}
 						break;
 
-					case Token.INCREMENT:
+					case Token.incrementTkn:
 						IncrementField();
 						break;
 
-					case Token.SET:
+					case Token.setTkn:
 					case Token.SETCOUNT:
 						SetField();
 						break;
 
-					case Token.LANGUAGE:
+					case Token.languageTkn:
 						LanguageField();
 						break;
 
-					case Token.REPEAT:
+					case Token.repeatTkn:
 						if (RepeatField())
 							PushRepeatParseContext();
 						break;
 
-					case Token.NEXT:
+					case Token.nextTkn:
 						if (PreParseNextRepeat())
 						{
 							NextField();
@@ -1571,7 +1571,7 @@ namespace EvmeDex.Platform.Parser
 						}
 						break;
 
-					case Token.ENDREPEAT:
+					case Token.endRepeatTkn:
 						if (PreParseNextRepeat())
 						{
 							EndRepeatField();
@@ -1580,7 +1580,7 @@ namespace EvmeDex.Platform.Parser
 						break;
 
 					case Token.PARANUM10:
-					case Token.PARANUM1:
+					case Token.paraNum1Tkn:
 					case Token.PARANUMA:
 					case Token.PARANUMa:
 					case Token.PARANUMI:
@@ -1591,7 +1591,7 @@ namespace EvmeDex.Platform.Parser
 						ParaNumField();
 						break;
 
-					case Token.DEBUG:
+					case Token.debugTkn:
 						DebugField();
 						break;
 
@@ -1600,7 +1600,7 @@ namespace EvmeDex.Platform.Parser
 						break;
 				}
 			}
-			if (ContParsing() && _token != Token.EOF && _token != Token.COMMENT)
+			if (ContParsing() && _token != Token.endOfSrcTkn && _token != Token.commentTkn)
 			{
 				SetSyntaxError(Resources.DA_EXPECT_FIELD_END);
 			}
@@ -1618,7 +1618,7 @@ namespace EvmeDex.Platform.Parser
 		protected virtual Component ParseComponent(CompMask compMask, String compName = null)
 		{
 			Component comp = null;
-			if (_token != Token.Name)
+			if (_token != Token.identTkn)
 			{
 				SetSyntaxError(GetCompExpectedText(compMask));
 			}
@@ -1639,7 +1639,7 @@ namespace EvmeDex.Platform.Parser
 					}
 					else
 					{
-						String s = BuildSyntaxErrorMsg(Token.Variable);
+						String s = BuildSyntaxErrorMsg(Token.varTkn);
 						s += GetCompExpectedText(compMask);
 						SetError(s, GetTokenRange());
 					}
@@ -1802,21 +1802,21 @@ namespace EvmeDex.Platform.Parser
 		protected virtual void Statements()
 		{
 			bool exitLoop = false;
-			while (ContParsing() && !exitLoop && _token != Token.EOF)
+			while (ContParsing() && !exitLoop && _token != Token.endOfSrcTkn)
 			{
 				switch (_token)
 				{
-					case Token.ADD:
+					case Token.addTkn:
 						AddStatement();
 						break;
 
-					case Token.ASK:
+					case Token.askTkn:
 						AskStatement();
 						break;
 
 					// ASSEMBLE and INSERT statements are accepted only in computed variable
 					// scripts.
-					case Token.ASSEMBLE:
+					case Token.assembleTkn:
 						if (ParsingCompVarScript())
 						{
 							AssembleStatement();
@@ -1827,27 +1827,27 @@ namespace EvmeDex.Platform.Parser
 						}
 						break;
 
-					case Token.CLEAR:
+					case Token.clearTkn:
 						ClearStatement();
 						break;
 
-					case Token.COMMENT:
+					case Token.commentTkn:
 						CommentStatement();
 						break;
 
-					case Token.DECREMENT:
+					case Token.decrementTkn:
 						DecrementStatement();
 						break;
 
-					case Token.ERASE:
+					case Token.eraseTkn:
 						EraseStatement();
 						break;
 
-					case Token.EXPRESSION:
+					case Token.expressionPHolderTkn:
 						SetSyntaxError(Resources.EXPECTING_EXPRESSION);
 						break;
 
-					case Token.IF:
+					case Token.ifTkn:
 						if (PreParseIf())
 						{
 							IfStatement();
@@ -1856,26 +1856,26 @@ namespace EvmeDex.Platform.Parser
 
 					// ELSE IF, ELSE and END IF end this statement list so that the enclosing
 					// IfStatement can handle the next branch.
-					case Token.ELSIF:
+					case Token.elseIfTkn:
 						PreParseElseIf();
 						exitLoop = true;
 						break;
 
-					case Token.ELSE:
+					case Token.elseTkn:
 						PreParseElse();
 						exitLoop = true;
 						break;
 
-					case Token.ENDIF:
+					case Token.endIfTkn:
 						PreParseEndIf();
 						exitLoop = true;
 						break;
 
-					case Token.INCREMENT:
+					case Token.incrementTkn:
 						IncrementStatement();
 						break;
 
-					case Token.INSERT:
+					case Token.insertTkn:
 						if (ParsingCompVarScript())
 						{
 							InsertStatement();
@@ -1886,7 +1886,7 @@ namespace EvmeDex.Platform.Parser
 						}
 						break;
 
-					case Token.LIMIT:
+					case Token.limitTkn:
 						if (ParsingDialogScript())
 						{
 							LimitStatement();
@@ -1898,7 +1898,7 @@ namespace EvmeDex.Platform.Parser
 						break;
 
 					// REPEAT cannot appear inside a dialog script.
-					case Token.REPEAT:
+					case Token.repeatTkn:
 						if (ParsingDialogScript())
 						{
 							SetError(Resources.DA_NO_NESTED_REPEATS_IN_DLG, GetTokenRange());
@@ -1909,47 +1909,47 @@ namespace EvmeDex.Platform.Parser
 						}
 						break;
 
-					case Token.ENDREPEAT:
+					case Token.endRepeatTkn:
 						if (PreParseNextRepeat())
 						{
 							exitLoop = true;
 						}
 						break;
 
-					case Token.ENDWHILE:
+					case Token.endWhileTkn:
 						if (PreParseNextWhile())
 						{
 							exitLoop = true;
 						}
 						break;
 
-					case Token.SET:
+					case Token.setTkn:
 					case Token.SETCOUNT:
 						SetStatement();
 						break;
 
-					case Token.STEP:
+					case Token.stepTkn:
 						StepStatement();
 						break;
 
-					case Token.WHILE:
+					case Token.whileTkn:
 						WhileStatement();
 						break;
 
-					case Token.DEBUG:
+					case Token.debugTkn:
 						DebugStatement();
 						break;
 
-					case Token.Add:
-					case Token.Answered:
+					case Token.addTkn:
+					case Token.answeredTkn:
 					case Token.Assembled:
-					case Token.Insert:
+					case Token.insertTkn:
 					case Token.NoRepeat:
 					case Token.Remove:
 					case Token.Required:
 					case Token.Reset:
 					case Token.RestoreDefault:
-					case Token.Show:
+					case Token.showTkn:
 						if (ParsingDialogScript())
 						{
 							VariableModifierStatement();
@@ -1978,42 +1978,42 @@ namespace EvmeDex.Platform.Parser
 			Value operand = null;
 			switch (_token)
 			{
-				case Token.LitTxt:
+				case Token.textTkn:
 					operand = TextLitOperand();
 					break;
 
-				case Token.LitDec:
+				case Token.decimalTkn:
 					operand = DecimalLitOperand();
 					break;
 
-				case Token.LitInt:
+				case Token.integerTkn:
 					operand = IntegerLitOperand();
 					break;
 
-				case Token.LitTrue:
-				case Token.LitFalse:
+				case Token.trueTkn:
+				case Token.falseTkn:
 					operand = BooleanLitOperand();
 					break;
 
-				case Token.Variable:
-				case Token.Name:
+				case Token.varTkn:
+				case Token.identTkn:
 					operand = VariableOperand();
 					break;
 
-				case Token.LParen: //Parens
+				case Token.leftParenTkn: //Parens
 					operand = ParensOperand(expectedValType);
 					break;
 
-				case Token.LBrace: //Record literal
+				case Token.leftBraceTkn: //Record literal
 					operand = RecordLiteralOperand();
 					break;
 
-				case Token.LBracket: //List literal
+				case Token.leftSqrBrktTkn: //List literal
 					operand = ListLiteralOperand();
 					break;
 
 				// RESULT can be used only in a computed variable script that has a result type.
-				case Token.Result:
+				case Token.resultTkn:
 					if (!ParsingCompVarScript())
 						SetError(Resources.KEYWORD_IN_COMPVAR_ONLY, GetTokenRange(), GetTokenText());
 					else if (_scriptComp != null && _scriptComp.CompType == CompType.ComputedVariable &&
@@ -2027,7 +2027,7 @@ namespace EvmeDex.Platform.Parser
 					}
 					break;
 
-				case Token.ErrorText:
+				case Token.errorTextTkn:
 					if (ParsingDialogScript())
 					{
 						operand = ErrorTextOperand();
@@ -2038,24 +2038,24 @@ namespace EvmeDex.Platform.Parser
 					}
 					break;
 
-				case Token.Unanswered:
+				case Token.unansweredTkn:
 					operand = UnansweredOperand();
 					break;
 
-				case Token.COUNTER:
+				case Token.counterTkn:
 					operand = CounterOperand();
 					break;
 
-				case Token.PI:
+				case Token.piTkn:
 					operand = PiOperand();
 					break;
 
-				case Token.TAU:
+				case Token.tauTkn:
 					operand = TauOperand();
 					break;
 
 				case Token.PARANUM10:
-				case Token.PARANUM1:
+				case Token.paraNum1Tkn:
 				case Token.PARANUMA:
 				case Token.PARANUMa:
 				case Token.PARANUMI:
@@ -2066,29 +2066,29 @@ namespace EvmeDex.Platform.Parser
 					operand = ParaNumOperand();
 					break;
 
-				case Token.MY:
+				case Token.myTkn:
 					operand = MyOperand();
 					break;
 
-				case Token.ANSWERFILE:
+				case Token.answerFileTkn:
 				case Token.DOCUMENTTITLE:
 					operand = AnswerFileOperand();
 					break;
 
-				case Token.LANGUAGE:
+				case Token.languageTkn:
 					operand = LanguageOperand();
 					break;
 
-				case Token.ABSVAL:
+				case Token.absValueTkn:
 					operand = AbsoluteValueFunction();
 					break;
-				case Token.AGE:
+				case Token.ageTkn:
 					operand = AgeFunction();
 					break;
-				case Token.ANSWERED:
+				case Token.answeredTkn:
 					operand = AnsweredFunction();
 					break;
-				case Token.COUNT:
+				case Token.countTkn:
 					if (ParsingDialogScript())
 					{
 						SetError(Resources.NOT_ALLOWED_IN_DLG_SCRIPT, GetTokenRange(), "COUNT");
@@ -2099,29 +2099,29 @@ namespace EvmeDex.Platform.Parser
 						operand = CountFunction();
 					}
 					break;
-				case Token.DATEOF:
+				case Token.dateOfTkn:
 					operand = DateOfFunction();
 					break;
-				case Token.DAYOF:
+				case Token.dayOfTkn:
 					operand = DayOfFunction();
 					break;
-				case Token.DAYOFWEEK:
+				case Token.dayOfWeekTkn:
 					operand = DayOfWeekFunction();
 					break;
-				case Token.DAYSFROM:
+				case Token.daysFromTkn:
 					operand = DaysFromFunction();
 					break;
-				case Token.EXPRESSION:
+				case Token.expressionPHolderTkn:
 					// Mark all text up through here as part of the error range so the user
 					// knows that the item is invalid. Otherwise the content will be
 					// included in the literal text of the generated item.
 					SetSyntaxError(Resources.EXPECTING_EXPRESSION);
 					operand = null;
 					break;
-				case Token.FIRST:
+				case Token.firstTkn:
 					operand = FirstFunction();
 					break;
-				case Token.FORMAT:
+				case Token.formatTkn:
 					operand = FormatFunction();
 					break;
 				case Token.EXPR:
@@ -2131,88 +2131,88 @@ namespace EvmeDex.Platform.Parser
 					SetSyntaxError(Resources.EXPECTING_EXPRESSION);
 					operand = null;
 					break;
-				case Token.INTEGER:
+				case Token.integerTkn:
 					operand = IntegerFunction();
 					break;
-				case Token.LAST:
+				case Token.lastTkn:
 					operand = LastFunction();
 					break;
-				case Token.LENGTH:
+				case Token.lengthTkn:
 					operand = LengthFunction();
 					break;
-				case Token.MAX:
+				case Token.maxTkn:
 					operand = MaxFunction();
 					break;
-				case Token.MID:
+				case Token.midTkn:
 					operand = MidFunction();
 					break;
-				case Token.MIN:
+				case Token.minTkn:
 					operand = MinFunction();
 					break;
-				case Token.MONTHOF:
+				case Token.monthOfTkn:
 					operand = MonthOfFunction();
 					break;
-				case Token.MONTHSFROM:
+				case Token.monthsFromTkn:
 					operand = MonthsFromFunction();
 					break;
-				case Token.OTHER:
+				case Token.otherTkn:
 					operand = OtherFunction();
 					break;
-				case Token.POWER:
+				case Token.powerTkn:
 					operand = PowerFunction();
 					break;
-				case Token.EXP:
+				case Token.expTkn:
 					operand = ExpFunction();
 					break;
-				case Token.LN:
+				case Token.lnTkn:
 					operand = LnFunction();
 					break;
-				case Token.LOG:
+				case Token.logTkn:
 					operand = LogFunction();
 					break;
-				case Token.SQRT:
+				case Token.sqrtTkn:
 					operand = SqrtFunction();
 					break;
-				case Token.FLOOR:
+				case Token.floorTkn:
 					operand = FloorFunction();
 					break;
-				case Token.CEILING:
+				case Token.ceilingTkn:
 					operand = CeilingFunction();
 					break;
-				case Token.FUTUREVALUE:
+				case Token.futureValueTkn:
 					operand = FutureValueFunction();
 					break;
-				case Token.PRESENTVALUE:
+				case Token.presentValueTkn:
 					operand = PresentValueFunction();
 					break;
-				case Token.RATE:
+				case Token.rateTkn:
 					operand = RateFunction();
 					break;
-				case Token.TERM:
+				case Token.termTkn:
 					operand = TermFunction();
 					break;
-				case Token.PAYMENT:
+				case Token.paymentTkn:
 					operand = PaymentFunction();
 					break;
-				case Token.REPLACE:
+				case Token.replaceTkn:
 					operand = ReplaceFunction();
 					break;
-				case Token.ROUND:
+				case Token.roundTkn:
 					operand = RoundFunction();
 					break;
 				case Token.SELECTED:
 					operand = SelectionFunction();
 					break;
-				case Token.SPACE:
+				case Token.spaceTkn:
 					operand = SpaceFunction();
 					break;
-				case Token.STRIP:
+				case Token.stripTkn:
 					operand = StripFunction();
 					break;
-				case Token.TRIM:
+				case Token.trimTkn:
 					operand = TrimFunction();
 					break;
-				case Token.SUM:
+				case Token.sumTkn:
 					if (ParsingDialogScript())
 					{
 						SetError(Resources.NOT_ALLOWED_IN_DLG_SCRIPT, GetTokenRange(), "SUM");
@@ -2223,22 +2223,22 @@ namespace EvmeDex.Platform.Parser
 						operand = SumNumFunction();
 					}
 					break;
-				case Token.TODAY:
+				case Token.todayTkn:
 					operand = TodayFunction();
 					break;
-				case Token.TRUNCATE:
+				case Token.truncateTkn:
 					operand = TruncateFunction();
 					break;
-				case Token.UNION:
+				case Token.unionTkn:
 					operand = UnionFunction();
 					break;
-				case Token.VALUE:
+				case Token.valueTkn:
 					operand = ValueFunction();
 					break;
-				case Token.YEAROF:
+				case Token.yearOfTkn:
 					operand = YearOfFunction();
 					break;
-				case Token.YEARSFROM:
+				case Token.yearsFromTkn:
 					operand = YearsFromFunction();
 					break;
 				case Token.REM:
@@ -2247,7 +2247,7 @@ namespace EvmeDex.Platform.Parser
 				case Token.POS:
 					operand = PositionFunction();
 					break;
-				case Token.ZERO:
+				case Token.zeroTkn:
 					operand = ZeroFunction();
 					break;
 
@@ -2265,7 +2265,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					SetSyntaxError(Resources.EXPECTING_EXPRESSION);
 				}
-				else if (_token == Token.Variable || _token == Token.Name)
+				else if (_token == Token.varTkn || _token == Token.identTkn)
 				{
 					SetError(Resources.DA_COMP_NOT_FOUND, GetTokenRange(), GetTokenText());
 				}
@@ -2281,7 +2281,7 @@ namespace EvmeDex.Platform.Parser
 		{
 			// Language code tokens must stay contiguous in the enum, directly after LANGUAGE. For
 			// example, LANGUAGE + 1 is the first code and LANGUAGE + 25 the last.
-			return token > Token.LANGUAGE && token <= Token.LANGUAGE + LANGUAGE_CODE_COUNT;
+			return token > Token.languageTkn && token <= Token.languageTkn + LANGUAGE_CODE_COUNT;
 		}
 
 		protected virtual Value ParensOperand(ValType expectedValType)
@@ -2295,7 +2295,7 @@ namespace EvmeDex.Platform.Parser
 			if (operand != null)
 			{
 				// Need closing ')'
-				if (_token != Token.RParen)
+				if (_token != Token.rightParenTkn)
 				{
 					SetSyntaxError(Resources.R_PAREN_EXPECTED);
 					operand = null;
@@ -2324,10 +2324,10 @@ namespace EvmeDex.Platform.Parser
 			// Skip over the '{'
 			GetNextNonCommentToken();
 			BeginRecordLiteral();
-			while (_token != Token.RBrace)
+			while (_token != Token.rightBraceTkn)
 			{
 				// Characters come through as expression tokens, so just require a name token
-				if (_token != Token.Name)
+				if (_token != Token.identTkn)
 				{
 					SetSyntaxError(Resources.EXPECTING_RECORD_FIELD_NAME);
 					return null;
@@ -2342,7 +2342,7 @@ namespace EvmeDex.Platform.Parser
 				fieldNames.Add(fieldName);
 				// Skip over the field name
 				GetNextToken();
-				if (_token != Token.COLON)
+				if (_token != Token.colonTkn)
 				{
 					SetSyntaxError(Resources.EXPECTING_COLON);
 					return null;
@@ -2365,12 +2365,12 @@ namespace EvmeDex.Platform.Parser
 
 				EndRecordLiteralExpression();
 				SkipComments();
-				if (_token != Token.Comma && _token != Token.RBrace)
+				if (_token != Token.commaTkn && _token != Token.rightBraceTkn)
 				{
 					SetSyntaxError(Resources.EXPECTING_COMMA_OR_RIGHT_BRACE);
 					return null;
 				}
-				if (_token == Token.Comma)
+				if (_token == Token.commaTkn)
 					GetNextNonCommentToken();
 			}
 			EndRecordLiteral(fieldValues.Count);
@@ -2395,7 +2395,7 @@ namespace EvmeDex.Platform.Parser
 
 			GetNextNonCommentToken();
 			BeginListLiteral();
-			while (_token != Token.RBracket)
+			while (_token != Token.rightSqrBrktTkn)
 			{
 				BeginListLiteralExpression();
 				exprStart = GetTokenStart();
@@ -2435,12 +2435,12 @@ namespace EvmeDex.Platform.Parser
 					vals.Add(val);
 				}
 				SkipComments();
-				if (_token != Token.Comma && _token != Token.RBracket)
+				if (_token != Token.commaTkn && _token != Token.rightSqrBrktTkn)
 				{
 					SetSyntaxError(Resources.EXPECTING_COMMA_OR_RIGHT_BRACKET);
 					return null;
 				}
-				if (_token == Token.Comma)
+				if (_token == Token.commaTkn)
 					GetNextNonCommentToken();
 			}
 			EndListLiteral(valueCount);
@@ -3116,7 +3116,7 @@ namespace EvmeDex.Platform.Parser
 
 		protected void SkipComments(bool allowEscSeq = true)
 		{
-			while (_token == Token.COMMENT && ContParsing())
+			while (_token == Token.commentTkn && ContParsing())
 			{
 				GetNextToken(allowEscSeq);
 			}
@@ -3143,20 +3143,20 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		protected Int32 GetTokenStart()
 		{
-			if (_scanner == null || _token == Token.Unknown)
+			if (_scanner == null || _token == Token.unknownTkn)
 				return 0;
 			int sourceLength = _scanner.GetSourceText().Length;
-			if (_token == Token.EOF)
+			if (_token == Token.endOfSrcTkn)
 				return sourceLength;
 			return Math.Max(0, Math.Min(_scanner.GetTokenStart(), sourceLength));
 		}
 
 		protected Int32 GetTokenEnd()
 		{
-			if (_scanner == null || _token == Token.Unknown)
+			if (_scanner == null || _token == Token.unknownTkn)
 				return 0;
 			int sourceLength = _scanner.GetSourceText().Length;
-			if (_token == Token.EOF)
+			if (_token == Token.endOfSrcTkn)
 				return sourceLength;
 			return Math.Max(Math.Max(0, Math.Min(_scanner.GetTokenStart(), sourceLength)),
 											Math.Min(_scanner.GetTokenEnd(), sourceLength));
@@ -3180,12 +3180,12 @@ namespace EvmeDex.Platform.Parser
 
 		protected ScriptRange GetTokenRange()
 		{
-			if (_scanner == null || _token == Token.Unknown)
+			if (_scanner == null || _token == Token.unknownTkn)
 				return ScriptRange.Empty;
 
 			int sourceLength = _scanner.GetSourceText().Length;
 
-			if (_token == Token.EOF)
+			if (_token == Token.endOfSrcTkn)
 				return ScriptRange.Create(sourceLength);
 
 			int tokenStart = Math.Max(0, Math.Min(_scanner.GetTokenStart(), sourceLength));
@@ -3235,7 +3235,7 @@ namespace EvmeDex.Platform.Parser
 
 		protected void ScanToFieldEnd()
 		{
-			while (ContParsing() && _token != Token.EOF)
+			while (ContParsing() && _token != Token.endOfSrcTkn)
 			{
 				GetNextToken();
 			}
@@ -3467,7 +3467,7 @@ namespace EvmeDex.Platform.Parser
 				if ((valType == ValType.Text || valType == ValType.AltText) || listType)
 				{
 					GetNextFormatToken();
-					if (_token == Token.Name)
+					if (_token == Token.identTkn)
 					{
 						format.AppendString(GetFormatTokenText());
 						formatParsed = true;
@@ -3494,7 +3494,7 @@ namespace EvmeDex.Platform.Parser
 			if (_token == Token.FORMAT_SEP)
 			{
 				GetNextFormatToken();
-				if (_token == Token.Name)
+				if (_token == Token.identTkn)
 				{
 					format.AppendString(GetFormatTokenText());
 					formatParsed = true;
@@ -3537,7 +3537,7 @@ namespace EvmeDex.Platform.Parser
 					// \codeOptions subform as well as the one for the keys
 					// file and sort keys
 					GetNextFormatToken();
-					if (_token == Token.Name)
+					if (_token == Token.identTkn)
 					{
 						String fmtKeys = GetFormatTokenText();
 						String fmtKeyTxt = fmtKeys.Substring(1, fmtKeys.Length-1);
@@ -3578,7 +3578,7 @@ namespace EvmeDex.Platform.Parser
 				if (valType == ValType.MultipleChoice && _token == Token.FORMAT_SEP)
 				{
 					GetNextFormatToken();
-					if (_token == Token.Name)
+					if (_token == Token.identTkn)
 					{
 						compName = GetFormatTokenText();
 						Int32 localIndex;
@@ -3632,7 +3632,7 @@ namespace EvmeDex.Platform.Parser
 				if (valType == ValType.MultipleChoice && _token == Token.FORMAT_SEP)
 				{
 					GetNextFormatToken();
-					if (_token == Token.Name)
+					if (_token == Token.identTkn)
 					{
 						compName = GetFormatTokenText();
 						// Only "S" is accepted in this position.
@@ -3693,7 +3693,7 @@ namespace EvmeDex.Platform.Parser
 			else
 			{
 				String sFormatString = Resources.VAL_BAD_NEGATE;
-				if (opToken == Token.OptAdd)
+				if (opToken == Token.plusTkn)
 				{
 					sFormatString = Resources.VAL_BAD_POSITIVE;
 				}
@@ -3710,31 +3710,31 @@ namespace EvmeDex.Platform.Parser
 			String sFormatString;
 			switch (opToken)
 			{
-				case Token.OptAdd:
+				case Token.plusTkn:
 					sFormatString = Resources.VAL_BAD_ADD;
 					break;
 
-				case Token.OptSub:
+				case Token.minusTkn:
 					sFormatString = Resources.VAL_BAD_SUBTRACT;
 					break;
 
-				case Token.OptMult:
+				case Token.multiplyTkn:
 					sFormatString = Resources.VAL_BAD_MULTIPLY;
 					break;
 
-				case Token.OptDiv:
+				case Token.divideTkn:
 					sFormatString = Resources.VAL_BAD_DIVIDE;
 					break;
 
-				case Token.OptAnd:
+				case Token.andTkn:
 					sFormatString = Resources.VAL_BAD_AND;
 					break;
 
-				case Token.OptOr:
+				case Token.orTkn:
 					sFormatString = Resources.VAL_BAD_OR;
 					break;
 
-				case Token.OptEQ:
+				case Token.equalTkn:
 					sFormatString = Value.IsListType(leftValType) ? Resources.VAL_BAD_LIST_COMPARE : Resources.VAL_BAD_COMPARE;
 					break;
 
@@ -3766,29 +3766,29 @@ namespace EvmeDex.Platform.Parser
 			{
 				switch (token)
 				{
-					case Token.EOF:
+					case Token.endOfSrcTkn:
 						typeName = Resources.SC_END_OF_SCRIPT;
 						break;
 
-					case Token.COMMENT:
+					case Token.commentTkn:
 						typeName = Resources.SC_COMMENT;
 						break;
 
-					case Token.Variable:
+					case Token.varTkn:
 						typeName = Resources.SC_VARIABLE_1;
 						break;
 
-					case Token.LitTxt:
+					case Token.textTkn:
 						typeName = Resources.SC_TEXT_VALUE;
 						break;
 
-					case Token.LitInt:
-					case Token.LitDec:
+					case Token.integerTkn:
+					case Token.decimalTkn:
 						typeName = Resources.SC_NUMBER;
 						break;
 
-					case Token.LitFalse:
-					case Token.LitTrue:
+					case Token.falseTkn:
+					case Token.trueTkn:
 						typeName = Resources.SC_LOGICAL_VALUE;
 						break;
 
@@ -3808,144 +3808,141 @@ namespace EvmeDex.Platform.Parser
 
 					// Operators
 					case Token.OptHash:
-					case Token.OptAdd:
-					case Token.OptSub:
-					case Token.OptMult:
-					case Token.OptDiv:
-					case Token.OptAnd:
-					case Token.OptOr:
-					case Token.OptEQ:
-					case Token.LT:
-					case Token.LTE:
-					case Token.EQEQ:
-					case Token.NE:
-					case Token.GT:
-					case Token.GTE:
+					case Token.plusTkn:
+					case Token.minusTkn:
+					case Token.multiplyTkn:
+					case Token.divideTkn:
+					case Token.andTkn:
+					case Token.orTkn:
+					case Token.equalTkn:
+					case Token.lessThanTkn:
+					case Token.lessThanEquTkn:
+					case Token.notEqualTkn:
+					case Token.greaterThanTkn:
+					case Token.greaterThanEquTkn:
 						typeName = Resources.SC_OPERATOR;
 						break;
 
 					// Symbols
 					case Token.OptDeny: // /L/
-					case Token.LParen: // (
-					case Token.RParen: // )
-					case Token.Comma: // ,
-					case Token.COLON: // :
-					case Token.SEMI: // ;
-					case Token.LBracket: // [
-					case Token.RBracket: // ]
+					case Token.leftParenTkn: // (
+					case Token.rightParenTkn: // )
+					case Token.commaTkn: // ,
+					case Token.colonTkn: // :
+					case Token.semiColonTkn: // ;
+					case Token.leftSqrBrktTkn: // [
+					case Token.rightSqrBrktTkn: // ]
 					case Token.CARET: // ^
-					case Token.PERIOD: // .
-					case Token.LBrace: // {
-					case Token.RBrace: // }
+					case Token.periodTkn: // .
+					case Token.leftBraceTkn: // {
+					case Token.rightBraceTkn: // }
 						typeName = Resources.SC_SYMBOL;
 						break;
 
 					// Keywords
-					case Token.AND:
-					case Token.OR:
-					case Token.NOT:
-					case Token.IF:
-					case Token.ELSIF:
-					case Token.ELSE:
-					case Token.ENDIF:
-					case Token.REPEAT:
-					case Token.LIMIT:
+					case Token.andTkn:
+					case Token.orTkn:
+					case Token.notTkn:
+					case Token.ifTkn:
+					case Token.elseIfTkn:
+					case Token.elseTkn:
+					case Token.endIfTkn:
+					case Token.repeatTkn:
+					case Token.limitTkn:
 					case Token.VERIFY:
 					case Token.RANGE:
-					case Token.LIST:
-					case Token.NEXT:
-					case Token.ENDREPEAT:
-					case Token.INSERT:
-					case Token.ENDINSERT:
-					case Token.ASK:
+					case Token.listTkn:
+					case Token.nextTkn:
+					case Token.endRepeatTkn:
+					case Token.insertTkn:
+					case Token.endInsertTkn:
+					case Token.askTkn:
 					case Token.BEFORE:
 					case Token.AFTER:
 					case Token.SORTED_UNIQUE:
 					case Token.SORTED_BY:
-					case Token.PLAY:
-					case Token.STEP:
-					case Token.Add:
-					case Token.Answered:
+					case Token.playTkn:
+					case Token.stepTkn:
+					case Token.addTkn:
+					case Token.answeredTkn:
 					case Token.Assembled:
-					case Token.Insert:
 					case Token.NoRepeat:
 					case Token.Remove:
 					case Token.Required:
 					case Token.Reset:
 					case Token.RestoreDefault:
-					case Token.Show:
-					case Token.WHILE:
-					case Token.ENDWHILE:
-					case Token.INCREMENT:
-					case Token.DECREMENT:
-					case Token.SPAN:
-					case Token.ENDSPAN:
+					case Token.showTkn:
+					case Token.whileTkn:
+					case Token.endWhileTkn:
+					case Token.incrementTkn:
+					case Token.decrementTkn:
+					case Token.spanTkn:
+					case Token.endSpanTkn:
 					case Token.DESCENDING:
-					case Token.Unanswered:
+					case Token.unansweredTkn:
 					case Token.RECORD:
-					case Token.SET:
+					case Token.setTkn:
 					case Token.RECORDS:
-					case Token.DEBUG:
+					case Token.debugTkn:
 					case Token.SELECT_UNIQUE:
 					case Token.SELECT_BY:
-					case Token.LANGUAGE:
-					case Token.ADD:
-					case Token.CLEAR:
+					case Token.languageTkn:
+					case Token.clearTkn:
 					case Token.SETCOUNT:
 						typeName = Resources.SC_KEYWORD;
 						break;
 
 					// Months
-					case Token.JANUARY:
-					case Token.FEBRUARY:
-					case Token.MARCH:
-					case Token.APRIL:
-					case Token.MAY:
-					case Token.JUNE:
-					case Token.JULY:
-					case Token.AUGUST:
-					case Token.OCTOBER:
-					case Token.SEPTEMBER:
-					case Token.NOVEMBER:
-					case Token.DECEMBER:
+					case Token.janTkn:
+					case Token.febTkn:
+					case Token.marTkn:
+					case Token.aprTkn:
+					case Token.mayTkn:
+					case Token.junTkn:
+					case Token.julTkn:
+					case Token.augTkn:
+					case Token.octTkn:
+					case Token.sepTkn:
+					case Token.novTkn:
+					case Token.decTkn:
 						typeName = Resources.SC_MONTH;
 						break;
 
 					// Functions
-					case Token.AGE:
-					case Token.ANSWERED:
-					case Token.COUNT:
-					case Token.DAYSFROM:
-					case Token.FIRST:
-					case Token.LAST:
-					case Token.MAX:
-					case Token.MID:
-					case Token.MIN:
-					case Token.MONTHSFROM:
-					case Token.ROUND:
-					case Token.YEARSFROM:
-					case Token.ZERO:
-					case Token.SUM:
+					case Token.ageTkn:
+					case Token.answeredTkn:
+					case Token.countTkn:
+					case Token.daysFromTkn:
+					case Token.firstTkn:
+					case Token.lastTkn:
+					case Token.maxTkn:
+					case Token.midTkn:
+					case Token.minTkn:
+					case Token.monthsFromTkn:
+					case Token.roundTkn:
+					case Token.yearsFromTkn:
+					case Token.zeroTkn:
+					case Token.sumTkn:
 					case Token.REM:
 					case Token.POS:
-					case Token.INTEGER:
-					case Token.REPLACE:
-					case Token.SPACE:
-					case Token.STRIP:
-					case Token.VALUE:
-					case Token.TRIM:
+					case Token.integerTkn:
+					case Token.replaceTkn:
+					case Token.spaceTkn:
+					case Token.stripTkn:
+					case Token.valueTkn:
+					case Token.trimTkn:
 						typeName = Resources.SC_FUNCTION;
 						break;
 
 					// System variables
-					case Token.ANSWERFILE:
-					case Token.COUNTER:
-					case Token.TODAY:
-					case Token.Result:
-					case Token.ErrorText:
+					case Token.answerFileTkn:
+					case Token.counterTkn:
+					case Token.todayTkn:
+					case Token.resultTkn:
+					case Token.errorTextTkn:
 					case Token.DOCUMENTTITLE:
-					case Token.PI:
-					case Token.TAU:
+					case Token.piTkn:
+					case Token.tauTkn:
 						typeName = Resources.SC_SYS_VAR;
 						break;
 
@@ -4274,8 +4271,8 @@ namespace EvmeDex.Platform.Parser
 			// Dot commands are the token range FONT_CMD to BACKSLASH_ESCAPE, plus a few
 			// punctuation tokens.
 			return _token >= Token.FONT_CMD && _token <= Token.BACKSLASH_ESCAPE ||
-				_token == Token.SEMI || _token == Token.Comma || _token == Token.CARET ||
-				_token == Token.FORMAT_SEP || _token == Token.OptHash || _token == Token.PERIOD;
+				_token == Token.semiColonTkn || _token == Token.commaTkn || _token == Token.CARET ||
+				_token == Token.FORMAT_SEP || _token == Token.OptHash || _token == Token.periodTkn;
 		}
 
 		protected bool ParseDotCommand(out String syntaxErrorText)
@@ -4285,12 +4282,12 @@ namespace EvmeDex.Platform.Parser
 			GetNextToken();
 			if (firstToken == Token.FONT_CMD)
 			{
-				if (_token == Token.LitTxt)
+				if (_token == Token.textTkn)
 					GetNextToken();
 			}
 			else if (firstToken == Token.SIZE_CMD || firstToken == Token.STYLE_CMD)
 			{
-				if (_token == Token.LitTxt)
+				if (_token == Token.textTkn)
 					GetNextToken();
 				else
 					syntaxErrorText = Resources.DA_EXPECT_TEXT_VALUE;
@@ -4298,14 +4295,14 @@ namespace EvmeDex.Platform.Parser
 			else if (firstToken == Token.ZOOM_CMD)
 			{
 				// ZOOM accepts a number with an optional sign.
-				if (_token == Token.LitInt || _token == Token.LitDec)
+				if (_token == Token.integerTkn || _token == Token.decimalTkn)
 				{
 					GetNextToken();
 				}
-				else if (_token == Token.OptSub || _token == Token.OptAdd)
+				else if (_token == Token.minusTkn || _token == Token.plusTkn)
 				{
 					GetNextToken();
-					if (_token == Token.LitInt || _token == Token.LitDec)
+					if (_token == Token.integerTkn || _token == Token.decimalTkn)
 					{
 						GetNextToken();
 					}
@@ -4345,11 +4342,11 @@ namespace EvmeDex.Platform.Parser
 				}
 				scanner.SetSourceText(fieldText);
 				Token tkn = scanner.GetToken(true);
-				if (tkn == Token.ENDREPEAT)
+				if (tkn == Token.endRepeatTkn)
 				{
 					depth--;
 				}
-				else if (tkn == Token.REPEAT)
+				else if (tkn == Token.repeatTkn)
 				{
 					depth++;
 				}

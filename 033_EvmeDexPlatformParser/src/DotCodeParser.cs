@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         internal static int GetNumberLiteral(IScanner scanner, Token token)
         {
-            if (token == Token.kuscIntLiteral)
+            if (token == Token.integerTkn)
                 return Util.StrToInt(scanner.GetTokenText(), 0);
 
             return (int)Util.StrToDouble(scanner.GetTokenText(), 0);
@@ -83,12 +83,11 @@ namespace EvmeDex.Platform.Parser
 
 			switch (tkn) 
 			{
-				case Token.kuscAskField:
-                case Token.kuscIfField:
-                case Token.kuscElseField:
-                case Token.kuscEndifField:
-                case Token.kuscElseIfField:
-                case Token.kuscEndIfField:
+				case Token.askTkn:
+                case Token.ifTkn:
+                case Token.elseTkn:
+                case Token.endIfTkn:
+                case Token.elseIfTkn:
 				{
 					// first insert any field text.
 					bool bCanInsert;
@@ -120,7 +119,7 @@ namespace EvmeDex.Platform.Parser
 					}
 
 					tkn = _scanner.GetToken(true);
-					if (tkn == Token.kuscStringLiteral) 
+					if (tkn == Token.textTkn) 
 					{
 						// new set of punctuation
 						if (!_destStack.IsEmpty() && _destStack.GetTopPunctStack().Push()) 
@@ -146,7 +145,7 @@ namespace EvmeDex.Platform.Parser
 									if (tkn == Token.kuscGroup)
 									{
 										tkn = _scanner.GetToken(true);
-										if (tkn == Token.kuscStringLiteral) 
+										if (tkn == Token.textTkn) 
 										{
 											i++;	// doing nested punct
 										} 
@@ -226,7 +225,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 			
-				case Token.kuscItalicBegin :
+				case Token.italicsBeginDotCmdTkn :
 				{
 
 					if (IsSettingHiddenMarkers()) {
@@ -237,7 +236,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscItalicEnd :
+				case Token.italicsEndDotCmdTkn :
 				{
 					_pFP.EndCharProp(CharProp.kbItalic);
 
@@ -248,7 +247,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscFontNameBegin :
+				case Token.fontBeginDotCmdTkn :
 				{
 
 					if (IsSettingHiddenMarkers()) {
@@ -266,7 +265,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscFontNameEnd :
+				case Token.fontEndDotCmdTkn :
 				{
 					// A failed EndFontName records the processor's error text, which makes
 					// ParseField and ParseDotCmds return false.
@@ -283,7 +282,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscUnderlineBegin :
+				case Token.underlineBeginDotCmdTkn :
 				{
 
 					if (IsSettingHiddenMarkers()) {
@@ -294,7 +293,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscUnderlineEnd :
+				case Token.underlineEndDotCmdTkn :
 				{
 					_pFP.EndCharProp(CharProp.kbUnderline);
 					if (IsSettingHiddenMarkers()) {
@@ -305,7 +304,7 @@ namespace EvmeDex.Platform.Parser
 				}
 
 
-				case Token.kuscAllCapsBegin :
+				case Token.allCapsBeginDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -315,7 +314,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscAllCapsEnd :
+				case Token.allCapsEndDotCmdTkn :
 				{
 					_pFP.EndCharProp(CharProp.kbAllCaps);
 
@@ -347,7 +346,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscLinkBegin :
+				case Token.webLinkBeginDotCmdTkn :
 				{
 
 					if (IsSettingHiddenMarkers()) {
@@ -356,12 +355,12 @@ namespace EvmeDex.Platform.Parser
 
 					// Without a string literal no link is opened, but LinkEnd still calls EndLink.
 					tkn = _scanner.GetToken(true); // should be a string
-					if (tkn == Token.kuscStringLiteral)
+					if (tkn == Token.textTkn)
 						_pFP.BeginLink(_scanner.GetTokenText());
 					break;
 				}
 
-				case Token.kuscLinkEnd :
+				case Token.webLinkEndDotCmdTkn :
 				{
 					_pFP.EndLink();
 
@@ -394,7 +393,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscFontZoomBegin :
+				case Token.fontSizeBeginDotCmdTkn :
                     {
 
                     if (IsSettingHiddenMarkers()) {
@@ -404,9 +403,9 @@ namespace EvmeDex.Platform.Parser
                     tkn = _scanner.GetToken(true);
                     // A zoom is applied only with an explicit sign: "+2" gives 2, "-2" gives -2.
                     // Without a sign no zoom begins, though FontZoomEnd still calls EndFontZoom.
-                    if (tkn == Token.kuscPlusSign || tkn == Token.kuscMinusSign)
+                    if (tkn == Token.plusTkn || tkn == Token.minusTkn)
                     {
-                        bool bNeg = (tkn == Token.kuscMinusSign);
+                        bool bNeg = (tkn == Token.minusTkn);
                         tkn = _scanner.GetToken(true);
                         int iZoomLevel = GetNumberLiteral(_scanner, tkn);
                         if (bNeg)
@@ -417,7 +416,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscFontZoomEnd :
+				case Token.fontSizeEndDotCmdTkn :
 				{
 					_pFP.EndFontZoom();
 
@@ -450,7 +449,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscOpenQuote :
+				case Token.leftApostropheDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -464,7 +463,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscCloseQuote :
+				case Token.rightApostropheDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -478,7 +477,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscOpenDblQuote :
+				case Token.leftQuoteDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -493,7 +492,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscCloseDblQuote :
+				case Token.rightQuoteDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -507,7 +506,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscOpenParen :
+				case Token.leftParenTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -521,7 +520,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscCloseParen :
+				case Token.rightParenTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -563,7 +562,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscNonbreakingHyphen :
+				case Token.nonBreakHyphenDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -708,7 +707,7 @@ namespace EvmeDex.Platform.Parser
 				}
 
 				
-				case Token.kuscCorrectAToAn :
+				case Token.anDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -749,15 +748,15 @@ namespace EvmeDex.Platform.Parser
 
 				// The token is read with false, unlike the other reads in this method.
 				case Token.kuscIncludeField :
-					if (_scanner.GetToken(false) == Token.kuscStringLiteral)
+					if (_scanner.GetToken(false) == Token.textTkn)
 						_pFP.InsertFile(_scanner.GetTokenText());
 					break;
 
-				case Token.kuscMergeParagraphs :
+				case Token.mergeParagraphDotCmdTkn :
 					_pFP.MergeParagraphs();
 					break;
 
-				case Token.kuscReverseMergeParagraphs:
+				case Token.mergeParagraphReverseDotCmdTkn:
 					_pFP.ReverseMergeParagraphs();
 					break;
 
@@ -767,7 +766,7 @@ namespace EvmeDex.Platform.Parser
 					if (_bConnToTpl)
 					{
 						_pFP.InsertHiddenField(_fldText);
-						if (tkn == Token.kuscEOFile)
+						if (tkn == Token.endOfSrcTkn)
 							_bInMergedText = false;
 						else if (IsMergeFieldToken(tkn))
 							_bInMergedText = true;
@@ -807,39 +806,39 @@ namespace EvmeDex.Platform.Parser
 		{
 			switch(tkn)
 			{
-				case Token.kuscRepeatField:
-				case Token.kuscEndRepeatField:
-				case Token.kuscSpanField:
-				case Token.kuscEndSpanField:
-				case Token.kuscFilterField:
+				case Token.repeatTkn:
+				case Token.endRepeatTkn:
+				case Token.spanTkn:
+				case Token.endSpanTkn:
+				case Token.filterTkn:
 				case Token.kuscSortField:
-				case Token.kuscInsertField:
-				case Token.kuscConcealField:
-				case Token.kuscDefaultField:
-				case Token.kuscSetField:
-				case Token.kuscLimitField:
-				case Token.kuscFormatField:
-				case Token.kuscLanguageField:
-				case Token.kuscQuitField:
+				case Token.insertTkn:
+				case Token.concealTkn:
+				case Token.defaultTkn:
+				case Token.setTkn:
+				case Token.limitTkn:
+				case Token.formatTkn:
+				case Token.languageTkn:
+				case Token.endOfSrcTkn:
 				case Token.kuscRegionField:
 				case Token.kuscEndregionField:
 				case Token.kuscIthRegionField:
 				case Token.kuscCaseField:
 				case Token.kuscEndcaseField:
-				case Token.kuscAddField:
-				case Token.kuscClearField:
-				case Token.kuscAssembleField:
-				case Token.kuscCommentField:
-				case Token.kuscLineBreak:
-				case Token.kuscPageBreak:
+				case Token.addTkn:
+				case Token.clearTkn:
+				case Token.assembleTkn:
+				case Token.commentTkn:
+				case Token.lineBreakDotCmdTkn:
+				case Token.pageBreakDotCmdTkn:
 				case Token.kuscColumnBreak:
 				case Token.kuscSectionBreak:
-				case Token.kuscTabField:
-				case Token.kuscHeaderField:
-				case Token.kuscFooterField:
+				case Token.tabCharDotCmdTkn:
+				case Token.headerTkn:
+				case Token.footerTkn:
 				case Token.kuscIndentField:
 				case Token.kuscCenterField:
-				case Token.kuscTableField:
+				case Token.tableTkn:
 					return false;
 				default:
 					return true;

@@ -239,7 +239,7 @@ namespace EvmeDex.Platform.Parser
 						// the name's position after renaming, so later edits go to the right
 						// place.
 						_mcRefUpdater = new MCRefUpdater(_parseItem.ComponentContext, _scanner, _mcFormats, origName, _createTextVar);
-						_mcRefUpdater.OnNext(Token.MergeFieldName, origName,
+						_mcRefUpdater.OnNext(Token.identTkn, origName,
 							ScriptRange.Create(GetTokenStart() + replacedName.Length - origName.Length, GetTokenStart() + replacedName.Length));
 					}
 
@@ -701,7 +701,7 @@ namespace EvmeDex.Platform.Parser
 					_createTextVar);
 			}
 
-			while (ContParsing() && _token != Token.EndOfScanner)
+			while (ContParsing() && _token != Token.endOfSrcTkn)
 			{
 				if (!processingFormatTokens)
 				{
@@ -710,9 +710,9 @@ namespace EvmeDex.Platform.Parser
 
 				// Every token, including format tokens, is recorded before any rewrite, so
 				// recorded ranges match the text as scanned.
-				_mcRefUpdater?.OnNext(_token, _token == Token.MergeFieldName && processingFormatTokens ? GetFormatTokenText() : GetTokenText(), GetTokenRange());
+				_mcRefUpdater?.OnNext(_token, _token == Token.identTkn && processingFormatTokens ? GetFormatTokenText() : GetTokenText(), GetTokenRange());
 
-				if (_token == Token.MergeFieldName)
+				if (_token == Token.identTkn)
 				{
 					string mergeField = processingFormatTokens ? GetFormatTokenText() : GetTokenText();
 					bool useFormatComponents = processingFormatTokens && !UseFormatComponents();
@@ -784,7 +784,7 @@ namespace EvmeDex.Platform.Parser
 						}
 					}
 				}
-				else if (_token == Token.TextLiteral)
+				else if (_token == Token.textTkn)
 				{
 					string s = GetTokenText();
 					string sRes = ParseLiteralText(s);
@@ -798,7 +798,7 @@ namespace EvmeDex.Platform.Parser
 					// A bookmark reference names a file only when assemblies are searched, so it
 					// is rewritten only then.
 					GetNextToken(false);
-					if (_token == Token.TextLiteral && _bLookInAssembles)
+					if (_token == Token.textTkn && _bLookInAssembles)
 					{
 						FindReplaceFilename();
 					}
@@ -806,7 +806,7 @@ namespace EvmeDex.Platform.Parser
 				else if (_token == Token.Include)
 				{
 					GetNextToken(false);
-					if (_token == Token.TextLiteral)
+					if (_token == Token.textTkn)
 					{
 						FindReplaceFilename();
 					}
@@ -854,14 +854,14 @@ namespace EvmeDex.Platform.Parser
 			bool detectedNameType;
 			Platform.Components.Component[] location = null;
 
-			while (ContParsing() && _token != Token.EndOfScanner)
+			while (ContParsing() && _token != Token.endOfSrcTkn)
 			{
 				detectedNameType = detector.TryDetectName(_token, out var nameKind, out var _, out var _,
 					out var recordComp, out location, out var index);
 
 				switch (_token)
 				{
-					case Token.MergeFieldName:
+					case Token.identTkn:
 						if (_scriptComp != null && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out bool isParam, out int locIndex))
 						{
 							if (detectedNameType)
@@ -904,7 +904,7 @@ namespace EvmeDex.Platform.Parser
 							}
 						}
 						break;
-					case Token.TextLiteral:
+					case Token.textTkn:
 					{
 						string s = GetTokenText();
 						string sRes = ParseLiteralText(s);
@@ -916,14 +916,14 @@ namespace EvmeDex.Platform.Parser
 					break;
 					case Token.BookmarkRef:
 						GetNextToken(false);
-						if (_token == Token.TextLiteral && _bLookInAssembles)
+						if (_token == Token.textTkn && _bLookInAssembles)
 						{
 							FindReplaceFilename();
 						}
 						break;
 					case Token.Include:
 						GetNextToken(false);
-						if (_token == Token.TextLiteral)
+						if (_token == Token.textTkn)
 						{
 							FindReplaceFilename();
 						}
@@ -945,8 +945,8 @@ namespace EvmeDex.Platform.Parser
                             case Token.XPath:
                                 break;
                             default:
-                                if ((_scriptComp != null && _token == Token.MergeFieldName && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out bool _, out int _))
-									|| (_optSrcComp != null && _token == Token.MergeFieldName && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out int _)))
+                                if ((_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out bool _, out int _))
+									|| (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out int _)))
 								{
 									// skip script and record comps (otherwise LogUndefinedComp will be called)
                                 }
@@ -962,10 +962,10 @@ namespace EvmeDex.Platform.Parser
                     case Token.EndFunction:
                     case Token.Try:
                     case Token.Catch:
-                    case Token.Else:
-                    case Token.EndIf:
+                    case Token.elseTkn:
+                    case Token.endIfTkn:
                     case Token.EndSwitch:
-                    case Token.Next:
+                    case Token.nextTkn:
                         break;
                 }
                 // All other tokens fall through and are treated generically
@@ -1363,7 +1363,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					return true;
 				}
-				else if (_list[0].Token == Token.MergeFieldName)
+				else if (_list[0].Token == Token.identTkn)
 				{
 					var mcVar = _collection.FindComponent(_list[0].Text, CompMask.Var) as MultipleChoiceVariable;
 					if (mcVar != null && _list[0].Text == _mcName)
@@ -1395,7 +1395,7 @@ namespace EvmeDex.Platform.Parser
 							}
 						}
 						else if (_list.Count >= 3 && _list[1].Token == Token.MergeFieldEnd
-						                          && _list[2].Token == Token.MergeFieldName && !string.IsNullOrEmpty(_list[2].Text))
+						                          && _list[2].Token == Token.identTkn && !string.IsNullOrEmpty(_list[2].Text))
 						{
 							// A number-pad format is kept, and only a further format after it is
 							// turned into a column or reported.
@@ -1430,7 +1430,7 @@ namespace EvmeDex.Platform.Parser
 									}
 								}
 								else if (_list.Count >= 5 && _list[3].Token == Token.MergeFieldEnd
-								                          && _list[4].Token == Token.MergeFieldName && !string.IsNullOrEmpty(_list[4].Text))
+								                          && _list[4].Token == Token.identTkn && !string.IsNullOrEmpty(_list[4].Text))
 								{
 									string tmp = _list[4].Text;
 									_mcFormats.Add(tmp);
@@ -1481,10 +1481,10 @@ namespace EvmeDex.Platform.Parser
 						}
 					}
 				}
-				else if (_list.Count >= 4 && _list[0].Token == Token.MergeFieldStart && _list[1].Token == Token.MergeFieldName && _list[1].Text == _mcName
+				else if (_list.Count >= 4 && _list[0].Token == Token.MergeFieldStart && _list[1].Token == Token.identTkn && _list[1].Text == _mcName
 				         && (_list[2].Token == Token.Includepicture || _list[2].Token == Token.Includetext))
 				{
-					if (_list[3].Token == Token.TextLiteral)
+					if (_list[3].Token == Token.textTkn)
 					{
 						var mcVar = _collection.FindComponent(_list[1].Text, CompMask.Var) as MultipleChoiceVariable;
 						if (mcVar != null && mcVar.MultipleSelect && !_createTextVar)
@@ -1494,10 +1494,10 @@ namespace EvmeDex.Platform.Parser
 						}
 					}
 				}
-				else if (_list.Count >= 4 && _list[0].Token == Token.MergeFieldStart && _list[1].Token == Token.TextLiteral
+				else if (_list.Count >= 4 && _list[0].Token == Token.MergeFieldStart && _list[1].Token == Token.textTkn
 				         && (_list[2].Token == Token.Includepicture || _list[2].Token == Token.Includetext))
 				{
-					if (_list[3].Token == Token.MergeFieldName && _list[3].Text == _mcName)
+					if (_list[3].Token == Token.identTkn && _list[3].Text == _mcName)
 					{
 						var mcVar = _collection.FindComponent(_list[3].Text, CompMask.Var) as MultipleChoiceVariable;
 						if (mcVar != null && mcVar.MultipleSelect && !_createTextVar)
@@ -1532,7 +1532,7 @@ namespace EvmeDex.Platform.Parser
 				string oldText = _scanner.GetSourceText();
 				_scanner.SetScanPosition(range.StartPos);
 				Token t = isFormatToken ? GetNextFormatToken() : _scanner.GetToken(true);
-				if (t != Token.TextLiteral)
+				if (t != Token.textTkn)
 				{
 					return;
 				}

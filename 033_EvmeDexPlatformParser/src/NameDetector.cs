@@ -60,7 +60,7 @@ namespace EvmeDex.Platform.Parser
         /// <summary>
         /// The current end token (including for parts of the NIL syntax).
         /// </summary>
-        private Token _endToken = Token.EOF;
+        private Token _endToken = Token.endOfSrcTkn;
 
         /// <summary>
         /// Parse state for <see cref="NameDetector"/>
@@ -194,8 +194,8 @@ namespace EvmeDex.Platform.Parser
 
             switch (token)
             {
-                case Token.STR_LIT:
-                case Token.IDENT:
+                case Token.textTkn:
+                case Token.identTkn:
                     // While inside an angle-bracket literal, identifiers and string literals are
                     // handled by the literal states, not by name lookup. Only the first one after
                     // Start concludes, and it is reported as Unknown with nameExists true.
@@ -297,7 +297,7 @@ namespace EvmeDex.Platform.Parser
                     }
                     break;
 
-                case Token.DOT:
+                case Token.periodTkn:
                     if (_state == FldState.Ident)
                     {
                         _state = FldState.Dot;
@@ -308,34 +308,34 @@ namespace EvmeDex.Platform.Parser
                     }
                     break;
 
-                case Token.LANGLE:
+                case Token.lessThanTkn:
                     // The current end token is saved so the matching closing token can restore it.
                     // Nesting depth is limited only by the stack.
                     Push();
-                    _endToken = Token.RANGLE;
+                    _endToken = Token.greaterThanTkn;
                     // Opening an angle bracket always starts a literal, whatever the previous
                     // literal state.
                     _lstate = LitState.Start;
                     _state = FldState.Start;
                     break;
 
-                case Token.RANGLE:
+                case Token.greaterThanTkn:
                     // A closing token that does not match the innermost expected end token leaves
                     // the stack untouched. It only resets field matching.
-                    if (_endToken == Token.RANGLE)
+                    if (_endToken == Token.greaterThanTkn)
                     {
                         Pop();
                         // After restoring the enclosing end token, a surrounding RANGLE means we
                         // are back inside an outer angle-bracket literal's expression. Any other
                         // end token means we have left literal handling.
-                        _lstate = (_endToken == Token.RANGLE) ? LitState.Expr : LitState.None;
+                        _lstate = (_endToken == Token.greaterThanTkn) ? LitState.Expr : LitState.None;
                     }
                     _state = FldState.Start;
                     break;
 
-                case Token.LPAREN:
+                case Token.leftParenTkn:
                     Push();
-                    _endToken = Token.RPAREN;
+                    _endToken = Token.rightParenTkn;
                     // Parentheses and braces only change the literal state when already inside a
                     // literal. Outside one, _lstate stays None, so names inside are still looked
                     // up normally.
@@ -346,18 +346,18 @@ namespace EvmeDex.Platform.Parser
                     _state = FldState.Start;
                     break;
 
-                case Token.RPAREN:
-                    if (_endToken == Token.RPAREN)
+                case Token.rightParenTkn:
+                    if (_endToken == Token.rightParenTkn)
                     {
                         Pop();
-                        _lstate = (_endToken == Token.RANGLE) ? LitState.Expr : LitState.None;
+                        _lstate = (_endToken == Token.greaterThanTkn) ? LitState.Expr : LitState.None;
                     }
                     _state = FldState.Start;
                     break;
 
-                case Token.LCURLY:
+                case Token.leftBraceTkn:
                     Push();
-                    _endToken = Token.RCURLY;
+                    _endToken = Token.rightBraceTkn;
                     if (_lstate != LitState.None)
                     {
                         _lstate = LitState.Expr;
@@ -365,11 +365,11 @@ namespace EvmeDex.Platform.Parser
                     _state = FldState.Start;
                     break;
 
-                case Token.RCURLY:
-                    if (_endToken == Token.RCURLY)
+                case Token.rightBraceTkn:
+                    if (_endToken == Token.rightBraceTkn)
                     {
                         Pop();
-                        _lstate = (_endToken == Token.RANGLE) ? LitState.Expr : LitState.None;
+                        _lstate = (_endToken == Token.greaterThanTkn) ? LitState.Expr : LitState.None;
                     }
                     _state = FldState.Start;
                     break;
@@ -377,7 +377,7 @@ namespace EvmeDex.Platform.Parser
                 case Token.DSMBR:
                     // A DSMBR directly inside the innermost angle-bracket literal, while in Expr,
                     // starts a new literal name, so the next identifier concludes again.
-                    if (_lstate == LitState.Expr && _endToken == Token.RANGLE)
+                    if (_lstate == LitState.Expr && _endToken == Token.greaterThanTkn)
                     {
                         _lstate = LitState.Start;
                     }
@@ -387,7 +387,7 @@ namespace EvmeDex.Platform.Parser
                 case Token.PSMBR:
                     // A PSMBR directly inside the angle-bracket literal, after its name, switches
                     // back to expression state.
-                    if (_lstate == LitState.Ident && _endToken == Token.RANGLE)
+                    if (_lstate == LitState.Ident && _endToken == Token.greaterThanTkn)
                     {
                         _lstate = LitState.Expr;
                     }
@@ -416,7 +416,7 @@ namespace EvmeDex.Platform.Parser
                                 nameExists = false;
                                 concluded = true;
                             }
-                            token = Token.IDENT;
+                            token = Token.identTkn;
                         }
                         _state = FldState.Start;
                     }
@@ -445,7 +445,7 @@ namespace EvmeDex.Platform.Parser
         {
             // An unbalanced closing token on an empty stack falls back to EOF instead of throwing.
             // This leaves the detector outside any nested part.
-            _endToken = _stack.Count > 0 ? _stack.Pop() : Token.EOF;
+            _endToken = _stack.Count > 0 ? _stack.Pop() : Token.endOfSrcTkn;
         }
 
         /// <summary>

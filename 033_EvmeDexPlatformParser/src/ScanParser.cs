@@ -120,7 +120,7 @@ namespace EvmeDex.Platform.Parser
                     comp = GetComponent(compName, CompMask.CMM_ANY_COMPONENT);
                     if (comp != null)
                       {
-                        string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, compName);
+                        string syntaxErrorText = BuildSyntaxErrorMsg(Token.varTkn, compName);
                         syntaxErrorText += GetCompExpectedText(compMask);
                         SetError(syntaxErrorText, NO_SCANNER_POS);
                         // A component of the wrong kind is treated like a missing one, so callers
@@ -205,7 +205,7 @@ namespace EvmeDex.Platform.Parser
           {
             if (GetComponent(compName, CompMask.CMM_ANY_COMPONENT) != null)
               {
-                string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, compName);
+                string syntaxErrorText = BuildSyntaxErrorMsg(Token.varTkn, compName);
                 syntaxErrorText += GetCompExpectedText(compMask);
                 SetError(syntaxErrorText, NO_SCANNER_POS);
               }
@@ -363,7 +363,7 @@ namespace EvmeDex.Platform.Parser
             // The false argument appears to ask the scanner for a name or string token, not a
             // normal script token. Either kind is accepted as the macro name.
             GetNextToken(false);
-            if (_token != Token.TOK_NAME && _token != Token.TOK_STRING)
+            if (_token != Token.identTkn && _token != Token.textTkn)
               {
                 SetSyntaxError(I18N.DA_EXPECT_MACRONAME);
               }
@@ -388,7 +388,7 @@ namespace EvmeDex.Platform.Parser
             bool isOldLangCode = false;
 
             //check for an "old" language code - Scriptease will backup scripts with these.
-            if (_token == Token.TOK_STRING)
+            if (_token == Token.textTkn)
               {
                 string langCode = GetTokenText();
                 // Example: a code of two ASCII letters, such as "de", is a current code and falls
@@ -406,14 +406,14 @@ namespace EvmeDex.Platform.Parser
 
             // ENU currently acts as a wild card so there is no matching language component.
             // We turn ENU into a language token here so we don't hit the rest of this code. 
-            if (_token == Token.TOK_NAME && GetTokenText() == "ENU")
+            if (_token == Token.identTkn && GetTokenText() == "ENU")
               {
-                _token = Token.TOK_LANGUAGE;
+                _token = Token.languageTkn;
               }
 
             switch (_token)
               {
-              case Token.TOK_STRING:
+              case Token.textTkn:
                 {
                   // An old code followed by a second string is rejected. Only the keyword or
                   // language-token forms may follow one.
@@ -468,7 +468,7 @@ namespace EvmeDex.Platform.Parser
                     }
                   else
                     {
-                      SetError(_token == Token.TOK_EOF ? I18N.AD_MISSING_LANG_CODE : I18N.AD_BAD_LANG_CODE, GetTokenRange());
+                      SetError(_token == Token.endOfSrcTkn ? I18N.AD_MISSING_LANG_CODE : I18N.AD_BAD_LANG_CODE, GetTokenRange());
                     }
                   break;
                 }
@@ -485,12 +485,12 @@ namespace EvmeDex.Platform.Parser
             // Is the token a local variable or a component?
             bool isParam;
             int index;
-            if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
               {
                 SetError(isParam ? I18N.DA_NO_PARAMS_EXPECTED : I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                 return null;
               }
-            if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
               {
                 SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                 return null;
@@ -618,12 +618,12 @@ namespace EvmeDex.Platform.Parser
             int index;
             // Locals, parameters and option-source columns cannot be used as a SPAN condition, so
             // only components are looked up.
-            if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
               {
                 SetError(isParam ? I18N.DA_NO_PARAMS_EXPECTED : I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                 return;
               }
-            if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
               {
                 SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                 return;
@@ -649,7 +649,7 @@ namespace EvmeDex.Platform.Parser
         protected override void MergeField()
           {
             Value value = null;
-            bool isList = _token == Token.TOK_LIST;
+            bool isList = _token == Token.listTkn;
             if (isList)
               {
                 GetNextToken();
@@ -657,7 +657,7 @@ namespace EvmeDex.Platform.Parser
             int mergeStart = GetTokenStart();
             // Tries the fast path first, where the field starts with a plain variable name. If
             // more than a variable follows, it rescans the whole field as an expression.
-            if (_token == Token.TOK_NAME || _token == Token.TOK_VARIABLE)
+            if (_token == Token.identTkn || _token == Token.varTkn)
               {
                 // Determine if TOK_NAME is a local or a component
                 bool isParam;
@@ -696,11 +696,11 @@ namespace EvmeDex.Platform.Parser
                 // Anything other than the end of the field, a format separator or "..." means the
                 // name was only the start of a larger expression. The scan rewinds to position 0
                 // and reparses the field from the beginning, picking up LIST again.
-                if (_token != Token.TOK_SEMICOLON && _token != Token.TOK_EOF && _token != Token.TOK_DOTDOTDOT)
+                if (_token != Token.semiColonTkn && _token != Token.endOfSrcTkn && _token != Token.TOK_DOTDOTDOT)
                   {
                     SetScanPosition(0);
                     GetNextToken();
-                    isList = _token == Token.TOK_LIST;
+                    isList = _token == Token.listTkn;
                     if (isList)
                       {
                         GetNextToken();
@@ -750,7 +750,7 @@ namespace EvmeDex.Platform.Parser
               }
             // A semicolon starts a format. The format token is read ahead to find out whether it
             // is a number picture with decimal places.
-            if (value != null && _token == Token.TOK_SEMICOLON)
+            if (value != null && _token == Token.semiColonTkn)
               {
                 int savedPosition = GetScanPosition();
                 GetNextFormatToken();
@@ -769,7 +769,7 @@ namespace EvmeDex.Platform.Parser
                 else
                   {
                     SetScanPosition(savedPosition);
-                    _token = Token.TOK_SEMICOLON;
+                    _token = Token.semiColonTkn;
                   }
                 ScanFormat(value.Type());
               }
@@ -858,9 +858,9 @@ namespace EvmeDex.Platform.Parser
             Value rAns = Expression(ValType.TYPE_ANY_NOT_FILE);
             if (rAns != null)
               {
-                if (_token != Token.TOK_TO)
+                if (_token != Token.toTkn)
                   {
-                    SetSyntaxError(Token.TOK_TO, "TO");
+                    SetSyntaxError(Token.toTkn, "TO");
                     return;
                   }
                 ScriptRange exprRange = new ScriptRange(exprStart, GetPrevTokenEnd());
@@ -882,12 +882,12 @@ namespace EvmeDex.Platform.Parser
                 // Is the token a local variable or a component?
                 bool isParam;
                 int index;
-                if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+                if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
                   {
                     SetError(isParam ? I18N.DA_NO_PARAMS_EXPECTED : I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                     return;
                   }
-                if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+                if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
                   {
                     SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                     return;
@@ -959,12 +959,12 @@ namespace EvmeDex.Platform.Parser
             // Is the token a local variable or a component?
             bool isParam;
             int index;
-            if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
               {
                 SetError(isParam ? I18N.DA_NO_PARAMS_EXPECTED : I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                 return;
               }
-            if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
               {
                 SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                 return;
@@ -999,13 +999,13 @@ namespace EvmeDex.Platform.Parser
             // Is the token a local variable or a component?
             bool isParam;
             int index;
-            if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
               {
                 ScanLocalRef(_scriptComp, isParam, index, _scanner);
                 GetNextToken();
                 return;
               }
-            if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
               {
                 SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                 return;
@@ -1112,19 +1112,19 @@ namespace EvmeDex.Platform.Parser
                         Statements();
                       }
                   }
-              } while (ContParsing() && _token == Token.TOK_ELSEIF);
-            if (ContParsing() && _token == Token.TOK_ELSE)
+              } while (ContParsing() && _token == Token.elseIfTkn);
+            if (ContParsing() && _token == Token.elseTkn)
               {
                 GetNextToken();
                 Statements();
               }
             if (ContParsing())
               {
-                if (_token == Token.TOK_ENDIF)
+                if (_token == Token.endIfTkn)
                   {
                     GetNextToken();
                   }
-                else if (_token == Token.TOK_EOF)
+                else if (_token == Token.endOfSrcTkn)
                   {
                     SetError(I18N.DA_NO_MATCHING_ENDIF, ifRange);
                   }
@@ -1166,7 +1166,7 @@ namespace EvmeDex.Platform.Parser
                 if (_token == Token.TOK_AS && _scanner.GetCurrentChar() != '(')
                   {
                     GetNextToken();
-                    if (_token == Token.TOK_STRING)
+                    if (_token == Token.textTkn)
                       {
                         GetNextToken();
                       }
@@ -1181,7 +1181,7 @@ namespace EvmeDex.Platform.Parser
                 for (int sortKeyNo = 1; sortKeyNo <= 2 && (_token == Token.TOK_INCLUDING || _token == Token.TOK_GROUPING); sortKeyNo++)
                   {
                     GetNextToken();
-                    if (_token == Token.TOK_NAME)
+                    if (_token == Token.identTkn)
                       {
                         // Is the token a local variable or a component?
                         bool isParam;
@@ -1209,7 +1209,7 @@ namespace EvmeDex.Platform.Parser
                 if (_token == Token.TOK_WHERE)
                   {
                     GetNextToken();
-                    if (_token == Token.TOK_NAME)
+                    if (_token == Token.identTkn)
                       {
                         // Is the token a local variable or a component?
                         bool isParam;
@@ -1256,12 +1256,12 @@ namespace EvmeDex.Platform.Parser
                 Statements();
                 if (ContParsing())
                   {
-                    if (_token == Token.TOK_ENDREPEAT)
+                    if (_token == Token.endRepeatTkn)
                       {
                         PopRepeat();
                         GetNextToken();
                       }
-                    else if (_token == Token.TOK_EOF)
+                    else if (_token == Token.endOfSrcTkn)
                       {
                         SetError(I18N.DA_NO_MATCHING_ENDREPEAT, rptRange);
                       }
@@ -1298,20 +1298,20 @@ namespace EvmeDex.Platform.Parser
             GetNextToken();
             if (_token != Token.TOK_TO_BE_FOUND)
               {
-                if (_token == Token.TOK_STRING)
+                if (_token == Token.textTkn)
                   {
-                    _token = Token.TOK_NAME;
+                    _token = Token.identTkn;
                   }
 
                 // Is the token a local variable or a component?
                 bool isParam;
                 int index;
-                if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+                if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
                   {
                     SetError(isParam ? I18N.DA_NO_PARAMS_EXPECTED : I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                     return;
                   }
-                if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+                if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
                   {
                     SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                     return;
@@ -1343,12 +1343,12 @@ namespace EvmeDex.Platform.Parser
                     Statements();
                     if (ContParsing())
                       {
-                        if (_token == Token.TOK_ENDWHILE)
+                        if (_token == Token.endWhileTkn)
                           {
                             PopWhile();
                             GetNextToken();
                           }
-                        else if (_token == Token.TOK_EOF)
+                        else if (_token == Token.endOfSrcTkn)
                           {
                             SetError(I18N.DA_NO_MATCHING_ENDWHILE, whileRange);
                           }
@@ -1388,7 +1388,7 @@ namespace EvmeDex.Platform.Parser
         protected override Value OrExpression(ValType expectedValType)
           {
             Value leftValue = AndExpression(expectedValType);
-            while (leftValue != null && _token == Token.TOK_OR)
+            while (leftValue != null && _token == Token.orTkn)
               {
                 Value rightValue;
                 Token operatorToken = _token;
@@ -1427,7 +1427,7 @@ namespace EvmeDex.Platform.Parser
         protected override Value AndExpression(ValType expectedValType)
           {
             Value leftValue = ComparisonExpression(expectedValType);
-            while (leftValue != null && _token == Token.TOK_AND)
+            while (leftValue != null && _token == Token.andTkn)
               {
                 Value rightValue;
                 Token operatorToken = _token;
@@ -1470,7 +1470,7 @@ namespace EvmeDex.Platform.Parser
             Value leftValue = TermExpression(expectedValType);
             if (leftValue != null)
               {
-                if (_token == Token.TOK_EQ || _token == Token.TOK_NE || _token == Token.TOK_GT || _token == Token.TOK_GE || _token == Token.TOK_LT || _token == Token.TOK_LE || _token == Token.TOK_CONTAINS || _token == Token.TOK_HAS_ITEM || _token == Token.TOK_DOES_NOT_HAVE_ITEM)
+                if (_token == Token.equalTkn || _token == Token.notEqualTkn || _token == Token.greaterThanTkn || _token == Token.greaterThanEquTkn || _token == Token.lessThanTkn || _token == Token.lessThanEquTkn || _token == Token.containsTkn || _token == Token.TOK_HAS_ITEM || _token == Token.TOK_DOES_NOT_HAVE_ITEM)
                   {
                     Token operatorToken = _token;
                     ScriptRange operatorRange = GetTokenRange();
@@ -1494,8 +1494,8 @@ namespace EvmeDex.Platform.Parser
                           {
                             switch (operatorToken)
                               {
-                              case Token.TOK_EQ:
-                              case Token.TOK_NE:
+                              case Token.equalTkn:
+                              case Token.notEqualTkn:
                                 {
                                   switch (leftValue.Type())
                                     {
@@ -1589,10 +1589,10 @@ namespace EvmeDex.Platform.Parser
                                   break;
                                 }
 
-                              case Token.TOK_GT:
-                              case Token.TOK_GE:
-                              case Token.TOK_LT:
-                              case Token.TOK_LE:
+                              case Token.greaterThanTkn:
+                              case Token.greaterThanEquTkn:
+                              case Token.lessThanTkn:
+                              case Token.lessThanEquTkn:
                                 {
                                   switch (leftValue.Type())
                                     {
@@ -1618,7 +1618,7 @@ namespace EvmeDex.Platform.Parser
                                   break;
                                 }
 
-                              case Token.TOK_CONTAINS:
+                              case Token.containsTkn:
                                 {
                                   switch (leftValue.Type())
                                     {
@@ -1696,7 +1696,7 @@ namespace EvmeDex.Platform.Parser
         protected override Value TermExpression(ValType expectedValType)
           {
             Value leftOperand = FactorExpression(expectedValType);
-            while (leftOperand != null && (_token == Token.TOK_PLUS || _token == Token.TOK_MINUS))
+            while (leftOperand != null && (_token == Token.plusTkn || _token == Token.minusTkn))
               {
                 Value rightOperand;
                 Token operatorToken = _token;
@@ -1715,7 +1715,7 @@ namespace EvmeDex.Platform.Parser
                       {
                         resultType = ValType.TYPE_UNANSWERED;
                       }
-                    else if (operatorToken == Token.TOK_PLUS)
+                    else if (operatorToken == Token.plusTkn)
                       {
                         switch (leftOperand.Type())
                           {
@@ -1854,7 +1854,7 @@ namespace EvmeDex.Platform.Parser
         protected override Value FactorExpression(ValType expectedValType)
           {
             Value leftOperand = UnaryExpression(expectedValType);
-            while (leftOperand != null && (_token == Token.TOK_MUL || _token == Token.TOK_DIV))
+            while (leftOperand != null && (_token == Token.multiplyTkn || _token == Token.divideTkn))
               {
                 Value rightOperand;
                 Token operatorToken = _token;
@@ -1891,7 +1891,7 @@ namespace EvmeDex.Platform.Parser
         protected override Value UnaryExpression(ValType expectedValType)
           {
             Value result;
-            if (_token == Token.TOK_MINUS || _token == Token.TOK_PLUS || _token == Token.TOK_NOT || _token == Token.TOK_SIGN)
+            if (_token == Token.minusTkn || _token == Token.plusTkn || _token == Token.notTkn || _token == Token.TOK_SIGN)
               {
                 result = PrefixExpression();
               }
@@ -1901,7 +1901,7 @@ namespace EvmeDex.Platform.Parser
               }
             // Unit keywords come after an operand: HOURS only checks that it follows a number and
             // leaves the value a number. DAYS, MONTHS and YEARS turn the number into a duration.
-            if (result != null && (_token == Token.TOK_HOURS || _token == Token.TOK_DAYS || _token == Token.TOK_MONTHS || _token == Token.TOK_YEARS))
+            if (result != null && (_token == Token.TOK_HOURS || _token == Token.daysTkn || _token == Token.monthsTkn || _token == Token.yearsTkn))
               {
                 result = PostfixExpression(result);
               }
@@ -1914,10 +1914,10 @@ namespace EvmeDex.Platform.Parser
             GetNextToken();
             // The expected type of the operand comes from the operator: logical for NOT, number
             // for -, + and SIGN.
-            Value result = Operand(operatorToken == Token.TOK_NOT ? ValType.TYPE_LOGICAL : ValType.TYPE_NUMBER);
+            Value result = Operand(operatorToken == Token.notTkn ? ValType.TYPE_LOGICAL : ValType.TYPE_NUMBER);
             if (result != null && result.Type() != ValType.TYPE_UNANSWERED)
               {
-                if (operatorToken == Token.TOK_NOT)
+                if (operatorToken == Token.notTkn)
                   {
                     if (result.Type() != ValType.TYPE_LOGICAL)
                       {
@@ -1952,7 +1952,7 @@ namespace EvmeDex.Platform.Parser
                         result = null;
                       }
                   }
-                else if (_token == Token.TOK_DAYS || _token == Token.TOK_MONTHS || _token == Token.TOK_YEARS)
+                else if (_token == Token.daysTkn || _token == Token.monthsTkn || _token == Token.yearsTkn)
                   {
                     if (result.Type() == ValType.TYPE_NUMBER)
                       {
@@ -1993,13 +1993,13 @@ namespace EvmeDex.Platform.Parser
             if (int.TryParse(GetTokenText(), out intValue))
               {
                 GetNextToken();
-                if (_token >= Token.TOK_JAN && _token <= Token.TOK_DEC && intValue >= 1 && intValue <= 31)
+                if (_token >= Token.janTkn && _token <= Token.decTkn && intValue >= 1 && intValue <= 31)
                   {
                     int parsedDay = intValue;
                     // Depends on TOK_JAN…TOK_DEC being consecutive. TOK_MAR - TOK_JAN + 1 = 3.
-                    int parsedMonth = (_token - Token.TOK_JAN) + 1;
+                    int parsedMonth = (_token - Token.janTkn) + 1;
                     GetNextToken();
-                    if (_token != Token.TOK_INTEGER)
+                    if (_token != Token.integerTkn)
                       {
                         SetSyntaxError(I18N.YEAR_EXPECTED);
                       }
@@ -2044,7 +2044,7 @@ namespace EvmeDex.Platform.Parser
           }
         protected override Value BooleanLitOperand()
           {
-            TrueFalseValue value = new TrueFalseValue(_token == Token.TOK_TRUE);
+            TrueFalseValue value = new TrueFalseValue(_token == Token.trueTkn);
             GetNextToken();
             return value;
           }
@@ -2057,13 +2057,13 @@ namespace EvmeDex.Platform.Parser
             // Is the token a local variable or a component?
             bool isParam;
             int index;
-            if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
               {
                 ScanLocalRef(_scriptComp, isParam, index, _scanner);
                 GetNextToken();
                 return Value.DummyValue(_scriptComp.GetLocalType(isParam, index));
               }
-            if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
               {
                 IRecordComponent rc = _optSrcComp as IRecordComponent;
                 if (rc != null)
@@ -2344,7 +2344,7 @@ namespace EvmeDex.Platform.Parser
         protected virtual void ScanAssemble()
           {
             GetNextToken(false);
-            if (_token != Token.TOK_STRING)
+            if (_token != Token.textTkn)
               {
                 SetSyntaxError(I18N.DA_EXPECT_PATHNAME);
                 return;
@@ -2416,7 +2416,7 @@ namespace EvmeDex.Platform.Parser
 
             if (ContParsing())
               {
-                if (_token != Token.TOK_STRING && _token != Token.TOK_NAME)
+                if (_token != Token.textTkn && _token != Token.identTkn)
                   {
                     SetSyntaxError(I18N.INS_EXPECT_PATHNAME_OR_COMPONENT);
                   }
@@ -2430,11 +2430,11 @@ namespace EvmeDex.Platform.Parser
                         Variable var = null;
                         int index;
                         // Is the token a local variable or a component?
-                        if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(tokenText, out insideScript, out index))
+                        if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(tokenText, out insideScript, out index))
                           {
                             SetError(insideScript ? I18N.DA_NO_PARAMS_EXPECTED : I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                           }
-                        else if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(tokenText, out index))
+                        else if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(tokenText, out index))
                           {
                             SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                           }
@@ -2455,11 +2455,11 @@ namespace EvmeDex.Platform.Parser
                           }
                         GetNextToken();
                       }
-                    else if (_token == Token.TOK_NAME && !tokenText.Contains("."))
+                    else if (_token == Token.identTkn && !tokenText.Contains("."))
                       {
                         // Is the token a local variable or a component?
                         int index;
-                        if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(tokenText, out insideScript, out index))
+                        if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(tokenText, out insideScript, out index))
                           {
                             ValType localType = _scriptComp.GetLocalType(insideScript, index);
                             switch (localType)
@@ -2475,14 +2475,14 @@ namespace EvmeDex.Platform.Parser
 
                               default:
                                 {
-                                  string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, null);
+                                  string syntaxErrorText = BuildSyntaxErrorMsg(Token.varTkn, null);
                                   syntaxErrorText += GetCompExpectedText(CompMask.CMM_TEXT | CompMask.CMM_MC);
                                   SetError(syntaxErrorText, GetTokenRange());
                                   break;
                                 }
                               }
                           }
-                        else if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(tokenText, out index))
+                        else if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(tokenText, out index))
                           {
                             ValType localType = GetLocalType(_optSrcComp, index);
                             switch (localType)
@@ -2507,7 +2507,7 @@ namespace EvmeDex.Platform.Parser
 
                               default:
                                 {
-                                  string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, null);
+                                  string syntaxErrorText = BuildSyntaxErrorMsg(Token.varTkn, null);
                                   syntaxErrorText += GetCompExpectedText(CompMask.CMM_TEXT | CompMask.CMM_MC);
                                   SetError(syntaxErrorText, GetTokenRange());
                                   break;
@@ -2640,7 +2640,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     while (ContParsing());
                   }
-                else if (insideMergeField && _token == Token.TOK_IMAGE)
+                else if (insideMergeField && _token == Token.imageTkn)
                   {
                     insertOptions = INSERT_FILE_OPTIONS.FILEINSERT_FULLPAGE;
                     if (refType == TmplRefListEntry.TmplRefType.refTemplateInsert)
@@ -2688,7 +2688,7 @@ namespace EvmeDex.Platform.Parser
             if (_token == Token.TOK_COLUMN)
               {
                 GetNextToken();
-                if (_token != Token.TOK_NAME && _token != Token.TOK_VARIABLE)
+                if (_token != Token.identTkn && _token != Token.varTkn)
                   {
                     SetSyntaxError(((variable.CompType == CompType.CPT_RECORD) ? I18N.DA_EXPECT_RECORD_FIELD_NAME : I18N.DA_EXPECT_COLUMN_NAME));
                     return ValType.TYPE_UNANSWERED;
@@ -2776,7 +2776,7 @@ namespace EvmeDex.Platform.Parser
             if (_token == Token.TOK_COLUMN)
               {
                 GetNextToken();
-                if (_token != Token.TOK_NAME && _token != Token.TOK_VARIABLE)
+                if (_token != Token.identTkn && _token != Token.varTkn)
                   {
                     SetSyntaxError(I18N.DA_EXPECT_RECORD_FIELD_NAME);
                   }
@@ -2884,7 +2884,7 @@ namespace EvmeDex.Platform.Parser
               }
             else
               {
-                if (_token == Token.TOK_L_PAREN)
+                if (_token == Token.leftParenTkn)
                   {
                     ScanParameterList();
                   }
@@ -3288,7 +3288,7 @@ namespace EvmeDex.Platform.Parser
                 ScriptRange srng = GetTokenRange();
                 switch (_token)
                   {
-                  case Token.TOK_DECIMAL_LIT:
+                  case Token.decimalTkn:
                     retVal = DecimalLitOperand();
                     if (retVal != null)
                       {
@@ -3305,7 +3305,7 @@ namespace EvmeDex.Platform.Parser
                           }
                       }
                     break;
-                  case Token.TOK_INTEGER:
+                  case Token.integerTkn:
                     retVal = IntegerLitOperand();
                     if (retVal != null)
                       {
@@ -3322,8 +3322,8 @@ namespace EvmeDex.Platform.Parser
                           }
                       }
                     break;
-                  case Token.TOK_TRUE:
-                  case Token.TOK_FALSE:
+                  case Token.trueTkn:
+                  case Token.falseTkn:
                     retVal = BooleanLitOperand();
                     if (retVal != null)
                       {
@@ -3347,7 +3347,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     break;
                   }
-                if (_token != Token.TOK_EOF && UseStrictErrorChecking())
+                if (_token != Token.endOfSrcTkn && UseStrictErrorChecking())
                   {
                     SetError(I18N.LITERAL_SINGLE_EXPECTED, GetTokenRange());
                   }
@@ -3397,7 +3397,7 @@ namespace EvmeDex.Platform.Parser
                     GetNextToken();
                   }
 
-                if (UseStrictErrorChecking() && ContParsing() && _token != Token.TOK_EOF)
+                if (UseStrictErrorChecking() && ContParsing() && _token != Token.endOfSrcTkn)
                   {
                     SetSyntaxError(I18N.DA_EXPECT_SCRIPT_END);
                   }
@@ -3627,7 +3627,7 @@ namespace EvmeDex.Platform.Parser
                 GetNextToken();
               }
 
-            if (UseStrictErrorChecking() && ContParsing() && _token != Token.TOK_EOF)
+            if (UseStrictErrorChecking() && ContParsing() && _token != Token.endOfSrcTkn)
               {
                 SetSyntaxError(I18N.DA_EXPECT_SCRIPT_END);
               }
@@ -3725,7 +3725,7 @@ namespace EvmeDex.Platform.Parser
         private void ScanAsk()
           {
             GetNextToken();
-            if (_token == Token.TOK_SET || _token == Token.TOK_LITERAL || _token == Token.TOK_ASK || _token == Token.TOK_KEYWORD)
+            if (_token == Token.setTkn || _token == Token.textTkn || _token == Token.askTkn || _token == Token.TOK_KEYWORD)
               {
                 SetError(I18N.DA_EXPECT_VAR_OR_DIALOG, GetTokenRange(), GetTokenText());
                 GetNextToken();
@@ -3740,11 +3740,11 @@ namespace EvmeDex.Platform.Parser
             // Is the token a local variable or a component?
             bool isParam;
             int index;
-            if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
               {
                 SetError(isParam ? I18N.DA_NO_PARAMS_EXPECTED : I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
               }
-            else if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+            else if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
               {
                 SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
               }
@@ -3781,10 +3781,10 @@ namespace EvmeDex.Platform.Parser
               {
                 // Multiple-choice, selection and list values can carry an extra leading format
                 // segment before the regular one.
-                if (_token == Token.TOK_SEMICOLON && (valType == ValType.TYPE_MULTICHOICE || valType == ValType.TYPE_SELECTION || Value.IsListType(valType)))
+                if (_token == Token.semiColonTkn && (valType == ValType.TYPE_MULTICHOICE || valType == ValType.TYPE_SELECTION || Value.IsListType(valType)))
                   {
                     GetNextFormatToken();
-                    if (_token == Token.TOK_NAME)
+                    if (_token == Token.identTkn)
                       {
                         CompMask compMask = (valType == ValType.TYPE_MULTICHOICE) ? CompMask.CMM_MULTI_CHOICE_FORMAT : CompMask.CMM_DATA_SOURCE_FORMAT;
                         string compName = GetFormatTokenText();
@@ -3794,7 +3794,7 @@ namespace EvmeDex.Platform.Parser
                           }
                         GetNextToken();
                       }
-                    else if (_token != Token.TOK_SEMICOLON)
+                    else if (_token != Token.semiColonTkn)
                       {
                         if (valType == ValType.TYPE_MULTICHOICE)
                           {
@@ -3807,10 +3807,10 @@ namespace EvmeDex.Platform.Parser
                         return;
                       }
                   }
-                if (_token == Token.TOK_SEMICOLON)
+                if (_token == Token.semiColonTkn)
                   {
                     GetNextFormatToken();
-                    if (_token == Token.TOK_NAME)
+                    if (_token == Token.identTkn)
                       {
                         CompMask compMask = CompMask.CMM_UNDEFINED;
                         switch (valType)
@@ -3866,7 +3866,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     else if (valType == ValType.TYPE_REPEAT || valType == ValType.TYPE_SELECTION)
                       {
-                        if (_token != Token.TOK_SEMICOLON)
+                        if (_token != Token.semiColonTkn)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_LIST_FORMAT);
                             return;
@@ -3884,10 +3884,10 @@ namespace EvmeDex.Platform.Parser
                     // Sort keys are limited to two. Each starts with a one-character direction
                     // prefix that is split off the name. Example: "+Name" gives delimiter "+" and
                     // component "Name".
-                    for (i = 1; i <= 2 && _token == Token.TOK_SEMICOLON; i++)
+                    for (i = 1; i <= 2 && _token == Token.semiColonTkn; i++)
                       {
                         GetNextFormatToken();
-                        if (_token == Token.TOK_NAME)
+                        if (_token == Token.identTkn)
                           {
                             string compStr = GetFormatTokenText();
                             string delimiterStr = String.Empty;
@@ -3917,16 +3917,16 @@ namespace EvmeDex.Platform.Parser
                             ScanComponentRef(compRefSite, CompMask.CMM_NON_NIL_EXPRESSION);
                             GetNextFormatToken();
                           }
-                        else if (_token != Token.TOK_SEMICOLON)
+                        else if (_token != Token.semiColonTkn)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_LIST_SORT_KEY);
                             return;
                           }
                       }
-                    if (valType == ValType.TYPE_REPEAT && _token == Token.TOK_SEMICOLON)
+                    if (valType == ValType.TYPE_REPEAT && _token == Token.semiColonTkn)
                       {
                         GetNextFormatToken();
-                        if (_token == Token.TOK_NAME)
+                        if (_token == Token.identTkn)
                           {
                             string compStr = GetFormatTokenText();
 
@@ -3964,16 +3964,16 @@ namespace EvmeDex.Platform.Parser
                               }
                             GetNextToken();
                           }
-                        else if (_token != Token.TOK_SEMICOLON)
+                        else if (_token != Token.semiColonTkn)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_FILTER);
                             return;
                           }
                       }
-                    if (valType == ValType.TYPE_REPEAT && _token == Token.TOK_SEMICOLON)
+                    if (valType == ValType.TYPE_REPEAT && _token == Token.semiColonTkn)
                       {
                         GetNextFormatToken();
-                        if (_token == Token.TOK_NAME)
+                        if (_token == Token.identTkn)
                           {
                             // Only an exact, case-sensitive "S" is accepted in the final segment.
                             if (String.Equals(GetFormatTokenText(), "S", StringComparison.CurrentCulture))
@@ -3986,7 +3986,7 @@ namespace EvmeDex.Platform.Parser
                                 return;
                               }
                           }
-                        else if (_token != Token.TOK_SEMICOLON)
+                        else if (_token != Token.semiColonTkn)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_SORT_FIRST);
                             return;
@@ -4013,7 +4013,7 @@ namespace EvmeDex.Platform.Parser
             int numParams = funcDef.GetNumParams();
             if (numParams > 0)
               {
-                if (_token != Token.TOK_L_PAREN)
+                if (_token != Token.leftParenTkn)
                   {
                     SetSyntaxError(I18N.L_PAREN_EXPECTED);
                   }
@@ -4047,7 +4047,7 @@ namespace EvmeDex.Platform.Parser
                             SetError(I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                           }
                       }
-                    else if (_token == Token.TOK_DIALOG)
+                    else if (_token == Token.varListPHolderTkn)
                       {
                         if (!ParsingDialogScript())
                           {
@@ -4063,7 +4063,7 @@ namespace EvmeDex.Platform.Parser
                             SetError(I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                           }
                       }
-                    else if (_token == Token.TOK_PERSONINFO && paramDef.AllowPersonalInfo())
+                    else if (_token == Token.personalInfoPHolderTkn && paramDef.AllowPersonalInfo())
                       {
                         SetSyntaxError(I18N.EXPECTING_VARIABLE);
                       }
@@ -4071,7 +4071,7 @@ namespace EvmeDex.Platform.Parser
                       {
                         bool isParam;
                         int index;
-                        if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+                        if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
                           {
                             if (paramDef.AllowLocals())
                               {
@@ -4087,7 +4087,7 @@ namespace EvmeDex.Platform.Parser
                                   }
                                 else
                                   {
-                                    string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, null);
+                                    string syntaxErrorText = BuildSyntaxErrorMsg(Token.varTkn, null);
                                     syntaxErrorText += GetCompExpectedText(paramDef.ValidVarMask());
                                     SetError(syntaxErrorText, GetTokenRange());
                                   }
@@ -4097,7 +4097,7 @@ namespace EvmeDex.Platform.Parser
                                 SetError(isParam ? I18N.DA_NO_PARAMS_EXPECTED : I18N.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                               }
                           }
-                        else if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+                        else if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
                           {
                             if (paramDef.AllowLocals())
                               {
@@ -4121,7 +4121,7 @@ namespace EvmeDex.Platform.Parser
                                   }
                                 else
                                   {
-                                    string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, null);
+                                    string syntaxErrorText = BuildSyntaxErrorMsg(Token.varTkn, null);
                                     syntaxErrorText += GetCompExpectedText(paramDef.ValidVarMask());
                                     SetError(syntaxErrorText, GetTokenRange());
                                   }
@@ -4201,7 +4201,7 @@ namespace EvmeDex.Platform.Parser
                         paramTypes[i] = paramTypes[paramDef.GetParamBasedOnParamIndex()];
                       }
                     // An optional parameter can be left out by closing the parenthesis early.
-                    if (_token != Token.TOK_R_PAREN || !paramDef.IsOptional())
+                    if (_token != Token.rightParenTkn || !paramDef.IsOptional())
                       {
                         int pxStart = GetTokenStart();
                         ValType pt = paramTypes[i];
@@ -4230,9 +4230,9 @@ namespace EvmeDex.Platform.Parser
                           }
                       }
                   }
-                if (ContParsing() && i < numParams - 1 && _token != Token.TOK_R_PAREN)
+                if (ContParsing() && i < numParams - 1 && _token != Token.rightParenTkn)
                   {
-                    if (_token != Token.TOK_COMMA)
+                    if (_token != Token.commaTkn)
                       {
                         SetSyntaxError(I18N.COMMA_EXPECTED);
                       }
@@ -4244,7 +4244,7 @@ namespace EvmeDex.Platform.Parser
               }
             if (ContParsing() && numParams > 0)
               {
-                if (_token != Token.TOK_R_PAREN)
+                if (_token != Token.rightParenTkn)
                   {
                     SetSyntaxError(I18N.R_PAREN_EXPECTED);
                   }
@@ -4299,7 +4299,7 @@ namespace EvmeDex.Platform.Parser
                 Expression(ValType.TYPE_NUMBER);
                 count++;
               }
-            while (ContParsing() && _token == Token.TOK_COMMA);
+            while (ContParsing() && _token == Token.commaTkn);
 
             if (_token != Token.TOK_MANUAL_INDEX_END)
               {
@@ -4317,8 +4317,8 @@ namespace EvmeDex.Platform.Parser
                 GetNextToken();
                 Expression(ValType.TYPE_ANY);
               }
-            while (ContParsing() && _token == Token.TOK_COMMA);
-            if (_token != Token.TOK_R_PAREN)
+            while (ContParsing() && _token == Token.commaTkn);
+            if (_token != Token.rightParenTkn)
               {
                 SetSyntaxError(I18N.R_PAREN_EXPECTED);
               }
@@ -4374,7 +4374,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 GetNextToken();
               }
-            else if (destToken == Token.TOK_DIALOG)
+            else if (destToken == Token.varListPHolderTkn)
               {
                 if (!ParsingDialogScript())
                   {
@@ -4386,7 +4386,7 @@ namespace EvmeDex.Platform.Parser
               }
             else
               {
-                if (destToken == Token.TOK_MY)
+                if (destToken == Token.myTkn)
                   {
                     SetSyntaxError(I18N.EXPECTING_VARIABLE);
                     return;
@@ -4395,14 +4395,14 @@ namespace EvmeDex.Platform.Parser
                 // Is the token a local variable or a component?
                 bool isParam;
                 int index;
-                if (_scriptComp != null && destToken == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+                if (_scriptComp != null && destToken == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
                   {
                     // Make the variable explicit
                     ScanLocalRef(_scriptComp, isParam, index, _scanner);
                     rValType = _scriptComp.GetLocalType(isParam, index);
                     GetNextToken();
                   }
-                else if (_optSrcComp != null && destToken == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+                else if (_optSrcComp != null && destToken == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
                   {
                     SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                     return;
@@ -4462,9 +4462,9 @@ namespace EvmeDex.Platform.Parser
               }
             if (ContParsing())
               {
-                if (_token != Token.TOK_TO)
+                if (_token != Token.toTkn)
                   {
-                    SetSyntaxError(Token.TOK_TO, "TO");
+                    SetSyntaxError(Token.toTkn, "TO");
                     return;
                   }
                 GetNextToken();
@@ -4494,19 +4494,19 @@ namespace EvmeDex.Platform.Parser
                     else
                       {
                         string msg;
-                        if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempRecord != null && result.Type() == ValType.TYPE_RECORD && !CParser.CanAssignRecordValue(tempRecord, (RecordValue)result, out msg))
+                        if (UseStrictErrorChecking() && destToken == Token.identTkn && tempRecord != null && result.Type() == ValType.TYPE_RECORD && !CParser.CanAssignRecordValue(tempRecord, (RecordValue)result, out msg))
                           {
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
-                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempTable != null && result.Type() == ValType.TYPE_RECORD_LIST && !CParser.CanAssignRecordListValue(tempTable, (RecordListValue)result, out msg))
+                        else if (UseStrictErrorChecking() && destToken == Token.identTkn && tempTable != null && result.Type() == ValType.TYPE_RECORD_LIST && !CParser.CanAssignRecordListValue(tempTable, (RecordListValue)result, out msg))
                           {
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
-                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempSingleSelect != null && result.Type() == ValType.TYPE_RECORD && !CanAssignKeyRecordValue(tempSingleSelect, (RecordValue)result, out msg))
+                        else if (UseStrictErrorChecking() && destToken == Token.identTkn && tempSingleSelect != null && result.Type() == ValType.TYPE_RECORD && !CanAssignKeyRecordValue(tempSingleSelect, (RecordValue)result, out msg))
                           {
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
-                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempMultiSelect != null && result.Type() == ValType.TYPE_RECORD_LIST && !CanAssignKeyRecordListValue(tempMultiSelect, (RecordListValue)result, out msg))
+                        else if (UseStrictErrorChecking() && destToken == Token.identTkn && tempMultiSelect != null && result.Type() == ValType.TYPE_RECORD_LIST && !CanAssignKeyRecordListValue(tempMultiSelect, (RecordListValue)result, out msg))
                           {
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
@@ -4562,19 +4562,19 @@ namespace EvmeDex.Platform.Parser
             // Is the token a local variable or a component?
             bool isParam;
             int index;
-            if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
               {
                 ScanLocalRef(_scriptComp, isParam, index, _scanner);
                 if (_scriptComp.GetLocalType(isParam, index) != ValType.TYPE_NUMBER)
                   {
-                    string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, null);
+                    string syntaxErrorText = BuildSyntaxErrorMsg(Token.varTkn, null);
                     syntaxErrorText += GetCompExpectedText(CompMask.CMM_NUMBER_VARIABLE);
                     SetError(syntaxErrorText, GetTokenRange());
                   }
                 GetNextToken();
                 return;
               }
-            if (_optSrcComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
               {
                 SetError(I18N.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                 return;

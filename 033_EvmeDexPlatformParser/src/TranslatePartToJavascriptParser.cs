@@ -280,7 +280,7 @@ namespace EvmeDex.Platform.Parser
 				if (HasMissingCustomInterview(templateContext, out customInterview))
 				{
 					Token customInterviewToken = (templateContext.ComponentContext.FindComponent(customInterview, CompMask.Any) != null)
-						? Token.VARIABLE : Token.UNDEFINED;
+						? Token.varTkn : Token.UNDEFINED;
 
 					errorText = parser.BuildSyntaxErrorMsg(customInterviewToken, customInterview) + parser.GetCompExpectedText(CompMask.ScriptComponent);
 
@@ -642,53 +642,53 @@ namespace EvmeDex.Platform.Parser
 				// THIS SWITCH MUST MATCH THE ONE IN TextTmplParser/GraphicTmplParser:OnBeginProcessField!!!
 
 				// dotcommands go through the "unknown" path
-				case Token.ASK:
+				case Token.askTkn:
 					return FieldKind.Ask;
 
-				case Token.ASSEMBLE:
+				case Token.assembleTkn:
 					return FieldKind.Assemble;
 
-				case Token.DECREMENT:
+				case Token.decrementTkn:
 					return FieldKind.Decrement;
 
-				case Token.IF:
+				case Token.ifTkn:
 					return FieldKind.If;
 
-				case Token.ELSEIF:
+				case Token.elseIfTkn:
 					return FieldKind.ElseIf;
 
-				case Token.ELSE:
+				case Token.elseTkn:
 					return FieldKind.Else;
 
-				case Token.ENDIF:
+				case Token.endIfTkn:
 					return FieldKind.EndIf;
 
-				case Token.INCREMENT:
+				case Token.incrementTkn:
 					return FieldKind.Increment;
 
-				case Token.INSERT:
+				case Token.insertTkn:
 					return FieldKind.Insert;
 
-				case Token.ENDINSERT:
+				case Token.endInsertTkn:
 					return FieldKind.EndInsert;
 
-				case Token.PLAY:
+				case Token.playTkn:
 					return FieldKind.Play;
 
-				case Token.SET:
+				case Token.setTkn:
 				case Token.VSET:
 					return FieldKind.Set;
 
-				case Token.LANGUAGE:
+				case Token.languageTkn:
 					return FieldKind.Language;
 
-				case Token.REPEAT:
+				case Token.repeatTkn:
 					return FieldKind.Repeat;
 
-				case Token.NEXT:
+				case Token.nextTkn:
 					return FieldKind.Next;
 
-				case Token.ENDREPEAT:
+				case Token.endRepeatTkn:
 					return FieldKind.EndRepeat;
 
 				case Token.SPELLCHECK:
@@ -696,17 +696,17 @@ namespace EvmeDex.Platform.Parser
 					return FieldKind.Spellcheck;
 
 				case Token.PARANUM:
-				case Token.PARANUM2:
-				case Token.PARANUM3:
-				case Token.PARANUM4:
-				case Token.PARANUM5:
-				case Token.PARANUM6:
-				case Token.PARANUM7:
-				case Token.PARANUM8:
-				case Token.PARANUM9:
+				case Token.paraNum2Tkn:
+				case Token.paraNum3Tkn:
+				case Token.paraNum4Tkn:
+				case Token.paraNum5Tkn:
+				case Token.paraNum6Tkn:
+				case Token.paraNum7Tkn:
+				case Token.paraNum8Tkn:
+				case Token.paraNum9Tkn:
 					return FieldKind.ParaNum;
 
-				case Token.DEBUG:
+				case Token.debugTkn:
 					return FieldKind.Debug;
 
 				// DotCommand, Span, block and clause kinds exist only for text form processors.
@@ -720,10 +720,10 @@ namespace EvmeDex.Platform.Parser
 
 						switch (_token)
 						{
-							case Token.SPAN:
+							case Token.spanTkn:
 								return FieldKind.Span;
 
-							case Token.ENDSPAN:
+							case Token.endSpanTkn:
 								return FieldKind.EndSpan;
 
 							case Token.BEGINBLOCK:

@@ -27,11 +27,11 @@ namespace EvmeDex.Platform.Parser {
 			int varEnd;
 			// Script-local variables are changed in place with ++ or -- on the generated local
 			// identifier instead of through $.Inc/$.Dec, and only numeric locals are accepted.
-			if(_scriptComp != null && _token == Token.Unknown && InScriptParseContext() && _scriptComp.IsLocalName(this.GetTokenText(), out bfound, out index)) {
+			if(_scriptComp != null && _token == Token.unknownTkn && InScriptParseContext() && _scriptComp.IsLocalName(this.GetTokenText(), out bfound, out index)) {
 				// someone asked for a local variable
 				ValType vt = _scriptComp.GetLocalType(bfound, index);
 				if(vt != ValType.Numeric) {
-					string sError = BuildSyntaxErrorMsg(Token.Variable, null);
+					string sError = BuildSyntaxErrorMsg(Token.varTkn, null);
 					sError += GetCompExpectedText(CompMask.Numeric);
 					SetError(sError, GetTokenRange());
 					return;
@@ -52,7 +52,7 @@ namespace EvmeDex.Platform.Parser {
 			int column;
 			// A column name of the current option source is rejected here, since only locals and
 			// variables can be incremented.
-			if(this._optSrcComp != null && _token == Token.Unknown && InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out column)) {
+			if(this._optSrcComp != null && _token == Token.unknownTkn && InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out column)) {
 				SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
 				return;
 			}				
@@ -72,7 +72,7 @@ namespace EvmeDex.Platform.Parser {
 			GetNextToken(true);
 			// Same-line bracket after the variable means an indexed increment, passed as the
 			// second argument to $.Inc/$.Dec.
-			if (_token == Token.LeftBracket && IsOnSameTextLine(varEnd, GetTokenStart())) {
+			if (_token == Token.leftSqrBrktTkn && IsOnSameTextLine(varEnd, GetTokenStart())) {
 				_invStrm.Append(EscapeName(var));
 				_invStrm.Append(@""",");
 				EmitManualIndex();
@@ -90,10 +90,10 @@ namespace EvmeDex.Platform.Parser {
 		/// <param name="comp">The component we're modifying.</param>
 		private void EmitVariableModifier(Token token, Component comp) {
 			switch (token) {
-				case Token.Gray:
-				case Token.Ungray:
+				case Token.grayTkn:
+				case Token.ungrayTkn:
 					_invStrm.Append("$.Gry(\"", EscapeName(comp), @""",");
-					_invStrm.Append(token == Token.Gray);
+					_invStrm.Append(token == Token.grayTkn);
 					_invStrm.Append(");", NEWL());
 					break;
 				case Token.Hidden:
@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.Parser {
 				SetError(Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Resources.CLAUSES_AND_LIBRARIES);
 				return;
 			}
-			if (_token != Token.Unknown && _token != Token.VarPath) {
+			if (_token != Token.unknownTkn && _token != Token.VarPath) {
 				SetSyntaxError(Resources.DA_EXPECT_PATHNAME);
 				return;
 			}
@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.Parser {
 			}
 			// A bare name with no dot is treated as a variable whose text is inserted; a dotted
 			// name or a path token is a file reference.
-			if (_token == Token.Unknown && !varPath.Contains(".")) {
+			if (_token == Token.unknownTkn && !varPath.Contains(".")) {
 				// $.PsU and $.PpU bracket the $.InV call; the closing call is emitted only while
 				// parsing continues.
 				_invStrm.Append("$.PsU();", NEWL());
@@ -145,17 +145,17 @@ namespace EvmeDex.Platform.Parser {
 				// Check for local variable
 				bool bfound;
 				int iIndex;
-				if ( (this._scriptComp != null ) && (this._token == Token.Unknown) && this.InScriptParseContext() && this._scriptComp.IsLocalName(varPath, out bfound, out iIndex)) {
+				if ( (this._scriptComp != null ) && (this._token == Token.unknownTkn) && this.InScriptParseContext() && this._scriptComp.IsLocalName(varPath, out bfound, out iIndex)) {
 					ValType vt = this._scriptComp.GetLocalType(bfound, iIndex);
 					if(vt == ValType.Text || vt == ValType.Selection) {
 						this._invStrm.Append(this.GetLocalIdent(bfound, iIndex));
 						GetNextToken(true);
 					} else {
-						string sError = BuildSyntaxErrorMsg(Token.Variable, null);
+						string sError = BuildSyntaxErrorMsg(Token.varTkn, null);
 						sError += GetCompExpectedText(CompMask.TextComputed);
 						SetError(sError, GetTokenRange());
 					}
-				} else if ((this._optSrcComp != null) && (this._token == Token.Unknown) && this.InScriptParseContext() && this._optSrcComp.IsLocalName(varPath, out iIndex)) {
+				} else if ((this._optSrcComp != null) && (this._token == Token.unknownTkn) && this.InScriptParseContext() && this._optSrcComp.IsLocalName(varPath, out iIndex)) {
 					ProcessComponentReference(this._optSrcComp, this._optSrcCompLocation);
 					IRecordComponent rtbl = this._optSrcComp as IRecordComponent;
 					if(rtbl != null) {
@@ -171,7 +171,7 @@ namespace EvmeDex.Platform.Parser {
 						}
 						GetNextToken(true);
 					} else {
-						string sError = BuildSyntaxErrorMsg(Token.Variable, null);
+						string sError = BuildSyntaxErrorMsg(Token.varTkn, null);
 						sError += GetCompExpectedText(CompMask.TextComputed);
 						SetError(sError, GetTokenRange());
 					}
@@ -410,14 +410,14 @@ namespace EvmeDex.Platform.Parser {
 					// An opening bracket counts as an index only when it starts on the same text
 					// line as the variable name; on a later line it is left for the next statement
 					// to parse.
-					if (_token == Token.LeftBracket && IsOnSameTextLine(varEnd, GetTokenStart())) {
+					if (_token == Token.leftSqrBrktTkn && IsOnSameTextLine(varEnd, GetTokenStart())) {
 						_invStrm.Append(",");
 						if (!EmitManualIndex()) {
 							return null;
 						}
 					}
 					_invStrm.Append(")");
-					if (_token == Token.Dot || (Token.FirstFieldOp <= _token && _token <= Token.LastFieldOp)) {
+					if (_token == Token.periodTkn || (Token.FirstFieldOp <= _token && _token <= Token.LastFieldOp)) {
 						if (variable.CompType == CompType.Table || variable.CompType == CompType.WrittenTable) {
 							// Rewraps the already emitted GV/GVU call so the record field is read
 							// from its result, e.g. $.GV("T") becomes $.GFV($.GV("T"),"field");
@@ -504,7 +504,7 @@ namespace EvmeDex.Platform.Parser {
 				if (EmitExpression(ValType.Numeric) != ValType.Numeric) {
 					return false;
 				}
-				if (_token == Token.Comma) {
+				if (_token == Token.commaTkn) {
 					// At most four index dimensions are accepted; a comma after the fourth index
 					// is reported as a missing right bracket.
 					if ((indexDim + 1) >= 4) {
@@ -512,12 +512,12 @@ namespace EvmeDex.Platform.Parser {
 						return false;
 					}
 					GetNextToken(true);
-				} else if (_token != Token.RightBracket) {
+				} else if (_token != Token.rightSqrBrktTkn) {
 					SetSyntaxError(Resources.EXPECTING_RIGHT_BRACKET);
 					return false;
 				}
 				indexDim++;
-			} while (ContParsing() && _token != Token.RightBracket);
+			} while (ContParsing() && _token != Token.rightSqrBrktTkn);
 			_invStrm.Append("]");
 			GetNextToken(true);
 			return true;
@@ -533,9 +533,9 @@ namespace EvmeDex.Platform.Parser {
 			fieldType = ValType.Unknown;
 			int fieldId;
 			String fieldName;
-			if (_token == Token.Dot) {
+			if (_token == Token.periodTkn) {
 				GetNextToken(true);
-				if (_token != Token.Unknown && _token != Token.Variable) {
+				if (_token != Token.unknownTkn && _token != Token.varTkn) {
 					SetSyntaxError(variable.CompType == CompType.Table ? Resources.DA_EXPECT_RECORD_FIELD_NAME : Resources.DA_EXPECT_COLUMN_NAME);
 					return false;
 				}

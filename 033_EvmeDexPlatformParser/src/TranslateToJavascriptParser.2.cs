@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Parser
 			// Update the token start because "list" might have been there.
 			listTokenStart = GetTokenStart();
 
-			if (_token == Token.TVARIABLE || _token == Token.TIDENTIFIER) {
+			if (_token == Token.varTkn || _token == Token.TIDENTIFIER) {
 				PushComponentReferenceContext();
 
 				// Script locals are checked before option-source locals, and both are checked
@@ -123,7 +123,7 @@ namespace EvmeDex.Platform.Parser
 							// An index counts only when the bracket sits on the same text line as
 							// the variable name. Computed variables never take a manual index
 							// here.
-							if (mergeVar.CompType != CompType.Computed && _token == Token.LBRACKET
+							if (mergeVar.CompType != CompType.Computed && _token == Token.leftSqrBrktTkn
 									&& IsOnSameTextLine(r.EndPos, GetTokenStart())) {
 								// Yes, at this point, indexed list variables are fundamentally
 								// different from indexed record variables. This is because record
@@ -144,7 +144,7 @@ namespace EvmeDex.Platform.Parser
 								_invStrm = stream;
 							}
 
-							if (_token == Token.PERIOD
+							if (_token == Token.periodTkn
 									|| (Token.FIRST_COLUMN_KEYWORD <= _token && _token <= Token.LAST_COLUMN_KEYWORD)) {
 								if (mergeVar.CompType == CompType.Record		
 										|| mergeVar.CompType == CompType.Table
@@ -186,7 +186,7 @@ namespace EvmeDex.Platform.Parser
 				if (ContParsing()) {
 					// The merge var stands alone when it is followed by 'at', the end of the text
 					// or the end of the field.
-					if (_token == Token.BAT || _token == Token.EOF || _token == Token.RBRACE) {
+					if (_token == Token.BAT || _token == Token.endOfSrcTkn || _token == Token.rightBraceTkn) {
 						// A lone variable emits no code at this point. A dummy value of its type
 						// stands in so that the list and format checks below can run.
 						altExpr = Value.DummyValue(altValType);
@@ -552,7 +552,7 @@ namespace EvmeDex.Platform.Parser
 			string code = field.EmittedInterviewFunctionPart;
 			// The field is treated as fully consumed, so the end-of-field check in TemplateField
 			// passes.
-			_token = Token.EOF;
+			_token = Token.endOfSrcTkn;
 
 			if (field.FieldKind == FieldKind.Merge && field.MergeVars != null) {
 				int mergeVarCount = 0;
@@ -629,12 +629,12 @@ namespace EvmeDex.Platform.Parser
 							AssembleField();
 							break;
 						}
-					case Token.TCOMMENT:
+					case Token.commentTkn:
 						{
 							FastTemplateField(fieldText);
 							break;
 						}
-					case Token.IF:
+					case Token.ifTkn:
 						{
 							if (PreParseIf()) {
 								FastTemplateField(fieldText);
@@ -645,7 +645,7 @@ namespace EvmeDex.Platform.Parser
 							}
 							break;
 						}
-					case Token.ELSEIF:
+					case Token.elseIfTkn:
 						{
 							if (PreParseElseIf()) {
 								// ELSEIF lines up with its IF, so a pending tab is removed before
@@ -657,14 +657,14 @@ namespace EvmeDex.Platform.Parser
 							}
 							break;
 						}
-					case Token.ELSE:
+					case Token.elseTkn:
 						{
 							if (PreParseElse()) {
 								ElseField();
 							}
 							break;
 						}
-					case Token.ENDIF:
+					case Token.endIfTkn:
 						{
 							if (PreParseEndIf()) {
 								EndIfField();
@@ -676,12 +676,12 @@ namespace EvmeDex.Platform.Parser
 							FastTemplateField(fieldText);
 							break;
 						}
-					case Token.INSERT:
+					case Token.insertTkn:
 						{
 							InsertField();
 							break;
 						}
-					case Token.ENDINSERT:
+					case Token.endInsertTkn:
 						{
 							EndInsertField();
 							break;
@@ -702,14 +702,14 @@ namespace EvmeDex.Platform.Parser
 							FastTemplateField(fieldText);
 							break;
 						}
-					case Token.REPEAT:
+					case Token.repeatTkn:
 						{
 							if (RepeatField()) {
 								PushRepeatParseContext();
 							}
 							break;
 						}
-					case Token.NEXT:
+					case Token.nextTkn:
 						{
 							if (PreParseNextRepeat()) {
 								NextField();
@@ -717,7 +717,7 @@ namespace EvmeDex.Platform.Parser
 							}
 							break;
 						}
-					case Token.ENDREPEAT:
+					case Token.endRepeatTkn:
 						{
 							if (PreParseNextRepeat()) {
 								EndRepeatField();
@@ -759,13 +759,13 @@ namespace EvmeDex.Platform.Parser
 									case Token.OUTLINE:
 									case Token.ENDOUTLINE:
 										break;
-									case Token.SPAN:
+									case Token.spanTkn:
 										if (PreParseSpan()) {
 											SpanField();
 										}
 										break;
 
-									case Token.ENDSPAN:
+									case Token.endSpanTkn:
 										if (PreParseEndSpan()) {
 											EndSpanField();
 										}
@@ -783,7 +783,7 @@ namespace EvmeDex.Platform.Parser
 						}
 						break;
 				}
-				if (ContParsing() && _token != Token.EOF && _token != Token.RBRACE) {
+				if (ContParsing() && _token != Token.endOfSrcTkn && _token != Token.rightBraceTkn) {
 					SetSyntaxError(Resources.DA_EXPECT_FIELD_END);
 				}
 			} else {
@@ -823,7 +823,7 @@ namespace EvmeDex.Platform.Parser
 					context.SetScanPosition(_scanner.GetTokenStart());
 				}
 
-				if (_token == Token.EOF) {
+				if (_token == Token.endOfSrcTkn) {
 					break;
 				}
 

@@ -21,9 +21,9 @@ namespace EvmeDex.Platform.Parser
 
 			if (leftValue == null)
 				return null;
-			if (_token != Token.Equal && _token != Token.NotEqual && _token != Token.Less &&
-				 _token != Token.LessOrEqual && _token != Token.Greater && _token != Token.GreaterOrEqual &&
-				 _token != Token.Contains && _token != Token.StartsWith && _token != Token.EndsWith)
+			if (_token != Token.equalTkn && _token != Token.notEqualTkn && _token != Token.lessThanTkn &&
+				 _token != Token.lessThanEquTkn && _token != Token.greaterThanTkn && _token != Token.greaterThanEquTkn &&
+				 _token != Token.containsTkn && _token != Token.startsWithTkn && _token != Token.endsWithTkn)
 				return leftValue;
 
 			Token op = _token;
@@ -45,23 +45,23 @@ namespace EvmeDex.Platform.Parser
 			// against an unanswered value compile to the null-handling routine.
 			if (leftValue.Type() == ValType.NA)
 				_invStrm.Insert("Nl");
-			else if (op == Token.Equal)
+			else if (op == Token.equalTkn)
 				_invStrm.Insert("Eq");
-			else if (op == Token.NotEqual)
+			else if (op == Token.notEqualTkn)
 				_invStrm.Insert("Ne");
-			else if (op == Token.Less)
+			else if (op == Token.lessThanTkn)
 				_invStrm.Insert("Lt");
-			else if (op == Token.LessOrEqual)
+			else if (op == Token.lessThanEquTkn)
 				_invStrm.Insert("LtE");
-			else if (op == Token.Greater)
+			else if (op == Token.greaterThanTkn)
 				_invStrm.Insert("Gt");
-			else if (op == Token.GreaterOrEqual)
+			else if (op == Token.greaterThanEquTkn)
 				_invStrm.Insert("GtE");
-			else if (op == Token.Contains && (Value.IsListType(leftValue.Type()) || leftValue.Type() == ValType.Text))
+			else if (op == Token.containsTkn && (Value.IsListType(leftValue.Type()) || leftValue.Type() == ValType.Text))
 				_invStrm.Insert("Con");
-			else if (op == Token.StartsWith && leftValue.Type() == ValType.Text)
+			else if (op == Token.startsWithTkn && leftValue.Type() == ValType.Text)
 				_invStrm.Insert("Sw");
-			else if (op == Token.EndsWith)
+			else if (op == Token.endsWithTkn)
 			{
 				// EndsWith on a non-Text left operand emits no helper name; the type check below
 				// then reports the error.
@@ -79,7 +79,7 @@ namespace EvmeDex.Platform.Parser
 			var param2Type = leftValue.Type();
 			if (param2Type == ValType.Text && rightValue != null && rightValue.Type() == ValType.MultipleChoice)
 			{
-				if (op == Token.Equal || op == Token.NotEqual)
+				if (op == Token.equalTkn || op == Token.notEqualTkn)
 					param2Type = ValType.MultipleChoice;
 			}
 
@@ -110,8 +110,8 @@ namespace EvmeDex.Platform.Parser
 			{
 				switch (op)
 				{
-					case Token.Equal:
-					case Token.NotEqual:
+					case Token.equalTkn:
+					case Token.notEqualTkn:
 						switch (leftValue.Type())
 						{
 							case ValType.Text:
@@ -168,10 +168,10 @@ namespace EvmeDex.Platform.Parser
 								break;
 						}
 						break;
-					case Token.Less:
-					case Token.LessOrEqual:
-					case Token.Greater:
-					case Token.GreaterOrEqual:
+					case Token.lessThanTkn:
+					case Token.lessThanEquTkn:
+					case Token.greaterThanTkn:
+					case Token.greaterThanEquTkn:
 						switch (leftValue.Type())
 						{
 							case ValType.Text:
@@ -186,7 +186,7 @@ namespace EvmeDex.Platform.Parser
 						}
 						break;
 
-					case Token.Contains:
+					case Token.containsTkn:
 						switch (leftValue.Type())
 						{
 							case ValType.Text:
@@ -209,8 +209,8 @@ namespace EvmeDex.Platform.Parser
 						}
 						break;
 
-					case Token.StartsWith:
-					case Token.EndsWith:
+					case Token.startsWithTkn:
+					case Token.endsWithTkn:
 						if (leftValue.Type() == ValType.Text)
 						{
 							if (rightValue.Type() != ValType.Text)
@@ -244,7 +244,7 @@ namespace EvmeDex.Platform.Parser
 
 			while (true)
 			{
-				if (leftValue == null || (_token != Token.Plus && _token != Token.Minus))
+				if (leftValue == null || (_token != Token.plusTkn && _token != Token.minusTkn))
 					break;
 
 				Token op = _token;
@@ -260,9 +260,9 @@ namespace EvmeDex.Platform.Parser
 
 				if (leftValue.Type() == ValType.NA)
 					_invStrm.Insert("Nl");
-				else if (op == Token.Plus)
+				else if (op == Token.plusTkn)
 					_invStrm.Insert("Pls");
-				else if (op == Token.Minus)
+				else if (op == Token.minusTkn)
 					_invStrm.Insert("Mns");
 
 				_invStrm.Insert("(");
@@ -293,7 +293,7 @@ namespace EvmeDex.Platform.Parser
 					var returnType = ValType.None;
 					switch (op)
 					{
-						case Token.Plus:
+						case Token.plusTkn:
 							switch (leftValue.Type())
 							{
 								case ValType.Text:
@@ -370,7 +370,7 @@ namespace EvmeDex.Platform.Parser
 							}
 							break;
 
-						case Token.Minus:
+						case Token.minusTkn:
 							switch (leftValue.Type())
 							{
 								case ValType.Number:
@@ -413,7 +413,7 @@ namespace EvmeDex.Platform.Parser
 
 			while (true)
 			{
-				if (leftValue == null || (_token != Token.Star && _token != Token.Slash))
+				if (leftValue == null || (_token != Token.multiplyTkn && _token != Token.divideTkn))
 					break;
 
 				Token op = _token;
@@ -430,9 +430,9 @@ namespace EvmeDex.Platform.Parser
 
 				if (leftValue.Type() == ValType.NA)
 					_invStrm.Insert("Nl");
-				else if (op == Token.Star)
+				else if (op == Token.multiplyTkn)
 					_invStrm.Insert("Mul");
-				else if (op == Token.Slash)
+				else if (op == Token.divideTkn)
 					_invStrm.Insert("Div");
 
 				_invStrm.Insert("(");
@@ -480,7 +480,7 @@ namespace EvmeDex.Platform.Parser
 			Value result;
 			int remark = _invStrm.GetPos();
 
-			if (_token == Token.Minus ||  _token == Token.Plus ||  _token == Token.UnaryPlus || _token == Token.Not)
+			if (_token == Token.minusTkn ||  _token == Token.plusTkn ||  _token == Token.UnaryPlus || _token == Token.notTkn)
 				result = PrefixExpression();
 			else
 				result = Operand(expectedValType);
@@ -489,13 +489,13 @@ namespace EvmeDex.Platform.Parser
 
 			// Only Day, Month and Year wrap the operand in a timespan object; Percent becomes a
 			// plain division inside PostfixExpression.
-			if (_token == Token.Percent || _token == Token.Day || _token == Token.Month || _token == Token.Year)
+			if (_token == Token.percentTkn || _token == Token.daysTkn || _token == Token.monthsTkn || _token == Token.yearsTkn)
 			{
 				Token op = _token;
 				result = PostfixExpression(result);
 				if (result != null)
 				{
-					if (op == Token.Day || op == Token.Month || op == Token.Year)
+					if (op == Token.daysTkn || op == Token.monthsTkn || op == Token.yearsTkn)
 					{
 						// Yields "new $.Ts(<number>,\"D\")", with the unit argument appended by
 						// PostfixExpression.
@@ -515,25 +515,25 @@ namespace EvmeDex.Platform.Parser
 			GetNextToken(true);
 
 			// Unary plus emits nothing and only checks that the operand is a Number.
-			if (op == Token.Minus)
+			if (op == Token.minusTkn)
 				_invStrm.Append("$.",HDToJSValueCode(ValType.Number),".Neg(");
-			else if (op == Token.Not)
+			else if (op == Token.notTkn)
 				_invStrm.Append("$.",HDToJSValueCode(ValType.Boolean),".Not(");
 
 			// Parses a single Operand, not a UnaryExpression, so a prefix binds tighter than
 			// postfix units and percent.
-			Value result = Operand(op == Token.Not ? ValType.Boolean : ValType.Number);
+			Value result = Operand(op == Token.notTkn ? ValType.Boolean : ValType.Number);
 			if (result == null)
 				return null;
 
-			if (op == Token.Not || op == Token.Minus)
+			if (op == Token.notTkn || op == Token.minusTkn)
 				_invStrm.Append(")");
 
 			// An NA operand passes through unchanged, so "-unanswered" stays NA rather than being
 			// an error.
 			if (result.Type() != ValType.NA)
 			{
-				if (op == Token.Not)
+				if (op == Token.notTkn)
 				{
 					if (result.Type() != ValType.Boolean)
 					{
@@ -553,7 +553,7 @@ namespace EvmeDex.Platform.Parser
 		//==========================================================================
 		protected override Value PostfixExpression(Value result)
 		{
-			if (_token == Token.Percent)
+			if (_token == Token.percentTkn)
 			{
 				if (result.Type() == ValType.Number || result.Type() == ValType.NA)
 				{
@@ -567,13 +567,13 @@ namespace EvmeDex.Platform.Parser
 					result = null;
 				}
 			}
-			else if (_token == Token.Day || _token == Token.Month || _token == Token.Year)
+			else if (_token == Token.daysTkn || _token == Token.monthsTkn || _token == Token.yearsTkn)
 			{
 				if (result.Type() == ValType.Number || result.Type() == ValType.NA)
 				{
-					if (_token == Token.Day)
+					if (_token == Token.daysTkn)
 						_invStrm.Append(",\"D\"");
-					else if (_token == Token.Month)
+					else if (_token == Token.monthsTkn)
 						_invStrm.Append(",\"M\"");
 					else
 						_invStrm.Append(",\"Y\"");
@@ -652,11 +652,11 @@ namespace EvmeDex.Platform.Parser
 
 			// A day from 1 to 31 followed by a month name starts a date literal, e.g. "5 March
 			// 2020".
-			if (_token >= Token.January && _token <= (Token.December) &&
+			if (_token >= Token.janTkn && _token <= (Token.decTkn) &&
 				 dayOfMonth >= 1 && dayOfMonth <= 31)
 			{
 				int day = dayOfMonth;
-				int month = _token - Token.January + 1;
+				int month = _token - Token.janTkn + 1;
 
 				// accept the month
 				GetNextToken(true);
@@ -712,9 +712,9 @@ namespace EvmeDex.Platform.Parser
 		//==========================================================================
 		protected override Value BooleanLitOperand()
 		{
-			_invStrm.Append(_token == Token.True);
+			_invStrm.Append(_token == Token.trueTkn);
 
-			var val = new TrueFalseValue(_token == Token.True);
+			var val = new TrueFalseValue(_token == Token.trueTkn);
 			GetNextToken(true);
 			return val;
 		}
@@ -727,7 +727,7 @@ namespace EvmeDex.Platform.Parser
 
 			// inside a script, variables and answer columns take precedence over
 			// answer file references
-			if (_scriptComp != null && _token == Token.Identifier &&
+			if (_scriptComp != null && _token == Token.identTkn &&
 			    InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out zeroBased, out index))
 			{
 				_invStrm.Append(GetLocalIdent(zeroBased, index));
@@ -736,7 +736,7 @@ namespace EvmeDex.Platform.Parser
 			}
 
 			// inside a script, columns take precedence over answer file references
-			if (_optSrcComp != null && _token == Token.Identifier && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+			if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
 			{
 				// parse source component reference for side effects
 				ProcessComponentReference(_optSrcComp, _optSrcCompLocation);

@@ -191,7 +191,7 @@ namespace EvmeDex.Platform.Parser
 		
 				switch (_token)
 				{
-					case Token.DecimalLiteral:
+					case Token.decimalTkn:
                         litValue = DecimalLitOperand();
                         if (litValue != null)
                         {
@@ -209,7 +209,7 @@ namespace EvmeDex.Platform.Parser
                         }
                         break;
 
-					case Token.IntegerLiteral:
+					case Token.integerTkn:
                         litValue = IntegerLitOperand();
                         if (litValue != null)
                         {
@@ -224,8 +224,8 @@ namespace EvmeDex.Platform.Parser
                         }
                         break;
 
-					case Token.FalseLit:
-					case Token.TrueLit:
+					case Token.falseTkn:
+					case Token.trueTkn:
                         litValue = BooleanLitOperand();
                         if (litValue != null)
                         {
@@ -319,10 +319,10 @@ namespace EvmeDex.Platform.Parser
 				Expression((ValType) fieldDef.Type);
 				// Trailing comma-separated parts after the first expression are skipped over, not
 				// parsed as expressions; only the end-of-script check below applies.
-				while (ContParsing() && _token == Token.Comma)
+				while (ContParsing() && _token == Token.commaTkn)
 				{
 					GetNextToken(true);
-				}//while (ContParsing() && _token == Token.Comma)
+				}//while (ContParsing() && _token == Token.commaTkn)
 				if (ContParsing() && _token != Token.Done)
 				{
 					SetSyntaxError(Properties.Resources.DA_EXPECT_SCRIPT_END);
@@ -736,7 +736,7 @@ namespace EvmeDex.Platform.Parser
 						string errText;
 						if (GetComponent(optSrcCompName, CompMask.All) != null)
 						{
-							errText = BuildSyntaxErrorMsg(Token.Identifier, optSrcCompName);
+							errText = BuildSyntaxErrorMsg(Token.identTkn, optSrcCompName);
 							errText += GetCompExpectedText(CompMask.DialogTable);
 						}
 						else

@@ -198,7 +198,7 @@ namespace EvmeDex.Platform.Parser {
 			}
 			// Trailing commas after the expression are skipped; any other token left over counts
 			// as an unexpected end of script.
-			while (this.ContParsing() && _token == Token.COMMA) {
+			while (this.ContParsing() && _token == Token.commaTkn) {
 				GetNextToken(true);
 			}
 			if (this.ContParsing() && this._token != Token.EMPTY) {
@@ -306,7 +306,7 @@ namespace EvmeDex.Platform.Parser {
 				if (optSrcComp == null) {
 					string errStr;
 					if (this.GetComponent(optSrc, CompMask.ALL) != null) {
-						errStr = this.BuildSyntaxErrorMsg(Token.STRING_CONST, optSrc);
+						errStr = this.BuildSyntaxErrorMsg(Token.textTkn, optSrc);
 						errStr += this.GetCompExpectedText(CompMask.QUESTION | CompMask.TABLE | CompMask.FIXEDTABLE);
 					} else {
 						errStr = string.Format(Resources.DA_COMP_NOT_FOUND, optSrc);
@@ -606,9 +606,9 @@ namespace EvmeDex.Platform.Parser {
 													// The OP_MINUS token is used for a name that is not
 													// found at all, and STRING_CONST for a name that
 													// exists but is of the wrong kind.
-													this.SetError(this.BuildSyntaxErrorMsg(Token.OP_MINUS, compName) + this.GetCompExpectedText(CompMask.COMPUTED_VARIABLE), NO_SCANNER_POS);
+													this.SetError(this.BuildSyntaxErrorMsg(Token.minusTkn, compName) + this.GetCompExpectedText(CompMask.COMPUTED_VARIABLE), NO_SCANNER_POS);
 												} else {
-													string errStr = this.BuildSyntaxErrorMsg(Token.STRING_CONST, compName);
+													string errStr = this.BuildSyntaxErrorMsg(Token.textTkn, compName);
 													errStr += this.GetCompExpectedText(CompMask.COMPUTED_VARIABLE);
 													this.SetError(errStr, NO_SCANNER_POS);
 												}
@@ -640,9 +640,9 @@ namespace EvmeDex.Platform.Parser {
 											c = this.GetComponent(compName, CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG);
 											if (c == null) {
 												if (this.GetComponent(compName, CompMask.ALL) == null) {
-													this.SetError(this.BuildSyntaxErrorMsg(Token.OP_MINUS, compName) + this.GetCompExpectedText(CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG), NO_SCANNER_POS);
+													this.SetError(this.BuildSyntaxErrorMsg(Token.minusTkn, compName) + this.GetCompExpectedText(CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG), NO_SCANNER_POS);
 												} else {
-													string errStr = this.BuildSyntaxErrorMsg(Token.STRING_CONST, compName);
+													string errStr = this.BuildSyntaxErrorMsg(Token.textTkn, compName);
 													errStr += this.GetCompExpectedText(CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG);
 													this.SetError(errStr, NO_SCANNER_POS);
 												}

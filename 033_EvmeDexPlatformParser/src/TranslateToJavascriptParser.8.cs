@@ -471,7 +471,7 @@ namespace EvmeDex.Platform.Parser
             // These keywords would start a SET/DEFAULT-style statement, not an ASK target. The
             // error is reported, but a $.SAN call is still written, taking true only for UPDATE,
             // and the keyword is consumed so parsing can go on.
-            if (_token == Token.kwCalculate || _token == Token.kwUpdate || _token == Token.kwSet ||_token == Token.kwDefault)
+            if (_token == Token.kwCalculate || _token == Token.kwUpdate || _token == Token.setTkn ||_token == Token.defaultTkn)
             {
                 SetError(Properties.Resources.DA_EXPECT_VAR_OR_DIALOG, GetTokenRange(), GetTokenText());
                 _invStrm.Append("$.SAN(");
@@ -489,13 +489,13 @@ namespace EvmeDex.Platform.Parser
 
             // Script parameters, locals and option-source columns cannot be asked, so each gets
             // its own error before any component lookup.
-            if (_scriptComp != null && _token == Token.Id && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out bool isParameter, out int _))
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out bool isParameter, out int _))
             {
                 SetError(isParameter ? Properties.Resources.DA_NO_PARAMS_EXPECTED : Properties.Resources.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
                 return;
             }
 
-            if (_optSrcComp != null && _token == Token.Id && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out int _))
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out int _))
             {
                 SetError(Properties.Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                 return;
@@ -531,7 +531,7 @@ namespace EvmeDex.Platform.Parser
 
         private void EmitSet()
         {
-            bool def= (_token == Token.kwDefault);
+            bool def= (_token == Token.defaultTkn);
             Value rhs;
             ValType lhsType;
             int prevTokenEndPos;
@@ -555,16 +555,16 @@ namespace EvmeDex.Platform.Parser
             // unpaired; those paths always set an error first.
             _invStrm.Append("$.PsU();", new string[] { NEWL() });
 
-            bool isSubType = (_token >= Token.kwYear) && (_token <= Token.kwMinSec);
-            bool isResult = _token == Token.kwResult;
-            bool isError = _token == Token.kwError_;
+            bool isSubType = (_token >= Token.yearsTkn) && (_token <= Token.kwMinSec);
+            bool isResult = _token == Token.resultTkn;
+            bool isError = _token == Token.errTkn;
 
             if (isSubType)
             {
                 // The subtype index is the token's offset from kwYear, so this relies on the
                 // subtype keywords being contiguous from kwYear through kwMinSec in the Token
                 // enum; reordering them changes the emitted index.
-                _invStrm.Append("$.SPN(", new string[] { ((int)_token - (int)Token.kwYear).ToString(), "," });
+                _invStrm.Append("$.SPN(", new string[] { ((int)_token - (int)Token.yearsTkn).ToString(), "," });
                 lhsType = ValType.Number;
                 GetNextToken(true);
             }
@@ -609,7 +609,7 @@ namespace EvmeDex.Platform.Parser
             }
             else
             {
-                if (_scriptComp != null && _token == Token.Id && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out bool isParameter, out int localIndex)) // check to see if it's a local variable
+                if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out bool isParameter, out int localIndex)) // check to see if it's a local variable
                 {
                     local = GetLocalIdent(isParameter, localIndex);
                     scriptLocalVar = true;
@@ -621,7 +621,7 @@ namespace EvmeDex.Platform.Parser
                 }
                 else
                 {
-                    if (_optSrcComp != null && _token == Token.Id && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out int _))
+                    if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out int _))
                     {
                         SetError(Properties.Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                         return;
@@ -669,7 +669,7 @@ namespace EvmeDex.Platform.Parser
                     // A slash only counts as a manual index when it sits on the same source line
                     // as the variable name; a slash on the next line is left for the TO check that
                     // follows.
-                    if (_token == Token.kwSlash && IsOnSameTextLine(prevTokenEndPos, GetTokenStart()))
+                    if (_token == Token.divideTkn && IsOnSameTextLine(prevTokenEndPos, GetTokenStart()))
                     {
                         // Emit ValIndex code as manualIndex.  It is the first argument but we have to emit it out of order
                         SourceCodeStream curInvStrm = _invStrm;
@@ -692,9 +692,9 @@ namespace EvmeDex.Platform.Parser
             }
             if (ContParsing())
             {
-                if (_token != Token.kwTo)
+                if (_token != Token.toTkn)
                 {
-                    SetSyntaxError(Token.kwTo, "TO");
+                    SetSyntaxError(Token.toTkn, "TO");
                     return;
                 }
                 GetNextToken(true);

@@ -595,7 +595,7 @@ namespace EvmeDex.Platform.Parser
             string s;
 
             // check for old LANG code giving the thousands separator and decimal point
-            if (_token == Token.TEXT)
+            if (_token == Token.textTkn)
             {
                 s = GetTokenText();
 
@@ -615,12 +615,12 @@ namespace EvmeDex.Platform.Parser
             }
 
             // "ENU" becomes the ENA token so that it reaches the language case list below.
-            if (_token == Token.IDENT && GetTokenText() == "ENU")   // ENU is an alias for ENA, see 50098
+            if (_token == Token.identTkn && GetTokenText() == "ENU")   // ENU is an alias for ENA, see 50098
                 _token = Token.LANG_ENA;
 
             switch (_token)
             {
-                case Token.DEFAULT:
+                case Token.defaultTkn:
                 {
                     // DEFAULT cannot follow an old separator code; old codes must be followed by a
                     // language.
@@ -634,7 +634,7 @@ namespace EvmeDex.Platform.Parser
                     GetNextToken(true);
                     return;
                 }
-                case Token.TEXT:
+                case Token.textTkn:
                 case Token.LANG_AFR:
                 case Token.LANG_ALB:
                 case Token.LANG_ARA:
@@ -706,7 +706,7 @@ namespace EvmeDex.Platform.Parser
                 case Token.LANG_SPL:
                 {
                     // modifies DECIMAL_POINT and THOUSANDS_SEP
-                    if (oldFormatLang && _token == Token.TEXT)
+                    if (oldFormatLang && _token == Token.textTkn)
                     {
                         SetError(Resources.AD_OLD_LANG_CODE_EXPECTED, GetTokenRange());
                         return;
@@ -743,7 +743,7 @@ namespace EvmeDex.Platform.Parser
 
             // Reached only when the token is not DEFAULT and not a language case; a missing code
             // at end of field gets its own message.
-            SetError(_token == Token.EOF ? Resources.AD_MISSING_LANG_CODE : Resources.AD_BAD_LANG_CODE, GetTokenRange());
+            SetError(_token == Token.endOfSrcTkn ? Resources.AD_MISSING_LANG_CODE : Resources.AD_BAD_LANG_CODE, GetTokenRange());
         }
 
         // parse a backwards-compatible component name; returns a component pointer
@@ -751,7 +751,7 @@ namespace EvmeDex.Platform.Parser
         {
             // Repeating over a script parameter, a local variable or a column is rejected before
             // component lookup, because those names would otherwise shadow components.
-            if (_scriptComp != null && _token == Token.IDENT && InScriptParseContext())
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext())
             {
                 // don't allow params
                 if (_scriptComp.IsLocalName(GetTokenText(), out bool isParam, out _))
@@ -761,7 +761,7 @@ namespace EvmeDex.Platform.Parser
                 }
             }
             
-            if (_optSrcComp != null && _token == Token.IDENT && InScriptParseContext())
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext())
             {
                 // don't allow columns
                 if (_optSrcComp.IsLocalName(GetTokenText(), out _))
@@ -1016,7 +1016,7 @@ namespace EvmeDex.Platform.Parser
             GetNextToken(true);	// skip the "Span"
             
             // check for bad syntax
-            if (_scriptComp != null && _token == Token.IDENT && InScriptParseContext())
+            if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext())
             {
                 if (_scriptComp.IsLocalName(GetTokenText(), out bool isParam, out _))
                 {
@@ -1025,7 +1025,7 @@ namespace EvmeDex.Platform.Parser
                 }
             }
             
-            if (_optSrcComp != null && _token == Token.IDENT && InScriptParseContext())
+            if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext())
             {
                 if (_optSrcComp.IsLocalName(GetTokenText(), out _))
                 {

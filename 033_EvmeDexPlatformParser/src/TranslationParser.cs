@@ -669,7 +669,7 @@ namespace EvmeDex.Platform.Parser
                     {
                         GetNextToken();
                     }
-                    else if (_token == Token.PT_PLUS || _token == Token.PT_MINUS)
+                    else if (_token == Token.plusTkn || _token == Token.minusTkn)
                     {
                         GetNextToken();
 
@@ -1361,7 +1361,7 @@ namespace EvmeDex.Platform.Parser
         {
             // A LIST token not followed by "(" is treated as a format name on its own; with a
             // parenthesis it is left for the caller.
-            if (_token == Token.TT_LIST && _scanner.GetCurrentChar() != '(')
+            if (_token == Token.listTkn && _scanner.GetCurrentChar() != '(')
             {
                 // Only the format is specified
                 GetNextToken();
@@ -1386,7 +1386,7 @@ namespace EvmeDex.Platform.Parser
                 format[index] = (_token == Token.PT_SORT_ASC ? ">" : "<");
                 GetNextToken();
 
-                if (_token == Token.TT_NAME)
+                if (_token == Token.identTkn)
                 {
                     // Sort keys and filters must name components. Script parameters, script locals
                     // and option-source columns are rejected by name first.
@@ -1419,12 +1419,12 @@ namespace EvmeDex.Platform.Parser
                 }
             }
 
-            if (_token == Token.PT_FILTER)
+            if (_token == Token.filterTkn)
             {
                 // Filter expression
                 GetNextToken();
 
-                if (_token == Token.TT_NAME)
+                if (_token == Token.identTkn)
                 {
                     if (_scriptComp != null && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out localIndex))
                     {

@@ -115,13 +115,13 @@ namespace EvmeDex.Core.Assembler.Parsers
             // fieldName only after a non-null result.
             fieldName = null!;
 
-            if (_token == Token.Minus)
+            if (_token == Token.minusTkn)
             {
                 // first, swallow the '-'
                 GetNextToken(true);
 
                 // fieldName must be an identifier or a reserved word token
-                if (_token != Token.Identifier && _token != Token.ReservedWord)
+                if (_token != Token.identTkn && _token != Token.ReservedWord)
                 {
                     SetSyntaxError(Resources.DA_EXPECT_COLUMN_NAME);
                     return null;
@@ -149,11 +149,11 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             fieldName = null!;
 
-            if (_token == Token.Minus)
+            if (_token == Token.minusTkn)
             {
                 GetNextToken(true);
 
-                if (_token != Token.Identifier && _token != Token.ReservedWord)
+                if (_token != Token.identTkn && _token != Token.ReservedWord)
                 {
                     SetSyntaxError(Resources.DA_EXPECT_COLUMN_NAME);
                     return null;
@@ -214,7 +214,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     // A '[' only counts as a manual index when it is on the same text line as the
                     // variable name. Otherwise the index comes from the enclosing repeat.
-                    if (_token == Token.LeftBracket && IsOnSameTextLine(tokenOffset, GetTokenStart()))
+                    if (_token == Token.leftSqrBrktTkn && IsOnSameTextLine(tokenOffset, GetTokenStart()))
                     {
                         manuallyIndexed = true;
                         var isDummy = false;
@@ -230,7 +230,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     // Now, if after the variable, we have a '-' operator followed by an identifier, it
                     // represents a record or table column name, so we have more parsing to do.
-                    if (_token == Token.Minus || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
+                    if (_token == Token.minusTkn || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
                     {
                         if (variable.CompType == CompType.RecordVar)
                         {
@@ -425,7 +425,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     GetNextToken(true); // get past compName
                     // varRange.EndPos was taken before the advance, so it still marks the end of
                     // the variable name for the same-line check.
-                    if ((_token == Token.LeftBracket && IsOnSameTextLine(varRange.EndPos, GetTokenStart())))
+                    if ((_token == Token.leftSqrBrktTkn && IsOnSameTextLine(varRange.EndPos, GetTokenStart())))
                     {
                         manuallyIndexed = true;
                         var isDummy = false;
@@ -447,7 +447,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     // Same test as in the look-ahead branch: a '-' or a fused keyword token means
                     // a record, table or selection column follows.
-                    if (_token == Token.Minus || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
+                    if (_token == Token.minusTkn || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
                     {
                         if (variable.CompType == CompType.RecordVar)
                         {
@@ -518,7 +518,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             unansIndexParsed = false;
             // See if a local name has been used as a reference param
             if (_localVals != null &&
-                _token == Token.Identifier && InScriptParseContext() &&
+                _token == Token.identTkn && InScriptParseContext() &&
                 _localVals.IsLocalName(GetTokenText(), out var isParam, out var localValuesIndex))
             {
                 if (paramDef.AllowLocals())
@@ -549,7 +549,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // see if we're dealing with a columns, which may have the same reference name as a scripting function.
             // if the parameter may specify a column, handle it, otherwise throw the appropriate error
             if (_optSrcComp != null &&
-                _token == Token.Identifier && InScriptParseContext() &&
+                _token == Token.identTkn && InScriptParseContext() &&
                 _optSrcComp.IsLocalName(GetTokenText(), out var optionIndex))
             {
                 if (paramDef.AllowLocals())
@@ -609,7 +609,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 RepeatPtrStack? pManualIndex = null;
                 string? field = null;
 
-                if (_token == Token.LeftBracket && IsOnSameTextLine(componentEnd, GetTokenStart()))
+                if (_token == Token.leftSqrBrktTkn && IsOnSameTextLine(componentEnd, GetTokenStart()))
                 {
                     pManualIndex = new RepeatPtrStack();
                     bSucceeded = ParseManualIndex(pManualIndex, ref unansIndexParsed);
@@ -624,7 +624,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // Same column test as in ParseVariableReference. Here the column is only
                     // parsed for its name, against dummy values, because the parameter stores a
                     // reference, not a value.
-                    if (_token == Token.Minus || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
+                    if (_token == Token.minusTkn || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
                     {
                         if (paramDef.AllowRecordFields() && component.CompType == CompType.RecordVar)
                         {

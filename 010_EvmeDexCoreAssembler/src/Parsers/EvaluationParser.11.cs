@@ -419,7 +419,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             else
             {
                 offset = _scanner.GetTokenStart();
-                if (this._token == Token.RCURLY)
+                if (this._token == Token.rightBraceTkn)
                 {
                     ++offset; // grab the token too
                 }
@@ -451,7 +451,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             int offset = _scanner.GetTokenStart();
 
             // Account for end tokens for block components
-            if (_token == Token.RCURLY)
+            if (_token == Token.rightBraceTkn)
             {
                 ++offset;
             }
@@ -752,7 +752,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // Are we parsing a conditional file insert ('{if...INSERT ...|INSERT ELSE...}')
             bool parsingIfInsert = false;
-            if (_token == Token.IF)
+            if (_token == Token.ifTkn)
             {
                 parsingIfInsert = true;
                 ParseInsertIf();                    // Error handled in the virtual
@@ -760,7 +760,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             if (ContParsing())
             {
-                if (_token != Token.STRING && _token != Token.IDENT)
+                if (_token != Token.textTkn && _token != Token.identTkn)
                 {
                     SetSyntaxError(Resources.INS_EXPECT_PATHNAME_OR_COMPONENT);
                 }
@@ -773,7 +773,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     {
                         ParseDeprecatedVariableInsert(insertText, ref insertType, ref insertObject);
                     }
-                    else if (_token == Token.IDENT && !insertText.Contains("."))
+                    else if (_token == Token.identTkn && !insertText.Contains("."))
                     {
                         // Try variable name handling
                         ParseVariableInsert(insertText, ref insertType, ref insertObject);
@@ -918,7 +918,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             GetNextToken(true);
 
-            if (_token == Token.FROM || _token == Token.SET || _token == Token.ROW || _token == Token.VAR)
+            if (_token == Token.fromTkn || _token == Token.setTkn || _token == Token.ROW || _token == Token.varTkn)
             {
                 // Make certain the next token is actionable.
                 SetError(Resources.DA_EXPECT_VAR_OR_DIALOG, GetTokenRange(), GetTokenText());
@@ -959,7 +959,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             // If true, assignment is to a VAR object - the result is only kept if
             // there is no current answer already.
-            bool bVarAssign = _token == Token.VAR;
+            bool bVarAssign = _token == Token.varTkn;
 
             // Advance to one token past =
             GetNextToken(true);
@@ -982,7 +982,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             int tableRowOffset = 0; // - -> offset from top, + -> offset from bottom
 
             // This range test relies on PARANUM0 to PARANUM8 being consecutive values of Token.
-            if ((int)token >= (int)Token.PARANUM0 && (int)token <= (int)Token.PARANUM8)
+            if ((int)token >= (int)Token.PARANUM0 && (int)token <= (int)Token.paraNum8Tkn)
             {
                 valType = ParseParaNumLValue(out paraNumLevel);
             }
@@ -1030,7 +1030,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 valType = ValType.vtText;
                 GetNextToken(true);
             }
-            else if (token == Token.COUNTER)
+            else if (token == Token.counterTkn)
             {
                 SetSyntaxError(Resources.EXPECTING_VARIABLE);
                 return; // we don't know what to do with this.
@@ -1067,9 +1067,9 @@ namespace EvmeDex.Core.Assembler.Parsers
             if (!ContParsing()) return;
 
             // Check for the assignment statement...
-            if (_token != Token.TO)
+            if (_token != Token.toTkn)
             {
-                SetSyntaxError(Token.TO, "TO");
+                SetSyntaxError(Token.toTkn, "TO");
                 return;
             }
 
@@ -1102,7 +1102,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     // Here's where we commit the changes set by the lvalue we parsed above.
                     if ((int)token >= (int)Token.PARANUM0 &&
-                        (int)token <= (int)Token.PARANUM8)
+                        (int)token <= (int)Token.paraNum8Tkn)
                     {
                         AssignParaNumLValue(paraNumLevel, rhsVal);
                     }

@@ -94,9 +94,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 				}
 
 				pVal = null;
-			} while (ContParsing() && _token == Token.COMMA);
+			} while (ContParsing() && _token == Token.commaTkn);
 
-			if (_token != Token.SQUARE_CLOSE)
+			if (_token != Token.rightSqrBrktTkn)
 			{
 				SetSyntaxError(Properties.Resources.EXPECTING_RIGHT_BRACKET);
 				return false;

@@ -157,7 +157,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 										string newFieldText;
 										if (IsTokenDotCmd() && ParseDotCommand(out newFieldText))
 										{
-											if ((_token == Token.T_EOF) ||
+											if ((_token == Token.endOfSrcTkn) ||
 												(_token == Token.T_WHITESPACE))
 											{
 												// if it is one of these dot commands we would have done nothing; treat these as a normal CR
@@ -317,7 +317,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			ScriptRange fileRange = GetTokenRange();
 			switch (_token)
 			{
-				case Token.T_DECIMALLIT:
+				case Token.decimalTkn:
 					tValue = DecimalLitOperand();
 					if (tValue != null)
 					{
@@ -332,7 +332,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					}
 					break;
 
-				case Token.T_INTEGERLIT:
+				case Token.integerTkn:
 					tValue = IntegerLitOperand();
 					if (tValue != null)
 					{
@@ -347,8 +347,8 @@ namespace EvmeDex.Core.Assembler.Parsers
 					}
 					break;
 
-				case Token.T_TRUELIT:
-				case Token.T_FALSELIT:
+				case Token.trueTkn:
+				case Token.falseTkn:
 					tValue = BooleanLitOperand();
 					if (tValue != null)
 					{
@@ -370,7 +370,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 			// Anything left after the literal, such as "1 2", is reported as an error because a
 			// single literal is expected.
-			if (_token != Token.T_EOF)
+			if (_token != Token.endOfSrcTkn)
 			{
 				SetError(Resources.LITERAL_SINGLE_EXPECTED, GetTokenRange());
 			}
@@ -431,7 +431,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				GetNextToken(true);
 			}
 
-			if (ContParsing() && _token != Token.T_EOF)
+			if (ContParsing() && _token != Token.endOfSrcTkn)
 			{
 				SetSyntaxError(Resources.DA_EXPECT_SCRIPT_END);
 			}

@@ -39,7 +39,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // Do AP Elements if needed
             if (InMarkupInsertMode())
-                InsertBlockMarkup(Token.ELSE);
+                InsertBlockMarkup(Token.elseTkn);
 
             if ((_formProc.GetClass() == FORMPROC_CLASS.TEXT) && (!EvalOn()))
             {
@@ -197,7 +197,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             var subLanguageCode = '\0';
             string langCode;
 
-            if (_token == Token.ASCII_STRING)
+            if (_token == Token.textTkn)
             {
                 langCode = GetTokenText();
 
@@ -217,13 +217,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // "ENU" is scanned as an identifier, so it is retyped here to let it pass the
             // language-code switch below.
-            if (_token == Token.IDENT && GetTokenText() == "ENU")
+            if (_token == Token.identTkn && GetTokenText() == "ENU")
                 _token = Token.SPECIAL_ENUM;
 
             // Make sure the argument is a language code.
             switch (_token)
             {
-                case Token.ASCII_STRING:
+                case Token.textTkn:
                 case Token.SPECIAL_DEFAULT:
                 case Token.SPECIAL_LANG_ARABIC:
                 case Token.SPECIAL_LANG_BENGALI:
@@ -257,7 +257,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         // After an old-style code pair, the next token must be a named language. A
                         // plain string or DEFAULT is rejected because the pair would then have
                         // nothing to qualify.
-                        if (haveOldLangCode && (_token == Token.ASCII_STRING || _token == Token.SPECIAL_DEFAULT))
+                        if (haveOldLangCode && (_token == Token.textTkn || _token == Token.SPECIAL_DEFAULT))
                         {
                             SetError(ParserResources.AD_OLD_LANG_CODE_EXPECTED, GetTokenRange());
                         }
@@ -503,7 +503,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // Inside a script, SPAN must name an interview answer, not a parameter or local
             // variable.
-            if ((_localVals != null) && _token == Token.ASCII_STRING && InScriptParseContext())
+            if ((_localVals != null) && _token == Token.textTkn && InScriptParseContext())
             {
                 // Check for parameters
                 if (_localVals.IsLocalName(GetTokenText(), out var isParam, out var _))
@@ -517,7 +517,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
 
             // Column variables of the option-source component are rejected for the same reason.
-            if ((_optSrcComp != null) && _token == Token.ASCII_STRING && InScriptParseContext() &&
+            if ((_optSrcComp != null) && _token == Token.textTkn && InScriptParseContext() &&
                 _optSrcComp.IsLocalName(GetTokenText(), out var _))
             {
                 // Check for column variables
@@ -533,7 +533,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // Do AP Elements if needed
                 if (InMarkupInsertMode())
                 {
-                    InsertBlockMarkup(Token.SPAN);
+                    InsertBlockMarkup(Token.spanTkn);
                 }
                 else if (span.UserCanModify)
                 {
@@ -619,7 +619,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                     var token = pTextScanner.GetToken(true);
                                     // we will have another field on the form, but we know that
                                     // no modified text occurs inside the form before the field.
-                                    if (token == Token.END_SPAN)
+                                    if (token == Token.endSpanTkn)
                                     {
                                         endSpanTokenFound = true;
                                         pTextFormProc.MoveToFieldEnd();
@@ -683,7 +683,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             if (InMarkupInsertMode())
             {
-                InsertBlockMarkup(Token.END_SPAN);
+                InsertBlockMarkup(Token.endSpanTkn);
             }
             else
             {

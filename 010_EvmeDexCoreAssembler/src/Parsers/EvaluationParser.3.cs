@@ -33,7 +33,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
       if ( _spanItem != null && _spanItem.GetStmtType() == STMT_TYPE.STMT_MARKUP ) {
         // Form markup
-        if ( _token == Token.identifier ) {
+        if ( _token == Token.identTkn ) {
           bool bIsParam;
           int storageIndex;
           // Local names and parameters have no component behind them. Leaving variable null sends
@@ -62,14 +62,14 @@ namespace EvmeDex.Core.Assembler.Parsers {
         }
       } else {
         // "LIST" means user is expecting a list result
-        bool wantsList = ( _token == Token.list );
+        bool wantsList = ( _token == Token.listTkn );
         if ( wantsList ) {
           GetNextToken( true );
         }
 
         int tokenStart = GetTokenStart();
 
-        if ( _token == Token.identifier || _token == Token.paramIdentifier ) {
+        if ( _token == Token.identTkn || _token == Token.paramIdentifier ) {
           // Check for a parameter
           bool bIsParam;
           int storageIndex;
@@ -118,14 +118,14 @@ namespace EvmeDex.Core.Assembler.Parsers {
           // 3) "<<{Condition}. ..."               Part of an annoying behavior of the parser reporting errors twice (when checking scripts)
           // 4) "<<Question>>"                     Plain old merge field
           // 5) <<Question.2.5>>                   Plain old merge field with a reference
-          if ( _token != Token.closeDoubleAngle && _token != Token.eof && _token != Token.tableIdentifier ) {
+          if ( _token != Token.closeDoubleAngle && _token != Token.endOfSrcTkn && _token != Token.tableIdentifier ) {
 						// The field was not a bare variable reference, so rewind to the start of
 						// the field and parse it again as an expression. Every value taken from
 						// the variable attempt is reset so that none of it reaches the expression
 						// path or the later merge checks.
 						SetScanPosition( 0 );  // we want to reparse the current token as an expression
 						GetNextToken( true );
-						wantsList = ( _token == Token.list );
+						wantsList = ( _token == Token.listTkn );
 						if( wantsList ) {
 							GetNextToken( true );
 						}			
@@ -454,8 +454,8 @@ namespace EvmeDex.Core.Assembler.Parsers {
       Value addVal = Expression( ValType.eval_unknown );
 
       if ( addVal != null ) {
-        if ( _token != Token.to ) {
-          SetSyntaxError( Token.to, "TO" );
+        if ( _token != Token.toTkn ) {
+          SetSyntaxError( Token.toTkn, "TO" );
         } else {
           ScriptRange valueRange = ScriptRange.Create( valueRangeStart, GetPrevTokenEnd() );
           // The value type limits the target: a multiple-choice value needs a choice variable, a
@@ -465,7 +465,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
           GetNextToken( true );
 
-          if ( _token != Token.identifier ) {
+          if ( _token != Token.identTkn ) {
             SetSyntaxError( allowableCompMask );
           } else if ( _localVals != null && InScriptParseContext() && _localVals.IsLocalName( GetTokenText(), out bool isParam, out int storageIndex ) ) {
             SetError( isParam ? Resources.DA_NO_PARAMS_EXPECTED : Resources.DA_NO_LOCALVARS_EXPECTED, GetTokenRange() );
@@ -486,7 +486,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                 RepeatPtrStack indices = new RepeatPtrStack();
                 bool manualIndex = false;
                 // A parenthesis counts as a manual index only on the same text line as the name.
-                if ( _token == Token.openParen && IsOnSameTextLine( tokenEnd, GetTokenStart() ) ) {
+                if ( _token == Token.leftParenTkn && IsOnSameTextLine( tokenEnd, GetTokenStart() ) ) {
                   if ( !ParseManualIndex( indices, out manualIndex ) ) {
                     return;
                   }
@@ -525,7 +525,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
             MultipleChoiceVariable choiceVariable = ( MultipleChoiceVariable )GetComponent( GetTokenText(), CompMask.comp_multipleChoiceVariable );
 
             if ( choiceVariable == null ) {
-              string errorStr = BuildSyntaxErrorMsg( Token.identifier );
+              string errorStr = BuildSyntaxErrorMsg( Token.identTkn );
               errorStr += GetCompExpectedText( allowableCompMask );
               SetError( errorStr, GetTokenRange() );
             } else if ( addVal.Type() != ValType.eval_null && addVal.Type() != ValType.eval_multipleChoice ) {
@@ -537,7 +537,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
               if ( shadowComp == null ) {
                 if ( choiceVariable == null ) {
-                  string errorStr = BuildSyntaxErrorMsg( Token.identifier );
+                  string errorStr = BuildSyntaxErrorMsg( Token.identTkn );
                   errorStr += GetCompExpectedText( allowableCompMask );
                   SetError( errorStr, GetTokenRange() );
                 } else {
@@ -596,7 +596,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
     protected override void ClearStatement() {
       GetNextToken( true );
-      if ( _token != Token.identifier ) {
+      if ( _token != Token.identTkn ) {
         SetSyntaxError( CompMask.comp_multipleChoiceVariable | CompMask.comp_tableVariable );
         return;
       }
@@ -618,7 +618,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
         RepeatPtrStack indices = new RepeatPtrStack();
         bool manualIndex = false;
-        if ( _token == Token.openParen && IsOnSameTextLine( tokenEnd, GetTokenStart() ) ) {
+        if ( _token == Token.leftParenTkn && IsOnSameTextLine( tokenEnd, GetTokenStart() ) ) {
           if ( !ParseManualIndex( indices, out manualIndex ) ) {
             return;
           }
@@ -645,7 +645,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           MultipleChoiceVariable choiceVariable = ( MultipleChoiceVariable )GetComponent( GetTokenText(), CompMask.comp_multipleChoiceVariable );
 
           if ( choiceVariable == null ) {
-            string error = BuildSyntaxErrorMsg( Token.identifier );
+            string error = BuildSyntaxErrorMsg( Token.identTkn );
             error += GetCompExpectedText( CompMask.comp_multipleChoiceVariable | CompMask.comp_tableVariable );
             SetError( error, GetTokenRange() );
           } else {

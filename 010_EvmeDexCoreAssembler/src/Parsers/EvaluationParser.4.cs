@@ -26,7 +26,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       int paramIndex;
       // Local names are checked before component lookup, so a local variable or parameter shadows
       // a component with the same name inside a script.
-      if ((this._localVals != null) && (this._token == Token.tIdentifier) && this.InScriptParseContext() && this._localVals.IsLocalName(this.GetTokenText(), out bParam, out paramIndex))
+      if ((this._localVals != null) && (this._token == Token.identTkn) && this.InScriptParseContext() && this._localVals.IsLocalName(this.GetTokenText(), out bParam, out paramIndex))
       {
         // Setting a dummy Unknown value makes the local type-neutral, so later expressions that
         // use it are not reported as type errors.
@@ -34,7 +34,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           this._localVals.SetValParam(bParam, paramIndex, Value.DummyValue(ValType.Unknown));
         this.GetNextToken(true);
       }
-      else if ((this._optSrcComp != null) && (this._token == Token.tIdentifier) && (this.InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out paramIndex)))
+      else if ((this._optSrcComp != null) && (this._token == Token.identTkn) && (this.InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out paramIndex)))
       {
         this.SetError(Parser_Resources.DA_NO_COLUMN_EXPECTED, this.GetTokenRange());
       }
@@ -202,8 +202,8 @@ namespace EvmeDex.Core.Assembler.Parsers
           }
         }
       }
-      while (this.ContParsing() && this._token == Token.ELSEIF);
-      if (this.ContParsing() && this._token == Token.ELSE)
+      while (this.ContParsing() && this._token == Token.elseIfTkn);
+      if (this.ContParsing() && this._token == Token.elseTkn)
       {
         this.SetEval((this.GetTopCondFlags() & 1) == 0);
         this.GetNextToken(true);
@@ -212,9 +212,9 @@ namespace EvmeDex.Core.Assembler.Parsers
       if (!this.ContParsing())
         return;
 
-      if (this._token == Token.ENDIF)
+      if (this._token == Token.endIfTkn)
         this.GetNextToken(true);
-      else if (this._token == Token.tEnd)
+      else if (this._token == Token.endTkn)
         this.SetError(Parser_Resources.DA_NO_MATCHING_ENDIF, fullRange);
       else
         this.SetSyntaxError(Parser_Resources.DA_EXPECT_ENDIF);
@@ -262,7 +262,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       if ((this._token == Token.IN) && (this._scanner.GetCurrentChar() != '('))
       {
         this.GetNextToken(true);
-        if (this._token == Token.tString)
+        if (this._token == Token.textTkn)
         {
           optParams[0] = this.GetTokenText();
           this.GetNextToken(true);
@@ -273,13 +273,13 @@ namespace EvmeDex.Core.Assembler.Parsers
           return;
         }
       }
-      for (int sortKeyNo = 1; (sortKeyNo <= 2) && ((this._token == Token.ASCEND) || (this._token == Token.DESCEND)); ++sortKeyNo)
+      for (int sortKeyNo = 1; (sortKeyNo <= 2) && ((this._token == Token.ascendTkn) || (this._token == Token.descendTkn)); ++sortKeyNo)
       {
         // A sort key is stored as a direction prefix plus the key name. ASCEND with key Name gives
         // ">Name".
-        optParams[sortKeyNo] = this._token == Token.ASCEND ? ">" : "<";
+        optParams[sortKeyNo] = this._token == Token.ascendTkn ? ">" : "<";
         this.GetNextToken(true);
-        if (this._token != Token.tIdentifier)
+        if (this._token != Token.identTkn)
         {
           this.SetSyntaxError(Parser_Resources.DA_EXPECT_LIST_SORT_KEY);
           return;
@@ -305,7 +305,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       if (this._token == Token.WITH)
       {
         this.GetNextToken(true);
-        if (this._token == Token.tIdentifier)
+        if (this._token == Token.identTkn)
         {
           bool bParam;
           int paramIndex;
@@ -402,13 +402,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 
       // PopRepeatLevel is reached only when ENDREPEAT is found. On error paths the level stays
       // pushed.
-      if (this._token == Token.ENDREPEAT)
+      if (this._token == Token.endRepeatTkn)
       {
         this.EvalOn();
         this.PopRepeatLevel();
         this.GetNextToken(true);
       }
-      else if (this._token == Token.tEnd)
+      else if (this._token == Token.endTkn)
         this.SetError(Parser_Resources.DA_NO_MATCHING_ENDREPEAT, fullRange);
       else
         this.SetSyntaxError(Parser_Resources.DA_EXPECT_ENDREPEAT);
@@ -511,12 +511,12 @@ namespace EvmeDex.Core.Assembler.Parsers
       if (!this.ContParsing())
         return;
 
-      if (this._token == Token.ENDWHILE)
+      if (this._token == Token.endWhileTkn)
       {
         this.PopWhile();
         this.GetNextToken(true);
       }
-      else if (this._token == Token.tEnd)
+      else if (this._token == Token.endTkn)
         this.SetError(Parser_Resources.DA_NO_MATCHING_ENDWHILE, fullRange);
       else
         this.SetSyntaxError(Parser_Resources.DA_EXPECT_ENDWHILE);
@@ -562,7 +562,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     protected override Value OrExpression(ValType expectedValType)
     {
       Value opOperand = this.AndExpression(expectedValType);
-      while (opOperand != null && this._token == Token.OR)
+      while (opOperand != null && this._token == Token.orTkn)
       {
         ScriptRange fullRange = this.GetTokenRange();
         this.GetNextToken(true);
@@ -581,7 +581,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           if (flag && rightOperand.Type() != ValType.Missing)
             opOperand = value.ValueCopy();
           else if ((opOperand = value.Or(rightOperand)) == null)
-            this.BinaryOpError(value.Type(), Token.OR, rightOperand.Type(), fullRange);
+            this.BinaryOpError(value.Type(), Token.orTkn, rightOperand.Type(), fullRange);
         }
         else
           opOperand = (Value) null;
@@ -594,7 +594,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     protected override Value AndExpression(ValType expectedValType)
     {
       Value opOperand = this.ComparisonExpression(expectedValType);
-      while (opOperand != null && this._token == Token.AND)
+      while (opOperand != null && this._token == Token.andTkn)
       {
         ScriptRange fullRange = this.GetTokenRange();
         this.GetNextToken(true);
@@ -610,7 +610,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           if (flag && rightOperand.Type() != ValType.Missing)
             opOperand = value.ValueCopy();
           else if ((opOperand = value.And(rightOperand)) == null)
-            this.BinaryOpError(value.Type(), Token.AND, rightOperand.Type(), fullRange);
+            this.BinaryOpError(value.Type(), Token.andTkn, rightOperand.Type(), fullRange);
         }
         else
           opOperand = (Value) null;
@@ -626,7 +626,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       Value compareValue = this.TermExpression(expectedValType);
       if (compareValue != null)
       {
-        if (this._token == Token.EQUAL || this._token == Token.NOTEQUAL || this._token == Token.LESS || this._token == Token.LESSEQUAL || this._token == Token.GREATER || this._token == Token.GREATEREQUAL || this._token == Token.CONTAINS || this._token == Token.STARTSWITH || this._token == Token.ENDSWITH)
+        if (this._token == Token.equalTkn || this._token == Token.notEqualTkn || this._token == Token.lessThanTkn || this._token == Token.lessThanEquTkn || this._token == Token.greaterThanTkn || this._token == Token.greaterThanEquTkn || this._token == Token.containsTkn || this._token == Token.startsWithTkn || this._token == Token.endsWithTkn)
         {
           Token eOperator = this._token;
           ScriptRange fullRange = this.GetTokenRange();
@@ -638,35 +638,35 @@ namespace EvmeDex.Core.Assembler.Parsers
           {
             switch (eOperator)
             {
-              case Token.EQUAL:
-              case Token.NOTEQUAL:
+              case Token.equalTkn:
+              case Token.notEqualTkn:
                 // Equality is computed only while parsing continues. Parsing the right side may
                 // already have stopped it.
                 if (this.ContParsing())
                 {
-                  value = eOperator == Token.EQUAL ? compareValue.Equal(opOperand) : compareValue.NotEqual(opOperand);
+                  value = eOperator == Token.equalTkn ? compareValue.Equal(opOperand) : compareValue.NotEqual(opOperand);
                   break;
                 }
                 break;
-              case Token.LESS:
+              case Token.lessThanTkn:
                 value = compareValue.LessThan(opOperand);
                 break;
-              case Token.LESSEQUAL:
+              case Token.lessThanEquTkn:
                 value = compareValue.LessThanEqual(opOperand);
                 break;
-              case Token.GREATER:
+              case Token.greaterThanTkn:
                 value = compareValue.GreaterThan(opOperand);
                 break;
-              case Token.GREATEREQUAL:
+              case Token.greaterThanEquTkn:
                 value = compareValue.GreaterThanEqual(opOperand);
                 break;
-              case Token.CONTAINS:
+              case Token.containsTkn:
                 value = compareValue.Contains(opOperand);
                 break;
-              case Token.STARTSWITH:
+              case Token.startsWithTkn:
                 value = compareValue.StartsWith(opOperand);
                 break;
-              case Token.ENDSWITH:
+              case Token.endsWithTkn:
                 value = compareValue.EndsWith(opOperand);
                 break;
             }
@@ -685,7 +685,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     protected override Value TermExpression(ValType expectedValType)
     {
       Value operand = this.FactorExpression(expectedValType);
-      while (operand != null && (this._token == Token.PLUS || this._token == Token.MINUS))
+      while (operand != null && (this._token == Token.plusTkn || this._token == Token.minusTkn))
       {
         Token eOperator = this._token;
         ScriptRange fullRange = this.GetTokenRange();
@@ -696,7 +696,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         Value opOperand = this.FactorExpression(value.Type() == ValType.Date ? ValType.DateSpan : value.Type());
         if (opOperand != null)
         {
-          if (eOperator == Token.PLUS)
+          if (eOperator == Token.plusTkn)
           {
             string strError;
             // Two record lists are concatenated only when CanConcatRecordListValues allows it.
@@ -725,7 +725,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     protected override Value FactorExpression(ValType expectedValType)
     {
       Value operand = this.UnaryExpression(expectedValType);
-      while (operand != null && (this._token == Token.MULTIPLY || this._token == Token.DIVIDE))
+      while (operand != null && (this._token == Token.multiplyTkn || this._token == Token.divideTkn))
       {
         Token eOperator = this._token;
         ScriptRange fullRange = this.GetTokenRange();
@@ -734,7 +734,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         Value opOperand = this.UnaryExpression(value.Type());
         if (opOperand != null)
         {
-          operand = eOperator != Token.MULTIPLY ? value.Divide(opOperand) : value.Multiply(opOperand);
+          operand = eOperator != Token.multiplyTkn ? value.Divide(opOperand) : value.Multiply(opOperand);
           if (operand == null)
             this.BinaryOpError(value.Type(), eOperator, opOperand.Type(), fullRange);
           opOperand = (Value) null;
@@ -750,7 +750,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       // NOT, MINUS, PLUS and MOD start a prefix expression. A value-conversion postfix such as
       // TEXTVALOF may follow any operand.
-      Value result = this._token != Token.NOT && this._token != Token.MINUS && (this._token != Token.PLUS && this._token != Token.MOD) ? this.Operand(expectedValType) : this.PrefixExpression();
+      Value result = this._token != Token.notTkn && this._token != Token.minusTkn && (this._token != Token.plusTkn && this._token != Token.MOD) ? this.Operand(expectedValType) : this.PrefixExpression();
       if (result != null && (this._token == Token.BOOLVALOF || this._token == Token.TEXTVALOF || this._token == Token.NUMVALOF || this._token == Token.DATEVALOF))
         result = this.PostfixExpression(result);
       return result;

@@ -24,7 +24,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // NOT asks its operand for a true/false value; every other prefix operator asks for a
             // number.
-            Value result = Operand((op == Token.Not) ? ValType.True_False : ValType.Number);
+            Value result = Operand((op == Token.notTkn) ? ValType.True_False : ValType.Number);
 
             if (result != null) {
                 // Label and VarLength only check that the operand is a number or unanswered. The
@@ -43,7 +43,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // Any operator other than minus that reaches here is handled as NOT. A unary
                     // plus therefore also calls Not(), and the type error below is reported when
                     // that gives null.
-                    if (op == Token.Minus)
+                    if (op == Token.minusTkn)
                         result = operand.Minus();
                     else
                         result = operand.Not();
@@ -63,7 +63,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         protected override Value PostfixExpression(Value result) {
             // A postfix operator on an unanswered value is consumed without error, and the result
             // stays unanswered.
-            if (_token == Token.Percent) {
+            if (_token == Token.percentTkn) {
                 if (result.Type() == ValType.Number) {
                     // apply percent, get next token
                     ((NumberValue)result).ApplyPercent();
@@ -76,13 +76,13 @@ namespace EvmeDex.Core.Assembler.Parsers
                 else
                     GetNextToken(true);
             }
-            else if (_token == Token.Day || _token == Token.Month || _token == Token.Year) {
+            else if (_token == Token.daysTkn || _token == Token.monthsTkn || _token == Token.yearsTkn) {
                 if (result.Type() == ValType.Number) {
                     // get new value, get next token
                     double n = ((NumberValue)result).GetNumber().GetDouble();
-                    if (_token == Token.Day)
+                    if (_token == Token.daysTkn)
                         result = new DMYValue(n, DateUnit.Days);
-                    else if (_token == Token.Month)
+                    else if (_token == Token.monthsTkn)
                         result = new DMYValue(n, DateUnit.Months);
                     else
                         result = new DMYValue(n, DateUnit.Years);
@@ -132,16 +132,16 @@ namespace EvmeDex.Core.Assembler.Parsers
             // A day-month-year date literal is only tried when an integer from 1 to 31 is directly
             // followed by a month keyword; any other integer stays a plain number. For example "15
             // MARCH 2024" becomes a date with day 15 and month 3.
-            if (_token >= Token.JANUARY && _token <= Token.DECEMBER &&
+            if (_token >= Token.janTkn && _token <= Token.decTkn &&
                 lit >= 1 && lit <= 31) {
                 // possible day-month-year date
                 int day = lit;
                 // The month keywords are assumed to be consecutive tokens in calendar order, so
                 // JANUARY maps to 1 and DECEMBER to 12. Reordering the token enumeration would
                 // shift every parsed month.
-                int month = ((int) _token - (int) Token.JANUARY) + 1;
+                int month = ((int) _token - (int) Token.janTkn) + 1;
                 GetNextToken(true);
-                if (_token != Token.Integer) {
+                if (_token != Token.integerTkn) {
                     SetSyntaxError(Resources.YEAR_EXPECTED);
                     return v;
                 }
@@ -171,7 +171,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
         protected override Value BooleanLitOperand() {
             // Any boolean-literal token other than True gives false.
-            Value result = new TrueFalseValue(_token == Token.True);
+            Value result = new TrueFalseValue(_token == Token.trueTkn);
             GetNextToken(true);
             return result;
         }
@@ -579,7 +579,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             if (numParams > 0) {
                 // The opening parenthesis is only required for functions with parameters;
                 // functions with none are parsed without parentheses.
-                if (_token != Token.LParen) {
+                if (_token != Token.leftParenTkn) {
                     SetSyntaxError(Resources.L_PAREN_EXPECTED);
                     success = false;
                 }
@@ -629,7 +629,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // A closing parenthesis where an optional argument is expected gives the
                     // default value, converted to the parameter's resolved type. A type not listed
                     // in the switch leaves val null and fails the parse.
-                    if (_token == Token.RParen && pValDef.IsOptional()) {
+                    if (_token == Token.rightParenTkn && pValDef.IsOptional()) {
                         // argument defaulted
                         switch (myParamType) {
                             case ValType.Text:
@@ -693,8 +693,8 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // A comma is only required between arguments. A closing parenthesis stops further
                 // commas from being required, so the remaining optional arguments take their
                 // defaults on the following passes.
-                if (success && i < numParams - 1 && _token != Token.RParen) {
-                    if (_token != Token.Comma) {
+                if (success && i < numParams - 1 && _token != Token.rightParenTkn) {
+                    if (_token != Token.commaTkn) {
                         SetSyntaxError(Resources.COMMA_EXPECTED);
                         success = false;
                     }
@@ -705,7 +705,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
 
             if (success && numParams > 0) {
-                if (_token != Token.RParen) {
+                if (_token != Token.rightParenTkn) {
                     SetSyntaxError(Resources.R_PAREN_EXPECTED);
                     success = false;
                 }

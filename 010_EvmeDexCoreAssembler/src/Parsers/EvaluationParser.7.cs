@@ -876,13 +876,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 			int iScriptValIndex;
 			// Script parameters, local variables and option source columns cannot be asked, so
 			// they are reported before a component is parsed.
-			if (_localVals != null && _token == Token.Identifier && InScriptParseContext() &&
+			if (_localVals != null && _token == Token.identTkn && InScriptParseContext() &&
 			    _localVals.IsLocalName(GetTokenText(), out isScriptValLocalName, out iScriptValIndex))
 			{
 				SetError(isScriptValLocalName ? Resources.DA_NO_PARAMS_EXPECTED : Resources.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
 				return null;
 			}
-			if (_optSrcComp != null && _token == Token.Identifier && InScriptParseContext() &&
+			if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() &&
 				 _optSrcComp.IsLocalName(GetTokenText(), out iScriptValIndex))
 			{
 				SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());

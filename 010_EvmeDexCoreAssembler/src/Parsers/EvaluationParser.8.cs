@@ -35,7 +35,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         {
             if (_localVals.GetLocalType(isParam, index) != ValType.Text)
             {
-                var errMsg = BuildSyntaxErrorMsg(Token.Error, varName);
+                var errMsg = BuildSyntaxErrorMsg(Token.errTkn, varName);
                 errMsg += GetCompExpectedText(CompMask.Variable);
                 SetError(errMsg, GetTokenRange());
             }
@@ -56,7 +56,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         {
             if (GetLocalType(_optSrcComp, index) != ValType.Text)
             {
-                var errMsg = BuildSyntaxErrorMsg(Token.Error, varName);
+                var errMsg = BuildSyntaxErrorMsg(Token.errTkn, varName);
                 errMsg += GetCompExpectedText(CompMask.Variable);
                 SetError(errMsg, GetTokenRange());
             }
@@ -102,7 +102,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         int index;
         // Locals are looked up first, then list columns, then components. A local therefore hides
         // a component with the same name.
-        if(_localVals != null && _token == Token.Name && InScriptParseContext() && _localVals.IsLocalName(GetTokenText(), out isLocal, out index))
+        if(_localVals != null && _token == Token.identTkn && InScriptParseContext() && _localVals.IsLocalName(GetTokenText(), out isLocal, out index))
         {
             switch(_localVals.GetLocalType(isLocal, index))
             {
@@ -118,14 +118,14 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                     break;
 
                 default:
-                    var errMsg = BuildSyntaxErrorMsg(Token.Error, null);
+                    var errMsg = BuildSyntaxErrorMsg(Token.errTkn, null);
                     errMsg += GetCompExpectedText(CompMask.Variable | CompMask.Constant);
                     SetError(errMsg, GetTokenRange());
                     break;
             }
             GetNextToken();
         }
-        else if(_optSrcComp != null && _token == Token.Name && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+        else if(_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
         {
             switch(GetLocalType(_optSrcComp, index))
             {
@@ -139,7 +139,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                     break;
 
                 default:
-                    var errMsg = BuildSyntaxErrorMsg(Token.Error, null);
+                    var errMsg = BuildSyntaxErrorMsg(Token.errTkn, null);
                     errMsg += GetCompExpectedText(CompMask.Variable | CompMask.Constant);
                     SetError(errMsg, GetTokenRange());
                     break;
@@ -326,7 +326,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         bool isLocal;
         // The local and column checks only record which kind of name was used. ParseComponent
         // still runs below so that the token is consumed and errors can be reported.
-        if (_localVals != null && _token == Token.Name && InScriptParseContext() && _localVals.IsLocalName(GetTokenText(),out isLocal,out index))
+        if (_localVals != null && _token == Token.identTkn && InScriptParseContext() && _localVals.IsLocalName(GetTokenText(),out isLocal,out index))
         {
             if(isLocal)
             {
@@ -337,7 +337,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                 localVarUsed = true;
             }
         }
-        else if (_optSrcComp != null && _token == Token.Name && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+        else if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
         {
             listVarUsed = true;
         }
@@ -399,7 +399,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         }
 
         if (InMarkupInsertMode()) {
-          InsertBlockMarkup(Token.EndRepeat);
+          InsertBlockMarkup(Token.endRepeatTkn);
         }
 
         // The repeat level is popped last, because the steps above read its top-level data.
@@ -529,7 +529,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
     {
         // Locals are resolved first, and _localVals.Var() stands in for the variable. Callers rely
         // on isLocal rather than on that variable.
-        if(_localVals != null && _token == Token.Name && InScriptParseContext() && _localVals.IsLocalName(GetTokenText(),out isParam,out index))
+        if(_localVals != null && _token == Token.identTkn && InScriptParseContext() && _localVals.IsLocalName(GetTokenText(),out isParam,out index))
         {
             variable = _localVals.Var();
             isLocal = true;
@@ -537,7 +537,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             return _localVals.GetLocalType(isParam,index);
         }
 
-        if (_optSrcComp != null && _token == Token.Name && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+        if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
         {
             SetError(Platform.Parser.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
             variable = null;
@@ -576,7 +576,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
         // A bracket counts as a manual index only when it is on the same line as the name and the
         // target is not a prompt. Otherwise repeat indices come from the enclosing repeats.
-        if(_token == Token.LeftSquareBracket && variable.CompType != CompType.Prompt && IsOnSameTextLine(tokenEnd, GetTokenStart()))
+        if(_token == Token.leftSqrBrktTkn && variable.CompType != CompType.Prompt && IsOnSameTextLine(tokenEnd, GetTokenStart()))
         {
             if(!ParseManualIndex(indexInfo,ref unansIndexParsed))
             {
@@ -588,7 +588,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             GetRepeatIndices(variable,indexInfo);
         }
 
-        if(_token == Token.Dot || 
+        if(_token == Token.periodTkn || 
             (Token.RecordFieldRef <= _token && _token <= Token.ColumnRef))
         {
             if(variable.CompType == CompType.Record ||
@@ -727,19 +727,19 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         Variable variable;
 
         GetNextToken();
-        if(_localVals != null && _token == Token.Name && InScriptParseContext() && _localVals.IsLocalName(GetTokenText(),out isParam,out index))
+        if(_localVals != null && _token == Token.identTkn && InScriptParseContext() && _localVals.IsLocalName(GetTokenText(),out isParam,out index))
         {
             isLocal = true;
             variable = _localVals.Var();
             if(_localVals.GetLocalType(isParam,index) != ValType.Number)
             {
-                var errMsg = BuildSyntaxErrorMsg(Token.Error,null);
+                var errMsg = BuildSyntaxErrorMsg(Token.errTkn,null);
                 errMsg += GetCompExpectedText(CompMask.Number);
                 SetError(errMsg,GetTokenRange());
                 variable = null;
             }
         }
-        else if(_optSrcComp != null && _token == Token.Name && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
+        else if(_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
         {
             isLocal = true;
             isParam = false;
@@ -764,7 +764,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
             var unansIndexParsed = false;
             // Locals cannot take a manual index, so a bracket after one is left unparsed here.
-            if(_token == Token.LeftSquareBracket && !isLocal && IsOnSameTextLine(tokenEnd, GetTokenStart()))
+            if(_token == Token.leftSqrBrktTkn && !isLocal && IsOnSameTextLine(tokenEnd, GetTokenStart()))
             {
                 if(!ParseManualIndex(indexInfo,ref unansIndexParsed))
                 {
@@ -789,7 +789,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                 }
                 if(val != null && val.Type() == ValType.Number)
                 {
-                    if(theToken == Token.Increment)
+                    if(theToken == Token.incrementTkn)
                     {
                         val = val.Plus(new NumberValue(1));
                     }

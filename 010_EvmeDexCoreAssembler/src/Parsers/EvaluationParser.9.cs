@@ -263,7 +263,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					String formatText = String.Empty;
 					// The raw format text is passed to the markup generator only while the current
 					// token is still a FORMAT token.
-					if (_token == Token.FORMAT)
+					if (_token == Token.formatTkn)
 					{
 						formatText = GetTokenText();
 					}
@@ -393,7 +393,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			if (_token == Token.DOTTED_COMPONENT_NAME)
 			{
 				GetNextToken();
-				if ((_token != Token.COMPONENT_NAME && _token != Token.COMPONENT_NAME_REQUIRING_QUOTES))
+				if ((_token != Token.identTkn && _token != Token.COMPONENT_NAME_REQUIRING_QUOTES))
 				{
 					SetSyntaxError(Resources.DA_EXPECT_RECORD_FIELD_NAME);
 					return null;
@@ -483,7 +483,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			if (_token == Token.DOTTED_COMPONENT_NAME)
 			{
 				GetNextToken();
-				if ((_token != Token.COMPONENT_NAME && _token != Token.COMPONENT_NAME_REQUIRING_QUOTES))
+				if ((_token != Token.identTkn && _token != Token.COMPONENT_NAME_REQUIRING_QUOTES))
 				{
 					SetSyntaxError(Resources.DA_EXPECT_COLUMN_NAME);
 					return null;

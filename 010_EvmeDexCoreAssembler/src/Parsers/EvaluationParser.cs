@@ -258,7 +258,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       // Directed-insert markup opened for the block is closed before the condition entry goes,
       // while InMarkupInsertMode still sees this block's flags.
-      if (InMarkupInsertMode()) InsertBlockMarkup(Token.EndIf);
+      if (InMarkupInsertMode()) InsertBlockMarkup(Token.endIfTkn);
       // Evaluation is restored from the flag saved by PushCondition before the entry is popped.
       // Popping first would read the flags of the enclosing condition.
       SetEval((GetTopCondFlags() & PARSE_EVAL_ON) != 0);
@@ -435,11 +435,11 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
               // An index span met at an ASSEMBLE gets an extra empty hidden field before the usual
               // handling.
-              if (_token == Token.Assemble && _spanStmtType == STMT_TYPE.ST_INDEX) InsertHiddenFormField(string.Empty);  // one-off workaround for CF's problem with .Assemble field numbering
+              if (_token == Token.assembleTkn && _spanStmtType == STMT_TYPE.ST_INDEX) InsertHiddenFormField(string.Empty);  // one-off workaround for CF's problem with .Assemble field numbering
 
               // In hidden-field mode an INSERT inside a table is deleted rather than hidden, in
               // every mode that reaches this point.
-              if (_token == Token.Insert && tpf.InTable()) fa = FieldAction.DeleteField;
+              if (_token == Token.insertTkn && tpf.InTable()) fa = FieldAction.DeleteField;
               else fa = FieldAction.HideField;
             }
             else fa = FieldAction.DeleteField;
@@ -452,8 +452,8 @@ namespace EvmeDex.Core.Assembler.Parsers
               // is also kept when it is the END IF or REPEAT that closes a block entered while
               // evaluating, so the output keeps its matching control field.
               if (tpf.InTable()) fa = FieldAction.HideField;
-              else if ((_token == Token.EndIf && GetCondStackDepth() > 0 && (GetTopCondFlags() & PARSE_EVAL_ON) != 0) ||
-                       (_token == Token.Repeat && GetRepeatStackDepth() > 0 && (GetTopRepeatFlags() & PARSE_RPT_EVAL_ON) != 0)) fa = FieldAction.HideField;
+              else if ((_token == Token.endIfTkn && GetCondStackDepth() > 0 && (GetTopCondFlags() & PARSE_EVAL_ON) != 0) ||
+                       (_token == Token.repeatTkn && GetRepeatStackDepth() > 0 && (GetTopRepeatFlags() & PARSE_RPT_EVAL_ON) != 0)) fa = FieldAction.HideField;
               else fa = FieldAction.DeleteField;
             }
             else fa = FieldAction.DeleteField;
@@ -461,7 +461,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         }
         else // fmm == fpDeleteMode
         {
-          if (_token == Token.Insert && tpf.InTable()) fa = FieldAction.DeleteField;
+          if (_token == Token.insertTkn && tpf.InTable()) fa = FieldAction.DeleteField;
         }
 
         // The marker is read at different points for each action. For a skip it is read after
@@ -497,7 +497,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         // delete EOP before field if template had field followed by "|", if evaluating, and no non-empty file was inserted by field
         // we don't delete the EOP for insert or endrepeat since they could be on lines by themselves.
         if (_deleteEndOfPara &&
-            fieldToken != Token.Insert && fieldToken != Token.EndRepeat &&
+            fieldToken != Token.insertTkn && fieldToken != Token.endRepeatTkn &&
             EvalOn() && !_insertedNonEmptyFile)
           ((ITextFormProc)_formProc).DeleteEmptyParagraph();
 
@@ -788,7 +788,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       Logger.Log.TemplateField(fieldText);
       // Inside an index span every field except ASSEMBLE is treated as a merge field.
-      if (_spanItem != null && _spanItem.GetStmtType() == STMT_TYPE.ST_INDEX && _token != Token.Assemble)
+      if (_spanItem != null && _spanItem.GetStmtType() == STMT_TYPE.ST_INDEX && _token != Token.assembleTkn)
         MergeField();
       else
         base.TemplateField(fieldText);
@@ -839,7 +839,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
           {
             if (InMarkupInsertMode())  // check if we are directed inserts
-              InsertBlockMarkup(Token.If);
+              InsertBlockMarkup(Token.ifTkn);
             else if (cond.Type() == ValType.Unanswered)
               InsertFormattedUnansText(_scanner.GetSourceText());
 
@@ -900,11 +900,11 @@ namespace EvmeDex.Core.Assembler.Parsers
           if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
           {
             if (flag)  // this was previously an inserting state, so close off the markup for that block
-              InsertBlockMarkup(Token.ElseIf);
+              InsertBlockMarkup(Token.elseIfTkn);
             else
             {
               if (InMarkupInsertMode())  // inserting state
-                InsertBlockMarkup(Token.If);
+                InsertBlockMarkup(Token.ifTkn);
               else if (cond.Type() == ValType.Unanswered)
                 InsertFormattedUnansText(_scanner.GetSourceText());
             }

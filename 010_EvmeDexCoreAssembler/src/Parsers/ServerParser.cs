@@ -529,7 +529,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         protected override void ParseAssemble()
         {
             GetNextToken(false);
-            if (_token != Token.String_Literal)
+            if (_token != Token.textTkn)
             {
                 SetSyntaxError(Resources.DA_EXPECT_PATHNAME);
             }
@@ -674,7 +674,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             string errorMessage;
             // Play fields get their own script-specific message; all other rejected keywords share
             // the generic server message.
-            if(_token == Token.PlayField)
+            if(_token == Token.playTkn)
             {
                 errorMessage = String.Format(Resources.INVALID_KEYWORD_SCRIPT_SERVER, GetTokenText());
             }

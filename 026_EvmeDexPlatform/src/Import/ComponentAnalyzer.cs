@@ -227,8 +227,8 @@ namespace EvmeDex.Platform.Import
       if ((tokens[0] != Token.TOK_NAME_VAR && tokens[0] != Token.TOK_NAME_COMPUTED)
       || (tokens[1] != Token.TOK_ASSIGN && tokens[1] != Token.TOK_ASSIGN_VAR)
       || tokens[2] != Token.TOK_FUNC_SUBSTITUTE
-      || tokens[3] != Token.TOK_LPAREN
-      || tokens[4] == Token.TOK_STRING)
+      || tokens[3] != Token.leftParenTkn
+      || tokens[4] == Token.textTkn)
         {
         return false;
         }
@@ -308,7 +308,7 @@ namespace EvmeDex.Platform.Import
         s.SetScanPosition(pos);
         // The error position must point at a number literal. That number's token text is rewritten
         // below.
-        if (s.GetToken(true) != Token.TOK_NUMBER)
+        if (s.GetToken(true) != Token.decimalTkn)
           {
           continue;
           }

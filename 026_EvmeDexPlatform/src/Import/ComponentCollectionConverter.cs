@@ -279,20 +279,20 @@ namespace EvmeDex.Platform.Import
             // The shared scanner is reset here, so this method must not run while another method
             // is still scanning.
             _scanner.SetSourceText(str);
-            for (Token token = _scanner.GetToken(true); token != Token.EOF; token = _scanner.GetToken(true))
+            for (Token token = _scanner.GetToken(true); token != Token.endOfSrcTkn; token = _scanner.GetToken(true))
             {
                 switch (token)
                 {
-                    case Token.AssembleKeyword:
+                    case Token.assembleTkn:
                         _instructionImporter.ConvertAssembleInstruction(_scanner, _reportLog, false, location1);
                         continue;
-                    case Token.InsertKeyword:
+                    case Token.insertTkn:
                         _instructionImporter.ConvertInsertInstruction(_scanner, _reportLog, false, location1);
                         continue;
-                    case Token.LeftBracket:
+                    case Token.leftSqrBrktTkn:
                         InstructionImporter.ConvertAskInstruction(_scanner, _reportLog, false, location1);
                         continue;
-                    case Token.Text:
+                    case Token.textTkn:
                         string unescapedToken = _scanner.GetTokenText();
                         // The reported line is 1-based, hence the +1 on the 0-based line number.
                         string str2 = ConvertTextContainingFields(unescapedToken, string.Format("{0}, text literal on line {1}", (object)location1, (object)(Util.GetLineNumber(_scanner.GetSourceText(), _scanner.GetTokenStart()) + 1)));
@@ -330,15 +330,15 @@ namespace EvmeDex.Platform.Import
                 return;
             _scanner.SetSourceText(str1);
             Token token1 = _scanner.GetToken(true);
-            while (token1 != Token.EOF)
+            while (token1 != Token.endOfSrcTkn)
             {
                 Token token2;
-                if (token1 == Token.ToKeyword || token1 == Token.OmitKeyword || token1 == Token.QuestionKeyword || token1 == Token.ValueKeyword)
+                if (token1 == Token.toTkn || token1 == Token.omitTkn || token1 == Token.QuestionKeyword || token1 == Token.valueTkn)
                 {
                     int tokenStart = _scanner.GetTokenStart();
                     string tokenText1 = _scanner.GetTokenText();
                     Token token3 = _scanner.GetToken(true);
-                    if (token3 == Token.Identifier || token3 == Token.Text || token3 == Token.AssignOp)
+                    if (token3 == Token.identTkn || token3 == Token.textTkn || token3 == Token.AssignOp)
                     {
                         flag = true;
                         int num2 = _scanner.GetTokenStart();
@@ -355,7 +355,7 @@ namespace EvmeDex.Platform.Import
                         if (lineNumber1 != lineNumber2)
                             stringBuilder.Append("//");
                         Token token4 = _scanner.GetToken(true);
-                        if (token4 != Token.EOF && token4 != Token.Comment)
+                        if (token4 != Token.endOfSrcTkn && token4 != Token.commentTkn)
                         {
                             int tokenStart2 = _scanner.GetTokenStart();
                             int lineNumber3 = Util.GetLineNumber(str1, tokenStart2);
@@ -568,11 +568,11 @@ namespace EvmeDex.Platform.Import
                 this._scanner.SetSourceText(dialog.Script);
                 Token token1 = default(Token);
                 Token token2;
-                for (Token token3 = this._scanner.GetToken(true); token3 != Token.EOF; token3 = token2)
+                for (Token token3 = this._scanner.GetToken(true); token3 != Token.endOfSrcTkn; token3 = token2)
                 {
-                    if (token3 == Token.Identifier && this._scanner.GetTokenText() == str1)
+                    if (token3 == Token.identTkn && this._scanner.GetTokenText() == str1)
                         this._scanner.SetTokenText(newName);
-                    else if (token3 == Token.Text && (token1 == Token.CreateKeyword || token1 == Token.CURKeyword || token1 == Token.HideKeyword || token1 == Token.REMKeyword || token1 == Token.UnhideKeyword || token1 == Token.OmitKeyword || token1 == Token.ToKeyword || token1 == Token.QuestionKeyword || token1 == Token.ValueKeyword) && this._scanner.GetTokenText() == str1)
+                    else if (token3 == Token.textTkn && (token1 == Token.CreateKeyword || token1 == Token.CURKeyword || token1 == Token.hideTkn || token1 == Token.REMKeyword || token1 == Token.UnhideKeyword || token1 == Token.omitTkn || token1 == Token.toTkn || token1 == Token.QuestionKeyword || token1 == Token.valueTkn) && this._scanner.GetTokenText() == str1)
                         this._scanner.SetTokenText(Util.StrToHDScriptLiteral(newName));
                     // The previous token is tracked so that a literal is renamed only when it
                     // directly follows a keyword.

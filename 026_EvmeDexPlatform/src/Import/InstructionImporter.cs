@@ -57,18 +57,18 @@ namespace EvmeDex.Platform.Import
 			// bare file name with both quote characters removed, e.g. "\"a.anx”" becomes "a.anx".
 			string fileRef = scanner.GetTokenText();
 			// Word 2004 will read smart quotes at the beginning and end of an Assemble instruction argument as part of the argument.
-			if (tok == Token.StringLiteral &&
+			if (tok == Token.textTkn &&
 				fileRef.Length > 0 &&
 				fileRef[0] == '\"' &&
 				fileRef[fileRef.Length - 1] == WORD_CLOSING_SMART_QUOTE)
 			{
-				tok = Token.IDENTIFIER;
+				tok = Token.identTkn;
 				fileRef = fileRef.Substring(1, fileRef.Length - 2);
 			}
 
 			// Any argument other than a plain name, such as an expression, is left unchanged and
 			// only logged.
-			if (tok != Token.IDENTIFIER)
+			if (tok != Token.identTkn)
 			{
 				report.AddWarningEntry(location + ImportReportMessages.UpgradeAssemble_InvalidInstruction);
 				return;
@@ -108,7 +108,7 @@ namespace EvmeDex.Platform.Import
 			location = UpdateLocation(scanner, inField, location);
 
 			Token tok = scanner.GetToken(false);
-			if (tok == Token.DOLLAR)
+			if (tok == Token.dollarTkn)
 			{
 				// Update like /NO_WELCOME requires NOT scanning any messages as
 				//  StringExpressions.  Dollar is a special token on updates, so
@@ -118,19 +118,19 @@ namespace EvmeDex.Platform.Import
 
 			string fileRef = scanner.GetTokenText();
 			// Word 2004 will read smart quotes at the beginning and end of an Insert instruction argument as part of the argument.
-			if (tok == Token.StringLiteral &&
+			if (tok == Token.textTkn &&
 				fileRef.Length > 0 &&
 				fileRef[0] == '\"' &&
 				fileRef[fileRef.Length - 1] == WORD_CLOSING_SMART_QUOTE)
 			{
-				tok = Token.IDENTIFIER;
+				tok = Token.identTkn;
 				fileRef = fileRef.Substring(1, fileRef.Length - 2);
 			}
 
 			switch (tok)
 			{
-				case Token.NUM:
-				case Token.IDENTIFIER:
+				case Token.decimalTkn:
+				case Token.identTkn:
 					//If file reference is using the Answer Template Construct or it is a variable name return
 					//The variable check is fragile, but all the info we have at this point is the text.
 					//fileName looks like a ref to Answer Template Construct
@@ -140,7 +140,7 @@ namespace EvmeDex.Platform.Import
 					}
 					// A bare number without a dot is taken as a variable or value, not a file
 					// name.
-					if (tok == Token.NUM && !(fileRef.Contains(".")))
+					if (tok == Token.decimalTkn && !(fileRef.Contains(".")))
 					{
 						return;
 					}
@@ -151,7 +151,7 @@ namespace EvmeDex.Platform.Import
 					// SetTokenText.
 					int curFileNameEnd = scanner.GetTokenStart();
 					tok = scanner.GetToken(true);
-					bool isComponent = (tok == Token.PERIOD);
+					bool isComponent = (tok == Token.periodTkn);
 					FileDependencyType dependencyType = (isComponent) ? FileDependencyType.hdcomponentfile : FileDependencyType.tmpltfile;
 					scanner.SetScanPosition(curFileNameEnd);
 					tok = scanner.GetToken(false);

@@ -64,7 +64,7 @@ namespace EvmeDex.Platform.Parser.Fields
 		/// </summary>
 		private static Token GetNextFormatToken(IScanner scanner)
 		{
-			Token[] stopTokens = { Token.Colon };
+			Token[] stopTokens = { Token.colonTkn };
 			return scanner.GetToken(":", stopTokens);
 		}
 
@@ -116,73 +116,73 @@ namespace EvmeDex.Platform.Parser.Fields
 			{
 				// An empty field, or one holding only a comment, becomes a textual variable field
 				// with no variable name.
-				case Token.EOF:
-				case Token.Comment:
+				case Token.endOfSrcTkn:
+				case Token.commentTkn:
 					return TryParseEmptyField(out field, token, fieldParserTools);
 
 				case Token.Exclamation:
 					return TryParseExclamation_HD11(out field, fieldParserTools);
 
-				case Token.If:
+				case Token.ifTkn:
 					return TryParseIf_HD11(out field, fieldParserTools);
 
-				case Token.ElseIf:
+				case Token.elseIfTkn:
 					return TryParseElseIf_HD11(out field, fieldParserTools);
 
-				case Token.Else:
+				case Token.elseTkn:
 					return TryParseElse_HD11(out field, fieldParserTools);
 
-				case Token.EndIf:
+				case Token.endIfTkn:
 					return TryParseEndIf_HD11(out field, fieldParserTools);
 
-				case Token.Repeat:
+				case Token.repeatTkn:
 					return TryParseRepeat_HD11(out field, fieldParserTools);
 
-				case Token.EndRepeat:
+				case Token.endRepeatTkn:
 					return TryParseEndRepeat_HD11(out field, fieldParserTools);
 
-				case Token.Insert:
+				case Token.insertTkn:
 					return TryParseInsert_HD11(out field, fieldParserTools);
 
-				case Token.Ask:
+				case Token.askTkn:
 					return TryParseAsk_HD11(out field, fieldParserTools);
 
-				case Token.List:
+				case Token.listTkn:
 					return TryParseListVariable(out field, fieldParserTools);
 
-				case Token.Play:
+				case Token.playTkn:
 					return TryParsePlay_HD11(out field, fieldParserTools);
 
-				case Token.Assemble:
+				case Token.assembleTkn:
 					return TryParseAssemble_HD11(out field, fieldParserTools);
 
-				case Token.Span:
+				case Token.spanTkn:
 					return TryParseSpan_HD11(out field, fieldParserTools);
 
-				case Token.EndSpan:
+				case Token.endSpanTkn:
 					return TryParseEndSpan_HD11(out field, fieldParserTools);
 
-				case Token.Debug:
+				case Token.debugTkn:
 					return TryParseDebug_HD11(out field, fieldParserTools);
 
-				case Token.Language:
+				case Token.languageTkn:
 					return TryParseLanguage_HD11(out field, fieldParserTools);
 
-				case Token.PersonalInfo:
+				case Token.personalInfoPHolderTkn:
 					return TryParsePersonalInfo_HD11(out field, fieldParserTools);
 
-				case Token.Today:
-				case Token.Counter:
+				case Token.todayTkn:
+				case Token.counterTkn:
 				case Token.Now:
 					return TryParseToken_HD11(out field, fieldParserTools, token);
 
-				case Token.Set:
-				case Token.Default:
-				case Token.Require:
-				case Token.Hide:
-				case Token.Show:
-				case Token.Clear:
-				case Token.Quit:
+				case Token.setTkn:
+				case Token.defaultTkn:
+				case Token.requireTkn:
+				case Token.hideTkn:
+				case Token.showTkn:
+				case Token.clearTkn:
+				case Token.endOfSrcTkn:
 					return TryParseInstruction_HD11(out field, fieldParserTools, token);
 
 				case Token.ParagraphNumber1:
@@ -196,112 +196,112 @@ namespace EvmeDex.Platform.Parser.Fields
 				case Token.ParagraphNumber9:
 					return TryParseParagraphNumber_HD11(out field, fieldParserTools, token);
 
-				case Token.Dot:
+				case Token.periodTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Period, fieldParserTools);
 
-				case Token.Comma:
+				case Token.commaTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Comma, fieldParserTools);
 
-				case Token.Semicolon:
+				case Token.semiColonTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Semicolon, fieldParserTools);
 
-				case Token.Colon:
+				case Token.colonTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Colon, fieldParserTools);
 
-				case Token.QuestionMark:
+				case Token.questionMarkTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.QuestionMark, fieldParserTools);
 
-				case Token.TrueLiteral:
-				case Token.FalseLiteral:
+				case Token.trueTkn:
+				case Token.falseTkn:
 					return TryParseExpression_HD11(out field, ref token, fieldParserTools);
 
-				case Token.ListPunctuation:
+				case Token.punctBeginDotCmdTkn:
 					return TryParseListPunctMarkerField_HD11(out field, fieldParserTools);
-				case Token.EndListPunctuation:
+				case Token.punctEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.EndListPunctuation, fieldParserTools);
-				case Token.AllCapsBegin:
+				case Token.allCapsBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.AllCapsBegin, fieldParserTools);
-				case Token.AllCapsEnd:
+				case Token.allCapsEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.AllCapsEnd, fieldParserTools);
-				case Token.BoldBegin:
+				case Token.boldBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.BoldBegin, fieldParserTools);
-				case Token.BoldEnd:
+				case Token.boldEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.BoldEnd, fieldParserTools);
-				case Token.FontNameBegin:
+				case Token.fontBeginDotCmdTkn:
 					return TryParseFontNameMarkerField_HD11(out field, fieldParserTools);
-				case Token.FontNameEnd:
+				case Token.fontEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.FontNameEnd, fieldParserTools);
-				case Token.HiddenBegin:
+				case Token.hiddenBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.HiddenBegin, fieldParserTools);
-				case Token.HiddenEnd:
+				case Token.hiddenEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.HiddenEnd, fieldParserTools);
-				case Token.Image:
+				case Token.imageTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Image, fieldParserTools);
-				case Token.ItalicsBegin:
+				case Token.italicsBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.ItalicsBegin, fieldParserTools);
-				case Token.ItalicsEnd:
+				case Token.italicsEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.ItalicsEnd, fieldParserTools);
-				case Token.SmallCapsBegin:
+				case Token.smallCapsBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.SmallCapsBegin, fieldParserTools);
-				case Token.SmallCapsEnd:
+				case Token.smallCapsEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.SmallCapsEnd, fieldParserTools);
-				case Token.UnderlineBegin:
+				case Token.underlineBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.UnderlineBegin, fieldParserTools);
-				case Token.UnderlineEnd:
+				case Token.underlineEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.UnderlineEnd, fieldParserTools);
-				case Token.WebLinkBegin:
+				case Token.webLinkBeginDotCmdTkn:
 					return TryParseWebLinkMarkerField_HD11(out field, fieldParserTools);
-				case Token.WebLinkEnd:
+				case Token.webLinkEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.WebLinkEnd, fieldParserTools);
-				case Token.StrikeBegin:
+				case Token.strikeBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.StrikeBegin, fieldParserTools);
-				case Token.StrikeEnd:
+				case Token.strikeEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.StrikeEnd, fieldParserTools);
-				case Token.FontSizeBegin:
+				case Token.fontSizeBeginDotCmdTkn:
 					return TryParseFontSizeMarkerField_HD11(out field, fieldParserTools);
-				case Token.FontSizeEnd:
+				case Token.fontSizeEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.FontSizeEnd, fieldParserTools);
-				case Token.FirstCap:
+				case Token.firstCapDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.FirstCap, fieldParserTools);
-				case Token.LeadCapsBegin:
+				case Token.leadCapBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.LeadCapsBegin, fieldParserTools);
-				case Token.LeadCapsEnd:
+				case Token.leadCapEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.LeadCapsEnd, fieldParserTools);
-				case Token.TitleCapsBegin:
+				case Token.titleCapBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.TitleCapsBegin, fieldParserTools);
-				case Token.TitleCapsEnd:
+				case Token.titleCapEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.TitleCapsEnd, fieldParserTools);
-				case Token.LeftApost:
+				case Token.leftApostropheDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.LeftApost, fieldParserTools);
-				case Token.RightApost:
+				case Token.rightApostropheDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.RightApost, fieldParserTools);
-				case Token.LeftQuote:
+				case Token.leftQuoteDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.LeftQuote, fieldParserTools);
-				case Token.RightQuote:
+				case Token.rightQuoteDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.RightQuote, fieldParserTools);
-				case Token.LineBreak:
+				case Token.lineBreakDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.LineBreak, fieldParserTools);
-				case Token.NonBreakHyphen:
+				case Token.nonBreakHyphenDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.NonBreakHyphen, fieldParserTools);
-				case Token.NonBreakSpace:
+				case Token.nonBreakSpaceDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.NonBreakSpace, fieldParserTools);
-				case Token.PageBreak:
+				case Token.pageBreakDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.PageBreak, fieldParserTools);
-				case Token.OptionalHyphen:
+				case Token.optionalHyphenDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.OptionalHyphen, fieldParserTools);
-				case Token.Pilcrow:
+				case Token.paragraphCharDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Pilcrow, fieldParserTools);
-				case Token.NewParagraph:
+				case Token.paragraphMarkDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.NewParagraph, fieldParserTools);
-				case Token.SectionChar:
+				case Token.sectionCharDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.SectionChar, fieldParserTools);
-				case Token.Tab:
+				case Token.tabCharDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Tab, fieldParserTools);
-				case Token.An:
+				case Token.anDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.An, fieldParserTools);
-				case Token.MergeParagraph:
+				case Token.mergeParagraphDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.MergeParagraph, fieldParserTools);
-				case Token.MergeParagraphReverse:
+				case Token.mergeParagraphReverseDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.MergeParagraphReverse, fieldParserTools);
 
 				default:
@@ -309,7 +309,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			}
 
 			// We could be on a field name
-			if (token == Token.Name || token == Token.Identifier)
+			if (token == Token.identTkn || token == Token.identTkn)
 			{
 				string varName = scanner.GetTokenText();
 				token = scanner.GetToken(true);
@@ -321,7 +321,7 @@ namespace EvmeDex.Platform.Parser.Fields
 					// This test relies on the Token enum declaring ListPunctuation through
 					// MergeParagraphReverse as one unbroken range. A marker token right after a
 					// multi-select name is read as a column name, not as a marker field.
-					if ((token == Token.Dot) || (token >= Token.ListPunctuation && token <= Token.MergeParagraphReverse))
+					if ((token == Token.periodTkn) || (token >= Token.punctBeginDotCmdTkn && token <= Token.mergeParagraphReverseDotCmdTkn))
 					{
 						// A false result here does not end the parse. It falls through to the
 						// later checks, so text that only looks like a selection can still become
@@ -333,12 +333,12 @@ namespace EvmeDex.Platform.Parser.Fields
 
 				// A computed variable followed by "(" takes arguments. Without the parenthesis, it
 				// is handled by the type switch below.
-				if (token == Token.LParen && varLookup != null && varLookup.CompType == CompType.Computed)
+				if (token == Token.leftParenTkn && varLookup != null && varLookup.CompType == CompType.Computed)
 				{
 					return TryParseCompVariable_HD11(out field, varName, ref token, fieldParserTools, varLookup as ComputedVariable, scanner);
 				}
 
-				if (token == Token.Colon || token == Token.EOF || token == Token.Comment || token == Token.Dot)
+				if (token == Token.colonTkn || token == Token.endOfSrcTkn || token == Token.commentTkn || token == Token.periodTkn)
 				{
 					if (varLookup != null)
 					{
@@ -347,7 +347,7 @@ namespace EvmeDex.Platform.Parser.Fields
 							case CompType.MultipleChoice:
 								// "Name.x" on a multiple-choice variable is left to the expression
 								// parser.
-								if (token != Token.Dot)
+								if (token != Token.periodTkn)
 									return TryParseMCVariable_HD11(out field, varName, ref token, fieldParserTools);
 								return TryParseExpression_HD11(out field, ref token, fieldParserTools);
 
@@ -392,7 +392,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			IScanner scanner = fieldParserTools._scanner;
 			Token token = scanner.GetToken(true);
 
-			if (token == Token.Name || token == Token.Identifier)
+			if (token == Token.identTkn || token == Token.identTkn)
 			{
 				var varLookup = (_collection.FindComponent(scanner.GetTokenText(), CompMask.Any) as Variable);
 				if ((varLookup != null) && (varLookup.CompType == CompType.Table))
@@ -420,7 +420,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			var secondToken = scanner.GetToken(true);
 			// A lone exclamation mark becomes a marker. Anything after it makes the whole text an
 			// expression.
-			if (token == Token.EOF)
+			if (token == Token.endOfSrcTkn)
 			{
 				return TryParseMarkerField_HD11(out field, FieldType.Exclamation, fieldParserTools);
 			}
@@ -641,13 +641,13 @@ namespace EvmeDex.Platform.Parser.Fields
 		{
 			var frstToken = tools._scanner.GetToken(true);
 			// COLOR, OTHERS and FORMAT select the matching ask modes. DEFAULT resets the mode.
-			if (frstToken == Token.Color || frstToken == Token.Format || frstToken == Token.Others || frstToken == Token.Default)
+			if (frstToken == Token.Color || frstToken == Token.formatTkn || frstToken == Token.Others || frstToken == Token.defaultTkn)
 			{
 				field = new AskModeField(tools._fieldID)
 				{
 					AskMode = frstToken == Token.Color ? FieldAskMode.Color :
 						frstToken == Token.Others ? FieldAskMode.Else :
-						frstToken == Token.Format ? FieldAskMode.Format :
+						frstToken == Token.formatTkn ? FieldAskMode.Format :
 						FieldAskMode.Reset
 				};
 			}
@@ -662,7 +662,7 @@ namespace EvmeDex.Platform.Parser.Fields
 				frstToken = tools._scanner.GetToken(true);
 				// When ALWAYS is present it has already been consumed, so the comment search
 				// starts after it.
-				if (frstToken == Token.Always)
+				if (frstToken == Token.alwaysTkn)
 				{
 					askField.AskAlways = true;
 				}
@@ -711,7 +711,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			bool bOldStyleLangField = false;
 
 			// Look for the optional NumberStyle specification
-			if (token == Token.TextLiteral)
+			if (token == Token.textTkn)
 			{
 				var text = tools._scanner.GetTokenText();
 				// A two-character literal that is not two ASCII letters sets the separators. For
@@ -729,7 +729,7 @@ namespace EvmeDex.Platform.Parser.Fields
 				}
 			}
 
-			if (token == Token.Name)
+			if (token == Token.identTkn)
 			{
 				// Handle special inconsistent .NET name.
 				if (tools._scanner.GetTokenText() == "ENU")
@@ -746,12 +746,12 @@ namespace EvmeDex.Platform.Parser.Fields
 				langField.LanguageCode = Lang.GetLangID(languageCode);
 				token = tools._scanner.GetToken(true);
 			}
-			else if (token == Token.TextLiteral && !bOldStyleLangField)
+			else if (token == Token.textTkn && !bOldStyleLangField)
 			{
 				langField.LanguageCode = tools._scanner.GetTokenText();
 				token = tools._scanner.GetToken(true);
 			}
-			else if (token == Token.Default && !bOldStyleLangField)
+			else if (token == Token.defaultTkn && !bOldStyleLangField)
 			{
 				langField.LanguageCode = tools._scanner.GetTokenText();
 				token = tools._scanner.GetToken(true);
@@ -770,7 +770,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			PlayField playField = new PlayField(tools._fieldID);
 			field = playField;
 			Token token = tools._scanner.GetToken(true);
-			if (token == Token.TextLiteral)
+			if (token == Token.textTkn)
 			{
 				playField.MacroName = tools._scanner.GetTokenText();
 			}
@@ -787,7 +787,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			AssembleField assembleField = new AssembleField(tools._fieldID);
 			field = assembleField;
 			Token token = tools._scanner.GetToken(false);
-			if (token == Token.TextLiteral)
+			if (token == Token.textTkn)
 			{
 				CommandSwitchParser parser = new CommandSwitchParser(CommandSwitchParserType.Assemble, tools._scanner.GetTokenText());
 				assembleField.FileName = parser.CommandTarget;
@@ -831,14 +831,14 @@ namespace EvmeDex.Platform.Parser.Fields
 			Token token = tools._scanner.GetToken(true);
 			switch (token)
 			{
-				case Token.EOF:
-				case Token.Comment:
+				case Token.endOfSrcTkn:
+				case Token.commentTkn:
 					break;
 				default:
 					int startPos = tools._scanner.GetTokenStart();
 					int endPos = tools._scanner.GetTokenEnd();
 					token = tools._scanner.GetToken(true);
-					while (token != Token.EOF && token != Token.Comment)
+					while (token != Token.endOfSrcTkn && token != Token.commentTkn)
 					{
 						endPos = tools._scanner.GetTokenEnd();
 						token = tools._scanner.GetToken(true);
@@ -913,7 +913,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			field = fontNameBeginMarkerField;
 
 			var token = tools._scanner.GetToken(true);
-			if (token == Token.TextLiteral)
+			if (token == Token.textTkn)
 			{
 				fontNameBeginMarkerField.FontName = tools._scanner.GetTokenText();
 			}
@@ -931,15 +931,15 @@ namespace EvmeDex.Platform.Parser.Fields
 			field = fontSizeBeginMarkerField;
 
 			var token = tools._scanner.GetToken(true);
-			if (token == Token.Plus || token == Token.Dash)
+			if (token == Token.plusTkn || token == Token.Dash)
 			{
 				// The sign is required. The number is stored as a percent change in that
 				// direction.
-				var fontSizeChangeDirection = token == Token.Plus
+				var fontSizeChangeDirection = token == Token.plusTkn
 					? FontSizeChangeDirection.Plus
 					: FontSizeChangeDirection.Minus;
 				token = tools._scanner.GetToken(true);
-				if (token == Token.IntegerLiteral || token == Token.FloatLiteral)
+				if (token == Token.integerTkn || token == Token.decimalTkn)
 				{
 					fontSizeBeginMarkerField.FontSizeChangeDirection = fontSizeChangeDirection;
 					fontSizeBeginMarkerField.FontSizePercentChange = DotCodeParser.GetNumberLiteral(tools._scanner, token);
@@ -963,7 +963,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			field = webLinkBeginMarkerField;
 
 			var token = tools._scanner.GetToken(true);
-			if (token == Token.TextLiteral)
+			if (token == Token.textTkn)
 			{
 				webLinkBeginMarkerField.Link = tools._scanner.GetTokenText();
 			}
@@ -980,7 +980,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			var token = tools._scanner.GetToken(true);
 			// A text literal begins list punctuation with that format. Without one, the field is a
 			// plain delimiter marker.
-			if (token == Token.TextLiteral)
+			if (token == Token.textTkn)
 			{
 				var beginListPunctMarkerField = new BeginListPunctMarkerField(tools._fieldID);
 				field = beginListPunctMarkerField;
@@ -1013,7 +1013,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			// Look ahead to see if we have a format.
 			token = GetNextFormatToken(tools._scanner);
 			// The format is optional, and only a colon introduces one.
-			if (token == Token.Colon)
+			if (token == Token.colonTkn)
 			{
 				ParseFormat_HD11(tools._scanner, ref token, out string format, out bool isNonbreaking);
 				paragraphNumberField.FormatName = format;
@@ -1029,30 +1029,30 @@ namespace EvmeDex.Platform.Parser.Fields
 			insertOptions = default(InsertOptions);
 			// Options are collected as flags until the end or a comment. Unknown tokens are
 			// skipped.
-			while (token != Token.EOF && token != Token.Comment)
+			while (token != Token.endOfSrcTkn && token != Token.commentTkn)
 			{
 				var skipToken = false;
-				if (token == Token.ImageKeyword)
+				if (token == Token.imageTkn)
 				{
 					insertOptions |= InsertOptions.Image;
 				}
-				else if (token == Token.KeepKeyword)
+				else if (token == Token.keepTkn)
 				{
 					// KEEP may be followed by HEADER, FOOTER or both. The token that ends this
 					// loop has not been handled yet, so it must not be skipped.
 					do
 					{
 						token = scanner.GetToken(true);
-						if (token == Token.HeaderKeyword)
+						if (token == Token.headerTkn)
 						{
 							insertOptions |= InsertOptions.Header;
 						}
-						else if (token == Token.FooterKeyword)
+						else if (token == Token.footerTkn)
 						{
 							insertOptions |= InsertOptions.Footer;
 						}
 					}
-					while (token == Token.HeaderKeyword || token == Token.FooterKeyword);
+					while (token == Token.headerTkn || token == Token.footerTkn);
 					skipToken = true;
 				}
 				if (!skipToken)
@@ -1065,7 +1065,7 @@ namespace EvmeDex.Platform.Parser.Fields
 		private bool TryParseInsert_HD11(out Field field, FieldReader.FieldParserTools tools)
 		{
 			Token token = tools._scanner.GetToken(false);
-			if (token == Token.TextLiteral)
+			if (token == Token.textTkn)
 			{
 				var fileName = tools._scanner.GetTokenText();
 				var fileType = Util.GetFileType(fileName);
@@ -1100,12 +1100,12 @@ namespace EvmeDex.Platform.Parser.Fields
 				var insertIfTrue = false;
 				// IF is only accepted before a component name, and InsertIf is set only on clause
 				// inserts.
-				if (token == Token.If)
+				if (token == Token.ifTkn)
 				{
 					insertIfTrue = true;
 					token = tools._scanner.GetToken(true);
 				}
-				if (token == Token.Name)
+				if (token == Token.identTkn)
 				{
 					// Unlike the merge lookup, this searches with CompMask.All.
 					var component = _collection.FindComponent(tools._scanner.GetTokenText(), CompMask.All);
@@ -1181,9 +1181,9 @@ namespace EvmeDex.Platform.Parser.Fields
 			commentPos = -1;
 			// Non-comment tokens are skipped until a comment or the end. The result is the comment
 			// text without a leading "//" and trimmed, or "" when there is none.
-			while (token != Token.EOF)
+			while (token != Token.endOfSrcTkn)
 			{
-				if (token == Token.Comment)
+				if (token == Token.commentTkn)
 				{
 					commentPos = scanner.GetTokenStart();
 					string comment = scanner.GetTokenText();
@@ -1221,11 +1221,11 @@ namespace EvmeDex.Platform.Parser.Fields
 		/// </summary>
 		private int ParseToColonOrEnd(ref Token token, IScanner scanner)
 		{
-			while (token != Token.Colon && token != Token.EOF && token != Token.Comment)
+			while (token != Token.colonTkn && token != Token.endOfSrcTkn && token != Token.commentTkn)
 			{
 				token = scanner.GetToken(true);
 			}
-			if (token != Token.EOF)
+			if (token != Token.endOfSrcTkn)
 			{
 				return scanner.GetTokenStart();
 			}
@@ -1239,7 +1239,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			mcField.VariableName = variableName;
 
-			if (token == Token.Colon)
+			if (token == Token.colonTkn)
 			{
 				ParseMultipleChoiceFieldParms_HD11(tools._scanner, ref token, mcField);
 			}
@@ -1254,7 +1254,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			compField.VariableName = variableName;
 			string localCommentFragment = string.Empty;
 			List<string> parameterList = new List<string>();
-			if (token == Token.LParen)
+			if (token == Token.leftParenTkn)
 			{
 				localCommentFragment = GetParameters(scanner, ref token);
 				SplitParameterList(parameterList, compVar, localCommentFragment);
@@ -1271,7 +1271,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			field = personalInfoField;
 			Token token = tools._scanner.GetToken(true);
 			// The next token is read even after an error, so a comment can still be found.
-			if (token != Token.Name)
+			if (token != Token.identTkn)
 			{
 				personalInfoField.SetLastError("Incorrect syntax for a personal information field.");
 			}
@@ -1314,10 +1314,10 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			sField.VariableName = variableName;
 
-			if (token == Token.Dot)
+			if (token == Token.periodTkn)
 			{
 				token = tools._scanner.GetToken(true);
-				if (token != Token.Name)
+				if (token != Token.identTkn)
 				{
 					sField.SetLastError("Incorrect syntax for Selection ColumnName field.");
 				}
@@ -1327,7 +1327,7 @@ namespace EvmeDex.Platform.Parser.Fields
 				}
 				token = tools._scanner.GetToken(true);
 			}
-			else if (token >= Token.ListPunctuation && token <= Token.MergeParagraphReverse)
+			else if (token >= Token.punctBeginDotCmdTkn && token <= Token.mergeParagraphReverseDotCmdTkn)
 			{
 				// The column name is the marker token's source text without its first character.
 				// For a token whose text is four characters long, the name is the three characters
@@ -1339,7 +1339,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			// Anything other than end, comment or colon after the column part means this was not a
 			// selection field. The null field and false result let the caller try an expression
 			// instead.
-			if (token != Token.EOF && token != Token.Comment && token != Token.Colon)
+			if (token != Token.endOfSrcTkn && token != Token.commentTkn && token != Token.colonTkn)
 			{
 				// This field could have really been an expression (mistyped, for example):
 				field = null;
@@ -1352,7 +1352,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 		private bool CompleteMultiSelectField(MultiSelectField msField, ref Token token, FieldReader.FieldParserTools tools)
 		{
-			if (token == Token.Colon)
+			if (token == Token.colonTkn)
 			{
 				// This position is restored at the end. The comment search in CompleteFieldParse
 				// then rescans from the start of the formats, whatever ParseMultiSelectFormats
@@ -1386,10 +1386,10 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			tblField.VariableName = variableName;
 
-			if (token == Token.Dot)
+			if (token == Token.periodTkn)
 			{
 				token = tools._scanner.GetToken(true);
-				if (token != Token.Name)
+				if (token != Token.identTkn)
 				{
 					tblField.SetLastError("Incorrect syntax for Selection ColumnName field.");
 				}
@@ -1399,7 +1399,7 @@ namespace EvmeDex.Platform.Parser.Fields
 				}
 				token = tools._scanner.GetToken(true);
 			}
-			else if (token >= Token.ListPunctuation && token <= Token.MergeParagraphReverse)
+			else if (token >= Token.punctBeginDotCmdTkn && token <= Token.mergeParagraphReverseDotCmdTkn)
 			{
 				// The column name is taken the same way as for selection fields: the token's
 				// source text minus its first character.
@@ -1409,7 +1409,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			// For the same reason as in the selection case, a null field and false are returned
 			// rather than a field with an error.
-			if (token != Token.EOF && token != Token.Comment && token != Token.Colon)
+			if (token != Token.endOfSrcTkn && token != Token.commentTkn && token != Token.colonTkn)
 			{
 				// This field could have really been an expression (mistyped, for example):
 				field = null;
@@ -1422,7 +1422,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 		private bool CompleteTableVariableField(TableVariableField tblField, ref Token token, FieldReader.FieldParserTools tools)
 		{
-			if (token == Token.Colon)
+			if (token == Token.colonTkn)
 			{
 				// The rewind before CompleteFieldParse works the same way as for multi-select
 				// fields, so the comment is still found after the formats have been read.
@@ -1449,7 +1449,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 		private bool CompleteMergeFieldParse_HD11(TextualField mergeField, ref Token token, FieldReader.FieldParserTools tools)
 		{
-			if (token == Token.Colon)
+			if (token == Token.colonTkn)
 			{
 				ParseFieldParms_HD11(tools._scanner, ref token, mergeField);
 			}
@@ -1470,16 +1470,16 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			string szFormat = "";
 
-			if (token == Token.Colon)
+			if (token == Token.colonTkn)
 			{
 				// The repeat format is the text from after the colon up to any comment, trimmed.
 				int iFormatBegin = tools._scanner.GetScanPosition();
 				int iFormatEnd = 0;
 				token = tools._scanner.GetToken(true);
 
-				while (token != Token.EOF)
+				while (token != Token.endOfSrcTkn)
 				{
-					if (token == Token.Comment)
+					if (token == Token.commentTkn)
 					{
 						iFormatEnd = tools._scanner.GetTokenStart();
 						break;
@@ -1560,7 +1560,7 @@ namespace EvmeDex.Platform.Parser.Fields
 				mergeField.FieldWidth = width;
 				token = GetNextFormatToken(scanner);
 				// After pad info, a format is present only if another colon follows.
-				bHasFormat = token == Token.Colon;
+				bHasFormat = token == Token.colonTkn;
 				return true;
 			}
 
@@ -1639,7 +1639,7 @@ namespace EvmeDex.Platform.Parser.Fields
 		private bool ParseSingleFormat_HD11(IScanner scanner, ref Token token, out string format, out bool isNonbreaking)
 		{
 			isNonbreaking = false;
-			if (token == Token.Colon)
+			if (token == Token.colonTkn)
 			{
 				format = "";
 				token = GetNextFormatToken(scanner);
@@ -1648,7 +1648,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			format = scanner.GetTokenText();
 			token = GetNextFormatToken(scanner);
-			if (token == Token.Colon)
+			if (token == Token.colonTkn)
 			{
 				token = GetNextFormatToken(scanner);
 
@@ -1678,11 +1678,11 @@ namespace EvmeDex.Platform.Parser.Fields
 				int start = scanner.GetTokenEnd();
 				token = GetNextFormatToken(scanner);
 				int end;
-				if (token == Token.Name || token == Token.Identifier)
+				if (token == Token.identTkn || token == Token.identTkn)
 				{
 					end = scanner.GetTokenEnd();
 				}
-				else if (token == Token.EOF)
+				else if (token == Token.endOfSrcTkn)
 				{
 					end = scanner.GetSourceText().Length;
 				}
@@ -1695,12 +1695,12 @@ namespace EvmeDex.Platform.Parser.Fields
 				textExpressionList.Add(textExpression);
 
 				// Skip the rest of the tokens.
-				while (token != Token.Colon && token != Token.EOF && token != Token.Comment)
+				while (token != Token.colonTkn && token != Token.endOfSrcTkn && token != Token.commentTkn)
 				{
 					token = GetNextFormatToken(scanner);
 				}
 			}
-			while (token != Token.EOF && token != Token.Comment);
+			while (token != Token.endOfSrcTkn && token != Token.commentTkn);
 
 			// The first parm might be a pad info set.
 
@@ -1751,7 +1751,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 		private string GetParameters(IScanner scanner, ref Token token)
 		{
-			return GetBlock(scanner, ref token, Token.LParen, Token.RParen);
+			return GetBlock(scanner, ref token, Token.leftParenTkn, Token.rightParenTkn);
 		}
 
 		private void UpdateFieldParameterList(ComputationField field, List<string> parameterList, CompParametersDef compParametersDefs)
@@ -1797,23 +1797,23 @@ namespace EvmeDex.Platform.Parser.Fields
 				token = parserScanner.GetToken(true);
 
 				// Text that does not start with an opening parenthesis yields an empty list.
-				if (token == Token.LParen)
+				if (token == Token.leftParenTkn)
 				{
 					parenCount = 1;
 					tokenStart = parserScanner.GetTokenStart() + 1;
 					token = parserScanner.GetToken(true);
-					while (token != Token.EOF && (parenCount > 0 && paramCount < Int32.MaxValue))
+					while (token != Token.endOfSrcTkn && (parenCount > 0 && paramCount < Int32.MaxValue))
 					{
-						if (token == Token.LParen)
+						if (token == Token.leftParenTkn)
 						{
 							parenCount++;
 						}
-						else if (token == Token.RParen)
+						else if (token == Token.rightParenTkn)
 						{
 							parenCount--;
 						}
-						if ((token == Token.Comma && parenCount == 1) ||
-							(token == Token.RParen && parenCount == 0))
+						if ((token == Token.commaTkn && parenCount == 1) ||
+							(token == Token.rightParenTkn && parenCount == 0))
 						{
 							arg = source.Substring(tokenStart, parserScanner.GetTokenStart() - tokenStart);
 							arg = Util.TrimExpression(arg);
@@ -1842,7 +1842,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			var block = "";
 			token = scanner.GetToken(true);
 
-			while (token != Token.EOF)
+			while (token != Token.endOfSrcTkn)
 			{
 				if (token == leftTkn)
 				{
@@ -1855,10 +1855,10 @@ namespace EvmeDex.Platform.Parser.Fields
 				token = scanner.GetToken(true);
 				// On return, token holds the token after the block, which is what the caller
 				// parses next.
-				if (count == 0 || token == Token.EOF)
+				if (count == 0 || token == Token.endOfSrcTkn)
 				{
 					block = scanner.GetSourceText();
-					end = token == Token.EOF ? block.Length : scanner.GetTokenStart();
+					end = token == Token.endOfSrcTkn ? block.Length : scanner.GetTokenStart();
 					block = block.Substring(blockStart, end - blockStart);
 					break;
 				}

@@ -69,7 +69,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
             // A leading "not" is handled separately because a negated condition has no operator or
             // value of its own.
-            if (token == Token.Identifier || token == Token.PermissiveIdentifier) {
+            if (token == Token.identTkn || token == Token.identTkn) {
 
                 VariableName = scanner.GetTokenText();
                 // A name that is not found, or that resolves to a non-variable component, falls
@@ -144,7 +144,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                             // fixed afterwards rather than read from the text.
                             ExpressionValueFieldType multiSelectFieldType = ParseMultiSelectValues(scanner, false);
                             if (multiSelectFieldType != ExpressionValueFieldType.Error) {
-                                Operator = ComparisonOperatorInfo.GetOperator(Token.IsEqualTo, this.ValType);
+                                Operator = ComparisonOperatorInfo.GetOperator(Token.equalTkn, this.ValType);
                                 return multiSelectFieldType;
                             }
                             break;
@@ -153,7 +153,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 }
 
             }
-            else if (token == Token.NotOperator) {
+            else if (token == Token.notTkn) {
                 var notFieldType = ParseNotToken(scanner);
                 if (notFieldType != ExpressionValueFieldType.Invalid)
                     return notFieldType;
@@ -184,7 +184,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                     token = scanner.GetToken(true);
                     // The second check is always true when the first holds, so a permissive
                     // identifier is rejected as a column name.
-                    if (token == Token.Identifier && token != Token.PermissiveIdentifier) {
+                    if (token == Token.identTkn && token != Token.identTkn) {
 
                         SelVarColumn = scanner.GetTokenText();
                         token = scanner.GetToken(true); // Read past identifier
@@ -209,7 +209,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 // This reads one more token after the value parse has already required end of
                 // data, so it relies on the scanner continuing to report EndOfData.
                 token = scanner.GetToken(true);
-                if (token == Token.EndOfData && valueParsed)
+                if (token == Token.endOfSrcTkn && valueParsed)
                     return ExpressionValueFieldType.SingleSelect;
                 else if (!valueParsed)
                     return ExpressionValueFieldType.Error;
@@ -248,7 +248,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 ParseValueType(scanner, ValType, ref token, ref valueParsed, requireRightParen);
 
                 token = scanner.GetToken(true);
-                if (token == Token.EndOfData && valueParsed)
+                if (token == Token.endOfSrcTkn && valueParsed)
                     return ExpressionValueFieldType.MultiSelect;
                 else if (!valueParsed)
                     return ExpressionValueFieldType.Error;
@@ -273,10 +273,10 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             ParseValueType(scanner, computationResultType, ref token, ref valueParsed);
 
             token = scanner.GetToken(true);
-            if (token == Token.EndOfData && valueParsed) {
+            if (token == Token.endOfSrcTkn && valueParsed) {
                 return ExpressionValueFieldType.Computation;
             }
-            else if (parsingParamsSucceeded && token == Token.EndOfData) {
+            else if (parsingParamsSucceeded && token == Token.endOfSrcTkn) {
                 Operator = ComparisonOperator.Invalid;
                 Value = "";
                 return ExpressionValueFieldType.Computation;
@@ -330,9 +330,9 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 case EvmeDex.Platform.Answers.ValType.List_TrueFalse:
 
                     token = scanner.GetToken(true);
-                    if (token == Token.True)
+                    if (token == Token.trueTkn)
                         this.Value = "TRUE";
-                    else if (token == Token.False)
+                    else if (token == Token.falseTkn)
                         this.Value = "FALSE";
                     else {
                         valueParsed = false;
@@ -362,12 +362,12 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
             var result = true;
 
-            if (token == Token.LeftParen) {
+            if (token == Token.leftParenTkn) {
 
                 var currentNum = 0;
                 token = scanner.GetToken(true);
 
-                while (token != Token.RightParen && token != Token.EndOfData) {
+                while (token != Token.rightParenTkn && token != Token.endOfSrcTkn) {
 
                     // Surplus arguments stop the loop, and the count check below then fails.
                     if (currentNum >= compVar.Parameters.Count) break;
@@ -383,7 +383,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                     Parameters.Add(new ComputationParmValue(expectedParm.Name, expectedParm.Type, parmValue));
 
                     token = scanner.GetToken(true);
-                    if (token != Token.ListDelimiter && token != Token.RightParen) {
+                    if (token != Token.ListDelimiter && token != Token.rightParenTkn) {
                         result = false;
                         break;
                     }
@@ -397,7 +397,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                 // Leaves the token after the closing parenthesis current, so the operator can be
                 // checked next.
-                if (token == Token.RightParen)
+                if (token == Token.rightParenTkn)
                     token = scanner.GetToken(true);
             }
 
@@ -437,7 +437,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             Operator = ComparisonOperatorInfo.GetOperator(token, EvmeDex.Platform.Answers.ValType.Text);
 
             token = scanner.GetToken(true);
-            if (token == Token.StringConstant) {
+            if (token == Token.textTkn) {
 
                 Value = scanner.GetTokenText();
                 token = scanner.GetToken(true);
@@ -462,12 +462,12 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             Operator = ComparisonOperatorInfo.GetOperator(token, EvmeDex.Platform.Answers.ValType.Number);
 
             token = scanner.GetToken(true);
-            if (token == Token.PlusOperator || token == Token.MinusOperator) {
+            if (token == Token.plusTkn || token == Token.minusTkn) {
                 valueText += scanner.GetTokenText();
                 token = scanner.GetToken(true);
             }
 
-            if (token == Token.Integer || token == Token.Float) {
+            if (token == Token.integerTkn || token == Token.decimalTkn) {
                 valueText += scanner.GetTokenText();
                 Value = valueText;
                 token = scanner.GetToken(true);
@@ -508,12 +508,12 @@ namespace EvmeDex.Platform.Views.Developer.Common {
         /// </summary>
         private bool ParseTerminalToken(ref Token token, IScanner scanner, bool requireRightParen) {
             if (requireRightParen) {
-                if (Token.RightParen == token)
+                if (Token.rightParenTkn == token)
                     token = scanner.GetToken(true);
                 else
                     return false;
             }
-            return Token.EndOfData == token ? true : false;
+            return Token.endOfSrcTkn == token ? true : false;
         }
 
         /// <summary>
@@ -525,12 +525,12 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             var hasParens = false;
             var token = scanner.GetToken(true);
 
-            if (Token.LeftParen == token) {
+            if (Token.leftParenTkn == token) {
                 token = scanner.GetToken(true);
                 hasParens = true;
             }
 
-            if (token == Token.Identifier || token == Token.PermissiveIdentifier) {
+            if (token == Token.identTkn || token == Token.identTkn) {
 
                 VariableName = scanner.GetTokenText();
                 Variable = _componentContext.FindComponent(VariableName) as Variable;
@@ -542,7 +542,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                     var multiSelectType = ParseMultiSelectValues(scanner, true);
                     if (ExpressionValueFieldType.Error != multiSelectType) {
-                        Operator = ComparisonOperatorInfo.GetOperator(Token.IsEqualTo, Token.NotOperator, ValType);
+                        Operator = ComparisonOperatorInfo.GetOperator(Token.equalTkn, Token.notTkn, ValType);
                         return ExpressionValueFieldType.MultiSelect;
                     }
 
@@ -563,7 +563,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                     if (token == Token.ColumnSeparator) {
                         token = scanner.GetToken(true);
 
-                        if (token == Token.Identifier) {
+                        if (token == Token.identTkn) {
 
                             SelVarColumn = scanner.GetTokenText();
 
@@ -578,7 +578,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                         return ExpressionValueFieldType.Invalid;
                     }
-                    else if (token == Token.EndOfData) {
+                    else if (token == Token.endOfSrcTkn) {
 
                         switch (Variable.CompType) {
 
@@ -603,7 +603,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                         if (computationVar != null && computationVar.ResultType == EvmeDex.Platform.Answers.ValType.Boolean) {
 
                             ParseParameters(ref token, computationVar, scanner);
-                            if (Token.EndOfData == token) {
+                            if (Token.endOfSrcTkn == token) {
                                 VariableType = EvmeDex.Platform.Components.CompType.ComputationVariable;
                                 return ExpressionValueFieldType.Computation;
                             }
@@ -621,7 +621,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
         /// Accepts a negated selection only when nothing follows in the text.
         /// </summary>
         ExpressionValueFieldType ParseTFSelectionVariable(IScanner scanner, CompType compType) {
-            if (scanner.GetToken(true) != Token.EndOfData)
+            if (scanner.GetToken(true) != Token.endOfSrcTkn)
                 return ExpressionValueFieldType.Invalid;
 
             VariableType = compType;
@@ -639,7 +639,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
             switch (token) {
 
-                case Token.StringConstant: {
+                case Token.textTkn: {
 
                         // the expected type must be string
                         if (expectedParmType != EvmeDex.Platform.Answers.ValType.Text) return false;
@@ -649,7 +649,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                 // An identifier argument must name a variable whose value type equals the
                 // parameter type exactly.
-                case Token.Identifier: {
+                case Token.identTkn: {
 
                         // is the variable type a match for expected type
                         var component = _componentContext.FindComponent(tokenText);
@@ -660,13 +660,13 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                         break;
                     }
 
-                case Token.Integer:
-                case Token.Float: {
+                case Token.integerTkn:
+                case Token.decimalTkn: {
 
                         scanner.GetTokenText();
                         // An integer passed for a Date parameter starts a day, month, year
                         // sequence, which consumes the following tokens.
-                        if (token == Token.Integer && expectedParmType == Answers.ValType.Date) {
+                        if (token == Token.integerTkn && expectedParmType == Answers.ValType.Date) {
 
                             string dateStr;
                             if (!ParseDMonthYValue(out dateStr, scanner, token)) return false;
@@ -682,9 +682,9 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                         break;
                     }
 
-                case Token.True:
+                case Token.trueTkn:
                 // True and false are accepted for any expected type.
-                case Token.False: {
+                case Token.falseTkn: {
 
                         parm = tokenText;
                         break;
@@ -705,15 +705,15 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             var token = curToken;
 
             switch (token) {
-                case Token.Integer: {
+                case Token.integerTkn: {
                         var dayText = scanner.GetTokenText();
                         var day = 0;
                         Int32.TryParse(dayText, out day);
                         token = scanner.GetToken(true);
-                        if (token >= Token.January && token <= Token.December) {
+                        if (token >= Token.janTkn && token <= Token.decTkn) {
                             var monthText = scanner.GetTokenText();
                             token = scanner.GetToken(true);
-                            if (token == Token.Integer) {
+                            if (token == Token.integerTkn) {
                                 var yearText = scanner.GetTokenText();
                                 var year = 0;
                                 Int32.TryParse(yearText, out year);
