@@ -314,7 +314,7 @@ namespace EvmeDex.Platform.Author
             {
                 // Any failure while reading the file is logged and treated as no configuration, so
                 // startup carries on normally.
-                string hdRepoConfigPath = commandLine.GetStringValue(AuthorSwitchEnum.UploadDestinationsFile);
+                string hdRepoConfigPath = commandLine.GetStringValue(AuthorSwitchEnum.RepoConfigFile);
 
                 if (!string.IsNullOrEmpty(hdRepoConfigPath) && File.Exists(hdRepoConfigPath))
                 {
@@ -507,14 +507,14 @@ namespace EvmeDex.Platform.Author
             {
                 // /v names a folder. It is turned into that folder's AuthorWorkspace.hdw path so
                 // it follows the same route as an hdw target.
-                var workspaceFilePath = commandLineSwitches.Switches.GetStringValue(AuthorSwitchEnum.EditWorkspaceFolder);
+                var workspaceFilePath = commandLineSwitches.Switches.GetStringValue(AuthorSwitchEnum.Workspace);
 
                 if (!string.IsNullOrEmpty(workspaceFilePath))
                 {
                     commandLineSwitches.Switches.CommandTarget = Path.Combine(workspaceFilePath, "AuthorWorkspace.hdw");
 
                     //blank out the edit workspace folder value so it doesn't create a new top level win
-                    commandLineSwitches.SetStringValue(AuthorSwitchEnum.EditWorkspaceFolder, System.String.Empty);
+                    commandLineSwitches.SetStringValue(AuthorSwitchEnum.Workspace, System.String.Empty);
                 }
             }
             return commandLineSwitches;

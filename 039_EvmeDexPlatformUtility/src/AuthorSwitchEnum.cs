@@ -22,5 +22,15 @@ namespace EvmeDex.Platform.Utility
         OutputPluginTokenId           = 413,
         ComponentFile                 = 414,
         RepoConfigFile                = 415,
+        EnableExternalFileFormats,
+        ImportAnswerFile,
+        LogFile,
+        LockLibrariesOnSave,
+        NeverWaitForModifiedLibrary,
+        NoAutoExecRegisterExecution,
+        SaveLibraryWithWait,
+        SaveIndex,
+        StatusOverride,
+        CompatibilityMode
      };
 }

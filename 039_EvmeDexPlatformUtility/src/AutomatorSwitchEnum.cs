@@ -18,6 +18,16 @@ namespace EvmeDex.Platform.Utility
         PageSize,
         PaperTray,
         IsAutomation,
-        IsEmbedding
+        IsEmbedding,
+        DisableProgressIndicators,
+        DBCS,
+        DisablePercentageBasedProgress,
+        DisableOverwritePrompt,
+        DisableAllPrompting,
+        ContinuousMode,
+        DisableShowManyToOnePrompting,
+        StartPrompt,
+        TerminalPrompt,
+        DisableOtherPeopleDictionaryPrompt
     }
 }

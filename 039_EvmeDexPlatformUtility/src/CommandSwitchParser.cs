@@ -39,12 +39,12 @@ namespace EvmeDex.Platform.Utility {
 					Switches.AddRedundantSwitch("fp", CommandType.BooleanType, (int)AutomatorSwitchEnum.DisableProgressIndicators);
 
 					// /register or /regserver [?] OLE register Automator, then exit
-					Switches.AddSwitch("register", CommandType.BooleanType, (int)AutomatorSwitchEnum.Register);
-					Switches.AddRedundantSwitch("regserver", CommandType.BooleanType, (int)AutomatorSwitchEnum.Register);
+					Switches.AddSwitch("register", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsRegister);
+					Switches.AddRedundantSwitch("regserver", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsRegister);
 
 					// /unregister or /unregserver [?] OLE unregister Automator, then exit
-					Switches.AddSwitch("unregister", CommandType.BooleanType, (int)AutomatorSwitchEnum.Unregister);
-					Switches.AddRedundantSwitch("unregserver", CommandType.BooleanType, (int)AutomatorSwitchEnum.Unregister);
+					Switches.AddSwitch("unregister", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsUnregister);
+					Switches.AddRedundantSwitch("unregserver", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsUnregister);
 
 					// /db [HD5.3, HD/7?] Use DBCS command line parsing
 					Switches.AddSwitch("db", CommandType.BooleanType, (int)AutomatorSwitchEnum.DBCS);
@@ -80,7 +80,7 @@ namespace EvmeDex.Platform.Utility {
 					// /embedding? [Filler] ?? In the 2020 maintenance release adding this switch could cause errors in the Automator in certain scenarios.
 					// This switch should only be added when the Filler is using this parser on the command line.
 					// Adding this switch causes the Automator to exit in certain cases where embedding is expected behavior.
-					Switches.AddSwitch("embedding", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsEmbedded);
+					Switches.AddSwitch("embedding", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsEmbedding);
 					#endregion
 					break;
 				case CommandSwitchParserType.FillerSwitchParser:
@@ -89,12 +89,12 @@ namespace EvmeDex.Platform.Utility {
 					Switches.AddRedundantSwitch("fp", CommandType.BooleanType, (int)FillerSwitchEnum.DisableProgressIndicators);
 
 					// /register or /regserver [?] OLE register Filler, then exit
-					Switches.AddSwitch("register", CommandType.BooleanType, (int)FillerSwitchEnum.Register);
-					Switches.AddRedundantSwitch("regserver", CommandType.BooleanType, (int)FillerSwitchEnum.Register);
+					Switches.AddSwitch("register", CommandType.BooleanType, (int)FillerSwitchEnum.IsRegister);
+					Switches.AddRedundantSwitch("regserver", CommandType.BooleanType, (int)FillerSwitchEnum.IsRegister);
 
 					// /unregister or /unregserver [?] OLE unregister Filler, then exit
-					Switches.AddSwitch("unregister", CommandType.BooleanType, (int)FillerSwitchEnum.Unregister);
-					Switches.AddRedundantSwitch("unregserver", CommandType.BooleanType, (int)FillerSwitchEnum.Unregister);
+					Switches.AddSwitch("unregister", CommandType.BooleanType, (int)FillerSwitchEnum.IsUnregister);
+					Switches.AddRedundantSwitch("unregserver", CommandType.BooleanType, (int)FillerSwitchEnum.IsUnregister);
 
 					// /db [HD5.3, HD/7?] Use DBCS command line parsing
 					Switches.AddSwitch("db", CommandType.BooleanType, (int)FillerSwitchEnum.DBCS);
@@ -130,13 +130,13 @@ namespace EvmeDex.Platform.Utility {
 					// /embedding? [Filler] ?? In the 2020 maintenance release adding this switch could cause errors in the Filler in certain scenarios. 
 					// This switch should only be added when the Filler is using this parser on the command line.
 					// Adding this switch can cause the Filler to hang in RemoteService_MultiUseMode when embedding reports
-					Switches.AddSwitch("embedding", CommandType.BooleanType, (int)FillerSwitchEnum.IsEmbedded);
+					Switches.AddSwitch("embedding", CommandType.BooleanType, (int)FillerSwitchEnum.IsEmbedding);
 
 					#endregion
 					break;
 				case CommandSwitchParserType.TemplateSwitchParser:
 					// /af=STRING [HD5.3] Answer file (pre-HD7 answer file text interview)
-					Switches.AddSwitch("af=", CommandType.StringType, (int)TemplateSwitchEnum.AssemblyAnswerFile, CommandCategory.AssemblyAnswerSources);
+					Switches.AddSwitch("af=", CommandType.StringType, (int)TemplateSwitchEnum.AnswerFile, CommandCategory.AssemblyAnswerSources);
 
 					// /as [HD5.3] Abbreviate assemble currency symbol
 					Switches.AddSwitch("as", CommandType.BooleanType, (int)TemplateSwitchEnum.AbbreviateAssembleCurrencySymbols, CommandCategory.AssembledDocumentOptions);
@@ -154,7 +154,7 @@ namespace EvmeDex.Platform.Utility {
 					Switches.AddSwitch("da", CommandType.BooleanType, (int)TemplateSwitchEnum.DiscardUnusedAnswers, CommandCategory.SavingAnswers);
 
 					// /df=STRING [HD5.3] Default answers file
-					Switches.AddSwitch("df=", CommandType.StringType, (int)TemplateSwitchEnum.DefaultAnswers, CommandCategory.AssemblyAnswerSources);
+					Switches.AddSwitch("df=", CommandType.StringType, (int)TemplateSwitchEnum.DefaultAnswerFile, CommandCategory.AssemblyAnswerSources);
 
 					// /ff [HD9.?] Disable processing of @FORMAT directives
 					Switches.AddSwitch("ff", CommandType.BooleanType, (int)TemplateSwitchEnum.DisableFormatDirective);
@@ -259,7 +259,7 @@ namespace EvmeDex.Platform.Utility {
 					Switches.AddSwitch("fia", CommandType.BooleanType, (int)TemplateSwitchEnum.FormInAnAsideMode, CommandCategory.InterviewOptions);
 
 					// /tf=STRING [HD5.3] Template filename (when not specified as first non-switch command line arg)
-					Switches.AddSwitch("tf=", CommandType.StringType, (int)TemplateSwitchEnum.TemplateFileName);
+					Switches.AddSwitch("tf=", CommandType.StringType, (int)TemplateSwitchEnum.TemplatePath);
 
 					// /desc [HD9.?] Set filename used in answer file description
 					Switches.AddSwitch("desc=", CommandType.StringType, (int)TemplateSwitchEnum.Description);
@@ -312,8 +312,8 @@ namespace EvmeDex.Platform.Utility {
 					Switches.AddSwitch("nx", CommandType.BooleanType, (int)AuthorSwitchEnum.NoAutoExecRegisterExecution);
 
 					// /register or /regserver [?] Register
-					Switches.AddSwitch("register", CommandType.BooleanType, (int)AuthorSwitchEnum.Register);
-					Switches.AddRedundantSwitch("regserver", CommandType.BooleanType, (int)AuthorSwitchEnum.Register);
+					Switches.AddSwitch("register", CommandType.BooleanType, (int)AuthorSwitchEnum.IsRegister);
+					Switches.AddRedundantSwitch("regserver", CommandType.BooleanType, (int)AuthorSwitchEnum.IsRegister);
 
 					// /slw [HD5 - pre-2012, HotDoc 9.0+] Save library with wait (for HD4.2) (never implemented)
 					Switches.AddSwitch("slw", CommandType.BooleanType, (int)AuthorSwitchEnum.SaveLibraryWithWait);
@@ -326,15 +326,15 @@ namespace EvmeDex.Platform.Utility {
 					Switches.AddSwitch("sto=", CommandType.StringType, (int)AuthorSwitchEnum.StatusOverride, CommandCategory.AssembledDocumentOptions);
 
 					// /unregister or /unregserver [?] Unregister
-					Switches.AddSwitch("unregister", CommandType.BooleanType, (int)AuthorSwitchEnum.Unregister);
-					Switches.AddRedundantSwitch("unregserver", CommandType.BooleanType, (int)AuthorSwitchEnum.Unregister);
+					Switches.AddSwitch("unregister", CommandType.BooleanType, (int)AuthorSwitchEnum.IsUnregister);
+					Switches.AddRedundantSwitch("unregserver", CommandType.BooleanType, (int)AuthorSwitchEnum.IsUnregister);
 
 					#region Author Client Integration
 					//cmp=<CompatibilityMode> -compatibilitymode=<CompatibilityMode> Valid values: 'ProdMode' and 'AuthMode'
 					Switches.AddSwitch("cmp=", CommandType.StringType, (int)AuthorSwitchEnum.CompatibilityMode);
 
 					//-hdrepoconfig=<file path> Specifies a custom location for the hdrepoconfig.xml file
-					Switches.AddSwitch("hdrepoconfig=", CommandType.StringType, (int)AuthorSwitchEnum.HDRepoConfigFullPath);
+					Switches.AddSwitch("hdrepoconfig=", CommandType.StringType, (int)AuthorSwitchEnum.RepoConfigFile);
 					#endregion
 					break;
 			}

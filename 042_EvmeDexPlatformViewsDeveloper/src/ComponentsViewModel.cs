@@ -1,3 +1,4 @@
+using EvmeDex.Platform.Utility.Collections;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Controls;

@@ -1,3 +1,4 @@
+using EvmeDex.Platform.Utility.Collections;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;

@@ -475,7 +475,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             string workspaceFolderPath = Path.GetDirectoryName(TemplateFilePath);
             var commandSwitchParser = new CommandSwitchParser(CommandSwitchParserType.Posix);
-            commandSwitchParser.Switches.SetStringValue(AuthorSwitchEnum.WorkspacePath, workspaceFolderPath);
+            commandSwitchParser.Switches.SetStringValue(AuthorSwitchEnum.Workspace, workspaceFolderPath);
             IpcProcess ipcProcess = await IpcProcess.FindOrStartAsync<AuthorProcess>(commandSwitchParser.ToString());
             IpcMessage response = await ipcProcess.PostAndGetResponseAsync(IpcMessageType.OpenWorkspace, new string[] { workspaceFolderPath });
 

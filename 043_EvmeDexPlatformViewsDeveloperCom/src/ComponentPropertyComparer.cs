@@ -1,3 +1,4 @@
+using EvmeDex.Platform.Utility.Collections;
 using System.Collections;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Views.Common;
