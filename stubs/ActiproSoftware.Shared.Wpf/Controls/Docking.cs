@@ -1,0 +1,211 @@
+// Stand-in for the Actipro Docking controls (ActiproSoftware.Windows.Controls.Docking): a dock site holding
+// document and tool windows (ContentControls), their activation and state, and the advanced tab control.
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ActiproSoftware.Windows.Controls.Docking
+{
+	public enum DockingWindowState
+	{
+		Docked,
+		Document,
+		Floating,
+		AutoHide,
+	}
+
+	public class DockingWindowEventArgs : RoutedEventArgs
+	{
+		public DockingWindowEventArgs(DockingWindow window) { Window = window; }
+		public DockingWindow Window { get; }
+	}
+
+	public class DockingWindowsEventArgs : RoutedEventArgs
+	{
+		public DockingWindowsEventArgs(ReadOnlyCollection<DockingWindow> windows) { Windows = windows; }
+		public ReadOnlyCollection<DockingWindow> Windows { get; }
+	}
+
+	/// <summary>
+	/// Holds document and tool windows; shows the active window as its content. A window joins the site
+	/// when added to Documents or ToolWindows.
+	/// </summary>
+	public class DockSite : ContentControl
+	{
+		public DockSite()
+		{
+			Documents.CollectionChanged += (s, e) => Attach(e.NewItems);
+			ToolWindows.CollectionChanged += (s, e) => Attach(e.NewItems);
+		}
+
+		public ObservableCollection<DocumentWindow> Documents { get; } = new ObservableCollection<DocumentWindow>();
+		public ObservableCollection<ToolWindow> ToolWindows { get; } = new ObservableCollection<ToolWindow>();
+		public DockingWindow ActiveWindow { get; private set; }
+
+		public event EventHandler<DockingWindowEventArgs> WindowActivated;
+		public event EventHandler<DockingWindowsEventArgs> WindowsDragged;
+
+		private void Attach(System.Collections.IList windows)
+		{
+			if (windows == null) return;
+			foreach (DockingWindow w in windows)
+			{
+				w.DockSite = this;
+				if (w.ParentContainer == null)
+					w.ParentContainer = this;
+			}
+		}
+
+		internal void OnWindowActivated(DockingWindow window)
+		{
+			if (ActiveWindow != null && ActiveWindow != window)
+				ActiveWindow.IsActive = false;
+			ActiveWindow = window;
+			Content = window;
+			WindowActivated?.Invoke(this, new DockingWindowEventArgs(window));
+		}
+
+		/// <summary>Moves windows into another container (a tab group) and tells the listeners.</summary>
+		public void MoveWindows(object container, params DockingWindow[] windows)
+		{
+			foreach (var w in windows)
+				w.ParentContainer = container;
+			WindowsDragged?.Invoke(this, new DockingWindowsEventArgs(windows.ToList().AsReadOnly()));
+		}
+	}
+
+	/// <summary>A window of a dock site: a ContentControl with a title, open/active/selected flags and a state.</summary>
+	public abstract class DockingWindow : ContentControl
+	{
+		public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(DockingWindow));
+		public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(DockingWindow), new PropertyMetadata(true));
+		public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(DockingWindow), new PropertyMetadata(false, OnIsActiveChanged));
+		public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(DockingWindow));
+		public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(DockingWindowState), typeof(DockingWindow));
+
+		public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
+		public bool IsOpen { get { return (bool)GetValue(IsOpenProperty); } set { SetValue(IsOpenProperty, value); } }
+		public bool IsActive { get { return (bool)GetValue(IsActiveProperty); } set { SetValue(IsActiveProperty, value); } }
+		public bool IsSelected { get { return (bool)GetValue(IsSelectedProperty); } set { SetValue(IsSelectedProperty, value); } }
+		public DockingWindowState State { get { return (DockingWindowState)GetValue(StateProperty); } set { SetValue(StateProperty, value); } }
+		public string SerializationId { get; set; }
+		public DockSite DockSite { get; internal set; }
+		/// <summary>The container (tab group) that holds the window.</summary>
+		public object ParentContainer { get; internal set; }
+
+		public void Activate() => Activate(true);
+
+		public void Activate(bool focus)
+		{
+			IsOpen = true;
+			IsSelected = true;
+			IsActive = true;
+			if (focus)
+				Focus();
+		}
+
+		public void Open() => IsOpen = true;
+
+		public void Close()
+		{
+			IsActive = false;
+			IsOpen = false;
+		}
+
+		private static void OnIsActiveChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var window = (DockingWindow)d;
+			if ((bool)e.NewValue)
+				window.DockSite?.OnWindowActivated(window);
+		}
+	}
+
+	public class DocumentWindow : DockingWindow
+	{
+		public DocumentWindow() { State = DockingWindowState.Document; }
+	}
+
+	public class ToolWindow : DockingWindow
+	{
+		public ToolWindow() { State = DockingWindowState.Docked; }
+	}
+
+	public class AdvancedTabControl : TabControl { }
+
+	public class AdvancedTabItem : TabItem { }
+}
+
+namespace ActiproSoftware.Windows.Controls.Docking.Serialization
+{
+	using System.Collections.Generic;
+	using System.Xml.Linq;
+
+	public class XmlToolWindow
+	{
+		public string SerializationId { get; set; }
+		public DockingWindowState State { get; set; }
+		public bool IsOpen { get; set; }
+	}
+
+	public class XmlDockSiteLayout
+	{
+		public List<XmlToolWindow> ToolWindows { get; } = new List<XmlToolWindow>();
+	}
+
+	/// <summary>Saves and restores the state of a dock site's tool windows as XML, matched by SerializationId.</summary>
+	public class DockSiteLayoutSerializer
+	{
+		public XmlDockSiteLayout RootNode { get; private set; }
+
+		public string SaveToString(DockSite dockSite)
+		{
+			var root = new XElement("DockSiteLayout",
+				dockSite.ToolWindows.Select(w => new XElement("ToolWindow",
+					new XAttribute("SerializationId", w.SerializationId ?? string.Empty),
+					new XAttribute("State", w.State),
+					new XAttribute("IsOpen", w.IsOpen))));
+			return root.ToString(SaveOptions.DisableFormatting);
+		}
+
+		public void LoadFromString(string layout, DockSite dockSite)
+		{
+			var node = new XmlDockSiteLayout();
+			foreach (var e in XElement.Parse(layout).Elements("ToolWindow"))
+			{
+				node.ToolWindows.Add(new XmlToolWindow
+				{
+					SerializationId = (string)e.Attribute("SerializationId"),
+					State = (DockingWindowState)Enum.Parse(typeof(DockingWindowState), (string)e.Attribute("State")),
+					IsOpen = (bool)e.Attribute("IsOpen"),
+				});
+			}
+			RootNode = node;
+			foreach (var saved in node.ToolWindows)
+			{
+				var window = dockSite.ToolWindows.FirstOrDefault(w => w.SerializationId == saved.SerializationId);
+				if (window != null)
+				{
+					window.State = saved.State;
+					window.IsOpen = saved.IsOpen;
+				}
+			}
+		}
+	}
+}
+
+namespace ActiproSoftware.Products.Docking
+{
+	using System.Collections.Generic;
+
+	/// <summary>The docking controls' UI strings, which the program may replace by name.</summary>
+	public static class SR
+	{
+		private static readonly Dictionary<string, string> s_custom = new Dictionary<string, string>();
+
+		public static void SetCustomString(string name, string value) => s_custom[name] = value;
+
+		public static string GetString(string name) => s_custom.TryGetValue(name, out var value) ? value : name;
+	}
+}

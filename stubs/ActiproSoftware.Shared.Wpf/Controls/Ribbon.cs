@@ -1,0 +1,137 @@
+// Stand-in for the Actipro Ribbon (ActiproSoftware.Windows.Controls.Ribbon, .Ribbon.Controls, .Ribbon.Input):
+// a ribbon shown as a tab control of tabs and groups, labelled buttons, popup buttons and menus, the
+// application menu and the ribbon window.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Markup;
+using System.Windows.Media;
+using ActiproSoftware.Windows.Controls.Ribbon.Controls;
+using ActiproSoftware.Windows.DocumentManagement;
+
+namespace ActiproSoftware.Windows.Controls.Ribbon
+{
+	/// <summary>A window that hosts a ribbon.</summary>
+	public class RibbonWindow : Window { }
+
+	/// <summary>The ribbon: its tabs are the tab control's items; the other item lists are held for the program.</summary>
+	public class Ribbon : TabControl
+	{
+		public ItemCollection Tabs => Items;
+		public ObservableCollection<object> QuickAccessToolBarItems { get; } = new ObservableCollection<object>();
+		public ObservableCollection<object> TabPanelItems { get; } = new ObservableCollection<object>();
+		public ApplicationMenu ApplicationMenu { get; set; }
+	}
+}
+
+namespace ActiproSoftware.Windows.Controls.Ribbon.Input
+{
+	/// <summary>The parameter a checkable ribbon control passes to its command.</summary>
+	public interface ICheckableCommandParameter
+	{
+		bool? IsChecked { get; set; }
+		object Tag { get; set; }
+		bool Handled { get; set; }
+	}
+}
+
+namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
+{
+	/// <summary>Lays items out in a row.</summary>
+	public class HorizontalItems : ItemsControl
+	{
+		public HorizontalItems()
+		{
+			ItemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(StackPanel)) { });
+			ItemsPanel.VisualTree.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+		}
+	}
+
+	/// <summary>A ribbon tab: the label is the header, its groups are laid out in a row.</summary>
+	[ContentProperty("Items")]
+	public class Tab : TabItem
+	{
+		private readonly HorizontalItems _groups = new HorizontalItems();
+
+		public Tab() { Content = _groups; }
+
+		public ItemCollection Items => _groups.Items;
+		public string Label { get { return Header as string; } set { Header = value; } }
+	}
+
+	/// <summary>A group of controls in a tab, with a label.</summary>
+	[ContentProperty("Items")]
+	public class Group : GroupBox
+	{
+		private readonly HorizontalItems _items = new HorizontalItems();
+
+		public Group() { Content = _items; }
+
+		public ItemCollection Items => _items.Items;
+		public string Label { get { return Header as string; } set { Header = value; } }
+	}
+
+	/// <summary>A button with a label and small and large images.</summary>
+	public class Button : System.Windows.Controls.Button
+	{
+		public static readonly DependencyProperty LabelProperty = DependencyProperty.Register("Label", typeof(string), typeof(Button), new PropertyMetadata(null, OnLabelChanged));
+
+		public string Label { get { return (string)GetValue(LabelProperty); } set { SetValue(LabelProperty, value); } }
+		public ImageSource ImageSourceSmall { get; set; }
+		public ImageSource ImageSourceLarge { get; set; }
+
+		private static void OnLabelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var button = (Button)d;
+			if (button.Content == null || button.Content == e.OldValue)
+				button.Content = e.NewValue;
+		}
+	}
+
+	/// <summary>A button that opens its popup content (for example a menu) below itself.</summary>
+	[ContentProperty("PopupContent")]
+	public class PopupButton : Button
+	{
+		private readonly Popup _popup = new Popup { StaysOpen = false, Placement = PlacementMode.Bottom };
+
+		public PopupButton() { _popup.PlacementTarget = this; }
+
+		public object PopupContent
+		{
+			get { return _popup.Child; }
+			set { _popup.Child = value as UIElement; }
+		}
+
+		protected override void OnClick()
+		{
+			base.OnClick();
+			_popup.IsOpen = !_popup.IsOpen;
+		}
+	}
+
+	/// <summary>A menu of ribbon controls, one under another.</summary>
+	public class Menu : ItemsControl { }
+
+	/// <summary>The application menu: its items, and content shown beside them.</summary>
+	public class ApplicationMenu : ItemsControl
+	{
+		public object AdditionalContent { get; set; }
+	}
+
+	/// <summary>A menu of the recent documents that its manager holds.</summary>
+	public class RecentDocumentMenu : ItemsControl
+	{
+		private RecentDocumentManager _manager;
+
+		public RecentDocumentManager RecentDocumentManager
+		{
+			get { return _manager; }
+			set
+			{
+				_manager = value;
+				ItemsSource = value?.Documents;
+			}
+		}
+	}
+}
