@@ -36,8 +36,6 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting.Implementat
 		public HighlightingStyle() { }
 		public HighlightingStyle(Brush foreground) { Foreground = foreground; }
 		public HighlightingStyle(Brush foreground, Brush background) { Foreground = foreground; Background = background; }
-		public HighlightingStyle(Color foreground) : this(new SolidColorBrush(foreground)) { }
-		public HighlightingStyle(Color foreground, Color background) : this(new SolidColorBrush(foreground), new SolidColorBrush(background)) { }
 
 		public Brush Foreground { get; set; }
 		public Brush Background { get; set; }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using ActiproSoftware.Text;
 using ActiproSoftware.Text.Searching;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.Highlighting;
@@ -21,6 +22,17 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 
 		public static readonly DependencyProperty IsMultiLineProperty = DependencyProperty.Register("IsMultiLine", typeof(bool), typeof(SyntaxEditor), new PropertyMetadata(true));
 		public static readonly DependencyProperty AcceptsTabProperty = DependencyProperty.Register("AcceptsTab", typeof(bool), typeof(SyntaxEditor), new PropertyMetadata(true));
+		public static readonly DependencyProperty IsTextDataBindingEnabledProperty = DependencyProperty.Register("IsTextDataBindingEnabled", typeof(bool), typeof(SyntaxEditor), new PropertyMetadata(true));
+
+		// Appearance settings, held for a template to use.
+		public static readonly DependencyProperty IsLineNumberMarginVisibleProperty = DependencyProperty.Register("IsLineNumberMarginVisible", typeof(bool), typeof(SyntaxEditor), new PropertyMetadata(false));
+		public static readonly DependencyProperty IsSelectionMarginVisibleProperty = DependencyProperty.Register("IsSelectionMarginVisible", typeof(bool), typeof(SyntaxEditor), new PropertyMetadata(true));
+		public static readonly DependencyProperty SelectionBorderActiveBrushProperty = DependencyProperty.Register("SelectionBorderActiveBrush", typeof(Brush), typeof(SyntaxEditor));
+		public static readonly DependencyProperty SelectionBackgroundActiveProperty = DependencyProperty.Register("SelectionBackgroundActive", typeof(Brush), typeof(SyntaxEditor));
+		public static readonly DependencyProperty SelectionBorderInactiveBrushProperty = DependencyProperty.Register("SelectionBorderInactiveBrush", typeof(Brush), typeof(SyntaxEditor));
+		public static readonly DependencyProperty SelectionBackgroundInactiveProperty = DependencyProperty.Register("SelectionBackgroundInactive", typeof(Brush), typeof(SyntaxEditor));
+		public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty = DependencyProperty.Register("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(SyntaxEditor), new PropertyMetadata(ScrollBarVisibility.Auto));
+		public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = DependencyProperty.Register("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(SyntaxEditor), new PropertyMetadata(ScrollBarVisibility.Auto));
 
 		private IEditorDocument _document;
 		private readonly EditorView _view;
@@ -86,6 +98,22 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 			set { SetValue(AcceptsTabProperty, value); }
 		}
 
+		/// <summary>When false, Text is not updated on each change of the document.</summary>
+		public bool IsTextDataBindingEnabled
+		{
+			get { return (bool)GetValue(IsTextDataBindingEnabledProperty); }
+			set { SetValue(IsTextDataBindingEnabledProperty, value); }
+		}
+
+		public bool IsLineNumberMarginVisible { get { return (bool)GetValue(IsLineNumberMarginVisibleProperty); } set { SetValue(IsLineNumberMarginVisibleProperty, value); } }
+		public bool IsSelectionMarginVisible { get { return (bool)GetValue(IsSelectionMarginVisibleProperty); } set { SetValue(IsSelectionMarginVisibleProperty, value); } }
+		public Brush SelectionBorderActiveBrush { get { return (Brush)GetValue(SelectionBorderActiveBrushProperty); } set { SetValue(SelectionBorderActiveBrushProperty, value); } }
+		public Brush SelectionBackgroundActive { get { return (Brush)GetValue(SelectionBackgroundActiveProperty); } set { SetValue(SelectionBackgroundActiveProperty, value); } }
+		public Brush SelectionBorderInactiveBrush { get { return (Brush)GetValue(SelectionBorderInactiveBrushProperty); } set { SetValue(SelectionBorderInactiveBrushProperty, value); } }
+		public Brush SelectionBackgroundInactive { get { return (Brush)GetValue(SelectionBackgroundInactiveProperty); } set { SetValue(SelectionBackgroundInactiveProperty, value); } }
+		public ScrollBarVisibility HorizontalScrollBarVisibility { get { return (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); } set { SetValue(HorizontalScrollBarVisibilityProperty, value); } }
+		public ScrollBarVisibility VerticalScrollBarVisibility { get { return (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); } set { SetValue(VerticalScrollBarVisibilityProperty, value); } }
+
 		public IEditorView ActiveView => _view;
 		public ICaret Caret { get; }
 		public IHighlightingStyleRegistry HighlightingStyleRegistry { get; set; }
@@ -110,6 +138,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 
 		private void SyncText()
 		{
+			if (!IsTextDataBindingEnabled) return;
 			_syncingText = true;
 			try { Text = _document.CurrentSnapshot.GetText(LineTerminator.CarriageReturnNewline); }
 			finally { _syncingText = false; }

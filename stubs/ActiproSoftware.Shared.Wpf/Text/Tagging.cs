@@ -18,8 +18,6 @@ namespace ActiproSoftware.Text
 	public static class ClassificationTypes
 	{
 		public static IClassificationType CompilerError { get; } = new Implementation.ClassificationType("CompilerError", "Compiler Error");
-		public static IClassificationType Warning { get; } = new Implementation.ClassificationType("Warning", "Warning");
-		public static IClassificationType PlainText { get; } = new Implementation.ClassificationType("PlainText", "Plain Text");
 	}
 }
 
