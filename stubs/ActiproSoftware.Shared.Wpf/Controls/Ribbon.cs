@@ -15,13 +15,38 @@ namespace ActiproSoftware.Windows.Controls.Ribbon
 	/// <summary>A window that hosts a ribbon.</summary>
 	public class RibbonWindow : Window { }
 
-	/// <summary>The ribbon: its tabs are the tab control's items; the other item lists are held for the program.</summary>
-	public class Ribbon : TabControl
+	/// <summary>
+	/// The ribbon: a row with the application menu (behind a "File" button), the quick-access items and the
+	/// tab-panel items, above a tab control that shows the tabs.
+	/// </summary>
+	[ContentProperty("Tabs")]
+	public class Ribbon : ContentControl
 	{
-		public ItemCollection Tabs => Items;
+		private readonly TabControl _tabs = new TabControl();
+		private readonly PopupButton _applicationButton = new PopupButton { Label = "File" };
+
+		public Ribbon()
+		{
+			var top = new StackPanel { Orientation = Orientation.Horizontal };
+			top.Children.Add(_applicationButton);
+			top.Children.Add(new HorizontalItems { ItemsSource = QuickAccessToolBarItems });
+			top.Children.Add(new HorizontalItems { ItemsSource = TabPanelItems });
+			var dock = new DockPanel();
+			DockPanel.SetDock(top, Dock.Top);
+			dock.Children.Add(top);
+			dock.Children.Add(_tabs);
+			Content = dock;
+		}
+
+		public ItemCollection Tabs => _tabs.Items;
 		public ObservableCollection<object> QuickAccessToolBarItems { get; } = new ObservableCollection<object>();
 		public ObservableCollection<object> TabPanelItems { get; } = new ObservableCollection<object>();
-		public ApplicationMenu ApplicationMenu { get; set; }
+
+		public ApplicationMenu ApplicationMenu
+		{
+			get { return _applicationButton.PopupContent as ApplicationMenu; }
+			set { _applicationButton.PopupContent = value; }
+		}
 	}
 }
 
@@ -113,10 +138,23 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 	/// <summary>A menu of ribbon controls, one under another.</summary>
 	public class Menu : ItemsControl { }
 
-	/// <summary>The application menu: its items, and content shown beside them.</summary>
+	/// <summary>The application menu: its items, and additional content shown after them.</summary>
 	public class ApplicationMenu : ItemsControl
 	{
-		public object AdditionalContent { get; set; }
+		private object _additionalContent;
+
+		public object AdditionalContent
+		{
+			get { return _additionalContent; }
+			set
+			{
+				if (_additionalContent != null)
+					Items.Remove(_additionalContent);
+				_additionalContent = value;
+				if (value != null)
+					Items.Add(value);
+			}
+		}
 	}
 
 	/// <summary>A menu of the recent documents that its manager holds.</summary>

@@ -30,14 +30,16 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 
 		public Point TransformToTextArea(Point location) => new Point(location.X - SyntaxEditor.Padding.Left, location.Y - SyntaxEditor.Padding.Top);
 
-		/// <summary>Maps a text-area point to a position on a fixed grid: line height and character width from the font size.</summary>
+		/// <summary>Maps a text-area point to a position: the line by the line height, the character nearest the point.</summary>
 		public TextPosition LocationToPosition(Point location, LocationToPositionAlgorithm algorithm)
 		{
-			double size = SyntaxEditor.FontSize > 0 ? SyntaxEditor.FontSize : 12;
-			int line = Math.Max(0, (int)(location.Y / (size * 1.3)));
-			int character = Math.Max(0, (int)Math.Round(location.X / (size * 0.6)));
-			line = Math.Min(line, CurrentSnapshot.Lines.Count - 1);
-			return new TextPosition(line, Math.Min(character, CurrentSnapshot.Lines[line].Length));
+			int line = Math.Max(0, Math.Min((int)(location.Y / SyntaxEditor.LineHeight), CurrentSnapshot.Lines.Count - 1));
+			string text = CurrentSnapshot.Lines[line].Text;
+			var formatted = SyntaxEditor.FormatLine(text);
+			int character = 0;
+			while (character < text.Length && (SyntaxEditor.CharacterX(formatted, character) + SyntaxEditor.CharacterX(formatted, character + 1)) / 2 < location.X)
+				character++;
+			return new TextPosition(line, character);
 		}
 
 		#region Selection

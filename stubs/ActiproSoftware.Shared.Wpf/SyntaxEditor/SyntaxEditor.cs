@@ -4,6 +4,7 @@
 // clipboard paste and text drops go through the document.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -154,6 +155,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 		private void Document_TextChanged(object sender, TextSnapshotChangedEventArgs e)
 		{
 			SyncText();
+			InvalidateMeasure();
 			var caret = e.NewSnapshot.PositionToOffset(e.TextChange.SelectionPositionRange.EndPosition);
 			_view.Select(caret, caret);
 			OnDocumentTextChanged(new EditorSnapshotChangedEventArgs(_view, e));
@@ -182,7 +184,11 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 				sink.NotifySelectionChanged(e.View, e);
 		}
 
-		internal void RaiseViewSelectionChanged(EditorViewSelectionEventArgs e) => OnViewSelectionChanged(e);
+		internal void RaiseViewSelectionChanged(EditorViewSelectionEventArgs e)
+		{
+			InvalidateVisual();
+			OnViewSelectionChanged(e);
+		}
 
 		protected virtual void OnPasteDragDrop(PasteDragDropEventArgs e) => PasteDragDrop?.Invoke(this, e);
 
@@ -253,6 +259,17 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 					Caret.Offset = Math.Min(_document.CurrentSnapshot.Length, sel.CaretOffset + 1);
 					e.Handled = true;
 					break;
+				case Key.Up:
+				case Key.Down:
+					Caret.Position = new TextPosition(sel.CaretPosition.Line + (e.Key == Key.Up ? -1 : 1), sel.CaretPosition.Character);
+					e.Handled = true;
+					break;
+				case Key.Home:
+				case Key.End:
+					var line = _view.CurrentSnapshotLine;
+					Caret.Offset = e.Key == Key.Home ? line.StartOffset : line.EndOffset;
+					e.Handled = true;
+					break;
 			}
 		}
 
@@ -286,6 +303,91 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 			}
 			e.Handled = true;
 		}
+
+		#region Rendering
+		internal double LineHeight => (FontSize > 0 ? FontSize : 12) * 1.3;
+
+		internal FormattedText FormatLine(string text) =>
+			new FormattedText(text, CultureInfo.CurrentUICulture, FlowDirection, new Typeface(FontFamily, FontStyle, FontWeight, FontStretch),
+				FontSize > 0 ? FontSize : 12, Foreground ?? Brushes.Black, VisualTreeHelper.GetDpi(this).PixelsPerDip);
+
+		/// <summary>The distance from the start of a line to a character of it.</summary>
+		internal double CharacterX(FormattedText line, int character) =>
+			character <= 0 ? 0 : line.BuildHighlightGeometry(new Point(0, 0), 0, character)?.Bounds.Right ?? 0;
+
+		protected override Size MeasureOverride(Size constraint)
+		{
+			var snapshot = _document.CurrentSnapshot;
+			double width = snapshot.Lines.Max(l => FormatLine(l.Text).WidthIncludingTrailingWhitespace);
+			return new Size(width + Padding.Left + Padding.Right + 2, snapshot.Lines.Count * LineHeight + Padding.Top + Padding.Bottom);
+		}
+
+		/// <summary>Draws the lines, coloured by the language's token taggers and the highlighting styles, with squiggles, the selection and the caret.</summary>
+		protected override void OnRender(DrawingContext dc)
+		{
+			dc.DrawRectangle(Background ?? Brushes.White, null, new Rect(RenderSize));
+			var snapshot = _document.CurrentSnapshot;
+			var selection = _view.Selection.TextRange;
+			var squiggle = new TextDecorationCollection { new TextDecoration(TextDecorationLocation.Underline, new Pen(Brushes.Red, 1), 0, TextDecorationUnit.FontRecommended, TextDecorationUnit.FontRecommended) };
+			for (int i = 0; i < snapshot.Lines.Count && i * LineHeight < ActualHeight; i++)
+			{
+				var line = snapshot.Lines[i];
+				var ft = FormatLine(line.Text);
+				var ranges = new NormalizedTextSnapshotRangeCollection(line.SnapshotRange);
+				foreach (var tagger in _document.Properties.Values.OfType<Text.Tagging.ITagger<Text.Tagging.ITokenTag>>()
+					.Concat(Sinks<Text.Tagging.Implementation.ITokenTaggerSource>().Select(p => p.GetTokenTagger(_document))).Distinct())
+				{
+					foreach (var tag in tagger.GetTags(ranges, null))
+					{
+						var style = (tag.Tag as Text.Tagging.IClassificationTag)?.ClassificationType is IClassificationType type
+							? HighlightingStyleRegistry?[type] ?? AmbientHighlightingStyleRegistry.Instance[type] : null;
+						if (style != null && Clip(line, tag.SnapshotRange.TextRange, out int start, out int length))
+						{
+							if (style.Foreground != null) ft.SetForegroundBrush(style.Foreground, start, length);
+							if (style.Bold == true) ft.SetFontWeight(FontWeights.Bold, start, length);
+							if (style.Italic == true) ft.SetFontStyle(FontStyles.Italic, start, length);
+						}
+					}
+				}
+				foreach (var tagger in _document.Properties.Values.OfType<Text.Tagging.ITagger<Text.Tagging.ISquiggleTag>>())
+					foreach (var tag in tagger.GetTags(ranges, null))
+						if (Clip(line, tag.SnapshotRange.TextRange, out int start, out int length))
+							ft.SetTextDecorations(squiggle, start, length);
+				var origin = new Point(Padding.Left, Padding.Top + i * LineHeight);
+				if (Clip(line, selection, out int selStart, out int selLength))
+				{
+					var geometry = ft.BuildHighlightGeometry(origin, selStart, selLength);
+					if (geometry != null) dc.DrawGeometry(SystemColors.HighlightBrush.Clone(), null, geometry);
+				}
+				dc.DrawText(ft, origin);
+				if (IsKeyboardFocused && _view.Selection.CaretPosition.Line == i)
+				{
+					double x = origin.X + CharacterX(ft, _view.Selection.CaretPosition.Character);
+					dc.DrawLine(new Pen(Foreground ?? Brushes.Black, 1), new Point(x, origin.Y), new Point(x, origin.Y + LineHeight));
+				}
+			}
+		}
+
+		private static bool Clip(ITextSnapshotLine line, TextRange range, out int start, out int length)
+		{
+			start = Math.Max(range.FirstOffset, line.StartOffset) - line.StartOffset;
+			int end = Math.Min(range.LastOffset, line.EndOffset) - line.StartOffset;
+			length = end - start;
+			return length > 0;
+		}
+
+		protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+		{
+			base.OnGotKeyboardFocus(e);
+			InvalidateVisual();
+		}
+
+		protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
+		{
+			base.OnLostKeyboardFocus(e);
+			InvalidateVisual();
+		}
+		#endregion
 
 		private class HitTestResult : IHitTestResult
 		{

@@ -142,9 +142,17 @@ namespace ActiproSoftware.Text.Tagging.Implementation
 		}
 	}
 
-	/// <summary>Gives each document one tagger of type T, kept in the document's properties under T.</summary>
-	public class TokenTaggerProvider<T> where T : TokenTagger
+	/// <summary>A language service that gives a document's token tagger (read by the editor to colour the text).</summary>
+	public interface ITokenTaggerSource
 	{
+		ITagger<ITokenTag> GetTokenTagger(ICodeDocument document);
+	}
+
+	/// <summary>Gives each document one tagger of type T, kept in the document's properties under T.</summary>
+	public class TokenTaggerProvider<T> : ITokenTaggerSource where T : TokenTagger
+	{
+		public ITagger<ITokenTag> GetTokenTagger(ICodeDocument document) => GetTagger<ITokenTag>(document);
+
 		public ITagger<TTag> GetTagger<TTag>(ICodeDocument document) where TTag : ITag
 		{
 			if (document == null) return null;
