@@ -156,7 +156,8 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 		{
 			SyncText();
 			InvalidateMeasure();
-			var caret = e.NewSnapshot.PositionToOffset(e.TextChange.SelectionPositionRange.EndPosition);
+			// Setting the whole text puts the caret at the start; other changes leave it after the changed text.
+			var caret = e.TextChange.Type == TextChangeTypes.SetText ? 0 : e.NewSnapshot.PositionToOffset(e.TextChange.SelectionPositionRange.EndPosition);
 			_view.Select(caret, caret);
 			OnDocumentTextChanged(new EditorSnapshotChangedEventArgs(_view, e));
 		}

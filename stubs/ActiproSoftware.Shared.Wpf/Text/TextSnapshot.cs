@@ -69,7 +69,8 @@ namespace ActiproSoftware.Text
 		public TextRange TextRange => new TextRange(0, _text.Length);
 		public TextSnapshotRange SnapshotRange => new TextSnapshotRange(this, TextRange);
 
-		public string GetText() => GetText(LineTerminator.CarriageReturnNewline);
+		/// <summary>The text with "\n" line ends, so offsets into it are snapshot offsets.</summary>
+		public string GetText() => GetText(LineTerminator.Newline);
 
 		public string GetText(LineTerminator lineTerminator)
 		{
