@@ -481,7 +481,7 @@ namespace EvmeDex.Platform.Composer
 		/// </summary>
 		private async void Test()
 		{
-			Logger.Log.Debug(SubSystem.Misc, "Show Test Assemble Window");
+			Logger.Log.Debug(SubSystem.ComposerProcess, "Show Test Assemble Window");
 
 			try
 			{
@@ -635,7 +635,7 @@ namespace EvmeDex.Platform.Composer
 
 		private void ShowHelp()
 		{
-			HelpFileHelper.ShowHelp(HDHelp.TemplateComposer);
+			HelpFileHelper.ShowHelp(HDHelp.Composer_Main);
 		}
 
 		private void SuggestFeatures()
