@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using EvmeDex.Core.FileStorage;
+using EvmeDex.Core.Models;
 using EvmeDex.Core.Sessions;
 using EvmeDex.Core.Types;
 

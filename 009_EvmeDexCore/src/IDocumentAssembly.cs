@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Utility.Collections;
-using EvmeDex.Platform.Utility.DependencyInjection;
 
 namespace EvmeDex.Core;
 

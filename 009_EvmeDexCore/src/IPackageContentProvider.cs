@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using EvmeDex.Platform.Utility.DependencyInjection;
 
 namespace EvmeDex.Core;
 

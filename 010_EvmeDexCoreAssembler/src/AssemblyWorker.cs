@@ -212,7 +212,7 @@ namespace EvmeDex.Core.Assembler
             switch (templateType)
             {
                 case TemplateType.Docx:
-                    return DocumentType.Word;
+                    return DocumentType.Docx;
 
                 case TemplateType.Intake:
                     return DocumentType.Intake;
@@ -223,7 +223,7 @@ namespace EvmeDex.Core.Assembler
                     return DocumentType.Intake;
 
                 case TemplateType.Pdf:
-                    return DocumentType.Pdf;
+                    return DocumentType.PDF;
 
                 default: throw new ArgumentOutOfRangeException(nameof(templateType), $"A {templateType} has no matching document type.");
             }

@@ -44,7 +44,7 @@ namespace EvmeDex.Core.PostProcessor
         {
             // These checks sit outside the try block, so argument errors reach the caller
             // unwrapped and unlogged.
-            if (inputDocumentType == Core.Types.DocumentType.Unknown)
+            if (inputDocumentType == Core.Types.DocumentType.Undefined)
             {
                 throw new ArgumentOutOfRangeException(nameof(inputDocumentType),
                     "An input document type must be specified.");
@@ -55,7 +55,7 @@ namespace EvmeDex.Core.PostProcessor
                 throw new ArgumentNullException(nameof(inputDocument));
             }
 
-            if (outputDocumentType == Core.Types.DocumentType.Unknown)
+            if (outputDocumentType == Core.Types.DocumentType.Undefined)
             {
                 throw new ArgumentOutOfRangeException(nameof(outputDocumentType),
                     "An output document type must be specified.");
@@ -79,8 +79,8 @@ namespace EvmeDex.Core.PostProcessor
                 // Fragment and MIME output are built from an intermediate HTML file. Each call
                 // gets its own directory so that anything written beside that file is removed
                 // together with it.
-                if (outputDocumentType == Core.Types.DocumentType.HtmlFragment ||
-                    outputDocumentType == Core.Types.DocumentType.HtmlMime)
+                if (outputDocumentType == Core.Types.DocumentType.HTMLwDataURIs ||
+                    outputDocumentType == Core.Types.DocumentType.MHTML)
                 {
                     // Directory name is a new GUID plus "_tmp", which keeps concurrent conversions
                     // apart.
@@ -101,7 +101,7 @@ namespace EvmeDex.Core.PostProcessor
                         //We always pass back as a memory stream
 
                         string htmlString = null;
-                        if (outputDocumentType == Core.Types.DocumentType.HtmlFragment)
+                        if (outputDocumentType == Core.Types.DocumentType.HTMLwDataURIs)
                         {
                             // A fragment carries its images inline. Other HTML output is turned
                             // into multipart MIME.
@@ -182,7 +182,7 @@ namespace EvmeDex.Core.PostProcessor
         /// </summary>
         public async Task<Stream> UpdateDocumentFields(Core.Types.DocumentType inputDocumentType, Stream inputDocument)
         {
-            if (inputDocumentType != Core.Types.DocumentType.Document)
+            if (inputDocumentType != Core.Types.DocumentType.Docx)
             {
                 throw new ArgumentOutOfRangeException(nameof(inputDocumentType),
                     "Only docx documents can have fields updated.");
@@ -255,19 +255,19 @@ namespace EvmeDex.Core.PostProcessor
             // ConvertDocument after conversion.
             switch (documentType)
             {
-                case Core.Types.DocumentType.Document:
+                case Core.Types.DocumentType.Docx:
                     return FileType.DOCX;
 
-                case Core.Types.DocumentType.Pdf:
+                case Core.Types.DocumentType.PDF:
                     return FileType.PDF;
 
-                case Core.Types.DocumentType.Html:
+                case Core.Types.DocumentType.HTML:
                     return FileType.HTML;
 
-                case Core.Types.DocumentType.HtmlFragment:
+                case Core.Types.DocumentType.HTMLwDataURIs:
                     return FileType.HTML;
 
-                case Core.Types.DocumentType.HtmlMime:
+                case Core.Types.DocumentType.MHTML:
                     return FileType.HTML;
 
                 case Core.Types.DocumentType.PlainText:

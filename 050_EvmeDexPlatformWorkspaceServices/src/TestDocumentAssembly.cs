@@ -63,7 +63,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             if (result.HasDocument)
             {
                 // check if we need to output PDF
-                if (result.DocumentType == DocumentType.WordDocX &&
+                if (result.DocumentType == DocumentType.Docx &&
                         (options.OutputFormat == OutputFormat.PDF || result.OutputAsPDF))
                 {
                     // If conversion throws, no document or file info is returned, and the
@@ -90,7 +90,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                         assemblyError = ex.Message;
                     }
                 }
-                else if (result.UpdateTableOfContents && result.DocumentType == DocumentType.WordDocX)
+                else if (result.UpdateTableOfContents && result.DocumentType == DocumentType.Docx)
                 {
                     try
                     {
@@ -180,8 +180,8 @@ namespace EvmeDex.Platform.WorkspaceServices
 
                     // Fields are refreshed only for Word or RTF sources, and only when the result
                     // asked for a table-of-contents update or PDF output.
-                    var updateFields = (result.DocumentType == DocumentType.WordDocX ||
-                                        result.DocumentType == DocumentType.RichText) &&
+                    var updateFields = (result.DocumentType == DocumentType.Docx ||
+                                        result.DocumentType == DocumentType.RTF) &&
                                         (result.UpdateTableOfContents || result.OutputAsPDF);
 
                     return await _postAssemblyWorker.ConvertDocument(

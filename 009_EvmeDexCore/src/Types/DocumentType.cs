@@ -17,4 +17,7 @@ public enum DocumentType {
 	HTML = 7,
 	MHTML = 8,
 	HTMLwDataURIs = 9,
+	Intake = 10,
+	FlatOpc = 11,
+	OpenDocument = 12,
 }
