@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using EvmeDex.Core.HubClient.Models;
 using EvmeDex.TemplateHubServiceContracts.DataStructures;
+using TempFileUploadModel = EvmeDex.Core.HubClient.Models.TempFileUploadModel;
 
 namespace EvmeDex.Core.HubClient
 {

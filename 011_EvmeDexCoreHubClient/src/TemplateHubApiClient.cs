@@ -12,6 +12,7 @@ using EvmeDex.Core.HubClient.Exceptions;
 using EvmeDex.Core.HubClient.Models;
 using EvmeDex.Platform.Logging;
 using EvmeDex.TemplateHubServiceContracts.DataStructures;
+using TempFileUploadModel = EvmeDex.Core.HubClient.Models.TempFileUploadModel;
 using Newtonsoft.Json.Linq;
 using System.Configuration;
 using ConfigurationManager = System.Configuration.ConfigurationManager;

@@ -1,5 +1,5 @@
 using System;
-using EvmeDex.Sdk;
+using EvmeDex.Core.Types;
 
 namespace EvmeDex.InterviewServiceContracts.DataStructures
 {

@@ -1,0 +1,10 @@
+namespace EvmeDex.IdentityServiceContracts.Enums
+{
+    /// <summary>
+    /// The state a service reports in its ServiceStatus.
+    /// </summary>
+    public enum Status
+    {
+        Success
+    }
+}
