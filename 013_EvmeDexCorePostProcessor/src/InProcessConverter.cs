@@ -69,7 +69,7 @@ namespace EvmeDex.Core.PostProcessor
 
             if (Util.IsRtfFileType(inputFileType))
             {
-                if (fileType == FileType.HTML || fileType == FileType.PlainText)
+                if (fileType == FileType.HtmlDocument || fileType == FileType.PlainTextDocument)
                 {
                     // Only HTML and plain-text outputs use the encoding string, so the check is
                     // limited to them; PDF output accepts any value.
@@ -79,7 +79,7 @@ namespace EvmeDex.Core.PostProcessor
             }
             else if (Util.IsDocxFileType(inputFileType))
             {
-                if (fileType == FileType.HTML || fileType == FileType.PlainText)
+                if (fileType == FileType.HtmlDocument || fileType == FileType.PlainTextDocument)
                 {
                     ThrowIfIsInvalidEncodingString(conversionOptions.Encoding);
                 }
@@ -87,7 +87,7 @@ namespace EvmeDex.Core.PostProcessor
             }
             else if (Util.IsTxtFileType(inputFileType))
             {
-                if (fileType == FileType.HTML || fileType == FileType.PlainText)
+                if (fileType == FileType.HtmlDocument || fileType == FileType.PlainTextDocument)
                 {
                     ThrowIfIsInvalidEncodingString(conversionOptions.Encoding);
                 }
@@ -113,13 +113,13 @@ namespace EvmeDex.Core.PostProcessor
         {
             switch (outputType)
             {
-                case FileType.PDF:
+                case FileType.PdfDocument:
                     ConvertToPdf(source, outFile, convOpt, updateTOC);
                     break;
-                case FileType.HTML:
+                case FileType.HtmlDocument:
                     ConvertToHtml(source, outFile, convOpt, updateTOC);
                     break;
-                case FileType.PlainText:
+                case FileType.PlainTextDocument:
                     ConvertToText(source, outFile, convOpt, updateTOC);
                     break;
                 default:
@@ -132,13 +132,13 @@ namespace EvmeDex.Core.PostProcessor
         {
             switch (outputType)
             {
-                case FileType.PDF:
+                case FileType.PdfDocument:
                     ConvertToPdf(source, outFile, convOpt, updateTOC);
                     break;
-                case FileType.HTML:
+                case FileType.HtmlDocument:
                     ConvertToHtml(source, outFile, convOpt, updateTOC);
                     break;
-                case FileType.PlainText:
+                case FileType.PlainTextDocument:
                     ConvertToText(source, outFile, convOpt, updateTOC);
                     break;
                 default:
@@ -149,7 +149,7 @@ namespace EvmeDex.Core.PostProcessor
 
         private static void ConvertTxtFile(Stream source, string outFile, HDConvOpt convOpt, FileType outputType, bool compress, bool updateTOC)
         {
-            if (outputType == FileType.PlainText || outputType == FileType.HTML)
+            if (outputType == FileType.PlainTextDocument || outputType == FileType.HtmlDocument)
             {
                 String errMsg;
                 // Text input bypasses Aspose.Words and goes to PlainTextHelper, which gets the
@@ -174,8 +174,8 @@ namespace EvmeDex.Core.PostProcessor
         {
             switch (outputType)
             {
-                case FileType.RTF:
-                case FileType.DOCX:
+                case FileType.RichTextDocument:
+                case FileType.MSWordDocumentX:
                     ConvertHtmlToRtfDocx(source, outFile, false);
                     break;
 
@@ -382,19 +382,19 @@ namespace EvmeDex.Core.PostProcessor
                 var txtSaveOptions = new TxtSaveOptions();
 
                 bool encodingHasBOM = false;
-                TextFileEncoding encodingType = TextFileEncoding.UTF8;
+                TextFileEncoding encodingType = TextFileEncoding.TFE_UTF8;
 
                 // The encoding defaults to UTF-8 without a BOM, and StrToTextFileEncoding may
                 // overwrite both values from the options string.
                 Util.StrToTextFileEncoding(ref encodingType, ref encodingHasBOM, convOpt._encoding);
 
-                if (encodingType == TextFileEncoding.UTF8)
+                if (encodingType == TextFileEncoding.TFE_UTF8)
                     txtSaveOptions.Encoding = new System.Text.UTF8Encoding(encodingHasBOM);
-                else if (encodingType == TextFileEncoding.UTF16LE)
+                else if (encodingType == TextFileEncoding.TFE_UTF16)
                     txtSaveOptions.Encoding = new System.Text.UnicodeEncoding(false, encodingHasBOM);
-                else if (encodingType == TextFileEncoding.UTF16BE)
+                else if (encodingType == TextFileEncoding.TFE_UTF16BE)
                     txtSaveOptions.Encoding = new System.Text.UnicodeEncoding(true, encodingHasBOM);
-                else if (encodingType == TextFileEncoding.ISO88591)
+                else if (encodingType == TextFileEncoding.TFE_ANSI)
                     txtSaveOptions.Encoding = System.Text.Encoding.GetEncoding(1252);
 
                 // Determine if TOC and headers and footers should be updated
@@ -467,17 +467,17 @@ namespace EvmeDex.Core.PostProcessor
                     worddoc.BuiltInDocumentProperties.NameOfApplication = "EvmeDex Advanced";
 
                 bool encodingHasBOM = false;
-                TextFileEncoding encodingType = TextFileEncoding.UTF8;
+                TextFileEncoding encodingType = TextFileEncoding.TFE_UTF8;
 
                 Util.StrToTextFileEncoding(ref encodingType, ref encodingHasBOM, convOpt._encoding);
 
-                if (encodingType == TextFileEncoding.UTF8)
+                if (encodingType == TextFileEncoding.TFE_UTF8)
                     htmlSaveOptions.Encoding = new System.Text.UTF8Encoding(encodingHasBOM);
-                else if (encodingType == TextFileEncoding.UTF16LE)
+                else if (encodingType == TextFileEncoding.TFE_UTF16)
                     htmlSaveOptions.Encoding = new System.Text.UnicodeEncoding(false, encodingHasBOM);
-                else if (encodingType == TextFileEncoding.UTF16BE)
+                else if (encodingType == TextFileEncoding.TFE_UTF16BE)
                     htmlSaveOptions.Encoding = new System.Text.UnicodeEncoding(true, encodingHasBOM);
-                else if (encodingType == TextFileEncoding.ISO88591)
+                else if (encodingType == TextFileEncoding.TFE_ANSI)
                     htmlSaveOptions.Encoding = System.Text.Encoding.GetEncoding(1252);
 
                 // Determine if TOC and headers and footers should be updated

@@ -256,22 +256,22 @@ namespace EvmeDex.Core.PostProcessor
             switch (documentType)
             {
                 case Core.Types.DocumentType.Docx:
-                    return FileType.DOCX;
+                    return FileType.MSWordDocumentX;
 
                 case Core.Types.DocumentType.PDF:
-                    return FileType.PDF;
+                    return FileType.PdfDocument;
 
                 case Core.Types.DocumentType.HTML:
-                    return FileType.HTML;
+                    return FileType.HtmlDocument;
 
                 case Core.Types.DocumentType.HTMLwDataURIs:
-                    return FileType.HTML;
+                    return FileType.HtmlDocument;
 
                 case Core.Types.DocumentType.MHTML:
-                    return FileType.HTML;
+                    return FileType.HtmlDocument;
 
                 case Core.Types.DocumentType.PlainText:
-                    return FileType.TXT;
+                    return FileType.PlainTextDocument;
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(documentType),
