@@ -30,7 +30,7 @@ public interface IInterviewSessionManager
   /// <summary>
   /// Returns null when no preview of that type exists.
   /// </summary>
-  Task<Stream?> GetPreviewStreamAsync(string sessionId, PreviewFormatType previewType);
+  Task<Stream?> GetPreviewStreamAsync(string sessionId, string templateName, PreviewFormatType previewType, bool convertToPdf);
 
 	string GetPreviewParserErrorPage(string errorDetails);
 

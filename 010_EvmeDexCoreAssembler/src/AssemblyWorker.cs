@@ -1,5 +1,6 @@
 using EvmeDex.Core.Assembler.Pipelines;
 using EvmeDex.Core.Assembler.Pipelines.Steps.Pdf;
+using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Core.Exceptions;
 using EvmeDex.Core.Types;
 using EvmeDex.Platform.Answers;

@@ -14,4 +14,5 @@ public class SwaggerResponseFileContentAttribute : Attribute
 
   public HttpStatusCode StatusCode { get; }
   public string[] ContentTypes { get; set; }
+  public string Description { get; set; }
 }

@@ -86,7 +86,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                 // Runs before the stream is fetched, so an unsupported format throws before any
                 // document work is requested from the session manager.
                 var canConvertToPdf = CanConvertToPdf(documentName, format);
-                Stream content = await _assemblySessionManager.GetOngoingSessionAssembledDocumentStreamAsync(sessionID, documentName, canConvertToPdf);
+                Stream content = await _assemblySessionManager.GetDocumentStreamAsync(sessionID, documentName, canConvertToPdf);
                 // When converting, the MIME type is looked up for a name made from the original
                 // extension plus ".pdf", for example ".docx.pdf", so the lookup keys on the final
                 // ".pdf". Otherwise the type comes from the document name itself.
@@ -138,7 +138,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
             using (Logger.Log.StartTimedEvent(SubSystem.InterviewService, "GetDocument", ("SessionID", sessionID), ("Document", documentName), ("Format", format)))
             {
                 var canConvertToPdf = CanConvertToPdf(documentName, format);
-                Stream content = await _assemblySessionManager.GetOngoingSessionAssembledDocumentStreamAsync(sessionID, documentName, canConvertToPdf);
+                Stream content = await _assemblySessionManager.GetDocumentStreamAsync(sessionID, documentName, canConvertToPdf);
                 var contentType = new MediaTypeHeaderValue(canConvertToPdf ? MimeTypes.GetMimeType($"{Path.GetExtension(documentName)}.pdf") : MimeTypes.GetMimeType(documentName));
                 HttpResponseMessage message = Request.CreateResponse(HttpStatusCode.OK);
                 message.Content = new StreamContent(content);
@@ -170,7 +170,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                 // are built by AssembleForOngoingInterview through
                 // OngoingSessionsDocumentRouteName, and that link also carries an isOngoingSession
                 // value that this action does not bind.
-                Stream content = await _assemblySessionManager.GetOngoingSessionAssembledDocumentStreamAsync(sessionID, documentName, false);
+                Stream content = await _assemblySessionManager.GetOngoingDocumentStreamAsync(sessionID, documentName);
                 var contentType = new MediaTypeHeaderValue(MimeTypes.GetMimeType(documentName));
                 HttpResponseMessage message = Request.CreateResponse(HttpStatusCode.OK);
                 message.Content = new StreamContent(content);
@@ -217,7 +217,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                 // previewOptions comes from the query string and is dereferenced without a null
                 // check, so a request with no preview options at all fails here.
                 var canConvertToPdf = CanConvertToPdf(previewOptions.TemplateName, previewOptions.Format);
-                Stream content = await _assemblySessionManager.GetDocumentPreviewAsync(sessionID, previewOptions.TemplateName, previewOptions.Type, canConvertToPdf);
+                Stream content = await _assemblySessionManager.GetPreviewStreamAsync(sessionID, previewOptions.TemplateName, previewOptions.PreviewFormat, canConvertToPdf);
                 var contentType = new MediaTypeHeaderValue(canConvertToPdf ? MimeTypes.GetMimeType($"{Path.GetExtension(previewOptions.TemplateName)}.pdf") : MimeTypes.GetMimeType(previewOptions.TemplateName));
 
                 return GetDocumentResponseMessage(Request, new StreamContent(content), contentType, System.IO.Path.GetFileName(previewOptions.TemplateName));
@@ -248,7 +248,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                 var canConvertToPdf = CanConvertToPdf(previewOptions.TemplateName, previewOptions.Format);
                 // The preview stream is fetched even when the template name turns out to be an
                 // absolute image URI. In that case the stream is never attached to the response.
-                Stream content = await _assemblySessionManager.GetDocumentPreviewAsync(sessionID, previewOptions.TemplateName, previewOptions.Type, canConvertToPdf);
+                Stream content = await _assemblySessionManager.GetPreviewStreamAsync(sessionID, previewOptions.TemplateName, previewOptions.PreviewFormat, canConvertToPdf);
                 var contentType = new MediaTypeHeaderValue(canConvertToPdf ? MimeTypes.GetMimeType($"{Path.GetExtension(previewOptions.TemplateName)}.pdf") : MimeTypes.GetMimeType(previewOptions.TemplateName));
 
                 // The session is fetched after the preview, and the result is not used further in
@@ -301,7 +301,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                     Logger.Log.Debug(SubSystem.InterviewService, $"AssembleForOngoingInterview: calling AssembleForOngoingInterview");
                     // A missing options object or Format falls back to RTF output, and a missing
                     // TemplateName is passed through as null.
-                    AssemblePendingInterviewQueueResult result = await _assemblySessionManager.AssembleForOngoingInterview(sessionId, ongoingInterviewAssemblyOptions?.TemplateName, ongoingInterviewAssemblyOptions?.Format ?? FormatType.RtfOutput);
+                    AssemblePendingInterviewQueueResult result = await _assemblySessionManager.AssembleForOngoingInterview(sessionId, ongoingInterviewAssemblyOptions?.TemplateName, ongoingInterviewAssemblyOptions?.Format ?? FormatType.Preferred);
                     // A null result is reported as 404.
                     if (result == null)
                     {
@@ -390,12 +390,12 @@ namespace EvmeDex.Core.InterviewService.Controllers
             if (!Enum.TryParse<DocumentOutputFormat>(outputFormat, true, out DocumentOutputFormat outputFormatEnum))
                 throw new NotImplementedException($"Requested output format {outputFormat} is invalid");
 
-            if (Util.IsDocxFileType(documentType) && outputFormatEnum == DocumentOutputFormat.Pdf)
+            if (Util.IsDocxFileType(documentType) && outputFormatEnum == DocumentOutputFormat.PDF)
                 return true;
 
             // && binds tighter than ||, so this reads as None, or (Docx and a DOCX source), or
             // (Pdf and a PDF source).
-            if (outputFormatEnum == DocumentOutputFormat.None || outputFormatEnum == DocumentOutputFormat.Docx && Util.IsDocxFileType(documentType) || outputFormatEnum == DocumentOutputFormat.Pdf && documentType == FileType.Pdf)
+            if (outputFormatEnum == DocumentOutputFormat.Preferred || outputFormatEnum == DocumentOutputFormat.Docx && Util.IsDocxFileType(documentType) || outputFormatEnum == DocumentOutputFormat.PDF && documentType == FileType.PdfDocument)
                 return false;
 
             throw new NotImplementedException("Cannot convert the document to the requested output format");

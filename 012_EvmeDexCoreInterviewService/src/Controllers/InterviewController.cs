@@ -289,7 +289,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 					}
 
 					//If we are on pending end of interview, include a response so the client doesn't have to make another call
-					if (session.Status == ProcessQueueState.PendingFinish)
+					if (session.Status == ProcessQueueState.EndOfInterview)
 					{
 						assemblySessionState.PendingEndOfInterview = new FinishInterviewResponse()
 						{
@@ -306,7 +306,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 							ReturnToInterviewUrl = Url.Link(ReturnToInterviewRouteName, new { sessionID })
 						};
 					}
-					else if (session.Status == ProcessQueueState.Done)
+					else if (session.Status == ProcessQueueState.IsComplete)
 					{
 						assemblySessionState.PendingEndOfInterview = new FinishInterviewResponse()
 						{
@@ -359,7 +359,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			{
 				// The write lock is taken because this action changes and saves the session. The
 				// read-only actions load it without a lock argument.
-				var session = await _interviewSessionManager.GetSessionAsync(sessionID, SessionLock.Write);
+				var session = await _interviewSessionManager.GetSessionAsync(sessionID, SessionLock.LockWithWait);
 				if (session == null)
 				{
 					Logger.Log.Error(SubSystem.InterviewService, "PutSessionState: calling GetSessionAsync returned null.");
@@ -376,7 +376,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				{
 					// Answers can only be changed while the session is in the Interview state. Any
 					// other state is answered with 400 before anything is read or written.
-					if (session.Status != ProcessQueueState.Interview)
+					if (session.Status != ProcessQueueState.PendingInterview)
 					{
 						return BadRequest(string.Format("The session {0} has status {1} and cannot be modified.", sessionID, session.Status));
 					}
@@ -559,7 +559,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 					timedEvent.Complete(new LogEventProperty("QueueState", queueResult.QueueState));
 					// Metrics are tracked after the response is built. A failure here is caught by
 					// the general handler and turns the call into a 500.
-					await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/finishcurrentinterview", AssembledDocumentFormat.None.ToString(), queueResult.QueueState.ToString());
+					await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/finishcurrentinterview", AssembledDocumentFormat.Unknown.ToString(), queueResult.QueueState.ToString());
 					return Ok(finishInterviewResponse);
 				}
 				catch (InvalidStateException ex)
@@ -602,7 +602,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 
 				var finishInterviewResponse = QueueResultToFinishResponse(sessionID, queueResult);
 
-				await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/continuenextinterview", AssembledDocumentFormat.None.ToString(), queueResult.QueueState.ToString());
+				await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/continuenextinterview", AssembledDocumentFormat.Unknown.ToString(), queueResult.QueueState.ToString());
 				return Ok(finishInterviewResponse);
 			}
 			catch (InvalidStateException ex)
@@ -646,7 +646,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 
 				var finishInterviewResponse = QueueResultToFinishResponse(sessionID, queueResult);
 
-				await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/returntointerview", AssembledDocumentFormat.None.ToString(), queueResult.QueueState.ToString());
+				await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/returntointerview", AssembledDocumentFormat.Unknown.ToString(), queueResult.QueueState.ToString());
 				return Ok(finishInterviewResponse);
 			}
 			catch (InvalidStateException ex)
@@ -873,18 +873,18 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			var response = new FinishInterviewResponse();
 			switch (result.QueueState)
 			{
-				case ProcessQueueState.Done:
+				case ProcessQueueState.IsComplete:
 					response.Status = Models.Responses.FinishInterviewStatus.SessionCompleted;
 					response.ContinueNextInterviewUrl = string.Empty;
 					response.ReturnToInterviewUrl = string.Empty;
 					response.DownloadExpireTime = result.DownloadExpireTime;
 					break;
-				case ProcessQueueState.Interview:
+				case ProcessQueueState.PendingInterview:
 					response.Status = Models.Responses.FinishInterviewStatus.AdditionalInterview;
 					response.ContinueNextInterviewUrl = string.Empty;
 					response.ReturnToInterviewUrl = string.Empty;
 					break;
-				case ProcessQueueState.PendingFinish:
+				case ProcessQueueState.EndOfInterview:
 					response.Status = Models.Responses.FinishInterviewStatus.CurrentInterviewComplete;
 					// The Continue link is given only when the queue result allows it. Otherwise
 					// it is an empty string, not null.

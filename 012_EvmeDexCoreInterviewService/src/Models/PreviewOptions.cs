@@ -8,5 +8,7 @@ namespace EvmeDex.Core.InterviewService.Models
     public class PreviewOptions
     {
         public PreviewFormatType PreviewFormat { get; set; }
+        public string TemplateName { get; set; }
+        public string Format { get; set; }
     }
 }
