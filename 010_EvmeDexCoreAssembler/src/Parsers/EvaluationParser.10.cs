@@ -561,7 +561,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         (validVarMask & Platform.Components.Component.CompTypeToMask(compType)) != 0)
                     {
                         // right now doesn't support columns
-                        SetError(Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+                        SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
                         // The column is reported as unsupported but the token is consumed and true
                         // is returned, so parsing of the argument list can continue.
                         GetNextToken(true);

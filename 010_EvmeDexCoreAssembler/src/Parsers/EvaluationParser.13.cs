@@ -105,7 +105,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// 2.
 			if (n < 0 || n > 7)
 			{
-				SetError(EvmeDex.Platform.Parser.Properties.Resources.BAD_2ND_PARAM_1, GetTokenRange(), token == Token.TOKEN_ROUND ? "ROUND" : "TRUNCATE");
+				SetError(EvmeDex.Core.Assembler.Properties.Resources.BAD_2ND_PARAM_1, GetTokenRange(), token == Token.TOKEN_ROUND ? "ROUND" : "TRUNCATE");
 				return null;
 			}
 

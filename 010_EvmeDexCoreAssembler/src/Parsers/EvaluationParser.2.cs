@@ -7,6 +7,7 @@ using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Extensions;
 using EvmeDex.Platform.Utility;
 using Span = EvmeDex.Platform.Components.Span;
+using ParserResources = EvmeDex.Platform.Parser.Properties.Resources;
 
 namespace EvmeDex.Core.Assembler.Parsers
 {
@@ -141,7 +142,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // anything is inserted.
                     if ((insType != InsertType.genericFile) || (options & INSERT_FILE_OPTIONS.PAGE_FORMAT_LOCAL) != 0)
                     {
-                        SetError(ParserResources.INS_INVALID_GRAPHICAL_FORM_INSERT, GetTokenRange());
+                        SetError(EvmeDex.Core.Assembler.Properties.Resources.INS_INVALID_GRAPHICAL_FORM_INSERT, GetTokenRange());
                         return;
                     }
                 }
@@ -663,7 +664,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             }
                             else
                             {
-                                SetError(ParserResources.NO_END_SPAN, GetTokenRange());
+                                SetError(EvmeDex.Core.Assembler.Properties.Resources.NO_END_SPAN, GetTokenRange());
                             }
                         }
                     }

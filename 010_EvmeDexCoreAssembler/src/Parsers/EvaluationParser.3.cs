@@ -88,7 +88,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
               result = Value.DummyValue( listItemType );
             } else {
               // FWIW, we should presently never come our way.
-              SetError( Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange() );
+              SetError( EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange() );
             }
             GetNextToken( true );
           } else {
@@ -196,13 +196,13 @@ namespace EvmeDex.Core.Assembler.Parsers {
           // Inserts are rejected inside a repeat. Nothing else is done at this level, and the
           // insert is still dispatched below if parsing continues.
           if ( GetRepeatStackDepth() > 0 ) {
-            SetError( Resources.DA_INSERT_IN_REPEAT, NO_SCANNER_POS );
+            SetError( EvmeDex.Core.Assembler.Properties.Resources.DA_INSERT_IN_REPEAT, NO_SCANNER_POS );
           } else {
             if ( _formProc.GetClass() == FORMPROC_CLASS.FORMPROC_CLASS_GRAPHICAL ) {
               // On graphical forms, generic file inserts are the only allowed kind, and those may
               // not carry the image option.
               if ( _scriptInsertType != InsertType.genericFile || ( _scriptInsertOptions & INSERT_FILE_OPTIONS.INSERT_IMAGE ) != 0 ) {
-                SetError( Resources.INS_INVALID_GRAPHICAL_FORM_INSERT, NO_SCANNER_POS );
+                SetError( EvmeDex.Core.Assembler.Properties.Resources.INS_INVALID_GRAPHICAL_FORM_INSERT, NO_SCANNER_POS );
               }
             }
 
@@ -360,7 +360,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
         // A script that both starts an insert and produces a typed value is ambiguous, so it is an
         // error.
         if ( idtSaved == InsertType.noInsert && _scriptInsertType != InsertType.noInsert && _compVarType != ValType.eval_unknown ) {
-          SetError( Resources.DA_INSERT_OR_MERGE, ScriptRange.Empty );
+          SetError( EvmeDex.Core.Assembler.Properties.Resources.DA_INSERT_OR_MERGE, ScriptRange.Empty );
           _compVarResult = null;
           _compVarType = ValType.eval_unknown;
         } else if ( !_compVarAssigned && compVar.ValType == ValType.eval_choice ) {
@@ -516,7 +516,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                     }
                   }
                   catch ( Exception e ) {
-                    SetError( String.Format( Resources.Assembly_Error_Unexpected, e.Message ), valueRange );
+                    SetError( String.Format( EvmeDex.Core.Assembler.Properties.Resources.Assembly_Error_Unexpected, e.Message ), valueRange );
                   }
                 }
               }

@@ -207,7 +207,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 else {
                     // With evaluation on, a column reference is an error. The token is still
                     // consumed, so parsing goes on past it.
-                    SetError(Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+                    SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
                 }
                 GetNextToken(true);
             }

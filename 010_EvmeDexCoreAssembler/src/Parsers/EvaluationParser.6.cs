@@ -142,7 +142,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			{
 				// The error is recorded, but the count is still evaluated below.
 				if (parameters.GetVarParam(0).GetRepeatPtrStack() != null)
-					SetError(Resources.INDEX_NOT_VALID_ON_DIALOG_COUNT, GetTokenRange());
+					SetError(EvmeDex.Core.Assembler.Properties.Resources.INDEX_NOT_VALID_ON_DIALOG_COUNT, GetTokenRange());
 
 				//We set this up as a possible return rather than on return to avoid potential crashes from re-evaluation.
 				RepeatPtrStack pRepeatPtrStack = new RepeatPtrStack();
@@ -169,7 +169,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return new NumberValue(nMaxCount);
 				}
 				else
-					SetError(Resources.IVALID_COUNT_PARAMETER, GetTokenRange());
+					SetError(EvmeDex.Core.Assembler.Properties.Resources.IVALID_COUNT_PARAMETER, GetTokenRange());
 			}
 			return new UnansweredValue();
 		}
@@ -190,7 +190,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				return new DateValue(year, month, day);
 			else
 			{
-				SetError(Resources.BAD_DATE_CREATE, GetTokenRange(), "DATE OF");
+				SetError(EvmeDex.Core.Assembler.Properties.Resources.BAD_DATE_CREATE, GetTokenRange(), "DATE OF");
 				return null;
 			}
 		}

@@ -10,7 +10,7 @@ using Platform.Components;
 using Platform.Components.DialogElements;
 using Platform.Language;
 using Platform.Parser;
-using Properties;
+using EvmeDex.Platform.Parser.Properties;
 
 /// <summary>
 /// This class contains functionality common to script parsers (in particular, AssemblyParser and ConditionParser)
@@ -64,7 +64,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             {
                 // Column references pass the type check but cannot be inserted. An error is raised
                 // only when evaluation is on.
-                SetError(Platform.Parser.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+                SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
             }
             GetNextToken();
         }
@@ -134,7 +134,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                     if(EvalOn())
                     {
                         lvName = _optSrcComp.GetLocalName(index);
-                        SetError(Platform.Parser.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+                        SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
                     }
                     break;
 
@@ -539,7 +539,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
         if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
         {
-            SetError(Platform.Parser.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+            SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
             variable = null;
             isLocal = true;
             isParam = false;

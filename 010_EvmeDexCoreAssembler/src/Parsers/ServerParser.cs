@@ -676,11 +676,11 @@ namespace EvmeDex.Core.Assembler.Parsers
             // the generic server message.
             if(_token == Token.playTkn)
             {
-                errorMessage = String.Format(Resources.INVALID_KEYWORD_SCRIPT_SERVER, GetTokenText());
+                errorMessage = String.Format(EvmeDex.Core.Assembler.Properties.Resources.INVALID_KEYWORD_SCRIPT_SERVER, GetTokenText());
             }
             else
             {
-                errorMessage = String.Format(Resources.INVALID_KEYWORD_SERVER, GetTokenText());
+                errorMessage = String.Format(EvmeDex.Core.Assembler.Properties.Resources.INVALID_KEYWORD_SERVER, GetTokenText());
             }
 
             SetError(errorMessage, GetTokenRange());
