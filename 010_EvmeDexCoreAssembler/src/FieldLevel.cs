@@ -17,7 +17,7 @@ namespace EvmeDex.Core.Assembler
         {
             _nNdx = 0;
             _bUnpairedRpt = false;
-            _fieldType = HDPrettyTplFieldType.hddttfNone;
+            _fieldType = HDPrettyTplFieldType.FieldTypeCnt;
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace EvmeDex.Core.Assembler
                 FieldLevel pLevel = _fieldLevels.Peek();
 
                 if (pLevel != null &&
-                    pLevel._fieldType == HDPrettyTplFieldType.FGTYPE_RPT &&
+                    pLevel._fieldType == HDPrettyTplFieldType.RepeatFieldType &&
                     pLevel._bUnpairedRpt)
                 {
                     //	the top field needs to be tied with this repeat
@@ -142,18 +142,18 @@ namespace EvmeDex.Core.Assembler
             if (!string.IsNullOrEmpty(szAnnot))
             {
                 bool bAttributes =
-                    _pOpts.GetProcessField(HDPrettyTplFieldType.FGTYPE_MV);
+                    _pOpts.GetProcessField(HDPrettyTplFieldType.VarFieldType);
 
                 InsertMarkerText(
-                    _pOpts.GetBeginText(HDPrettyTplFieldType.FGTYPE_MV),
-                    HDPrettyTplFieldType.FGTYPE_MV, bAttributes);
+                    _pOpts.GetBeginText(HDPrettyTplFieldType.VarFieldType),
+                    HDPrettyTplFieldType.VarFieldType, bAttributes);
 
                 InsertLabelText(szAnnot,
-                    HDPrettyTplFieldType.FGTYPE_MV, bAttributes);
+                    HDPrettyTplFieldType.VarFieldType, bAttributes);
 
                 InsertMarkerText(
-                    _pOpts.GetEndText(HDPrettyTplFieldType.FGTYPE_MV),
-                    HDPrettyTplFieldType.FGTYPE_MV, bAttributes);
+                    _pOpts.GetEndText(HDPrettyTplFieldType.VarFieldType),
+                    HDPrettyTplFieldType.VarFieldType, bAttributes);
             }
 
             return true;
@@ -166,7 +166,7 @@ namespace EvmeDex.Core.Assembler
             TrimSpace(ref insParm);
             TrimCmts(ref cmts);
 
-            if (_pOpts.GetProcessField(HDPrettyTplFieldType.FGTYPE_INS))
+            if (_pOpts.GetProcessField(HDPrettyTplFieldType.InsertFieldType))
             {
                 string szDesc = string.Empty;
                 if (_pOpts.GetUseDevCmtsForAnsFields() && !string.IsNullOrEmpty(cmts))
@@ -180,13 +180,13 @@ namespace EvmeDex.Core.Assembler
                     szDesc += insParm;
                 }
 
-                InsertMarkerText(_pOpts.GetBeginText(HDPrettyTplFieldType.FGTYPE_INS),
-                    HDPrettyTplFieldType.FGTYPE_INS, true);
+                InsertMarkerText(_pOpts.GetBeginText(HDPrettyTplFieldType.InsertFieldType),
+                    HDPrettyTplFieldType.InsertFieldType, true);
 
-                InsertLabelText(szDesc, HDPrettyTplFieldType.FGTYPE_INS, true);
+                InsertLabelText(szDesc, HDPrettyTplFieldType.InsertFieldType, true);
 
-                InsertMarkerText(_pOpts.GetEndText(HDPrettyTplFieldType.FGTYPE_INS),
-                    HDPrettyTplFieldType.FGTYPE_INS, true);
+                InsertMarkerText(_pOpts.GetEndText(HDPrettyTplFieldType.InsertFieldType),
+                    HDPrettyTplFieldType.InsertFieldType, true);
             }
             else
             {
@@ -202,49 +202,49 @@ namespace EvmeDex.Core.Assembler
             TrimSpace(ref stmt);
             TrimCmts(ref cmts);
 
-            HDPrettyTplFieldType fieldType = HDPrettyTplFieldType.FGTYPE_IF;
+            HDPrettyTplFieldType fieldType = HDPrettyTplFieldType.ConditionFieldType;
             FieldPart position = FieldPart.start;
 
             switch (primaryToken)
             {
                 case Token.IF:
-                    fieldType = HDPrettyTplFieldType.FGTYPE_IF;
+                    fieldType = HDPrettyTplFieldType.ConditionFieldType;
                     position = FieldPart.start;
                     break;
                 case Token.IF_START_TRUE:
-                    fieldType = HDPrettyTplFieldType.FGTYPE_IT;
+                    fieldType = HDPrettyTplFieldType.AlternateFieldType;
                     position = FieldPart.start;
                     break;
                 case Token.IF_START_FALSE:
-                    fieldType = HDPrettyTplFieldType.FGTYPE_IT;
+                    fieldType = HDPrettyTplFieldType.AlternateFieldType;
                     position = FieldPart.end;
                     break;
                 case Token.LOOK_SET:
-                    fieldType = HDPrettyTplFieldType.FGTYPE_IF;
+                    fieldType = HDPrettyTplFieldType.ConditionFieldType;
                     position = FieldPart.end;
                     break;
                 case Token.FOR:
-                    fieldType = HDPrettyTplFieldType.FGTYPE_RPT;
+                    fieldType = HDPrettyTplFieldType.RepeatFieldType;
                     position = FieldPart.start;
                     break;
                 case Token.END_FOR:
-                    fieldType = HDPrettyTplFieldType.FGTYPE_RPT;
+                    fieldType = HDPrettyTplFieldType.RepeatFieldType;
                     position = FieldPart.end;
                     break;
                 case Token.GROUP:
-                    fieldType = HDPrettyTplFieldType.FGTYPE_GS;
+                    fieldType = HDPrettyTplFieldType.SpanFieldType;
                     position = FieldPart.start;
                     break;
                 case Token.END_GROUP:
-                    fieldType = HDPrettyTplFieldType.FGTYPE_GS;
+                    fieldType = HDPrettyTplFieldType.SpanFieldType;
                     position = FieldPart.end;
                     break;
             }
 
             pbRemoveHdHrt = false; // used to remove the '\\HDhrt' marker in the Trim method 
 
-            if (fieldType == HDPrettyTplFieldType.FGTYPE_GS &&
-                !_pOpts.GetProcessField(HDPrettyTplFieldType.FGTYPE_GS))
+            if (fieldType == HDPrettyTplFieldType.SpanFieldType &&
+                !_pOpts.GetProcessField(HDPrettyTplFieldType.SpanFieldType))
             {
                 return true;
             }
@@ -256,20 +256,20 @@ namespace EvmeDex.Core.Assembler
 
             bool bShowAttributes = _pOpts.GetProcessField(fieldType);
 
-            if (fieldType == HDPrettyTplFieldType.FGTYPE_IT)
+            if (fieldType == HDPrettyTplFieldType.AlternateFieldType)
             {
                 if (primaryToken == Token.IF_START_TRUE)
                 {
-                    szBeg = _pOpts.GetBeginText(HDPrettyTplFieldType.FGTYPE_IT);
+                    szBeg = _pOpts.GetBeginText(HDPrettyTplFieldType.AlternateFieldType);
                 }
                 else if (primaryToken == Token.IF_START_FALSE)
                 {
-                    szBeg = _pOpts.GetEndText(HDPrettyTplFieldType.FGTYPE_IT);
+                    szBeg = _pOpts.GetEndText(HDPrettyTplFieldType.AlternateFieldType);
                 }
 
                 if (position == FieldPart.end || _pOpts.GetEncloseLabelsInMarkers())
                 {
-                    szEnd = _pOpts.GetEndText(HDPrettyTplFieldType.FGTYPE_IF);
+                    szEnd = _pOpts.GetEndText(HDPrettyTplFieldType.ConditionFieldType);
                 }
 
                 InsertMarkerText(szBeg, fieldType, bShowAttributes);
@@ -339,7 +339,7 @@ namespace EvmeDex.Core.Assembler
                             InsertMarkerText(szEnd, fieldType, bShowAttributes);
                         }
                     }
-                    else if (!bEscHRT && fieldType != HDPrettyTplFieldType.FGTYPE_GS)
+                    else if (!bEscHRT && fieldType != HDPrettyTplFieldType.SpanFieldType)
                     {
                         // do not include the HD-specific marker in 'PrettyTemplate' when no markup is created
                         pbRemoveHdHrt = true;
@@ -353,9 +353,9 @@ namespace EvmeDex.Core.Assembler
 
                 // set flag if it is a closing tag or standalone
                 if (position == FieldPart.end ||
-                    ((fieldType == HDPrettyTplFieldType.FGTYPE_RPT) && (bUnpairedRpt)))
+                    ((fieldType == HDPrettyTplFieldType.RepeatFieldType) && (bUnpairedRpt)))
                 {
-                    if ((fieldType == HDPrettyTplFieldType.FGTYPE_RPT) && (bUnpairedRpt))
+                    if ((fieldType == HDPrettyTplFieldType.RepeatFieldType) && (bUnpairedRpt))
                     {
                         stmt = "END REPEAT";
 
@@ -396,7 +396,7 @@ namespace EvmeDex.Core.Assembler
 
                         InsertLabelText(szDesc, fieldType, true);
                     }
-                    else if (!bEscHRT && fieldType  != HDPrettyTplFieldType.FGTYPE_GS)
+                    else if (!bEscHRT && fieldType  != HDPrettyTplFieldType.SpanFieldType)
                     {
                         // do not include the HD-specific marker in 'PrettyTemplate' when no markup is created
                         pbRemoveHdHrt = true;
@@ -411,7 +411,7 @@ namespace EvmeDex.Core.Assembler
 
                     _fieldLevels.Pop();
 
-                    if ((fieldType == HDPrettyTplFieldType.FGTYPE_RPT) && (bUnpairedRpt))
+                    if ((fieldType == HDPrettyTplFieldType.RepeatFieldType) && (bUnpairedRpt))
                     {
                         _pInserter.EndEndOfRowText();
                     }
@@ -442,18 +442,18 @@ namespace EvmeDex.Core.Assembler
             if (!string.IsNullOrEmpty(szAnnot))
             {
                 bool bAttributes =
-                    _pOpts.GetProcessField(HDPrettyTplFieldType.FGTYPE_MV);
+                    _pOpts.GetProcessField(HDPrettyTplFieldType.VarFieldType);
 
                 InsertMarkerText(
-                    _pOpts.GetBeginText(HDPrettyTplFieldType.FGTYPE_MV),
-                    HDPrettyTplFieldType.FGTYPE_MV, bAttributes);
+                    _pOpts.GetBeginText(HDPrettyTplFieldType.VarFieldType),
+                    HDPrettyTplFieldType.VarFieldType, bAttributes);
 
                 InsertLabelText(szAnnot,
-                    HDPrettyTplFieldType.FGTYPE_MV, bAttributes);
+                    HDPrettyTplFieldType.VarFieldType, bAttributes);
 
                 InsertMarkerText(
-                    _pOpts.GetEndText(HDPrettyTplFieldType.FGTYPE_MV),
-                    HDPrettyTplFieldType.FGTYPE_MV, bAttributes);
+                    _pOpts.GetEndText(HDPrettyTplFieldType.VarFieldType),
+                    HDPrettyTplFieldType.VarFieldType, bAttributes);
             }
 
             return true;
@@ -560,21 +560,21 @@ namespace EvmeDex.Core.Assembler
         {
             HDClrScheme ClrScheme = _pOpts.GetClrScheme();
 
-            if (fieldType != HDPrettyTplFieldType.FGTYPE_IF &&
-                fieldType != HDPrettyTplFieldType.FGTYPE_RPT &&
-                fieldType != HDPrettyTplFieldType.FGTYPE_GS &&
-                fieldType != HDPrettyTplFieldType.FGTYPE_IT)
+            if (fieldType != HDPrettyTplFieldType.ConditionFieldType &&
+                fieldType != HDPrettyTplFieldType.RepeatFieldType &&
+                fieldType != HDPrettyTplFieldType.SpanFieldType &&
+                fieldType != HDPrettyTplFieldType.AlternateFieldType)
             {
-                ClrScheme = HDClrScheme.NONE;
+                ClrScheme = HDClrScheme.RegularClrScheme;
             }
 
             switch (ClrScheme)
             {
-                case HDClrScheme.NONE:
+                case HDClrScheme.RegularClrScheme:
                     pClrFgnd = _pOpts.GetFieldColor(fieldType);
                     pClrBgnd = _pOpts.GetFieldBColor(fieldType);
                     break;
-                case HDClrScheme.SEQUENTIAL:
+                case HDClrScheme.SequentialClrScheme:
                     {
                         // In the sequential colorization case, the color is based
                         // on the index (unique sequential number of the compound field)
@@ -587,7 +587,7 @@ namespace EvmeDex.Core.Assembler
 
                         break;
                     }
-                case HDClrScheme.DEPTH:
+                case HDClrScheme.NestedClrScheme:
                 {
                     int nLevel = GetCompoundStmtDepth();
 
@@ -605,12 +605,12 @@ namespace EvmeDex.Core.Assembler
 
         private string GetAnnotRefString(int nNdx)
         {
-            if (_pOpts.GetAnnotStyle() == HDAnnotStyle.ANNOTATE_NUM)
+            if (_pOpts.GetAnnotStyle() == HDAnnotStyle.NumbersStyle)
             {
                 return nNdx.ToString();
             }
 
-            if (_pOpts.GetAnnotStyle() == HDAnnotStyle.ANNOTATE_ALPHA)
+            if (_pOpts.GetAnnotStyle() == HDAnnotStyle.LettersStyle)
             {
                 // convert the integer to an Excel style column string
                 string szIndex = string.Empty;
@@ -660,7 +660,7 @@ namespace EvmeDex.Core.Assembler
                 // -------------------------------------------------------
 
                 bool bEndnote =
-                    (_pOpts.GetAnnotType() == HDAnnotType.ENDNOTE);
+                    (_pOpts.GetAnnotType() == HDAnnotType.EndnoteType);
 
                 int nFldIndex;
                 _pInserter.BeginFootnoteRef(bEndnote, out nFldIndex);

@@ -17,8 +17,13 @@ namespace EvmeDex.Core.Assembler.Parsers
   internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
   {
     /* class constants ********************************************************/
+    private const byte PARSE_COND_INS_MARKUP = 0x04;
+    private const byte PARSE_COND_WAS_MARKUP = 0x08;
     private const byte PARSE_EVAL_ON = 16;
     private const byte PARSE_IN_TABLE = 32;
+    private const byte PARSE_EVAL_OFF = 0x40;
+    private const byte PARSE_RPT_WAS_MARKUP = 0x01;
+    private const byte PARSE_RPT_EVAL_ON = 0x10;
     private const int PARSE_MAX_PARAGRAPH_NUMBERS = 9;
     private const int PARSE_MAX_MANUAL_INDEX = 1000;
     private const double PI = 3.141592653589793;
@@ -313,7 +318,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         var tempMarker = _marker;
         // The outer marker is saved on _insStack and a new one is allocated for the embedded text.
         // If no start position is reported, the new marker takes the old marker's place.
-        _insStack.Push(new InsertLevel(_marker));
+        _insStack.Push(new InsertLevel(_marker, _fieldNumber));
         _marker = _formProc.AllocMarker();
         if (!tpf.GetStartOfEmbeddedFormProcPos(_marker))
           _marker.Duplicate(tempMarker);
