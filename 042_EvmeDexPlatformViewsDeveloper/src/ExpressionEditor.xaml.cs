@@ -1,4 +1,3 @@
-using CompScript;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using Prism.Events;

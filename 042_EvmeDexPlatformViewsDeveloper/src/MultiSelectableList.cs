@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Threading;
-using ManagedEvents;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

@@ -14,7 +14,6 @@ using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.WordAddIn.Properties;
 using Microsoft.Win32;
-using Microsoft.VisualStudio.Tools.Applications;
 using Word = Microsoft.Office.Interop.Word;
 using System.Runtime.ExceptionServices;
 using EvmeDex.Platform.Views.Developer.Common;

@@ -1,4 +1,3 @@
-using DevHawk;
 using EvmeDex.Core.Assembler.Math;
 using EvmeDex.Core.Assembler.Server;
 using EvmeDex.Platform.Answers;
