@@ -279,5 +279,19 @@ namespace EvmeDex.Platform.WordAddIn
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup TemplateGroup;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup AuthorGroup;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup ViewsGroup;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton TestButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton TemplatePropertiesButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton FieldAppearanceButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton ComponentStudioButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonToggleButton OutlinerButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonToggleButton FieldEditorButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonToggleButton TutorialsButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton CreateTemplateButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton WorkspaceButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton UpdateLicenseButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonMenu AuthorHelpMenu;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton HelpButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton SuggestFeaturesButton;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton AboutButton;
     }
 }

@@ -11,6 +11,19 @@ namespace EvmeDex.Platform.WordAddIn
 
         #region Events
         /// <summary>
+        /// Raised when Word has loaded the ribbon: joins the ribbon to the add-in's licence and template
+        /// events and to Word's window events, then sets up the controls for the active document.
+        /// </summary>
+        private void Ribbon_Load(object sender, Microsoft.Office.Tools.Ribbon.RibbonUIEventArgs e)
+        {
+            Globals.ThisAddIn.LicenseChanged += ThisAddIn_LicenseChanged;
+            Globals.ThisAddIn.ActiveTemplateChanged += ThisAddIn_ActiveTemplateChanged;
+            Globals.ThisAddIn.Application.WindowActivate += Application_WindowActivate;
+            Globals.ThisAddIn.Application.WindowDeactivate += Application_WindowDeactivate;
+            this.InitializeRibbon();
+        }
+
+        /// <summary>
         /// A licence change can flip every licence-dependent control, so visibility is recomputed
         /// for the active document.
         /// </summary>

@@ -211,7 +211,15 @@ namespace Microsoft.Office.Interop.Word
 		public Fields Fields { get; } = new Fields();
 		public InlineShapes InlineShapes => Content.InlineShapes;
 		public object CustomDocumentProperties { get; } = new Microsoft.Office.Core.DocumentProperties();
-		public object BuiltInDocumentProperties { get; } = new Microsoft.Office.Core.DocumentProperties();
+		public object BuiltInDocumentProperties { get; } = BuiltIns();
+
+		static Microsoft.Office.Core.DocumentProperties BuiltIns()
+		{
+			var properties = new Microsoft.Office.Core.DocumentProperties();
+			foreach (var name in new[] { "Title", "Subject", "Author", "Keywords", "Comments", "Company" })
+				properties.Add(name, false, Microsoft.Office.Core.MsoDocProperties.msoPropertyTypeString, string.Empty);
+			return properties;
+		}
 
 		public void Activate() => Application.Activate(this);
 

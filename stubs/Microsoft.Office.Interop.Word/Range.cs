@@ -29,6 +29,7 @@ namespace Microsoft.Office.Interop.Word
 		public void Replace(int start, int end, string text, Range editor)
 		{
 			Text.Remove(start, end - start).Insert(start, text ?? string.Empty);
+			Document.Saved = false;
 			var delta = (text ?? string.Empty).Length - (end - start);
 			_ranges.RemoveAll(w => !w.TryGetTarget(out _));
 			foreach (var weak in _ranges)
@@ -224,7 +225,7 @@ namespace Microsoft.Office.Interop.Word
 			return 0;
 		}
 
-		/// <summary>Moves the start over characters of <paramref name="Cset"/>, backwards when Count is negative; returns the (signed) count moved.</summary>
+		/// <summary>Moves the start over characters of <paramref name="Cset"/>, backwards when Count is negative; returns how many characters it moved.</summary>
 		public int MoveStartWhile(object Cset, object Count = null)
 		{
 			var set = Convert.ToString(Cset);
@@ -234,7 +235,7 @@ namespace Microsoft.Office.Interop.Word
 				while (start > 0 && set.IndexOf(StoryOf.Text[start - 1]) >= 0) start--;
 			else
 				while (start < _end && set.IndexOf(StoryOf.Text[start]) >= 0) start++;
-			var moved = start - _start;
+			var moved = Math.Abs(start - _start);
 			SetBounds(start, _end);
 			return moved;
 		}

@@ -1,0 +1,251 @@
+// The add-in's host item (ThisAddIn.cs, missing from the sources): its start and stop, the services and licence
+// state that the add-in's classes use, the template views it opens for Word's documents, the Word-side IPC
+// requests, and the COM object other programs reach. Written as the shortest code its callers need.
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using EvmeDex.Licensing.Client;
+using EvmeDex.Platform.Content;
+using EvmeDex.Platform.FileSystemContent;
+using EvmeDex.Platform.Ipc;
+using EvmeDex.Platform.Utility;
+using EvmeDex.Platform.Views.Developer;
+using EvmeDex.Platform.Views.Developer.Services;
+using Prism.Services.Dialogs;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace EvmeDex.Platform.WordAddIn
+{
+	public sealed partial class ThisAddIn
+	{
+		EvmeDex.Licensing.Client.Licensing _licensing;
+		bool _isLicenseValid;
+
+		internal Dispatcher UIDispatcher { get; private set; }
+		internal IContentRepository ContentRepository { get; private set; }
+		internal IDialogService DialogService { get; private set; }
+		internal IWordCreateTemplateService CreateTemplateService { get; private set; }
+		internal IEditTemplateService EditTemplateService { get; private set; }
+		internal IMergeTextService MergeTextService { get; private set; }
+		internal IAdvancedMergeFieldService AdvancedMergeFieldService { get; private set; }
+		internal IComponentManagementService ComponentManagementService { get; private set; }
+		internal ITemplateTranslationService TemplateTranslationService { get; private set; }
+		internal ITestBrowserService TestBrowserService { get; private set; }
+		internal Uri BaseWebServiceUrl { get; private set; }
+
+		internal bool IsLicenseValid => _isLicenseValid;
+
+		/// <summary>The active document, or null when none is open.</summary>
+		internal Word.Document ActiveDocument => Application.Documents.Count > 0 ? Application.ActiveDocument : null;
+
+		internal event EventHandler LicenseChanged;
+		internal event EventHandler<ActiveTemplateChangedEventArgs> ActiveTemplateChanged;
+
+		partial void InternalStartup()
+		{
+			this.Startup += new EventHandler(ThisAddIn_Startup);
+			this.Shutdown += new EventHandler(ThisAddIn_Shutdown);
+		}
+
+		void ThisAddIn_Startup(object sender, EventArgs e)
+		{
+			UIDispatcher = Dispatcher.CurrentDispatcher;
+
+			_licensing = new EvmeDex.Licensing.Client.Licensing(ProductType.EvmeDexAuthor);
+			_isLicenseValid = _licensing.IsLicenseValid(out _);
+
+			ContentRepository = new FileSystemContentRepository();
+			DialogService = new DialogService();
+			CreateTemplateService = new WordCreateTemplateService();
+			EditTemplateService = new WordEditTemplateService();
+			// MergeTextService stays null: nothing implements IMergeTextService yet.
+			AdvancedMergeFieldService = new AdvancedMergeFieldService();
+			ComponentManagementService = new ComponentManagementService();
+			TemplateTranslationService = new TemplateTranslationService(ContentRepository);
+			TestBrowserService = new TestBrowserService();
+
+			IpcListener.Start();
+			IpcListener.Register(IpcMessageType.EditTemplate, OnIpcEditTemplate);
+			IpcListener.Register(IpcMessageType.DeveloperCreate, OnIpcDeveloperCreate);
+
+			Application.DocumentOpen += Application_DocumentOpen;
+			Application.WindowActivate += Application_WindowActivate;
+		}
+
+		void ThisAddIn_Shutdown(object sender, EventArgs e)
+		{
+			Application.DocumentOpen -= Application_DocumentOpen;
+			Application.WindowActivate -= Application_WindowActivate;
+
+			IpcListener.Unregister(IpcMessageType.EditTemplate, OnIpcEditTemplate);
+			IpcListener.Unregister(IpcMessageType.DeveloperCreate, OnIpcDeveloperCreate);
+			IpcListener.Stop();
+
+			(CreateTemplateService as IDisposable)?.Dispose();
+			(TemplateTranslationService as IDisposable)?.Dispose();
+			(TestBrowserService as IDisposable)?.Dispose();
+			ContentRepository?.Dispose();
+		}
+
+		protected override object RequestComAddInAutomationService() => new AddInComAPI(this);
+
+		#region Documents and template views
+
+		/// <summary>A template of this version opened in Word gets its template view (task panes, view model).</summary>
+		void Application_DocumentOpen(Word.Document doc)
+		{
+			if (_isLicenseValid && IsEvmeDex12Template(doc))
+				UIDispatcher.InvokeAsync(() => OpenTemplateView(doc));
+		}
+
+		void Application_WindowActivate(Word.Document doc, Word.Window wn)
+		{
+			ActiveTemplateChanged?.Invoke(this, new ActiveTemplateChangedEventArgs(WordTemplateView.GetTemplateView(doc.FullName)));
+		}
+
+		Task<WordTemplateView> OpenTemplateView(Word.Document doc, string localTemplateFilePath = null)
+		{
+			return WordTemplateView.CreateTemplateView(doc, ContentRepository, DialogService, MergeTextService, AdvancedMergeFieldService,
+				ComponentManagementService, TemplateTranslationService, TestBrowserService, localTemplateFilePath);
+		}
+
+		/// <summary>Opens the template in Word (or brings it forward) with its template view.</summary>
+		internal async Task EditTemplate(string templateFilePath)
+		{
+			var doc = Application.Documents.Open(templateFilePath);
+			doc.Activate();
+			if (WordTemplateView.GetTemplateView(doc.FullName) == null)
+				await OpenTemplateView(doc);
+		}
+
+		/// <summary>Creates the template file (from <paramref name="basedOnFileName"/> when given) with its title and description.</summary>
+		internal Word.Document CreateTemplate(string templateFilePath, string title, string description, string basedOnFileName, bool makeVisible)
+		{
+			var doc = Application.Documents.Add(string.IsNullOrEmpty(basedOnFileName) ? null : basedOnFileName, Visible: makeVisible);
+			var properties = (Microsoft.Office.Core.DocumentProperties)doc.BuiltInDocumentProperties;
+			properties["Title"].Value = title;
+			properties["Comments"].Value = description;
+			doc.SaveAs2(templateFilePath, FileFormat: Word.WdSaveFormat.wdFormatXMLDocument);
+			return doc;
+		}
+
+		/// <summary>A template of this version: a .docx in the workspace folder.</summary>
+		internal static bool IsEvmeDex12Template(Word.Document doc, ITemplateRepositoryContext templateContext = null, string localTemplateFilePath = null)
+		{
+			var path = TemplatePath(doc, templateContext, localTemplateFilePath);
+			return Util.GetTemplateType(path) == FileType.MSWordTemplateX && AuthorWorkspaceUtilities.IsTemplateFilePathValid(path, out _);
+		}
+
+		/// <summary>A template of an earlier version (.dot or .rtf in the workspace folder); <paramref name="showError"/> tells the user it can't be edited here.</summary>
+		internal static bool IsPreEvmeDex12Template(Word.Document doc, bool showError, string localTemplateFilePath = null)
+		{
+			var path = TemplatePath(doc, null, localTemplateFilePath);
+			var type = Util.GetTemplateType(path);
+			var isPre12 = (type == FileType.MSWordTemplate || type == FileType.RichTextTemplate) && AuthorWorkspaceUtilities.IsTemplateFilePathValid(path, out _);
+			if (isPre12 && showError)
+				System.Windows.Forms.MessageBox.Show(Properties.Resources.NotEvmeDex12TemplateError, Properties.Resources.ApplicationName);
+			return isPre12;
+		}
+
+		static string TemplatePath(Word.Document doc, ITemplateRepositoryContext templateContext, string localTemplateFilePath)
+			=> templateContext?.FilePath ?? (string.IsNullOrEmpty(localTemplateFilePath) ? doc.FullName : localTemplateFilePath);
+
+		WordTemplateView ActiveTemplateView => ActiveDocument == null ? null : WordTemplateView.GetTemplateView(ActiveDocument.FullName);
+
+		#endregion
+
+		#region Windows, workspace and licence
+
+		internal IntPtr GetActiveWindowHandle() => Application.Documents.Count > 0 ? new IntPtr(Application.ActiveWindow.Hwnd) : IntPtr.Zero;
+
+		/// <summary>Starts workspace services if needed, has them open the workspace and keeps their web service address.</summary>
+		internal async Task EnsureWorkspaceManagerOpen(string workspaceFolderPath)
+		{
+			var workspaceServices = await IpcProcess.FindOrStartAsync<WorkspaceServicesProcess>();
+			await workspaceServices.PostAndGetResponseAsync(IpcMessageType.OpenWorkspaceManager, new string[] { workspaceFolderPath }, IpcMessageType.OpenWorkspaceManagerCompleted);
+			if (BaseWebServiceUrl == null)
+			{
+				var response = await workspaceServices.PostAndGetResponseAsync(IpcMessageType.GetBaseWebServiceUrl, string.Empty, IpcMessageType.BaseWebServiceUrl);
+				if (response.Payload is string url && Uri.TryCreate(url, UriKind.Absolute, out var baseUrl))
+					BaseWebServiceUrl = baseUrl;
+			}
+		}
+
+		/// <summary>Lets the user update the licence, then tells the ribbon when its state changed.</summary>
+		internal void ShowUpdateLicenseDialog()
+		{
+			_licensing.ShowUpdateLicenseNotice(GetActiveWindowHandle());
+			var isLicenseValid = _licensing.IsLicenseValid(out _);
+			if (isLicenseValid != _isLicenseValid)
+			{
+				_isLicenseValid = isLicenseValid;
+				LicenseChanged?.Invoke(this, EventArgs.Empty);
+			}
+		}
+
+		#endregion
+
+		#region COM API (AddInComAPI)
+
+		internal void ShowMergeFieldAssistant(string initialSearchText) => ActiveTemplateView?.ShowMergeFieldAssistant(initialSearchText);
+
+		internal void ShowDirectFieldEditor() => ActiveTemplateView?.ViewModel.DirectFieldEditCommand.Execute();
+
+		internal void DeleteCurrentField() => ActiveTemplateView?.DeleteCurrentField();
+
+		internal void GoToFieldEditor()
+		{
+			var view = ActiveTemplateView;
+			if (view != null)
+				view.FieldsTaskPane.Visible = true;
+		}
+
+		#endregion
+
+		#region IPC requests from the other programs
+
+		/// <summary>EditTemplate {path}: opens the template; the answer is "" or the error's message.</summary>
+		void OnIpcEditTemplate(IpcMessage message)
+		{
+			UIDispatcher.InvokeAsync(async () =>
+			{
+				var reply = string.Empty;
+				try
+				{
+					if (!(message.Payload is string[] args) || args.Length != 1)
+						throw new ArgumentException("EditTemplate takes one template path.");
+					await EditTemplate(args[0]);
+				}
+				catch (Exception ex)
+				{
+					reply = ex.Message;
+				}
+				await message.Sender.PostAsync(IpcMessageType.EditTemplateComplete, reply);
+			});
+		}
+
+		/// <summary>DeveloperCreate {path, title, description, based on}: creates the template and opens it; the answer is "" or the error's message.</summary>
+		void OnIpcDeveloperCreate(IpcMessage message)
+		{
+			UIDispatcher.InvokeAsync(async () =>
+			{
+				var reply = string.Empty;
+				try
+				{
+					if (!(message.Payload is string[] args) || args.Length != 4)
+						throw new ArgumentException("DeveloperCreate takes a template path, title, description and based-on path.");
+					var doc = CreateTemplate(args[0], args[1], args[2], args[3], true);
+					await OpenTemplateView(doc);
+				}
+				catch (Exception ex)
+				{
+					reply = ex.Message;
+				}
+				await message.Sender.PostAsync(IpcMessageType.DeveloperCreate, reply);
+			});
+		}
+
+		#endregion
+	}
+}
