@@ -130,11 +130,17 @@ namespace Microsoft.Office.Interop.Word
 		public ParagraphFormat Duplicate => (ParagraphFormat)MemberwiseClone();
 		public float SpaceAfter { get; set; }
 		public float SpaceBefore { get; set; }
+		object _style = "Normal";
+
+		/// <summary>The Style property's COM accessors.</summary>
+		public object get_Style() => _style;
+		public void set_Style(ref object prop) => _style = prop;
 
 		public void Reset()
 		{
 			SpaceAfter = 0;
 			SpaceBefore = 0;
+			_style = "Normal";
 		}
 	}
 

@@ -111,6 +111,7 @@ namespace Microsoft.Office.Tools.Ribbon
 		}
 
 		public RibbonFactory Factory { get; }
+		public string Name { get; set; }
 		public string RibbonType { get; set; }
 		public IList<RibbonTab> Tabs { get; } = new List<RibbonTab>();
 
