@@ -10,6 +10,8 @@ namespace EvmeDex.Platform.WordAddIn
 		/// COM-visible entry point that lets other programs drive the add-in's field-editing
 		/// commands; each call forwards to the add-in.
 		/// </summary>
+		private readonly ThisAddIn _addIn;
+
 		public AddInComAPI(ThisAddIn addIn) => _addIn = addIn;
 
 		public void ShowMergeFieldAssistant(string initialSearchText) => _addIn.ShowMergeFieldAssistant(initialSearchText);

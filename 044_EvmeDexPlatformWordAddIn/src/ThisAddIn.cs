@@ -2,13 +2,14 @@
 // state that the add-in's classes use, the template views it opens for Word's documents, the Word-side IPC
 // requests, and the COM object other programs reach. Written as the shortest code its callers need.
 using System;
-using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using EvmeDex.Licensing.Client;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.FileSystemContent;
 using EvmeDex.Platform.Ipc;
+using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.Services;
@@ -66,8 +67,8 @@ namespace EvmeDex.Platform.WordAddIn
 			TestBrowserService = new TestBrowserService();
 
 			IpcListener.Start();
-			IpcListener.Register(IpcMessageType.EditTemplate, OnIpcEditTemplate);
-			IpcListener.Register(IpcMessageType.DeveloperCreate, OnIpcDeveloperCreate);
+			RegisterIpcHandlers(true);
+			TrackingDatabaseManager.RegisterIpcListner(UIDispatcher);
 
 			Application.DocumentOpen += Application_DocumentOpen;
 			Application.WindowActivate += Application_WindowActivate;
@@ -78,8 +79,8 @@ namespace EvmeDex.Platform.WordAddIn
 			Application.DocumentOpen -= Application_DocumentOpen;
 			Application.WindowActivate -= Application_WindowActivate;
 
-			IpcListener.Unregister(IpcMessageType.EditTemplate, OnIpcEditTemplate);
-			IpcListener.Unregister(IpcMessageType.DeveloperCreate, OnIpcDeveloperCreate);
+			TrackingDatabaseManager.UnregisterIpcListner();
+			RegisterIpcHandlers(false);
 			IpcListener.Stop();
 
 			(CreateTemplateService as IDisposable)?.Dispose();
@@ -205,46 +206,90 @@ namespace EvmeDex.Platform.WordAddIn
 
 		#region IPC requests from the other programs
 
-		/// <summary>EditTemplate {path}: opens the template; the answer is "" or the error's message.</summary>
-		void OnIpcEditTemplate(IpcMessage message)
+		void RegisterIpcHandlers(bool register)
+		{
+			var handlers = new (IpcMessageType, IpcMessageHandler)[]
+			{
+				(IpcMessageType.EditTemplate, OnIpcEditTemplate),
+				(IpcMessageType.DeveloperCreate, OnIpcDeveloperCreate),
+				(IpcMessageType.EditComponent, OnIpcEditComponent),
+				(IpcMessageType.GotoErrorForFilePath, OnIpcGotoErrorForFilePath),
+				(IpcMessageType.FindReplaceRefs, OnIpcFindReplaceRefs),
+				(IpcMessageType.WordOpenDocuments, OnIpcWordOpenDocuments),
+			};
+			foreach (var (type, handler) in handlers)
+			{
+				if (register)
+					IpcListener.Register(type, handler);
+				else
+					IpcListener.Unregister(type, handler);
+			}
+		}
+
+		/// <summary>Runs a request on Word's UI thread and answers with its result, or with the error's message when it fails.</summary>
+		void Answer(IpcMessage message, IpcMessageType replyType, Func<Task<object>> request)
 		{
 			UIDispatcher.InvokeAsync(async () =>
 			{
-				var reply = string.Empty;
+				object reply;
 				try
 				{
-					if (!(message.Payload is string[] args) || args.Length != 1)
-						throw new ArgumentException("EditTemplate takes one template path.");
-					await EditTemplate(args[0]);
+					reply = await request();
 				}
 				catch (Exception ex)
 				{
 					reply = ex.Message;
 				}
-				await message.Sender.PostAsync(IpcMessageType.EditTemplateComplete, reply);
+				await message.Sender.PostAsync(replyType, reply);
 			});
 		}
 
-		/// <summary>DeveloperCreate {path, title, description, based on}: creates the template and opens it; the answer is "" or the error's message.</summary>
-		void OnIpcDeveloperCreate(IpcMessage message)
+		static string[] Arguments(IpcMessage message, int count)
+			=> message.Payload is string[] args && args.Length == count ? args : throw new ArgumentException($"A '{message.Type}' message takes {count} strings.");
+
+		/// <summary>EditTemplate {path}: opens the template; the answer is "" or the error's message.</summary>
+		void OnIpcEditTemplate(IpcMessage message) => Answer(message, IpcMessageType.EditTemplateComplete, async () =>
 		{
-			UIDispatcher.InvokeAsync(async () =>
-			{
-				var reply = string.Empty;
-				try
-				{
-					if (!(message.Payload is string[] args) || args.Length != 4)
-						throw new ArgumentException("DeveloperCreate takes a template path, title, description and based-on path.");
-					var doc = CreateTemplate(args[0], args[1], args[2], args[3], true);
-					await OpenTemplateView(doc);
-				}
-				catch (Exception ex)
-				{
-					reply = ex.Message;
-				}
-				await message.Sender.PostAsync(IpcMessageType.DeveloperCreate, reply);
-			});
-		}
+			await EditTemplate(Arguments(message, 1)[0]);
+			return string.Empty;
+		});
+
+		/// <summary>DeveloperCreate {path, title, description, based on}: creates the template and opens it; the answer is "" or the error's message.</summary>
+		void OnIpcDeveloperCreate(IpcMessage message) => Answer(message, IpcMessageType.DeveloperCreate, async () =>
+		{
+			var args = Arguments(message, 4);
+			await OpenTemplateView(CreateTemplate(args[0], args[1], args[2], args[3], true));
+			return string.Empty;
+		});
+
+		/// <summary>EditComponent {path, component}: opens the template at the component; the answer is the window's handle.</summary>
+		void OnIpcEditComponent(IpcMessage message) => Answer(message, IpcMessageType.EditComponent, async () =>
+		{
+			var args = Arguments(message, 2);
+			await EditTemplate(args[0]);
+			return WordTemplateView.GetTemplateView(args[0]).EditComponent(args[1]);
+		});
+
+		/// <summary>GotoErrorForFilePath {parser stack entry}: opens the template at the error; the answer is the window's handle.</summary>
+		void OnIpcGotoErrorForFilePath(IpcMessage message) => Answer(message, IpcMessageType.GotoErrorForFilePath, async () =>
+		{
+			var entry = message.Payload as ParserStackEntry ?? throw new ArgumentException("GotoErrorForFilePath takes a parser stack entry.");
+			await EditTemplate(entry.FilePath);
+			return WordTemplateView.GetTemplateView(entry.FilePath).GoToErrorLocation(entry);
+		});
+
+		/// <summary>FindReplaceRefs {payload}: finds and replaces references in an open template; the answer is the result.</summary>
+		void OnIpcFindReplaceRefs(IpcMessage message) => Answer(message, IpcMessageType.FindReplaceRefsComplete, async () =>
+		{
+			var p = message.Payload as FindReplaceRefsPayload ?? throw new ArgumentException("FindReplaceRefs takes a FindReplaceRefsPayload.");
+			var result = await EditTemplateService.FindReplaceRefsAsync(p.TemplateFilePath, p.FindReplaceNameList, p.FindReplaceTmplList, p.ParentComponentName,
+				p.ConvertMultipleChoice, p.CreateTextVar, p.ReadOnly, p.WindowHandle);
+			return result.ToFindReplaceRefsResultDTO();
+		});
+
+		/// <summary>WordOpenDocuments: the answer is the full names of the open documents.</summary>
+		void OnIpcWordOpenDocuments(IpcMessage message) => Answer(message, IpcMessageType.WordOpenDocuments,
+			() => Task.FromResult<object>(Application.Documents.Cast<Word.Document>().Select(d => d.FullName).ToArray()));
 
 		#endregion
 	}
