@@ -19,7 +19,18 @@ namespace Microsoft.Office.Interop.Word
 	public delegate void ApplicationEvents4_WindowActivateEventHandler(Document Doc, Window Wn);
 	public delegate void ApplicationEvents4_WindowDeactivateEventHandler(Document Doc, Window Wn);
 
-	public class Application
+	/// <summary>The application's members, as Word's _Application interface.</summary>
+	public interface _Application
+	{
+		Documents Documents { get; }
+		Document ActiveDocument { get; }
+		Window ActiveWindow { get; }
+		Selection Selection { get; }
+		bool ScreenUpdating { get; set; }
+		string Version { get; }
+	}
+
+	public class Application : _Application
 	{
 		public Application()
 		{
