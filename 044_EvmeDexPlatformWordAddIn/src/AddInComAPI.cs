@@ -6,12 +6,12 @@ namespace EvmeDex.Platform.WordAddIn
 	[ClassInterface(ClassInterfaceType.None)]
 	public partial class AddInComAPI : StandardOleMarshalObject, IAddInComAPI
 	{
+		private readonly ThisAddIn _addIn;
+
 		/// <summary>
 		/// COM-visible entry point that lets other programs drive the add-in's field-editing
 		/// commands; each call forwards to the add-in.
 		/// </summary>
-		private readonly ThisAddIn _addIn;
-
 		public AddInComAPI(ThisAddIn addIn) => _addIn = addIn;
 
 		public void ShowMergeFieldAssistant(string initialSearchText) => _addIn.ShowMergeFieldAssistant(initialSearchText);

@@ -135,7 +135,7 @@ namespace EvmeDex.Platform.WordAddIn
 		internal static bool IsEvmeDex12Template(Word.Document doc, ITemplateRepositoryContext templateContext = null, string localTemplateFilePath = null)
 		{
 			var path = TemplatePath(doc, templateContext, localTemplateFilePath);
-			return Util.GetTemplateType(path) == FileType.MSWordTemplateX && AuthorWorkspaceUtilities.IsTemplateFilePathValid(path, out _);
+			return Util.GetTemplateType(path) == FileType.MSWordTemplateX && AuthorWorkspaceUtilities.IsDescendantOfWorkspace(path);
 		}
 
 		/// <summary>A template of an earlier version (.dot or .rtf in the workspace folder); <paramref name="showError"/> tells the user it can't be edited here.</summary>
@@ -143,7 +143,7 @@ namespace EvmeDex.Platform.WordAddIn
 		{
 			var path = TemplatePath(doc, null, localTemplateFilePath);
 			var type = Util.GetTemplateType(path);
-			var isPre12 = (type == FileType.MSWordTemplate || type == FileType.RichTextTemplate) && AuthorWorkspaceUtilities.IsTemplateFilePathValid(path, out _);
+			var isPre12 = (type == FileType.MSWordTemplate || type == FileType.RichTextTemplate) && AuthorWorkspaceUtilities.IsDescendantOfWorkspace(path);
 			if (isPre12 && showError)
 				System.Windows.Forms.MessageBox.Show(Properties.Resources.NotEvmeDex12TemplateError, Properties.Resources.ApplicationName);
 			return isPre12;
