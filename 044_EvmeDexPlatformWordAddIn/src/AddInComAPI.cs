@@ -6,6 +6,8 @@ namespace EvmeDex.Platform.WordAddIn
 	[ClassInterface(ClassInterfaceType.None)]
 	public partial class AddInComAPI : StandardOleMarshalObject, IAddInComAPI
 	{
+		private readonly ThisAddIn _addIn;
+
 		/// <summary>
 		/// COM-visible entry point that lets other programs drive the add-in's field-editing
 		/// commands; each call forwards to the add-in.
