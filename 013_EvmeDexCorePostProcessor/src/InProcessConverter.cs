@@ -319,18 +319,18 @@ namespace EvmeDex.Core.PostProcessor
                     }
                     else
                     {
-                        // Low-resolution printing maps to ContentCopy, and screen readers map to
-                        // ModifyContents plus ModifyAnnotations. A change to this mapping changes
+                        // Copy maps to ContentCopy, and Mod maps to ModifyContents plus
+                        // ModifyAnnotations. A change to this mapping changes
                         // what every encrypted PDF allows.
-                        if ((permissions & PdfPermissions.LowResolutionPrinting) == PdfPermissions.LowResolutionPrinting)
+                        if ((permissions & PdfPermissions.Copy) == PdfPermissions.Copy)
                             pdfSaveOptions.EncryptionDetails.Permissions |= 
                             Aspose.Words.Saving.PdfPermissions.ContentCopy;
 
-                        if ((permissions & PdfPermissions.ScreenReaders) == PdfPermissions.ScreenReaders)
+                        if ((permissions & PdfPermissions.Mod) == PdfPermissions.Mod)
                             pdfSaveOptions.EncryptionDetails.Permissions |= 
                             Aspose.Words.Saving.PdfPermissions.ModifyContents | Aspose.Words.Saving.PdfPermissions.ModifyAnnotations;
 
-                        if ((permissions & PdfPermissions.HighResolutionPrinting) == PdfPermissions.HighResolutionPrinting)
+                        if ((permissions & PdfPermissions.Print) == PdfPermissions.Print)
                             pdfSaveOptions.EncryptionDetails.Permissions |= 
                             Aspose.Words.Saving.PdfPermissions.Printing;
                     }
@@ -573,7 +573,7 @@ namespace EvmeDex.Core.PostProcessor
                 convOpt._embedFonts = (outputFlags & PdfOutputFlags.EmbedFonts) != 0;
                 convOpt._pdfA = (outputFlags & PdfOutputFlags.PdfA) != 0;
                 convOpt._taggedPdf = (outputFlags & PdfOutputFlags.TaggedPdf) != 0;
-                convOpt._keepFillable = (outputFlags & PdfOutputFlags.KeepFillable) != 0;
+                convOpt._keepFillable = (outputFlags & PdfOutputFlags.KeepFillablePdf) != 0;
                 convOpt._truncateFields = (outputFlags & PdfOutputFlags.TruncateFields) != 0;
 
                 convOpt._permissions = (int)permissions;
