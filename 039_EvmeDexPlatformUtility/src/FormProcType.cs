@@ -26,6 +26,12 @@ namespace EvmeDex.Platform.Utility
         Automator6			    = 40,
         Filler6				    = 50,
 
-        PlainTextFormProc	    = 200
+        PlainTextFormProc	    = 200,
+
+        FastWordMerge,
+        Vref2000,
+        Vref2000FormFill,
+        Docugraphics,
+        Platform
     }
 }

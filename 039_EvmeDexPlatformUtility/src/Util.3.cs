@@ -118,13 +118,13 @@ namespace EvmeDex.Platform.Utility
             return false;
         }
 
-        public static bool StrToBool(string s, bool defVal = false)
+        public static bool StrToBool(this string s, bool defVal = false)
         {
             bool result;
             return TryParse(s, out result) ? result : defVal;
         }
 
-        public static int StrToInt(string s, int defVal = 0)
+        public static int StrToInt(this string s, int defVal = 0)
         {
             int result;
             return int.TryParse(s, out result) ? result : defVal;

@@ -303,7 +303,7 @@ namespace EvmeDex.Platform.Utility
         /// <param name="s">Input string</param>
         /// <param name="len">Length of output string</param>
         /// <returns>The clipped string</returns>
-        public static string Clip(string s, int len)
+        public static string Clip(this string s, int len)
         {
             if (string.IsNullOrEmpty(s))
                 return s;
@@ -529,7 +529,7 @@ namespace EvmeDex.Platform.Utility
         /// </summary>
         /// <param name="s">The string in which to enforce newlines</param>
         /// <returns>The string with newlines, if any, set to CR LF</returns>
-        public static string EnforceCRLF(string s)
+        public static string EnforceCRLF(this string s)
         {
             if (string.IsNullOrEmpty(s))
                 return s;
@@ -847,7 +847,7 @@ namespace EvmeDex.Platform.Utility
         /// <param name="s">Input string</param>
         /// <param name="asciiOnly">True or false</param>
         /// <returns>C# literal string</returns>
-        public static string StrToCSharpLiteral(string s, bool asciiOnly = false)
+        public static string StrToCSharpLiteral(this string s, bool asciiOnly = false)
         {
             // A null input gives the keyword null without quotes, so the output is still valid C#
             // code.
@@ -1098,7 +1098,7 @@ namespace EvmeDex.Platform.Utility
         /// <param name="str">The string to change case.</param>
         /// <param name="cType">The type of change to perform.</param>
         /// <returns>The new string.</returns>
-        public static string ChangeCase(string str, CaseType cType)
+        public static string ChangeCase(this string str, CaseType cType)
         {
             // Null and empty strings are returned unchanged for every case type.
             string result = str;
@@ -1157,7 +1157,7 @@ namespace EvmeDex.Platform.Utility
             return result;
         }
 
-        public static CaseType GetCase(string src)
+        public static CaseType GetCase(this string src)
         {
             // Text that does not start with a letter is classed as caseNoChange. This leaves
             // numbers and punctuation-led text alone.

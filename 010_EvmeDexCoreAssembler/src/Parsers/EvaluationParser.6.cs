@@ -186,7 +186,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			int month = (int)parameters.GetValParam(1).NumberVal().GetNumber().GetDouble();
 			int day = (int)parameters.GetValParam(2).NumberVal().GetNumber().GetDouble();
 
-			if (Util.IsValidDate(year, month, day))
+			if (Util.IsValidDate(day, month, year))
 				return new DateValue(year, month, day);
 			else
 			{
