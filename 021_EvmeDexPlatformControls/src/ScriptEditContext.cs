@@ -693,7 +693,6 @@ namespace EvmeDex.Platform.Controls
                 case Token.dayOfWeekTkn:
                 case Token.decimalTkn:
                 case Token.firstTkn:
-                case Token.formatTkn:
                 case Token.integerFuncTkn:
                 case Token.lastTkn:
                 case Token.lengthTkn:
@@ -762,7 +761,6 @@ namespace EvmeDex.Platform.Controls
                         attr = HD_SOURCETEXT_ATTR_UNRECOGNIZED;
                     break;
 
-                case Token.textTkn:
                     attr = HD_SOURCETEXT_ATTR_TEXT_VALUE;
                     break;
 
@@ -789,12 +787,9 @@ namespace EvmeDex.Platform.Controls
 
                 case Token.textPHolderTkn:
                 case Token.numberPHolderTkn:
-                case Token.datePHolderTkn:
-                case Token.trueFalsePHolderTkn:
                 case Token.multChoicePHolderTkn:
                 case Token.varPHolderTkn:
                 case Token.computedVarPHolderTkn:
-                case Token.varListPHolderTkn:
                 case Token.TemplatePlaceholder:
                 case Token.FilePlaceholder:
                 case Token.expressionPHolderTkn:
@@ -819,7 +814,6 @@ namespace EvmeDex.Platform.Controls
                 case Token.andTkn:
                 case Token.orTkn:
                 case Token.notTkn:
-                case Token.containsTkn:
                 case Token.leftParenTkn:
                 case Token.rightParenTkn:
                 case Token.commaTkn:
@@ -828,8 +822,6 @@ namespace EvmeDex.Platform.Controls
                 case Token.colonTkn:
                 // Duration units are coloured as operators, unlike the single date-part keywords
                 // above, which count as values.
-                case Token.yearsTkn:
-                case Token.monthsTkn:
                 case Token.WeeksKw:
                 case Token.daysTkn:
                 case Token.HoursKw:

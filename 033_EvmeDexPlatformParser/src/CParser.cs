@@ -1940,10 +1940,8 @@ namespace EvmeDex.Platform.Parser
 						DebugStatement();
 						break;
 
-					case Token.addTkn:
 					case Token.answeredTkn:
 					case Token.Assembled:
-					case Token.insertTkn:
 					case Token.NoRepeat:
 					case Token.Remove:
 					case Token.Required:
@@ -2131,7 +2129,7 @@ namespace EvmeDex.Platform.Parser
 					SetSyntaxError(Resources.EXPECTING_EXPRESSION);
 					operand = null;
 					break;
-				case Token.integerTkn:
+				case Token.integerFuncTkn:
 					operand = IntegerFunction();
 					break;
 				case Token.lastTkn:
@@ -3106,7 +3104,7 @@ namespace EvmeDex.Platform.Parser
 
 		protected void GetNextFormatToken()
 		{
-			Token[] tknArray = new Token[] { Token.FORMAT_SEP };
+			Token[] tknArray = new Token[] { Token.colonTkn };
 			GetNextToken(":", tknArray);
 		}
 
@@ -3460,7 +3458,7 @@ namespace EvmeDex.Platform.Parser
 			String compName;
 			bool listType = Value.IsListType(valType);
 			formatParsed = false;
-			if (_token == Token.FORMAT_SEP)
+			if (_token == Token.colonTkn)
 			{
 				// Move to format text.  If there is just one entry that is the format.
 				// If we get a non-empty format, start with it.
@@ -3473,7 +3471,7 @@ namespace EvmeDex.Platform.Parser
 						formatParsed = true;
 						GetNextToken();
 					}
-					else if (_token == Token.FORMAT_SEP)
+					else if (_token == Token.colonTkn)
 					{
 						format.AppendString(String.Empty);
 					}
@@ -3491,7 +3489,7 @@ namespace EvmeDex.Platform.Parser
 					}
 				}
 			}
-			if (_token == Token.FORMAT_SEP)
+			if (_token == Token.colonTkn)
 			{
 				GetNextFormatToken();
 				if (_token == Token.identTkn)
@@ -3502,7 +3500,7 @@ namespace EvmeDex.Platform.Parser
 				}
 				else if (valType == ValType.MultipleChoice || valType == ValType.SingleChoice)
 				{
-					if (_token == Token.FORMAT_SEP)
+					if (_token == Token.colonTkn)
 					{
 						format.AppendString(String.Empty);
 					}
@@ -3531,7 +3529,7 @@ namespace EvmeDex.Platform.Parser
 			if (valType == ValType.MultipleChoice || valType == ValType.SingleChoice)
 			{
 				// Looking for the keysvar file and keys
-				for (int i = 1; i <= 2 && _token == Token.FORMAT_SEP; ++i)
+				for (int i = 1; i <= 2 && _token == Token.colonTkn; ++i)
 				{
 					// If we have entries after the empty entry we need the
 					// \codeOptions subform as well as the one for the keys
@@ -3565,7 +3563,7 @@ namespace EvmeDex.Platform.Parser
 						else
 							return false;
 					}
-					else if (_token == Token.FORMAT_SEP)
+					else if (_token == Token.colonTkn)
 					{
 						format.AppendString(String.Empty);
 					}
@@ -3575,7 +3573,7 @@ namespace EvmeDex.Platform.Parser
 						return false;
 					}
 				}
-				if (valType == ValType.MultipleChoice && _token == Token.FORMAT_SEP)
+				if (valType == ValType.MultipleChoice && _token == Token.colonTkn)
 				{
 					GetNextFormatToken();
 					if (_token == Token.identTkn)
@@ -3619,7 +3617,7 @@ namespace EvmeDex.Platform.Parser
 						else
 							return false;
 					}
-					else if (_token == Token.FORMAT_SEP)
+					else if (_token == Token.colonTkn)
 					{
 						format.AppendString(String.Empty);
 					}
@@ -3629,7 +3627,7 @@ namespace EvmeDex.Platform.Parser
 						return false;
 					}
 				}
-				if (valType == ValType.MultipleChoice && _token == Token.FORMAT_SEP)
+				if (valType == ValType.MultipleChoice && _token == Token.colonTkn)
 				{
 					GetNextFormatToken();
 					if (_token == Token.identTkn)
@@ -3647,7 +3645,7 @@ namespace EvmeDex.Platform.Parser
 							return false;
 						}
 					}
-					else if (_token == Token.FORMAT_SEP)
+					else if (_token == Token.colonTkn)
 					{
 						format.AppendString(String.Empty);
 					}
@@ -3840,8 +3838,6 @@ namespace EvmeDex.Platform.Parser
 						break;
 
 					// Keywords
-					case Token.andTkn:
-					case Token.orTkn:
 					case Token.notTkn:
 					case Token.ifTkn:
 					case Token.elseIfTkn:
@@ -3910,7 +3906,6 @@ namespace EvmeDex.Platform.Parser
 
 					// Functions
 					case Token.ageTkn:
-					case Token.answeredTkn:
 					case Token.countTkn:
 					case Token.daysFromTkn:
 					case Token.firstTkn:
@@ -3925,7 +3920,7 @@ namespace EvmeDex.Platform.Parser
 					case Token.sumTkn:
 					case Token.REM:
 					case Token.POS:
-					case Token.integerTkn:
+					case Token.integerFuncTkn:
 					case Token.replaceTkn:
 					case Token.spaceTkn:
 					case Token.stripTkn:
@@ -4272,7 +4267,7 @@ namespace EvmeDex.Platform.Parser
 			// punctuation tokens.
 			return _token >= Token.FONT_CMD && _token <= Token.BACKSLASH_ESCAPE ||
 				_token == Token.semiColonTkn || _token == Token.commaTkn || _token == Token.CARET ||
-				_token == Token.FORMAT_SEP || _token == Token.OptHash || _token == Token.periodTkn;
+				_token == Token.colonTkn || _token == Token.OptHash || _token == Token.periodTkn;
 		}
 
 		protected bool ParseDotCommand(out String syntaxErrorText)

@@ -32,7 +32,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			bool foundPadInfo = false;
 			bool gotFmt = false;
 			int tokenPos = GetScanPosition();
-			if (_token == Token.FORMAT_SEPARATOR)
+			if (_token == Token.colonTkn)
 			{
 				GetNextFormatToken();
 				if (FormatUtil.GetPadInfo(GetFormatTokenText(), out fillChar, out fieldWidth, out alignRight, out defUnansText, out keyValueAnswerIndicator))
@@ -45,7 +45,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					// The format text was not pad info, so rewind to the separator and let
 					// ParseFormat read the same text as a format instead.
 					SetScanPosition(tokenPos);
-					_token = Token.FORMAT_SEPARATOR;
+					_token = Token.colonTkn;
 				}
 				// The format is parsed against the answer's own type; an unanswered value falls
 				// back to the variable's type, or to valType when no variable is given.

@@ -182,7 +182,6 @@ namespace EvmeDex.Platform.Parser.Fields
 				case Token.hideTkn:
 				case Token.showTkn:
 				case Token.clearTkn:
-				case Token.endOfSrcTkn:
 					return TryParseInstruction_HD11(out field, fieldParserTools, token);
 
 				case Token.ParagraphNumber1:
