@@ -262,7 +262,7 @@ namespace EvmeDex.Platform.Composer
 					// A silent start keeps this completed task, so the WhenAll below waits only
 					// for the file to open.
 					var splashScreenDurationTask = Task.CompletedTask;
-					if (!commandLine.GetBooleanValue(TemplateSwitchEnum.IS_SILENT))
+					if (!commandLine.GetBooleanValue(TemplateSwitchEnum.SuppressSplashScreen))
 					{
 						OpenSplashScreen("Images/hdsplash.bmp");
 						// ensure that the splash screen is displayed for at least 3 seconds

@@ -433,38 +433,38 @@ namespace EvmeDex.Platform.Controls
 
             // The mode calls run in this order, so with several switches the last call made is the
             // one applied last.
-            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.prc) )
+            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.IsPrintBoth) )
                 HotFormsSession.SetPrintMode(true, true);
 
-            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.prt) )
+            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.IsPrintFormOnly) )
                 HotFormsSession.SetPrintMode(true, false);
 
-            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.asg) )
+            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.IsPrintAnswersOnly) )
                 HotFormsSession.SetPrintMode(false, true);
 
-            string iniValue = commandLine.GetStringValue(AutomatorSwitchEnum.cpy);
+            string iniValue = commandLine.GetStringValue(AutomatorSwitchEnum.PrintCopies);
             int cpy;
             // Parsed copies are clamped to at least 1. For example, "0" or "-3" gives 1, and text
             // that fails to parse is ignored.
             if ( !String.IsNullOrEmpty(iniValue) && Int32.TryParse(iniValue, out cpy) )
                 HotFormsSession.SetPrintCopies(Math.Max(1, cpy));
 
-            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.dup) )
+            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.IsPrintDuplex) )
                 HotFormsSession.SetPrintDuplex();
 
-            iniValue = commandLine.GetStringValue(AutomatorSwitchEnum.psz);
+            iniValue = commandLine.GetStringValue(AutomatorSwitchEnum.PageSize);
             if ( !String.IsNullOrEmpty(iniValue) )
                 HotFormsSession.SetPrintPaperSizeText(iniValue);
 
-            iniValue = commandLine.GetStringValue(AutomatorSwitchEnum.pso);
+            iniValue = commandLine.GetStringValue(AutomatorSwitchEnum.PaperTray);
             if ( !String.IsNullOrEmpty(iniValue) )
                 HotFormsSession.SetPrintPaperSourceText(iniValue);
 
             // pdr takes precedence over prv; only one print call is ever made.
-            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.pdr) ) {
+            if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.IsPrintWithoutDialogs) ) {
                 HotFormsSession.PrintCurrentDoc(false);
 
-            } else if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.prv) ) {
+            } else if ( commandLine.GetBooleanValue(AutomatorSwitchEnum.IsPrint) ) {
                 HotFormsSession.PrintCurrentDoc(true);
             }
         }
@@ -484,35 +484,35 @@ namespace EvmeDex.Platform.Controls
                 if ( !OpenDoc(commandTarget) )
                     return;
 
-            if ( commandLine.GetBooleanValue(FillerSwitchEnum.prc) )
+            if ( commandLine.GetBooleanValue(FillerSwitchEnum.IsPrintBoth) )
                 HotFormsSession.SetPrintMode(true, true);
 
-            if ( commandLine.GetBooleanValue(FillerSwitchEnum.prt) )
+            if ( commandLine.GetBooleanValue(FillerSwitchEnum.IsPrintFormOnly) )
                 HotFormsSession.SetPrintMode(true, false);
 
-            if ( commandLine.GetBooleanValue(FillerSwitchEnum.asg) )
+            if ( commandLine.GetBooleanValue(FillerSwitchEnum.IsPrintAnswersOnly) )
                 HotFormsSession.SetPrintMode(false, true);
 
-            string iniValue = commandLine.GetStringValue(FillerSwitchEnum.cpy);
+            string iniValue = commandLine.GetStringValue(FillerSwitchEnum.PrintCopies);
             int cpy;
             if ( !String.IsNullOrEmpty(iniValue) && Int32.TryParse(iniValue, out cpy) )
                 HotFormsSession.SetPrintCopies(Math.Max(1, cpy));
 
-            if ( commandLine.GetBooleanValue(FillerSwitchEnum.dup) )
+            if ( commandLine.GetBooleanValue(FillerSwitchEnum.IsPrintDuplex) )
                 HotFormsSession.SetPrintDuplex();
 
-            iniValue = commandLine.GetStringValue(FillerSwitchEnum.psz);
+            iniValue = commandLine.GetStringValue(FillerSwitchEnum.PageSize);
             if ( !String.IsNullOrEmpty(iniValue) )
                 HotFormsSession.SetPrintPaperSizeText(iniValue);
 
-            iniValue = commandLine.GetStringValue(FillerSwitchEnum.pso);
+            iniValue = commandLine.GetStringValue(FillerSwitchEnum.PaperTray);
             if ( !String.IsNullOrEmpty(iniValue) )
                 HotFormsSession.SetPrintPaperSourceText(iniValue);
 
-            if ( commandLine.GetBooleanValue(FillerSwitchEnum.pdr) ) {
+            if ( commandLine.GetBooleanValue(FillerSwitchEnum.IsPrintWithoutDialogs) ) {
                 HotFormsSession.PrintCurrentDoc(false);
 
-            } else if ( commandLine.GetBooleanValue(FillerSwitchEnum.prv) ) {
+            } else if ( commandLine.GetBooleanValue(FillerSwitchEnum.IsPrint) ) {
                 HotFormsSession.PrintCurrentDoc(true);
             }
         }

@@ -76,6 +76,17 @@ namespace EvmeDex.Platform.Utility {
 					// /automation? [?] ??
 					Switches.AddSwitch("automation", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsAutomation);
 
+					// Print switches, read by the form window (HotFormsWindow.Process*CommandLine)
+					Switches.AddSwitch("prv", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsPrint);
+					Switches.AddSwitch("prc", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsPrintBoth);
+					Switches.AddSwitch("prt", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsPrintFormOnly);
+					Switches.AddSwitch("asg", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsPrintAnswersOnly);
+					Switches.AddSwitch("pdr", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsPrintWithoutDialogs);
+					Switches.AddSwitch("cpy=", CommandType.StringType, (int)AutomatorSwitchEnum.PrintCopies);
+					Switches.AddSwitch("dup", CommandType.BooleanType, (int)AutomatorSwitchEnum.IsPrintDuplex);
+					Switches.AddSwitch("psz=", CommandType.StringType, (int)AutomatorSwitchEnum.PageSize);
+					Switches.AddSwitch("pso=", CommandType.StringType, (int)AutomatorSwitchEnum.PaperTray);
+
 					#region /embedding switch
 					// /embedding? [Filler] ?? In the 2020 maintenance release adding this switch could cause errors in the Automator in certain scenarios.
 					// This switch should only be added when the Filler is using this parser on the command line.
@@ -125,6 +136,17 @@ namespace EvmeDex.Platform.Utility {
 
 					// /automation? [?] ??
 					Switches.AddSwitch("automation", CommandType.BooleanType, (int)FillerSwitchEnum.IsAutomation);
+
+					// Print switches, read by the form window (HotFormsWindow.Process*CommandLine)
+					Switches.AddSwitch("prv", CommandType.BooleanType, (int)FillerSwitchEnum.IsPrint);
+					Switches.AddSwitch("prc", CommandType.BooleanType, (int)FillerSwitchEnum.IsPrintBoth);
+					Switches.AddSwitch("prt", CommandType.BooleanType, (int)FillerSwitchEnum.IsPrintFormOnly);
+					Switches.AddSwitch("asg", CommandType.BooleanType, (int)FillerSwitchEnum.IsPrintAnswersOnly);
+					Switches.AddSwitch("pdr", CommandType.BooleanType, (int)FillerSwitchEnum.IsPrintWithoutDialogs);
+					Switches.AddSwitch("cpy=", CommandType.StringType, (int)FillerSwitchEnum.PrintCopies);
+					Switches.AddSwitch("dup", CommandType.BooleanType, (int)FillerSwitchEnum.IsPrintDuplex);
+					Switches.AddSwitch("psz=", CommandType.StringType, (int)FillerSwitchEnum.PageSize);
+					Switches.AddSwitch("pso=", CommandType.StringType, (int)FillerSwitchEnum.PaperTray);
 
 					#region /embedding switch
 					// /embedding? [Filler] ?? In the 2020 maintenance release adding this switch could cause errors in the Filler in certain scenarios. 
