@@ -2239,10 +2239,10 @@ namespace EvmeDex.Platform.Parser
 				case Token.yearsFromTkn:
 					operand = YearsFromFunction();
 					break;
-				case Token.REM:
+				case Token.remainderTkn:
 					operand = RemainderFunction();
 					break;
-				case Token.POS:
+				case Token.positionTkn:
 					operand = PositionFunction();
 					break;
 				case Token.zeroTkn:
@@ -3918,8 +3918,8 @@ namespace EvmeDex.Platform.Parser
 					case Token.yearsFromTkn:
 					case Token.zeroTkn:
 					case Token.sumTkn:
-					case Token.REM:
-					case Token.POS:
+					case Token.remainderTkn:
+					case Token.positionTkn:
 					case Token.integerFuncTkn:
 					case Token.replaceTkn:
 					case Token.spaceTkn:

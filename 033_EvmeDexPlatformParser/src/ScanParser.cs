@@ -462,7 +462,7 @@ namespace EvmeDex.Platform.Parser
                 {
                   // Relies on all language tokens lying in one range between TOK_LANGUAGE_FIRST
                   // and TOK_LANGUAGE_LAST, including the TOK_LANGUAGE assigned for ENU above.
-                  if (_token >= Token.TOK_LANGUAGE_FIRST && _token <= Token.TOK_LANGUAGE_LAST)
+                  if (_token >= Token.firstLanguageTkn && _token <= Token.zhhTkn)
                     {
                       GetNextToken();
                     }

@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Parser
 			// Update the token start because "list" might have been there.
 			listTokenStart = GetTokenStart();
 
-			if (_token == Token.varTkn || _token == Token.TIDENTIFIER) {
+			if (_token == Token.varTkn || _token == Token.identTkn) {
 				PushComponentReferenceContext();
 
 				// Script locals are checked before option-source locals, and both are checked
@@ -619,7 +619,7 @@ namespace EvmeDex.Platform.Parser
 		protected override void TemplateField(string fieldText) {
 			if (_parseItem.PartiallyTranslatedTemplate != null) {
 				switch (_token) {
-					case Token.TASSEMBLE:
+					case Token.assembleTkn:
 						{
 							FastTemplateField(fieldText);
 							break;
@@ -671,7 +671,7 @@ namespace EvmeDex.Platform.Parser
 							}
 							break;
 						}
-					case Token.TPLAY:
+					case Token.playTkn:
 						{
 							FastTemplateField(fieldText);
 							break;
@@ -738,7 +738,7 @@ namespace EvmeDex.Platform.Parser
 							ParaNumField();
 							break;
 						}
-					case Token.TDEBUG:
+					case Token.debugTkn:
 						{
 							DebugField();
 							break;
