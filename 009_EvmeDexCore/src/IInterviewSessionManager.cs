@@ -22,6 +22,8 @@ public interface IInterviewSessionManager
 
 	Task<ITemplateContentProvider> GetTemplateContentProviderAsync(string sessionId);
 
+  Task<InterviewDef> GetInterviewDefinitionAsync(string sessionId, string templateName);
+
   /// <summary>
   /// When convertToPdf is true, the stored document is converted to PDF before it is returned.
   /// </summary>

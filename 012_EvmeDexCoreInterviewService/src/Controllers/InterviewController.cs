@@ -783,14 +783,14 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			// A template that has no such file answers 404. The content type is taken from the
 			// file name's extension.
-			var stream = await templateContentProvider.GetFileAsync(imageFileName);
+			var stream = await templateContentProvider.GetImageAsync(imageFileName);
 			if (stream == null)
 			{
 				return Request.CreateErrorResponse(HttpStatusCode.NotFound, "Image not found.");
 			}
 			var result = new HttpResponseMessage(HttpStatusCode.OK);
 			result.Content = new StreamContent(stream);
-			var imageType = EvmeDex.Core.FileStorage.MimeTypeMapper.GetMimeTypeFromExtension(Path.GetExtension(imageFileName));
+			var imageType = EvmeDex.Core.MimeTypes.GetMimeType(Path.GetExtension(imageFileName));
 			result.Content.Headers.ContentType = new MediaTypeHeaderValue(imageType);
 			return result;
 		}
@@ -820,19 +820,19 @@ namespace EvmeDex.Core.InterviewService.Controllers
 					// A missing thumbnail flag is treated as false.
 					if (thumbnail ?? false)
 					{
-						imageStoredFile = await session.GetThumbnailImageAsync(imageId);
+						imageStoredFile = await session.GetImageAsync(imageId, true, System.Threading.CancellationToken.None);
 						if (imageStoredFile == null)
 						{
 							//We couldn't find or generate a thumbnail so fallback to the main image.
 							Logger.Log.Warning(SubSystem.InterviewService, $"GetAnswerImage: Creating or finding thumbnail, failed.  Falling back to full size image session {sessionID} image {imageId}");
 							// The full image is also the fallback when the thumbnail is null. A
 							// 404 results only when both are missing.
-							imageStoredFile = await session.GetImageAsync(imageId);
+							imageStoredFile = await session.GetImageAsync(imageId, false, System.Threading.CancellationToken.None);
 						}
 					}
 					else
 					{
-						imageStoredFile = await session.GetImageAsync(imageId);
+						imageStoredFile = await session.GetImageAsync(imageId, false, System.Threading.CancellationToken.None);
 					}
 
 					if (imageStoredFile == null)
