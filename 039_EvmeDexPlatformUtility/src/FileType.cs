@@ -67,10 +67,14 @@ namespace EvmeDex.Platform.Utility
         DynamicLinkLibraryFile      = 47,
         ConfigFile                  = 48,
         TemplateManifestFile        = 49,
+        DCX                         = 50,
+        ZIPPEDDCX                   = 51,
+        CustomDCX                   = 52,
+        ZippedCustomDCX             = 53,
 
 		/// <summary>
 		/// Must track the highest member when a file type is added.
 		/// </summary>
-		LastFileType				= 49
+		LastFileType				= 53
     }
 }
