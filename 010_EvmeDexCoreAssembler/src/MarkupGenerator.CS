@@ -207,35 +207,35 @@ namespace EvmeDex.Core.Assembler
 
             switch (primaryToken)
             {
-                case Token.IF:
+                case Token.ifTkn:
                     fieldType = HDPrettyTplFieldType.ConditionFieldType;
                     position = FieldPart.start;
                     break;
-                case Token.IF_START_TRUE:
+                case Token.elseIfTkn:
                     fieldType = HDPrettyTplFieldType.AlternateFieldType;
                     position = FieldPart.start;
                     break;
-                case Token.IF_START_FALSE:
+                case Token.elseTkn:
                     fieldType = HDPrettyTplFieldType.AlternateFieldType;
                     position = FieldPart.end;
                     break;
-                case Token.LOOK_SET:
+                case Token.endIfTkn:
                     fieldType = HDPrettyTplFieldType.ConditionFieldType;
                     position = FieldPart.end;
                     break;
-                case Token.FOR:
+                case Token.repeatTkn:
                     fieldType = HDPrettyTplFieldType.RepeatFieldType;
                     position = FieldPart.start;
                     break;
-                case Token.END_FOR:
+                case Token.endRepeatTkn:
                     fieldType = HDPrettyTplFieldType.RepeatFieldType;
                     position = FieldPart.end;
                     break;
-                case Token.GROUP:
+                case Token.spanTkn:
                     fieldType = HDPrettyTplFieldType.SpanFieldType;
                     position = FieldPart.start;
                     break;
-                case Token.END_GROUP:
+                case Token.endSpanTkn:
                     fieldType = HDPrettyTplFieldType.SpanFieldType;
                     position = FieldPart.end;
                     break;
@@ -258,11 +258,11 @@ namespace EvmeDex.Core.Assembler
 
             if (fieldType == HDPrettyTplFieldType.AlternateFieldType)
             {
-                if (primaryToken == Token.IF_START_TRUE)
+                if (primaryToken == Token.elseIfTkn)
                 {
                     szBeg = _pOpts.GetBeginText(HDPrettyTplFieldType.AlternateFieldType);
                 }
-                else if (primaryToken == Token.IF_START_FALSE)
+                else if (primaryToken == Token.elseTkn)
                 {
                     szBeg = _pOpts.GetEndText(HDPrettyTplFieldType.AlternateFieldType);
                 }

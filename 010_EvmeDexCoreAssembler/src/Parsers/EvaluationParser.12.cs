@@ -691,9 +691,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 					if (pFmPrc.InTable() == false)
 					{
-						if (token == Token.ASSY_REPEAT_HERE)
+						if (token == Token.repeatTkn)
 							nestLevel--;
-						else if (token == Token.ASSY_END_REPEAT)
+						else if (token == Token.endRepeatTkn)
 							nestLevel++;
 					}
 
@@ -722,7 +722,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				if (pFmPrc.InTable() && InHiddenFieldInsertMode())
 					InsertHiddenTableRepeatField();
 
-				InsertBlockMarkup(Token.ASSY_END_REPEAT);
+				InsertBlockMarkup(Token.endRepeatTkn);
 
 				return;
 			}
@@ -824,7 +824,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					InsertHiddenTableRepeatField();
 
 				if (InMarkupInsertMode())
-					InsertBlockMarkup(Token.ASSY_END_REPEAT);
+					InsertBlockMarkup(Token.endRepeatTkn);
 
 				if (!pFmPrc.InsertFieldAtEndOfRow("END REPEAT"))
 				{
