@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Core.Assembler.Pipelines.Steps;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;

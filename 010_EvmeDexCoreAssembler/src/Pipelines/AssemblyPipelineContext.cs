@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Parser;

@@ -51,7 +51,7 @@ namespace EvmeDex.Core.Assembler.Pipelines
             _formSession.SetEvmeDexAsmCallbacks(assembly);
             _formProcessor =
                 CFormProcFactory.CreateFormProcFactory().CreateGraphicFormProc(templateFilePath, templateFilePath,
-                    _formSession, FormProcMode.FORMPROC_RASSEMBLE);
+                    _formSession, FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY);
             return new PdfAssemblyDocument(_formSession, _formProcessor);
         }
 

@@ -18,7 +18,7 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.Docx
         /// <summary>
         /// This constant is not used; the mode is passed as a literal below.
         /// </summary>
-        private const FormProcMode AssemblyMode = FormProcMode.FORMPROC_RASSEMBLE;
+        private const FormProcMode AssemblyMode = FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY;
         
         public ExecuteDocxTemplateStep(IIdGenerator idGenerator)
         {
@@ -27,7 +27,7 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.Docx
         
         public Task<AssemblyStepResult> Execute(AssemblyPipelineContext<DocxFile> context, CancellationToken cancellationToken)
         {
-            using (var docxFormProcessor = new DocxFormProc(context.AssembledDocument, FormProcMode.FORMPROC_RASSEMBLE, _idGenerator))
+            using (var docxFormProcessor = new DocxFormProc(context.AssembledDocument, FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY, _idGenerator))
             {
                 // Fields are normalized before the parse item reads the template, so the parser
                 // sees them after normalization.

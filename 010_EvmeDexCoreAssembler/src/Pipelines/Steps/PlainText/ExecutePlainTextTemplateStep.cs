@@ -23,7 +23,7 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.PlainText
         {
             // The core processor wraps the pipeline's document and is disposed when the step ends,
             // whatever the outcome.
-            using (var plainTextCoreFormProc = new PlainTextCoreFormProc(context.AssembledDocument, FormProcMode.FORMPROC_RASSEMBLE))
+            using (var plainTextCoreFormProc = new PlainTextCoreFormProc(context.AssembledDocument, FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY))
             {
                 var textTmplParseItem = new TextTmplParseItem(
                     context.TemplateFilePath, 
