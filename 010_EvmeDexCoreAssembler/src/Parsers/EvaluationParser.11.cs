@@ -718,7 +718,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
         /// <summary>
         /// Resets paragraph numbers from level to the last one. Valid levels are 0 to 8, the same
-        /// range as PARANUM0 to PARANUM8. A level below 0 would index outside the array.
+        /// range as paraNum1Tkn to paraNum9Tkn. A level below 0 would index outside the array.
         /// </summary>
         private void ClearParaNums(int level)
         {
@@ -981,8 +981,8 @@ namespace EvmeDex.Core.Assembler.Parsers
             bool techSpecFieldWanted = false;
             int tableRowOffset = 0; // - -> offset from top, + -> offset from bottom
 
-            // This range test relies on PARANUM0 to PARANUM8 being consecutive values of Token.
-            if ((int)token >= (int)Token.PARANUM0 && (int)token <= (int)Token.paraNum8Tkn)
+            // This range test relies on paraNum1Tkn to paraNum9Tkn being consecutive values of Token.
+            if ((int)token >= (int)Token.paraNum1Tkn && (int)token <= (int)Token.paraNum9Tkn)
             {
                 valType = ParseParaNumLValue(out paraNumLevel);
             }
@@ -1101,8 +1101,8 @@ namespace EvmeDex.Core.Assembler.Parsers
                 if (EvalOn())
                 {
                     // Here's where we commit the changes set by the lvalue we parsed above.
-                    if ((int)token >= (int)Token.PARANUM0 &&
-                        (int)token <= (int)Token.paraNum8Tkn)
+                    if ((int)token >= (int)Token.paraNum1Tkn &&
+                        (int)token <= (int)Token.paraNum9Tkn)
                     {
                         AssignParaNumLValue(paraNumLevel, rhsVal);
                     }

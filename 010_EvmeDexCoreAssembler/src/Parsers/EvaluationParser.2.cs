@@ -219,50 +219,48 @@ namespace EvmeDex.Core.Assembler.Parsers
             // "ENU" is scanned as an identifier, so it is retyped here to let it pass the
             // language-code switch below.
             if (_token == Token.identTkn && GetTokenText() == "ENU")
-                _token = Token.SPECIAL_ENUM;
+                _token = Token.engTkn;
 
             // Make sure the argument is a language code.
             switch (_token)
             {
                 case Token.textTkn:
-                case Token.SPECIAL_DEFAULT:
-                case Token.SPECIAL_LANG_ARABIC:
-                case Token.SPECIAL_LANG_BENGALI:
-                case Token.SPECIAL_LANG_CHINESE:
-                case Token.SPECIAL_LANG_DANISH:
-                case Token.SPECIAL_LANG_DUTCH:
-                case Token.SPECIAL_LANG_ENGLISH:
-                case Token.SPECIAL_LANG_FINNISH:
-                case Token.SPECIAL_LANG_FRENCH:
-                case Token.SPECIAL_LANG_GERMAN:
-                case Token.SPECIAL_LANG_GREEK:
-                case Token.SPECIAL_LANG_HEBREW:
-                case Token.SPECIAL_LANG_HINDI:
-                case Token.SPECIAL_LANG_INDONESIAN:
-                case Token.SPECIAL_LANG_ITALIAN:
-                case Token.SPECIAL_LANG_JAPANESE:
-                case Token.SPECIAL_LANG_KOREAN:
-                case Token.SPECIAL_LANG_MEXICAN:
-                case Token.SPECIAL_LANG_NORWEGIAN:
-                case Token.SPECIAL_LANG_POLISH:
-                case Token.SPECIAL_LANG_PORTUGUESE:
-                case Token.SPECIAL_LANG_RUSSIAN:
-                case Token.SPECIAL_LANG_SIMP_CHINESE:
-                case Token.SPECIAL_LANG_SPANISH:
-                case Token.SPECIAL_LANG_SWEDISH:
-                case Token.SPECIAL_LANG_TRAD_CHINESE:
-                case Token.SPECIAL_LANG_VIETNAMESE:
-                case Token.SPECIAL_ENUM:
+                case Token.defaultTkn:
+                case Token.firstLanguageTkn:
+                case Token.areTkn:
+                case Token.belTkn:
+                case Token.chsTkn:
+                case Token.csyTkn:
+                case Token.danTkn:
+                case Token.deaTkn:
+                case Token.desTkn:
+                case Token.deuTkn:
+                case Token.engTkn:
+                case Token.esnTkn:
+                case Token.etiTkn:
+                case Token.fraTkn:
+                case Token.itaTkn:
+                case Token.jpnTkn:
+                case Token.lthTkn:
+                case Token.lviTkn:
+                case Token.nldTkn:
+                case Token.norTkn:
+                case Token.plkTkn:
+                case Token.ptbTkn:
+                case Token.rusTkn:
+                case Token.sveTkn:
+                case Token.thaTkn:
+                case Token.zhhTkn:
                     if (EvalOn())
                     {
                         // After an old-style code pair, the next token must be a named language. A
                         // plain string or DEFAULT is rejected because the pair would then have
                         // nothing to qualify.
-                        if (haveOldLangCode && (_token == Token.textTkn || _token == Token.SPECIAL_DEFAULT))
+                        if (haveOldLangCode && (_token == Token.textTkn || _token == Token.defaultTkn))
                         {
                             SetError(ParserResources.AD_OLD_LANG_CODE_EXPECTED, GetTokenRange());
                         }
-                        else if (_token == Token.SPECIAL_DEFAULT)
+                        else if (_token == Token.defaultTkn)
                         {
                             SetCurLang(GetDfltLang());
                         }

@@ -292,9 +292,9 @@ namespace EvmeDex.Core.Assembler.Parsers
         }
 
         protected override Value ParaNumOperand() {
-            // Paragraph-number tokens are assumed to be consecutive from ParaFirst, so the token
+            // Paragraph-number tokens are assumed to be consecutive from paraNum1Tkn, so the token
             // offset indexes _paraNum.
-            Value val = new NumberValue(_paraNum[_token - Token.ParaFirst]);
+            Value val = new NumberValue(_paraNum[_token - Token.paraNum1Tkn]);
             GetNextToken(true);
 
             return val;

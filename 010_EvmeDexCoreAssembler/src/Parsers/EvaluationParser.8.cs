@@ -496,10 +496,10 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
     #region Variable Assignment
     private ValType ParseParaNumLValue(out int paraNumLevel)
     {
-        // The paragraph-number level is the token's offset from Token.ParaNumLValue, so the level
+        // The paragraph-number level is the token's offset from Token.paraNum1Tkn, so the level
         // tokens must stay contiguous and in order after it in the Token enum. Reordering them
         // would silently change which level gets assigned.
-        paraNumLevel = (int)_token - (int)Token.ParaNumLValue;
+        paraNumLevel = (int)_token - (int)Token.paraNum1Tkn;
         GetNextToken();
 
         return ValType.Number;
