@@ -105,11 +105,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// 2.
 			if (n < 0 || n > 7)
 			{
-				SetError(EvmeDex.Core.Assembler.Properties.Resources.BAD_2ND_PARAM_1, GetTokenRange(), token == Token.TOKEN_ROUND ? "ROUND" : "TRUNCATE");
+				SetError(EvmeDex.Core.Assembler.Properties.Resources.BAD_2ND_PARAM_1, GetTokenRange(), token == Token.roundTkn ? "ROUND" : "TRUNCATE");
 				return null;
 			}
 
-			return new NumberValue(Util.FudgeDouble(parameters.GetValParam(0).NumberVal().GetNumber().GetDouble(), n, token == Token.TOKEN_ROUND));
+			return new NumberValue(Util.FudgeDouble(parameters.GetValParam(0).NumberVal().GetNumber().GetDouble(), n, token == Token.roundTkn));
 		}
 
 

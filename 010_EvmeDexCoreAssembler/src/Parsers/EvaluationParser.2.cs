@@ -130,7 +130,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 // An INSERT field may end normally or with the repeat-info-table option; any other
                 // token means trailing text the parser did not understand.
-                if ((_token != Token.END_FIELD) && (_token != Token.OPTION_REPEAT_INFO_TBL))
+                if ((_token != Token.endOfSrcTkn) && (_token != Token.OPTION_REPEAT_INFO_TBL))
                 {
                     SetSyntaxError(ParserResources.DA_EXPECT_FIELD_END);
                     return;
@@ -282,7 +282,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 default:
                     // A field that ends straight after LANGUAGE reports a missing code; any other
                     // unexpected token reports a bad one.
-                    SetError(_token == Token.END_FIELD ? ParserResources.AD_MISSING_LANG_CODE : ParserResources.AD_BAD_LANG_CODE, GetTokenRange());
+                    SetError(_token == Token.endOfSrcTkn ? ParserResources.AD_MISSING_LANG_CODE : ParserResources.AD_BAD_LANG_CODE, GetTokenRange());
                     break;
             }
 

@@ -331,7 +331,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		private Value RoundFuncEval(CParameters parameters)
 		{
-			return RndOrTruncNumber(Token.RndToken, parameters);
+			return RndOrTruncNumber(Token.roundTkn, parameters);
 		}
 
 		/// <summary>
@@ -696,7 +696,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		private Value TruncateFuncEval(CParameters parameters)
 		{
-			return RndOrTruncNumber(Token.TruncToken, parameters);
+			return RndOrTruncNumber(Token.truncateTkn, parameters);
 		}
 		
 		private Value UnionFuncEval(CParameters parameters)
