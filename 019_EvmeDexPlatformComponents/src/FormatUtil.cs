@@ -696,14 +696,14 @@ namespace EvmeDex.Platform.Components {
 				double pos = 9;
 				double L0 = 0.1234567;
 				double pct = 1;
-				if ((nff & NumberFormatFlags.kDecThousandSeps) != 0 || (nff & NumberFormatFlags.kDecThousandSeps) == 0 && (nff & NumberFormatFlags.kDecABlankIfZero) != 0) {
+				if ((nff & NumberFormatFlags.NF_COMMA) != 0 || (nff & NumberFormatFlags.NF_COMMA) == 0 && (nff & NumberFormatFlags.NF_GT_1000) != 0) {
 					pos = 9999;
 				}
-				if ((nff & NumberFormatFlags.kDecNoLeadZero) != 0) {
+				if ((nff & NumberFormatFlags.NF_ZERO_DEC) != 0) {
 					L0 = 0;
 				}
-				if ((nff & NumberFormatFlags.kDecBlankIfZero) != 0) {
-					// The blank-if-zero flag here divides the sample by 100.
+				if ((nff & NumberFormatFlags.NF_PERCENT) != 0) {
+					// A percent format multiplies by 100, so the sample is divided by 100 first.
 					pct /= 100;
 				}
 

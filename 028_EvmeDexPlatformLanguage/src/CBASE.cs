@@ -1,10 +1,5 @@
 namespace EvmeDex.Platform.Language
 {
-	public delegate bool DECCARDPROC(out double num, string str, out int actLen, out bool ordinal, out char spaceChar, out int gender);
-	public delegate string ENCCARDPROC(double num, out string numStr, bool ordinal, char spaceChar, int gender, int country);
-	public delegate void GETORDSFXPROC(int val, out string buf);
-	public delegate int ISORDSFXPROC(int val, string buf);
-	public delegate void LOADSTRPROC(int id, out string s);
 	public enum LanguageCode
 	{
 		enu, eng, deu, dea, des, fra, esn, nld, ita, nor, sve, ara, ptb, csy, are, chs,
@@ -34,5 +29,4 @@ namespace EvmeDex.Platform.Language
 		NF_PERCENT = 8,
 		NF_GT_1000 = 16
 	}
-	public delegate string UPDATECURRENCYTOSINGULARPROC(double answerValue, string mergeText);
 }

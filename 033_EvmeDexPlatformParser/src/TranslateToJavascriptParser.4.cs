@@ -856,7 +856,7 @@ namespace EvmeDex.Platform.Parser
 			LanguageCode code = Lang.GetLanguage(langID);
 
 			// Convert the language ID into the canonical form if it's supported.
-			if (code != LanguageCode.Unknown)
+			if (code != LanguageCode.noLanguage)
 				langID = Lang.GetLangID(code);
 
 			_invStrm.Append("\"", langID, "\"");

@@ -720,7 +720,7 @@ namespace EvmeDex.Platform.Parser
                         // Separators and date format come from the language info only for ENU
                         // without an old code. Otherwise zero chars and null are passed unless the
                         // old code supplied separators.
-                        if (!oldFormatLang && newLang == LanguageCode.ENU)
+                        if (!oldFormatLang && newLang == LanguageCode.enu)
                         {
                             THOUSANDS_SEP = langInfo._thousandsSep;
                             DECIMAL_POINT = langInfo._decimalPoint;
@@ -729,7 +729,7 @@ namespace EvmeDex.Platform.Parser
 
                         // ENU keeps the id from its language info; other languages use their
                         // canonical id.
-                        LangCode = newLang != LanguageCode.ENU ? Lang.GetLangID(newLang) : langInfo._id;
+                        LangCode = newLang != LanguageCode.enu ? Lang.GetLangID(newLang) : langInfo._id;
                         EmitSetLng(LangCode, THOUSANDS_SEP, DECIMAL_POINT, DEFAULT_DATE_FORMAT);
 
                         GetNextToken(true);

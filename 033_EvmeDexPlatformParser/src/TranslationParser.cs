@@ -1809,7 +1809,7 @@ namespace EvmeDex.Platform.Parser
 
             if (Lang.TryGetLangInfo(locale, out LanguageCode langCode, out LangInfo langInfo))
             {
-                locale = langCode != LanguageCode.Custom ? Lang.GetLangID(langCode) : langInfo._id;
+                locale = langCode != LanguageCode.noLanguage ? Lang.GetLangID(langCode) : langInfo._id;
                 EmitPreference(name, locale);
                 return;
             }

@@ -181,7 +181,7 @@ namespace EvmeDex.Platform.Views.Developer
       FormatKind fmtKind = FormatInfo.GetFormatKind( CompMask.List );
       List<string> fmts = new List<string> { string.Empty }; // First item will always be blank
       fmts.AddRange( FormatInfo.GetUserFormats( fmtKind ) );
-      LangInfo userLang = Lang.GetLangInfo( LanguageCode.eLangUserInterface );
+      LangInfo userLang = Lang.GetLangInfo( LanguageCode.noLanguage );
       return fmts.Select( fmt => new FormatInfo( fmt, fmtKind, userLang ) ).ToList();
     }
     #endregion Private Members

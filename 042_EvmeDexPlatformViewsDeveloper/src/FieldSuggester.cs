@@ -1094,7 +1094,7 @@ namespace EvmeDex.Platform.Views.Developer {
         /// Format detection always uses en-US language info, whatever the template's language.
         /// </summary>
         bool SelectionMatchesDate(string text, out string format) {
-            LangInfo langInfo = Lang.GetLangInfo(LanguageCode.EN_US);
+            LangInfo langInfo = Lang.GetLangInfo(LanguageCode.enu);
             if(FormatUtil.TryParseDateFormat(text, langInfo, out format))
                 return true;
 
@@ -1121,7 +1121,7 @@ namespace EvmeDex.Platform.Views.Developer {
         }
 
         bool SelectionMatchesNumber(string text, out string format) {
-            LangInfo langInfo = Lang.GetLangInfo(LanguageCode.EN_US);
+            LangInfo langInfo = Lang.GetLangInfo(LanguageCode.enu);
             if(FormatUtil.TryParseNumberFormat(text, langInfo, out format))
                 return true;
 

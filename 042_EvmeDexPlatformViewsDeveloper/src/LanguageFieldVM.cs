@@ -77,7 +77,7 @@ namespace EvmeDex.Platform.Views.Developer
         private void LoadLanguages(IList<SupportedLanguageInfo> languages)
         {
             // Recognize a placeholder "select language" value
-            languages.Add(new SupportedLanguageInfo() { _code = LanguageCode.Unknown, _name = "<none>" });
+            languages.Add(new SupportedLanguageInfo() { _code = LanguageCode.noLanguage, _name = "<none>" });
 
             // Recognize choices for supported languages
             foreach (LanguageCode t in Lang.GetSupportedLanguages().OrderBy(lang => Lang.GetLangName( lang )))
@@ -99,7 +99,7 @@ namespace EvmeDex.Platform.Views.Developer
             }
 
             // Recognize a "DEFAULT" choice
-            languages.Add(new SupportedLanguageInfo() { _code = LanguageCode.Unknown, _name = "DEFAULT" });
+            languages.Add(new SupportedLanguageInfo() { _code = LanguageCode.noLanguage, _name = "DEFAULT" });
         }
 
         private void OnLanguageResolvedChoiceChanged(object sender, System.EventArgs args)
@@ -118,7 +118,7 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 // A known code matches by code. An unknown code can only be one of the
                 // placeholders, so it is matched by name, for example "DEFAULT".
-                if ((t != LanguageCode.Unknown && info._code == t) || (t == LanguageCode.Unknown && info._name == languageID))
+                if ((t != LanguageCode.noLanguage && info._code == t) || (t == LanguageCode.noLanguage && info._name == languageID))
                 {
                     return info;
                 }
@@ -161,7 +161,7 @@ namespace EvmeDex.Platform.Views.Developer
                     _language = value;
                     // The placeholders keep their display name as the choice, for example
                     // "DEFAULT"; real languages store the language ID.
-                    _languageProperty.Choice = (value._code == LanguageCode.Unknown) ? value._name : Lang.GetLangID(value._code);
+                    _languageProperty.Choice = (value._code == LanguageCode.noLanguage) ? value._name : Lang.GetLangID(value._code);
                     RaisePropertyChanged(nameof(Language));
 
                     // Insert is allowed only when a language is resolved, so a change of language

@@ -205,7 +205,7 @@ namespace EvmeDex.Platform.Views.Developer
             specialFormats.AddRange(FormatInfo.GetUserFormats(FormatKind.ListFormat));
 
             // Entries are always built with en_US language info, whatever the document's language.
-            var info = Lang.GetLangInfo(LanguageCode.en_US);
+            var info = Lang.GetLangInfo(LanguageCode.enu);
             return specialFormats.Select(fmt => new FormatInfo(fmt, FormatKind.ListFormat, info)).ToList();
         }
 

@@ -471,7 +471,7 @@ namespace EvmeDex.Platform.Views.Developer
 			FormatKind formatKind = FormatInfo.GetFormatKind(CompMask.Repeat);
 			List<string> repeatFormatStrings = new List<string>() { string.Empty };
 			repeatFormatStrings.AddRange(FormatInfo.GetUserFormats(formatKind));
-			LangInfo langInfo = Lang.GetLangInfo(LanguageCode.English);
+			LangInfo langInfo = Lang.GetLangInfo(LanguageCode.enu);
 
 			List<FormatInfo> repeatFormats = repeatFormatStrings.Select(fmt => new FormatInfo(fmt, formatKind, langInfo)).ToList();
 			return repeatFormats;

@@ -169,7 +169,7 @@ namespace EvmeDex.Platform.Views.Developer
             formatStrings.Add(string.Empty);
             if (formatKind != FormatKind.None)
                 formatStrings.AddRange(FormatInfo.GetUserFormats(formatKind));
-            LangInfo pFlang = Lang.GetLangInfo(LanguageCode.Unknown);
+            LangInfo pFlang = Lang.GetLangInfo(LanguageCode.noLanguage);
             return formatStrings.Select(fmt => new FormatInfo(fmt, formatKind, pFlang)).ToList();
         }
 

@@ -196,7 +196,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // An explicit language code takes precedence over the LangInfo stored on the language
             // descriptor.
-            LangInfo pLangInfo = (langDesc._languageCode != LanguageCode.Unset ? Lang.GetLangInfo(langDesc._languageCode) : langDesc._langInfo);
+            LangInfo pLangInfo = (langDesc._languageCode != LanguageCode.noLanguage ? Lang.GetLangInfo(langDesc._languageCode) : langDesc._langInfo);
             // An unresolved language stops formatting. The caller gets an empty string and an
             // error is posted at the current token.
             if (pLangInfo == null || !pLangInfo.IsValid())

@@ -966,7 +966,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 			// Create the language info
 
-			LangInfo pLang = lang != LanguageCode.NONE ? Lang.GetLangInfo(lang) : langInfo;
+			LangInfo pLang = lang != LanguageCode.noLanguage ? Lang.GetLangInfo(lang) : langInfo;
 
 			if (pLang == null || !pLang.IsValid())
 			{

@@ -319,17 +319,17 @@ namespace EvmeDex.Core.Assembler.Parsers
             var cLangDesc = GetCurLang();
             // The language ID comes from the known language code first, then from the custom
             // language info, and falls back to US English when neither is set.
-            return new TextValue((cLangDesc._languageCode != LanguageCode.Unknown)
+            return new TextValue((cLangDesc._languageCode != LanguageCode.noLanguage)
                                         ? Lang.GetLangID(cLangDesc._languageCode)
                                         : (cLangDesc._langInfo != null) ? cLangDesc._langInfo._id: 
-                                        Lang.GetLangID(LanguageCode.EnglishUS)) ;
+                                        Lang.GetLangID(LanguageCode.enu)) ;
         }
 
         protected override Value LanguageCodeOperand() {
             string s = GetTokenText();
             LanguageCode l = Lang.GetLanguage(s);
             // An unrecognised code is kept as the literal token text instead of causing an error.
-            if (l != LanguageCode.Unknown)
+            if (l != LanguageCode.noLanguage)
                 s = Lang.GetLangID(l);
             Value result = new TextValue(s);
             GetNextToken(true);

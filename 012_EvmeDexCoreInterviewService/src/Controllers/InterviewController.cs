@@ -559,7 +559,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 					timedEvent.Complete(new LogEventProperty("QueueState", queueResult.QueueState));
 					// Metrics are tracked after the response is built. A failure here is caught by
 					// the general handler and turns the call into a 500.
-					await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/finishcurrentinterview", AssembledDocumentFormat.None.ToString(), queueResult.QueueState.ToString());
+					await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/finishcurrentinterview", AssembledDocumentFormat.Unknown.ToString(), queueResult.QueueState.ToString());
 					return Ok(finishInterviewResponse);
 				}
 				catch (InvalidStateException ex)
@@ -602,7 +602,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 
 				var finishInterviewResponse = QueueResultToFinishResponse(sessionID, queueResult);
 
-				await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/continuenextinterview", AssembledDocumentFormat.None.ToString(), queueResult.QueueState.ToString());
+				await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/continuenextinterview", AssembledDocumentFormat.Unknown.ToString(), queueResult.QueueState.ToString());
 				return Ok(finishInterviewResponse);
 			}
 			catch (InvalidStateException ex)
@@ -646,7 +646,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 
 				var finishInterviewResponse = QueueResultToFinishResponse(sessionID, queueResult);
 
-				await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/returntointerview", AssembledDocumentFormat.None.ToString(), queueResult.QueueState.ToString());
+				await Metrics.Tracker.TrackEventAsync(Request, "post_ipi/session/{sessionID}/returntointerview", AssembledDocumentFormat.Unknown.ToString(), queueResult.QueueState.ToString());
 				return Ok(finishInterviewResponse);
 			}
 			catch (InvalidStateException ex)

@@ -445,7 +445,7 @@ namespace EvmeDex.Platform.Import
             // The date detection setting picks the language: "Day Month Year" (ignoring case)
             // selects UK English, and any other value, including the "Month Day Year" default,
             // selects US English.
-            LangInfo langInfo = Lang.GetLangInfo(string.Equals(Util.GetHD11RegString("Interview", "Date Detection", "Month Day Year"), "Day Month Year", StringComparison.OrdinalIgnoreCase) ? LanguageCode.English_UK : LanguageCode.English_US);
+            LangInfo langInfo = Lang.GetLangInfo(string.Equals(Util.GetHD11RegString("Interview", "Date Detection", "Month Day Year"), "Day Month Year", StringComparison.OrdinalIgnoreCase) ? LanguageCode.eng : LanguageCode.enu);
             // With no language info the raw sample strings are returned, so matching falls back to
             // exact text comparison.
             if (langInfo == null)

@@ -772,11 +772,11 @@ namespace EvmeDex.Platform.Parser.Fields
                 LanguageCode lang = Lang.GetLanguage(langCode);
                 // After a separator literal, the old language ID form is used, except for
                 // Esperanto.
-                if (genNumberFormat && lang != LanguageCode.Esperanto)
+                if (genNumberFormat && lang != LanguageCode.noLanguage)
                 {
                     langCode = Lang.GetOldLangID(lang);
                 }
-                else if (lang == LanguageCode.Esperanto || langCode != Lang.GetOldLangID(lang))
+                else if (lang == LanguageCode.noLanguage || langCode != Lang.GetOldLangID(lang))
                 {
                     // Codes that differ from their old ID form, and Esperanto, are written in
                     // quotes.

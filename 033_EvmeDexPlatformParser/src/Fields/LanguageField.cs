@@ -104,7 +104,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			// A lookup result of DEFAULT counts as unsupported unless the trimmed code is
 			// literally DEFAULT.
-			if (Lang.GetLanguage(lc) == global::EvmeDex.Platform.Language.LanguageCode.DEFAULT && lc != "DEFAULT")
+			if (Lang.GetLanguage(lc) == global::EvmeDex.Platform.Language.LanguageCode.noLanguage && lc != "DEFAULT")
 			{
 				SetLastError("The language code \"" + lc + "\" is not supported.");
 				return false;

@@ -207,7 +207,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				formats.AddRange(FormatInfo.GetUserFormats(formatKind));
 			// Format samples are always built with English language info, whatever language the
 			// component uses.
-			var langInfo = Lang.GetLangInfo(EvmeDex.Platform.Language.LanguageCode.EN);
+			var langInfo = Lang.GetLangInfo(EvmeDex.Platform.Language.LanguageCode.enu);
 			return formats.Select(fmt => new FormatInfo(fmt, formatKind, langInfo)).ToList();
 		}
 
