@@ -164,7 +164,7 @@ namespace EvmeDex.Platform.Language
 				return LetterCase.Upper;
 			if (letters.Length == 0 || !char.IsUpper(letters[0]))
 				return LetterCase.Lower;
-			var words = text.Split(new[] { ' ', '-' }, StringSplitOptions.RemoveEmptyEntries).Where(w => char.IsLetter(w[0])).ToArray();
+			var words = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(w => char.IsLetter(w[0])).ToArray();
 			return words.Length > 1 && words.All(w => char.IsUpper(w[0])) ? LetterCase.Title : LetterCase.Capitalized;
 		}
 
@@ -179,7 +179,7 @@ namespace EvmeDex.Platform.Language
 				case LetterCase.Title:
 					var sb = new StringBuilder(text);
 					for (int i = 0; i < sb.Length; i++)
-						if (i == 0 || sb[i - 1] == ' ' || sb[i - 1] == '-')
+						if (i == 0 || sb[i - 1] == ' ')
 							sb[i] = char.ToUpperInvariant(sb[i]);
 					return sb.ToString();
 				default:

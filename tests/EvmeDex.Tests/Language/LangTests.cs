@@ -97,5 +97,42 @@ namespace EvmeDex.Tests.Language
 			Assert.True(Lang.IsOldLangaugeCode("nld"));
 			Assert.False(Lang.IsOldLangaugeCode("nl-NL"));
 		}
-	}
+	
+		[Theory]
+		[InlineData(LanguageCode.enu, "Nine", 1234, "One thousand two hundred thirty-four")]
+		[InlineData(LanguageCode.eng, "nine", 1234, "one thousand two hundred and thirty-four")]
+		[InlineData(LanguageCode.enu, "NINTH", 22, "TWENTY-SECOND")]
+		[InlineData(LanguageCode.enu, "Nine Thousand", 2005, "Two Thousand Five")]
+		[InlineData(LanguageCode.enu, "NONE", 0, "NONE")]
+		public void NumbersInWords_ComeFromTheLanguageModule(LanguageCode language, string example, double value, string expected)
+		{
+			LangInfo langInfo = Lang.GetLangInfo(language);
+			NumberFormatFlags flags = 0;
+			int gender = 0;
+			Assert.True(Lang.ExtractNumberFormat(example, out string format, ref flags, langInfo, ref gender));
+			Lang.FormatNumber(format, value, out string result, langInfo, gender, '\0', '\0');
+			Assert.Equal(expected, result);
+		}
+
+		[Fact]
+		public void LanguageInfo_GivesTheLanguagesDateOrderAndSeparators()
+		{
+			LangInfo uk = Lang.GetLangInfo(LanguageCode.eng);
+			DateTime? date = null;
+			Assert.True(Lang.DecodeDate("3/6/1990", uk, ref date, null));
+			Assert.Equal(new DateTime(1990, 6, 3), date);
+			Assert.True(Lang.DecodeDate("6/3/1990", Lang.GetLangInfo(LanguageCode.enu), ref date, null));
+			Assert.Equal(new DateTime(1990, 6, 3), date);
+
+			LangInfo french = Lang.GetLangInfo(LanguageCode.fra);
+			Lang.FormatDate("d mmmm yyyy", new DateTime(1990, 6, 3), out string frenchDate, french, 0);
+			Assert.Equal("3 juin 1990", frenchDate);
+
+			Assert.Null(Lang.GetLangInfo(LanguageCode.jpn));
+			Assert.False(Lang.TryGetLangInfo("not a language", out _, out _));
+			Assert.True(Lang.TryGetLangInfo("en-AU", out LanguageCode custom, out LangInfo australian));
+			Assert.Equal(LanguageCode.noLanguage, custom);
+			Assert.Equal("en-AU", australian._id);
+		}
+}
 }

@@ -97,5 +97,17 @@ namespace EvmeDex.Tests.Platform
 			Assert.StartsWith("Workspace folder path is longer than 230 (231)", message);
 			Assert.True(AuthorWorkspaceUtilities.IsWorkspaceFolderPathValid(tooLong.Substring(0, 230), out _));
 		}
-	}
+	
+		[Fact]
+		public void WorkspaceLocation_MustBeARootedFolderBelowTheRoot()
+		{
+			Assert.True(AuthorWorkspaceUtilities.ValidateWorkspaceFolder(_root, out string message));
+			Assert.False(AuthorWorkspaceUtilities.ValidateWorkspaceFolder("", out message));
+			Assert.Equal("A folder path is required.", message);
+			Assert.False(AuthorWorkspaceUtilities.ValidateWorkspaceFolder("relative" + Path.DirectorySeparatorChar + "ws", out message));
+			Assert.Contains("is either not rooted or otherwise invalid", message);
+			Assert.False(AuthorWorkspaceUtilities.ValidateWorkspaceFolder(Path.GetPathRoot(_root), out message));
+			Assert.Contains("cannot be just a drive letter", message);
+		}
+}
 }
