@@ -121,7 +121,14 @@ namespace Microsoft.Xaml.Behaviors
 
 		protected virtual void OnEvent(EventArgs eventArgs) => InvokeActions(eventArgs);
 
-		static void OnSourceObjectChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => ((EventTriggerBase)d).HookSource();
+		static void OnSourceObjectChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => ((EventTriggerBase)d).OnEventSourceChanged();
+
+		/// <summary>Listens anew when the source or the event name changes after the trigger was attached.</summary>
+		protected void OnEventSourceChanged()
+		{
+			if (AssociatedObject != null)
+				HookSource();
+		}
 
 		protected override void OnAttached()
 		{
@@ -166,7 +173,7 @@ namespace Microsoft.Xaml.Behaviors
 	public class EventTrigger : EventTriggerBase
 	{
 		public static readonly DependencyProperty EventNameProperty =
-			DependencyProperty.Register(nameof(EventName), typeof(string), typeof(EventTrigger), new PropertyMetadata("Loaded"));
+			DependencyProperty.Register(nameof(EventName), typeof(string), typeof(EventTrigger), new PropertyMetadata("Loaded", (d, e) => ((EventTrigger)d).OnEventSourceChanged()));
 
 		public EventTrigger()
 		{
