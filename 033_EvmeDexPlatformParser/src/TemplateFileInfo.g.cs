@@ -270,17 +270,6 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		void Finished(string msg);
 	}
-	public interface IFunctionDef {
-		int GetNumParams();
-		string GetParamName(int paramIndex);
-		ParameterDef GetParamDef(int paramIndex);
-		bool AllowUnans();
-		ValType GetResType();
-		int GetResBasedOnParamIndex();
-		ValType GetResTypeBasedOnRefParamType(ValType paramType);
-		ValType GetResTypeBasedOnValParamTypes(ValType[] paramTypes);
-		bool IsIntrinsic();
-	}
 	public interface ITemplateReferences<T> : IEquatable<T>
 	{
 		string TemplateFilePath { get; }

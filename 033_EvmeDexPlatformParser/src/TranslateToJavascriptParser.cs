@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.Parser
     // =====================================================================================
     // TranslateToJavascriptParser: translates EvmeDex Platform templates for use in the browser
 
-    public class TranslateToJavascriptParser : TranslationParser
+    public partial class TranslateToJavascriptParser : TranslationParser
     {
         public TranslateToJavascriptParser()
             :

@@ -194,7 +194,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			Component comp = collection.FindComponent(ComponentName, CompMask.AllComps);
 			if (comp == null)
 			{
-				SetLastError(string.Format(COMPONENT_NOT_FOUND, ComponentName));
+				SetLastError(string.Format(Properties.Resources.COMPONENT_NOT_FOUND, ComponentName));
 				return false;
 			}
 
@@ -213,7 +213,7 @@ namespace EvmeDex.Platform.Parser.Fields
 				comp = collection.FindComponent(SortByComponentName1, CompMask.AllComps);
 				if (comp == null)
 				{
-					SetLastError(string.Format(COMPONENT_NOT_FOUND, SortByComponentName1));
+					SetLastError(string.Format(Properties.Resources.COMPONENT_NOT_FOUND, SortByComponentName1));
 					return false;
 				}
 			}
@@ -223,7 +223,7 @@ namespace EvmeDex.Platform.Parser.Fields
 				comp = collection.FindComponent(SortByComponentName2, CompMask.AllComps);
 				if (comp == null)
 				{
-					SetLastError(string.Format(COMPONENT_NOT_FOUND, SortByComponentName2));
+					SetLastError(string.Format(Properties.Resources.COMPONENT_NOT_FOUND, SortByComponentName2));
 					return false;
 				}
 			}
@@ -234,7 +234,7 @@ namespace EvmeDex.Platform.Parser.Fields
 				comp = collection.FindComponent(FilterByComponentName, CompMask.AllComps);
 				if (comp == null)
 				{
-					SetLastError(string.Format(COMPONENT_NOT_FOUND, FilterByComponentName));
+					SetLastError(string.Format(Properties.Resources.COMPONENT_NOT_FOUND, FilterByComponentName));
 					return false;
 				}
 

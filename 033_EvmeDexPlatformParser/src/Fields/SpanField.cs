@@ -54,7 +54,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			Component comp = collection.FindComponent(ComponentName, CompMask.AllComps);
 			if (comp == null)
 			{
-				SetLastError(string.Format(COMPONENT_NOT_FOUND, ComponentName));
+				SetLastError(string.Format(Properties.Resources.COMPONENT_NOT_FOUND, ComponentName));
 
 				return false;
 			}

@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			Component comp = collection.FindComponent(VariableName, CompMask.AllComps);
 			if (comp == null)
 			{
-				SetLastError(string.Format(COMPONENT_NOT_FOUND, VariableName));
+				SetLastError(string.Format(Properties.Resources.COMPONENT_NOT_FOUND, VariableName));
 				return false;
 			}
 

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace EvmeDex.Platform.Parser.Manifest
+{
+	/// <summary>
+	/// The templates of a package: the main template and the others it brings along.
+	/// </summary>
+	public class PackageManifest
+	{
+		public TemplateInfo MainTemplate { get; set; }
+		public List<TemplateInfo> OtherTemplates { get; set; } = new List<TemplateInfo>();
+	}
+}
