@@ -644,9 +644,9 @@ namespace EvmeDex.Platform.Parser
 		public bool IsComponentItem()
 		{
 			// This range test relies on declaration order in ParseItemType. Every component item
-			// type must lie between CalcLibraryItem and TextMultipleChoiceListItem, and no other
+			// type must lie between FirstCompLibItem and LastCompLibItem, and no other
 			// type may fall inside that range.
-			return ((ParseItemType >= ParseItemType.CalcLibraryItem) && (ParseItemType <= ParseItemType.TextMultipleChoiceListItem));
+			return ((ParseItemType >= ParseItemType.FirstCompLibItem) && (ParseItemType <= ParseItemType.LastCompLibItem));
 		}
 
 		/// <summary>

@@ -3407,8 +3407,7 @@ namespace EvmeDex.Platform.Parser
 			int cContexts = GetParseContextStackDepth();
 			return ((cContexts > 1) ||
 					((cContexts == 1) &&
-					(GetTopParseContext().ContextType != ParseContextType.Text &&
-					GetTopParseContext().ContextType != ParseContextType.Undefined)));
+					GetTopParseContext().ContextType != ParseContextType.Text));
 		}
 
 		protected bool IsOnParseContextStack(ParseContext parseContext)

@@ -766,8 +766,8 @@ namespace EvmeDex.Platform.Parser
 
             // Create the field kind
             FieldKind fieldKind =
-                component.CompType == CompType.Dialog ? FieldKind.Dialog
-                : FieldKind.Interview;
+                component.CompType == CompType.Dialog ? FieldKind.Ask
+                : FieldKind.Merge;
 
             //Craete js code string
 

@@ -16,7 +16,7 @@ namespace EvmeDex.Platform.Parser
 
         public string EmittedInterview { get; set; } = string.Empty;
 
-        public IVarCollection VarCollection { get; } = EvmeDex.Platform.Language.DummyVarCollection.Create();
+        public IVarCollection VarCollection { get; } = DummyVarCollection.Create();
 
         public HashSet<TargetComponentLibrary> TemplateToComponentRefs { get; } = new();
 

@@ -936,8 +936,8 @@ namespace EvmeDex.Platform.Parser.Fields
 				// The sign is required. The number is stored as a percent change in that
 				// direction.
 				var fontSizeChangeDirection = token == Token.Plus
-					? FontSizeChangeDirection.Plus
-					: FontSizeChangeDirection.Minus;
+					? FontSizeChangeDirection.Increase
+					: FontSizeChangeDirection.Decrease;
 				token = tools._scanner.GetToken(true);
 				if (token == Token.IntegerLiteral || token == Token.FloatLiteral)
 				{

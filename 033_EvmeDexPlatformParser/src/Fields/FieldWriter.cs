@@ -822,12 +822,12 @@ namespace EvmeDex.Platform.Parser.Fields
         }
 
         /// <summary>
-        /// Example: Bigger with 20 writes ".z +20". Any direction other than Bigger writes '-'.
+        /// Example: Increase with 20 writes ".z +20". Any direction other than Increase writes '-'.
         /// </summary>
         private static void WriteFontSizeBeginMarkerField(FontSizeBeginMarkerField field, StringBuilder fieldText)
         {
             fieldText.Append(".z ");
-            fieldText.Append(field.FontSizeChangeDirection == FontSizeChangeDirection.Bigger ? '+' : '-');
+            fieldText.Append(field.FontSizeChangeDirection == FontSizeChangeDirection.Increase ? '+' : '-');
             fieldText.Append(field.FontSizePercentChange.ToString());
         }
 

@@ -1,4 +1,3 @@
-using EvmeDex.Platform.Parser.Parsing;
 
 namespace EvmeDex.Platform.Parser.Fields
 {
