@@ -43,9 +43,9 @@ namespace EvmeDex.Core.Assembler
                 // through to the final null with no error set.
                 switch (tmplParseItem.ParseItemType)
                 {
-                    case ParseItemType.text:
+                    case ParseItemType.TextTmplItem:
                         return _formProcFactory.CreateTextFormProc(tmplParseItem.PhysicalTmplFilePath, formProcMode, tmplParseItem.GetTmplFileType());
-                    case ParseItemType.graphic:
+                    case ParseItemType.GraphicTmplItem:
                         // A graphic item must be a GraphicTmplParseItem, because its session is
                         // passed to the factory; another subclass would throw an
                         // InvalidCastException, which the catch turns into an error.

@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 var textTemplateStackEntry = (ComponentTextParserStackEntry)parserStackEntry;
                 // Hack: We can represent a template variable (and template property) with a ComponentTextParserStackEntry
-                if (textTemplateStackEntry.ComponentPropertyId == CompPropID.Vars)
+                if (textTemplateStackEntry.ComponentPropertyId == CompPropID.PRTmplProp)
                 {
                     // This code is in a component The item is in the Template Properties.
                     //

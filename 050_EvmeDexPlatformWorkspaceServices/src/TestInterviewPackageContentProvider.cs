@@ -51,7 +51,7 @@ namespace EvmeDex.Platform.WorkspaceServices {
 
             // The manifest is read with the Basic flags only, which is enough for the target
             // interview version.
-            TemplateManifest man = await GetDeserializedTemplateManifestAsync(mainTemplateId, mainTemplateId.TemplateFileName, ManifestReadFlags.Basic);
+            TemplateManifest man = await GetDeserializedTemplateManifestAsync(mainTemplateId, mainTemplateId.TemplateFileName, ManifestReadFlags.ReadTemplateInfo);
 
             return (
                     mainTemplateId.TemplateFileName,
@@ -72,7 +72,7 @@ namespace EvmeDex.Platform.WorkspaceServices {
         public async Task<string> GetTemplateTitleAsync(TestMainTemplatePath mainTemplateId, string templateFileName) {
             if (mainTemplateId == null) throw new ArgumentNullException(nameof(mainTemplateId));
             if (templateFileName == null) throw new ArgumentNullException(nameof(templateFileName));
-            TemplateManifest manifest = await GetDeserializedTemplateManifestAsync(mainTemplateId, templateFileName, ManifestReadFlags.Basic);
+            TemplateManifest manifest = await GetDeserializedTemplateManifestAsync(mainTemplateId, templateFileName, ManifestReadFlags.ReadTemplateInfo);
             return manifest.Title;
         }
 

@@ -386,7 +386,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						// overwritten.
 						LocalValues saveVal = _localVals;
 						_localVals = cv.HasLocalVars() ? new LocalValues(cv) : null;
-						filterVal = Script(cv, ParsePurposeType.PURPOSE_Condition);
+						filterVal = Script(cv, ParsePurposeType.FilterComputationScript);
 						_localVals = saveVal;
 					}
 					else

@@ -66,7 +66,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				{
 					ParseContext pc = GetTopParseContext();
 					// Only a computation text context counts unanswered merges.
-					if (pc != null && pc.ContextType == ParseContextType.Comp_Text_Parse_Context)
+					if (pc != null && pc.ContextType == ParseContextType.ComponentText)
 					{
 						((CompTextParseContext)pc).IncrementUnansMergeCount();
 					}

@@ -164,7 +164,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         // A failed initialize or push stops the insert with the error recorded. InsertTemplate
         // runs only when both succeed.
         if (!tpi.Initialize()) { SetError(tpi.GetLastError(), GetTokenRange()); return; }
-        if (!PushInsert(tpi, ParsePurposeType.parsePurposeAssemble)) return;
+        if (!PushInsert(tpi, ParsePurposeType.DocumentAssemble)) return;
 
         InsertTemplate(tpi, insertOptions);
       }

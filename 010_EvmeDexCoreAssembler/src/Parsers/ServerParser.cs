@@ -104,7 +104,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     _assembleUsingMarkup = true;
             }
 
-            bool bRet = ParseItem(parseItem, answerSet, modifiedTextCache, ParsePurposeType.None);
+            bool bRet = ParseItem(parseItem, answerSet, modifiedTextCache, ParsePurposeType.UndefinedPurpose);
 
             if (bRet)
             {
@@ -206,7 +206,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             _localVals = cv.HasParameters() || cv.HasLocalVars() ? new LocalValues(cv, true) : null;
                             try
                             {
-                                value = Script(cv, ParsePurposeType.Comp);
+                                value = Script(cv, ParsePurposeType.ComputationScript);
                             }
                             catch(EVMEDEX_DIVZERO)
                             {
@@ -280,7 +280,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                         _localVals = cv.HasParameters() || cv.HasLocalVars() ? new LocalValues(cv, true) : null;
                                         try
                                         {
-                                            value = Script(cv, ParsePurposeType.Comp);
+                                            value = Script(cv, ParsePurposeType.ComputationScript);
                                         }
                                         catch (EVMEDEX_DIVZERO)
                                         {
@@ -331,7 +331,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         }
 
         // event handling methods
-        protected override void OnParseCompItem(Component comp, ParsePurposeType parsePurpose = ParsePurposeType.None)
+        protected override void OnParseCompItem(Component comp, ParsePurposeType parsePurpose = ParsePurposeType.UndefinedPurpose)
         {
             // Only computations are passed in here, so the cast assumes the caller never sends
             // another component type.
@@ -514,7 +514,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
 
             // If the push fails, the inserted item is dropped without recording its path.
-            if (!PushInsert(cpParseItem, ParsePurposeType.None))
+            if (!PushInsert(cpParseItem, ParsePurposeType.UndefinedPurpose))
             {
                 cpParseItem = null;
                 return;

@@ -262,7 +262,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 						// Populate UnansweredVariables and Answers with active variables and associated answers used by the current interview template
 
 						// Visit template manifests visiting current template and dependent subtemplates
-						var manifestVisitor = new TemplateManifestVisitor(templateContentProvider, ManifestReadFlags.VariableAnswers | ManifestReadFlags.DependentSubtemplates);
+						var manifestVisitor = new TemplateManifestVisitor(templateContentProvider, ManifestReadFlags.ReadVariables | ManifestReadFlags.ReadDependencies);
 						// The manifests cover the current template and its dependent subtemplates.
 						// The emitted answers follow their variable order.
 						var manifests = await manifestVisitor.VisitManifestsRecursiveAsync(session.CurrentInterviewTemplate, cancellationToken);

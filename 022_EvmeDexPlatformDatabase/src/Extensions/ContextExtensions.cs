@@ -113,9 +113,9 @@ namespace EvmeDex.Platform.Database.Extensions
 
             await ProccessDependentFiles(context, templateDTO, template, templateInDb, cancellation);
 
-            // Component references and component dependencies are built only for CACHE metadata.
+            // Component references and component dependencies are built only for metadata from the parser.
             // For other sources these collections stay empty.
-            if(templateDTO.MetadataSource == TranslationMetadataSource.CACHE)
+            if(templateDTO.MetadataSource == TranslationMetadataSource.Parser)
             {
                 await ProcessComponentReferences(context, templateDTO, template, cancellation);
                 await ProcessComponentDependencies(context, templateDTO, template, cancellation);

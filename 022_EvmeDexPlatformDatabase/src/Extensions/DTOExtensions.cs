@@ -54,7 +54,7 @@ namespace EvmeDex.Platform.Database.Extensions
             // ToTemplateInfoDTO applies.
             var metaData = new TranslationMetadataDTO
             {
-                MetadataSource = TranslationMetadataSource.TrackingDatabase,
+                MetadataSource = TranslationMetadataSource.Database,
                 TemplateFilePath = Path.Combine(workspaceFolderPath, template.FileName),
                 TemplateId = template.TemplateId,
                 Title = template.Title,

@@ -1040,50 +1040,47 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			switch (propertyID)
 			{
-				case CompPropID.cidTitle:
+				case CompPropID.TitleText:
 					return "Title";
-				case CompPropID.cidPrompt:
+				case CompPropID.PromptText:
 					return "Prompt";
-				case CompPropID.cidText:
+				case CompPropID.DIItemText:
 					return "Text";
-				case CompPropID.cidRepeatButtonText:
+				case CompPropID.DIRepeatTitleText:
 					return "RepeatTitle";
-				case CompPropID.cidAddIterationButtonText:
+				case CompPropID.DIAddIterationButtonText:
 					return "AddIterationButtonText";
-				case CompPropID.cidImageFileName:
+				case CompPropID.DEImageFile:
 					return "ImageFile";
-				case CompPropID.cidImageVarValName:
+				case CompPropID.DEComputedVariableName:
 					return "ComputedVariableName";
-				case CompPropID.cidAssocVar:
+				case CompPropID.DEInterviewEventVariableName:
 					return "VariableName";
-				case CompPropID.cidLink:
+				case CompPropID.DEUrl:
 					return "Url";
-				case CompPropID.cidName:
+				case CompPropID.CompName:
 					return "Name";
-				case CompPropID.cidOptionSrc:
+				case CompPropID.SVOptSrc:
 					return "OptionSource";
-				case CompPropID.cidOptionDisplayCol:
+				case CompPropID.SVDspCol:
 					return "DisplayColumn";
-				case CompPropID.cidSuggestionSrc:
+				case CompPropID.TVAnsSrc:
 					return "AnswerSuggestionSourceName";
-				case CompPropID.cidSuggestionColumn:
+				case CompPropID.TVAnsSrcCol:
 					return "AnswerSuggestionSourceColumn";
-				case CompPropID.cidParameters:
+				case CompPropID.ParamName:
 					return "Parameters";
-				case CompPropID.cidLocalVars:
+				case CompPropID.LocalVarName:
 					return "LocalVars";
-				case CompPropID.cidRecordFieldName:
-				case CompPropID.cidRecordFieldPrompt:
-				case CompPropID.cidRecordFieldType:
-				case CompPropID.cidRecordFieldValueType:
-				case CompPropID.cidRecordFieldDefault:
+				case CompPropID.RecFldNames:
+				case CompPropID.RecFldName:
 					return "RecordFieldDef.Name";
-				case CompPropID.cidHeaderRow:
-				case CompPropID.cidDataRow:
+				case CompPropID.FixTblColumns:
+				case CompPropID.FixTblData:
 					return "Cells";
-				case CompPropID.cidChoices:
+				case CompPropID.MCOptionPromptText:
 					return "Choices";
-				case CompPropID.cidDefaultMergeList:
+				case CompPropID.MCDefaultMergeList:
 					return "DefaultMergeList";
 				default:
 					// Unlisted IDs fall back to the enum member name.
