@@ -19,6 +19,9 @@ namespace EvmeDex.Platform.Parser
 		PublisherMapFile,
 		UserMapFile,
 		AdditionalTemplate,
-		AdditionalFile
+		AdditionalFile,
+		// Files generated for a template: its JavaScript interview and its template manifest.
+		Interview,
+		Manifest
 	}
 }

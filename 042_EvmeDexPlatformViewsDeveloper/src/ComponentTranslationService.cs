@@ -297,7 +297,7 @@ namespace EvmeDex.Platform.Views.Developer
             if (testFilePath == null) throw new ArgumentNullException(nameof(testFilePath));
             if (string.IsNullOrWhiteSpace(testFilePath)) throw new ArgumentException("Test file path cannot be white space.", nameof(testFilePath));
 
-            yield return new FileDependency(GetInterviewFilePath(testFilePath), FileDependencyType.InterviewJS);
+            yield return new FileDependency(GetInterviewFilePath(testFilePath), FileDependencyType.Interview);
             yield return new FileDependency(GetManifestFilePath(testFilePath), FileDependencyType.Manifest);
         }
         #endregion

@@ -726,7 +726,7 @@ namespace EvmeDex.Platform.Views.Developer
                 ManifestFilePath = IncrementalTemplateTranslator.GetManifestFilePath(FilePath, generatedFilesPath, false);
                 GeneratedFiles = ImmutableArray.Create(
                     new FileDependency(InterviewFilePath, FileDependencyType.Interview),
-                    new FileDependency(ManifestFilePath, FileDependencyType.Json));
+                    new FileDependency(ManifestFilePath, FileDependencyType.Manifest));
             }
 
             #region IDisposable support

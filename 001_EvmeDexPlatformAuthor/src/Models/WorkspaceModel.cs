@@ -1158,7 +1158,7 @@ namespace EvmeDex.Platform.Author.Models {
 							filePath, importReportLog, conversionReport, dependencies, alreadyProcessedFiles);
 					if (!String.IsNullOrEmpty(destinationTemplatePath) && File.Exists(destinationTemplatePath)) {
 						var generatedFilesPath = AuthorWorkspaceUtilities.GetGeneratedFilesPath(Path.GetDirectoryName(destinationTemplatePath));
-						var translator = new IncrementalTemplateTranslator(IncrementalTranslationOptions.DoNotIncludePartiallyTranslatedTemplate, generatedFilesPath);
+						var translator = new IncrementalTemplateTranslator(IncrementalTranslationOptions.NoTranslationOptions, generatedFilesPath);
 						return (await translator.TranslateTemplateAsync(destinationTemplatePath) as TranslationMetadata);
 					}
 					return null;
