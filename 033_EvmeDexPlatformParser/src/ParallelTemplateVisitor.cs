@@ -27,7 +27,7 @@ namespace EvmeDex.Platform.Parser
 			// like the cache.
 			if (initialTemplateMetadata != null) { _initialTemplateMetadataDict = ImmutableDictionary.CreateRange(StringComparer.OrdinalIgnoreCase, initialTemplateMetadata); }
 			_templateMetadataCache = new Utility.AsyncCacheExt<string, TMetadata, TProgress>(comparer: StringComparer.OrdinalIgnoreCase, 
-				valueFactoryAsync: GetTemplateMetadataAsync);
+				valueFactory: GetTemplateMetadataAsync);
 		}
 
 		protected Task<TMetadata> VisitTemplateAsync(

@@ -241,7 +241,7 @@ namespace EvmeDex.Platform.Parser {
                 ITextFormProc textFormProc =
                     (ITextFormProc)formProcFactory.CreateTextTemplateFieldFormProc(templateType, templateFields);
 
-                parseItem = new TextTmplParseItem(templateFilePath, this, textFormProc, builtInAsm: null, contentFile: null);
+                parseItem = new TextTmplParseItem(templateFilePath, this, textFormProc);
             }
             else {
                 throw new TemplateTranslationException($"Unsupported file type '{templateType}'");
