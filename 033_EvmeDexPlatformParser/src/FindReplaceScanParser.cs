@@ -159,7 +159,7 @@ namespace EvmeDex.Platform.Parser
 				else
 				{
 					// requested parent comp name was not found
-					SetError("Unsupported parent component type");
+					SetError("Unsupported parent component type", NO_SCANNER_POS);
 					return false;
 				}
 			}
@@ -731,7 +731,7 @@ namespace EvmeDex.Platform.Parser
 						}
 						else
 						{
-							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, tmp, qual, null, useFormatComponents));
+							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, tmp, qual, null, useFormatComponents), CompMask.M_ALL_COMPONENTS);
 						}
 					}
 					else if (!processingFormatTokens && _scriptComp != null && InScriptParseContext() && _scriptComp.IsLocalName(mergeField, out bool isParam, out int locIndex))
@@ -758,7 +758,7 @@ namespace EvmeDex.Platform.Parser
 						}
 						else if (_optSrcComp is Platform.Components.Dialog)
 						{
-							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents));
+							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents), CompMask.M_ALL_COMPONENTS);
 						}
 					}
 					else if (_scriptComp != null && InScriptParseContext() && _scriptComp.IsLocalName(mergeField, out var _, out var _)
@@ -770,7 +770,7 @@ namespace EvmeDex.Platform.Parser
 					{
 						// Tokens in the format are component references, but we don't care about the global list variable used
 						// when a MC list variable is the qualifier
-						ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents));
+						ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents), CompMask.M_ALL_COMPONENTS);
 					}
 					else
 					{
@@ -840,7 +840,7 @@ namespace EvmeDex.Platform.Parser
 			{
 				if (!_mcRefUpdater.OnEnd(out string errMsg))
 				{
-					SetError(errMsg);
+					SetError(errMsg, NO_SCANNER_POS);
 				}
 				_mcRefUpdater = null;
 			}
@@ -888,13 +888,13 @@ namespace EvmeDex.Platform.Parser
 							{
 								if (detectedNameType && nameKind == NameKind.Undefined)
 								{
-									ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, null, null, null, false));
+									ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, null, null, null, false), CompMask.M_ALL_COMPONENTS);
 								}
 							}
 						}
 						else if (detectedNameType && nameKind == NameKind.Undefined)
 						{
-							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, null, null, null, false));
+							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, null, null, null, false), CompMask.M_ALL_COMPONENTS);
 						}
 						else if (detectedNameType && recordComp != null)
 						{
@@ -952,7 +952,7 @@ namespace EvmeDex.Platform.Parser
                                 }
                                 else
                                 {
-                                    ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, GetTokenText(), null, null, false));
+                                    ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, GetTokenText(), null, null, false), CompMask.M_ALL_COMPONENTS);
                                 }
                                 break;
                         }

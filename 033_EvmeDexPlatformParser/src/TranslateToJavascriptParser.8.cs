@@ -300,14 +300,14 @@ namespace EvmeDex.Platform.Parser
                 string imagePath, switches, errMsg;
                 if (!Util.IsValidFileReference(imageFileName, out imagePath, out switches, out errMsg))
                 {
-                    SetError(errMsg);
+                    SetError(errMsg, NO_SCANNER_POS);
                     return;
                 }
                 // An image reference carrying switches is rejected, even when the path itself is
                 // valid.
                 if (!string.IsNullOrEmpty(switches))
                 {
-                    SetError(Properties.Resources.NO_SWITCHES);
+                    SetError(Properties.Resources.NO_SWITCHES, NO_SCANNER_POS);
                     return;
                 }
                 HDFileName parseFile = new HDFileName(_parseItem.ItemFilePath);
