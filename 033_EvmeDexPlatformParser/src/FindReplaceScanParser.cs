@@ -580,7 +580,7 @@ namespace EvmeDex.Platform.Parser
 			string newText = base.ParseDBCommandText(database, text, unansMergeCount, dotCmdParsed, parsePurpose);
 			if (ContParsing() && newText != database.CommandText && !database.IsReadOnly)
 			{
-				database.SetCommandText(newText);
+				database.SetCommandText(newText, database.IsUserCommand ? Platform.Components.DataBase.CommandType.CTYPE_CUSTOM : Platform.Components.DataBase.CommandType.CTYPE_TABLE);
 			}
 			return newText;
 		}

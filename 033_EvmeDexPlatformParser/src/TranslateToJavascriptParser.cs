@@ -312,7 +312,7 @@ namespace EvmeDex.Platform.Parser
 
         protected override void ParseTextFields(BoolRef escapedFieldMarkerParsed = null)
         {
-            ITextFormProc tfp = _formProc;
+            ITextFormProc tfp = (ITextFormProc)_formProc;
             TEXT_CODE tc;
             char ch;
 
@@ -938,7 +938,7 @@ namespace EvmeDex.Platform.Parser
                         // search, so the scan for END REPEAT does not move the parser.
                         if (_formProc.InTable() && _formProc.GetClass() == FORMPROC_CLASS.WORD)
                         {
-                            ITextFormProc tfp = _formProc;
+                            ITextFormProc tfp = (ITextFormProc)_formProc;
 
                             IFormMarker fm = tfp.AllocMarker();
                             tfp.GetPos(fm);
