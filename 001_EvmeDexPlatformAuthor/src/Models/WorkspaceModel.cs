@@ -1577,13 +1577,13 @@ namespace EvmeDex.Platform.Author.Models {
 			if (additionalTemplates.Length > 0) {
 				templateProperties.AdditionalTemplates = LegacyFileReference.ResolveWithoutSwitches(
 						additionalTemplates, WorkspaceViewResources.ImportLegacyFileReferencesAdditionalTemplate,
-						FileDependencyType.AuxiliaryTemplateFile, dependencies, sourceFolderPath, conversionLog);
+						FileDependencyType.AdditionalTemplate, dependencies, sourceFolderPath, conversionLog);
 			}
 			var otherAdditionalFiles = templateProperties.OtherAdditionalFiles;
 			if (otherAdditionalFiles.Length > 0) {
 				templateProperties.OtherAdditionalFiles = LegacyFileReference.ResolveWithoutSwitches(
 						otherAdditionalFiles, WorkspaceViewResources.ImportLegacyFileReferencesOtherAdditionalFile,
-						FileDependencyType.OtherFile, dependencies, sourceFolderPath, conversionLog);
+						FileDependencyType.AdditionalFile, dependencies, sourceFolderPath, conversionLog);
 			}
 			// Stores only the component file's base name, without extension or folder.
 			templateProperties.PointedToCmp = Path.GetFileNameWithoutExtension(effectiveDescriptor.FilePath);
@@ -1655,7 +1655,7 @@ namespace EvmeDex.Platform.Author.Models {
 				// The configuration and component files have already been copied above, so they
 				// are removed from the set to avoid handling them a second time.
 				localDependencies.Remove(new FileDependency(sourceConfigFilePath, FileDependencyType.ConfigFile));
-				localDependencies.Remove(new FileDependency(sourceComponentFilePath, FileDependencyType.ComponentCollectionFile));
+				localDependencies.Remove(new FileDependency(sourceComponentFilePath, FileDependencyType.BaseCmpFile));
 				foreach (var dependency in localDependencies) {
 					dependencies.Add(dependency);
 				}

@@ -78,7 +78,7 @@ namespace EvmeDex.Platform.Database.DataObjects
 			// and the config file are always appended after them, in that order.
 			result.FileDependencies		= this.FileDependencies.OrderBy(d => d.FileName, System.StringComparer.OrdinalIgnoreCase)
 										.Concat(new[] {
-											new FileDependency(this.EffectiveCmpFileName, FileDependencyType.EffectiveComponentFile),
+											new FileDependency(this.EffectiveCmpFileName, FileDependencyType.BaseCmpFile),
 											new FileDependency(Util.GetTemplateConfigFilePath(this.TemplateFileName), FileDependencyType.ConfigFile)
 										})
 										.ToArray();
