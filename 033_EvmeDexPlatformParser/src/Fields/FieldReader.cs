@@ -640,15 +640,15 @@ namespace EvmeDex.Platform.Parser.Fields
 		private bool TryParseAsk_HD11(out Field field, FieldReader.FieldParserTools tools)
 		{
 			var frstToken = tools._scanner.GetToken(true);
-			// COLOR, OTHERS and FORMAT select the matching ask modes. DEFAULT resets the mode.
-			if (frstToken == Token.Color || frstToken == Token.formatTkn || frstToken == Token.Others || frstToken == Token.defaultTkn)
+			// ALL, UNANSWERED and NONE select the matching ask modes (as FieldWriter writes them). DEFAULT resets the mode.
+			if (frstToken == Token.allTkn || frstToken == Token.unansweredTkn || frstToken == Token.noneTkn || frstToken == Token.defaultTkn)
 			{
 				field = new AskModeField(tools._fieldID)
 				{
-					AskMode = frstToken == Token.Color ? FieldAskMode.Color :
-						frstToken == Token.Others ? FieldAskMode.Else :
-						frstToken == Token.formatTkn ? FieldAskMode.Format :
-						FieldAskMode.Reset
+					AskMode = frstToken == Token.allTkn ? FieldAskMode.All :
+						frstToken == Token.unansweredTkn ? FieldAskMode.Unanswered :
+						frstToken == Token.noneTkn ? FieldAskMode.None :
+						FieldAskMode.Default
 				};
 			}
 			else
