@@ -126,7 +126,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Unknown lang code..
+        ///   Looks up a localized string similar to Unknown lang code: {0}.
         /// </summary>
         public static string AD_UNKNOWN_LANG_CODE {
             get {
@@ -135,7 +135,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Answer suggestion column invalid type..
+        ///   Looks up a localized string similar to Answer suggestion column invalid type: {0}, {1}, {2}.
         /// </summary>
         public static string ANSWER_SUGGESTION_COLUMN_INVALID_TYPE {
             get {
@@ -144,7 +144,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Answer suggestion column missing..
+        ///   Looks up a localized string similar to Answer suggestion column missing: {0}, {1}.
         /// </summary>
         public static string ANSWER_SUGGESTION_COLUMN_MISSING {
             get {
@@ -162,7 +162,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Answer suggestion not repeated dialog option source..
+        ///   Looks up a localized string similar to Answer suggestion not repeated dialog option source: {0}.
         /// </summary>
         public static string ANSWER_SUGGESTION_NOT_REPEATED_DIALOG_OPTION_SOURCE {
             get {
@@ -189,7 +189,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Answer source key missing..
+        ///   Looks up a localized string similar to Answer source key missing: {0}, {1}.
         /// </summary>
         public static string ANWSER_SOUCE_KEY_MISSING {
             get {
@@ -243,7 +243,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Cannot merge image variable..
+        ///   Looks up a localized string similar to Cannot merge image variable: {0}.
         /// </summary>
         public static string CANNOT_MERGE_IMAGE_VAR {
             get {
@@ -252,7 +252,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Cannot merge image variable in non picture field..
+        ///   Looks up a localized string similar to Cannot merge image variable in non picture field: {0}, {1}.
         /// </summary>
         public static string CANNOT_MERGE_IMAGE_VAR_IN_NON_PICTURE_FIELD {
             get {
@@ -261,7 +261,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Cannot merge list value without list keyword..
+        ///   Looks up a localized string similar to Cannot merge list value without list keyword: {0}, {1}.
         /// </summary>
         public static string CANNOT_MERGE_LIST_VALUE_WITHOUT_LIST_KEYWORD {
             get {
@@ -270,7 +270,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Cannot merge non image variable in picture field..
+        ///   Looks up a localized string similar to Cannot merge non image variable in picture field: {0}, {1}.
         /// </summary>
         public static string CANNOT_MERGE_NON_IMAGE_VAR_IN_PICTURE_FIELD {
             get {
@@ -306,7 +306,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Cannot merge scalar value with list keyword..
+        ///   Looks up a localized string similar to Cannot merge scalar value with list keyword: {0}, {1}.
         /// </summary>
         public static string CANNOT_MERGE_SCALAR_VALUE_WITH_LIST_KEYWORD {
             get {
@@ -387,7 +387,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Component not found..
+        ///   Looks up a localized string similar to Component not found: {0}.
         /// </summary>
         public static string COMP_NOT_FOUND {
             get {
@@ -396,7 +396,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Component INSERT not allowed in server..
+        ///   Looks up a localized string similar to Component INSERT not allowed in server: {0}.
         /// </summary>
         public static string CPT_COMP_INSERT_NOT_ALLOWED_IN_SERVER {
             get {
@@ -405,7 +405,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Modify contents only..
+        ///   Looks up a localized string similar to Modify contents only: {0}.
         /// </summary>
         public static string CPT_MODIFY_CONTENTS_ONLY {
             get {
@@ -414,7 +414,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Not allowed in server..
+        ///   Looks up a localized string similar to Not allowed in server: {0}.
         /// </summary>
         public static string CPT_NOT_ALLOWED_IN_SERVER {
             get {
@@ -450,7 +450,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Column not found..
+        ///   Looks up a localized string similar to Column not found: {0}.
         /// </summary>
         public static string DA_COLUMN_NOT_FOUND {
             get {
@@ -828,7 +828,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Expected variable or dialog..
+        ///   Looks up a localized string similar to Expected variable or dialog: {0}.
         /// </summary>
         public static string DA_EXPECT_VAR_OR_DIALOG {
             get {
@@ -837,7 +837,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Invalid INSERT location..
+        ///   Looks up a localized string similar to Invalid INSERT location: {0}.
         /// </summary>
         public static string DA_INVALID_INSERT_LOCATION {
             get {
@@ -891,7 +891,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to No nested repeats..
+        ///   Looks up a localized string similar to No nested repeats: {0}.
         /// </summary>
         public static string DA_NO_NESTED_REPEATS {
             get {
@@ -909,7 +909,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to No nested REPEAT within itself..
+        ///   Looks up a localized string similar to No nested REPEAT within itself: {0}.
         /// </summary>
         public static string DA_NO_NESTED_REPEAT_WITHIN_ITSELF {
             get {
@@ -927,7 +927,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Record field not found..
+        ///   Looks up a localized string similar to Record field not found: {0}.
         /// </summary>
         public static string DA_RECORD_FIELD_NOT_FOUND {
             get {
@@ -981,7 +981,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Dialog not repeated..
+        ///   Looks up a localized string similar to Dialog not repeated: {0}.
         /// </summary>
         public static string DA_VARLIST_NOT_REPEATED {
             get {
@@ -990,7 +990,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Dialog no match repeat..
+        ///   Looks up a localized string similar to Dialog no match repeat: {0}, {1}.
         /// </summary>
         public static string DA_VARLIST_NO_MATCH_REP {
             get {
@@ -999,7 +999,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Dialog item circle..
+        ///   Looks up a localized string similar to Dialog item circle: {0}, {1}.
         /// </summary>
         public static string DLG_ITEM_CIRCLE {
             get {
@@ -1008,7 +1008,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Dialog item linked to other dialog..
+        ///   Looks up a localized string similar to Dialog item linked to other dialog: {0}, {1}, {2}.
         /// </summary>
         public static string DLG_ITEM_LINKED_TO_OTHER_DIALOG {
             get {
@@ -1017,7 +1017,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Dialog item not found..
+        ///   Looks up a localized string similar to Dialog item not found: {0}, {1}.
         /// </summary>
         public static string DLG_ITEM_NOT_FOUND {
             get {
@@ -1026,7 +1026,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Dialog item unsupported type..
+        ///   Looks up a localized string similar to Dialog item unsupported type: {0}, {1}.
         /// </summary>
         public static string DLG_ITEM_UNSUPPORTED_TYPE {
             get {
@@ -1035,7 +1035,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Dialog item unsupported type on spreadsheet..
+        ///   Looks up a localized string similar to Dialog item unsupported type on spreadsheet: {0}, {1}.
         /// </summary>
         public static string DLG_ITEM_UNSUPPORTED_TYPE_ON_SPREADSHEET {
             get {
@@ -1062,7 +1062,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Duplicate answer source map..
+        ///   Looks up a localized string similar to Duplicate answer source map: {0}, {1}.
         /// </summary>
         public static string DUPLICATE_ANSWER_SOURCE_MAP {
             get {
@@ -1206,7 +1206,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Insert template configuration not found..
+        ///   Looks up a localized string similar to Insert template configuration not found: {0}, {1}.
         /// </summary>
         public static string INS_TPL_CONFIG_NOT_FOUND {
             get {
@@ -1215,7 +1215,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Insert template invalid type..
+        ///   Looks up a localized string similar to Insert template invalid type: {0}.
         /// </summary>
         public static string INS_TPL_INVALID_TYPE {
             get {
@@ -1224,7 +1224,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Insert template REPEAT context invalid location..
+        ///   Looks up a localized string similar to Insert template REPEAT context invalid location: {0}, {1}.
         /// </summary>
         public static string INS_TPL_REPEAT_CONTEXT_INVALID_LOCATION {
             get {
@@ -1233,7 +1233,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Insert template REPEAT context in template only..
+        ///   Looks up a localized string similar to Insert template REPEAT context in template only: {0}.
         /// </summary>
         public static string INS_TPL_REPEAT_CONTEXT_IN_TEMPLATE_ONLY {
             get {
@@ -1242,7 +1242,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Insert template REPEAT context not found..
+        ///   Looks up a localized string similar to Insert template REPEAT context not found: {0}, {1}.
         /// </summary>
         public static string INS_TPL_REPEAT_CONTEXT_NOT_FOUND {
             get {
@@ -1251,7 +1251,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Insert template REPEAT context not repeated dialog..
+        ///   Looks up a localized string similar to Insert template REPEAT context not repeated dialog: {0}, {1}.
         /// </summary>
         public static string INS_TPL_REPEAT_CONTEXT_NOT_REPEATED_DIALOG {
             get {
@@ -1260,7 +1260,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Insert template REPEAT context unequal component..
+        ///   Looks up a localized string similar to Insert template REPEAT context unequal component: {0}, {1}.
         /// </summary>
         public static string INS_TPL_REPEAT_CONTEXT_UNEQUAL_CMP {
             get {
@@ -1278,7 +1278,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Keyword in computation only..
+        ///   Looks up a localized string similar to Keyword in computation only: {0}.
         /// </summary>
         public static string KEYWORD_IN_COMPVAR_ONLY {
             get {
@@ -1287,7 +1287,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Keyword in computation with result type only..
+        ///   Looks up a localized string similar to Keyword in computation with result type only: {0}.
         /// </summary>
         public static string KEYWORD_IN_COMPVAR_WITH_RESULTTYPE_ONLY {
             get {
@@ -1296,7 +1296,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Keyword in dialog only..
+        ///   Looks up a localized string similar to Keyword in dialog only: {0}.
         /// </summary>
         public static string KEYWORD_IN_DIALOG_ONLY {
             get {
@@ -1305,7 +1305,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Keyword no longer supported..
+        ///   Looks up a localized string similar to Keyword no longer supported: {0}.
         /// </summary>
         public static string KEYWORD_NO_LONGER_SUPPORTED {
             get {
@@ -1314,7 +1314,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Keyword preceded by..
+        ///   Looks up a localized string similar to Keyword preceded by: {0}.
         /// </summary>
         public static string KEYWORD_PRECEDED_BY {
             get {
@@ -1422,7 +1422,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Max recursion depth exceeded..
+        ///   Looks up a localized string similar to Max recursion depth exceeded: {0}.
         /// </summary>
         public static string MAX_RECURSION_DEPTH_EXCEEDED {
             get {
@@ -1458,7 +1458,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Not allowed in dialog script..
+        ///   Looks up a localized string similar to Not allowed in dialog script: {0}.
         /// </summary>
         public static string NOT_ALLOWED_IN_DLG_SCRIPT {
             get {
@@ -1575,7 +1575,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Operator preceded by..
+        ///   Looks up a localized string similar to Operator preceded by: {0}, {1}.
         /// </summary>
         public static string OPER_PRECEDED_BY {
             get {
@@ -1701,7 +1701,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Expecting other type..
+        ///   Looks up a localized string similar to Expecting other type: {0}, {1}.
         /// </summary>
         public static string SCR_EXPECTING_OTHER_TYPE {
             get {
@@ -1863,7 +1863,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Shared component file in preferences is invalid..
+        ///   Looks up a localized string similar to Shared component file in preferences is invalid: {0}.
         /// </summary>
         public static string SHARED_COMPONENT_FILE_IN_PREFERENCES_IS_INVALID {
             get {
@@ -1872,7 +1872,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Shared component file in preferences is not found..
+        ///   Looks up a localized string similar to Shared component file in preferences is not found: {0}.
         /// </summary>
         public static string SHARED_COMPONENT_FILE_IN_PREFERENCES_IS_NOTFOUND {
             get {
@@ -1917,7 +1917,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Mismatched answer type..
+        ///   Looks up a localized string similar to Mismatched answer type: {0}, {1}, {2}.
         /// </summary>
         public static string SV_MISMATCHED_ANSWERTYPE {
             get {
@@ -1926,7 +1926,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Not repeated dialog option source..
+        ///   Looks up a localized string similar to Not repeated dialog option source: {0}.
         /// </summary>
         public static string SV_NOT_REPEATED_DIALOG_OPTION_SOURCE {
             get {
@@ -1980,7 +1980,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Symbol followed by..
+        ///   Looks up a localized string similar to Symbol followed by: {0}, {1}.
         /// </summary>
         public static string SYMBOL_FOLLOWED_BY {
             get {
@@ -2034,7 +2034,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Undefined value type..
+        ///   Looks up a localized string similar to Undefined value type: {0}.
         /// </summary>
         public static string UNDEFINED_VALUE_TYPE {
             get {
@@ -2196,7 +2196,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Wrong column type..
+        ///   Looks up a localized string similar to Wrong column type: {0}, {1}.
         /// </summary>
         public static string WRONG_COLUMN_TYPE {
             get {
@@ -2205,7 +2205,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Wrong expr type..
+        ///   Looks up a localized string similar to Wrong expr type: {0}, {1}.
         /// </summary>
         public static string WRONG_EXPR_TYPE1 {
             get {
@@ -2232,7 +2232,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Wrong left-hand value type..
+        ///   Looks up a localized string similar to Wrong left-hand value type: {0}.
         /// </summary>
         public static string WRONG_LVALUE_TYPE {
             get {
@@ -2268,7 +2268,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Wrong value type..
+        ///   Looks up a localized string similar to Wrong value type: {0}, {1}.
         /// </summary>
         public static string WRONG_VALUE_TYPE {
             get {
