@@ -2,7 +2,6 @@ using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Components.Variables;
 using EvmeDex.Platform.Parser.Fields;
-using EvmeDex.Platform.Parser.FieldSpecifications;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;

@@ -4,7 +4,6 @@ using EvmeDex.Platform.Components;
 using EvmeDex.Platform.FormProc;
 using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Parser.Extensions;
 using EvmeDex.Platform.Utility;
 using Span = EvmeDex.Platform.Components.Span;
 

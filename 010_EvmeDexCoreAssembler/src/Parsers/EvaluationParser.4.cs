@@ -3,8 +3,6 @@ using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.FormProc;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Parser.CalcExpertOrder;
-using EvmeDex.Platform.Parser.Modifiers;
 using EvmeDex.Platform.Utility;
 using Parser_Resources = EvmeDex.Platform.Parser.Properties.Resources;
 

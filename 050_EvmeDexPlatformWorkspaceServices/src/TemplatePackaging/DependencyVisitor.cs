@@ -1,8 +1,6 @@
 using EvmeDex.Platform.Database.DataObjects;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Parser.Assemblies;
 using EvmeDex.Platform.Parser.Manifest;
-using EvmeDex.Platform.Parser.ProcessingInstructions;
 
 using System;
 using System.Threading;

@@ -1,7 +1,6 @@
 using EvmeDex.Platform.Author.Models;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Parser.Analysis;
 using EvmeDex.Platform.SourceControl;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.WorkspaceServices.Client;

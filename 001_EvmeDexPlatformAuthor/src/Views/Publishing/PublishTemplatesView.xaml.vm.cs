@@ -11,7 +11,6 @@ using EvmeDex.Platform.Author.Models;
 using EvmeDex.Platform.Author.Triggers;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Parser.Analysis;
 using EvmeDex.Platform.SourceControl;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views;
