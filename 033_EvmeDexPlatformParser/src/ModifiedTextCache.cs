@@ -35,7 +35,7 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		public abstract bool InsertIntoFormProc(ITextFormProc textFormProc, AnswerKey answerKey, DocTextValue docTextValue,
 												FormProcMode formProcMode, string szInsertTrailer, out IFormMarker ppStartPos,
-												INSERT_FILE_OPTIONS options = INSERT_FILE_OPTIONS.NONE);
+												INSERT_FILE_OPTIONS options = INSERT_FILE_OPTIONS.KEEP_NONE);
 		#endregion Methods
 
 		#region Helpers

@@ -2642,7 +2642,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else if (insideMergeField && _token == Token.imageTkn)
                   {
-                    insertOptions = INSERT_FILE_OPTIONS.FILEINSERT_FULLPAGE;
+                    insertOptions = INSERT_FILE_OPTIONS.IMAGE_FILE;
                     if (refType == TmplRefListEntry.TmplRefType.refTemplateInsert)
                       {
                         refType = TmplRefListEntry.TmplRefType.refImageInsert;

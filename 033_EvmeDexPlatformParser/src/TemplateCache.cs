@@ -27,7 +27,7 @@ namespace EvmeDex.Platform.Parser
 			FormProcMode formProcMode, 
 			IFormMarker pMkr,
 			string szInsertTrailer,
-			INSERT_FILE_OPTIONS options = INSERT_FILE_OPTIONS.NONE);
+			INSERT_FILE_OPTIONS options = INSERT_FILE_OPTIONS.KEEP_NONE);
 		
 		public abstract void ReleaseFormProc(IFormProc formProc);
 

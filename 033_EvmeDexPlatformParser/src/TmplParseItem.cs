@@ -131,7 +131,7 @@ namespace EvmeDex.Platform.Parser {
     /// <summary>
     /// Inserts the remainder of this template into the FormProc object
     /// </summary>
-    public virtual bool InsertIntoTmplFormProc(IFormProc formProc, FormProcMode formProcMode, IFormMarker pMkr, string szInsertTrailer, INSERT_FILE_OPTIONS options=INSERT_FILE_OPTIONS.NONE) {
+    public virtual bool InsertIntoTmplFormProc(IFormProc formProc, FormProcMode formProcMode, IFormMarker pMkr, string szInsertTrailer, INSERT_FILE_OPTIONS options=INSERT_FILE_OPTIONS.KEEP_NONE) {
       if (_tmplCache == null) {
         throw new InvalidOperationException("The parser operation being attempted is not allowed to access a template cache.");
       }

@@ -256,7 +256,7 @@ namespace EvmeDex.Platform.Parser {
 						} else break;
 					} while (ContParsing());
 				} else if (_token == Token.NoLead) {
-					fileOptions = INSERT_FILE_OPTIONS.INS_AS_IMAGE;
+					fileOptions = INSERT_FILE_OPTIONS.IMAGE_FILE;
 					GetNextToken(true);
 				}
 				String errMsg;
@@ -268,7 +268,7 @@ namespace EvmeDex.Platform.Parser {
 					return;
 				}
 				if (ContParsing()) {
-					if ((fileOptions & INSERT_FILE_OPTIONS.INS_AS_IMAGE) == 0) {
+					if ((fileOptions & INSERT_FILE_OPTIONS.IMAGE_FILE) == 0) {
 						FileType baseFileType = Util.GetFileType(insFile);
 						FileType fileType = Util.GetTemplateType(insFile);
 						if (fileType == FileType.UNKNOWN || fileType == FileType.LIBRARY || fileType == FileType.CLAUSE_LIBRARY || fileType == FileType.COMPONENT) {
