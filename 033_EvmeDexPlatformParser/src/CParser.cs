@@ -1222,13 +1222,13 @@ namespace EvmeDex.Platform.Parser
 			TEXT_CODE code;
 			Char ch;
 			code = txtForm.ReadNextCode(out ch);
-			while (ContParsing() && code != TEXT_CODE.EOF)
+			while (ContParsing() && code != TEXT_CODE._EOF)
 			{
-				if (code == TEXT_CODE.FMARKER)
+				if (code == TEXT_CODE._BF)
 				{
 					// Two field markers in a row escape the field: the script inside is kept as
 					// literal text and the second marker is consumed.
-					if (txtForm.PeekAtNextCode() == TEXT_CODE.FMARKER)
+					if (txtForm.PeekAtNextCode() == TEXT_CODE._BF)
 					{
 						// HDPL209
 						// Found two chevrons in a row. This means that we are deliberately escaping the script contained within.
@@ -1278,7 +1278,7 @@ namespace EvmeDex.Platform.Parser
 							parseContext.OnEndScript();
 					}
 				}
-				else if (code == TEXT_CODE.TEXT && ch == '\\' && txtForm.PeekAtNextCode(out ch) == TEXT_CODE.TEXT)
+				else if (code == TEXT_CODE._ASC && ch == '\\' && txtForm.PeekAtNextCode(out ch) == TEXT_CODE._ASC)
 				{
 					if (ch == 'r' || ch == 't')
 					{
@@ -1299,11 +1299,11 @@ namespace EvmeDex.Platform.Parser
 								txtForm.Delete(pMarkBegin, pMarkEnd);
 								if (ch == 'r')
 								{
-									txtForm.Insert(TEXT_CODE.CR);
+									txtForm.Insert(TEXT_CODE._HRT);
 								}
 								else
 								{
-									txtForm.Insert(TEXT_CODE.TAB);
+									txtForm.Insert(TEXT_CODE._TAB);
 								}
 								((IFormProc)txtForm).FreeMarker(pMarkEnd);
 							}
@@ -1455,7 +1455,7 @@ namespace EvmeDex.Platform.Parser
 				case Token.spanTkn:
 					// This case logic is exactly the same as the script code in the default case.
 					// It will remain here to make the distinction of what happens in each case easier.
-					if (_formProc.GetClass() != FORMPROC_CLASS.Text)
+					if (_formProc.GetClass() != FORMPROC_CLASS.FC_TEXT)
 						MergeField();
 					else if (IsTokenDotCmd())
 						DotCommandField();
@@ -1466,7 +1466,7 @@ namespace EvmeDex.Platform.Parser
 				case Token.endSpanTkn:
 					// This case logic is exactly the same as the script code in the default case.
 					// It will remain here to make the distinction of what happens in each case easier.
-					if (_formProc.GetClass() != FORMPROC_CLASS.Text)
+					if (_formProc.GetClass() != FORMPROC_CLASS.FC_TEXT)
 						MergeField();
 					else if (IsTokenDotCmd())
 						DotCommandField();
@@ -1480,7 +1480,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 
 				default:
-					if (_formProc.GetClass() == FORMPROC_CLASS.Text && IsTokenDotCmd())
+					if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT && IsTokenDotCmd())
 						DotCommandField();
 					else
 						MergeField();
@@ -3059,7 +3059,7 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		protected virtual void SetScanSourceText(String sourceText)
 		{
-			if (_formProc.GetClass() == FORMPROC_CLASS.Text)
+			if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
 			{
 				if (sourceText.Length > 0 && sourceText[sourceText.Length - 1] == '|')
 					sourceText = sourceText.Substring(0, sourceText.Length - 1);

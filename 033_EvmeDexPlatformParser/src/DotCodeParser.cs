@@ -138,7 +138,7 @@ namespace EvmeDex.Platform.Parser
 								_pFP.GetPos(pMkr);
 
 								BoundaryType boundaryType;
-								while (i > 0 && _pFP.GetNextField(out _fldText, false, DestDepthOption.kbOnCurrentLevel, out boundaryType)) 
+								while (i > 0 && _pFP.GetNextField(out _fldText, false, DestDepthOption.CurDestOnly, out boundaryType)) 
 								{
 									_scanner.SetSourceText(_fldText);
 									tkn = _scanner.GetToken(true);
@@ -870,20 +870,20 @@ namespace EvmeDex.Platform.Parser
 			{
 				// now parse nested text
 				BoundaryType iBoundaryType;
-				if (!_pFP.GetNextField(out _fldText, true, DestDepthOption.kbDestDepthOnly, out iBoundaryType))
+				if (!_pFP.GetNextField(out _fldText, true, DestDepthOption.CurDestOnly, out iBoundaryType))
 					break;
 
 				switch (iBoundaryType) 
 				{
-					case BoundaryType.kbRegionBegin:
+					case BoundaryType.DestStart:
 						_destStack.Push();
 						break;
 
-					case BoundaryType.kbRegionEnd:
+					case BoundaryType.DestEnd:
 						_destStack.Pop();
 						break;
 
-					case BoundaryType.kbField:
+					case BoundaryType.FieldBoundary:
 					{
 						if (!ParseField()) 
 						{

@@ -552,7 +552,7 @@ namespace EvmeDex.Platform.Parser
                   {
                     GetNextToken();
                     ScanFormat(ValType.TYPE_REPEAT);
-                    if (_formProc.InTable() && _formProc.GetClass() == FORMPROC_CLASS.FORMPROC_CLASS_TEXT)
+                    if (_formProc.InTable() && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
                       {
                         // The FormProc for a text template keeps track of the current table.  We want to record
                         // whether there's an ENDREPEAT field in this table cell.  To do this, we 1) save our
@@ -2656,7 +2656,7 @@ namespace EvmeDex.Platform.Parser
                 string errMsg;
                 // Text templates validate where the insert may go. An invalid location is reported
                 // across the whole insert range.
-                if (_formProc != null && _formProc.GetClass() == FORMPROC_CLASS.FORMPROC_CLASS_TEXT && !((ITextFormProc)_formProc).IsValidFileInsertPos(null, insertOptions, out errMsg))
+                if (_formProc != null && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT && !((ITextFormProc)_formProc).IsValidFileInsertPos(null, insertOptions, out errMsg))
                   {
                     SetError(I18N.DA_INVALID_INSERT_LOCATION, insRange, _scanner.GetSourceText());
                   }

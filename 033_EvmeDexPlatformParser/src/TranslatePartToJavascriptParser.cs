@@ -713,7 +713,7 @@ namespace EvmeDex.Platform.Parser
 				// Any other token, or any unmatched token in a graphic template, is treated as a
 				// merge field.
 				default:
-					if (_formProc.GetClass() == FORMPROC_CLASS.TextFormProc)
+					if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
 					{
 						if (IsTokenDotCmd())
 							return FieldKind.DotCommand;

@@ -750,7 +750,7 @@ namespace EvmeDex.Platform.Parser
 					default:
 						// Span, outline and dot commands are handled only for text-class form
 						// processors. Others pass every remaining field through.
-						if (_formProc.GetClass() == FORMPROC_CLASS.TEXT) {
+						if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT) {
 							if (IsTokenDotCmd()) {
 								DotCommandField();
 							}

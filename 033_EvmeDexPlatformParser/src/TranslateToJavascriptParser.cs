@@ -320,18 +320,18 @@ namespace EvmeDex.Platform.Parser
             // END stops the loop before any processing.
             tc = tfp.ReadNextCode(out ch);
 
-            while (ContParsing() && tc != TEXT_CODE.END)
+            while (ContParsing() && tc != TEXT_CODE._EOF)
             {
-                if (tc == TEXT_CODE.FIELD_MARKER)
+                if (tc == TEXT_CODE._BF)
                 {
                     // A doubled field marker is an escaped literal marker, not the start of a
                     // field, so both codes are consumed and no field is parsed.
-                    if (tfp.PeekAtNextCode() == TEXT_CODE.FIELD_MARKER)
+                    if (tfp.PeekAtNextCode() == TEXT_CODE._BF)
                     {
                         // since the {{ was skipped over by the above call to ReadNextCode
                         // we know that there is precisely one unmatched instance of {{ in
                         // source document from the beginning of the line all the way to
-                        // the TEXT_CODE.FIELD_MARKER text code we just received--we inform
+                        // the TEXT_CODE._BF text code we just received--we inform
                         // our caller so that correct line ending decisions are made
                         if (escapedFieldMarkerParsed != null)
                             escapedFieldMarkerParsed.Value = true;

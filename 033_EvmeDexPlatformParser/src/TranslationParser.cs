@@ -614,7 +614,7 @@ namespace EvmeDex.Platform.Parser
             {
                 SetError(tmplParseItem.GetLastError(), NO_SCANNER_POS);
             }
-            else if (formProc.GetClass() == FORMPROC_CLASS.GRAPHIC_FORMPROC)
+            else if (formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC)
             {
                 var graphicFormProc = (IGraphicFormProc)formProc;
                 if (!(graphicFormProc is GraphicTemplateFieldFormProc) && graphicFormProc.GetDoc().HasOldFormWizard())
