@@ -304,7 +304,7 @@ namespace EvmeDex.Platform.Parser
 
 		protected override FormProcMode GetFormProcMode()
 		{
-			return FormProcMode.FormProc1;
+			return FormProcMode.TEMPLATE_READ_WRITE;
 		}
 
 		protected override void OnEndParseTemplate()

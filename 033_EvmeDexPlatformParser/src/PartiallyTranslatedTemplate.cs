@@ -435,7 +435,7 @@ namespace EvmeDex.Platform.Parser {
                     session.SetEvmeDexAsmCallbacks(builtInAsm);
                     sessionEvmeDexAsmCallbacksSet = true;
 
-                    fp = formProcFactory.CreateGraphicFormProc(templateFilePath, null, session, FormProcMode.DesignInterview, templateType);
+                    fp = formProcFactory.CreateGraphicFormProc(templateFilePath, null, session, FormProcMode.BASED_ON_TEMPLATE_INTERVIEW_TRANSLATION, templateType);
 
                     if (((IGraphicFormProc)fp).GetDoc().HasOldFormWizard()) {
                         throw new TemplateTranslationException(

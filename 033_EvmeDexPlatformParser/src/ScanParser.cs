@@ -245,7 +245,7 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         protected override FormProcMode GetFormProcMode()
           {
-            return FormProcMode.eGetFields;
+            return FormProcMode.TEMPLATE_READ_ONLY;
           }
 
         /// <summary>
