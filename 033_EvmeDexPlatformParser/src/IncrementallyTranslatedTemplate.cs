@@ -757,7 +757,7 @@ namespace EvmeDex.Platform.Parser
                 questionText += "(" + String.Join(", ", Enumerable.Repeat("UNANSWERED", ((ComputedVariable)component).GetParamsCount())) + ")";
             // There is exactly one template field, and its text must match questionText as used by
             // the translated field below.
-            var fields = ImmutableList.Create(new TemplateField(questionText, INSERT_FILE_ALLOWED.YES, null));
+            var fields = ImmutableList.Create(new TemplateField(questionText, INSERT_FILE_ALLOWED.ALL, null));
 
             //Using translated fields objects is not the right way to create the searched field, but it was done to decrease future rework.
 

@@ -468,7 +468,7 @@ namespace EvmeDex.Platform.Parser {
                         }
 
                         ITextFormProc tfp = (ITextFormProc)fp;
-                        INSERT_FILE_ALLOWED fileInsertFlags = INSERT_FILE_ALLOWED.Nothing;
+                        INSERT_FILE_ALLOWED fileInsertFlags = INSERT_FILE_ALLOWED.NONE;
                         if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.FIO_RELATIVE, out string errMessage0)) {
                             fileInsertFlags |= INSERT_FILE_ALLOWED.Relative;
                         }

@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.Parser
 
 				if (filetype == FileType.KeyTemplate || filetype == FileType.BlockTemplate)
 				{
-					const INSERT_FILE_ALLOWED allowed = INSERT_FILE_ALLOWED.TextDoc;
+					const INSERT_FILE_ALLOWED allowed = INSERT_FILE_ALLOWED.TEMPLATE;
 					var  tmplField = new TemplateField(fieldText, allowed, fieldLocation);
 					var  fields = new TemplateField[] { tmplField };
 
@@ -154,7 +154,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					// Only Word templates allow a text document to be inserted from a field. Other
 					// text template types allow no insert.
-					INSERT_FILE_ALLOWED allowed = (filetype == FileType.WordTemplate) ? INSERT_FILE_ALLOWED.TextDoc : INSERT_FILE_ALLOWED.NoAny;
+					INSERT_FILE_ALLOWED allowed = (filetype == FileType.WordTemplate) ? INSERT_FILE_ALLOWED.TEMPLATE : INSERT_FILE_ALLOWED.NONE;
 					var tmplField = new TemplateField(fieldText, allowed);
 					var fields = new TemplateField[] { tmplField };
 
