@@ -3006,10 +3006,10 @@ namespace EvmeDex.Platform.Parser
 				SetError(Resources.DA_SPAN_NESTED_IN_SPAN, GetTokenRange());
 			}
 			else if (_formProc != null && (
-					_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.ASM_DOCX ||
+					_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_DOCX ||
 					_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.RESOURCE ||
 					_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.COMPTEXT ||
-					(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.TEXT_TEXT &&
+					(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_TXT &&
 					(_baseParseItem.IsTextTemplateItem() &&
 					((TmplParseItem)_baseParseItem).GetTmplFileType() == FileType.TextAssemblySpecification) ||
 					((TmplParseItem)_baseParseItem).GetTmplFileType() == FileType.ClauseFile ||

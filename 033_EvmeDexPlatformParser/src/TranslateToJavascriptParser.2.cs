@@ -111,7 +111,7 @@ namespace EvmeDex.Platform.Parser
 									mergeVar.Name);
 							}
 							else if (mergeVar.CompType == CompType.Picture && _formProc != null
-									&& _formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.TEXTONLY) {
+									&& _formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.FST_TXT) {
 								SetError(Resources.CANNOT_MERGE_IMAGE_VAR,
 									r,
 									mergeVar.Name);
@@ -562,7 +562,7 @@ namespace EvmeDex.Platform.Parser
 				foreach (Variable v in field.MergeVars) {
 					// Only the first merge variable is checked against picture-field rules.
 					if (mergeVarCount == 0 && _formProc != null
-							&& _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.TEXTONLY) {
+							&& _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_TXT) {
 						// Disallow images except in picture fields.
 
 						bool resultBool;
