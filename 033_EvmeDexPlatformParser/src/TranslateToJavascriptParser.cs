@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.Parser
     // =====================================================================================
     // TranslateToJavascriptParser: translates EvmeDex Platform templates for use in the browser
 
-    public class TranslateToJavascriptParser : TranslationParser
+    public partial class TranslateToJavascriptParser : TranslationParser
     {
         public TranslateToJavascriptParser()
             :
@@ -312,7 +312,7 @@ namespace EvmeDex.Platform.Parser
 
         protected override void ParseTextFields(BoolRef escapedFieldMarkerParsed = null)
         {
-            ITextFormProc tfp = _formProc;
+            ITextFormProc tfp = (ITextFormProc)_formProc;
             TEXT_CODE tc;
             char ch;
 
@@ -320,18 +320,18 @@ namespace EvmeDex.Platform.Parser
             // END stops the loop before any processing.
             tc = tfp.ReadNextCode(out ch);
 
-            while (ContParsing() && tc != TEXT_CODE.END)
+            while (ContParsing() && tc != TEXT_CODE._EOF)
             {
-                if (tc == TEXT_CODE.FIELD_MARKER)
+                if (tc == TEXT_CODE._BF)
                 {
                     // A doubled field marker is an escaped literal marker, not the start of a
                     // field, so both codes are consumed and no field is parsed.
-                    if (tfp.PeekAtNextCode() == TEXT_CODE.FIELD_MARKER)
+                    if (tfp.PeekAtNextCode() == TEXT_CODE._BF)
                     {
                         // since the {{ was skipped over by the above call to ReadNextCode
                         // we know that there is precisely one unmatched instance of {{ in
                         // source document from the beginning of the line all the way to
-                        // the TEXT_CODE.FIELD_MARKER text code we just received--we inform
+                        // the TEXT_CODE._BF text code we just received--we inform
                         // our caller so that correct line ending decisions are made
                         if (escapedFieldMarkerParsed != null)
                             escapedFieldMarkerParsed.Value = true;
@@ -938,7 +938,7 @@ namespace EvmeDex.Platform.Parser
                         // search, so the scan for END REPEAT does not move the parser.
                         if (_formProc.InTable() && _formProc.GetClass() == FORMPROC_CLASS.WORD)
                         {
-                            ITextFormProc tfp = _formProc;
+                            ITextFormProc tfp = (ITextFormProc)_formProc;
 
                             IFormMarker fm = tfp.AllocMarker();
                             tfp.GetPos(fm);
