@@ -6,7 +6,6 @@ using System.Text;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml;
 using System.Threading.Tasks;
-using EvmeDex.Platform.Language.Values;
 
 namespace EvmeDex.Platform.Answers
 {

@@ -11,7 +11,7 @@ namespace EvmeDex.Platform.Answers
         public const string Version = "2.0";
 
         public const string TagsNameSpace = "xmlns";
-        public const string NamespaceUri = "http://www.answersets.example/schemas/answer_set/2017";
+        public const string NamespaceUri = "http://www.evmedex.com/schemas/answer_set/2017";
 
         public const string XsiNamespace = "http://www.w3.org/2001/XMLSchema-instance";
 

@@ -1,11 +1,9 @@
 using EvmeDex.Platform.Answers;
-using EvmeDex.Platform.LanguageClasses;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Utility;
 using System;
 using System.Threading.Tasks;
 using System.Xml;
-using static EvmeDex.Platform.LanguageClasses.Parser;
 
 namespace EvmeDex.Platform.Components
 {

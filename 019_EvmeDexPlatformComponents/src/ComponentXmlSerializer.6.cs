@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components.DialogElements;
-using EvmeDex.Platform.Interfaces;
 using EvmeDex.Platform.Utility;
 using System.Threading.Tasks;
 using System.Threading;
@@ -16,61 +15,6 @@ namespace EvmeDex.Platform.Components
     /// </summary>
     public static partial class ComponentXmlSerializer
     {
-        #region Private Constants
-
-        // The contents of the <componentLibrary> attributes
-        private const string CMPX_CMP_LIB = "componentLibrary";  // The root element name of any xml file (e.g. <componentLibrary> ... </componentLibrary>
-        // The contents of the metadata section
-        private const string CMPX_METADATA = "metadata";  // The metadata element
-
-        // The contents of intermediate elements
-        private const string CMPX_ENCODEDDATA = "data";  // The encoded data element
-        private const string CMPX_DATAHASH = "hash";      // The data hash attribute
-        private const string CMPX_PREFS = "preferences";  // The preferences element
-        private const string CMPX_SECURITY = "security";     // The security element
-        private const string CMPX_EXPIRATION = "expiration";  // The expirations element
-        private const string CMPX_EXTENSIONDAYS = "extensionDays";  // extension days attribute
-        private const string CMPX_WARNINGDAYS = "warningDays";  // warning days attribute
-        private const string CMPX_DOCPASSWORD = "documentPassword";  // The password element
-        private const string CMPX_LOCKFILE = "locked";  // lock file attribute
-        private const string CMPX_COMPONENTS = "components";  // The components element
-
-        // The contents of the <componentLibrary> element
-        private const string CMPX_VERSION = "version";  // The version attribute
-        private const string CMPX_POINTED_CMP = "pointedToFile";  // The pointed-to cmp file attribute
-        private const string CMPX_SAVEASVERSION = "saveAsVersion";  // The saveAsVersion attribute
-
-        // The contents of the generic component attributes
-        private const string CMPX_NAME = "name";  // The name attribute
-
-        // Database filter
-        private const string CMPX_DB_FILTER = "filter";
-        private const string CMPX_DB_FIELD = "field";
-        private const string CMPX_DB_LOGOP = "logicalOperator";
-        private const string CMPX_DB_OR = "or";
-        private const string CMPX_DB_CONSTANT = "constant";
-        private const string CMPX_DB_VARIABLE = "variable";
-        private const string CMPX_DB_COMPARETEXT = "compareToText";
-        private const string CMPX_DB_COMPARENUM = "compareToNumber";
-        private const string CMPX_DB_COMPAREDATE = "compareToDate";
-        private const string CMPX_DB_COMPARETF = "compareToTrueFalse";
-        private const string CMPX_DB_COMPARENULL = "compareToNull";
-        private const string CMPX_DB_COMPARISON = "comparison";
-
-        // Namespace constants
-        private const string NsPrefix = "hd";
-        private const string CompLibNamespaceUri = "http://www.doclib.example/schemas/component_library/2009";
-
-        #endregion
-
-        #region Private member variables
-
-        // We make this static because it's immutable -- only created once, then reused much later.
-        private static XmlWriterSettings s_writerSettings;
-        private static XmlWriterSettings s_writerSettingsAsync;
-
-        #endregion
-	
         #region Read database filter from xml
 		private static async Task WriteXmlAsync(XmlWriter writer, DataBaseFilter filter)
 		{
@@ -500,7 +444,7 @@ namespace EvmeDex.Platform.Components
 			// fragment rely on the prefix already bound on the outer componentLibrary element. The
 			// literal must match CompLibNamespaceUri and the prefix exactly, character for
 			// character, or nothing is removed.
-			string xmlns = @" xmlns:hd=""http://www.doclib.example/schemas/component_library/2009""";
+			string xmlns = @" xmlns:hd=""http://www.docassembly.example/schemas/component_library/2009""";
 			sXml = sXml.Replace(xmlns, "");
 				
 			// Convert the xml data section to bytes and use these as a security string
@@ -540,7 +484,7 @@ namespace EvmeDex.Platform.Components
 			
 			// Remove namespace declaration from nested element
 			string sXml = output.ToString();
-			string xmlns = @" xmlns:hd=""http://www.doclib.example/schemas/component_library/2009""";
+			string xmlns = @" xmlns:hd=""http://www.docassembly.example/schemas/component_library/2009""";
 			sXml = sXml.Replace(xmlns, "");
 				
 			// Convert the xml data section to bytes and use these as a security string

@@ -86,9 +86,9 @@ namespace EvmeDex.Platform.Components {
 			return new Resource(this, readOnly);
 		}
 
-		[LocalizedCategory(nameof(PlatformDisplayResources.Display_Category))]
-		[LocalizedDisplayName(nameof(PlatformDisplayResources.Resource_ResourceType_DisplayName))]
-		[LocalizedDescription(nameof(PlatformDisplayResources.Resource_ResourceType_Description))]
+		[LocalizedCategory(nameof(Properties.Resources.Display_Category))]
+		[LocalizedDisplayName(nameof(Properties.Resources.Resource_ResourceType_DisplayName))]
+		[LocalizedDescription(nameof(Properties.Resources.Resource_ResourceType_Description))]
 		public ResourceType ResourceType {
 			get { return _resourceType; }
 			set { SetValue(ref _resourceType, value); }
@@ -100,9 +100,9 @@ namespace EvmeDex.Platform.Components {
 			set { SetValue(ref _resourceLocation, value); }
 		}
 
-		[LocalizedCategory(nameof(PlatformDisplayResources.Display_Category))]
-		[LocalizedDisplayName(nameof(PlatformDisplayResources.Resource_Text_DisplayName))]
-		[LocalizedDescription(nameof(PlatformDisplayResources.Resource_Text_Description))]
+		[LocalizedCategory(nameof(Properties.Resources.Display_Category))]
+		[LocalizedDisplayName(nameof(Properties.Resources.Resource_Text_DisplayName))]
+		[LocalizedDescription(nameof(Properties.Resources.Resource_Text_Description))]
 		public string Text {
 			get { return _text; }
 			set { SetValue(ref _text, value); }
@@ -132,9 +132,9 @@ namespace EvmeDex.Platform.Components {
 			set { SetValue(ref _customView, value); }
 		}
 
-		[LocalizedCategory(nameof(PlatformDisplayResources.Display_Category))]
-		[LocalizedDisplayName(nameof(PlatformDisplayResources.Resource_Url_DisplayName))]
-		[LocalizedDescription(nameof(PlatformDisplayResources.Resource_Url_Description))]
+		[LocalizedCategory(nameof(Properties.Resources.Display_Category))]
+		[LocalizedDisplayName(nameof(Properties.Resources.Resource_Url_DisplayName))]
+		[LocalizedDescription(nameof(Properties.Resources.Resource_Url_Description))]
 		public string Url {
 			get { return _url; }
 			set { SetValue(ref _url, value); }

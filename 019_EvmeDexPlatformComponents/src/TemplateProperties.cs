@@ -552,7 +552,7 @@ namespace EvmeDex.Platform.Components {
 				if (oldVal != val) {
 					// Undo puts the old value back through SetString, so undoing also raises
 					// change notifications.
-					this.StoreUndo(v => SetString(v.Key, v.Value), new KeyValuePair<string, string>(name, oldVal));
+					this.StoreUndo(v => SetString(v.Key, v.Value), new KeyValuePair<string, string>(name, oldVal), 0);
 					_properties[name] = val;
 					OnPropertyChanged(name);
 					SetModified();
@@ -560,7 +560,7 @@ namespace EvmeDex.Platform.Components {
 			} else {
 				// For a new key, undo removes it again. Count changes as well, so that is notified
 				// too.
-				this.StoreUndo<string>(s => Remove(s), name);
+				this.StoreUndo<string>(s => Remove(s), name, 0);
 				_properties[name] = val;
 				OnPropertyChanged(name);
 				OnPropertyChanged(nameof(Count));
