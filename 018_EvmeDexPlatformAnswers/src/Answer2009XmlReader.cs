@@ -533,7 +533,7 @@ namespace EvmeDex.Platform.Answers
 			return myCLVal;
 		}
 
-		private static Value CreateValue(String szName, ValType type, String szValue, bool bUnans, bool bUserModifiable, FileType docTextFileType = FileType._NONE)
+		private static Value CreateValue(String szName, ValType type, String szValue, bool bUnans, bool bUserModifiable, FileType docTextFileType = FileType.UnknownFileType)
 		{
 			Value pVal = null;
 
@@ -592,17 +592,17 @@ namespace EvmeDex.Platform.Answers
 							// the content is treated as Base64 DOCX only if its bracket prefix
 							// also says "docx". Otherwise it is stored as plain bytes with no file
 							// type.
-							if (docTextFileType == FileType.DOCX && !szValue.StartsWith(@"{\rtf1"))
+							if (docTextFileType == FileType.MSWordDocumentX && !szValue.StartsWith(@"{\rtf1"))
 							{
 								// Some Native 2009 answer files contain DOCX Rich Text "Base64" encoded in the regular
 								// non-Base64 encoded .AnsTxt format as opposed to the Base64 encoded .AnsB64 format
-								docTextFileType = FileType._NONE;
+								docTextFileType = FileType.UnknownFileType;
 								if (szFileType == "docx")
-									docTextFileType = FileType.DOCX;
+									docTextFileType = FileType.MSWordDocumentX;
 							}
 
 							DocTextValue pDocVal = null;
-							if (docTextFileType == FileType.DOCX)
+							if (docTextFileType == FileType.MSWordDocumentX)
 							{
 								// Convert.FromBase64String throws FormatException on invalid
 								// Base64. Nothing here catches it, so the whole load fails.
@@ -642,7 +642,7 @@ namespace EvmeDex.Platform.Answers
 		{
 			String szValue;
 			Value pVal = null;
-			FileType docTextFileType = FileType._NONE;
+			FileType docTextFileType = FileType.UnknownFileType;
 
 			ansType = ValType.Undefined;
 
@@ -791,9 +791,9 @@ namespace EvmeDex.Platform.Answers
 				// Only the prefix of fmt is checked, so values such as "rtf1" or "docx2" also
 				// match.
 				if (filetype.StartsWith("rtf"))
-					docTextFileType = FileType.RTF;
+					docTextFileType = FileType.RichTextDocument;
 				else if (filetype.StartsWith("docx"))
-					docTextFileType = FileType.DOCX;
+					docTextFileType = FileType.MSWordDocumentX;
 
 				szValue = Util.EnforceCRLF(ReadElementContent());
 				ansType = ValType.DocText;
@@ -818,7 +818,7 @@ namespace EvmeDex.Platform.Answers
 
 		private async Task<Value> ReadXmlValueAsync(string szName, ValueRef<ValType> ansType)
 		{
-			FileType docTextFileType = FileType._NONE;
+			FileType docTextFileType = FileType.UnknownFileType;
 
 			ansType.Value = ValType.Undefined;
 
@@ -946,9 +946,9 @@ namespace EvmeDex.Platform.Answers
 			{
 				ReadXmlDocTextAttributes(out string filetype);
 				if (filetype.StartsWith("rtf"))
-					docTextFileType = FileType.RTF;
+					docTextFileType = FileType.RichTextDocument;
 				else if (filetype.StartsWith("docx"))
-					docTextFileType = FileType.DOCX;
+					docTextFileType = FileType.MSWordDocumentX;
 
 				szValue = Util.EnforceCRLF(await ReadElementContentAsync());
 				ansType.Value = ValType.DocText;

@@ -546,11 +546,11 @@ namespace EvmeDex.Platform.Answers
                 const string searchKey = @"{\rtf1";
                 const int searchKeyLen = 6;
 
-                if (fileType == FileType.RTF || (text.Length >= searchKeyLen && Util.EqualBytes(text, Encoding.Default.GetBytes(searchKey), searchKeyLen)))
+                if (fileType == FileType.RichTextDocument || (text.Length >= searchKeyLen && Util.EqualBytes(text, Encoding.Default.GetBytes(searchKey), searchKeyLen)))
                 {
                     fileTypeStr = "rtf";
                 }
-                else if (fileType == FileType.DOCX)
+                else if (fileType == FileType.MSWordDocumentX)
                 {
                     fileTypeStr = "docx";
                 }
@@ -561,7 +561,7 @@ namespace EvmeDex.Platform.Answers
             // DOCX content is binary, so it is written as "[" + fmt + "]" followed by Base64 of
             // the gzip data, for example "[docx]H4sI…". All other content is converted from ANSI
             // bytes to text and written as-is.
-            if (fileType == FileType.DOCX)
+            if (fileType == FileType.MSWordDocumentX)
             {
                 var sBuf = new StringBuilder();
                 var sEncoded = Convert.ToBase64String(Compress(text));
@@ -594,11 +594,11 @@ namespace EvmeDex.Platform.Answers
                 const string searchKey = @"{\rtf1";
                 const int searchKeyLen = 6;
 
-                if (fileType == FileType.RTF || (text.Length >= searchKeyLen && Util.EqualBytes(text, Encoding.Default.GetBytes(searchKey), searchKeyLen)))
+                if (fileType == FileType.RichTextDocument || (text.Length >= searchKeyLen && Util.EqualBytes(text, Encoding.Default.GetBytes(searchKey), searchKeyLen)))
                 {
                     fileTypeStr = "rtf";
                 }
-                else if (fileType == FileType.DOCX)
+                else if (fileType == FileType.MSWordDocumentX)
                 {
                     fileTypeStr = "docx";
                 }
@@ -606,7 +606,7 @@ namespace EvmeDex.Platform.Answers
 
             await WriteAttributeAsync("fmt", fileTypeStr);
 
-            if (fileType == FileType.DOCX)
+            if (fileType == FileType.MSWordDocumentX)
             {
                 var sBuf = new StringBuilder();
                 var sEncoded = Convert.ToBase64String(Compress(text));

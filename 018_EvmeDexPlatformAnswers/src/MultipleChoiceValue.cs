@@ -161,7 +161,7 @@ namespace EvmeDex.Platform.Answers
         /// been stripped from the format string. If the change in capitalization
         /// applies only to the first letter of the answer, that's handled in this function.
         /// </summary>
-        public override String Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_NONE, String betweenTextValue = null)
+        public override String Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, String betweenTextValue = null)
         {
             if( null == pValFmt )
             {
@@ -172,7 +172,7 @@ namespace EvmeDex.Platform.Answers
             String styleString = pMCValFmt.FormatString;
             bool bDontBreak = IsDontBreakFormat(ref styleString);
             String pStr;
-            CaseType ct = CaseType.CT_NONE;
+            CaseType ct = CaseType.caseNoChange;
             GroupFormatParts gfp = new GroupFormatParts();
             // Line breaks are the default separators and are replaced when a group style string
             // sets the parts.
@@ -213,14 +213,14 @@ namespace EvmeDex.Platform.Answers
                     pBuildStr.Append(Util.ChangeCase(szVal, ct));
                     /// If the first CT is CT_TOUPPER after a change in case, make sure the next
                     /// string is left alone, or else the first letter of each item will be capped.
-                    if (CaseType.CT_TOUPPER == ct)
+                    if (CaseType.caseAllUpper == ct)
                     {
-                        ct = CaseType.CT_ASIS;
+                        ct = CaseType.caseNoChange;
                     }
                 }
                 else
                 {
-                    if (CaseType.CT_TOUPPER == ct)
+                    if (CaseType.caseAllUpper == ct)
                     {
                         // In group mode only the first letter of the first item is capitalized,
                         // and later items get no case change at all.
@@ -228,7 +228,7 @@ namespace EvmeDex.Platform.Answers
                         {
                             szVal = Util.CharToUpper(szVal[0]) + szVal.Substring(1);
                         }
-                        ct = CaseType.CT_NONE;
+                        ct = CaseType.caseNoChange;
                     }
                     else
                     {

@@ -46,7 +46,7 @@ namespace EvmeDex.Platform.Answers
         /// <param name="fst"></param>
         /// <param name="betweenTextValue"></param>
         /// <returns></returns>
-        public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_NONE, string betweenTextValue = null)
+        public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null)
         {
             // A none value is not expected to be formatted with a multiple-choice format.
             Debug.Assert(pValFmt.Type() != ValueFormat.VALUE_FORMAT_TYPE.VALFORMAT_MULTICHOICE);

@@ -139,7 +139,7 @@ namespace EvmeDex.Platform.Answers
         /// been stripped from the format string. If no format string is given,
         /// the language's default number format is used.
         /// </summary>
-        public override String Format(ValueFormat pValFmt,LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_NONE, String betweenTextValue = null)
+        public override String Format(ValueFormat pValFmt,LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, String betweenTextValue = null)
         {
 
             // pValFmt is dereferenced below without a check, so a null format throws there.

@@ -33,7 +33,7 @@ namespace EvmeDex.Platform.Answers
 
         public override string Format(
             ValueFormat pValFmt, LangInfo pLangInfo,
-            FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_NONE, string betweenTextValue = null)
+            FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null)
         {
             // A record list cannot be formatted directly into text; every call throws.
             throw new NotSupportedException("Directly merging a list of records is not supported");

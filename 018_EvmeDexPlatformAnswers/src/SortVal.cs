@@ -157,7 +157,7 @@ namespace EvmeDex.Platform.Answers
 
 				// The second key breaks ties only when it is not manual; a manual second key
 				// leaves ties at 0.
-				if (cmpRslt == 0 && _order2 != SortOrder.Manual) {
+				if (cmpRslt == 0 && _order2 != SortOrder.None) {
 					var value3 = _val2[a];
 					var value4 = _val2[b];
 

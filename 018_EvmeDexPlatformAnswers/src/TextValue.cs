@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Answers
 			return len;
 		}
 
-		public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.NONE, string betweenTextValue = null)
+		public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null)
 		{
             string format = pValFmt.FormatString;
 			bool bDontBreak = IsDontBreakFormat(ref format);

@@ -51,7 +51,7 @@ namespace EvmeDex.Platform.Answers
 
         public override string ToString() => _boolVal ? TRUE_STR : FALSE_STR;
 
-        public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.NONE, string betweenTextValue = null)
+        public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null)
         {
             string format = pValFmt.FormatString;
             bool dontBreak = IsDontBreakFormat(ref format);

@@ -76,7 +76,7 @@ namespace EvmeDex.Platform.Answers
 
         public override string TypeName() => ValueName(Type());
 
-        public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.NONE, string betweenTextValue = null)
+        public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null)
         {
             // Unanswered values always render in the stars-around-format style, whatever the
             // language or output type.

@@ -152,7 +152,7 @@ namespace EvmeDex.Platform.Answers
 
         public override string ToString() => string.Empty;
 
-        public virtual string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.NONE, string betweenTextValue = null) => string.Empty;
+        public virtual string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null) => string.Empty;
 
         public virtual Value ValueCopy() => null;
 
@@ -315,7 +315,7 @@ namespace EvmeDex.Platform.Answers
                 return;
 
             // Replace hyphens with nonbreaking hyphens, except in ODT and DOCX.
-            if (fst != FORMPROC_SPECIFIC_TYPE.DOCX && fst != FORMPROC_SPECIFIC_TYPE.ODT)
+            if (fst != FORMPROC_SPECIFIC_TYPE.FST_DOCX && fst != FORMPROC_SPECIFIC_TYPE.ODT)
                 value = value.Replace('-', '\u00AD');
 
             // Replace spaces with nonbreaking spaces.
@@ -328,7 +328,7 @@ namespace EvmeDex.Platform.Answers
                 return;
 
             // Replace hyphens with nonbreaking hyphens, except in ODT and DOCX.
-            if (fst != FORMPROC_SPECIFIC_TYPE.DOCX && fst != FORMPROC_SPECIFIC_TYPE.ODT)
+            if (fst != FORMPROC_SPECIFIC_TYPE.FST_DOCX && fst != FORMPROC_SPECIFIC_TYPE.ODT)
                 value = value.Replace('-', '\u00AD');
 
             // Replace spaces with nonbreaking spaces.

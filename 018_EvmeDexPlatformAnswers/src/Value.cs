@@ -75,7 +75,7 @@ namespace EvmeDex.Platform.Answers
 			return ValueName(Type());
         }
 
-        public override string Format(ValueFormat pValFmt, EvmeDex.Platform.Language.LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_NONE, string betweenTextValue = null)
+        public override string Format(ValueFormat pValFmt, EvmeDex.Platform.Language.LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null)
         {
             return "repeat format not implemented";
         }

@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.Answers
 		{
 			_parts[(int)GroupPos.prePart] = string.Empty;
 			_parts[(int)GroupPos.postPart] = string.Empty;
-			CaseType cT = CaseType.Proper;
+			CaseType cT = CaseType.caseInitialUpper;
 
 			if (!string.IsNullOrEmpty(groupFormat))
 			{
@@ -157,13 +157,13 @@ namespace EvmeDex.Platform.Answers
 				}
 				cT = Util.GetCase(checkCaseStr.ToString());
 				// Sentence and Word case are mapped to the two cases a list format uses.
-				if (cT == CaseType.Sentence)
+				if (cT == CaseType.caseFirstUpper)
 				{
-					cT = CaseType.Proper;
+					cT = CaseType.caseInitialUpper;
 				}
-				else if (cT == CaseType.Word)
+				else if (cT == CaseType.caseInitialUpper)
 				{
-					cT = CaseType.Capitalized;
+					cT = CaseType.caseInitialUpper;
 				}
 				if (pos < (int)GroupPos.postPart)
 				{

@@ -221,7 +221,7 @@ namespace EvmeDex.Platform.Components {
 		/// <param name="nameKind">
 		/// NameKind.CheckReservedWords: Checks that the name is not a reserved word.
 		/// </param>
-		static public bool IsValidName(string name, out string errMsg, NameKind nameKind = NameKind.Unknown) {
+		static public bool IsValidName(string name, out string errMsg, NameKind nameKind = NameKind.Component) {
 			return NameChecker.IsValidName(name, out errMsg, nameKind, false);
 		}
 
@@ -236,7 +236,7 @@ namespace EvmeDex.Platform.Components {
 				char.IsWhiteSpace(name[0]) ||
 				char.IsWhiteSpace(name[name.Length - 1]) ||
 				name.Length > 100) {
-				return NameChecker.IsValidName(name, out errMsg, NameKind.Unknown, false);
+				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, false);
 			}
 
 			if (compType < CompType.checkboxType
@@ -246,12 +246,12 @@ namespace EvmeDex.Platform.Components {
 				|| compType == CompType.spanType
 				|| compType == CompType.fixedTableType) {
 				// These can share names with other things. Just make sure it's not a reserved word.
-				return NameChecker.IsValidName(name, out errMsg, NameKind.Unknown, false);
+				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, false);
 			}
 
 			if (compType < CompType.conditionType) {
 				// Make sure it's not a reserved word.
-				return NameChecker.IsValidName(name, out errMsg, NameKind.Unknown, true);
+				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, true);
 			}
 
 			// Check for reserved characters.
@@ -272,7 +272,7 @@ namespace EvmeDex.Platform.Components {
 			if (CompType == CompType.compVarType || CompType == CompType.variableListType) {
 				IScriptComponent sc = (IScriptComponent)this;
 
-				NameKind nk = NameKind.ParameterVar;
+				NameKind nk = NameKind.Parameter;
 				int cLocalVars = sc.GetLocalVarsCount();
 				int cParams = sc.GetParamsCount();
 
@@ -296,7 +296,7 @@ namespace EvmeDex.Platform.Components {
 				}
 
 				// check locals are unique
-				nk = NameKind.LocalVar;
+				nk = NameKind.LocalVariable;
 				for (int p = 0; p < cLocalVars; ++p) {
 					string lv = sc.GetLocalVar(p).Name;
 
@@ -317,7 +317,7 @@ namespace EvmeDex.Platform.Components {
 				// checking for unique fields
 				IRecordComponent rec = (IRecordComponent)this;
 
-				NameKind nk = CompType == CompType.recordVarType ? NameKind.RecordField : NameKind.TableField;
+				NameKind nk = CompType == CompType.recordVarType ? NameKind.RecordField : NameKind.TableColumn;
 
 				int cFields = rec.FieldsCount;
 
@@ -344,7 +344,7 @@ namespace EvmeDex.Platform.Components {
 		[Browsable(false)]
 		virtual public ValType ValType {
 			get {
-				return ValType.vtUnknown;
+				return ValType.Undefined;
 			}
 		}
 
@@ -843,8 +843,8 @@ namespace EvmeDex.Platform.Components {
 			return comp != null &&
 				(compType == CompType.lastType ||
 				 comp.CompType == compType ||
-				 (compType == CompType.lastVarType && comp.CompType < CompType.dialogType) ||
-				 (compType == CompType.lastFormatType && comp.CompType > CompType.dialogType && comp.CompType < CompType.lastFormatType));
+				 (compType == CompType.lastVarType && comp.CompType < CompType.spanType) ||
+				 (compType == CompType.lastFormatType && comp.CompType > CompType.spanType && comp.CompType < CompType.lastFormatType));
 		}
 
 		static public bool Match(Component comp, DialogItemType type) {
@@ -859,12 +859,12 @@ namespace EvmeDex.Platform.Components {
 
 		static public CompType ValTypeToCompType(ValType valType) {
 			switch (valType) {
-				case ValType.vtText: return CompType.textVarType;
-				case ValType.vtNumber: return CompType.numberVarType;
-				case ValType.vtDate: return CompType.dateVarType;
-				case ValType.vtBool: return CompType.trueFalseVarType;
-				case ValType.vtChoice: return CompType.multChoiceVarType;
-				case ValType.vtImage: return CompType.imageVarType;
+				case ValType.Text: return CompType.textVarType;
+				case ValType.Number: return CompType.numberVarType;
+				case ValType.Date: return CompType.dateVarType;
+				case ValType.TrueFalse: return CompType.trueFalseVarType;
+				case ValType.MultipleChoice: return CompType.multChoiceVarType;
+				case ValType.Image: return CompType.imageVarType;
 				default: return CompType.textVarType;
 			}
 		}

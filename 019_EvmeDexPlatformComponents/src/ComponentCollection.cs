@@ -781,7 +781,7 @@ namespace EvmeDex.Platform.Components
             return true;
         }
 
-        public bool SetBuiltInComponents(FileType tmplType = FileType.NONE)
+        public bool SetBuiltInComponents(FileType tmplType = FileType.UnknownFileType)
         {
             if (Count > 0)
                 return true;
@@ -917,12 +917,12 @@ namespace EvmeDex.Platform.Components
             return true;
         }
 
-        public void SetInitialTemplatePrefs(FileType tmplType = FileType.NONE)
+        public void SetInitialTemplatePrefs(FileType tmplType = FileType.UnknownFileType)
         {
             SetInitialTemplatePrefs(true, false, tmplType);
         }
 
-        public void SetInitialTemplatePrefs(bool bIsPro, bool bIsForClauseLib, FileType tmplType = FileType.NONE)
+        public void SetInitialTemplatePrefs(bool bIsPro, bool bIsForClauseLib, FileType tmplType = FileType.UnknownFileType)
         {
             if (FileVersion < COMPONENT_FILE_VERSION)
             {
@@ -1414,7 +1414,7 @@ namespace EvmeDex.Platform.Components
 
         public static bool ShouldSaveEvmeDexVersionFeatures(SaveAsVersion compLibSaveAsVersion, SaveAsVersion saveAsVersionAtLeast)
         {
-            return (compLibSaveAsVersion == SaveAsVersion.DEFAULT || compLibSaveAsVersion >= saveAsVersionAtLeast);
+            return (compLibSaveAsVersion == SaveAsVersion.CURRENT || compLibSaveAsVersion >= saveAsVersionAtLeast);
         }
 
         public void GetComponentFileConversionErrorsAndWarnings(SaveAsVersion saveAsVersion, out string sErrors, out string sWarnings)
@@ -1422,9 +1422,9 @@ namespace EvmeDex.Platform.Components
             sErrors = string.Empty;
             sWarnings = string.Empty;
 
-            if (saveAsVersion != SaveAsVersion.DEFAULT)
+            if (saveAsVersion != SaveAsVersion.CURRENT)
             {
-                if (saveAsVersion < SaveAsVersion.HD6)
+                if (saveAsVersion < SaveAsVersion.EVMEDEX12)
                 {
                     if (ComponentCollection.HasSharedCmp(this))
                     {
@@ -1451,7 +1451,7 @@ namespace EvmeDex.Platform.Components
                 }
 
                 // script vars and script lists have parameters and local vars
-                if (saveAsVersion < SaveAsVersion.HD5)
+                if (saveAsVersion < SaveAsVersion.EVMEDEX11)
                 {
                     foreach (Component c in this)
                     {
@@ -1479,7 +1479,7 @@ namespace EvmeDex.Platform.Components
             // comp name character validation
             if (FileVersion > 0 && FileVersion < 11)
             {
-                if (saveAsVersion == SaveAsVersion.DEFAULT || saveAsVersion >= SaveAsVersion.HD5)
+                if (saveAsVersion == SaveAsVersion.CURRENT || saveAsVersion >= SaveAsVersion.EVMEDEX11)
                 {
                     foreach (Component c in this)
                     {

@@ -48,7 +48,7 @@ namespace EvmeDex.Platform.Components
 			PreferenceClass prefClass = GetPreferenceClass(name);
 			// Miscellaneous preferences also stay in the primary collection, even when their group
 			// would otherwise be shared.
-			if (prefClass == PreferenceClass.Privileged || prefClass == PreferenceClass.Miscellaneous)
+			if (prefClass == PreferenceClass.HiddenData || prefClass == PreferenceClass.Miscellaneous)
 				return _primaryCollection;
 
 			// If the preference is associated with a shared preference group, check to see if the group is shared.

@@ -58,8 +58,8 @@ namespace EvmeDex.Platform.Components
 					else
 					{
 						comps = new ComponentCollection();
-						comps.SetBuiltInComponents(FileType.hqx);
-						comps.SetInitialTemplatePrefs(FileType.hqx);
+						comps.SetBuiltInComponents(FileType.ComponentFile);
+						comps.SetInitialTemplatePrefs(FileType.ComponentFile);
 					}
 
 					if (accessMode == AccessMode.ReadOnly)
@@ -128,8 +128,8 @@ namespace EvmeDex.Platform.Components
 				else
 				{
 					comps = new ComponentCollection();
-					comps.SetBuiltInComponents(FileType.hqx);
-					comps.SetInitialTemplatePrefs(FileType.hqx);
+					comps.SetBuiltInComponents(FileType.ComponentFile);
+					comps.SetInitialTemplatePrefs(FileType.ComponentFile);
 				}
 
 				if (accessMode == AccessMode.ReadOnly)

@@ -39,10 +39,10 @@ namespace EvmeDex.Platform.Components
                         // Undoing an add takes the item out again, so the reported kind is the
                         // opposite of the recorded action: an undone Add gives RemoveItem, and a
                         // redone Add gives AddItem.
-                        Kind = args.IsUndone ? ComponentUndoneKind.AddItem : ComponentUndoneKind.RemoveItem;
+                        Kind = args.IsUndone ? ComponentUndoneKind.ItemAdd : ComponentUndoneKind.ItemRemove;
                         break;
                     case NotifyCollectionChangedAction.Remove:
-                        Kind = args.IsUndone ? ComponentUndoneKind.RemoveItem : ComponentUndoneKind.AddItem;
+                        Kind = args.IsUndone ? ComponentUndoneKind.ItemRemove : ComponentUndoneKind.ItemAdd;
                         break;
                     case NotifyCollectionChangedAction.Replace:
                         Kind = ComponentUndoneKind.ItemReplace;

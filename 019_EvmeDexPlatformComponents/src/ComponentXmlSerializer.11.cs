@@ -188,7 +188,7 @@ public static partial class ComponentXmlSerializer {
 						string value = prop.GetString();
 						// Any string other than the three known values falls back to None, and a
 						// missing or non-string entry leaves the property as it was.
-						tableVar.AutoInterviewAction = value == CMPX_VAR_HIDE ? AutoInterviewAction.Hide : value == CMPX_VAR_SHOW ? AutoInterviewAction.Ignore : value == CMPX_VAR_GRAY ? AutoInterviewAction.Gray : AutoInterviewAction.None;
+						tableVar.AutoInterviewAction = value == CMPX_VAR_HIDE ? AutoInterviewAction.Hide : value == CMPX_VAR_SHOW ? AutoInterviewAction.Ignore : value == CMPX_VAR_GRAY ? AutoInterviewAction.Gray : AutoInterviewAction.Default;
 					}
 				}
 			}

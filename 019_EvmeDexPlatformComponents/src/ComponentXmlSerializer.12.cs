@@ -209,7 +209,7 @@ namespace EvmeDex.Platform.Components
             string sPosition;
             if (comp.PromptPosition == PromptPosition.Left)
                 sPosition = "left";
-            else if (comp.PromptPosition == PromptPosition.None)
+            else if (comp.PromptPosition == PromptPosition.Automatic)
                 sPosition = string.Empty;
             else
                 sPosition = CMPX_DLG_AUTOMATIC;
@@ -218,7 +218,7 @@ namespace EvmeDex.Platform.Components
             int nMaxUnits = comp.MaxPromptWidth;
             // The prompt-position element is written only when at least one of its settings is off
             // its default: a non-empty position, alignment not left, or a width other than 12.
-            // PromptPosition.None maps to an empty string, so no type attribute is written and a
+            // PromptPosition.Automatic maps to an empty string, so no type attribute is written and a
             // reader that finds no type leaves the position at whatever the Dialog already holds.
             if (!string.IsNullOrEmpty(sPosition)
             || !bAlign
@@ -361,7 +361,7 @@ namespace EvmeDex.Platform.Components
             string sPosition;
             if (comp.PromptPosition == PromptPosition.Left)
                 sPosition = "left";
-            else if (comp.PromptPosition == PromptPosition.None)
+            else if (comp.PromptPosition == PromptPosition.Automatic)
                 sPosition = string.Empty;
             else
                 sPosition = CMPX_DLG_AUTOMATIC;
@@ -538,14 +538,14 @@ namespace EvmeDex.Platform.Components
                     if (string.IsNullOrEmpty(reader.Prefix))
                     {
                         // Any type value other than "left" or CMPX_DLG_AUTOMATIC yields
-                        // PromptPosition.None. This mirrors the writer, which omits the type for
+                        // PromptPosition.Automatic. This mirrors the writer, which omits the type for
                         // None.
                         if (reader.LocalName == "type")
                             comp.PromptPosition = reader.Value == "left"
                             ? PromptPosition.Left
                             : reader.Value == CMPX_DLG_AUTOMATIC
                             ? PromptPosition.Automatic
-                            : PromptPosition.None;
+                            : PromptPosition.Automatic;
                         else if (reader.LocalName == CMPX_DLG_ALIGNLEFT)
                             comp.PromptAlignLeft = Util.StrToBool(reader.Value, false);
                         else if (reader.LocalName == CMPX_DLG_MAXUNITS)

@@ -148,7 +148,7 @@ namespace EvmeDex.Platform.Components
 		/// </summary>
 		private static void WriteXmlLinkAttributes(XmlWriter writer, LinkDialogElement comp)
 		{
-			if (comp.LinkDisplayType != LinkDisplayType.Link)
+			if (comp.LinkDisplayType != LinkDisplayType.Hyperlink)
 				WriteAttribute(writer, CMPX_DE_DISPLAYAS, CMPX_DE_HYPERLINK);
 
 			if ((comp.LinkDisplayStyle & LinkDisplayStyle.Text) == 0)
@@ -175,7 +175,7 @@ namespace EvmeDex.Platform.Components
 
 		private static async Task WriteXmlLinkAttributesAsync(XmlWriter writer, LinkDialogElement comp)
 		{
-			if (comp.LinkDisplayType != LinkDisplayType.Link)
+			if (comp.LinkDisplayType != LinkDisplayType.Hyperlink)
 				await WriteAttributeAsync(writer, CMPX_DE_DISPLAYAS, CMPX_DE_HYPERLINK);
 
 			if ((comp.LinkDisplayStyle & LinkDisplayStyle.Text) == 0)
@@ -210,7 +210,7 @@ namespace EvmeDex.Platform.Components
 			// The writer sends the hyperlink value whenever the type is not Link. Any other value
 			// read back gives Link.
 			if (name == CMPX_DE_DISPLAYAS)
-				comp.LinkDisplayType = (value == CMPX_DE_HYPERLINK) ? LinkDisplayType.Button : LinkDisplayType.Link;
+				comp.LinkDisplayType = (value == CMPX_DE_HYPERLINK) ? LinkDisplayType.Button : LinkDisplayType.Hyperlink;
 			else if (name == CMPX_DE_DISPASTEXT)
 			{
 				// The fallback true matches the writer, which leaves this attribute out when text
@@ -296,7 +296,7 @@ namespace EvmeDex.Platform.Components
 					WriteAttribute(writer, CMPX_HLP_CUSTOM, resource.CustomView);
 				if (resource.ResourceLocation == ResourceLocation.PopupWindow)
 					WriteAttribute(writer, CMPX_HLP_POPUP, true);
-				if (resource.ResourceLocation == ResourceLocation.EvmeDexApp)
+				if (resource.ResourceLocation == ResourceLocation.ResourcePane)
 					WriteAttribute(writer, CMPX_HLP_RESOURCE, true);
 				WriteEndElement(writer, true);
 			}
@@ -340,7 +340,7 @@ namespace EvmeDex.Platform.Components
 				WriteAttribute(writer, CMPX_HLP_ADDRESS, resource.Url);
 				if (!String.IsNullOrEmpty(resource.AnchorTag))
 					WriteAttribute(writer, CMPX_HLP_ANCHOR, resource.AnchorTag);
-				if (resource.ResourceLocation == ResourceLocation.EvmeDexApp)
+				if (resource.ResourceLocation == ResourceLocation.ResourcePane)
 					WriteAttribute(writer, CMPX_HLP_RESOURCE, true);
 				WriteEndElement(writer, true);
 			}
@@ -380,7 +380,7 @@ namespace EvmeDex.Platform.Components
 					await WriteAttributeAsync(writer, CMPX_HLP_CUSTOM, resource.CustomView);
 				if (resource.ResourceLocation == ResourceLocation.PopupWindow)
 					await WriteAttributeAsync(writer, CMPX_HLP_POPUP, true);
-				if (resource.ResourceLocation == ResourceLocation.EvmeDexApp)
+				if (resource.ResourceLocation == ResourceLocation.ResourcePane)
 					await WriteAttributeAsync(writer, CMPX_HLP_RESOURCE, true);
 				await WriteEndElementAsync(writer, true);
 			}
@@ -421,7 +421,7 @@ namespace EvmeDex.Platform.Components
 				await WriteAttributeAsync(writer, CMPX_HLP_ADDRESS, resource.Url);
 				if (!String.IsNullOrEmpty(resource.AnchorTag))
 					await WriteAttributeAsync(writer, CMPX_HLP_ANCHOR, resource.AnchorTag);
-				if (resource.ResourceLocation == ResourceLocation.EvmeDexApp)
+				if (resource.ResourceLocation == ResourceLocation.ResourcePane)
 					await WriteAttributeAsync(writer, CMPX_HLP_RESOURCE, true);
 				await WriteEndElementAsync(writer, true);
 			}
@@ -449,7 +449,7 @@ namespace EvmeDex.Platform.Components
 				reader.MoveToElement();
 			}
 			// The popup flag alone decides the location here.
-			resource.ResourceLocation = (showResponseWindow ? ResourceLocation.PopupWindow : ResourceLocation.EvmeDexApp);
+			resource.ResourceLocation = (showResponseWindow ? ResourceLocation.PopupWindow : ResourceLocation.ResourcePane);
 		}
 
 		private static void ReadXmlAttributesHtmlHelp(XmlReader reader, Resource resource)
@@ -475,7 +475,7 @@ namespace EvmeDex.Platform.Components
 			}
 			// The popup flag takes priority over the resource flag. With neither flag, the
 			// location is Window.
-			resource.ResourceLocation = (showResponseWindow ? ResourceLocation.PopupWindow : (isResource ? ResourceLocation.EvmeDexApp : ResourceLocation.Window));
+			resource.ResourceLocation = (showResponseWindow ? ResourceLocation.PopupWindow : (isResource ? ResourceLocation.ResourcePane : ResourceLocation.Window));
 		}
 
 		private static void ReadXmlAttributesWindowsHelp(XmlReader reader, Resource resource)
@@ -553,7 +553,7 @@ namespace EvmeDex.Platform.Components
 				reader.MoveToElement();
 			}
 			// With no resource flag, the address opens in a window.
-			resource.ResourceLocation = (isResource ? ResourceLocation.EvmeDexApp : ResourceLocation.Window);
+			resource.ResourceLocation = (isResource ? ResourceLocation.ResourcePane : ResourceLocation.Window);
 		}
 
 		/// <summary>
@@ -707,7 +707,7 @@ namespace EvmeDex.Platform.Components
 			name = string.Empty;
 			// If no type attribute is present, the type is TEXT. If no name attribute is present,
 			// the name stays empty and the caller skips the entry.
-			valType = ValType.TEXT;
+			valType = ValType.Text;
 			if (reader.MoveToFirstAttribute())
 			{
 				do
@@ -812,7 +812,7 @@ namespace EvmeDex.Platform.Components
 		private static void ReadXmlLocalVarsAttributes(XmlReader reader, out string name, out ValType valType)
 		{
 			name = string.Empty;
-			valType = ValType.TEXT;
+			valType = ValType.Text;
 			if (reader.MoveToFirstAttribute())
 			{
 				do

@@ -214,10 +214,10 @@ namespace EvmeDex.Platform.Components
 					// strings into VT_TEXT, so these values round-trip only as text.
 					switch (pInfo.ExpectedType)
 					{
-						case ValType.VT_NUMBER: varType = "number"; break;
-						case ValType.VT_DATE: varType = "date"; break;
-						case ValType.VT_TRUEFALSE: varType = "trueFalse"; break;
-						case ValType.VT_MC: varType = "multipleChoice"; break;
+						case ValType.Number: varType = "number"; break;
+						case ValType.Date: varType = "date"; break;
+						case ValType.TrueFalse: varType = "trueFalse"; break;
+						case ValType.MultipleChoice: varType = "multipleChoice"; break;
 						default: varType = "text"; break;
 					}
 					WriteAttribute(writer, "type", varType);
@@ -226,10 +226,10 @@ namespace EvmeDex.Platform.Components
 					// an absent or unknown value back to BF_NONE.
 					switch (pInfo.BackfillType)
 					{
-						case BackfillType.BF_ALWAYS: backFill = "always"; break;
-						case BackfillType.BF_PROMPT: backFill = "prompt"; break;
-						case BackfillType.BF_DONOTALLOW: backFill = CMPX_DLG_DONOTALLOW; break;
-						case BackfillType.BF_NONE:
+						case BackfillType.BackfillAlways: backFill = "always"; break;
+						case BackfillType.BackfillPrompt: backFill = "prompt"; break;
+						case BackfillType.BackfillDoNotAllow: backFill = CMPX_DLG_DONOTALLOW; break;
+						case BackfillType.BackfillNever:
 						default: break;
 					}
 					if (!String.IsNullOrEmpty(backFill))
@@ -274,20 +274,20 @@ namespace EvmeDex.Platform.Components
 					String varType;
 					switch (pInfo.ExpectedType)
 					{
-						case ValType.VT_NUMBER: varType = "number"; break;
-						case ValType.VT_DATE: varType = "date"; break;
-						case ValType.VT_TRUEFALSE: varType = "trueFalse"; break;
-						case ValType.VT_MC: varType = "multipleChoice"; break;
+						case ValType.Number: varType = "number"; break;
+						case ValType.Date: varType = "date"; break;
+						case ValType.TrueFalse: varType = "trueFalse"; break;
+						case ValType.MultipleChoice: varType = "multipleChoice"; break;
 						default: varType = "text"; break;
 					}
 					await WriteAttributeAsync(writer, "type", varType);
 					String backFill = String.Empty;
 					switch (pInfo.BackfillType)
 					{
-						case BackfillType.BF_ALWAYS: backFill = "always"; break;
-						case BackfillType.BF_PROMPT: backFill = "prompt"; break;
-						case BackfillType.BF_DONOTALLOW: backFill = CMPX_DLG_DONOTALLOW; break;
-						case BackfillType.BF_NONE:
+						case BackfillType.BackfillAlways: backFill = "always"; break;
+						case BackfillType.BackfillPrompt: backFill = "prompt"; break;
+						case BackfillType.BackfillDoNotAllow: backFill = CMPX_DLG_DONOTALLOW; break;
+						case BackfillType.BackfillNever:
 						default: break;
 					}
 					if (!String.IsNullOrEmpty(backFill))
@@ -345,8 +345,8 @@ namespace EvmeDex.Platform.Components
 		{
 			String toName = String.Empty;
 			bool encoded = false;
-			ValType varType = ValType.VT_TEXT;
-			BackfillType backFill = BackfillType.BF_NONE;
+			ValType varType = ValType.Text;
+			BackfillType backFill = BackfillType.BackfillNever;
 
 			if (reader.MoveToFirstAttribute())
 			{
@@ -359,17 +359,17 @@ namespace EvmeDex.Platform.Components
 						else if (reader.LocalName == CMPX_DLG_ENCODEMAPTO)
 							encoded = reader.Value.StrToBool(false);
 						else if (reader.LocalName == "type")
-							varType = reader.Value == "text" ? ValType.VT_TEXT :
-								reader.Value == "number" ? ValType.VT_NUMBER :
-								reader.Value == "date" ? ValType.VT_DATE :
-								reader.Value == "trueFalse" ? ValType.VT_TRUEFALSE :
-								reader.Value == "multipleChoice" ? ValType.VT_MC :
-								ValType.VT_TEXT;
+							varType = reader.Value == "text" ? ValType.Text :
+								reader.Value == "number" ? ValType.Number :
+								reader.Value == "date" ? ValType.Date :
+								reader.Value == "trueFalse" ? ValType.TrueFalse :
+								reader.Value == "multipleChoice" ? ValType.MultipleChoice :
+								ValType.Text;
 						else if (reader.LocalName == CMPX_DLG_BACKFILL)
-							backFill = reader.Value == "always" ? BackfillType.BF_ALWAYS :
-								reader.Value == "prompt" ? BackfillType.BF_PROMPT :
-								reader.Value == CMPX_DLG_DONOTALLOW ? BackfillType.BF_DONOTALLOW :
-								BackfillType.BF_NONE;
+							backFill = reader.Value == "always" ? BackfillType.BackfillAlways :
+								reader.Value == "prompt" ? BackfillType.BackfillPrompt :
+								reader.Value == CMPX_DLG_DONOTALLOW ? BackfillType.BackfillDoNotAllow :
+								BackfillType.BackfillNever;
 					}
 				}
 				while (reader.MoveToNextAttribute());
@@ -429,11 +429,11 @@ namespace EvmeDex.Platform.Components
 			// written.
 			switch (column.Type)
 			{
-				case ValType.VT_TEXT: strType = "text"; break;
-				case ValType.VT_NUMBER: strType = "number"; break;
-				case ValType.VT_DATE: strType = "date"; break;
-				case ValType.VT_TRUEFALSE: strType = "trueFalse"; break;
-				case ValType.VT_MC: strType = "multipleChoice"; break;
+				case ValType.Text: strType = "text"; break;
+				case ValType.Number: strType = "number"; break;
+				case ValType.Date: strType = "date"; break;
+				case ValType.TrueFalse: strType = "trueFalse"; break;
+				case ValType.MultipleChoice: strType = "multipleChoice"; break;
 			}
 			if (!String.IsNullOrEmpty(strType))
 				WriteAttribute(writer, "type", strType);		// Attrib
@@ -468,11 +468,11 @@ namespace EvmeDex.Platform.Components
 			string strType = string.Empty;
 			switch (column.Type)
 			{
-				case ValType.VT_TEXT: strType = "text"; break;
-				case ValType.VT_NUMBER: strType = "number"; break;
-				case ValType.VT_DATE: strType = "date"; break;
-				case ValType.VT_TRUEFALSE: strType = "trueFalse"; break;
-				case ValType.VT_MC: strType = "multipleChoice"; break;
+				case ValType.Text: strType = "text"; break;
+				case ValType.Number: strType = "number"; break;
+				case ValType.Date: strType = "date"; break;
+				case ValType.TrueFalse: strType = "trueFalse"; break;
+				case ValType.MultipleChoice: strType = "multipleChoice"; break;
 			}
 			if (!String.IsNullOrEmpty(strType))
 				await WriteAttributeAsync(writer, "type", strType);
@@ -500,7 +500,7 @@ namespace EvmeDex.Platform.Components
 			// The type is reset to VT_NONE before the attributes are read, so a column written
 			// with no type attribute, from the unlisted-type case in WriteXml, reads back as
 			// VT_NONE.
-			column.Type = ValType.VT_NONE;
+			column.Type = ValType.None;
 			if (reader.MoveToFirstAttribute())
 			{
 				do
@@ -510,12 +510,12 @@ namespace EvmeDex.Platform.Components
 						if (reader.LocalName == CMPX_NAME)
 							column.Name = reader.Value;
 						else if (reader.LocalName == "type")
-							column.Type = reader.Value == "text" ? ValType.VT_TEXT :
-								reader.Value == "number" ? ValType.VT_NUMBER :
-								reader.Value == "date" ? ValType.VT_DATE :
-								reader.Value == "trueFalse" ? ValType.VT_TRUEFALSE :
-								reader.Value == "multipleChoice" ? ValType.VT_MC :
-									ValType.VT_NONE;
+							column.Type = reader.Value == "text" ? ValType.Text :
+								reader.Value == "number" ? ValType.Number :
+								reader.Value == "date" ? ValType.Date :
+								reader.Value == "trueFalse" ? ValType.TrueFalse :
+								reader.Value == "multipleChoice" ? ValType.MultipleChoice :
+									ValType.None;
 						else if (reader.LocalName == "width")
 							column.Width = reader.Value.StrToInt(0);
 						else if (reader.LocalName == "linkedVariable")
@@ -571,10 +571,10 @@ namespace EvmeDex.Platform.Components
 			string ftype = null;
 			switch (item.ColumnType)
 			{
-				case ValType.VT_DATE: ftype = "date"; break;
-				case ValType.VT_NUMBER: ftype = "number"; break;
-				case ValType.VT_TEXT: ftype = "text"; break;
-				case ValType.VT_TRUEFALSE: ftype = "trueFalse"; break;
+				case ValType.Date: ftype = "date"; break;
+				case ValType.Number: ftype = "number"; break;
+				case ValType.Text: ftype = "text"; break;
+				case ValType.TrueFalse: ftype = "trueFalse"; break;
 			}
 			WriteAttribute(writer, CMPX_DB_FIELDTYPE, ftype);	//Attrib
 			WriteEndElement(writer, false);
@@ -589,10 +589,10 @@ namespace EvmeDex.Platform.Components
 			string ftype = null;
 			switch (item.ColumnType)
 			{
-				case ValType.VT_DATE: ftype = "date"; break;
-				case ValType.VT_NUMBER: ftype = "number"; break;
-				case ValType.VT_TEXT: ftype = "text"; break;
-				case ValType.VT_TRUEFALSE: ftype = "trueFalse"; break;
+				case ValType.Date: ftype = "date"; break;
+				case ValType.Number: ftype = "number"; break;
+				case ValType.Text: ftype = "text"; break;
+				case ValType.TrueFalse: ftype = "trueFalse"; break;
 			}
 			await WriteAttributeAsync(writer, CMPX_DB_FIELDTYPE, ftype);
 			await WriteEndElementAsync(writer, false);
@@ -613,10 +613,10 @@ namespace EvmeDex.Platform.Components
 						else if (reader.LocalName == CMPX_DB_ORDER)
 							item.SortOrder = reader.Value == CMPX_DB_DESC ? SortOrder.Descending : SortOrder.Ascending;
 						else if (reader.LocalName == CMPX_DB_FIELDTYPE)
-							item.ColumnType = reader.Value == "date" ? ValType.VT_DATE :
-								reader.Value == "number" ? ValType.VT_NUMBER :
-								reader.Value == "trueFalse" ? ValType.VT_TRUEFALSE
-								: ValType.VT_TEXT;
+							item.ColumnType = reader.Value == "date" ? ValType.Date :
+								reader.Value == "number" ? ValType.Number :
+								reader.Value == "trueFalse" ? ValType.TrueFalse
+								: ValType.Text;
 					}
 				}
 				while (reader.MoveToNextAttribute());
@@ -655,7 +655,7 @@ namespace EvmeDex.Platform.Components
 					{
 						switch (filter.ValType)
 						{
-							case ValType.VT_TEXT:
+							case ValType.Text:
 								WriteStartElement(writer, CMPX_DB_COMPARETEXT);
 								WriteAttribute(writer, CMPX_DB_COMPARISON, ComparisonOpToXmlString(filter.ComparisonOp));
 								WriteStartElement(writer, CMPX_DB_CONSTANT);
@@ -663,7 +663,7 @@ namespace EvmeDex.Platform.Components
 								WriteEndElement(writer, false);
 								WriteEndElement(writer, true);
 								break;
-							case ValType.VT_NUMBER:
+							case ValType.Number:
 								WriteStartElement(writer, CMPX_DB_COMPARENUM);
 								WriteAttribute(writer, CMPX_DB_COMPARISON, ComparisonOpToXmlString(filter.ComparisonOp));
 								WriteStartElement(writer, CMPX_DB_CONSTANT);
@@ -671,7 +671,7 @@ namespace EvmeDex.Platform.Components
 								WriteEndElement(writer, false);
 								WriteEndElement(writer, true);
 								break;
-							case ValType.VT_DATE:
+							case ValType.Date:
 								WriteStartElement(writer, CMPX_DB_COMPAREDATE);
 								WriteAttribute(writer, CMPX_DB_COMPARISON, ComparisonOpToXmlString(filter.ComparisonOp));
 								WriteStartElement(writer, CMPX_DB_CONSTANT);
@@ -679,7 +679,7 @@ namespace EvmeDex.Platform.Components
 								WriteEndElement(writer, false);
 								WriteEndElement(writer, true);
 								break;
-							case ValType.VT_TRUEFALSE:
+							case ValType.TrueFalse:
 								WriteStartElement(writer, CMPX_DB_COMPARETF);
 								WriteAttribute(writer, CMPX_DB_COMPARISON, ComparisonOpToXmlString(filter.ComparisonOp));
 								WriteStartElement(writer, CMPX_DB_CONSTANT);

@@ -34,7 +34,7 @@ namespace EvmeDex.Platform.Components
 						// later recovers ColumnType; all four write the text unchanged in the
 						// value attribute of a constant child.
 						switch (filter.ValType) {
-							case ValType.TEXT_TYPE:
+							case ValType.Text:
 								await WriteStartElementAsync(writer, CMPX_DB_COMPARETEXT);
 								await WriteAttributeAsync(writer, CMPX_DB_COMPARISON, ComparisonOpToXmlString(filter.ComparisonOp));
 								await WriteStartElementAsync(writer, CMPX_DB_CONSTANT);
@@ -42,7 +42,7 @@ namespace EvmeDex.Platform.Components
 								await WriteEndElementAsync(writer, false);
 								await WriteEndElementAsync(writer, true);
 								break;
-							case ValType.NUM_TYPE:
+							case ValType.Number:
 								await WriteStartElementAsync(writer, CMPX_DB_COMPARENUM);
 								await WriteAttributeAsync(writer, CMPX_DB_COMPARISON, ComparisonOpToXmlString(filter.ComparisonOp));
 								await WriteStartElementAsync(writer, CMPX_DB_CONSTANT);
@@ -50,7 +50,7 @@ namespace EvmeDex.Platform.Components
 								await WriteEndElementAsync(writer, false);
 								await WriteEndElementAsync(writer, true);
 								break;
-							case ValType.DATE_TYPE:
+							case ValType.Date:
 								await WriteStartElementAsync(writer, CMPX_DB_COMPAREDATE);
 								await WriteAttributeAsync(writer, CMPX_DB_COMPARISON, ComparisonOpToXmlString(filter.ComparisonOp));
 								await WriteStartElementAsync(writer, CMPX_DB_CONSTANT);
@@ -58,7 +58,7 @@ namespace EvmeDex.Platform.Components
 								await WriteEndElementAsync(writer, false);
 								await WriteEndElementAsync(writer, true);
 								break;
-							case ValType.BOOLEAN_TYPE:
+							case ValType.TrueFalse:
 								await WriteStartElementAsync(writer, CMPX_DB_COMPARETF);
 								await WriteAttributeAsync(writer, CMPX_DB_COMPARISON, ComparisonOpToXmlString(filter.ComparisonOp));
 								await WriteStartElementAsync(writer, CMPX_DB_CONSTANT);
@@ -170,10 +170,10 @@ namespace EvmeDex.Platform.Components
 					|| sKind == CMPX_DB_COMPARETF || sKind == CMPX_DB_COMPARENULL)) {
 
 				// value type (column type)
-				filter.ColumnType = sKind == CMPX_DB_COMPARETEXT ? ValType.TEXT_TYPE :
-					sKind == CMPX_DB_COMPARENUM ? ValType.NUM_TYPE :
-						sKind == CMPX_DB_COMPAREDATE ? ValType.DATE_TYPE :
-							sKind == CMPX_DB_COMPARETF ? ValType.BOOLEAN_TYPE : ValType.TEXT_TYPE;
+				filter.ColumnType = sKind == CMPX_DB_COMPARETEXT ? ValType.Text :
+					sKind == CMPX_DB_COMPARENUM ? ValType.Number :
+						sKind == CMPX_DB_COMPAREDATE ? ValType.Date :
+							sKind == CMPX_DB_COMPARETF ? ValType.TrueFalse : ValType.Text;
 				
 				// get comparison operator
 				if (reader.MoveToFirstAttribute()) {
@@ -242,10 +242,10 @@ namespace EvmeDex.Platform.Components
 			if (reader.Prefix == NsPrefix 
 				&& (sKind == CMPX_DB_COMPARETEXT || sKind == CMPX_DB_COMPARENUM || sKind == CMPX_DB_COMPAREDATE 
 					|| sKind == CMPX_DB_COMPARETF || sKind == CMPX_DB_COMPARENULL)) {
-				filter.ColumnType = sKind == CMPX_DB_COMPARETEXT ? ValType.TEXT_TYPE :
-					sKind == CMPX_DB_COMPARENUM ? ValType.NUM_TYPE :
-						sKind == CMPX_DB_COMPAREDATE ? ValType.DATE_TYPE :
-							sKind == CMPX_DB_COMPARETF ? ValType.BOOLEAN_TYPE : ValType.TEXT_TYPE;
+				filter.ColumnType = sKind == CMPX_DB_COMPARETEXT ? ValType.Text :
+					sKind == CMPX_DB_COMPARENUM ? ValType.Number :
+						sKind == CMPX_DB_COMPAREDATE ? ValType.Date :
+							sKind == CMPX_DB_COMPARETF ? ValType.TrueFalse : ValType.Text;
 				
 				if (reader.MoveToFirstAttribute()) {
 					do {
@@ -311,9 +311,9 @@ namespace EvmeDex.Platform.Components
 		private static int GetActualFileSaveVersion(ComponentCollection collection, SaveAsVersion saveAsVersion)
 		{
 			// Ignore the specified file version if...
-			if (saveAsVersion == SaveAsVersion.CURRENT || saveAsVersion >= SaveAsVersion.V6)
+			if (saveAsVersion == SaveAsVersion.CURRENT || saveAsVersion >= SaveAsVersion.EVMEDEX12)
 				return 12;  // V10.0 and subsequent save as the current xml version
-			if (saveAsVersion >= SaveAsVersion.V5)
+			if (saveAsVersion >= SaveAsVersion.EVMEDEX11)
 				return 11;
 			
 			return 10;  // V9.0
@@ -348,7 +348,7 @@ namespace EvmeDex.Platform.Components
 
 			// Gets all the [nonempty] sections 
 
-			if ((collection != null) && (collection.SecurityFlags != SecurityOption.NONE))
+			if ((collection != null) && (collection.SecurityFlags != 0))
 				WriteEncryptedDataSection(writer, collection, components, nFileVersion, saveAsVersion);
 			else
 				WriteXmlSections(writer, collection, components, nFileVersion, saveAsVersion);
@@ -387,7 +387,7 @@ namespace EvmeDex.Platform.Components
 
 			// Gets all the [nonempty] sections 
 
-			if ((collection != null) && (collection.SecurityFlags != SecurityOption.NONE))
+			if ((collection != null) && (collection.SecurityFlags != 0))
 				await WriteEncryptedDataSectionAsync(writer, collection, components, nFileVersion, saveAsVersion, ct);
 			else
 				await WriteXmlSectionsAsync(writer, collection, components, nFileVersion, saveAsVersion, ct);
@@ -530,7 +530,7 @@ namespace EvmeDex.Platform.Components
 
 		private static void WriteXmlSecurity(XmlWriter writer, ComponentCollection collection, SaveAsVersion saveAsVersion = SaveAsVersion.CURRENT)
 		{
-			if ((collection != null) && (collection.SecurityFlags != SecurityOption.NONE)) 
+			if ((collection != null) && (collection.SecurityFlags != 0)) 
 			{
                 WriteStartElement(writer, CMPX_SECURITY);
 
@@ -579,7 +579,7 @@ namespace EvmeDex.Platform.Components
 
 		private static async Task WriteXmlSecurityAsync(XmlWriter writer, ComponentCollection collection, SaveAsVersion saveAsVersion = SaveAsVersion.CURRENT)
 		{
-			if ((collection != null) && (collection.SecurityFlags != SecurityOption.NONE)) 
+			if ((collection != null) && (collection.SecurityFlags != 0)) 
 			{
                 await WriteStartElementAsync(writer, CMPX_SECURITY);
 

@@ -644,17 +644,17 @@ namespace EvmeDex.Platform.Components
 		{
 			switch (resultType)
 			{
-				case ValType.itTEXT:
+				case ValType.Text:
 					return "text";
-				case ValType.itNUMBER:
+				case ValType.Number:
 					return "number";
-				case ValType.itDATE:
+				case ValType.Date:
 					return "date";
-				case ValType.itTF:
+				case ValType.TrueFalse:
 					return "trueFalse";
 				// Only this case depends on fileVersion. Every other case returns the same string
 				// whatever the version.
-				case ValType.itUNSPECIFIED:
+				case ValType.Undefined:
 					// Write as "text" if not fileVersion 12 or higher
 					if (fileVersion >= 12)
 						return null;
@@ -742,7 +742,7 @@ namespace EvmeDex.Platform.Components
 		static void ReadXmlAttributes(XmlReader reader, ComputedVariable comp)
 		{
 			// Default
-			comp.ResultType = ValType.itUNSPECIFIED;
+			comp.ResultType = ValType.Undefined;
 			if (reader.MoveToFirstAttribute())
 			{
 				do
@@ -754,9 +754,9 @@ namespace EvmeDex.Platform.Components
 						comp.Name = reader.Value;
 					}
 					else if (reader.LocalName == CMPX_CO_TYPE)
-						comp.ResultType = reader.Value == "number" ? ValType.itNUMBER :
-							reader.Value == "date" ? ValType.itDATE :
-							reader.Value == "trueFalse" ? ValType.itTF : ValType.itTEXT;
+						comp.ResultType = reader.Value == "number" ? ValType.Number :
+							reader.Value == "date" ? ValType.Date :
+							reader.Value == "trueFalse" ? ValType.TrueFalse : ValType.Text;
 					else if (!ApplyXmlAskAttribute(comp, reader.LocalName, reader.Value))
 						comp.AddUnknownXmlAttribute(reader.Prefix, reader.LocalName, reader.NamespaceURI, reader.Value);
 				}

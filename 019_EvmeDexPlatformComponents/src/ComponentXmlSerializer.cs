@@ -600,21 +600,21 @@ namespace EvmeDex.Platform.Components
 		{
 			switch (valType)
 			{
-				case ValType.typeText: 		return CMPX_TEXT;
-				case ValType.typeNum: 		return CMPX_NUM;
-				case ValType.typeDate: 		return CMPX_DATE;
-				case ValType.typeTrueFalse: return CMPX_TF;
+				case ValType.Text: 		return CMPX_TEXT;
+				case ValType.Number: 		return CMPX_NUM;
+				case ValType.Date: 		return CMPX_DATE;
+				case ValType.TrueFalse: return CMPX_TF;
 				default: 					return CMPX_TEXT;
 			}
 		}
 
 		private static ValType XmlStringToLocalValType(string s)
 		{
-			if (s == CMPX_TEXT) 	return ValType.typeText;
-			if (s == CMPX_NUM) 		return ValType.typeNum;
-			if (s == CMPX_DATE) 	return ValType.typeDate;
-			if (s == CMPX_TF) 		return ValType.typeTrueFalse;
-			return ValType.typeText;
+			if (s == CMPX_TEXT) 	return ValType.Text;
+			if (s == CMPX_NUM) 		return ValType.Number;
+			if (s == CMPX_DATE) 	return ValType.Date;
+			if (s == CMPX_TF) 		return ValType.TrueFalse;
+			return ValType.Text;
 		}
 
 		private static bool EncodeAttribute(string text, out string sOut)

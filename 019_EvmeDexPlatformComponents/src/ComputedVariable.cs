@@ -214,7 +214,7 @@ namespace EvmeDex.Platform.Components
 			{
 				case ValType.Text:
 				case ValType.Number:
-				case ValType.Boolean:
+				case ValType.TrueFalse:
 				case ValType.Date:
 				case ValType.Image:
 					break;

@@ -412,7 +412,7 @@ namespace EvmeDex.Platform.Components {
             Columns.Add(column);
         }
 
-        public void AddColumn(string name, ValType type = ValType.NUMBER_VAL, string linkedVariable = null) {
+        public void AddColumn(string name, ValType type = ValType.Number, string linkedVariable = null) {
             AddColumn(new DataBaseColumn(name, type, linkedVariable));
         }
 
@@ -486,7 +486,7 @@ namespace EvmeDex.Platform.Components {
             SortItems.Add(item);
         }
 
-        public void AddSortItem(string columnName, ValType type = ValType.NUMBER_VAL, SortOrder sortOrder = SortOrder.ASCENDING) {
+        public void AddSortItem(string columnName, ValType type = ValType.Number, SortOrder sortOrder = SortOrder.Ascending) {
             AddSortItem(new DataBaseSortItem(columnName, type, sortOrder));
         }
 
@@ -525,7 +525,7 @@ namespace EvmeDex.Platform.Components {
             Filters.Add(filter);
         }
 
-        public void AddFilter(DBLogicalOps logigalOp, string columnName, ValType columnType = ValType.NUMBER_VAL, DBComparisonOps comparisonOp = DBComparisonOps.NO_OP) {
+        public void AddFilter(DBLogicalOps logigalOp, string columnName, ValType columnType = ValType.Number, DBComparisonOps comparisonOp = DBComparisonOps.NO_OP) {
             AddFilter(new DataBaseFilter(logigalOp, columnName, columnType, comparisonOp));
         }
 

@@ -27,7 +27,7 @@ namespace EvmeDex.Platform.Components
         public DataBaseColumn()
         {
             this._name = String.Empty;
-            this._type = ValType.SINGLE_TEXT_VAL;
+            this._type = ValType.Text;
             this._isKey = false;
             this._isWriteBack = false;
             this._isConfirmWrite = false;
@@ -40,7 +40,7 @@ namespace EvmeDex.Platform.Components
             : base(readOnly)
         {
             this._name = String.Empty;
-            this._type = ValType.SINGLE_TEXT_VAL;
+            this._type = ValType.Text;
             this._isKey = false;
             this._isWriteBack = false;
             this._isConfirmWrite = false;
@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Components
         /// A null name or linked variable is stored as an empty string, so a column built with
         /// nulls compares equal to one built with empty strings.
         /// </summary>
-        public DataBaseColumn(string name, ValType type = ValType.SINGLE_TEXT_VAL, string linkedVariable = null)
+        public DataBaseColumn(string name, ValType type = ValType.Text, string linkedVariable = null)
         {
             this._name = name ?? String.Empty;
             this._type = type;

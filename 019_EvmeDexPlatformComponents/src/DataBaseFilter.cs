@@ -25,7 +25,7 @@ namespace EvmeDex.Platform.Components
         {
             this._logigalOp = DBLogicalOps.NO_OP;
             this._columnName = String.Empty;
-            this._columnType = ValType.SINGLE_TEXT_VAL;
+            this._columnType = ValType.Text;
             this._comparisonOp = DBComparisonOps.NO_OP;
             this._condType = CondType.UNDEFINED_COND;
             // ValText starts as null, not as an empty string like the other text fields. Under
@@ -39,7 +39,7 @@ namespace EvmeDex.Platform.Components
         {
             this._logigalOp = DBLogicalOps.NO_OP;
             this._columnName = String.Empty;
-            this._columnType = ValType.SINGLE_TEXT_VAL;
+            this._columnType = ValType.Text;
             this._comparisonOp = DBComparisonOps.NO_OP;
             this._condType = CondType.UNDEFINED_COND;
             this._valText = null;
@@ -49,7 +49,7 @@ namespace EvmeDex.Platform.Components
         public DataBaseFilter(
             DBLogicalOps logigalOp, 
             string columnName, 
-            ValType columnType = ValType.SINGLE_TEXT_VAL, 
+            ValType columnType = ValType.Text, 
             DBComparisonOps comparisonOp = DBComparisonOps.NO_OP)
         {
             this._logigalOp = logigalOp;
@@ -161,13 +161,13 @@ namespace EvmeDex.Platform.Components
                 // type, including SINGLE_TEXT_VAL, is compared as text.
                 switch (this._columnType)
                 {
-                    case ValType.DATE_VAL:
+                    case ValType.Date:
                         return CompType.dateVarType;
 
-                    case ValType.NUMBER_VAL:
+                    case ValType.Number:
                         return CompType.numberVarType;
 
-                    case ValType.BOOL_VAL:
+                    case ValType.TrueFalse:
                         return CompType.trueFalseVarType;
 
                     default:

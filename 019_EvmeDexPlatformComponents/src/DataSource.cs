@@ -108,7 +108,7 @@ namespace EvmeDex.Platform.Components
                     return Name;
                 case DataSourceType.Custom:
                     return "{" + Name + "}";
-                case DataSourceType.GlobalAnswerFile:
+                case DataSourceType.AnswerFile:
                 default:
                     return Name;
             }

@@ -26,7 +26,7 @@ namespace EvmeDex.Platform.Components
         {
             _name = String.Empty;
             _valType = ValType.Text;
-            _backfillType = BackfillType.NoBackfill;
+            _backfillType = BackfillType.BackfillNever;
             _isKey = false;
         }
 
@@ -35,7 +35,7 @@ namespace EvmeDex.Platform.Components
         {
             _name = String.Empty;
             _valType = ValType.Text;
-            _backfillType = BackfillType.NoBackfill;
+            _backfillType = BackfillType.BackfillNever;
             _isKey = false;
         }
 

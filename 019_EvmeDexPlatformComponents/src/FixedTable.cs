@@ -126,7 +126,7 @@ namespace EvmeDex.Platform.Components {
 
 			// Only these four value types are allowed as column types; any other type is rejected
 			// before anything is changed.
-			if(varType != ValType.Automatic && varType != ValType.Boolean && varType != ValType.Number && varType != ValType.Text)
+			if(varType != ValType.Undefined && varType != ValType.TrueFalse && varType != ValType.Number && varType != ValType.Text)
 				throw new ArgumentException("varType");
 
 			// The outer group makes the new column and the blank cell added to every row undo as a
@@ -181,7 +181,7 @@ namespace EvmeDex.Platform.Components {
 				}))
 					throw new ArgumentException("name");
 
-			if(type != ValType.Automatic && type != ValType.Boolean && type != ValType.Number && type != ValType.Text)
+			if(type != ValType.Undefined && type != ValType.TrueFalse && type != ValType.Number && type != ValType.Text)
 				throw new ArgumentException("type");
 
 			using (UndoGroup(null)) {
@@ -296,7 +296,7 @@ namespace EvmeDex.Platform.Components {
 		public ValType KeysValType {
 			get {
 				if(!HasFields)
-					return ValType.Retired_Record;
+					return ValType.None;
 			
 				return Fields.KeysValType;
 			}

@@ -667,8 +667,8 @@ namespace EvmeDex.Platform.Components {
 
 			// Only Proper Case text gives a suggestion; it is shown as the example phrase written
 			// in that case.
-			if (char.IsLetter(selectedText[0]) && Util.GetCase(selectedText) == CaseType.proper) {
-				format = Util.ChangeCase("like this", CaseType.proper);
+			if (char.IsLetter(selectedText[0]) && Util.GetCase(selectedText) == CaseType.caseInitialUpper) {
+				format = Util.ChangeCase("like this", CaseType.caseInitialUpper);
 				return true;
 			}
 

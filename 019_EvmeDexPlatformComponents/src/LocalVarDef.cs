@@ -28,12 +28,12 @@ namespace EvmeDex.Platform.Components {
 
 		public LocalVarDef() {
 			_name = string.Empty;
-			_type = ValType.String;
+			_type = ValType.Text;
 		}
 		public LocalVarDef(bool readOnly)
 			: base(readOnly) {
 			_name = string.Empty;
-			_type = ValType.String;
+			_type = ValType.Text;
 		}
 		public LocalVarDef(string name, ValType varType) {
 			_name = name;

@@ -11,7 +11,7 @@ namespace EvmeDex.Platform.Components {
 	/// types.
 	/// </summary>
 	public class MultiSelectVariable : SelectionVariable {
-		public const ValType DefaultAnswerType = ValType.textList;
+		public const ValType DefaultAnswerType = ValType.TextList;
 		public const MultiSelectStyle DefaultStyle = MultiSelectStyle.MultipleSelList;
 
 		private MultiSelectStyle _style;
@@ -67,10 +67,10 @@ namespace EvmeDex.Platform.Components {
 		/// AnswerType setter all go through it.
 		/// </summary>
 		private static ValType GetEffectiveAnswerType(ValType answerType) {
-			if (answerType != ValType.textList && answerType != ValType.numberList &&
-				answerType != ValType.dateList && answerType != ValType.trueFalseList &&
-				answerType != ValType.multChoiceList) {
-				answerType = ValType.textList;
+			if (answerType != ValType.TextList && answerType != ValType.NumberList &&
+				answerType != ValType.DateList && answerType != ValType.TrueFalseList &&
+				answerType != ValType.TextList) {
+				answerType = ValType.TextList;
 			}
 			return answerType;
 		}
@@ -95,12 +95,12 @@ namespace EvmeDex.Platform.Components {
 			// Maps the element type of the option source to the matching list type. Sources that
 			// cannot be resolved map to unknown, not to textList.
 			switch (base.GetAnswerTypeFromOptionSource(findComponent, optionSource)) {
-				case ValType.text: return ValType.textList;
-				case ValType.number: return ValType.numberList;
-				case ValType.date: return ValType.dateList;
-				case ValType.trueFalse: return ValType.trueFalseList;
-				case ValType.multChoice: return ValType.multChoiceList;
-				default: return ValType.unknown;
+				case ValType.Text: return ValType.TextList;
+				case ValType.Number: return ValType.NumberList;
+				case ValType.Date: return ValType.DateList;
+				case ValType.TrueFalse: return ValType.TrueFalseList;
+				case ValType.MultipleChoice: return ValType.TextList;
+				default: return ValType.Undefined;
 			}
 		}
 

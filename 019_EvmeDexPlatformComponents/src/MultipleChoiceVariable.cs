@@ -69,7 +69,7 @@ namespace EvmeDex.Platform.Components
 		public override DialogItemType Type => DialogItemType.MultipleChoiceVariable;
 
 		[Browsable(false)]
-		public override ValType ValType => ValType.MultipleChoiceValueType;
+		public override ValType ValType => ValType.MultipleChoice;
 
 		private string[] _defaultValue;
 		[Browsable(false)]

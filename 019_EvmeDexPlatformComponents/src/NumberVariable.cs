@@ -62,7 +62,7 @@ namespace EvmeDex.Platform.Components
 		public override DialogItemType Type => DialogItemType.NumberVariable;
 
 		[System.ComponentModel.Browsable(false)]
-		public override ValType ValType => ValType.NumberValueType;
+		public override ValType ValType => ValType.Number;
 
 		private int _decimalPlaces;
 		[LocalizedCategory("Display_Category")]

@@ -118,11 +118,11 @@ namespace EvmeDex.Platform.Components {
 				// with none it is Retired_Record.
 				switch(KeyCount) {
 					case 0:
-						return ValType.Retired_Record;
+						return ValType.None;
 					case 1:
 						return this[FirstKeyIndex].Type;
 					default:
-						return ValType.Multi;
+						return ValType.Record;
 				}
 			}
 		}

@@ -52,7 +52,7 @@ namespace EvmeDex.Platform.Components
 
     public override ValType ValType
     {
-      get { return ValType.recordValueType; }
+      get { return ValType.Record; }
     }
 
     public RecordFieldsDef Fields
@@ -138,7 +138,7 @@ namespace EvmeDex.Platform.Components
     public IEnumerable<int> KeyIndices => !HasFields ? Enumerable.Empty<int>() : Fields.KeyIndices;
 
     [Browsable(false)]
-    public ValType KeysValType => !HasFields ? ValType.noValueType : Fields.KeysValType;
+    public ValType KeysValType => !HasFields ? ValType.None : Fields.KeysValType;
 
     public RecordValue KeysDummyRecordValue() => !HasFields ? new() : Fields.KeysDummyRecordValue();
     #endregion
@@ -250,7 +250,7 @@ namespace EvmeDex.Platform.Components
         throw new ArgumentException(nameof(name));
 
       // Only numeric, text, date and boolean fields can be inserted.
-      if (type != ValType.numericValueType && type != ValType.textValueType && type != ValType.dateValueType && type != ValType.boolValueType)
+      if (type != ValType.Number && type != ValType.Text && type != ValType.Date && type != ValType.TrueFalse)
         throw new ArgumentException(nameof(type));
 
       using (UndoGroup())

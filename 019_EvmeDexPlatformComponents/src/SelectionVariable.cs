@@ -80,7 +80,7 @@ namespace EvmeDex.Platform.Components
       // When the option source loops back to this question, no answer type can be worked out, so
       // none is returned.
       if (string.IsNullOrEmpty(optionSource) || HasOptionSourceCircle(findComponent, optionSource, out IEnumerable<string> names))
-        return (ValType.noValueType);
+        return (ValType.None);
 
       //resolve /OptionSource
       IOptionSourceComponent opts = FindChildComponent(optionSource, CompMask.M_FIXEDTABLE) as IOptionSourceComponent;
@@ -89,7 +89,7 @@ namespace EvmeDex.Platform.Components
         opts = findComponent(optionSource, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
 
       if (opts == null)
-        return (ValType.noValueType);
+        return (ValType.None);
 
       if (opts is IRecordComponent rc)
         return (rc.KeysValType);
@@ -97,7 +97,7 @@ namespace EvmeDex.Platform.Components
       if (opts is Dialog dlg)
         return (dlg.KeysValType(findComponent));
 
-      return (ValType.noValueType);
+      return (ValType.None);
     }
     #endregion
 
@@ -129,7 +129,7 @@ namespace EvmeDex.Platform.Components
 
     [Browsable(false)]
     public bool BuiltInIsEmpty => _builtIn.ActualRowCount == 0 && _builtIn.FieldsCount == 1 && _builtIn.Name == BuiltInName
-      && _builtIn.Fields[0] == new RecordFieldDef(BuiltInOptionName, ValType.textValueType, true, false)
+      && _builtIn.Fields[0] == new RecordFieldDef(BuiltInOptionName, ValType.Text, true, false)
       && string.IsNullOrEmpty(_builtIn.Annotation);
 
     public void ClearBuiltIn()
@@ -141,12 +141,12 @@ namespace EvmeDex.Platform.Components
         {
           // Resets the first field to the default key field and drops the rest, so the result
           // matches the table the constructor creates.
-          BuiltIn.Fields[0] = new RecordFieldDef(BuiltInOptionName, ValType.textValueType, true, false);
+          BuiltIn.Fields[0] = new RecordFieldDef(BuiltInOptionName, ValType.Text, true, false);
           while (BuiltIn.FieldsCount > 1)
             BuiltIn.Fields.RemoveAt(BuiltIn.FieldsCount - 1);
         }
         else
-          BuiltIn.Fields.Add(new RecordFieldDef(BuiltInOptionName, ValType.textValueType, true, false));
+          BuiltIn.Fields.Add(new RecordFieldDef(BuiltInOptionName, ValType.Text, true, false));
       }
     }
 
@@ -154,7 +154,7 @@ namespace EvmeDex.Platform.Components
     private static FixedTable CreateBuiltInFixedTable()
     {
       var builtIn = new FixedTable(BuiltInName);
-      builtIn.AddField(new RecordFieldDef(BuiltInOptionName, ValType.textValueType, true, false));
+      builtIn.AddField(new RecordFieldDef(BuiltInOptionName, ValType.Text, true, false));
       return (builtIn);
     }
     #endregion

@@ -11,7 +11,7 @@ namespace EvmeDex.Platform.Components
   /// </summary>
   public class SingleSelectVariable : SelectionVariable
   {
-    public const ValType DefaultAnswerType = ValType.textValueType;
+    public const ValType DefaultAnswerType = ValType.Text;
     public const SingleSelectStyle DefaultStyle = SingleSelectStyle.Combobox;
 
     #region ctors

@@ -241,7 +241,7 @@ namespace EvmeDex.Platform.Components
 		/// Convenience property that returns the record value type of the table. This is useful for determining record matching during a lookup.
 		/// </summary>
 		[Browsable(false)]
-		public ValType KeysValType => HasFields ? Fields.KeysValType : ValType.undefinedVal;
+		public ValType KeysValType => HasFields ? Fields.KeysValType : ValType.Undefined;
 
 		/// <summary>
 		/// Convenience method that returns a dummy RecordValue with just the key fields of the table.
@@ -382,10 +382,10 @@ namespace EvmeDex.Platform.Components
 			// field list is touched.
 			switch (type)
 			{
-				case ValType.textVal:
-				case ValType.numVal:
-				case ValType.boolVal:
-				case ValType.dateVal:
+				case ValType.Text:
+				case ValType.Number:
+				case ValType.TrueFalse:
+				case ValType.Date:
 					break;
 
 				default:

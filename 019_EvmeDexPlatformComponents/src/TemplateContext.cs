@@ -25,7 +25,7 @@ namespace EvmeDex.Platform.Components
 		/// Content of an empty intake template (HDINT) file.
 		/// </summary>
 		public const string DummyHdInt = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n" +
-		                                 "<hd:intakeTemplate xmlns:hd=\"http://www.templates.example/schemas/intake_template/2015\">\r\n" +
+		                                 "<hd:intakeTemplate xmlns:hd=\"http://www.evmedex.com/schemas/intake_template/2015\">\r\n" +
 		                                 "</hd:intakeTemplate>\r\n";
 
 		#region Private Methods
@@ -655,7 +655,7 @@ namespace EvmeDex.Platform.Components
 			// Check file extention.
 			templateFilePath = Util.EnforceActualFileName(templateFilePath);
 			FileType extType = Util.GetTemplateType(templateFilePath);
-			if (extType == FileType.Unknown)
+			if (extType == FileType.UnknownFileType)
 			{
 				throw new InvalidOperationException("The file '" + templateFilePath + "' is not a known EvmeDex template");
 			}
@@ -670,7 +670,7 @@ namespace EvmeDex.Platform.Components
 			// For an intake template, the output path is given the .hdint extension and a minimal
 			// intake file is written, unless one already exists. Because this happens before the
 			// config check below, the file can be written even when the method returns false.
-			if (extType == FileType.Hdint)
+			if (extType == FileType.IntakeTemplate)
 			{
 				// Create an empty intake template in the target folder if it doesn't exist.
 				newTemplateFilePath = Path.ChangeExtension(newTemplateFilePath, ".hdint");

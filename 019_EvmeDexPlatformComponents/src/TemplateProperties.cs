@@ -920,7 +920,7 @@ namespace EvmeDex.Platform.Components {
 			// stays absent and reads as false.
 			if (Util.IsGraphicalFormTemplateType(tmpType)) {
 				tp.GenerateDefaultInterview = false;
-			} else if (tmpType == FileType.AnswerCollectionTemplate || tmpType == FileType.AnswerInterviewTemplate) {
+			} else if (tmpType == FileType.IntakeTemplate || tmpType == FileType.IntakeTemplate) {
 				tp.GenerateDefaultInterview = false;
 				tp.UseInterviewComputation = true;
 			} else {
@@ -934,11 +934,11 @@ namespace EvmeDex.Platform.Components {
 		/// <summary>
 		/// Uses the pro variant outside clause libraries.
 		/// </summary>
-		public void SetInitialTemplateProps(FileType tmplType = FileType.Unknown) {
+		public void SetInitialTemplateProps(FileType tmplType = FileType.UnknownFileType) {
 			SetInitialTemplateProps(true, false, tmplType);
 		}
 
-		public void SetInitialTemplateProps(bool bIsPro, bool bIsForClauseLib, FileType tmplType = FileType.Unknown)
+		public void SetInitialTemplateProps(bool bIsPro, bool bIsForClauseLib, FileType tmplType = FileType.UnknownFileType)
 		{
 			// Online compatibility is switched on only for the pro variant outside clause
 			// libraries, and only when the "Online Compatible" setting is true.
@@ -960,7 +960,7 @@ namespace EvmeDex.Platform.Components {
 			// Form specific properties
 			if (Util.IsGraphicalFormTemplateType(tmplType)) {
 				SetBool(GenerateDefaultInterviewName, Util.GetHDRegBool("Form", "Default Interview", false));
-			} else if (tmplType == FileType.AnswerCollectionTemplate || tmplType == FileType.AnswerInterviewTemplate) {
+			} else if (tmplType == FileType.IntakeTemplate || tmplType == FileType.IntakeTemplate) {
 				SetBool(GenerateDefaultInterviewName, false);
 				SetBool(UseInterviewComputationName, true);
 			}

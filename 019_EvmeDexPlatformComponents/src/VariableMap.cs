@@ -26,8 +26,8 @@ namespace EvmeDex.Platform.Components
             // These defaults must stay the same as in the read-only constructor, because IsEmpty
             // compares against Empty, which is built by that constructor.
             _fromName = string.Empty;
-            _expectedType = ValType.textValType;
-            _backfillType = BackfillType.Always;
+            _expectedType = ValType.Text;
+            _backfillType = BackfillType.BackfillAlways;
         }
 
         /// <summary>
@@ -38,8 +38,8 @@ namespace EvmeDex.Platform.Components
             : base(readOnly)
         {
             _fromName = string.Empty;
-            _expectedType = ValType.textValType;
-            _backfillType = BackfillType.Always;
+            _expectedType = ValType.Text;
+            _backfillType = BackfillType.BackfillAlways;
         }
 
         public VariableMap(string fromName, ValType expectedType, BackfillType backfillType)

@@ -8,6 +8,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
+using Component = EvmeDex.Platform.Components.Component;
+using ComponentCollection = EvmeDex.Platform.Components.ComponentCollection;
 using EvmeDex.Platform.Utility;
 
 namespace EvmeDex.Platform.Content
@@ -166,7 +168,7 @@ namespace EvmeDex.Platform.Content
         {
           // Shared files are opened read-only as snapshots. If the refresh fails, the reference
           // just taken is released before the exception propagates.
-          var r = _contentRepository.GetComponentRepository(fn, AccessMode.ReadOnly, ComponentCollectionMode.Snapshot);
+          var r = _contentRepository.GetComponentRepository(fn, AccessMode.ReadOnly, ComponentCollectionMode.Primary);
           try { r.Refresh(); }
           catch { _contentRepository.ReleaseComponentRepository(r); throw; }
           return r;
@@ -489,7 +491,7 @@ namespace EvmeDex.Platform.Content
 
     public Component FindComponent(string name)
     {
-      return FindComponent(name, unchecked(CompMask.All));
+      return FindComponent(name, unchecked(CompMask.M_ALL_COMPONENTS));
     }
 
     public Component FindComponentOrThrow(string name)
@@ -540,7 +542,7 @@ namespace EvmeDex.Platform.Content
             var newDict = new Dictionary<string, Dialog>();
             foreach (var c in this)
             {
-              if (c.CompType != CompType.Dialog)
+              if (c.CompType != CompType.spanType)
                 continue;
               var dlg = (Dialog)c;
               if (!dlg.LinkVariables)
@@ -549,7 +551,7 @@ namespace EvmeDex.Platform.Content
               {
                 // Only items whose name resolves to a dialog-item component anywhere in the
                 // context are mapped.
-                if (!string.IsNullOrEmpty(dii.Name) && !newDict.ContainsKey(dii.Name) && FindComponent(dii.Name, CompMask.DialogItems) != null)
+                if (!string.IsNullOrEmpty(dii.Name) && !newDict.ContainsKey(dii.Name) && FindComponent(dii.Name, CompMask.M_ALL_DLGITEMS) != null)
                   newDict[dii.Name] = dlg;
               }
             }
@@ -570,7 +572,7 @@ namespace EvmeDex.Platform.Content
         throw new ArgumentNullException("component");
       // Returns the first database having a column linked to the component's name; the result is
       // not cached.
-      return this.Where(c => c.CompType == CompType.DataBase).Cast<DataBase>()
+      return this.Where(c => c.CompType == CompType.dataBaseType).Cast<DataBase>()
         .Where(d => d.ColumnsCount > 0).FirstOrDefault(d => d.Columns.FirstOrDefault(c => c.LinkedVariable == component.Name) != null);
     }
 
@@ -684,7 +686,7 @@ namespace EvmeDex.Platform.Content
       // An empty name also throws ArgumentNullException.
       if (string.IsNullOrEmpty(dialogItemName))
         throw new ArgumentNullException("dialogItemName");
-      var dlgItemCmp = FindComponent(dialogItemName, CompMask.DialogItems);
+      var dlgItemCmp = FindComponent(dialogItemName, CompMask.M_ALL_DLGITEMS);
       var dlg = dlgItemCmp != null ? FindLinkedDialog(dlgItemCmp) : null;
       return await Task.FromResult(dlg != null ? GetDescriptor(dlg) : null);
     }
@@ -694,7 +696,7 @@ namespace EvmeDex.Platform.Content
       ThrowIfDisposed();
       if (string.IsNullOrEmpty(dialogItemName))
         throw new ArgumentNullException("dialogItemName");
-      var dlgItemCmp = FindComponent(dialogItemName, CompMask.DialogItems);
+      var dlgItemCmp = FindComponent(dialogItemName, CompMask.M_ALL_DLGITEMS);
       var dlg = dlgItemCmp != null ? FindLinkedDialog(dlgItemCmp) : null;
       return dlg != null ? GetDescriptor(dlg) : null;
     }

@@ -27,7 +27,7 @@ namespace EvmeDex.Platform.Content {
         return _primaryComponentRepository;
       PreferenceClass prefClass = GetPreferenceClass(name);
       // User-list and system settings stay in the primary store even when a linked store exists.
-      if (prefClass == PreferenceClass.UserListPreferences || prefClass == PreferenceClass.System) 
+      if (prefClass == PreferenceClass.UserListPreferences || prefClass == PreferenceClass.General) 
         return _primaryComponentRepository;
       string boolName = GetUseSharedPreferenceName(prefClass);
       // The share flag is always read from the primary store, and a missing flag counts as true,

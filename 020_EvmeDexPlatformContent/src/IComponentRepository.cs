@@ -4,6 +4,8 @@ using System.Linq;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using EvmeDex.Platform.Components;
+using Component = EvmeDex.Platform.Components.Component;
+using ComponentCollection = EvmeDex.Platform.Components.ComponentCollection;
 using EvmeDex.Platform.Utility;
 using System.Threading;
 

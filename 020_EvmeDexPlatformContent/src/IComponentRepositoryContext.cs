@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Components;
+using Component = EvmeDex.Platform.Components.Component;
+using ComponentCollection = EvmeDex.Platform.Components.ComponentCollection;
 using System.Threading;
 using EvmeDex.Platform.Answers;
 using Validation;

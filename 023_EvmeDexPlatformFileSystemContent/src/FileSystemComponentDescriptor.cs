@@ -17,7 +17,7 @@ namespace EvmeDex.Platform.FileSystemContent
         private readonly IComponentRepository _componentRepository;
 
 
-        internal FileSystemComponentDescriptor(IComponentRepository componentRepository, string name, CompType type, ValType valueType = ValType.Unknown)
+        internal FileSystemComponentDescriptor(IComponentRepository componentRepository, string name, CompType type, ValType valueType = ValType.Undefined)
         {
             // Empty names are rejected as well as null, so GetHashCode and ToString always have a
             // value.

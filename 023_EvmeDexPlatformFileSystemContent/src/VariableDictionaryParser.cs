@@ -73,16 +73,16 @@ namespace EvmeDex.Platform.FileSystemContent
 						switch (csvFields[1])
 						{
 							case "Text":
-								varType = CompType.String;
+								varType = CompType.textVarType;
 								break;
 							case "Number":
-								varType = CompType.Number;
+								varType = CompType.numberVarType;
 								break;
 							case "Date":
-								varType = CompType.Date;
+								varType = CompType.dateVarType;
 								break;
 							case "TrueFalse":
-								varType = CompType.TrueFalse;
+								varType = CompType.trueFalseVarType;
 								break;
 							default:
 								throw new MalformedVariableDictionaryException("An invalid field type has been found: " + csvFields[1] + ".");

@@ -322,9 +322,9 @@ namespace EvmeDex.Platform.Parser
             // The root element is written in the manifest namespace. The explicit xmlns attribute
             // below repeats the same URI; the writer accepts it because it matches the element's
             // namespace.
-            xmlWriter.WriteStartElement("templateManifest", "http://www.evmedex.com/schemas/template_manifest/2016");
+            xmlWriter.WriteStartElement("templateManifest", "http://www.docvendor.example/schemas/template_manifest/2016");
 
-            WriteAttribute(xmlWriter, "xmlns", "http://www.evmedex.com/schemas/template_manifest/2016");
+            WriteAttribute(xmlWriter, "xmlns", "http://www.docvendor.example/schemas/template_manifest/2016");
             WriteAttribute(xmlWriter, "templateId", translatedTemplate.TemplateId);
             WriteAttribute(xmlWriter, "evmedexVersion", "12.0.0.0");
             WriteAttribute(xmlWriter, "fileName", Path.GetFileName(translatedTemplate.FilePath));

@@ -1465,7 +1465,7 @@ namespace EvmeDex.Platform.Author.Models {
 				// Writes a minimal intake template body. The interview itself comes from the
 				// configuration and component files written next.
 				Util.WriteAllText(destTemplateFilePath2,
-"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.schemas.example/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
+"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.evmedex.com/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
 				// The pointed-to collection, when present, supplies the component file that the
 				// new template uses.
 				var effectiveDescriptor = pointedToDescriptor ?? primaryDescriptor;
