@@ -843,8 +843,8 @@ namespace EvmeDex.Platform.Components {
 			return comp != null &&
 				(compType == CompType.lastType ||
 				 comp.CompType == compType ||
-				 (compType == CompType.lastVarType && comp.CompType < CompType.spanType) ||
-				 (compType == CompType.lastFormatType && comp.CompType > CompType.spanType && comp.CompType < CompType.lastFormatType));
+				 (compType == CompType.lastVarType && comp.CompType < CompType.lastVarType) ||
+				 (compType == CompType.lastFormatType && comp.CompType > CompType.lastVarType && comp.CompType < CompType.lastFormatType));
 		}
 
 		static public bool Match(Component comp, DialogItemType type) {

@@ -542,7 +542,7 @@ namespace EvmeDex.Platform.Content
             var newDict = new Dictionary<string, Dialog>();
             foreach (var c in this)
             {
-              if (c.CompType != CompType.spanType)
+              if (c.CompType != CompType.variableListType)
                 continue;
               var dlg = (Dialog)c;
               if (!dlg.LinkVariables)
