@@ -35,8 +35,8 @@ namespace EvmeDex.Platform
 				IOrderedEnumerable<T> ordered = Order(items, constraints.PrimarySortProperty, constraints.PrimarySortOrder);
 				if (!string.IsNullOrEmpty(constraints.SecondarySortProperty))
 					ordered = constraints.SecondarySortOrder == SortOrder.Descending
-						? ordered.ThenByDescending(Key(constraints.SecondarySortProperty))
-						: ordered.ThenBy(Key(constraints.SecondarySortProperty));
+						? ordered.ThenByDescending(Key<T>(constraints.SecondarySortProperty))
+						: ordered.ThenBy(Key<T>(constraints.SecondarySortProperty));
 				items = ordered;
 			}
 			if (constraints.PageSize > 0)
