@@ -227,6 +227,6 @@ namespace EvmeDex.Platform.Answers
 		}
 
 		// For debugger
-		internal override string DebuggerDisplay => Format(new ValueFormat("D MMM YYYY"), Lang.GetLangInfo(LanguageCode.ENGLISH), FORMPROC_SPECIFIC_TYPE.FORM_DEBUGGER_DISPLAY);
+		internal override string DebuggerDisplay => Format(new ValueFormat("D MMM YYYY"), Lang.GetLangInfo(LanguageCode.enu), FORMPROC_SPECIFIC_TYPE.FST_TXT);
 	}
 }

@@ -18,7 +18,7 @@ namespace EvmeDex.Platform.Answers
 		public DocTextValue()
 		{
 			_buf = new byte[0];
-			_fileType = FileType.Unknown;
+			_fileType = FileType.UnknownFileType;
 		}
 
 		/// <summary>
@@ -110,11 +110,11 @@ namespace EvmeDex.Platform.Answers
 			// An RTF header is checked first, so a buffer starting "{\rtf1" is RTF whatever
 			// follows.
 			if (_buf.Length >= 6 && Util.EqualBytes(_buf, Encoding.Default.GetBytes("{\\rtf1"), 6))
-				_fileType = FileType.Rtf;
+				_fileType = FileType.RichTextDocument;
 			else if (GetXmlEncoding(_buf, _buf.Length) != null)
-				_fileType = FileType.Xml;
+				_fileType = FileType.MSWordDocumentX;
 			else
-				_fileType = FileType.Unknown;
+				_fileType = FileType.UnknownFileType;
 		}
 	}
 }

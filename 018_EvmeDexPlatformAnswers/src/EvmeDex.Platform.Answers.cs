@@ -406,7 +406,7 @@ namespace EvmeDex.Platform.Answers
 			}
 
 			// The 2017 format is recognised by a lowercase root name plus its namespace.
-			if (reader.ReadState == ReadState.Interactive && reader.NodeType == XmlNodeType.Element && reader.LocalName == "answerSet" && reader.NamespaceURI == Answer2017XmlDefs.ANSWER_SET_ELEMENT_NAMESPACE)
+			if (reader.ReadState == ReadState.Interactive && reader.NodeType == XmlNodeType.Element && reader.LocalName == "answerSet" && reader.NamespaceURI == Answer2017XmlDefs.NamespaceUri)
 			{
 				try
 				{

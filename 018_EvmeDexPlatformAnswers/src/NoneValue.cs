@@ -49,7 +49,7 @@ namespace EvmeDex.Platform.Answers
         public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null)
         {
             // A none value is not expected to be formatted with a multiple-choice format.
-            Debug.Assert(pValFmt.Type() != ValueFormat.VALUE_FORMAT_TYPE.VALFORMAT_MULTICHOICE);
+            Debug.Assert(pValFmt.Type() != ValueFormat.VALUE_FORMAT_TYPE.VALFORMAT_MULTCHOICE);
             return string.Empty;
         }
         /// <summary>

@@ -4,6 +4,8 @@ using EvmeDex.Platform.Utility;
 
 namespace EvmeDex.Platform.Answers
 {
+	using SortOrder = EvmeDex.Platform.Utility.SortOrder;
+
 	public static class SortVal
 	{
 		/// <summary>
@@ -93,7 +95,7 @@ namespace EvmeDex.Platform.Answers
 				}
 			}
 
-			if (cmpRslt != 0 && sortOrder == SortOrder.Descending) {
+			if (cmpRslt != 0 && sortOrder == SortOrder.Backward) {
 				cmpRslt = -cmpRslt;
 			}
 

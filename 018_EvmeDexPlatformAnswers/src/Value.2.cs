@@ -314,8 +314,8 @@ namespace EvmeDex.Platform.Answers
             if (string.IsNullOrEmpty(value))
                 return;
 
-            // Replace hyphens with nonbreaking hyphens, except in ODT and DOCX.
-            if (fst != FORMPROC_SPECIFIC_TYPE.FST_DOCX && fst != FORMPROC_SPECIFIC_TYPE.ODT)
+            // Replace hyphens with nonbreaking hyphens, except in DOCX (no form processor type stands for ODT).
+            if (fst != FORMPROC_SPECIFIC_TYPE.FST_DOCX)
                 value = value.Replace('-', '\u00AD');
 
             // Replace spaces with nonbreaking spaces.
@@ -327,8 +327,8 @@ namespace EvmeDex.Platform.Answers
             if (value == null || value.Length == 0)
                 return;
 
-            // Replace hyphens with nonbreaking hyphens, except in ODT and DOCX.
-            if (fst != FORMPROC_SPECIFIC_TYPE.FST_DOCX && fst != FORMPROC_SPECIFIC_TYPE.ODT)
+            // Replace hyphens with nonbreaking hyphens, except in DOCX (no form processor type stands for ODT).
+            if (fst != FORMPROC_SPECIFIC_TYPE.FST_DOCX)
                 value = value.Replace('-', '\u00AD');
 
             // Replace spaces with nonbreaking spaces.

@@ -239,7 +239,7 @@ namespace EvmeDex.Platform.Components {
 				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, false);
 			}
 
-			if (compType < CompType.checkboxType
+			if (compType < CompType.lastVarType
 				|| compType == CompType.variableListType
 				|| compType == CompType.personalInfoType
 				|| compType == CompType.dataBaseType
@@ -249,7 +249,7 @@ namespace EvmeDex.Platform.Components {
 				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, false);
 			}
 
-			if (compType < CompType.conditionType) {
+			if (compType < CompType.lastFormatType) {
 				// Make sure it's not a reserved word.
 				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, true);
 			}
@@ -704,7 +704,7 @@ namespace EvmeDex.Platform.Components {
 
 		//	Used for value types - property and no collection change events - guaranteed to require a new value
 		//	can be any type, but use the object identifier
-		internal bool SetValue<TVal>(ref TVal val, TVal newVal, string propName, params String[] propNamesNotify) {
+		internal bool SetValue<TVal>(ref TVal val, TVal newVal, [System.Runtime.CompilerServices.CallerMemberName] string propName = null, params String[] propNamesNotify) {
 			if (val == null ? newVal != null : !val.Equals(newVal)) {
 				// store old value
 				StoreUndo<TVal>(this, propName, val, newVal);

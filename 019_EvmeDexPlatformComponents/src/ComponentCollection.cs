@@ -683,7 +683,7 @@ namespace EvmeDex.Platform.Components
             comp.ThrowIfReadOnly();
 
             if (undoable)
-                StoreUndo<string>(v => RemoveComponent(v), comp.Name, UndoStatus.UNDOREDO);
+                StoreUndo<string>(v => RemoveComponent(v), comp.Name, (int)ComponentUndoneKind.AddComponent);
 
             _components[comp.Name] = comp;
             comp.Owner = this;
@@ -942,7 +942,7 @@ namespace EvmeDex.Platform.Components
                     SetPrefBool("(GENERATE_DEFAULT_INTERVIEW)", Util.GetHDRegBool("Form", "Default Interview", false));
                 }
                 else
-                    if (tmplType == FileType.PRODUCT_INFO_TYPE || tmplType == FileType.PERSONAL_INFORMATION_EXTENSION_FILE_TYPE)
+                    if (tmplType == FileType.ComponentFile)
                 {
                     SetPrefBool("(GENERATE_DEFAULT_INTERVIEW)", false);
                     SetPrefBool("(USE_INTERVIEW_COMPUTATION)", true);
@@ -979,7 +979,7 @@ namespace EvmeDex.Platform.Components
             {
                 // Call storeundo before adding or removing anything from our subdata structures because the
                 // data needs to change in a specific ordering for Undo's to work
-                if (StoreUndo(v => AddComponent(v), retVal, UndoStatus.UNDOING).HasFlag(UndoStatus.REDOING))
+                if (StoreUndo(v => AddComponent(v), retVal, (int)ComponentUndoneKind.RemoveComponent).HasFlag(UndoStatus.REDOING))
                     retVal.IsRemoved = true;
 
                 _components.Remove(retVal.Name);
@@ -1484,7 +1484,7 @@ namespace EvmeDex.Platform.Components
                     foreach (Component c in this)
                     {
                         CompType compType = c.CompType;
-                        if (compType < CompType.P_MINUS_LIB || compType == CompType.variableListType ||
+                        if (compType < CompType.lastVarType || compType == CompType.variableListType ||
                             compType == CompType.personalInfoType || compType == CompType.dataBaseType ||
                             compType == CompType.spanType)
                         {
@@ -1922,7 +1922,7 @@ namespace EvmeDex.Platform.Components
 
             foreach (Component comp in this)
             {
-                if (comp.CompType <= CompType.P_MINUS_LIB)
+                if (comp.CompType <= CompType.lastVarType)
                     key += DoCheckSum(comp.Name);
             }
 

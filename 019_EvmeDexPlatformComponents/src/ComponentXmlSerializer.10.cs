@@ -417,7 +417,7 @@ namespace EvmeDex.Platform.Components {
       // * Our special name suffix makes it unlikely a custom ComputedVariable would be recognized as an FixedTable.
       var cv = new ComputedVariable(
         (nameOverride ?? comp.Name) + TEMP_FIXEDTABLE,
-        Answers.ValType.AnswerList);
+        Answers.ValType.TextList);
       AssignCmpProps(cv, comp);
 
       JsonValue rows = Json.NewArray();
@@ -625,7 +625,7 @@ namespace EvmeDex.Platform.Components {
       }
       // AnswerCollection is the answer type that the reader assumes, so only other answer types
       // are written.
-      if (comp.AnswerType != Answers.ValType.AnswerCollection) {
+      if (comp.AnswerType != Answers.ValType.TextList) {
         mcv.AddOption(comp.AnswerType.ToString() + TEMP_ANSWERTYPE, string.Empty, null);
       }
       return mcv;
@@ -662,7 +662,7 @@ namespace EvmeDex.Platform.Components {
 
     private static bool TryGetMultiSelectVariable(MultipleChoiceVariable comp, out MultiSelectVariable selVar) {
       if (TryGetPrefix(comp.Name, TEMP_MULTI_SELVAR, out string prefix)) {
-        selVar = new MultiSelectVariable(prefix, string.Empty, Answers.ValType.AnswerCollection);
+        selVar = new MultiSelectVariable(prefix, string.Empty, Answers.ValType.TextList);
         AssignVarProps(selVar, comp);
         selVar.Style = MultiSelectVariable.ToMultiSelectStyle(comp.Style);
         selVar.NoneOfTheAboveAllowed = comp.OtherAllowed;

@@ -12,7 +12,7 @@ public static partial class ComponentXmlSerializer {
 	/// TryGetRecordVariable reverses this.
 	/// </summary>
 	static private ComputedVariable ToComputation(RecordVariable comp) {
-		ComputedVariable result = new(comp.Name + TEMP_RECVAR, Answers.ValType.TableRecord);
+		ComputedVariable result = new(comp.Name + TEMP_RECVAR, Answers.ValType.Record);
 		AssignVarProps(result, comp);
 		foreach (var field in comp.Fields) {
 			result.AddLocalVar(ToLocalVarDef(field));
@@ -122,7 +122,7 @@ public static partial class ComponentXmlSerializer {
 	/// the JSON settings in the notes.
 	/// </summary>
 	static private ComputedVariable ToComputation(TableVariable comp) {
-		ComputedVariable result = new(comp.Name + TEMP_TBLVAR, Answers.ValType.TableRecord);
+		ComputedVariable result = new(comp.Name + TEMP_TBLVAR, Answers.ValType.Record);
 		AssignVarProps(result, comp);
 		foreach (var field in comp.Fields) {
 			result.AddLocalVar(ToLocalVarDef(field));

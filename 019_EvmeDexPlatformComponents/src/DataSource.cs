@@ -108,7 +108,6 @@ namespace EvmeDex.Platform.Components
                     return Name;
                 case DataSourceType.Custom:
                     return "{" + Name + "}";
-                case DataSourceType.AnswerFile:
                 default:
                     return Name;
             }

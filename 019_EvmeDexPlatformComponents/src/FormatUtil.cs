@@ -611,7 +611,7 @@ namespace EvmeDex.Platform.Components {
 			// All simple value kinds share one path; only multiple-choice values take a separate
 			// format object.
 			ValueFormat valFmt = new ValueFormat(format);
-			return val.Format(valFmt, langInfo, FORMPROC_SPECIFIC_TYPE.noun, null);
+			return val.Format(valFmt, langInfo, FORMPROC_SPECIFIC_TYPE.FST_TXT, null);
 		}
 
 		public static string FormatTextValue(TextValue val, string format, LangInfo langInfo) {
@@ -644,7 +644,7 @@ namespace EvmeDex.Platform.Components {
 				throw new ArgumentOutOfRangeException("langInfo");
 			}
 
-			return val.Format(mcValFmt, langInfo, FORMPROC_SPECIFIC_TYPE.noun, null);
+			return val.Format(mcValFmt, langInfo, FORMPROC_SPECIFIC_TYPE.FST_TXT, null);
 		}
 
 		#endregion Applying Value Formats
@@ -696,13 +696,13 @@ namespace EvmeDex.Platform.Components {
 				double pos = 9;
 				double L0 = 0.1234567;
 				double pct = 1;
-				if ((nff & NumberFormatFlags.kDecThousandSeps) != 0 || (nff & NumberFormatFlags.kDecThousandSeps) == 0 && (nff & NumberFormatFlags.kDecABlankIfZero) != 0) {
+				if ((nff & NumberFormatFlags.NF_COMMA) != 0 || (nff & NumberFormatFlags.NF_COMMA) == 0 && (nff & NumberFormatFlags.NF_GT_1000) != 0) {
 					pos = 9999;
 				}
-				if ((nff & NumberFormatFlags.kDecNoLeadZero) != 0) {
+				if ((nff & NumberFormatFlags.NF_ZERO_DEC) != 0) {
 					L0 = 0;
 				}
-				if ((nff & NumberFormatFlags.kDecBlankIfZero) != 0) {
+				if ((nff & NumberFormatFlags.NF_PERCENT) != 0) {
 					// The blank-if-zero flag here divides the sample by 100.
 					pct /= 100;
 				}

@@ -17,7 +17,7 @@ namespace EvmeDex.Platform.Components
 
 		public override EvmeDex.Platform.Answers.ValType ValType
 		{
-			get { return EvmeDex.Platform.Answers.ValType.image; }
+			get { return EvmeDex.Platform.Answers.ValType.Image; }
 		}
 
 		public override CompType CompType

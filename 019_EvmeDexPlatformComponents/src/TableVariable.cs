@@ -54,7 +54,7 @@ namespace EvmeDex.Platform.Components
 		/// The value type of the variable, viz. RecordList.
 		/// </summary>
 		[Browsable(false)]
-		public override EvmeDex.Platform.Answers.ValType ValType => EvmeDex.Platform.Answers.ValType.tableVal;
+		public override EvmeDex.Platform.Answers.ValType ValType => EvmeDex.Platform.Answers.ValType.RecordList;
 
 		[Browsable(false)]
 		public override Components.ColumnWidth ColumnWidth

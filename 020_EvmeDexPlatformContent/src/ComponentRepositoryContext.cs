@@ -163,7 +163,7 @@ namespace EvmeDex.Platform.Content
       _repository.Refresh();
       var b = new SharedComponentCollectionsBuilder<IComponentRepository>(_repository,
         _repository.FilePath,
-        r => r.ComponentCollection.FileVersion < FileVersion.Version12 ? new string[] { } : r.Preferences.SharedCmp,
+        r => r.ComponentCollection.FileVersion < 12 ? new string[] { } : r.Preferences.SharedCmp,
         fn =>
         {
           // Shared files are opened read-only as snapshots. If the refresh fails, the reference
@@ -590,7 +590,7 @@ namespace EvmeDex.Platform.Content
 
     /// <summary>
     /// With shared repositories, all primary components are yielded. A shared component is skipped
-    /// if its name was already yielded or if it is a SubdialogItem.
+    /// if its name was already yielded or if it is a dialog element.
     /// </summary>
     private IEnumerator<Component> GetSharedEnumerator()
     {
@@ -605,7 +605,7 @@ namespace EvmeDex.Platform.Content
       {
         foreach (var c in cr)
         {
-          if (c.CompType == CompType.SubdialogItem || dict.ContainsKey(c.Name))
+          if (c.CompType == CompType.staticTextType || dict.ContainsKey(c.Name))
             continue;
           dict[c.Name] = c;
           yield return c;

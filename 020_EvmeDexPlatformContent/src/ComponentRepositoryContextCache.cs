@@ -32,7 +32,7 @@ namespace EvmeDex.Platform.Content
 			var primaryComponentRepository = _contentRepository.GetComponentRepository(
 				componentFilePath,
 				accessMode,
-				ComponentCollectionMode.LoadAllComponents);
+				ComponentCollectionMode.Primary);
 
 			// Files with FileVersion below 12 carry no shared collections, so the context is built
 			// from the primary repository alone.
@@ -43,7 +43,7 @@ namespace EvmeDex.Platform.Content
 				primaryComponentRepository,
 				componentFilePath,
 				r => r.ComponentCollection.FileVersion < 12 ? new string[0] : r.Preferences.SharedCmp,
-				fn => _contentRepository.GetComponentRepository(fn, AccessMode.ReadOnly, ComponentCollectionMode.HeadersOnlyAllFiles));
+				fn => _contentRepository.GetComponentRepository(fn, AccessMode.ReadOnly, ComponentCollectionMode.Shared));
 
 			// Enumerating runs the builder. The list holds every shared repository opened so far,
 			// even when errors occurred, so each one can be released before throwing.
@@ -70,7 +70,7 @@ namespace EvmeDex.Platform.Content
 			var primaryComponentRepository = await _contentRepository.GetComponentRepositoryAsync(
 				componentFilePath,
 				accessMode,
-				ComponentCollectionMode.LoadAllComponents);
+				ComponentCollectionMode.Primary);
 
 			if (primaryComponentRepository.ComponentCollection.FileVersion < 12)
 				return new ComponentRepositoryContext(_contentRepository, primaryComponentRepository, accessMode);
@@ -79,7 +79,7 @@ namespace EvmeDex.Platform.Content
 				primaryComponentRepository,
 				componentFilePath,
 				r => r.ComponentCollection.FileVersion < 12 ? new string[0] : r.Preferences.SharedCmp,
-				fn => _contentRepository.GetComponentRepository(fn, AccessMode.ReadOnly, ComponentCollectionMode.HeadersOnlyAllFiles));
+				fn => _contentRepository.GetComponentRepository(fn, AccessMode.ReadOnly, ComponentCollectionMode.Shared));
 
 			List<IComponentRepository> sharedComponentRepositories = sharedComponentCollectionsBuilder.ToList();
 

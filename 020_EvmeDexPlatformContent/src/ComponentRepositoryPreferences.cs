@@ -26,8 +26,8 @@ namespace EvmeDex.Platform.Content {
       if (_pointedToComponentRepository == null)
         return _primaryComponentRepository;
       PreferenceClass prefClass = GetPreferenceClass(name);
-      // User-list and system settings stay in the primary store even when a linked store exists.
-      if (prefClass == PreferenceClass.UserListPreferences || prefClass == PreferenceClass.General) 
+      // Privileged and miscellaneous settings stay in the primary store even when a linked store exists.
+      if (prefClass == PreferenceClass.HiddenData || prefClass == PreferenceClass.Miscellaneous) 
         return _primaryComponentRepository;
       string boolName = GetUseSharedPreferenceName(prefClass);
       // The share flag is always read from the primary store, and a missing flag counts as true,

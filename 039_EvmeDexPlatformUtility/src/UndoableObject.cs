@@ -213,7 +213,7 @@ namespace EvmeDex.Platform.Utility
             val.Owner = this;
         }
 
-        protected bool SetValue<TVal>(ref TVal val, TVal newVal, string propName, string propNameNotify = null)
+        protected bool SetValue<TVal>(ref TVal val, TVal newVal, [System.Runtime.CompilerServices.CallerMemberName] string propName = null, string propNameNotify = null)
         {
             if ((val == null) ? (newVal != null) : (!val.Equals(newVal)))
             {
