@@ -89,7 +89,7 @@ namespace EvmeDex.Core.Assembler
 
             // The preview flag is injected as an answer so templates can test it, and SetDontSave
             // keeps it out of the returned answer XML.
-            var previewAssemblyAnswer = new Answer(PREVIEW_ASSEMBLY_ANSWER, ValType.VtBool, new TrueFalseValue(assemblyOptions.IsPreview));
+            var previewAssemblyAnswer = new Answer(PREVIEW_ASSEMBLY_ANSWER, ValType.TrueFalse, new TrueFalseValue(assemblyOptions.IsPreview));
             previewAssemblyAnswer.SetDontSave();
             answerSet.AddOrUpdateAnswer(previewAssemblyAnswer);
 

@@ -110,7 +110,7 @@ namespace EvmeDex.Platform.Controls
 					case ValType.Date:
 						bldr.Append("DATE");
 						break;
-					case ValType.Numeric:
+					case ValType.Number:
 						bldr.Append("NUM");
 						break;
 					case ValType.Text:
@@ -119,7 +119,7 @@ namespace EvmeDex.Platform.Controls
 					case ValType.TrueFalse:
 						bldr.Append("TRUE_FALSE");
 						break;
-					case ValType.MultChoice:
+					case ValType.MultipleChoice:
 						bldr.Append("MULT_CHOICE");
 						break;
 					case ValType.List:
@@ -141,58 +141,58 @@ namespace EvmeDex.Platform.Controls
 				// flag falls to default and gets no kind text.
 				switch (rp.ValidVarMask())
 				{
-					case CompMask.MultipleChoiceVariable:
+					case CompMask.M_MULT_CHOICE_VAR:
 						bldr.Append("MULT_CHOICE_VAR");
 						break;
-					case (CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.ComputationVariable):
+					case (CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append("VAR");
 						break;
-					case (CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.MultipleChoiceVariable | CompMask.ComputationVariable):
+					case (CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append("VAR");
 						break;
-					case (CompMask.NumericVariable | CompMask.NumericOrComputed):
+					case (CompMask.M_NUMBER_VAR | CompMask.NumericOrComputed):
 						bldr.Append(Strings.NumericOrComputedVar);
 						break;
-					case CompMask.Dialog:
+					case CompMask.M_VARIABLE_LIST:
 						bldr.Append("DIALOG");
 						break;
-					case (CompMask.Dialog | CompMask.MultipleChoiceVariable):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_MULT_CHOICE_VAR):
 						bldr.Append(Strings.DialogString);
 						break;
-					case CompMask.TextVariable:
-					case (CompMask.TextVariable | CompMask.MultipleChoiceVariable):
+					case CompMask.M_TEXT_VAR:
+					case (CompMask.M_TEXT_VAR | CompMask.M_MULT_CHOICE_VAR):
 						bldr.Append(Strings.TextString);
 						break;
-					case (CompMask.TableVariable | CompMask.ListVariable):
-					case (CompMask.TableVariable | CompMask.ListVariable | CompMask.MultipleChoiceVariable):
+					case (CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR):
+					case (CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULT_CHOICE_VAR):
 						bldr.Append(Strings.TblOrMSString);
 						break;
-					case (CompMask.Dialog | CompMask.TableVariable | CompMask.ListVariable):
-					case (CompMask.Dialog | CompMask.TableVariable | CompMask.ListVariable | CompMask.MultipleChoiceVariable):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULT_CHOICE_VAR):
 						bldr.Append(Strings.DialogOrTblOrMSString);
 						break;
-					case (CompMask.Dialog | CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.ComputationVariable):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append(Strings.VarOrDialog);
 						break;
-					case (CompMask.Dialog | CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.MultipleChoiceVariable | CompMask.ComputationVariable):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append(Strings.VarOrDialog);
 						break;
-					case (CompMask.Dialog | CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.ComputationVariable | CompMask.Repetition):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_ALL_REPEAT_CONTEXTS):
 						bldr.Append(Strings.VarOrDialog);
 						break;
-					case (CompMask.Dialog | CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.MultipleChoiceVariable | CompMask.ComputationVariable | CompMask.Repetition):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_ALL_REPEAT_CONTEXTS):
 						bldr.Append(Strings.VarOrDialog);
 						break;
-					case (CompMask.Dialog | CompMask.TableVariable | CompMask.ListVariable | CompMask.MultipleSelectVariable | CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.ComputationVariable):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append(Strings.VarOrDialog);
 						break;
-					case (CompMask.Dialog | CompMask.TableVariable | CompMask.ListVariable | CompMask.MultipleSelectVariable | CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.MultipleChoiceVariable | CompMask.ComputationVariable):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append(Strings.VarOrDialog);
 						break;
-					case (CompMask.Dialog | CompMask.TableVariable | CompMask.ListVariable | CompMask.MultipleSelectVariable | CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.ComputationVariable | CompMask.Repetition):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_ALL_REPEAT_CONTEXTS):
 						bldr.Append(Strings.VarOrDialog);
 						break;
-					case (CompMask.Dialog | CompMask.TableVariable | CompMask.ListVariable | CompMask.MultipleSelectVariable | CompMask.TextVariable | CompMask.NumericVariable | CompMask.DateVariable | CompMask.BooleanVariable | CompMask.MultipleChoiceVariable | CompMask.ComputationVariable | CompMask.Repetition):
+					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_ALL_REPEAT_CONTEXTS):
 						bldr.Append(Strings.VarOrDialog);
 						break;
                     default:

@@ -200,85 +200,85 @@ namespace EvmeDex.Platform.Controls
                         // here writes nothing after the parameter name.
                         switch (((ReferenceParamDef)funcDef.GetParamDef(i)).ValidVarMask())
                         {
-                            case CompMask.CStringComp | CompMask.CMLTextComp:
+                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp:
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CStringComp | CompMask.CMLTextComp |
+                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp |
                                  CompMask.CJavaScriptComp:
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CStringComp:
-                            case CompMask.CStringComp | CompMask.CMLTextComp
+                            case CompMask.M_TEXT_VAR:
+                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp
                                  | CompMask.CTXRTFTextComp:
                                 tooltipBuilder.Append("Text Variable");
                                 break;
-                            case CompMask.CNumberComp:
+                            case CompMask.M_NUMBER_VAR:
                                 tooltipBuilder.Append("Number Variable");
                                 break;
-                            case CompMask.CDateComp:
+                            case CompMask.M_DATE_VAR:
                                 tooltipBuilder.Append("Date Variable");
                                 break;
-                            case CompMask.CTrueFalseComp:
+                            case CompMask.M_TRUE_FALSE_VAR:
                                 tooltipBuilder.Append("True/False Variable");
                                 break;
-                            case CompMask.CMultiChoiceComp:
+                            case CompMask.M_MULT_CHOICE_VAR:
                                 tooltipBuilder.Append("Multiple Choice Variable");
                                 break;
-                            case CompMask.CComputationComp:
+                            case CompMask.M_COMPUTED_VAR:
                                 tooltipBuilder.Append("Computation Variable");
                                 break;
-                            case CompMask.CDialogItemComp:
-                            case CompMask.CDialogItemComp | CompMask.CTXRTFTextComp:
+                            case CompMask.M_ALL_DLGITEMS:
+                            case CompMask.M_ALL_DLGITEMS | CompMask.CTXRTFTextComp:
                                 tooltipBuilder.Append("Dialog");
                                 break;
-                            case CompMask.CComputationComp | CompMask.CNumberComp:
+                            case CompMask.M_COMPUTED_VAR | CompMask.M_NUMBER_VAR:
                                 // The copy is taken before the "Number Variable" text is appended,
                                 // so both lines share the same prefix and differ only in this
                                 // parameter's type.
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Computation Variable");
                                 tooltipBuilder.Append("Number Variable");
                                 break;
-                            case CompMask.CTableComp:
-                            case CompMask.CTableComp | CompMask.CTXRTFTextComp:
+                            case CompMask.M_TABLE_VAR:
+                            case CompMask.M_TABLE_VAR | CompMask.CTXRTFTextComp:
                                 tooltipBuilder.Append("Table Variable | Multi Select Variable");
                                 break;
-                            case CompMask.CDialogItemComp | CompMask.CTableComp:
-                            case CompMask.CDialogItemComp | CompMask.CTableComp | CompMask.CTXRTFTextComp:
+                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TABLE_VAR:
+                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TABLE_VAR | CompMask.CTXRTFTextComp:
                                 // Any later call that assigns alternateDisplay starts over from
                                 // the main text, so when several parameters branch, only the last
                                 // one appears on the second line.
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Table Variable | Multi Select Variable");
                                 tooltipBuilder.Append("Dialog");
                                 break;
-                            case CompMask.CDialogItemComp | CompMask.CStringComp | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.CTrueFalseComp | CompMask.CNumberComp | CompMask.CMultiChoiceComp | CompMask.CDateComp | CompMask.CComputationComp:
+                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR:
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CDialogItemComp | CompMask.CStringComp | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.CTrueFalseComp | CompMask.CNumberComp | CompMask.CMultiChoiceComp | CompMask.CDateComp | CompMask.CComputationComp | CompMask.CTXRTFTextComp:
+                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.CTXRTFTextComp:
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CStringComp | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.CTrueFalseComp | CompMask.CNumberComp | CompMask.CMultiChoiceComp | CompMask.CDateComp | CompMask.CComputationComp:
+                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR:
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CStringComp | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.CTrueFalseComp | CompMask.CNumberComp | CompMask.CMultiChoiceComp | CompMask.CDateComp | CompMask.CComputationComp | CompMask.CTXRTFTextComp:
+                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.CTXRTFTextComp:
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CDialogItemComp | CompMask.CStringComp | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.CTrueFalseComp | CompMask.CNumberComp | CompMask.CMultiChoiceComp | CompMask.CDateComp | CompMask.CComputationComp | CompMask.CTableComp:
+                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR:
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CDialogItemComp | CompMask.CStringComp | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.CTrueFalseComp | CompMask.CNumberComp | CompMask.CMultiChoiceComp | CompMask.CDateComp | CompMask.CComputationComp | CompMask.CTableComp | CompMask.CTXRTFTextComp:
+                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.CTXRTFTextComp:
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CStringComp | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.CTrueFalseComp | CompMask.CNumberComp | CompMask.CMultiChoiceComp | CompMask.CDateComp | CompMask.CComputationComp | CompMask.CTableComp:
+                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR:
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
                                 tooltipBuilder.Append("Variable");
                                 break;
-                            case CompMask.CStringComp | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.CTrueFalseComp | CompMask.CNumberComp | CompMask.CMultiChoiceComp | CompMask.CDateComp | CompMask.CComputationComp | CompMask.CTableComp | CompMask.CTXRTFTextComp:
+                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.CTXRTFTextComp:
                                 alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
                                 tooltipBuilder.Append("Variable");
                                 break;
@@ -292,25 +292,25 @@ namespace EvmeDex.Platform.Controls
                         // type name.
                         switch (paramType)
                         {
-                            case ValType.DateVal:
+                            case ValType.Date:
                                 tooltipBuilder.Append(Value.ValueName(paramType));
                                 break;
-                            case ValType.NumericVal:
+                            case ValType.Number:
                                 tooltipBuilder.Append(Value.ValueName(paramType));
                                 break;
-                            case ValType.TrueFalseVal:
+                            case ValType.TrueFalse:
                                 tooltipBuilder.Append(Value.ValueName(paramType));
                                 break;
-                            case ValType.TextVal:
+                            case ValType.Text:
                                 tooltipBuilder.Append(Value.ValueName(paramType));
                                 break;
-                            case ValType.TableVal:
+                            case ValType.RecordList:
                                 tooltipBuilder.Append(Value.ValueName(paramType));
                                 break;
                             case ValType.ERRVal:
                                 tooltipBuilder.Append(Value.ValueName(paramType));
                                 break;
-                            case ValType.UnknownVal:
+                            case ValType.Undefined:
                             case ValType.NoVal:
                                 tooltipBuilder.Append("Value");
                                 break;
@@ -323,13 +323,13 @@ namespace EvmeDex.Platform.Controls
                             var defVal = valParamDef.GetDefValue(paramType);
                             // Text defaults and empty defaults are shown in quotes, so an empty
                             // default appears as "" and not as nothing.
-                            if (paramType == ValType.TextVal || string.IsNullOrEmpty(defVal))
+                            if (paramType == ValType.Text || string.IsNullOrEmpty(defVal))
                             {
                                 tooltipBuilder.Append("\"");
                                 tooltipBuilder.Append(defVal);
                                 tooltipBuilder.Append("\"");
                             }
-                            else if (paramType == ValType.NumericVal && defVal == "2147483647")
+                            else if (paramType == ValType.Number && defVal == "2147483647")
                             {
                                 //Tooltip trigger for MATCH COUNT parameter
                                 tooltipBuilder.Append("<all>");
@@ -375,11 +375,11 @@ namespace EvmeDex.Platform.Controls
             var resultType = funcDef.GetResType();
             // Result types outside the range TextVal through DialogItemVal are shown with the
             // generic word "Value".
-            if (resultType < ValType.TextVal || resultType > ValType.DialogItemVal)
+            if (resultType < ValType.Text || resultType > ValType.DialogItemVal)
             {
-                resultType = ValType.UnknownVal;
+                resultType = ValType.Undefined;
             }
-            if (resultType == ValType.UnknownVal)
+            if (resultType == ValType.Undefined)
             {
                 tooltipBuilder.Append("Value");
                 if (alternateDisplay != null)

@@ -1492,26 +1492,26 @@ namespace EvmeDex.Platform.Controls
         {
             switch (compType)
             {
-                case CompType.kCTText:
-                case CompType.kCTNumber:
-                case CompType.kCTDate:
-                case CompType.kCTTrueFalse:
-                case CompType.kCTComputation:
-                case CompType.kCTDialogElement:
-                case CompType.kCTTable:
+                case CompType.textVarType:
+                case CompType.numberVarType:
+                case CompType.dateVarType:
+                case CompType.trueFalseVarType:
+                case CompType.compVarType:
+                case CompType.staticTextType:
+                case CompType.tableVarType:
                     return true;
 
-                case CompType.kCTMultichoice:
+                case CompType.multChoiceVarType:
                     // Multiple-choice and record components are offered only when their registry
                     // switches are on, and are off by default.
                     return Util.GetHDRegBool("Internal", "Use MC variables", false);
 
-                case CompType.kCTRecord:
+                case CompType.recordVarType:
                     return Util.GetHDRegBool("Internal", "Use record variables", false);
 
-                case CompType.kCTSingleSelect:
-                case CompType.kCTMultiSelect:
-                case CompType.kCTDialog:
+                case CompType.singleSelectVarType:
+                case CompType.multiSelectVarType:
+                case CompType.variableListType:
                     return true;
 
             }
@@ -1523,40 +1523,40 @@ namespace EvmeDex.Platform.Controls
         {
             switch (cmp.CompType)
             {
-                case CompType.kCTText:
+                case CompType.textVarType:
                     return s_txtImgSrcProvider;
 
-                case CompType.kCTNumber:
+                case CompType.numberVarType:
                     return s_numImgSrcProvider;
 
-                case CompType.kCTDate:
+                case CompType.dateVarType:
                     return s_dataImgSrcProvider;
 
-                case CompType.kCTTrueFalse:
+                case CompType.trueFalseVarType:
                     return s_tFImgSrcProvider;
 
-                case CompType.kCTMultichoice:
+                case CompType.multChoiceVarType:
                     return s_mCImgSrcProvider;
 
-                case CompType.kCTSingleSelect:
+                case CompType.singleSelectVarType:
                     return s_sSImgSrcProvider;
 
-                case CompType.kCTMultiSelect:
+                case CompType.multiSelectVarType:
                     return s_mSImgSrcProvider;
 
-                case CompType.kCTRecord:
+                case CompType.recordVarType:
                     return s_recordImgSrcProvider;
 
-                case CompType.kCTTable:
+                case CompType.tableVarType:
                     return s_tableVarImgSrcProvider;
 
-                case CompType.kCTComputation:
+                case CompType.compVarType:
                     return s_compImgSrcProvider;
 
-                case CompType.kCTDialog:
+                case CompType.variableListType:
                     return s_dlgImgSrcProvider;
 
-                case CompType.kCTDialogElement:
+                case CompType.staticTextType:
                     return GetDlgElemImageSourceProvider((DialogElement)cmp);
             }
             return null;
@@ -1566,19 +1566,19 @@ namespace EvmeDex.Platform.Controls
         {
             switch (de.Type)
             {
-                case DialogItemType.kTypeDialogElementText:
+                case DialogItemType.TextDialogElement:
                     return s_txtDlgElementImgSrcProvider;
-                case DialogItemType.kTypeDialogElementDivider:
+                case DialogItemType.HorizontalDividerDialogElement:
                     return s_divDlgElementImgSrcProvider;
-                case DialogItemType.kTypeDialogElementSpace:
+                case DialogItemType.VerticalSpacingDialogElement:
                     return s_spaceDlgElementImgSrcProvider;
-                case DialogItemType.kTypeDialogElementJScript:
+                case DialogItemType.ScriptLinkDialogElement:
                     return s_scriptLinkDlgElementImgSrcProvider;
-                case DialogItemType.kTypeDialogElementInterviewEventActionLink:
+                case DialogItemType.InterviewEventDialogElement:
                     return s_interviewEventDlgElementImgSrcProvider;
-                case DialogItemType.kTypeDialogElementWebLink:
+                case DialogItemType.WebLinkDialogElement:
                     return s_webLinkDlgElementImgSrcProvider;
-                case DialogItemType.kTypeDialogElementImage:
+                case DialogItemType.ImageDialogElement:
                     return s_imageDlgElementImgSrcProvider;
                 default:
                     // A dialog element type not listed here throws, and that ends the completion

@@ -125,7 +125,7 @@ namespace EvmeDex.Platform.Controls {
 			var retVal = new StringBuilder();
 			// The hint is empty for a missing component, for one that is not a computation, or for
 			// one with no parameters, and then no session opens.
-			if (component != null && component.CompType == CompType.Computation && 0 < ((ComputedVariable)component).Parameters.Count) {
+			if (component != null && component.CompType == CompType.compVarType && 0 < ((ComputedVariable)component).Parameters.Count) {
 				var comp = (ComputedVariable)component;
 				// Example: a computation f with parameters a and b gives the hint "f( a: <type>,
 				// b: <type>)".

@@ -137,7 +137,7 @@ namespace EvmeDex.Platform.Controls
                             // value stays a valid string literal.
                             var lookupValue = EscapeQuotes(ftRow.Cells[lookVal]);
                             // Only string fields are quoted; other types are written bare.
-                            var valChar = refFixedTable.Fields[lookVal].Type == ValType.String ? "\"" : string.Empty;
+                            var valChar = refFixedTable.Fields[lookVal].Type == ValType.Text ? "\"" : string.Empty;
                             items.Add($"{spaceChar}{multiStartChar}{valChar}{lookupValue}{valChar}{multiEndChar}");
 
                         }
@@ -166,7 +166,7 @@ namespace EvmeDex.Platform.Controls
                             {
                                 var (keyIndex, keyName) = keyList[i];
                                 var lookupValue = EscapeQuotes(ftRow.Cells[keyIndex]);
-                                var valChar = refFixedTable.Fields[keyIndex].Type == ValType.String ? "\"" : string.Empty;
+                                var valChar = refFixedTable.Fields[keyIndex].Type == ValType.Text ? "\"" : string.Empty;
 
                                 if (i > 0)
                                     valSetPair.Append(", ");

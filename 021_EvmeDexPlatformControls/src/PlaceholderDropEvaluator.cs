@@ -104,50 +104,50 @@ namespace EvmeDex.Platform.Controls
             // and return false.
             if(placeHolderText == "VAR")
             {
-                if(compType == CompType.Text || compType == CompType.Number || compType == CompType.Date || compType == CompType.TrueFalse || compType == CompType.MultipleChoice || compType == CompType.Table 
-                || compType == CompType.MultipleSelect || compType == CompType.RecordOrList || compType == CompType.CheckBox)
+                if(compType == CompType.textVarType || compType == CompType.numberVarType || compType == CompType.dateVarType || compType == CompType.trueFalseVarType || compType == CompType.multChoiceVarType || compType == CompType.tableVarType 
+                || compType == CompType.multiSelectVarType || compType == CompType.RecordOrList || compType == CompType.CheckBox)
                 {
                     return true;
                 }
             }
             else if(placeHolderText == "DIALOG")
             {
-                if(compType == CompType.Dialog)
+                if(compType == CompType.variableListType)
                 {
                     return true;
                 }
             }
             if(placeHolderText == "DATE_VAR")
             {
-                return (compType == CompType.Date);
+                return (compType == CompType.dateVarType);
             }
             if(placeHolderText == "NUM_VAR")
             {
-                return (compType == CompType.Number);
+                return (compType == CompType.numberVarType);
             }
             if(placeHolderText == "TEXT_VAR")
             {
-                return (compType == CompType.Text);
+                return (compType == CompType.textVarType);
             }
             if(placeHolderText == "TRUE_FALSE_VAR")
             {
-                return (compType == CompType.TrueFalse);
+                return (compType == CompType.trueFalseVarType);
             }
             if(placeHolderText == "MULT_CHOICE_VAR")
             {
-                return (compType == CompType.MultipleChoice);
+                return (compType == CompType.multChoiceVarType);
             }
             if(placeHolderText == "TABLE_VAR")
             {
-                return (compType == CompType.Table);
+                return (compType == CompType.tableVarType);
             }
             if(placeHolderText == "MULT_SELECT_VAR")
             {
-                return (compType == CompType.MultipleSelect);
+                return (compType == CompType.multiSelectVarType);
             }
             if(placeHolderText == "COMPUTATION_VAR")
             {
-                return (compType == CompType.Computation);
+                return (compType == CompType.compVarType);
             }
             // Personal components are accepted by every general kind (TEXT, NUM, DATE, TRUE_FALSE,
             // MULT_CHOICE, RECORD, LIST), while Computation and CheckBox are accepted only when
@@ -156,12 +156,12 @@ namespace EvmeDex.Platform.Controls
             {
                 switch(compType)
                 {
-                    case CompType.Text:
-                    case CompType.Personal:
+                    case CompType.textVarType:
+                    case CompType.personalInfoType:
                     {
                         return true;
                    }
-                   case CompType.Computation:
+                   case CompType.compVarType:
                    case CompType.CheckBox:
                    {
                         if(valType == ValType.Text)
@@ -179,12 +179,12 @@ namespace EvmeDex.Platform.Controls
             {
                 switch(compType)
                 {
-                    case CompType.Number:
-                    case CompType.Personal:
+                    case CompType.numberVarType:
+                    case CompType.personalInfoType:
                     {
                         return true;
                    }
-                   case CompType.Computation:
+                   case CompType.compVarType:
                    case CompType.CheckBox:
                    {
                         if(valType == ValType.Number)
@@ -200,12 +200,12 @@ namespace EvmeDex.Platform.Controls
             {
                 switch(compType)
                 {
-                    case CompType.Date:
-                    case CompType.Personal:
+                    case CompType.dateVarType:
+                    case CompType.personalInfoType:
                     {
                         return true;
                    }
-                   case CompType.Computation:
+                   case CompType.compVarType:
                    case CompType.CheckBox:
                    {
                         if(valType == ValType.Date)
@@ -221,15 +221,15 @@ namespace EvmeDex.Platform.Controls
             {
                 switch(compType)
                 {
-                    case CompType.TrueFalse:
-                    case CompType.Personal:
+                    case CompType.trueFalseVarType:
+                    case CompType.personalInfoType:
                     {
                         return true;
                    }
-                   case CompType.Computation:
+                   case CompType.compVarType:
                    case CompType.CheckBox:
                    {
-                        if(valType == ValType.Logic)
+                        if(valType == ValType.TrueFalse)
                         {
                             return true;
                         }
@@ -240,14 +240,14 @@ namespace EvmeDex.Platform.Controls
             }
             if(placeHolderText == "MULT_CHOICE")
             {
-                return(compType == CompType.MultipleChoice || compType == CompType.Personal);
+                return(compType == CompType.multChoiceVarType || compType == CompType.personalInfoType);
             }
             if(placeHolderText == "RECORD")
             {
                 switch(compType)
                 {
                     case CompType.RecordOrList:
-                    case CompType.Personal:
+                    case CompType.personalInfoType:
                     {
                         return true;
                    }
@@ -270,9 +270,9 @@ namespace EvmeDex.Platform.Controls
             {
                 switch(compType)
                 {
-                    case CompType.Table:
-                    case CompType.MultipleSelect:
-                    case CompType.Personal:
+                    case CompType.tableVarType:
+                    case CompType.multiSelectVarType:
+                    case CompType.personalInfoType:
                     {
                         return true;
                    }
@@ -281,7 +281,7 @@ namespace EvmeDex.Platform.Controls
             }
             if(placeHolderText == "PERSONAL_INFO")
             {
-                return (compType == CompType.PersonalInformation);
+                return (compType == CompType.personalInfoType);
             }
             if(placeHolderText == "FormatExample")
             {
@@ -316,7 +316,7 @@ namespace EvmeDex.Platform.Controls
             {
                 return(true);
             }
-            if(placeHolderText == "TRUE_FALSE" && valueType == ValType.Logic)
+            if(placeHolderText == "TRUE_FALSE" && valueType == ValType.TrueFalse)
             {
                 return(true);
             }

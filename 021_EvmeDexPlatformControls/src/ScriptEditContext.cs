@@ -906,7 +906,7 @@ namespace EvmeDex.Platform.Controls
             if (scriptComp != null)
             {
                 // Find the corresponding IScriptComponent from our private snapshot, so we get a corresponding script component
-                var comp = collection.FindComponent(scriptComp.Name, CompMask.Computation | CompMask.Dialog) as IScriptComponent;
+                var comp = collection.FindComponent(scriptComp.Name, CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST) as IScriptComponent;
                 scriptComp = comp; // Potential problem: if it IS null, nothing will be detected!
             }
 

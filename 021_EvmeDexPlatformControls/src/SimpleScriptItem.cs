@@ -128,7 +128,7 @@ namespace EvmeDex.Platform.Controls {
 			if (IsFormatComponentType(d.Type)) {
 				pasteText = Util.InQuotes(pasteText);
 			} else {
-				if (d.Type == CompType.ComputedVariable) {
+				if (d.Type == CompType.compVarType) {
 					// Assumes the descriptor returns a ComputedVariable for this type; the cast
 					// throws otherwise.
 					ComputedVariable comp = (ComputedVariable)d.GetComponent(true);
@@ -153,7 +153,7 @@ namespace EvmeDex.Platform.Controls {
 								case ValType.Date:
 									parameterType = "DATE";
 									break;
-								case ValType.BooleanType:
+								case ValType.TrueFalse:
 									parameterType = "TRUE_FALSE";
 									break;
 							}
@@ -206,16 +206,16 @@ namespace EvmeDex.Platform.Controls {
 			SimpleScriptItem item = new SimpleScriptItem { Name = name, PasteText = name };
 			switch (answerType) {
 				case ValType.Text:
-					item.ResultType = CompType.TextVariable;
+					item.ResultType = CompType.textVarType;
 					break;
 				case ValType.Number:
-					item.ResultType = CompType.NumberVariable;
+					item.ResultType = CompType.numberVarType;
 					break;
 				case ValType.Date:
-					item.ResultType = CompType.DateVariable;
+					item.ResultType = CompType.dateVarType;
 					break;
-				case ValType.BooleanType:
-					item.ResultType = CompType.TrueFalseVariable;
+				case ValType.TrueFalse:
+					item.ResultType = CompType.trueFalseVarType;
 					break;
 			}
 			return item;
@@ -230,11 +230,11 @@ namespace EvmeDex.Platform.Controls {
 			switch (compType) {
 				case CompType.Switch:
 				case CompType.TableColumn:
-				case CompType.NumberVariable:
-				case CompType.TextVariable:
-				case CompType.DateVariable:
-				case CompType.TrueFalseVariable:
-				case CompType.ComputedVariable:
+				case CompType.numberVarType:
+				case CompType.textVarType:
+				case CompType.dateVarType:
+				case CompType.trueFalseVarType:
+				case CompType.compVarType:
 				case CompType.PromptSetVariable:
 				case CompType.PromptedTextVariable:
 				case CompType.BlockedVariable:
@@ -257,7 +257,7 @@ namespace EvmeDex.Platform.Controls {
 				case CompType.ChildInterviewFormat:
 				case CompType.ParentInterviewFormat:
 				case CompType.AttachmentFormat:
-				case CompType.TableFormat:
+				case CompType.tableFormatType:
 					return true;
 			}
 			return false;

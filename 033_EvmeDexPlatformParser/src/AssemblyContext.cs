@@ -78,9 +78,9 @@ namespace EvmeDex.Platform.Parser {
 
 			// Variables have default merge formats for default merge fields: <#Var Name#>
 			// If the merge field contains any text <#Var Name/100%/0#>, it has a merge format
-			if (pVar.CompType == CompType.MultipleChoice) {
+			if (pVar.CompType == CompType.multChoiceVarType) {
 				return GetMCMergeText((MultipleChoiceVariable)pVar, mergeText, pAccessor);
-			} else if (pVar.CompType == CompType.TrueFalse) {
+			} else if (pVar.CompType == CompType.trueFalseVarType) {
 				return GetTFMergeText((TrueFalseVariable)pVar, mergeText, pAccessor);
 			}
 

@@ -61,10 +61,10 @@ namespace EvmeDex.Platform.Parser
 		private const int LANGUAGE_CODE_COUNT = 25;
 
 		private static readonly CompType[] s_startingCompTypes = new CompType[] {
-			CompType.Variable, CompType.TextVariable, CompType.NumberVariable, CompType.DateVariable,
-			CompType.TrueFalseVariable, CompType.RecordVariable, CompType.MultipleChoiceVariable,
-			CompType.SingleSelectVariable, CompType.AltTextVariable, CompType.Dialog, CompType.TableVariable,
-			CompType.FixedTable, CompType.ComputedVariable, CompType.SortedDatabase, CompType.DataBase
+			CompType.Variable, CompType.textVarType, CompType.numberVarType, CompType.dateVarType,
+			CompType.trueFalseVarType, CompType.recordVarType, CompType.multChoiceVarType,
+			CompType.singleSelectVarType, CompType.AltTextVariable, CompType.variableListType, CompType.tableVarType,
+			CompType.fixedTableType, CompType.compVarType, CompType.SortedDatabase, CompType.dataBaseType
 		};
 		/// <summary>
 		/// Distinct keeps first occurrences, so the common variable types come first and every
@@ -443,26 +443,26 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		protected virtual Value DummyValue(Variable variable)
 		{
-			if (variable.CompType == CompType.RecordVariable)
+			if (variable.CompType == CompType.recordVarType)
 				return ((RecordVariable)variable).DummyValue();
-			else if (variable.CompType == CompType.TableVariable)
+			else if (variable.CompType == CompType.tableVarType)
 				return ((TableVariable)variable).DummyValue();
-			else if (variable.CompType == CompType.MultipleChoiceVariable && variable.ValType == ValType.RecordList ||
-					 variable.CompType == CompType.SingleSelectVariable && variable.ValType == ValType.Record)
+			else if (variable.CompType == CompType.multChoiceVarType && variable.ValType == ValType.RecordList ||
+					 variable.CompType == CompType.singleSelectVarType && variable.ValType == ValType.Record)
 			{
 				SelectionVariable selVar = (SelectionVariable)variable;
 				RecordValue dummyRecordVal = null;
 				if (!String.IsNullOrEmpty(selVar.OptionSource))
 				{
-					IOptionSourceComponent optSrcComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.Dialog) as IOptionSourceComponent;
+					IOptionSourceComponent optSrcComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_VARIABLE_LIST) as IOptionSourceComponent;
 					if (optSrcComp == null)
-						optSrcComp = GetComponent(selVar.OptionSource, CompMask.Dialog | CompMask.DataBase) as IOptionSourceComponent;
+						optSrcComp = GetComponent(selVar.OptionSource, CompMask.M_VARIABLE_LIST | CompMask.M_DATABASE) as IOptionSourceComponent;
 					if (optSrcComp != null)
 						dummyRecordVal = KeysDummyRecordValue(optSrcComp);
 				}
 				if (dummyRecordVal == null)
 					dummyRecordVal = new RecordValue();
-				if (variable.CompType == CompType.MultipleChoiceVariable)
+				if (variable.CompType == CompType.multChoiceVarType)
 					return new RecordListValue(new[] { dummyRecordVal });
 				else
 					return dummyRecordVal;
@@ -479,7 +479,7 @@ namespace EvmeDex.Platform.Parser
 			}
 			else
 			{
-				return GetComponent(item.Name, CompMask.AllComponents & ~(CompMask.NoneValueVariable));
+				return GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.NoneValueVariable));
 			}
 		}
 
@@ -494,7 +494,7 @@ namespace EvmeDex.Platform.Parser
 				if (recurse)
 				{
 					Component comp = GetComponent(item.Name, CompMask.VariableListVar);
-					if (comp != null && comp.CompType == CompType.Dialog &&
+					if (comp != null && comp.CompType == CompType.variableListType &&
 						HasVar((Dialog)comp, var))
 					{
 						return true;
@@ -558,7 +558,7 @@ namespace EvmeDex.Platform.Parser
 				if (var.Name == item.Name)
 					return true;
 				Dialog nestVarList = GetComponent(item.Name, CompMask.VariableListVar) as Dialog;
-				if (nestVarList != null && nestVarList.CompType == CompType.Dialog &&
+				if (nestVarList != null && nestVarList.CompType == CompType.variableListType &&
 						nestVarList.RepeatType != RepeatType.EveryTime &&
 						nestVarList.RepeatType != RepeatType.EveryTimePlusNone)
 				{
@@ -592,7 +592,7 @@ namespace EvmeDex.Platform.Parser
 			{
 				Component cmp = GetVar(dialog, i);
 				if (cmp != null &&
-						cmp.CompType == CompType.Dialog &&
+						cmp.CompType == CompType.variableListType &&
 						FindChildDialogCircle(dlgSet, (Dialog)cmp))
 				{
 					return true;
@@ -631,7 +631,7 @@ namespace EvmeDex.Platform.Parser
 				if (fromType != ValType.Text && fromType != ValType.Number && fromType != ValType.Date &&
 						fromType != ValType.TrueFalse && fromType != ValType.MultipleChoice)
 				{
-					Component comp = !String.IsNullOrEmpty(item.Name) ? GetComponent(item.Name, CompMask.AllComponents & ~(CompMask.NoneValueVariable)) : null;
+					Component comp = !String.IsNullOrEmpty(item.Name) ? GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.NoneValueVariable)) : null;
 					fromType = comp != null && comp is Variable ? comp.ValType : ValType.Text;
 				}
 				ret = item.Mapping.FromName;
@@ -819,7 +819,7 @@ namespace EvmeDex.Platform.Parser
 							if (component != null)
 							{
 								if (compLibParseItem.ParseItemType == ParseItemType.InterviewItem &&
-									component.CompType == CompType.ComputedVariable && ((ComputedVariable)component).HasParameters())
+									component.CompType == CompType.compVarType && ((ComputedVariable)component).HasParameters())
 								{
 									SetError(Resources.DA_COMP_NO_PARAMS_EXPECTED, NO_SCANNER_POS, component.Name);
 								}
@@ -1628,7 +1628,7 @@ namespace EvmeDex.Platform.Parser
 				comp = GetComponent(compText, compMask);
 				if (comp == null)
 				{
-					if (GetComponent(compText, CompMask.AllComponents) == null)
+					if (GetComponent(compText, CompMask.M_ALL_COMPONENTS) == null)
 					{
 						// When the mask asks only for variable-operand kinds, an unknown name is
 						// reported as "not found". For other masks it becomes a syntax error.
@@ -1661,7 +1661,7 @@ namespace EvmeDex.Platform.Parser
 			int cNonDerived = 0;
 			// Record, multiple choice and undefined types are left out of the message, unless
 			// removing them would leave nothing to list.
-			compMask &= (CompMask)(~(CompMask.RecordVariable | CompMask.MultipleChoiceVariable | CompMask.UndefinedComponent));
+			compMask &= (CompMask)(~(CompMask.M_RECORD_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.UndefinedComponent));
 			if (compMask == 0)
 				compMask = compMaskOriginal & ~((CompMask.UndefinedComponent));
 
@@ -1711,7 +1711,7 @@ namespace EvmeDex.Platform.Parser
 				scriptComp.CompType, -1, -1, parsePurpose);
 			if (!PushParseContext(pc))
 			{
-				if (scriptComp.CompType == CompType.ComputedVariable &&
+				if (scriptComp.CompType == CompType.compVarType &&
 						scriptComp.ValType == ValType.None)
 				{
 					returnValue = new NoneValue();
@@ -1744,7 +1744,7 @@ namespace EvmeDex.Platform.Parser
 				_optSrcCompColumns = null;
 				_compVarType = ValType.Unanswered;
 				GetNextToken();
-				if (scriptComp.CompType == CompType.ComputedVariable)
+				if (scriptComp.CompType == CompType.compVarType)
 				{
 					if (scriptComp.ValType == ValType.None)
 						_compVarResult = new NoneValue();
@@ -2016,7 +2016,7 @@ namespace EvmeDex.Platform.Parser
 				case Token.Result:
 					if (!ParsingCompVarScript())
 						SetError(Resources.KEYWORD_IN_COMPVAR_ONLY, GetTokenRange(), GetTokenText());
-					else if (_scriptComp != null && _scriptComp.CompType == CompType.ComputedVariable &&
+					else if (_scriptComp != null && _scriptComp.CompType == CompType.compVarType &&
 										_scriptComp.ValType == ValType.None)
 					{
 						SetError(Resources.KEYWORD_IN_COMPVAR_WITH_RESULTTYPE_ONLY, GetTokenRange(), GetTokenText());
@@ -3500,7 +3500,7 @@ namespace EvmeDex.Platform.Parser
 					formatParsed = true;
 					GetNextToken();
 				}
-				else if (valType == ValType.MultipleChoice || valType == ValType.SingleChoice)
+				else if (valType == ValType.MultipleChoice || valType == ValType.MultipleChoice)
 				{
 					if (_token == Token.FORMAT_SEP)
 					{
@@ -3528,7 +3528,7 @@ namespace EvmeDex.Platform.Parser
 					format[1] = str1;
 				}
 			}
-			if (valType == ValType.MultipleChoice || valType == ValType.SingleChoice)
+			if (valType == ValType.MultipleChoice || valType == ValType.MultipleChoice)
 			{
 				// Looking for the keysvar file and keys
 				for (int i = 1; i <= 2 && _token == Token.FORMAT_SEP; ++i)
@@ -3598,7 +3598,7 @@ namespace EvmeDex.Platform.Parser
 						Component filterComp = ParseComponent(M_FILTER_COMPS, compName);
 						if (filterComp != null)
 						{
-							if (filterComp.CompType == CompType.ComputedVariable)
+							if (filterComp.CompType == CompType.compVarType)
 							{
 								if (((ComputedVariable)filterComp).HasParameters() ||
 									filterComp.ValType != ValType.TrueFalse)
@@ -3607,7 +3607,7 @@ namespace EvmeDex.Platform.Parser
 									return false;
 								}
 							}
-							else if (filterComp.CompType == CompType.TrueFalseVariable &&
+							else if (filterComp.CompType == CompType.trueFalseVarType &&
 									 filterComp.ValType != ValType.TrueFalse)
 							{
 								SetError(Resources.DA_BAD_FILTER_VAR, GetTokenRange());
@@ -4244,12 +4244,12 @@ namespace EvmeDex.Platform.Parser
 
 		protected virtual bool ParsingCompVarScript()
 		{
-			return _scriptComp != null && _scriptComp.CompType == CompType.ComputedVariable;
+			return _scriptComp != null && _scriptComp.CompType == CompType.compVarType;
 		}
 
 		protected virtual bool ParsingDialogScript()
 		{
-			return _scriptComp != null && _scriptComp.CompType == CompType.Dialog;
+			return _scriptComp != null && _scriptComp.CompType == CompType.variableListType;
 		}
 
 		protected bool InScriptParseContext()
@@ -4629,9 +4629,9 @@ namespace EvmeDex.Platform.Parser
 		{
 			if (selVar != null && !String.IsNullOrEmpty(selVar.OptionSource) && recordVal != null)
 			{
-				IOptionSourceComponent optSrcComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.Dialog) as IOptionSourceComponent;
+				IOptionSourceComponent optSrcComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_VARIABLE_LIST) as IOptionSourceComponent;
 				if (optSrcComp == null)
-					optSrcComp = GetComponent(selVar.OptionSource, CompMask.Dialog | CompMask.DataBase) as IOptionSourceComponent;
+					optSrcComp = GetComponent(selVar.OptionSource, CompMask.M_VARIABLE_LIST | CompMask.M_DATABASE) as IOptionSourceComponent;
 				if (optSrcComp != null)
 				{
 					return CanAssignKeyRecordValue(optSrcComp, recordVal, selVar.Name, out errMsg);
@@ -4645,9 +4645,9 @@ namespace EvmeDex.Platform.Parser
 		{
 			if (selVar != null && !String.IsNullOrEmpty(selVar.OptionSource) && recordListVal != null)
 			{
-				IOptionSourceComponent optSrcComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.Dialog) as IOptionSourceComponent;
+				IOptionSourceComponent optSrcComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_VARIABLE_LIST) as IOptionSourceComponent;
 				if (optSrcComp == null)
-					optSrcComp = GetComponent(selVar.OptionSource, CompMask.Dialog | CompMask.DataBase) as IOptionSourceComponent;
+					optSrcComp = GetComponent(selVar.OptionSource, CompMask.M_VARIABLE_LIST | CompMask.M_DATABASE) as IOptionSourceComponent;
 				if (optSrcComp != null)
 				{
 					int listItemIndex = 0;
@@ -4855,7 +4855,7 @@ namespace EvmeDex.Platform.Parser
 			repeatContextComp = GetComponent(repeatContextInfo.RepeatContext, CompMask.VariableListVar);
 			if (repeatContextComp == null)
 			{
-				repeatContextComp = GetComponent(repeatContextInfo.RepeatContext, CompMask.AllComponents);
+				repeatContextComp = GetComponent(repeatContextInfo.RepeatContext, CompMask.M_ALL_COMPONENTS);
 				if (repeatContextComp == null)
 				{
 					SetError(Resources.INS_TPL_REPEAT_CONTEXT_NOT_FOUND, tokenRange,
@@ -4863,7 +4863,7 @@ namespace EvmeDex.Platform.Parser
 					return;
 				}
 			}
-			if (repeatContextComp.CompType != CompType.Dialog || !((Dialog)repeatContextComp).IsRepeated)
+			if (repeatContextComp.CompType != CompType.variableListType || !((Dialog)repeatContextComp).IsRepeated)
 			{
 				SetError(Resources.INS_TPL_REPEAT_CONTEXT_NOT_REPEATED_DIALOG, tokenRange,
 					Path.GetFileName(insertFilePath), repeatContextInfo.RepeatContext);
@@ -4882,7 +4882,7 @@ namespace EvmeDex.Platform.Parser
 				if (_parseItem.TemplateProperties.AuxiliaryTemplateOnly &&
 					!String.IsNullOrEmpty(_parseItem.TemplateProperties.RepeatContext))
 				{
-					parentRepComp = GetComponent(_parseItem.TemplateProperties.RepeatContext, CompMask.AllComponents);
+					parentRepComp = GetComponent(_parseItem.TemplateProperties.RepeatContext, CompMask.M_ALL_COMPONENTS);
 				}
 			}
 			else
@@ -4896,7 +4896,7 @@ namespace EvmeDex.Platform.Parser
 				return;
 			}
 			// When the enclosing repeat is not a dialog, nesting is not checked.
-			if (parentRepComp.CompType != CompType.Dialog)
+			if (parentRepComp.CompType != CompType.variableListType)
 				return;
 			if (parentRepComp.Name == repeatContextComp.Name)
 				return;

@@ -79,7 +79,7 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		public Component GetItemComponent()
 		{
-			return GetComponent(_compName, CompMask.All);
+			return GetComponent(_compName, CompMask.M_ALL_COMPONENTS);
 		}
 
 		

@@ -34,11 +34,11 @@ namespace EvmeDex.Platform.Parser {
 		/// </summary>
 		public void IncrementTotal (Value val) {
 			// compute _total
-			if (val == null || val.Type() == ValType.UnansweredVal) {
+			if (val == null || val.Type() == ValType.Unanswered) {
 				if (_totalType != TotalType.nonNumeric)
 					_totalType = TotalType.unansTotal;
 			} else {
-				if (val.Type () != ValType.NumberVal) {
+				if (val.Type () != ValType.Number) {
 					_totalType = TotalType.nonNumeric ;
 				} else {
 					// Numbers are added only while the total is still empty or valid, so after any

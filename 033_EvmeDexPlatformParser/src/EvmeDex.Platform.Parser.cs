@@ -379,7 +379,7 @@ namespace EvmeDex.Platform.Parser
             0 && (_compType == EvmeDex.Platform.Components.CompType.
             TemplateScript || _compType == EvmeDex.Platform.Components.
             CompType.CatalogScript || _compType == EvmeDex.Platform.Components
-            .CompType.FixedTable);
+            .CompType.fixedTableType);
             bool bfi = (includeLocs & ParseLocationType.FileLocInfo) != 0;
             // The field location is dropped when the base class supplies no text, so "at " is
             // never followed by nothing.
@@ -408,7 +408,7 @@ namespace EvmeDex.Platform.Parser
                     case EvmeDex.Platform.Components.CompType.CatalogScript:
                         str += "Script";
                         break;
-                    case EvmeDex.Platform.Components.CompType.FixedTable:
+                    case EvmeDex.Platform.Components.CompType.fixedTableType:
                         str += "Fixed Table data cell row#";
                         // The stored indices are zero-based and printed one-based. Index 0 prints
                         // as "row#1".
@@ -773,7 +773,7 @@ namespace EvmeDex.Platform.Parser
                 return false;
             }
             EvmeDex.Platform.Components.Component comp = GetComponent(_compName,
-            EvmeDex.Platform.Components.CompMask.All);
+            EvmeDex.Platform.Components.CompMask.M_ALL_COMPONENTS);
             // A missing component is reported through SetError and the method returns false. In
             // that case the component type stays unset.
             if (comp == null)

@@ -95,7 +95,7 @@ namespace EvmeDex.Platform.Parser
 			bool updateRefsOnly = true;
 			string parentCompName = null;
 			bool unused = true;
-			MultipleChoiceVariable mcVar = parseItem.GetComponent(mcName, CompType.MultipleChoiceVariable)
+			MultipleChoiceVariable mcVar = parseItem.GetComponent(mcName, CompType.multChoiceVarType)
 				as MultipleChoiceVariable;
 			findReplaceNameList.Add(mcName, (mcVar != null && mcVar.MultipleSelect)
 				? ListPrefix + mcName
@@ -141,7 +141,7 @@ namespace EvmeDex.Platform.Parser
 			if (!string.IsNullOrEmpty(parentCompName))
 			{
 				string[] compNameQualifiers = Platform.Components.Component.SplitFullName(parentCompName);
-				Platform.Components.Component comp = parseItem.ComponentContext.FindComponent(compNameQualifiers[0], CompMask.All);
+				Platform.Components.Component comp = parseItem.ComponentContext.FindComponent(compNameQualifiers[0], CompMask.M_ALL_COMPONENTS);
 				SelectionVariable selVar = comp as SelectionVariable;
 				if (selVar != null)
 				{
@@ -270,7 +270,7 @@ namespace EvmeDex.Platform.Parser
 		{
 			base.ScanVariable(var);
 
-			if (var.CompType == CompType.DialogItem && ((IDialogItem)var).Type == DialogItemType.Image)
+			if (var.CompType == CompType.DialogItem && ((IDialogItem)var).Type == DialogItemType.ImageVariable)
 			{
 				string imageFile = ((Platform.Components.DialogElements.ImageDialogElement)var).ImageFile;
 				if (FindReplaceFilename(imageFile, out string replacedImageFile) && !var.IsReadOnly)
@@ -480,11 +480,11 @@ namespace EvmeDex.Platform.Parser
 				// Component types ordered before TextVariable are treated as Variable, and other
 				// non-dialog types as DataBase; a new type placed after TextVariable would be cast
 				// to DataBase.
-				if (pCmp.CompType < CompType.TextVariable)
+				if (pCmp.CompType < CompType.textVarType)
 				{
 					oldText = ((Variable)pCmp).Prompt;
 				}
-				else if (pCmp.CompType == CompType.Dialog)
+				else if (pCmp.CompType == CompType.variableListType)
 				{
 					oldText = ((Dialog)pCmp).ChildPrompt;
 				}
@@ -495,11 +495,11 @@ namespace EvmeDex.Platform.Parser
 
 				if (newText != oldText && !pCmp.IsReadOnly)
 				{
-					if (pCmp.CompType < CompType.TextVariable)
+					if (pCmp.CompType < CompType.textVarType)
 					{
 						((Variable)pCmp).Prompt = newText;
 					}
-					else if (pCmp.CompType == CompType.Dialog)
+					else if (pCmp.CompType == CompType.variableListType)
 					{
 						((Dialog)pCmp).ChildPrompt = newText;
 					}
@@ -518,7 +518,7 @@ namespace EvmeDex.Platform.Parser
 			if (ContParsing())
 			{
 				Resource resource = null;
-				if (pCmp.CompType < CompType.TextVariable || pCmp.CompType == CompType.Dialog)
+				if (pCmp.CompType < CompType.textVarType || pCmp.CompType == CompType.variableListType)
 				{
 					resource = ((Variable)pCmp).HasResource() ? ((Variable)pCmp).Resource : null;
 				}
@@ -750,7 +750,7 @@ namespace EvmeDex.Platform.Parser
 						{
 							if (detectedNameType)
 							{
-								if (nameKind == (recordComp2.CompType == CompType.Table ? NameKind.TableColumnRef : NameKind.ListColumnRef))
+								if (nameKind == (recordComp2.CompType == CompType.tableVarType ? NameKind.TableColumnRef : NameKind.ListColumnRef))
 								{
 									ScanColumnRef(recordComp2, _optSrcCompLocation, locIndex, _scanner, useFormatComponents);
 								}
@@ -776,7 +776,7 @@ namespace EvmeDex.Platform.Parser
 					{
 						if (detectedNameType && nameKind == NameKind.Undefined)
 						{
-							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents), CompMask.All, true, CompType.Undefined);
+							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents), CompMask.M_ALL_COMPONENTS, true, CompType.Undefined);
 						}
 						else if (detectedNameType && recordComp != null && (nameKind == NameKind.TableColumnRef || nameKind == NameKind.ListColumnRef))
 						{
@@ -878,7 +878,7 @@ namespace EvmeDex.Platform.Parser
 							{
 								if (detectedNameType)
 								{
-									if (nameKind == (recordComp2.CompType == CompType.Table ? NameKind.TableColumnRef : NameKind.ListColumnRef))
+									if (nameKind == (recordComp2.CompType == CompType.tableVarType ? NameKind.TableColumnRef : NameKind.ListColumnRef))
 									{
 										ScanColumnRef(recordComp2, _optSrcCompLocation, locIndex, _scanner);
 									}
@@ -1365,7 +1365,7 @@ namespace EvmeDex.Platform.Parser
 				}
 				else if (_list[0].Token == Token.MergeFieldName)
 				{
-					var mcVar = _collection.FindComponent(_list[0].Text, CompMask.Var) as MultipleChoiceVariable;
+					var mcVar = _collection.FindComponent(_list[0].Text, CompMask.M_ALL_VARIABLES) as MultipleChoiceVariable;
 					if (mcVar != null && _list[0].Text == _mcName)
 					{
 						// A bare name, or a name followed only by a switch, has no format to
@@ -1486,7 +1486,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					if (_list[3].Token == Token.TextLiteral)
 					{
-						var mcVar = _collection.FindComponent(_list[1].Text, CompMask.Var) as MultipleChoiceVariable;
+						var mcVar = _collection.FindComponent(_list[1].Text, CompMask.M_ALL_VARIABLES) as MultipleChoiceVariable;
 						if (mcVar != null && mcVar.MultipleSelect && !_createTextVar)
 						{
 							// wrap the compared text in brackets
@@ -1499,7 +1499,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					if (_list[3].Token == Token.MergeFieldName && _list[3].Text == _mcName)
 					{
-						var mcVar = _collection.FindComponent(_list[3].Text, CompMask.Var) as MultipleChoiceVariable;
+						var mcVar = _collection.FindComponent(_list[3].Text, CompMask.M_ALL_VARIABLES) as MultipleChoiceVariable;
 						if (mcVar != null && mcVar.MultipleSelect && !_createTextVar)
 						{
 							// wrap the compared text in brackets

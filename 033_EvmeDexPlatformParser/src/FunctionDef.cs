@@ -313,19 +313,19 @@ namespace EvmeDex.Platform.Parser
 
             switch (_compVar.GetParam(paramIndex).Type)
             {
-                case ValType.vtText:
+                case ValType.Text:
                     res = Intrinsics.TextValParam;
                     break;
-                case ValType.vtNumber:
+                case ValType.Number:
                     res = Intrinsics.NumberValParam;
                     break;
-                case ValType.vtDate:
+                case ValType.Date:
                     res = Intrinsics.DateValParam;
                     break;
-                case ValType.vtBoolean:
+                case ValType.TrueFalse:
                     res = Intrinsics.TrueFalseValParam;
                     break;
-                case ValType.vtMultChoice:
+                case ValType.MultipleChoice:
                     res = Intrinsics.MultChoiceValParam;
                     break;
             }
@@ -345,7 +345,7 @@ namespace EvmeDex.Platform.Parser
         {
             // A computed variable typed vtAny reports vtUnknown, since its result type cannot be
             // fixed ahead of time.
-            return _compVar.ValType == ValType.vtAny ? ValType.vtUnknown : _compVar.ValType;
+            return _compVar.ValType == ValType.vtAny ? ValType.Undefined : _compVar.ValType;
         }
         /// <inheritdoc/>
         public int GetResBasedOnParamIndex()

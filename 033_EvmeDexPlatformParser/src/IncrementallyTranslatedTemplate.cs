@@ -710,7 +710,7 @@ namespace EvmeDex.Platform.Parser
                 | CompMask.Compute
                 | CompMask.Set
                 | CompMask.Enumeration
-                | CompMask.Table
+                | CompMask.M_TABLE_VAR
                 | CompMask.Custom
                 | CompMask.Library))
                 throw new ArgumentException("Component '" + component.Name + "' has a type that cannot be tested");
@@ -749,11 +749,11 @@ namespace EvmeDex.Platform.Parser
             // The field text depends on the component type. A dialog "D" becomes "ASK D", and a
             // list or table "L" becomes "LIST L". A computed "C" that takes two parameters becomes
             // "C(UNANSWERED, UNANSWERED)", and any other component keeps its bare name.
-            if (component.CompType == CompType.Dialog)
+            if (component.CompType == CompType.variableListType)
                 questionText = "ASK " + component.Name;
-            else if (component.CompType == CompType.Enumeration || component.CompType == CompType.Table)
+            else if (component.CompType == CompType.Enumeration || component.CompType == CompType.tableVarType)
                 questionText = "LIST " + component.Name;
-            else if (component.CompType == CompType.Computed && ((ComputedVariable)component).HasParameters())
+            else if (component.CompType == CompType.compVarType && ((ComputedVariable)component).HasParameters())
                 questionText += "(" + String.Join(", ", Enumerable.Repeat("UNANSWERED", ((ComputedVariable)component).GetParamsCount())) + ")";
             // There is exactly one template field, and its text must match questionText as used by
             // the translated field below.
@@ -766,7 +766,7 @@ namespace EvmeDex.Platform.Parser
 
             // Create the field kind
             FieldKind fieldKind =
-                component.CompType == CompType.Dialog ? FieldKind.Dialog
+                component.CompType == CompType.variableListType ? FieldKind.Dialog
                 : FieldKind.Interview;
 
             //Craete js code string

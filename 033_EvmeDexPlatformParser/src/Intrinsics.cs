@@ -62,8 +62,8 @@ namespace EvmeDex.Platform.Parser
 		public static readonly ParameterDef DateValParam = new ValueParamDef(ValType.Date, null);
 		public static readonly ParameterDef NumberValParam = new ValueParamDef(ValType.Number, null);
 		public static readonly ParameterDef TrueFalseValParam = new ValueParamDef(ValType.TrueFalse, null);
-		public static readonly ParameterDef MultChoiceValParam = new ValueParamDef(ValType.MultChoice, null);
-		public static readonly ParameterDef ListValParam = new ValueParamDef(ValType.ListText, null);
+		public static readonly ParameterDef MultChoiceValParam = new ValueParamDef(ValType.MultipleChoice, null);
+		public static readonly ParameterDef ListValParam = new ValueParamDef(ValType.TextList, null);
 		public static readonly ParameterDef FormattableValParam = new ValueParamDef(ValType.Formattable, null);
 
 		// Function-specific parameters
@@ -119,7 +119,7 @@ namespace EvmeDex.Platform.Parser
 		/// matches the resolved type supplies the default.
 		/// </summary>
 		private static string[] s_valueDefValues = new string[] { "", "", "0", "1/1/1800", "", "FALSE", "" };
-		public static readonly ParameterDef ValueDefaultParamDef = new ValueParamDef(ValType.Unknown, s_valueDefValues);
+		public static readonly ParameterDef ValueDefaultParamDef = new ValueParamDef(ValType.Undefined, s_valueDefValues);
 		#endregion Parameters
 
 		#region Function Definitions
@@ -321,7 +321,7 @@ namespace EvmeDex.Platform.Parser
 		/// The declared result is ListText, but MapUnionValParamsToResType can replace it based on
 		/// both argument types, for example with SelectionQuestion or the type of the second list.
 		/// </summary>
-		public static readonly IFunctionDef UnionFuncDef = new FunctionDef(ValType.ListText, -1, true,
+		public static readonly IFunctionDef UnionFuncDef = new FunctionDef(ValType.TextList, -1, true,
 																		   new (string, ParameterDef)[] {
 																			   ("l1", ListValParam),
 																			   ("l2", ListValParam) },

@@ -26,7 +26,7 @@ namespace EvmeDex.Platform.Parser
 			// Local variables always start as Unknown dummy values, one for each declared local.
 			int paramsCount = scriptComp.GetLocalVarsCount();
 			for (int i = 0; i < paramsCount; i++)
-				_localVars.AppendParam(new ValueParameter(Value.DummyValue(ValType.Unknown)));
+				_localVars.AppendParam(new ValueParameter(Value.DummyValue(ValType.Undefined)));
 
 			// Parameters get storage only when initParams is true. Otherwise the list is created
 			// with capacity but no entries, and the caller must append values before indexing into
@@ -35,7 +35,7 @@ namespace EvmeDex.Platform.Parser
 			{
 				paramsCount = scriptComp.GetParamsCount();
 				for (int i = 0; i < paramsCount; i++)
-					_params.AppendParam(new ValueParameter(Value.DummyValue(ValType.Unknown)));
+					_params.AppendParam(new ValueParameter(Value.DummyValue(ValType.Undefined)));
 			}
 		}
 

@@ -253,9 +253,9 @@ namespace EvmeDex.Platform.Parser
                                 // Only these component types can have fields, so only they arm the
                                 // Dot transition. A later DOT then makes the following identifier
                                 // a field lookup on this variable.
-                                if (comp.CompType == CompType.SingleSelectVar ||
-                                    comp.CompType == CompType.MultiSelectVar ||
-                                    comp.CompType == CompType.Record ||
+                                if (comp.CompType == CompType.singleSelectVarType ||
+                                    comp.CompType == CompType.multiSelectVarType ||
+                                    comp.CompType == CompType.recordVarType ||
                                     comp.CompType == CompType.Detail)
                                 {
                                     _prevRecordVar = (Variable)comp;
@@ -469,22 +469,22 @@ namespace EvmeDex.Platform.Parser
             index = 0;
             isSelVar = false;
 
-            if (variable.CompType == CompType.Record || variable.CompType == CompType.Detail)
+            if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.Detail)
             {
                 // Fields of a Record are reported as Unknown, and fields of a Detail as owner
                 // answers. The result comes solely from the record's own local-name lookup.
-                nameKind = variable.CompType == CompType.Record ? NameKind.Unknown : NameKind.OwnerAnswer;
+                nameKind = variable.CompType == CompType.recordVarType ? NameKind.Unknown : NameKind.OwnerAnswer;
                 recordComp = (IRecordComponent)variable;
                 return recordComp.IsLocalName(name, out index);
             }
-            else if (variable.CompType == CompType.SingleSelectVar || variable.CompType == CompType.MultiSelectVar)
+            else if (variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
             {
                 var selVar = (SelectionVariable)variable;
                 if (!String.IsNullOrEmpty(selVar.OptionSource))
                 {
                     // An option source defined as a child of the selection variable is preferred
                     // over one found in the collection by the same name.
-                    var optSrcComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.OptionSource) as IOptionSourceComponent;
+                    var optSrcComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
 
                     // if null, the option source is not a child component of the variable; find it in the collection
                     if (optSrcComp == null)

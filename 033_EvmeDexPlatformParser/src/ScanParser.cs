@@ -117,7 +117,7 @@ namespace EvmeDex.Platform.Parser
                     // The name did not match the mask, so look it up again with any mask. If it
                     // exists under another type, report a wrong-kind error instead of logging it
                     // as undefined.
-                    comp = GetComponent(compName, CompMask.CMM_ANY_COMPONENT);
+                    comp = GetComponent(compName, CompMask.M_ALL_COMPONENTS);
                     if (comp != null)
                       {
                         string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, compName);
@@ -142,15 +142,15 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         protected virtual void ScanComponentProps(Component comp)
           {
-            if (comp.CompType == CompType.CPT_DIALOG)
+            if (comp.CompType == CompType.variableListType)
               {
                 ScanDialog(comp as Dialog);
               }
-            else if (comp.CompType == CompType.CPT_DATABASE)
+            else if (comp.CompType == CompType.dataBaseType)
               {
                 ScanDatabase(comp as DataBase);
               }
-            else if (comp.CompType == CompType.CPT_COMPUTED)
+            else if (comp.CompType == CompType.compVarType)
               {
                 ScanComputation(comp as ComputedVariable);
               }
@@ -160,14 +160,14 @@ namespace EvmeDex.Platform.Parser
                 DataBase dbComp = GetDataBase(comp);
                 if (dbComp != null)
                   {
-                    ScanComponent(dbComp.Name, CompMask.CMM_DATABASE);
+                    ScanComponent(dbComp.Name, CompMask.M_DATABASE);
                   }
                 if (ContParsing())
                   {
                     Dialog dlgComp = GetVarList(comp);
                     if (dlgComp != null)
                       {
-                        ScanComponent(dlgComp.Name, CompMask.CMM_DIALOG);
+                        ScanComponent(dlgComp.Name, CompMask.M_VARIABLE_LIST);
                       }
                   }
                 if (ContParsing())
@@ -179,7 +179,7 @@ namespace EvmeDex.Platform.Parser
               {
                 ScanFormat(comp as Format);
               }
-            else if (comp.CompType == CompType.CPT_FIXED_TABLE)
+            else if (comp.CompType == CompType.fixedTableType)
               {
                 ScanFixedTable(comp as FixedTable);
               }
@@ -203,7 +203,7 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         protected virtual void LogUndefinedComp(string compName, CompMask compMask, CompType undefCompType)
           {
-            if (GetComponent(compName, CompMask.CMM_ANY_COMPONENT) != null)
+            if (GetComponent(compName, CompMask.M_ALL_COMPONENTS) != null)
               {
                 string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, compName);
                 syntaxErrorText += GetCompExpectedText(compMask);
@@ -334,12 +334,12 @@ namespace EvmeDex.Platform.Parser
         protected override void IfField()
           {
             GetNextToken();
-            Expression(ValType.TYPE_LOGICAL);
+            Expression(ValType.TrueFalse);
           }
         protected override void ElseIfField()
           {
             GetNextToken();
-            Expression(ValType.TYPE_LOGICAL);
+            Expression(ValType.TrueFalse);
           }
         protected override void ElseField()
           {
@@ -500,14 +500,14 @@ namespace EvmeDex.Platform.Parser
             if (comp != null)
               {
                 // Strict mode rejects database components as REPEAT subjects.
-                if (UseStrictErrorChecking() && comp.CompType == CompType.CPT_DATABASE)
+                if (UseStrictErrorChecking() && comp.CompType == CompType.dataBaseType)
                   {
                     SetError(I18N.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), I18N.DATABASE_COMPONENTS);
                     return null;
                   }
                 // A dialog can only be repeated if its RepeatType is REPEAT_EACH_ANWER or
                 // REPEAT_SPACED.
-                if (UseStrictErrorChecking() && comp.CompType == CompType.CPT_DIALOG && ((Dialog)comp).RepeatType != RepeatType.REPEAT_EACH_ANWER && ((Dialog)comp).RepeatType != RepeatType.REPEAT_SPACED)
+                if (UseStrictErrorChecking() && comp.CompType == CompType.variableListType && ((Dialog)comp).RepeatType != RepeatType.REPEAT_EACH_ANWER && ((Dialog)comp).RepeatType != RepeatType.REPEAT_SPACED)
                   {
                     SetError(I18N.DA_VARLIST_NOT_REPEATED, GetTokenRange(), comp.Name);
                     return null;
@@ -551,7 +551,7 @@ namespace EvmeDex.Platform.Parser
                 if (ContParsing())
                   {
                     GetNextToken();
-                    ScanFormat(ValType.TYPE_REPEAT);
+                    ScanFormat(ValType.Repeat);
                     if (_formProc.InTable() && _formProc.GetClass() == FORMPROC_CLASS.FORMPROC_CLASS_TEXT)
                       {
                         // The FormProc for a text template keeps track of the current table.  We want to record
@@ -607,7 +607,7 @@ namespace EvmeDex.Platform.Parser
         protected override void ParaNumField()
           {
             GetNextToken();
-            ScanFormat(ValType.TYPE_NUMBER);
+            ScanFormat(ValType.Number);
           }
         protected override void SpanField()
           {
@@ -677,7 +677,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     else if (_optSrcComp is Dialog)
                       {
-                        ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.CMM_ANY_COMPONENT);
+                        ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.M_ALL_COMPONENTS);
                       }
                     // Records which option-source columns were referenced. The set is null outside
                     // a column expression, hence the conditional call.
@@ -713,7 +713,7 @@ namespace EvmeDex.Platform.Parser
               {
                 int exprTypeStart = GetTokenStart();
                 value = Expression(ValType.TYPE_ANY_NOT_FILE);
-                if (value != null && value.Type() == ValType.TYPE_RECORD)
+                if (value != null && value.Type() == ValType.Record)
                   {
                     if (UseStrictErrorChecking())
                       {
@@ -721,7 +721,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     value = null;
                   }
-                if (value != null && value.Type() == ValType.TYPE_RECORD_LIST)
+                if (value != null && value.Type() == ValType.RecordList)
                   {
                     if (UseStrictErrorChecking())
                       {
@@ -732,7 +732,7 @@ namespace EvmeDex.Platform.Parser
               }
             // TYPE_UNANSWERED is let through both list checks. Its real type is not known at scan
             // time, so it cannot be called list or scalar.
-            if (value != null && value.Type() != ValType.TYPE_UNANSWERED && Value.IsListType(value.Type()) && !isList)
+            if (value != null && value.Type() != ValType.Unanswered && Value.IsListType(value.Type()) && !isList)
               {
                 if (UseStrictErrorChecking())
                   {
@@ -740,7 +740,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 value = null;
               }
-            if (value != null && value.Type() != ValType.TYPE_UNANSWERED && !Value.IsListType(value.Type()) && isList)
+            if (value != null && value.Type() != ValType.Unanswered && !Value.IsListType(value.Type()) && isList)
               {
                 if (UseStrictErrorChecking())
                   {
@@ -782,7 +782,7 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         protected override Value Script(IScriptComponent scriptComp, ParsePurposeType parsePurpose = ParsePurposeType.UndefinedPurpose)
           {
-            if (scriptComp.CompType == CompType.CPT_DIALOG)
+            if (scriptComp.CompType == CompType.variableListType)
               {
                 if (string.IsNullOrEmpty(scriptComp.Script))
                   {
@@ -793,7 +793,7 @@ namespace EvmeDex.Platform.Parser
               {
                 if (string.IsNullOrEmpty(scriptComp.Script))
                   {
-                    if (scriptComp.ValType == ValType.TYPE_NONE)
+                    if (scriptComp.ValType == ValType.None)
                       {
                         return new NoneValue();
                       }
@@ -814,32 +814,32 @@ namespace EvmeDex.Platform.Parser
               {
                 // Nothing set a result, and the variable returns no value, so the result becomes
                 // None.
-                if (_compVarType == ValType.TYPE_UNSPECIFIED && compVar.ValType == ValType.TYPE_NONE)
+                if (_compVarType == ValType.Undefined && compVar.ValType == ValType.None)
                   {
                     _compVarResult = new NoneValue();
-                    _compVarType = ValType.TYPE_NONE;
+                    _compVarType = ValType.None;
                   }
                 else if (_compVarResult == null)
                   {
                     // NOTE: We can get here if the script consists of an IF or WHILE statement or a
                     // SET <DLGVAR> TO statement with no corresponding answer.  It's possible that a CompVar
                     // script ends with a failed IF or WHILE statement, but it's not likely.
-                    if (compVar.ValType == ValType.TYPE_NONE)
+                    if (compVar.ValType == ValType.None)
                       {
                         _compVarResult = new NoneValue();
-                        _compVarType = ValType.TYPE_NONE;
+                        _compVarType = ValType.None;
                       }
                     else
                       {
                         _compVarResult = new UnansweredValue();
-                        _compVarType = ValType.TYPE_UNANSWERED;
+                        _compVarType = ValType.Unanswered;
                       }
                   }
               }
             else
               {
                 _compVarResult = null;
-                _compVarType = ValType.TYPE_UNSPECIFIED;
+                _compVarType = ValType.Undefined;
               }
           }
         protected override void DialogScript(Dialog varList)
@@ -865,13 +865,13 @@ namespace EvmeDex.Platform.Parser
                   }
                 ScriptRange exprRange = new ScriptRange(exprStart, GetPrevTokenEnd());
                 CompMask lAnsVarMask;
-                if (rAns.Type() == ValType.TYPE_STRING)
+                if (rAns.Type() == ValType.Text)
                   {
-                    lAnsVarMask = CompMask.CMM_MC;
+                    lAnsVarMask = CompMask.M_MULT_CHOICE_VAR;
                   }
-                else if (rAns.Type() == ValType.TYPE_RECORD)
+                else if (rAns.Type() == ValType.Record)
                   {
-                    lAnsVarMask = CompMask.CMM_TABLE_VARIABLE;
+                    lAnsVarMask = CompMask.M_TABLE_VAR;
                   }
                 else
                   {
@@ -896,15 +896,15 @@ namespace EvmeDex.Platform.Parser
                 Component lAnsVar = ScanComponentRef(compRefSite, lAnsVarMask);
                 if (lAnsVar != null && ContParsing() && UseStrictErrorChecking())
                   {
-                    if (lAnsVar.CompType == CompType.CPT_TABLE)
+                    if (lAnsVar.CompType == CompType.tableVarType)
                       {
                         // UNANSWERED passes because its type is not known at scan time.
-                        if (rAns.Type() != ValType.TYPE_UNANSWERED && rAns.Type() != ValType.TYPE_RECORD)
+                        if (rAns.Type() != ValType.Unanswered && rAns.Type() != ValType.Record)
                           {
-                            SetError(I18N.WRONG_EXPR_TYPE1, exprRange, Value.ValueName(rAns.Type()), Value.ValueName(ValType.TYPE_RECORD));
+                            SetError(I18N.WRONG_EXPR_TYPE1, exprRange, Value.ValueName(rAns.Type()), Value.ValueName(ValType.Record));
                             return;
                           }
-                        if (rAns.Type() == ValType.TYPE_RECORD)
+                        if (rAns.Type() == ValType.Record)
                           {
                             string msg;
                             if (!CParser.CanAppendRecordValue((TableVariable)lAnsVar, (RecordValue)rAns, out msg))
@@ -914,11 +914,11 @@ namespace EvmeDex.Platform.Parser
                               }
                           }
                       }
-                    else if (lAnsVar.CompType == CompType.CPT_MULTI_CHOICE)
+                    else if (lAnsVar.CompType == CompType.multChoiceVarType)
                       {
-                        if (rAns.Type() != ValType.TYPE_UNANSWERED && rAns.Type() != ValType.TYPE_STRING)
+                        if (rAns.Type() != ValType.Unanswered && rAns.Type() != ValType.Text)
                           {
-                            SetError(I18N.WRONG_EXPR_TYPE1, exprRange, Value.ValueName(rAns.Type()), Value.ValueName(ValType.TYPE_STRING));
+                            SetError(I18N.WRONG_EXPR_TYPE1, exprRange, Value.ValueName(rAns.Type()), Value.ValueName(ValType.Text));
                             return;
                           }
                       }
@@ -928,7 +928,7 @@ namespace EvmeDex.Platform.Parser
                 // A manual index is only taken when it sits on the same text line as the variable.
                 // A '[' on the next line belongs to a later statement. It also applies when the
                 // target is unresolved (null), so the index syntax is still consumed.
-                if (lAnsVar == null || lAnsVar.CompType == CompType.CPT_TABLE)
+                if (lAnsVar == null || lAnsVar.CompType == CompType.tableVarType)
                   {
                     if (_token == Token.TOK_MANUAL_INDEX)
                       {
@@ -974,7 +974,7 @@ namespace EvmeDex.Platform.Parser
             Component lAnsVar = ScanComponentRef(compRefSite, CompMask.CMM_MC_AND_TABLE_VARIABLE);
             int tempTokenEnd = GetTokenEnd();
             GetNextToken();
-            if (lAnsVar == null || lAnsVar.CompType == CompType.CPT_TABLE)
+            if (lAnsVar == null || lAnsVar.CompType == CompType.tableVarType)
               {
                 if (_token == Token.TOK_MANUAL_INDEX)
                   {
@@ -1030,7 +1030,7 @@ namespace EvmeDex.Platform.Parser
             Value result = OrExpression(compVarValType);
             if (result != null)
               {
-                if (result.Type() == ValType.TYPE_RECORD)
+                if (result.Type() == ValType.Record)
                   {
                     SetError(I18N.WRONG_RECORD_VALUE, new ScriptRange(stmtStart, GetPrevTokenEnd()));
                     return;
@@ -1042,36 +1042,36 @@ namespace EvmeDex.Platform.Parser
                   }
                 if (ParsingCompVarScript())
                   {
-                    if (compVarValType != ValType.TYPE_NONE && result.Type() != ValType.TYPE_NONE)
+                    if (compVarValType != ValType.None && result.Type() != ValType.None)
                       {
                         ValType resultType = result.Type();
                         // Only the scalar types shown here can be a computed variable's result.
-                        if (resultType != ValType.TYPE_UNANSWERED && resultType != ValType.TYPE_TEXT && resultType != ValType.TYPE_NUMBER && resultType != ValType.TYPE_BOOLEAN && resultType != ValType.TYPE_DATE && resultType != ValType.TYPE_MULTICHOICE)
+                        if (resultType != ValType.Unanswered && resultType != ValType.Text && resultType != ValType.Number && resultType != ValType.TrueFalse && resultType != ValType.Date && resultType != ValType.MultipleChoice)
                           {
                             SetError(I18N.WRONG_TYPE, new ScriptRange(stmtStart, GetPrevTokenEnd()));
                             return;
                           }
-                        if (resultType == ValType.TYPE_MULTICHOICE)
+                        if (resultType == ValType.MultipleChoice)
                           {
                             // A multiple-choice result is stored as text, so that it matches a
                             // TEXT-typed computed variable.
                             result = Value.MultipleChoiceToText((MultipleChoiceValue)result);
-                            resultType = ValType.TYPE_TEXT;
+                            resultType = ValType.Text;
                           }
-                        if (resultType != ValType.TYPE_UNANSWERED && resultType != compVarValType)
+                        if (resultType != ValType.Unanswered && resultType != compVarValType)
                           {
                             SetError(I18N.SCR_EXPECTING_OTHER_TYPE, new ScriptRange(stmtStart, GetPrevTokenEnd()), Value.ValueName(resultType), Value.ValueName(compVarValType));
                             return;
                           }
 
                         // We got this far - assign result to this statement to _compVarResult
-                        if (_compVarType == ValType.TYPE_UNSPECIFIED || _compVarType == ValType.TYPE_UNANSWERED)
+                        if (_compVarType == ValType.Undefined || _compVarType == ValType.Unanswered)
                           {
                             _compVarResult = result;
                             _compVarType = resultType;
                             return;
                           }
-                        if (resultType != ValType.TYPE_UNANSWERED && resultType != _compVarType)
+                        if (resultType != ValType.Unanswered && resultType != _compVarType)
                           {
                             SetError(I18N.SCR_EXPECTING_OTHER_TYPE, new ScriptRange(stmtStart, GetPrevTokenEnd()), Value.ValueName(resultType), Value.ValueName(_compVarType));
                             return;
@@ -1097,15 +1097,15 @@ namespace EvmeDex.Platform.Parser
               {
                 GetNextToken();
                 exprStart = GetTokenStart();
-                result = OrExpression(ValType.TYPE_LOGICAL);
+                result = OrExpression(ValType.TrueFalse);
                 if (result != null)
                   {
                     ValType resultType = result.Type();
                     // When the condition has the wrong type, its branch body is not parsed.
                     // Because the error stops parsing, the loop ends there as well.
-                    if (resultType != ValType.TYPE_BOOLEAN && resultType != ValType.TYPE_TEXT && resultType != ValType.TYPE_UNANSWERED)
+                    if (resultType != ValType.TrueFalse && resultType != ValType.Text && resultType != ValType.Unanswered)
                       {
-                        SetError(I18N.SCR_EXPECTING_OTHER_TYPE, new ScriptRange(exprStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.TYPE_LOGICAL));
+                        SetError(I18N.SCR_EXPECTING_OTHER_TYPE, new ScriptRange(exprStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.TrueFalse));
                       }
                     else
                       {
@@ -1145,7 +1145,7 @@ namespace EvmeDex.Platform.Parser
         protected override void LimitStatement()
           {
             GetNextToken();
-            Expression(ValType.TYPE_NUMBER);
+            Expression(ValType.Number);
           }
         /// <summary>
         /// REPEAT statement syntax: REPEAT comp [AS "fmt"] [up to two INCLUDING/GROUPING keys]
@@ -1228,18 +1228,18 @@ namespace EvmeDex.Platform.Parser
                         Component filterVar = ScanComponentRef(compRefSite, CompMask.CMM_LOGICAL_OR_COMPVAR);
                         if (filterVar != null)
                           {
-                            if (filterVar.CompType == CompType.CPT_COMPUTED)
+                            if (filterVar.CompType == CompType.compVarType)
                               {
                                 // A computed-variable filter must take no parameters and return
                                 // TRUE/FALSE. It is evaluated once for each row and has nothing to
                                 // pass as arguments.
-                                if (((ComputedVariable)filterVar).HasParameters() || filterVar.ValType != ValType.TYPE_BOOLEAN)
+                                if (((ComputedVariable)filterVar).HasParameters() || filterVar.ValType != ValType.TrueFalse)
                                   {
                                     SetError(I18N.DA_BAD_FILTER, GetTokenRange());
                                     return;
                                   }
                               }
-                            if (filterVar.CompType == CompType.CPT_SS_MULTI_CHOICE && filterVar.ValType != ValType.TYPE_BOOLEAN)
+                            if (filterVar.CompType == CompType.singleSelectVarType && filterVar.ValType != ValType.TrueFalse)
                               {
                                 SetError(I18N.DA_BAD_FILTER_VAR, GetTokenRange());
                                 return;
@@ -1330,12 +1330,12 @@ namespace EvmeDex.Platform.Parser
                 ScriptRange whileRange = GetTokenRange();
                 GetNextToken();
                 int exprStart = GetTokenStart();
-                Value result = OrExpression(ValType.TYPE_LOGICAL);
+                Value result = OrExpression(ValType.TrueFalse);
                 if (result != null)
                   {
-                    if (result.Type() != ValType.TYPE_BOOLEAN && result.Type() != ValType.TYPE_TEXT && result.Type() != ValType.TYPE_UNANSWERED)
+                    if (result.Type() != ValType.TrueFalse && result.Type() != ValType.Text && result.Type() != ValType.Unanswered)
                       {
-                        SetError(I18N.SCR_EXPECTING_OTHER_TYPE, new ScriptRange(exprStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.TYPE_LOGICAL));
+                        SetError(I18N.SCR_EXPECTING_OTHER_TYPE, new ScriptRange(exprStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.TrueFalse));
                         // This return leaves the while stack pushed, but SetError stops the parse
                         // anyway.
                         return;
@@ -1372,12 +1372,12 @@ namespace EvmeDex.Platform.Parser
             if (result != null)
               {
                 ValType resultType = result.Type();
-                if (expectedValType == ValType.TYPE_LOGICAL && resultType == ValType.TYPE_TEXT)
+                if (expectedValType == ValType.TrueFalse && resultType == ValType.Text)
                   {
                     result = new TrueFalseValue();
-                    resultType = ValType.TYPE_LOGICAL;
+                    resultType = ValType.TrueFalse;
                   }
-                if (expectedValType != ValType.TYPE_ANY && resultType != ValType.TYPE_UNANSWERED && resultType != expectedValType)
+                if (expectedValType != ValType.TYPE_ANY && resultType != ValType.Unanswered && resultType != expectedValType)
                   {
                     SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(exprStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(expectedValType));
                     result = null;
@@ -1399,19 +1399,19 @@ namespace EvmeDex.Platform.Parser
                 rightValue = AndExpression(leftValue.Type());
                 if (rightValue != null)
                   {
-                    if (leftValue.Type() == ValType.TYPE_NONE || rightValue.Type() == ValType.TYPE_NONE)
+                    if (leftValue.Type() == ValType.None || rightValue.Type() == ValType.None)
                       {
                         BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                         leftValue = null;
                       }
-                    else if (leftValue.Type() == ValType.TYPE_UNANSWERED || rightValue.Type() == ValType.TYPE_UNANSWERED)
+                    else if (leftValue.Type() == ValType.Unanswered || rightValue.Type() == ValType.Unanswered)
                       {
-                        if (leftValue.Type() != ValType.TYPE_UNANSWERED)
+                        if (leftValue.Type() != ValType.Unanswered)
                           {
                             leftValue = new UnansweredValue();
                           }
                       }
-                    else if (leftValue.Type() != ValType.TYPE_LOGICAL || rightValue.Type() != ValType.TYPE_LOGICAL)
+                    else if (leftValue.Type() != ValType.TrueFalse || rightValue.Type() != ValType.TrueFalse)
                       {
                         BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                         leftValue = null;
@@ -1436,19 +1436,19 @@ namespace EvmeDex.Platform.Parser
                 rightValue = ComparisonExpression(leftValue.Type());
                 if (rightValue != null)
                   {
-                    if (leftValue.Type() == ValType.TYPE_NONE || rightValue.Type() == ValType.TYPE_NONE)
+                    if (leftValue.Type() == ValType.None || rightValue.Type() == ValType.None)
                       {
                         BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                         leftValue = null;
                       }
-                    else if (leftValue.Type() == ValType.TYPE_UNANSWERED || rightValue.Type() == ValType.TYPE_UNANSWERED)
+                    else if (leftValue.Type() == ValType.Unanswered || rightValue.Type() == ValType.Unanswered)
                       {
-                        if (leftValue.Type() != ValType.TYPE_UNANSWERED)
+                        if (leftValue.Type() != ValType.Unanswered)
                           {
                             leftValue = new UnansweredValue();
                           }
                       }
-                    else if (leftValue.Type() != ValType.TYPE_LOGICAL || rightValue.Type() != ValType.TYPE_LOGICAL)
+                    else if (leftValue.Type() != ValType.TrueFalse || rightValue.Type() != ValType.TrueFalse)
                       {
                         BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                         leftValue = null;
@@ -1478,14 +1478,14 @@ namespace EvmeDex.Platform.Parser
                     Value rightValue = TermExpression(leftValue.Type());
                     if (rightValue != null)
                       {
-                        if (leftValue.Type() == ValType.TYPE_NONE || rightValue.Type() == ValType.TYPE_NONE)
+                        if (leftValue.Type() == ValType.None || rightValue.Type() == ValType.None)
                           {
                             BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                             leftValue = null;
                           }
-                        else if (leftValue.Type() == ValType.TYPE_UNANSWERED || rightValue.Type() == ValType.TYPE_UNANSWERED)
+                        else if (leftValue.Type() == ValType.Unanswered || rightValue.Type() == ValType.Unanswered)
                           {
-                            if (leftValue.Type() != ValType.TYPE_UNANSWERED)
+                            if (leftValue.Type() != ValType.Unanswered)
                               {
                                 leftValue = new UnansweredValue();
                               }
@@ -1499,10 +1499,10 @@ namespace EvmeDex.Platform.Parser
                                 {
                                   switch (leftValue.Type())
                                     {
-                                    case ValType.TYPE_TEXT:
-                                    case ValType.TYPE_MULTICHOICE:
+                                    case ValType.Text:
+                                    case ValType.MultipleChoice:
                                       {
-                                        if (rightValue.Type() != ValType.TYPE_TEXT && rightValue.Type() != ValType.TYPE_MULTICHOICE)
+                                        if (rightValue.Type() != ValType.Text && rightValue.Type() != ValType.MultipleChoice)
                                           {
                                             BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                                           }
@@ -1510,9 +1510,9 @@ namespace EvmeDex.Platform.Parser
                                         break;
                                       }
 
-                                    case ValType.TYPE_NUMBER:
-                                    case ValType.TYPE_DATE:
-                                    case ValType.TYPE_LOGICAL:
+                                    case ValType.Number:
+                                    case ValType.Date:
+                                    case ValType.TrueFalse:
                                       {
                                         if (leftValue.Type() != rightValue.Type())
                                           {
@@ -1521,9 +1521,9 @@ namespace EvmeDex.Platform.Parser
 
                                         break;
                                       }
-                                    case ValType.TYPE_RECORD:
+                                    case ValType.Record:
                                       {
-                                        if (rightValue.Type() != ValType.TYPE_RECORD)
+                                        if (rightValue.Type() != ValType.Record)
                                           {
                                             BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                                             break;
@@ -1539,29 +1539,29 @@ namespace EvmeDex.Platform.Parser
                                           }
                                         break;
                                       }
-                                    case ValType.TYPE_NUMBER_LIST:
-                                    case ValType.TYPE_DATE_LIST:
-                                    case ValType.TYPE_TEXT_LIST:
-                                    case ValType.TYPE_UTF8_TEXT_LIST:
+                                    case ValType.NumberList:
+                                    case ValType.DateList:
+                                    case ValType.TextList:
+                                    case ValType.TextList:
                                       {
                                         // A typed list can be compared with another list of the
                                         // same type or with an untyped TYPE_LIST.
-                                        if (leftValue.Type() != rightValue.Type() && rightValue.Type() != ValType.TYPE_LIST)
+                                        if (leftValue.Type() != rightValue.Type() && rightValue.Type() != ValType.List)
                                           {
                                             BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                                           }
 
                                         break;
                                       }
-                                    case ValType.TYPE_RECORD_LIST:
+                                    case ValType.RecordList:
                                       {
-                                        if (rightValue.Type() != ValType.TYPE_RECORD_LIST && rightValue.Type() != ValType.TYPE_LIST)
+                                        if (rightValue.Type() != ValType.RecordList && rightValue.Type() != ValType.List)
                                           {
                                             BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                                             break;
                                           }
 
-                                        if (rightValue.Type() == ValType.TYPE_RECORD_LIST && UseStrictErrorChecking())
+                                        if (rightValue.Type() == ValType.RecordList && UseStrictErrorChecking())
                                           {
                                             string errMsg;
                                             if (!CanCompareRecordListValues((RecordListValue)leftValue, (RecordListValue)rightValue, out errMsg))
@@ -1571,7 +1571,7 @@ namespace EvmeDex.Platform.Parser
                                           }
                                         break;
                                       }
-                                    case ValType.TYPE_LIST:
+                                    case ValType.List:
                                       {
                                         if (!Value.IsListType(rightValue.Type()))
                                           {
@@ -1596,9 +1596,9 @@ namespace EvmeDex.Platform.Parser
                                 {
                                   switch (leftValue.Type())
                                     {
-                                    case ValType.TYPE_NUMBER:
-                                    case ValType.TYPE_DATE:
-                                    case ValType.TYPE_TEXT:
+                                    case ValType.Number:
+                                    case ValType.Date:
+                                    case ValType.Text:
                                       {
                                         if (leftValue.Type() != rightValue.Type())
                                           {
@@ -1622,19 +1622,19 @@ namespace EvmeDex.Platform.Parser
                                 {
                                   switch (leftValue.Type())
                                     {
-                                    case ValType.TYPE_TEXT:
+                                    case ValType.Text:
                                       {
-                                        if (rightValue.Type() != ValType.TYPE_TEXT)
+                                        if (rightValue.Type() != ValType.Text)
                                           {
                                             BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                                           }
                                         break;
                                       }
-                                    case ValType.TYPE_NUMBER_LIST:
-                                    case ValType.TYPE_DATE_LIST:
-                                    case ValType.TYPE_TEXT_LIST:
-                                    case ValType.TYPE_UTF8_TEXT_LIST:
-                                    case ValType.TYPE_RECORD_LIST:
+                                    case ValType.NumberList:
+                                    case ValType.DateList:
+                                    case ValType.TextList:
+                                    case ValType.TextList:
+                                    case ValType.RecordList:
                                       {
                                         // CONTAINS on a list needs an item of the list's element
                                         // type. Example: a number list needs a number on the
@@ -1658,9 +1658,9 @@ namespace EvmeDex.Platform.Parser
                                 {
                                   switch (leftValue.Type())
                                     {
-                                    case ValType.TYPE_TEXT:
+                                    case ValType.Text:
                                       {
-                                        if (rightValue.Type() != ValType.TYPE_TEXT)
+                                        if (rightValue.Type() != ValType.Text)
                                           {
                                             BinaryOpError(leftValue.Type(), operatorToken, rightValue.Type(), operatorRange);
                                           }
@@ -1682,7 +1682,7 @@ namespace EvmeDex.Platform.Parser
 
                             // Type errors reported above do not clear leftValue directly. The
                             // ContParsing check turns any reported error into a null result.
-                            leftValue = ContParsing() ? Value.DummyValue(ValType.TYPE_LOGICAL) : null;
+                            leftValue = ContParsing() ? Value.DummyValue(ValType.TrueFalse) : null;
                           }
                       }
                     else
@@ -1703,24 +1703,24 @@ namespace EvmeDex.Platform.Parser
                 ScriptRange operatorRange = GetTokenRange();
                 GetNextToken();
                 // The right side of date + or - is read as a duration. Example: date + 3 DAYS.
-                rightOperand = FactorExpression(leftOperand.Type() == ValType.TYPE_DATE ? ValType.TYPE_DURATION : leftOperand.Type());
+                rightOperand = FactorExpression(leftOperand.Type() == ValType.Date ? ValType.TYPE_DURATION : leftOperand.Type());
                 if (rightOperand != null)
                   {
-                    ValType resultType = ValType.TYPE_UNSPECIFIED;
-                    if (leftOperand.Type() == ValType.TYPE_NONE || rightOperand.Type() == ValType.TYPE_NONE)
+                    ValType resultType = ValType.Undefined;
+                    if (leftOperand.Type() == ValType.None || rightOperand.Type() == ValType.None)
                       {
                         BinaryOpError(leftOperand.Type(), operatorToken, rightOperand.Type(), operatorRange);
                       }
-                    else if (leftOperand.Type() == ValType.TYPE_UNANSWERED || rightOperand.Type() == ValType.TYPE_UNANSWERED)
+                    else if (leftOperand.Type() == ValType.Unanswered || rightOperand.Type() == ValType.Unanswered)
                       {
-                        resultType = ValType.TYPE_UNANSWERED;
+                        resultType = ValType.Unanswered;
                       }
                     else if (operatorToken == Token.TOK_PLUS)
                       {
                         switch (leftOperand.Type())
                           {
-                          case ValType.TYPE_NUMBER:
-                          case ValType.TYPE_TEXT:
+                          case ValType.Number:
+                          case ValType.Text:
                             {
                               if (rightOperand.Type() != leftOperand.Type())
                                 {
@@ -1728,10 +1728,10 @@ namespace EvmeDex.Platform.Parser
                                   break;
                                 }
 
-                              resultType = (leftOperand.Type() == ValType.TYPE_TEXT) ? ValType.TYPE_TEXT : ValType.TYPE_NUMBER;
+                              resultType = (leftOperand.Type() == ValType.Text) ? ValType.Text : ValType.Number;
                               break;
                             }
-                          case ValType.TYPE_DATE:
+                          case ValType.Date:
                             {
                               if (rightOperand.Type() != ValType.TYPE_DURATION)
                                 {
@@ -1739,15 +1739,15 @@ namespace EvmeDex.Platform.Parser
                                   break;
                                 }
 
-                              resultType = ValType.TYPE_DATE;
+                              resultType = ValType.Date;
                               break;
                             }
-                          case ValType.TYPE_NUMBER_LIST:
-                          case ValType.TYPE_DATE_LIST:
-                          case ValType.TYPE_TEXT_LIST:
-                          case ValType.TYPE_UTF8_TEXT_LIST:
+                          case ValType.NumberList:
+                          case ValType.DateList:
+                          case ValType.TextList:
+                          case ValType.TextList:
                             {
-                              if (leftOperand.Type() != rightOperand.Type() && rightOperand.Type() != ValType.TYPE_LIST)
+                              if (leftOperand.Type() != rightOperand.Type() && rightOperand.Type() != ValType.List)
                                 {
                                   BinaryOpError(leftOperand.Type(), operatorToken, rightOperand.Type(), operatorRange);
                                   break;
@@ -1756,16 +1756,16 @@ namespace EvmeDex.Platform.Parser
                               resultType = leftOperand.Type();
                               break;
                             }
-                          case ValType.TYPE_RECORD_LIST:
+                          case ValType.RecordList:
                             {
-                              if (rightOperand.Type() != ValType.TYPE_RECORD_LIST && rightOperand.Type() != ValType.TYPE_LIST)
+                              if (rightOperand.Type() != ValType.RecordList && rightOperand.Type() != ValType.List)
                                 {
                                   BinaryOpError(leftOperand.Type(), operatorToken, rightOperand.Type(), operatorRange);
                                   break;
                                 }
 
                               string errMsg;
-                              if (rightOperand.Type() == ValType.TYPE_RECORD_LIST && UseStrictErrorChecking() && !CanConcatRecordListValues((RecordListValue)leftOperand, (RecordListValue)rightOperand, out errMsg))
+                              if (rightOperand.Type() == ValType.RecordList && UseStrictErrorChecking() && !CanConcatRecordListValues((RecordListValue)leftOperand, (RecordListValue)rightOperand, out errMsg))
                                 {
                                   SetError(errMsg, operatorRange);
                                   break;
@@ -1774,11 +1774,11 @@ namespace EvmeDex.Platform.Parser
                               // Plus is run on record lists and on TYPE_LIST, so the result keeps
                               // the concrete record structure and not just a dummy of that type.
                               leftOperand = leftOperand.Plus(rightOperand);
-                              resultType = ValType.TYPE_RECORD_LIST;
+                              resultType = ValType.RecordList;
                               break;
                             }
 
-                          case ValType.TYPE_LIST:
+                          case ValType.List:
                             {
                               if (!Value.IsListType(rightOperand.Type()))
                                 {
@@ -1786,9 +1786,9 @@ namespace EvmeDex.Platform.Parser
                                   break;
                                 }
 
-                              if (rightOperand.Type() == ValType.TYPE_LIST)
+                              if (rightOperand.Type() == ValType.List)
                                 {
-                                  resultType = ValType.TYPE_LIST;
+                                  resultType = ValType.List;
                                 }
                               else
                                 {
@@ -1809,18 +1809,18 @@ namespace EvmeDex.Platform.Parser
                       {
                         switch (leftOperand.Type())
                           {
-                          case ValType.TYPE_NUMBER:
+                          case ValType.Number:
                             {
-                              if (rightOperand.Type() != ValType.TYPE_NUMBER)
+                              if (rightOperand.Type() != ValType.Number)
                                 {
                                   BinaryOpError(leftOperand.Type(), operatorToken, rightOperand.Type(), operatorRange);
                                   break;
                                 }
 
-                              resultType = ValType.TYPE_NUMBER;
+                              resultType = ValType.Number;
                               break;
                             }
-                          case ValType.TYPE_DATE:
+                          case ValType.Date:
                             {
                               if (rightOperand.Type() != ValType.TYPE_DURATION)
                                 {
@@ -1828,7 +1828,7 @@ namespace EvmeDex.Platform.Parser
                                   break;
                                 }
 
-                              resultType = ValType.TYPE_DATE;
+                              resultType = ValType.Date;
                               break;
                             }
                           default:
@@ -1842,7 +1842,7 @@ namespace EvmeDex.Platform.Parser
                     // A type error (or an unset result type) gives null. Otherwise a value whose
                     // type already matches is kept, so the record structure survives. A type
                     // change is replaced by a dummy of the new type.
-                    leftOperand = (!ContParsing() || resultType == ValType.TYPE_UNSPECIFIED) ? null : (leftOperand.Type() == resultType) ? leftOperand : Value.DummyValue(resultType);
+                    leftOperand = (!ContParsing() || resultType == ValType.Undefined) ? null : (leftOperand.Type() == resultType) ? leftOperand : Value.DummyValue(resultType);
                   }
                 else
                   {
@@ -1863,19 +1863,19 @@ namespace EvmeDex.Platform.Parser
                 rightOperand = UnaryExpression(leftOperand.Type());
                 if (rightOperand != null)
                   {
-                    if (leftOperand.Type() == ValType.TYPE_NONE || rightOperand.Type() == ValType.TYPE_NONE)
+                    if (leftOperand.Type() == ValType.None || rightOperand.Type() == ValType.None)
                       {
                         BinaryOpError(leftOperand.Type(), operatorToken, rightOperand.Type(), operatorRange);
                         leftOperand = null;
                       }
-                    else if (leftOperand.Type() == ValType.TYPE_UNANSWERED || rightOperand.Type() == ValType.TYPE_UNANSWERED)
+                    else if (leftOperand.Type() == ValType.Unanswered || rightOperand.Type() == ValType.Unanswered)
                       {
-                        if (leftOperand.Type() != ValType.TYPE_UNANSWERED)
+                        if (leftOperand.Type() != ValType.Unanswered)
                           {
                             leftOperand = new UnansweredValue();
                           }
                       }
-                    else if (leftOperand.Type() != ValType.TYPE_NUMBER || rightOperand.Type() != ValType.TYPE_NUMBER)
+                    else if (leftOperand.Type() != ValType.Number || rightOperand.Type() != ValType.Number)
                       {
                         BinaryOpError(leftOperand.Type(), operatorToken, rightOperand.Type(), operatorRange);
                         leftOperand = null;
@@ -1914,12 +1914,12 @@ namespace EvmeDex.Platform.Parser
             GetNextToken();
             // The expected type of the operand comes from the operator: logical for NOT, number
             // for -, + and SIGN.
-            Value result = Operand(operatorToken == Token.TOK_NOT ? ValType.TYPE_LOGICAL : ValType.TYPE_NUMBER);
-            if (result != null && result.Type() != ValType.TYPE_UNANSWERED)
+            Value result = Operand(operatorToken == Token.TOK_NOT ? ValType.TrueFalse : ValType.Number);
+            if (result != null && result.Type() != ValType.Unanswered)
               {
                 if (operatorToken == Token.TOK_NOT)
                   {
-                    if (result.Type() != ValType.TYPE_LOGICAL)
+                    if (result.Type() != ValType.TrueFalse)
                       {
                         UnaryOpError(operatorToken, result.Type(), operatorRange);
                         result = null;
@@ -1927,7 +1927,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    if (result.Type() != ValType.TYPE_NUMBER)
+                    if (result.Type() != ValType.Number)
                       {
                         UnaryOpError(operatorToken, result.Type(), operatorRange);
                         result = null;
@@ -1938,23 +1938,23 @@ namespace EvmeDex.Platform.Parser
           }
         protected override Value PostfixExpression(Value result)
           {
-            if (result.Type() != ValType.TYPE_UNANSWERED)
+            if (result.Type() != ValType.Unanswered)
               {
                 if (_token == Token.TOK_HOURS)
                   {
-                    if (result.Type() == ValType.TYPE_NUMBER)
+                    if (result.Type() == ValType.Number)
                       {
                         GetNextToken();
                       }
                     else
                       {
-                        SetError(I18N.OPER_PRECEDED_BY, GetTokenRange(), GetTokenText(), Value.ValueName(ValType.TYPE_NUMBER));
+                        SetError(I18N.OPER_PRECEDED_BY, GetTokenRange(), GetTokenText(), Value.ValueName(ValType.Number));
                         result = null;
                       }
                   }
                 else if (_token == Token.TOK_DAYS || _token == Token.TOK_MONTHS || _token == Token.TOK_YEARS)
                   {
-                    if (result.Type() == ValType.TYPE_NUMBER)
+                    if (result.Type() == ValType.Number)
                       {
                         GetNextToken();
                         result = Value.DummyValue(ValType.TYPE_DURATION);
@@ -2072,7 +2072,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else if (_optSrcComp is Dialog)
                   {
-                    ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.CMM_ANY_COMPONENT);
+                    ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.M_ALL_COMPONENTS);
                   }
                 _optSrcCompColumns?.Add(index);
                 GetNextToken();
@@ -2084,7 +2084,7 @@ namespace EvmeDex.Platform.Parser
           {
             GetNextToken();
             ValType resultType;
-            if (_scriptComp != null && _scriptComp.CompType == CompType.CPT_COMPUTED)
+            if (_scriptComp != null && _scriptComp.CompType == CompType.compVarType)
               {
                 resultType = _scriptComp.ValType;
               }
@@ -2093,7 +2093,7 @@ namespace EvmeDex.Platform.Parser
                 resultType = _compVarType;
               }
             // Before a computed variable has a known result type, RESULT is read as unanswered.
-            return Value.DummyValue(resultType == ValType.TYPE_UNSPECIFIED ? ValType.TYPE_UNANSWERED : resultType);
+            return Value.DummyValue(resultType == ValType.Undefined ? ValType.Unanswered : resultType);
           }
         protected override Value ErrorTextOperand()
           {
@@ -2108,22 +2108,22 @@ namespace EvmeDex.Platform.Parser
         protected override Value CounterOperand()
           {
             GetNextToken();
-            return Value.DummyValue(ValType.TYPE_NUMBER);
+            return Value.DummyValue(ValType.Number);
           }
         protected override Value PiOperand()
           {
             GetNextToken();
-            return Value.DummyValue(ValType.TYPE_NUMBER);
+            return Value.DummyValue(ValType.Number);
           }
         protected override Value TauOperand()
           {
             GetNextToken();
-            return Value.DummyValue(ValType.TYPE_NUMBER);
+            return Value.DummyValue(ValType.Number);
           }
         protected override Value ParaNumOperand()
           {
             GetNextToken();
-            return Value.DummyValue(ValType.TYPE_NUMBER);
+            return Value.DummyValue(ValType.Number);
           }
         /// <summary>
         /// This scanner does not accept MY as an operand.
@@ -2136,17 +2136,17 @@ namespace EvmeDex.Platform.Parser
         protected override Value AnswerFileOperand()
           {
             GetNextToken();
-            return Value.DummyValue(ValType.TYPE_TEXT);
+            return Value.DummyValue(ValType.Text);
           }
         protected override Value LanguageOperand()
           {
             GetNextToken();
-            return Value.DummyValue(ValType.TYPE_TEXT);
+            return Value.DummyValue(ValType.Text);
           }
         protected override Value LanguageCodeOperand()
           {
             GetNextToken();
-            return Value.DummyValue(ValType.TYPE_TEXT);
+            return Value.DummyValue(ValType.Text);
           }
         protected override Value AbsoluteValueFunction()
           {
@@ -2441,7 +2441,7 @@ namespace EvmeDex.Platform.Parser
                         else
                           {
                             var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, tokenText, "<", ">");
-                            var = (Variable)ScanComponentRef(compRefSite, CompMask.CMM_TEXT);
+                            var = (Variable)ScanComponentRef(compRefSite, CompMask.M_TEXT_VAR);
                           }
                         if (var == null)
                           {
@@ -2464,8 +2464,8 @@ namespace EvmeDex.Platform.Parser
                             ValType localType = _scriptComp.GetLocalType(insideScript, index);
                             switch (localType)
                               {
-                              case ValType.TYPE_TEXT:
-                              case ValType.TYPE_MULTICHOICE:
+                              case ValType.Text:
+                              case ValType.MultipleChoice:
                                 {
                                   ScanLocalRef(_scriptComp, insideScript, index, _scanner);
                                   GetNextToken();
@@ -2476,7 +2476,7 @@ namespace EvmeDex.Platform.Parser
                               default:
                                 {
                                   string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, null);
-                                  syntaxErrorText += GetCompExpectedText(CompMask.CMM_TEXT | CompMask.CMM_MC);
+                                  syntaxErrorText += GetCompExpectedText(CompMask.M_TEXT_VAR | CompMask.M_MULT_CHOICE_VAR);
                                   SetError(syntaxErrorText, GetTokenRange());
                                   break;
                                 }
@@ -2487,8 +2487,8 @@ namespace EvmeDex.Platform.Parser
                             ValType localType = GetLocalType(_optSrcComp, index);
                             switch (localType)
                               {
-                              case ValType.TYPE_TEXT:
-                              case ValType.TYPE_MULTICHOICE:
+                              case ValType.Text:
+                              case ValType.MultipleChoice:
                                 {
                                   IRecordComponent rc = _optSrcComp as IRecordComponent;
                                   if (rc != null)
@@ -2497,7 +2497,7 @@ namespace EvmeDex.Platform.Parser
                                     }
                                   else if (_optSrcComp is Dialog)
                                     {
-                                      ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, tokenText), CompMask.CMM_ANY_COMPONENT);
+                                      ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, tokenText), CompMask.M_ALL_COMPONENTS);
                                     }
                                   _optSrcCompColumns?.Add(index);
                                   GetNextToken();
@@ -2508,7 +2508,7 @@ namespace EvmeDex.Platform.Parser
                               default:
                                 {
                                   string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, null);
-                                  syntaxErrorText += GetCompExpectedText(CompMask.CMM_TEXT | CompMask.CMM_MC);
+                                  syntaxErrorText += GetCompExpectedText(CompMask.M_TEXT_VAR | CompMask.M_MULT_CHOICE_VAR);
                                   SetError(syntaxErrorText, GetTokenRange());
                                   break;
                                 }
@@ -2516,7 +2516,7 @@ namespace EvmeDex.Platform.Parser
                           }
                         else
                           {
-                            Variable var = ScanVariableName(CompMask.CMM_TEXT | CompMask.CMM_MC | CompMask.CMM_COMPUTED_VAR | CompMask.CMM_CLAUSE);
+                            Variable var = ScanVariableName(CompMask.M_TEXT_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_CLAUSE_VAR);
                             if (var == null)
                               {
                                 refType = TmplRefListEntry.TmplRefType.refVariableMissing;
@@ -2526,7 +2526,7 @@ namespace EvmeDex.Platform.Parser
                                 insideMergeField = true;
                                 ScanVariableReference(var);
                               }
-                            else if (var.CompType == CompType.CPT_CLAUSE)
+                            else if (var.CompType == CompType.clauseVarType)
                               {
                                 // A clause is inserted from an HTML file beside the component
                                 // file, with a /cl= switch built from the clause identifier.
@@ -2541,7 +2541,7 @@ namespace EvmeDex.Platform.Parser
                               }
                             else
                               {
-                                if (var.CompType == CompType.CPT_COMPUTED && var.ValType != ValType.TYPE_TEXT)
+                                if (var.CompType == CompType.compVarType && var.ValType != ValType.Text)
                                   {
                                     SetError(I18N.INS_NON_TEXT_COMPUTED_VARIABLE, GetTokenRange());
                                   }
@@ -2690,8 +2690,8 @@ namespace EvmeDex.Platform.Parser
                 GetNextToken();
                 if (_token != Token.TOK_NAME && _token != Token.TOK_VARIABLE)
                   {
-                    SetSyntaxError(((variable.CompType == CompType.CPT_RECORD) ? I18N.DA_EXPECT_RECORD_FIELD_NAME : I18N.DA_EXPECT_COLUMN_NAME));
-                    return ValType.TYPE_UNANSWERED;
+                    SetSyntaxError(((variable.CompType == CompType.recordVarType) ? I18N.DA_EXPECT_RECORD_FIELD_NAME : I18N.DA_EXPECT_COLUMN_NAME));
+                    return ValType.Unanswered;
                   }
                 itemName = GetTokenText();
               }
@@ -2702,16 +2702,16 @@ namespace EvmeDex.Platform.Parser
               }
             // If the variable is of type Multi-choice, check to see if
             // it has an option source so that we can scan that option source. 
-            if (variable.CompType == CompType.CPT_SS_MULTI_CHOICE || variable.CompType == CompType.CPT_MS_MULTI_CHOICE)
+            if (variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
               {
                 var selVar = (SelectionVariable)variable;
                 if (!String.IsNullOrEmpty(selVar.OptionSource))
                   {
                     // Do we have an embedded fixed table?
-                    IOptionSourceComponent optSrc = variable.FindChildComponent(selVar.OptionSource, CompMask.CMM_FIXED_TABLE) as IOptionSourceComponent;
+                    IOptionSourceComponent optSrc = variable.FindChildComponent(selVar.OptionSource, CompMask.M_FIXEDTABLE) as IOptionSourceComponent;
                     if (optSrc == null)
                       {
-                        optSrc = GetComponent(selVar.OptionSource, CompMask.CMM_OPTION_SOURCES) as IOptionSourceComponent;
+                        optSrc = GetComponent(selVar.OptionSource, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
                       }
 
                     if (optSrc != null)
@@ -2723,11 +2723,11 @@ namespace EvmeDex.Platform.Parser
                             if (UseStrictErrorChecking() && !Value.IsValidColumnType(valType))
                               {
                                 SetError(I18N.WRONG_COLUMN_TYPE, GetTokenRange(), itemName, selVar.OptionSource);
-                                return ValType.TYPE_UNANSWERED;
+                                return ValType.Unanswered;
                               }
-                            if (variable.CompType == CompType.CPT_MS_MULTI_CHOICE)
+                            if (variable.CompType == CompType.multiSelectVarType)
                               {
-                                valType = (Value.IsListItemType(valType) && valType != ValType.TYPE_UNANSWERED) ? Value.GetListType(valType) : ValType.TYPE_UNANSWERED;
+                                valType = (Value.IsListItemType(valType) && valType != ValType.Unanswered) ? Value.GetListType(valType) : ValType.Unanswered;
                               }
                           }
                         else
@@ -2735,33 +2735,33 @@ namespace EvmeDex.Platform.Parser
                             if (UseStrictErrorChecking())
                               {
                                 SetError(I18N.DA_COLUMN_NOT_FOUND, GetTokenRange(), itemName);
-                                return ValType.TYPE_UNANSWERED;
+                                return ValType.Unanswered;
                               }
-                            valType = ValType.TYPE_UNANSWERED;
+                            valType = ValType.Unanswered;
                           }
                       }
                   }
               }
-            else if (variable.CompType == CompType.CPT_RECORD || variable.CompType == CompType.CPT_TABLE)
+            else if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.tableVarType)
               {
                 IRecordComponent rc = (IRecordComponent)variable;
                 int index;
                 if (rc.IsLocalName(itemName, out index))
                   {
                     valType = rc.GetLocalType(index);
-                    if (variable.CompType == CompType.CPT_TABLE)
+                    if (variable.CompType == CompType.tableVarType)
                       {
-                        valType = (Value.IsListItemType(valType) && valType != ValType.TYPE_UNANSWERED) ? Value.GetListType(valType) : ValType.TYPE_UNANSWERED;
+                        valType = (Value.IsListItemType(valType) && valType != ValType.Unanswered) ? Value.GetListType(valType) : ValType.Unanswered;
                       }
                   }
                 else
                   {
                     if (UseStrictErrorChecking())
                       {
-                        SetError((variable.CompType == CompType.CPT_RECORD) ? I18N.DA_RECORD_FIELD_NOT_FOUND : I18N.DA_COLUMN_NOT_FOUND, GetTokenRange(), itemName);
-                        return ValType.TYPE_UNANSWERED;
+                        SetError((variable.CompType == CompType.recordVarType) ? I18N.DA_RECORD_FIELD_NOT_FOUND : I18N.DA_COLUMN_NOT_FOUND, GetTokenRange(), itemName);
+                        return ValType.Unanswered;
                       }
-                    valType = ValType.TYPE_UNANSWERED;
+                    valType = ValType.Unanswered;
                   }
               }
             GetNextToken();
@@ -2797,14 +2797,14 @@ namespace EvmeDex.Platform.Parser
             if (variable != null)
               {
                 ValType varValueType = variable.ValType;
-                if (variable.CompType != CompType.CPT_COMPUTED)
+                if (variable.CompType != CompType.compVarType)
                   {
-                    if (UseStrictErrorChecking() && varValueType == ValType.TYPE_UNSPECIFIED)
+                    if (UseStrictErrorChecking() && varValueType == ValType.Undefined)
                       {
                         SetError(I18N.UNDEFINED_VALUE_TYPE, varRange, variable.Name);
                         return null;
                       }
-                    if (UseStrictErrorChecking() && varValueType == ValType.TYPE_NONE)
+                    if (UseStrictErrorChecking() && varValueType == ValType.None)
                       {
                         SetError(I18N.WRONG_VALUE_TYPE, varRange, variable.Name, Value.ValueName(varValueType));
                         return null;
@@ -2818,7 +2818,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     if (_token == Token.TOK_COLUMN || (_token >= Token.TOK_COLUMN_LOCAL && _token <= Token.TOK_COLUMN_TABLE))
                       {
-                        if (variable.CompType == CompType.CPT_RECORD || variable.CompType == CompType.CPT_TABLE || variable.CompType == CompType.CPT_SS_MULTI_CHOICE || variable.CompType == CompType.CPT_MS_MULTI_CHOICE)
+                        if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.tableVarType || variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
                           {
                             // IMPORTANT: We scan the field variable so that the editor can recognize
                             // indexed record references, but we just return a dummy value because
@@ -2834,15 +2834,15 @@ namespace EvmeDex.Platform.Parser
                             SetError(I18N.RECORD_FIELD_NOT_SUPPORTED, GetTokenRange());
                           }
                       }
-                    else if (UseStrictErrorChecking() && mergeRef && varValueType == ValType.TYPE_RECORD)
+                    else if (UseStrictErrorChecking() && mergeRef && varValueType == ValType.Record)
                       {
-                        SetError(variable.CompType == CompType.CPT_RECORD ? I18N.CANNOT_MERGE_RECORD_VARIABLE : I18N.CANNOT_MERGE_RECORD_VALUE, varRange);
+                        SetError(variable.CompType == CompType.recordVarType ? I18N.CANNOT_MERGE_RECORD_VARIABLE : I18N.CANNOT_MERGE_RECORD_VALUE, varRange);
                       }
-                    else if (UseStrictErrorChecking() && mergeRef && varValueType == ValType.TYPE_RECORD_LIST)
+                    else if (UseStrictErrorChecking() && mergeRef && varValueType == ValType.RecordList)
                       {
-                        SetError(variable.CompType == CompType.CPT_TABLE ? I18N.CANNOT_MERGE_TABLE_VARIABLE : I18N.CANNOT_MERGE_RECORD_LIST_VALUE, varRange);
+                        SetError(variable.CompType == CompType.tableVarType ? I18N.CANNOT_MERGE_TABLE_VARIABLE : I18N.CANNOT_MERGE_RECORD_LIST_VALUE, varRange);
                       }
-                    else if (UseStrictErrorChecking() && mergeRef && variable.CompType == CompType.CPT_IMAGE)
+                    else if (UseStrictErrorChecking() && mergeRef && variable.CompType == CompType.imageVarType)
                       {
                         SetError(I18N.CANNOT_MERGE_IMAGE_VAR, varRange, variable.Name);
                       }
@@ -2859,7 +2859,7 @@ namespace EvmeDex.Platform.Parser
                   {
                     // Merge references keep TYPE_MULTICHOICE. Elsewhere, single-answer styles
                     // become TEXT and multi-answer styles stay MULTICHOICE.
-                    if (!mergeRef && varValueType == ValType.TYPE_MULTICHOICE)
+                    if (!mergeRef && varValueType == ValType.MultipleChoice)
                       {
                         MultipleChoiceVariable multi = (MultipleChoiceVariable)variable;
                         // For checkboxes and multiselect lists, where each item is a separate answer
@@ -2867,12 +2867,12 @@ namespace EvmeDex.Platform.Parser
                         // even though it appears to be a multi-choice question.
                         if (multi.Style != MultipleChoiceStyle.MC_STYLE_CHECK_BOX && multi.Style != MultipleChoiceStyle.MC_STYLE_MULTIPLE_SELECT_LIST && multi.Style != MultipleChoiceStyle.MC_STYLE_LIST_BOX)
                           {
-                            varValueType = ValType.TYPE_TEXT;
+                            varValueType = ValType.Text;
                           }
                       }
                     // Whole-record references return a structured dummy built from the variable.
                     // This lets later record comparisons and assignments check fields.
-                    if ((variable.CompType == CompType.CPT_RECORD && varValueType == ValType.TYPE_RECORD) || (variable.CompType == CompType.CPT_TABLE && varValueType == ValType.TYPE_RECORD_LIST) || (variable.CompType == CompType.CPT_SS_MULTI_CHOICE && varValueType == ValType.TYPE_RECORD) || (variable.CompType == CompType.CPT_MS_MULTI_CHOICE && varValueType == ValType.TYPE_RECORD_LIST))
+                    if ((variable.CompType == CompType.recordVarType && varValueType == ValType.Record) || (variable.CompType == CompType.tableVarType && varValueType == ValType.RecordList) || (variable.CompType == CompType.singleSelectVarType && varValueType == ValType.Record) || (variable.CompType == CompType.multiSelectVarType && varValueType == ValType.RecordList))
                       {
                         result = DummyValue(variable);
                       }
@@ -2921,9 +2921,9 @@ namespace EvmeDex.Platform.Parser
               {
                 ParseTitleText(var, text);
               }
-            if (var.CompType == CompType.CPT_SCRIPTLINK && ((IDialogItem)var).Type == DialogItemType.SCRIPTLINK)
+            if (var.CompType == CompType.CPT_SCRIPTLINK && ((IDialogItem)var).Type == DialogItemType.ScriptLinkDialogElement)
               {
-                ScanComponentRef(new AtComputeCompRefSite((ScriptLinkDialogElement)var, ((ScriptLinkDialogElement)var).ComputedVariableName), CompMask.CMM_COMPUTED_VAR);
+                ScanComponentRef(new AtComputeCompRefSite((ScriptLinkDialogElement)var, ((ScriptLinkDialogElement)var).ComputedVariableName), CompMask.M_COMPUTED_VAR);
               }
 
             if (var is Variable && !string.IsNullOrEmpty(((Variable)var).Prompt))
@@ -2943,7 +2943,7 @@ namespace EvmeDex.Platform.Parser
               {
                 switch (var.CompType)
                   {
-                  case CompType.CPT_TEXT:
+                  case CompType.textVarType:
                     {
                       TextVariable textVar = (TextVariable)var;
                       //
@@ -2955,14 +2955,14 @@ namespace EvmeDex.Platform.Parser
                       // very important.
                       //
                       if (!String.IsNullOrEmpty(textVar.Validation))
-                        ScanComponentRef(new TextVarCompRefSite(textVar), CompMask.CMM_ANY_COMPONENT);
+                        ScanComponentRef(new TextVarCompRefSite(textVar), CompMask.M_ALL_COMPONENTS);
 
                       // The option source is looked up by itself so that the right column
                       // reference kind is chosen. The source reference is scanned either way.
                       if (!String.IsNullOrEmpty(textVar.AnswerSuggestionSourceName))
                         {
-                          IOptionSourceComponent optionSource = GetComponent(textVar.AnswerSuggestionSourceName, CompMask.CMM_OPTION_SOURCES) as IOptionSourceComponent;
-                          ScanComponentRef(new TextVarAnsSrcCompRefSite(textVar), CompMask.CMM_ANY_COMPONENT);
+                          IOptionSourceComponent optionSource = GetComponent(textVar.AnswerSuggestionSourceName, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
+                          ScanComponentRef(new TextVarAnsSrcCompRefSite(textVar), CompMask.M_ALL_COMPONENTS);
                           if (!String.IsNullOrEmpty(textVar.AnswerSuggestionSourceColumn))
                             {
                               IRecordComponent rc = optionSource as IRecordComponent;
@@ -2972,14 +2972,14 @@ namespace EvmeDex.Platform.Parser
                                 }
                               else if (optionSource is Dialog)
                                 {
-                                  ScanComponentRef(new TextVarAnsColCompRefSite(textVar), CompMask.CMM_ANY_COMPONENT);
+                                  ScanComponentRef(new TextVarAnsColCompRefSite(textVar), CompMask.M_ALL_COMPONENTS);
                                 }
                             }
                         }
 
                       return;
                     }
-                  case CompType.CPT_MULTI_CHOICE:
+                  case CompType.multChoiceVarType:
                     {
                       MultipleChoiceVariable choiceVar = (MultipleChoiceVariable)var;
                       for (int i = 0; ContParsing() && i < choiceVar.OptionsCount; i++)
@@ -2990,12 +2990,12 @@ namespace EvmeDex.Platform.Parser
                       string s = choiceVar.DefaultMergeList;
                       if (!String.IsNullOrEmpty(s))
                         {
-                          ScanComponentRef(new MultChoiceVarCompRefSite(choiceVar), CompMask.CMM_MULTI_CHOICE_FORMAT);
+                          ScanComponentRef(new MultChoiceVarCompRefSite(choiceVar), CompMask.M_MULT_CHOICE_FORMAT);
                         }
                       return;
                     }
-                  case CompType.CPT_SS_MULTI_CHOICE:
-                  case CompType.CPT_MS_MULTI_CHOICE:
+                  case CompType.singleSelectVarType:
+                  case CompType.multiSelectVarType:
                     {
                       // Handle Selection Variables
                       string s;
@@ -3004,10 +3004,10 @@ namespace EvmeDex.Platform.Parser
                       if (!String.IsNullOrEmpty(s))
                         {
                           // Do we have an embedded fixed table?
-                          FixedTable fixedTable = selVar.FindChildComponent(s, CompMask.CMM_FIXED_TABLE) as FixedTable;
+                          FixedTable fixedTable = selVar.FindChildComponent(s, CompMask.M_FIXEDTABLE) as FixedTable;
                           if (fixedTable == null)
                             {
-                              ScanComponentRef(new SelectionVarCompRefSite(selVar), CompMask.CMM_OPTION_SOURCES);
+                              ScanComponentRef(new SelectionVarCompRefSite(selVar), CompMask.M_ALL_OPTION_SOURCES);
                             }
                           else
                             {
@@ -3063,7 +3063,7 @@ namespace EvmeDex.Platform.Parser
                   {
                     ScanComponent(comp.Name, Component.CompTypeToMask(comp.CompType));
                   }
-                ScanComponentRef(new DialogItemCompRefSite(varList, varList.Items[i]), CompMask.CMM_DIALOG_ITEMS);
+                ScanComponentRef(new DialogItemCompRefSite(varList, varList.Items[i]), CompMask.M_ALL_DLGITEMS);
               }
             if (ContParsing() && !string.IsNullOrEmpty(varList.Script))
               {
@@ -3147,48 +3147,48 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         private void ScanVarDefFormat(Variable variable)
           {
-            if ((Component.CompTypeToMask(variable.CompType) & CompMask.CMM_FORMATTABLE_VARIABLE) != CompMask.CMM_UNDEFINED)
+            if ((Component.CompTypeToMask(variable.CompType) & CompMask.CMM_FORMATTABLE_VARIABLE) != CompMask.M_NULL_MASK)
               {
                 if (!string.IsNullOrEmpty(variable.DefFormat) && UseFormatComponents())
                   {
-                    CompMask None = CompMask.CMM_UNDEFINED;
+                    CompMask None = CompMask.M_NULL_MASK;
                     switch (variable.ValType)
                       {
-                      case ValType.TYPE_TEXT:
+                      case ValType.Text:
                         {
-                          None = CompMask.CMM_FORMAT_TEXT;
+                          None = CompMask.M_TEXT_FORMAT;
                           break;
                         }
-                      case ValType.TYPE_NUMBER:
+                      case ValType.Number:
                         {
-                          None = CompMask.CMM_FORMAT_NUMBER;
+                          None = CompMask.M_NUMBER_FORMAT;
                           break;
                         }
-                      case ValType.TYPE_DATE:
+                      case ValType.Date:
                         {
-                          None = CompMask.CMM_FORMAT_DATE;
+                          None = CompMask.M_DATE_FORMAT;
                           break;
                         }
-                      case ValType.TYPE_LOGICAL:
+                      case ValType.TrueFalse:
                         {
-                          None = CompMask.CMM_FORMAT_LOGICAL;
+                          None = CompMask.M_TRUE_FALSE_FORMAT;
                           break;
                         }
-                      case ValType.TYPE_MULTICHOICE:
+                      case ValType.MultipleChoice:
                         {
-                          None = ((MultipleChoiceVariable)variable).MultipleSelect ? CompMask.CMM_FORMAT_LIST : CompMask.CMM_FORMAT_TEXT;
+                          None = ((MultipleChoiceVariable)variable).MultipleSelect ? CompMask.CMM_FORMAT_LIST : CompMask.M_TEXT_FORMAT;
                           break;
                         }
-                      case ValType.TYPE_NUMBER_LIST:
-                      case ValType.TYPE_DATE_LIST:
-                      case ValType.TYPE_TEXT_LIST:
-                      case ValType.TYPE_UTF8_TEXT_LIST:
+                      case ValType.NumberList:
+                      case ValType.DateList:
+                      case ValType.TextList:
+                      case ValType.TextList:
                         {
                           None = CompMask.CMM_FORMAT_LIST;
                           break;
                         }
                       }
-                    if (None != CompMask.CMM_UNDEFINED)
+                    if (None != CompMask.M_NULL_MASK)
                       {
                         ScanComponentRef(new VarDefFormatCompRefSite(variable), None, false, CompType.CPT_ANY_TYPE);
                       }
@@ -3209,7 +3209,7 @@ namespace EvmeDex.Platform.Parser
           }
         private void ScanFormat(Format format)
           {
-            if (format.CompType == CompType.CPT_MC_FORMAT)
+            if (format.CompType == CompType.multChoiceFormatType)
               {
                 MultipleChoiceFormat choiceFormat = (MultipleChoiceFormat)format;
                 for (int i = 0; ContParsing() && i < choiceFormat.ChoicesCount; i++)
@@ -3247,10 +3247,10 @@ namespace EvmeDex.Platform.Parser
             string errorMsg;
             switch (fieldDef.Type)
               {
-              case ValType.TYPE_NUMBER:
+              case ValType.Number:
                 errorMsg = I18N.LITERAL_NUMBER_EXPECTED;
                 break;
-              case ValType.TYPE_DATE:
+              case ValType.Date:
                 errorMsg = I18N.LITERAL_DATE_EXPECTED;
                 break;
               default:
@@ -3433,7 +3433,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 return cellText;
               }
-            if (fieldDef.Type == ValType.TYPE_TEXT)
+            if (fieldDef.Type == ValType.Text)
               {
                 if (cellText.IndexOf('»') >= 0)
                   {
@@ -3602,7 +3602,7 @@ namespace EvmeDex.Platform.Parser
             _optSrcCompLocation = optSrcCompLocation;
             _optSrcCompColumns = new HashSet<int>();
             _compVarResult = new UnansweredValue();
-            _compVarType = ValType.TYPE_UNSPECIFIED;
+            _compVarType = ValType.Undefined;
 
             GetNextToken();
             int exprStartPos = GetTokenStart();
@@ -3655,11 +3655,11 @@ namespace EvmeDex.Platform.Parser
             if (!string.IsNullOrEmpty(selVar.OptionSource))
               {
                 // Do we have an embedded fixed table?
-                IOptionSourceComponent optSrc = selVar.FindChildComponent(selVar.OptionSource, CompMask.CMM_FIXED_TABLE) as IOptionSourceComponent;
+                IOptionSourceComponent optSrc = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_FIXEDTABLE) as IOptionSourceComponent;
                 Component[] optSrcLocation = null;
                 if (optSrc == null)
                   {
-                    optSrc = GetComponent(selVar.OptionSource, CompMask.CMM_OPTION_SOURCES) as IOptionSourceComponent;
+                    optSrc = GetComponent(selVar.OptionSource, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
                   }
                 else
                   {
@@ -3687,11 +3687,11 @@ namespace EvmeDex.Platform.Parser
           {
             Resource resource = null;
             MultipleChoiceVariable mcVarComp = null;
-            if (comp.CompType == CompType.CPT_DATABASE)
+            if (comp.CompType == CompType.dataBaseType)
               {
                 resource = ((DataBase)comp).HasResource() ? ((DataBase)comp).Resource : null;
               }
-            else if (comp.CompType == CompType.CPT_MULTI_CHOICE && index != -1)
+            else if (comp.CompType == CompType.multChoiceVarType && index != -1)
               {
                 mcVarComp = (MultipleChoiceVariable)comp;
                 Option option = mcVarComp.Options[index];
@@ -3701,7 +3701,7 @@ namespace EvmeDex.Platform.Parser
               {
                 resource = null;
               }
-            else if (comp.CompType < CompType.CPT_FORMAT || comp.CompType == CompType.CPT_DIALOG)
+            else if (comp.CompType < CompType.CPT_FORMAT || comp.CompType == CompType.variableListType)
               {
                 resource = ((Variable)comp).HasResource() ? ((Variable)comp).Resource : null;
               }
@@ -3770,7 +3770,7 @@ namespace EvmeDex.Platform.Parser
           {
             bool scanFormatComponents = UseFormatComponents();
             bool isDependentFormat = !scanFormatComponents;
-            if (valType == ValType.TYPE_UNANSWERED)
+            if (valType == ValType.Unanswered)
               {
                 // An unanswered value has no known type, so the next two tokens are skipped
                 // unchecked.
@@ -3781,12 +3781,12 @@ namespace EvmeDex.Platform.Parser
               {
                 // Multiple-choice, selection and list values can carry an extra leading format
                 // segment before the regular one.
-                if (_token == Token.TOK_SEMICOLON && (valType == ValType.TYPE_MULTICHOICE || valType == ValType.TYPE_SELECTION || Value.IsListType(valType)))
+                if (_token == Token.TOK_SEMICOLON && (valType == ValType.MultipleChoice || valType == ValType.MultipleChoice || Value.IsListType(valType)))
                   {
                     GetNextFormatToken();
                     if (_token == Token.TOK_NAME)
                       {
-                        CompMask compMask = (valType == ValType.TYPE_MULTICHOICE) ? CompMask.CMM_MULTI_CHOICE_FORMAT : CompMask.CMM_DATA_SOURCE_FORMAT;
+                        CompMask compMask = (valType == ValType.MultipleChoice) ? CompMask.M_MULT_CHOICE_FORMAT : CompMask.CMM_DATA_SOURCE_FORMAT;
                         string compName = GetFormatTokenText();
                         if (GetComponent(compName, compMask) != null)
                           {
@@ -3796,7 +3796,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     else if (_token != Token.TOK_SEMICOLON)
                       {
-                        if (valType == ValType.TYPE_MULTICHOICE)
+                        if (valType == ValType.MultipleChoice)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_MERGE_TEXT);
                           }
@@ -3812,45 +3812,45 @@ namespace EvmeDex.Platform.Parser
                     GetNextFormatToken();
                     if (_token == Token.TOK_NAME)
                       {
-                        CompMask compMask = CompMask.CMM_UNDEFINED;
+                        CompMask compMask = CompMask.M_NULL_MASK;
                         switch (valType)
                           {
-                          case ValType.TYPE_TEXT:
+                          case ValType.Text:
                             if (scanFormatComponents)
                               {
-                                compMask = CompMask.CMM_FORMAT_TEXT;
+                                compMask = CompMask.M_TEXT_FORMAT;
                               }
                             break;
-                          case ValType.TYPE_NUMBER:
+                          case ValType.Number:
                             if (scanFormatComponents)
                               {
-                                compMask = CompMask.CMM_FORMAT_NUMBER;
+                                compMask = CompMask.M_NUMBER_FORMAT;
                               }
                             break;
-                          case ValType.TYPE_DATE:
+                          case ValType.Date:
                             if (scanFormatComponents)
                               {
-                                compMask = CompMask.CMM_FORMAT_DATE;
+                                compMask = CompMask.M_DATE_FORMAT;
                               }
                             break;
-                          case ValType.TYPE_LOGICAL:
+                          case ValType.TrueFalse:
                             if (scanFormatComponents)
                               {
-                                compMask = CompMask.CMM_FORMAT_LOGICAL;
+                                compMask = CompMask.M_TRUE_FALSE_FORMAT;
                               }
                             break;
-                          case ValType.TYPE_MULTICHOICE:
+                          case ValType.MultipleChoice:
                             if (scanFormatComponents)
                               {
-                                compMask = CompMask.CMM_FORMAT_TEXT | CompMask.CMM_FORMAT_LIST;
+                                compMask = CompMask.M_TEXT_FORMAT | CompMask.CMM_FORMAT_LIST;
                               }
                             break;
-                          case ValType.TYPE_SELECTION:
-                          case ValType.TYPE_REPEAT:
-                          case ValType.TYPE_TEXT_LIST:
-                          case ValType.TYPE_NUMBER_LIST:
-                          case ValType.TYPE_DATE_LIST:
-                          case ValType.TYPE_UTF8_TEXT_LIST:
+                          case ValType.MultipleChoice:
+                          case ValType.Repeat:
+                          case ValType.TextList:
+                          case ValType.NumberList:
+                          case ValType.DateList:
+                          case ValType.TextList:
                             if (scanFormatComponents)
                               {
                                 compMask = CompMask.CMM_FORMAT_LIST;
@@ -3858,13 +3858,13 @@ namespace EvmeDex.Platform.Parser
                             break;
                           }
                         string compName = GetFormatTokenText();
-                        if (compMask != CompMask.CMM_UNDEFINED && GetComponent(compName, compMask) != null)
+                        if (compMask != CompMask.M_NULL_MASK && GetComponent(compName, compMask) != null)
                           {
                             ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compName, null, null, isDependentFormat), compMask, false, CompType.CPT_VARDEF);
                           }
                         GetNextToken();
                       }
-                    else if (valType == ValType.TYPE_REPEAT || valType == ValType.TYPE_SELECTION)
+                    else if (valType == ValType.Repeat || valType == ValType.MultipleChoice)
                       {
                         if (_token != Token.TOK_SEMICOLON)
                           {
@@ -3878,7 +3878,7 @@ namespace EvmeDex.Platform.Parser
                         return;
                       }
                   }
-                if (valType == ValType.TYPE_REPEAT || valType == ValType.TYPE_SELECTION)
+                if (valType == ValType.Repeat || valType == ValType.MultipleChoice)
                   {
                     int i;
                     // Sort keys are limited to two. Each starts with a one-character direction
@@ -3923,7 +3923,7 @@ namespace EvmeDex.Platform.Parser
                             return;
                           }
                       }
-                    if (valType == ValType.TYPE_REPEAT && _token == Token.TOK_SEMICOLON)
+                    if (valType == ValType.Repeat && _token == Token.TOK_SEMICOLON)
                       {
                         GetNextFormatToken();
                         if (_token == Token.TOK_NAME)
@@ -3948,15 +3948,15 @@ namespace EvmeDex.Platform.Parser
 
                             if (tempComp != null)
                               {
-                                if (tempComp.CompType == CompType.CPT_COMPUTED)
+                                if (tempComp.CompType == CompType.compVarType)
                                   {
-                                    if (((ComputedVariable)tempComp).HasParameters() || tempComp.ValType != ValType.TYPE_LOGICAL)
+                                    if (((ComputedVariable)tempComp).HasParameters() || tempComp.ValType != ValType.TrueFalse)
                                       {
                                         SetError(I18N.DA_BAD_FILTER, GetTokenRange());
                                         return;
                                       }
                                   }
-                                if (tempComp.CompType == CompType.CPT_SS_MULTI_CHOICE && tempComp.ValType != ValType.TYPE_LOGICAL)
+                                if (tempComp.CompType == CompType.singleSelectVarType && tempComp.ValType != ValType.TrueFalse)
                                   {
                                     SetError(I18N.DA_BAD_FILTER_VAR, GetTokenRange());
                                     return;
@@ -3970,7 +3970,7 @@ namespace EvmeDex.Platform.Parser
                             return;
                           }
                       }
-                    if (valType == ValType.TYPE_REPEAT && _token == Token.TOK_SEMICOLON)
+                    if (valType == ValType.Repeat && _token == Token.TOK_SEMICOLON)
                       {
                         GetNextFormatToken();
                         if (_token == Token.TOK_NAME)
@@ -4033,13 +4033,13 @@ namespace EvmeDex.Platform.Parser
                           {
                             SetError(I18N.KEYWORD_IN_COMPVAR_ONLY, GetTokenRange(), GetTokenText());
                           }
-                        else if (_scriptComp != null && _scriptComp.CompType == CompType.CPT_COMPUTED && _scriptComp.ValType == ValType.TYPE_NONE)
+                        else if (_scriptComp != null && _scriptComp.CompType == CompType.compVarType && _scriptComp.ValType == ValType.None)
                           {
                             SetError(I18N.KEYWORD_IN_COMPVAR_WITH_RESULTTYPE_ONLY, GetTokenRange(), GetTokenText());
                           }
                         else if (paramDef.AllowLocals())
                           {
-                            paramTypes[i] = (_compVarResult != null) ? _compVarResult.Type() : ValType.TYPE_UNANSWERED;
+                            paramTypes[i] = (_compVarResult != null) ? _compVarResult.Type() : ValType.Unanswered;
                             GetNextToken();
                           }
                         else
@@ -4055,7 +4055,7 @@ namespace EvmeDex.Platform.Parser
                           }
                         else if (paramDef.AllowLocals())
                           {
-                            paramTypes[i] = ValType.TYPE_TEXT;
+                            paramTypes[i] = ValType.Text;
                             GetNextToken();
                           }
                         else
@@ -4078,7 +4078,7 @@ namespace EvmeDex.Platform.Parser
                                 ValType eValType = _scriptComp.GetLocalType(isParam, index);
                                 CompType compType = Component.ValTypeToCompType(eValType);
                                 var compMask = Component.CompTypeToMask(compType);
-                                if ((paramDef.ValidVarMask() & compMask) != CompMask.CMM_UNDEFINED)
+                                if ((paramDef.ValidVarMask() & compMask) != CompMask.M_NULL_MASK)
                                   {
                                     // Make the local explicit
                                     ScanLocalRef(_scriptComp, isParam, index, _scanner);
@@ -4104,7 +4104,7 @@ namespace EvmeDex.Platform.Parser
                                 ValType eValType = GetLocalType(_optSrcComp, index);
                                 CompType compType = Component.ValTypeToCompType(eValType);
                                 var compMask = Component.CompTypeToMask(compType);
-                                if (Value.IsValidColumnType(eValType) && (paramDef.ValidVarMask() & compMask) != CompMask.CMM_UNDEFINED)
+                                if (Value.IsValidColumnType(eValType) && (paramDef.ValidVarMask() & compMask) != CompMask.M_NULL_MASK)
                                   {
                                     IRecordComponent rc = _optSrcComp as IRecordComponent;
                                     if (rc != null)
@@ -4113,7 +4113,7 @@ namespace EvmeDex.Platform.Parser
                                       }
                                     else if (_optSrcComp is Dialog)
                                       {
-                                        ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.CMM_ANY_COMPONENT);
+                                        ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.M_ALL_COMPONENTS);
                                       }
                                     _optSrcCompColumns?.Add(index);
                                     paramTypes[i] = eValType;
@@ -4138,11 +4138,11 @@ namespace EvmeDex.Platform.Parser
                               {
                                 Variable refVar = (Variable)refComp;
                                 ValType eValType = refVar.ValType;
-                                if (UseStrictErrorChecking() && refVar.CompType != CompType.CPT_COMPUTED && eValType == ValType.TYPE_UNSPECIFIED)
+                                if (UseStrictErrorChecking() && refVar.CompType != CompType.compVarType && eValType == ValType.Undefined)
                                   {
                                     SetError(I18N.UNDEFINED_VALUE_TYPE, GetTokenRange(), refVar.Name);
                                   }
-                                else if (UseStrictErrorChecking() && refVar.CompType != CompType.CPT_COMPUTED && eValType == ValType.TYPE_NONE)
+                                else if (UseStrictErrorChecking() && refVar.CompType != CompType.compVarType && eValType == ValType.None)
                                   {
                                     SetError(I18N.WRONG_VALUE_TYPE, GetTokenRange(), refVar.Name, Value.ValueName(eValType));
                                   }
@@ -4150,14 +4150,14 @@ namespace EvmeDex.Platform.Parser
                                 // When the result type is derived from a record-list argument, the
                                 // argument's structure is kept so that FIRST or LAST can return a
                                 // record with real fields.
-                                if (funcDef.GetResType() == ValType.TYPE_UNSPECIFIED && funcDef.GetResBasedOnParamIndex() == i && eValType == ValType.TYPE_RECORD_LIST)
+                                if (funcDef.GetResType() == ValType.Undefined && funcDef.GetResBasedOnParamIndex() == i && eValType == ValType.RecordList)
                                   {
                                     refObject = DummyValue(refVar);
                                   }
                               }
                             else
                               {
-                                paramTypes[i] = ValType.TYPE_UNANSWERED;
+                                paramTypes[i] = ValType.Unanswered;
                               }
                             int manIdxEndPos = GetTokenEnd();
                             GetNextToken();
@@ -4170,7 +4170,7 @@ namespace EvmeDex.Platform.Parser
                               }
                             if (refComp != null && (_token == Token.TOK_COLUMN || (_token >= Token.TOK_COLUMN_LOCAL && _token <= Token.TOK_COLUMN_TABLE)))
                               {
-                                if (paramDef.AllowRecordFields() && (refComp.CompType == CompType.CPT_RECORD || refComp.CompType == CompType.CPT_TABLE || refComp.CompType == CompType.CPT_SS_MULTI_CHOICE || refComp.CompType == CompType.CPT_MS_MULTI_CHOICE))
+                                if (paramDef.AllowRecordFields() && (refComp.CompType == CompType.recordVarType || refComp.CompType == CompType.tableVarType || refComp.CompType == CompType.singleSelectVarType || refComp.CompType == CompType.multiSelectVarType))
                                   {
                                     // IMPORTANT: We scan the field variable so that the editor can recognize
                                     // indexed record references, but we just return an unanswered because
@@ -4181,7 +4181,7 @@ namespace EvmeDex.Platform.Parser
                                   }
                                 else
                                   {
-                                    SetError(refComp.CompType == CompType.CPT_RECORD ? I18N.RECORD_FIELD_NOT_SUPPORTED : I18N.COLUMN_NOT_SUPPORTED, GetTokenRange());
+                                    SetError(refComp.CompType == CompType.recordVarType ? I18N.RECORD_FIELD_NOT_SUPPORTED : I18N.COLUMN_NOT_SUPPORTED, GetTokenRange());
                                   }
                               }
                           }
@@ -4190,7 +4190,7 @@ namespace EvmeDex.Platform.Parser
                 else
                   {
                     ValueParamDef paramDef = (ValueParamDef)funcDef.GetParamDef(i);
-                    if (paramDef.GetParamType() != ValType.TYPE_UNSPECIFIED)
+                    if (paramDef.GetParamType() != ValType.Undefined)
                       {
                         paramTypes[i] = paramDef.GetParamType();
                       }
@@ -4210,13 +4210,13 @@ namespace EvmeDex.Platform.Parser
                           {
                             if (pt == ValType.TYPE_FILE)
                               {
-                                if (result.Type() != ValType.TYPE_UNANSWERED && result.Type() != ValType.TYPE_MULTICHOICE && !Value.IsListType(result.Type()))
+                                if (result.Type() != ValType.Unanswered && result.Type() != ValType.MultipleChoice && !Value.IsListType(result.Type()))
                                   {
                                     SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.TYPE_FILE));
                                   }
-                                else if (result.Type() != ValType.TYPE_UNANSWERED && i == 1 && paramTypes[0] != ValType.TYPE_UNANSWERED && !CParser.ListTypesMatch(result.Type(), paramTypes[0]))
+                                else if (result.Type() != ValType.Unanswered && i == 1 && paramTypes[0] != ValType.Unanswered && !CParser.ListTypesMatch(result.Type(), paramTypes[0]))
                                   {
-                                    SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(paramTypes[0] == ValType.TYPE_LIST ? ValType.TYPE_FILE : paramTypes[0]));
+                                    SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(paramTypes[0] == ValType.List ? ValType.TYPE_FILE : paramTypes[0]));
                                   }
                                 paramTypes[i] = result.Type();
                               }
@@ -4256,13 +4256,13 @@ namespace EvmeDex.Platform.Parser
             Value result2 = null;
             if (ContParsing())
               {
-                if (funcDef.GetResType() == ValType.TYPE_UNSPECIFIED)
+                if (funcDef.GetResType() == ValType.Undefined)
                   {
                     ValType paramType = paramTypes[funcDef.GetResBasedOnParamIndex()];
                     ValType resType = funcDef.GetResTypeBasedOnRefParamType(paramType);
                     // FIRST-like functions on a non-empty record list return a copy of the first
                     // record, so the field structure carries through.
-                    if (refObject != null && paramType == ValType.TYPE_RECORD_LIST && resType == ValType.TYPE_RECORD && refObject.Type() == ValType.TYPE_RECORD_LIST && ((RecordListValue)refObject).Count > 0)
+                    if (refObject != null && paramType == ValType.RecordList && resType == ValType.Record && refObject.Type() == ValType.RecordList && ((RecordListValue)refObject).Count > 0)
                       {
                         result2 = ((RecordListValue)refObject)[0].ValueCopy();
                       }
@@ -4296,7 +4296,7 @@ namespace EvmeDex.Platform.Parser
                     return;
                   }
                 GetNextToken();
-                Expression(ValType.TYPE_NUMBER);
+                Expression(ValType.Number);
                 count++;
               }
             while (ContParsing() && _token == Token.TOK_COMMA);
@@ -4349,7 +4349,7 @@ namespace EvmeDex.Platform.Parser
             // TOK_LANGUAGE_ENU.
             if (destToken >= Token.TOK_LANGUAGE_ALB && destToken <= Token.TOK_LANGUAGE_ENU)
               {
-                rValType = ValType.TYPE_NUMBER;
+                rValType = ValType.Number;
                 GetNextToken();
               }
             else if (destToken == Token.TOK_COMPONENT)
@@ -4359,10 +4359,10 @@ namespace EvmeDex.Platform.Parser
                     SetError(I18N.KEYWORD_IN_COMPVAR_ONLY, GetTokenRange(), GetTokenText());
                     return;
                   }
-                if (_scriptComp != null && _scriptComp.CompType == CompType.CPT_COMPUTED)
+                if (_scriptComp != null && _scriptComp.CompType == CompType.compVarType)
                   {
                     rValType = _scriptComp.ValType;
-                    if (rValType == ValType.TYPE_NONE)
+                    if (rValType == ValType.None)
                       {
                         SetError(I18N.KEYWORD_IN_COMPVAR_WITH_RESULTTYPE_ONLY, GetTokenRange(), GetTokenText());
                         return;
@@ -4381,7 +4381,7 @@ namespace EvmeDex.Platform.Parser
                     SetError(I18N.KEYWORD_IN_DIALOG_ONLY, GetTokenRange(), GetTokenText());
                     return;
                   }
-                rValType = ValType.TYPE_TEXT;
+                rValType = ValType.Text;
                 GetNextToken();
               }
             else
@@ -4409,33 +4409,33 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    Component comp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.CMM_MC_OR_TABLE_VARIABLE | CompMask.CMM_DIALOG_VAR);
+                    Component comp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.CMM_MC_OR_TABLE_VARIABLE | CompMask.M_VARIABLE_LIST);
                     if (comp != null)
                       {
                         rValType = comp.ValType;
-                        if (UseStrictErrorChecking() && comp.CompType != CompType.CPT_COMPUTED && rValType == ValType.TYPE_UNSPECIFIED)
+                        if (UseStrictErrorChecking() && comp.CompType != CompType.compVarType && rValType == ValType.Undefined)
                           {
                             SetError(I18N.UNDEFINED_LVALUE_TYPE, GetTokenRange());
                             return;
                           }
-                        if (UseStrictErrorChecking() && comp.CompType != CompType.CPT_COMPUTED && rValType == ValType.TYPE_NONE)
+                        if (UseStrictErrorChecking() && comp.CompType != CompType.compVarType && rValType == ValType.None)
                           {
                             SetError(I18N.WRONG_LVALUE_TYPE, GetTokenRange(), Value.ValueName(rValType));
                             return;
                           }
-                        if (comp.CompType == CompType.CPT_RECORD)
+                        if (comp.CompType == CompType.recordVarType)
                           {
                             tempRecord = (RecordVariable)comp;
                           }
-                        else if (comp.CompType == CompType.CPT_TABLE)
+                        else if (comp.CompType == CompType.tableVarType)
                           {
                             tempTable = (TableVariable)comp;
                           }
-                        else if (comp.CompType == CompType.CPT_SS_MULTI_CHOICE && rValType == ValType.TYPE_RECORD)
+                        else if (comp.CompType == CompType.singleSelectVarType && rValType == ValType.Record)
                           {
                             tempSingleSelect = (SingleSelectVariable)comp;
                           }
-                        else if (comp.CompType == CompType.CPT_MS_MULTI_CHOICE && rValType == ValType.TYPE_RECORD_LIST)
+                        else if (comp.CompType == CompType.multiSelectVarType && rValType == ValType.RecordList)
                           {
                             tempMultiSelect = (MultiSelectVariable)comp;
                           }
@@ -4453,9 +4453,9 @@ namespace EvmeDex.Platform.Parser
                     // targets are allowed.
                     if (_token == Token.TOK_COLUMN || (_token >= Token.TOK_COLUMN_LOCAL && _token <= Token.TOK_COLUMN_TABLE))
                       {
-                        if (comp != null && (comp.CompType == CompType.CPT_RECORD || comp.CompType == CompType.CPT_TABLE || comp.CompType == CompType.CPT_SS_MULTI_CHOICE || comp.CompType == CompType.CPT_MS_MULTI_CHOICE))
+                        if (comp != null && (comp.CompType == CompType.recordVarType || comp.CompType == CompType.tableVarType || comp.CompType == CompType.singleSelectVarType || comp.CompType == CompType.multiSelectVarType))
                           {
-                            SetError(comp.CompType == CompType.CPT_RECORD ? I18N.RECORD_FIELD_NOT_SUPPORTED : I18N.COLUMN_NOT_SUPPORTED, GetTokenRange());
+                            SetError(comp.CompType == CompType.recordVarType ? I18N.RECORD_FIELD_NOT_SUPPORTED : I18N.COLUMN_NOT_SUPPORTED, GetTokenRange());
                           }
                       }
                   }
@@ -4474,15 +4474,15 @@ namespace EvmeDex.Platform.Parser
                   {
                     // Text and multiple-choice values may be assigned to each other in either
                     // direction.
-                    if (rValType == ValType.TYPE_MULTICHOICE && result.Type() == ValType.TYPE_TEXT)
+                    if (rValType == ValType.MultipleChoice && result.Type() == ValType.Text)
                       {
                         // OK
                       }
-                    else if (rValType == ValType.TYPE_TEXT && result.Type() == ValType.TYPE_MULTICHOICE)
+                    else if (rValType == ValType.Text && result.Type() == ValType.MultipleChoice)
                       {
                         // OK
                       }
-                    else if (rValType != ValType.TYPE_ANY && result.Type() != ValType.TYPE_UNANSWERED && result.Type() != rValType && (!Value.IsListType(rValType) || result.Type() != ValType.TYPE_LIST))
+                    else if (rValType != ValType.TYPE_ANY && result.Type() != ValType.Unanswered && result.Type() != rValType && (!Value.IsListType(rValType) || result.Type() != ValType.List))
                       {
                         SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(exprStartPos, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(rValType));
                       }
@@ -4494,19 +4494,19 @@ namespace EvmeDex.Platform.Parser
                     else
                       {
                         string msg;
-                        if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempRecord != null && result.Type() == ValType.TYPE_RECORD && !CParser.CanAssignRecordValue(tempRecord, (RecordValue)result, out msg))
+                        if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempRecord != null && result.Type() == ValType.Record && !CParser.CanAssignRecordValue(tempRecord, (RecordValue)result, out msg))
                           {
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
-                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempTable != null && result.Type() == ValType.TYPE_RECORD_LIST && !CParser.CanAssignRecordListValue(tempTable, (RecordListValue)result, out msg))
+                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempTable != null && result.Type() == ValType.RecordList && !CParser.CanAssignRecordListValue(tempTable, (RecordListValue)result, out msg))
                           {
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
-                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempSingleSelect != null && result.Type() == ValType.TYPE_RECORD && !CanAssignKeyRecordValue(tempSingleSelect, (RecordValue)result, out msg))
+                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempSingleSelect != null && result.Type() == ValType.Record && !CanAssignKeyRecordValue(tempSingleSelect, (RecordValue)result, out msg))
                           {
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
-                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempMultiSelect != null && result.Type() == ValType.TYPE_RECORD_LIST && !CanAssignKeyRecordListValue(tempMultiSelect, (RecordListValue)result, out msg))
+                        else if (UseStrictErrorChecking() && destToken == Token.TOK_NAME && tempMultiSelect != null && result.Type() == ValType.RecordList && !CanAssignKeyRecordListValue(tempMultiSelect, (RecordListValue)result, out msg))
                           {
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
@@ -4515,31 +4515,31 @@ namespace EvmeDex.Platform.Parser
                       {
                         ValType resultType = rValType;
                         ValType fromTypeValType = result.Type();
-                        if (fromTypeValType != ValType.TYPE_UNANSWERED && fromTypeValType != ValType.TYPE_TEXT && fromTypeValType != ValType.TYPE_NUMBER && fromTypeValType != ValType.TYPE_BOOLEAN && fromTypeValType != ValType.TYPE_DATE && fromTypeValType != ValType.TYPE_MULTICHOICE)
+                        if (fromTypeValType != ValType.Unanswered && fromTypeValType != ValType.Text && fromTypeValType != ValType.Number && fromTypeValType != ValType.TrueFalse && fromTypeValType != ValType.Date && fromTypeValType != ValType.MultipleChoice)
                           {
                             SetError(I18N.WRONG_TYPE, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                             return;
                           }
-                        if (fromTypeValType == ValType.TYPE_MULTICHOICE)
+                        if (fromTypeValType == ValType.MultipleChoice)
                           {
                             result = Value.MultipleChoiceToText((MultipleChoiceValue)result);
-                            fromTypeValType = ValType.TYPE_TEXT;
+                            fromTypeValType = ValType.Text;
                           }
-                        if (fromTypeValType != ValType.TYPE_UNANSWERED && fromTypeValType != resultType)
+                        if (fromTypeValType != ValType.Unanswered && fromTypeValType != resultType)
                           {
                             SetError(I18N.SCR_EXPECTING_OTHER_TYPE, new ScriptRange(exprStartPos, GetPrevTokenEnd()), Value.ValueName(fromTypeValType), Value.ValueName(resultType));
                             return;
                           }
 
                         // We got this far - assign result to this statement to _compVarResult
-                        if (_compVarType == ValType.TYPE_UNSPECIFIED || _compVarType == ValType.TYPE_UNANSWERED)
+                        if (_compVarType == ValType.Undefined || _compVarType == ValType.Unanswered)
                           {
                             _compVarResult = result;
                             _compVarType = fromTypeValType;
                           }
                         else
                           {
-                            if (fromTypeValType != ValType.TYPE_UNANSWERED && fromTypeValType != _compVarType)
+                            if (fromTypeValType != ValType.Unanswered && fromTypeValType != _compVarType)
                               {
                                 SetError(I18N.SCR_EXPECTING_OTHER_TYPE, new ScriptRange(exprStartPos, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(_compVarType));
                                 return;
@@ -4565,10 +4565,10 @@ namespace EvmeDex.Platform.Parser
             if (_scriptComp != null && _token == Token.TOK_NAME && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isParam, out index))
               {
                 ScanLocalRef(_scriptComp, isParam, index, _scanner);
-                if (_scriptComp.GetLocalType(isParam, index) != ValType.TYPE_NUMBER)
+                if (_scriptComp.GetLocalType(isParam, index) != ValType.Number)
                   {
                     string syntaxErrorText = BuildSyntaxErrorMsg(Token.TOK_VARIABLE, null);
-                    syntaxErrorText += GetCompExpectedText(CompMask.CMM_NUMBER_VARIABLE);
+                    syntaxErrorText += GetCompExpectedText(CompMask.M_NUMBER_VAR);
                     SetError(syntaxErrorText, GetTokenRange());
                   }
                 GetNextToken();
@@ -4580,7 +4580,7 @@ namespace EvmeDex.Platform.Parser
                 return;
               }
 
-            ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.CMM_NUMBER_VARIABLE);
+            ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.M_NUMBER_VAR);
             int incDecTokenEndPos = GetTokenEnd();
             GetNextToken();
             if (_token == Token.TOK_MANUAL_INDEX)

@@ -42,7 +42,7 @@ namespace EvmeDex.Platform.Parser
 
 			// Component types outside this mask are not translated, and the method returns null
 			// rather than a result.
-			if (!Component.Match(component, CompMask.ScriptComponent | CompMask.Variable | CompMask.Text | CompMask.DataType | CompMask.DataVar))
+			if (!Component.Match(component, CompMask.ScriptComponent | CompMask.M_ALL_VARIABLES | CompMask.M_TEXT_VAR | CompMask.DataType | CompMask.DataVar))
 				return null;
 
 			// Translate it to JS
@@ -279,7 +279,7 @@ namespace EvmeDex.Platform.Parser
 				// component. It is UNDEFINED when nothing of that name exists.
 				if (HasMissingCustomInterview(templateContext, out customInterview))
 				{
-					Token customInterviewToken = (templateContext.ComponentContext.FindComponent(customInterview, CompMask.Any) != null)
+					Token customInterviewToken = (templateContext.ComponentContext.FindComponent(customInterview, CompMask.M_ALL_COMPONENTS) != null)
 						? Token.VARIABLE : Token.UNDEFINED;
 
 					errorText = parser.BuildSyntaxErrorMsg(customInterviewToken, customInterview) + parser.GetCompExpectedText(CompMask.ScriptComponent);
@@ -366,17 +366,17 @@ namespace EvmeDex.Platform.Parser
 				}
 			}
 
-			else if (component.CompType == CompType.Table || component.CompType == CompType.DataTable || component.CompType == CompType.FixedTable)
+			else if (component.CompType == CompType.tableVarType || component.CompType == CompType.DataTable || component.CompType == CompType.fixedTableType)
 			{
 				var recordComp = component as IRecordComponent;
 
-				nameKind = (component.CompType == CompType.Table) ? NameKind.Field : NameKind.Column;
+				nameKind = (component.CompType == CompType.tableVarType) ? NameKind.Field : NameKind.Column;
 				for (count = recordComp.FieldsCount, iName = 0; iName < count; iName++)
 				{
 					names2.Add(new Tuple<string, NameKind, int>(recordComp.Fields[iName].Name, nameKind, iName));
 				}
 			}
-			else if (component.CompType == CompType.Multiple || component.CompType == CompType.List)
+			else if (component.CompType == CompType.Multiple || component.CompType == CompType.listVarType)
 			{
 				var variable = (SelectionVariable)component;
 
@@ -384,7 +384,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					// A fixed table used as the option source is checked recursively, with its
 					// location combined with the owner's so errors point into it.
-					var sourceComp = variable.FindChildComponent(variable.OptionSource, CompMask.OptionSource);
+					var sourceComp = variable.FindChildComponent(variable.OptionSource, CompMask.M_ALL_OPTION_SOURCES);
 					if (sourceComp is FixedTable)
 					{
 						var loc = EvmeDex.Platform.Components.Component.CombineLocation(component, location, sourceComp);

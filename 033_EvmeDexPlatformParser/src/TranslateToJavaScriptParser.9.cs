@@ -30,9 +30,9 @@ namespace EvmeDex.Platform.Parser {
 			if(_scriptComp != null && _token == Token.Unknown && InScriptParseContext() && _scriptComp.IsLocalName(this.GetTokenText(), out bfound, out index)) {
 				// someone asked for a local variable
 				ValType vt = _scriptComp.GetLocalType(bfound, index);
-				if(vt != ValType.Numeric) {
+				if(vt != ValType.Number) {
 					string sError = BuildSyntaxErrorMsg(Token.Variable, null);
-					sError += GetCompExpectedText(CompMask.Numeric);
+					sError += GetCompExpectedText(CompMask.M_NUMBER_VAR);
 					SetError(sError, GetTokenRange());
 					return;
 				}
@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.Parser {
 				return;
 			}				
 			
-			var = ParseVariableName(CompMask.Numeric);
+			var = ParseVariableName(CompMask.M_NUMBER_VAR);
 			if(var == null) {
 				return;
 			}
@@ -131,7 +131,7 @@ namespace EvmeDex.Platform.Parser {
 			if (varPath.Length > 1 && varPath[0] == '<' && varPath[varPath.Length - 1] == '>') {
 				//removeing <,>, and indirect reference symbols
 				varPath = varPath.Substring(1, varPath.Length - 2);
-				SetSyntaxError(GetCompExpectedText(CompMask.Text));
+				SetSyntaxError(GetCompExpectedText(CompMask.M_TEXT_VAR));
 				return;
 			}
 			// A bare name with no dot is treated as a variable whose text is inserted; a dotted
@@ -161,7 +161,7 @@ namespace EvmeDex.Platform.Parser {
 					if(rtbl != null) {
 						ProcessColumnReference(rtbl, this._optSrcCompLocation, varPath);
 					} else if(this._optSrcComp is Dialog) {
-						ProcessComponentReference(this.GetComponent(varPath, CompMask.AllVars | CompMask.Libraries | CompMask.Clauses));
+						ProcessComponentReference(this.GetComponent(varPath, CompMask.M_ALL_VARIABLES | CompMask.Libraries | CompMask.Clauses));
 					}
 					ValType vt = this.GetLocalType(this._optSrcComp, iIndex);
 					if(vt == ValType.Text || vt == ValType.Selection) {
@@ -176,9 +176,9 @@ namespace EvmeDex.Platform.Parser {
 						SetError(sError, GetTokenRange());
 					}
 				} else {
-					Variable var = ParseVariableName(CompMask.Written | CompMask.Computed | CompMask.Text);
+					Variable var = ParseVariableName(CompMask.Written | CompMask.M_COMPUTED_VAR | CompMask.M_TEXT_VAR);
 					if (var != null) {
-						if (var.CompType == CompType.Computed && var.ValType != ValType.Text) {
+						if (var.CompType == CompType.compVarType && var.ValType != ValType.Text) {
 							SetError(Resources.INS_NON_TEXT_COMPUTED_VARIABLE, GetTokenRange());
 						} else {
 							EmitVariableReference(var, true);
@@ -372,10 +372,10 @@ namespace EvmeDex.Platform.Parser {
 
 			ProcessComponentReference(variable);
 
-			if (variable.CompType == CompType.Clause) {
+			if (variable.CompType == CompType.clauseVarType) {
 				SetError(Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Resources.CLAUSES_AND_LIBRARIES);
 			} else {
-				if (variable.CompType == CompType.Computed) {
+				if (variable.CompType == CompType.compVarType) {
 					ComputedVariable cp = (ComputedVariable)variable;
 					if (cp.HasParameters()) {
 						// Computed variables with parameters are emitted as a function call with
@@ -389,9 +389,9 @@ namespace EvmeDex.Platform.Parser {
 				} else {
 					// Unknown and table value types are reported, but emission continues so
 					// further errors can still be found.
-					if (valType == ValType.Unknown) {
+					if (valType == ValType.Undefined) {
 						SetError(Resources.UNDEFINED_VALUE_TYPE, GetTokenRange(), variable.Name);
-					} else if (valType == ValType.Table) {
+					} else if (valType == ValType.RecordList) {
 						SetError(Resources.WRONG_VALUE_TYPE, GetTokenRange(), variable.Name, Value.ValueName(valType));
 					}
 					int varEnd = GetTokenEnd();
@@ -418,7 +418,7 @@ namespace EvmeDex.Platform.Parser {
 					}
 					_invStrm.Append(")");
 					if (_token == Token.Dot || (Token.FirstFieldOp <= _token && _token <= Token.LastFieldOp)) {
-						if (variable.CompType == CompType.Table || variable.CompType == CompType.WrittenTable) {
+						if (variable.CompType == CompType.tableVarType || variable.CompType == CompType.WrittenTable) {
 							// Rewraps the already emitted GV/GVU call so the record field is read
 							// from its result, e.g. $.GV("T") becomes $.GFV($.GV("T"),"field");
 							// syllPos must be taken before "$." is appended or the wrapper lands
@@ -458,13 +458,13 @@ namespace EvmeDex.Platform.Parser {
 					}
 					// A table or selection whose field read yields an array gets a value built
 					// from the variable itself rather than a plain dummy of that type.
-					if (variable.CompType == CompType.Table && valType == ValType.NumberArray) {
+					if (variable.CompType == CompType.tableVarType && valType == ValType.NumberList) {
 						vtype = DummyValue(variable);
-					} else if (variable.CompType == CompType.WrittenTable && valType == ValType.TextArray) {
+					} else if (variable.CompType == CompType.WrittenTable && valType == ValType.TextList) {
 						vtype = DummyValue(variable);
-					} else if (variable.CompType == CompType.Selection && valType == ValType.NumberArray) {
+					} else if (variable.CompType == CompType.Selection && valType == ValType.NumberList) {
 						vtype = DummyValue(variable);
-					} else if (variable.CompType == CompType.WrittenSelection && valType == ValType.TextArray) {
+					} else if (variable.CompType == CompType.WrittenSelection && valType == ValType.TextList) {
 						vtype = DummyValue(variable);
 					} else {
 						vtype = Value.DummyValue(valType);
@@ -482,7 +482,7 @@ namespace EvmeDex.Platform.Parser {
 		private ValType EmitExpression(ValType expectedValType) {
 			Value expr = Expression(expectedValType);
 			if (expr == null) {
-				return ValType.Unknown;
+				return ValType.Undefined;
 			}
 			return expr.Type();
 		}
@@ -501,7 +501,7 @@ namespace EvmeDex.Platform.Parser {
 				if (indexDim > 0) {
 					_invStrm.Append(",");
 				}
-				if (EmitExpression(ValType.Numeric) != ValType.Numeric) {
+				if (EmitExpression(ValType.Number) != ValType.Number) {
 					return false;
 				}
 				if (_token == Token.Comma) {
@@ -530,13 +530,13 @@ namespace EvmeDex.Platform.Parser {
 		/// <param name="fieldType">The type of the fieldId.</param>
 		/// <returns><b>true</b> if the field name was emitted; <b>false</b> otherwise.</returns>
 		private bool EmitRecordFieldName(Variable variable, out ValType fieldType) {
-			fieldType = ValType.Unknown;
+			fieldType = ValType.Undefined;
 			int fieldId;
 			String fieldName;
 			if (_token == Token.Dot) {
 				GetNextToken(true);
 				if (_token != Token.Unknown && _token != Token.Variable) {
-					SetSyntaxError(variable.CompType == CompType.Table ? Resources.DA_EXPECT_RECORD_FIELD_NAME : Resources.DA_EXPECT_COLUMN_NAME);
+					SetSyntaxError(variable.CompType == CompType.tableVarType ? Resources.DA_EXPECT_RECORD_FIELD_NAME : Resources.DA_EXPECT_COLUMN_NAME);
 					return false;
 				}
 				fieldName = GetTokenText();
@@ -554,7 +554,7 @@ namespace EvmeDex.Platform.Parser {
 					IOptionSourceComponent srcComponent = selVar.FindChildComponent(selVar.OptionSource, CompMask.Private) as IOptionSourceComponent;
 					Component[] srcLocation = null;
 					if (srcComponent == null) {
-						srcComponent = GetComponent(selVar.OptionSource, CompMask.AllComputed | CompMask.Table | CompMask.WrittenTable) as IOptionSourceComponent;
+						srcComponent = GetComponent(selVar.OptionSource, CompMask.AllComputed | CompMask.M_TABLE_VAR | CompMask.WrittenTable) as IOptionSourceComponent;
 					} else {
 						srcLocation = Component.CombineLocation(selVar, null, srcComponent as Component);
 					}
@@ -569,7 +569,7 @@ namespace EvmeDex.Platform.Parser {
 							if(rtbl != null) {
 								ProcessColumnReference(rtbl, srcLocation, fieldName);
 							} else if(srcComponent is Dialog) {
-								ProcessComponentReference(GetComponent(fieldName, CompMask.AllVars | CompMask.Libraries | CompMask.Clauses));
+								ProcessComponentReference(GetComponent(fieldName, CompMask.M_ALL_VARIABLES | CompMask.Libraries | CompMask.Clauses));
 							}
 							fieldType = GetLocalType(srcComponent, fieldId);
 							if (!Value.IsValidColumnType(fieldType)) {
@@ -579,7 +579,7 @@ namespace EvmeDex.Platform.Parser {
 							if (variable.CompType == CompType.WrittenSelection) {
 								// For a written selection the column's item type becomes its list
 								// type; a non-list type, or None, gives Unknown.
-								fieldType = Value.IsListItemType(fieldType) && fieldType != ValType.None ? Value.GetListType(fieldType) : ValType.Unknown;
+								fieldType = Value.IsListItemType(fieldType) && fieldType != ValType.None ? Value.GetListType(fieldType) : ValType.Undefined;
 							}
 						} else {
 							SetError(Resources.DA_COLUMN_NOT_FOUND, GetTokenRange(), fieldName);
@@ -587,7 +587,7 @@ namespace EvmeDex.Platform.Parser {
 						}
 					}
 				}
-			} else if (variable.CompType == CompType.Table || variable.CompType == CompType.WrittenTable) {
+			} else if (variable.CompType == CompType.tableVarType || variable.CompType == CompType.WrittenTable) {
 				IRecordComponent table = (IRecordComponent)variable;
 				Component[] tblLocation = null;
 				if (table.IsLocalName(fieldName, out fieldId)) {
@@ -596,10 +596,10 @@ namespace EvmeDex.Platform.Parser {
 					if (variable.CompType == CompType.WrittenTable) {
 						// For a written table the field is read as a list of the column's item
 						// type; a non-list type, or None, gives Unknown.
-						fieldType = Value.IsListItemType(fieldType) && fieldType != ValType.None ? Value.GetListType(fieldType) : ValType.Unknown;
+						fieldType = Value.IsListItemType(fieldType) && fieldType != ValType.None ? Value.GetListType(fieldType) : ValType.Undefined;
 					}
 				} else {
-					SetError(variable.CompType == CompType.Table ? Resources.DA_RECORD_FIELD_NOT_FOUND : Resources.DA_COLUMN_NOT_FOUND, GetTokenRange(), fieldName);
+					SetError(variable.CompType == CompType.tableVarType ? Resources.DA_RECORD_FIELD_NOT_FOUND : Resources.DA_COLUMN_NOT_FOUND, GetTokenRange(), fieldName);
 					return false;
 				}
 			}

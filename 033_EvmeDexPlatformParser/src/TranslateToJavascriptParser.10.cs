@@ -69,7 +69,7 @@ namespace EvmeDex.Platform.Parser {
 					if (_token == Utility.Token.KW_RESULT) {
 						if (!ParsingCompVarScript()) {
 							SetError(ParserResourceStrings.KEYWORD_IN_COMPVAR_ONLY, GetTokenRange(), GetTokenText());
-						} else if (_scriptComp != null && _scriptComp.CompType == CompType.COMPVAR && _scriptComp.ValType == ValType.NONE) {
+						} else if (_scriptComp != null && _scriptComp.CompType == CompType.compVarType && _scriptComp.ValType == ValType.None) {
 							SetError(ParserResourceStrings.KEYWORD_IN_COMPVAR_WITH_RESULTTYPE_ONLY, GetTokenRange(), GetTokenText());
 						} else if (paramDef.AllowLocals()) {
 							_invStrm.Append(Result);
@@ -126,7 +126,7 @@ namespace EvmeDex.Platform.Parser {
 								if (rec != null) {
 									ProcessColumnReference(rec, _optSrcCompLocation, GetTokenText());
 								} else if (_optSrcComp is Dialog) {
-									ProcessComponentReference(GetComponent(GetTokenText(), CompMask.All));
+									ProcessComponentReference(GetComponent(GetTokenText(), CompMask.M_ALL_COMPONENTS));
 								}
 
 								// verify that the local variable matches the expected variable type
@@ -170,10 +170,10 @@ namespace EvmeDex.Platform.Parser {
 
 									// COMPVAR is exempt, since its value type may legitimately be
 									// unset or parameter-based.
-									if (var.CompType != CompType.COMPVAR && valType == ValType.BASED_ON_PARAM) {
+									if (var.CompType != CompType.compVarType && valType == ValType.BASED_ON_PARAM) {
 										SetError(ParserResourceStrings.UNDEFINED_VALUE_TYPE, GetTokenRange(), var.Name);
 										success = false;
-									} else if (var.CompType != CompType.COMPVAR && valType == ValType.NONE) {
+									} else if (var.CompType != CompType.compVarType && valType == ValType.None) {
 										SetError(ParserResourceStrings.WRONG_VALUE_TYPE, GetTokenRange(), var.Name, Value.ValueName(valType));
 										success = false;
 									}
@@ -200,7 +200,7 @@ namespace EvmeDex.Platform.Parser {
 
 									// check for /FieldName
 									if ((_token == Utility.Token.SLASH || (Utility.Token.PARAM_ALIAS <= _token && _token <= Utility.Token.PARAM_BUTTONHELPTEXT))) {
-										if (paramDef.AllowRecordFields() && (var.CompType == CompType.RECORD || var.CompType == CompType.TABLE || var.CompType == CompType.STRING_LIST || var.CompType == CompType.NUMBER_LIST)) {
+										if (paramDef.AllowRecordFields() && (var.CompType == CompType.recordVarType || var.CompType == CompType.tableVarType || var.CompType == CompType.STRING_LIST || var.CompType == CompType.NUMBER_LIST)) {
 											_invStrm.Append(",");
 
 											if (!EmitRecordFieldName(var, out valType)) {
@@ -211,7 +211,7 @@ namespace EvmeDex.Platform.Parser {
 											// longer applies.
 											dummyResult = null;
 										} else {
-											SetError((var.CompType == CompType.RECORD) ? ParserResourceStrings.RECORD_FIELD_NOT_SUPPORTED : ParserResourceStrings.COLUMN_NOT_SUPPORTED, GetTokenRange());
+											SetError((var.CompType == CompType.recordVarType) ? ParserResourceStrings.RECORD_FIELD_NOT_SUPPORTED : ParserResourceStrings.COLUMN_NOT_SUPPORTED, GetTokenRange());
 											success = false;
 										}
 									}
@@ -242,13 +242,13 @@ namespace EvmeDex.Platform.Parser {
 					if (_token == Utility.Token.R_PAREN && paramDef.IsOptional()) {
 						if (!firstParam) _invStrm.Append(",");
 						switch (paramTypes[i]) {
-							case ValType.NUMERIC:
+							case ValType.Number:
 								_invStrm.Append(Util.EscapeIllegalChars(paramDef.GetDefValue(paramTypes[i]), "<BR>", "<BR>", "\\'", true, "\\\""));
 								break;
-							case ValType.STRING:
+							case ValType.Text:
 								_invStrm.Append("\"", TranslationParser.EscapeControlCharacters(paramDef.GetDefValue(paramTypes[i])), "\"");
 								break;
-							case ValType.DATE:
+							case ValType.Date:
 								DateTime? date = Util.StrToDate(paramDef.GetDefValue(paramTypes[i]), DateTime.Now);
 								// JavaScript Date months are zero-based, so month 3 in the default
 								// value is emitted as 2.
@@ -257,11 +257,11 @@ namespace EvmeDex.Platform.Parser {
 									date.Value.Month - 1,
 									date.Value.Day));
 								break;
-							case ValType.TRUE_FALSE:
+							case ValType.TrueFalse:
 								bool val = Util.StrToBool(paramDef.GetDefValue(paramTypes[i]), false);
 								_invStrm.Append(val);
 								break;
-							case ValType.TEXT:
+							case ValType.Text:
 								_invStrm.Append("\"", Util.EscapeIllegalChars(paramDef.GetDefValue(paramTypes[i]), "<BR>", "<BR>", "\\'", true, "\\\""), "\"");
 								break;
 							default:
@@ -272,21 +272,21 @@ namespace EvmeDex.Platform.Parser {
 
 						// List parameters are parsed with no fixed type so that any expression is
 						// accepted. The list-specific checks below then decide what is allowed.
-						ValType UseValType = paramTypes[i] == ValType.STRING_LIST || paramTypes[i] == ValType.NUMERIC_LIST ? ValType.BASED_ON_PARAM : paramTypes[i];
+						ValType UseValType = paramTypes[i] == ValType.TextList || paramTypes[i] == ValType.NumberList ? ValType.BASED_ON_PARAM : paramTypes[i];
 						Value v = Expression(UseValType);
 						if (v == null) {
 							success = false;
 						} else {
 							// more type checking for lists
-							if (paramTypes[i] == ValType.STRING_LIST) {
+							if (paramTypes[i] == ValType.TextList) {
 								// For string lists, an undefined type, TEXT or any list type is
 								// accepted here. When this is the second argument, it must also
 								// match the first argument's list type.
-								if (v.Type() != ValType.UNDEFINED && v.Type() != ValType.TEXT && !Value.IsListType(v.Type())) {
-									SetError(ParserResourceStrings.WRONG_EXPR_TYPE1, ScriptRange.Create(start, GetPrevTokenEnd()), Value.ValueName(v.Type()), Value.ValueName(ValType.STRING_LIST));
+								if (v.Type() != ValType.Undefined && v.Type() != ValType.Text && !Value.IsListType(v.Type())) {
+									SetError(ParserResourceStrings.WRONG_EXPR_TYPE1, ScriptRange.Create(start, GetPrevTokenEnd()), Value.ValueName(v.Type()), Value.ValueName(ValType.TextList));
 									success = false;
-								} else if (v.Type() != ValType.UNDEFINED && i == 1 && paramTypes[0] != ValType.UNDEFINED && !CParser.ListTypesMatch(v.Type(), paramTypes[0])) {
-									SetError(ParserResourceStrings.WRONG_EXPR_TYPE1, ScriptRange.Create(start, GetPrevTokenEnd()), Value.ValueName(v.Type()), Value.ValueName(paramTypes[0] == ValType.ANY_LIST ? ValType.STRING_LIST : paramTypes[0]));
+								} else if (v.Type() != ValType.Undefined && i == 1 && paramTypes[0] != ValType.Undefined && !CParser.ListTypesMatch(v.Type(), paramTypes[0])) {
+									SetError(ParserResourceStrings.WRONG_EXPR_TYPE1, ScriptRange.Create(start, GetPrevTokenEnd()), Value.ValueName(v.Type()), Value.ValueName(paramTypes[0] == ValType.UntypedList ? ValType.TextList : paramTypes[0]));
 									success = false;
 								}
 								// Records the actual expression type rather than the declared one.
@@ -294,16 +294,16 @@ namespace EvmeDex.Platform.Parser {
 								paramTypes[i] = v.Type();
 
 								// call the list variant of the function
-								if (i == 1 && paramTypes[0] != ValType.TEXT && paramTypes[1] != ValType.TEXT) {
+								if (i == 1 && paramTypes[0] != ValType.Text && paramTypes[1] != ValType.Text) {
 									// Inserting at funcIndex puts "l" straight after the function
 									// name and before "(", so the list variant of the function is
 									// called. This happens only once the second argument is known
 									// and neither of the first two is TEXT.
 									_invStrm.Insert(funcIndex, "l");
 								}
-							} else if (paramTypes[i] == ValType.NUMERIC_LIST) {
+							} else if (paramTypes[i] == ValType.NumberList) {
 								if (!Value.IsFormattableType(v.Type())) {
-									SetError(ParserResourceStrings.WRONG_EXPR_TYPE1, ScriptRange.Create(start, GetPrevTokenEnd()), Value.ValueName(v.Type()), Value.ValueName(ValType.NUMERIC_LIST));
+									SetError(ParserResourceStrings.WRONG_EXPR_TYPE1, ScriptRange.Create(start, GetPrevTokenEnd()), Value.ValueName(v.Type()), Value.ValueName(ValType.NumberList));
 									success = false;
 								}
 								paramTypes[i] = v.Type();
@@ -361,12 +361,12 @@ namespace EvmeDex.Platform.Parser {
 					// A record result taken from a component-typed parameter is a copy of the
 					// dummy's first row. This needs at least one row; otherwise a plain dummy of
 					// resType is used.
-					if (dummyResult != null && basedOnParamType == ValType.BASED_ON_COMPONENT && resType == ValType.RECORD && dummyResult.Type() == ValType.BASED_ON_COMPONENT && ((RecordListValue)dummyResult).Count > 0) {
+					if (dummyResult != null && basedOnParamType == ValType.BASED_ON_COMPONENT && resType == ValType.Record && dummyResult.Type() == ValType.BASED_ON_COMPONENT && ((RecordListValue)dummyResult).Count > 0) {
 						retVal = ((RecordListValue)dummyResult)[0].ValueCopy();
 					} else {
 						retVal = Value.DummyValue(resType);
 					}
-				} else if (funcDef.GetResType() == ValType.STRING_LIST) {			// based on val params list
+				} else if (funcDef.GetResType() == ValType.TextList) {			// based on val params list
 					retVal = Value.DummyValue(funcDef.GetResTypeBasedOnValParamTypes(paramTypes));
 				} else {
 					retVal = Value.DummyValue(funcDef.GetResType());
@@ -402,31 +402,31 @@ namespace EvmeDex.Platform.Parser {
 		/// </summary>
 		string HDToJSCompCode(Component comp) {
 			switch (comp.CompType) {
-				case CompType.TEXT: return "VTX";
-				case CompType.NUMBER: return "VNU";
-				case CompType.DATE: return "VDA";
-				case CompType.TRUE_FALSE: return "VTF";
-				case CompType.MULTIPLE_CHOICE: return "VMC";
+				case CompType.textVarType: return "VTX";
+				case CompType.numberVarType: return "VNU";
+				case CompType.dateVarType: return "VDA";
+				case CompType.trueFalseVarType: return "VTF";
+				case CompType.multChoiceVarType: return "VMC";
 				case CompType.STRING_LIST: return "VSE";
 				case CompType.NUMBER_LIST: return "VMS";
-				case CompType.COMPVAR: return "VCO";
+				case CompType.compVarType: return "VCO";
 				
-				case CompType.RECORD: return "VRE";
-				case CompType.TABLE: return "VTB";
+				case CompType.recordVarType: return "VRE";
+				case CompType.tableVarType: return "VTB";
 
 				case CompType.EVALUATION: return "VIM";
 
-				case CompType.DIALOG_ELEMENT:
+				case CompType.staticTextType:
 					switch (((Components.DialogElements.DialogElement)comp).Type) {
-						case DialogItemType.Text:									return "LTX";
-						case DialogItemType.Picture:							return "LHD";
-						case DialogItemType.MultipleChoice:
+						case DialogItemType.TextVariable:									return "LTX";
+						case DialogItemType.ImageVariable:							return "LHD";
+						case DialogItemType.MultipleChoiceVariable:
 						// Multiple-choice and push-button items share one code.
-						case DialogItemType.PushButton:						return "LVS";
+						case DialogItemType.ScriptLinkDialogElement:						return "LVS";
 						case DialogItemType.MarkedList:						return "LSL";
 						case DialogItemType.EditableNumeric:			return "LIE";
 						case DialogItemType.NumericList:					return "LWL";
-						case DialogItemType.MultipleSelection:		return "LIM";
+						case DialogItemType.MultiSelectVariable:		return "LIM";
 						default:
 							return string.Empty;
 					}
@@ -456,9 +456,9 @@ namespace EvmeDex.Platform.Parser {
 
 			switch (valType) {
 
-				case ValType.NUMERIC: return "nu";
-				case ValType.DATE: return "da";
-				case ValType.TRUE_FALSE: return "tf";
+				case ValType.Number: return "nu";
+				case ValType.Date: return "da";
+				case ValType.TrueFalse: return "tf";
 				default: return "tx";
 
 			}

@@ -28,7 +28,7 @@ namespace EvmeDex.Platform.Parser
 			String localName = string.Empty;
 			String varExpr = string.Empty;
 			String fieldExpr = string.Empty;
-			ValType altValType = ValType.Unknown;
+			ValType altValType = ValType.Undefined;
 			Value altExpr = null;
 
 			bool altInScript;
@@ -84,7 +84,7 @@ namespace EvmeDex.Platform.Parser
 					mergeVar = ParseVariableName(CompMask.NAMED);
 					if (mergeVar != null) {
 						ProcessComponentReference(mergeVar);
-						if (mergeVar.CompType == CompType.Clause) {
+						if (mergeVar.CompType == CompType.clauseVarType) {
 							SetError(Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Resources.CLAUSES_AND_LIBRARIES);
 						}
 						else {
@@ -95,22 +95,22 @@ namespace EvmeDex.Platform.Parser
 
 							// Computed variables can be either scalar or list types (with upper limits). Non-
 							// computed variables are constrained to scalar. 
-							if (mergeVar.CompType != CompType.Computed && (altValType == ValType.Unknown)) {
+							if (mergeVar.CompType != CompType.compVarType && (altValType == ValType.Undefined)) {
 								SetError(Resources.UNDEFINED_VALUE_TYPE,
 									r,
 									mergeVar.Name);
 							}
-							else if (mergeVar.CompType != CompType.Computed && (altValType == ValType.List)) {
+							else if (mergeVar.CompType != CompType.compVarType && (altValType == ValType.List)) {
 								SetError(Resources.WRONG_VALUE_TYPE,
 									r,
 									mergeVar.Name, Value.ValueName(altValType));
 							}
-							else if (mergeVar.CompType == CompType.Picture && IsParsingComponentText()) {
+							else if (mergeVar.CompType == CompType.imageVarType && IsParsingComponentText()) {
 								SetError(Resources.CANNOT_MERGE_IMAGE_VAR,
 									r,
 									mergeVar.Name);
 							}
-							else if (mergeVar.CompType == CompType.Picture && _formProc != null
+							else if (mergeVar.CompType == CompType.imageVarType && _formProc != null
 									&& _formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.TEXTONLY) {
 								SetError(Resources.CANNOT_MERGE_IMAGE_VAR,
 									r,
@@ -123,7 +123,7 @@ namespace EvmeDex.Platform.Parser
 							// An index counts only when the bracket sits on the same text line as
 							// the variable name. Computed variables never take a manual index
 							// here.
-							if (mergeVar.CompType != CompType.Computed && _token == Token.LBRACKET
+							if (mergeVar.CompType != CompType.compVarType && _token == Token.LBRACKET
 									&& IsOnSameTextLine(r.EndPos, GetTokenStart())) {
 								// Yes, at this point, indexed list variables are fundamentally
 								// different from indexed record variables. This is because record
@@ -146,8 +146,8 @@ namespace EvmeDex.Platform.Parser
 
 							if (_token == Token.PERIOD
 									|| (Token.FIRST_COLUMN_KEYWORD <= _token && _token <= Token.LAST_COLUMN_KEYWORD)) {
-								if (mergeVar.CompType == CompType.Record		
-										|| mergeVar.CompType == CompType.Table
+								if (mergeVar.CompType == CompType.recordVarType		
+										|| mergeVar.CompType == CompType.tableVarType
 										|| mergeVar.CompType == CompType.RecordList
 										|| mergeVar.CompType == CompType.TableList) {
 									// mergeVar is list of records/tables or a (currently loaded) record/table.
@@ -169,12 +169,12 @@ namespace EvmeDex.Platform.Parser
 								// Make sure we are not merging a record or list variable.
 								// (Technically, we can't merge a list of anything, not just records.)
 								if (altValType == ValType.Record) {
-									SetError(mergeVar.CompType == CompType.Record ?
+									SetError(mergeVar.CompType == CompType.recordVarType ?
 										Resources.CANNOT_MERGE_RECORD_VARIABLE
 											: Resources.CANNOT_MERGE_RECORD_VALUE, r);
 								}
-								else if (altValType == ValType.Table) {
-									SetError(mergeVar.CompType == CompType.Table ?
+								else if (altValType == ValType.RecordList) {
+									SetError(mergeVar.CompType == CompType.tableVarType ?
 										Resources.CANNOT_MERGE_TABLE_VARIABLE
 											: Resources.CANNOT_MERGE_RECORD_LIST_VALUE, r);
 								}
@@ -217,13 +217,13 @@ namespace EvmeDex.Platform.Parser
 				// If no merge var has been parsed and found, parse an expression to merge.
 				if (altExpr == null) {
 					int listPos = GetTokenStart();
-					altExpr = Expression(ValType.Unknown);
+					altExpr = Expression(ValType.Undefined);
 					if (altExpr != null && altExpr.Type() == ValType.Record) {
 						SetError(Resources.CANNOT_MERGE_RECORD_VALUE,
 							ScriptRange.Create(listPos, GetPrevTokenEnd()));
 						altExpr = null;
 					}
-					if (altExpr != null && altExpr.Type() == ValType.Table) {
+					if (altExpr != null && altExpr.Type() == ValType.RecordList) {
 						SetError(Resources.CANNOT_MERGE_RECORD_LIST_VALUE,
 							ScriptRange.Create(listPos, GetPrevTokenEnd()));
 						altExpr = null;
@@ -283,8 +283,8 @@ namespace EvmeDex.Platform.Parser
 
 						// Parse format string if there is one.
 						if (!ParseFormat(altExpr.Type() != ValType.None ? altExpr.Type()
-								: (mergeVar == null || mergeVar.CompType == CompType.Record
-								|| mergeVar.CompType == CompType.Table) ? altValType : mergeVar.ValType,
+								: (mergeVar == null || mergeVar.CompType == CompType.recordVarType
+								|| mergeVar.CompType == CompType.tableVarType) ? altValType : mergeVar.ValType,
 								formatStringTable, out hasFormat)) {
 							// A format error ends the field without emitting anything.
 							return;
@@ -305,7 +305,7 @@ namespace EvmeDex.Platform.Parser
 
 						case ValType.Text:
 							if (useFormatComponents) {
-								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.TEXTFMT));
+								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.M_TEXT_FORMAT));
 							}
 							break;
 
@@ -334,7 +334,7 @@ namespace EvmeDex.Platform.Parser
 
 						case ValType.List:
 							if (useFormatComponents) {
-								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.TEXTFMT));
+								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.M_TEXT_FORMAT));
 							}
 							break;
 						}
@@ -382,7 +382,7 @@ namespace EvmeDex.Platform.Parser
 							// branch that emits one also emits the other.
 							_invStrm.Append("$.PsU();", NEWL());
 
-							if (mergeVar.CompType == CompType.Computed) {
+							if (mergeVar.CompType == CompType.compVarType) {
 								ComputedVariable computedVar = (ComputedVariable)mergeVar;
 
 								_invStrm.Append("sb.push($.FmV(");
@@ -404,7 +404,7 @@ namespace EvmeDex.Platform.Parser
 									// For a single record or table, the field is read from the
 									// current value with $.GFV. For lists, $.GAF takes the
 									// variable name and is applied across the elements.
-									if (mergeVar.CompType == CompType.Record || mergeVar.CompType == CompType.Table) {
+									if (mergeVar.CompType == CompType.recordVarType || mergeVar.CompType == CompType.tableVarType) {
 										_invStrm.Append("$.GFV(");
 									}
 									else {
@@ -442,7 +442,7 @@ namespace EvmeDex.Platform.Parser
 							|| !string.IsNullOrEmpty(fieldExpr) && mergeVar is SelectionVariable) {
 							bool isArrayMerge = !string.IsNullOrEmpty(fieldExpr) && mergeVar is SelectionVariable;
 
-							if (mergeVar.CompType == CompType.Computed) {
+							if (mergeVar.CompType == CompType.compVarType) {
 								#region OPTIMIZING_COMPUTED
 
 								ComputedVariable computedVar = (ComputedVariable)mergeVar;
@@ -570,13 +570,13 @@ namespace EvmeDex.Platform.Parser
 						resultBool = ((ITextFormProc)_formProc).IsValidFileInsertPos(null,
 							INSERT_FILE_OPTIONS.PICTURE, out resultString);
 
-						if (v.CompType == CompType.Picture && !resultBool) {
+						if (v.CompType == CompType.imageVarType && !resultBool) {
 							SetError(Resources.CANNOT_MERGE_IMAGE_VAR_IN_NON_PICTURE_FIELD,
 								NO_SCANNER_POS,
 								Component.CompTypeNameFull(v.CompType), v.Name);
 							return;
 						}
-						else if (v.CompType != CompType.Picture && resultBool) {
+						else if (v.CompType != CompType.imageVarType && resultBool) {
 							SetError(Resources.CANNOT_MERGE_NON_IMAGE_VAR_IN_PICTURE_FIELD,
 								NO_SCANNER_POS,
 								Component.CompTypeNameFull(v.CompType), v.Name);
@@ -593,7 +593,7 @@ namespace EvmeDex.Platform.Parser
 					else {
 						// containsComputed reflects only the last variable that was already
 						// defined.
-						containsComputed = (v.CompType == CompType.Computed);
+						containsComputed = (v.CompType == CompType.compVarType);
 						compiledMergeVarCount++;
 					}
 				}
@@ -842,12 +842,12 @@ namespace EvmeDex.Platform.Parser
 				}
 
 				if (!string.IsNullOrEmpty(escName)) {
-					ProcessComponentReference(GetComponent(escName, CompMask.ANY));
+					ProcessComponentReference(GetComponent(escName, CompMask.M_ALL_COMPONENTS));
 				}
 
 				if (foundAny && nameIsComponent) {
 					if (nameKind == NameKind.ScriptName) {
-						ProcessComponentReference(GetComponent(GetTokenText(), CompMask.ANY_VAR));
+						ProcessComponentReference(GetComponent(GetTokenText(), CompMask.M_ALL_VARIABLES));
 					}
 					else if (recordComp != null) {
 						if (nameKind != NameKind.ColumnName && nameKind != NameKind.ColumnRef) {

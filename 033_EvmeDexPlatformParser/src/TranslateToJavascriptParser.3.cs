@@ -87,7 +87,7 @@ namespace EvmeDex.Platform.Parser
 			_invStrm = curInvStrm;
 
 			//Enforce a result type for computed variables other than text lists
-			if (ContParsing() && needResult && _compVarType == ValType.Unknown)
+			if (ContParsing() && needResult && _compVarType == ValType.Undefined)
 			{
 				SetError(Resources.DA_EOF_EXPECT_RESULT_TYPE,
 					ScriptRange.Create(script.Length));
@@ -149,7 +149,7 @@ namespace EvmeDex.Platform.Parser
 			_invStrm.Append("var ", GetJSLocalIdent(ValType.Text), "=");
 			int exprStart = GetTokenStart();
 
-			Value val = Expression(ValType.Unknown);
+			Value val = Expression(ValType.Undefined);
 			// On an expression error the function wrapper is left unclosed; no more output is
 			// produced for this statement.
 			if (val == null)
@@ -170,8 +170,8 @@ namespace EvmeDex.Platform.Parser
 			// The target mask follows the value type: text may be added to text variables, record
 			// values to record lists, and anything else to text lists.
 			CompMask mask =
-				(val.Type() == ValType.Text) ? CompMask.Text :
-				(val.Type() == ValType.RecordValue) ? CompMask.RecordList :
+				(val.Type() == ValType.Text) ? CompMask.M_TEXT_VAR :
+				(val.Type() == ValType.Record) ? CompMask.RecordList :
 				CompMask.TextList;
 
 			GetNextToken(true);
@@ -201,19 +201,19 @@ namespace EvmeDex.Platform.Parser
 
 			ProcessComponentReference(v);
 
-            if (v.CompType == CompType.TableVariable)
+            if (v.CompType == CompType.tableVarType)
 			{
 				// Invalid values were already reported, so they pass here silently and do not
 				// produce a second error.
-				if (val.Type() != ValType.Invalid && val.Type() != ValType.RecordValue)
+				if (val.Type() != ValType.Undefined && val.Type() != ValType.Record)
 				{
 					SetError(Resources.WRONG_EXPR_TYPE1, range,
 						Value.ValueName(val.Type()),
-						Value.ValueName(ValType.RecordValue));
+						Value.ValueName(ValType.Record));
 					return;
 				}
                 string error;
-                if (val.Type() == ValType.RecordValue
+                if (val.Type() == ValType.Record
 					&& !CParser.CanAppendRecordValue(
 					ToTableVariable(v), ToRecordValue(val), out error))
 				{
@@ -221,9 +221,9 @@ namespace EvmeDex.Platform.Parser
 					return;
 				}
             }
-            else if (v.CompType == CompType.TextVariable)
+            else if (v.CompType == CompType.textVarType)
 			{
-				if (val.Type() != ValType.Invalid && val.Type() != ValType.Text)
+				if (val.Type() != ValType.Undefined && val.Type() != ValType.Text)
 				{
 					SetError(Resources.WRONG_EXPR_TYPE1, range,
 						Value.ValueName(val.Type()),
@@ -237,7 +237,7 @@ namespace EvmeDex.Platform.Parser
 			GetNextToken(true);
 			// A "[" only counts as a manual index when it is on the same text line as the table
 			// name; on a new line it is left for the next statement.
-			if (v.CompType == CompType.TableVariable &&
+			if (v.CompType == CompType.tableVarType &&
 				(Token)_token == Token.tLBRAK && IsOnSameTextLine(varEnd, GetTokenStart()))
 			{
 				_invStrm.Append(EscapeName(v), "\",");
@@ -303,7 +303,7 @@ namespace EvmeDex.Platform.Parser
 			_invStrm.Append("$.Clr(\"");
 			int varEnd = GetTokenEnd();
 			GetNextToken(true);
-			if (v.CompType == CompType.TableVariable &&
+			if (v.CompType == CompType.tableVarType &&
 				(Token)_token == Token.tLBRAK && IsOnSameTextLine(varEnd, GetTokenStart()))
 			{
 				_invStrm.Append(EscapeName(v), "\",");
@@ -381,7 +381,7 @@ namespace EvmeDex.Platform.Parser
 				ValType valValType = val.Type();
 				// Only the type is needed from here on.
 				val = null;
-				if (valValType == ValType.RecordValue)
+				if (valValType == ValType.Record)
 				{
 					SetError(Resources.WRONG_RECORD_VALUE,
 						ScriptRange.Create(exprStart, GetPrevTokenEnd()));
@@ -397,18 +397,18 @@ namespace EvmeDex.Platform.Parser
 				{
 					switch (valValType)
 					{
-						case ValType.Invalid:
+						case ValType.Undefined:
 						case ValType.Text:
 						case ValType.Number:
                         case ValType.Date:
-						case ValType.Logical:
+						case ValType.TrueFalse:
 						case ValType.LogicalCoded:
 							// Coded logical values are compared as text.
 							if (valValType == ValType.LogicalCoded)
 							{
 								valValType = ValType.Text;
 							}
-							if (valValType != ValType.Invalid && valValType != scriptValType)
+							if (valValType != ValType.Undefined && valValType != scriptValType)
 							{
 								SetError(Resources.SCR_EXPECTING_OTHER_TYPE,
 									ScriptRange.Create(exprStart, GetPrevTokenEnd()),
@@ -416,12 +416,12 @@ namespace EvmeDex.Platform.Parser
 									Value.ValueName(scriptValType));
 
 							}
-							else if (_compVarType == ValType.Unknown ||
-								_compVarType == ValType.Invalid)
+							else if (_compVarType == ValType.Undefined ||
+								_compVarType == ValType.Undefined)
 							{
 								_compVarType = valValType;
 							}
-							else if (valValType != ValType.Invalid && valValType != _compVarType)
+							else if (valValType != ValType.Undefined && valValType != _compVarType)
 							{
 								SetError(Resources.SCR_EXPECTING_OTHER_TYPE,
 									ScriptRange.Create(exprStart, GetPrevTokenEnd()),
@@ -469,8 +469,8 @@ namespace EvmeDex.Platform.Parser
 				_invStrm.Append(CondResult, "=");
 
 				GetNextToken(true);
-                ValType retVal = EmitExpression(ValType.Logical);
-				if (retVal != ValType.Logical && retVal != ValType.Invalid)
+                ValType retVal = EmitExpression(ValType.TrueFalse);
+				if (retVal != ValType.TrueFalse && retVal != ValType.Undefined)
 				{
 					// A wrong-typed condition stops emission here; the error has already been set
 					// by EmitExpression.
@@ -625,7 +625,7 @@ namespace EvmeDex.Platform.Parser
 								_invStrm.Append((modifier == ">") ? "A\"," : "D\",");
 								//HANDLE WITH WHERE field
 								ProcessComponentReference(GetComponent(fieldName,
-									CompMask.AnyField | CompMask.GridVariable | CompMask.TableVariable));
+									CompMask.AnyField | CompMask.GridVariable | CompMask.M_TABLE_VAR));
 							}
 						}
 						// Entry 3 is the filter name. It must be a logical component, a
@@ -636,7 +636,7 @@ namespace EvmeDex.Platform.Parser
 						if (!string.IsNullOrEmpty(filterComp))
 						{
 							Component comp = GetComponent(filterComp,
-								CompMask.Logical | CompMask.ComputedVariable | CompMask.GridFieldset);
+								CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.GridFieldset);
 							ProcessComponentReference(comp);
 
 							if (comp == null)
@@ -644,13 +644,13 @@ namespace EvmeDex.Platform.Parser
 								SetError(Resources.DA_COMP_NOT_FOUND,
 									GetTokenRange(), filterComp);
 							}
-							else if (comp.CompType == CompType.ComputedVariable &&
+							else if (comp.CompType == CompType.compVarType &&
 								(((ComputedVariable)comp).HasParameters() ||
-								comp.ValType != ValType.Logical))
+								comp.ValType != ValType.TrueFalse))
 							{
 								SetError(Resources.DA_BAD_FILTER, GetTokenRange());
 							}
-							else if (comp.CompType == CompType.GridFieldset && comp.ValType != ValType.Logical)
+							else if (comp.CompType == CompType.GridFieldset && comp.ValType != ValType.TrueFalse)
 							{
 								SetError(Resources.DA_BAD_FILTER_VAR, GetTokenRange());
 							}
@@ -809,8 +809,8 @@ namespace EvmeDex.Platform.Parser
 				_invStrm.Append(blockResult, "=");
 
 				GetNextToken(true);
-                ValType retVal = EmitExpression(ValType.Logical);
-				if (retVal != ValType.Logical && retVal != ValType.Invalid)
+                ValType retVal = EmitExpression(ValType.TrueFalse);
+				if (retVal != ValType.TrueFalse && retVal != ValType.Undefined)
 				{
 					return;
 				}
@@ -857,17 +857,17 @@ namespace EvmeDex.Platform.Parser
 			if (val != null) 
 			{
 				ValType valType = val.Type();
-				if (expectedValType == ValType.Logical && valType == ValType.Text)
+				if (expectedValType == ValType.TrueFalse && valType == ValType.Text)
 				{
 					// A text value used as a condition becomes "not empty", for example
 					// !$.TX.IsE(x).
 					_invStrm.Insert(insertPos, "!$.TX.IsE(");
 					_invStrm.Append(")");
 					val =  new TrueFalseValue();
-					valType = ValType.Logical;  
+					valType = ValType.TrueFalse;  
                 }
-				else if (expectedValType != ValType.Unknown &&
-					valType != ValType.Invalid &&
+				else if (expectedValType != ValType.Undefined &&
+					valType != ValType.Undefined &&
 					valType != expectedValType)
 				{
 					SetError(Resources.WRONG_EXPR_TYPE1,
@@ -909,16 +909,16 @@ namespace EvmeDex.Platform.Parser
 						BinaryOpError(val.Type(), tokOper, val2.Type(), opRange);
 						val = null;
 					}
-					else if (val.Type() == ValType.Invalid || val2.Type() == ValType.Invalid)
+					else if (val.Type() == ValType.Undefined || val2.Type() == ValType.Undefined)
 					{
                         // An Invalid operand spreads the Invalid type without a new error, because
                         // one was already reported.
-                        if (val.Type() != ValType.Invalid)
+                        if (val.Type() != ValType.Undefined)
 						{
-                            val = Value.DummyValue(ValType.Invalid);
+                            val = Value.DummyValue(ValType.Undefined);
 						}
 					}
-					else if (val.Type() != ValType.Logical || val2.Type() != ValType.Logical)
+					else if (val.Type() != ValType.TrueFalse || val2.Type() != ValType.TrueFalse)
 					{
 						BinaryOpError(val.Type(), tokOper, val2.Type(), opRange);
 						val = null;
@@ -958,14 +958,14 @@ namespace EvmeDex.Platform.Parser
 						BinaryOpError(val.Type(), tokOper, val2.Type(), opRange);
 						val = null;
 					}
-					else if (val.Type() == ValType.Invalid || val2.Type() == ValType.Invalid)
+					else if (val.Type() == ValType.Undefined || val2.Type() == ValType.Undefined)
 					{
-                        if (val.Type() != ValType.Invalid)
+                        if (val.Type() != ValType.Undefined)
 						{
-                            val = Value.DummyValue(ValType.Invalid);
+                            val = Value.DummyValue(ValType.Undefined);
 						}
 					}
-					else if (val.Type() != ValType.Logical || val2.Type() != ValType.Logical)
+					else if (val.Type() != ValType.TrueFalse || val2.Type() != ValType.TrueFalse)
 					{
 						BinaryOpError(val.Type(), tokOper, val2.Type(), opRange);
 						val = null;

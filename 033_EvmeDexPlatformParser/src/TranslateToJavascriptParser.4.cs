@@ -43,7 +43,7 @@ namespace EvmeDex.Platform.Parser
 
 			// An NA left operand always uses the Nl helper whatever the operator, so comparisons
 			// against an unanswered value compile to the null-handling routine.
-			if (leftValue.Type() == ValType.NA)
+			if (leftValue.Type() == ValType.None)
 				_invStrm.Insert("Nl");
 			else if (op == Token.Equal)
 				_invStrm.Insert("Eq");
@@ -94,17 +94,17 @@ namespace EvmeDex.Platform.Parser
 
 			// Unknown operands always yield an error and a null result, so no further errors are
 			// reported for the same expression.
-			if (leftValue.Type() == ValType.Unknown || rightValue.Type() == ValType.Unknown)
+			if (leftValue.Type() == ValType.Undefined || rightValue.Type() == ValType.Undefined)
 			{
 				BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 				leftValue = null;
 			}
-			else if (leftValue.Type() == ValType.NA || rightValue.Type() == ValType.NA)
+			else if (leftValue.Type() == ValType.None || rightValue.Type() == ValType.None)
 			{
 				// This allows expressions that statically evaluate to null to
 				// be legal.  The run-time value will typically be false.
-				if (leftValue.Type() != ValType.NA)
-					leftValue = Value.DummyValue(ValType.NA);
+				if (leftValue.Type() != ValType.None)
+					leftValue = Value.DummyValue(ValType.None);
 			}
 			else
 			{
@@ -121,14 +121,14 @@ namespace EvmeDex.Platform.Parser
 								break;
 							case ValType.Number:
 							case ValType.Date:
-							case ValType.Boolean:
+							case ValType.TrueFalse:
 								if (leftValue.Type() != rightValue.Type())
 									BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 								break;
 							// Record values must match in kind and also pass a field-level
 							// compatibility check, whose message is reported as is.
-							case ValType.RecordValue:
-								if (rightValue.Type() != ValType.RecordValue)
+							case ValType.Record:
+								if (rightValue.Type() != ValType.Record)
 									BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 								else
 								{
@@ -143,23 +143,23 @@ namespace EvmeDex.Platform.Parser
 							case ValType.DurationList:
 								// NAType, an untyped empty list, may be compared with any list
 								// type.
-								if (leftValue.Type() != rightValue.Type() && rightValue.Type() != ValType.NAType)
+								if (leftValue.Type() != rightValue.Type() && rightValue.Type() != ValType.None)
 									BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 								break;
-							case ValType.RecordValueList:
-								if (rightValue.Type() != ValType.RecordValueList && rightValue.Type() != ValType.NAType)
+							case ValType.RecordList:
+								if (rightValue.Type() != ValType.RecordList && rightValue.Type() != ValType.None)
 									BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 								else
 								{
 									string error;
-									if (rightValue.Type() == ValType.RecordValueList &&
+									if (rightValue.Type() == ValType.RecordList &&
 									    !CanCompareRecordListValues((RecordListValue) leftValue, (RecordListValue) rightValue, out error))
 									{
 										SetError(error, range);
 									}
 								}
 								break;
-							case ValType.NAType:
+							case ValType.None:
 								if (!Value.IsListType(rightValue.Type()))
 									BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 								break;
@@ -197,7 +197,7 @@ namespace EvmeDex.Platform.Parser
 							case ValType.NumberList:
 							case ValType.DateList:
 							case ValType.DurationList:
-							case ValType.RecordValueList:
+							case ValType.RecordList:
 								// For lists, Contains needs the right operand to be the item type,
 								// e.g. NumberList contains Number.
 								if (rightValue.Type() != Value.GetListItemType(leftValue.Type()))
@@ -225,7 +225,7 @@ namespace EvmeDex.Platform.Parser
 				// so a cascade of e.g. Not in relational expression
 				// doesn't happen
 				if (ContParsing())
-					leftValue = Value.DummyValue(ValType.Boolean);
+					leftValue = Value.DummyValue(ValType.TrueFalse);
 				else
 					leftValue = null;
 			}
@@ -258,7 +258,7 @@ namespace EvmeDex.Platform.Parser
 
 				_invStrm.Insert(".");
 
-				if (leftValue.Type() == ValType.NA)
+				if (leftValue.Type() == ValType.None)
 					_invStrm.Insert("Nl");
 				else if (op == Token.Plus)
 					_invStrm.Insert("Pls");
@@ -276,17 +276,17 @@ namespace EvmeDex.Platform.Parser
 
 				_invStrm.Append(")");
 
-				if (leftValue.Type() == ValType.Unknown || rightValue.Type() == ValType.Unknown)
+				if (leftValue.Type() == ValType.Undefined || rightValue.Type() == ValType.Undefined)
 				{
 					BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 					leftValue = null;
 				}
-				else if (leftValue.Type() == ValType.NA || rightValue.Type() == ValType.NA)
+				else if (leftValue.Type() == ValType.None || rightValue.Type() == ValType.None)
 				{
 					// This allows expressions that statically evaluate to null to
 					// be legal.
-					if (leftValue.Type() != ValType.NA)
-						leftValue = Value.DummyValue(ValType.NA);
+					if (leftValue.Type() != ValType.None)
+						leftValue = Value.DummyValue(ValType.None);
 				}
 				else
 				{
@@ -318,20 +318,20 @@ namespace EvmeDex.Platform.Parser
 								case ValType.DateList:
 								case ValType.DurationList:
 								{
-									if (leftValue.Type() != rightValue.Type() && rightValue.Type() != ValType.NAType)
+									if (leftValue.Type() != rightValue.Type() && rightValue.Type() != ValType.None)
 										BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 									else
 										returnType = leftValue.Type();
 									break;
 								}
-								case ValType.RecordValueList:
+								case ValType.RecordList:
 								{
-									if (rightValue.Type() != ValType.RecordValueList && rightValue.Type() != ValType.NAType)
+									if (rightValue.Type() != ValType.RecordList && rightValue.Type() != ValType.None)
 										BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 									else
 									{
 										string error;
-										if (rightValue.Type() == ValType.RecordValueList &&
+										if (rightValue.Type() == ValType.RecordList &&
 											 !CanConcatRecordListValues((RecordListValue) leftValue, (RecordListValue) rightValue, out error))
 										{
 											SetError(error, range);
@@ -342,17 +342,17 @@ namespace EvmeDex.Platform.Parser
 											// value instead of a dummy, so its field layout is
 											// carried into later checks.
 											leftValue = leftValue.Plus(rightValue);
-											returnType = ValType.RecordValueList;
+											returnType = ValType.RecordList;
 										}
 									}
 									break;
 								}
-								case ValType.NAType:
+								case ValType.None:
 								{
 									if (!Value.IsListType(rightValue.Type()))
 										BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
-									else if (rightValue.Type() == ValType.NAType)
-										returnType = ValType.NAType;
+									else if (rightValue.Type() == ValType.None)
+										returnType = ValType.None;
 									else
 									{
 										// An untyped empty list plus a typed list takes the typed
@@ -428,7 +428,7 @@ namespace EvmeDex.Platform.Parser
 
 				_invStrm.Insert(".");
 
-				if (leftValue.Type() == ValType.NA)
+				if (leftValue.Type() == ValType.None)
 					_invStrm.Insert("Nl");
 				else if (op == Token.Star)
 					_invStrm.Insert("Mul");
@@ -444,17 +444,17 @@ namespace EvmeDex.Platform.Parser
 
 				_invStrm.Append(")");
 
-				if (leftValue.Type() == ValType.Unknown || rightValue.Type() == ValType.Unknown)
+				if (leftValue.Type() == ValType.Undefined || rightValue.Type() == ValType.Undefined)
 				{
 					BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 					leftValue = null;
 				}
-				else if (leftValue.Type() == ValType.NA || rightValue.Type() == ValType.NA)
+				else if (leftValue.Type() == ValType.None || rightValue.Type() == ValType.None)
 				{
 					// This allows expressions that statically evaluate to null to
 					// be legal.
-					if (leftValue.Type() != ValType.NA)
-						leftValue = Value.DummyValue(ValType.NA);
+					if (leftValue.Type() != ValType.None)
+						leftValue = Value.DummyValue(ValType.None);
 				}
 				else
 				{
@@ -518,11 +518,11 @@ namespace EvmeDex.Platform.Parser
 			if (op == Token.Minus)
 				_invStrm.Append("$.",HDToJSValueCode(ValType.Number),".Neg(");
 			else if (op == Token.Not)
-				_invStrm.Append("$.",HDToJSValueCode(ValType.Boolean),".Not(");
+				_invStrm.Append("$.",HDToJSValueCode(ValType.TrueFalse),".Not(");
 
 			// Parses a single Operand, not a UnaryExpression, so a prefix binds tighter than
 			// postfix units and percent.
-			Value result = Operand(op == Token.Not ? ValType.Boolean : ValType.Number);
+			Value result = Operand(op == Token.Not ? ValType.TrueFalse : ValType.Number);
 			if (result == null)
 				return null;
 
@@ -531,11 +531,11 @@ namespace EvmeDex.Platform.Parser
 
 			// An NA operand passes through unchanged, so "-unanswered" stays NA rather than being
 			// an error.
-			if (result.Type() != ValType.NA)
+			if (result.Type() != ValType.None)
 			{
 				if (op == Token.Not)
 				{
-					if (result.Type() != ValType.Boolean)
+					if (result.Type() != ValType.TrueFalse)
 					{
 						UnaryOpError(op, result.Type(), range);
 						result = null;
@@ -555,7 +555,7 @@ namespace EvmeDex.Platform.Parser
 		{
 			if (_token == Token.Percent)
 			{
-				if (result.Type() == ValType.Number || result.Type() == ValType.NA)
+				if (result.Type() == ValType.Number || result.Type() == ValType.None)
 				{
 					// Percent is applied at run time, e.g. 15% emits "15/100.0", which gives 0.15.
 					_invStrm.Append("/100.0");
@@ -569,7 +569,7 @@ namespace EvmeDex.Platform.Parser
 			}
 			else if (_token == Token.Day || _token == Token.Month || _token == Token.Year)
 			{
-				if (result.Type() == ValType.Number || result.Type() == ValType.NA)
+				if (result.Type() == ValType.Number || result.Type() == ValType.None)
 				{
 					if (_token == Token.Day)
 						_invStrm.Append(",\"D\"");
@@ -580,7 +580,7 @@ namespace EvmeDex.Platform.Parser
 					GetNextToken(true);
 					// NA stays NA, so an unanswered count of days still yields a statically null
 					// value.
-					if (result.Type() != ValType.NA)
+					if (result.Type() != ValType.None)
 						result = Value.DummyValue(ValType.Duration);
 				}
 				else
@@ -744,7 +744,7 @@ namespace EvmeDex.Platform.Parser
 				if (_optSrcComp is IRecordComponent record)
 					ProcessColumnReference(record, _optSrcCompLocation, GetTokenText());
 				else if (_optSrcComp is Dialog)
-					ProcessComponentReference(GetComponent(GetTokenText(), CompMask.All));
+					ProcessComponentReference(GetComponent(GetTokenText(), CompMask.M_ALL_COMPONENTS));
 
 				_invStrm.Append(GetLocalColumnIdent(index));
 				// The column index is recorded so the caller knows which columns the expression
@@ -754,7 +754,7 @@ namespace EvmeDex.Platform.Parser
 				return Value.DummyValue(GetLocalType(_optSrcComp, index));
 			}
 
-			if (!(ParseVariableName(CompMask.Variable) is Variable variable))
+			if (!(ParseVariableName(CompMask.M_ALL_VARIABLES) is Variable variable))
 				return null;
 
 			// emit the variable reference code
@@ -769,7 +769,7 @@ namespace EvmeDex.Platform.Parser
 			var valType = (_scriptComp != null && _scriptComp.CompType == CompType.Formatter) ? _scriptComp.ValType : (_compVarType);
 			// Without a known value type, Result is treated as NA so comparisons with it stay
 			// legal.
-			return Value.DummyValue(valType == ValType.None ? ValType.NA : valType);
+			return Value.DummyValue(valType == ValType.None ? ValType.None : valType);
 		}
 
 		//==========================================================================
@@ -785,7 +785,7 @@ namespace EvmeDex.Platform.Parser
 		{
 			_invStrm.Append("null");
 			GetNextToken(true);
-			return Value.DummyValue(ValType.NA);
+			return Value.DummyValue(ValType.None);
 		}
 
 		//==========================================================================

@@ -393,45 +393,45 @@ namespace EvmeDex.Platform.Parser
             IVarCollection.AnswerTypeID answerTypeID = IVarCollection.AnswerTypeID.NO_TYPE;
             switch(var.CompType) 
             {
-                case CompType.Text:
+                case CompType.textVarType:
                     EmitTextVariable((TextVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.TEXT_TYPE;
                     break;
-                case CompType.Number:
+                case CompType.numberVarType:
                     EmitNumberVariable((NumberVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.NUMBER_TYPE;
                     break;
-                case CompType.Date:
+                case CompType.dateVarType:
                     EmitDateVariable((DateVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.DATE_TYPE;
                     break;
-                case CompType.Image:
+                case CompType.imageVarType:
                     EmitImageVariable((ImageVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.IMAGE_TYPE;
                     break;
-                case CompType.TrueFalse:
+                case CompType.trueFalseVarType:
                     EmitTrueFalseVariable((TrueFalseVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE;
                     break;
-                case CompType.MultipleChoice:
+                case CompType.multChoiceVarType:
                     EmitMultipleChoiceVariable((MultipleChoiceVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.MULTCHOICE_TYPE;
                     break;
-                case CompType.List:
+                case CompType.listVarType:
                     EmitTableVariable((TableVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.RECORD_LIST_TYPE;
                     break;
-                case CompType.SingleSelect:
+                case CompType.singleSelectVarType:
                     EmitSingleSelectVariable((SingleSelectVariable) var);
                     // Single- and multi-select variables take their answer type from their value
                     // type instead of a fixed type.
                     answerTypeID = TranslationParser.ValTypeToAnswerTypeID(var.ValType);
                     break;
-                case CompType.MultiSelect:
+                case CompType.multiSelectVarType:
                     EmitMultiSelectVariable((MultiSelectVariable) var);
                     answerTypeID = TranslationParser.ValTypeToAnswerTypeID(var.ValType);
                     break;
-                case CompType.DialogElement:
+                case CompType.staticTextType:
                     EmitDialogElement((Components.DialogElements.DialogElement) var);
                     break;
             }
@@ -487,7 +487,7 @@ namespace EvmeDex.Platform.Parser
                     // Look the name up again across all component types, so an existing component
                     // of the wrong type can be reported differently from a name that does not
                     // exist.
-                    var = GetComponent(varList.Items[i].Name, CompMask.All);
+                    var = GetComponent(varList.Items[i].Name, CompMask.M_ALL_COMPONENTS);
                     if(var != null)
                         SetError(ParserProperties.DLG_ITEM_UNSUPPORTED_TYPE, NO_SCANNER_POS, Component.CompTypeNameFull(var.CompType), var.Name);
                     else
@@ -497,14 +497,14 @@ namespace EvmeDex.Platform.Parser
                 {
                     if(varList.RepeatType == RepeatType.Spreadsheet)
                     {
-                        if (var.CompType == CompType.MultiSelect || var.CompType == CompType.Image)
+                        if (var.CompType == CompType.multiSelectVarType || var.CompType == CompType.imageVarType)
                         {
                             SetError(ParserProperties.DLG_ITEM_UNSUPPORTED_TYPE_ON_SPREADSHEET, NO_SCANNER_POS, Component.CompTypeNameFull(var.CompType), var.Name);
                         }
                     }
                     // A child dialog that eventually contains its parent would make emission
                     // recurse without end, so the circle is reported as an error.
-                    if(var.CompType == CompType.Dialog && HasChildDialogCircle(varList, (Dialog)var)) 
+                    if(var.CompType == CompType.variableListType && HasChildDialogCircle(varList, (Dialog)var)) 
                         SetError(ParserProperties.DLG_ITEM_CIRCLE, NO_SCANNER_POS, var.Name, ((Component)varList).Name);
 
                 }
@@ -513,7 +513,7 @@ namespace EvmeDex.Platform.Parser
                 {
                     // If the item has a dialog associated with it, see if it has been
                     // linked to a different dialog. (If so, we'll get an error.)
-                    if(var.CompType != CompType.DialogElement) 
+                    if(var.CompType != CompType.staticTextType) 
                     {
                         Dialog itemVarList = GetVarList(var);
                         if(itemVarList != null && itemVarList != varList)
@@ -530,7 +530,7 @@ namespace EvmeDex.Platform.Parser
                 if(var != null && !IsComponentEmitted(var) && ContParsing()) 
                 {
                     Dialog dependentVarList = varList;
-                    if (var.CompType != CompType.DialogElement)
+                    if (var.CompType != CompType.staticTextType)
                     {
                         dependentVarList = GetVarList(var);
                     }
@@ -548,7 +548,7 @@ namespace EvmeDex.Platform.Parser
                     // variable.
                     if(dependentVarList != null && dependentVarList != varList && !IsComponentEmitted(dependentVarList))
                         EmitDialog(dependentVarList);
-                    else if(var.CompType == CompType.Dialog)
+                    else if(var.CompType == CompType.variableListType)
                         EmitDialog((Dialog)var);
                     else
                         EmitVariable(var, indices);

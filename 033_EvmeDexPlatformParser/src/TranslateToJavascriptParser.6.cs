@@ -603,11 +603,11 @@ namespace EvmeDex.Platform.Parser
                 case CompType.LongDateFormat:
                 case CompType.ElapsedFormat:
                 case CompType.NumericFormat:
-                case CompType.TextFormat:
+                case CompType.textFormatType:
                     EmitSimpleFormat(format);
                     break;
 
-                case CompType.MultipleChoiceFormat:
+                case CompType.multChoiceFormatType:
                     EmitMultipleChoiceFormat((MultipleChoiceFormat)format);
                     break;
             }
@@ -728,16 +728,16 @@ namespace EvmeDex.Platform.Parser
 						SetError(Properties.Resources.ANSWER_SUGGESTION_COMPONENT_REQUIRED, NO_SCANNER_POS);
                         return;
                     }
-					optSrcComp = GetComponent(optSrcCompName, CompMask.DialogTable);
+					optSrcComp = GetComponent(optSrcCompName, CompMask.M_TABLE_VAR);
 					ProcessComponentReference(optSrcComp);
 					optSrc = optSrcComp as IOptionSourceComponent;
 					if (optSrc == null)
 					{
 						string errText;
-						if (GetComponent(optSrcCompName, CompMask.All) != null)
+						if (GetComponent(optSrcCompName, CompMask.M_ALL_COMPONENTS) != null)
 						{
 							errText = BuildSyntaxErrorMsg(Token.Identifier, optSrcCompName);
-							errText += GetCompExpectedText(CompMask.DialogTable);
+							errText += GetCompExpectedText(CompMask.M_TABLE_VAR);
 						}
 						else
 						{
@@ -811,7 +811,7 @@ namespace EvmeDex.Platform.Parser
 						}//if (optRecSrc != null)
 						else if (optSrc is Dialog)
 						{
-							ProcessComponentReference(GetComponent(optSrcCol, CompMask.Array | CompMask.Dialog | CompMask.DialogTable | CompMask.Simple));
+							ProcessComponentReference(GetComponent(optSrcCol, CompMask.Array | CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.Simple));
 						}
 						// Suggestions fill a text field, so the source column must be text; a
 						// number or date column is rejected.

@@ -257,7 +257,7 @@ namespace EvmeDex.Platform.Parser {
 			string optSrc = selVar.OptionSource;
 			// A fixed table defined as a child of the variable takes priority, and it is emitted
 			// before the item so that the item can refer to it by its full name.
-			FixedTable fixedTable = !string.IsNullOrEmpty(optSrc) ? selVar.FindChildComponent(optSrc, CompMask.FIXEDTABLE) as FixedTable : null;
+			FixedTable fixedTable = !string.IsNullOrEmpty(optSrc) ? selVar.FindChildComponent(optSrc, CompMask.M_FIXEDTABLE) as FixedTable : null;
 			Component optSrcRef = fixedTable;
 
 			Component[] optSrcCompLocation = null;
@@ -296,7 +296,7 @@ namespace EvmeDex.Platform.Parser {
 				// The option source is only looked up by name when there is no child fixed table.
 				// A question, table or fixed table is accepted.
 				if (optSrcRef == null) {
-					optSrcRef = this.GetComponent(optSrc, CompMask.QUESTION | CompMask.TABLE | CompMask.FIXEDTABLE);
+					optSrcRef = this.GetComponent(optSrc, CompMask.QUESTION | CompMask.M_TABLE_VAR | CompMask.M_FIXEDTABLE);
 					this.ProcessComponentReference(optSrcRef);
 				}
 				optSrcComp = optSrcRef as IOptionSourceComponent;
@@ -305,9 +305,9 @@ namespace EvmeDex.Platform.Parser {
 				// exist at all.
 				if (optSrcComp == null) {
 					string errStr;
-					if (this.GetComponent(optSrc, CompMask.ALL) != null) {
+					if (this.GetComponent(optSrc, CompMask.M_ALL_COMPONENTS) != null) {
 						errStr = this.BuildSyntaxErrorMsg(Token.STRING_CONST, optSrc);
-						errStr += this.GetCompExpectedText(CompMask.QUESTION | CompMask.TABLE | CompMask.FIXEDTABLE);
+						errStr += this.GetCompExpectedText(CompMask.QUESTION | CompMask.M_TABLE_VAR | CompMask.M_FIXEDTABLE);
 					} else {
 						errStr = string.Format(Resources.DA_COMP_NOT_FOUND, optSrc);
 					}
@@ -491,7 +491,7 @@ namespace EvmeDex.Platform.Parser {
 			this.EmitComponentProps(staticTextElement);
 
 			switch (staticTextElement.Type) {
-				case DialogItemType.Text:
+				case DialogItemType.TextVariable:
 					TextDialogElement textmItem = (TextDialogElement)staticTextElement;
 					this.EmitTextEvaluatorProp("c", textmItem, null, CompPropID.DIItemText, textmItem.Text, 0);
 					// ItemAndTitle is the default and is left out; Title is sent as "S" and any
@@ -500,7 +500,7 @@ namespace EvmeDex.Platform.Parser {
 						this.EmitStringProp("di", (textmItem.DisplayTextIn == DisplayTextIn.Title) ? "S" : "E", true, true);
 					}
 					break;
-				case DialogItemType.HorizontalDivider:
+				case DialogItemType.HorizontalDividerDialogElement:
 					HorizontalDividerDialogElement separatorDialogElement = (HorizontalDividerDialogElement)staticTextElement;
 					this.EmitTextEvaluatorProp("c", separatorDialogElement, null, CompPropID.DIItemCaptionText, separatorDialogElement.Caption, 0);
 					// The value 100 is the default and is left out, as is Left justification; this
@@ -512,7 +512,7 @@ namespace EvmeDex.Platform.Parser {
 						this.EmitStringProp("j", (separatorDialogElement.Justification == Justification.Center) ? "C" : "R", true, true);
 					}
 					break;
-				case DialogItemType.VerticalSpacing:
+				case DialogItemType.VerticalSpacingDialogElement:
 					VerticalSpacingDialogElement spacingDialogElement = (VerticalSpacingDialogElement)staticTextElement;
 					if (spacingDialogElement.Spacing != 100) {
 						this.EmitIntProp("s", spacingDialogElement.Spacing);
@@ -536,9 +536,9 @@ namespace EvmeDex.Platform.Parser {
 						this.EmitStringProp("j", (imageDialogElement.Justification == Justification.Center) ? "C" : "R", true, true);
 					}
 					break;
-				case DialogItemType.ButtonLink:
-				case DialogItemType.WebLink:
-				case DialogItemType.InterviewEventLink: {
+				case DialogItemType.ScriptLinkDialogElement:
+				case DialogItemType.WebLinkDialogElement:
+				case DialogItemType.InterviewEventDialogElement: {
 					DialogElement de = (DialogElement)staticTextElement;
 					LinkDialogElement hDeLink = (LinkDialogElement)de;
 					if (hDeLink.LinkDisplayType != LinkDisplayType.Button) {
@@ -589,7 +589,7 @@ namespace EvmeDex.Platform.Parser {
 					// Link-specific properties are skipped when the image file produced an error.
 					if (this.ContParsing()) {
 						switch (staticTextElement.Type) {
-							case DialogItemType.ButtonLink: {
+							case DialogItemType.ScriptLinkDialogElement: {
 									ScriptLinkDialogElement hDeSLink = (ScriptLinkDialogElement)de;
 									this.EmitTextEvaluatorProp("c", hDeSLink, null, CompPropID.DIItemCaptionText, hDeSLink.Caption, 0);
 									string compName = hDeSLink.ComputedVariableName;
@@ -600,16 +600,16 @@ namespace EvmeDex.Platform.Parser {
 										// "NONE" means no target; it is still emitted as "v", and
 										// a null reference is processed.
 										if (compName != "NONE") {
-											c = this.GetComponent(compName, CompMask.COMPUTED_VARIABLE);
+											c = this.GetComponent(compName, CompMask.M_COMPUTED_VAR);
 											if (c == null) {
-												if (this.GetComponent(compName, CompMask.ALL) == null) {
+												if (this.GetComponent(compName, CompMask.M_ALL_COMPONENTS) == null) {
 													// The OP_MINUS token is used for a name that is not
 													// found at all, and STRING_CONST for a name that
 													// exists but is of the wrong kind.
-													this.SetError(this.BuildSyntaxErrorMsg(Token.OP_MINUS, compName) + this.GetCompExpectedText(CompMask.COMPUTED_VARIABLE), NO_SCANNER_POS);
+													this.SetError(this.BuildSyntaxErrorMsg(Token.OP_MINUS, compName) + this.GetCompExpectedText(CompMask.M_COMPUTED_VAR), NO_SCANNER_POS);
 												} else {
 													string errStr = this.BuildSyntaxErrorMsg(Token.STRING_CONST, compName);
-													errStr += this.GetCompExpectedText(CompMask.COMPUTED_VARIABLE);
+													errStr += this.GetCompExpectedText(CompMask.M_COMPUTED_VAR);
 													this.SetError(errStr, NO_SCANNER_POS);
 												}
 											} else {
@@ -628,7 +628,7 @@ namespace EvmeDex.Platform.Parser {
 									}
 									break;
 								}
-							case DialogItemType.InterviewEventLink: {
+							case DialogItemType.InterviewEventDialogElement: {
 									InterviewEventDialogElement hDeDlg = (InterviewEventDialogElement)de;
 									string compName = hDeDlg.VariableName;
 									this.EmitTextEvaluatorProp("c", hDeDlg, null, CompPropID.DIItemCaptionText, hDeDlg.Caption, 0);
@@ -639,7 +639,7 @@ namespace EvmeDex.Platform.Parser {
 										if (compName != "NONE") {
 											c = this.GetComponent(compName, CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG);
 											if (c == null) {
-												if (this.GetComponent(compName, CompMask.ALL) == null) {
+												if (this.GetComponent(compName, CompMask.M_ALL_COMPONENTS) == null) {
 													this.SetError(this.BuildSyntaxErrorMsg(Token.OP_MINUS, compName) + this.GetCompExpectedText(CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG), NO_SCANNER_POS);
 												} else {
 													string errStr = this.BuildSyntaxErrorMsg(Token.STRING_CONST, compName);

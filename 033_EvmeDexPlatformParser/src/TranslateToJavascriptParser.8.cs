@@ -32,16 +32,16 @@ namespace EvmeDex.Platform.Parser
             EmitComponentProps(variable, null);
 
             //Prompt/Child Prompt.  Calculation type variables don't have any prompt text.  This must come through only as result text.
-            if (variable.CompType == CompType.Dialog)
+            if (variable.CompType == CompType.variableListType)
             {
                 Dialog dialog = (Dialog)variable;
                 string diPrompt = dialog.ChildPrompt;
                 EmitTextEvaluatorProp("p", variable, null, CompPropID.PromptText, diPrompt, 0);
             }
-            else if (variable.CompType != CompType.Calculation)
+            else if (variable.CompType != CompType.compVarType)
                 EmitTextEvaluatorProp("p", variable, null, CompPropID.PromptText, variable.Prompt, 0);
             //Visual Resource
-            if (variable.CompType != CompType.Calculation)
+            if (variable.CompType != CompType.compVarType)
                 EmitResourceProp("r", variable, CompPropID.ResourceText, variable.Resource);
 
             //Field Width
@@ -52,12 +52,12 @@ namespace EvmeDex.Platform.Parser
             if (fw == 0)
                 switch (variable.CompType)
                 {
-                    case CompType.Text:
+                    case CompType.textVarType:
                     case CompType.NumericText:
-                    case CompType.Date:
+                    case CompType.dateVarType:
                         fmt = "F";
                         break;
-                    case CompType.YesNo:
+                    case CompType.trueFalseVarType:
                         fmt = "C";
                         break;
                     default:
@@ -67,17 +67,17 @@ namespace EvmeDex.Platform.Parser
             else if (fw == -1 || fw == -2)
                 switch (variable.CompType) //Visual Width
                 {
-                    case CompType.Text:
+                    case CompType.textVarType:
                     case CompType.NumericText:
-                    case CompType.Date:
+                    case CompType.dateVarType:
                         fmt = "C";
                         break;
-                    case CompType.YesNo:
+                    case CompType.trueFalseVarType:
                         fmt = "F";
                         break;
-                    case CompType.SingleChoice:
-                    case CompType.MultipleChoice:
-                    case CompType.MultipleSelect:
+                    case CompType.singleSelectVarType:
+                    case CompType.multChoiceVarType:
+                    case CompType.multiSelectVarType:
                         // For choice types, -1 gives "F" and -2 gives "C" (longest item).
                         fmt = (fw == -1) ? "F" : "C"; //Longest Item
                         break;
@@ -575,11 +575,11 @@ namespace EvmeDex.Platform.Parser
                     SetError(Properties.Resources.KEYWORD_IN_COMPVAR_ONLY, GetTokenRange(), GetTokenText());
                     return;
                 }
-                if (_scriptComp != null && _scriptComp.CompType == CompType.CalculatedVariable)
+                if (_scriptComp != null && _scriptComp.CompType == CompType.compVarType)
                 {
                     // Do not allow 'Result' assignment when defining a value-specific calculation, so that the calculation value is obvious
                     lhsType = _scriptComp.ValType;
-                    if (lhsType == ValType.Table)
+                    if (lhsType == ValType.RecordList)
                     {
                         SetError(Properties.Resources.KEYWORD_IN_COMPVAR_WITH_RESULTTYPE_ONLY, GetTokenRange(), GetTokenText());
                         return;
@@ -601,7 +601,7 @@ namespace EvmeDex.Platform.Parser
                     return;
                 }
                 local = ErrorText;
-                lhsType = ValType.String;
+                lhsType = ValType.Text;
                 if (def)
                     _invStrm.Append("if(", new string[] { local, "===null) " });
                 _invStrm.Append(local, new string[] { "=" });
@@ -635,25 +635,25 @@ namespace EvmeDex.Platform.Parser
 
                     // Calculated variables are exempt from the Unknown and Table checks, because
                     // their type may still be settling while the script is parsed.
-                    if (variable.CompType != CompType.CalculatedVariable && lhsType == ValType.Unknown)
+                    if (variable.CompType != CompType.compVarType && lhsType == ValType.Undefined)
                     {
                         SetError(Properties.Resources.UNDEFINED_LVALUE_TYPE, GetTokenRange());
                         return;
                     }
 
-                    if (variable.CompType != CompType.CalculatedVariable && lhsType == ValType.Table)
+                    if (variable.CompType != CompType.compVarType && lhsType == ValType.RecordList)
                     {
                         SetError(Properties.Resources.WRONG_LVALUE_TYPE, GetTokenRange(), Value.ValueName(lhsType));
                         return;
                     }
 
-                    if (variable.CompType == CompType.RecordVariable)
+                    if (variable.CompType == CompType.recordVarType)
                         gridVariableDataRecord = (RecordVariable)variable;
-                    else if (variable.CompType == CompType.TableVariable)
+                    else if (variable.CompType == CompType.tableVarType)
                         gridVariableDataTable = (TableVariable)variable;
-                    else if (variable.CompType == CompType.SingleChoiceVariable && lhsType == ValType.Record)
+                    else if (variable.CompType == CompType.singleSelectVarType && lhsType == ValType.Record)
                         gridVariableSingleChoice = (SingleSelectVariable)variable;
-                    else if (variable.CompType == CompType.MultipleSelect && lhsType == ValType.RecordList)
+                    else if (variable.CompType == CompType.multiSelectVarType && lhsType == ValType.RecordList)
                         gridVariableMultipleChoice = (MultiSelectVariable)variable;
 
                     // DEFAULT maps to $.Def and SET maps to $.SV; both take the escaped variable
@@ -685,8 +685,8 @@ namespace EvmeDex.Platform.Parser
                     // field or column access, which grid-style variables do not support.
                     if (_token == Token.Ampersand || (_token >= Token.kwMyExe && _token <= Token.RS))
                     {
-                        if (variable.CompType == CompType.RecordVariable || variable.CompType == CompType.TableVariable || variable.CompType == CompType.SingleChoiceVariable || variable.CompType == CompType.MultipleSelect)
-                            SetError(variable.CompType == CompType.RecordVariable ? Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
+                        if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.tableVarType || variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
+                            SetError(variable.CompType == CompType.recordVarType ? Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
                     }
                 }
             }
@@ -711,9 +711,9 @@ namespace EvmeDex.Platform.Parser
                     bool typesMatch;
                     // Date and String are treated as interchangeable in either direction, and an
                     // Undefined right side matches any target.
-                    if (lhsType == ValType.Date && rhsType == ValType.String)
+                    if (lhsType == ValType.Date && rhsType == ValType.Text)
                         typesMatch = true;
-                    else if (lhsType == ValType.String && rhsType == ValType.Date)
+                    else if (lhsType == ValType.Text && rhsType == ValType.Date)
                         typesMatch = true;
                     else
                     {
@@ -779,13 +779,13 @@ namespace EvmeDex.Platform.Parser
                     {
                         ValType expectedType = lhsType;
                         // Since we can't check types at server put time, and some type checking compile errors were causing complaints, we'll do the check here
-                        if (rhsType != ValType.Undefined && rhsType != ValType.Number && rhsType != ValType.Code && rhsType != ValType.String && rhsType != ValType.Boolean && rhsType != ValType.Date)
+                        if (rhsType != ValType.Undefined && rhsType != ValType.Number && rhsType != ValType.Code && rhsType != ValType.Text && rhsType != ValType.TrueFalse && rhsType != ValType.Date)
                         {
                             SetError(Properties.Resources.WRONG_TYPE, ScriptRange.Create(prevTokenEndPos, GetPrevTokenEnd()));
                             return;
                         }
                         if (rhsType == ValType.Date)
-                            rhsType = ValType.String;
+                            rhsType = ValType.Text;
 
                         if (rhsType != ValType.Undefined && rhsType != expectedType)
                         {
@@ -795,7 +795,7 @@ namespace EvmeDex.Platform.Parser
                         // The first typed RESULT assignment fixes the script's result type; later
                         // assignments of another type are reported, while Undefined assignments
                         // never fix or conflict with it.
-                        if (_compVarType == ValType.Unknown || _compVarType == ValType.Undefined)
+                        if (_compVarType == ValType.Undefined || _compVarType == ValType.Undefined)
                             _compVarType = rhsType;
                         else if (rhsType != ValType.Undefined && rhsType != _compVarType)
                             SetError(Properties.Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(prevTokenEndPos, GetPrevTokenEnd()), Value.ValueName(rhsType), Value.ValueName(_compVarType));

@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.Parser
                 {
                     ProcessComponentReference(comp);
 
-                    if (comp.CompType == CompType.ComputedVariable)
+                    if (comp.CompType == CompType.compVarType)
                     {
                         if (((ComputedVariable)comp).HasParameters())
                         {
@@ -203,7 +203,7 @@ namespace EvmeDex.Platform.Parser
 
                     if (!string.IsNullOrEmpty(titleCompName))
                     {
-                        if (tmplParseItem.ComponentContext.FindComponent(titleCompName, CompMask.ComputedVariable) is ComputedVariable
+                        if (tmplParseItem.ComponentContext.FindComponent(titleCompName, CompMask.M_COMPUTED_VAR) is ComputedVariable
                             titleComp &&
                             titleComp.ResultType == Ans.ValType.Text &&
                             !titleComp.HasParameters())
@@ -228,7 +228,7 @@ namespace EvmeDex.Platform.Parser
 
                     if (!string.IsNullOrEmpty(pdfCompName))
                     {
-                        if (tmplParseItem.ComponentContext.FindComponent(pdfCompName, CompMask.TrueFalse | CompMask.ComputedVariable) is Component
+                        if (tmplParseItem.ComponentContext.FindComponent(pdfCompName, CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR) is Component
                             pdfComp)
                         {
                             if (pdfComp is ComputedVariable computedVariable &&
@@ -267,7 +267,7 @@ namespace EvmeDex.Platform.Parser
 
             // The parameter check runs before BeginEmitting, so a rejected component leaves
             // nothing emitted.
-            if (comp != null && comp.CompType == CompType.ComputedVariable)
+            if (comp != null && comp.CompType == CompType.compVarType)
             {
                 if (((ComputedVariable)comp).HasParameters())
                 {
@@ -783,7 +783,7 @@ namespace EvmeDex.Platform.Parser
                     return null;
                 }
 
-                if (comp.CompType == CompType.Dialog &&
+                if (comp.CompType == CompType.variableListType &&
                     ((Dialog)comp).RepeatType != RepeatType.Repeated &&
                     ((Dialog)comp).RepeatType != RepeatType.RepeatedSequence)
                 {
@@ -897,7 +897,7 @@ namespace EvmeDex.Platform.Parser
 
                         if (!string.IsNullOrEmpty(filterVarName))
                         {
-                            Component filterVar = GetComponent(filterVarName, CompMask.TrueFalse | CompMask.ComputedVariable | CompMask.InterviewVariable);
+                            Component filterVar = GetComponent(filterVarName, CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.InterviewVariable);
                             ProcessComponentReference(filterVar);
 
                             if (filterVar == null)
@@ -909,7 +909,7 @@ namespace EvmeDex.Platform.Parser
                                 // A filter computation must take no parameters and return
                                 // TrueFalse; an interview variable filter must be TrueFalse.
                                 // Errors are set, but the $.PsR call has already been emitted.
-                                if (filterVar.CompType == CompType.ComputedVariable && (((ComputedVariable)filterVar).HasParameters() || filterVar.ValType != Ans.ValType.TrueFalse))
+                                if (filterVar.CompType == CompType.compVarType && (((ComputedVariable)filterVar).HasParameters() || filterVar.ValType != Ans.ValType.TrueFalse))
                                 {
                                     SetError(Resources.DA_BAD_FILTER, GetTokenRange());
                                 }

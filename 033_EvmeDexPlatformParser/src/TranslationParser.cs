@@ -495,7 +495,7 @@ namespace EvmeDex.Platform.Parser
                                 switch (dataSourceField.ValType)
                                 {
                                     case ValType.Text:
-                                    case ValType.MultChoice:
+                                    case ValType.MultipleChoice:
                                         strType = "text";
                                         break;
                                     case ValType.Number:
@@ -847,7 +847,7 @@ namespace EvmeDex.Platform.Parser
             switch (comp.CompType)
             {
                 case CompType.Format:
-                case CompType.DateFormat:
+                case CompType.dateFormatType:
                 case CompType.NumFormat:
                 case CompType.NameFormat:
                 case CompType.AddrFormat:
@@ -855,19 +855,19 @@ namespace EvmeDex.Platform.Parser
                     EmitFormat((Format)comp);
                     break;
 
-                case CompType.TextValidation:
+                case CompType.textValidationType:
                     EmitTextValidation((TextValidation)comp);
                     break;
 
-                case CompType.Computation:
+                case CompType.compVarType:
                     EmitComputation((ComputedVariable)comp);
                     break;
 
-                case CompType.RecordVariable:
+                case CompType.recordVarType:
                     EmitRecordVariable((RecordVariable)comp);
                     break;
 
-                case CompType.FixedTable:
+                case CompType.fixedTableType:
                     EmitFixedTable((FixedTable)comp);
                     break;
 
@@ -893,7 +893,7 @@ namespace EvmeDex.Platform.Parser
                     {
                         EmitDialog(varList);
                     }
-                    else if (comp.CompType == CompType.Dialog)
+                    else if (comp.CompType == CompType.variableListType)
                     {
                         EmitDialog((Dialog)comp);
                     }
@@ -950,7 +950,7 @@ namespace EvmeDex.Platform.Parser
 
             // Inserts are checked again against the file type now being parsed, because the cached
             // translation may have been made for a different file type.
-            if (comp.CompType == CompType.Computation)
+            if (comp.CompType == CompType.compVarType)
             {
                 // Process any insert instructions
                 foreach (var templateDependency in translatedComp.TemplateDependencies.Where(dep => dep.DependencyType == FileDependencyType.TemplateInsert))
@@ -1040,7 +1040,7 @@ namespace EvmeDex.Platform.Parser
             var dialogLevel = new Dictionary<string, Tuple<int, Dialog>>();
             foreach (var comp in components)
             {
-                if (comp.CompType == CompType.Dialog)
+                if (comp.CompType == CompType.variableListType)
                 {
                     dialogLevel.Add(comp.Name, Tuple.Create(-1, (Dialog)comp));
                 }
@@ -1441,7 +1441,7 @@ namespace EvmeDex.Platform.Parser
                     Component comp = ParseComponent(Component_._COMP_TRUEFALSE);
                     if (comp != null)
                     {
-                        if (comp.CompType == CompType.Computation)
+                        if (comp.CompType == CompType.compVarType)
                         {
                             // A computation used as a filter must take no parameters and return
                             // true/false.
@@ -1499,7 +1499,7 @@ namespace EvmeDex.Platform.Parser
                 case ValType.Date: return IVarCollection.AnswerTypeID.DATE_TYPE;
                 case ValType.Image: return IVarCollection.AnswerTypeID.IMAGE_TYPE;
                 case ValType.TrueFalse: return IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE;
-                case ValType.MultChoice: return IVarCollection.AnswerTypeID.MULTCHOICE_TYPE;
+                case ValType.MultipleChoice: return IVarCollection.AnswerTypeID.MULTCHOICE_TYPE;
                 case ValType.Record: return IVarCollection.AnswerTypeID.RECORD_TYPE;
                 case ValType.TextList: return IVarCollection.AnswerTypeID.TEXT_LIST_TYPE;
                 case ValType.NumberList: return IVarCollection.AnswerTypeID.NUMBER_LIST_TYPE;
@@ -1527,18 +1527,18 @@ namespace EvmeDex.Platform.Parser
         {
             switch (comp.CompType)
             {
-                case CompType.Text: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.TEXT_TYPE); break;
-                case CompType.Number: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.NUMBER_TYPE); break;
-                case CompType.Date: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.DATE_TYPE); break;
-                case CompType.Image: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.IMAGE_TYPE); break;
-                case CompType.TrueFalse: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE); break;
-                case CompType.MultipleChoice: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.MULTCHOICE_TYPE); break;
+                case CompType.textVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.TEXT_TYPE); break;
+                case CompType.numberVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.NUMBER_TYPE); break;
+                case CompType.dateVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.DATE_TYPE); break;
+                case CompType.imageVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.IMAGE_TYPE); break;
+                case CompType.trueFalseVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE); break;
+                case CompType.multChoiceVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.MULTCHOICE_TYPE); break;
                 case CompType.ExternalVariable: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
-                case CompType.TableVariable: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
-                case CompType.ListVariable: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
+                case CompType.tableVarType: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
+                case CompType.listVarType: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
                 case CompType.InterviewDialogItem: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.NO_TYPE); break;
                 // A dialog is recorded as a true/false answer.
-                case CompType.Dialog: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE); break;
+                case CompType.variableListType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE); break;
                 default:
                     break;
             }
@@ -1583,7 +1583,7 @@ namespace EvmeDex.Platform.Parser
                 dataSourceName = dataSourceName.Substring(1, dataSourceName.Length - 2).Trim(' ');
                 dataSourceType = DataSourceType.Custom;
             }
-            else if (_parseItem.GetComponent(dataSourceName, CompMask.DataBase) is DataBase)
+            else if (_parseItem.GetComponent(dataSourceName, CompMask.M_DATABASE) is DataBase)
             {
                 dataSourceType = DataSourceType.DatabaseComponent;
             }
@@ -1631,11 +1631,11 @@ namespace EvmeDex.Platform.Parser
                         {
                             varName = comp.Name;
                             valType = comp.ValType;
-                            if (comp.CompType != CompType.Computation && valType == ValType.Unknown)
+                            if (comp.CompType != CompType.compVarType && valType == ValType.Undefined)
                             {
                                 SetError(Properties.Resources.UNDEFINED_VALUE_TYPE, NO_SCANNER_POS, comp.Name);
                             }
-                            else if (comp.CompType != CompType.Computation && valType == ValType.Label)
+                            else if (comp.CompType != CompType.compVarType && valType == ValType.Label)
                             {
                                 SetError(Properties.Resources.WRONG_VALUE_TYPE, NO_SCANNER_POS, comp.Name, Value.ValueName(valType));
                             }
@@ -1857,7 +1857,7 @@ namespace EvmeDex.Platform.Parser
                     string szRepeatContext = _baseParseItem.TemplateProperties.RepeatContext;
                     if (!string.IsNullOrEmpty(szRepeatContext))
                     {
-                        Component repeatContextComp = _baseParseItem.ComponentContext.FindComponent(szRepeatContext, CompMask.Dialog);
+                        Component repeatContextComp = _baseParseItem.ComponentContext.FindComponent(szRepeatContext, CompMask.M_VARIABLE_LIST);
                         if (repeatContextComp is Component)
                         {
                             ProcessComponentReference(repeatContextComp);
@@ -1873,7 +1873,7 @@ namespace EvmeDex.Platform.Parser
                             repeatContextComp = _baseParseItem.ComponentContext.FindComponent(szRepeatContext, CompMask._COMP_ANY);
                             ProcessComponentReference(repeatContextComp);
                             Token expectedToken = (repeatContextComp != null) ? Token.TT_DESIGN_TIME_ERROR : Token.TT_SEMANTIC_ERR_UNDEF_COMP_NAME;
-                            string szError = BuildSyntaxErrorMsg(expectedToken, szRepeatContext) + GetCompExpectedText(CompMask.Dialog);
+                            string szError = BuildSyntaxErrorMsg(expectedToken, szRepeatContext) + GetCompExpectedText(CompMask.M_VARIABLE_LIST);
                             SetError(szError, NO_SCANNER_POS);
                         }
                     }
@@ -1893,7 +1893,7 @@ namespace EvmeDex.Platform.Parser
                     string documentTitleComp = _baseParseItem.TemplateProperties.DocumentTitleComputation;
                     if (!string.IsNullOrEmpty(documentTitleComp))
                     {
-                        Component comp = _baseParseItem.ComponentContext.FindComponent(documentTitleComp, CompMask.Computation);
+                        Component comp = _baseParseItem.ComponentContext.FindComponent(documentTitleComp, CompMask.M_COMPUTED_VAR);
                         if (comp is Component)
                         {
                             var compComp = ((Component)comp) as ComputedVariable;
@@ -1914,7 +1914,7 @@ namespace EvmeDex.Platform.Parser
                             comp = _baseParseItem.ComponentContext.FindComponent(documentTitleComp, CompMask._COMP_ANY);
                             ProcessComponentReference(comp);
                             Token expectedToken = (comp != null) ? Token.TT_DESIGN_TIME_ERROR : Token.TT_SEMANTIC_ERR_UNDEF_COMP_NAME;
-                            string szError = BuildSyntaxErrorMsg(expectedToken, documentTitleComp) + GetCompExpectedText(CompMask.Computation);
+                            string szError = BuildSyntaxErrorMsg(expectedToken, documentTitleComp) + GetCompExpectedText(CompMask.M_COMPUTED_VAR);
                             SetError(szError, NO_SCANNER_POS);
                         }
                     }
@@ -1933,7 +1933,7 @@ namespace EvmeDex.Platform.Parser
                 string szPDFCond = _baseParseItem.TemplateProperties.OutputAsPDFCondition;
                 if (!string.IsNullOrEmpty(szPDFCond))
                 {
-                    Component pdfCondComp = _baseParseItem.ComponentContext.FindComponent(szPDFCond, CompMask.Computation | CompMask.TrueFalse);
+                    Component pdfCondComp = _baseParseItem.ComponentContext.FindComponent(szPDFCond, CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR);
                     if (pdfCondComp is Component)
                     {
                         ProcessComponentReference(pdfCondComp);
@@ -1956,7 +1956,7 @@ namespace EvmeDex.Platform.Parser
                         pdfCondComp = _baseParseItem.ComponentContext.FindComponent(szPDFCond, CompMask._COMP_ANY);
                         ProcessComponentReference(pdfCondComp);
                         Token expectedToken = (pdfCondComp != null) ? Token.TT_DESIGN_TIME_ERROR : Token.TT_SEMANTIC_ERR_UNDEF_COMP_NAME;
-                        string szError = Properties.Resources.DA_COMP_PDF_CONVERSION + BuildSyntaxErrorMsg(expectedToken, szPDFCond) + GetCompExpectedText(CompMask.Computation | CompMask.TrueFalse);
+                        string szError = Properties.Resources.DA_COMP_PDF_CONVERSION + BuildSyntaxErrorMsg(expectedToken, szPDFCond) + GetCompExpectedText(CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR);
                         SetError(szError, NO_SCANNER_POS);
                     }
                 }

@@ -614,7 +614,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         private IFieldProperty<string> GetFormatNameProp()
         {
-            return _compType.ResolvedChoice == CompType.List
+            return _compType.ResolvedChoice == CompType.listVarType
                 ? _listFormatName
                 : _formatName;
         }

@@ -178,7 +178,7 @@ namespace EvmeDex.Platform.Views.Developer
     /// </summary>
     private IEnumerable<FormatInfo> GetListMarkerFormats()
     {
-      FormatKind fmtKind = FormatInfo.GetFormatKind( CompMask.List );
+      FormatKind fmtKind = FormatInfo.GetFormatKind( CompMask.M_LIST_VAR );
       List<string> fmts = new List<string> { string.Empty }; // First item will always be blank
       fmts.AddRange( FormatInfo.GetUserFormats( fmtKind ) );
       LangInfo userLang = Lang.GetLangInfo( LanguageCode.eLangUserInterface );
@@ -208,13 +208,13 @@ namespace EvmeDex.Platform.Views.Developer
 
     private bool CanAddToMyFormats()
     {
-      return FormatInfo.CanAddToMyFormats( this._listMarkerFormats, this.BeginListMarkerFormat.ResolvedChoice, FormatInfo.GetFormatKind( CompMask.List ) );
+      return FormatInfo.CanAddToMyFormats( this._listMarkerFormats, this.BeginListMarkerFormat.ResolvedChoice, FormatInfo.GetFormatKind( CompMask.M_LIST_VAR ) );
     }
 
     private void AddToMyFormats()
     {
       // The list is reloaded only when the add reports a change.
-      if( FormatInfo.AddToMyFormats( _listMarkerFormats, this.BeginListMarkerFormat.ResolvedChoice, FormatInfo.GetFormatKind( CompMask.List ) ) )
+      if( FormatInfo.AddToMyFormats( _listMarkerFormats, this.BeginListMarkerFormat.ResolvedChoice, FormatInfo.GetFormatKind( CompMask.M_LIST_VAR ) ) )
       {
         UpdateListMarkerFormats();
       }
@@ -222,12 +222,12 @@ namespace EvmeDex.Platform.Views.Developer
 
     private bool CanRemoveFromMyFormats()
     {
-      return FormatInfo.CanRemoveFromMyFormats( _listMarkerFormats, this.BeginListMarkerFormat.ResolvedChoice, FormatInfo.GetFormatKind( CompMask.List ) );
+      return FormatInfo.CanRemoveFromMyFormats( _listMarkerFormats, this.BeginListMarkerFormat.ResolvedChoice, FormatInfo.GetFormatKind( CompMask.M_LIST_VAR ) );
     }
 
     private void RemoveFromMyFormats()
     {
-      if( FormatInfo.RemoveFromMyFormats( _listMarkerFormats, this.BeginListMarkerFormat.ResolvedChoice, FormatInfo.GetFormatKind( CompMask.List ) ) )
+      if( FormatInfo.RemoveFromMyFormats( _listMarkerFormats, this.BeginListMarkerFormat.ResolvedChoice, FormatInfo.GetFormatKind( CompMask.M_LIST_VAR ) ) )
       {
         UpdateListMarkerFormats();
       }

@@ -294,7 +294,7 @@ namespace EvmeDex.Platform.Views.Developer
       }
     }
 
-    private ValType _selectedValType = ValType.Unspecified;
+    private ValType _selectedValType = ValType.Undefined;
     public ValType SelectedValueType
     {
       get { return _selectedValType; }
@@ -385,7 +385,7 @@ namespace EvmeDex.Platform.Views.Developer
       else
       {
         SelectedComponentType = CompType.Invalid;
-        SelectedValueType = ValType.Unspecified;
+        SelectedValueType = ValType.Undefined;
       }
 
       ComponentSelectionValidationEventArgs didValidateEventArgs = new ComponentSelectionValidationEventArgs();

@@ -426,7 +426,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			// Only dialogs have their own items filtered out. Other component types keep every
 			// referrer.
-			if (tcs.Components.TryGetValue(componentName, out var tc) && tc.Component.CompType == CompType.Dialog)
+			if (tcs.Components.TryGetValue(componentName, out var tc) && tc.Component.CompType == CompType.variableListType)
 			{
 				// References for a dialog come back including dialog items. Filter those out since they're internal details needed for alias management.
 				var itemNames = new HashSet<string>(((Dialog)tc.Component).Items.Select(item => item.Name));
@@ -465,7 +465,7 @@ namespace EvmeDex.Platform.Views.Developer
 				// component.
 				bool usedInTabShowAll = sourceComponent != null
 				                        && sourceComponent.CompType != CompType.View
-				                        && c.CompType == CompType.Dialog
+				                        && c.CompType == CompType.variableListType
 				                        && c == tcs.ComponentContext.FindLinkedDialog(sourceComponent);
 
 				IEnumerable<ParseContext> contextCollection = colorKeywordName ? ci.GetColumnLocations(columnName) : ci.Locations;

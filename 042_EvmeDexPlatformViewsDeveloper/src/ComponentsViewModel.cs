@@ -64,13 +64,13 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
     private static readonly ComponentFilter s_variablesInDialogFilter = new(s_resourceAccessor.GetLocalizedString("VariablesInDialog_Text"), s_resourceAccessor.GetLocalizedString("VariablesInDialog_Text" + toolTipPostfix), 2);
 
     private static readonly CompMask s_simpleAllCommonComponents =
-        CompMask.AllCommonComponents & ~CompMask.DialogElement;
+        CompMask.M_ALL_COMMON_COMPONENTS & ~CompMask.M_STATIC_TEXT_VAR;
 
     private static readonly CompMask s_simpleAllVariables =
-        CompMask.Text | CompMask.SingleSelect | CompMask.MultiSelect | CompMask.Number |
-        CompMask.MultiChoice | CompMask.ShortText;
+        CompMask.M_TEXT_VAR | CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_NUMBER_VAR |
+        CompMask.M_MULT_CHOICE_VAR | CompMask.ShortText;
 
-    private static readonly CompMask s_allSupplementalComponents = CompMask.DialogElement | CompMask.MILStyle;
+    private static readonly CompMask s_allSupplementalComponents = CompMask.M_STATIC_TEXT_VAR | CompMask.MILStyle;
 
     private static readonly string s_simpleAllCommonComponentsID = "AllCommonComponents";
     private static readonly string s_simpleAllVariablesID = "AllVariables";
@@ -88,28 +88,28 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         // entries appear.
         s_simpleAllCommonComponents |= CompMask.RecordSeriesList;
         s_simpleAllVariables |= CompMask.RecordSeriesList;
-        s_simpleAllCommonComponents |= CompMask.FixedTable;
-        s_simpleAllCommonComponents |= CompMask.Date;
-        s_simpleAllCommonComponents |= CompMask.Computed;
-        s_simpleAllCommonComponents |= CompMask.Boolean;
+        s_simpleAllCommonComponents |= CompMask.M_FIXEDTABLE;
+        s_simpleAllCommonComponents |= CompMask.M_DATE_VAR;
+        s_simpleAllCommonComponents |= CompMask.M_COMPUTED_VAR;
+        s_simpleAllCommonComponents |= CompMask.M_TRUE_FALSE_VAR;
 
-        s_simpleAllVariables |= CompMask.Date;
-        s_simpleAllVariables |= CompMask.Computed;
-        s_simpleAllVariables |= CompMask.Boolean;
+        s_simpleAllVariables |= CompMask.M_DATE_VAR;
+        s_simpleAllVariables |= CompMask.M_COMPUTED_VAR;
+        s_simpleAllVariables |= CompMask.M_TRUE_FALSE_VAR;
 
         // The insertion order of this ordered dictionary is the display order of the filter list.
         // The third ComponentFilter argument is passed as 0, 1 or 2 per entry.
         s_compMasks.Add(s_simpleAllCommonComponents, new ComponentFilter(s_resourceAccessor.GetLocalizedString(s_simpleAllCommonComponentsID), s_resourceAccessor.GetLocalizedString(s_simpleAllCommonComponentsID + toolTipPostfix), 0));
         s_compMasks.Add(s_simpleAllVariables, new ComponentFilter(s_resourceAccessor.GetLocalizedString(s_simpleAllVariablesID), s_resourceAccessor.GetLocalizedString(s_simpleAllVariablesID + toolTipPostfix), 1));
-        s_compMasks.Add(CompMask.Text, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.Text.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.Text.ToString() + toolTipPostfix), 2));
-        s_compMasks.Add(CompMask.SingleSelect, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.SingleSelect.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.SingleSelect.ToString() + toolTipPostfix), 2));
-        s_compMasks.Add(CompMask.MultiSelect, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.MultiSelect.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.MultiSelect.ToString() + toolTipPostfix), 2));
-        s_compMasks.Add(CompMask.Number, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.Number.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.Number.ToString() + toolTipPostfix), 2));
+        s_compMasks.Add(CompMask.M_TEXT_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_TEXT_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_TEXT_VAR.ToString() + toolTipPostfix), 2));
+        s_compMasks.Add(CompMask.M_SINGLE_SELECT_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_SINGLE_SELECT_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_SINGLE_SELECT_VAR.ToString() + toolTipPostfix), 2));
+        s_compMasks.Add(CompMask.M_MULTI_SELECT_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_MULTI_SELECT_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_MULTI_SELECT_VAR.ToString() + toolTipPostfix), 2));
+        s_compMasks.Add(CompMask.M_NUMBER_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_NUMBER_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_NUMBER_VAR.ToString() + toolTipPostfix), 2));
         s_compMasks.Add(CompMask.ShortText, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.ShortText.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.ShortText.ToString() + toolTipPostfix), 2));
         
         if (useMultiChoice)
         {
-            s_compMasks.Add(CompMask.MultiChoice, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.MultiChoice.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.MultiChoice.ToString() + toolTipPostfix), 2));
+            s_compMasks.Add(CompMask.M_MULT_CHOICE_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_MULT_CHOICE_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_MULT_CHOICE_VAR.ToString() + toolTipPostfix), 2));
         }
 
         if (useRecordVariables)
@@ -117,17 +117,17 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             s_compMasks.Add(CompMask.RecordSeriesList, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.RecordSeriesList.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.RecordSeriesList.ToString() + toolTipPostfix), 2));
         }
 
-        s_compMasks.Add(CompMask.Date, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.Date.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.Date.ToString() + toolTipPostfix), 2));
-        s_compMasks.Add(CompMask.Computed, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.Computed.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.Computed.ToString() + toolTipPostfix), 2));
-        s_compMasks.Add(CompMask.Boolean, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.Boolean.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.Boolean.ToString() + toolTipPostfix), 2));
+        s_compMasks.Add(CompMask.M_DATE_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_DATE_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_DATE_VAR.ToString() + toolTipPostfix), 2));
+        s_compMasks.Add(CompMask.M_COMPUTED_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_COMPUTED_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_COMPUTED_VAR.ToString() + toolTipPostfix), 2));
+        s_compMasks.Add(CompMask.M_TRUE_FALSE_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_TRUE_FALSE_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_TRUE_FALSE_VAR.ToString() + toolTipPostfix), 2));
 
         const string M_VARIABLE_LIST = "M_VARIABLE_LIST";
-        s_compMasks.Add(CompMask.Dialog, new ComponentFilter(s_resourceAccessor.GetLocalizedString(M_VARIABLE_LIST), s_resourceAccessor.GetLocalizedString(M_VARIABLE_LIST + toolTipPostfix), 1));
+        s_compMasks.Add(CompMask.M_VARIABLE_LIST, new ComponentFilter(s_resourceAccessor.GetLocalizedString(M_VARIABLE_LIST), s_resourceAccessor.GetLocalizedString(M_VARIABLE_LIST + toolTipPostfix), 1));
 
         s_compMasks.Add(CompMask.Script, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.Script.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.Script.ToString() + toolTipPostfix), 1));
-        s_compMasks.Add(CompMask.FixedTable, new ComponentFilter(s_resourceAccessor.GetLocalizedString("M_FIXEDTABLE"), s_resourceAccessor.GetLocalizedString("M_FIXEDTABLE" + toolTipPostfix), 1));
+        s_compMasks.Add(CompMask.M_FIXEDTABLE, new ComponentFilter(s_resourceAccessor.GetLocalizedString("M_FIXEDTABLE"), s_resourceAccessor.GetLocalizedString("M_FIXEDTABLE" + toolTipPostfix), 1));
         s_compMasks.Add(s_allSupplementalComponents, new ComponentFilter(s_resourceAccessor.GetLocalizedString(s_allSupplementalComponentsID), s_resourceAccessor.GetLocalizedString(s_allSupplementalComponentsID + toolTipPostfix), 0));
-        s_compMasks.Add(CompMask.DialogElement, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.DialogElement.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.DialogElement.ToString() + toolTipPostfix), 1));
+        s_compMasks.Add(CompMask.M_STATIC_TEXT_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_STATIC_TEXT_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_STATIC_TEXT_VAR.ToString() + toolTipPostfix), 1));
         if (useMultiChoice)
         {
             s_compMasks.Add(CompMask.MILStyle, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.MILStyle.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.MILStyle.ToString() + toolTipPostfix), 1));
@@ -177,8 +177,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
         // This label is replaced below when a dialog is being edited; otherwise it stays as the
         // initial TypeMask.
-        _componentTypeMask = s_resourceAccessor.GetLocalizedString(CompMask.AllCommonComponents.ToString());
-        _componentTypeMaskToolTip = s_resourceAccessor.GetLocalizedString(CompMask.AllCommonComponents.ToString() + toolTipPostfix);
+        _componentTypeMask = s_resourceAccessor.GetLocalizedString(CompMask.M_ALL_COMMON_COMPONENTS.ToString());
+        _componentTypeMaskToolTip = s_resourceAccessor.GetLocalizedString(CompMask.M_ALL_COMMON_COMPONENTS.ToString() + toolTipPostfix);
 
         _duplicateMenuItem = new MenuItem(MenuItemType.Custom, DuplicateComponentsCommand, new Uri("/EvmeDex.Platform.Views.Developer;component/ComponentStudio/Images/DuplicateComponent16.png", UriKind.Relative)) { Visibility = Visibility.Visible };
 
@@ -200,8 +200,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         // MultiChoice components already in the repository force a MultiChoice filter in, right
         // after ShortText, even when the switch is off, so that they can still be listed on their
         // own.
-        bool hasMultiChoiceComponents = ComponentRepositoryContext.QueryComponents(CompMask.MultiChoice).Items.Any();
-        bool contains_s_compMasks_HasMultiChoice = s_compMasks.ContainsKey(CompMask.MultiChoice);
+        bool hasMultiChoiceComponents = ComponentRepositoryContext.QueryComponents(CompMask.M_MULT_CHOICE_VAR).Items.Any();
+        bool contains_s_compMasks_HasMultiChoice = s_compMasks.ContainsKey(CompMask.M_MULT_CHOICE_VAR);
 
         foreach (var kvp in s_compMasks)
         {
@@ -210,7 +210,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             {
                 if (!contains_s_compMasks_HasMultiChoice)
                 {
-                    _compMasks.Add(CompMask.MultiChoice, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.MultiChoice.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.MultiChoice.ToString() + toolTipPostfix), 2));
+                    _compMasks.Add(CompMask.M_MULT_CHOICE_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_MULT_CHOICE_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_MULT_CHOICE_VAR.ToString() + toolTipPostfix), 2));
                 }
             }
         }
@@ -241,7 +241,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             }
             else if (Component == null || ((mask & CompMask.AnyFormat) == 0 && (mask & CompMask.Style) == 0))
             {
-                var maskString = mask == CompMask.Dialog ? "M_VARIABLE_LIST" : mask.ToString();
+                var maskString = mask == CompMask.M_VARIABLE_LIST ? "M_VARIABLE_LIST" : mask.ToString();
 
                 DictCompMaskToString.Add(s_resourceAccessor.GetLocalizedString(maskString), mask);
                 DictCompMaskToString.Add(maskString, mask);
@@ -704,14 +704,14 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             {
                 // The dialog-changed subscription follows the component, so only a dialog being
                 // edited listens to those events.
-                if (_component != null && _component.CompType == CompType.Dialog)
+                if (_component != null && _component.CompType == CompType.variableListType)
                 {
                     EventAggregator.UnSubscribeFromEvent<string>(RefreshListAsync);
                 }
 
                 _component = value;
 
-                if (_component != null && _component.CompType == CompType.Dialog)
+                if (_component != null && _component.CompType == CompType.variableListType)
                 {
                     EventAggregator.SubscribeToEvent<DialogContentsChangedEvent, string>(RefreshListAsync);
                 }
@@ -1065,7 +1065,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                     {
                         // The value type is queried again from the repository. When the
                         // Date|Computed query finds nothing, ValType.None is set.
-                        var descriptor = ComponentRepositoryContext.QueryComponents(e.Item.Name, CompMask.Date | CompMask.Computed).Items.FirstOrDefault();
+                        var descriptor = ComponentRepositoryContext.QueryComponents(e.Item.Name, CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault();
                         cvm.ValueType = descriptor is not null ? descriptor.ValueType : ValType.None;
                     }
                 }
@@ -1073,13 +1073,13 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 {
                     // A fixed-table change can alter the value types of select variables, so every
                     // single- and multi-select entry is queried again.
-                    foreach (var tableItem in ItemList.Where(d => d.Type == CompType.MultiSelect || d.Type == CompType.SingleSelect))
+                    foreach (var tableItem in ItemList.Where(d => d.Type == CompType.multiSelectVarType || d.Type == CompType.singleSelectVarType))
                     {
                         var tv = tableItem as ComponentDescriptorEx;
 
                         if (tv is not null)
                         {
-                            var descriptor = ComponentRepositoryContext.QueryComponents(tableItem.Name, CompMask.Date | CompMask.Computed).Items.FirstOrDefault();
+                            var descriptor = ComponentRepositoryContext.QueryComponents(tableItem.Name, CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault();
                             tv.ValueType = descriptor is not null ? descriptor.ValueType : ValType.None;
                         }
                     }
@@ -1216,7 +1216,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                     // variables and its relatives; dialog elements always stay visible.
                     return
                         descriptor.Name != editedDialog.Name &&
-                        (descriptor.Type == CompType.DialogElement ||
+                        (descriptor.Type == CompType.staticTextType ||
                          (!editedDialog.HasVariable(descriptor.Name) && !Relatives.Contains(descriptor)));
                 }
             }
@@ -1224,7 +1224,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             {
                 bool isNotEditedDialog = descriptor.Name != editedDialog.Name;
                 bool matchesCompFlag = Component.IsComponentFlagSet(compFlag, descriptor.Type);
-                bool isDialogElement = descriptor.Type == CompType.DialogElement;
+                bool isDialogElement = descriptor.Type == CompType.staticTextType;
                 bool variableNotInDlg = !editedDialog.HasVariable(descriptor.Name);
                 bool notInRelatives = !Relatives.Contains(descriptor);
                 bool isNotExcludedInnerComponent = isDialogElement || (variableNotInDlg && notInRelatives);
@@ -1334,7 +1334,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             // identity of type and name rather than by reference; entries no longer in the
             // repository are removed and only the new ones are created.
             var descriptors = new HashSet<IComponentDescriptor>(
-                ComponentRepositoryContext.QueryComponents(CompMask.Any & ~CompMask.Supplemental).Items,
+                ComponentRepositoryContext.QueryComponents(CompMask.M_ALL_COMPONENTS & ~CompMask.Supplemental).Items,
                 new ComponentDescriptorEqualityComparer());
 
             // ToList snapshots the stale entries first, because removing from ItemList while
@@ -1408,7 +1408,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             // event triggers it only for a different dialog while a dialog is being edited, or for
             // single-select, multi-select and fixed-table components, whose value types can shift.
             if (((e.Action != ComponentCollectionChangedAction.Changed && e.Action != ComponentCollectionChangedAction.CommentChanged) ||
-                (e.Action == ComponentCollectionChangedAction.Changed && ((Component is EvmeDex.Platform.Components.Dialog && e.Item is EvmeDex.Platform.Components.Dialog && Component != e.Item) || (e.Item.CompType == CompType.SingleSelect || e.Item.CompType == CompType.MultiSelect || e.Item.CompType == CompType.FixedTable))))
+                (e.Action == ComponentCollectionChangedAction.Changed && ((Component is EvmeDex.Platform.Components.Dialog && e.Item is EvmeDex.Platform.Components.Dialog && Component != e.Item) || (e.Item.CompType == CompType.singleSelectVarType || e.Item.CompType == CompType.multiSelectVarType || e.Item.CompType == CompType.fixedTableType))))
                 )
             {
                 await RefreshComponentList(e);
@@ -1488,7 +1488,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             // setter ignores.
             if (TypeMask != s_availableComponentsFilter.Mask && !DictCompMaskToString.ContainsKey(TypeMask))
             {
-                TypeMask = DictCompMaskToString.FirstOrDefault(kvp => kvp.Value == CompMask.AllCommonComponents).Key;
+                TypeMask = DictCompMaskToString.FirstOrDefault(kvp => kvp.Value == CompMask.M_ALL_COMMON_COMPONENTS).Key;
             }
 
             await RefreshListAsync().ConfigureAwait(true);
@@ -1522,37 +1522,37 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         get
         {
             var list = new List<DialogItemType>();
-            var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.Any;
+            var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.M_ALL_COMPONENTS;
 
-            if ((mask & CompMask.Text) == CompMask.Text)
+            if ((mask & CompMask.M_TEXT_VAR) == CompMask.M_TEXT_VAR)
                 list.Add(DialogItemType.BlockText);
 
-            if ((mask & CompMask.SingleSelect) == CompMask.SingleSelect)
-                list.Add(DialogItemType.SingleSelect);
+            if ((mask & CompMask.M_SINGLE_SELECT_VAR) == CompMask.M_SINGLE_SELECT_VAR)
+                list.Add(DialogItemType.SingleSelectVariable);
 
-            if ((mask & CompMask.MultiSelect) == CompMask.MultiSelect)
-                list.Add(DialogItemType.MultiSelect);
+            if ((mask & CompMask.M_MULTI_SELECT_VAR) == CompMask.M_MULTI_SELECT_VAR)
+                list.Add(DialogItemType.MultiSelectVariable);
 
-            if ((mask & CompMask.Number) == CompMask.Number)
-                list.Add(DialogItemType.Number);
+            if ((mask & CompMask.M_NUMBER_VAR) == CompMask.M_NUMBER_VAR)
+                list.Add(DialogItemType.NumberVariable);
 
-            if (Util.GetHDRegBool("Internal", "Use MC variables", false) && (mask & CompMask.MultiChoice) == CompMask.MultiChoice)
-                list.Add(DialogItemType.MultiChoice);
+            if (Util.GetHDRegBool("Internal", "Use MC variables", false) && (mask & CompMask.M_MULT_CHOICE_VAR) == CompMask.M_MULT_CHOICE_VAR)
+                list.Add(DialogItemType.MultipleChoiceVariable);
 
             if (Util.GetHDRegBool("Internal", "Use record variables", false) && (mask & CompMask.RecordSeriesList) == CompMask.RecordSeriesList)
                 list.Add(DialogItemType.RecordSeriesList);
 
-            if ((mask & CompMask.Date) == CompMask.Date)
+            if ((mask & CompMask.M_DATE_VAR) == CompMask.M_DATE_VAR)
                 list.Add(DialogItemType.DateTime);
 
-            if ((mask & CompMask.Computed) == CompMask.Computed)
-                list.Add(DialogItemType.Computed);
+            if ((mask & CompMask.M_COMPUTED_VAR) == CompMask.M_COMPUTED_VAR)
+                list.Add(DialogItemType.ComputedVariable);
 
             if ((mask & CompMask.ShortText) == CompMask.ShortText)
                 list.Add(DialogItemType.ShortText);
 
-            if ((mask & CompMask.Boolean) == CompMask.Boolean)
-                list.Add(DialogItemType.Boolean);
+            if ((mask & CompMask.M_TRUE_FALSE_VAR) == CompMask.M_TRUE_FALSE_VAR)
+                list.Add(DialogItemType.TrueFalseVariable);
 
             return list;
         }
@@ -1563,10 +1563,10 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         get
         {
             var list = new List<CompType>();
-            var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.Any;
+            var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.M_ALL_COMPONENTS;
 
-            if ((mask & CompMask.Dialog) == CompMask.Dialog)
-                list.Add(CompType.Dialog);
+            if ((mask & CompMask.M_VARIABLE_LIST) == CompMask.M_VARIABLE_LIST)
+                list.Add(CompType.variableListType);
 
             // Script and fixed-table creation are not offered under "Available components".
             if (TypeMask != s_availableComponentsFilter.Mask)
@@ -1574,8 +1574,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 if ((mask & CompMask.Script) == CompMask.Script)
                     list.Add(CompType.Script);
 
-                if (mask.HasFlag(CompMask.FixedTable))
-                    list.Add(CompType.FixedTable);
+                if (mask.HasFlag(CompMask.M_FIXEDTABLE))
+                    list.Add(CompType.fixedTableType);
 
             }
             return list;
@@ -1587,17 +1587,17 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         get
         {
             var list = new List<DialogItemType>();
-            var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.Any;
+            var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.M_ALL_COMPONENTS;
 
-            if ((mask & CompMask.DialogElement) == CompMask.DialogElement)
+            if ((mask & CompMask.M_STATIC_TEXT_VAR) == CompMask.M_STATIC_TEXT_VAR)
             {
-                list.Add(DialogItemType.TextElement);
-                list.Add(DialogItemType.HorizontalRule);
-                list.Add(DialogItemType.Spacing);
+                list.Add(DialogItemType.TextDialogElement);
+                list.Add(DialogItemType.HorizontalDividerDialogElement);
+                list.Add(DialogItemType.VerticalSpacingDialogElement);
                 list.Add(DialogItemType.Escape);
-                list.Add(DialogItemType.Event);
-                list.Add(DialogItemType.WebLink);
-                list.Add(DialogItemType.Image);
+                list.Add(DialogItemType.InterviewEventDialogElement);
+                list.Add(DialogItemType.WebLinkDialogElement);
+                list.Add(DialogItemType.ImageVariable);
             }
 
             return list;
@@ -1614,7 +1614,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             // components".
             if (TypeMask != s_availableComponentsFilter.Mask && Util.GetHDRegBool("Internal", "Use MC variables", false))
             {
-                var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.Any;
+                var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.M_ALL_COMPONENTS;
 
                 if ((mask & CompMask.MILStyle) == CompMask.MILStyle)
                     list.Add(CompType.MILStyle);
@@ -1750,7 +1750,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
             // Only variables are checked, and only when the edited dialog links its variables and
             // the script panel is hidden; the dialog itself and dialog elements are never linked.
-            if (!scriptPanel && _cmp is Dialog editedDialog && Type != CompType.DialogElement && editedDialog.LinkVariables && _cmp.Name != Name && _cmpDes is not null)
+            if (!scriptPanel && _cmp is Dialog editedDialog && Type != CompType.staticTextType && editedDialog.LinkVariables && _cmp.Name != Name && _cmpDes is not null)
             {
                 // Look up the dialog that owns this variable (because we really don't want to open
                 // the component repo for every dialog just to find this)
@@ -1791,24 +1791,24 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
             await descriptorEx.InitializeLinkedStatusAsync(cvm.ShowingScriptPanel);
 
-            if (cmpDes.Type == CompType.DialogElement)
+            if (cmpDes.Type == CompType.staticTextType)
             {
                 Component component = cmpDes.GetComponent(true);
 
                 if (component is TextDialogElement)
-                    descriptorEx.DialogItemType = DialogItemType.TextElement;
+                    descriptorEx.DialogItemType = DialogItemType.TextDialogElement;
                 else if (component is HorizontalDividerDialogElement)
-                    descriptorEx.DialogItemType = DialogItemType.HorizontalRule;
+                    descriptorEx.DialogItemType = DialogItemType.HorizontalDividerDialogElement;
                 else if (component is ScriptLinkDialogElement)
                     descriptorEx.DialogItemType = DialogItemType.Escape;
                 else if (component is InterviewEventDialogElement)
-                    descriptorEx.DialogItemType = DialogItemType.Event;
+                    descriptorEx.DialogItemType = DialogItemType.InterviewEventDialogElement;
                 else if (component is WebLinkDialogElement)
-                    descriptorEx.DialogItemType = DialogItemType.WebLink;
+                    descriptorEx.DialogItemType = DialogItemType.WebLinkDialogElement;
                 else if (component is ImageDialogElement)
-                    descriptorEx.DialogItemType = DialogItemType.Image;
+                    descriptorEx.DialogItemType = DialogItemType.ImageVariable;
                 else if (component is VerticalSpacingDialogElement)
-                    descriptorEx.DialogItemType = DialogItemType.Spacing;
+                    descriptorEx.DialogItemType = DialogItemType.VerticalSpacingDialogElement;
                 else
                     throw new NotSupportedException();
 
@@ -1817,7 +1817,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                     descriptorEx.Image = ComponentDisplayInfo.DialogItemTypeDataMap[descriptorEx.DialogItemType].ImagePath;
                 }
             }
-            else if (cmpDes.Type == CompType.Text || cmpDes.Type == CompType.Number || cmpDes.Type == CompType.DateTime || cmpDes.Type == CompType.SingleChoice || cmpDes.Type == CompType.MultiChoice || cmpDes.Type == CompType.Script || cmpDes.Type == CompType.Dialog || cmpDes.Type == CompType.List)
+            else if (cmpDes.Type == CompType.textVarType || cmpDes.Type == CompType.numberVarType || cmpDes.Type == CompType.DateTime || cmpDes.Type == CompType.singleSelectVarType || cmpDes.Type == CompType.multChoiceVarType || cmpDes.Type == CompType.Script || cmpDes.Type == CompType.variableListType || cmpDes.Type == CompType.listVarType)
             {
                 descriptorEx.DialogItemType = EvmeDex.Platform.Components.Dialog.CompTypeToDialogItemType(cmpDes.Type);
             }

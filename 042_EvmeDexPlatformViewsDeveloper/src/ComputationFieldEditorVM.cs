@@ -154,7 +154,7 @@ namespace EvmeDex.Platform.Views.Developer
       }
     }
 
-    protected override bool IsRecognisedVariableTypeforMergeField(CompType compType) => compType == CompType.Computed;
+    protected override bool IsRecognisedVariableTypeforMergeField(CompType compType) => compType == CompType.compVarType;
 
 
 

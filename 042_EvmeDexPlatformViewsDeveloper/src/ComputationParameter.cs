@@ -24,7 +24,7 @@ namespace EvmeDex.Platform.Views.Developer
 			}
 		}
 
-		private Answers.ValType _type = Answers.ValType.VTUnknown;
+		private Answers.ValType _type = Answers.ValType.Undefined;
 		public Answers.ValType Type
 		{
 			get { return _type; }

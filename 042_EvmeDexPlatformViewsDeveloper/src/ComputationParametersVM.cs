@@ -140,7 +140,7 @@ namespace EvmeDex.Platform.Views.Developer
                 return;
             }
 
-            var component = RepositoryHelper.GetComponentDescriptorByNameAndType(variableName, CompMask.Comp);
+            var component = RepositoryHelper.GetComponentDescriptorByNameAndType(variableName, CompMask.M_COMPUTED_VAR);
 
             if (component == null)
             {
@@ -204,7 +204,7 @@ namespace EvmeDex.Platform.Views.Developer
                     var parameterExpression = FieldParameters[i];
                     // An index past the definitions gets an unnamed Boolean definition, so every
                     // stored expression still gets a row.
-                    var compParamDef = i >= cv.Parameters.Count ? new CompParameterDef { Type = ValType.Boolean } : cv.Parameters[i];
+                    var compParamDef = i >= cv.Parameters.Count ? new CompParameterDef { Type = ValType.TrueFalse } : cv.Parameters[i];
                     Parameters.Add(new FieldComputationParameter<T>(compParamDef.Name, compParamDef.Type, parameterExpression, this, RepositoryHelper, _fieldPropertyGoverner, _eventAggregator, _dialogService));
                 }
             }

@@ -16,12 +16,12 @@ namespace EvmeDex.Platform.Views.Developer
         /// initializers run in textual order and the labels are read from it here.
         /// </summary>
         private static OperatorTextToken[] _listEx = new OperatorTextToken[] {
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Invalid, ValType = Answers.ValType.Unknown, Text = string.Empty, Token = Utility.Token.Equal, PairedToken = Utility.Token.Invalid},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.String, Text = s_resourceAccessor.GetLocalizedString("comp_textEqual"), Token = Utility.Token.Equal, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.String, Text = s_resourceAccessor.GetLocalizedString("comp_textNotEqual"), Token = Utility.Token.NotEqual, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.StartsWith, ValType = Answers.ValType.String, Text = s_resourceAccessor.GetLocalizedString("comp_textStartsWith"), Token = Utility.Token.StartsWith, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.String, Text = s_resourceAccessor.GetLocalizedString("comp_textContains"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.EndsWith, ValType = Answers.ValType.String, Text = s_resourceAccessor.GetLocalizedString("comp_textEndsWith"), Token = Utility.Token.EndsWith, PairedToken = Utility.Token.None },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Invalid, ValType = Answers.ValType.Undefined, Text = string.Empty, Token = Utility.Token.Equal, PairedToken = Utility.Token.Invalid},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textEqual"), Token = Utility.Token.Equal, PairedToken = Utility.Token.None },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textNotEqual"), Token = Utility.Token.NotEqual, PairedToken = Utility.Token.None },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.StartsWith, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textStartsWith"), Token = Utility.Token.StartsWith, PairedToken = Utility.Token.None },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textContains"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.EndsWith, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textEndsWith"), Token = Utility.Token.EndsWith, PairedToken = Utility.Token.None },
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberEqual"), Token = Utility.Token.Equal, PairedToken = Utility.Token.None},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberNotEqual"), Token = Utility.Token.NotEqual, PairedToken = Utility.Token.None},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThan, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberGreaterThan"), Token = Utility.Token.GreaterThan, PairedToken = Utility.Token.None},
@@ -34,10 +34,10 @@ namespace EvmeDex.Platform.Views.Developer
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThanOrEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateOnOrAfter"), Token = Utility.Token.GreaterThanOrEqual, PairedToken = Utility.Token.None},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThan, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateBefore"), Token = Utility.Token.LessThan, PairedToken = Utility.Token.None},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThanOrEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateOnOrBefore"), Token = Utility.Token.LessThanOrEqual, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.IsTrue, ValType = Answers.ValType.Logic, Text = s_resourceAccessor.GetLocalizedString("comp_IsTrue"), Token = Utility.Token.None, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.IsNotTrue, ValType = Answers.ValType.Logic, Text = s_resourceAccessor.GetLocalizedString("comp_IsNotTrue"), Token = Utility.Token.Not, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MSChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.DoesNotContain, ValType = Answers.ValType.MSChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.Not},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.IsTrue, ValType = Answers.ValType.TrueFalse, Text = s_resourceAccessor.GetLocalizedString("comp_IsTrue"), Token = Utility.Token.None, PairedToken = Utility.Token.None},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.IsNotTrue, ValType = Answers.ValType.TrueFalse, Text = s_resourceAccessor.GetLocalizedString("comp_IsNotTrue"), Token = Utility.Token.Not, PairedToken = Utility.Token.None},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.DoesNotContain, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.Not},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MSQuestion, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.DoesNotContain, ValType = Answers.ValType.MSQuestion, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.Not},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MSList, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
@@ -138,9 +138,9 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 bool isMultiSelectable = false;
                 // An invalid name returns an empty list without querying the repository.
-                if (Platform.Components.Component.IsValidName(compName, Platform.Components.CompType.MultipleChoice, out string validationError))
+                if (Platform.Components.Component.IsValidName(compName, Platform.Components.CompType.multChoiceVarType, out string validationError))
                 {
-                    var component = repository.FindComponent(compName, Platform.Components.CompType.MultipleChoice);
+                    var component = repository.FindComponent(compName, Platform.Components.CompType.multChoiceVarType);
                     // When the component is missing or is not a MultipleChoiceVariable, the flag
                     // stays false and only the single-select operators are offered.
                     var msComponent = component as Platform.Components.MultipleChoiceVariable;
@@ -164,7 +164,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public static IEnumerable<OperatorTextToken> GetMultipleSelectOperators()
         {
-            return _listEx.Where(info => info.ValType == Answers.ValType.MSChoice);
+            return _listEx.Where(info => info.ValType == Answers.ValType.MultipleChoice);
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // Both kinds of invalid input collapse to "". The Invalid/Unknown table entry is
             // therefore stored under the empty key, so only one such entry may exist.
-            if (op == Common.ComparisonOperator.Invalid || valType == Answers.ValType.Unknown)
+            if (op == Common.ComparisonOperator.Invalid || valType == Answers.ValType.Undefined)
                 return "";
 
             return op.ToString() + ":" + valType.ToString();
@@ -220,7 +220,7 @@ namespace EvmeDex.Platform.Views.Developer
         public static bool IsTokenValidForType(Answers.ValType type, Platform.Utility.Token tkn)
         {
             // Unknown accepts any token.
-            if (type == Answers.ValType.Unknown)
+            if (type == Answers.ValType.Undefined)
                 return true;
 
             // The ILookup indexer returns an empty sequence for an absent type, so such a type

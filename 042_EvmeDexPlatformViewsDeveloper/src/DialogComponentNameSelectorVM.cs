@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// <summary>
         /// Fixed to Dialog; names are checked against this type only.
         /// </summary>
-        private CompType _componentType { get; } = EvmeDex.Platform.Components.CompType.Dialog;
+        private CompType _componentType { get; } = EvmeDex.Platform.Components.CompType.variableListType;
 
         public DialogComponentNameSelectorVM(IFieldProperty<string> componentName, IVariableFieldRepositoryHelper repositoryHelper, ISelectionMonitor selectionMonitor, IEventAggregator eventAggregator, IUserNotification exceptionNotification, ISchedulerProvider schedulerProvider)
             :base(componentName, repositoryHelper, selectionMonitor, eventAggregator, exceptionNotification, schedulerProvider)
@@ -22,7 +22,7 @@ namespace EvmeDex.Platform.Views.Developer
             UpdateComponents();
         }
 
-        protected override CompMask CompMask => CompMask.Dialog;
+        protected override CompMask CompMask => CompMask.M_VARIABLE_LIST;
 
         protected override string WhatWillBeCreated => s_resourceAccessor.GetLocalizedString("Dialog");
 

@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.Views.Developer {
       if (VariableType.ResolvedChoice == CompType.Variable) {
         VariableSelector.ResetOptions();
       }
-      if (VariableType.ResolvedChoice == CompType.MCVar) {
+      if (VariableType.ResolvedChoice == CompType.multChoiceVarType) {
         VariableSelector.UpdateMultipleChoiceOptionsFromComponent();
       }
     }
@@ -145,7 +145,7 @@ namespace EvmeDex.Platform.Views.Developer {
     /// <inheritdoc />
     protected override bool IsRecognisedVariableTypeforMergeField(CompType compType) {
       // Only MCVar is accepted as a variable type for a merge field in this editor.
-      return CompType.MCVar == compType;
+      return CompType.multChoiceVarType == compType;
     }
 
     public override async Task OnClearAllChoices() {
@@ -228,7 +228,7 @@ namespace EvmeDex.Platform.Views.Developer {
       try {
         // For any type other than MCVar, the snapshot is dropped, so option comparisons fall back
         // to the empty-list rule.
-        if (FilterComponentType == CompType.MCVar) {
+        if (FilterComponentType == CompType.multChoiceVarType) {
           string varName = ComponentName;
           MultipleChoiceVariable mcVarExisting = _variableFieldRepositoryHelper.GetMultipleChoiceVariable(varName);
 
@@ -290,7 +290,7 @@ namespace EvmeDex.Platform.Views.Developer {
     public List<ComponentActionItem> MCOptionsSaveActions {
       get {
         List<ComponentActionItem> actions = new List<ComponentActionItem>();
-        IComponentDescriptor descriptor = _repositoryHelper.GetComponentDescriptorByNameAndType(ComponentName, CompMask.MCVar);
+        IComponentDescriptor descriptor = _repositoryHelper.GetComponentDescriptorByNameAndType(ComponentName, CompMask.M_MULT_CHOICE_VAR);
         // An options change only needs an action when an MCVar with this name already exists,
         // because otherwise the options are written when the variable is created. Dirty merge text
         // needs an action whenever merge text is present, whether the variable is new or existing.
@@ -452,7 +452,7 @@ namespace EvmeDex.Platform.Views.Developer {
     /// Computation components have a return type.
     /// For the Computation Component Name Selector, this is the default value set based on the selected computation's presence in the database.
     /// </summary>
-    public ValType DefaultComputationReturnType { get; set; } = ValType.String;
+    public ValType DefaultComputationReturnType { get; set; } = ValType.Text;
 
     public ValueMask ValueMask { get; set; } = ValueMask.VariableComponentValueMask | ValueMask.TableComponentValueMask;
 
@@ -558,7 +558,7 @@ namespace EvmeDex.Platform.Views.Developer {
         ValueMask valueMask = Value.ValueTypeToMask(comp.ValueType);
         // Only Computations are limited by AcceptableValueMask. Other component types pass this
         // check whatever their value type.
-        if (comp.Type == CompType.Computation && !AcceptableValueMask.HasFlag(valueMask)) {
+        if (comp.Type == CompType.compVarType && !AcceptableValueMask.HasFlag(valueMask)) {
           return string.Format(s_resourceAccessor.GetLocalizedString("ValTypeUnsupported"), componentName, ComponentDisplayInfo.ValTypeStringMap[comp.ValueType]);
         }
       }
@@ -578,7 +578,7 @@ namespace EvmeDex.Platform.Views.Developer {
 
         // Questions and Computations do not have a "Variable" suffix, so we don't need to add it in these cases.
         if (FilterComponentType != CompType.Question &&
-          FilterComponentType != CompType.Computation) {
+          FilterComponentType != CompType.compVarType) {
           string linkVarKey = "Variable_lower";
           whatWillBeCreated.AppendFormat(" {0}", s_resourceAccessor.GetLocalizedString(linkVarKey));
         }
@@ -664,7 +664,7 @@ namespace EvmeDex.Platform.Views.Developer {
     protected virtual void CreateVariable(string name) {
       // Computations are created with the default return type. Other types are created under the
       // filtered component type, with the notes attached.
-      if (FilterComponentType == CompType.Computation) {
+      if (FilterComponentType == CompType.compVarType) {
         _variableFieldRepositoryHelper.CreateComputation(name, DefaultComputationReturnType);
       } else {
         _variableFieldRepositoryHelper.CreateVariable(name, FilterComponentType, ComponentNotes);
@@ -739,7 +739,7 @@ namespace EvmeDex.Platform.Views.Developer {
         case CompType.File:
           ValueMask = ValueMask.JumpToFileValueMask;
           break;
-        case CompType.Table:
+        case CompType.tableVarType:
           ValueMask = ValueMask.TableComponentValueMask;
           break;
         default:

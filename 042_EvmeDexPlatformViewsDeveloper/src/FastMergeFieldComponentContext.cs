@@ -18,7 +18,7 @@ namespace EvmeDex.Platform.Views.Developer
 		public IEnumerable<IComponentDescriptor> GetFilteredComponents(string hintText)
 		{
 			const CompMask Mask = (CompMask)(CompMask.Functions | CompMask.Interviews |
-				CompMask.LogicFields | CompMask.Numbers | CompMask.Text);
+				CompMask.LogicFields | CompMask.Numbers | CompMask.M_TEXT_VAR);
 
 			// The hint text is passed straight through as the query filter.
 			return ComponentRepositoryContext.QueryComponents(hintText, Mask, new EvmeDex.Platform.QueryConstraints<IComponentDescriptor>().SortBy("Name")).Items;

@@ -32,7 +32,7 @@ namespace EvmeDex.Platform.Views.Developer
         private PopOutExpressionEditorRequester _expressionEditorRequester;
         public string Name { get; private set; }
 
-        private ValType _type = ValType.VTUnknown;
+        private ValType _type = ValType.Undefined;
         /// <summary>
         /// The setter raises no PropertyChanged, so bindings do not see a type change. ErrorMessage
         /// does depend on it.
@@ -138,7 +138,7 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 if (_computationParametersVM.SelectedField != null)
                 {
-                    if (Type == ValType.VTUnknown)
+                    if (Type == ValType.Undefined)
                     {
                         return FieldEditorLocResources.UnexpectedParameter;
                     }

@@ -130,7 +130,7 @@ namespace EvmeDex.Platform.Views.Developer
 				}
 
 				// create the dialog
-				linkDlg = (Dialog)ComponentCollection.MakeComponent(name, CompType.Dialog);
+				linkDlg = (Dialog)ComponentCollection.MakeComponent(name, CompType.variableListType);
 				ComponentContext.Repository.Add(linkDlg);
 			}
 
@@ -152,11 +152,11 @@ namespace EvmeDex.Platform.Views.Developer
 			var lookedUpComponent = ((IComponentCollection)ComponentContext).FindComponent(name);
 			if (lookedUpComponent != null)
 			{
-				if (lookedUpComponent.CompType != CompType.Dialog)
+				if (lookedUpComponent.CompType != CompType.variableListType)
 				{
 					var errorMsg = s_resourceAccessor.GetLocalizedString("WrongComponentType");
 					string compTypeText = ComponentDisplayInfo.CompTypeDataMap[lookedUpComponent.CompType].ItemName;
-					string neededCompTypeText = ComponentDisplayInfo.CompTypeDataMap[CompType.Dialog].ItemName;
+					string neededCompTypeText = ComponentDisplayInfo.CompTypeDataMap[CompType.variableListType].ItemName;
 					throw new ComponentTypeException(string.Format(errorMsg, compTypeText, neededCompTypeText));
 				}
 				return lookedUpComponent as Dialog;
@@ -172,16 +172,16 @@ namespace EvmeDex.Platform.Views.Developer
 			var retVal = string.Empty;
 			switch (compType)
 			{
-				case CompType.Dialog:
+				case CompType.variableListType:
 					retVal = Res.DialogName;
 					break;
-				case CompType.TextVariable:
-				case CompType.MultipleChoiceVariable:
+				case CompType.textVarType:
+				case CompType.multChoiceVarType:
 				case CompType.SelectionVariable:
-				case CompType.ListVariable:
-				case CompType.YesNoVariable:
+				case CompType.listVarType:
+				case CompType.trueFalseVarType:
 				case CompType.NavEdit:
-				case CompType.NumericVariable:
+				case CompType.numberVarType:
 					retVal = Res.VariableName;
 					break;
 			}
@@ -222,7 +222,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public Dialog FindDialog(string name)
 		{
-			return ((IComponentCollection)ComponentContext).FindComponent(name, CompMask.Dialog) as Dialog;
+			return ((IComponentCollection)ComponentContext).FindComponent(name, CompMask.M_VARIABLE_LIST) as Dialog;
 		}
 
 		public Task<bool> SetVariableLinkedDialogAsync(string varName, string dlgName)
@@ -262,7 +262,7 @@ namespace EvmeDex.Platform.Views.Developer
 			var allComputationValuesExceptedValueTypeMask = ValueMask.AllChoiceAndComputation ^ Value.ValueTypeToMask(valueType);
 			// The name is not passed to this query, so any variable with a differing value type
 			// counts as a conflict.
-			var conflictingComponent = ((IComponentQuery)ComponentContext).QueryComponents(CompMask.Variable, allComputationValuesExceptedValueTypeMask, null);
+			var conflictingComponent = ((IComponentQuery)ComponentContext).QueryComponents(CompMask.M_ALL_VARIABLES, allComputationValuesExceptedValueTypeMask, null);
 			if (conflictingComponent.Items.Any())
 			{
 				return new Tuple<bool, ValType>(true, conflictingComponent.Items.First().ValueType);
@@ -275,7 +275,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public string GetSelectionVariableOptionSource(string selectionVariableName)
 		{
-			var comps = ((IComponentQuery)ComponentContext).QueryComponents(selectionVariableName, CompMask.MultipleChoiceVariable | CompMask.SelectionVariable, null);
+			var comps = ((IComponentQuery)ComponentContext).QueryComponents(selectionVariableName, CompMask.M_MULT_CHOICE_VAR | CompMask.M_SINGLE_SELECT_VAR, null);
 			// A result counts as empty if either the reported total or the item sequence is empty.
 			if ((comps.TotalCount.HasValue && comps.TotalCount <= 0) || comps.Items.Count() == 0)
 			{
@@ -302,7 +302,7 @@ namespace EvmeDex.Platform.Views.Developer
 		public bool SetSelectionVariableOptionSource(string selectionVariableName, string optionSourceName)
 		{
 
-			var comps = ((IComponentQuery)ComponentContext).QueryComponents(selectionVariableName, CompMask.MultipleChoiceVariable | CompMask.SelectionVariable, null);
+			var comps = ((IComponentQuery)ComponentContext).QueryComponents(selectionVariableName, CompMask.M_MULT_CHOICE_VAR | CompMask.M_SINGLE_SELECT_VAR, null);
 
 			if ((comps.TotalCount.HasValue && comps.TotalCount <= 0) || comps.Items.Count() == 0)
 			{

@@ -141,7 +141,7 @@ namespace EvmeDex.Platform.Views.Developer
             fieldEditorViewModel._linkableDialogCache = new LinkableDialogsCache(variableFieldRepositoryHelper, eventAggregator);
             // One shared property instance is handed to both the merge field props and every merge
             // editor, so they all read and write the same variable type.
-            var variableTypeProperty = new FieldProperty<CompType>(CompType.ExpressionVar, null, fieldDecisionTreeVMHelper, "VariableType");
+            var variableTypeProperty = new FieldProperty<CompType>(CompType.expressionType, null, fieldDecisionTreeVMHelper, "VariableType");
 
             var advancedMergeFieldPropsVM = new AdvancedMergeFieldPropsVM(advancedMergeFieldService, fieldDecisionTreeVMHelper.VariableFieldSpec.VariableName, variableTypeProperty, editorContext,
                 var: fieldDecisionTreeVMHelper.VariableFieldSpec.VariableFormat, vlf: fieldDecisionTreeVMHelper.VariableFieldSpec.MergeSelectionListFormat,

@@ -203,7 +203,7 @@ namespace EvmeDex.Platform.Views.Developer
 					case ValType.Date:
 						defaultOp = ComparisonOperator.EqualTo;
 						break;
-					case ValType.Boolean:
+					case ValType.TrueFalse:
 						defaultOp = ComparisonOperator.IsTrue;
 						break;
 					case ValType.MultipleChoice:
@@ -212,10 +212,10 @@ namespace EvmeDex.Platform.Views.Developer
 					case ValType.Record:
 						defaultOp = ComparisonOperator.ContainsExactly;
 						break;
-					case ValType.ListOfText:
-					case ValType.ListOfNumber:
-					case ValType.ListOfDate:
-					case ValType.ListOfBoolean:
+					case ValType.TextList:
+					case ValType.NumberList:
+					case ValType.DateList:
+					case ValType.TrueFalseList:
 						defaultOp = ComparisonOperator.ContainsExactly;
 						break;
 				}
@@ -232,7 +232,7 @@ namespace EvmeDex.Platform.Views.Developer
 			// For a Computed variable, a new name can mean a different result type and a different
 			// parameter list. The full type refresh runs first, which clears the parameters, and
 			// then one empty slot is loaded per parameter definition.
-			if (VariableType.ResolvedChoice == CompType.Computed)
+			if (VariableType.ResolvedChoice == CompType.compVarType)
 			{
 				VariableTypeChanged();
 				UpdateParameters(VariableName.ResolvedChoice);
@@ -249,7 +249,7 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			CompType varType = VariableType.ResolvedChoice;
 
-			if (varType == CompType.Computed)
+			if (varType == CompType.compVarType)
 			{
 				ComputedVariable computedVariable = GetVariable<ComputedVariable>();
 				// An unresolved computed variable yields Undefined, which leaves no operators and
@@ -393,7 +393,7 @@ namespace EvmeDex.Platform.Views.Developer
 			}
 			else if (typeof(T) == typeof(ComputedVariable))
 			{
-				variableTypeToLookup = CompType.Computed;
+				variableTypeToLookup = CompType.compVarType;
 			}
 			else
 			{
@@ -545,7 +545,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private void UpdateHasTextValueType()
 		{
-			HasTextValueType = EffectiveValueType == ValType.Text || EffectiveValueType == ValType.ListOfText;
+			HasTextValueType = EffectiveValueType == ValType.Text || EffectiveValueType == ValType.TextList;
 		}
 
 		public bool HasNumberValueType
@@ -563,7 +563,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private void UpdateHasNumberValueType()
 		{
-			HasNumberValueType = EffectiveValueType == ValType.Number || EffectiveValueType == ValType.ListOfNumber;
+			HasNumberValueType = EffectiveValueType == ValType.Number || EffectiveValueType == ValType.NumberList;
 		}
 
 		public bool HasDateValueType
@@ -581,7 +581,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private void UpdateHasDateValueType()
 		{
-			HasDateValueType = EffectiveValueType == ValType.Date || EffectiveValueType == ValType.ListOfDate;
+			HasDateValueType = EffectiveValueType == ValType.Date || EffectiveValueType == ValType.DateList;
 		}
 
 		public bool HasRecordValueType
@@ -606,7 +606,7 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			get
 			{
-				return EffectiveValueType != ValType.Boolean;
+				return EffectiveValueType != ValType.TrueFalse;
 			}
 		}
 
@@ -663,7 +663,7 @@ namespace EvmeDex.Platform.Views.Developer
 			return VariableName.HasChoice
 				   && Operator.HasChoice && Operator.Choice != ComparisonOperator.None
 				   && AreAllParametersCompletedAndHaveChoices
-				   && (hasCompValue || EffectiveValueType == ValType.Boolean);
+				   && (hasCompValue || EffectiveValueType == ValType.TrueFalse);
 		}
 
 		public bool HasCompleteCondition
@@ -822,7 +822,7 @@ namespace EvmeDex.Platform.Views.Developer
 				{
 					UpdatePropertiesFromVariableExpression();
 
-					if (VariableType.ResolvedChoice == CompType.Computed)
+					if (VariableType.ResolvedChoice == CompType.compVarType)
 					{
 						UpdatePropertiesFromComputationExpression();
 					}
@@ -883,7 +883,7 @@ namespace EvmeDex.Platform.Views.Developer
 							bool hasCompValue = CompareToValue.ResolvedChoice != "";
 							bool hasOperator = Operator.HasChoice && Operator.Choice != ComparisonOperator.None;
 							HasCompleteComparison = VariableName.HasChoice && hasOperator && AreAllParametersCompletedAndHaveChoices
-													&& (hasCompValue || EffectiveValueType == ValType.Boolean);
+													&& (hasCompValue || EffectiveValueType == ValType.TrueFalse);
 							UpdateMultChoiceOptions();
 
 							updatedOperator = true;
@@ -915,7 +915,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 						HasCompleteComparison = VariableName.HasSuggestion
 											   && Operator.HasSuggestion
-											   && (hasRightOperandValue || VariableType.ResolvedChoice == CompType.Record);
+											   && (hasRightOperandValue || VariableType.ResolvedChoice == CompType.recordVarType);
 					}
 				}
 			}
@@ -936,17 +936,17 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			switch (varType)
 			{
-				case CompType.Text:
+				case CompType.textVarType:
 					return ValType.Text;
-				case CompType.Number:
+				case CompType.numberVarType:
 					return ValType.Number;
-				case CompType.Date:
+				case CompType.dateVarType:
 					return ValType.Date;
 				case CompType.True:
-					return ValType.Boolean;
+					return ValType.TrueFalse;
 				case CompType.Multi:
 					return ValType.MultipleChoice;
-				case CompType.Computed:
+				case CompType.compVarType:
 					{
 						ComputedVariable computedVariable = GetVariable<ComputedVariable>();
 						return computedVariable?.ValType;
@@ -962,12 +962,12 @@ namespace EvmeDex.Platform.Views.Developer
 			switch (valueType)
 			{
 				case ValType.Text:
-					return CompType.Text;
+					return CompType.textVarType;
 				case ValType.Number:
-					return CompType.Number;
+					return CompType.numberVarType;
 				case ValType.Date:
-					return CompType.Date;
-				case ValType.Boolean:
+					return CompType.dateVarType;
+				case ValType.TrueFalse:
 					return CompType.True;
 				case ValType.MultipleChoice:
 					return CompType.Multi;
@@ -1013,7 +1013,7 @@ namespace EvmeDex.Platform.Views.Developer
 			// parameter flags read by AreAllParametersCompletedAndHaveChoices.
 			HasCompleteComparison = hasVar
 									&& Operator.ResolvedChoice != ComparisonOperator.None
-									&& (hasCompValue || EffectiveValueType == ValType.Boolean)
+									&& (hasCompValue || EffectiveValueType == ValType.TrueFalse)
 									&& AreAllParametersCompletedAndHaveChoices;
 
 			// Update suggestion for Expression, update Choice if necessary
@@ -1036,7 +1036,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private string BuildExpressionFromComparison()
 		{
-			if (EffectiveValueType == ValType.Boolean)
+			if (EffectiveValueType == ValType.TrueFalse)
 			{
 				return BuildExpressionFromTrueFalseComparison();
 			}
@@ -1072,8 +1072,8 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private bool IsListValueType(ValType t)
 		{
-			return t == ValType.ListOfText || t == ValType.ListOfDate || t == ValType.ListOfNumber ||
-				   t == ValType.Record || t == ValType.ListOfBoolean || t == ValType.ListOfRecord;
+			return t == ValType.TextList || t == ValType.DateList || t == ValType.NumberList ||
+				   t == ValType.Record || t == ValType.TrueFalseList || t == ValType.RecordList;
 		}
 
 		private string BuildExpressionFromListComparison()
@@ -1148,7 +1148,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			expr.Append(varName);
 
-			if (VariableType.ResolvedChoice == CompType.Computed)
+			if (VariableType.ResolvedChoice == CompType.compVarType)
 			{
 				AppendParameters(expr);
 			}
@@ -1168,7 +1168,7 @@ namespace EvmeDex.Platform.Views.Developer
 			if (!String.IsNullOrEmpty(compareToValue))
 			{
 				// Need quotes?
-				bool needQuotes = VariableType.ResolvedChoice == CompType.Multi || (EffectiveValueType == ValType.Text || EffectiveValueType == ValType.ListOfText);
+				bool needQuotes = VariableType.ResolvedChoice == CompType.Multi || (EffectiveValueType == ValType.Text || EffectiveValueType == ValType.TextList);
 				if (needQuotes)
 				{
 					expr.Append('\"');

@@ -28,7 +28,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// <summary>
         /// Hides the base member so this selector always works with the Dialog type.
         /// </summary>
-        private new CompType _componentType { get; } = CompType.Dialog;
+        private new CompType _componentType { get; } = CompType.variableListType;
         private IVariableComponentNameSelector _linkedVariableNameSelector;
         /// <summary>
         /// Starts as the linked variable selector; OverrideComponentActionAntecedent can replace
@@ -99,7 +99,7 @@ namespace EvmeDex.Platform.Views.Developer
                     await _antecedentVariableNameSelector.PerformComponentActionsAsync();
 
                 IComponentDescriptor variableDescriptor = _repositoryHelper.GetComponentDescriptorByNameAndType(varName, _linkedVariableNameSelector.FilterComponentType);
-                IComponentDescriptor dd = _repositoryHelper.GetComponentDescriptorByNameAndType(dlgName, CompMask.Dialog);
+                IComponentDescriptor dd = _repositoryHelper.GetComponentDescriptorByNameAndType(dlgName, CompMask.M_VARIABLE_LIST);
 
                 await action(dd, dlgName, variableDescriptor, HasNoErrors);
                 // The current link is read back from the repository so the shown dialog name and

@@ -149,7 +149,7 @@ namespace EvmeDex.Platform.Views.Developer
                     // First, determine which type of field should be inserted based on the component chosen.
                     switch (SelectedComponent.Type)
                     {
-                        case CompType.Calc:
+                        case CompType.compVarType:
                             {
                                 insertingField = new ComputationField(_model.NewFieldId());
                                 break;
@@ -166,7 +166,7 @@ namespace EvmeDex.Platform.Views.Developer
                                 insertingField = new SelectionField(_model.NewFieldId());
                                 break;
                             }
-                        case CompType.Image:
+                        case CompType.imageVarType:
                             {
                                 insertingField = new ImageVariableField(_model.NewFieldId());
                                 break;

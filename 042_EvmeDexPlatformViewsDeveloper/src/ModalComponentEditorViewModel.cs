@@ -41,21 +41,21 @@ namespace EvmeDex.Platform.Views.Developer
     private static readonly IReadOnlyDictionary<EvmeDex.Platform.Components.CompType, string> WindowIcons =
             ImmutableDictionary.CreateRange(new Dictionary<EvmeDex.Platform.Components.CompType, string>
             {
-              { CompType.Calc, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/ComputationVar.ico" },
-              { CompType.Date, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/DateVar.ico" },
-              { CompType.Dialog, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/Dialog.ico" },
-              { CompType.DialogElem, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/DialogElement.ico" },
+              { CompType.compVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/ComputationVar.ico" },
+              { CompType.dateVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/DateVar.ico" },
+              { CompType.variableListType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/Dialog.ico" },
+              { CompType.staticTextType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/DialogElement.ico" },
               { CompType.Input_MC, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/MultChoiceVar.ico" },
-              { CompType.Number, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/NumberVar.ico" },
-              { CompType.Text, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TextVar.ico" },
-              { CompType.TrueFalse, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TrueFalseVar.ico" },
+              { CompType.numberVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/NumberVar.ico" },
+              { CompType.textVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TextVar.ico" },
+              { CompType.trueFalseVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TrueFalseVar.ico" },
               { CompType.Input_Single, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/SingleSelectVar.ico" },
               { CompType.Input_Multi, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/MultiSelectVar.ico" },
-              { CompType.Record, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/RecordVar.ico" },
-              { CompType.Table, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TableVar.ico" },
+              { CompType.recordVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/RecordVar.ico" },
+              { CompType.tableVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TableVar.ico" },
               { CompType.TableTemplate, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/FixedTable.ico" },
               { CompType.AutoVar, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/ComputationVar.ico" },
-              { CompType.Image, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/ImageVar.ico" },
+              { CompType.imageVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/ImageVar.ico" },
         });
 
     /// <summary>
@@ -143,11 +143,11 @@ namespace EvmeDex.Platform.Views.Developer
         var varTypeString = varTypeName.Split(' ').First();
         switch (comp.CompType)
         {
-          case CompType.Text:
-          case CompType.Number:
-          case CompType.Date:
-          case CompType.TrueFalse:
-          case CompType.Image:
+          case CompType.textVarType:
+          case CompType.numberVarType:
+          case CompType.dateVarType:
+          case CompType.trueFalseVarType:
+          case CompType.imageVarType:
             varTypeString = varTypeString + " " + FieldEditorLocResources.Variable;
             break;
           case CompType.Input_MC:
@@ -159,13 +159,13 @@ namespace EvmeDex.Platform.Views.Developer
           case CompType.Input_Multi:
             varTypeString = ComponentManagerViewResources.MultiSelectVariable;
             break;
-          case CompType.Table:
+          case CompType.tableVarType:
             varTypeString = ComponentManagerViewResources.TableVariable;
             break;
           case CompType.TextTranslation:
             varTypeString = ComponentManagerViewResources.MergeText;
             break;
-          case CompType.DialogElem:
+          case CompType.staticTextType:
             varTypeString = ComponentManagerViewResources.DialogElement;
             break;
           default:
@@ -437,7 +437,7 @@ namespace EvmeDex.Platform.Views.Developer
         throw new ArgumentNullException(nameof(component));
       }
       // Only variables and dialogs can be tested.
-      if (!Component.Match(component, CompMask.Variable | CompMask.hdDialog))  {
+      if (!Component.Match(component, CompMask.M_ALL_VARIABLES | CompMask.hdDialog))  {
         throw new ArgumentOutOfRangeException(nameof(component), string.Format("A component of type '{0}' cannot be tested.", component.CompType));
       }
       if (ComponentVM.Context.IsReadOnly) {

@@ -167,7 +167,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         protected override bool IsRecognisedVariableTypeforMergeField(CompType compType)
         {
-            return (CompType.MultiSelect == compType);
+            return (CompType.multiSelectVarType == compType);
         }
 
         public override async Task OnComponentSelectionValidated(ComponentSelectionValidationEventArgs args)

@@ -263,7 +263,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			// A null component still passes this check. Only a component of some other type stops
 			// the edit here.
-			if ((componentToEdit != null) && (componentToEdit.CompType != CompType.MultipleChoiceFormat))
+			if ((componentToEdit != null) && (componentToEdit.CompType != CompType.multChoiceFormatType))
 			{
 				return;
 			}
@@ -517,7 +517,7 @@ namespace EvmeDex.Platform.Views.Developer
 			get
 			{
 				// Lists other variables to copy from, leaving out this one.
-				return ComponentContext.QueryComponents(CompMask.Variable, null).Items.Where(x => x.Name != _variableName).Select(x => x.Name);
+				return ComponentContext.QueryComponents(CompMask.M_ALL_VARIABLES, null).Items.Where(x => x.Name != _variableName).Select(x => x.Name);
 			}
 		}
 
@@ -1266,7 +1266,7 @@ namespace EvmeDex.Platform.Views.Developer
 			var name = CreateMergeTextComponentNameFromValues(choices.ToList());
 			if (string.IsNullOrEmpty(name) || !NameChecker.IsValidName(name, out _) || ComponentContext.Repository.Contains(name))
 			{
-				name = ComponentContext.Repository.GetDefaultName(CompType.MultipleChoiceFormat);
+				name = ComponentContext.Repository.GetDefaultName(CompType.multChoiceFormatType);
 			}
 			return name;
 		}
@@ -1390,7 +1390,7 @@ namespace EvmeDex.Platform.Views.Developer
 			var name = CreateMergeTextComponentNameFromValues(choices.ToList());
 			if (string.IsNullOrEmpty(name) || !NameChecker.IsValidName(name, out _) || (fallback && ComponentContext.Repository.Contains(name)))
 			{
-				name = ComponentContext.Repository.GetDefaultName(CompType.MultipleChoiceFormat);
+				name = ComponentContext.Repository.GetDefaultName(CompType.multChoiceFormatType);
 			}
 			return name;
 		}

@@ -113,7 +113,7 @@ namespace EvmeDex.Platform.Views.Developer
       return string.Empty;
     }
 
-    private CompType _componentType => CompType.Dialog;
+    private CompType _componentType => CompType.variableListType;
 
     public IRepeatDialogVariablesAndChildrenVM DisplayedDialogItems { get; }
 

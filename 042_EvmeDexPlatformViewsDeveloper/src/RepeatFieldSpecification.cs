@@ -18,7 +18,7 @@ namespace EvmeDex.Platform.Views.Developer
 
             TextRepeatType = new FieldProperty<TextRepeatType>(EvmeDex.Platform.Views.Developer.Common.TextRepeatType.Dynamic, this, parent, nameof(TextRepeatType));
             // The component type drives the decision tree, as set by DecisionProperty below.
-            RepeatComponentType = new FieldProperty<CompType>(CompType.TextVariable, this, parent, "ComponentType");
+            RepeatComponentType = new FieldProperty<CompType>(CompType.textVarType, this, parent, "ComponentType");
             RepeatComponentName = new WritableFieldProperty<RepeatField, string>("", parent, "ComponentName", this);
 
             RepeatFormat = new WritableFieldProperty<RepeatField, string>("", parent, nameof(RepeatFormat), this);

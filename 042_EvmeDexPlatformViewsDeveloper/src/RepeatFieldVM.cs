@@ -468,7 +468,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		private IEnumerable<FormatInfo> GetRepeatFormats()
 		{
-			FormatKind formatKind = FormatInfo.GetFormatKind(CompMask.Repeat);
+			FormatKind formatKind = FormatInfo.GetFormatKind(CompMask.M_ALL_REPEAT_CONTEXTS);
 			List<string> repeatFormatStrings = new List<string>() { string.Empty };
 			repeatFormatStrings.AddRange(FormatInfo.GetUserFormats(formatKind));
 			LangInfo langInfo = Lang.GetLangInfo(LanguageCode.English);
@@ -491,12 +491,12 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private bool CanAddToMyFormats()
 		{
-			return FormatInfo.CanAddToMyFormats(_repeatFormats, RepeatFormat.ResolvedChoice, FormatInfo.GetFormatKind(CompMask.Repeat));
+			return FormatInfo.CanAddToMyFormats(_repeatFormats, RepeatFormat.ResolvedChoice, FormatInfo.GetFormatKind(CompMask.M_ALL_REPEAT_CONTEXTS));
 		}
 
 		private void AddToMyFormats()
 		{
-			bool changed = FormatInfo.AddToMyFormats(_repeatFormats, RepeatFormat.ResolvedChoice, FormatInfo.GetFormatKind(CompMask.Repeat));
+			bool changed = FormatInfo.AddToMyFormats(_repeatFormats, RepeatFormat.ResolvedChoice, FormatInfo.GetFormatKind(CompMask.M_ALL_REPEAT_CONTEXTS));
 			if (changed)
 			{
 				UpdateRepeatFormats();
@@ -505,12 +505,12 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private bool CanRemoveFromMyFormats()
 		{
-			return FormatInfo.CanRemoveFromMyFormats(_repeatFormats, RepeatFormat.ResolvedChoice, FormatInfo.GetFormatKind(CompMask.Repeat));
+			return FormatInfo.CanRemoveFromMyFormats(_repeatFormats, RepeatFormat.ResolvedChoice, FormatInfo.GetFormatKind(CompMask.M_ALL_REPEAT_CONTEXTS));
 		}
 
 		private void RemoveFromMyFormats()
 		{
-			bool changed = FormatInfo.RemoveFromMyFormats(_repeatFormats, RepeatFormat.ResolvedChoice, FormatInfo.GetFormatKind(CompMask.Repeat));
+			bool changed = FormatInfo.RemoveFromMyFormats(_repeatFormats, RepeatFormat.ResolvedChoice, FormatInfo.GetFormatKind(CompMask.M_ALL_REPEAT_CONTEXTS));
 			if (changed)
 			{
 				UpdateRepeatFormats();

@@ -110,7 +110,7 @@ namespace EvmeDex.Platform.Views.Developer
       private readonly ValueMask _valueMask = ValueMask.True;
 
       protected IEnumerable<IComponentDescriptor> GetComponents() {
-         return _repositoryHelper.GetComponentDescriptorsByTypeAndValueType(CompMask.Computation, _valueMask, "Name").Items;
+         return _repositoryHelper.GetComponentDescriptorsByTypeAndValueType(CompMask.M_COMPUTED_VAR, _valueMask, "Name").Items;
       }
 
 

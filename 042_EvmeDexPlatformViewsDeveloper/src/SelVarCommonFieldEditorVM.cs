@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.Views.Developer
         private IFieldProperty<string> _columnName;
         protected IVariableComponentNameSelector _variableSelector;
         protected IFieldProperty<CompType> _variableType;
-        private ValType _columnType = ValType.vtUnknown;
+        private ValType _columnType = ValType.Undefined;
         private IEnumerable<RecordFieldDef> _optionColumns;
         private string _mergeColumnError = string.Empty;
         private bool _hasOptionSource;
@@ -285,11 +285,11 @@ namespace EvmeDex.Platform.Views.Developer
                     // resorting to checkings Key column vs. just using columnName because we need to be case insensative and in the case where there are no option-source columns, 
                     // we don't have a column name provided to us - nor do we have any option column in which to compare.
                     // the built-in option source always has one key column and the column type of that built-in option source key column is always string.
-                    return ValType.vtText;
+                    return ValType.Text;
                 }
                 else
                 {
-                    return ValType.vtUnknown;
+                    return ValType.Undefined;
                 }
             }
 
@@ -326,7 +326,7 @@ namespace EvmeDex.Platform.Views.Developer
             if (columnDef != null)
                 return columnDef.Type;
             else
-                return ValType.vtUnknown;
+                return ValType.Undefined;
         }
 
         private ValType GetColumnType(string columnName, Dialog dlg)
@@ -344,10 +344,10 @@ namespace EvmeDex.Platform.Views.Developer
                     {
                         return ((Variable)resourceComponent).ValType;
                     }
-                    return ValType.vtUnknown;
+                    return ValType.Undefined;
                 }
             }
-            return ValType.vtUnknown;
+            return ValType.Undefined;
         }
 
         /// <summary>
@@ -356,7 +356,7 @@ namespace EvmeDex.Platform.Views.Developer
         private void ClearOptionColumns()
         {
             List<RecordFieldDef> tableCols = new List<RecordFieldDef>();
-            tableCols.Add(new RecordFieldDef("Key", ValType.vtText, true, false));
+            tableCols.Add(new RecordFieldDef("Key", ValType.Text, true, false));
 
             OptionColumns = tableCols;
         }
@@ -415,13 +415,13 @@ namespace EvmeDex.Platform.Views.Developer
                 if (component != null && component is Variable)
                 {
                     Variable variable = component as Variable;
-                    ValType valType = ValType.vtUnknown;
+                    ValType valType = ValType.Undefined;
                     valType = variable.ValType; // We can't create a column out of a picture, so exclude these from the list.
 
                     // Vars with a name of the form Dat[n] will have no ValType on initialization of dialog component 
                     // in the editor - we cannot get ValType of variable to use it inside the SelectionVar 
                     // hence we should skip creation of RecordFieldDef for this column 
-                    if (valType != ValType.vtPicture && valType != ValType.vtUnknown)
+                    if (valType != ValType.Image && valType != ValType.Undefined)
                     {
                         tableCols.Add(new RecordFieldDef(field, valType, isKey, !variable.WarnIfUnanswered));
                     }

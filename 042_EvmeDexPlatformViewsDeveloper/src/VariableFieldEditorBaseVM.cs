@@ -402,12 +402,12 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         private void RemoveInvalidFieldProperties(Field field)
         {
-            if (VariableType.ResolvedChoice != CompType.Computation)
+            if (VariableType.ResolvedChoice != CompType.compVarType)
             {
                 (field as ComputationField)?.Parameters?.Clear();
             }
 
-            if (VariableType.ResolvedChoice != CompType.MultipleChoice)
+            if (VariableType.ResolvedChoice != CompType.multChoiceVarType)
             {
                 var multipleChoiceField = field as MultipleChoiceField;
 
@@ -477,26 +477,26 @@ namespace EvmeDex.Platform.Views.Developer
         {
             switch (this.VariableType.ResolvedChoice)
             {
-                case CompType.Text:
-                    return CompMask.Text;
-                case CompType.Numeric:
-                    return CompMask.Numeric;
-                case CompType.Date:
-                    return CompMask.Date;
-                case CompType.Computation:
+                case CompType.textVarType:
+                    return CompMask.M_TEXT_VAR;
+                case CompType.numberVarType:
+                    return CompMask.M_NUMBER_VAR;
+                case CompType.dateVarType:
+                    return CompMask.M_DATE_VAR;
+                case CompType.compVarType:
                     return GetComputationFormatCompMask();
-                case CompType.MultipleChoice:
+                case CompType.multChoiceVarType:
                     return GetMultipleChoiceFormatCompMask();
-                case CompType.Table:
-                    return CompMask.Table;
+                case CompType.tableVarType:
+                    return CompMask.M_TABLE_VAR;
                 case CompType.UpperText:
                 case CompType.LowerText:
-                    return CompMask.Text | CompMask.Date | CompMask.Table | CompMask.Numeric;
+                    return CompMask.M_TEXT_VAR | CompMask.M_DATE_VAR | CompMask.M_TABLE_VAR | CompMask.M_NUMBER_VAR;
                 case CompType.Embedded:
                     return CompMask.Embedded;
                 case CompType.MergeField:
                 case CompType.Variable:
-                    return CompMask.Text | CompMask.Date | CompMask.Table | CompMask.Numeric;
+                    return CompMask.M_TEXT_VAR | CompMask.M_DATE_VAR | CompMask.M_TABLE_VAR | CompMask.M_NUMBER_VAR;
                 default:
                     throw new NotSupportedException($"The component type {this.VariableType.ResolvedChoice} does not have an associated formats");
             }
@@ -515,28 +515,28 @@ namespace EvmeDex.Platform.Views.Developer
                 switch (descriptor.ValueType)
                 {
                     case EvmeDex.Platform.Answers.ValType.Text:
-                        formatCompMask = CompMask.Text;
+                        formatCompMask = CompMask.M_TEXT_VAR;
                         break;
                     case EvmeDex.Platform.Answers.ValType.Number:
-                        formatCompMask = CompMask.Numeric;
+                        formatCompMask = CompMask.M_NUMBER_VAR;
                         break;
                     case EvmeDex.Platform.Answers.ValType.Date:
-                        formatCompMask = CompMask.Date;
+                        formatCompMask = CompMask.M_DATE_VAR;
                         break;
-                    case EvmeDex.Platform.Answers.ValType.Table:
-                        formatCompMask = CompMask.Table;
+                    case EvmeDex.Platform.Answers.ValType.RecordList:
+                        formatCompMask = CompMask.M_TABLE_VAR;
                         break;
                     case EvmeDex.Platform.Answers.ValType.Unrecognized:
-                        formatCompMask = CompMask.None;
+                        formatCompMask = CompMask.M_NULL_MASK;
                         break;
                     default:
-                        formatCompMask = CompMask.Text;
+                        formatCompMask = CompMask.M_TEXT_VAR;
                         break;
                 }
             }
             else
             {
-                formatCompMask = CompMask.Text;
+                formatCompMask = CompMask.M_TEXT_VAR;
             }
             return formatCompMask;
         }
@@ -547,11 +547,11 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         private CompMask GetMultipleChoiceFormatCompMask()
         {
-            CompMask formatCompMask = CompMask.Text;
+            CompMask formatCompMask = CompMask.M_TEXT_VAR;
             var descriptor = this._repositoryHelper.GetComponentDescriptorByNameAndType(this.VariableComponentNameSelector.ComponentName, this.VariableType.ResolvedChoice);
             if (descriptor is not null && descriptor.GetComponent(true) is MultipleChoiceVariable multipleChoiceVariable && multipleChoiceVariable.MultipleSelect)
             {
-                formatCompMask = CompMask.List;
+                formatCompMask = CompMask.M_LIST_VAR;
             }
             return formatCompMask;
 
@@ -612,9 +612,9 @@ namespace EvmeDex.Platform.Views.Developer
         {
             switch (this.VariableType.ResolvedChoice)
             {
-                case CompType.Text:
+                case CompType.textVarType:
                     return FieldEditorLocResources.DefFormat_HostApplicationDefaultText;
-                case CompType.MultipleChoice:
+                case CompType.multChoiceVarType:
                     // Multiple-select variables get their own default text; single-select ones
                     // share the text wording.
                     if (_repositoryHelper.IsMultipleSelect(this.VariableComponentNameSelector.ComponentName))

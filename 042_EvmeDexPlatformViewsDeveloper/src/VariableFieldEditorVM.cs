@@ -205,10 +205,10 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			switch (compType)
 			{
-				case CompType.Text:
-				case CompType.Number:
-				case CompType.Date:
-				case CompType.Boolean:
+				case CompType.textVarType:
+				case CompType.numberVarType:
+				case CompType.dateVarType:
+				case CompType.trueFalseVarType:
 				case CompType.Embedded:
 					return true;
 				default:

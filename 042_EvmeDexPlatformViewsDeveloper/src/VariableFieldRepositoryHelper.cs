@@ -86,7 +86,7 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     var comp = new TableVariable(name);
                     // Every new option source starts with a text column named Key.
-                    comp.Fields.Add(new RecordFieldDef("Key", ValType.vtText, true, false));
+                    comp.Fields.Add(new RecordFieldDef("Key", ValType.Text, true, false));
 
                     ComponentContext.Repository.Add(comp);
                 }
@@ -94,7 +94,7 @@ namespace EvmeDex.Platform.Views.Developer
                 if (type == CompType.CtFixedTable)
                 {
                     var comp = new FixedTable(name);
-                    comp.Fields.Add(new RecordFieldDef("Key", ValType.vtText, true, false));
+                    comp.Fields.Add(new RecordFieldDef("Key", ValType.Text, true, false));
 
                     ComponentContext.Repository.Add(comp);
                 }
@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.Views.Developer
             if (name != "")
             {
                 // Only an exact name match is accepted from the query results.
-                existing = ComponentContext.QueryComponents(name, CompMask.MultipleChoice).Items.Where((d) => d.Name == name).FirstOrDefault();
+                existing = ComponentContext.QueryComponents(name, CompMask.M_MULT_CHOICE_VAR).Items.Where((d) => d.Name == name).FirstOrDefault();
             }
             if (existing != null)
             {

@@ -74,7 +74,7 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 VariableType.Choice = GetMergeFieldType(CompType.Undefined);
             }
-            if (compType == CompType.ComputedVariable)
+            if (compType == CompType.compVarType)
             {
                 // The cast relies on FindComponent returning a ComputedVariable for every
                 // component whose CompType is ComputedVariable.
@@ -124,24 +124,24 @@ namespace EvmeDex.Platform.Views.Developer
         {
             switch (compType)
             {
-                case CompType.Text:
+                case CompType.textVarType:
                     return ExpressionValueFieldType.Text;
-                case CompType.Number:
+                case CompType.numberVarType:
                     return ExpressionValueFieldType.Number;
-                case CompType.Date:
+                case CompType.dateVarType:
                     return ExpressionValueFieldType.Date;
-                case CompType.Image:
+                case CompType.imageVarType:
                     return ExpressionValueFieldType.Picture;
-                case CompType.Table:
+                case CompType.tableVarType:
                     return ExpressionValueFieldType.Table;
-                case CompType.Multiple_Choice:
+                case CompType.multChoiceVarType:
                     // A multiple-choice component becomes a MultipleChoice field only when the
                     // "Use MC variables" registry flag is set; otherwise it falls back to
                     // Selection.
                     if (Util.GetHDRegBool("Internal", "Use MC variables", false))
                         return ExpressionValueFieldType.MultipleChoice;
                     return ExpressionValueFieldType.Selection;
-                case CompType.ComputedVariable:
+                case CompType.compVarType:
                     return ExpressionValueFieldType.ComputedVariable;
                 case CompType.Selection:
                     return ExpressionValueFieldType.Selection;

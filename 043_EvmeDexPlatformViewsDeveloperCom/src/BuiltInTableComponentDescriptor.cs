@@ -30,9 +30,9 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
 		public string Name => string.Empty;
 
-		public CompType Type => CompType.cmpTable;
+		public CompType Type => CompType.tableVarType;
 
-		public ValType ValueType => ValType.BOOLEAN;
+		public ValType ValueType => ValType.TrueFalse;
 
 		public AccessMode AccessMode => _repository.AccessMode;
 

@@ -13,7 +13,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		/// <summary>
 		/// ValueType defaults to UNKNOWN when not given.
 		/// </summary>
-		public ComponentDescriptor(IComponentRepository componentRepository, string name, CompType type, ValType valueType = ValType.UNKNOWN)
+		public ComponentDescriptor(IComponentRepository componentRepository, string name, CompType type, ValType valueType = ValType.Undefined)
 		{
 			_componentRepository = componentRepository;
 			Name = name;

@@ -49,12 +49,12 @@ namespace EvmeDex.Platform.Views.Developer.Common
 			// A column type not listed here throws rather than guessing a set type.
 			switch (GetLocalType(findComponent, os, GetLocalIndex(os, defaultColumn)))
 			{
-				case ValType.BOOLEAN: return ValType.SET_BOOLEAN;
-				case ValType.TEXT: return ValType.SET_TEXT;
-				case ValType.NUMBER: return ValType.SET_NUMBER;
+				case ValType.TrueFalse: return ValType.SET_BOOLEAN;
+				case ValType.Text: return ValType.SET_TEXT;
+				case ValType.Number: return ValType.SET_NUMBER;
 				case ValType.DATETIME: return ValType.SET_DATE;
 				case ValType.COMPOSITE: return ValType.SET_COMPOSITE;
-				case ValType.UNKNOWN: return ValType.UNKNOWN;
+				case ValType.Undefined: return ValType.Undefined;
 				default: throw new Exception("Unsupported column type.");
 			}
 		}
@@ -68,7 +68,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 			if (variable == null) return null;
 			if (string.IsNullOrWhiteSpace(variable.OptionSource)) return null;
 			if (variable.OptionSource == BuiltInTableComponentDescriptor.InternalName) return variable.BuiltIn;
-			return findComponent(variable.OptionSource, CompMask.cmpOptionSource) as IOptionSourceComponent;
+			return findComponent(variable.OptionSource, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		/// </summary>
 		private static ValType GetLocalType(Func<string, CompMask, Component> findComponent, IOptionSourceComponent optSrcComp, int index)
 		{
-			if (index == -1) { return ValType.UNKNOWN; }
+			if (index == -1) { return ValType.Undefined; }
 
 			var optSrcRecord = optSrcComp as IRecordComponent;
 			if (optSrcRecord != null) { return optSrcRecord.GetLocalType(index); }
@@ -110,7 +110,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 			// passed along.
 			if (optSrcDialog != null) { return optSrcDialog.GetLocalType(index, (name, mask) => findComponent.Invoke(name, mask)); }
 
-			return ValType.UNKNOWN;
+			return ValType.Undefined;
 		}
 	}
 }

@@ -16,23 +16,23 @@ namespace EvmeDex.Platform.Views.Developer.Common
             switch (fieldType)
             {
                 case ExpressionValueFieldType.textVarType:
-                    return CompType.TEXT;
+                    return CompType.textVarType;
                 case ExpressionValueFieldType.numberVarType:
-                    return CompType.NUMBER;
+                    return CompType.numberVarType;
                 case ExpressionValueFieldType.dateVarType:
-                    return CompType.DATE;
+                    return CompType.dateVarType;
                 case ExpressionValueFieldType.imageVarType:
-                    return CompType.IMAGE;
+                    return CompType.imageVarType;
                 case ExpressionValueFieldType.trueFalseVarType:
-                    return CompType.TRUEFALSE;
+                    return CompType.trueFalseVarType;
                 case ExpressionValueFieldType.multChoiceVarType:
-                    return CompType.MULTIPLE_CHOICE;
+                    return CompType.multChoiceVarType;
                 case ExpressionValueFieldType.compVarType:
                     return CompType.COMPOUND;
                 case ExpressionValueFieldType.singleSelectVarType:
-                    return CompType.SINGLE_SELECT;
+                    return CompType.singleSelectVarType;
                 case ExpressionValueFieldType.multiSelectVarType:
-                    return CompType.MULTI_SELECT;
+                    return CompType.multiSelectVarType;
                 // A field with no type becomes boilerplate rather than a variable.
                 case ExpressionValueFieldType.none:
                     return CompType.BOILERPLATE;

@@ -1689,28 +1689,28 @@ namespace EvmeDex.Platform.WordInterface {
 				Components.Component component = repository.FindComponent(varField.VariableName);
 				if (component != null) {
 					switch (component.CompType) {
-						case Components.CompType.TEXT_TYPE:
+						case Components.CompType.textVarType:
 							rVal = "text";
 							break;
-						case Components.CompType.NUMERIC_TYPE:
+						case Components.CompType.numberVarType:
 							rVal = "num";
 							break;
-						case Components.CompType.DATE_TYPE:
+						case Components.CompType.dateVarType:
 							rVal = "date";
 							break;
-						case Components.CompType.TRUEFALSE_TYPE:
+						case Components.CompType.trueFalseVarType:
 							rVal = "TF";
 							break;
-						case Components.CompType.MULTCHOICE_TYPE:
+						case Components.CompType.multChoiceVarType:
 							rVal = "MC";
 							break;
 						case Components.CompType.ASSEMBLY_TYPE:
 							rVal = "comp";
 							break;
-						case Components.CompType.SINGLE_SELECT_TYPE:
+						case Components.CompType.singleSelectVarType:
 							rVal = "SS";
 							break;
-						case Components.CompType.MULTI_SELECT_TYPE:
+						case Components.CompType.multiSelectVarType:
 							rVal = "MS";
 							break;
 					}

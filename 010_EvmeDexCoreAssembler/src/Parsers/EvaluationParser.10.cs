@@ -19,13 +19,13 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // The option source is searched first within the variable's own scope. A location
                 // path is kept only in that case, so nested records resolve against the right
                 // instance.
-                var tableRec = selVar.FindChildComponent(selVar.OptionSource, CompMask.OptionSource);
+                var tableRec = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_ALL_OPTION_SOURCES);
                 Component[]? pathLoc = null;
                 // if not found within our own scope, search globally as well
                 if (tableRec == null)
                 {
                     // The global search also accepts a plain record as the option source.
-                    tableRec = GetComponent(selVar.OptionSource, CompMask.OptionSource | CompMask.Record);
+                    tableRec = GetComponent(selVar.OptionSource, CompMask.M_ALL_OPTION_SOURCES | CompMask.M_RECORD_VAR);
                 }
                 else
                 {
@@ -210,7 +210,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // an index on the same line from a '[' that starts a later line.
                 var tokenOffset = GetTokenEnd();
                 GetNextToken(true); // get past variable name
-                if (variable!.CompType != CompType.ComputedVar)
+                if (variable!.CompType != CompType.compVarType)
                 {
                     // A '[' only counts as a manual index when it is on the same text line as the
                     // variable name. Otherwise the index comes from the enclosing repeat.
@@ -232,26 +232,26 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // represents a record or table column name, so we have more parsing to do.
                     if (_token == Token.Minus || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
                     {
-                        if (variable.CompType == CompType.RecordVar)
+                        if (variable.CompType == CompType.recordVarType)
                         {
                             return ParseRecordVariableField((Platform.Components.RecordVariable)variable,
                                 ((Platform.Components.RecordVariable)variable).DummyValue(), out recordFieldName);
                         }
 
-                        if (variable.CompType == CompType.TableVar)
+                        if (variable.CompType == CompType.tableVarType)
                         {
                             return ParseTableVariableField((Platform.Components.TableVariable)variable,
                                 ((Platform.Components.TableVariable)variable).DummyValue(), out recordFieldName);
                         }
 
-                        if (variable.CompType == CompType.SingleSelectVar)
+                        if (variable.CompType == CompType.singleSelectVarType)
                         {
                             // Selection columns are resolved against an unanswered dummy key, so
                             // only the column name and its validity matter in this mode.
                             return ParseSingleSelectVariableField((Platform.Components.SingleSelectVariable)variable, Value.DummyValue(ValType.Unanswered), out recordFieldName);
                         }
 
-                        if (variable.CompType == CompType.MultiSelectVar)
+                        if (variable.CompType == CompType.multiSelectVarType)
                         {
                             return ParseMultiSelectVariableField((Platform.Components.MultiSelectVariable)variable, Value.DummyValue(ValType.Unanswered), out recordFieldName);
                         }
@@ -259,7 +259,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         return null;
                     }
                 }
-                else // (fRootVariable->CompType() == CompType.ComputedVar)
+                else // (fRootVariable->CompType() == CompType.compVarType)
                 {
                     // There might be parameters
                     if (((ComputedVariable)variable!).HasParameters())
@@ -306,7 +306,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     parsePurpose = ParsePurposeType.Text;
                 }
 
-                if (variable!.CompType == CompType.ComputedVar)
+                if (variable!.CompType == CompType.compVarType)
                 {
                     var pScriptComponent = (ComputedVariable)variable;
                     // The caller's local values are saved here and restored after the script runs.
@@ -394,7 +394,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     var varRange = GetTokenRange();
 
                     // this check should be redundant as we check in ParseComponent for these (which calls this function), but just in case:
-                    if (valType == ValType.Unknown)
+                    if (valType == ValType.Undefined)
                     {
                         SetError(Resources.UNDEFINED_VALUE_TYPE, varRange, variable.Name!);
                         return null;
@@ -408,13 +408,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     // Image variables cannot be merged into component text, and elsewhere only in
                     // an interview form (next check).
-                    if (variable.CompType == CompType.ImageVar && IsParsingComponentText())
+                    if (variable.CompType == CompType.imageVarType && IsParsingComponentText())
                     {
                         SetError(Resources.CANNOT_MERGE_IMAGE_VAR, varRange, variable.Name!);
                         return null;
                     }
 
-                    if ((variable.CompType == CompType.ImageVar)
+                    if ((variable.CompType == CompType.imageVarType)
                         && _formProc != null
                         && _formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.INTERVIEW)
                     {
@@ -449,22 +449,22 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // a record, table or selection column follows.
                     if (_token == Token.Minus || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
                     {
-                        if (variable.CompType == CompType.RecordVar)
+                        if (variable.CompType == CompType.recordVarType)
                         {
                             return ParseRecordVariableField((Platform.Components.RecordVariable)variable, GetValuePtr(variable, indexInfo, usage), out recordFieldName);
                         }
 
-                        if (variable.CompType == CompType.TableVar)
+                        if (variable.CompType == CompType.tableVarType)
                         {
                             return ParseTableVariableField((Platform.Components.TableVariable)variable, GetValuePtr(variable, indexInfo, usage), out recordFieldName);
                         }
 
-                        if (variable.CompType == CompType.SingleSelectVar)
+                        if (variable.CompType == CompType.singleSelectVarType)
                         {
                             return ParseSingleSelectVariableField((Platform.Components.SingleSelectVariable)variable, GetValuePtr(variable, indexInfo, usage), out recordFieldName);
                         }
 
-                        if (variable.CompType == CompType.MultiSelectVar)
+                        if (variable.CompType == CompType.multiSelectVarType)
                         {
                             return ParseMultiSelectVariableField((Platform.Components.MultiSelectVariable)variable, GetValuePtr(variable, indexInfo, usage), out recordFieldName);
                         }
@@ -481,13 +481,13 @@ namespace EvmeDex.Core.Assembler.Parsers
                             string resourceID;
                             if (valType == ValType.Record)
                             {
-                                resourceID = (variable.CompType == CompType.RecordVar)
+                                resourceID = (variable.CompType == CompType.recordVarType)
                                     ? Resources.CANNOT_MERGE_RECORD_VARIABLE
                                     : Resources.CANNOT_MERGE_RECORD_VALUE;
                             }
                             else
                             {
-                                resourceID = (variable.CompType == CompType.TableVar)
+                                resourceID = (variable.CompType == CompType.tableVarType)
                                     ? Resources.CANNOT_MERGE_TABLE_VARIABLE
                                     : Resources.CANNOT_MERGE_RECORD_LIST_VALUE;
                             }
@@ -557,7 +557,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     var iType = GetLocalType(_optSrcComp, optionIndex);
                     var compType = Platform.Components.Component.ValTypeToCompType(iType);
                     var validVarMask = paramDef.ValidVarMask();
-                    if (iType != ValType.Unknown &&
+                    if (iType != ValType.Undefined &&
                         (validVarMask & Platform.Components.Component.CompTypeToMask(compType)) != 0)
                     {
                         // right now doesn't support columns
@@ -591,13 +591,13 @@ namespace EvmeDex.Core.Assembler.Parsers
                     var compVar = (Platform.Components.Variable)component;
                     var valType = compVar.ValType;
 
-                    if (compVar.CompType != CompType.ComputedVar && valType == ValType.Unknown)
+                    if (compVar.CompType != CompType.compVarType && valType == ValType.Undefined)
                     {
                         SetError(Resources.UNDEFINED_VALUE_TYPE, GetTokenRange(), compVar.Name!);
                         return false;
                     }
 
-                    if (compVar.CompType != CompType.ComputedVar && valType == ValType.None)
+                    if (compVar.CompType != CompType.compVarType && valType == ValType.None)
                     {
                         SetError(Resources.WRONG_VALUE_TYPE, GetTokenRange(), compVar.Name!, Value.ValueName(valType));
                         return false;
@@ -626,7 +626,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // reference, not a value.
                     if (_token == Token.Minus || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
                     {
-                        if (paramDef.AllowRecordFields() && component.CompType == CompType.RecordVar)
+                        if (paramDef.AllowRecordFields() && component.CompType == CompType.recordVarType)
                         {
                             if (ParseRecordVariableField((Platform.Components.RecordVariable)component, ((Platform.Components.RecordVariable)component).DummyValue(), out field) ==
                                 null)
@@ -634,7 +634,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                 return false;
                             }
                         }
-                        else if (paramDef.AllowRecordFields() && component.CompType == CompType.TableVar)
+                        else if (paramDef.AllowRecordFields() && component.CompType == CompType.tableVarType)
                         {
                             if (ParseTableVariableField((Platform.Components.TableVariable)component, ((Platform.Components.TableVariable)component).DummyValue(), out field) ==
                                 null)
@@ -642,14 +642,14 @@ namespace EvmeDex.Core.Assembler.Parsers
                                 return false;
                             }
                         }
-                        else if (paramDef.AllowRecordFields() && component.CompType == CompType.SingleSelectVar)
+                        else if (paramDef.AllowRecordFields() && component.CompType == CompType.singleSelectVarType)
                         {
                             if (ParseSingleSelectVariableField((Platform.Components.SingleSelectVariable)component, Value.DummyValue(ValType.Unanswered), out field) == null)
                             {
                                 return false;
                             }
                         }
-                        else if (paramDef.AllowRecordFields() && component.CompType == CompType.MultiSelectVar)
+                        else if (paramDef.AllowRecordFields() && component.CompType == CompType.multiSelectVarType)
                         {
                             if (ParseMultiSelectVariableField((Platform.Components.MultiSelectVariable)component, Value.DummyValue(ValType.Unanswered), out field) == null)
                             {
@@ -658,7 +658,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         }
                         else
                         {
-                            SetError(component.CompType == CompType.RecordVar
+                            SetError(component.CompType == CompType.recordVarType
                                     ? Resources.RECORD_FIELD_NOT_SUPPORTED
                                     : Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
                             return false;

@@ -41,12 +41,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // If the variable is Multiple Choice or the format spec overrides the
             // variable type to MC, delegate to FormatMCValue.
-            if (eType == ValType.vtMultipleChoice)
+            if (eType == ValType.MultipleChoice)
             {
                 // A multiple choice value is handed to FormatMCValue only when no variable is
                 // given or the variable is itself multiple choice. A multiple choice value from a
                 // variable of another type falls through to the generic formatting below.
-                if (variable == null || variable.CompType == CompType.varMultipleChoice)
+                if (variable == null || variable.CompType == CompType.multChoiceVarType)
                 {
                     return FormatMCValue((MultipleChoiceValue)val, format, variable, langDesc._languageCode, langDesc._langInfo);
                 }
@@ -54,13 +54,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // If the format string explicitly says that it's a True/False format then
             // handle it specially.
-            if (eType == ValType.vtTrueFalse)
+            if (eType == ValType.TrueFalse)
             {
                 // The same type guard as for multiple choice applies here, so a true/false value
                 // from a variable of another type uses the generic path.
-                if (variable == null || variable.CompType == CompType.varTrueFalse)
+                if (variable == null || variable.CompType == CompType.trueFalseVarType)
                 {
-                    TrueFalseFormat pTFFormat = (bUseFormatCompoments ? (TrueFalseFormat)GetComponent(format[0], CompMask.compmTrueFalseFormat) : null);
+                    TrueFalseFormat pTFFormat = (bUseFormatCompoments ? (TrueFalseFormat)GetComponent(format[0], CompMask.M_TRUE_FALSE_FORMAT) : null);
                     string strFormat = (pTFFormat == null ? format[0] : pTFFormat.Text);
                     // A format with no "/" is passed to FormatTFPunctuation. A format containing
                     // "/" (a true/false pair of texts) or an empty format continues to the generic
@@ -94,27 +94,27 @@ namespace EvmeDex.Core.Assembler.Parsers
             // built from format[0].
             switch (eType)
             {
-                case ValType.vtDate:
+                case ValType.Date:
                 {
-                    DateFormat pDateFormat = (bUseFormatCompoments ? (DateFormat)GetComponent(format[0], CompMask.compmDateFormat) : null);
+                    DateFormat pDateFormat = (bUseFormatCompoments ? (DateFormat)GetComponent(format[0], CompMask.M_DATE_FORMAT) : null);
                     if (pDateFormat != null)
                     {
                         vf = new ValueFormat(pDateFormat.Text);
                     }
                     break;
                 }
-                case ValType.vtText:
+                case ValType.Text:
                 {
-                    TextFormat pTextFormat = (bUseFormatCompoments ? (TextFormat)GetComponent(format[0], CompMask.compmTextFormat) : null);
+                    TextFormat pTextFormat = (bUseFormatCompoments ? (TextFormat)GetComponent(format[0], CompMask.M_TEXT_FORMAT) : null);
                     if (pTextFormat != null)
                     {
                         vf = new ValueFormat(pTextFormat.Text);
                     }
                     break;
                 }
-                case ValType.vtNumber:
+                case ValType.Number:
                 {
-                    NumberFormat pNumberFormat = (bUseFormatCompoments ? (NumberFormat)GetComponent(format[0], CompMask.compmNumberFormat) : null);
+                    NumberFormat pNumberFormat = (bUseFormatCompoments ? (NumberFormat)GetComponent(format[0], CompMask.M_NUMBER_FORMAT) : null);
                     if (pNumberFormat != null)
                     {
                         vf = new NumberValueFormat(pNumberFormat.Text);
@@ -135,9 +135,9 @@ namespace EvmeDex.Core.Assembler.Parsers
                     ((NumberValueFormat)vf).DecimalSeparator = langDesc._chCustomDecimalSeparator;
                     break;
                 }
-                case ValType.vtTrueFalse:
+                case ValType.TrueFalse:
                 {
-                    TrueFalseFormat pTFFormat = (bUseFormatCompoments ? (TrueFalseFormat)GetComponent(format[0], CompMask.compmTrueFalseFormat) : null);
+                    TrueFalseFormat pTFFormat = (bUseFormatCompoments ? (TrueFalseFormat)GetComponent(format[0], CompMask.M_TRUE_FALSE_FORMAT) : null);
                     if (pTFFormat != null)
                     {
                         vf = new ValueFormat(pTFFormat.Text);
@@ -146,7 +146,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 case ValType.vtParaText:
                 {
-                    TextFormat pTextFormat = (bUseFormatCompoments ? (TextFormat)GetComponent(format[0], CompMask.compmTextFormat) : null);
+                    TextFormat pTextFormat = (bUseFormatCompoments ? (TextFormat)GetComponent(format[0], CompMask.M_TEXT_FORMAT) : null);
                     if (pTextFormat != null)
                     {
                         vf = new ValueFormat(pTextFormat.Text);
@@ -155,10 +155,10 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 // List types need a two-element format: format[0] formats the list and format[1]
                 // formats each item. A shorter format table would not supply the item format.
-                case ValType.vtTextList:
-                case ValType.vtDateList:
+                case ValType.TextList:
+                case ValType.DateList:
                 case ValType.vtMultipleChoiceList:
-                case ValType.vtTable:
+                case ValType.RecordList:
                 case ValType.vtObjectList:
                 {
                     // The item format is stored at element 1 of the array for the 2-element
@@ -168,7 +168,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 // The item format for number lists is a NumberValueFormat, so the item separators
                 // come from the language settings in the same way as for single numbers.
-                case ValType.vtNumberList:
+                case ValType.NumberList:
                 {
                     NumberValueFormat nf = new NumberValueFormat(format[1]);
 
@@ -183,7 +183,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // Objects and field sets take no typed format and fall back to the plain
                 // ValueFormat below.
                 case ValType.vtObject:
-                case ValType.vtFields:
+                case ValType.Record:
                 {
                     break;
                 }
@@ -209,7 +209,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             string formattedVal;
             // Unanswered values are formatted with the template's unanswered placeholder setting
             // instead of val.Format.
-            if (val.Type() == ValType.vtUnanswered)
+            if (val.Type() == ValType.Unanswered)
             {
                 formattedVal = UnansweredValue.FormatUnansweredValue(vf, UnansweredValue.StringToUnansweredFormat(_parseItem.TemplateProperties.UnasweredVariablePlaceholder));
             }
@@ -566,7 +566,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             if ((GetTopCondFlags() & 4) == 0)
             {
-                if (branchCond.Type() == ValType.vtUnanswered)
+                if (branchCond.Type() == ValType.Unanswered)
                 {
                     if (CanInsertMarkup())
                     {
@@ -1027,7 +1027,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     return;
                 }
 
-                valType = ValType.vtText;
+                valType = ValType.Text;
                 GetNextToken(true);
             }
             else if (token == Token.COUNTER)
@@ -1045,19 +1045,19 @@ namespace EvmeDex.Core.Assembler.Parsers
                                          indexStack,
                                          ref recordSpecialFieldWanted);
 
-                if (valType == ValType.vtTable && variable != null && variable.CompType == CompType.varTableOLD)
+                if (valType == ValType.RecordList && variable != null && variable.CompType == CompType.varTableOLD)
                 {
                     TableVariable _ = (TableVariable)variable;
                 }
-                else if (valType == ValType.vtFields && variable != null && variable.CompType == CompType.varRecordList)
+                else if (valType == ValType.Record && variable != null && variable.CompType == CompType.varRecordList)
                 {
                     RecordVariable _ = (RecordVariable)variable;
                 }
-                else if (valType == ValType.vtFields && variable != null && variable.CompType == CompType.varFullODBCList)
+                else if (valType == ValType.Record && variable != null && variable.CompType == CompType.varFullODBCList)
                 {
                     SingleSelectVariable _ = (SingleSelectVariable)variable;
                 }
-                else if (valType == ValType.vtTable && variable != null && variable.CompType == CompType.varDRLODBCList)
+                else if (valType == ValType.RecordList && variable != null && variable.CompType == CompType.varDRLODBCList)
                 {
                     MultiSelectVariable _ = (MultiSelectVariable)variable;
                 }
@@ -1080,15 +1080,15 @@ namespace EvmeDex.Core.Assembler.Parsers
             if (rhsVal != null)
             {
                 // Allow list assignments from single-element lists to other single-element lists
-                if (valType == ValType.vtMultipleChoice && rhsVal.Type() == ValType.vtText)
+                if (valType == ValType.MultipleChoice && rhsVal.Type() == ValType.Text)
                 {
                     rhsVal = Value.TextToMultipleChoice((TextValue)rhsVal, variable != null ? variable.Name : string.Empty);
                 }
-                else if (valType == ValType.vtText && rhsVal.Type() == ValType.vtMultipleChoice)
+                else if (valType == ValType.Text && rhsVal.Type() == ValType.MultipleChoice)
                 {
                     rhsVal = Value.MultipleChoiceToText((MultipleChoiceValue)rhsVal);
                 }
-                else if (rhsVal.Type() != ValType.vtUnanswered && rhsVal.Type() != valType)
+                else if (rhsVal.Type() != ValType.Unanswered && rhsVal.Type() != valType)
                 {
                     if (!Value.IsListType(valType) || rhsVal.Type() != ValType.vtObjectList)
                     {
@@ -1109,7 +1109,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     else if (token == Token.COMPVAR)
                     {
                         // A VAR assignment only replaces an unanswered result.
-                        if (!bVarAssign || (_compVarResult != null && _compVarResult.Type() == ValType.vtUnanswered))
+                        if (!bVarAssign || (_compVarResult != null && _compVarResult.Type() == ValType.Unanswered))
                         {
                             _compVarResult = rhsVal;
                             _compVarType = rhsVal.Type();
@@ -1124,7 +1124,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     else if (token == Token.VARIABLELISTERROR)
                     {
                         // A VAR assignment only replaces an unanswered error.
-                        if (!bVarAssign || (_variableListErrorText != null && _variableListErrorText.Type() == ValType.vtUnanswered))
+                        if (!bVarAssign || (_variableListErrorText != null && _variableListErrorText.Type() == ValType.Unanswered))
                         {
                             _variableListErrorText = rhsVal;
                         }

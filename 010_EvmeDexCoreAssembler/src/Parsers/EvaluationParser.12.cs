@@ -39,7 +39,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				}
 
 				GetNextToken(true);
-				pVal = Expression(ValType.NVT_Number);
+				pVal = Expression(ValType.Number);
 				if (pVal == null)
 					return false;
 
@@ -49,7 +49,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					unansIndexParsed = true;
 				else
 				{
-					if (pVal.Type() != ValType.NVT_Number)
+					if (pVal.Type() != ValType.Number)
 					{
 						SetSyntaxError(Properties.Resources.EXPECTING_NUM_VAL);
 						pVal = null;
@@ -117,13 +117,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		private Value MCValToTextVal(Value result, bool mergeRef)
 		{
-			if (!mergeRef && result != null && result.Type() == ValType.NVT_MCValue)
+			if (!mergeRef && result != null && result.Type() == ValType.MultipleChoice)
 			{
 				MultipleChoiceValue mcResult = (MultipleChoiceValue)result;
 				MultipleChoiceVariable mcvar =
 					(MultipleChoiceVariable)GetComponent(
 					mcResult.GetVarName(),
-					CompMask.CMT_MCVariable);
+					CompMask.M_MULT_CHOICE_VAR);
 				// Single-select answers are turned into text here. Multiple-select styles stay
 				// multiple-choice values so later formatting can still see each choice.
 				if (mcvar != null && mcvar.Style != MultipleChoiceStyle.YESNOMULTIPLE
@@ -154,7 +154,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			MultipleChoiceFormat mcFmt = (MultipleChoiceFormat)
 				GetComponent(
 					!String.IsNullOrEmpty(szMergeTxt) ? szMergeTxt : pMCVar.DefaultMergeList,
-					CompMask.CMT_MCFormat);
+					CompMask.M_MULT_CHOICE_FORMAT);
 
 			// The first two characters of the format are the checked and unchecked marks. For
 			// example "Xo" writes X for a chosen option and o for one not chosen.
@@ -334,7 +334,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 			filterComp = (Variable)GetComponent(filterName,
 											CompMask.CMT_LogicVariable |
-											CompMask.CMT_ComputedVariable |
+											CompMask.M_COMPUTED_VAR |
 											CompMask.CMT_QVariable |
 											CompMask.CMA_AssignVar);
 
@@ -346,10 +346,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 			// A computed filter must take no parameters and yield true/false. It is run once for
 			// every repeat, with no arguments.
-			if (filterComp.CompType == CompType.CT_ComputedVariable)
+			if (filterComp.CompType == CompType.compVarType)
 			{
 				if (((ComputedVariable)filterComp).HasParameters()
-					|| filterComp.ValType != ValType.NVT_TrueFalse)
+					|| filterComp.ValType != ValType.TrueFalse)
 				{
 					SetError(Properties.Resources.DA_BAD_FILTER, GetTokenRange());
 					return false;
@@ -357,7 +357,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			}
 
 			if (filterComp.CompType == CompType.CT_QVariable
-				&& filterComp.ValType != ValType.NVT_TrueFalse)
+				&& filterComp.ValType != ValType.TrueFalse)
 			{
 				SetError(Properties.Resources.DA_BAD_FILTER_VAR, GetTokenRange());
 				return false;
@@ -378,7 +378,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				while (success && rd._repeatInd < rd._repeatCnt)
 				{
 					Value filterVal = null;
-					if (filterComp.CompType == CompType.CT_ComputedVariable)
+					if (filterComp.CompType == CompType.compVarType)
 					{
 						var cv = (ComputedVariable)filterComp;
 						// The caller's locals are saved and restored around the script. The filter
@@ -396,7 +396,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					// value fails the whole filter.
 					if (filterVal != null && filterVal.Type() != ValType.NVT_Nul)
 					{
-						if (filterVal.Type() != ValType.NVT_TrueFalse)
+						if (filterVal.Type() != ValType.TrueFalse)
 							success = false;
 						else if (((TrueFalseValue)filterVal).GetBool())
 							repeatMap[repeats_kept++] = rd._repeatMap[rd._repeatInd];
@@ -516,7 +516,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			if (!String.IsNullOrEmpty(groupFormat))
 			{
 				GroupFormat pGroupFmt = UseFormatComponents()
-					? (GroupFormat)GetComponent(groupFormat, CompMask.CMT_GroupFmt)
+					? (GroupFormat)GetComponent(groupFormat, CompMask.M_GROUP_FORMAT)
 					: null;
 
 				if (pGroupFmt != null)
@@ -920,7 +920,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			if (variable == null)
 			{
 				variable = (Variable)GetComponent(mcValOrig.GetVarName(),
-					CompMask.CMT_MCVariable);
+					CompMask.M_MULT_CHOICE_VAR);
 			}
 
 			MultipleChoiceVariable mcVar = (MultipleChoiceVariable)variable;
@@ -932,9 +932,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// OK, it's not special, so it's the Normal hung on the line
 
 			MultipleChoiceFormat mcFmt = (MultipleChoiceFormat)GetComponent(format[0],
-				CompMask.CMT_MCFormat);
+				CompMask.M_MULT_CHOICE_FORMAT);
 			GroupFormat pGroupFmt = useComponents
-				? (GroupFormat)GetComponent(format[1], CompMask.CMT_GroupFmt)
+				? (GroupFormat)GetComponent(format[1], CompMask.M_GROUP_FORMAT)
 				: null;
 
 			// Create the value format to use

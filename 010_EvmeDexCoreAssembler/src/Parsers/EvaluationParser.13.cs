@@ -37,7 +37,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			{
 				Variable var = GetVar(varList, i) as Variable;
 
-				if ((var != null) && (var.CompType == CompType.CT_TRUEFALSE))
+				if ((var != null) && (var.CompType == CompType.trueFalseVarType))
 				{
 					if (var == variable)
 						iMyPos = iLevelCount;
@@ -170,7 +170,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				// True/false items, interviews and folders inside an OR-type or unscripted group
 				// are judged together as a group rather than one by one. For this path, a single
 				// checked item makes the whole group count as answered.
-				if ((pCmp.CompType == CompType.CT_TRUEFALSE ||
+				if ((pCmp.CompType == CompType.trueFalseVarType ||
 					pCmp.CompType == CompType.CT_INTERVIEW ||
 					pCmp.CompType == CompType.CT_FOLDER) &&
 					(varList.GroupType != TrueFalseGroupType.AND ||
@@ -245,9 +245,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 						{
 							ValType type = pAns.GetValueTypeFromValue(pNdx);
 
-							if (type != ValType.VAL_NONE || pParser == null || pParser.GetAskMode() == AskMode.askNone)
+							if (type != ValType.None || pParser == null || pParser.GetAskMode() == AskMode.askNone)
 							{
-								if ((type == ValType.VAL_TRUEFALSE) && (pAns.GetValuePtr(pNdx) as TrueFalseValue).GetBool())
+								if ((type == ValType.TrueFalse) && (pAns.GetValuePtr(pNdx) as TrueFalseValue).GetBool())
 									bContentFound = true;
 							}
 						}
@@ -502,7 +502,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// A field counts as answered only when it is declared, present and non-empty, and its
 			// value type matches the declared field type.
 			return recordVar.IsLocalName(recordFieldName, out recVarIdx) && recordVal.HasField(recordFieldName) && recordVal[recordFieldName] is Value recordFieldVal
-				? recordFieldVal.Type() != ValType.VAL_NONE && recordFieldVal.Type() == recordVar.Fields[recVarIdx].Type
+				? recordFieldVal.Type() != ValType.None && recordFieldVal.Type() == recordVar.Fields[recVarIdx].Type
 				: false;
 		}
 
@@ -517,12 +517,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return pAns.WasAnsweredOnLoad() || !recordVar.WarnIfUnanswered ? AnsweredStatus.AS_ReallyAnswered : AnsweredStatus.AS_Unanswered;
 				}
 
-				if (pAns.GetValueTypeFromValue(pNdx) != ValType.VAL_NONE)
+				if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
 				{
 					Value pVal = pAns.GetValuePtr(pNdx);
 					if (pVal != null)
 					{
-						if (pVal.Type() == ValType.VAL_RECORD)
+						if (pVal.Type() == ValType.Record)
 						{
 							RecordValue recordVal = pVal as RecordValue;
 							if (recordFieldName != null)
@@ -571,7 +571,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			int recVarIdx;
 			return tableVar.IsLocalName(recordFieldName, out recVarIdx) && recordVal.HasField(recordFieldName) && recordVal[recordFieldName] is Value recordFieldVal
-				? recordFieldVal.Type() != ValType.VAL_NONE && recordFieldVal.Type() == tableVar.Fields[recVarIdx].Type
+				? recordFieldVal.Type() != ValType.None && recordFieldVal.Type() == tableVar.Fields[recVarIdx].Type
 				: false;
 		}
 
@@ -598,14 +598,14 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return pAns.WasAnsweredOnLoad() || !tableVar.WarnIfUnanswered ? AnsweredStatus.AS_ReallyAnswered : AnsweredStatus.AS_Unanswered;
 				}
 
-				if (pAns.GetValueTypeFromValue(pNdx) != ValType.VAL_NONE)
+				if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
 				{
 					Value pVal = pAns.GetValuePtr(pNdx);
 					if (pVal != null)
 					{
 						// Any record list or table value counts as fully answered. The field name
 						// is not checked here.
-						if (pVal.Type() == ValType.VAL_RECORDLIST || pVal.Type() == ValType.VAL_TABLE)
+						if (pVal.Type() == ValType.RecordList || pVal.Type() == ValType.RecordList)
 						{
 							// Return full if we have a non-empty table variable.
 							return AnsweredStatus.AS_ReallyAnswered;
@@ -632,7 +632,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					if (pAns.WasAnsweredOnLoad() || !selVar.WarnIfUnanswered)
 						status = AnsweredStatus.AS_ReallyAnswered;
 				}
-				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.VAL_NONE)
+				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
 					status = AnsweredStatus.AS_ReallyAnswered;
 
 				if (status != AnsweredStatus.AS_Unanswered)
@@ -643,7 +643,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						// match the requested field. A stale key therefore counts as unanswered.
 						var validatedKeyVal = recordFieldName == null ? ValidateKey(selVar, pVal) : GetSingleSelectVariableField(selVar, recordFieldName, pVal);
 
-						if (validatedKeyVal != null && validatedKeyVal.Type() != ValType.VAL_NONE)
+						if (validatedKeyVal != null && validatedKeyVal.Type() != ValType.None)
 							return AnsweredStatus.AS_ReallyAnswered;
 					}
 				}
@@ -666,7 +666,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					if (pAns.WasAnsweredOnLoad() || !selVar.WarnIfUnanswered)
 						status = AnsweredStatus.AS_ReallyAnswered;
 				}
-				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.VAL_NONE)
+				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
 					status = AnsweredStatus.AS_ReallyAnswered;
 
 				if (status != AnsweredStatus.AS_Unanswered)
@@ -675,7 +675,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					{
 						var validatedKeysVal = recordFieldName == null ? ValidateKeys(selVar, pVal) : GetMultiSelectVariableField(selVar, recordFieldName, pVal);
 
-						if (validatedKeysVal != null && validatedKeysVal.Type() != ValType.VAL_NONE)
+						if (validatedKeysVal != null && validatedKeysVal.Type() != ValType.None)
 							return AnsweredStatus.AS_ReallyAnswered;
 					}
 				}
@@ -695,7 +695,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 			switch (pCmp.CompType)
 			{
-				case CompType.CT_DATABASE:
+				case CompType.dataBaseType:
 					status = IsDatabaseAnswered(pCmp, pNdx, pAnsSet, pParser, bAskUninitializedOnly);
 					break;
 
@@ -703,19 +703,19 @@ namespace EvmeDex.Core.Assembler.Parsers
 					status = IsVarListAnswered(pCmp as Dialog, pNdx, pAnsSet, pParser, bAskUninitializedOnly, pbEmptyDlg, bForMaxAnswer);
 					break;
 				
-				case CompType.CT_RECORD:
+				case CompType.recordVarType:
 					status = IsRecordVarAnswered(pCmp as RecordVariable, pNdx, recordFieldName, pAnsSet, bAskUninitializedOnly);
 					break;
 
-				case CompType.CT_TABLE:
+				case CompType.tableVarType:
 					status = IsTableVarAnswered(pCmp as TableVariable, pNdx, recordFieldName, pAnsSet, bAskUninitializedOnly);
 					break;
 
-				case CompType.CT_SINGLESELECT:
+				case CompType.singleSelectVarType:
 					status = IsSingleSelectVarAnswered(pCmp as SingleSelectVariable, pNdx, recordFieldName, pAnsSet, bAskUninitializedOnly, pbEmptyDlg);
 					break;
 
-				case CompType.CT_MULTISELECT:
+				case CompType.multiSelectVarType:
 					status = IsMultiSelectVarAnswered(pCmp as MultiSelectVariable, pNdx, recordFieldName, pAnsSet, bAskUninitializedOnly, pbEmptyDlg);
 					break;
 
@@ -732,7 +732,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							if (bAskUninitializedOnly)
 								return pAns.WasAnsweredOnLoad() || !pVar.WarnIfUnanswered ? AnsweredStatus.AS_ReallyAnswered : AnsweredStatus.AS_Unanswered;
 							
-							if (pAns.GetValueTypeFromValue(pNdx) != ValType.VAL_NONE)
+							if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
 								return AnsweredStatus.AS_ReallyAnswered;
 						}
 					}
@@ -751,9 +751,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			Answer pAns;
 
-			if ( comp.CompType == CompType.CT_DATABASE )
+			if ( comp.CompType == CompType.dataBaseType )
 			{
-			   pAns = GetAnswer ( comp.Name, ValType.VAL_DATABASE, pAnsSet );
+			   pAns = GetAnswer ( comp.Name, ValType.DataBase, pAnsSet );
 			}
 			else if (comp.CompType != CompType.CT_PLACEHOLDER)
 			{

@@ -283,8 +283,8 @@ namespace EvmeDex.Core.Assembler.Parsers
 		private Value ParseNonTextKeyDataCell(string cellText, RecordFieldDef fieldDef)
 		{
 			Value value = null;
-			string error = fieldDef.Type == ValType.VT_NUMERIC ? Resources.LITERAL_NUMBER_EXPECTED :
-				fieldDef.Type == ValType.VT_DATE ? Resources.LITERAL_DATE_EXPECTED : Resources.LITERAL_TRUEFALSE_EXPECTED;
+			string error = fieldDef.Type == ValType.Number ? Resources.LITERAL_NUMBER_EXPECTED :
+				fieldDef.Type == ValType.Date ? Resources.LITERAL_DATE_EXPECTED : Resources.LITERAL_TRUEFALSE_EXPECTED;
 			if (string.IsNullOrWhiteSpace(cellText))
 			{
 				value = new UnansweredValue();
@@ -464,7 +464,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				SetError(Resources.KEY_EMPTY, NO_SCANNER_POS);
 				return value;
 			}
-			if (fieldDef.Type == ValType.VT_TEXT)
+			if (fieldDef.Type == ValType.Text)
 			{
 				if (cellText.IndexOf('»') >= 0)
 				{
@@ -539,7 +539,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		private Value GetTableVariableCell(TableVariable tableVar, Value tableVal, int row, int col)
 		{
 
-			if (tableVal != null && tableVal.Type() == ValType.VT_RECORD_ARRAY)
+			if (tableVal != null && tableVal.Type() == ValType.RecordList)
 			{
 				var recordListValue = (RecordListValue)tableVal;
 				if (0 <= row && row < recordListValue.Count)
@@ -592,15 +592,15 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		private Value GetTableCell(Component tableComp, Component[] location, Value tableVal, int row, int col)
 		{
-			if (tableComp.CompType == CompType.CT_FIXED_TABLE)
+			if (tableComp.CompType == CompType.fixedTableType)
 			{
 				return ParseFixedTableDataCell((FixedTable)tableComp, location, row, col);
 			}
-			if (tableComp.CompType == CompType.CT_TABLE_VARIABLE)
+			if (tableComp.CompType == CompType.tableVarType)
 			{
 				return GetTableVariableCell((TableVariable)tableComp, tableVal, row, col);
 			}
-			if (tableComp.CompType == CompType.CT_DIALOG)
+			if (tableComp.CompType == CompType.variableListType)
 			{
 				return GetRepeatedDialogCell((Dialog)tableComp, row, col);
 			}
@@ -609,16 +609,16 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		private int GetTableRowCount(Component tableComp, Value tableVal)
 		{
-			if (tableComp.CompType == CompType.CT_FIXED_TABLE)
+			if (tableComp.CompType == CompType.fixedTableType)
 			{
 				//this value is already properly calculated upon inflation
 				return ((FixedTable)tableComp).ActualRowCount;
 			}
-			if (tableComp.CompType == CompType.CT_TABLE_VARIABLE)
+			if (tableComp.CompType == CompType.tableVarType)
 			{
-				return (tableVal == null || tableVal.Type() != ValType.VT_RECORD_ARRAY) ? 0 : ((RecordListValue)tableVal).Count;
+				return (tableVal == null || tableVal.Type() != ValType.RecordList) ? 0 : ((RecordListValue)tableVal).Count;
 			}
-			if (tableComp.CompType == CompType.CT_DIALOG)
+			if (tableComp.CompType == CompType.variableListType)
 			{
 				var dialog = (Dialog)tableComp;
 				var repeatPtrStack = new RepeatPtrStack();
@@ -663,7 +663,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		private Value ValidateKey(Component tableComp, Component[] location, Value tableVal, Value keyValue, out int keyRow)
 		{
 			keyRow = -1;
-			if (!(tableComp is IOptionSourceComponent componentOptionSource) || (keyValue.Type() == ValType.VT_NONE))
+			if (!(tableComp is IOptionSourceComponent componentOptionSource) || (keyValue.Type() == ValType.None))
 			{
 				return new UnansweredValue();
 			}
@@ -707,7 +707,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// compound key
 			if (keyIndices.Count > 1)
 			{
-				if (keyValue.Type() != ValType.VT_RECORD)
+				if (keyValue.Type() != ValType.Record)
 				{
 					return new UnansweredValue();
 				}
@@ -739,13 +739,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 							// cell, and only when that column is optional; otherwise the whole
 							// lookup fails.
 							if (!recordValueTemplate.TryGetFieldRecordValue(localName, out recordFieldTemplate) ||
-								recordFieldTemplate.FieldType == ValType.VT_NONE ||
-								recordFieldTemplate.Value.Type() == ValType.VT_NONE)
+								recordFieldTemplate.FieldType == ValType.None ||
+								recordFieldTemplate.Value.Type() == ValType.None)
 							{
 								//field is missing in template value or has no value; if optional, we have a match if no value in cell
 								if (isOptional)
 								{
-									match = cellValue.Type() == ValType.VT_NONE;
+									match = cellValue.Type() == ValType.None;
 								}
 								else
 								{
@@ -760,7 +760,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 									return new UnansweredValue();
 								}
 								Value equals = recordFieldTemplate.Value.Equal(cellValue);
-								match = equals != null && equals.Type() == ValType.VT_TRUE_FALSE && ((TrueFalseValue)equals).GetBool();
+								match = equals != null && equals.Type() == ValType.TrueFalse && ((TrueFalseValue)equals).GetBool();
 							}
 							if (match)
 							{
@@ -805,7 +805,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					{
 						//does the cell's value match the provided key value?
 						Value equals = keyValue.Equal(cellValue);
-						if (equals != null && equals.Type() == ValType.VT_TRUE_FALSE && ((TrueFalseValue)equals).GetBool())
+						if (equals != null && equals.Type() == ValType.TrueFalse && ((TrueFalseValue)equals).GetBool())
 						{
 							keyRow = r;
 							return keyValue;
@@ -926,7 +926,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						Value cellValue = GetTableVariableCell(tableVar, tableVal, r, col);
 						if (cellValue != null)
 						{
-							if (cellValue.Type() == ValType.VT_NONE)
+							if (cellValue.Type() == ValType.None)
 							{
 								//keys cannot be NONE
 								return null;

@@ -53,11 +53,11 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     switch (itemType)
                     {
-                        case ValType.string_type: return new TextListValue(dict.Values);
-                        case ValType.number_type: return new NumberListValue(dict.Values);
-                        case ValType.date_type: return new DateListValue(dict.Values);
-                        case ValType.bool_type: return new TrueFalseListValue(dict.Values);
-                        case ValType.record_type: return new RecordListValue(dict.Values);
+                        case ValType.Text: return new TextListValue(dict.Values);
+                        case ValType.Number: return new NumberListValue(dict.Values);
+                        case ValType.Date: return new DateListValue(dict.Values);
+                        case ValType.TrueFalse: return new TrueFalseListValue(dict.Values);
+                        case ValType.Record: return new RecordListValue(dict.Values);
                     }
                 }
             }
@@ -79,7 +79,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         private Value ValidateKeys(Component tableComp, Component[] location, Value tableVal, Value keyValue, bool noneOfTheAboveAllowed)
         {
             IOptionSourceComponent ios = tableComp as IOptionSourceComponent;
-            if (null == ios || ValType.unanswered_type == keyValue.Type())
+            if (null == ios || ValType.Unanswered == keyValue.Type())
                 return new UnansweredValue();
             ValType keysType = KeysValType(ios);
             if (!Value.IsValidKeyType(keysType))
@@ -94,11 +94,11 @@ namespace EvmeDex.Core.Assembler.Parsers
                 switch (keysType)
                 {
                     // use all the keys (empty list)
-                    case ValType.bool_type: keyValue = new TrueFalseListValue(); break;
-                    case ValType.date_type: keyValue = new DateListValue(); break;
-                    case ValType.number_type: keyValue = new NumberListValue(); break;
-                    case ValType.string_type: keyValue = new TextListValue(); break;
-                    case ValType.record_type: keyValue = new RecordListValue(); break;
+                    case ValType.TrueFalse: keyValue = new TrueFalseListValue(); break;
+                    case ValType.Date: keyValue = new DateListValue(); break;
+                    case ValType.Number: keyValue = new NumberListValue(); break;
+                    case ValType.Text: keyValue = new TextListValue(); break;
+                    case ValType.Record: keyValue = new RecordListValue(); break;
                 }
             }
 
@@ -106,20 +106,20 @@ namespace EvmeDex.Core.Assembler.Parsers
             // returns unanswered.
             switch (keyValue.Type())
             {
-                case ValType.text_list_type:
-                    return ValidateKeys(tableComp, location, tableVal, (TextListValue)keyValue, ValType.string_type, keysType, noneOfTheAboveAllowed);
+                case ValType.TextList:
+                    return ValidateKeys(tableComp, location, tableVal, (TextListValue)keyValue, ValType.Text, keysType, noneOfTheAboveAllowed);
 
-                case ValType.number_list_type:
-                    return ValidateKeys(tableComp, location, tableVal, (NumberListValue)keyValue, ValType.number_type, keysType, noneOfTheAboveAllowed);
+                case ValType.NumberList:
+                    return ValidateKeys(tableComp, location, tableVal, (NumberListValue)keyValue, ValType.Number, keysType, noneOfTheAboveAllowed);
 
-                case ValType.date_list_type:
-                    return ValidateKeys(tableComp, location, tableVal, (DateListValue)keyValue, ValType.date_type, keysType, noneOfTheAboveAllowed);
+                case ValType.DateList:
+                    return ValidateKeys(tableComp, location, tableVal, (DateListValue)keyValue, ValType.Date, keysType, noneOfTheAboveAllowed);
 
-                case ValType.bool_list_type:
-                    return ValidateKeys(tableComp, location, tableVal, (TrueFalseListValue)keyValue, ValType.bool_type, keysType, noneOfTheAboveAllowed);
+                case ValType.TrueFalseList:
+                    return ValidateKeys(tableComp, location, tableVal, (TrueFalseListValue)keyValue, ValType.TrueFalse, keysType, noneOfTheAboveAllowed);
 
-                case ValType.record_list_type:
-                    return ValidateKeys(tableComp, location, tableVal, (RecordListValue)keyValue, ValType.record_type, keysType, noneOfTheAboveAllowed);
+                case ValType.RecordList:
+                    return ValidateKeys(tableComp, location, tableVal, (RecordListValue)keyValue, ValType.Record, keysType, noneOfTheAboveAllowed);
             }
             return new UnansweredValue();
         }
@@ -142,7 +142,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // The table must be a knowledge source table with at least one key field.
             IOptionSourceComponent ios = tableComp as IOptionSourceComponent;
-            if (null == ios || ValType.unanswered_type == keyValue.Type())
+            if (null == ios || ValType.Unanswered == keyValue.Type())
                 return -1;
 
             // If the passed value isn't a valid key type, just return -1.
@@ -180,7 +180,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             if (keyIndices.Count > 1)
             {
                 // A multi-column key must be a record that carries one field per key column.
-                if (ValType.record_type != keyValue.Type())
+                if (ValType.Record != keyValue.Type())
                     return -1;  // we have to match multiple columns, but we only have one key value to compare with
 
                 RecordValue keyRec = (RecordValue)keyValue;
@@ -207,14 +207,14 @@ namespace EvmeDex.Core.Assembler.Parsers
                             RecordFieldValue rfv;
                             // A missing field, an unanswered field type and an unanswered field
                             // value are all treated as "no answer given" for this column.
-                            if (!keyRec.TryGetFieldRecordValue(localName, out rfv) || ValType.unanswered_type == rfv.FieldType || ValType.unanswered_type == rfv.Value.Type())
+                            if (!keyRec.TryGetFieldRecordValue(localName, out rfv) || ValType.Unanswered == rfv.FieldType || ValType.Unanswered == rfv.Value.Type())
                             {
                                 // if the field name isn't found in the record, this row can't match
                                 if (localOptional)
                                 {
                                     // If the column is an optional key, however, the record value doesn't have to contain an
                                     // answer for this column. Just check that the value in the cell is unanswered.
-                                    foundRow = (v.Type() == ValType.unanswered_type);
+                                    foundRow = (v.Type() == ValType.Unanswered);
                                 }
                                 else
                                     return -1;
@@ -227,7 +227,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                 eq = rfv.Value.Equal(v);
                                 // Equal may return null or a non-boolean value. Only a boolean
                                 // true counts as a match.
-                                foundRow = (null != eq) && (eq.Type() == ValType.bool_type && ((TrueFalseValue)eq).GetBool());
+                                foundRow = (null != eq) && (eq.Type() == ValType.TrueFalse && ((TrueFalseValue)eq).GetBool());
                             }
                         }
                         else
@@ -259,7 +259,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     if (null != v)
                     {
                         eq = keyValue.Equal(v);
-                        if ((null != eq) && (eq.Type() == ValType.bool_type && ((TrueFalseValue)eq).GetBool()))
+                        if ((null != eq) && (eq.Type() == ValType.TrueFalse && ((TrueFalseValue)eq).GetBool()))
                             return row;   // found a match
                     }
                 }

@@ -304,7 +304,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // check is made here.
                 GetNextToken(true); // don't check, since ParsqeRepeatComp assures that it is an ident
                 var formatTable = new HDStringTable(4);
-                if (ParseFormat(ValType.REPEAT, formatTable, out var parseError))
+                if (ParseFormat(ValType.Repeat, formatTable, out var parseError))
                 {
                     // The condition state is captured before PushRepeatLevel, because pushing a
                     // level with zero rows can turn evaluation off for the body.
@@ -525,7 +525,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 return;
             }
 
-            var span = ParseSpan(CompMask.SPAN);
+            var span = ParseSpan(CompMask.M_SPAN);
             if (span != null)
             {
                 GetNextToken(true);

@@ -43,7 +43,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           } else if ( _optSrcComp != null && InScriptParseContext() && _optSrcComp.IsLocalName( GetTokenText(), out storageIndex ) ) {
             variable = null;
           } else {
-            variable = GetComponent( GetTokenText(), ( CompMask.comp_dynamicVariable | CompMask.comp_table | CompMask.comp_regularVariable | CompMask.comp_ghostVariable ) ) as Variable;
+            variable = GetComponent( GetTokenText(), ( CompMask.comp_dynamicVariable | CompMask.M_TABLE_VAR | CompMask.comp_regularVariable | CompMask.comp_ghostVariable ) ) as Variable;
           }
         }
 
@@ -92,7 +92,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
             }
             GetNextToken( true );
           } else {
-            variable = ParseVariableName( ( CompMask.comp_dynamicVariable | CompMask.comp_table | CompMask.comp_regularVariable | CompMask.comp_ghostVariable ) );
+            variable = ParseVariableName( ( CompMask.comp_dynamicVariable | CompMask.M_TABLE_VAR | CompMask.comp_regularVariable | CompMask.comp_ghostVariable ) );
           }
 
           if ( variable != null ) {
@@ -147,17 +147,17 @@ namespace EvmeDex.Core.Assembler.Parsers {
         if ( result == null ) {
           // We couldn't parse a variable out of the merge field data; parse an expression.
           int tokenStart2 = GetTokenStart();
-          result = Expression( ValType.eval_unknown );
+          result = Expression( ValType.Undefined );
           // Records and record lists cannot be merged as text. They are reported only when
           // evaluation is on, but are dropped in either case.
-          if ( result != null && result.Type() == ValType.eval_record ) {
+          if ( result != null && result.Type() == ValType.Record ) {
             if ( EvalOn() ) {
               SetError( Resources.CANNOT_MERGE_RECORD_VALUE, ScriptRange.Create( tokenStart2, GetPrevTokenEnd() ) );
             }
             result = null;
           }
 
-          if ( result != null && result.Type() == ValType.eval_recordList ) {
+          if ( result != null && result.Type() == ValType.RecordList ) {
             if ( EvalOn() ) {
               SetError( Resources.CANNOT_MERGE_RECORD_LIST_VALUE, ScriptRange.Create( tokenStart2, GetPrevTokenEnd() ) );
             }
@@ -266,16 +266,16 @@ namespace EvmeDex.Core.Assembler.Parsers {
         } else {
           if ( EvalOn() ) {
             // Check validity of merging.
-            if ( variable != null && variable.CompType == CompType.varRecord && IDText == null ) {
+            if ( variable != null && variable.CompType == CompType.recordVarType && IDText == null ) {
               SetError( Resources.CANNOT_MERGE_RECORD_VARIABLE, GetTokenRange() );
               result = null;
-            } else if ( variable != null && variable.CompType == CompType.varTable && IDText == null ) {
+            } else if ( variable != null && variable.CompType == CompType.tableVarType && IDText == null ) {
               SetError( Resources.CANNOT_MERGE_TABLE_VARIABLE, GetTokenRange() );
               result = null;
-            } else if ( result != null && result.Type() == ValType.eval_record ) {
+            } else if ( result != null && result.Type() == ValType.Record ) {
               SetError( Resources.CANNOT_MERGE_RECORD_VALUE, GetTokenRange() );
               result = null;
-            } else if ( result != null && result.Type() == ValType.eval_recordList ) {
+            } else if ( result != null && result.Type() == ValType.RecordList ) {
               SetError( Resources.CANNOT_MERGE_RECORD_LIST_VALUE, GetTokenRange() );
               result = null;
             }
@@ -334,7 +334,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
         // An empty script yields None for choice-typed components and Unanswered for all others,
         // never null.
         if ( string.IsNullOrEmpty( scriptComp.Script ) ) {
-          if ( scriptComp.ValType == ValType.eval_choice ) {
+          if ( scriptComp.ValType == ValType.MultipleChoice ) {
             return new NoneValue();
           } else {
             return new UnansweredValue();
@@ -359,17 +359,17 @@ namespace EvmeDex.Core.Assembler.Parsers {
       if ( ContParsing() ) {
         // A script that both starts an insert and produces a typed value is ambiguous, so it is an
         // error.
-        if ( idtSaved == InsertType.noInsert && _scriptInsertType != InsertType.noInsert && _compVarType != ValType.eval_unknown ) {
+        if ( idtSaved == InsertType.noInsert && _scriptInsertType != InsertType.noInsert && _compVarType != ValType.Undefined ) {
           SetError( Resources.DA_INSERT_OR_MERGE, ScriptRange.Empty );
           _compVarResult = null;
-          _compVarType = ValType.eval_unknown;
-        } else if ( !_compVarAssigned && compVar.ValType == ValType.eval_choice ) {
+          _compVarType = ValType.Undefined;
+        } else if ( !_compVarAssigned && compVar.ValType == ValType.MultipleChoice ) {
           _compVarResult = new NoneValue();
-          _compVarType = ValType.eval_choice;
-        } else if ( _compVarType == ValType.eval_unknown ) {
-          if ( compVar.ValType == ValType.eval_choice ) {
+          _compVarType = ValType.MultipleChoice;
+        } else if ( _compVarType == ValType.Undefined ) {
+          if ( compVar.ValType == ValType.MultipleChoice ) {
             _compVarResult = new NoneValue();
-            _compVarType = ValType.eval_choice;
+            _compVarType = ValType.MultipleChoice;
           } else {
             _compVarResult = new UnansweredValue();
             _compVarType = ValType.eval_null;
@@ -377,7 +377,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
         }
       } else {
         _compVarResult = null;
-        _compVarType = ValType.eval_unknown;
+        _compVarType = ValType.Undefined;
       }
 
       _compVarAssigned = savedcCompVarAssigned;
@@ -400,7 +400,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
       List<RecordFieldValue> newRecordFields = new List<RecordFieldValue>();
       bool addedNonBlankValue = false;
 
-      if ( curVal.Type() == ValType.eval_recordList ) {
+      if ( curVal.Type() == ValType.RecordList ) {
         // A null current value starts an empty list.
         tableList.AddRange( ( RecordListValue )curVal );
       }
@@ -451,7 +451,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
       // Get the value to be added to the variable
       GetNextToken( true );
       int valueRangeStart = GetTokenStart();
-      Value addVal = Expression( ValType.eval_unknown );
+      Value addVal = Expression( ValType.Undefined );
 
       if ( addVal != null ) {
         if ( _token != Token.to ) {
@@ -461,7 +461,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           // The value type limits the target: a multiple-choice value needs a choice variable, a
           // record needs a table, and anything else may go to either. This only shapes the error
           // text.
-          CompMask allowableCompMask = ( addVal.Type() == ValType.eval_multipleChoice ? CompMask.comp_multipleChoiceVariable : ( addVal.Type() == ValType.eval_record ? CompMask.comp_tableVariable : ( CompMask.comp_multipleChoiceVariable | CompMask.comp_tableVariable ) ) );
+          CompMask allowableCompMask = ( addVal.Type() == ValType.MultipleChoice ? CompMask.M_MULT_CHOICE_VAR : ( addVal.Type() == ValType.Record ? CompMask.M_TABLE_VAR : ( CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR ) ) );
 
           GetNextToken( true );
 
@@ -471,11 +471,11 @@ namespace EvmeDex.Core.Assembler.Parsers {
             SetError( isParam ? Resources.DA_NO_PARAMS_EXPECTED : Resources.DA_NO_LOCALVARS_EXPECTED, GetTokenRange() );
           } else if ( _optSrcComp != null && InScriptParseContext() && _optSrcComp.IsLocalName( GetTokenText(), out int colStorageIndex ) ) {
             SetError( Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange() );
-          } else if ( GetComponent( GetTokenText(), CompMask.comp_tableVariable ) is TableVariable tableVariable ) {
-            if ( addVal.Type() != ValType.eval_null && addVal.Type() != ValType.eval_record ) {
-              SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.eval_record ) );
+          } else if ( GetComponent( GetTokenText(), CompMask.M_TABLE_VAR ) is TableVariable tableVariable ) {
+            if ( addVal.Type() != ValType.eval_null && addVal.Type() != ValType.Record ) {
+              SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.Record ) );
             } else {
-              if ( addVal.Type() == ValType.eval_record && !CanAppendRecordValue( tableVariable, ( RecordValue )addVal, out string error ) ) {
+              if ( addVal.Type() == ValType.Record && !CanAppendRecordValue( tableVariable, ( RecordValue )addVal, out string error ) ) {
                 SetError( error, valueRange );
               } else {
                 Variable destVariable = tableVariable;
@@ -495,7 +495,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                 }
 
                 // Manually indexed targets are parsed but never changed.
-                if ( EvalOn() && !manualIndex && addVal.Type() == ValType.eval_record ) {
+                if ( EvalOn() && !manualIndex && addVal.Type() == ValType.Record ) {
                   Value destValue = GetValuePtr( destVariable, indices, AnswerUsage.NotTested );
 
                   // See if the variable name has an index which makes it ambiguous which
@@ -506,7 +506,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                       // This should reduce destVal to an l-value.
                       if ( destValue != null ) {
                         // Blank variables will have NULL destination values.
-                        if ( destValue.Type() == ValType.eval_null || destValue.Type() == ValType.eval_recordList ) {
+                        if ( destValue.Type() == ValType.eval_null || destValue.Type() == ValType.RecordList ) {
                           Value assignVal = AppendRecordValue( tableVariable, destValue, ( RecordValue )addVal, valueRange );
                           if ( assignVal != null ) {
                             AssignVarLValue( destVariable, indices, manualIndex, assignVal );
@@ -522,18 +522,18 @@ namespace EvmeDex.Core.Assembler.Parsers {
               }
             }
           } else {
-            MultipleChoiceVariable choiceVariable = ( MultipleChoiceVariable )GetComponent( GetTokenText(), CompMask.comp_multipleChoiceVariable );
+            MultipleChoiceVariable choiceVariable = ( MultipleChoiceVariable )GetComponent( GetTokenText(), CompMask.M_MULT_CHOICE_VAR );
 
             if ( choiceVariable == null ) {
               string errorStr = BuildSyntaxErrorMsg( Token.identifier );
               errorStr += GetCompExpectedText( allowableCompMask );
               SetError( errorStr, GetTokenRange() );
-            } else if ( addVal.Type() != ValType.eval_null && addVal.Type() != ValType.eval_multipleChoice ) {
-              SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.eval_multipleChoice ) );
+            } else if ( addVal.Type() != ValType.eval_null && addVal.Type() != ValType.MultipleChoice ) {
+              SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.MultipleChoice ) );
             } else {
               // Options are added to a shadow copy of the choice variable, created on first use.
               // The defined variable itself is not changed.
-              MultipleChoiceVariable shadowComp = ( MultipleChoiceVariable )GetShadowComponent( GetTokenText(), CompMask.comp_multipleChoiceVariable );
+              MultipleChoiceVariable shadowComp = ( MultipleChoiceVariable )GetShadowComponent( GetTokenText(), CompMask.M_MULT_CHOICE_VAR );
 
               if ( shadowComp == null ) {
                 if ( choiceVariable == null ) {
@@ -550,7 +550,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                 }
               }
 
-              if ( shadowComp != null && EvalOn() && addVal.Type() == ValType.eval_multipleChoice ) {
+              if ( shadowComp != null && EvalOn() && addVal.Type() == ValType.MultipleChoice ) {
                 // GetText can return '\0's
                 string optionName = ( ( TextValue )addVal ).GetText();
                 // "name|prompt" sets both parts. For "Red|Crimson" the name is "Red" and the
@@ -597,7 +597,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
     protected override void ClearStatement() {
       GetNextToken( true );
       if ( _token != Token.identifier ) {
-        SetSyntaxError( CompMask.comp_multipleChoiceVariable | CompMask.comp_tableVariable );
+        SetSyntaxError( CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR );
         return;
       }
 
@@ -610,7 +610,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
       else if ( _optSrcComp != null && InScriptParseContext() && _optSrcComp.IsLocalName( GetTokenText(), out colStorageIndex ) ) {
         SetError( Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange() );
       }
-      else if ( GetComponent( GetTokenText(), CompMask.comp_tableVariable ) is TableVariable tableVariable ) {
+      else if ( GetComponent( GetTokenText(), CompMask.M_TABLE_VAR ) is TableVariable tableVariable ) {
         Variable destVariable = tableVariable;
         int tokenEnd = GetTokenEnd();
 
@@ -639,14 +639,14 @@ namespace EvmeDex.Core.Assembler.Parsers {
       else {
         // For choices, clearing removes every option from the shadow copy, which is created if
         // needed.
-        MultipleChoiceVariable choice = ( MultipleChoiceVariable )GetShadowComponent( GetTokenText(), CompMask.comp_multipleChoiceVariable );
+        MultipleChoiceVariable choice = ( MultipleChoiceVariable )GetShadowComponent( GetTokenText(), CompMask.M_MULT_CHOICE_VAR );
 
         if ( choice == null ) {
-          MultipleChoiceVariable choiceVariable = ( MultipleChoiceVariable )GetComponent( GetTokenText(), CompMask.comp_multipleChoiceVariable );
+          MultipleChoiceVariable choiceVariable = ( MultipleChoiceVariable )GetComponent( GetTokenText(), CompMask.M_MULT_CHOICE_VAR );
 
           if ( choiceVariable == null ) {
             string error = BuildSyntaxErrorMsg( Token.identifier );
-            error += GetCompExpectedText( CompMask.comp_multipleChoiceVariable | CompMask.comp_tableVariable );
+            error += GetCompExpectedText( CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR );
             SetError( error, GetTokenRange() );
           } else {
             choice = new MultipleChoiceVariable( choiceVariable, false );

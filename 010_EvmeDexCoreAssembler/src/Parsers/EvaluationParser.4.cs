@@ -31,7 +31,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         // Setting a dummy Unknown value makes the local type-neutral, so later expressions that
         // use it are not reported as type errors.
         if (this.EvalOn())
-          this._localVals.SetValParam(bParam, paramIndex, Value.DummyValue(ValType.Unknown));
+          this._localVals.SetValParam(bParam, paramIndex, Value.DummyValue(ValType.Undefined));
         this.GetNextToken(true);
       }
       else if ((this._optSrcComp != null) && (this._token == Token.tIdentifier) && (this.InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out paramIndex)))
@@ -46,7 +46,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           Answer answer;
           // Erasing a dialog clears each of its items and then the dialog's own answer. Items
           // whose type is Answer are skipped, and GetVar may return null for a slot.
-          if (comp.CompType == CompType.Dialog)
+          if (comp.CompType == CompType.variableListType)
           {
             Dialog dialog = (Dialog) comp;
             for (int subItemNo = 0; subItemNo < dialog.ItemsCount; ++subItemNo)
@@ -103,7 +103,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       else if (this.ParsingCompVarScript() && (pOutputType != ValType.Missing && pResult.Type() != ValType.Missing))
       {
         ValType valType = pResult.Type();
-        if (valType != ValType.Unknown && valType != ValType.Bool && valType != ValType.Numeric && valType != ValType.Date && valType != ValType.Text && valType != ValType.MultipleChoice)
+        if (valType != ValType.Undefined && valType != ValType.TrueFalse && valType != ValType.Number && valType != ValType.Date && valType != ValType.Text && valType != ValType.MultipleChoice)
         {
           this.SetError(Parser_Resources.WRONG_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()));
           pResult = (Value) null;
@@ -119,13 +119,13 @@ namespace EvmeDex.Core.Assembler.Parsers
           }
           // An Unknown result is always accepted, because it comes from parsing with evaluation
           // off or from an unanswered value. Any other type must equal the declared output type.
-          if (valType != ValType.Unknown && valType != pOutputType)
+          if (valType != ValType.Undefined && valType != pOutputType)
           {
             if (this.EvalOn())
               this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(pOutputType));
             pResult = (Value) null;
           }
-          else if (this._compVarType == ValType.WorkInProgress || this._compVarType == ValType.Unknown)
+          else if (this._compVarType == ValType.WorkInProgress || this._compVarType == ValType.Undefined)
           {
             if (this.EvalOn())
             {
@@ -135,7 +135,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             else
               pResult = (Value) null;
           }
-          else if (valType != ValType.Unknown && valType != this._compVarType)
+          else if (valType != ValType.Undefined && valType != this._compVarType)
           {
             this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(this._compVarType));
             pResult = (Value) null;
@@ -176,7 +176,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         this.SetEval((this.GetTopCondFlags() & 1) == 0);
         this.GetNextToken(true);
         int startPos = this.GetTokenStart();
-        Value condVal = this.OrExpression(ValType.Bool);
+        Value condVal = this.OrExpression(ValType.TrueFalse);
         if (condVal != null)
         {
           ValType valType = condVal.Type();
@@ -184,11 +184,11 @@ namespace EvmeDex.Core.Assembler.Parsers
           if (valType == ValType.Text)
           {
             condVal = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
-            valType = ValType.Bool;
+            valType = ValType.TrueFalse;
           }
-          if (valType != ValType.Bool && valType != ValType.Unknown)
+          if (valType != ValType.TrueFalse && valType != ValType.Undefined)
           {
-            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(ValType.Bool));
+            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(ValType.TrueFalse));
             condVal = (Value) null;
           }
           else
@@ -324,12 +324,12 @@ namespace EvmeDex.Core.Assembler.Parsers
           {
             // A filter must be a Boolean with no parameters. A computed filter with parameters or
             // a non-Boolean type is rejected, and so is a non-Boolean list.
-            if (filter.CompType == CompType.ComputedVariable && (((ComputedVariable) filter).HasParameters() || filter.ValType != ValType.Bool))
+            if (filter.CompType == CompType.compVarType && (((ComputedVariable) filter).HasParameters() || filter.ValType != ValType.TrueFalse))
             {
               this.SetError(Parser_Resources.DA_BAD_FILTER, this.GetTokenRange());
               return;
             }
-            if (filter.CompType == CompType.List && filter.ValType != ValType.Bool)
+            if (filter.CompType == CompType.listVarType && filter.ValType != ValType.TrueFalse)
             {
               this.SetError(Parser_Resources.DA_BAD_FILTER_VAR, this.GetTokenRange());
               return;
@@ -364,7 +364,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // iteration except the first. A non-text result cannot take punctuation and is
             // reported as an error.
             string strPunct = this.GetInterRepeatPunctuation();
-            if (!string.IsNullOrEmpty(strPunct) && this._compVarType != ValType.Unknown && this._compVarType != ValType.WorkInProgress)
+            if (!string.IsNullOrEmpty(strPunct) && this._compVarType != ValType.Undefined && this._compVarType != ValType.WorkInProgress)
             {
               if (this._compVarType != ValType.Text)
               {
@@ -452,18 +452,18 @@ namespace EvmeDex.Core.Assembler.Parsers
         // current values.
         this.SetScanPosition(condStart);
         this.GetNextToken(true);
-        Value condVal = this.OrExpression(ValType.Bool);
+        Value condVal = this.OrExpression(ValType.TrueFalse);
         if (condVal != null)
         {
           if (condVal.Type() == ValType.Text)
             condVal = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
-          if (condVal.Type() != ValType.Bool && condVal.Type() != ValType.Unknown)
+          if (condVal.Type() != ValType.TrueFalse && condVal.Type() != ValType.Undefined)
           {
-            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(condStart, this.GetPrevTokenEnd()), (object) Value.ValueName(condVal.Type()), (object) Value.ValueName(ValType.Bool));
+            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(condStart, this.GetPrevTokenEnd()), (object) Value.ValueName(condVal.Type()), (object) Value.ValueName(ValType.TrueFalse));
           }
           else
           {
-            if (this.EvalOn() && (condVal.Type() == ValType.Bool && ((TrueFalseValue) condVal).GetBool()))
+            if (this.EvalOn() && (condVal.Type() == ValType.TrueFalse && ((TrueFalseValue) condVal).GetBool()))
             {
               if (cntLoop <= this._parseItem.MaxRepeatCountPref && cntLoop <= CParseItem.MaxRepeatCountLimit)
               {
@@ -538,15 +538,15 @@ namespace EvmeDex.Core.Assembler.Parsers
         if (pResult != null)
         {
           ValType valType = pResult.Type();
-          if (!wantFormattable && expectedValType == ValType.Bool && valType == ValType.Text)
+          if (!wantFormattable && expectedValType == ValType.TrueFalse && valType == ValType.Text)
           {
             pResult = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) pResult).GetText()));
-            valType = ValType.Bool;
+            valType = ValType.TrueFalse;
           }
           bool flag = wantFormattable ? !Value.IsFormattableType(valType) : valType != expectedValType;
           // A WorkInProgress expectation accepts any type, and an Unknown result is never
           // reported.
-          if (expectedValType != ValType.WorkInProgress && valType != ValType.Unknown & flag)
+          if (expectedValType != ValType.WorkInProgress && valType != ValType.Undefined & flag)
             this.SetError(Parser_Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(pResult.Type()), (object) Value.ValueName(expectedValType));
         }
       }
@@ -570,7 +570,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         // Short-circuit: once the left operand is true, or Unknown, the right side is parsed with
         // evaluation off and the left value is kept. Evaluation is switched back on after the
         // right side is parsed.
-        bool flag = this.EvalOn() && (value.Type() == ValType.Unknown || value.Type() == ValType.Bool && ((TrueFalseValue) value).GetBool());
+        bool flag = this.EvalOn() && (value.Type() == ValType.Undefined || value.Type() == ValType.TrueFalse && ((TrueFalseValue) value).GetBool());
         if (flag)
           this.SetEval(false);
         Value rightOperand = this.AndExpression(value.Type());
@@ -601,7 +601,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         Value value = opOperand;
         // Short-circuit for AND mirrors OR: a false or Unknown left side disables evaluation of
         // the right side.
-        bool flag = this.EvalOn() && (value.Type() == ValType.Unknown || value.Type() == ValType.Bool && !((TrueFalseValue) value).GetBool());
+        bool flag = this.EvalOn() && (value.Type() == ValType.Undefined || value.Type() == ValType.TrueFalse && !((TrueFalseValue) value).GetBool());
         if (flag)
           this.SetEval(false);
         Value rightOperand = this.ComparisonExpression(value.Type());

@@ -24,13 +24,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // NOT asks its operand for a true/false value; every other prefix operator asks for a
             // number.
-            Value result = Operand((op == Token.Not) ? ValType.True_False : ValType.Number);
+            Value result = Operand((op == Token.Not) ? ValType.TrueFalse : ValType.Number);
 
             if (result != null) {
                 // Label and VarLength only check that the operand is a number or unanswered. The
                 // value itself is passed through unchanged.
                 if (op == Token.Label || op == Token.VarLength) {
-                    if (result.Type() != ValType.Number && result.Type() != ValType.Unans) {
+                    if (result.Type() != ValType.Number && result.Type() != ValType.Unanswered) {
                         string token = ScannerFactory.GetReservedSymbol(op).ToString();
                         SetError(Resources.SYMBOL_FOLLOWED_BY, opRange,
                             token, Value.ValueName(ValType.Number));
@@ -38,7 +38,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     }
                 }
 
-                else if (result.Type() != ValType.Unans) {
+                else if (result.Type() != ValType.Unanswered) {
                     Value operand = result;
                     // Any operator other than minus that reaches here is handled as NOT. A unary
                     // plus therefore also calls Not(), and the type error below is reported when
@@ -69,7 +69,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     ((NumberValue)result).ApplyPercent();
                     GetNextToken(true);
                 }
-                else if (result.Type() != ValType.Unans)  {
+                else if (result.Type() != ValType.Unanswered)  {
                     SetError(Resources.OPER_PRECEDED_BY, GetTokenRange(), GetTokenText(), Value.ValueName(ValType.Number));
                     result = null;
                 }
@@ -88,7 +88,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         result = new DMYValue(n, DateUnit.Years);
                     GetNextToken(true);
                 }
-                else if (result.Type() != ValType.Unans) {
+                else if (result.Type() != ValType.Unanswered) {
                     SetError(Resources.KEYWORD_PRECEDED_BY, GetTokenRange(), GetTokenText());
                     result = null;
                 }
@@ -213,7 +213,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
             else {
                 // Is it a variable name?
-                Variable c = ParseVariableName((CompMask.All & ~(CompMask.TableList | CompMask.TablesColumn)));
+                Variable c = ParseVariableName((CompMask.M_ALL_COMPONENTS & ~(CompMask.TableList | CompMask.TablesColumn)));
 
                 if (c != null) {
                     // Yes
@@ -641,7 +641,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             case ValType.Date:
                                 val = new DateValue(pValDef.GetDefValue(myParamType));
                                 break;
-                            case ValType.True_False:
+                            case ValType.TrueFalse:
                                 val = new TrueFalseValue(pValDef.GetDefValue(myParamType));
                                 break;
                             case ValType.Multiple:
@@ -655,7 +655,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     else {
                         // VarList parameters are parsed as Var, so any type is accepted here and
                         // the list check below decides.
-                        val = Expression((myParamType == ValType.VarList) ? ValType.Var : myParamType);
+                        val = Expression((myParamType == ValType.List) ? ValType.Var : myParamType);
                     }
 
                     if (val == null)
@@ -665,23 +665,23 @@ namespace EvmeDex.Core.Assembler.Parsers
                         if (i == 0)
                             exprType = val.Type();
 
-                        if (val.Type() == ValType.Unans)
+                        if (val.Type() == ValType.Unanswered)
                             hasUnans = true;
 
-                        if (myParamType == ValType.VarList) { 
+                        if (myParamType == ValType.List) { 
                             // A type mismatch here only records an error. The value is still
                             // appended and success stays true.
                             if (val.Type() != ValType.Multiple && !Value.IsListType(val.Type())) {
                                 // issue wrong expr type error
-                                SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName(ValType.VarList));
+                                SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName(ValType.List));
                             }
                             else if (i == 1) {
                                 /* 2nd and greater parameters need to be a list or we need to
                                  * issue a wrong expr type error.
                                  */
-                                if (exprType != ValType.Unans && !CParser.ListTypesMatch(val.Type(), exprType)) {
+                                if (exprType != ValType.Unanswered && !CParser.ListTypesMatch(val.Type(), exprType)) {
                                     // issue wrong expr type error
-                                    SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName((exprType != ValType.List ? exprType : ValType.VarList)));
+                                    SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName((exprType != ValType.List ? exprType : ValType.List)));
                                 }
                             }
                         }

@@ -23,7 +23,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				//Check to see if it's a multichoice answer
 				switch (parameters.GetValParam(0).GetValType())
 				{
-					case ValType.MULTIPLECHOICE:
+					case ValType.MultipleChoice:
 						MultipleChoiceValue multipleChoiceValue = parameters.GetValParam(0).MultChoiceVal();
 						int choiceCount = multipleChoiceValue.GetNumChoices();
 						//Special case for 'no choice' multiple choice answers. Since we only can return a single value from a function we must
@@ -31,23 +31,23 @@ namespace EvmeDex.Core.Assembler.Parsers
 						if (choiceCount == 1 && multipleChoiceValue.GetChoice(0) == "None of the Above")
 							choiceCount = 0;
 						return new NumberValue(choiceCount);
-					case ValType.TEXTLIST:
+					case ValType.TextList:
 						return new NumberValue(((TextListValue)parameters.GetValParam(0).Val()).Count);
-					case ValType.NUMLIST:
+					case ValType.NumberList:
 						return new NumberValue(((NumberListValue)parameters.GetValParam(0).Val()).Count);
-					case ValType.DATELIST:
+					case ValType.DateList:
 						return new NumberValue(((DateListValue)parameters.GetValParam(0).Val()).Count);
-					case ValType.TFLIST:
+					case ValType.TrueFalseList:
 						return new NumberValue(((TrueFalseListValue)parameters.GetValParam(0).Val()).Count);
-					case ValType.TABLELIST:
+					case ValType.RecordList:
 						return new NumberValue(((RecordListValue)parameters.GetValParam(0).Val()).Count);
-					case ValType.UNTYPEDLIST:
+					case ValType.UntypedList:
 						return new NumberValue(((UntypedListValue)parameters.GetValParam(0).Val()).Count);
 					default:
 						break;
 				};
 			}
-			else if (parameters.GetVarParam(0).VarType() == C.CompType.MULTIPLECHOICE)
+			else if (parameters.GetVarParam(0).VarType() == C.CompType.multChoiceVarType)
 			{
 				//Re-evaluate the MC answer
 				Value Value = GetValuePtr(parameters.GetVarParam(0).MultChoiceVar(), parameters.GetVarParam(0).GetRepeatPtrStack(), AnswerUsage.Tested | AnswerUsage.Referenced);
@@ -55,7 +55,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				// unanswered value.
 				if (Value != null)
 				{
-					if (Value.Type() == ValType.MULTIPLECHOICE)
+					if (Value.Type() == ValType.MultipleChoice)
 					{
 						MultipleChoiceValue multipleChoiceValue = (MultipleChoiceValue)Value;
 						int choiceCount = multipleChoiceValue.GetNumChoices();
@@ -67,11 +67,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 					}
 				}
 			}
-			else if (parameters.GetVarParam(0).VarType() == C.CompType.TABLE)
+			else if (parameters.GetVarParam(0).VarType() == C.CompType.tableVarType)
 			{
 				C.TableVariable tableVariable = (C.TableVariable)parameters.GetVarParam(0).Var();
 				Value value = GetValuePtr(tableVariable, parameters.GetVarParam(0).GetRepeatPtrStack(), AnswerUsage.Tested | AnswerUsage.Referenced);
-				if (value != null && value.Type() == ValType.TABLELIST)
+				if (value != null && value.Type() == ValType.RecordList)
 				{
 					RecordListValue recordList = (RecordListValue)value;
 					string fieldName = parameters.GetVarParam(0).GetRecordFieldName();
@@ -86,17 +86,17 @@ namespace EvmeDex.Core.Assembler.Parsers
 						{
 							switch (value.Type())
 							{
-								case ValType.TEXTLIST:
+								case ValType.TextList:
 									return new NumberValue(((TextListValue)value).Count);
-								case ValType.NUMLIST:
+								case ValType.NumberList:
 									return new NumberValue(((NumberListValue)value).Count);
-								case ValType.DATELIST:
+								case ValType.DateList:
 									return new NumberValue(((DateListValue)value).Count);
-								case ValType.TFLIST:
+								case ValType.TrueFalseList:
 									return new NumberValue(((TrueFalseListValue)value).Count);
-								case ValType.TABLELIST:
+								case ValType.RecordList:
 									return new NumberValue(((RecordListValue)value).Count);
-								case ValType.UNTYPEDLIST:
+								case ValType.UntypedList:
 									return new NumberValue(((UntypedListValue)value).Count);
 								default:
 									break;
@@ -105,7 +105,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					}
 				}
 			}
-			else if (parameters.GetVarParam(0).VarType() == C.CompType.MULTISELECT)
+			else if (parameters.GetVarParam(0).VarType() == C.CompType.multiSelectVarType)
 			{
 				C.MultiSelectVariable m = (C.MultiSelectVariable)parameters.GetVarParam(0).Var();
 				Value value = GetValuePtr(m, parameters.GetVarParam(0).GetRepeatPtrStack(), AnswerUsage.Tested | AnswerUsage.Referenced);
@@ -120,17 +120,17 @@ namespace EvmeDex.Core.Assembler.Parsers
                     {
                         switch (v.Type())
                         {
-                            case ValType.TEXTLIST:
+                            case ValType.TextList:
                                 return new NumberValue(((TextListValue)v).Count);
-                            case ValType.NUMLIST:
+                            case ValType.NumberList:
                                 return new NumberValue(((NumberListValue)v).Count);
-                            case ValType.DATELIST:
+                            case ValType.DateList:
                                 return new NumberValue(((DateListValue)v).Count);
-                            case ValType.TFLIST:
+                            case ValType.TrueFalseList:
                                 return new NumberValue(((TrueFalseListValue)v).Count);
-                            case ValType.TABLELIST:
+                            case ValType.RecordList:
                                 return new NumberValue(((RecordListValue)v).Count);
-                            case ValType.UNTYPEDLIST:
+                            case ValType.UntypedList:
                                 return new NumberValue(((UntypedListValue)v).Count);
                             default:
                                 break;
@@ -251,7 +251,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			else
 			{
 				//Note that the length of this string has been ensured by the compiler.
-				int index = (type == ValType.MULTIPLECHOICE) ? 1 : 0;
+				int index = (type == ValType.MultipleChoice) ? 1 : 0;
 				table[index] = parameters.GetValParam(1).TextVal().GetText();
 				return new TextValue(FormatValue(parameters.GetValParam(0).Val(), table, null, null));
 			}
@@ -378,11 +378,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// text.
 			if (parameters.GetPassType(0) == ParameterDef.PassType.ByVal)
 				return new TextValue(string.Empty);
-			else if (parameters.GetVarParam(0).VarType() == C.CompType.MULTIPLECHOICE)
+			else if (parameters.GetVarParam(0).VarType() == C.CompType.multChoiceVarType)
 			{
 				C.MultipleChoiceVariable multipleChoiceVariable = parameters.GetVarParam(0).MultChoiceVar();
 				Value choiceAnswer = GetValuePtr(multipleChoiceVariable, parameters.GetVarParam(0).GetRepeatPtrStack(), AnswerUsage.Tested | AnswerUsage.Referenced);
-				if (choiceAnswer == null || choiceAnswer.Type() != ValType.MULTIPLECHOICE)
+				if (choiceAnswer == null || choiceAnswer.Type() != ValType.MultipleChoice)
 					return new UnansweredValue();
 
 				// Only the first choice is checked. It is returned when the question's Options do
@@ -390,11 +390,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 				string text = ((MultipleChoiceValue)choiceAnswer).GetChoice(0);
 				return (multipleChoiceVariable.Options.IndexOf(text) != -1) ? (Value)new TextValue(string.Empty) : (Value)new TextValue(text);
 			}
-			else if (parameters.GetVarParam(0).VarType() == C.CompType.TEXT)
+			else if (parameters.GetVarParam(0).VarType() == C.CompType.textVarType)
 			{
 				C.TextVariable textVariable = parameters.GetVarParam(0).TextVar();
 				Value textAnswer = GetValuePtr(textVariable, parameters.GetVarParam(0).GetRepeatPtrStack(), AnswerUsage.Tested | AnswerUsage.Referenced);
-				if (textAnswer == null || textAnswer.Type() != ValType.TEXT)
+				if (textAnswer == null || textAnswer.Type() != ValType.Text)
 					return new UnansweredValue();
 
 				string text = ((TextValue)textAnswer).GetText();
@@ -405,7 +405,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return new TextValue(text);
 
 				string sourceColumn = textVariable.AnswerSuggestionSourceColumn;
-				C.Component sourceComponent = GetComponent(sourceName, C.CompMask.LIST | C.CompMask.BLOCKLIST | C.CompMask.PARAGRAPHLIST | C.CompMask.TABLE);
+				C.Component sourceComponent = GetComponent(sourceName, C.CompMask.M_LIST_VAR | C.CompMask.BLOCKLIST | C.CompMask.PARAGRAPHLIST | C.CompMask.M_TABLE_VAR);
 				if (sourceComponent != null)
 				{
 					int columnIndex;
@@ -432,14 +432,14 @@ namespace EvmeDex.Core.Assembler.Parsers
 		bool IsValueEqualToCell(Value comparisonValue, C.Component tableComp, C.Component[] location, Value tableValue, int row, int col)
 		{
 			Value result = GetTableCell(tableComp, location, tableValue, row, col).Equal(comparisonValue);
-			return result != null && result.Type() == ValType.TRUEFALSE && ((TrueFalseValue)result).GetBool();
+			return result != null && result.Type() == ValType.TrueFalse && ((TrueFalseValue)result).GetBool();
 		}
 
 		Value GetTableValue(C.Component tableComp)
 		{
 			Value tableValue = null;
 			// Only TABLE components get an answer here. Lists and other components return null.
-			if (tableComp.CompType == C.CompType.TABLE)
+			if (tableComp.CompType == C.CompType.tableVarType)
 			{
 				//Find the indices of this variable
 				C.Variable variable = (C.Variable)tableComp;

@@ -191,12 +191,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			Variable var = parameters.GetVarParam(0).Var();
 			
-			if (var.CompType == CompType.ciMultChoice)
+			if (var.CompType == CompType.multChoiceVarType)
 			{
 				MultipleChoiceVariable mcVar = parameters.GetVarParam(0).MultChoiceVar();
 				Value v = GetValuePtr(mcVar, parameters.GetVarParam(0).GetRepeatPtrStack(), 
 				                      AnswerUsage.Tested | AnswerUsage.Referenced);
-				if (v == null || v.Type() != ValType.vtMultChoice)
+				if (v == null || v.Type() != ValType.MultipleChoice)
 				{
 					return new UnansweredValue();
 				}
@@ -209,12 +209,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 				return new TextValue(mcVal.GetChoice(choiceNo - 1));
 			}
 			
-			if (var.CompType == CompType.ciTable)
+			if (var.CompType == CompType.tableVarType)
 			{
 				TableVariable tableVar = (TableVariable)var;
 				Value tableVal = GetValuePtr(tableVar, parameters.GetVarParam(0).GetRepeatPtrStack(), 
 				                             AnswerUsage.Tested | AnswerUsage.Referenced);
-				if (tableVal != null && tableVal.Type() == ValType.vtRecordList)
+				if (tableVal != null && tableVal.Type() == ValType.RecordList)
 				{
 					RecordListValue recList = (RecordListValue)tableVal;
 					int rowNo = (int)parameters.GetValParam(1).NumberVal().GetNumber().GetDouble();
@@ -234,31 +234,31 @@ namespace EvmeDex.Core.Assembler.Parsers
 						{
 							switch (tableVal.Type())
 							{
-								case ValType.vtTextList:
+								case ValType.TextList:
 									if (rowNo <= ((TextListValue)tableVal).Count)
 									{
 										return ((TextListValue)tableVal)[rowNo - 1].ValueCopy();
 									}
 									break;
-								case ValType.vtNumberList:
+								case ValType.NumberList:
 									if (rowNo <= ((NumberListValue)tableVal).Count)
 									{
 										return ((NumberListValue)tableVal)[rowNo - 1].ValueCopy();
 									}
 									break;
-								case ValType.vtDateList:
+								case ValType.DateList:
 									if (rowNo <= ((DateListValue)tableVal).Count)
 									{
 										return ((DateListValue)tableVal)[rowNo - 1].ValueCopy();
 									}
 									break;
-								case ValType.vtTruthList:
+								case ValType.TrueFalseList:
 									if (rowNo <= ((TrueFalseListValue)tableVal).Count)
 									{
 										return ((TrueFalseListValue)tableVal)[rowNo - 1].ValueCopy();
 									}
 									break;
-								case ValType.vtRecordList:
+								case ValType.RecordList:
 									if (rowNo <= ((RecordListValue)tableVal).Count)
 									{
 										return (((RecordListValue)tableVal)[rowNo - 1]).ValueCopy();
@@ -270,7 +270,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				}
 			}
 			
-			if (var.CompType == CompType.ciMultiSelect)
+			if (var.CompType == CompType.multiSelectVarType)
 			{
 				MultiSelectVariable multiSelectVar = (MultiSelectVariable)var;
 				Value selectionsVal = GetValuePtr(multiSelectVar, parameters.GetVarParam(0).GetRepeatPtrStack(), 
@@ -290,31 +290,31 @@ namespace EvmeDex.Core.Assembler.Parsers
 						{
 							switch (colVal.Type())
 							{
-								case ValType.vtTextList:
+								case ValType.TextList:
 									if (selectionNo <= ((TextListValue)colVal).Count)
 									{
 										return ((TextListValue)colVal)[selectionNo - 1].ValueCopy();
 									}
 									break;
-								case ValType.vtNumberList:
+								case ValType.NumberList:
 									if (selectionNo <= ((NumberListValue)colVal).Count)
 									{
 										return ((NumberListValue)colVal)[selectionNo - 1].ValueCopy();
 									}
 									break;
-								case ValType.vtDateList:
+								case ValType.DateList:
 									if (selectionNo <= ((DateListValue)colVal).Count)
 									{
 										return ((DateListValue)colVal)[selectionNo - 1].ValueCopy();
 									}
 									break;
-								case ValType.vtTruthList:
+								case ValType.TrueFalseList:
 									if (selectionNo <= ((TrueFalseListValue)colVal).Count)
 									{
 										return ((TrueFalseListValue)colVal)[selectionNo - 1].ValueCopy();
 									}
 									break;
-								case ValType.vtRecordList:
+								case ValType.RecordList:
 									if (selectionNo <= ((RecordListValue)colVal).Count)
 									{
 										return (((RecordListValue)colVal)[selectionNo - 1]).ValueCopy();
@@ -342,10 +342,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			string resultString = string.Empty;
 			
-			if (parameters.GetValParam(0).GetValType() == ValType.vtText)
+			if (parameters.GetValParam(0).GetValType() == ValType.Text)
 			{
 				resultString = parameters.GetValParam(0).TextVal().GetText();
-				if (parameters.GetValParam(1).GetValType() == ValType.vtText)
+				if (parameters.GetValParam(1).GetValType() == ValType.Text)
 				{
 					resultString += UnescapeCharacters(parameters.GetValParam(1).TextVal().GetText());
 				}
@@ -626,13 +626,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// A plain value is returned as is, since there is nothing repeated to add up.
 			if (parameters.GetPassType(0) == ParameterDef.PassType.ptVal)
 			{
-				if (parameters.GetValParam(0).GetValType() != ValType.vtNumber)
+				if (parameters.GetValParam(0).GetValType() != ValType.Number)
 				{
 					return new UnansweredValue();
 				}
 				return (parameters.GetValParam(0).NumberVal() as Value).ValueCopy();
 			}
-			if (parameters.GetVarParam(0).VarType() == CompType.ciNumber)
+			if (parameters.GetVarParam(0).VarType() == CompType.numberVarType)
 			{
 				NumberVariable numVar = parameters.GetVarParam(0).NumberVar();
 				RepeatPtrStack rptPtrStk = new RepeatPtrStack();
@@ -660,7 +660,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					rptPtrStk.SetTopRepeatPtr(i);
 					v = ans.GetValuePtr(rptPtrStk);
 					MarkVariable(numVar, v, AnswerUsage.Tested | AnswerUsage.Referenced);
-					if (v.Type() == ValType.vtNumber)
+					if (v.Type() == ValType.Number)
 					{
 						sum += ((NumberValue)v).GetNumber().GetDouble();
 					}
@@ -669,7 +669,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				
 				return new NumberValue(sum);
 			}
-			if (parameters.GetVarParam(0).VarType() == CompType.ciComputed)
+			if (parameters.GetVarParam(0).VarType() == CompType.compVarType)
 			{
 				if (parameters.GetVarParam(0).GetRepeatPtrStack() != null)
 				{
@@ -705,15 +705,15 @@ namespace EvmeDex.Core.Assembler.Parsers
 			Value val2 = parameters.GetValParam(1).Val();
 			// If either side is a choice value the second must be one too; a non-choice second
 			// side gives no answer.
-			if ((val1 != null && val1.Type() == ValType.vtMultChoice) ||
-			    (val2 != null && val2.Type() == ValType.vtMultChoice))
+			if ((val1 != null && val1.Type() == ValType.MultipleChoice) ||
+			    (val2 != null && val2.Type() == ValType.MultipleChoice))
 			{
-				if (val2 == null || val2.Type() != ValType.vtMultChoice)
+				if (val2 == null || val2.Type() != ValType.MultipleChoice)
 				{
 					return new UnansweredValue();
 				}
 				MultipleChoiceValue mcv;
-				if (val1 != null && val1.Type() == ValType.vtMultChoice)
+				if (val1 != null && val1.Type() == ValType.MultipleChoice)
 				{
 					mcv = (MultipleChoiceValue) val1.ValueCopy();
 					MultipleChoiceValue mcv2 = (MultipleChoiceValue) val2;
@@ -736,9 +736,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 			
 			if (val1 != null && Value.IsListType(val1.Type()) && val2 != null && Value.IsListType(val2.Type()))
 			{
-				ValType elementType = ValType.vt_UnspecifiedList;
+				ValType elementType = ValType.UntypedList;
 				// An untyped first list takes its element type from the second.
-				if (val1.Type() == ValType.vt_UnspecifiedList)
+				if (val1.Type() == ValType.UntypedList)
 				{
 					elementType = val2.Type();
 				}
@@ -752,7 +752,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				IEnumerable<Value> allItems = ((IEnumerable<Value>)(ListValue)val1).Concat((ListValue)val2);
 				// Unanswered entries are dropped, a mismatched item type fails the whole union,
 				// and duplicates are found with Equal, keeping first occurrences.
-				foreach (Value v in allItems.Where(item => item.Type() != ValType.vtUnanswered))
+				foreach (Value v in allItems.Where(item => item.Type() != ValType.Unanswered))
 				{
 					if (v.Type() != itemType)
 					{
@@ -775,18 +775,18 @@ namespace EvmeDex.Core.Assembler.Parsers
 				
 				switch (elementType)
 				{
-					case ValType.vtTextList:
+					case ValType.TextList:
 						return new TextListValue(items);
-					case ValType.vtNumberList:
+					case ValType.NumberList:
 						return new NumberListValue(items);
-					case ValType.vtDateList:
+					case ValType.DateList:
 						return new DateListValue(items);
-					case ValType.vtTruthList:
+					case ValType.TrueFalseList:
 						return new TrueFalseListValue(items);
-					case ValType.vtRecordList:
+					case ValType.RecordList:
 						return new RecordListValue(items);
 					// Two untyped lists give an empty untyped list.
-					case ValType.vt_UnspecifiedList:
+					case ValType.UntypedList:
 						return new UntypedListValue();
 				}
 			}
@@ -800,7 +800,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			                          AnswerUsage.Tested | AnswerUsage.Referenced);
 			// A missing or unanswered variable falls back to the second argument, whatever its
 			// type.
-			if (value == null || value.Type() == ValType.vtUnanswered)
+			if (value == null || value.Type() == ValType.Unanswered)
 			{
 				value = parameters.GetValParam(1).Val();
 			}
@@ -827,7 +827,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			if (parameters.GetPassType(0) == ParameterDef.PassType.ptVal)
 			{
-				if (parameters.GetValParam(0).GetValType() == ValType.vtUnanswered)
+				if (parameters.GetValParam(0).GetValType() == ValType.Unanswered)
 				{
 					return new NumberValue(0.0);
 				}
@@ -837,7 +837,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// A variable is read without a repeat index, and any non-number answer counts as zero.
 			Value val = GetValueCopy(parameters.GetVarParam(0).Var(), null, 
 			                         AnswerUsage.Tested | AnswerUsage.Referenced);
-			if (val != null && val.Type() == ValType.vtNumber)
+			if (val != null && val.Type() == ValType.Number)
 			{
 				return val;
 			}
@@ -848,12 +848,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			if (parameters.GetPassType(0) == ParameterDef.PassType.ptVal)
 			{
-				return new TrueFalseValue(parameters.GetValParam(0).GetValType() != ValType.vtUnanswered);
+				return new TrueFalseValue(parameters.GetValParam(0).GetValType() != ValType.Unanswered);
 			}
 			// A parameter with no variable behind it is tested by its value alone.
 			if (parameters.GetVarParam(0).Var() == null)
 			{
-				return new TrueFalseValue(parameters.GetVarParam(0).Val().GetValType() != ValType.vtUnanswered);
+				return new TrueFalseValue(parameters.GetVarParam(0).Val().GetValType() != ValType.Unanswered);
 			}
 			VariableParameter varParam = parameters.GetVarParam(0);
 			AnsweredStatus ansStatus = Answered(varParam.Var(), varParam.GetRepeatPtrStack(), 

@@ -36,7 +36,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             if (_localVals.GetLocalType(isParam, index) != ValType.Text)
             {
                 var errMsg = BuildSyntaxErrorMsg(Token.Error, varName);
-                errMsg += GetCompExpectedText(CompMask.Variable);
+                errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES);
                 SetError(errMsg, GetTokenRange());
             }
             else if (EvalOn())
@@ -57,7 +57,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             if (GetLocalType(_optSrcComp, index) != ValType.Text)
             {
                 var errMsg = BuildSyntaxErrorMsg(Token.Error, varName);
-                errMsg += GetCompExpectedText(CompMask.Variable);
+                errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES);
                 SetError(errMsg, GetTokenRange());
             }
             else if (EvalOn())
@@ -70,7 +70,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         }
         else
         {
-            var variable = (Variable)GetComponent(varName, CompMask.Variable);
+            var variable = (Variable)GetComponent(varName, CompMask.M_ALL_VARIABLES);
             if (variable != null)
             {
                 if (EvalOn())
@@ -119,7 +119,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
                 default:
                     var errMsg = BuildSyntaxErrorMsg(Token.Error, null);
-                    errMsg += GetCompExpectedText(CompMask.Variable | CompMask.Constant);
+                    errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES | CompMask.Constant);
                     SetError(errMsg, GetTokenRange());
                     break;
             }
@@ -140,7 +140,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
                 default:
                     var errMsg = BuildSyntaxErrorMsg(Token.Error, null);
-                    errMsg += GetCompExpectedText(CompMask.Variable | CompMask.Constant);
+                    errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES | CompMask.Constant);
                     SetError(errMsg, GetTokenRange());
                     break;
             }
@@ -148,12 +148,12 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         }
         else
         {
-            variable = ParseVariableName(CompMask.Variable | CompMask.Computed);
+            variable = ParseVariableName(CompMask.M_ALL_VARIABLES | CompMask.M_COMPUTED_VAR);
             if(variable != null)
             {
                 // Computed variables can only be inserted when they yield text. Non-text computed
                 // variables are rejected here rather than converted.
-                if(variable.CompType == CompType.Computed && variable.ValType != ValType.Text)
+                if(variable.CompType == CompType.compVarType && variable.ValType != ValType.Text)
                 {
                     SetError(Platform.Parser.Properties.Resources.INS_NON_TEXT_COMPUTED_VARIABLE, GetTokenRange());
                 }
@@ -551,7 +551,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         isParam = false;
         index = 0;
 
-        variable = ParseComponent(CompMask.Variable | CompMask.Computed | CompMask.SubstDlg,null) as Variable;
+        variable = ParseComponent(CompMask.M_ALL_VARIABLES | CompMask.M_COMPUTED_VAR | CompMask.SubstDlg,null) as Variable;
         if(variable == null)
         {
             return ValType.Undefined;
@@ -561,11 +561,11 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
         // Computed variables are exempt from these type checks. Undefined and constant types
         // cannot be assigned.
-        if(EvalOn() && variable.CompType != CompType.Computed && valType == ValType.Undefined)
+        if(EvalOn() && variable.CompType != CompType.compVarType && valType == ValType.Undefined)
         {
             SetError(Platform.Parser.Properties.Resources.UNDEFINED_LVALUE_TYPE, GetTokenRange());
         }
-        else if(EvalOn() && variable.CompType != CompType.Computed && valType == ValType.Constant)
+        else if(EvalOn() && variable.CompType != CompType.compVarType && valType == ValType.Constant)
         {
             SetError(Platform.Parser.Properties.Resources.WRONG_LVALUE_TYPE, GetTokenRange(), Value.ValueName(valType));
         }
@@ -591,12 +591,12 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         if(_token == Token.Dot || 
             (Token.RecordFieldRef <= _token && _token <= Token.ColumnRef))
         {
-            if(variable.CompType == CompType.Record ||
+            if(variable.CompType == CompType.recordVarType ||
                variable.CompType == CompType.RecordList ||
                variable.CompType == CompType.Set || 
                variable.CompType == CompType.Dictionary)
             {
-                SetError((variable.CompType == CompType.Record)? Platform.Parser.Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Platform.Parser.Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
+                SetError((variable.CompType == CompType.recordVarType)? Platform.Parser.Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Platform.Parser.Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
             }
         }
 
@@ -629,7 +629,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             {
                 // Assigning to a prompt changes a shadow copy of the dialog element, created on
                 // first use, and leaves the shared component unchanged.
-                var dlgElem = (DialogElement)GetShadowComponent(variable.Name,CompMask.DialogElement);
+                var dlgElem = (DialogElement)GetShadowComponent(variable.Name,CompMask.M_STATIC_TEXT_VAR);
                 if(dlgElem == null)
                 {
                     dlgElem = (DialogElement)variable.DeepCopy(false);
@@ -647,7 +647,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         }
         else if(!unansIndexParsed)
         {
-            if(variable.CompType == CompType.Record)
+            if(variable.CompType == CompType.recordVarType)
             {
                 val = ValidateRecordValue((RecordVariable)variable,val);
             }
@@ -734,7 +734,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             if(_localVals.GetLocalType(isParam,index) != ValType.Number)
             {
                 var errMsg = BuildSyntaxErrorMsg(Token.Error,null);
-                errMsg += GetCompExpectedText(CompMask.Number);
+                errMsg += GetCompExpectedText(CompMask.M_NUMBER_VAR);
                 SetError(errMsg,GetTokenRange());
                 variable = null;
             }
@@ -751,7 +751,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             isLocal = false;
             isParam = false;
             index = 0;
-            variable = (Variable)ParseComponent(CompMask.Number, null);
+            variable = (Variable)ParseComponent(CompMask.M_NUMBER_VAR, null);
         }
 
         if(variable != null)

@@ -49,7 +49,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				}
 				// The format is parsed against the answer's own type; an unanswered value falls
 				// back to the variable's type, or to valType when no variable is given.
-				if (!ParseFormat((val.Type() != ValType.NONE) ? val.Type() : ((variable == null) ? valType : variable.ValType), fmt, out gotFmt))
+				if (!ParseFormat((val.Type() != ValType.None) ? val.Type() : ((variable == null) ? valType : variable.ValType), fmt, out gotFmt))
 				{
 					// A format error stops the merge, so no text, span or markup is emitted.
 					return;
@@ -61,8 +61,8 @@ namespace EvmeDex.Core.Assembler.Parsers
 				// Markup is inserted either when the caller forces it or when the answer is
 				// missing and markup is possible, so an unanswered field can become an editable
 				// placeholder instead of plain text.
-				Boolean insertMarkup = InMarkupInsertMode() || (val.Type() == ValType.NONE && CanInsertMarkup());
-				if (val.Type() == ValType.NONE)
+				Boolean insertMarkup = InMarkupInsertMode() || (val.Type() == ValType.None && CanInsertMarkup());
+				if (val.Type() == ValType.None)
 				{
 					ParseContext pc = GetTopParseContext();
 					// Only a computation text context counts unanswered merges.
@@ -95,7 +95,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						}
 						fmt.AppendString(variable.DefFormat);
 					}
-					if (val.Type() == ValType.NONE)
+					if (val.Type() == ValType.None)
 					{
 						// Explicit unanswered text wins over any generated placeholder.
 						if (!String.IsNullOrEmpty(defUnansText))
@@ -221,7 +221,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 								pLangInfo._cDecimalSep = pd._chCustomDecimalSeparator;
 								pLangInfo._cThousandsSep = pd._chCustomThousandsSeparator;
 								spanItem.SetLangInfo(pLangInfo);
-								spanItem.SetAnsd(val.Type() != ValType.NONE);
+								spanItem.SetAnsd(val.Type() != ValType.None);
 								if (indexInfo.GetTopOfStack() >= 0)
 								{
 									// Repeat indexes are recorded only when they describe where
@@ -311,7 +311,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					// This branch mirrors the markup test of the merging branch. The formatted
 					// result is discarded, so only the side effects of FormatValue take place
 					// here.
-					if (!InMarkupInsertMode() && !(val.Type() == ValType.NONE && CanInsertMarkup()))
+					if (!InMarkupInsertMode() && !(val.Type() == ValType.None && CanInsertMarkup()))
 					{
 						if (!foundPadInfo && !gotFmt && variable != null)
 						{
@@ -322,7 +322,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							}
 							fmt.AppendString(variable.DefFormat);
 						}
-						if (val.Type() != ValType.NONE)
+						if (val.Type() != ValType.None)
 						{
 							FormatValue(val, fmt, variable, null);
 						}
@@ -361,7 +361,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					ValType newType = recordVal.GetFieldType(fieldName);
 					// A NONE-typed stored field is unanswered and passes through. A value of any
 					// other mismatched type is treated as unanswered rather than converted.
-					if (recordFieldType == newType || newType == ValType.NONE)
+					if (recordFieldType == newType || newType == ValType.None)
 					{
 						// The field is copied so that the caller cannot change the record's stored
 						// value.
@@ -435,7 +435,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					if (recVal != null && recVal.HasField(fieldName))
 					{
 						ValType newType = recVal.GetFieldType(fieldName);
-						if (tableColumnType == newType || newType == ValType.NONE)
+						if (tableColumnType == newType || newType == ValType.None)
 						{
 							Value cvtVal = recVal[fieldName].ValueCopy();
 							outValues.Add(cvtVal);
@@ -505,7 +505,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		/// </summary>
 		Value ValidateRecordValue(IRecordComponent recordVar, Value val)
 		{
-			if (val == null || val.Type() == ValType.NONE) return val;
+			if (val == null || val.Type() == ValType.None) return val;
 			if (recordVar != null && val.Type() == ValType.Record)
 			{
 				RecordValue recordListVal = (RecordValue)val;
@@ -543,7 +543,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		}
 		Value ValidateRecordListValue(TableVariable tableVar, Value val)
 		{
-			if (val == null || val.Type() == ValType.NONE) return val;
+			if (val == null || val.Type() == ValType.None) return val;
 			if (tableVar != null && val.Type() == ValType.UntypedList)
 			{
 				// An untyped list is wrapped as a record list without validating each record.
@@ -563,16 +563,16 @@ namespace EvmeDex.Core.Assembler.Parsers
 		}
 		Value ValidateKey(SingleSelectVariable selVar, Value keyValue)
 		{
-			if (keyValue == null || keyValue.Type() == ValType.NONE) return keyValue;
+			if (keyValue == null || keyValue.Type() == ValType.None) return keyValue;
 			// The option table is looked up among the variable's own children first, and only then
 			// globally. A location is computed only for a child table.
 			if (selVar != null && !String.IsNullOrEmpty(selVar.OptionSource))
 			{
 				Component[] location = null;
-				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.CompMask_Table);
+				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_TABLE_VAR);
 				if (tableComp == null)
 				{
-					tableComp = GetComponent(selVar.OptionSource, CompMask.CompMask_Table | CompMask.CompMask_GlobalDefault);
+					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.CompMask_GlobalDefault);
 				}
 				else
 				{
@@ -588,14 +588,14 @@ namespace EvmeDex.Core.Assembler.Parsers
 		}
 		Value ValidateKeys(MultiSelectVariable selVar, Value keyValueList)
 		{
-			if (keyValueList == null || keyValueList.Type() == ValType.NONE) return keyValueList;
+			if (keyValueList == null || keyValueList.Type() == ValType.None) return keyValueList;
 			if (selVar != null && !String.IsNullOrEmpty(selVar.OptionSource))
 			{
 				Component[] location = null;
-				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.CompMask_Table);
+				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_TABLE_VAR);
 				if (tableComp == null)
 				{
-					tableComp = GetComponent(selVar.OptionSource, CompMask.CompMask_Table | CompMask.CompMask_GlobalDefault);
+					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.CompMask_GlobalDefault);
 				}
 				else
 				{
@@ -614,10 +614,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 			if (!String.IsNullOrEmpty(selVar.OptionSource))
 			{
 				Component[] location = null;
-				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.CompMask_Table);
+				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_TABLE_VAR);
 				if (tableComp == null)
 				{
-					tableComp = GetComponent(selVar.OptionSource, CompMask.CompMask_Table | CompMask.CompMask_GlobalDefault);
+					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.CompMask_GlobalDefault);
 				}
 				else
 				{
@@ -671,7 +671,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					colVal = GetTableCell(tableComp, location, tableVal, row, col);
 					if (colVal != null)
 					{
-						if (colVal.Type() == itemType || colVal.Type() == ValType.NONE)
+						if (colVal.Type() == itemType || colVal.Type() == ValType.None)
 						{
 							colVals.Add(colVal);
 						}
@@ -696,13 +696,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 					ValType recordFieldType = recordVar.GetLocalType(index);
 					if (!Value.IsValidColumnType(recordFieldType))
 					{
-						return ValType.Unknown;
+						return ValType.Undefined;
 					}
 					if (variable.CompType == CompType.CompRecord)
 					{
 						return recordFieldType;
 					}
-					if (recordFieldType != ValType.NONE && Value.IsListItemType(recordFieldType))
+					if (recordFieldType != ValType.None && Value.IsListItemType(recordFieldType))
 					{
 						return Value.GetListType(recordFieldType);
 					}
@@ -713,10 +713,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 				var selVar = (SelectionVariable)variable;
 				if (!String.IsNullOrEmpty(selVar.OptionSource))
 				{
-					var tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.CompMask_Table) as IOptionSourceComponent;
+					var tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_TABLE_VAR) as IOptionSourceComponent;
 					if (tableComp == null)
 					{
-						tableComp = GetComponent(selVar.OptionSource, CompMask.CompMask_Table | CompMask.CompMask_GlobalDefault) as IOptionSourceComponent;
+						tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.CompMask_GlobalDefault) as IOptionSourceComponent;
 					}
 					if (tableComp != null)
 					{
@@ -726,13 +726,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 							ValType tableColType = GetLocalType(tableComp, index);
 							if (!Value.IsValidColumnType(tableColType))
 							{
-								return ValType.Unknown;
+								return ValType.Undefined;
 							}
 							if (variable.CompType == CompType.CompSingleSelect)
 							{
 								return tableColType;
 							}
-							if (tableColType != ValType.NONE && Value.IsListItemType(tableColType))
+							if (tableColType != ValType.None && Value.IsListItemType(tableColType))
 							{
 								return Value.GetListType(tableColType);
 							}
@@ -740,7 +740,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					}
 				}
 			}
-			return ValType.Unknown;
+			return ValType.Undefined;
 		}
 	}
 }

@@ -821,7 +821,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       GetNextToken(true);
 
-      var cond = Expression(ValType.Boolean);
+      var cond = Expression(ValType.TrueFalse);
       if (cond != null)
       {
         if (EvalOn()) // currently evaluating
@@ -881,7 +881,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       SetEval((GetTopCondFlags() & PARSE_EVAL_OFF) == 0);
       GetNextToken(true);
 
-      var cond = Expression(ValType.Boolean);
+      var cond = Expression(ValType.TrueFalse);
       if (cond != null)
       {
         if (EvalOn())

@@ -180,7 +180,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 var name = _baseParseItem.TemplateProperties.DocumentTitleComputation;
                 if(!string.IsNullOrEmpty(name))
                 {
-                    Component comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.Computation);
+                    Component comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_COMPUTED_VAR);
                     if(comp != null)
                     {
                         ComputedVariable cv = comp as ComputedVariable;
@@ -233,9 +233,9 @@ namespace EvmeDex.Core.Assembler.Parsers
                         // A second lookup across all component types only picks the error text: a
                         // name that exists but isn't a computation gets a bad-reference message,
                         // an unknown name gets an unknown-identifier message.
-                        comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.All);
+                        comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_ALL_COMPONENTS);
                         Token token = comp != null ? Token.BadComponentRef : Token.UnknownIdentifier;
-                        var error = BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.Computation);
+                        var error = BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.M_COMPUTED_VAR);
                         SetError(error, NO_SCANNER_POS);
                     }
                 }
@@ -258,12 +258,12 @@ namespace EvmeDex.Core.Assembler.Parsers
                         {
                             // The condition can be either a computation with a true/false result
                             // or a true/false variable.
-                            Component comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.Computation | CompMask.YesNoVar);
+                            Component comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR);
                             if (comp != null)
                             {
                                 if (comp is ComputedVariable cv)
                                 {
-                                    if (cv.ResultType != ValType.YesNo)
+                                    if (cv.ResultType != ValType.TrueFalse)
                                     {
                                         var error = Resources.DA_COMP_PDF_CONVERSION + string.Format(Resources.DA_COMP_RESULT_TYPE_TF_EXPECTED, name);
                                         SetError(error, NO_SCANNER_POS);
@@ -291,7 +291,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                                         if (value != null)
                                         {
-                                            if (value.Type() == ValType.YesNo)
+                                            if (value.Type() == ValType.TrueFalse)
                                                 _outputAsPDF = ((TrueFalseValue)value).GetBool();
                                         }
                                     }
@@ -304,15 +304,15 @@ namespace EvmeDex.Core.Assembler.Parsers
                                     // variable can be marked; an unanswered or non-true/false
                                     // value leaves PDF output off.
                                     var value = GetValueCopy(tf, indexInfo, AnswerUsage.Referenced);
-                                    if (value != null && value.Type() == ValType.YesNo)
+                                    if (value != null && value.Type() == ValType.TrueFalse)
                                         _outputAsPDF = ((TrueFalseValue)value).GetBool();
                                 }
                             }
                             else
                             {
-                                comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.All);
+                                comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_ALL_COMPONENTS);
                                 Token token = comp != null ? Token.BadComponentRef : Token.UnknownIdentifier;
-                                var error = Resources.DA_COMP_PDF_CONVERSION + BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.Computation | CompMask.YesNoVar);
+                                var error = Resources.DA_COMP_PDF_CONVERSION + BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR);
                                 SetError(error, NO_SCANNER_POS);
                             }
                         }

@@ -46,7 +46,7 @@ namespace EvmeDex.Core.InterviewService.Models
             // record; it relies on VariableDependency equality.
             foreach (VariableDependency dep in templateManifests.SelectMany(tm => tm.VariableDependencies).Distinct())
             {
-                if (dep.Type == ValType.Unknown)
+                if (dep.Type == ValType.Undefined)
                 {
                     continue;
                 }
@@ -87,7 +87,7 @@ namespace EvmeDex.Core.InterviewService.Models
             HashSet<string> unansweredHash = new HashSet<string>(unansweredVariables);
             foreach (Answer ans in answerCollection.Values)
             {
-                if (ans.ValueType == ValType.Unknown)
+                if (ans.ValueType == ValType.Undefined)
                 {
                     continue;
                 }
@@ -159,10 +159,10 @@ namespace EvmeDex.Core.InterviewService.Models
                         // A repeat value is written only if some nested item is valid or locked;
                         // an all-Invalid, fully modifiable repeat emits no "v". The "mod" array
                         // mirrors the nesting of "v" so the two line up item by item.
-                        if (value.Type() == ValType.RepeatValue)
+                        if (value.Type() == ValType.Repeat)
                         {
                             RepeatValue rv = (RepeatValue)value;
-                            if (rv.AnyRecursive(v => v.Type() != ValType.Invalid || v.IsUserModifiable == false))
+                            if (rv.AnyRecursive(v => v.Type() != ValType.Undefined || v.IsUserModifiable == false))
                             {
                                 if (rv.AnyRecursive(v => !v.IsUserModifiable))
                                 {
@@ -174,7 +174,7 @@ namespace EvmeDex.Core.InterviewService.Models
                                 WriteJsonRepeatedValues(writer, rv, WriteJsonValue);
                             }
                         }
-                        else if (value.Type() != ValType.Invalid || value.IsUserModifiable == false)
+                        else if (value.Type() != ValType.Undefined || value.IsUserModifiable == false)
                         {
                             if (value.IsUserModifiable == false)
                             {
@@ -202,25 +202,25 @@ namespace EvmeDex.Core.InterviewService.Models
         private static void WriteJsonValue(JsonWriter writer, Value value)
         {
             //Prevent errors trying to write an Invalid type answer
-            if (value.Type() == ValType.Invalid)
+            if (value.Type() == ValType.Undefined)
             {
                 // Invalid values become JSON null so one bad item does not stop the rest of a list
                 // or record.
                 writer.WriteNull();
             }
-            else if (value.Type() == ValType.RepeatValue)
+            else if (value.Type() == ValType.Repeat)
             {
                 WriteJsonRepeatedValues(writer, (RepeatValue)value, WriteJsonValue);
             }
-            else if (value.Type() == ValType.MultipleChoiceValue)
+            else if (value.Type() == ValType.MultipleChoice)
             {
                 WriteJsonMultipleChoiceValue(writer, (MultipleChoiceValue)value);
             }
-            else if (value.Type() == ValType.RecordValue)
+            else if (value.Type() == ValType.Record)
             {
                 WriteJsonRecordValue(writer, (RecordValue)value);
             }
-            else if (value.Type() == ValType.RecordListValue)
+            else if (value.Type() == ValType.RecordList)
             {
                 WriteJsonRecordListValue(writer, (RecordListValue)value);
             }
@@ -291,7 +291,7 @@ namespace EvmeDex.Core.InterviewService.Models
             writer.WriteStartArray();
             foreach (Value value in values)
             {
-                if (value.Type() == ValType.RepeatValue)
+                if (value.Type() == ValType.Repeat)
                 {
                     WriteJsonRepeatedValues(writer, (RepeatValue)value, writeAction);
                 }

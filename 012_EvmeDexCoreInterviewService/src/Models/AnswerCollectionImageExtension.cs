@@ -15,7 +15,7 @@ namespace EvmeDex.Core.InterviewService.Models
         public static HashSet<Guid> GetImageIdentifiers(this AnswerCollection answerCollection)
         {
             HashSet<Guid> imageIdentifiers = new HashSet<Guid>();
-            foreach (Answer ans in answerCollection.Where(a => a.Key.ValueType == ValType.ImageValue).Select(a => a.Value))
+            foreach (Answer ans in answerCollection.Where(a => a.Key.ValueType == ValType.Image).Select(a => a.Value))
             {
                 ans.IterateValues(
                     (string name, ValType ansType, string pathString, Value value) =>

@@ -30,7 +30,7 @@ namespace EvmeDex.Core.InterviewService.Models
                 // Answers whose type code maps to Unknown are skipped without touching any stored
                 // answer.
                 var answerType = jObject.Value<string>("t").JSValueCodeToValType();
-                if (answerType == ValType.Unknown)
+                if (answerType == ValType.Undefined)
                     continue;
 
                 // The s flag is inverted: "s": false marks the answer DontSave, while "s": true or

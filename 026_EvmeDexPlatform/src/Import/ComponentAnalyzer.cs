@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.Import
 
       foreach (var cName in components)
         {
-        var c = componentCollection.FindComponent(cName, CompType.Computation) as ComputedVariable;
+        var c = componentCollection.FindComponent(cName, CompType.compVarType) as ComputedVariable;
         if (c == null)
           {
           continue;
@@ -284,7 +284,7 @@ namespace EvmeDex.Platform.Import
       foreach (var err in errorsToFix)
         {
         var c = componentCollection.FindComponent(err.ComponentName,
-          CompMask.Computation | CompMask.Question)
+          CompMask.M_COMPUTED_VAR | CompMask.Question)
           as IScriptComponent;
 
         var topTokenEntry = err.Top as CompScriptParseContext;

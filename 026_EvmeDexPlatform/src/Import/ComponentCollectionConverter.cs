@@ -43,20 +43,20 @@ namespace EvmeDex.Platform.Import
             _componentCollection.GetComponentFileConversionErrorsAndWarnings(SaveAsVersion.Version12, out invalidComponentNames, out invalidComponentNamesAsLegacyReferences);
             if (!string.IsNullOrEmpty(invalidComponentNames) || !string.IsNullOrEmpty(invalidComponentNamesAsLegacyReferences))
                 _reportLog.AddWarningEntry(string.Format(ImportReportMessages.Invalid_Component_Names, (object)(invalidComponentNames + invalidComponentNamesAsLegacyReferences)));
-            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.Clause)))
+            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.clauseVarType)))
                 _reportLog.AddErrorEntry(ImportReportMessages.UnsupportedClauseComponent);
             if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.DBRow)))
                 _reportLog.AddErrorEntry(ImportReportMessages.UnsupportedDatabaseComponent);
             // The span list is copied with ToList before removal, because removing components
             // while enumerating the live collection would invalidate the enumerator. The same
             // reason applies to every other ToList before a removal or add in this class.
-            List<Component> list1 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.Span)).ToList<Component>();
+            List<Component> list1 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.spanType)).ToList<Component>();
             foreach (Component component in list1)
             {
                 _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedSpanComponent, (object)component.Name));
                 _componentCollection.RemoveComponent(component);
             }
-            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.MultipleChoice)))
+            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.multChoiceVarType)))
                 _reportLog.AddWarningEntry(ImportReportMessages.MultipleChoiceDeprecatedWarning);
             // Renaming runs before the text and script conversions below, so those conversions see
             // the new names and the dialog scripts already refer to them.
@@ -64,7 +64,7 @@ namespace EvmeDex.Platform.Import
             // Application links are dropped, and each is replaced by a text element with the same
             // name, so dialogs that list the name still resolve to a component. Its settings are
             // kept both in the log and in the new element's notes.
-            List<ApplicationLinkDialogElement> list2 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.DialogElement)).Where<Component>((Func<Component, bool>)(c => c is ApplicationLinkDialogElement)).OfType<ApplicationLinkDialogElement>().ToList<ApplicationLinkDialogElement>();
+            List<ApplicationLinkDialogElement> list2 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is ApplicationLinkDialogElement)).OfType<ApplicationLinkDialogElement>().ToList<ApplicationLinkDialogElement>();
             foreach (ApplicationLinkDialogElement applicationLinkDialogElement in list2)
             {
                 IConversionLog reportLog = this._reportLog;
@@ -127,12 +127,12 @@ namespace EvmeDex.Platform.Import
             }
             // Only web, script and interview event links set to display in the answer file are
             // warned about. They are kept unchanged.
-            List<LinkDialogElement> list3 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.DialogElement)).Where<Component>((Func<Component, bool>)(c => c is WebLinkDialogElement || c is ScriptLinkDialogElement || c is InterviewEventDialogElement)).Cast<LinkDialogElement>().Where<LinkDialogElement>((Func<LinkDialogElement, bool>)(c => c.LinkDisplayEnvironment == LinkDisplayEnvironment.InAnswerFile)).ToList<LinkDialogElement>();
+            List<LinkDialogElement> list3 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is WebLinkDialogElement || c is ScriptLinkDialogElement || c is InterviewEventDialogElement)).Cast<LinkDialogElement>().Where<LinkDialogElement>((Func<LinkDialogElement, bool>)(c => c.LinkDisplayEnvironment == LinkDisplayEnvironment.InAnswerFile)).ToList<LinkDialogElement>();
             foreach (LinkDialogElement linkDialogElement in list3)
                 _reportLog.AddWarningEntry(string.Format(ImportReportMessages.LinkDisplayEnvironmentWarning, (object)((Component)linkDialogElement).Name));
             // Answer sources are cleared after the warning, so the dialog keeps no reference to
             // the old source.
-            foreach (Dialog dialog in _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.Dialog)).Cast<Dialog>().Where<Dialog>((Func<Dialog, bool>)(c => !string.IsNullOrEmpty(c.AnswerSource))).ToList<Dialog>())
+            foreach (Dialog dialog in _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.variableListType)).Cast<Dialog>().Where<Dialog>((Func<Dialog, bool>)(c => !string.IsNullOrEmpty(c.AnswerSource))).ToList<Dialog>())
             {
                 _reportLog.AddWarningEntry(string.Format(ImportReportMessages.AnswerSourceWarning, (object)((Component)dialog).Name, (object)dialog.AnswerSource));
                 dialog.AnswerSource = string.Empty;
@@ -154,7 +154,7 @@ namespace EvmeDex.Platform.Import
                     // A default format that names a format component is swapped for that format's
                     // text. This must happen before RemoveLecacyFormatComponents deletes those
                     // components, or the lookup would fail.
-                    if (!string.IsNullOrEmpty(variable.DefFormat) && _componentCollection.FindComponent(variable.DefFormat, CompMask.TextFormat | CompMask.NumberFormat | CompMask.DateFormat | CompMask.TrueFalseFormat | CompMask.GroupFormat) is Format format3)
+                    if (!string.IsNullOrEmpty(variable.DefFormat) && _componentCollection.FindComponent(variable.DefFormat, CompMask.M_TEXT_FORMAT | CompMask.M_NUMBER_FORMAT | CompMask.M_DATE_FORMAT | CompMask.M_TRUE_FALSE_FORMAT | CompMask.M_GROUP_FORMAT) is Format format3)
                         variable.DefFormat = format3.Text;
                     if (variable is MultipleChoiceVariable mcVar)
                     {
@@ -187,14 +187,14 @@ namespace EvmeDex.Platform.Import
                         dividerDialogElement.Caption = ConvertTextContainingFields(dividerDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
                     // Button, link and image items are cast to LinkDialogElement; this relies on
                     // those item types always being link elements.
-                    if (dialogElement.Type == DialogItemType.Button || dialogElement.Type == DialogItemType.Link || dialogElement.Type == DialogItemType.Image)
+                    if (dialogElement.Type == DialogItemType.ScriptLinkDialogElement || dialogElement.Type == DialogItemType.WebLinkDialogElement || dialogElement.Type == DialogItemType.ImageVariable)
                     {
                         LinkDialogElement linkDialogElement = (LinkDialogElement)dialogElement;
                         linkDialogElement.Caption = ConvertTextContainingFields(linkDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
                         if (!string.IsNullOrEmpty(linkDialogElement.ImageFile))
                             linkDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(linkDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.LinkFile, _dependencies, _sourceFolderPath, _reportLog);
                     }
-                    else if (dialogElement.Type == DialogItemType.Picture)
+                    else if (dialogElement.Type == DialogItemType.ImageVariable)
                     {
                         ImageDialogElement imageDialogElement = (ImageDialogElement)dialogElement;
                         if (!string.IsNullOrEmpty(imageDialogElement.ImageFile))
@@ -270,7 +270,7 @@ namespace EvmeDex.Platform.Import
         {
             // Only computed variables and dialogs carry scripts that are converted; other types
             // return unchanged.
-            if (variable.CompType != CompType.Computed && variable.CompType != CompType.Dialog)
+            if (variable.CompType != CompType.compVarType && variable.CompType != CompType.variableListType)
                 return;
             string str = variable.Script ?? string.Empty;
             if (string.IsNullOrWhiteSpace(str))
@@ -490,35 +490,35 @@ namespace EvmeDex.Platform.Import
             HashSet<string> harshSet3 = new HashSet<string>(this.GetActualDateFormats((IEnumerable<string>)strArray3));
             HashSet<string> harshSet4 = new HashSet<string>((IEnumerable<string>)strArray4);
             HashSet<string> harshSet5 = new HashSet<string>((IEnumerable<string>)strArray5);
-            foreach (TextFormat textFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.TextFormat)).Cast<TextFormat>().ToList<TextFormat>())
+            foreach (TextFormat textFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.textFormatType)).Cast<TextFormat>().ToList<TextFormat>())
             {
                 string str1 = Component.CompTypeNameFull(((Component)textFormat).CompType);
                 if (!harshSet1.Contains(((Format)textFormat).Text))
                     this._reportLog.AddInfoEntry(((Format)textFormat).Text == ((Component)textFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str1, (object)((Format)textFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str1, (object)((Format)textFormat).Text, (object)((Component)textFormat).Name));
                 this._componentCollection.RemoveComponent((Component)textFormat);
             }
-            foreach (NumberFormat numberFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.NumberFormat)).Cast<NumberFormat>().ToList<NumberFormat>())
+            foreach (NumberFormat numberFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.numberFormatType)).Cast<NumberFormat>().ToList<NumberFormat>())
             {
                 string str2 = Component.CompTypeNameFull(((Component)numberFormat).CompType);
                 if (!harshSet2.Contains(((Format)numberFormat).Text))
                     this._reportLog.AddInfoEntry(((Format)numberFormat).Text == ((Component)numberFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str2, (object)((Format)numberFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str2, (object)((Format)numberFormat).Text, (object)((Component)numberFormat).Name));
                 this._componentCollection.RemoveComponent((Component)numberFormat);
             }
-            foreach (DateFormat dateFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.DateFormat)).Cast<DateFormat>().ToList<DateFormat>())
+            foreach (DateFormat dateFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.dateFormatType)).Cast<DateFormat>().ToList<DateFormat>())
             {
                 string str3 = Component.CompTypeNameFull(((Component)dateFormat).CompType);
                 if (!harshSet3.Contains(((Format)dateFormat).Text))
                     this._reportLog.AddInfoEntry(((Format)dateFormat).Text == ((Component)dateFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str3, (object)((Format)dateFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str3, (object)((Format)dateFormat).Text, (object)((Component)dateFormat).Name));
                 this._componentCollection.RemoveComponent((Component)dateFormat);
             }
-            foreach (TrueFalseFormat trueFalseFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.TrueFalseFormat)).Cast<TrueFalseFormat>().ToList<TrueFalseFormat>())
+            foreach (TrueFalseFormat trueFalseFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.trueFalseFormatType)).Cast<TrueFalseFormat>().ToList<TrueFalseFormat>())
             {
                 string str4 = Component.CompTypeNameFull(((Component)trueFalseFormat).CompType);
                 if (!harshSet4.Contains(((Format)trueFalseFormat).Text))
                     this._reportLog.AddInfoEntry(((Format)trueFalseFormat).Text == ((Component)trueFalseFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str4, (object)((Format)trueFalseFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str4, (object)((Format)trueFalseFormat).Text, (object)((Component)trueFalseFormat).Name));
                 this._componentCollection.RemoveComponent((Component)trueFalseFormat);
             }
-            foreach (GroupFormat groupFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.GroupFormat)).Cast<GroupFormat>().ToList<GroupFormat>())
+            foreach (GroupFormat groupFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.groupFormatType)).Cast<GroupFormat>().ToList<GroupFormat>())
             {
                 string str5 = Component.CompTypeNameFull(((Component)groupFormat).CompType);
                 if (!harshSet5.Contains(((Format)groupFormat).Text))
@@ -532,7 +532,7 @@ namespace EvmeDex.Platform.Import
             // removed, and only names outside this list produce an info entry.
             string[] strArray = "999-99-9999~(999) 999-9999~99:99 am~99:99 a.m.~99:99".Split('~');
             HashSet<string> harshSet = new HashSet<string>((IEnumerable<string>)strArray);
-            foreach (TextValidation textValidation in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.TextValidation)).Cast<TextValidation>().ToList<TextValidation>())
+            foreach (TextValidation textValidation in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.textValidationType)).Cast<TextValidation>().ToList<TextValidation>())
             {
                 string typeName = "Text Pattern";
                 if (!harshSet.Contains(((Component)textValidation).Name))
@@ -558,7 +558,7 @@ namespace EvmeDex.Platform.Import
             // Every dialog's item list and script are updated to the new name. Text literals are
             // renamed only when they follow one of these keywords, so unrelated strings that match
             // the name are left alone.
-            foreach (Dialog dialog in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.Dialog)).Cast<Dialog>().ToList<Dialog>())
+            foreach (Dialog dialog in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.variableListType)).Cast<Dialog>().ToList<Dialog>())
             {
                 foreach (DialogItemInfo dialogItemInfo in (Collection<DialogItemInfo>)dialog.Items)
                 {
@@ -599,7 +599,7 @@ namespace EvmeDex.Platform.Import
         }
         private void RenameDialogElementsWithIllegalChars()
         {
-            foreach (Component component in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.DialogElement)).ToList<Component>())
+            foreach (Component component in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).ToList<Component>())
             {
                 string newName = component.Name;
                 // The valid name is made unique first; the log records the original name and the

@@ -44,7 +44,7 @@ namespace EvmeDex.Platform.Parser.Fields {
         public Boolean Validate(IFieldComponentCollection collection) {
             // The name is searched across all component types, so a component of the wrong kind
             // can be reported by name.
-            Component component = collection.FindComponent(ComponentName, CompMask.All);
+            Component component = collection.FindComponent(ComponentName, CompMask.M_ALL_COMPONENTS);
             if (component == null) {
                 SetLastError(String.Format(Properties.Resources.COMPONENT_NOT_FOUND, ComponentName));
                 return false;
@@ -52,14 +52,14 @@ namespace EvmeDex.Platform.Parser.Fields {
             // These are the component types an ask field accepts. Any other type records a message
             // in LastError.
             switch (component.CompType) {
-                case CompType.Number:
-                case CompType.Text:
-                case CompType.Date:
-                case CompType.TrueFalse:
-                case CompType.MultipleChoice:
-                case CompType.Clause:
-                case CompType.Dialog:
-                case CompType.Database:
+                case CompType.numberVarType:
+                case CompType.textVarType:
+                case CompType.dateVarType:
+                case CompType.trueFalseVarType:
+                case CompType.multChoiceVarType:
+                case CompType.clauseVarType:
+                case CompType.variableListType:
+                case CompType.dataBaseType:
                     break;
                 default:
                     SetLastError(String.Format(

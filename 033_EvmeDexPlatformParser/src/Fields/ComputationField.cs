@@ -29,14 +29,14 @@ namespace EvmeDex.Platform.Parser.Fields {
 
         private bool Validate(IFieldComponentCollection collection) {
             Component component = 
-                collection.FindComponent(VariableName, CompMask.All);
+                collection.FindComponent(VariableName, CompMask.M_ALL_COMPONENTS);
 
             if (component == null) {
                 SetLastError(String.Format(Properties.Resources.COMPONENT_NOT_FOUND, VariableName));
                 return false;
             }
 
-            if (component.CompType != CompType.Computation) {
+            if (component.CompType != CompType.compVarType) {
                 SetLastError(String.Format(
                     "Found the component {0} when expecting a computation component.", component.Name));
                 return false;

@@ -315,8 +315,8 @@ namespace EvmeDex.Platform.Parser.Fields
 				token = scanner.GetToken(true);
 
 				// Make an exact search since the other searches could return a field.
-				var varLookup = (_collection.FindComponent(varName, CompMask.Any) as Variable);
-				if ((varLookup != null) && (varLookup.CompType == CompType.MultiSelect))
+				var varLookup = (_collection.FindComponent(varName, CompMask.M_ALL_COMPONENTS) as Variable);
+				if ((varLookup != null) && (varLookup.CompType == CompType.multiSelectVarType))
 				{
 					// This test relies on the Token enum declaring ListPunctuation through
 					// MergeParagraphReverse as one unbroken range. A marker token right after a
@@ -333,7 +333,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 				// A computed variable followed by "(" takes arguments. Without the parenthesis, it
 				// is handled by the type switch below.
-				if (token == Token.LParen && varLookup != null && varLookup.CompType == CompType.Computed)
+				if (token == Token.LParen && varLookup != null && varLookup.CompType == CompType.compVarType)
 				{
 					return TryParseCompVariable_HD11(out field, varName, ref token, fieldParserTools, varLookup as ComputedVariable, scanner);
 				}
@@ -344,24 +344,24 @@ namespace EvmeDex.Platform.Parser.Fields
 					{
 						switch (varLookup.CompType)
 						{
-							case CompType.MultipleChoice:
+							case CompType.multChoiceVarType:
 								// "Name.x" on a multiple-choice variable is left to the expression
 								// parser.
 								if (token != Token.Dot)
 									return TryParseMCVariable_HD11(out field, varName, ref token, fieldParserTools);
 								return TryParseExpression_HD11(out field, ref token, fieldParserTools);
 
-							case CompType.MultiSelect:
+							case CompType.multiSelectVarType:
 								return TryParseSelectionVariable(out field, varLookup, ref token, fieldParserTools);
 
-							case CompType.Table:
+							case CompType.tableVarType:
 							case CompType.Row:
 								return TryParseExpression_HD11(out field, ref token, fieldParserTools);
 
-							case CompType.Computed:
+							case CompType.compVarType:
 								return TryParseCompVariable_HD11(out field, varName, ref token, fieldParserTools, varLookup as ComputedVariable, scanner);
 
-							case CompType.Image:
+							case CompType.imageVarType:
 								return TryParseImageVariable(out field, varName, fieldParserTools);
 
 							default:
@@ -394,8 +394,8 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			if (token == Token.Name || token == Token.Identifier)
 			{
-				var varLookup = (_collection.FindComponent(scanner.GetTokenText(), CompMask.Any) as Variable);
-				if ((varLookup != null) && (varLookup.CompType == CompType.Table))
+				var varLookup = (_collection.FindComponent(scanner.GetTokenText(), CompMask.M_ALL_COMPONENTS) as Variable);
+				if ((varLookup != null) && (varLookup.CompType == CompType.tableVarType))
 				{
 					token = scanner.GetToken(true);
 					return TryParseSelectionVariable(out field, varLookup, ref token, fieldParserTools);
@@ -1107,8 +1107,8 @@ namespace EvmeDex.Platform.Parser.Fields
 				}
 				if (token == Token.Name)
 				{
-					// Unlike the merge lookup, this searches with CompMask.All.
-					var component = _collection.FindComponent(tools._scanner.GetTokenText(), CompMask.All);
+					// Unlike the merge lookup, this searches with CompMask.M_ALL_COMPONENTS.
+					var component = _collection.FindComponent(tools._scanner.GetTokenText(), CompMask.M_ALL_COMPONENTS);
 					ParseForInsertOptions_HD11(tools._scanner, ref token, out InsertOptions insertOptions);
 					if (component == null)
 					{
@@ -1122,9 +1122,9 @@ namespace EvmeDex.Platform.Parser.Fields
 						// Image inserts from a variable accept only text, multiple-choice and
 						// computed variables. Any other type becomes an UnknownField with an
 						// error.
-						if (component.CompType == CompType.Text ||
-							component.CompType == CompType.MultipleChoice ||
-							component.CompType == CompType.Computed)
+						if (component.CompType == CompType.textVarType ||
+							component.CompType == CompType.multChoiceVarType ||
+							component.CompType == CompType.compVarType)
 						{
 							var insertVariableImageField = new InsertVariableImageField(tools._fieldID);
 							field = insertVariableImageField;
@@ -1138,7 +1138,7 @@ namespace EvmeDex.Platform.Parser.Fields
 							unknownField.SetLastError("The component must be a text, multiple choice, or computation variable.");
 						}
 					}
-					else if (component.CompType == CompType.Clause)
+					else if (component.CompType == CompType.clauseVarType)
 					{
 						var insertClauseField = new InsertClauseField(tools._fieldID);
 						field = insertClauseField;
@@ -1147,9 +1147,9 @@ namespace EvmeDex.Platform.Parser.Fields
 						insertClauseField.KeepHeader = insertOptions.HasFlag(InsertOptions.Header);
 						insertClauseField.KeepFooter = insertOptions.HasFlag(InsertOptions.Footer);
 					}
-					else if (component.CompType == CompType.Text ||
-						component.CompType == CompType.MultipleChoice ||
-						component.CompType == CompType.Computed)
+					else if (component.CompType == CompType.textVarType ||
+						component.CompType == CompType.multChoiceVarType ||
+						component.CompType == CompType.compVarType)
 					{
 						var insertVariableTemplateField = new InsertVariableTemplateField(tools._fieldID);
 						field = insertVariableTemplateField;

@@ -501,7 +501,7 @@ namespace EvmeDex.Platform.Parser.Fields
                     return "0";
                 case ValType.Date:
                     return "TODAY";
-                case ValType.True_False:
+                case ValType.TrueFalse:
                     return "FALSE";
                 case ValType.Image:
                     return "UNANSWERED";
@@ -860,15 +860,15 @@ namespace EvmeDex.Platform.Parser.Fields
                 // Component types without a case here fall through and return the empty name.
                 switch (componentType)
                 {
-                    case CompType.Text:
+                    case CompType.textVarType:
                         return "T*"; // bug 14141, only use name letter prefix
                     case CompType.DateTime:
                         return "D*"; // bug 14141, only use name letter prefix
                     case CompType.NumberString:
                         return "N*"; // bug 14141, only use name letter prefix
-                    case CompType.TrueFalse:
+                    case CompType.trueFalseVarType:
                         return "TF*"; // bug 14141, only use name letter prefix
-                    case CompType.Picture:
+                    case CompType.imageVarType:
                         return "M*"; // bug 14141, only use name letter prefix
                 }
             }

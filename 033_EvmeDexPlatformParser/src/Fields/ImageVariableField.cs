@@ -30,14 +30,14 @@ namespace EvmeDex.Platform.Parser.Fields {
             // The name is searched across all component types, so a match of the wrong kind can be
             // reported by name.
             Component component =
-                collection.FindComponent(VariableName, CompMask.All);
+                collection.FindComponent(VariableName, CompMask.M_ALL_COMPONENTS);
 
             if (component == null) {
                 SetLastError(String.Format(Properties.Resources.COMPONENT_NOT_FOUND, VariableName));
                 return false;
             }
 
-            if (component.CompType != CompType.Image) {
+            if (component.CompType != CompType.imageVarType) {
                 SetLastError(String.Format(
                     "Found the component {0} when expecting an Image component.", component.Name));
                 return false;

@@ -191,7 +191,7 @@ namespace EvmeDex.Platform.Parser.Fields
 		{
 			// ComponentName is required. Unlike the sort and filter names, it is looked up even
 			// when empty.
-			Component comp = collection.FindComponent(ComponentName, CompMask.AllComps);
+			Component comp = collection.FindComponent(ComponentName, CompMask.M_ALL_COMPONENTS);
 			if (comp == null)
 			{
 				SetLastError(string.Format(COMPONENT_NOT_FOUND, ComponentName));
@@ -199,7 +199,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			}
 
 			// Only Dialog and Database components can be repeated over.
-			if (comp.CompType != CompType.Dialog && comp.CompType != CompType.Database)
+			if (comp.CompType != CompType.variableListType && comp.CompType != CompType.dataBaseType)
 			{
 				SetLastError(string.Format("Found the component {0} when expecting a Dialog or Database component.", comp.Name));
 				return false;
@@ -210,7 +210,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			if (SortByComponentName1 != "")
 			{
 				// comp is reused here, so it no longer holds the repeated component.
-				comp = collection.FindComponent(SortByComponentName1, CompMask.AllComps);
+				comp = collection.FindComponent(SortByComponentName1, CompMask.M_ALL_COMPONENTS);
 				if (comp == null)
 				{
 					SetLastError(string.Format(COMPONENT_NOT_FOUND, SortByComponentName1));
@@ -220,7 +220,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			if (SortByComponentName2 != "")
 			{
-				comp = collection.FindComponent(SortByComponentName2, CompMask.AllComps);
+				comp = collection.FindComponent(SortByComponentName2, CompMask.M_ALL_COMPONENTS);
 				if (comp == null)
 				{
 					SetLastError(string.Format(COMPONENT_NOT_FOUND, SortByComponentName2));
@@ -231,14 +231,14 @@ namespace EvmeDex.Platform.Parser.Fields
 			// A filter, when given, must exist and be a Computation component.
 			if (FilterByComponentName != "")
 			{
-				comp = collection.FindComponent(FilterByComponentName, CompMask.AllComps);
+				comp = collection.FindComponent(FilterByComponentName, CompMask.M_ALL_COMPONENTS);
 				if (comp == null)
 				{
 					SetLastError(string.Format(COMPONENT_NOT_FOUND, FilterByComponentName));
 					return false;
 				}
 
-				if (comp.CompType != CompType.Computation)
+				if (comp.CompType != CompType.compVarType)
 				{
 					SetLastError(string.Format("Found the component {0} when expecting a Computation component.", comp.Name));
 					return false;

@@ -51,7 +51,7 @@ namespace EvmeDex.Platform.Parser.Fields
 		public bool Validate(IFieldComponentCollection collection)
 		{
 			// A missing component and a component of the wrong type set different errors.
-			Component comp = collection.FindComponent(ComponentName, CompMask.AllComps);
+			Component comp = collection.FindComponent(ComponentName, CompMask.M_ALL_COMPONENTS);
 			if (comp == null)
 			{
 				SetLastError(string.Format(COMPONENT_NOT_FOUND, ComponentName));

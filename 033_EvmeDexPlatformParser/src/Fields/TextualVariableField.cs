@@ -62,7 +62,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 		private bool Validate(IFieldComponentCollection collection)
 		{
-			Component comp = collection.FindComponent(VariableName, CompMask.AllComps);
+			Component comp = collection.FindComponent(VariableName, CompMask.M_ALL_COMPONENTS);
 			if (comp == null)
 			{
 				SetLastError(string.Format(COMPONENT_NOT_FOUND, VariableName));
@@ -73,14 +73,14 @@ namespace EvmeDex.Platform.Parser.Fields
 			// in the error.
 			switch (comp.CompType)
 			{
-				case CompType.TextVar:
-				case CompType.NumberVar:
-				case CompType.DateVar:
-				case CompType.TrueFalseVar:
-				case CompType.MultChoice:
-				case CompType.SingleSelect:
-				case CompType.MultiSelect:
-				case CompType.ClauseVar:
+				case CompType.textVarType:
+				case CompType.numberVarType:
+				case CompType.dateVarType:
+				case CompType.trueFalseVarType:
+				case CompType.multChoiceVarType:
+				case CompType.singleSelectVarType:
+				case CompType.multiSelectVarType:
+				case CompType.clauseVarType:
 					break;
 
 				default:

@@ -11,18 +11,18 @@ namespace EvmeDex.Platform.Parser.Manifest
   {
     private static readonly ISet<CompType> s_answerableComponents = new HashSet<CompType>
     {
-      CompType.Text,
-      CompType.Number,
-      CompType.Date,
-      CompType.TrueFalse,
-      CompType.MultipleChoice,
+      CompType.textVarType,
+      CompType.numberVarType,
+      CompType.dateVarType,
+      CompType.trueFalseVarType,
+      CompType.multChoiceVarType,
       CompType.FileChooser,
       CompType.PushButton,
       CompType.RecordList,
       CompType.TextChoice,
       CompType.NumberChoice,
-      CompType.Image,
-      CompType.FixedTable
+      CompType.imageVarType,
+      CompType.fixedTableType
     };
 
     private readonly string _workspaceFolderPath;
@@ -96,7 +96,7 @@ namespace EvmeDex.Platform.Parser.Manifest
           switch (variable.CompType)
           {
             case CompType.RecordList:
-            case CompType.FixedTable:
+            case CompType.fixedTableType:
               var columns = new List<object>();
               var rows = new List<List<string>>();
               // Only key fields are listed as columns; the rows below are trimmed to the same key
@@ -129,7 +129,7 @@ namespace EvmeDex.Platform.Parser.Manifest
                 .Rows.Select(r => r.Cells[0]).ToList();
               variableInfo.OptionSource = selectionVariable.OptionSource;
               break;
-            case CompType.MultipleChoice:
+            case CompType.multChoiceVarType:
               var multipleChoiceVariable = (MultipleChoiceVariable)variable;
               variableInfo.SelectOptions = multipleChoiceVariable.Options.Select(o => o.Name).ToList();
               break;
@@ -149,25 +149,25 @@ namespace EvmeDex.Platform.Parser.Manifest
     {
       switch (c.CompType)
       {
-        case CompType.Text:
+        case CompType.textVarType:
           return "Text";
 
-        case CompType.Number:
+        case CompType.numberVarType:
           return "Number";
 
-        case CompType.TrueFalse:
+        case CompType.trueFalseVarType:
           return "TrueFalse";
 
-        case CompType.Date:
+        case CompType.dateVarType:
           return "Date";
 
-        case CompType.FixedTable:
+        case CompType.fixedTableType:
           return "FixedTable";
 
-        case CompType.MultipleChoice:
+        case CompType.multChoiceVarType:
           return "MultipleChoice";
 
-        case CompType.Image:
+        case CompType.imageVarType:
           return "Image";
 
         case CompType.TextChoice:
@@ -185,7 +185,7 @@ namespace EvmeDex.Platform.Parser.Manifest
     private void PopulateTemplateDialogs(ITemplateContext templateContext, string templateId)
     {
       Dictionary<string, Component> dialogs =
-        templateContext.ComponentContext.Where(c => c.CompType == CompType.Dialog).
+        templateContext.ComponentContext.Where(c => c.CompType == CompType.variableListType).
           ToDictionary(d => d.Name, d => d);
 
       foreach (var dialogPair in dialogs)

@@ -12,25 +12,25 @@ namespace EvmeDex.Platform.Views.Common.Converters {
 		public override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
 			if (value is HC.DialogItemType) {
 				switch ((HC.DialogItemType)value) {
-					case HC.DialogItemType.Text:
+					case HC.DialogItemType.TextVariable:
 						return LocalResources.ComponentsViewResources.CreateNewTextVariable;
-					case HC.DialogItemType.Number:
+					case HC.DialogItemType.NumberVariable:
 						return LocalResources.ComponentsViewResources.CreateNewNumberVariable;
-					case HC.DialogItemType.Date:
+					case HC.DialogItemType.DateVariable:
 						return LocalResources.ComponentsViewResources.CreateNewDateVariable;
-					case HC.DialogItemType.TrueFalse:
+					case HC.DialogItemType.TrueFalseVariable:
 						return LocalResources.ComponentsViewResources.CreateNewTrueFalseVariable;
-					case HC.DialogItemType.Image:
+					case HC.DialogItemType.ImageVariable:
 						return LocalResources.ComponentsViewResources.CreateNewImageVariable;
-					case HC.DialogItemType.MultipleChoice:
+					case HC.DialogItemType.MultipleChoiceVariable:
 						return LocalResources.ComponentsViewResources.CreateNewMultipleChoiceVariable;
-					case HC.DialogItemType.Record:
+					case HC.DialogItemType.RecordVariable:
 						return LocalResources.ComponentsViewResources.CreateNewRecordVariable;
-					case HC.DialogItemType.SingleSelect:
+					case HC.DialogItemType.SingleSelectVariable:
 						return LocalResources.ComponentsViewResources.CreateNewSingleSelectVariable;
-					case HC.DialogItemType.MultiSelect:
+					case HC.DialogItemType.MultiSelectVariable:
 						return LocalResources.ComponentsViewResources.CreateNewMultiSelectVariable;
-					case HC.DialogItemType.Table:
+					case HC.DialogItemType.TableVariable:
 						return LocalResources.ComponentsViewResources.CreateNewTableVariable;
 					case HC.DialogItemType.Dialog:
 						// A bool parameter of true means a top-level dialog. A missing or false
@@ -39,21 +39,21 @@ namespace EvmeDex.Platform.Views.Common.Converters {
 							return LocalResources.ComponentsViewResources.CreateNewDialog;
 						else
 							return LocalResources.ComponentsViewResources.CreateNewChildDialog;
-					case HC.DialogItemType.Computation:
+					case HC.DialogItemType.ComputedVariable:
 						return LocalResources.ComponentsViewResources.CreateNewComputation;
-					case HC.DialogItemType.DialogElementText:
+					case HC.DialogItemType.TextDialogElement:
 						return LocalResources.ComponentsViewResources.CreateNewTextDialogElement;
-					case HC.DialogItemType.DialogElementVerticalSpacing:
+					case HC.DialogItemType.VerticalSpacingDialogElement:
 						return LocalResources.ComponentsViewResources.CreateNewVerticalSpacingDialogElement;
-					case HC.DialogItemType.DialogElementHorizontalDivider:
+					case HC.DialogItemType.HorizontalDividerDialogElement:
 						return LocalResources.ComponentsViewResources.CreateNewHorizontalDividerDialogElement;
-					case HC.DialogItemType.DialogElementScriptLinkButton:
+					case HC.DialogItemType.ScriptLinkDialogElement:
 						return LocalResources.ComponentsViewResources.CreateNewScriptLinkDialogElement;
-					case HC.DialogItemType.DialogElementInterviewEvent:
+					case HC.DialogItemType.InterviewEventDialogElement:
 						return LocalResources.ComponentsViewResources.CreateNewInterviewEventDialogElement;
-					case HC.DialogItemType.DialogElementWebLink:
+					case HC.DialogItemType.WebLinkDialogElement:
 						return LocalResources.ComponentsViewResources.CreateNewWebLinkDialogElement;
-					case HC.DialogItemType.DialogElementImage:
+					case HC.DialogItemType.ImageDialogElement:
 						return LocalResources.ComponentsViewResources.CreateNewImageDialogElement;
 					// Any kind without a case throws, so a new DialogItemType member needs a
 					// tooltip added here.

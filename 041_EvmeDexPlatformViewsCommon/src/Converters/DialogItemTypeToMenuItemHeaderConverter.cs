@@ -25,25 +25,25 @@ namespace EvmeDex.Platform.Views.Common.Converters {
 			// The dialog-element kinds and Image have no localized header here and fall through to
 			// the enum name.
 			switch (type) {
-				case HC.DialogItemType.Text:
+				case HC.DialogItemType.TextVariable:
 					return LocalResources.ViewsResources.Text_Header;
-				case HC.DialogItemType.Number:
+				case HC.DialogItemType.NumberVariable:
 					return LocalResources.ViewsResources.Number_Header;
-				case HC.DialogItemType.Date:
+				case HC.DialogItemType.DateVariable:
 					return LocalResources.ViewsResources.Date_Header;
-				case HC.DialogItemType.TrueFalse:
+				case HC.DialogItemType.TrueFalseVariable:
 					return LocalResources.ViewsResources.TrueFalse_Header;
-				case HC.DialogItemType.Record:
+				case HC.DialogItemType.RecordVariable:
 					return LocalResources.ViewsResources.Record_Header;
-				case HC.DialogItemType.SingleSelect:
+				case HC.DialogItemType.SingleSelectVariable:
 					return LocalResources.ViewsResources.SingleSelect_Header;
-				case HC.DialogItemType.MultiSelect:
+				case HC.DialogItemType.MultiSelectVariable:
 					return LocalResources.ViewsResources.MultiSelect_Header;
-				case HC.DialogItemType.Table:
+				case HC.DialogItemType.TableVariable:
 					return LocalResources.ViewsResources.Table_Header;
-				case HC.DialogItemType.MultipleChoice:
+				case HC.DialogItemType.MultipleChoiceVariable:
 					return LocalResources.ViewsResources.MultipleChoice_Header;
-				case HC.DialogItemType.Computation:
+				case HC.DialogItemType.ComputedVariable:
 					return LocalResources.ViewsResources.Computation_Header;
 				case HC.DialogItemType.Dialog:
 					return LocalResources.ViewsResources.Dialog_Header;

@@ -465,12 +465,12 @@ namespace EvmeDex.Platform.Views.Common.Converters
 				return null;
 			}
 
-			CompType componentType = CompType.Text;
+			CompType componentType = CompType.textVarType;
 			switch (type)
 			{
 				case ValType.Text:
 				case ValType.TextList:
-					componentType = CompType.Text;
+					componentType = CompType.textVarType;
 					break;
 				case ValType.Number:
 				case ValType.NumberList:
@@ -478,14 +478,14 @@ namespace EvmeDex.Platform.Views.Common.Converters
 					break;
 				case ValType.Date:
 				case ValType.DateList:
-					componentType = CompType.Date;
+					componentType = CompType.dateVarType;
 					break;
-				case ValType.Logic:
-				case ValType.LogicList:
+				case ValType.TrueFalse:
+				case ValType.TrueFalseList:
 					componentType = CompType.Logic;
 					break;
-				case ValType.Multiple_Choice:
-					componentType = CompType.MultiChoice;
+				case ValType.MultipleChoice:
+					componentType = CompType.multChoiceVarType;
 					break;
 				case ValType.Variable:
 					componentType = CompType.Variable;
@@ -496,7 +496,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 				case ValType.Attachment:
 					componentType = CompType.Attachment;
 					break;
-				case ValType.Unknown:
+				case ValType.Undefined:
 				case ValType.Section:
 				case ValType.Supporting:
 					componentType = CompType.SharedSegment;
@@ -557,7 +557,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 			var componentTypeDescription = string.Empty;
 			switch (type)
 			{
-				case ValType.Unknown:
+				case ValType.Undefined:
 					break;
 				case ValType.Text:
 					componentTypeDescription = ViewsResources.TextValType;
@@ -568,7 +568,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 				case ValType.Date:
 					componentTypeDescription = ViewsResources.DateValType;
 					break;
-				case ValType.Logic:
+				case ValType.TrueFalse:
 					componentTypeDescription = ViewsResources.TrueFalseValType;
 					break;
 				default:

@@ -61,7 +61,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             Error = "";
             Parameters.Clear();
             VariableType = CompType.Invalid;
-            ValType = Answers.ValType.Unknown;
+            ValType = Answers.ValType.Undefined;
             SelVarColumn = string.Empty;
 
             IScanner scanner = ScannerFactory.CreateTextScanner(expression);
@@ -83,7 +83,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                     switch (Variable.CompType) {
 
-                        case CompType.TextVariable:
+                        case CompType.textVarType:
 
                             // The token after the variable must be an operator allowed for the
                             // variable's value type. Otherwise the case gives up before any value
@@ -96,7 +96,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                                 return ExpressionValueFieldType.Text;
                             break;
 
-                        case CompType.NumberVariable:
+                        case CompType.numberVarType:
 
                             token = scanner.GetToken(true);
                             if (!ComparisonOperatorInfo.IsTokenValidForType(Variable.ValType, token))
@@ -106,7 +106,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                                 return ExpressionValueFieldType.Number;
                             break;
 
-                        case CompType.DateVariable:
+                        case CompType.dateVarType:
 
                             token = scanner.GetToken(true);
                             if (!ComparisonOperatorInfo.IsTokenValidForType(Variable.ValType, token))
@@ -116,7 +116,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                                 return ExpressionValueFieldType.Date;
                             break;
 
-                        case CompType.TrueFalseVariable:
+                        case CompType.trueFalseVarType:
 
                             // True/false variables take no operator or value, so the next token
                             // must already end the expression.
@@ -125,21 +125,21 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                                 return ExpressionValueFieldType.TrueFalse;
                             break;
 
-                        case CompType.ComputationVariable:
+                        case CompType.compVarType:
 
                             var computationFieldType = ParseComputationValues(scanner);
                             if (computationFieldType != ExpressionValueFieldType.Error)
                                 return computationFieldType;
                             break;
 
-                        case CompType.SingleSelectVariable:
+                        case CompType.singleSelectVarType:
 
                             var singleSelectFieldType = ParseSingleSelectValues(scanner);
                             if (singleSelectFieldType != ExpressionValueFieldType.Error)
                                 return singleSelectFieldType;
                             break;
 
-                        case CompType.MultipleSelectVariable:
+                        case CompType.multiSelectVarType:
                             // Multiple selections compare for equality only, so the operator is
                             // fixed afterwards rather than read from the text.
                             ExpressionValueFieldType multiSelectFieldType = ParseMultiSelectValues(scanner, false);
@@ -240,7 +240,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 // ValType is overwritten with the list's effective type, so after this call it no
                 // longer holds the variable's declared type.
                 this.ValType = valType;
-                if (ValType == EvmeDex.Platform.Answers.ValType.List_Unknown) {
+                if (ValType == EvmeDex.Platform.Answers.ValType.UntypedList) {
                     // The value type of the list can't be determined from the expression.
                     return ExpressionValueFieldType.Error;
                 }
@@ -318,16 +318,16 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                     if (ParseTextValues(ref token, scanner)) valueParsed = true;
                     break;
 
-                case EvmeDex.Platform.Answers.ValType.List_Date:
+                case EvmeDex.Platform.Answers.ValType.DateList:
                     if (ParseDateValues(ref token, scanner, requireRightParen)) valueParsed = true;
                     break;
 
-                case EvmeDex.Platform.Answers.ValType.List_Number:
+                case EvmeDex.Platform.Answers.ValType.NumberList:
                     if (ParseNumberValues(ref token, scanner, requireRightParen)) valueParsed = true;
                     break;
                 // Unlike the other list cases, this reads the next token before checking it, so
                 // the current token is not treated as an operator.
-                case EvmeDex.Platform.Answers.ValType.List_TrueFalse:
+                case EvmeDex.Platform.Answers.ValType.TrueFalseList:
 
                     token = scanner.GetToken(true);
                     if (token == Token.True)
@@ -345,7 +345,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                         valueParsed = true;
                     break;
 
-                case EvmeDex.Platform.Answers.ValType.List_Text:
+                case EvmeDex.Platform.Answers.ValType.TextList:
 
                     if (ParseTextValues(ref token, scanner, requireRightParen))
                         valueParsed = true;
@@ -571,7 +571,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                             if (selectionVar != null) {
                                 // A negated selection column is accepted only when that column's
                                 // effective type is Boolean.
-                                if (ValType.Boolean == ComponentHelper.GetEffectiveSingleSelectValueType(_componentContext.FindComponent, VariableName, SelVarColumn))
+                                if (ValType.TrueFalse == ComponentHelper.GetEffectiveSingleSelectValueType(_componentContext.FindComponent, VariableName, SelVarColumn))
                                     return ParseTFSelectionVariable(scanner, selectionVar.CompType);
                             }
                         }
@@ -582,15 +582,15 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                         switch (Variable.CompType) {
 
-                            case EvmeDex.Platform.Components.CompType.TrueFalseVariable:
-                                VariableType = EvmeDex.Platform.Components.CompType.TrueFalseVariable;
+                            case EvmeDex.Platform.Components.CompType.trueFalseVarType:
+                                VariableType = EvmeDex.Platform.Components.CompType.trueFalseVarType;
                                 return ExpressionValueFieldType.TrueFalse;
 
-                            case EvmeDex.Platform.Components.CompType.ComputationVariable:
-                                VariableType = EvmeDex.Platform.Components.CompType.ComputationVariable;
+                            case EvmeDex.Platform.Components.CompType.compVarType:
+                                VariableType = EvmeDex.Platform.Components.CompType.compVarType;
                                 return ExpressionValueFieldType.Computation;
 
-                            case EvmeDex.Platform.Components.CompType.SingleSelectVariable:
+                            case EvmeDex.Platform.Components.CompType.singleSelectVarType:
                                 return ParseTFSelectionVariable(scanner, Variable.CompType);
                         }
                     }
@@ -600,11 +600,11 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                         // A negated computation must return Boolean. Its parameters are parsed,
                         // but whether they match the declaration is not checked here.
-                        if (computationVar != null && computationVar.ResultType == EvmeDex.Platform.Answers.ValType.Boolean) {
+                        if (computationVar != null && computationVar.ResultType == EvmeDex.Platform.Answers.ValType.TrueFalse) {
 
                             ParseParameters(ref token, computationVar, scanner);
                             if (Token.EndOfData == token) {
-                                VariableType = EvmeDex.Platform.Components.CompType.ComputationVariable;
+                                VariableType = EvmeDex.Platform.Components.CompType.compVarType;
                                 return ExpressionValueFieldType.Computation;
                             }
                         }
@@ -625,8 +625,8 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 return ExpressionValueFieldType.Invalid;
 
             VariableType = compType;
-            return VariableType == CompType.SingleSelectVariable ? ExpressionValueFieldType.SingleSelect :
-                VariableType == CompType.MultipleSelectVariable ? ExpressionValueFieldType.MultiSelect : ExpressionValueFieldType.Invalid;
+            return VariableType == CompType.singleSelectVarType ? ExpressionValueFieldType.SingleSelect :
+                VariableType == CompType.multiSelectVarType ? ExpressionValueFieldType.MultiSelect : ExpressionValueFieldType.Invalid;
         }
 
         // for each parameter, get the corresponding type and return that value.

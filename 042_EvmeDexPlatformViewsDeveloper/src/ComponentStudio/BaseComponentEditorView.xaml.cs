@@ -397,10 +397,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             // CompType values not listed here get no property tabs at all.
             switch(vm.Component.CompType)
             {
-                case CompType.Computation:
+                case CompType.compVarType:
                     AddTabs(PropertiesTabControl.Items, ComputationPropertyTabs);
                     break;
-                case CompType.Dialog:
+                case CompType.variableListType:
                     AddTabs(PropertiesTabControl.Items, DialogPropertyTabs);
                     break;
                 case CompType.Variable:
@@ -410,35 +410,35 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     AddTabs(PropertiesTabControl.Items, VariablePropertyTabs);
                     break;
                 case CompType.Select:
-                case CompType.MultipleChoice:
+                case CompType.multChoiceVarType:
                     AddTabs(PropertiesTabControl.Items, SelectionVariablePropertyTabs);
                     break;
                 case CompType.RecordDef:
                     AddTabs(PropertiesTabControl.Items, RecordDefPropertyTabs);
                     break;
-                case CompType.TableVar:
+                case CompType.tableVarType:
                     AddTabs(PropertiesTabControl.Items, TableVarPropertyTabs);
                     break;
-                case CompType.ImageVar:
+                case CompType.imageVarType:
                     AddTabs(PropertiesTabControl.Items, ImageVarPropertyTabs);
                     break;
                 case CompType.FormatVar:
                     AddTabs(PropertiesTabControl.Items, MCVariablePropertyTabs);
                     break;
-                case CompType.TextFormat:
+                case CompType.textFormatType:
                 case CompType.BooleanFormat:
-                case CompType.DateFormat:
-                case CompType.NumberFormat:
-                case CompType.TableFormat:
+                case CompType.dateFormatType:
+                case CompType.numberFormatType:
+                case CompType.tableFormatType:
                     AddTabs(PropertiesTabControl.Items, FormatPropertyTabs);
                     break;
-                case CompType.TextValidation:
+                case CompType.textValidationType:
                     AddTabs(PropertiesTabControl.Items, TextValidationPropertyTabs);
                     break;
-                case CompType.MultipleChoiceFormat:
+                case CompType.multChoiceFormatType:
                     AddTabs(PropertiesTabControl.Items, MCFormatPropertyTabs);
                     break;
-                case CompType.FixedTable:
+                case CompType.fixedTableType:
                     AddTabs(PropertiesTabControl.Items, FixedTablePropertyTabs);
                     var ft = vm.Component as FixedTable;
                     if (ft != null)
@@ -460,7 +460,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                         }
                     }
                     break;
-                case CompType.StaticText:
+                case CompType.staticTextType:
                     // Is it a WebLink?
                     if (vm.Component is EvmeDex.Platform.Components.DialogElements.WebLinkDialogElement)
                         AddTabs(PropertiesTabControl.Items, WebLinkPropertyTabs);
@@ -478,14 +478,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 // ALWAYS put this one at the top - yes, before the FieldEditor
                 InsertTab(0, Sidebar.Items, ComponentViews.Components);
 
-                if (vm.Component.CompType == CompType.Dialog)
+                if (vm.Component.CompType == CompType.variableListType)
                 {
                     // Dialog models are shown only while the dialog Script tab is selected,
                     // through a binding on that tab's IsSelected.
                     var dialogTab = PropertiesTabControl.Items[DialogScriptIndex] as TabItem;
                     SetupScriptModelTab(1, dialogTab, vm as ScriptComponentViewModel, ComponentViews.DialogScriptModels);
                 }
-                else if(vm.Component.CompType == CompType.Computation)
+                else if(vm.Component.CompType == CompType.compVarType)
                 {
                     var computationTab = PropertiesTabControl.Items[ComputationScriptTabIndex] as TabItem;
                     SetupScriptModelTab(1, computationTab, vm as ScriptComponentViewModel, ComponentViews.ComputationModels);
@@ -861,15 +861,15 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case CompType.ContactPointVariable:
                 case CompType.FormatVar:
                 case CompType.Select:
-                case CompType.MultipleChoice:
-                case CompType.StaticText:
-                case CompType.Computation:
+                case CompType.multChoiceVarType:
+                case CompType.staticTextType:
+                case CompType.compVarType:
                 case CompType.RecordDef:
-                case CompType.TableVar:
-                case CompType.ImageVar:
-                case CompType.MultipleChoiceFormat:
-                case CompType.Dialog:
-                case CompType.FixedTable:
+                case CompType.tableVarType:
+                case CompType.imageVarType:
+                case CompType.multChoiceFormatType:
+                case CompType.variableListType:
+                case CompType.fixedTableType:
                     return true;
                 default:
                     return false;

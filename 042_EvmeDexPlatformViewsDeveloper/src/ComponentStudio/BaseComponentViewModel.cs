@@ -257,7 +257,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			// vm null, which throws below.
 			switch (component.CompType)
 			{
-				case CompType.TextVar:
+				case CompType.textVarType:
 					var optionSourceVM = new TextVariableOptionSourceVM((TextVariable)component, dialogService,
 						eventAggregator, context, isNewComponent);
 					// The option source is initialized before the text view model receives it.
@@ -266,51 +266,51 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					vm = new TextComponentViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, optionSourceVM, isNewComponent, isModal);
 					break;
-				case CompType.NumberVar:
+				case CompType.numberVarType:
 					vm = new NumberComponentViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
-				case CompType.DateVar:
+				case CompType.dateVarType:
 					vm = new DateComponentViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
-				case CompType.TrueFalseVar:
+				case CompType.trueFalseVarType:
 					vm = new TrueFalseComponentViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
-				case CompType.MultipleChoice:
+				case CompType.multChoiceVarType:
 					vm = new MultipleChoiceComponentViewModel(component, dialogService, mergeTextService,
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
-				case CompType.SingleSelect:
+				case CompType.singleSelectVarType:
 					vm = new SingleSelectVariableVM((SingleSelectVariable)component, dialogService,
 						mergeTextService,
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isNewComponent, isModal);
 					break;
-				case CompType.MultiSelect:
+				case CompType.multiSelectVarType:
 					vm = new MultiSelectVariableVM((MultiSelectVariable)component, dialogService,
 						mergeTextService,
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isNewComponent, isModal);
 					break;
-				case CompType.TableVar:
+				case CompType.tableVarType:
 					vm = new TableVariableVM((TableVariable)component, dialogService, mergeTextService,
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
-				case CompType.RecordVar:
+				case CompType.recordVarType:
 					vm = new RecordComponentViewModel(component, dialogService, mergeTextService,
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
-				case CompType.ImageVar:
+				case CompType.imageVarType:
 					vm = new ImageVariableComponentViewModel(component, dialogService, mergeTextService,
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
-				case CompType.Dialog:
+				case CompType.variableListType:
 					vm = DialogEditorViewModel.DialogEditorFactoryMethod(component, dialogService, mergeTextService,
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal, isNewComponent);
@@ -320,12 +320,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							component, ScriptEditorListRestriction.Unrestricted, eventAggregator), componentTranslationService, dialogService,
 						mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator, testBrowserService, schedulerProvider);
 					break;
-				case CompType.FixedTable:
+				case CompType.fixedTableType:
 					vm = new FixedTableVM((FixedTable)component, dialogService, mergeTextService, advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, new FixedTableClipboardManager(new ClipboardManager()),
 						new MouseWaitStateManager(), isModal: isModal);
 					break;
-				case CompType.DialogElement:
+				case CompType.staticTextType:
 					// A dialog element type without a case here leaves vm null and ends in the
 					// exception below.
 					switch (((DialogElement)component).Type)
@@ -334,39 +334,39 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							vm = new TextDialogElementViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 							break;
-						case DialogItemType.WebLink:
+						case DialogItemType.WebLinkDialogElement:
 							vm = new WebLinkDialogElementViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 							break;
-						case DialogItemType.ScriptLink:
+						case DialogItemType.ScriptLinkDialogElement:
 							vm = new ScriptLinkDialogElementViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isNewComponent, isModal);
 							break;
-						case DialogItemType.Image:
+						case DialogItemType.ImageVariable:
 							vm = new ImageDialogElementViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 							break;
-						case DialogItemType.VerticalSpacing:
+						case DialogItemType.VerticalSpacingDialogElement:
 							vm = new VerticalSpacingDialogElementViewModel(component, dialogService, mergeTextService,
 								advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal: isModal);
 							break;
-						case DialogItemType.HorizontalDivider:
+						case DialogItemType.HorizontalDividerDialogElement:
 							vm = new HorizontalDividerDialogElementViewModel(component, dialogService, mergeTextService,
 								advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal: isModal);
 							break;
-						case DialogItemType.InterviewEvent:
+						case DialogItemType.InterviewEventDialogElement:
 							vm = new InterviewEventDialogElementViewModel(component, dialogService, mergeTextService,
 								advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isNewComponent, isModal);
 							break;
 					}
 					break;
-				case CompType.TextFormat:
-				case CompType.NumberFormat:
-				case CompType.DateFormat:
-				case CompType.TrueFalseFormat:
+				case CompType.textFormatType:
+				case CompType.numberFormatType:
+				case CompType.dateFormatType:
+				case CompType.trueFalseFormatType:
 				case CompType.ImageFormat:
 					vm = new FormatComponentViewModel(component, dialogService, mergeTextService,
 						advancedMergeFieldService,
@@ -672,7 +672,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							using (repo.UndoGroup(""))
 							{
 								//Remove item from dialog - must do BEFORE remove
-								foreach (var cmpReference in componentReferences.Where(c => c.ComponentReferenceType == ComponentReferenceType.Component && ((ComponentToComponentReference)c).ComponentType == CompType.Dialog))
+								foreach (var cmpReference in componentReferences.Where(c => c.ComponentReferenceType == ComponentReferenceType.Component && ((ComponentToComponentReference)c).ComponentType == CompType.variableListType))
 								{
 									var dialog = repo.FindComponent(((ComponentToComponentReference)cmpReference).ComponentName) as Dialog;
 									if (dialog != null)
@@ -1161,7 +1161,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// </summary>
 		public bool CanRenameInPlace =>
 			Component != null && !Component.IsReadOnly && (this.ComponentReferenceObserver == null || (this.ComponentReferenceObserver.ComponentReferences.Count <= 0 && Component.CompType != CompType.Script &&
-																									  Component.CompType != CompType.Dialog));
+																									  Component.CompType != CompType.variableListType));
 
 		public bool HasError => !string.IsNullOrEmpty(ErrorMessage);
 		public string ErrorMessage
@@ -1401,18 +1401,18 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			RaisePropertyChanged(nameof(IsReferencedByExpanderEnabled));
 		}
 
-		public bool HasStandardProperties => Component.CompType == CompType.TextVar ||
-											 Component.CompType == CompType.NumberVar ||
-											 Component.CompType == CompType.DateVar ||
-											 Component.CompType == CompType.MultipleChoice ||
-											 Component.CompType == CompType.TrueFalseVar ||
-											 Component.CompType == CompType.ImageVar;
+		public bool HasStandardProperties => Component.CompType == CompType.textVarType ||
+											 Component.CompType == CompType.numberVarType ||
+											 Component.CompType == CompType.dateVarType ||
+											 Component.CompType == CompType.multChoiceVarType ||
+											 Component.CompType == CompType.trueFalseVarType ||
+											 Component.CompType == CompType.imageVarType;
 
-		public bool IsFormat => Component.CompType == CompType.TextFormat ||
-			Component.CompType == CompType.DateFormat ||
-			Component.CompType == CompType.TrueFalseFormat ||
+		public bool IsFormat => Component.CompType == CompType.textFormatType ||
+			Component.CompType == CompType.dateFormatType ||
+			Component.CompType == CompType.trueFalseFormatType ||
 			Component.CompType == CompType.ImageFormat ||
-			Component.CompType == CompType.NumberFormat;
+			Component.CompType == CompType.numberFormatType;
 
 		public bool IsNew => !Component.IsReadOnly && Component.CompLib == null;
 

@@ -159,18 +159,18 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             // add multiple choice and record types after Date and before Table, Chapter and Rule.
             sNewVariableTypes = new List<DialogItemType>
             {
-                DialogItemType.NumVar,
-                DialogItemType.YesNoVar,
-                DialogItemType.TextVar,
-                DialogItemType.DateVar,
+                DialogItemType.NumberVariable,
+                DialogItemType.TrueFalseVariable,
+                DialogItemType.TextVariable,
+                DialogItemType.DateVariable,
             };
             if (Util.GetHDRegBool("Internal", "Use MC variables", false))
             {
-                sNewVariableTypes.Add(DialogItemType.MultChoiceVar);
+                sNewVariableTypes.Add(DialogItemType.MultipleChoiceVariable);
             }
             if (Util.GetHDRegBool("Internal", "Use record variables", false))
             {
-                sNewVariableTypes.Add(DialogItemType.RecordVar);
+                sNewVariableTypes.Add(DialogItemType.RecordVariable);
             }
             sNewVariableTypes.Add(DialogItemType.TblVar);
             sNewVariableTypes.Add(DialogItemType.ChapVar);
@@ -2386,7 +2386,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     copy.Name = item.NewName.Trim();
                     
                     // When duplicating a dialog component, make sure LinkVariables property is set to false
-                    if (original.CompType == CompType.Dialog)
+                    if (original.CompType == CompType.variableListType)
                     {
                         ((Dialog)copy).LinkVariables = false;
                     }
@@ -2663,7 +2663,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 throw new ArgumentNullException(nameof(component));
             }
 
-            if (!Component.Match(component, CompMask.Package | CompMask.Interview | CompMask.Dialog))
+            if (!Component.Match(component, CompMask.Package | CompMask.Interview | CompMask.M_VARIABLE_LIST))
             {
                 new ArgumentOutOfRangeException(nameof(component), $"A component of type '{component.CompType}' cannot be tested.");
             }

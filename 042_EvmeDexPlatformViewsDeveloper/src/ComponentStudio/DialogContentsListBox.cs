@@ -267,7 +267,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 								{
 									// Pictures become Illustration items; other types go through
 									// the dialog's type mapping.
-									var itemType = component.CompType == CompType.Picture ? EvmeDex.Platform.Components.DialogItemType.Illustration : EvmeDex.Platform.Components.Dialog.CompTypeToDialogItemType(component.CompType);
+									var itemType = component.CompType == CompType.imageVarType ? EvmeDex.Platform.Components.DialogItemType.Illustration : EvmeDex.Platform.Components.Dialog.CompTypeToDialogItemType(component.CompType);
 									vm.InsertDialogItem(component.Name, itemType, dropIndex++, placement, insertAsUnitary);
 								}
 							}

@@ -503,7 +503,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		private bool ValidateNoImageVariables()
 		{
 			var items = Dialog.GetDialogItems(Context);
-			if (items.Any(x => x.Type == DialogItemType.Image))
+			if (items.Any(x => x.Type == DialogItemType.ImageVariable))
             {
 				return false;
             }
@@ -557,21 +557,21 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case DialogItemType.Statement:
 				case DialogItemType.Heading:
 				case DialogItemType.DisplayText:
-				case DialogItemType.Hyperlink:
+				case DialogItemType.WebLinkDialogElement:
 				case DialogItemType.Line:
-				case DialogItemType.Button:
-				case DialogItemType.Spacer:
+				case DialogItemType.ScriptLinkDialogElement:
+				case DialogItemType.VerticalSpacingDialogElement:
 					return true;
 
 				case DialogItemType.Auto_Field:
-				case DialogItemType.Boolean:
-				case DialogItemType.Date:
-				case DialogItemType.Number:
-				case DialogItemType.Text:
+				case DialogItemType.TrueFalseVariable:
+				case DialogItemType.DateVariable:
+				case DialogItemType.NumberVariable:
+				case DialogItemType.TextVariable:
 				case DialogItemType.Payload:
 				case DialogItemType.Multi_Text:
-				case DialogItemType.Multi_Choice:
-				case DialogItemType.Computation:
+				case DialogItemType.MultipleChoiceVariable:
+				case DialogItemType.ComputedVariable:
 					if (Dialog.HasVariable(itemName))
 					{
 						return false;
@@ -581,7 +581,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						return !IsComponentRelativeOfDialog(itemName);
 					}
 				
-				case DialogItemType.Image:
+				case DialogItemType.ImageVariable:
 					if (RepeatType == RepeatType.Spreadsheet ||  Dialog.HasVariable(itemName))
 					{
 						return false;
@@ -598,7 +598,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private bool IsComponentRelativeOfDialog(string itemName)
 		{
-			var compDescriptors = Context.QueryComponents(CompMask.All & ~CompMask.Folders).Items;
+			var compDescriptors = Context.QueryComponents(CompMask.M_ALL_COMPONENTS & ~CompMask.Folders).Items;
 			var componentService = new ComponentRelativesService(Context);
 			return componentService.IsComponentRelativeOfDialog(itemName, Dialog, compDescriptors);
 		}

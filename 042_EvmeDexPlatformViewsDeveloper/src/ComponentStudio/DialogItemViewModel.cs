@@ -384,7 +384,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 case DialogItemType.Check:
                 case DialogItemType.TextBox:
-                case DialogItemType.Text:
+                case DialogItemType.TextVariable:
                 case DialogItemType.Form:
                     return true;
 
@@ -423,8 +423,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         private bool IsValidKeyType(ValType type)
         {
             // Bool, Numeric, Text, Date
-            return (type == ValType.Bool ||
-                    type == ValType.Numeric ||
+            return (type == ValType.TrueFalse ||
+                    type == ValType.Number ||
                     type == ValType.Text ||
                     type == ValType.Date);
         }

@@ -107,7 +107,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						}
 					}
 					//check for invalid record field name
-					else if (Cells[i].Content.Contains('«') && col.Type == ValType.RecordFields && col.IsKey && !NameChecker.IsValidName(Cells[i].Content, out var reason))
+					else if (Cells[i].Content.Contains('«') && col.Type == ValType.Record && col.IsKey && !NameChecker.IsValidName(Cells[i].Content, out var reason))
 					{
 						hasError = true;
 						if (!KeysWithErrors.Contains(col))

@@ -61,7 +61,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         /// </summary>
         protected override CompMask GetVariableFormatCompMask()
         {
-            return CompMask.VarImg;
+            return CompMask.M_IMAGE_VAR;
         }
     }
 }

@@ -30,14 +30,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				{CompType.Variable, CompMask.DE_InterviewEvent_Numeric | CompMask.DE_InterviewEvent_Text | CompMask.DE_InterviewEvent_Date
 					| CompMask.DE_InterviewEvent_TrueFalse | CompMask.DE_InterviewEvent_MultipleChoice | CompMask.DE_InterviewEvent_Dialog
 					| CompMask.DE_InterviewEvent_Address | CompMask.DE_InterviewEvent_Name},
-				{CompType.Numeric, CompMask.DE_InterviewEvent_Numeric},
-				{CompType.Text,    CompMask.DE_InterviewEvent_Text},
-				{CompType.Date,    CompMask.DE_InterviewEvent_Date},
-				{CompType.TrueFalse, CompMask.DE_InterviewEvent_TrueFalse},
-				{CompType.MultipleChoice, CompMask.DE_InterviewEvent_MultipleChoice},
+				{CompType.numberVarType, CompMask.DE_InterviewEvent_Numeric},
+				{CompType.textVarType,    CompMask.DE_InterviewEvent_Text},
+				{CompType.dateVarType,    CompMask.DE_InterviewEvent_Date},
+				{CompType.trueFalseVarType, CompMask.DE_InterviewEvent_TrueFalse},
+				{CompType.multChoiceVarType, CompMask.DE_InterviewEvent_MultipleChoice},
 				{CompType.Address, CompMask.DE_InterviewEvent_Address},
 				{CompType.Name, CompMask.DE_InterviewEvent_Name},
-				{CompType.Dialog, CompMask.DE_InterviewEvent_Dialog},
+				{CompType.variableListType, CompMask.DE_InterviewEvent_Dialog},
 			};
 
 		/// <summary>
@@ -46,14 +46,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// </summary>
 		private static Dictionary<CompType, DialogItemType> s_typesToDITypes = new Dictionary<CompType, DialogItemType>()
 			{
-				{CompType.Numeric, DialogItemType.Numeric},
-				{CompType.Text,    DialogItemType.Text},
-				{CompType.Date,    DialogItemType.Date},
-				{CompType.TrueFalse, DialogItemType.TrueFalse},
+				{CompType.numberVarType, DialogItemType.NumberVariable},
+				{CompType.textVarType,    DialogItemType.TextVariable},
+				{CompType.dateVarType,    DialogItemType.DateVariable},
+				{CompType.trueFalseVarType, DialogItemType.TrueFalseVariable},
 				{CompType.Address, DialogItemType.Address},
 				{CompType.Name, DialogItemType.Name},
-				{CompType.Dialog, DialogItemType.Dialog},
-				{CompType.List, DialogItemType.List},
+				{CompType.variableListType, DialogItemType.Dialog},
+				{CompType.listVarType, DialogItemType.List},
 			};
 
 		private string _invalidComponentTargetError;
@@ -283,7 +283,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				}
 			}
 			// The query may match by prefix, so results are filtered to the exact name.
-			var descriptors = ((IComponentQuery)Context).QueryComponents(SelectedVariable, CompMask.AnyVariable).Items.Where(d => d.Name == SelectedVariable);
+			var descriptors = ((IComponentQuery)Context).QueryComponents(SelectedVariable, CompMask.M_ALL_VARIABLES).Items.Where(d => d.Name == SelectedVariable);
 			_eventAggregator.PublishEvent<OpenComponentsEvent, IEnumerable<IComponentDescriptor>>(descriptors);
 		}
 

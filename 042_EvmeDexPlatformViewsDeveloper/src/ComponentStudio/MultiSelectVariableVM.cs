@@ -27,7 +27,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         protected override CompMask GetVariableFormatCompMask()
         {
-            return CompMask.TextFormat;
+            return CompMask.M_TEXT_FORMAT;
         }
 
         /// <summary>
@@ -42,14 +42,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 ValType keyVT = base.OptionSourceKeyType;
                 switch (keyVT)
                 {
-                    case ValType.Bool:
-                        return ValType.BoolArray;
+                    case ValType.TrueFalse:
+                        return ValType.TrueFalseList;
                     case ValType.Date:
-                        return ValType.DateArray;
+                        return ValType.DateList;
                     case ValType.Number:
-                        return ValType.NumArray;
+                        return ValType.NumberList;
                     case ValType.TextResponse:
-                        return ValType.TextArray;
+                        return ValType.TextList;
                     case ValType.UniqueNumber:
                         return ValType.UniqueNumberArray;
                     default:

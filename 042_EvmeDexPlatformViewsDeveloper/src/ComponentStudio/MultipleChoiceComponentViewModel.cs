@@ -647,7 +647,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			// A single select formats as a computation; a multiple select formats as a list
 			// number.
 			if (!MultipleSelect)
-				return CompMask.Computation;
+				return CompMask.M_COMPUTED_VAR;
 			else
 				return CompMask.ListNumber;
 		}

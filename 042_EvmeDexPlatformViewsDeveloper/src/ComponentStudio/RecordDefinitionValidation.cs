@@ -200,7 +200,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 		public Boolean IsValidValType() {
 			// Only String, Number, Date and Boolean are accepted field types; None from a missing
 			// definition fails.
-			return Type == ValType.String || Type == ValType.Number || Type == ValType.Date || Type == ValType.Boolean;
+			return Type == ValType.Text || Type == ValType.Number || Type == ValType.Date || Type == ValType.TrueFalse;
 		}
 
 		/// <summary>

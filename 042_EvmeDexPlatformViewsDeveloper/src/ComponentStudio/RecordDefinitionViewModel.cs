@@ -208,7 +208,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 				// The index is restored after insert so the selection stays on the new blank row
 				// at that position.
 				Int32 hold = SelectedIndex;
-				_recordComponent.InsertField(SelectedIndex, string.Empty, ValType.String);
+				_recordComponent.InsertField(SelectedIndex, string.Empty, ValType.Text);
 				SelectedIndex = hold;
 			}
 			catch (Exception ex) {

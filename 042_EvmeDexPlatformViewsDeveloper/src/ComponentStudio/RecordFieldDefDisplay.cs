@@ -72,22 +72,22 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         /// </summary>
         private Uri CreateUriFromValType(ValType type)
         {
-            CompType typeToFind = CompType.Text;
+            CompType typeToFind = CompType.textVarType;
             switch (type)
             {
                 case ValType.Text:
-                    typeToFind = CompType.Text;
+                    typeToFind = CompType.textVarType;
                     break;
                 case ValType.Number:
-                    typeToFind = CompType.Number;
+                    typeToFind = CompType.numberVarType;
                     break;
                 case ValType.Date:
-                    typeToFind = CompType.Date;
+                    typeToFind = CompType.dateVarType;
                     break;
-                case ValType.Boolean:
-                    typeToFind = CompType.YesNo;
+                case ValType.TrueFalse:
+                    typeToFind = CompType.trueFalseVarType;
                     break;
-                case ValType.Unknown:
+                case ValType.Undefined:
                 case ValType.FileName:
                 case ValType.DirectoryName:
                     typeToFind = CompType.AnyType;
@@ -95,11 +95,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
                 case ValType.Image:
                     break;
-                case ValType.Table:
+                case ValType.RecordList:
                     break;
                 case ValType.Indeterminate:
                     break;
-                case ValType.Unspecified:
+                case ValType.Undefined:
                     break;
                 default:
                     break;

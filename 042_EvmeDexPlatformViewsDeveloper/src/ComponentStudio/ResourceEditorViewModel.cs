@@ -220,7 +220,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		public bool IsComputation
 		{
-			get { return componentType == CompType.Computation; }
+			get { return componentType == CompType.compVarType; }
 		}
 
 		public bool IsReadOnly

@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             if (scriptEditcontext.Component != null)
             {
-                if (scriptEditcontext.Component.CompType != CompType.Computation && scriptEditcontext.Component.CompType != CompType.String)
+                if (scriptEditcontext.Component.CompType != CompType.compVarType && scriptEditcontext.Component.CompType != CompType.textVarType)
                 {
                     throw new ArgumentException(s_resourceAccessor.GetLocalizedString("Error_CannotCreateScriptComponentVM"));
                 }
@@ -312,11 +312,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 switch (this.Component.CompType)
                 {
-                    case CompType.Computation:
+                    case CompType.compVarType:
                         // CompType decides the cast: Computation is a ComputedVariable and String
                         // is a Dialog; any other type has no local variables.
                         return ((ComputedVariable)this.Component).LocalVars.Count > 0;
-                    case CompType.String:
+                    case CompType.textVarType:
                         return ((Dialog)this.Component).LocalVars.Count > 0;
                     default:
                         return false;
@@ -552,10 +552,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             switch (this.Component.CompType)
             {
-                case CompType.Computation:
+                case CompType.compVarType:
                     locals = ((ComputedVariable)this.Component).LocalVars;
                     break;
-                case CompType.String:
+                case CompType.textVarType:
                     locals = ((Dialog)this.Component).LocalVars;
                     break;
                 default:
@@ -629,14 +629,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 throw new ArgumentNullException("scriptCmp");
             }
 
-            if (scriptCmp.CompType != CompType.Computation && scriptCmp.CompType != CompType.String)
+            if (scriptCmp.CompType != CompType.compVarType && scriptCmp.CompType != CompType.textVarType)
             {
                 // Only Computation and String components carry scripts with locals; parameters
                 // exist only on Computation, as the next check requires.
                 throw new InvalidOperationException("scriptCmp");
             }
 
-            if (isParam && scriptCmp.CompType != CompType.Computation)
+            if (isParam && scriptCmp.CompType != CompType.compVarType)
             {
                 throw new InvalidOperationException("isParam");
             }
@@ -835,10 +835,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             switch (this.Component.CompType)
             {
-                case CompType.Computation:
+                case CompType.compVarType:
                     locals = ((ComputedVariable)this.Component).LocalVars;
                     break;
-                case CompType.String:
+                case CompType.textVarType:
                     locals = ((Dialog)this.Component).LocalVars;
                     break;
             }                     
@@ -867,10 +867,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             switch (this.Component.CompType)
             {
-                case CompType.Computation:
+                case CompType.compVarType:
                     locals = ((ComputedVariable)this.Component).LocalVars;
                     break;
-                case CompType.String:
+                case CompType.textVarType:
                     locals = ((Dialog)this.Component).LocalVars;
                     break;
             }    
@@ -900,10 +900,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             CreateNewLocalInteractionRequest request = new CreateNewLocalInteractionRequest(BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("NewLocalVariable"))
             {
-                LocalVariables = this.Component.CompType == CompType.Computation ? ((ComputedVariable)this.Component).LocalVars : ((Dialog)this.Component).LocalVars
+                LocalVariables = this.Component.CompType == CompType.compVarType ? ((ComputedVariable)this.Component).LocalVars : ((Dialog)this.Component).LocalVars
             };
 
-            if (this.Component.CompType == CompType.Computation)
+            if (this.Component.CompType == CompType.compVarType)
             {
                 // Parameters are passed too, so the dialog can see them as well as the local
                 // variables.
@@ -1127,7 +1127,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             if (compVar == null)
             {
-                return CompMask.Text;
+                return CompMask.M_TEXT_VAR;
             }
 
             // Picks the format mask from the computed variable's value type; a component that is
@@ -1135,22 +1135,22 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             switch (compVar.ValType)
             {
                 case ValType.dhNumber:
-                    formatMask = CompMask.Text;
+                    formatMask = CompMask.M_TEXT_VAR;
                     break;
                 case ValType.dhString:
-                    formatMask = CompMask.Date;
+                    formatMask = CompMask.M_DATE_VAR;
                     break;
                 case ValType.dhBool:
-                    formatMask = CompMask.Boolean;
+                    formatMask = CompMask.M_TRUE_FALSE_VAR;
                     break;
                 case ValType.dhToken:
                     formatMask = CompMask.TokenSet;
                     break;
                 case ValType.dhNone:
-                    formatMask = CompMask.None;
+                    formatMask = CompMask.M_NULL_MASK;
                     break;
                 default:
-                    formatMask = CompMask.Text;
+                    formatMask = CompMask.M_TEXT_VAR;
                     break;
             }
             return formatMask;

@@ -147,9 +147,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     return RuleResult.Invalid(string.Format("'{0}' does not exist. Click the Edit Component button to create it.", LinkTarget));
                 }
 
-                if (comp.CompType != CompType.Computation)
+                if (comp.CompType != CompType.compVarType)
                 {
-                    return RuleResult.Invalid(string.Format(ComponentManagerViewResources.InvalidName_AlreadyExists, ComponentDisplayInfo.CompTypeDataMap[comp.CompType].ItemName, ComponentDisplayInfo.CompTypeDataMap[CompType.Computation].ItemName));
+                    return RuleResult.Invalid(string.Format(ComponentManagerViewResources.InvalidName_AlreadyExists, ComponentDisplayInfo.CompTypeDataMap[comp.CompType].ItemName, ComponentDisplayInfo.CompTypeDataMap[CompType.compVarType].ItemName));
                 }
             }
             return RuleResult.Valid();
@@ -167,7 +167,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             get
             {
-                IQueryResult<IComponentDescriptor> computations = Context.QueryComponents(CompMask.Computation);
+                IQueryResult<IComponentDescriptor> computations = Context.QueryComponents(CompMask.M_COMPUTED_VAR);
                 return computations.Items.ToList().ConvertAll((c) => c.Name);
             }
         }
@@ -240,10 +240,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 {
                     using (Context.Repository.UndoGroup())
                     {
-                        if (Context.Repository.Create(LinkTarget, DialogItemType.Computation) is ComputedVariable c)
+                        if (Context.Repository.Create(LinkTarget, DialogItemType.ComputedVariable) is ComputedVariable c)
                         {
                             // A new computation starts with an unspecified result type.
-                            c.ResultType = EvmeDex.Platform.Answers.ValType.Unspecified;
+                            c.ResultType = EvmeDex.Platform.Answers.ValType.Undefined;
                         }
                     }
                 }
@@ -253,7 +253,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     return;
                 }
             }
-            IEnumerable<IComponentDescriptor> descriptors = Context.QueryComponents(LinkTarget, CompMask.Computation).Items.Where((d) => d.Name == LinkTarget);
+            IEnumerable<IComponentDescriptor> descriptors = Context.QueryComponents(LinkTarget, CompMask.M_COMPUTED_VAR).Items.Where((d) => d.Name == LinkTarget);
             _eventAggregator.GetEvent<OpenComponentsEvent>().Publish(descriptors);
         }
 
@@ -281,10 +281,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     ComputedVariable comp = null;
                     using (Context.Repository.UndoGroup())
                     {
-                        comp = Context.Repository.Create(LinkTarget, DialogItemType.Computation) as ComputedVariable;
+                        comp = Context.Repository.Create(LinkTarget, DialogItemType.ComputedVariable) as ComputedVariable;
                         if (comp != null)
                         {
-                            comp.ResultType = EvmeDex.Platform.Answers.ValType.Unspecified;
+                            comp.ResultType = EvmeDex.Platform.Answers.ValType.Undefined;
                         }
                     }
                     if (comp != null)

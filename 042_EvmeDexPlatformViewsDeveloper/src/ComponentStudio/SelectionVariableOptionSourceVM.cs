@@ -164,11 +164,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			{
 				switch (answerType)
 				{
-				case ValType.VALTYPE_BOOLEAN_ARRAY: return ValType.VALTYPE_BOOLEAN;
-				case ValType.VALTYPE_DATE_ARRAY: return ValType.VALTYPE_DATE;
-				case ValType.VALTYPE_NUMBER_ARRAY: return ValType.VALTYPE_NUMBER;
+				case ValType.VALTYPE_BOOLEAN_ARRAY: return ValType.TrueFalse;
+				case ValType.VALTYPE_DATE_ARRAY: return ValType.Date;
+				case ValType.VALTYPE_NUMBER_ARRAY: return ValType.Number;
 				case ValType.VALTYPE_TERM_ARRAY: return ValType.VALTYPE_TERM;
-				case ValType.VALTYPE_TEXT_ARRAY: return ValType.VALTYPE_TEXT;
+				case ValType.VALTYPE_TEXT_ARRAY: return ValType.Text;
 				}
 			}
 			return answerType;

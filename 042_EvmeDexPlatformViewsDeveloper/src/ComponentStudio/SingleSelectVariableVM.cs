@@ -8,11 +8,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
     {
         /// <summary>
         /// Picks the format component mask from the answer value type; any other value type, or a
-        /// variable that is not single-select, gets CompMask.None.
+        /// variable that is not single-select, gets CompMask.M_NULL_MASK.
         /// </summary>
         protected override CompMask GetVariableFormatCompMask()
         {
-            if (!(Variable is SingleSelectVariable v)) return CompMask.None;
+            if (!(Variable is SingleSelectVariable v)) return CompMask.M_NULL_MASK;
 
             switch (v.ValType)
             {
@@ -25,10 +25,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case EvmeDex.Platform.Answers.ValType.Date:
                     return CompMask.SingleSelectDate;
 
-                case EvmeDex.Platform.Answers.ValType.Boolean:
+                case EvmeDex.Platform.Answers.ValType.TrueFalse:
                     return CompMask.SingleSelectTF;
 
-                default: return CompMask.None;
+                default: return CompMask.M_NULL_MASK;
             }
         }
 

@@ -685,7 +685,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
         if (di == null)
           return false;
 
-        return di.Type == DialogItemType.Text;
+        return di.Type == DialogItemType.TextVariable;
       }
 
       IRecordComponent rc = ot as IRecordComponent;
@@ -696,7 +696,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
         if(field == null)
           return false;
 
-        return field.Type == ValType.VALTYPE_TEXT;
+        return field.Type == ValType.Text;
       }
 
       return false;
@@ -857,7 +857,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
           IEnumerable<IDialogItem> dis = dialog.GetDialogItems(Context);
 
           foreach(IDialogItem di in dis) {
-            if(di.Type == DialogItemType.Text)
+            if(di.Type == DialogItemType.TextVariable)
               columns.Add(di.Name);
           }
         } else {
@@ -865,7 +865,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
           if(rc != null) {
             foreach(RecordFieldDef fd in rc.Fields) {
-              if(fd.Type == ValType.VALTYPE_TEXT)
+              if(fd.Type == ValType.Text)
                 columns.Add(fd.Name);
             }
           }

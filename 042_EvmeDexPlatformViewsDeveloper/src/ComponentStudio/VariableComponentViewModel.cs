@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		#region Fields
 
 		IComponentDescriptor _linkedDialogDescriptor;
-		CompMask _previousFormatCompMask = CompMask.None;
+		CompMask _previousFormatCompMask = CompMask.M_NULL_MASK;
 		bool _defaultFormatsChanging = false;
 		IEnumerable<FormatInfo> _defaultFormats;
 		ResourceEditorViewModel _resource;
@@ -193,7 +193,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// </summary>
 		protected virtual CompMask GetVariableFormatCompMask()
 		{
-			return CompMask.None;
+			return CompMask.M_NULL_MASK;
 		}
 
 		IEnumerable<FormatInfo> GetDefaultFormats(CompMask mask)

@@ -85,7 +85,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
                 componentRepositoryContext = await contentRepository.TryGetComponentRepositoryContextAsync(cmpFilePath, AccessMode.LockForRead) 
                                             ?? await contentRepository.GetComponentRepositoryContextAsync(cmpFilePath, AccessMode.Open);
                 // Get ALL repeated dialogs
-                IOrderedEnumerable<string> repeatedDialogs = componentRepositoryContext.QueryComponents(CompMask.Dialog, null).Items.Select(cd => cd.GetComponent(true))
+                IOrderedEnumerable<string> repeatedDialogs = componentRepositoryContext.QueryComponents(CompMask.M_VARIABLE_LIST, null).Items.Select(cd => cd.GetComponent(true))
                         .Cast<Dialog>()
                         .Where(d => d.Name != repeatContext && d.IsRepeated)
                         .Select(d => d.Name)
@@ -95,7 +95,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
                 allRepeatedDialogs.AddRange(repeatedDialogs);
 
                 // Get INTERVIEW and all parameterless computations
-                IOrderedEnumerable<string> parameterLessComputations = componentRepositoryContext.QueryComponents(CompMask.Computed, null).Items.Select(cd => cd.GetComponent(true))
+                IOrderedEnumerable<string> parameterLessComputations = componentRepositoryContext.QueryComponents(CompMask.M_COMPUTED_VAR, null).Items.Select(cd => cd.GetComponent(true))
                         .Cast<ComputedVariable>()
                         .Where(cv => cv.Name != customInterview && cv.Name != defaultName && !cv.HasParameters())
                         .Select(cv => cv.Name)
@@ -105,7 +105,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
                 allParameterLessComputations.AddRange(parameterLessComputations);
 
                 // Get all parameterless computations of type text
-                IOrderedEnumerable<string> parameterLessComputationsWithResultTypeText = componentRepositoryContext.QueryComponents(CompMask.Computed, null).Items.Select(cd => cd.GetComponent(true))
+                IOrderedEnumerable<string> parameterLessComputationsWithResultTypeText = componentRepositoryContext.QueryComponents(CompMask.M_COMPUTED_VAR, null).Items.Select(cd => cd.GetComponent(true))
                         .Cast<ComputedVariable>()
                         .Where(cv => cv.Name != documentTitleComputationName && cv.ResultType == ValType.Text && !cv.HasParameters())
                         .Select(cv => cv.Name)
@@ -113,8 +113,8 @@ namespace EvmeDex.Platform.Views.Developer.Services {
                 allParameterLessComputationsWithResultTypeText.AddRange(parameterLessComputationsWithResultTypeText);
 
                 // Get TF variables and all parameterless computations with a boolean result type
-                IOrderedEnumerable<string> computationsOrTFVars = componentRepositoryContext.QueryComponents(CompMask.Computed | CompMask.Global, null).Items.Select(cd => cd.GetComponent(true))
-                        .Where(c => c.CompType == CompType.Global || (c.CompType == CompType.Computed && ((ComputedVariable)c).ResultType == ValType.Truefalse && !((ComputedVariable)c).HasParameters()))
+                IOrderedEnumerable<string> computationsOrTFVars = componentRepositoryContext.QueryComponents(CompMask.M_COMPUTED_VAR | CompMask.Global, null).Items.Select(cd => cd.GetComponent(true))
+                        .Where(c => c.CompType == CompType.Global || (c.CompType == CompType.compVarType && ((ComputedVariable)c).ResultType == ValType.TrueFalse && !((ComputedVariable)c).HasParameters()))
                         .Where(c => c.Name != outputAsPDFConditionName)
                         .Select(c => c.Name)
                         .OrderBy(n => n);

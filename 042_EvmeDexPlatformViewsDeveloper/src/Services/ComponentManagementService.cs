@@ -50,63 +50,63 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 			if (componentType is CompType) {
 				var type = (CompType)componentType;
 				switch (type) {
-					case CompType.TextVariable:
+					case CompType.textVarType:
 						finalName = ComponentManagerViewResources.TextVariable;
 						break;
-					case CompType.NumberVariable:
+					case CompType.numberVarType:
 						finalName = ComponentManagerViewResources.NumberVariable;
 						break;
-					case CompType.DateVariable:
+					case CompType.dateVarType:
 						finalName = ComponentManagerViewResources.DateVariable;
 						break;
-					case CompType.TrueFalseVariable:
+					case CompType.trueFalseVarType:
 						finalName = ComponentManagerViewResources.TrueFalseVariable;
 						break;
-					case CompType.MultipleChoiceVariable:
+					case CompType.multChoiceVarType:
 						finalName = ComponentManagerViewResources.MultipleChoiceVariable;
 						break;
-					case CompType.ImageVariable:
+					case CompType.imageVarType:
 						finalName = ComponentManagerViewResources.ImageVariable;
 						break;
-					case CompType.RecordVariable:
+					case CompType.recordVarType:
 						finalName = ComponentManagerViewResources.RecordVariable;
 						break;
-					case CompType.SingleSelectVariable:
+					case CompType.singleSelectVarType:
 						finalName = ComponentManagerViewResources.SingleSelectVariable;
 						break;
-					case CompType.MultiSelectVariable:
+					case CompType.multiSelectVarType:
 						finalName = ComponentManagerViewResources.MultiSelectVariable;
 						break;
-					case CompType.TableVariable:
+					case CompType.tableVarType:
 						finalName = ComponentManagerViewResources.TableVariable;
 						break;
-					case CompType.Dialog:
+					case CompType.variableListType:
 						finalName = ComponentManagerViewResources.Dialog;
 						break;
-					case CompType.Computation:
+					case CompType.compVarType:
 						finalName = ComponentManagerViewResources.Computation;
 						break;
-					case CompType.TextFormat:
+					case CompType.textFormatType:
 						finalName = ComponentManagerViewResources.TextFormat;
 						break;
-					case CompType.NumberFormat:
+					case CompType.numberFormatType:
 						finalName = ComponentManagerViewResources.NumberFormat;
 						break;
-					case CompType.DateFormat:
+					case CompType.dateFormatType:
 						finalName = ComponentManagerViewResources.DateFormat;
 						break;
-					case CompType.TrueFalseFormat:
+					case CompType.trueFalseFormatType:
 						finalName = ComponentManagerViewResources.TrueFalseFormat;
 						break;
-					case CompType.MultipleChoiceFormat:
+					case CompType.multChoiceFormatType:
 						// Multiple-choice and group formats are titled with the merge-text and
 						// list-format strings, not names matching their enum members.
 						finalName = ComponentManagerViewResources.MergeText;
 						break;
-					case CompType.GroupFormat:
+					case CompType.groupFormatType:
 						finalName = ComponentManagerViewResources.ListFormat;
 						break;
-					case CompType.TextValidation:
+					case CompType.textValidationType:
 						finalName = ComponentManagerViewResources.TextPattern;
 						break;
 					default:
@@ -130,7 +130,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 					case DialogItemType.DateVariable:
 						finalName = ComponentManagerViewResources.DateVariable;
 						break;
-					case DialogItemType.TrueFalse:
+					case DialogItemType.TrueFalseVariable:
 						finalName = ComponentManagerViewResources.TrueFalseVariable;
 						break;
 					case DialogItemType.MultWithOther:
@@ -139,43 +139,43 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 					case DialogItemType.ImageVariable:
 						finalName = ComponentManagerViewResources.ImageVariable;
 						break;
-					case DialogItemType.Record:
+					case DialogItemType.RecordVariable:
 						finalName = ComponentManagerViewResources.RecordVariable;
 						break;
-					case DialogItemType.SingleSelection:
+					case DialogItemType.SingleSelectVariable:
 						finalName = ComponentManagerViewResources.SingleSelectVariable;
 						break;
-					case DialogItemType.MultipleSelection:
+					case DialogItemType.MultiSelectVariable:
 						finalName = ComponentManagerViewResources.MultiSelectVariable;
 						break;
-					case DialogItemType.Table:
+					case DialogItemType.TableVariable:
 						finalName = ComponentManagerViewResources.TableVariable;
 						break;
 					case DialogItemType.Dialog:
 						finalName = ComponentManagerViewResources.Dialog;
 						break;
-					case DialogItemType.Computation:
+					case DialogItemType.ComputedVariable:
 						finalName = ComponentManagerViewResources.Computation;
 						break;
-					case DialogItemType.Text:
+					case DialogItemType.TextVariable:
 						finalName = ComponentManagerViewResources.TextDialogElement;
 						break;
-					case DialogItemType.Spacing:
+					case DialogItemType.VerticalSpacingDialogElement:
 						finalName = ComponentManagerViewResources.VertialSpacingDialogElement;
 						break;
-					case DialogItemType.HorizontalDivider:
+					case DialogItemType.HorizontalDividerDialogElement:
 						finalName = ComponentManagerViewResources.HorizontalDividerDialogElement;
 						break;
-					case DialogItemType.ScriptLink:
+					case DialogItemType.ScriptLinkDialogElement:
 						finalName = ComponentManagerViewResources.ScriptLinkDialogElement;
 						break;
-					case DialogItemType.InterviewEvent:
+					case DialogItemType.InterviewEventDialogElement:
 						finalName = ComponentManagerViewResources.InterviewEventDialogElement;
 						break;
-					case DialogItemType.WebLink:
+					case DialogItemType.WebLinkDialogElement:
 						finalName = ComponentManagerViewResources.WebLinkDialogElement;
 						break;
-					case DialogItemType.ImageElement:
+					case DialogItemType.ImageDialogElement:
 						finalName = ComponentManagerViewResources.ImageDialogElement;
 						break;
 					default:
@@ -219,28 +219,28 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 				var baseType = (CompType)type;
 				typeToCreate = baseType;
 				switch (typeToCreate) {
-					case CompType.TextFormat:
+					case CompType.textFormatType:
 						newComponent = new TextFormat();
 						break;
-					case CompType.NumberFormat:
+					case CompType.numberFormatType:
 						newComponent = new NumberFormat();
 						break;
-					case CompType.DateFormat:
+					case CompType.dateFormatType:
 						newComponent = new DateFormat();
 						break;
-					case CompType.TrueFalseFormat:
+					case CompType.trueFalseFormatType:
 						newComponent = new TrueFalseFormat();
 						break;
-					case CompType.MultipleChoiceFormat:
+					case CompType.multChoiceFormatType:
 						newComponent = new MultipleChoiceFormat();
 						break;
-					case CompType.TextValidation:
+					case CompType.textValidationType:
 						newComponent = new TextValidation();
 						break;
-					case CompType.GroupFormat:
+					case CompType.groupFormatType:
 						newComponent = new GroupFormat();
 						break;
-					case CompType.RecordVariable:
+					case CompType.recordVarType:
 						// Record variables can be created only when the internal registry flag is
 						// set; otherwise the request is rejected like an unknown type.
 						if (Util.GetHDRegBool("Internal", "Use record variables", false)) {
@@ -251,29 +251,29 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 							throw new ArgumentOutOfRangeException();
 						}
 						break;
-					case CompType.SingleSelectVariable:
+					case CompType.singleSelectVarType:
 						// Single-select variables start with a number-array value type and
 						// multi-select with a rich string array.
-						newComponent = new SingleSelectVariable(ValType.NumberArray);
+						newComponent = new SingleSelectVariable(ValType.NumberList);
 						windowIcon = dialogItemIconUriString + "SingleSelectVar.ico";
 						break;
-					case CompType.MultiSelectVariable:
+					case CompType.multiSelectVarType:
 						newComponent = new MultiSelectVariable(ValType.StringRichArray);
 						windowIcon = dialogItemIconUriString + "MultiSelectVar.ico";
 						break;
-					case CompType.TableVariable:
+					case CompType.tableVarType:
 						newComponent = new TableVariable();
 						windowIcon = dialogItemIconUriString + "TableVar.ico";
 						break;
-					case CompType.Computation:
+					case CompType.compVarType:
 						newComponent = new ComputedVariable();
 						windowIcon = dialogItemIconUriString + "ComputationVar.ico";
 						break;
-					case CompType.Dialog:
+					case CompType.variableListType:
 						newComponent = new Dialog();
 						windowIcon = dialogItemIconUriString + "Dialog.ico";
 						break;
-					case CompType.FixedTable:
+					case CompType.fixedTableType:
 						newComponent = new FixedTable();
 						windowIcon = dialogItemIconUriString + "FixedTable.ico";
 						break;
@@ -298,7 +298,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 						newComponent = new DateVariable();
 						windowIcon = dialogItemIconUriString + "DateVar.ico";
 						break;
-					case DialogItemType.TrueFalse:
+					case DialogItemType.TrueFalseVariable:
 						newComponent = new TrueFalseVariable();
 						windowIcon = dialogItemIconUriString + "TrueFalseVar.ico";
 						break;
@@ -321,40 +321,40 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 						newComponent = new Dialog();
 						windowIcon = dialogItemIconUriString + "Dialog.ico";
 						break;
-					case DialogItemType.Computation:
+					case DialogItemType.ComputedVariable:
 						newComponent = new ComputedVariable();
 						windowIcon = dialogItemIconUriString + "ComputationVar.ico";
 						break;
-					case DialogItemType.Text:
+					case DialogItemType.TextVariable:
 						newComponent = new TextDialogElement();
 						windowIcon = dialogItemIconUriString + "DialogElementText.ico";
 						break;
-					case DialogItemType.Spacing:
+					case DialogItemType.VerticalSpacingDialogElement:
 						newComponent = new VerticalSpacingDialogElement();
 						windowIcon = dialogItemIconUriString + "DialogElementSpacing.ico";
 						break;
-					case DialogItemType.HorizontalDivider:
+					case DialogItemType.HorizontalDividerDialogElement:
 						newComponent = new HorizontalDividerDialogElement();
 						windowIcon = dialogItemIconUriString + "DialogElementDivider.ico";
 						break;
-					case DialogItemType.ScriptLink:
+					case DialogItemType.ScriptLinkDialogElement:
 						newComponent = new ScriptLinkDialogElement();
 						windowIcon = dialogItemIconUriString + "DialogElementScriptLink.ico";
 						break;
-					case DialogItemType.InterviewEvent:
+					case DialogItemType.InterviewEventDialogElement:
 						newComponent = new InterviewEventDialogElement();
 						// Interview events reuse the script-link icon.
 						windowIcon = dialogItemIconUriString + "DialogElementScriptLink.ico";
 						break;
-					case DialogItemType.ImageElement:
+					case DialogItemType.ImageDialogElement:
 						newComponent = new ImageDialogElement();
 						windowIcon = dialogItemIconUriString + "DialogElementImage.ico";
 						break;
-					case DialogItemType.WebLink:
+					case DialogItemType.WebLinkDialogElement:
 						newComponent = new WebLinkDialogElement();
 						windowIcon = dialogItemIconUriString + "DialogElementWebLink.ico";
 						break;
-					case DialogItemType.Record:
+					case DialogItemType.RecordVariable:
 						if (Util.GetHDRegBool("Internal", "Use record variables", false)) {
 							newComponent = new RecordVariable();
 							windowIcon = dialogItemIconUriString + "RecordVar.ico";
@@ -363,15 +363,15 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 							throw new ArgumentOutOfRangeException();
 						}
 						break;
-					case DialogItemType.SingleSelection:
-						newComponent = new SingleSelectVariable(ValType.NumberArray);
+					case DialogItemType.SingleSelectVariable:
+						newComponent = new SingleSelectVariable(ValType.NumberList);
 						windowIcon = dialogItemIconUriString + "SingleSelectVar.ico";
 						break;
-					case DialogItemType.MultipleSelection:
+					case DialogItemType.MultiSelectVariable:
 						newComponent = new MultiSelectVariable(ValType.StringRichArray);
 						windowIcon = dialogItemIconUriString + "MultiSelectVar.ico";
 						break;
-					case DialogItemType.Table:
+					case DialogItemType.TableVariable:
 						newComponent = new TableVariable();
 						windowIcon = dialogItemIconUriString + "TableVar.ico";
 						break;
@@ -396,7 +396,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 			);
 			// Only computed variables take the view model's suggested name up front; every other
 			// type opens with an empty name the user must fill in.
-			if (newComponent.CompType == (CompType)DialogItemType.Computation) {
+			if (newComponent.CompType == (CompType)DialogItemType.ComputedVariable) {
 				vm.Name = vm.SuggestedName;
 			}
 			vm.Delay = false;
@@ -659,7 +659,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 					var compToDuplicate = duplicateDetail.Component.GetComponent();
 					var dupComponent = compToDuplicate.DeepCopy(false);
 					dupComponent.Name = duplicateDetail.NewName.Trim();
-					if (compToDuplicate.CompType == CompType.Dialog) {
+					if (compToDuplicate.CompType == CompType.variableListType) {
 						((Dialog)dupComponent).LinkVariables = false;
 					}
 					if (onCreateCallback != null) {

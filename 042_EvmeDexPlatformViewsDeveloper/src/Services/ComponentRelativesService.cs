@@ -116,7 +116,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 					(from p in _componentRelativesDictionary
 						select p.Value.Item2
 						into d
-						where d.Type == CompType.Dialog
+						where d.Type == CompType.variableListType
 						select d).ToList();
 				// If exactly one dialog was gathered it can only be the root itself, so it is
 				// dropped; with two or more the root stays in.
@@ -191,7 +191,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 			{
 				// Hook up the component repositories
 				foreach (IComponentDescriptor componentDescriptor in
-					allComponents.Where(d => d.Type == CompType.Dialog))
+					allComponents.Where(d => d.Type == CompType.variableListType))
 				{
 					Dialog dialogComponent = componentDescriptor.GetComponent(true) as Dialog;
 					ProcessComponentsInDialog(dialogComponent);
@@ -238,7 +238,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 				}
 
 				Component comp = descriptor.Item2.GetComponent(true);
-				if (comp.CompType == CompType.Dialog)
+				if (comp.CompType == CompType.variableListType)
 				{
 					Add(comp as Dialog);
 				}
@@ -264,7 +264,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 			private void CreateDialogNodes()
 			{
 				// Create a node for each dialog
-				foreach (Dialog dialog in ((IEnumerable<Component>)_context).Where(c => c.CompType == CompType.Dialog).Cast<Dialog>())
+				foreach (Dialog dialog in ((IEnumerable<Component>)_context).Where(c => c.CompType == CompType.variableListType).Cast<Dialog>())
 				{
 					DialogNode node = new DialogNode(dialog);
 					node.Items.AddRange(dialog.Items.Select(i => i.Name)
@@ -276,7 +276,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 				// Wire up the parents and children of each dialog
 				foreach (DialogNode node in _dialogNodes.Values)
 				{
-					foreach (Dialog dlg in node.Items.Where(c => c.CompType == CompType.Dialog).Cast<Dialog>())
+					foreach (Dialog dlg in node.Items.Where(c => c.CompType == CompType.variableListType).Cast<Dialog>())
 					{
 						// Throws if a child dialog found in the context has no node, which cannot
 						// happen since nodes cover all context dialogs.
@@ -301,7 +301,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 			private void AddDialogAndDescendants(DialogNode node)
 			{
 				_rootDialogDescendants.Add(node.Name);
-				foreach (Component comp in node.Items.Where(n => n.CompType == CompType.Dialog))
+				foreach (Component comp in node.Items.Where(n => n.CompType == CompType.variableListType))
 				{
 					_rootDialogDescendants.Add(comp.Name);
 				}
@@ -365,7 +365,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 			private bool IsValidRelative(IComponentDescriptor componentDescriptor)
 			{
 				string name = componentDescriptor.Name;
-				if (componentDescriptor.Type != CompType.Dialog)
+				if (componentDescriptor.Type != CompType.variableListType)
 				{
 					// Embedded variables are considered shared even if define variables are not
 					return true;

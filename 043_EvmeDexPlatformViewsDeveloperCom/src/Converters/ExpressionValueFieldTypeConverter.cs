@@ -24,16 +24,16 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
         private static readonly ValueMap<ExpressionValueFieldType, CompType> map =
             new ValueMap<ExpressionValueFieldType, CompType>(new[]
                 {
-                    Tuple.Create(ExpressionValueFieldType.textVarType, CompType.Text),
-                    Tuple.Create(ExpressionValueFieldType.numberVarType, CompType.Number),
-                    Tuple.Create(ExpressionValueFieldType.dateVarType, CompType.Date),
-                    Tuple.Create(ExpressionValueFieldType.imageVarType, CompType.Image),
-                    Tuple.Create(ExpressionValueFieldType.trueFalseVarType, CompType.TrueFalse),
-                    Tuple.Create(ExpressionValueFieldType.singleSelectVarType, CompType.SingleSelect),
-                    Tuple.Create(ExpressionValueFieldType.multiSelectVarType, CompType.MultiSelect),
-                    Tuple.Create(ExpressionValueFieldType.multChoiceVarType, CompType.MultipleChoice),
+                    Tuple.Create(ExpressionValueFieldType.textVarType, CompType.textVarType),
+                    Tuple.Create(ExpressionValueFieldType.numberVarType, CompType.numberVarType),
+                    Tuple.Create(ExpressionValueFieldType.dateVarType, CompType.dateVarType),
+                    Tuple.Create(ExpressionValueFieldType.imageVarType, CompType.imageVarType),
+                    Tuple.Create(ExpressionValueFieldType.trueFalseVarType, CompType.trueFalseVarType),
+                    Tuple.Create(ExpressionValueFieldType.singleSelectVarType, CompType.singleSelectVarType),
+                    Tuple.Create(ExpressionValueFieldType.multiSelectVarType, CompType.multiSelectVarType),
+                    Tuple.Create(ExpressionValueFieldType.multChoiceVarType, CompType.multChoiceVarType),
                     Tuple.Create(ExpressionValueFieldType.compVarType, CompType.Component),
-                    Tuple.Create(ExpressionValueFieldType.expressionType, CompType.Expression)
+                    Tuple.Create(ExpressionValueFieldType.expressionType, CompType.expressionType)
                 },
                 ExpressionValueFieldType.none,
                 CompType.None);
