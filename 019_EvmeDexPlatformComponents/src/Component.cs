@@ -661,26 +661,26 @@ namespace EvmeDex.Platform.Components {
 			ThrowIfReadOnly();
 			Invalidate(obj, true);
 
-			return ((IsShadowComponent || Owner == null) ? UndoStatus.Noop : Owner.StoreUndo<TVal>(obj, propName, val, newVal));
+			return ((IsShadowComponent || Owner == null) ? UndoStatus.None : Owner.StoreUndo<TVal>(obj, propName, val, newVal));
 		}
 
 		public UndoStatus StoreUndo<TVal>(Action<TVal> a, TVal val, TVal newVal, System.Collections.Specialized.NotifyCollectionChangedAction action, int index = -1) {
 			ThrowIfReadOnly();
 			Invalidate(a.Target, false);
 
-			return ((IsShadowComponent || Owner == null) ? UndoStatus.Noop : Owner.StoreUndo<TVal>(a, val, newVal, action, index));
+			return ((IsShadowComponent || Owner == null) ? UndoStatus.None : Owner.StoreUndo<TVal>(a, val, newVal, action, index));
 		}
 
 		public UndoStatus StoreUndo<TVal>(Action<TVal> a, TVal val, int hint) {
 			ThrowIfReadOnly();
 			Invalidate(a.Target, false);
 
-			return ((IsShadowComponent || Owner == null) ? UndoStatus.Noop : Owner.StoreUndo<TVal>(a, val, hint));
+			return ((IsShadowComponent || Owner == null) ? UndoStatus.None : Owner.StoreUndo<TVal>(a, val, hint));
 		}
 
 		internal void AssignRefValue<TVal>(ref TVal val, TVal newVal, UndoStatus status) where TVal : IUndoable {
-			bool isCopy = (status & UndoStatus.Replaced) == UndoStatus.Replaced;
-			bool remove = (status & UndoStatus.Removed) == UndoStatus.Removed;
+			bool isCopy = (status & UndoStatus.IsUndoing) == UndoStatus.IsUndoing;
+			bool remove = (status & UndoStatus.ItemAdded) == UndoStatus.ItemAdded;
 			if (val != null) {
 				// Unhook old one.
 				if (remove) {

@@ -669,8 +669,8 @@ namespace EvmeDex.Platform.Components
             }
 
             UndoStatus status = GetUndoStatus();
-            bool isRollback = status.HasFlag(UndoStatus.ROLLBACK);
-            bool isUndoRedo = status.HasFlag(UndoStatus.UNDOREDO);
+            bool isRollback = false; // the undo handler reports no rollback state
+            bool isUndoRedo = status.HasFlag(UndoStatus.IsUndoing);
             if (!isRollback & isUndoRedo && comp.IsRemoved)
             {
                 comp.IsRemoved = false;
@@ -979,7 +979,7 @@ namespace EvmeDex.Platform.Components
             {
                 // Call storeundo before adding or removing anything from our subdata structures because the
                 // data needs to change in a specific ordering for Undo's to work
-                if (StoreUndo(v => AddComponent(v), retVal, (int)ComponentUndoneKind.RemoveComponent).HasFlag(UndoStatus.REDOING))
+                if (StoreUndo(v => AddComponent(v), retVal, (int)ComponentUndoneKind.RemoveComponent).HasFlag(UndoStatus.IsUndoing))
                     retVal.IsRemoved = true;
 
                 _components.Remove(retVal.Name);

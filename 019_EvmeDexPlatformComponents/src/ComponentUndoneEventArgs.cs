@@ -147,8 +147,7 @@ namespace EvmeDex.Platform.Components
             get
             {
                 // This is resolved lazily through Component, which may set _collection as it runs.
-                // FalseRecord entries never resolve.
-                if (_collection == null && _args.Kind != UndoneKind.FalseRecord && Component != null)
+                if (_collection == null && Component != null)
                 {
                     _collection = Component.CompLib;
                 }
@@ -163,7 +162,7 @@ namespace EvmeDex.Platform.Components
         {
             get
             {
-                if (_component == null && _args.Kind != UndoneKind.FalseRecord)
+                if (_component == null)
                 {
                     // Walks up the Owner chain from the target to the nearest Component or
                     // ComponentCollection. If a collection is reached first, only the collection
@@ -209,7 +208,7 @@ namespace EvmeDex.Platform.Components
             {
                 // Falls back to the resolved component's name, and stays null if no component is
                 // found.
-                if (_compName == null && _args.Kind != UndoneKind.FalseRecord)
+                if (_compName == null)
                 {
                     Component component = Component;
                     _compName = component?.Name;

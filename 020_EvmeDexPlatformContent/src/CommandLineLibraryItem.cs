@@ -34,7 +34,7 @@ namespace EvmeDex.Platform.Content
 				throw new ArgumentNullException("commandLine");
 			}
 
-			_commandLine = new CommandSwitchParser(CommandSwitchParserType.NamedAndUnnamedSwitchesNoTypes, commandLine);
+			_commandLine = new CommandSwitchParser(CommandSwitchParserType.TemplateSwitchParser, commandLine);
 			// Any change to the switches marks the item modified; without this handler, edits made
 			// through CommandLine would go unrecorded.
 			_commandLine.Switches.SwitchesChanged += new EventHandler(Switches_SwitchesChanged);
@@ -45,7 +45,7 @@ namespace EvmeDex.Platform.Content
 		{
 			// The copy parses the source's command line text again, so it gets its own switch
 			// collection and its own change subscription rather than sharing the source's.
-			_commandLine = new CommandSwitchParser(CommandSwitchParserType.NamedAndUnnamedSwitchesNoTypes, libraryItem.CommandLine.ToString());
+			_commandLine = new CommandSwitchParser(CommandSwitchParserType.TemplateSwitchParser, libraryItem.CommandLine.ToString());
 			_commandLine.Switches.SwitchesChanged += new EventHandler(Switches_SwitchesChanged);
 		}
 

@@ -186,7 +186,10 @@ namespace EvmeDex.Platform.FileSystemContent
 		public Task RemoveItemAsync(string itemFilePath, string nameMangle)
 		{
 			// The name mangle belongs to source-controlled repositories; a plain folder moves the file to the recycle bin.
-			return Task.Run(() => RecycleBin.MoveFileToRecyleBin(itemFilePath));
+			return Task.Run(() => {
+				if (File.Exists(itemFilePath))
+					Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(itemFilePath, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+			});
 		}
 
 		#endregion
