@@ -281,6 +281,13 @@ namespace EvmeDex.Platform.Components {
 		}
 
 		/// <summary>
+		/// True when the named variable is one of this dialog's items.
+		/// </summary>
+		public bool HasVariable(string name) {
+			return ItemsCount > 0 && Items.Any(i => i.Name == name);
+		}
+
+		/// <summary>
 		/// A dialog never takes parameters, so GetParam returns null and GetLocalName/GetLocalType
 		/// with isParam true would throw NullReferenceException.
 		/// </summary>

@@ -38,6 +38,18 @@ namespace EvmeDex.Platform.Components
         public OptionList(OptionList other, bool readOnly = false) : base(other, readOnly) { }
 
         /// <summary>
+        /// Adds the options in order, as one undo step.
+        /// </summary>
+        public void AddRange(IEnumerable<Option> options)
+        {
+            using (UndoGroup())
+            {
+                foreach (Option option in options)
+                    Add(option);
+            }
+        }
+
+        /// <summary>
         /// Make a deep copy of the current OptionList.
         /// </summary>
         /// <param name="readOnly">Lock the result, making it immutable if true, mutable if false (default)</param>
