@@ -623,7 +623,7 @@ namespace EvmeDex.Platform.Parser
 			string ret = string.Empty;
 			DialogItemInfo item = varList.Items[i];
 			fromType = ValType.Text;
-			backFillType = BackfillType.Always;
+			backFillType = BackfillType.BackfillAlways;
 			if (item != null && item.HasMapping())
 			{
 				backFillType = item.Mapping.BackfillType;

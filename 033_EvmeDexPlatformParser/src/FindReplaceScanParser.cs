@@ -1254,7 +1254,7 @@ namespace EvmeDex.Platform.Parser
 
 				// The PDF condition is checked only for Docx templates with conditional PDF
 				// output.
-				if (_parseItem.TemplateProperties.OutputAsPDFDecision == ConvertToPDFDecision.Conditional 
+				if (_parseItem.TemplateProperties.OutputAsPDFDecision == ConvertToPDFDecision.Condition 
 				    && Util.GetFileType(_parseItem.TemplateContext.FilePath) == FileType.Docx)
 				{
 					string origName = _parseItem.TemplateProperties.OutputAsPDFCondition;

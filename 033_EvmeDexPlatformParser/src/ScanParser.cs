@@ -2865,7 +2865,7 @@ namespace EvmeDex.Platform.Parser
                         // For checkboxes and multiselect lists, where each item is a separate answer
                         // coming from the merge field, we must use the merge field type, not MULTICHOICE, 
                         // even though it appears to be a multi-choice question.
-                        if (multi.Style != MultipleChoiceStyle.MC_STYLE_CHECK_BOX && multi.Style != MultipleChoiceStyle.MC_STYLE_MULTIPLE_SELECT_LIST && multi.Style != MultipleChoiceStyle.MC_STYLE_LIST_BOX)
+                        if (multi.Style != MultipleChoiceStyle.Checkboxes && multi.Style != MultipleChoiceStyle.MultipleSelList && multi.Style != MultipleChoiceStyle.SingleSelList)
                           {
                             varValueType = ValType.Text;
                           }
@@ -3130,7 +3130,7 @@ namespace EvmeDex.Platform.Parser
                     int index = 0;
                     while (ContParsing() && index < count)
                       {
-                        if (database.Filters[index].CondType == CondType.COND_VAR)
+                        if (database.Filters[index].CondType == CondType.VARIABLE_COND)
                           {
                             DataBaseFilter filter = database.Filters[index];
                             ScanComponentRef(new DBColCondCompRefSite(database, filter), CompMask.CMM_DB_CONDITION_VARIABLE);
@@ -3706,7 +3706,7 @@ namespace EvmeDex.Platform.Parser
                 resource = ((Variable)comp).HasResource() ? ((Variable)comp).Resource : null;
               }
 
-            if (resource != null && resource.ResourceType == ResourceType.TEXT_RESOURCE)
+            if (resource != null && resource.ResourceType == ResourceType.Text)
               {
                 if (mcVarComp != null)
                   {

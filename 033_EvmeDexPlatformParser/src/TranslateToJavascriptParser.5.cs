@@ -624,7 +624,7 @@ namespace EvmeDex.Platform.Parser
                 strVal = "";
                 if(varList.GroupType == TrueFalseGroupType.Section)
                     strVal = "S";
-                else if(varList.GroupType == TrueFalseGroupType.Multiple)
+                else if(varList.GroupType == TrueFalseGroupType.MultipleSelect)
                     strVal = "M";
 
                 if(!string.IsNullOrEmpty(strVal)) 
@@ -726,7 +726,7 @@ namespace EvmeDex.Platform.Parser
                     string dsTypeStr = string.Empty;
                     switch(dsType) 
                     {
-                        case DataSourceType.Component:
+                        case DataSourceType.DatabaseComponent:
                             dsTypeStr = "CAF";
                             break;
 
@@ -785,7 +785,7 @@ namespace EvmeDex.Platform.Parser
                             _invStrm.Append(EndJSONBlock(RB_COMMA));
                             // Only component-file data sources refer to components in this file,
                             // so only they record a reference to the field's component.
-                            if(dsType == DataSourceType.Component) 
+                            if(dsType == DataSourceType.DatabaseComponent) 
                             {
                                 ProcessComponentReference(varList, GetComponent(member.Name, Component.CompTypeToMask(Component.ValTypeToCompType(member.ValType))));
                             }

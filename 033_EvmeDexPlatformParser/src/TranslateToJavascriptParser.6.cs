@@ -826,13 +826,13 @@ namespace EvmeDex.Platform.Parser
 					string styleStr = String.Empty;
 					switch (textVar.AnswerSuggestionStyle)
                     {
-						case AnswerSuggestionStyle.Combo:
+						case AnswerSuggestionStyle.Combobox:
 							styleStr = "CO";
 							 break;
-						case AnswerSuggestionStyle.RadioButtonList:
+						case AnswerSuggestionStyle.RadioButtons:
 							styleStr = "RB";
 							break;
-						case AnswerSuggestionStyle.RadioGroup:
+						case AnswerSuggestionStyle.RadioButtonGrid:
 							styleStr = "RG";
 							break;
 						case AnswerSuggestionStyle.None:

@@ -53,22 +53,22 @@ namespace EvmeDex.Platform.Parser {
 			// Any style not listed below is emitted as an empty string.
 			string style = string.Empty;
 			switch (multChoiceVar.Style) {
-				case MultipleChoiceStyle.RadioButton:
+				case MultipleChoiceStyle.RadioButtons:
 					style = "RB";
 					break;
-				case MultipleChoiceStyle.DropDownList:
+				case MultipleChoiceStyle.SingleSelList:
 					style = "SL";
 					break;
-				case MultipleChoiceStyle.ComboBox:
+				case MultipleChoiceStyle.Combobox:
 					style = "CO";
 					break;
-				case MultipleChoiceStyle.RadioGroup:
+				case MultipleChoiceStyle.RadioButtonGrid:
 					style = "RG";
 					break;
-				case MultipleChoiceStyle.CheckBox:
+				case MultipleChoiceStyle.Checkboxes:
 					style = "CB";
 					break;
-				case MultipleChoiceStyle.MultiList:
+				case MultipleChoiceStyle.MultipleSelList:
 					style = "ML";
 					break;
 				case MultipleChoiceStyle.CheckBoxGroup:
@@ -427,16 +427,16 @@ namespace EvmeDex.Platform.Parser {
 
 			string style = string.Empty;
 			switch (selVar.Style) {
-				case SingleSelectStyle.RadioButton:
+				case SingleSelectStyle.RadioButtons:
 					style = "RB";
 					break;
-				case SingleSelectStyle.DropDownList:
+				case SingleSelectStyle.SingleSelList:
 					style = "SL";
 					break;
-				case SingleSelectStyle.ComboBox:
+				case SingleSelectStyle.Combobox:
 					style = "CO";
 					break;
-				case SingleSelectStyle.RadioGroup:
+				case SingleSelectStyle.RadioButtonGrid:
 					style = "RG";
 					break;
 			}
@@ -459,13 +459,13 @@ namespace EvmeDex.Platform.Parser {
 
 			string style = string.Empty;
 			switch (selVar.Style) {
-				case MultiSelectStyle.CheckBox:
+				case MultiSelectStyle.Checkboxes:
 					style = "CB";
 					break;
-				case MultiSelectStyle.MultiList:
+				case MultiSelectStyle.MultipleSelList:
 					style = "ML";
 					break;
-				case MultiSelectStyle.CheckBoxGroup:
+				case MultiSelectStyle.CheckboxGrid:
 					style = "CG";
 					break;
 			}

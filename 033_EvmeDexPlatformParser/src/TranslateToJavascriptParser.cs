@@ -784,8 +784,8 @@ namespace EvmeDex.Platform.Parser
                 }
 
                 if (comp.CompType == CompType.variableListType &&
-                    ((Dialog)comp).RepeatType != RepeatType.Repeated &&
-                    ((Dialog)comp).RepeatType != RepeatType.RepeatedSequence)
+                    ((Dialog)comp).RepeatType != RepeatType.Series &&
+                    ((Dialog)comp).RepeatType != RepeatType.Series)
                 {
                     SetError(Resources.DA_VARLIST_NOT_REPEATED, GetTokenRange(), comp.Name);
                     return null;

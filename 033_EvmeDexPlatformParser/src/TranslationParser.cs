@@ -516,10 +516,10 @@ namespace EvmeDex.Platform.Parser
                                 WriteAttribute(xmlWriter, "type", strType);
                                 switch (dataSourceField.BackfillType)
                                 {
-                                    case BackfillType.Never: strType = "never"; break;
-                                    case BackfillType.Always: strType = "always"; break;
-                                    case BackfillType.Prompt: strType = "prompt"; break;
-                                    case BackfillType.NotAllowed: strType = "doNotAllow"; break;
+                                    case BackfillType.BackfillNever: strType = "never"; break;
+                                    case BackfillType.BackfillAlways: strType = "always"; break;
+                                    case BackfillType.BackfillPrompt: strType = "prompt"; break;
+                                    case BackfillType.BackfillDoNotAllow: strType = "doNotAllow"; break;
                                     default:
                                         errorText = "Encountered an invalid data source field backfill type when creating the manifest for the template:\r\n\r\n     " +
                                             translatedTemplate.FilePath + "     \r\n\r\n";
@@ -1639,7 +1639,7 @@ namespace EvmeDex.Platform.Parser
                             {
                                 SetError(Properties.Resources.WRONG_VALUE_TYPE, NO_SCANNER_POS, comp.Name, Value.ValueName(valType));
                             }
-                            backfillType = BackfillType.Never;
+                            backfillType = BackfillType.BackfillNever;
                         }
                         else if (dataSourceType == DataSourceType.Custom)
                         {

@@ -1040,14 +1040,14 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
         switch (e.Action)
         {
-            case ComponentCollectionChangedAction.Added:
+            case ComponentCollectionChangedAction.Add:
                 // A rename shows up as a removal followed by an addition. The name of a removed
                 // item that was checked is recorded, and when the addition arrives the new name is
                 // looked up in the rename data so the renamed item can be selected again.
                 newName = _componentManagementService.RenameDataList.Where((rd) => _removedCheckedItems.Contains(rd.Component.Name, StringComparer.InvariantCulture))
                     .FirstOrDefault()?.NewName!;
                 break;
-            case ComponentCollectionChangedAction.Removed:
+            case ComponentCollectionChangedAction.Remove:
                 var removedItem = ItemList.Where(d => d.Name == e.Item.Name).FirstOrDefault();
                 var isChecked = removedItem?.IsChecked;
                 // Only checked items are remembered, so only a selected component keeps its
@@ -1110,7 +1110,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
         // The remembered names are cleared only after an addition, because the pending removal
         // must still be known when the matching addition arrives.
-        if (e.Action == ComponentCollectionChangedAction.Added)
+        if (e.Action == ComponentCollectionChangedAction.Add)
         {
             _removedCheckedItems.Clear();
         }

@@ -75,7 +75,7 @@ namespace EvmeDex.Platform.Views.Developer
       /// change this list.
       /// </summary>
       protected override bool ShouldUpdateComponents(ComponentCollectionChangedAction action, Component item) {
-         if (action == ComponentCollectionChangedAction.UpdateCollection) {
+         if (action == ComponentCollectionChangedAction.Update) {
             return item is ComputedVariable;
          }
          return base.ShouldUpdateComponents(action, item);

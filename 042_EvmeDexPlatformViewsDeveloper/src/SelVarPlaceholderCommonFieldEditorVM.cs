@@ -43,7 +43,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // Clear events are skipped. The option source is re-read for any other change to the
             // component collection.
-            if (e.Action != ComponentCollectionChangedAction.Clear)
+            if (e.Action != ComponentCollectionChangedAction.Reset)
             {
                 UpdateOptionSourceProperties();
             }

@@ -11,7 +11,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
         public static List<ResourceType> Values { get; } = new List<ResourceType>
         {
             ResourceType.Label,
-            ResourceType.HelpText
+            ResourceType.Text
         };
     }
 }

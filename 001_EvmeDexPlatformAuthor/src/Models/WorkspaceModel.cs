@@ -1322,10 +1322,10 @@ namespace EvmeDex.Platform.Author.Models {
 				var securityFlags = descriptor.Collection.SecurityFlags;
 				if (securityFlags != 0) {
 					var flagStrings = new List<String>();
-					if ((securityFlags & SecurityOption.Locked) != 0) {
+					if ((securityFlags & SecurityOption.LOCK_FILE) != 0) {
 						flagStrings.Add(WorkspaceViewResources.Import_LockedCmp);
 					}
-					if ((securityFlags & SecurityOption.ExpirationDate) != 0) {
+					if ((securityFlags & SecurityOption.EXPIRE_FILE) != 0) {
 						flagStrings.Add(WorkspaceViewResources.Import_ExpirationDate);
 					}
 					if ((securityFlags & SecurityOption.Password) != 0) {
@@ -1433,7 +1433,7 @@ namespace EvmeDex.Platform.Author.Models {
 				// Dependencies are merged into the caller's set only after both steps succeed.
 				Converter.ConvertComponentCollectionTo12(collection, localDependencies, sourceFolderPath, tempConversionLog);
 				destComponentFilePath = Path.Combine(WorkspaceFolderPath, Path.GetFileName(sourceComponentFilePath));
-				await ComponentXmlSerializer.SerializeComponentCollectionAsync(destComponentFilePath, collection, SaveAsVersion.Latest);
+				await ComponentXmlSerializer.SerializeComponentCollectionAsync(destComponentFilePath, collection, SaveAsVersion.CURRENT);
 				foreach (var dependency in localDependencies) {
 					dependencies.Add(dependency);
 				}
@@ -1600,7 +1600,7 @@ namespace EvmeDex.Platform.Author.Models {
 			var tempConversionLog = report.GetOrAddSection(WorkspaceViewResources.ImportComponentConversionSection);
 			tempConversionLog.AddInfoEntry(string.Format(WorkspaceViewResources.ImportComponentConversionFileName, Path.GetFileName(destComponentFilePath)));
 			Converter.ConvertComponentCollectionTo12(collection, dependencies, sourceFolderPath, tempConversionLog);
-			await ComponentXmlSerializer.SerializeComponentCollectionAsync(destComponentFilePath, collection, SaveAsVersion.Latest);
+			await ComponentXmlSerializer.SerializeComponentCollectionAsync(destComponentFilePath, collection, SaveAsVersion.CURRENT);
 			return true;
 		} // method WriteComponentFileAsync
 

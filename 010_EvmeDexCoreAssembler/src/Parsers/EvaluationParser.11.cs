@@ -244,7 +244,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 // Now, if this Dialog object has no repeat level, we have one
                 // level of repeat.
-                if (pDescendant.RepeatType == RepeatType.None || pDescendant.RepeatType == RepeatType.Unset)
+                if (pDescendant.RepeatType == RepeatType.None || pDescendant.RepeatType == RepeatType.None)
                 {
                     return true;
                 }
@@ -267,7 +267,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     RepeatType repeatType = pSubDlg.RepeatType;
 
                     if (repeatType != RepeatType.None &&
-                        repeatType != RepeatType.Unset &&
+                        repeatType != RepeatType.None &&
                         IsOneRptLevelDecendant(pSubDlg, pDescendant))
                     {
                         return true;

@@ -548,7 +548,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					// The search does not go down into column or table repeat groups. A child
 					// nested under those is not reported as the next level.
 					if (pRptVar.RepeatType != RepeatType.NOREPEAT_COLUMNS
-						&& pRptVar.RepeatType != RepeatType.REPEAT_TABLE
+						&& pRptVar.RepeatType != RepeatType.Spreadsheet
 						&& HasNextLevelRepeatDlg(pRptVar, pChild))
 					{
 						return true;

@@ -128,7 +128,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			if (pbEmptyDlg != null) pbEmptyDlg.Value = true;
 
 			if (iCount == 0)
-				return bForMaxAnswer ? AnsweredStatus.AS_Unanswered : AnsweredStatus.AS_ReallyAnswered;
+				return bForMaxAnswer ? AnsweredStatus.noneAnswered : AnsweredStatus.allAnswered;
 
 			// If all of the components are placeholders, we consider this empty.
 			Component pCmp;
@@ -140,7 +140,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					bAllPlaceholders = false;
 			}
 			if (bAllPlaceholders)
-				return bForMaxAnswer ? AnsweredStatus.AS_Unanswered : AnsweredStatus.AS_ReallyAnswered;
+				return bForMaxAnswer ? AnsweredStatus.noneAnswered : AnsweredStatus.allAnswered;
 
 			// The lookahead script runs first so that values computed by scripts are present
 			// before answers are checked.
@@ -186,7 +186,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						if (pParser != null)
 						{
 							bIsRepeatingFolder = ((pCmp.CompType == CompType.CT_FOLDER) &&
-								((pCmp as Dialog).RepeatType == RepeatType.RT_REPEATING ||
+								((pCmp as Dialog).RepeatType == RepeatType.Series ||
 								(pCmp as Dialog).RepeatType == RepeatType.RT_UNSCRIPTED));
 						}
 
@@ -217,12 +217,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 							pParser.SetMarkupInsertEnabled(bParseEnabled);
 						}
 
-						if (eAns == AnsweredStatus.AS_PartiallyAnswered)
+						if (eAns == AnsweredStatus.someAnswered)
 						{
 							bIncomplete = true;
 							bContentFound = true;
 						}
-						if (eAns == AnsweredStatus.AS_ReallyAnswered)
+						if (eAns == AnsweredStatus.allAnswered)
 						{
 							// An answered subgroup that is empty in max-answer mode does not count
 							// as content here, which lets trailing empty iterations be trimmed.
@@ -234,7 +234,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							bContentFound = true;
 						}
 
-						if (eAns == AnsweredStatus.AS_PartiallyAnswered)
+						if (eAns == AnsweredStatus.someAnswered)
 							bAnswered = true;
 					}
 					else
@@ -261,12 +261,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 				// We get here either because the test above failed, or because
 				// the pCmp is any of several other types of components.
 
-				AnsweredStatus eAns2 = AnsweredStatus.AS_Unanswered;
+				AnsweredStatus eAns2 = AnsweredStatus.noneAnswered;
 
 				// Repeating child folders are checked one repeat level deeper, and only when the
 				// parser accepts the push.
 				if (pCmp.CompType == CompType.CT_FOLDER && pParser != null &&
-					((pCmp as Dialog).RepeatType == RepeatType.RT_REPEATING ||
+					((pCmp as Dialog).RepeatType == RepeatType.Series ||
 					(pCmp as Dialog).RepeatType == RepeatType.RT_UNSCRIPTED))
 				{
 					bool bParseEnabled = pParser.GetMarkupInsertEnabled();
@@ -289,12 +289,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 						pParser.PopUnscriptedRepeat();
 						pParser.SetMarkupInsertEnabled(bParseEnabled);
 
-						if (eAns2 == AnsweredStatus.AS_PartiallyAnswered)
+						if (eAns2 == AnsweredStatus.someAnswered)
 						{
 							bIncomplete = true;
 						}
 
-						if (eAns2 == AnsweredStatus.AS_ReallyAnswered && (!lpbEmptyDlg.Value || !bForMaxAnswer))
+						if (eAns2 == AnsweredStatus.allAnswered && (!lpbEmptyDlg.Value || !bForMaxAnswer))
 						{
 							bIncomplete = true;
 						}
@@ -313,11 +313,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 					// bIncomplete in fact records that something was answered, and bAnswered
 					// records that something is still missing. With both set the result is
 					// partial; with only bIncomplete set it is fully answered.
-					if (eAns2 == AnsweredStatus.AS_ReallyAnswered || eAns2 == AnsweredStatus.AS_PartiallyAnswered)
+					if (eAns2 == AnsweredStatus.allAnswered || eAns2 == AnsweredStatus.someAnswered)
 						bIncomplete = true;
 				}
 
-				if ((eAns2 == AnsweredStatus.AS_PartiallyAnswered) || (eAns2 == AnsweredStatus.AS_Unanswered))
+				if ((eAns2 == AnsweredStatus.someAnswered) || (eAns2 == AnsweredStatus.noneAnswered))
 					bAnswered = true;
 
 			} // for each component in the group
@@ -344,12 +344,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 			if (bIncomplete)
 			{
 				if (bAnswered)
-					return AnsweredStatus.AS_PartiallyAnswered;
+					return AnsweredStatus.someAnswered;
 				else
-					return AnsweredStatus.AS_ReallyAnswered;
+					return AnsweredStatus.allAnswered;
 			}
 
-			return AnsweredStatus.AS_Unanswered;
+			return AnsweredStatus.noneAnswered;
 		}
 
 
@@ -453,7 +453,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					indices.SetTopRepeatPtr(iMax - 1);
 
 					var bEmptyGroup = new BoolRef();
-					if (Answered(varList, indices, null, pAnsSet, pParser, false, bEmptyGroup, true) != AnsweredStatus.AS_Unanswered && !bEmptyGroup.Value)
+					if (Answered(varList, indices, null, pAnsSet, pParser, false, bEmptyGroup, true) != AnsweredStatus.noneAnswered && !bEmptyGroup.Value)
 						break;
 
 					// The parser's repeat index steps down together with iMax so the two stay
@@ -489,11 +489,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// and a single gap makes the whole table unanswered.
 			for (var iOnCol = 1; iOnCol <= iColCount; ++iOnCol)
 			{
-				if (GetColLinkedVar(pDB, iOnCol) is Variable pVar && Answered(pVar, pNdx, null, pAnsSet, pParser, bAskUninitializedOnly, null) != AnsweredStatus.AS_ReallyAnswered)
-					return AnsweredStatus.AS_Unanswered;
+				if (GetColLinkedVar(pDB, iOnCol) is Variable pVar && Answered(pVar, pNdx, null, pAnsSet, pParser, bAskUninitializedOnly, null) != AnsweredStatus.allAnswered)
+					return AnsweredStatus.noneAnswered;
 			}
 
-			return AnsweredStatus.AS_ReallyAnswered;
+			return AnsweredStatus.allAnswered;
 		}
 
 		static bool IsRecordFieldAnswered(RecordVariable recordVar, string recordFieldName, RecordValue recordVal)
@@ -514,7 +514,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				{
 					// When only uninitialized questions are being asked, an answer loaded with the
 					// set, or a question that does not warn when unanswered, counts as answered.
-					return pAns.WasAnsweredOnLoad() || !recordVar.WarnIfUnanswered ? AnsweredStatus.AS_ReallyAnswered : AnsweredStatus.AS_Unanswered;
+					return pAns.WasAnsweredOnLoad() || !recordVar.WarnIfUnanswered ? AnsweredStatus.allAnswered : AnsweredStatus.noneAnswered;
 				}
 
 				if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
@@ -528,7 +528,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							if (recordFieldName != null)
 							{
 								if (IsRecordFieldAnswered(recordVar, recordFieldName, recordVal))
-									return AnsweredStatus.AS_ReallyAnswered;
+									return AnsweredStatus.allAnswered;
 							}
 							else
 							{
@@ -550,13 +550,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 									}
 
 									if (isFull)
-										return AnsweredStatus.AS_ReallyAnswered;
+										return AnsweredStatus.allAnswered;
 									if (isPartial)
-										return AnsweredStatus.AS_PartiallyAnswered;
+										return AnsweredStatus.someAnswered;
 								}
 								else
 								{
-									return AnsweredStatus.AS_ReallyAnswered;  // No fields and is answered.
+									return AnsweredStatus.allAnswered;  // No fields and is answered.
 								}
 							}
 						}
@@ -564,7 +564,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				}
 			}
 
-			return AnsweredStatus.AS_Unanswered;
+			return AnsweredStatus.noneAnswered;
 		}
 
 		static bool IsRecordFieldAnswered(TableVariable tableVar, string recordFieldName, RecordValue recordVal)
@@ -595,7 +595,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			{
 				if (bAskUninitializedOnly)
 				{
-					return pAns.WasAnsweredOnLoad() || !tableVar.WarnIfUnanswered ? AnsweredStatus.AS_ReallyAnswered : AnsweredStatus.AS_Unanswered;
+					return pAns.WasAnsweredOnLoad() || !tableVar.WarnIfUnanswered ? AnsweredStatus.allAnswered : AnsweredStatus.noneAnswered;
 				}
 
 				if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
@@ -608,13 +608,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 						if (pVal.Type() == ValType.RecordList || pVal.Type() == ValType.RecordList)
 						{
 							// Return full if we have a non-empty table variable.
-							return AnsweredStatus.AS_ReallyAnswered;
+							return AnsweredStatus.allAnswered;
 						}
 					}
 				}
 			}
 
-			return AnsweredStatus.AS_Unanswered;
+			return AnsweredStatus.noneAnswered;
 		}
 
 		/// <summary>Are the different select variables answered?</summary>
@@ -625,17 +625,17 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 			if (GetAnswer(selVar, pAnsSet) is Answer pAns)
 			{
-				AnsweredStatus status = AnsweredStatus.AS_Unanswered;
+				AnsweredStatus status = AnsweredStatus.noneAnswered;
 
 				if (bAskUninitializedOnly)
 				{
 					if (pAns.WasAnsweredOnLoad() || !selVar.WarnIfUnanswered)
-						status = AnsweredStatus.AS_ReallyAnswered;
+						status = AnsweredStatus.allAnswered;
 				}
 				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
-					status = AnsweredStatus.AS_ReallyAnswered;
+					status = AnsweredStatus.allAnswered;
 
-				if (status != AnsweredStatus.AS_Unanswered)
+				if (status != AnsweredStatus.noneAnswered)
 				{
 					if (pAns.GetValuePtr(pNdx) is Value pVal)
 					{
@@ -644,12 +644,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 						var validatedKeyVal = recordFieldName == null ? ValidateKey(selVar, pVal) : GetSingleSelectVariableField(selVar, recordFieldName, pVal);
 
 						if (validatedKeyVal != null && validatedKeyVal.Type() != ValType.None)
-							return AnsweredStatus.AS_ReallyAnswered;
+							return AnsweredStatus.allAnswered;
 					}
 				}
 			}
 
-			return AnsweredStatus.AS_Unanswered;
+			return AnsweredStatus.noneAnswered;
 		}
 
 		AnsweredStatus IsMultiSelectVarAnswered(MultiSelectVariable selVar, RepeatPtrStack pNdx, string recordFieldName, IAnswerSet pAnsSet, bool bAskUninitializedOnly, BoolRef pbEmptyDlg)
@@ -659,29 +659,29 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 			if (GetAnswer(selVar, pAnsSet) is Answer pAns)
 			{
-				AnsweredStatus status = AnsweredStatus.AS_Unanswered;
+				AnsweredStatus status = AnsweredStatus.noneAnswered;
 
 				if (bAskUninitializedOnly)
 				{
 					if (pAns.WasAnsweredOnLoad() || !selVar.WarnIfUnanswered)
-						status = AnsweredStatus.AS_ReallyAnswered;
+						status = AnsweredStatus.allAnswered;
 				}
 				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
-					status = AnsweredStatus.AS_ReallyAnswered;
+					status = AnsweredStatus.allAnswered;
 
-				if (status != AnsweredStatus.AS_Unanswered)
+				if (status != AnsweredStatus.noneAnswered)
 				{
 					if (pAns.GetValuePtr(pNdx) is Value pVal)
 					{
 						var validatedKeysVal = recordFieldName == null ? ValidateKeys(selVar, pVal) : GetMultiSelectVariableField(selVar, recordFieldName, pVal);
 
 						if (validatedKeysVal != null && validatedKeysVal.Type() != ValType.None)
-							return AnsweredStatus.AS_ReallyAnswered;
+							return AnsweredStatus.allAnswered;
 					}
 				}
 			}
 
-			return AnsweredStatus.AS_Unanswered;
+			return AnsweredStatus.noneAnswered;
 		}
 
 		/// <summary>Are the different variable types answered?</summary>
@@ -730,15 +730,15 @@ namespace EvmeDex.Core.Assembler.Parsers
 						if (GetAnswer(pVar, pAnsSet) is Answer pAns)
 						{
 							if (bAskUninitializedOnly)
-								return pAns.WasAnsweredOnLoad() || !pVar.WarnIfUnanswered ? AnsweredStatus.AS_ReallyAnswered : AnsweredStatus.AS_Unanswered;
+								return pAns.WasAnsweredOnLoad() || !pVar.WarnIfUnanswered ? AnsweredStatus.allAnswered : AnsweredStatus.noneAnswered;
 							
 							if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
-								return AnsweredStatus.AS_ReallyAnswered;
+								return AnsweredStatus.allAnswered;
 						}
 					}
 					else if (pbEmptyDlg != null)
 						pbEmptyDlg.Value = true;
-					status = AnsweredStatus.AS_Unanswered;
+					status = AnsweredStatus.noneAnswered;
 					break;
 			}
 

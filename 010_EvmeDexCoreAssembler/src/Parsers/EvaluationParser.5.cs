@@ -81,11 +81,11 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // get new value, get next token
                     double n = ((NumberValue)result).GetNumber().GetDouble();
                     if (_token == Token.daysTkn)
-                        result = new DMYValue(n, DateUnit.Days);
+                        result = new DMYValue(n, DateUnit.dateDays);
                     else if (_token == Token.monthsTkn)
-                        result = new DMYValue(n, DateUnit.Months);
+                        result = new DMYValue(n, DateUnit.dateMonths);
                     else
-                        result = new DMYValue(n, DateUnit.Years);
+                        result = new DMYValue(n, DateUnit.dateYears);
                     GetNextToken(true);
                 }
                 else if (result.Type() != ValType.Unanswered) {

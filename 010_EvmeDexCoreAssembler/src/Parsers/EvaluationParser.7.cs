@@ -859,7 +859,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			AnsweredStatus ansStatus = Answered(varParam.Var(), varParam.GetRepeatPtrStack(), 
 			                                    varParam.GetRecordFieldName(), null, false);
 			// A partial answer counts as answered.
-			return new TrueFalseValue(ansStatus == AnsweredStatus.ansAnswered || ansStatus == AnsweredStatus.ansPartiallyAnswered);
+			return new TrueFalseValue(ansStatus == AnsweredStatus.allAnswered || ansStatus == AnsweredStatus.someAnswered);
 		}
 
 		private int GetMaxAnswerForCOUNT(Dialog pVarList, RepeatPtrStack ndx)

@@ -323,7 +323,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     // With a fixed decision, only Always turns PDF output on; every other value
                     // leaves it off.
-                    _outputAsPDF = decision == ConvertToPDFDecision.Always;
+                    _outputAsPDF = decision == ConvertToPDFDecision.Convert;
                 }
             }
 
@@ -698,7 +698,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
 
             var result = variable.CheckMinMax(val);
-            if (result != NumberValidationResult.Success)
+            if (result != NumberValidationResult.Valid)
             {
                 var errorMessage = NumberVariable.GetNumberValidationResultMesssage(result);
                 SetError(errorMessage, NO_SCANNER_POS);

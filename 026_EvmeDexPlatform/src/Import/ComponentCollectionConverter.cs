@@ -40,7 +40,7 @@ namespace EvmeDex.Platform.Import
             string invalidComponentNamesAsLegacyReferences;
             // Validation is against version 12 so the names reported here are the ones that
             // version would reject; both strings are concatenated into a single warning.
-            _componentCollection.GetComponentFileConversionErrorsAndWarnings(SaveAsVersion.Version12, out invalidComponentNames, out invalidComponentNamesAsLegacyReferences);
+            _componentCollection.GetComponentFileConversionErrorsAndWarnings(SaveAsVersion.EVMEDEX12, out invalidComponentNames, out invalidComponentNamesAsLegacyReferences);
             if (!string.IsNullOrEmpty(invalidComponentNames) || !string.IsNullOrEmpty(invalidComponentNamesAsLegacyReferences))
                 _reportLog.AddWarningEntry(string.Format(ImportReportMessages.Invalid_Component_Names, (object)(invalidComponentNames + invalidComponentNamesAsLegacyReferences)));
             if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.clauseVarType)))
@@ -224,7 +224,7 @@ namespace EvmeDex.Platform.Import
                 _componentCollection.RemovePref("(REGISTER)");
             // The version is set last, after all content has been converted to the version 12
             // form.
-            _componentCollection.SaveAsVersion = SaveAsVersion.Version12;
+            _componentCollection.SaveAsVersion = SaveAsVersion.EVMEDEX12;
             SetFileVersion(_componentCollection, 12);
         }
         private static void SetFileVersion(
@@ -239,7 +239,7 @@ namespace EvmeDex.Platform.Import
         {
             switch (type)
             {
-                case ResourceType.HTMLHelp:
+                case ResourceType.HtmlHelp:
                     return ImportReportMessages.ReadableResourceTypeName_HTMLHelp;
                 case ResourceType.CustomProgram:
                     return ImportReportMessages.ReadableResourceTypeName_CustomProgram;
@@ -247,7 +247,7 @@ namespace EvmeDex.Platform.Import
                     return ImportReportMessages.ReadableResourceTypeName_FolioInfobase;
                 case ResourceType.None:
                     return ImportReportMessages.ReadableResourceTypeName_Text;
-                case ResourceType.URL:
+                case ResourceType.Url:
                     return ImportReportMessages.ReadableResourceTypeName_Url;
                 case ResourceType.WindowsHelp:
                     return ImportReportMessages.ReadableResourceTypeName_WindowsHelp;
@@ -414,15 +414,15 @@ namespace EvmeDex.Platform.Import
         {
             // Only HTML Help, custom program, Folio infobase and Windows Help resources are
             // removed; text and URL resources are kept.
-            if (!variable.HasResource() || variable.Resource.ResourceType != ResourceType.HTMLHelp && variable.Resource.ResourceType != ResourceType.CustomProgram && variable.Resource.ResourceType != ResourceType.FolioInfobase && variable.Resource.ResourceType != ResourceType.WindowsHelp)
+            if (!variable.HasResource() || variable.Resource.ResourceType != ResourceType.HtmlHelp && variable.Resource.ResourceType != ResourceType.CustomProgram && variable.Resource.ResourceType != ResourceType.FolioInfobase && variable.Resource.ResourceType != ResourceType.WindowsHelp)
                 return;
             Resource resource = variable.Resource;
             // The topic label depends on the type (Topic, Link or Parameters), and custom view is
             // shown only for HTML Help and Folio infobase.
-            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResource_LogMsg, (object)((Component)variable).Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
+            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResource_LogMsg, (object)((Component)variable).Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
             Component componentBase = (Component)variable;
             // Existing notes are kept and the removed resource details are appended on a new line.
-            componentBase.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + ImportReportMessages.RemoveUnsupportedResource_Note + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
+            componentBase.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + ImportReportMessages.RemoveUnsupportedResource_Note + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
             // The resource is replaced with an empty Resource rather than null.
             variable.Resource = new Resource();
         }
@@ -430,12 +430,12 @@ namespace EvmeDex.Platform.Import
           MultipleChoiceVariable variable,
           Option o)
         {
-            if (!o.HasResource() || o.Resource.ResourceType != ResourceType.HTMLHelp && o.Resource.ResourceType != ResourceType.CustomProgram && o.Resource.ResourceType != ResourceType.FolioInfobase && o.Resource.ResourceType != ResourceType.WindowsHelp)
+            if (!o.HasResource() || o.Resource.ResourceType != ResourceType.HtmlHelp && o.Resource.ResourceType != ResourceType.CustomProgram && o.Resource.ResourceType != ResourceType.FolioInfobase && o.Resource.ResourceType != ResourceType.WindowsHelp)
                 return;
             Resource resource = o.Resource;
-            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_LogMsg, (object)((Component)variable).Name, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
+            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_LogMsg, (object)((Component)variable).Name, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
             Component componentBase = (Component)variable;
-            componentBase.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_Note, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HTMLHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
+            componentBase.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_Note, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
             o.Resource = new Resource();
         }
         private IEnumerable<string> GetActualDateFormats(IEnumerable<string> formats)

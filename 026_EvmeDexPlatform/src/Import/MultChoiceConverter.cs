@@ -73,14 +73,14 @@ namespace EvmeDex.Platform.Import
 
 			switch (mcv.Style)
 			{
-				case MultipleChoiceStyle.DropDown:
+				case MultipleChoiceStyle.Combobox:
 				case MultipleChoiceStyle.Lines:
 				case MultipleChoiceStyle.Menu:
 				case MultipleChoiceStyle.RadioButtons:
 					s = new SingleSelectVariable(mcv.Name, ValType.Text);
 					((SingleSelectVariable)s).Style = CalcSingleSelectStyle(mcv.Style);
 					break;
-				case MultipleChoiceStyle.CheckBoxes:
+				case MultipleChoiceStyle.Checkboxes:
 				case MultipleChoiceStyle.SimpleCheckBoxes:
 				case MultipleChoiceStyle.MultiLineCheckBoxes:
 					s = new MultiSelectVariable(mcv.Name, ValType.TextList);
@@ -123,7 +123,7 @@ namespace EvmeDex.Platform.Import
 
 			switch (mcVar.Style)
 			{
-				case MultipleChoiceStyle.DropDown:
+				case MultipleChoiceStyle.Combobox:
 					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.AsYouType;
 					break;
 				case MultipleChoiceStyle.Lines:
@@ -388,7 +388,7 @@ namespace EvmeDex.Platform.Import
 		{
 			switch (style)
 			{
-				case MultipleChoiceStyle.CheckBoxes:
+				case MultipleChoiceStyle.Checkboxes:
 					return MultiSelectStyle.All;
 				case MultipleChoiceStyle.SimpleCheckBoxes:
 					return MultiSelectStyle.Simple;
@@ -403,8 +403,8 @@ namespace EvmeDex.Platform.Import
 		{
 			switch (style)
 			{
-				case MultipleChoiceStyle.DropDown:
-					return SingleSelectStyle.DropDown;
+				case MultipleChoiceStyle.Combobox:
+					return SingleSelectStyle.Combobox;
 				case MultipleChoiceStyle.Lines:
 					return SingleSelectStyle.Lines;
 				case MultipleChoiceStyle.Menu:

@@ -752,13 +752,13 @@ namespace EvmeDex.Platform.Parser.Manifest
 		{
 			switch (backfillType)
 			{
-				case BackfillType.Never:
+				case BackfillType.BackfillNever:
 					return "never";
-				case BackfillType.Always:
+				case BackfillType.BackfillAlways:
 					return "always";
-				case BackfillType.Prompt:
+				case BackfillType.BackfillPrompt:
 					return "prompt";
-				case BackfillType.DoNotAllow:
+				case BackfillType.BackfillDoNotAllow:
 					return "doNotAllow";
 				default:
 					throw new InvalidOperationException("Encountered an invalid backfill type while writing a template manifest.");
@@ -1628,16 +1628,16 @@ namespace EvmeDex.Platform.Parser.Manifest
 			switch(reader.GetAttribute(s_backfillAttr))
 			{
 				case "never":
-					backfillType = BackfillType.Never;
+					backfillType = BackfillType.BackfillNever;
 					break;
 				case "always":
-					backfillType = BackfillType.Always;
+					backfillType = BackfillType.BackfillAlways;
 					break;
 				case "prompt":
-					backfillType = BackfillType.Prompt;
+					backfillType = BackfillType.BackfillPrompt;
 					break;
 				case "doNotAllow":
-					backfillType = BackfillType.DoNotAllow;
+					backfillType = BackfillType.BackfillDoNotAllow;
 					break;
 				default:
 					throw new InvalidDataException("Invalid data source backfill type '" + reader.GetAttribute(s_backfillAttr) + "'.");

@@ -259,7 +259,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							// Several dropped components are always placed as a new paragraph and
 							// never inserted as a unit.
 							var insertAsUnitary = components.Count() == 1 && !_followingNewRow;
-							var placement = _startNewRow || components.Count() > 1 ? VariablePlacement.NewPara : VariablePlacement.SameLine;
+							var placement = _startNewRow || components.Count() > 1 ? VariablePlacement.NewPara : VariablePlacement.OnPreviousLine;
 							// One undo group, so a multi-component drop is undone in one step.
 							using (vm.Component.UndoGroup())
 							{
@@ -274,7 +274,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						}
 						else if (itemData.DialogItemResultType.HasValue)
 						{
-							var placement = _startNewRow ? VariablePlacement.NewPara : VariablePlacement.SameLine;
+							var placement = _startNewRow ? VariablePlacement.NewPara : VariablePlacement.OnPreviousLine;
 							vm.InsertDialogItem(itemData.DisplayText, itemData.DialogItemResultType.Value, _dropIndex, placement, !_followingNewRow);
 						}
 					}

@@ -69,7 +69,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				schedulerProvider, isInModalDialog, new ErrorMessageBoxService());
 		}
 
-		TrueFalseGroupType _defaultGroupType = TrueFalseGroupType.RadioButtons;
+		TrueFalseGroupType _defaultGroupType = TrueFalseGroupType.SingleSelect;
 		private DialogEditorViewModel(ComponentScriptEditContext scriptEditContext, IComponentTranslationService componentTranslationService, IDialogService dialogService, 
 			IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService, 
 			IComponentManagementService componentManagementService, IEventAggregator eventAggregator, ITestBrowserService testBrowserService, 
@@ -274,7 +274,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// </summary>
 		public bool IsRepeated
 		{
-			get { return Dialog.RepeatType != RepeatType.NotRepeated; }
+			get { return Dialog.RepeatType != RepeatType.None; }
 		}
 
 		/// <summary>
@@ -288,8 +288,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// </summary>
 		public bool IsGrouped
 		{
-			get { return Dialog.GroupType != TrueFalseGroupType.NotGrouped; }
-			set { GroupType = GroupType == TrueFalseGroupType.NotGrouped ? _defaultGroupType : TrueFalseGroupType.NotGrouped; }
+			get { return Dialog.GroupType != TrueFalseGroupType.None; }
+			set { GroupType = GroupType == TrueFalseGroupType.None ? _defaultGroupType : TrueFalseGroupType.None; }
 		}
 
 		/// <summary>
@@ -321,7 +321,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				{
 					Dialog.GroupType = value;
 
-					if (value != TrueFalseGroupType.NotGrouped)
+					if (value != TrueFalseGroupType.None)
 						_defaultGroupType = value;
 
 					RaisePropertyChanged("IsGrouped");
@@ -337,7 +337,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			get
 			{
-				string groupTypeString = GroupType == TrueFalseGroupType.CheckBoxes ?
+				string groupTypeString = GroupType == TrueFalseGroupType.MultipleSelect ?
 					ComponentManagerViewResources.CheckBoxes :
 					ComponentManagerViewResources.GroupedRadioButtons;
 
@@ -938,7 +938,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private void SetRepeatType(RepeatType? j)
 		{
-			Dialog.RepeatType = j.HasValue ? j.Value : RepeatType.NotRepeated;
+			Dialog.RepeatType = j.HasValue ? j.Value : RepeatType.None;
 			RaisePropertyChanged("RepeatType");
 		}
 

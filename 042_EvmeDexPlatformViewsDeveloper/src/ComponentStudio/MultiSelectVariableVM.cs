@@ -141,7 +141,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 if (value == true && GetIsMSStyleMultipleSelList == false)
                 {
-                    MSStyle = MultiSelectStyle.MultipleSelectList;
+                    MSStyle = MultiSelectStyle.MultipleSelList;
                 }
             }
         }
@@ -149,7 +149,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             get
             {
-                return SelectionVariable is MultiSelectVariable && MSStyle == MultiSelectStyle.MultipleSelectList;
+                return SelectionVariable is MultiSelectVariable && MSStyle == MultiSelectStyle.MultipleSelList;
             }
         }
 
@@ -195,7 +195,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                                 propertyName = "IsMSStyleCheckboxGrid";
                                 break;
 
-                            case MultiSelectStyle.MultipleSelectList:
+                            case MultiSelectStyle.MultipleSelList:
                                 propertyName = "IsMSStyleMultipleSelList";
                                 break;
                         }

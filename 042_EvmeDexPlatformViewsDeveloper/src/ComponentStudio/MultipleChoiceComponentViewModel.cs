@@ -42,12 +42,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			AvailableMultipleChoiceStyles = new ListCollectionView(new System.Collections.Generic.List<MultipleChoiceStyleItem>(
 			new MultipleChoiceStyleItem[]
 			{	new MultipleChoiceStyleItem(MultipleChoiceStyle.Combobox, singleSelect),
-					new MultipleChoiceStyleItem(MultipleChoiceStyle.SingleSelectionList, singleSelect),
+					new MultipleChoiceStyleItem(MultipleChoiceStyle.SingleSelList, singleSelect),
 					new MultipleChoiceStyleItem(MultipleChoiceStyle.RadioButtons, singleSelect),
 					new MultipleChoiceStyleItem(MultipleChoiceStyle.RadioButtonGrid, singleSelect),
 					new MultipleChoiceStyleItem(MultipleChoiceStyle.Checkboxes, multipleSelect),
 					new MultipleChoiceStyleItem(MultipleChoiceStyle.CheckboxGrid, multipleSelect),
-					new MultipleChoiceStyleItem(MultipleChoiceStyle.MultipleSelectionList, multipleSelect), 
+					new MultipleChoiceStyleItem(MultipleChoiceStyle.MultipleSelList, multipleSelect), 
 			} ));
 
 			// The view is static and so shared by every instance of this view model; grouping is
@@ -217,13 +217,13 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			set
 			{
 				if (value && !GetIsMCStyleSingleSelList())
-					_multipleChoiceVariable.Style = MultipleChoiceStyle.SingleSelectionList;
+					_multipleChoiceVariable.Style = MultipleChoiceStyle.SingleSelList;
 			}
 		}
 
 		private bool GetIsMCStyleSingleSelList()
 		{
-			return _multipleChoiceVariable.Style == MultipleChoiceStyle.SingleSelectionList;
+			return _multipleChoiceVariable.Style == MultipleChoiceStyle.SingleSelList;
 		}
 
 		public bool IsMCStyleCombobox
@@ -277,7 +277,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			set
 			{
 				if (value && !GetIsMCStyleMultipleSelList())
-					_multipleChoiceVariable.Style = MultipleChoiceStyle.MultipleSelectionList;
+					_multipleChoiceVariable.Style = MultipleChoiceStyle.MultipleSelList;
 			}
 		}
 
@@ -363,7 +363,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private bool GetIsMCStyleMultipleSelList()
 		{
-			return _multipleChoiceVariable.Style == MultipleChoiceStyle.MultipleSelectionList;
+			return _multipleChoiceVariable.Style == MultipleChoiceStyle.MultipleSelList;
 		}
 
 		public bool MultipleSelect
@@ -383,9 +383,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					//
 					switch (_multipleChoiceVariable.Style)
 					{
-						case MultipleChoiceStyle.SingleSelectionList:
+						case MultipleChoiceStyle.SingleSelList:
 						case MultipleChoiceStyle.Combobox:
-							_multipleChoiceVariable.Style = MultipleChoiceStyle.MultipleSelectionList;
+							_multipleChoiceVariable.Style = MultipleChoiceStyle.MultipleSelList;
 							break;
 						case MultipleChoiceStyle.RadioButtons:
 							_multipleChoiceVariable.Style = MultipleChoiceStyle.Checkboxes;
@@ -399,8 +399,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						case MultipleChoiceStyle.CheckboxGrid:
 							_multipleChoiceVariable.Style = MultipleChoiceStyle.RadioButtonGrid;
 							break;
-						case MultipleChoiceStyle.MultipleSelectionList:
-							_multipleChoiceVariable.Style = MultipleChoiceStyle.SingleSelectionList;
+						case MultipleChoiceStyle.MultipleSelList:
+							_multipleChoiceVariable.Style = MultipleChoiceStyle.SingleSelList;
 							break;
 					}
 
@@ -459,7 +459,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							propertyName = nameof(IsMCStyleCombobox);
 							break;
 
-						case MultipleChoiceStyle.MultipleSelectionList:
+						case MultipleChoiceStyle.MultipleSelList:
 							propertyName = nameof(IsMCStyleMultipleSelList);
 							break;
 
@@ -471,7 +471,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							propertyName = nameof(IsMCStyleRadioButtons);
 							break;
 
-						case MultipleChoiceStyle.SingleSelectionList:
+						case MultipleChoiceStyle.SingleSelList:
 							propertyName = nameof(IsMCStyleSingleSelList);
 							break;
 					}
@@ -565,8 +565,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				switch (_multipleChoiceVariable.Style)
 				{
 					case MultipleChoiceStyle.Combobox:
-					case MultipleChoiceStyle.MultipleSelectionList:
-					case MultipleChoiceStyle.SingleSelectionList:
+					case MultipleChoiceStyle.MultipleSelList:
+					case MultipleChoiceStyle.SingleSelList:
 						return (true);
 					default:
 						return (false);
@@ -626,7 +626,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			{
 				case MultipleChoiceStyle.Checkboxes:
 				case MultipleChoiceStyle.CheckboxGrid:
-				case MultipleChoiceStyle.MultipleSelectionList:
+				case MultipleChoiceStyle.MultipleSelList:
 					return (false);
 				default:
 					return (true);

@@ -212,13 +212,13 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 if (SelectionVariable is SingleSelectVariable)
                 {
                     var style = (SelectionVariable as SingleSelectVariable).Style;
-                    return style == SingleSelectStyle.DropDown ||
-                           style == SingleSelectStyle.DropDownList;
+                    return style == SingleSelectStyle.Combobox ||
+                           style == SingleSelectStyle.SingleSelList;
                 }
                 if (SelectionVariable is MultiSelectVariable)
                 {
                     var style = (SelectionVariable as MultiSelectVariable).Style;
-                    return style == MultiSelectStyle.Checklist;
+                    return style == MultiSelectStyle.Checkboxes;
                 }
                 return false;
             }
@@ -385,15 +385,15 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             if (SelectionVariable == null) return;
             
-            if (e.Action == ComponentCollectionChangedAction.Updated)
+            if (e.Action == ComponentCollectionChangedAction.Update)
             {
                 OnComponentChanged(e.Item.Name);
             }
-            else if (e.Action == ComponentCollectionChangedAction.Added)
+            else if (e.Action == ComponentCollectionChangedAction.Add)
             {
                 OnComponentAdded(e.Item);
             }
-            else if (e.Action == ComponentCollectionChangedAction.Removed)
+            else if (e.Action == ComponentCollectionChangedAction.Remove)
             {
                 OnComponentRemoved(e.Item.Name);
             }

@@ -59,7 +59,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             set
             {
                 if (value && !GetIsSSStyleRadioButtons())
-                    SSStyle = SingleSelectStyle.RadioButtonColumns;
+                    SSStyle = SingleSelectStyle.RadioButtons;
             }
         }
 
@@ -67,7 +67,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             // The type test comes first because SSStyle casts with "as", and reading Style through
             // a null cast would throw.
-            return SelectionVariable is SingleSelectVariable && SSStyle == SingleSelectStyle.RadioButtonColumns;
+            return SelectionVariable is SingleSelectVariable && SSStyle == SingleSelectStyle.RadioButtons;
         }
 
         public bool IsSSStyleRadioButtonGrid
@@ -93,13 +93,13 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             set
             {
                 if (value && !GetIsSSStyleSingleSelList())
-                    SSStyle = SingleSelectStyle.List;
+                    SSStyle = SingleSelectStyle.SingleSelList;
             }
         }
 
         private bool GetIsSSStyleSingleSelList()
         {
-            return SelectionVariable is SingleSelectVariable && SSStyle == SingleSelectStyle.List;
+            return SelectionVariable is SingleSelectVariable && SSStyle == SingleSelectStyle.SingleSelList;
         }
 
         public bool IsSSStyleCombobox
@@ -109,13 +109,13 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             set
             {
                 if (value && !GetIsSSStyleCombobox())
-                    SSStyle = SingleSelectStyle.DropDown;
+                    SSStyle = SingleSelectStyle.Combobox;
             }
         }
 
         private bool GetIsSSStyleCombobox()
         {
-            return SelectionVariable is SingleSelectVariable && SSStyle == SingleSelectStyle.DropDown;
+            return SelectionVariable is SingleSelectVariable && SSStyle == SingleSelectStyle.Combobox;
         }
 
         protected override void component_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -148,15 +148,15 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 {
                     switch (SSStyle)
                     {
-                        case SingleSelectStyle.RadioButtonColumns:
+                        case SingleSelectStyle.RadioButtons:
                             propertyName = nameof(IsSSStyleRadioButtons);
                             break;
 
-                        case SingleSelectStyle.List:
+                        case SingleSelectStyle.SingleSelList:
                             propertyName = nameof(IsSSStyleSingleSelList);
                             break;
 
-                        case SingleSelectStyle.DropDown:
+                        case SingleSelectStyle.Combobox:
                             propertyName = nameof(IsSSStyleCombobox);
                             break;
 

@@ -108,9 +108,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
                 _isUpdatingLineHeight = false;
               }
 
-              if(_textVariable.AnswerSuggestionStyle != AnswerSuggestionStyle.NoOptionsList) {
+              if(_textVariable.AnswerSuggestionStyle != AnswerSuggestionStyle.None) {
                 _isUpdatingAnswerSuggestionStyle = true;
-                _textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.NoOptionsList;
+                _textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.None;
                 _isUpdatingAnswerSuggestionStyle = false;
               }
             }
@@ -149,9 +149,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
               // Only NoOptionsList is replaced; an existing suggestion style such as single line
               // or multiple lines is kept when returning to this mode.
-              if(_textVariable.AnswerSuggestionStyle == AnswerSuggestionStyle.NoOptionsList) {
+              if(_textVariable.AnswerSuggestionStyle == AnswerSuggestionStyle.None) {
                 _isUpdatingAnswerSuggestionStyle = true;
-                _textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.OptionsListDropDown;
+                _textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.Combobox;
                 _isUpdatingAnswerSuggestionStyle = false;
               }
             }
@@ -191,9 +191,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
             using (_textVariable.UndoGroup()) {
               // Multi-line fields never show a suggestion list, so the style is reset before the
               // height is written.
-              if (_textVariable.AnswerSuggestionStyle != AnswerSuggestionStyle.NoOptionsList) {
+              if (_textVariable.AnswerSuggestionStyle != AnswerSuggestionStyle.None) {
                 _isUpdatingAnswerSuggestionStyle = true;
-                _textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.NoOptionsList;
+                _textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.None;
                 _isUpdatingAnswerSuggestionStyle = false;
               }
 
@@ -443,7 +443,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
       // Mode is chosen with the same priority as in component_PropertyChanged: a suggestion style
       // beats height.
-      if (_textVariable.AnswerSuggestionStyle != AnswerSuggestionStyle.NoOptionsList) {
+      if (_textVariable.AnswerSuggestionStyle != AnswerSuggestionStyle.None) {
         this.IsSingleLineWithSource = true;
       } else if (_textVariable.FieldHeight > 1) {
         this.IsMultiLine = true;
@@ -508,7 +508,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
               // single line with source.
               if (_textVariable.FieldHeight > 1) {
                 this.IsMultiLine = true;
-              } else if (_textVariable.AnswerSuggestionStyle == AnswerSuggestionStyle.NoOptionsList) {
+              } else if (_textVariable.AnswerSuggestionStyle == AnswerSuggestionStyle.None) {
                 this.IsSingleLine = true;
               } else {
                 this.IsSingleLineWithSource = true;
@@ -556,7 +556,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
             // Answer suggesstion changed Lines or source
             // update UI
             if(!_isUpdatingAnswerSuggestionStyle) {
-              if(_textVariable.AnswerSuggestionStyle == AnswerSuggestionStyle.NoOptionsList) {
+              if(_textVariable.AnswerSuggestionStyle == AnswerSuggestionStyle.None) {
                 if(_textVariable.FieldHeight == 1)
                   this.IsSingleLine = true;
                 else
@@ -711,9 +711,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
     private void OnComponentCollectionChanged(object sender, ComponentCollectionChangedEventArgs e) {
       if(e.Action == ComponentCollectionChangedAction.COMPONENT_NAME_CHANGE) {
         OnComponentChanged(e.Item.Name);
-      } else if(e.Action == ComponentCollectionChangedAction.COMPONENT_ADDED) {
+      } else if(e.Action == ComponentCollectionChangedAction.Add) {
         OnComponentAdded(e.Item);
-      } else if(e.Action == ComponentCollectionChangedAction.COMPONENT_REMOVED) {
+      } else if(e.Action == ComponentCollectionChangedAction.Remove) {
         OnComponentRemoved(e.Item.Name);
       }
 
@@ -1022,18 +1022,18 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
     private static String AnswerSuggestionEnumToString(AnswerSuggestionStyle item) {
       switch (item) {
-        case AnswerSuggestionStyle.OptionsListDropDown: {
+        case AnswerSuggestionStyle.Combobox: {
             return ComponentManagerViewResources.TextVariable_AnswerSuggestionDropDown;
           }
-        case AnswerSuggestionStyle.OptionsListSingleLine: {
+        case AnswerSuggestionStyle.RadioButtons: {
             return ComponentManagerViewResources.TextVariable_AnswerSuggestionSingle;
           }
-        case AnswerSuggestionStyle.OptionsListMultipleLines: {
+        case AnswerSuggestionStyle.RadioButtonGrid: {
             return ComponentManagerViewResources.TextVariable_AnswerSuggestionMulti;
           }
         // NoOptionsList shows as the drop-down text, so round-tripping it through the combo box
         // turns it into OptionsListDropDown.
-        case AnswerSuggestionStyle.NoOptionsList:
+        case AnswerSuggestionStyle.None:
         default: {
             return ComponentManagerViewResources.TextVariable_AnswerSuggestionDropDown;
           }
@@ -1042,33 +1042,33 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
     private AnswerSuggestionStyle AnswerSuggestionStringToEnum(String item) {
       if (ComponentManagerViewResources.TextVariable_AnswerSuggestionDropDown == item) {
-        return AnswerSuggestionStyle.OptionsListDropDown;
+        return AnswerSuggestionStyle.Combobox;
       }
 
       if (ComponentManagerViewResources.TextVariable_AnswerSuggestionSingle == item) {
-        return AnswerSuggestionStyle.OptionsListSingleLine;
+        return AnswerSuggestionStyle.RadioButtons;
       }
 
       if (ComponentManagerViewResources.TextVariable_AnswerSuggestionMulti == item) {
-        return AnswerSuggestionStyle.OptionsListMultipleLines;
+        return AnswerSuggestionStyle.RadioButtonGrid;
       }
 
-      return AnswerSuggestionStyle.NoOptionsList;
+      return AnswerSuggestionStyle.None;
     }
 
     private String GetAnswerSuggestionStyleHelpTest(AnswerSuggestionStyle item) {
       String returnString = String.Empty;
       switch (item) {
-        case AnswerSuggestionStyle.OptionsListDropDown: {
+        case AnswerSuggestionStyle.Combobox: {
             return ComponentManagerViewResources.TextVariable_AnswerSuggestionStyleDropDown;
           }
-        case AnswerSuggestionStyle.OptionsListSingleLine: {
+        case AnswerSuggestionStyle.RadioButtons: {
             return ComponentManagerViewResources.TextVariable_AnswerSuggestionStyleSingle;
           }
-        case AnswerSuggestionStyle.OptionsListMultipleLines: {
+        case AnswerSuggestionStyle.RadioButtonGrid: {
             return ComponentManagerViewResources.TextVariable_AnswerSuggestionStyleMulti;
           }
-        case AnswerSuggestionStyle.NoOptionsList:
+        case AnswerSuggestionStyle.None:
         default: {
             return ComponentManagerViewResources.TextVariable_AnswerSuggestionStyleDropDown;
           }

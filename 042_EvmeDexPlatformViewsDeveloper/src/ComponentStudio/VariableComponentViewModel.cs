@@ -36,8 +36,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             AutoInterviewActions = new Dictionary<AutoInterviewAction, string>();
             AutoInterviewActions.Add(AutoInterviewAction.Default, BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("Default"));
-            AutoInterviewActions.Add(AutoInterviewAction.GrayOutIrrelevant, BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoGrayIrrelevant"));
-            AutoInterviewActions.Add(AutoInterviewAction.HideIrrelevant,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoHideIrrelevant"));
+            AutoInterviewActions.Add(AutoInterviewAction.Gray, BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoGrayIrrelevant"));
+            AutoInterviewActions.Add(AutoInterviewAction.Hide,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoHideIrrelevant"));
             AutoInterviewActions.Add(AutoInterviewAction.ShowIrrelevant,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("ShowIrrelevant"));
         }
 
