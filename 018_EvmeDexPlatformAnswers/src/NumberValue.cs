@@ -164,8 +164,8 @@ namespace EvmeDex.Platform.Answers
             }
             else
             {
-                // Scale override is requested whenever an explicit style string is given.
-                NumberFormatFlags numFmtFlags = NumberFormatFlags.K_OVERRIDE_SCALE;
+                // ExtractNumberFormat reports what the style string shows in these flags.
+                NumberFormatFlags numFmtFlags = 0;
                 Lang.ExtractNumberFormat(styleString, out szFormatString, ref numFmtFlags, pLangInfo, ref argGender);
             }
             string szStr;

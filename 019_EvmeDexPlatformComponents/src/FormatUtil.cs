@@ -703,7 +703,7 @@ namespace EvmeDex.Platform.Components {
 					L0 = 0;
 				}
 				if ((nff & NumberFormatFlags.NF_PERCENT) != 0) {
-					// The blank-if-zero flag here divides the sample by 100.
+					// A percent format multiplies by 100, so the sample is divided by 100 first.
 					pct /= 100;
 				}
 
