@@ -221,7 +221,7 @@ namespace EvmeDex.Platform.Components {
 		/// <param name="nameKind">
 		/// NameKind.CheckReservedWords: Checks that the name is not a reserved word.
 		/// </param>
-		static public bool IsValidName(string name, out string errMsg, NameKind nameKind = NameKind.Unknown) {
+		static public bool IsValidName(string name, out string errMsg, NameKind nameKind = NameKind.Component) {
 			return NameChecker.IsValidName(name, out errMsg, nameKind, false);
 		}
 
@@ -236,22 +236,22 @@ namespace EvmeDex.Platform.Components {
 				char.IsWhiteSpace(name[0]) ||
 				char.IsWhiteSpace(name[name.Length - 1]) ||
 				name.Length > 100) {
-				return NameChecker.IsValidName(name, out errMsg, NameKind.Unknown, false);
+				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, false);
 			}
 
-			if (compType < CompType.checkboxType
+			if (compType < CompType.lastVarType
 				|| compType == CompType.variableListType
 				|| compType == CompType.personalInfoType
 				|| compType == CompType.dataBaseType
 				|| compType == CompType.spanType
 				|| compType == CompType.fixedTableType) {
 				// These can share names with other things. Just make sure it's not a reserved word.
-				return NameChecker.IsValidName(name, out errMsg, NameKind.Unknown, false);
+				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, false);
 			}
 
-			if (compType < CompType.conditionType) {
+			if (compType < CompType.lastFormatType) {
 				// Make sure it's not a reserved word.
-				return NameChecker.IsValidName(name, out errMsg, NameKind.Unknown, true);
+				return NameChecker.IsValidName(name, out errMsg, NameKind.Component, true);
 			}
 
 			// Check for reserved characters.
@@ -272,7 +272,7 @@ namespace EvmeDex.Platform.Components {
 			if (CompType == CompType.compVarType || CompType == CompType.variableListType) {
 				IScriptComponent sc = (IScriptComponent)this;
 
-				NameKind nk = NameKind.ParameterVar;
+				NameKind nk = NameKind.Parameter;
 				int cLocalVars = sc.GetLocalVarsCount();
 				int cParams = sc.GetParamsCount();
 
@@ -296,7 +296,7 @@ namespace EvmeDex.Platform.Components {
 				}
 
 				// check locals are unique
-				nk = NameKind.LocalVar;
+				nk = NameKind.LocalVariable;
 				for (int p = 0; p < cLocalVars; ++p) {
 					string lv = sc.GetLocalVar(p).Name;
 
@@ -317,7 +317,7 @@ namespace EvmeDex.Platform.Components {
 				// checking for unique fields
 				IRecordComponent rec = (IRecordComponent)this;
 
-				NameKind nk = CompType == CompType.recordVarType ? NameKind.RecordField : NameKind.TableField;
+				NameKind nk = CompType == CompType.recordVarType ? NameKind.RecordField : NameKind.TableColumn;
 
 				int cFields = rec.FieldsCount;
 
@@ -344,7 +344,7 @@ namespace EvmeDex.Platform.Components {
 		[Browsable(false)]
 		virtual public ValType ValType {
 			get {
-				return ValType.vtUnknown;
+				return ValType.Undefined;
 			}
 		}
 
@@ -679,8 +679,8 @@ namespace EvmeDex.Platform.Components {
 		}
 
 		internal void AssignRefValue<TVal>(ref TVal val, TVal newVal, UndoStatus status) where TVal : IUndoable {
-			bool isCopy = (status & UndoStatus.Replaced) == UndoStatus.Replaced;
-			bool remove = (status & UndoStatus.Removed) == UndoStatus.Removed;
+			bool isCopy = (status & UndoStatus.IsUndoing) == UndoStatus.IsUndoing;
+			bool remove = (status & UndoStatus.ItemAdded) == UndoStatus.ItemAdded;
 			if (val != null) {
 				// Unhook old one.
 				if (remove) {
@@ -704,7 +704,7 @@ namespace EvmeDex.Platform.Components {
 
 		//	Used for value types - property and no collection change events - guaranteed to require a new value
 		//	can be any type, but use the object identifier
-		internal bool SetValue<TVal>(ref TVal val, TVal newVal, string propName, params String[] propNamesNotify) {
+		internal bool SetValue<TVal>(ref TVal val, TVal newVal, [System.Runtime.CompilerServices.CallerMemberName] string propName = null, params String[] propNamesNotify) {
 			if (val == null ? newVal != null : !val.Equals(newVal)) {
 				// store old value
 				StoreUndo<TVal>(this, propName, val, newVal);
@@ -843,8 +843,8 @@ namespace EvmeDex.Platform.Components {
 			return comp != null &&
 				(compType == CompType.lastType ||
 				 comp.CompType == compType ||
-				 (compType == CompType.lastVarType && comp.CompType < CompType.dialogType) ||
-				 (compType == CompType.lastFormatType && comp.CompType > CompType.dialogType && comp.CompType < CompType.lastFormatType));
+				 (compType == CompType.lastVarType && comp.CompType < CompType.lastVarType) ||
+				 (compType == CompType.lastFormatType && comp.CompType > CompType.lastVarType && comp.CompType < CompType.lastFormatType));
 		}
 
 		static public bool Match(Component comp, DialogItemType type) {
@@ -859,12 +859,12 @@ namespace EvmeDex.Platform.Components {
 
 		static public CompType ValTypeToCompType(ValType valType) {
 			switch (valType) {
-				case ValType.vtText: return CompType.textVarType;
-				case ValType.vtNumber: return CompType.numberVarType;
-				case ValType.vtDate: return CompType.dateVarType;
-				case ValType.vtBool: return CompType.trueFalseVarType;
-				case ValType.vtChoice: return CompType.multChoiceVarType;
-				case ValType.vtImage: return CompType.imageVarType;
+				case ValType.Text: return CompType.textVarType;
+				case ValType.Number: return CompType.numberVarType;
+				case ValType.Date: return CompType.dateVarType;
+				case ValType.TrueFalse: return CompType.trueFalseVarType;
+				case ValType.MultipleChoice: return CompType.multChoiceVarType;
+				case ValType.Image: return CompType.imageVarType;
 				default: return CompType.textVarType;
 			}
 		}

@@ -669,8 +669,8 @@ namespace EvmeDex.Platform.Components
             }
 
             UndoStatus status = GetUndoStatus();
-            bool isRollback = status.HasFlag(UndoStatus.ROLLBACK);
-            bool isUndoRedo = status.HasFlag(UndoStatus.UNDOREDO);
+            bool isRollback = false; // the undo handler reports no rollback state
+            bool isUndoRedo = status.HasFlag(UndoStatus.IsUndoing);
             if (!isRollback & isUndoRedo && comp.IsRemoved)
             {
                 comp.IsRemoved = false;
@@ -683,7 +683,7 @@ namespace EvmeDex.Platform.Components
             comp.ThrowIfReadOnly();
 
             if (undoable)
-                StoreUndo<string>(v => RemoveComponent(v), comp.Name, UndoStatus.UNDOREDO);
+                StoreUndo<string>(v => RemoveComponent(v), comp.Name, (int)ComponentUndoneKind.AddComponent);
 
             _components[comp.Name] = comp;
             comp.Owner = this;
@@ -781,7 +781,7 @@ namespace EvmeDex.Platform.Components
             return true;
         }
 
-        public bool SetBuiltInComponents(FileType tmplType = FileType.NONE)
+        public bool SetBuiltInComponents(FileType tmplType = FileType.UnknownFileType)
         {
             if (Count > 0)
                 return true;
@@ -917,12 +917,12 @@ namespace EvmeDex.Platform.Components
             return true;
         }
 
-        public void SetInitialTemplatePrefs(FileType tmplType = FileType.NONE)
+        public void SetInitialTemplatePrefs(FileType tmplType = FileType.UnknownFileType)
         {
             SetInitialTemplatePrefs(true, false, tmplType);
         }
 
-        public void SetInitialTemplatePrefs(bool bIsPro, bool bIsForClauseLib, FileType tmplType = FileType.NONE)
+        public void SetInitialTemplatePrefs(bool bIsPro, bool bIsForClauseLib, FileType tmplType = FileType.UnknownFileType)
         {
             if (FileVersion < COMPONENT_FILE_VERSION)
             {
@@ -942,7 +942,7 @@ namespace EvmeDex.Platform.Components
                     SetPrefBool("(GENERATE_DEFAULT_INTERVIEW)", Util.GetHDRegBool("Form", "Default Interview", false));
                 }
                 else
-                    if (tmplType == FileType.PRODUCT_INFO_TYPE || tmplType == FileType.PERSONAL_INFORMATION_EXTENSION_FILE_TYPE)
+                    if (tmplType == FileType.ComponentFile)
                 {
                     SetPrefBool("(GENERATE_DEFAULT_INTERVIEW)", false);
                     SetPrefBool("(USE_INTERVIEW_COMPUTATION)", true);
@@ -979,7 +979,7 @@ namespace EvmeDex.Platform.Components
             {
                 // Call storeundo before adding or removing anything from our subdata structures because the
                 // data needs to change in a specific ordering for Undo's to work
-                if (StoreUndo(v => AddComponent(v), retVal, UndoStatus.UNDOING).HasFlag(UndoStatus.REDOING))
+                if (StoreUndo(v => AddComponent(v), retVal, (int)ComponentUndoneKind.RemoveComponent).HasFlag(UndoStatus.IsUndoing))
                     retVal.IsRemoved = true;
 
                 _components.Remove(retVal.Name);
@@ -1414,7 +1414,7 @@ namespace EvmeDex.Platform.Components
 
         public static bool ShouldSaveEvmeDexVersionFeatures(SaveAsVersion compLibSaveAsVersion, SaveAsVersion saveAsVersionAtLeast)
         {
-            return (compLibSaveAsVersion == SaveAsVersion.DEFAULT || compLibSaveAsVersion >= saveAsVersionAtLeast);
+            return (compLibSaveAsVersion == SaveAsVersion.CURRENT || compLibSaveAsVersion >= saveAsVersionAtLeast);
         }
 
         public void GetComponentFileConversionErrorsAndWarnings(SaveAsVersion saveAsVersion, out string sErrors, out string sWarnings)
@@ -1422,9 +1422,9 @@ namespace EvmeDex.Platform.Components
             sErrors = string.Empty;
             sWarnings = string.Empty;
 
-            if (saveAsVersion != SaveAsVersion.DEFAULT)
+            if (saveAsVersion != SaveAsVersion.CURRENT)
             {
-                if (saveAsVersion < SaveAsVersion.HD6)
+                if (saveAsVersion < SaveAsVersion.EVMEDEX12)
                 {
                     if (ComponentCollection.HasSharedCmp(this))
                     {
@@ -1451,7 +1451,7 @@ namespace EvmeDex.Platform.Components
                 }
 
                 // script vars and script lists have parameters and local vars
-                if (saveAsVersion < SaveAsVersion.HD5)
+                if (saveAsVersion < SaveAsVersion.EVMEDEX11)
                 {
                     foreach (Component c in this)
                     {
@@ -1479,12 +1479,12 @@ namespace EvmeDex.Platform.Components
             // comp name character validation
             if (FileVersion > 0 && FileVersion < 11)
             {
-                if (saveAsVersion == SaveAsVersion.DEFAULT || saveAsVersion >= SaveAsVersion.HD5)
+                if (saveAsVersion == SaveAsVersion.CURRENT || saveAsVersion >= SaveAsVersion.EVMEDEX11)
                 {
                     foreach (Component c in this)
                     {
                         CompType compType = c.CompType;
-                        if (compType < CompType.P_MINUS_LIB || compType == CompType.variableListType ||
+                        if (compType < CompType.lastVarType || compType == CompType.variableListType ||
                             compType == CompType.personalInfoType || compType == CompType.dataBaseType ||
                             compType == CompType.spanType)
                         {
@@ -1922,7 +1922,7 @@ namespace EvmeDex.Platform.Components
 
             foreach (Component comp in this)
             {
-                if (comp.CompType <= CompType.P_MINUS_LIB)
+                if (comp.CompType <= CompType.lastVarType)
                     key += DoCheckSum(comp.Name);
             }
 

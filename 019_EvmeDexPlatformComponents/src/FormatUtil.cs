@@ -611,7 +611,7 @@ namespace EvmeDex.Platform.Components {
 			// All simple value kinds share one path; only multiple-choice values take a separate
 			// format object.
 			ValueFormat valFmt = new ValueFormat(format);
-			return val.Format(valFmt, langInfo, FORMPROC_SPECIFIC_TYPE.noun, null);
+			return val.Format(valFmt, langInfo, FORMPROC_SPECIFIC_TYPE.FST_TXT, null);
 		}
 
 		public static string FormatTextValue(TextValue val, string format, LangInfo langInfo) {
@@ -644,7 +644,7 @@ namespace EvmeDex.Platform.Components {
 				throw new ArgumentOutOfRangeException("langInfo");
 			}
 
-			return val.Format(mcValFmt, langInfo, FORMPROC_SPECIFIC_TYPE.noun, null);
+			return val.Format(mcValFmt, langInfo, FORMPROC_SPECIFIC_TYPE.FST_TXT, null);
 		}
 
 		#endregion Applying Value Formats
@@ -667,8 +667,8 @@ namespace EvmeDex.Platform.Components {
 
 			// Only Proper Case text gives a suggestion; it is shown as the example phrase written
 			// in that case.
-			if (char.IsLetter(selectedText[0]) && Util.GetCase(selectedText) == CaseType.proper) {
-				format = Util.ChangeCase("like this", CaseType.proper);
+			if (char.IsLetter(selectedText[0]) && Util.GetCase(selectedText) == CaseType.caseInitialUpper) {
+				format = Util.ChangeCase("like this", CaseType.caseInitialUpper);
 				return true;
 			}
 

@@ -820,7 +820,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       GetNextToken(true);
 
-      var cond = Expression(ValType.Boolean);
+      var cond = Expression(ValType.TrueFalse);
       if (cond != null)
       {
         if (EvalOn()) // currently evaluating
@@ -880,7 +880,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       SetEval((GetTopCondFlags() & PARSE_EVAL_OFF) == 0);
       GetNextToken(true);
 
-      var cond = Expression(ValType.Boolean);
+      var cond = Expression(ValType.TrueFalse);
       if (cond != null)
       {
         if (EvalOn())

@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		#region Fields
 
 		IComponentDescriptor _linkedDialogDescriptor;
-		CompMask _previousFormatCompMask = CompMask.None;
+		CompMask _previousFormatCompMask = CompMask.M_NULL_MASK;
 		bool _defaultFormatsChanging = false;
 		IEnumerable<FormatInfo> _defaultFormats;
 		ResourceEditorViewModel _resource;
@@ -36,8 +36,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             AutoInterviewActions = new Dictionary<AutoInterviewAction, string>();
             AutoInterviewActions.Add(AutoInterviewAction.Default, BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("Default"));
-            AutoInterviewActions.Add(AutoInterviewAction.GrayOutIrrelevant, BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoGrayIrrelevant"));
-            AutoInterviewActions.Add(AutoInterviewAction.HideIrrelevant,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoHideIrrelevant"));
+            AutoInterviewActions.Add(AutoInterviewAction.Gray, BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoGrayIrrelevant"));
+            AutoInterviewActions.Add(AutoInterviewAction.Hide,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoHideIrrelevant"));
             AutoInterviewActions.Add(AutoInterviewAction.ShowIrrelevant,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("ShowIrrelevant"));
         }
 
@@ -193,7 +193,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// </summary>
 		protected virtual CompMask GetVariableFormatCompMask()
 		{
-			return CompMask.None;
+			return CompMask.M_NULL_MASK;
 		}
 
 		IEnumerable<FormatInfo> GetDefaultFormats(CompMask mask)
