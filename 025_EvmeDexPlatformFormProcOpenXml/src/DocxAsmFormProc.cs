@@ -667,6 +667,41 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             return _coreFormProc.DeleteField12();
         }
 
+        public bool HideField()
+        {
+            string text;
+            GetFieldText(out text, true);
+            DeleteField();
+            return InsertHiddenField(text);
+        }
+
+        /// <summary>
+        /// Reads up to 4096 characters of text from the current position; 0 at the end.
+        /// </summary>
+        public int StripFile(out string buffer)
+        {
+            var sb = new System.Text.StringBuilder();
+            while (sb.Length < 4096)
+            {
+                char pc;
+                TEXT_CODE code = ReadNextCode(out pc);
+                if (code == TEXT_CODE.TEXT_CODE_EOF)
+                    break;
+                if (code == TEXT_CODE.TEXT_CODE_CHAR)
+                    sb.Append(pc);
+                else if (code == TEXT_CODE.TEXT_CODE_EOP)
+                    sb.Append('\n');
+                else if (code == TEXT_CODE.TEXT_CODE_BEGIN_FIELD)
+                    sb.Append('\u00AB');
+                else if (code == TEXT_CODE.TEXT_CODE_END_FIELD)
+                    sb.Append('\u00BB');
+            }
+            buffer = sb.ToString();
+            return buffer.Length;
+        }
+
+        public string GetFileName() => _altInsertFormProc != null ? _altInsertFormProc.GetFileName() : _coreFormProc?.FileName;
+
         public void Delete(IFormMarker at)
         {
             Delete(at, null);

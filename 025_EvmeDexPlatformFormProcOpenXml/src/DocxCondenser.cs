@@ -785,7 +785,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		#region Filter unused rsids
 		private bool HasRsids(OpenXmlElement node)
 		{
-			OpenXmlAttributes attribs = node.GetAttributes();
+			IList<OpenXmlAttribute> attribs = node.GetAttributes();
 			foreach (OpenXmlAttribute attrib in attribs)
 			{
 				// Matches any attribute whose local name begins with "rsid", ordinal and

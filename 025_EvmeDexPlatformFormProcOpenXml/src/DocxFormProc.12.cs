@@ -5,8 +5,6 @@ using EvmeDex.Platform.FormProc;
 using System.IO;
 using System.Drawing.Imaging;
 using EvmeDex.Platform.Utility;
-using PFieldType = EvmeDex.Platform.FormProc.FieldType;
-using PView = EvmeDex.Platform.FormProc.View;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml;

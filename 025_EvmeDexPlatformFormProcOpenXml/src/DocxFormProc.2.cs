@@ -1,7 +1,6 @@
 using CustomFilePropertiesPart = DocumentFormat.OpenXml.Packaging.CustomFilePropertiesPart;
 using OpenXmlRunPropertiesLanguage = DocumentFormat.OpenXml.Wordprocessing.Languages;
 
-using EvmeDex.Platform.FileIO;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +17,6 @@ using DCXVT = DocumentFormat.OpenXml.VariantTypes;
 using DCW = DocumentFormat.OpenXml.Wordprocessing;
 using DCWOP = DocumentFormat.OpenXml.Office2010.Word.DrawingGroup;
 using DCWP = DocumentFormat.OpenXml.Office2010.Word.DrawingCanvas;
-using DCWPN = DocumentFormat.OpenXml.Office2013.Word.PeopleNode;
 using EvmeDex.Platform.FormProc.OpenXml.MarkerLevels;
 
 namespace EvmeDex.Platform.FormProc.OpenXml

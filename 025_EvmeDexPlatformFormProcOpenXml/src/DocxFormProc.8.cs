@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Linq;
 
-using OpenXmlPowerTools;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Validation;

@@ -5,13 +5,8 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using System.Resources;
 using PT = DocumentFormat.OpenXml.Packaging;
-using StBld = EvmeDex.Platform.String.Bld;
 using EvmeDex.Platform.Logging;
-using Te = EvmeDex.Platform.Text;
 using Fex = EvmeDex.Platform.FormProc;
-using Cnst = EvmeDex.Platform.Constants;
-using Utilx = EvmeDex.Platform.Utility.Utilx;
-using Utili = EvmeDex.Platform.Utility.Utili;
 namespace EvmeDex.Platform.FormProc.OpenXml
 {
     public partial class DocxFormProc : DocxBaseFormProc, INotesBroker, IDisposable

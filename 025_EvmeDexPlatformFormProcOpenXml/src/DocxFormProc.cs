@@ -43,6 +43,8 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
     private long m_lastFootnoteId = 0;
 
+    internal string FileName => m_file?.FileName;
+
     #endregion Private member variables
 
     #region Constructors and Destructor
