@@ -11,5 +11,6 @@ namespace EvmeDex.Platform.FormProc
         BASED_ON_TEMPLATE_INTERVIEW_TRANSLATION,
         BASED_ON_TEMPLATE_ASSEMBLY,
         BASED_ON_TEMPLATE_SPELLCHECK,
+        Preview,
     }
 }

@@ -14,5 +14,9 @@ namespace EvmeDex.Platform.FormProc
         KEEP_FOOTER = 2,
         IMAGE_FILE = 4,
         IMAGE_VAR = 8,
+        startNewPage = 16,
+        startNewSection = 32,
+        insertIntoPicture = 64,
+        clearFormatting = 128,
     }
 }

@@ -229,14 +229,14 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 return _altInsertFormProc.ReadNextCode(out pc, forceFullCodeSet);
 
             if (_coreFormProc == null)
-                return TEXT_CODE.TEXT_CODE_NULL;
+                return TEXT_CODE.NONE;
 
             char pc2;
             // Any DOCX code not mapped below becomes TEXT_CODE_NULL, and pc is set only for
             // TEXT_CODE_CHAR, so other codes leave '\0'.
             TEXT_CODE tc = ConvertCode(_coreFormProc.ReadNextCode(out pc2));
 
-            if (tc == TEXT_CODE.TEXT_CODE_CHAR)
+            if (tc == TEXT_CODE.CODE)
                 pc = pc2;
 
             return tc;
@@ -265,12 +265,12 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 return _altInsertFormProc.ReadPrevCode(out pc);
 
             if (_coreFormProc == null)
-                return TEXT_CODE.TEXT_CODE_NULL;
+                return TEXT_CODE.NONE;
 
             char pc2;
             TEXT_CODE tc = ConvertCode(_coreFormProc.ReadPrevCode(out pc2));
 
-            if (tc == TEXT_CODE.TEXT_CODE_CHAR)
+            if (tc == TEXT_CODE.CODE)
                 pc = pc2;
 
             return tc;
@@ -299,12 +299,12 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 return _altInsertFormProc.PeekAtNextCode(out pc);
 
             if (_coreFormProc == null)
-                return TEXT_CODE.TEXT_CODE_NULL;
+                return TEXT_CODE.NONE;
 
             char pc2;
             TEXT_CODE tc = ConvertCode(_coreFormProc.PeekAtNextCode(out pc2));
 
-            if (tc == TEXT_CODE.TEXT_CODE_CHAR)
+            if (tc == TEXT_CODE.CODE)
                 pc = pc2;
 
             return tc;
@@ -333,7 +333,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
             // Without the other processor there is no backward peek; this always reports end of
             // file.
-            return TEXT_CODE.TEXT_CODE_EOF;
+            return TEXT_CODE._EOF;
         }
 
         /// <summary>
@@ -461,25 +461,19 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             DocxBaseFormProc.DocxCode docxCode = DocxBaseFormProc.DocxCode.EndOfFileCode;
             switch (code)
             {
-                case TEXT_CODE.TEXT_CODE_BEGIN_FIELD:
+                case TEXT_CODE._BF:
                     docxCode = DocxBaseFormProc.DocxCode.BeginHdFieldCode;
                     break;
-                case TEXT_CODE.TEXT_CODE_END_FIELD:
+                case TEXT_CODE._EF:
                     docxCode = DocxBaseFormProc.DocxCode.EndHdFieldCode;
                     break;
-                case TEXT_CODE.TEXT_CODE_EOP:
+                case TEXT_CODE._HRT:
                     docxCode = DocxBaseFormProc.DocxCode.ParagraphMarkCode;
                     break;
-                case TEXT_CODE.TEXT_CODE_NULL:
-                case TEXT_CODE.TEXT_CODE_EOF:
-                case TEXT_CODE.TEXT_CODE_EOL:
-                case TEXT_CODE.TEXT_CODE_REHIGHLIGHT:
-                case TEXT_CODE.TEXT_CODE_CHAR:
-                case TEXT_CODE.TEXT_CODE_COMMENT:
-                case TEXT_CODE.TEXT_CODE_DROP_CAP_CHAR:
-                case TEXT_CODE.TEXT_CODE_SAVE_SPAN_INFO:
-                case TEXT_CODE.TEXT_CODE_END_OF_ROW_TEXT:
-                case TEXT_CODE.TEXT_CODE_AUTO_FOOTNOTE_CHAR:
+                case TEXT_CODE.NONE:
+                case TEXT_CODE._EOF:
+                case TEXT_CODE._SRT:
+                case TEXT_CODE.CODE:
                 default:
                     return false;
             }
@@ -685,15 +679,15 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             {
                 char pc;
                 TEXT_CODE code = ReadNextCode(out pc);
-                if (code == TEXT_CODE.TEXT_CODE_EOF)
+                if (code == TEXT_CODE._EOF)
                     break;
-                if (code == TEXT_CODE.TEXT_CODE_CHAR)
+                if (code == TEXT_CODE.CODE)
                     sb.Append(pc);
-                else if (code == TEXT_CODE.TEXT_CODE_EOP)
+                else if (code == TEXT_CODE._HRT)
                     sb.Append('\n');
-                else if (code == TEXT_CODE.TEXT_CODE_BEGIN_FIELD)
+                else if (code == TEXT_CODE._BF)
                     sb.Append('\u00AB');
-                else if (code == TEXT_CODE.TEXT_CODE_END_FIELD)
+                else if (code == TEXT_CODE._EF)
                     sb.Append('\u00BB');
             }
             buffer = sb.ToString();
@@ -942,13 +936,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             DocxFormProc.InsertOptions insertOptions = DocxFormProc.InsertOptions.None;
             // Only the header, footer and image flags carry over to the DOCX options; other
             // INSERT_FILE_OPTIONS flags are dropped.
-            if (options.HasFlag(INSERT_FILE_OPTIONS.IFO_KEEP_HEADER))
+            if (options.HasFlag(INSERT_FILE_OPTIONS.KEEP_HEADER))
                 insertOptions |= DocxFormProc.InsertOptions.KeepHeader;
 
-            if (options.HasFlag(INSERT_FILE_OPTIONS.IFO_KEEP_FOOTER))
+            if (options.HasFlag(INSERT_FILE_OPTIONS.KEEP_FOOTER))
                 insertOptions |= DocxFormProc.InsertOptions.KeepFooter;
 
-            if (options.HasFlag(INSERT_FILE_OPTIONS.IFO_EXTRACT_IMAGE))
+            if (options.HasFlag(INSERT_FILE_OPTIONS.IMAGE_FILE))
                 insertOptions |= DocxFormProc.InsertOptions.ExtractImage;
 
             // The result fails either when the core reports failure or when it records an error
@@ -970,13 +964,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 return false;
 
             DocxFormProc.InsertOptions insertOptions = DocxFormProc.InsertOptions.None;
-            if (options.HasFlag(INSERT_FILE_OPTIONS.IFO_KEEP_HEADER))
+            if (options.HasFlag(INSERT_FILE_OPTIONS.KEEP_HEADER))
                 insertOptions |= DocxFormProc.InsertOptions.KeepHeader;
 
-            if (options.HasFlag(INSERT_FILE_OPTIONS.IFO_KEEP_FOOTER))
+            if (options.HasFlag(INSERT_FILE_OPTIONS.KEEP_FOOTER))
                 insertOptions |= DocxFormProc.InsertOptions.KeepFooter;
 
-            if (options.HasFlag(INSERT_FILE_OPTIONS.IFO_EXTRACT_IMAGE))
+            if (options.HasFlag(INSERT_FILE_OPTIONS.IMAGE_FILE))
                 insertOptions |= DocxFormProc.InsertOptions.ExtractImage;
 
             // The core's return value is not used here; success is judged only by its error state.
@@ -1050,7 +1044,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             return true;
         }
 
-        public FORMPROC_CLASS GetClass() => FORMPROC_CLASS.FPC_DOCX;
+        public FORMPROC_CLASS GetClass() => FORMPROC_CLASS.FC_TEXT;
 
         public bool Reset()
         {
@@ -1230,13 +1224,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 // The options saved at InsertFile time are used here, not options passed to the
                 // end call.
                 DocxFormProc.InsertOptions insertOptions = DocxFormProc.InsertOptions.None;
-                if (insertLevel._options.HasFlag(INSERT_FILE_OPTIONS.IFO_KEEP_HEADER))
+                if (insertLevel._options.HasFlag(INSERT_FILE_OPTIONS.KEEP_HEADER))
                     insertOptions |= DocxFormProc.InsertOptions.KeepHeader;
 
-                if (insertLevel._options.HasFlag(INSERT_FILE_OPTIONS.IFO_KEEP_FOOTER))
+                if (insertLevel._options.HasFlag(INSERT_FILE_OPTIONS.KEEP_FOOTER))
                     insertOptions |= DocxFormProc.InsertOptions.KeepFooter;
 
-                if (insertLevel._options.HasFlag(INSERT_FILE_OPTIONS.IFO_EXTRACT_IMAGE))
+                if (insertLevel._options.HasFlag(INSERT_FILE_OPTIONS.IMAGE_FILE))
                     insertOptions |= DocxFormProc.InsertOptions.ExtractImage;
 
                 // The final paragraph mark of the inserted file is dropped before the merge when
@@ -1430,34 +1424,22 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             DocxBaseFormProc.DocxCode docxCode = DocxBaseFormProc.DocxCode.EndOfFileCode;
             switch (code)
             {
-                case TEXT_CODE.TEXT_CODE_BEGIN_FIELD:
+                case TEXT_CODE._BF:
                     docxCode = DocxBaseFormProc.DocxCode.BeginHdFieldCode;
                     break;
-                case TEXT_CODE.TEXT_CODE_END_FIELD:
+                case TEXT_CODE._EF:
                     docxCode = DocxBaseFormProc.DocxCode.EndHdFieldCode;
                     break;
-                case TEXT_CODE.TEXT_CODE_EOP:
+                case TEXT_CODE._HRT:
                     docxCode = DocxBaseFormProc.DocxCode.ParagraphMarkCode;
                     break;
-                case TEXT_CODE.TEXT_CODE_NULL:
+                case TEXT_CODE.NONE:
                     break;
-                case TEXT_CODE.TEXT_CODE_EOF:
+                case TEXT_CODE._EOF:
                     break;
-                case TEXT_CODE.TEXT_CODE_EOL:
+                case TEXT_CODE._SRT:
                     break;
-                case TEXT_CODE.TEXT_CODE_REHIGHLIGHT:
-                    break;
-                case TEXT_CODE.TEXT_CODE_CHAR:
-                    break;
-                case TEXT_CODE.TEXT_CODE_COMMENT:
-                    break;
-                case TEXT_CODE.TEXT_CODE_DROP_CAP_CHAR:
-                    break;
-                case TEXT_CODE.TEXT_CODE_SAVE_SPAN_INFO:
-                    break;
-                case TEXT_CODE.TEXT_CODE_END_OF_ROW_TEXT:
-                    break;
-                case TEXT_CODE.TEXT_CODE_AUTO_FOOTNOTE_CHAR:
+                case TEXT_CODE.CODE:
                     break;
             }
 
@@ -1472,20 +1454,20 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             switch (code)
             {
                 case DocxBaseFormProc.DocxCode.TextCharCode:
-                    return TEXT_CODE.TEXT_CODE_CHAR;
+                    return TEXT_CODE.CODE;
                 case DocxBaseFormProc.DocxCode.BeginHdFieldCode:
-                    return TEXT_CODE.TEXT_CODE_BEGIN_FIELD;
+                    return TEXT_CODE._BF;
                 case DocxBaseFormProc.DocxCode.EndHdFieldCode:
-                    return TEXT_CODE.TEXT_CODE_END_FIELD;
+                    return TEXT_CODE._EF;
                 case DocxBaseFormProc.DocxCode.EndOfFileCode:
-                    return TEXT_CODE.TEXT_CODE_EOF;
+                    return TEXT_CODE._EOF;
                 case DocxBaseFormProc.DocxCode.ParagraphMarkCode:
-                    return TEXT_CODE.TEXT_CODE_EOP;
+                    return TEXT_CODE._HRT;
                 default:
                     break;
             }
 
-            return TEXT_CODE.TEXT_CODE_NULL;
+            return TEXT_CODE.NONE;
         }
 
         #endregion

@@ -83,7 +83,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				// Parts registered through AddPartToSave must be written and the package flushed
 				// before WriteTo, or the saved file would miss the changes.
 				SaveAllParts();
-				Doc.Package.Flush();
+				Doc.Save();
 				return m_file.WriteTo(fileName);
 			}
 			catch(Exception ex)

@@ -102,7 +102,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			m_mkrRepository.UpdateMarkerPos(m_curPos);
 
 			_lastFormattedRun = null;
-			_nativeProps = CharProp.PROP_NONE;
+			_nativeProps = 0;
 			_nativeUnderline = null;
 
 			_drawingElementIds = null;
@@ -156,7 +156,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				{
 					SaveAllParts();
 
-					Doc.Package.Flush();
+					Doc.Save();
 
 					using (var outputfileStream = new FileStream(fileName, FileMode.Create))
 					{
@@ -324,7 +324,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				_boundingNode = mkr.TopLevel.GetBoundingNode()
 			};
 
-			if (pl != null && pl.IsForcedCharPropOn(CharProp.PROP_LEADING_CAPS))
+			if (pl != null && pl.IsForcedCharPropOn(CharProp.CP_LCAPS))
 				fi._processText = new Action<DocxFormProcMkr, int>(ProcessLeadingCaps);
 
 			return FindNext12FieldOrDestBoundary(mkr, bAtField , fi, out boundaryType);
@@ -386,7 +386,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				};
 
 				TextMarkerLevel pl = m_curPos.TopLevel as TextMarkerLevel;
-				if (pl != null && pl.IsForcedCharPropOn(CharProp.PROP_LEADING_CAPS))
+				if (pl != null && pl.IsForcedCharPropOn(CharProp.CP_LCAPS))
 					fi._processText = new Action<DocxFormProcMkr, int>(ProcessLeadingCaps);
 				else
 					fi._processText = null;
@@ -1025,7 +1025,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			{
 				OpenXmlPart parent = m_curPos.TopLevel.Part;
 				// Load image
-				var imagePart = parent.AddNewPart<ImagePart>("image/jpeg");
+				var imagePart = parent.AddNewPart<ImagePart>("image/jpeg", null);
 				using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
 					imagePart.FeedData(stream);
@@ -1680,20 +1680,20 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		{
 			switch (prop)
 			{
-				case CharProp.PROP_SMALL_CAPS:
+				case CharProp.CP_CAPS:
 					return IsRunCharBoolPropOn(run, "caps");
-				case CharProp.PROP_BOLD:
+				case CharProp.CP_BOLD:
 					return IsRunCharBoolPropOn(run, "b");
-				case CharProp.PROP_HIDDEN:
+				case CharProp.CP_HIDDEN:
 					return IsRunCharBoolPropOn(run, "vanish");
-				case CharProp.PROP_ITALIC:
+				case CharProp.CP_ITALICS:
 					return IsRunCharBoolPropOn(run, "i");
-				case CharProp.PROP_SMALL_CAPS_2:
+				case CharProp.CP_SMALL_CAPS:
 					return IsRunCharBoolPropOn(run, "smallCaps");
-				case CharProp.PROP_UNDERLINED:
+				case CharProp.CP_UNDERLINE:
 					Underline ul = GetUnderlineProp(run);
 					return IsUnderlineOn(ul);
-				case CharProp.PROP_STRIKEOUT:
+				case CharProp.CP_STRIKE:
 					return IsRunCharBoolPropOn(run, "strike");
 				default:
 					return false;
@@ -1709,7 +1709,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		/// </summary>
 		internal void ImplementCharProp(CharProp prop, TextMarkerLevel txtLvl)
 		{
-			if (prop == CharProp.PROP_LEADING_CAPS || prop == CharProp.PROP_LEAD_SPACE)
+			if (prop == CharProp.CP_LCAPS || prop == CharProp.CP_TCAPS)
 				return;
 
 			OpenXmlElement node = txtLvl.Node;
@@ -2119,11 +2119,11 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		/// </summary>
 		internal void ProcessCharPropChange(Run run, CharProp prop, TextMarkerLevel txtLvl)
 		{
-			if (prop == CharProp.PROP_LEADING_CAPS || prop == CharProp.PROP_LEAD_SPACE)
+			if (prop == CharProp.CP_LCAPS || prop == CharProp.CP_TCAPS)
 				return;
 
 			bool forced = txtLvl.IsForcedCharPropOn(prop);
-			if (prop == CharProp.PROP_UNDERLINED)
+			if (prop == CharProp.CP_UNDERLINE)
 			{
 				Underline ul = GetUnderlineProp(run);
 				bool bIsNative = IsUnderlineOn(ul);
@@ -2204,50 +2204,50 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			}
 			switch (prop)
 			{
-				case CharProp.PROP_SMALL_CAPS:
+				case CharProp.CP_CAPS:
 					if (runProps.Caps == null && bOn)
 						runProps.Caps = new Caps();
 					if (runProps.Caps != null)
 						runProps.Caps.Val = bOn;
 					break;
-				case CharProp.PROP_BOLD:
+				case CharProp.CP_BOLD:
 					if (runProps.Bold == null && bOn)
 						runProps.Bold = new Bold();
 					if (runProps.Bold != null)
 						runProps.Bold.Val = bOn;
 					break;
-				case CharProp.PROP_HIDDEN:
+				case CharProp.CP_HIDDEN:
 					if (runProps.Vanish == null && bOn)
 						runProps.Vanish = new Vanish();
 					if (runProps.Vanish != null)
 						runProps.Vanish.Val = bOn;
 					break;
-				case CharProp.PROP_ITALIC:
+				case CharProp.CP_ITALICS:
 					if (runProps.Italic == null && bOn)
 						runProps.Italic = new Italic();
 					if (runProps.Italic != null)
 						runProps.Italic.Val = bOn;
 					break;
-				case CharProp.PROP_SMALL_CAPS_2:
+				case CharProp.CP_SMALL_CAPS:
 					if (runProps.SmallCaps == null && bOn)
 						runProps.SmallCaps = new SmallCaps();
 					if (runProps.SmallCaps != null)
 						runProps.SmallCaps.Val = bOn;
 					break;
-				case CharProp.PROP_UNDERLINED:
+				case CharProp.CP_UNDERLINE:
 					if (runProps.Underline == null && bOn)
 						runProps.Underline = new Underline();
 					if (runProps.Underline != null)
 						runProps.Underline.Val = bOn ? UnderlineValues.Single : UnderlineValues.None;
 					break;
-				case CharProp.PROP_STRIKEOUT:
+				case CharProp.CP_STRIKE:
 					if (runProps.Strike == null && bOn)
 						runProps.Strike = new Strike();
 					if (runProps.Strike != null)
 						runProps.Strike.Val = bOn;
 					break;
-				case CharProp.PROP_LEADING_CAPS:
-				case CharProp.PROP_LEAD_SPACE:
+				case CharProp.CP_LCAPS:
+				case CharProp.CP_TCAPS:
 				default:
 					break;
 			}
@@ -2260,20 +2260,20 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		/// </summary>
 		internal void ReadNativeCharPropsFromRun(Run run)
 		{
-			_nativeProps = CharProp.PROP_NONE;
-			if (IsRunCharPropOn(run, CharProp.PROP_SMALL_CAPS))
-				_nativeProps |= CharProp.PROP_SMALL_CAPS;
-			if (IsRunCharPropOn(run, CharProp.PROP_BOLD))
-				_nativeProps |= CharProp.PROP_BOLD;
-			if (IsRunCharPropOn(run, CharProp.PROP_HIDDEN))
-				_nativeProps |= CharProp.PROP_HIDDEN;
-			if (IsRunCharPropOn(run, CharProp.PROP_ITALIC))
-				_nativeProps |= CharProp.PROP_ITALIC;
-			if (IsRunCharPropOn(run, CharProp.PROP_SMALL_CAPS_2))
-				_nativeProps |= CharProp.PROP_SMALL_CAPS_2;
+			_nativeProps = 0;
+			if (IsRunCharPropOn(run, CharProp.CP_CAPS))
+				_nativeProps |= CharProp.CP_CAPS;
+			if (IsRunCharPropOn(run, CharProp.CP_BOLD))
+				_nativeProps |= CharProp.CP_BOLD;
+			if (IsRunCharPropOn(run, CharProp.CP_HIDDEN))
+				_nativeProps |= CharProp.CP_HIDDEN;
+			if (IsRunCharPropOn(run, CharProp.CP_ITALICS))
+				_nativeProps |= CharProp.CP_ITALICS;
+			if (IsRunCharPropOn(run, CharProp.CP_SMALL_CAPS))
+				_nativeProps |= CharProp.CP_SMALL_CAPS;
 			_nativeUnderline = GetUnderlineProp(run);
-			if (IsRunCharPropOn(run, CharProp.PROP_STRIKEOUT))
-				_nativeProps |= CharProp.PROP_STRIKEOUT;
+			if (IsRunCharPropOn(run, CharProp.CP_STRIKE))
+				_nativeProps |= CharProp.CP_STRIKE;
 			_nativeSize = GetRunFontSize(run);
 
 			_nativeUnderline = GetUnderlineProp(run);
@@ -2293,41 +2293,41 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			bool bNative, bRun;
 
 			// If native property does not agree with run property then correct it
-			bNative = IsRunCharPropOn(run, CharProp.PROP_SMALL_CAPS);
-			bRun = ((props & CharProp.PROP_SMALL_CAPS) == CharProp.PROP_SMALL_CAPS);
+			bNative = IsRunCharPropOn(run, CharProp.CP_CAPS);
+			bRun = ((props & CharProp.CP_CAPS) == CharProp.CP_CAPS);
 			if (bNative != bRun)
 			{
-				SetRunCharProp(run, CharProp.PROP_SMALL_CAPS, bRun);
+				SetRunCharProp(run, CharProp.CP_CAPS, bRun);
 			}
-			CharProp props2 = props & (~CharProp.PROP_SMALL_CAPS);
-			bNative = IsRunCharPropOn(run, CharProp.PROP_BOLD);
-			bRun = ((props2 & CharProp.PROP_BOLD) == CharProp.PROP_BOLD);
+			CharProp props2 = props & (~CharProp.CP_CAPS);
+			bNative = IsRunCharPropOn(run, CharProp.CP_BOLD);
+			bRun = ((props2 & CharProp.CP_BOLD) == CharProp.CP_BOLD);
 			if (bNative != bRun)
 			{
-				SetRunCharProp(run, CharProp.PROP_BOLD, bRun);
+				SetRunCharProp(run, CharProp.CP_BOLD, bRun);
 			}
-			CharProp props3 = props2 & (~CharProp.PROP_BOLD);
-			bNative = IsRunCharPropOn(run, CharProp.PROP_HIDDEN);
-			bRun = ((props3 & CharProp.PROP_HIDDEN) == CharProp.PROP_HIDDEN);
+			CharProp props3 = props2 & (~CharProp.CP_BOLD);
+			bNative = IsRunCharPropOn(run, CharProp.CP_HIDDEN);
+			bRun = ((props3 & CharProp.CP_HIDDEN) == CharProp.CP_HIDDEN);
 			if (bNative != bRun)
 			{
-				SetRunCharProp(run, CharProp.PROP_HIDDEN, bRun);
+				SetRunCharProp(run, CharProp.CP_HIDDEN, bRun);
 			}
-			CharProp props4 = props3 & (~CharProp.PROP_HIDDEN);
-			bNative = IsRunCharPropOn(run, CharProp.PROP_ITALIC);
-			bRun = ((props4 & CharProp.PROP_ITALIC) == CharProp.PROP_ITALIC);
+			CharProp props4 = props3 & (~CharProp.CP_HIDDEN);
+			bNative = IsRunCharPropOn(run, CharProp.CP_ITALICS);
+			bRun = ((props4 & CharProp.CP_ITALICS) == CharProp.CP_ITALICS);
 			if (bNative != bRun)
 			{
-				SetRunCharProp(run, CharProp.PROP_ITALIC, bRun);
+				SetRunCharProp(run, CharProp.CP_ITALICS, bRun);
 			}
-			CharProp props5 = props4 & (~CharProp.PROP_ITALIC);
-			bNative = IsRunCharPropOn(run, CharProp.PROP_SMALL_CAPS_2);
-			bRun = ((props5 & CharProp.PROP_SMALL_CAPS_2) == CharProp.PROP_SMALL_CAPS_2);
+			CharProp props5 = props4 & (~CharProp.CP_ITALICS);
+			bNative = IsRunCharPropOn(run, CharProp.CP_SMALL_CAPS);
+			bRun = ((props5 & CharProp.CP_SMALL_CAPS) == CharProp.CP_SMALL_CAPS);
 			if (bNative != bRun)
 			{
-				SetRunCharProp(run, CharProp.PROP_SMALL_CAPS_2, bRun);
+				SetRunCharProp(run, CharProp.CP_SMALL_CAPS, bRun);
 			}
-			CharProp props6 = props5 & (~CharProp.PROP_SMALL_CAPS_2);
+			CharProp props6 = props5 & (~CharProp.CP_SMALL_CAPS);
 			Underline ul = GetUnderlineProp(run);
 			bNative = IsUnderlineOn(ul);
 			bRun = IsUnderlineOn(_nativeUnderline);
@@ -2338,12 +2338,12 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				else
 					SetRunUnderline(run, (Underline)_nativeUnderline.CloneNode(true));
 			}
-			CharProp props7 = props6 & (~CharProp.PROP_UNDERLINED);
-			bNative = IsRunCharPropOn(run, CharProp.PROP_STRIKEOUT);
-			bRun = ((props7 & CharProp.PROP_STRIKEOUT) == CharProp.PROP_STRIKEOUT);
+			CharProp props7 = props6 & (~CharProp.CP_UNDERLINE);
+			bNative = IsRunCharPropOn(run, CharProp.CP_STRIKE);
+			bRun = ((props7 & CharProp.CP_STRIKE) == CharProp.CP_STRIKE);
 			if (bNative != bRun)
 			{
-				SetRunCharProp(run, CharProp.PROP_STRIKEOUT, bRun);
+				SetRunCharProp(run, CharProp.CP_STRIKE, bRun);
 			}
 
 			// Set font size
@@ -2573,20 +2573,20 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
 		private void ProcessCharPropChanges(Run run, TextMarkerLevel txtLvl)
 		{
-			if (txtLvl.IsForcedCharPropSet(CharProp.PROP_SMALL_CAPS))
-				ProcessCharPropChange(run, CharProp.PROP_SMALL_CAPS, txtLvl);
-			if (txtLvl.IsForcedCharPropSet(CharProp.PROP_BOLD))
-				ProcessCharPropChange(run, CharProp.PROP_BOLD, txtLvl);
-			if (txtLvl.IsForcedCharPropSet(CharProp.PROP_HIDDEN))
-				ProcessCharPropChange(run, CharProp.PROP_HIDDEN, txtLvl);
-			if (txtLvl.IsForcedCharPropSet(CharProp.PROP_ITALIC))
-				ProcessCharPropChange(run, CharProp.PROP_ITALIC, txtLvl);
-			if (txtLvl.IsForcedCharPropSet(CharProp.PROP_SMALL_CAPS_2))
-				ProcessCharPropChange(run, CharProp.PROP_SMALL_CAPS_2, txtLvl);
-			if (txtLvl.IsForcedCharPropSet(CharProp.PROP_UNDERLINED))
-				ProcessCharPropChange(run, CharProp.PROP_UNDERLINED, txtLvl);
-			if (txtLvl.IsForcedCharPropSet(CharProp.PROP_STRIKEOUT))
-				ProcessCharPropChange(run, CharProp.PROP_STRIKEOUT, txtLvl);
+			if (txtLvl.IsForcedCharPropSet(CharProp.CP_CAPS))
+				ProcessCharPropChange(run, CharProp.CP_CAPS, txtLvl);
+			if (txtLvl.IsForcedCharPropSet(CharProp.CP_BOLD))
+				ProcessCharPropChange(run, CharProp.CP_BOLD, txtLvl);
+			if (txtLvl.IsForcedCharPropSet(CharProp.CP_HIDDEN))
+				ProcessCharPropChange(run, CharProp.CP_HIDDEN, txtLvl);
+			if (txtLvl.IsForcedCharPropSet(CharProp.CP_ITALICS))
+				ProcessCharPropChange(run, CharProp.CP_ITALICS, txtLvl);
+			if (txtLvl.IsForcedCharPropSet(CharProp.CP_SMALL_CAPS))
+				ProcessCharPropChange(run, CharProp.CP_SMALL_CAPS, txtLvl);
+			if (txtLvl.IsForcedCharPropSet(CharProp.CP_UNDERLINE))
+				ProcessCharPropChange(run, CharProp.CP_UNDERLINE, txtLvl);
+			if (txtLvl.IsForcedCharPropSet(CharProp.CP_STRIKE))
+				ProcessCharPropChange(run, CharProp.CP_STRIKE, txtLvl);
 
 			if (txtLvl.IsZoomSet())
 			{

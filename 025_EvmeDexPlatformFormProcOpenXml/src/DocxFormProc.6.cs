@@ -244,7 +244,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			
 			
 			//Now add all the font refs to the dest fonttablepart
-			Fonts dstFonts = Doc.MainDocumentPart.FontTablePart.Fonts;
+			DocumentFormat.OpenXml.Wordprocessing.Fonts dstFonts = Doc.MainDocumentPart.FontTablePart.Fonts;
 			foreach (KeyValuePair<string, Font> kvp in fontsToMerge)
 			{
 				//Append each Font to the dest fontTablePart

@@ -39,23 +39,23 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
             switch (prop)
             {
-                case CharProp.Caps:
+                case CharProp.CP_CAPS:
                     return (m_props._forcedCapsDepth++ == 0);
-                case CharProp.Bold:
+                case CharProp.CP_BOLD:
                     return (m_props._forcedBoldDepth++ == 0);
-                case CharProp.Hidden:
+                case CharProp.CP_HIDDEN:
                     return (m_props._forcedHiddenDepth++ == 0);
-                case CharProp.Italics:
+                case CharProp.CP_ITALICS:
                     return (m_props._forcedItalicsDepth++ == 0);
-                case CharProp.SmallCaps:
+                case CharProp.CP_SMALL_CAPS:
                     return (m_props._forcedSmallCapsDepth++ == 0);
-                case CharProp.Underline:
+                case CharProp.CP_UNDERLINE:
                     return (m_props._forcedUnderlineDepth++ == 0);
-                case CharProp.Strike:
+                case CharProp.CP_STRIKE:
                     return (m_props._forcedStrikeDepth++ == 0);
-                case CharProp.LeadingCaps:
+                case CharProp.CP_LCAPS:
                     return (m_props._forcedLeadingCapsDepth++ == 0);
-                case CharProp.TitleCaps:
+                case CharProp.CP_TCAPS:
                     return (m_props._forcedTitleCapsDepth++ == 0);
             }
 
@@ -71,23 +71,23 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
             switch (prop)
             {
-                case CharProp.Caps:
+                case CharProp.CP_CAPS:
                     return (m_props._forcedCapsDepth > 0);
-                case CharProp.Bold:
+                case CharProp.CP_BOLD:
                     return (m_props._forcedBoldDepth > 0);
-                case CharProp.Hidden:
+                case CharProp.CP_HIDDEN:
                     return (m_props._forcedHiddenDepth > 0);
-                case CharProp.Italics:
+                case CharProp.CP_ITALICS:
                     return (m_props._forcedItalicsDepth > 0);
-                case CharProp.SmallCaps:
+                case CharProp.CP_SMALL_CAPS:
                     return (m_props._forcedSmallCapsDepth > 0);
-                case CharProp.Underline:
+                case CharProp.CP_UNDERLINE:
                     return (m_props._forcedUnderlineDepth > 0);
-                case CharProp.Strike:
+                case CharProp.CP_STRIKE:
                     return (m_props._forcedStrikeDepth > 0);
-                case CharProp.LeadingCaps:
+                case CharProp.CP_LCAPS:
                     return (m_props._forcedLeadingCapsDepth > 0);
-                case CharProp.TitleCaps:
+                case CharProp.CP_TCAPS:
                     return (m_props._forcedTitleCapsDepth > 0);
             }
 
@@ -104,23 +104,23 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
             switch (prop)
             {
-                case CharProp.Caps:
+                case CharProp.CP_CAPS:
                     return (--m_props._forcedCapsDepth == 0);
-                case CharProp.Bold:
+                case CharProp.CP_BOLD:
                     return (--m_props._forcedBoldDepth == 0);
-                case CharProp.Hidden:
+                case CharProp.CP_HIDDEN:
                     return (--m_props._forcedHiddenDepth == 0);
-                case CharProp.Italics:
+                case CharProp.CP_ITALICS:
                     return (--m_props._forcedItalicsDepth == 0);
-                case CharProp.SmallCaps:
+                case CharProp.CP_SMALL_CAPS:
                     return (--m_props._forcedSmallCapsDepth == 0);
-                case CharProp.Underline:
+                case CharProp.CP_UNDERLINE:
                     return (--m_props._forcedUnderlineDepth == 0);
-                case CharProp.Strike:
+                case CharProp.CP_STRIKE:
                     return (--m_props._forcedStrikeDepth == 0);
-                case CharProp.LeadingCaps:
+                case CharProp.CP_LCAPS:
                     return (--m_props._forcedLeadingCapsDepth == 0);
-                case CharProp.TitleCaps:
+                case CharProp.CP_TCAPS:
                     return (--m_props._forcedTitleCapsDepth == 0);
             }
 
