@@ -127,7 +127,7 @@ namespace EvmeDex.Platform.FormProc {
 		/// The adapter always reports the binary parameterized-template type, whatever file was
 		/// opened.
 		/// </summary>
-		public FileType FileType => FileType.FT_PTEMPLATE_BINARY;
+		public FileType FileType => FileType.AutomatorTemplate;
 		#endregion
 
 		#region PlainTextField

@@ -1125,24 +1125,23 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             DocxFormProc.FileType fileType;
             switch (type)
             {
-                case FileType.RTFML:
+                case FileType.RichTextTemplate:
+                case FileType.RichTextDocument:
                     fileType = DocxFormProc.FileType.Rtf;
                     break;
 
-                case FileType.TXTML:
+                case FileType.PlainTextTemplate:
+                case FileType.PlainTextDocument:
                     fileType = DocxFormProc.FileType.Txt;
                     break;
 
-                case FileType.IMAGEML:
-                case FileType.RTFMLStylesONLY:
-                case FileType.DOCX:
-                case FileType.DOCM:
+                case FileType.MSWordTemplateX:
+                case FileType.MSWordTemplateM:
+                case FileType.MSWordDocumentX:
+                case FileType.MSWordDocumentM:
                     fileType = DocxFormProc.FileType.WordprocessingML;
                     break;
 
-                case FileType.IMAGEML_BMP:
-                case FileType.IMAGEML_GIF:
-                case FileType.IMAGEML_JPG:
                 default:
                     fileType = DocxFormProc.FileType.Unknown;
                     break;
@@ -1376,7 +1375,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             return _coreFormProc.SetFieldText(text);
         }
 
-        public FORMPROC_SPECIFIC_TYPE GetSpecificType() => FORMPROC_SPECIFIC_TYPE.FPST_DOCX;
+        public FORMPROC_SPECIFIC_TYPE GetSpecificType() => FORMPROC_SPECIFIC_TYPE.FST_DOCX;
 
         public bool AtField()
         {

@@ -502,7 +502,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			return !ParaHasEntityContentAfter(endMkr, para);
         }
 
-		public EvmeDex.Platform.Utility.FileType FileType { get { return FileType.docx; } }
+		public EvmeDex.Platform.Utility.FileType FileType { get { return FileType.MSWordTemplateX; } }
 
 		internal override WordprocessingDocument Doc
 		{
