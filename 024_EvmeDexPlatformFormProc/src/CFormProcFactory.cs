@@ -176,7 +176,7 @@ namespace EvmeDex.Platform.FormProc {
 		/// to get the error number for the specific error.</returns>
 		public virtual ITextFormProc CreateTextFormProc(string szFilename, FormProcMode mode) {
 			// FT_UNKNOWN makes the three-argument overload work out the type from the file name.
-			return CreateTextFormProc(szFilename, mode, FileType.FT_UNKNOWN);
+			return CreateTextFormProc(szFilename, mode, FileType.UnknownFileType);
 		}
 
 		/// <summary>
@@ -195,14 +195,14 @@ namespace EvmeDex.Platform.FormProc {
 			string errMsg = null;
 			// An explicit file type overrides the extension. Only FT_UNKNOWN triggers detection
 			// from the name.
-			if (fileType == FileType.FT_UNKNOWN)
+			if (fileType == FileType.UnknownFileType)
 				fileType = Util.GetFileType(new HDFileName(szFilename));
 			switch (fileType) {
-				case FileType.FT_DOCX_DOCX:
+				case FileType.MSWordTemplateX:
 					fp = FormProcFactory.CreateDocXFormProc(szFilename, mode, true, out errMsg);
 					break;
-				case FileType.FT_ANSWER_RTF:
-				case FileType.FT_TEMPLATE_RTF:
+				case FileType.RichTextDocument:
+				case FileType.RichTextTemplate:
 					{
 						// The RTF answer and template types need the native factory. If it cannot
 						// load, fp stays null and errMsg carries the reason, which the check after
@@ -212,28 +212,27 @@ namespace EvmeDex.Platform.FormProc {
 							fp = nativeFpFactory.CreateTextFormProc(szFilename, mode, fileType);
 					}
 					break;
-				case FileType.FT_HTM_ANSWER:
-				case FileType.FT_TEXT:
+				case FileType.HtmlDocument:
+				case FileType.PlainTextDocument:
 					{
 						IFormProcFactory nativeFpFactory = GetNativeFormProcFactory(out errMsg);
 						if (nativeFpFactory != null)
 							fp = nativeFpFactory.CreateTextFormProc(szFilename, mode, fileType);
 					}
 					break;
-				case FileType.FT_TEMPLATE:
+				case FileType.PlainTextTemplate:
 					{
 						IFormProcFactory nativeFpFactory = GetNativeFormProcFactory(out errMsg);
 						if (nativeFpFactory != null)
 							fp = nativeFpFactory.CreateTextFormProc(szFilename, mode, fileType);
 					}
 					break;
-				case FileType.FT_MARKUP_TEXT_RESULT:
-				case FileType.FT_ANSWER:
+				case FileType.TextAnswerFile:
 					// These two types use the managed text processor directly. errMsg stays null
 					// on this path, so only the null and HasError checks apply.
 					fp = new CTxtFormProc(szFilename, mode);
 					break;
-				case FileType.FT_UNKNOWN:
+				case FileType.UnknownFileType:
 					// This is reached only when detection from the name also returns FT_UNKNOWN.
 					throw new FormProcFactoryException("Unknown file type.");
 				default:
@@ -312,7 +311,7 @@ namespace EvmeDex.Platform.FormProc {
 		/// to get the error number for the specific error.</returns>
 		public virtual IGraphicFormProc CreateGraphicFormProc(string szLogicalFilename,
 				string szPhysicalFilename, IHotFormsSession ps, FormProcMode mode) {
-			return CreateGraphicFormProc(szLogicalFilename, szPhysicalFilename, ps, mode, FileType.FT_UNKNOWN);
+			return CreateGraphicFormProc(szLogicalFilename, szPhysicalFilename, ps, mode, FileType.UnknownFileType);
 		}
 
 		/// <summary>
@@ -341,14 +340,14 @@ namespace EvmeDex.Platform.FormProc {
 				szPhysicalFilename = szLogicalFilename;
 			// The type is detected from the physical path, not the logical name, because that path
 			// is the file actually opened.
-			if (fileType == FileType.FT_UNKNOWN)
+			if (fileType == FileType.UnknownFileType)
 				fileType = Util.GetFileType(new HDFileName(szPhysicalFilename));
 			// No initializer is needed: the only case that does not throw assigns errMsg through
 			// the out parameter.
 			string errMsg;
 			switch (fileType) {
-				case FileType.FT_PTEMPLATE_BINARY:
-				case FileType.FT_IMAGE_TEMPLATE:
+				case FileType.AutomatorTemplate:
+				case FileType.AutomatorPdfTemplate:
 					{
 						IFormProcFactory nativeFpFactory = GetNativeFormProcFactory(out errMsg);
 						if (nativeFpFactory != null)
@@ -356,7 +355,7 @@ namespace EvmeDex.Platform.FormProc {
 								ps, mode, fileType);
 					}
 					break;
-				case FileType.FT_UNKNOWN:
+				case FileType.UnknownFileType:
 					throw new FormProcFactoryException("Unknown file type.");
 				default:
 					throw new FormProcFactoryException(
@@ -430,18 +429,18 @@ namespace EvmeDex.Platform.FormProc {
 			string errMsg = null;
 			// Only .templ and docx files produce a processor. Any other type returns null with no
 			// exception, and errMsg is not passed back.
-			if (eType == FileType.FT_TEMPLATE) {
+			if (eType == FileType.PlainTextTemplate) {
 				IFormProcFactory nativeFpFactory = GetNativeFormProcFactory(out errMsg);
 				if (nativeFpFactory != null)
 					fp = nativeFpFactory.CreateTplFormProc(szFileName);
-			} else if (eType == FileType.FT_DOCX_DOCX) {
+			} else if (eType == FileType.MSWordTemplateX) {
 				fp = FormProcFactory.CreateDocxDotCmdFormProc(szFileName, out errMsg);
 			}
 
 			if (fp != null) {
 				// Only the docx processor is initialized here, and only when creation reported no
 				// error. A native .templ processor is returned without this call.
-				if (!fp.HasError() && eType == FileType.FT_DOCX_DOCX)
+				if (!fp.HasError() && eType == FileType.MSWordTemplateX)
 					fp.Initialize();
 			}
 			return fp;
@@ -461,7 +460,7 @@ namespace EvmeDex.Platform.FormProc {
 		/// </summary>
 		/// <param name="szFilename">The file name (truncated if needed) of the file to open</param>
 		public virtual ITextFormProc CreateExtractedFieldFormProc(string szFilename) {
-			return CreateExtractedFieldFormProc(szFilename, FileType.FT_UNKNOWN);
+			return CreateExtractedFieldFormProc(szFilename, FileType.UnknownFileType);
 		}
 
 		/// <summary>

@@ -32,33 +32,28 @@ namespace EvmeDex.Platform.FormProc {
 		public FormProcBase(FileType fileType) {
 			FileType = fileType;
 			switch (fileType) {
-				case FileType.FTYPE_TEXT:
+				case FileType.PlainTextTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FPST_DOTCMD;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_DOT;
 					break;
-				case FileType.FTYPE_RTF:
-				case FileType.FTYPE_RTF_SCRIPTED:
+				case FileType.RichTextDocument:
+				case FileType.RichTextTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FPST_WORDPROCESSING;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_RTF;
 					break;
-				case FileType.FTYPE_HTML:
-				case FileType.FTYPE_HTML_SCRIPTED:
+				case FileType.HtmlDocument:
+				case FileType.HtmlTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FPST_HTML;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_HFT;
 					break;
-				case FileType.FTYPE_LOTUS:
+				case FileType.MSWordDocument:
+				case FileType.MSWordTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FPST_RESERVED;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_WML;
 					break;
-				case FileType.FTYPE_WORD:
-				case FileType.FTYPE_WORD_SCRIPTED:
-					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FPST_WORDPROCESSING__RESERVED;
-					break;
-				case FileType.FTYPE_JPEG:
-				case FileType.FTYPE_JFIF:
+				case FileType.JpgFile:
 					Class = FORMPROC_CLASS.FC_GRAPHIC;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FPST_GRAPHIC;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_EXT;
 					break;
 				default:
 					throw new Exception("unsupported file type");

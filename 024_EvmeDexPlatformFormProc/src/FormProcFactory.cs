@@ -54,12 +54,12 @@ namespace EvmeDex.Platform.FormProc
 		/// <returns>The form processor or null if unable to create the form processor (e.g. for
 		/// an unsupported validFileExt</returns>
 		public static ITextFormProc CreateTextFormProc(string fileName, FormProcMode mode,
-				out string errorMsg, FileType fileType = FileType.FT_UNKNOWN) {
-			if (fileType == FileType.FT_UNKNOWN)
+				out string errorMsg, FileType fileType = FileType.UnknownFileType) {
+			if (fileType == FileType.UnknownFileType)
 				fileType = Util.GetFileType(new HDFileName(fileName));
 			// Only docx is handled. Any other type, including FT_UNKNOWN after detection, returns
 			// null with a message instead of throwing.
-			if (fileType == FileType.FT_DOCX_DOCX) {
+			if (fileType == FileType.MSWordTemplateX) {
 				return CreateDocXFormProc(fileName, mode, true, out errorMsg);
 			} else {
 				errorMsg = string.Format("HD12 form processor doesn't support files of type {0} yet.", fileType);
@@ -95,7 +95,7 @@ namespace EvmeDex.Platform.FormProc
 			// The type is always detected from the extension here; no explicit type can be passed
 			// in.
 			FileType eFileType = Util.GetFileType(new HDFileName(fileName));
-			if (eFileType == FileType.FT_DOCX_DOCX)
+			if (eFileType == FileType.MSWordTemplateX)
 				return CreateDocxDotCmdFormProc(fileName, out errorMsg);
 			else {
 				errorMsg = string.Format("HD12 form processor doesn't support files of type {0} yet.", eFileType);
@@ -127,14 +127,11 @@ namespace EvmeDex.Platform.FormProc
 			errorMsg = string.Empty;
 			if (s_openXmlAssembly != null)
 				return s_openXmlAssembly;
-			// The file name is joined by string concatenation, not Path.Combine. The base
-			// directory must therefore already end with a separator.
-			string dllPath = HdDir.GetDirectory(EvmeDexDirectories.BasePath) + "EvmeDex.Platform.FormProc.OpenXml.dll";
 
 			errorMsg = string.Empty;
 			Assembly a = null;
 			try {
-				a = Assembly.LoadFrom(dllPath);
+				a = typeof(FormProcFactory).Assembly;
 				s_openXmlAssembly = a;
 			}
 			catch (Exception e) {

@@ -34,38 +34,37 @@ namespace EvmeDex.Platform.FormProc
 			// DOCX templates map to the template type.
 			switch (fileType)
 			{
-				case FileType.OOXML:
+				case FileType.MSWordDocumentX:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FP_DOCX;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_DOCX;
 					break;
 
-				case FileType.DOCX:
-				case FileType.DOCXTEMPLATE:
+				case FileType.MSWordTemplateX:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FP_DOCX_TEMPLATE;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_DOCX;
 					break;
 
-				case FileType.DOCM:
-				case FileType.DOCMTEMPLATE:
+				case FileType.MSWordDocumentM:
+				case FileType.MSWordTemplateM:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FP_DOCM_TEMPLATE;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_DOCX;
 					break;
 
-				case FileType.HTML_STANDARD:
+				case FileType.HtmlTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FP_HTML_STANDARD;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_HFT;
 					break;
 
-				case FileType.RTF:
-				case FileType.RTFTEMPLATE:
+				case FileType.RichTextDocument:
+				case FileType.RichTextTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FP_RTF;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_RTF;
 					break;
 
-				case FileType.GIF:
-				case FileType.JPG:
+				case FileType.GifFile:
+				case FileType.JpgFile:
 					Class = FORMPROC_CLASS.FC_GRAPHIC;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FP_GIF_JPG;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_EXT;
 					break;
 
 				default:
