@@ -844,13 +844,16 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		}
 
 		/// <summary>
-		/// Reads the next code; false at the end. ch is the character for text, '\r' for a
-		/// paragraph mark and '\0' for field boundaries.
+		/// Steps past the character under the marker and returns the one it then stands on;
+		/// false at the end. ch is '\r' for a paragraph mark and '\0' for field boundaries.
 		/// </summary>
 		protected bool ReadNextChar(ref DocxFormProcMkr mkr, out char ch)
 		{
 			bool inField;
-			DocxCode code = FindNextCode(ref mkr, out ch, out inField);
+			ch = '\0';
+			if (FindNextCode(ref mkr, out ch, out inField) == DocxCode.EndOfFileCode)
+				return false;
+			DocxCode code = GetCurCode(mkr, out ch, out inField);
 			if (code == DocxCode.ParagraphMarkCode)
 				ch = '\r';
 			return code != DocxCode.EndOfFileCode;
@@ -1019,9 +1022,9 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		}
 
 		/// <summary>
-		/// Finds the next chevron-delimited field. A field leaves the marker just after its '«';
-		/// a doubled '«' (when asked for) leaves it before the pair and sets _foundEscapedChevron.
-		/// With _skipCurChevron a '«' right at the marker is passed over.
+		/// Finds the next chevron-delimited field and leaves the marker on its '«'. A doubled '«'
+		/// (when asked for) leaves it on the first of the pair and sets _foundEscapedChevron.
+		/// With _skipCurChevron a '«' under the marker is passed over.
 		/// </summary>
 		protected bool FindNextField11(DocxFormProcMkr mkr, ref FindFieldInfo fi)
 		{
@@ -1076,16 +1079,29 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				{
 					if (fi._findEscapedChevrons)
 					{
-						mkr.Duplicate(before);
+						BackUpOneChar(mkr, before);
 						fi._foundEscapedChevron = true;
 						return true;
 					}
 					FindNextCode(ref mkr, out next, out nextInField);
 					continue;
 				}
+				BackUpOneChar(mkr, before);
 				fi._boundaryType = BoundaryType.FieldBoundary;
 				return true;
 			}
+		}
+
+		/// <summary>
+		/// Puts the marker back on the character it has just read, in that character's text.
+		/// </summary>
+		private static void BackUpOneChar(DocxFormProcMkr mkr, DocxFormProcMkr before)
+		{
+			TextMarkerLevel tl = mkr.TopLevel as TextMarkerLevel;
+			if (tl != null && tl.Node is Text && !tl.AtNodeStart && tl.TxtOffset > 0)
+				tl.SetTxtOffset(tl.NodeTxtOffset, tl.TxtOffset - 1, true);
+			else
+				mkr.Duplicate(before);
 		}
 
 		/// <summary>
@@ -1095,8 +1111,6 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		{
 			FindFieldInfo fi = new FindFieldInfo { _skipCurChevron = bAtField, _findBoundaries = true, _boundingNode = node };
 			DocxFormProcMkr tmp = new DocxFormProcMkr(mkr);
-			if (bAtField)
-				MoveToFieldEnd11(tmp);
 			if (FindNextField11(tmp, ref fi) && fi._boundaryType == BoundaryType.FieldBoundary)
 			{
 				mkr.Duplicate(tmp);
@@ -1111,10 +1125,8 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			{
 				if (Doc == null)
 					return false;
-				FindFieldInfo fi = new FindFieldInfo { _findEscapedChevrons = false };
+				FindFieldInfo fi = new FindFieldInfo { _skipCurChevron = m_bAtField };
 				DocxFormProcMkr tmp = new DocxFormProcMkr(m_curPos);
-				if (m_bAtField)
-					MoveToFieldEnd11(tmp);
 				m_bAtField = FindNextField11(tmp, ref fi) && fi._boundaryType == BoundaryType.FieldBoundary;
 				if (m_bAtField)
 					m_curPos.Duplicate(tmp);
@@ -1129,7 +1141,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		}
 
 		/// <summary>
-		/// The text from the marker (just after '«') up to the closing '»'.
+		/// The text between the '«' under the marker and the closing '»'.
 		/// </summary>
 		public bool GetFieldText11(out string txt)
 		{
@@ -1137,14 +1149,18 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			DocxFormProcMkr tmp = new DocxFormProcMkr(m_curPos);
 			StringBuilder sb = new StringBuilder();
 			char ch;
-			while (ReadNextChar(ref tmp, out ch))
+			bool inField;
+			if (GetCurCode(tmp, out ch, out inField) == DocxCode.TextCharCode && ch == '\u00AB')
+				FindNextCode(ref tmp, out ch, out inField);
+			DocxCode code;
+			while ((code = FindNextCode(ref tmp, out ch, out inField)) != DocxCode.EndOfFileCode)
 			{
-				if (ch == '\u00BB')
+				if (code == DocxCode.TextCharCode && ch == '\u00BB')
 				{
 					txt = sb.ToString();
 					return true;
 				}
-				sb.Append(ch);
+				sb.Append(code == DocxCode.ParagraphMarkCode ? '\r' : ch);
 			}
 			SetError("The field has no closing chevron.");
 			return false;
@@ -1156,8 +1172,10 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		protected bool MoveToFieldEnd11(DocxFormProcMkr mkr)
 		{
 			char ch;
-			while (ReadNextChar(ref mkr, out ch))
-				if (ch == '\u00BB')
+			bool inField;
+			DocxCode code;
+			while ((code = FindNextCode(ref mkr, out ch, out inField)) != DocxCode.EndOfFileCode)
+				if (code == DocxCode.TextCharCode && ch == '\u00BB')
 					return true;
 			return false;
 		}
@@ -1171,16 +1189,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		}
 
 		/// <summary>
-		/// Deletes the chevron field the marker is in, from its '«' through its '»'.
+		/// Deletes the chevron field under the marker, from its '«' through its '»'.
 		/// </summary>
 		public bool DeleteField11()
 		{
 			try
 			{
 				DocxFormProcMkr start = new DocxFormProcMkr(m_curPos);
-				char ch;
-				if (FindPrevCode(ref start, out ch) != DocxCode.TextCharCode || ch != '\u00AB')
-					start = new DocxFormProcMkr(m_curPos);
 				DocxFormProcMkr end = new DocxFormProcMkr(m_curPos);
 				if (!MoveToFieldEnd11(end))
 				{
