@@ -1983,6 +1983,8 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				if (!m_fieldPlaceholders.ContainsKey(name))
 					AllocEvmeDexField(sdt.InnerText, name);
 			}
+			foreach (Paragraph para in part.RootElement.Descendants<Paragraph>().ToList())
+				JoinSplitChevronFields(para);
 			foreach (Text t in part.RootElement.Descendants<Text>().ToList())
 			{
 				Run run = t.Parent as Run;
@@ -2019,6 +2021,46 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 						before.Remove();
 					cur = afterText;
 				}
+			}
+		}
+
+		/// <summary>
+		/// Word often splits a «field» over several runs; the whole field is moved into the
+		/// text element where it starts, so it can be turned into one field element.
+		/// </summary>
+		private static void JoinSplitChevronFields(Paragraph para)
+		{
+			List<Text> texts = para.Descendants<Text>().Where(x => x.Parent is Run && GetParaNode(x) == para && !x.Ancestors<SdtElement>().Any(IsHDField)).ToList();
+			for (int i = 0; i < texts.Count; i++)
+			{
+				string s = texts[i].Text;
+				int b = s.LastIndexOf('\u00AB');
+				if (b < 0 || s.IndexOf('\u00BB', b) >= 0 || (b > 0 && s[b - 1] == '\u00AB'))
+					continue;
+				// Look for the closing chevron in the following text elements.
+				StringBuilder field = new StringBuilder(s.Substring(b));
+				int j = i + 1;
+				int e = -1;
+				for (; j < texts.Count; j++)
+				{
+					e = texts[j].Text.IndexOf('\u00BB');
+					if (e >= 0 || texts[j].Text.IndexOf('\u00AB') >= 0)
+						break;
+					field.Append(texts[j].Text);
+				}
+				if (j >= texts.Count || e < 0)
+					continue;
+				int o = texts[j].Text.IndexOf('\u00AB');
+				if (o >= 0 && o < e)
+					continue;
+				field.Append(texts[j].Text.Substring(0, e + 1));
+				texts[i].Text = s.Substring(0, b) + field.ToString();
+				texts[i].Space = SpaceProcessingModeValues.Preserve;
+				for (int k = i + 1; k < j; k++)
+					texts[k].Text = "";
+				texts[j].Text = texts[j].Text.Substring(e + 1);
+				texts[j].Space = SpaceProcessingModeValues.Preserve;
+				i = j - 1;
 			}
 		}
 
