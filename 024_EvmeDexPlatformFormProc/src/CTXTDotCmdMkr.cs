@@ -8,7 +8,7 @@ namespace EvmeDex.Platform.FormProc
     {
         public int _ch;      //current character
         public int _chPrev;  //prev character
-        public int _size;    //char size offset for each step in + or - direction
+        public long _size;   //char size offset for each step in + or - direction
         private long _lPos;
         private CDotCmdCharProps _charProps;
 
