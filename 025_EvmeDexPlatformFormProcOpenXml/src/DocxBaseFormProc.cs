@@ -824,23 +824,28 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			while (tmp.LevelCount > 1)
 				tmp.PopLevel();
 			tmp.TopLevel.SetPosToStart();
+			// The answer is the last code that ends at or before the marker.
+			DocxCode lastCode = DocxCode.EndOfFileCode;
+			DocxFormProcMkr lastPrev = null;
 			while (true)
 			{
 				DocxFormProcMkr prev = new DocxFormProcMkr(tmp);
 				char c;
 				bool inField;
 				DocxCode code = FindNextCode(ref tmp, out c, out inField);
-				if (code == DocxCode.EndOfFileCode)
-					return DocxCode.EndOfFileCode;
-				if (DocxFormProcMkr.CompareTo(tmp, mkr) >= 0)
-				{
-					if (DocxFormProcMkr.CompareTo(prev, mkr) >= 0)
-						return DocxCode.EndOfFileCode;
-					mkr.Duplicate(prev);
-					ch = c;
-					return code;
-				}
+				if (code == DocxCode.EndOfFileCode || DocxFormProcMkr.CompareTo(tmp, mkr) > 0)
+					break;
+				lastCode = code;
+				lastPrev = prev;
+				ch = c;
 			}
+			if (lastPrev == null)
+			{
+				ch = '\0';
+				return DocxCode.EndOfFileCode;
+			}
+			mkr.Duplicate(lastPrev);
+			return lastCode;
 		}
 
 		/// <summary>
@@ -1671,6 +1676,18 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		{
 			try
 			{
+				// Without an end the range runs to the current position.
+				if (end == null)
+					end = m_curPos;
+				if (m_inContiguousDelMode && m_delStartMkr != null)
+				{
+					// The range is only recorded; it is deleted when the mode is switched off.
+					if (m_delStartMkr.AtEnd || DocxFormProcMkr.CompareTo(start, m_delStartMkr) < 0)
+						m_delStartMkr.Duplicate(DocxFormProcMkr.CompareTo(start, end) <= 0 ? start : end);
+					if (m_delEndMkr.AtEnd || DocxFormProcMkr.CompareTo(end, m_delEndMkr) > 0)
+						m_delEndMkr.Duplicate(DocxFormProcMkr.CompareTo(start, end) <= 0 ? end : start);
+					return true;
+				}
 				if (DocxFormProcMkr.CompareTo(start, end) > 0)
 				{
 					DocxFormProcMkr tmp = start;
