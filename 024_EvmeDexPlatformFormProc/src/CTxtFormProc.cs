@@ -626,7 +626,7 @@ namespace EvmeDex.Platform.FormProc
 
         public bool SaveAs(string szFilename)
         {
-            return SaveAs(szFilename, EvmeDex.Platform.Utility.FileType.UNKNOWN, null);
+            return SaveAs(szFilename, EvmeDex.Platform.Utility.FileType.UnknownFileType, null);
         }
 
         public bool SaveAs(string szFilename, EvmeDex.Platform.Utility.FileType fileType)

@@ -319,7 +319,7 @@ namespace EvmeDex.Platform.FormProc
         {
             get
 			{
-				return FileType.PT_PLAIN_TEXT;
+				return FileType.PlainTextTemplate;
 			}
         }
 

@@ -954,7 +954,7 @@ namespace EvmeDex.Platform.FormProc
 
         public override bool SaveAs(String szFilename)
 		{
-			return SaveAs(szFilename, FileType.PT_NONE, null);
+			return SaveAs(szFilename, FileType.UnknownFileType, null);
 		}
         public override bool SaveAs(String szFilename, FileType fileType)
         {

@@ -36,12 +36,12 @@ namespace EvmeDex.Platform.FormProc
             // Compares by reference, so only the exact encoding objects exposed by TCharVFile
             // match.
             if (encoding == TCharVFile.ANSI)
-                return TextFileEncoding.ANSI;
+                return TextFileEncoding.TFE_ANSI;
             if (encoding == TCharVFile.UTF16)
-                return TextFileEncoding.UTF16;
+                return TextFileEncoding.TFE_UTF16;
             if (encoding == TCharVFile.UTF16BE)
-                return TextFileEncoding.UTF16BE;
-            return TextFileEncoding.UTF8;
+                return TextFileEncoding.TFE_UTF16BE;
+            return TextFileEncoding.TFE_UTF8;
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace EvmeDex.Platform.FormProc
             HDConvOpt convOptions = null;
             bool savedToOrigFormat = false;
             System.Text.Encoding textEncoding = origEncoding;
-            TextFileEncoding textEncodingEnum = TextFileEncoding.UTF8;
+            TextFileEncoding textEncodingEnum = TextFileEncoding.TFE_UTF8;
             bool toBOM = true;
 
             if (String.IsNullOrEmpty(szFilename))
@@ -74,10 +74,10 @@ namespace EvmeDex.Platform.FormProc
             }
 
             // Determine file type for the destination file if not provided.
-            if (fileType == FileType.UNKNOWN)
+            if (fileType == FileType.UnknownFileType)
                 fileType = Util.GetFileType(szFilename);
-            if (fileType == FileType.UNKNOWN)
-                fileType = EvmeDex.Platform.Utility.FileType.TXT;
+            if (fileType == FileType.UnknownFileType)
+                fileType = EvmeDex.Platform.Utility.FileType.PlainTextDocument;
 
             // Get output port options.
             if (!HDConvOpt.IsDefault(optionsJSON))

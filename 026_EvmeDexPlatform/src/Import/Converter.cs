@@ -65,11 +65,11 @@ namespace EvmeDex.Platform.Import
 		private static ITextConverterFormProc GetTextConverterFormProc(string filePath, IConversionLog report)
 		{
 			FileType templateType = Util.GetTemplateType(filePath);
-			if (templateType == FileType.eWord2007Template)
+			if (templateType == FileType.MSWordTemplateX)
 			{
 				return new DocxConverterFormProc(report, new IdGenerator());
 			}
-			else if (templateType == FileType.eTextFile)
+			else if (templateType == FileType.PlainTextTemplate)
 			{
 				return new PlainTextConverterFormProc();
 			}
@@ -157,7 +157,7 @@ namespace EvmeDex.Platform.Import
 		private static ITextConverterFormProc GetFormConverterFormProc(string filePath, IFormProcFactory formProcFactory, IHotFormsSession session, IConversionLog report)
 		{
 			FileType templateType = Util.GetTemplateType(filePath);
-			if (templateType == FileType.eGraphicForm)
+			if (templateType == FileType.AutomatorTemplate)
 			{
 				return new GraphicFormConverterFormProc(formProcFactory, session);
 			}
