@@ -33,7 +33,7 @@ namespace EvmeDex.Platform.FormProc
             // interpretation rather than another text form procedure. The base constructor is
             // always given the template interview translation mode and false, so callers cannot
             // choose a different mode for this type.
-            return FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_TYPE_EXT_FLD_INTERP;
+            return FORMPROC_SPECIFIC_TYPE.FST_EXT;
         } //GetSpecificType()
 
         #endregion //Overridden CFormProc Methods

@@ -681,7 +681,7 @@ namespace EvmeDex.Platform.FormProc
 
         public virtual FORMPROC_SPECIFIC_TYPE GetSpecificType()
         {
-            return EvmeDex.Platform.Utility.FORMPROC_SPECIFIC_TYPE.TXT; 
+            return EvmeDex.Platform.Utility.FORMPROC_SPECIFIC_TYPE.FST_TXT; 
         }
 
         public bool GetFieldText(out string fldText)

@@ -44,7 +44,7 @@ namespace EvmeDex.Platform.FormProc {
 				case FileType.HtmlDocument:
 				case FileType.HtmlTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_HFT;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_TXT;
 					break;
 				case FileType.MSWordDocument:
 				case FileType.MSWordTemplate:
@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.FormProc {
 					break;
 				case FileType.JpgFile:
 					Class = FORMPROC_CLASS.FC_GRAPHIC;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_EXT;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_HFT;
 					break;
 				default:
 					throw new Exception("unsupported file type");

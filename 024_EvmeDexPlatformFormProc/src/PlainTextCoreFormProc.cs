@@ -1004,7 +1004,7 @@ namespace EvmeDex.Platform.FormProc
 		 */
 		public override FORMPROC_SPECIFIC_TYPE GetSpecificType()
 		{
-			return(FORMPROC_SPECIFIC_TYPE.FPT_PLAIN_TEXT);
+			return(FORMPROC_SPECIFIC_TYPE.FST_TXT);
 		}
 
 		private static bool ReadToChar(TCharVFile pVF, char c, out String pBuff)

@@ -52,7 +52,7 @@ namespace EvmeDex.Platform.FormProc
 
 				case FileType.HtmlTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_HFT;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_TXT;
 					break;
 
 				case FileType.RichTextDocument:
@@ -64,7 +64,7 @@ namespace EvmeDex.Platform.FormProc
 				case FileType.GifFile:
 				case FileType.JpgFile:
 					Class = FORMPROC_CLASS.FC_GRAPHIC;
-					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_EXT;
+					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_HFT;
 					break;
 
 				default:
