@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using EvmeDex.Platform.FormProc;
+using Xunit;
+
+namespace EvmeDex.Tests.FormProc
+{
+	/// <summary>
+	/// The plain-text template processor as the import converter uses it.
+	/// </summary>
+	public class PlainTextFormProcTests
+	{
+		[Fact]
+		public void FindsTheFieldsOfATextTemplate()
+		{
+			using (var fp = new PlainTextConverterFormProc())
+			{
+				fp.SetText("Dear \u00ABClient Name\u00BB,\r\nyou owe \u00ABAmount\u00BB.\r\n");
+				var fields = new List<string>();
+				while (fp.GetNextField11())
+				{
+					string text;
+					Assert.True(fp.GetFieldText11(out text));
+					fields.Add(text);
+				}
+				Assert.Equal(new[] { "Client Name", "Amount" }, fields);
+			}
+		}
+
+		[Fact]
+		public void ReplacesAFieldWithAConvertedOne()
+		{
+			using (var fp = new PlainTextConverterFormProc())
+			{
+				fp.SetText("Total: \u00ABAMOUNT\u00BB due");
+				Assert.True(fp.GetNextField11());
+				Assert.True(fp.DeleteField11());
+				IConverterField field;
+				fp.InsertField("Amount", out field);
+				Assert.Equal("Amount", field.FieldText);
+				Assert.Equal("Total: \u00ABAmount\u00BB due", fp.GetText());
+			}
+		}
+	}
+}
