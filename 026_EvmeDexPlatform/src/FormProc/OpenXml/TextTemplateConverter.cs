@@ -97,8 +97,8 @@ namespace EvmeDex.Platform.FormProc.OpenXml
           {
           // Both REPEAT and END REPEAT are kept so that IsRepeatInTableRowRepeat can balance
           // nesting within a cell.
-          if (fieldInfo.InitialToken == Platform.Utility.Token.TOK_REPEAT
-          || fieldInfo.InitialToken == Platform.Utility.Token.TOK_ENDREPEAT)
+          if (fieldInfo.InitialToken == Platform.Utility.Token.repeatTkn
+          || fieldInfo.InitialToken == Platform.Utility.Token.endRepeatTkn)
             {
             insertedEndRepeatFields.Add(field);
             }
@@ -246,14 +246,14 @@ namespace EvmeDex.Platform.FormProc.OpenXml
       {
       switch (startToken)
         {
-        case Platform.Utility.Token.TOK_SHOW:
-        case Utility.Token.TOK_ASSEMBLE:
+        case Platform.Utility.Token.showTkn:
+        case Utility.Token.assembleTkn:
         case Utility.Token.TOK_WEIRN:
         case Utility.Token.TOK_WABOVE:
         case Utility.Token.TOK_SEND:
-        case Utility.Token.TOK_ASK:
-        case Utility.Token.TOK_REPEAT:
-        case Utility.Token.TOK_ENDREPEAT:
+        case Utility.Token.askTkn:
+        case Utility.Token.repeatTkn:
+        case Utility.Token.endRepeatTkn:
         case Utility.Token.TOK_INDEX_MANY_TO_MANY:
         case Utility.Token.TOK_INDEX_ONE_TO_ONE:
         case Utility.Token.TOK_ASK_PLAIN_TEXT:
@@ -266,17 +266,17 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
     private bool IsAssembleInstruction(Utility.Token startToken)
       {
-      return startToken == Utility.Token.TOK_ASSEMBLE;
+      return startToken == Utility.Token.assembleTkn;
       }
 
     private bool IsInsertInstruction(Utility.Token startToken)
       {
-      return startToken == Utility.Token.TOK_INSERT;
+      return startToken == Utility.Token.insertTkn;
       }
 
     private bool IsAskInstruction(Utility.Token startToken)
       {
-      return startToken == Utility.Token.TOK_ASK;
+      return startToken == Utility.Token.askTkn;
       }
 
     private void InsertMissingEndRepeatFields(IList<IConverterField> fields)
@@ -357,13 +357,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
       {
       // This rescans the field text, which replaces the shared scanner's source.
       return
-        GetInitialToken(field.FieldText) == Utility.Token.TOK_REPEAT;
+        GetInitialToken(field.FieldText) == Utility.Token.repeatTkn;
       }
 
     private bool IsEndRepeatField(IConverterField field)
       {
       return
-        GetInitialToken(field.FieldText) == Utility.Token.TOK_ENDREPEAT;
+        GetInitialToken(field.FieldText) == Utility.Token.endRepeatTkn;
       }
 
     private Utility.Token GetInitialToken(string fieldText)
@@ -384,14 +384,14 @@ namespace EvmeDex.Platform.FormProc.OpenXml
     /// <param name="fieldInfo">State of the field.</param>
     private FieldInfo UpgradeAssembleInstruction(FieldInfo fieldInfo)
       {
-      if (fieldInfo.InitialToken != Utility.Token.TOK_ASSEMBLE)
+      if (fieldInfo.InitialToken != Utility.Token.assembleTkn)
         {
         return fieldInfo;
         }
 
       // If the scanner's current token is not ASSEMBLE, the text is rescanned so the importer
       // starts just after the ASSEMBLE token.
-      if (_scanner.GetTokenText() != "ASSEMBLE" && GetInitialToken(fieldInfo.FieldText) != Utility.Token.TOK_ASSEMBLE)
+      if (_scanner.GetTokenText() != "ASSEMBLE" && GetInitialToken(fieldInfo.FieldText) != Utility.Token.assembleTkn)
         {
         return fieldInfo;
         }
@@ -416,13 +416,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
     /// <param name="fieldInfo">State of the field.</param>
     private FieldInfo UpgradeInsertInstruction(FieldInfo fieldInfo)
       {
-      if (fieldInfo.InitialToken != Utility.Token.TOK_INSERT)
+      if (fieldInfo.InitialToken != Utility.Token.insertTkn)
         {
         return fieldInfo;
         }
 
       // This is the same repositioning as for ASSEMBLE, so the converter starts just after INSERT.
-      if (_scanner.GetTokenText() != "INSERT" && GetInitialToken(fieldInfo.FieldText) != Utility.Token.TOK_INSERT)
+      if (_scanner.GetTokenText() != "INSERT" && GetInitialToken(fieldInfo.FieldText) != Utility.Token.insertTkn)
         {
         return fieldInfo;
         }
@@ -444,13 +444,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
     /// <param name="fieldInfo">State of the field.</param>
     private FieldInfo UpgradeAskInstruction(FieldInfo fieldInfo)
       {
-      if (fieldInfo.InitialToken != Utility.Token.TOK_ASK)
+      if (fieldInfo.InitialToken != Utility.Token.askTkn)
         {
         return fieldInfo;
         }
 
       // This is the same repositioning as for ASSEMBLE, so the converter starts just after ASK.
-      if (_scanner.GetTokenText() != "ASK" && GetInitialToken(fieldInfo.FieldText) != Utility.Token.TOK_ASK)
+      if (_scanner.GetTokenText() != "ASK" && GetInitialToken(fieldInfo.FieldText) != Utility.Token.askTkn)
         {
         return fieldInfo;
         }
@@ -486,7 +486,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
       var t = _scanner.GetToken(true);
       // The search for the format example stops at the end of the paragraph. A bracket in a later
       // paragraph is never treated as this field's example.
-      while (t != Utility.Token.TOK_EOF
+      while (t != Utility.Token.endOfSrcTkn
         && t != Utility.Token.TOK_PARAGRAPH
         && t != Utility.Token.TOK_FORMATEXAMPLE)
         {
@@ -499,7 +499,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
       // From this point, tokens split on ':', so each piece of the format example is checked on
       // its own.
-      for (t = GetNextFormatToken(); t != Utility.Token.TOK_EOF; t = GetNextFormatToken())
+      for (t = GetNextFormatToken(); t != Utility.Token.endOfSrcTkn; t = GetNextFormatToken())
         {
         var str = _scanner.GetTokenText();
 
