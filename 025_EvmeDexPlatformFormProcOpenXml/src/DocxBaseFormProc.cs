@@ -145,7 +145,6 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		// the field's placeholder reference.
 		internal Dictionary<string, string> m_fieldPlaceholders = new Dictionary<string, string>();
 		protected Dictionary<string, string> m_updatedFieldPlaceholders = new Dictionary<string, string>();
-		private const string VersionVarName = "EvmeDexVersion";
 
 		public Utility.IIdGenerator IdGenerator { get { return _idGenerator; } }
 
@@ -597,10 +596,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			return false;
 		}
 
+		/// <summary>
+		/// True when only the paragraph mark follows the current position in its paragraph.
+		/// </summary>
 		public bool AtEop()
 		{
-			return m_curPos.TopLevel.Node is Paragraph && !m_curPos.TopLevel.AtNodeStart
-				|| (GetPara(m_curPos) != null && !ParaHasEntityContentAfter(m_curPos, GetPara(m_curPos)));
+			Paragraph para = GetPara(m_curPos);
+			return para != null && !ParaHasEntityContentAfter(m_curPos, para);
 		}
 
 		/// <summary>
