@@ -1,5 +1,6 @@
 using EvmeDex.Core.Assembler.Pipelines;
 using EvmeDex.Core.Assembler.Pipelines.Steps.Pdf;
+using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Core.Exceptions;
 using EvmeDex.Core.Types;
 using EvmeDex.Platform.Answers;
@@ -212,7 +213,7 @@ namespace EvmeDex.Core.Assembler
             switch (templateType)
             {
                 case TemplateType.Docx:
-                    return DocumentType.Word;
+                    return DocumentType.Docx;
 
                 case TemplateType.Intake:
                     return DocumentType.Intake;
@@ -223,7 +224,7 @@ namespace EvmeDex.Core.Assembler
                     return DocumentType.Intake;
 
                 case TemplateType.Pdf:
-                    return DocumentType.Pdf;
+                    return DocumentType.PDF;
 
                 default: throw new ArgumentOutOfRangeException(nameof(templateType), $"A {templateType} has no matching document type.");
             }

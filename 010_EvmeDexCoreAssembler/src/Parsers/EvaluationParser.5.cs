@@ -207,7 +207,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 else {
                     // With evaluation on, a column reference is an error. The token is still
                     // consumed, so parsing goes on past it.
-                    SetError(Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+                    SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
                 }
                 GetNextToken(true);
             }
@@ -292,9 +292,9 @@ namespace EvmeDex.Core.Assembler.Parsers
         }
 
         protected override Value ParaNumOperand() {
-            // Paragraph-number tokens are assumed to be consecutive from ParaFirst, so the token
+            // Paragraph-number tokens are assumed to be consecutive from paraNum1Tkn, so the token
             // offset indexes _paraNum.
-            Value val = new NumberValue(_paraNum[_token - Token.ParaFirst]);
+            Value val = new NumberValue(_paraNum[_token - Token.paraNum1Tkn]);
             GetNextToken(true);
 
             return val;

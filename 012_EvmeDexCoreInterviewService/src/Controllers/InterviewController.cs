@@ -289,7 +289,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 					}
 
 					//If we are on pending end of interview, include a response so the client doesn't have to make another call
-					if (session.Status == ProcessQueueState.PendingFinish)
+					if (session.Status == ProcessQueueState.EndOfInterview)
 					{
 						assemblySessionState.PendingEndOfInterview = new FinishInterviewResponse()
 						{
@@ -306,7 +306,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 							ReturnToInterviewUrl = Url.Link(ReturnToInterviewRouteName, new { sessionID })
 						};
 					}
-					else if (session.Status == ProcessQueueState.Done)
+					else if (session.Status == ProcessQueueState.IsComplete)
 					{
 						assemblySessionState.PendingEndOfInterview = new FinishInterviewResponse()
 						{
@@ -359,7 +359,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			{
 				// The write lock is taken because this action changes and saves the session. The
 				// read-only actions load it without a lock argument.
-				var session = await _interviewSessionManager.GetSessionAsync(sessionID, SessionLock.Write);
+				var session = await _interviewSessionManager.GetSessionAsync(sessionID, SessionLock.LockWithWait);
 				if (session == null)
 				{
 					Logger.Log.Error(SubSystem.InterviewService, "PutSessionState: calling GetSessionAsync returned null.");
@@ -376,7 +376,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 				{
 					// Answers can only be changed while the session is in the Interview state. Any
 					// other state is answered with 400 before anything is read or written.
-					if (session.Status != ProcessQueueState.Interview)
+					if (session.Status != ProcessQueueState.PendingInterview)
 					{
 						return BadRequest(string.Format("The session {0} has status {1} and cannot be modified.", sessionID, session.Status));
 					}
@@ -783,14 +783,14 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			}
 			// A template that has no such file answers 404. The content type is taken from the
 			// file name's extension.
-			var stream = await templateContentProvider.GetFileAsync(imageFileName);
+			var stream = await templateContentProvider.GetImageAsync(imageFileName);
 			if (stream == null)
 			{
 				return Request.CreateErrorResponse(HttpStatusCode.NotFound, "Image not found.");
 			}
 			var result = new HttpResponseMessage(HttpStatusCode.OK);
 			result.Content = new StreamContent(stream);
-			var imageType = EvmeDex.Core.FileStorage.MimeTypeMapper.GetMimeTypeFromExtension(Path.GetExtension(imageFileName));
+			var imageType = EvmeDex.Core.MimeTypes.GetMimeType(Path.GetExtension(imageFileName));
 			result.Content.Headers.ContentType = new MediaTypeHeaderValue(imageType);
 			return result;
 		}
@@ -820,19 +820,19 @@ namespace EvmeDex.Core.InterviewService.Controllers
 					// A missing thumbnail flag is treated as false.
 					if (thumbnail ?? false)
 					{
-						imageStoredFile = await session.GetThumbnailImageAsync(imageId);
+						imageStoredFile = await session.GetImageAsync(imageId, true, System.Threading.CancellationToken.None);
 						if (imageStoredFile == null)
 						{
 							//We couldn't find or generate a thumbnail so fallback to the main image.
 							Logger.Log.Warning(SubSystem.InterviewService, $"GetAnswerImage: Creating or finding thumbnail, failed.  Falling back to full size image session {sessionID} image {imageId}");
 							// The full image is also the fallback when the thumbnail is null. A
 							// 404 results only when both are missing.
-							imageStoredFile = await session.GetImageAsync(imageId);
+							imageStoredFile = await session.GetImageAsync(imageId, false, System.Threading.CancellationToken.None);
 						}
 					}
 					else
 					{
-						imageStoredFile = await session.GetImageAsync(imageId);
+						imageStoredFile = await session.GetImageAsync(imageId, false, System.Threading.CancellationToken.None);
 					}
 
 					if (imageStoredFile == null)
@@ -873,18 +873,18 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			var response = new FinishInterviewResponse();
 			switch (result.QueueState)
 			{
-				case ProcessQueueState.Done:
+				case ProcessQueueState.IsComplete:
 					response.Status = Models.Responses.FinishInterviewStatus.SessionCompleted;
 					response.ContinueNextInterviewUrl = string.Empty;
 					response.ReturnToInterviewUrl = string.Empty;
 					response.DownloadExpireTime = result.DownloadExpireTime;
 					break;
-				case ProcessQueueState.Interview:
+				case ProcessQueueState.PendingInterview:
 					response.Status = Models.Responses.FinishInterviewStatus.AdditionalInterview;
 					response.ContinueNextInterviewUrl = string.Empty;
 					response.ReturnToInterviewUrl = string.Empty;
 					break;
-				case ProcessQueueState.PendingFinish:
+				case ProcessQueueState.EndOfInterview:
 					response.Status = Models.Responses.FinishInterviewStatus.CurrentInterviewComplete;
 					// The Continue link is given only when the queue result allows it. Otherwise
 					// it is an empty string, not null.
