@@ -1,0 +1,16 @@
+using System;
+
+namespace EvmeDex.Platform.Ipc
+{
+	/// <summary>
+	/// Identifies Word running the EvmeDex add-in; Type is the sender segment of listener keys.
+	/// </summary>
+	public sealed class WordProcess : IpcProcess
+	{
+		public override string Type => "Word";
+
+		public override string ApplicationName => "Microsoft Word";
+
+		internal override string ExeName => "WINWORD";
+	}
+}
