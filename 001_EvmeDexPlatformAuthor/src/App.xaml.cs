@@ -546,7 +546,7 @@ namespace EvmeDex.Platform.Author
             IpcListener.Register(IpcMessageType.OpenWorkspace, OnOpenWorkspace);
 
             // EditComponent is accepted only from the test browser process type.
-            IpcListener.Register(IpcMessageType.EditComponent, IpcProcess.GetType<TestBrowserProcess>(), EditComponent);
+            IpcListener.Register(IpcMessageType.EditComponentRequest, IpcProcess.GetType<TestBrowserProcess>(), EditComponent);
 
             WorkspaceModel.RegisterIPCMessages();
 
@@ -602,11 +602,11 @@ namespace EvmeDex.Platform.Author
                 // Return the result of our efforts.
                 if (string.IsNullOrEmpty(returnValue))
                 {
-                    await message.Sender.PostAsync(IpcMessageType.EditComponent, handle, default(CancellationToken));
+                    await message.Sender.PostAsync(IpcMessageType.EditComponentRequest, handle, default(CancellationToken));
                 }
                 else
                 {
-                    await message.Sender.PostAsync(IpcMessageType.EditComponent, returnValue, default(CancellationToken));
+                    await message.Sender.PostAsync(IpcMessageType.EditComponentRequest, returnValue, default(CancellationToken));
                 }
             });
         }

@@ -185,7 +185,7 @@ namespace EvmeDex.Platform.Automator
         {
             base.OnRegisterIPCMessages();
             IpcListener.Register(
-                IpcMessageType.AutomatorEditTemplateRequest,
+                IpcMessageType.EditTemplateRequest,
                 IpcProcess.GetType<AuthorProcess>(),
                 EditTemplate
             );
@@ -199,7 +199,7 @@ namespace EvmeDex.Platform.Automator
         {
             base.OnUnregisterIPCMessages();
             IpcListener.Unregister(
-                IpcMessageType.AutomatorEditTemplateRequest,
+                IpcMessageType.EditTemplateRequest,
                 IpcProcess.GetType<AuthorProcess>(),
                 EditTemplate
             );
@@ -228,7 +228,7 @@ namespace EvmeDex.Platform.Automator
         // If this method is not successful, an error message is returned.
         private void EditTemplate(IpcMessage message)
         {
-            // The sender always gets exactly one AutomatorEditTemplateResponse: the window handle
+            // The sender always gets exactly one EditTemplateResponse: the window handle
             // on success, or the exception text on failure.
             Dispatcher.InvokeAsync(async () => {
                 string returnValue = string.Empty;
@@ -259,9 +259,9 @@ namespace EvmeDex.Platform.Automator
                 }
 
                 if (string.IsNullOrEmpty(returnValue))
-                    await message.Sender.PostAsync(IpcMessageType.AutomatorEditTemplateResponse, handle);
+                    await message.Sender.PostAsync(IpcMessageType.EditTemplateResponse, handle);
                 else
-                    await message.Sender.PostAsync(IpcMessageType.AutomatorEditTemplateResponse, returnValue);
+                    await message.Sender.PostAsync(IpcMessageType.EditTemplateResponse, returnValue);
             });
         }
         #endregion

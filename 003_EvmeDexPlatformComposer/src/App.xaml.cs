@@ -272,8 +272,8 @@ namespace EvmeDex.Platform.Composer
 					UpdateSplashScreenStatus(SplashScreenResources.InitializingWorkspaceServices);
 					// start the WorkspaceServices process before we connect to the Podium Content Repository
 					var workspaceServicesProcess = await IpcProcess.FindOrStartAsync<WorkspaceServicesProcess>();
-					IpcMessage response = await workspaceServicesProcess.PostAndGetResponseAsync(IpcMessageType.GetHelpBaseUrlRequest
-						, string.Empty, IpcMessageType.GetHelpBaseUrlResponse);
+					IpcMessage response = await workspaceServicesProcess.PostAndGetResponseAsync(IpcMessageType.GetWorkspaceServicesBaseUrl
+						, string.Empty, IpcMessageType.GetWorkspaceServicesBaseUrlSuccess);
 
 					// The help base URL is optional; a missing, empty or non-absolute value leaves
 					// help uninitialised without failing startup.

@@ -37,7 +37,7 @@ namespace EvmeDex.Platform.Database
             // The workspace folder path is sent with every template notice so the receiver can
             // tell which workspace it belongs to.
             var templateData = Tuple.Create<string, TemplateInfoDTO>(_workspaceFolderPath, templateInfo);
-            var update = Tuple.Create(IpcMessageType.TemplateAdd, (object)templateData);
+            var update = Tuple.Create(IpcMessageType.TemplateAdded, (object)templateData);
             _templateChangeEvents.Add(update);
         }
 
@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Database
             if (String.IsNullOrWhiteSpace(filePath)) return;
 
             var templateData = Tuple.Create(_workspaceFolderPath, filePath);
-            var update = Tuple.Create(IpcMessageType.TemplateDelete, (object)templateData);
+            var update = Tuple.Create(IpcMessageType.TemplateDeleted, (object)templateData);
             _templateChangeEvents.Add(update);
         }
 
@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.Database
                 throw new ArgumentNullException(nameof(templateInfo));
 
             var templateData = Tuple.Create<string, TemplateInfoDTO>(_workspaceFolderPath, templateInfo);
-            var update = Tuple.Create(IpcMessageType.TemplateUpdate, (object)templateData);
+            var update = Tuple.Create(IpcMessageType.TemplateChanged, (object)templateData);
             _templateChangeEvents.Add(update);
         }
 

@@ -175,7 +175,7 @@ namespace EvmeDex.Platform.Views.Developer
 		private async Task SendEditIpcMessageAsync<TProcess>(string templateFilePath) where TProcess : IpcProcess, new()
 		{
 			TProcess process = await IpcProcess.FindOrStartAsync<TProcess>();
-			IpcMessage response = await process.PostAndGetResponseAsync(IpcMessageType.EditTemplate, new string[] { templateFilePath }, IpcMessageType.EditTemplateComplete, CancellationToken.None);
+			IpcMessage response = await process.PostAndGetResponseAsync(IpcMessageType.EditTemplateRequest, new string[] { templateFilePath }, IpcMessageType.EditTemplateResponse, CancellationToken.None);
 
 			// check for error string payload
 			if (response.Payload is string errMessage)
@@ -188,7 +188,7 @@ namespace EvmeDex.Platform.Views.Developer
 			// otherwise, it's the automation main hwnd
 			else if (response.Payload is IntPtr hwnd)
 			{
-				this.BringWindowToForeground(hwnd, IpcMessageType.EditTemplate);
+				this.BringWindowToForeground(hwnd, IpcMessageType.EditTemplateRequest);
 			}
 		}
 
@@ -207,7 +207,7 @@ namespace EvmeDex.Platform.Views.Developer
 				WindowHandle = windowHandle
 			};
 
-			IpcMessage response = await process.PostAndGetResponseAsync(IpcMessageType.FindReplaceRefs, payload, IpcMessageType.FindReplaceRefsComplete, CancellationToken.None);
+			IpcMessage response = await process.PostAndGetResponseAsync(IpcMessageType.FindReplaceRefsRequest, payload, IpcMessageType.FindReplaceRefsResponse, CancellationToken.None);
 			// A non-empty string payload means failure. An empty string falls through to the final
 			// branch and throws as an invalid response.
 			if (response.Payload is string str && !string.IsNullOrEmpty(str))

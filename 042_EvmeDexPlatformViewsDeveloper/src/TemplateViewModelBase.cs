@@ -477,7 +477,7 @@ namespace EvmeDex.Platform.Views.Developer
             var commandSwitchParser = new CommandSwitchParser(CommandSwitchParserType.Posix);
             commandSwitchParser.Switches.SetStringValue(AuthorSwitchEnum.Workspace, workspaceFolderPath);
             IpcProcess ipcProcess = await IpcProcess.FindOrStartAsync<AuthorProcess>(commandSwitchParser.ToString());
-            IpcMessage response = await ipcProcess.PostAndGetResponseAsync(IpcMessageType.OpenWorkspace, new string[] { workspaceFolderPath });
+            IpcMessage response = await ipcProcess.PostAndGetResponseAsync(IpcMessageType.OpenWorkspace, new string[] { workspaceFolderPath }, IpcMessageType.OpenWorkspaceSuccess);
 
             // A string payload signals an error, and an empty or null string counts as success.
             // Any other payload means success. An IntPtr payload overrides the process main-window

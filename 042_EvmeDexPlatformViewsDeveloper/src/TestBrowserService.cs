@@ -231,7 +231,7 @@ namespace EvmeDex.Platform.Views.Developer
 			if (hasErrors != null)
 			{
 				// Prepare to display messages to the user.
-				messageType = IpcMessageType.AssemblyTranslationErrors;
+				messageType = IpcMessageType.DisplayAssemblyWindowError;
 
 				// A translation error takes precedence over parser errors.
 				if (!string.IsNullOrEmpty(hasErrors.TranslationError))
@@ -254,7 +254,7 @@ namespace EvmeDex.Platform.Views.Developer
 			}
 			else
 			{
-				messageType = IpcMessageType.UpdateTestBrowser;
+				messageType = IpcMessageType.RefreshAssemblyWindow;
 				payload = new string[2] { testFilePath, testTitle };
 			}
 

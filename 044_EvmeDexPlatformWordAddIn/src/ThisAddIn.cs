@@ -164,10 +164,10 @@ namespace EvmeDex.Platform.WordAddIn
 		internal async Task EnsureWorkspaceManagerOpen(string workspaceFolderPath)
 		{
 			var workspaceServices = await IpcProcess.FindOrStartAsync<WorkspaceServicesProcess>();
-			await workspaceServices.PostAndGetResponseAsync(IpcMessageType.OpenWorkspaceManager, new string[] { workspaceFolderPath }, IpcMessageType.OpenWorkspaceManagerCompleted);
+			await workspaceServices.PostAndGetResponseAsync(IpcMessageType.ChangeWorkingFolderRequest, new string[] { workspaceFolderPath }, IpcMessageType.ChangeWorkingFolderResponse);
 			if (BaseWebServiceUrl == null)
 			{
-				var response = await workspaceServices.PostAndGetResponseAsync(IpcMessageType.GetBaseWebServiceUrl, string.Empty, IpcMessageType.BaseWebServiceUrl);
+				var response = await workspaceServices.PostAndGetResponseAsync(IpcMessageType.GetWorkspaceServicesBaseUrl, string.Empty, IpcMessageType.GetWorkspaceServicesBaseUrlSuccess);
 				if (response.Payload is string url && Uri.TryCreate(url, UriKind.Absolute, out var baseUrl))
 					BaseWebServiceUrl = baseUrl;
 			}
@@ -210,11 +210,11 @@ namespace EvmeDex.Platform.WordAddIn
 		{
 			var handlers = new (IpcMessageType, IpcMessageHandler)[]
 			{
-				(IpcMessageType.EditTemplate, OnIpcEditTemplate),
+				(IpcMessageType.EditTemplateRequest, OnIpcEditTemplate),
 				(IpcMessageType.DeveloperCreate, OnIpcDeveloperCreate),
-				(IpcMessageType.EditComponent, OnIpcEditComponent),
-				(IpcMessageType.GotoErrorForFilePath, OnIpcGotoErrorForFilePath),
-				(IpcMessageType.FindReplaceRefs, OnIpcFindReplaceRefs),
+				(IpcMessageType.EditComponentRequest, OnIpcEditComponent),
+				(IpcMessageType.GoToParserErrorRequest, OnIpcGotoErrorForFilePath),
+				(IpcMessageType.FindReplaceRefsRequest, OnIpcFindReplaceRefs),
 				(IpcMessageType.WordOpenDocuments, OnIpcWordOpenDocuments),
 			};
 			foreach (var (type, handler) in handlers)
@@ -247,8 +247,8 @@ namespace EvmeDex.Platform.WordAddIn
 		static string[] Arguments(IpcMessage message, int count)
 			=> message.Payload is string[] args && args.Length == count ? args : throw new ArgumentException($"A '{message.Type}' message takes {count} strings.");
 
-		/// <summary>EditTemplate {path}: opens the template; the answer is "" or the error's message.</summary>
-		void OnIpcEditTemplate(IpcMessage message) => Answer(message, IpcMessageType.EditTemplateComplete, async () =>
+		/// <summary>EditTemplateRequest {path}: opens the template; the answer is "" or the error's message.</summary>
+		void OnIpcEditTemplate(IpcMessage message) => Answer(message, IpcMessageType.EditTemplateResponse, async () =>
 		{
 			await EditTemplate(Arguments(message, 1)[0]);
 			return string.Empty;
@@ -262,26 +262,26 @@ namespace EvmeDex.Platform.WordAddIn
 			return string.Empty;
 		});
 
-		/// <summary>EditComponent {path, component}: opens the template at the component; the answer is the window's handle.</summary>
-		void OnIpcEditComponent(IpcMessage message) => Answer(message, IpcMessageType.EditComponent, async () =>
+		/// <summary>EditComponentRequest {path, component}: opens the template at the component; the answer is the window's handle.</summary>
+		void OnIpcEditComponent(IpcMessage message) => Answer(message, IpcMessageType.EditComponentRequest, async () =>
 		{
 			var args = Arguments(message, 2);
 			await EditTemplate(args[0]);
 			return WordTemplateView.GetTemplateView(args[0]).EditComponent(args[1]);
 		});
 
-		/// <summary>GotoErrorForFilePath {parser stack entry}: opens the template at the error; the answer is the window's handle.</summary>
-		void OnIpcGotoErrorForFilePath(IpcMessage message) => Answer(message, IpcMessageType.GotoErrorForFilePath, async () =>
+		/// <summary>GoToParserErrorRequest {parser stack entry}: opens the template at the error; the answer is the window's handle.</summary>
+		void OnIpcGotoErrorForFilePath(IpcMessage message) => Answer(message, IpcMessageType.GoToParserErrorRequest, async () =>
 		{
-			var entry = message.Payload as ParserStackEntry ?? throw new ArgumentException("GotoErrorForFilePath takes a parser stack entry.");
+			var entry = message.Payload as ParserStackEntry ?? throw new ArgumentException("GoToParserErrorRequest takes a parser stack entry.");
 			await EditTemplate(entry.FilePath);
 			return WordTemplateView.GetTemplateView(entry.FilePath).GoToErrorLocation(entry);
 		});
 
-		/// <summary>FindReplaceRefs {payload}: finds and replaces references in an open template; the answer is the result.</summary>
-		void OnIpcFindReplaceRefs(IpcMessage message) => Answer(message, IpcMessageType.FindReplaceRefsComplete, async () =>
+		/// <summary>FindReplaceRefsRequest {payload}: finds and replaces references in an open template; the answer is the result.</summary>
+		void OnIpcFindReplaceRefs(IpcMessage message) => Answer(message, IpcMessageType.FindReplaceRefsResponse, async () =>
 		{
-			var p = message.Payload as FindReplaceRefsPayload ?? throw new ArgumentException("FindReplaceRefs takes a FindReplaceRefsPayload.");
+			var p = message.Payload as FindReplaceRefsPayload ?? throw new ArgumentException("FindReplaceRefsRequest takes a FindReplaceRefsPayload.");
 			var result = await EditTemplateService.FindReplaceRefsAsync(p.TemplateFilePath, p.FindReplaceNameList, p.FindReplaceTmplList, p.ParentComponentName,
 				p.ConvertMultipleChoice, p.CreateTextVar, p.ReadOnly, p.WindowHandle);
 			return result.ToFindReplaceRefsResultDTO();

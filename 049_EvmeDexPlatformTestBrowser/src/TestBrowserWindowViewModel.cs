@@ -654,9 +654,9 @@ namespace EvmeDex.Platform.TestBrowser
 
                 // The component's template is resolved against the current template's folder. For
                 // example, folder C:\T and "sub.cmp" give C:\T\sub.cmp.
-                var ipcMessage = await ipcProcess.PostAndGetResponseAsync(EvmeDex.Platform.Ipc.IpcMessageType.EditComponent,
+                var ipcMessage = await ipcProcess.PostAndGetResponseAsync(EvmeDex.Platform.Ipc.IpcMessageType.EditComponentRequest,
                     new string[] { Path.Combine(Path.GetDirectoryName(_templateFilePath), templateFileName), componentName },
-                    EvmeDex.Platform.Ipc.IpcMessageType.EditComponent);
+                    EvmeDex.Platform.Ipc.IpcMessageType.EditComponentRequest);
 
                 // A non-empty string payload is an error from the editor. An IntPtr payload is the
                 // editor window to bring forward.

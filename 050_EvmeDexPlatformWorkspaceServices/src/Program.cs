@@ -139,8 +139,8 @@ namespace EvmeDex.Platform.WorkspaceServices
                 IpcListener.Start();
                 // Both handlers read s_localWebServiceUrl. They are registered only after it has
                 // been assigned above, so a request cannot see it null.
-                IpcListener.Register(EvmeDex.Platform.Ipc.IpcMessageType.OpenWorkspaceManager, OnIPCOpenWorkspaceManager);
-                IpcListener.Register(EvmeDex.Platform.Ipc.IpcMessageType.GetBaseWebServiceUrl, OnIPCGetBaseWebServiceUrl);
+                IpcListener.Register(EvmeDex.Platform.Ipc.IpcMessageType.ChangeWorkingFolderRequest, OnIPCOpenWorkspaceManager);
+                IpcListener.Register(EvmeDex.Platform.Ipc.IpcMessageType.GetWorkspaceServicesBaseUrl, OnIPCGetBaseWebServiceUrl);
 
                 sw.Stop();
                 Logger.Log.WorkspaceServicesPerformance("IpcListener.Start", ((double)sw.ElapsedTicks / Stopwatch.Frequency) * 1000.0);
@@ -273,7 +273,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                 returnValue = ex.Message;
             }
 
-            await message.Sender.PostAsync(EvmeDex.Platform.Ipc.IpcMessageType.OpenWorkspaceManagerCompleted, returnValue);
+            await message.Sender.PostAsync(EvmeDex.Platform.Ipc.IpcMessageType.ChangeWorkingFolderResponse, returnValue);
         }
 
         static async void OnIPCGetBaseWebServiceUrl(IpcMessage message)
@@ -282,7 +282,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             {
                 // Replies with the base URL including the port picked at startup. Authoring tools
                 // need this because the port changes on every run.
-                await message.Sender.PostAsync(IpcMessageType.BaseWebServiceUrl, s_localWebServiceUrl.ToString());
+                await message.Sender.PostAsync(IpcMessageType.GetWorkspaceServicesBaseUrlSuccess, s_localWebServiceUrl.ToString());
             }
             catch (Exception ex)
             {

@@ -673,9 +673,9 @@ namespace EvmeDex.Platform.Author.Models {
 			}
 
 			var message = await ipcProcess.PostAndGetResponseAsync(
-					IpcMessageType.GotoErrorForFilePath,
+					IpcMessageType.GoToParserErrorRequest,
 					parserStackEntry,
-					IpcMessageType.GotoErrorForFilePath);
+					IpcMessageType.GoToParserErrorRequest);
 
 			var payload = message.Payload as String;
 			if (payload != null) {
