@@ -46,6 +46,29 @@ namespace EvmeDex.Platform.Database.Extensions
             return sb.ToString();
         }
 
+        /// <summary>
+        /// The row for one stack entry: its position in the error's stack, the entry's kind, its field
+        /// number and position where the entry has them, and the entry itself as XML.
+        /// </summary>
+        private static ErrorStackEntry ToErrorStackEntry(ParserStackEntryDTO stackEntryDTO, int ordinal)
+        {
+            var entry = new ErrorStackEntry
+            {
+                Ordinal = ordinal,
+                Type = stackEntryDTO.GetType().Name,
+                ParseContextStack = SerializeParserStackEntryDTO(stackEntryDTO)
+            };
+            switch (stackEntryDTO)
+            {
+                case GraphicalTemplateParserStackEntryDTO g: entry.FieldPosition = g.FieldPosition; break;
+                case TextTemplateParserStackEntryDTO t: entry.FieldNumber = t.FieldNumber; entry.FieldPosition = t.FieldPosition; break;
+                case ClauseParserStackEntryDTO c: entry.FieldNumber = c.FieldNumber; entry.FieldPosition = c.FieldPosition; break;
+                case ComponentScriptParserStackEntryDTO s: entry.FieldNumber = s.FieldNumber; entry.FieldPosition = s.FieldPosition; break;
+                case ComponentTextParserStackEntryDTO x: entry.FieldNumber = x.FieldNumber; entry.FieldPosition = x.FieldPosition; break;
+            }
+            return entry;
+        }
+
         #endregion
         #region To DTO
         // Convert Error Object to DTO.
