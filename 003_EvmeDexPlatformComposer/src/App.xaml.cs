@@ -41,7 +41,7 @@ namespace EvmeDex.Platform.Composer
 
 		#region Fields
 
-		private ILicensing _licensing = new Licensing(ProductType.Composer13);
+		private ILicensing _licensing = new Licensing(ProductType.EvmeDexDeveloper);
 		private IComposerCreateTemplateService _createTemplateService;
 		private IEditTemplateService _editTemplateService;
 		private ITemplateTranslationService _templateTranslationService;

@@ -8,6 +8,7 @@ namespace EvmeDex.Licensing
 		Temporary = 2,
 		Subscription = 3,
 		Volume = 4,
+		ValueAddPack = 5,
 	}
 
 	public enum PeriodUnitEnum

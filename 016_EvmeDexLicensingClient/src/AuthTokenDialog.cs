@@ -38,6 +38,8 @@ namespace EvmeDex.Licensing.Client
 
     public int ProductId { get; set; }
 
+    public string ProductString { get; set; }
+
 		public bool CalledFromDeauthorizeLicense{ get; set; }
 
     private void OkButton_Click(object sender, EventArgs e)
@@ -70,7 +72,7 @@ namespace EvmeDex.Licensing.Client
 			{
         // While a trial is still being evaluated, no new trial token is made and AuthToken keeps
         // its current value.
-        if (!LicenseCheckUIWrapper.StillEvaluationgTrialLicense)
+        if (!LicenseCheckWorkflow.StillEvaluationgTrialLicense)
         {
           // Each machine gets one local trial token per product. A refused request still counts
           // toward the attempt limit.

@@ -41,7 +41,7 @@ namespace EvmeDex.Licensing.Client
       OkButton.Enabled = false;
       string licenseType;
 
-      if (AuthToken.LicenseType == LicenseTypeEnum.Eval)
+      if (AuthToken.LicenseType == LicenseTypeEnum.Trial)
         licenseType = "30 day trial period";
       else
         licenseType = "temporary license period";

@@ -327,7 +327,7 @@ namespace EvmeDex.Licensing.Client {
 								bRet = StoreAuthTokenOnCurrentPC(hdProduct, authToken);
 							}
 							else {
-								if (LicenseTypeEnum.Evaluation == authToken.LicenseType
+								if (LicenseTypeEnum.Trial == authToken.LicenseType
 									 && LicenseUIEnabled
 									 && !TrialUserHasBeenReminded
 									) {
@@ -355,7 +355,7 @@ namespace EvmeDex.Licensing.Client {
 							//(rather than the license key was not allowed). We want to prompt the user and
 							//let them re-enter the license key (to see if it has been updated recently)
 							if (DateTime.Today > authToken.ExpirationDate
-								 && ((LicenseTypeEnum.Evaluation == authToken.LicenseType) || (LicenseTypeEnum.Term == authToken.LicenseType))) {
+								 && ((LicenseTypeEnum.Trial == authToken.LicenseType) || (LicenseTypeEnum.Temporary == authToken.LicenseType))) {
 								var handleExpirationDialog = new HandleExpirationDialog();
 								handleExpirationDialog.AuthToken = authToken;
 								handleExpirationDialog.ProductString = LicenseCheck.GetProductString(hdProduct);
@@ -408,7 +408,7 @@ namespace EvmeDex.Licensing.Client {
 								}
 								else {
 									if (StillEvaluationgTrialLicense
-										 && (LicenseTypeEnum.Evaluation == dlg.AuthToken.LicenseType)
+										 && (LicenseTypeEnum.Trial == dlg.AuthToken.LicenseType)
 										 ) {
 										MessageBox.Show("The authorization token you entered corresponds to a trial license, which is what you already have. Your license remains unchanged.", "EvmeDex Licensing");
 										bRet = false;
@@ -438,7 +438,7 @@ namespace EvmeDex.Licensing.Client {
 					}
 					if (   bRet
 						 && (null != authToken)
-						 && authToken.LicenseType != LicenseTypeEnum.Evaluation
+						 && authToken.LicenseType != LicenseTypeEnum.Trial
 						 && authToken.ToString() != prevToken.ToString()
 						 && !LicenseCheck.SuppressLicenseAuthorizationMessage) {
 						MessageBox.Show("Your license key has been authorized.", "EvmeDex Licensing");
@@ -449,7 +449,7 @@ namespace EvmeDex.Licensing.Client {
 				}
 			}
 
-			if (bRet && null != authToken && LicenseTypeEnum.Evaluation == authToken.LicenseType) {
+			if (bRet && null != authToken && LicenseTypeEnum.Trial == authToken.LicenseType) {
 				if (false == LicenseCheck.AlreadyHasEvalToken(hdProduct, productId)) {
 					LicenseCheck.WriteEvalToken(hdProduct, productId);
 				}
@@ -505,7 +505,7 @@ namespace EvmeDex.Licensing.Client {
 			}
 
 			try {
-				if (DeauthorizeLicenseDialog.LicenseWasDeauthorized) {
+				if (LicenseWasDeauthorized) {
 					if (LicenseCheck.DebugLicensingMessages()) {
 						MessageBox.Show("LicenseInformation: DeauthorizeLicenseDialog.LicenseWasDeauthorized is true.");
 					}
@@ -559,7 +559,7 @@ namespace EvmeDex.Licensing.Client {
 				else {
 					AuthToken authToken = RetrieveAuthTokenOnCurrentPC(hdProduct);
 					if (null != authToken) {
-						if (LicenseTypeEnum.Evaluation == authToken.LicenseType) {
+						if (LicenseTypeEnum.Trial == authToken.LicenseType) {
 							bIsTrialLicense = true;
 							LicenseCheck.CanContinueTrial = true;
 
@@ -598,7 +598,7 @@ namespace EvmeDex.Licensing.Client {
 									dlg.CalledFromDeauthorizeLicense = true;
 									DialogResult dlgResult = dlg.ShowDialog();
 									if (DialogResult.OK == dlgResult) {
-										if (LicenseTypeEnum.Evaluation == dlg.AuthToken.LicenseType) {
+										if (LicenseTypeEnum.Trial == dlg.AuthToken.LicenseType) {
 											MessageBox.Show("The authorization token you entered corresponds to a trial license, which is what you already have. Your license remains unchanged.", "EvmeDex Licensing");
 											bRet = false;
 										}
@@ -799,8 +799,8 @@ namespace EvmeDex.Licensing.Client {
 					}
 
 					//get the license key return
-					if ((!(LicenseTypeEnum.Evaluation == authToken.LicenseType
-								|| LicenseTypeEnum.Term == authToken.LicenseType))
+					if ((!(LicenseTypeEnum.Trial == authToken.LicenseType
+								|| LicenseTypeEnum.Temporary == authToken.LicenseType))
 							|| (DateTime.Today <= authToken.ExpirationDate)
 							) {
 						if ((authToken.ProductId == 0) || (authToken.ProductId == productId))
@@ -896,7 +896,7 @@ namespace EvmeDex.Licensing.Client {
 
 					bRet = true;
 
-					if (LicenseTypeEnum.Evaluation != authToken.LicenseType) {
+					if (LicenseTypeEnum.Trial != authToken.LicenseType) {
 						// we're writing something other than an eval token; if an eval token exists,
 						// get rid of it
 						LicenseCheck.RemoveEvalToken(hdProduct);

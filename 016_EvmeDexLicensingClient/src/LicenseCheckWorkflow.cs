@@ -84,7 +84,7 @@ namespace EvmeDex.Licensing.Client
 
                         bool bExitingEvmeDex;
 
-                        licenseKey = interaction.GetLicenseKeyFromUser_1(productId, hdProduct, installationMessage,
+                        licenseKey = interaction.GetLicenseKeyFromUser(productId, hdProduct, installationMessage,
                                                                          out bExitingEvmeDex);
 
                         if (bExitingEvmeDex)
@@ -425,8 +425,7 @@ namespace EvmeDex.Licensing.Client
                 FileVersionInfo exeFileVersionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
 
                 FileVersionInfo libraryFileVersionInfo = FileVersionInfo.GetVersionInfo(
-                    Assembly.LoadFrom(Path.Combine(HdDir.GetDirectory(EvmeDexDirectories.Bin), 
-                    "EvmeDex.Platform.Components.dll")).Location);
+                    typeof(EvmeDex.Platform.Components.CompType).Assembly.Location);
 
                 if (!exeFileVersionInfo.FileVersion.Equals(libraryFileVersionInfo.FileVersion))
                 {

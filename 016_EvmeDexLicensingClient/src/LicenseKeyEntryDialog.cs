@@ -58,6 +58,11 @@ namespace EvmeDex.Licensing.Client
 		/// </summary>
 		public int ProductId { get; set; }
 
+		/// <summary>
+		/// The product's display name.
+		/// </summary>
+		public string ProductString { get; set; }
+
 
 		#region events
 

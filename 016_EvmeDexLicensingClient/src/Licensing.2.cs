@@ -15,8 +15,8 @@ namespace EvmeDex.Licensing.Client
     /// deauthorizeLicense reports whether the user asked to deauthorize from the info view.
     /// </summary>
     void ShowLicenseInfo(LicenseCheck.SoftwareProduct hdProduct, AuthToken authToken, bool licenseWasDeauthorized, out bool deauthorizeLicense);
-    LicenseKey GetLicenseKeyFromUser_1(int productId, LicenseCheck.SoftwareProduct hdProduct, string installErrorMessage, out bool exitApp);
-    LicenseKey GetLicenseKeyFromUser_2(int productId, LicenseCheck.SoftwareProduct hdProduct, string errorMessage);
+    LicenseKey GetLicenseKeyFromUser(int productId, LicenseCheck.SoftwareProduct hdProduct, string installErrorMessage, out bool exitApp);
+    LicenseKey GetLicenseKeyFromUser(int productId, LicenseCheck.SoftwareProduct hdProduct, string errorMessage);
   }
 
   public interface ILicensing

@@ -168,15 +168,15 @@ namespace EvmeDex.Licensing.Client
       switch (_productType)
       {
         case ProductType.EvmeDexDeveloper:
-          return (int)ProductEnum.EvmeDexDeveloper;
+          return (int)ProductType.EvmeDexDeveloper;
         case ProductType.EvmeDexDeveloperLE:
-          return (int)ProductEnum.EvmeDexDeveloperLE;
+          return (int)ProductType.EvmeDexDeveloperLE;
         case ProductType.EvmeDexUser:
-          return (int)ProductEnum.EvmeDexUser;
+          return (int)ProductType.EvmeDexUser;
         case ProductType.EvmeDexAuthor:
-          return (int)ProductEnum.EvmeDexAuthor;
+          return (int)ProductType.EvmeDexAuthor;
         case ProductType.EvmeDexCore:
-          return (int)ProductEnum.EvmeDexCore;
+          return (int)ProductType.EvmeDexCore;
         case ProductType.EvmeDexPlayer:
           // -1 is the id for editions with no license product, matching None in
           // GetSoftwareProduct.

@@ -30,8 +30,10 @@ namespace EvmeDex.Licensing.Client
         /// <summary>
         /// Initializes a new instance of the <see cref="RestClient" /> class using the default host address.
         /// </summary>
+        internal const string DefaultHostAddress = @"https://licensing.vendor.example";
+
         public RestClient()
-            : this(@"https://licensing.vendor.example")
+            : this(DefaultHostAddress)
         {
         }
 
@@ -182,6 +184,7 @@ namespace EvmeDex.Licensing.Client
             const string REST_FORMAT = "{0}/{1}";
             string hostAddress = _hostAddress.TrimEnd('/');
             string url = string.Format(REST_FORMAT, hostAddress, urlSuffix.TrimStart('/'));
+            LastUrl = url;
             try
             {
                 // POST requests send an empty body, so all parameters travel in the query string.
@@ -251,6 +254,29 @@ namespace EvmeDex.Licensing.Client
                 // Reached when there is no response or no readable stream.
                 throw;
             }
+        }
+
+        /// <summary>The address of the last request sent, for the installation error log.</summary>
+        public static string LastUrl { get; private set; }
+
+        /// <summary>True when the licensing server answers the product list request, refusals included.</summary>
+        public bool CheckLicenseServerConnection()
+        {
+            try
+            {
+                SendRequest(@"LicenseSvc.svc/product");
+            }
+            catch (CannotConnectException)
+            {
+                return false;
+            }
+            catch (WebException)
+            {
+            }
+            catch (LicenseException)
+            {
+            }
+            return true;
         }
 
         /// <summary>

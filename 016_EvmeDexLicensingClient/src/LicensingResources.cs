@@ -1,0 +1,19 @@
+namespace EvmeDex.Licensing.Client
+{
+	/// <summary>
+	/// Texts of the licensing messages shown by <see cref="Licensing"/>.
+	/// </summary>
+	internal static class LicensingResources
+	{
+		/// <summary>{0} is the product name.</summary>
+		internal static string LicenseNowDeauthorized
+		{
+			get { return "Your {0} license is now deauthorized on this machine. {0} will now close."; }
+		}
+
+		internal static string LicensingMessageTitle
+		{
+			get { return "EvmeDex Licensing"; }
+		}
+	}
+}
