@@ -59,9 +59,18 @@ namespace EvmeDex.Licensing.Client
 		public int ProductId { get; set; }
 
 		/// <summary>
-		/// The product's display name.
+		/// The product's display name, shown in the entry label's {0}.
 		/// </summary>
-		public string ProductString { get; set; }
+		public string ProductString
+		{
+			get { return _productString; }
+			set
+			{
+				_productString = value;
+				LicenseKeyEntryLabel.Text = String.Format(LicenseKeyEntryLabel.Text, value);
+			}
+		}
+		private string _productString;
 
 
 		#region events
