@@ -58,6 +58,20 @@ namespace EvmeDex.Licensing.Client
 		/// </summary>
 		public int ProductId { get; set; }
 
+		/// <summary>
+		/// The product's display name, shown in the entry label's {0}.
+		/// </summary>
+		public string ProductString
+		{
+			get { return _productString; }
+			set
+			{
+				_productString = value;
+				LicenseKeyEntryLabel.Text = String.Format(LicenseKeyEntryLabel.Text, value);
+			}
+		}
+		private string _productString;
+
 
 		#region events
 

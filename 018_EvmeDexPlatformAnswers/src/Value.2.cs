@@ -152,7 +152,7 @@ namespace EvmeDex.Platform.Answers
 
         public override string ToString() => string.Empty;
 
-        public virtual string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.NONE, string betweenTextValue = null) => string.Empty;
+        public virtual string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null) => string.Empty;
 
         public virtual Value ValueCopy() => null;
 
@@ -314,8 +314,8 @@ namespace EvmeDex.Platform.Answers
             if (string.IsNullOrEmpty(value))
                 return;
 
-            // Replace hyphens with nonbreaking hyphens, except in ODT and DOCX.
-            if (fst != FORMPROC_SPECIFIC_TYPE.DOCX && fst != FORMPROC_SPECIFIC_TYPE.ODT)
+            // Replace hyphens with nonbreaking hyphens, except in DOCX (no form processor type stands for ODT).
+            if (fst != FORMPROC_SPECIFIC_TYPE.FST_DOCX)
                 value = value.Replace('-', '\u00AD');
 
             // Replace spaces with nonbreaking spaces.
@@ -327,8 +327,8 @@ namespace EvmeDex.Platform.Answers
             if (value == null || value.Length == 0)
                 return;
 
-            // Replace hyphens with nonbreaking hyphens, except in ODT and DOCX.
-            if (fst != FORMPROC_SPECIFIC_TYPE.DOCX && fst != FORMPROC_SPECIFIC_TYPE.ODT)
+            // Replace hyphens with nonbreaking hyphens, except in DOCX (no form processor type stands for ODT).
+            if (fst != FORMPROC_SPECIFIC_TYPE.FST_DOCX)
                 value = value.Replace('-', '\u00AD');
 
             // Replace spaces with nonbreaking spaces.

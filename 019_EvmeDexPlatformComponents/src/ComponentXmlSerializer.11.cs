@@ -12,7 +12,7 @@ public static partial class ComponentXmlSerializer {
 	/// TryGetRecordVariable reverses this.
 	/// </summary>
 	static private ComputedVariable ToComputation(RecordVariable comp) {
-		ComputedVariable result = new(comp.Name + TEMP_RECVAR, Answers.ValType.TableRecord);
+		ComputedVariable result = new(comp.Name + TEMP_RECVAR, Answers.ValType.Record);
 		AssignVarProps(result, comp);
 		foreach (var field in comp.Fields) {
 			result.AddLocalVar(ToLocalVarDef(field));
@@ -122,7 +122,7 @@ public static partial class ComponentXmlSerializer {
 	/// the JSON settings in the notes.
 	/// </summary>
 	static private ComputedVariable ToComputation(TableVariable comp) {
-		ComputedVariable result = new(comp.Name + TEMP_TBLVAR, Answers.ValType.TableRecord);
+		ComputedVariable result = new(comp.Name + TEMP_TBLVAR, Answers.ValType.Record);
 		AssignVarProps(result, comp);
 		foreach (var field in comp.Fields) {
 			result.AddLocalVar(ToLocalVarDef(field));
@@ -188,7 +188,7 @@ public static partial class ComponentXmlSerializer {
 						string value = prop.GetString();
 						// Any string other than the three known values falls back to None, and a
 						// missing or non-string entry leaves the property as it was.
-						tableVar.AutoInterviewAction = value == CMPX_VAR_HIDE ? AutoInterviewAction.Hide : value == CMPX_VAR_SHOW ? AutoInterviewAction.Ignore : value == CMPX_VAR_GRAY ? AutoInterviewAction.Gray : AutoInterviewAction.None;
+						tableVar.AutoInterviewAction = value == CMPX_VAR_HIDE ? AutoInterviewAction.Hide : value == CMPX_VAR_SHOW ? AutoInterviewAction.Ignore : value == CMPX_VAR_GRAY ? AutoInterviewAction.Gray : AutoInterviewAction.Default;
 					}
 				}
 			}

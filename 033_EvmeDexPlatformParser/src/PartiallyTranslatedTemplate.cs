@@ -241,7 +241,7 @@ namespace EvmeDex.Platform.Parser {
                 ITextFormProc textFormProc =
                     (ITextFormProc)formProcFactory.CreateTextTemplateFieldFormProc(templateType, templateFields);
 
-                parseItem = new TextTmplParseItem(templateFilePath, this, textFormProc, builtInAsm: null, contentFile: null);
+                parseItem = new TextTmplParseItem(templateFilePath, this, textFormProc);
             }
             else {
                 throw new TemplateTranslationException($"Unsupported file type '{templateType}'");
@@ -435,7 +435,7 @@ namespace EvmeDex.Platform.Parser {
                     session.SetEvmeDexAsmCallbacks(builtInAsm);
                     sessionEvmeDexAsmCallbacksSet = true;
 
-                    fp = formProcFactory.CreateGraphicFormProc(templateFilePath, null, session, FormProcMode.DesignInterview, templateType);
+                    fp = formProcFactory.CreateGraphicFormProc(templateFilePath, null, session, FormProcMode.BASED_ON_TEMPLATE_INTERVIEW_TRANSLATION, templateType);
 
                     if (((IGraphicFormProc)fp).GetDoc().HasOldFormWizard()) {
                         throw new TemplateTranslationException(
@@ -468,7 +468,7 @@ namespace EvmeDex.Platform.Parser {
                         }
 
                         ITextFormProc tfp = (ITextFormProc)fp;
-                        INSERT_FILE_ALLOWED fileInsertFlags = INSERT_FILE_ALLOWED.Nothing;
+                        INSERT_FILE_ALLOWED fileInsertFlags = INSERT_FILE_ALLOWED.NONE;
                         if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.FIO_RELATIVE, out string errMessage0)) {
                             fileInsertFlags |= INSERT_FILE_ALLOWED.Relative;
                         }

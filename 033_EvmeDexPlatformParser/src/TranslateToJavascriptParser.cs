@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.Parser
     // =====================================================================================
     // TranslateToJavascriptParser: translates EvmeDex Platform templates for use in the browser
 
-    public class TranslateToJavascriptParser : TranslationParser
+    public partial class TranslateToJavascriptParser : TranslationParser
     {
         public TranslateToJavascriptParser()
             :
@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.Parser
                 {
                     ProcessComponentReference(comp);
 
-                    if (comp.CompType == CompType.ComputedVariable)
+                    if (comp.CompType == CompType.compVarType)
                     {
                         if (((ComputedVariable)comp).HasParameters())
                         {
@@ -203,7 +203,7 @@ namespace EvmeDex.Platform.Parser
 
                     if (!string.IsNullOrEmpty(titleCompName))
                     {
-                        if (tmplParseItem.ComponentContext.FindComponent(titleCompName, CompMask.ComputedVariable) is ComputedVariable
+                        if (tmplParseItem.ComponentContext.FindComponent(titleCompName, CompMask.M_COMPUTED_VAR) is ComputedVariable
                             titleComp &&
                             titleComp.ResultType == Ans.ValType.Text &&
                             !titleComp.HasParameters())
@@ -228,7 +228,7 @@ namespace EvmeDex.Platform.Parser
 
                     if (!string.IsNullOrEmpty(pdfCompName))
                     {
-                        if (tmplParseItem.ComponentContext.FindComponent(pdfCompName, CompMask.TrueFalse | CompMask.ComputedVariable) is Component
+                        if (tmplParseItem.ComponentContext.FindComponent(pdfCompName, CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR) is Component
                             pdfComp)
                         {
                             if (pdfComp is ComputedVariable computedVariable &&
@@ -267,7 +267,7 @@ namespace EvmeDex.Platform.Parser
 
             // The parameter check runs before BeginEmitting, so a rejected component leaves
             // nothing emitted.
-            if (comp != null && comp.CompType == CompType.ComputedVariable)
+            if (comp != null && comp.CompType == CompType.compVarType)
             {
                 if (((ComputedVariable)comp).HasParameters())
                 {
@@ -312,7 +312,7 @@ namespace EvmeDex.Platform.Parser
 
         protected override void ParseTextFields(BoolRef escapedFieldMarkerParsed = null)
         {
-            ITextFormProc tfp = _formProc;
+            ITextFormProc tfp = (ITextFormProc)_formProc;
             TEXT_CODE tc;
             char ch;
 
@@ -320,18 +320,18 @@ namespace EvmeDex.Platform.Parser
             // END stops the loop before any processing.
             tc = tfp.ReadNextCode(out ch);
 
-            while (ContParsing() && tc != TEXT_CODE.END)
+            while (ContParsing() && tc != TEXT_CODE._EOF)
             {
-                if (tc == TEXT_CODE.FIELD_MARKER)
+                if (tc == TEXT_CODE._BF)
                 {
                     // A doubled field marker is an escaped literal marker, not the start of a
                     // field, so both codes are consumed and no field is parsed.
-                    if (tfp.PeekAtNextCode() == TEXT_CODE.FIELD_MARKER)
+                    if (tfp.PeekAtNextCode() == TEXT_CODE._BF)
                     {
                         // since the {{ was skipped over by the above call to ReadNextCode
                         // we know that there is precisely one unmatched instance of {{ in
                         // source document from the beginning of the line all the way to
-                        // the TEXT_CODE.FIELD_MARKER text code we just received--we inform
+                        // the TEXT_CODE._BF text code we just received--we inform
                         // our caller so that correct line ending decisions are made
                         if (escapedFieldMarkerParsed != null)
                             escapedFieldMarkerParsed.Value = true;
@@ -720,7 +720,7 @@ namespace EvmeDex.Platform.Parser
                         // Separators and date format come from the language info only for ENU
                         // without an old code. Otherwise zero chars and null are passed unless the
                         // old code supplied separators.
-                        if (!oldFormatLang && newLang == LanguageCode.ENU)
+                        if (!oldFormatLang && newLang == LanguageCode.enu)
                         {
                             THOUSANDS_SEP = langInfo._thousandsSep;
                             DECIMAL_POINT = langInfo._decimalPoint;
@@ -729,7 +729,7 @@ namespace EvmeDex.Platform.Parser
 
                         // ENU keeps the id from its language info; other languages use their
                         // canonical id.
-                        LangCode = newLang != LanguageCode.ENU ? Lang.GetLangID(newLang) : langInfo._id;
+                        LangCode = newLang != LanguageCode.enu ? Lang.GetLangID(newLang) : langInfo._id;
                         EmitSetLng(LangCode, THOUSANDS_SEP, DECIMAL_POINT, DEFAULT_DATE_FORMAT);
 
                         GetNextToken(true);
@@ -783,9 +783,9 @@ namespace EvmeDex.Platform.Parser
                     return null;
                 }
 
-                if (comp.CompType == CompType.Dialog &&
-                    ((Dialog)comp).RepeatType != RepeatType.Repeated &&
-                    ((Dialog)comp).RepeatType != RepeatType.RepeatedSequence)
+                if (comp.CompType == CompType.variableListType &&
+                    ((Dialog)comp).RepeatType != RepeatType.Series &&
+                    ((Dialog)comp).RepeatType != RepeatType.Series)
                 {
                     SetError(Resources.DA_VARLIST_NOT_REPEATED, GetTokenRange(), comp.Name);
                     return null;
@@ -897,7 +897,7 @@ namespace EvmeDex.Platform.Parser
 
                         if (!string.IsNullOrEmpty(filterVarName))
                         {
-                            Component filterVar = GetComponent(filterVarName, CompMask.TrueFalse | CompMask.ComputedVariable | CompMask.InterviewVariable);
+                            Component filterVar = GetComponent(filterVarName, CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.InterviewVariable);
                             ProcessComponentReference(filterVar);
 
                             if (filterVar == null)
@@ -909,7 +909,7 @@ namespace EvmeDex.Platform.Parser
                                 // A filter computation must take no parameters and return
                                 // TrueFalse; an interview variable filter must be TrueFalse.
                                 // Errors are set, but the $.PsR call has already been emitted.
-                                if (filterVar.CompType == CompType.ComputedVariable && (((ComputedVariable)filterVar).HasParameters() || filterVar.ValType != Ans.ValType.TrueFalse))
+                                if (filterVar.CompType == CompType.compVarType && (((ComputedVariable)filterVar).HasParameters() || filterVar.ValType != Ans.ValType.TrueFalse))
                                 {
                                     SetError(Resources.DA_BAD_FILTER, GetTokenRange());
                                 }
@@ -938,7 +938,7 @@ namespace EvmeDex.Platform.Parser
                         // search, so the scan for END REPEAT does not move the parser.
                         if (_formProc.InTable() && _formProc.GetClass() == FORMPROC_CLASS.WORD)
                         {
-                            ITextFormProc tfp = _formProc;
+                            ITextFormProc tfp = (ITextFormProc)_formProc;
 
                             IFormMarker fm = tfp.AllocMarker();
                             tfp.GetPos(fm);

@@ -4,7 +4,6 @@ using EvmeDex.Platform.Components;
 using EvmeDex.Platform.FormProc;
 using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Parser.Extensions;
 using EvmeDex.Platform.Utility;
 using Span = EvmeDex.Platform.Components.Span;
 using ParserResources = EvmeDex.Platform.Parser.Properties.Resources;
@@ -303,7 +302,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // check is made here.
                 GetNextToken(true); // don't check, since ParsqeRepeatComp assures that it is an ident
                 var formatTable = new HDStringTable(4);
-                if (ParseFormat(ValType.REPEAT, formatTable, out var parseError))
+                if (ParseFormat(ValType.Repeat, formatTable, out var parseError))
                 {
                     // The condition state is captured before PushRepeatLevel, because pushing a
                     // level with zero rows can turn evaluation off for the body.
@@ -524,7 +523,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 return;
             }
 
-            var span = ParseSpan(CompMask.SPAN);
+            var span = ParseSpan(CompMask.M_SPAN);
             if (span != null)
             {
                 GetNextToken(true);

@@ -166,7 +166,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         // A failed initialize or push stops the insert with the error recorded. InsertTemplate
         // runs only when both succeed.
         if (!tpi.Initialize()) { SetError(tpi.GetLastError(), GetTokenRange()); return; }
-        if (!PushInsert(tpi, ParsePurposeType.parsePurposeAssemble)) return;
+        if (!PushInsert(tpi, ParsePurposeType.DocumentAssemble)) return;
 
         InsertTemplate(tpi, insertOptions);
       }
@@ -823,7 +823,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       GetNextToken(true);
 
-      var cond = Expression(ValType.Boolean);
+      var cond = Expression(ValType.TrueFalse);
       if (cond != null)
       {
         if (EvalOn()) // currently evaluating
@@ -883,7 +883,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       SetEval((GetTopCondFlags() & PARSE_EVAL_OFF) == 0);
       GetNextToken(true);
 
-      var cond = Expression(ValType.Boolean);
+      var cond = Expression(ValType.TrueFalse);
       if (cond != null)
       {
         if (EvalOn())

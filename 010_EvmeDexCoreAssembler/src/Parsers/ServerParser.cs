@@ -104,7 +104,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     _assembleUsingMarkup = true;
             }
 
-            bool bRet = ParseItem(parseItem, answerSet, modifiedTextCache, ParsePurposeType.None);
+            bool bRet = ParseItem(parseItem, answerSet, modifiedTextCache, ParsePurposeType.UndefinedPurpose);
 
             if (bRet)
             {
@@ -180,7 +180,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 var name = _baseParseItem.TemplateProperties.DocumentTitleComputation;
                 if(!string.IsNullOrEmpty(name))
                 {
-                    Component comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.Computation);
+                    Component comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_COMPUTED_VAR);
                     if(comp != null)
                     {
                         ComputedVariable cv = comp as ComputedVariable;
@@ -206,7 +206,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             _localVals = cv.HasParameters() || cv.HasLocalVars() ? new LocalValues(cv, true) : null;
                             try
                             {
-                                value = Script(cv, ParsePurposeType.Comp);
+                                value = Script(cv, ParsePurposeType.ComputationScript);
                             }
                             catch(EVMEDEX_DIVZERO)
                             {
@@ -233,9 +233,9 @@ namespace EvmeDex.Core.Assembler.Parsers
                         // A second lookup across all component types only picks the error text: a
                         // name that exists but isn't a computation gets a bad-reference message,
                         // an unknown name gets an unknown-identifier message.
-                        comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.All);
+                        comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_ALL_COMPONENTS);
                         Token token = comp != null ? Token.BadComponentRef : Token.UnknownIdentifier;
-                        var error = BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.Computation);
+                        var error = BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.M_COMPUTED_VAR);
                         SetError(error, NO_SCANNER_POS);
                     }
                 }
@@ -258,12 +258,12 @@ namespace EvmeDex.Core.Assembler.Parsers
                         {
                             // The condition can be either a computation with a true/false result
                             // or a true/false variable.
-                            Component comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.Computation | CompMask.YesNoVar);
+                            Component comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR);
                             if (comp != null)
                             {
                                 if (comp is ComputedVariable cv)
                                 {
-                                    if (cv.ResultType != ValType.YesNo)
+                                    if (cv.ResultType != ValType.TrueFalse)
                                     {
                                         var error = Resources.DA_COMP_PDF_CONVERSION + string.Format(Resources.DA_COMP_RESULT_TYPE_TF_EXPECTED, name);
                                         SetError(error, NO_SCANNER_POS);
@@ -280,7 +280,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                         _localVals = cv.HasParameters() || cv.HasLocalVars() ? new LocalValues(cv, true) : null;
                                         try
                                         {
-                                            value = Script(cv, ParsePurposeType.Comp);
+                                            value = Script(cv, ParsePurposeType.ComputationScript);
                                         }
                                         catch (EVMEDEX_DIVZERO)
                                         {
@@ -291,7 +291,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                                         if (value != null)
                                         {
-                                            if (value.Type() == ValType.YesNo)
+                                            if (value.Type() == ValType.TrueFalse)
                                                 _outputAsPDF = ((TrueFalseValue)value).GetBool();
                                         }
                                     }
@@ -304,15 +304,15 @@ namespace EvmeDex.Core.Assembler.Parsers
                                     // variable can be marked; an unanswered or non-true/false
                                     // value leaves PDF output off.
                                     var value = GetValueCopy(tf, indexInfo, AnswerUsage.Referenced);
-                                    if (value != null && value.Type() == ValType.YesNo)
+                                    if (value != null && value.Type() == ValType.TrueFalse)
                                         _outputAsPDF = ((TrueFalseValue)value).GetBool();
                                 }
                             }
                             else
                             {
-                                comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.All);
+                                comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_ALL_COMPONENTS);
                                 Token token = comp != null ? Token.BadComponentRef : Token.UnknownIdentifier;
-                                var error = Resources.DA_COMP_PDF_CONVERSION + BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.Computation | CompMask.YesNoVar);
+                                var error = Resources.DA_COMP_PDF_CONVERSION + BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR);
                                 SetError(error, NO_SCANNER_POS);
                             }
                         }
@@ -323,7 +323,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     // With a fixed decision, only Always turns PDF output on; every other value
                     // leaves it off.
-                    _outputAsPDF = decision == ConvertToPDFDecision.Always;
+                    _outputAsPDF = decision == ConvertToPDFDecision.Convert;
                 }
             }
 
@@ -331,7 +331,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         }
 
         // event handling methods
-        protected override void OnParseCompItem(Component comp, ParsePurposeType parsePurpose = ParsePurposeType.None)
+        protected override void OnParseCompItem(Component comp, ParsePurposeType parsePurpose = ParsePurposeType.UndefinedPurpose)
         {
             // Only computations are passed in here, so the cast assumes the caller never sends
             // another component type.
@@ -514,7 +514,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
 
             // If the push fails, the inserted item is dropped without recording its path.
-            if (!PushInsert(cpParseItem, ParsePurposeType.None))
+            if (!PushInsert(cpParseItem, ParsePurposeType.UndefinedPurpose))
             {
                 cpParseItem = null;
                 return;
@@ -698,7 +698,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
 
             var result = variable.CheckMinMax(val);
-            if (result != NumberValidationResult.Success)
+            if (result != NumberValidationResult.Valid)
             {
                 var errorMessage = NumberVariable.GetNumberValidationResultMesssage(result);
                 SetError(errorMessage, NO_SCANNER_POS);
