@@ -834,7 +834,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // See if INCLUDE or SELECT are there.
             if (ContParsing())
             {
-                insertOptions = INSERT_FILE_OPTIONS.IFO_NONE;
+                insertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
                 // HIDDEN may be followed by any run of INCLUDE and EXCLUDE tokens. Their flags are
                 // combined, and the loop stops at the first other token.
                 if (_token == Token.HIDDEN)

@@ -122,7 +122,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             var insType = InsertType.noInsert;
             var insValue = string.Empty;
-            var options = INSERT_FILE_OPTIONS.NONE;
+            var options = INSERT_FILE_OPTIONS.KEEP_NONE;
 
             ParseInsert(ref insType, ref insValue, ref options);
             if (ContParsing())
@@ -644,7 +644,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                 //Move the marker back so we can process Span
                                 _spanMarker = _marker;
                                 _marker = null;
-                                if (!_modifiedTextCache.InsertIntoFormProc(pTextFormProc, pAnswer.Key, (DocTextValue)pAnsValue, GetFormProcMode(), "END SPAN", out _marker, INSERT_FILE_OPTIONS.NONE))
+                                if (!_modifiedTextCache.InsertIntoFormProc(pTextFormProc, pAnswer.Key, (DocTextValue)pAnsValue, GetFormProcMode(), "END SPAN", out _marker, INSERT_FILE_OPTIONS.KEEP_NONE))
                                 {
                                     // On failure the outer marker is put back, so error handling
                                     // that frees _marker does not free the new marker.

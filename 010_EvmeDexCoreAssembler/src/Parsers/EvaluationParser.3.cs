@@ -201,7 +201,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
             if ( _formProc.GetClass() == FORMPROC_CLASS.FORMPROC_CLASS_GRAPHICAL ) {
               // On graphical forms, generic file inserts are the only allowed kind, and those may
               // not carry the image option.
-              if ( _scriptInsertType != InsertType.genericFile || ( _scriptInsertOptions & INSERT_FILE_OPTIONS.INSERT_IMAGE ) != 0 ) {
+              if ( _scriptInsertType != InsertType.genericFile || ( _scriptInsertOptions & INSERT_FILE_OPTIONS.IMAGE_FILE ) != 0 ) {
                 SetError( EvmeDex.Core.Assembler.Properties.Resources.INS_INVALID_GRAPHICAL_FORM_INSERT, NO_SCANNER_POS );
               }
             }
@@ -222,18 +222,18 @@ namespace EvmeDex.Core.Assembler.Parsers {
                   scriptText += "\"";
                   // HEADER and FOOTER go together under one KEEP. IMAGE is only written when
                   // neither of them is set.
-                  if ( ( _scriptInsertOptions & ( INSERT_FILE_OPTIONS.INSERT_HEADER | INSERT_FILE_OPTIONS.INSERT_FOOTER ) ) != 0 ) {
+                  if ( ( _scriptInsertOptions & ( INSERT_FILE_OPTIONS.KEEP_HEADER | INSERT_FILE_OPTIONS.KEEP_FOOTER ) ) != 0 ) {
                     scriptText += " ";
                     scriptText += "KEEP";
-                    if ( ( _scriptInsertOptions & INSERT_FILE_OPTIONS.INSERT_HEADER ) != 0 ) {
+                    if ( ( _scriptInsertOptions & INSERT_FILE_OPTIONS.KEEP_HEADER ) != 0 ) {
                       scriptText += " ";
                       scriptText += "HEADER";
                     }
-                    if ( ( _scriptInsertOptions & INSERT_FILE_OPTIONS.INSERT_FOOTER ) != 0 ) {
+                    if ( ( _scriptInsertOptions & INSERT_FILE_OPTIONS.KEEP_FOOTER ) != 0 ) {
                       scriptText += " ";
                       scriptText += "FOOTER";
                     }
-                  } else if ( ( _scriptInsertOptions & INSERT_FILE_OPTIONS.INSERT_IMAGE ) != 0 ) {
+                  } else if ( ( _scriptInsertOptions & INSERT_FILE_OPTIONS.IMAGE_FILE ) != 0 ) {
                     scriptText += " ";
                     scriptText += "IMAGE";
                   }

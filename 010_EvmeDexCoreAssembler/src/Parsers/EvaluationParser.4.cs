@@ -228,7 +228,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       if (this._baseParseItem.ParseItemType == ParseItemType.ScriptItem)
         this.SetError(Parser_Resources.CPT_COMP_INSERT_NOT_ALLOWED_IN_SERVER, this.GetTokenRange(), (object) this.GetTokenText());
-      else if (this.EvalOn() && this._scriptInsertType != EvaluationParser.InsertType.None)
+      else if (this.EvalOn() && this._scriptInsertType != EvaluationParser.InsertType.noInsert)
       {
         this.SetError(Parser_Resources.DA_TOO_MANY_INSERTS, this.GetTokenRange());
       }

@@ -76,7 +76,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
       _ansSet = null; _modifiedTextCache = null; _askMode = AskMode.askAll;
       _pRptDataStack = null;
-      _scriptInsertType = InsertType.noInsert; _scriptInsertOptions = INSERT_FILE_OPTIONS.noInsertOptions;
+      _scriptInsertType = InsertType.noInsert; _scriptInsertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
       _marker = null; _compVarAssigned = false; _spanItem = null; _spanStmtType = STMT_TYPE.ST_NONE; _spanMarker = null; _fieldNumber = 0;
       _markupInsertEnabled = false; _localVals = null;
       _eval = true; _deleteEndOfPara = false; _textResolved = true;
@@ -98,7 +98,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       _askMode = AskMode.askAll;
       _scriptInsertObject = string.Empty;
       _scriptInsertType = InsertType.noInsert;
-      _scriptInsertOptions = INSERT_FILE_OPTIONS.noInsertOptions;
+      _scriptInsertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
       _marker = null; _spanItem = null; _spanStmtType = STMT_TYPE.ST_NONE; _spanMarker = null; _fieldNumber = 0;
       _markupInsertEnabled = false;
       // The builder is attached before markup insertion is switched on, so the generator never
@@ -135,7 +135,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     /// <param name="insertOptions">Insert options for controlling special behavior.</param>
     protected virtual void InsertGenericFile(string insertObject, INSERT_FILE_OPTIONS insertOptions)
     {
-      if ((insertOptions & INSERT_FILE_OPTIONS.pictureInsert) != 0) // image picture  
+      if ((insertOptions & INSERT_FILE_OPTIONS.IMAGE_FILE) != 0) // image picture  
       {
         // Picture inserts are produced only in assemble or evaluate mode with the default, eval or
         // assemble form processor type. In every other case the insert adds nothing.
@@ -303,7 +303,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     /// The 'marker' member is set to delineate the location used to check
     /// for backward deleterious movement following imported templates and inserts.
     /// </remarks>
-    protected virtual void InsertTemplate(TmplParseItem tmplParseItem, INSERT_FILE_OPTIONS options = INSERT_FILE_OPTIONS.noInsertOptions)
+    protected virtual void InsertTemplate(TmplParseItem tmplParseItem, INSERT_FILE_OPTIONS options = INSERT_FILE_OPTIONS.KEEP_NONE)
     {
       // The file is put into the form processor at the current marker. On failure nothing is
       // pushed and the marker is left unchanged.

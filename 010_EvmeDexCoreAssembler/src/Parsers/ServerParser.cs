@@ -457,7 +457,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             // Graphic inserts go straight to image insertion only for these three text processor
             // types; any other insert is parsed as a template.
-            if ((insertOptions & INSERT_FILE_OPTIONS.INSERT_AS_GRAPHIC) != 0
+            if ((insertOptions & INSERT_FILE_OPTIONS.IMAGE_FILE) != 0
                 && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXTFORMPROC)
             {
                 if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_RTwoWay
