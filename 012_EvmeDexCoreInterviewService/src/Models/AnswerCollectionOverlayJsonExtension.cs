@@ -29,7 +29,7 @@ namespace EvmeDex.Core.InterviewService.Models
                 var answerName = jObject.Value<string>("n");
                 // Answers whose type code maps to Unknown are skipped without touching any stored
                 // answer.
-                var answerType = jObject.Value<string>("t").JSValueCodeToValType();
+                var answerType = AnswerJSUtils.JSValueCodeToValType(jObject.Value<string>("t"));
                 if (answerType == ValType.Undefined)
                     continue;
 
@@ -196,7 +196,7 @@ namespace EvmeDex.Core.InterviewService.Models
                             else
                                 value = new UnansweredValue();
                         }
-                        else if (answerType == ValType.DateTime)
+                        else if (answerType == ValType.Date)
                         {
                             // Dates are split on slash, space, dash or dot and read as three
                             // integers in order; "2014-06-13" gives 2014, 6, 13. Fewer than three
@@ -399,7 +399,7 @@ namespace EvmeDex.Core.InterviewService.Models
                     {
                         var jRecordField = property.Value as JObject;
 
-                        var valueType = jRecordField.Value<string>("t").JSValueCodeToValType();
+                        var valueType = AnswerJSUtils.JSValueCodeToValType(jRecordField.Value<string>("t"));
 
                         var vToken = jRecordField.GetValue("v");
                         var modToken = jRecordField.GetValue("mod");
