@@ -187,7 +187,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			int day = (int)parameters.GetValParam(2).NumberVal().GetNumber().GetDouble();
 
 			if (Util.IsValidDate(day, month, year))
-				return new DateValue(year, month, day);
+				return new DateValue(day, month, year);
 			else
 			{
 				SetError(EvmeDex.Core.Assembler.Properties.Resources.BAD_DATE_CREATE, GetTokenRange(), "DATE OF");

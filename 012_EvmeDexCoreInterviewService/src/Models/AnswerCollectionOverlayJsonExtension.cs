@@ -198,14 +198,14 @@ namespace EvmeDex.Core.InterviewService.Models
                         }
                         else if (answerType == ValType.Date)
                         {
-                            // Dates are split on slash, space, dash or dot and read as three
-                            // integers in order; "2014-06-13" gives 2014, 6, 13. Fewer than three
+                            // Dates are split on slash, space, dash or dot and read as year, month
+                            // and day; "2014-06-13" gives 13 June 2014. Fewer than three
                             // parts throws, and non-numeric parts make Convert.ToInt32 throw.
                             var dateParts = vToken.ToObject<string>().Split('/', ' ', '-', '.');
                             if (dateParts.Length < 3)
                                 throw new InvalidDataException();
 
-                            value = new DateValue(Convert.ToInt32(dateParts[0]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[2]));
+                            value = new DateValue(Convert.ToInt32(dateParts[2]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[0]));
                         }
                         else if (answerType == ValType.TrueFalse)
                         {
@@ -291,7 +291,7 @@ namespace EvmeDex.Core.InterviewService.Models
                                         if (dateParts.Length < 3)
                                             throw new InvalidDataException();
 
-                                        return new DateValue(Convert.ToInt32(dateParts[0]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[2]));
+                                        return new DateValue(Convert.ToInt32(dateParts[2]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[0]));
                                     });
                         }
                         else if (answerType == ValType.TrueFalseList)
