@@ -73,7 +73,8 @@ namespace MvvmValidation
 
 		public ValidationResult ValidateAll() => Run(_rules.Select(r => r.Key).Distinct());
 
-		public Task<ValidationResult> ValidateAsync(object target) => Task.Run(() => Validate(target));
+		/// <summary>The rules are plain functions, so they run at once on the caller's thread.</summary>
+		public Task<ValidationResult> ValidateAsync(object target) => Task.FromResult(Validate(target));
 
 		ValidationResult Run(IEnumerable<object> targets)
 		{
