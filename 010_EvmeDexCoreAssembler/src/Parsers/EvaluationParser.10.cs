@@ -61,23 +61,23 @@ namespace EvmeDex.Core.Assembler.Parsers
                     switch (keyValue.Type())
                     {
                         case ValType.TextList:
-                            fieldValues = GetFieldValues(tableRec, pathLoc, tableAns, keyValue as TextListValue,
+                            fieldValues = GetFieldValues<TextListValue>(tableRec, pathLoc, tableAns, keyValue as TextListValue,
                                 localType, listIndex, selVar.NoneOfTheAboveAllowed);
                             break;
                         case ValType.NumberList:
-                            fieldValues = GetFieldValues(tableRec, pathLoc, tableAns, keyValue as NumberListValue,
+                            fieldValues = GetFieldValues<NumberListValue>(tableRec, pathLoc, tableAns, keyValue as NumberListValue,
                                 localType, listIndex, selVar.NoneOfTheAboveAllowed);
                             break;
                         case ValType.DateList:
-                            fieldValues = GetFieldValues(tableRec, pathLoc, tableAns, keyValue as DateListValue,
+                            fieldValues = GetFieldValues<DateListValue>(tableRec, pathLoc, tableAns, keyValue as DateListValue,
                                 localType, listIndex, selVar.NoneOfTheAboveAllowed);
                             break;
                         case ValType.TrueFalseList:
-                            fieldValues = GetFieldValues(tableRec, pathLoc, tableAns, keyValue as TrueFalseListValue,
+                            fieldValues = GetFieldValues<TrueFalseListValue>(tableRec, pathLoc, tableAns, keyValue as TrueFalseListValue,
                                 localType, listIndex, selVar.NoneOfTheAboveAllowed);
                             break;
                         case ValType.RecordList:
-                            fieldValues = GetFieldValues(tableRec, pathLoc, tableAns, keyValue as RecordListValue,
+                            fieldValues = GetFieldValues<RecordListValue>(tableRec, pathLoc, tableAns, keyValue as RecordListValue,
                                 localType, listIndex, selVar.NoneOfTheAboveAllowed);
                             break;
                         case ValType.Unanswered:

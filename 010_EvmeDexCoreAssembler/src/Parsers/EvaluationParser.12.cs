@@ -453,7 +453,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				return false;
 			}
 
-			SortOrder primSort = sortKey1[0] == '>' ? SortOrder.Ascending : SortOrder.Descending;
+			SortOrder primSort = sortKey1[0] == '>' ? SortOrder.Forward : SortOrder.Backward;
 			SortOrder subSort = SortOrder.None;
 			Answer pSubAns = null;
 
@@ -474,7 +474,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					SetError(Properties.Resources.SEC_SORT_KEY_BAD, GetTokenRange());
 					return false;
 				}
-				subSort = sortKey2[0] == '>' ? SortOrder.Ascending : SortOrder.Descending;
+				subSort = sortKey2[0] == '>' ? SortOrder.Forward : SortOrder.Backward;
 			}
 
 			/* Now we will compute a SortVal for each repeat, and add it to an array */

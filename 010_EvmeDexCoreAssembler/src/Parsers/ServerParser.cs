@@ -585,7 +585,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     if (switches.IndexOf("/rc") >= 0)
                         _assemblePaths.Add(new HDContext(pathToAdd, _pRptDataStack.AsRepeatContext()));
                     else
-                        _assemblePaths.Add(new HDContext(pathToAdd));
+                        _assemblePaths.Add(new HDContext(pathToAdd, null));
                 }
             }
             // The token after the command is read even after an error, so parsing resumes at the
