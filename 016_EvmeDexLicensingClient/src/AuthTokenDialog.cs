@@ -196,7 +196,7 @@ namespace EvmeDex.Licensing.Client
       AuthTokenTextBox.Select();
 
       // create the label with the 'contact us' link
-      linkString = String.Format(ContactEvmeDexLabel.Text, LicenseCheckUIWrapper.RetrieveSupportPhoneNumber(), LicenseCheckUIWrapper.RetrieveSupportEmail(), LicenseCheckUIWrapper.RetrieveSupportUrl());
+      linkString = String.Format(ContactEvmeDexLabel.Text, LicenseCheckWorkflow.RetrieveSupportPhoneNumber(), LicenseCheckWorkflow.RetrieveSupportEmail(), LicenseCheckWorkflow.RetrieveSupportUrl());
       ContactEvmeDexLabel.Text = linkString;
       int linkIndexStart;
       
@@ -205,7 +205,7 @@ namespace EvmeDex.Licensing.Client
       {
         // add the first link (the email addy)
         LinkLabel.Link emailLink = new LinkLabel.Link();
-        emailLink.LinkData = LicenseCheckUIWrapper.RetrieveSupportEmail();
+        emailLink.LinkData = LicenseCheckWorkflow.RetrieveSupportEmail();
         // The email link runs from "support@" up to, but not including, the comma that the pattern
         // puts after {1}.
         linkIndexStart = linkString.IndexOf("support@");
@@ -218,7 +218,7 @@ namespace EvmeDex.Licensing.Client
         
       // always add a link to the support page
       LinkLabel.Link orderLink = new LinkLabel.Link();
-      orderLink.LinkData = LicenseCheckUIWrapper.RetrieveSupportUrl();
+      orderLink.LinkData = LicenseCheckWorkflow.RetrieveSupportUrl();
       linkIndexStart = linkString.IndexOf("www.");
       orderLink.Start = linkIndexStart;
       orderLink.Length = linkString.Length - linkIndexStart;

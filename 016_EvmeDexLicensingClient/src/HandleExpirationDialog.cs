@@ -48,7 +48,7 @@ namespace EvmeDex.Licensing.Client
 
       AttentionExpiredLabel.Text = string.Format(AttentionExpiredLabel.Text, licenseType);
 
-      String linkString = String.Format(ObtainLicenseKeyLabel.Text, LicenseCheckUIWrapper.RetrieveSalesPhoneNumber(), LicenseCheckUIWrapper.RetrieveSalesEmail(), LicenseCheckUIWrapper.RetrieveSalesUrl());
+      String linkString = String.Format(ObtainLicenseKeyLabel.Text, LicenseCheckWorkflow.RetrieveSalesPhoneNumber(), LicenseCheckWorkflow.RetrieveSalesEmail(), LicenseCheckWorkflow.RetrieveSalesUrl());
       ObtainLicenseKeyLabel.Text = linkString;
 
       int linkIndexStart;
@@ -57,7 +57,7 @@ namespace EvmeDex.Licensing.Client
       {
         // add the first link (the email addy) only if we have a default mail client
         LinkLabel.Link emailLink = new LinkLabel.Link();
-        emailLink.LinkData = LicenseCheckUIWrapper.RetrieveSalesEmail();
+        emailLink.LinkData = LicenseCheckWorkflow.RetrieveSalesEmail();
         // The email link runs from "sales@" up to, but not including, the comma that the label
         // pattern puts after {1}.
         linkIndexStart = linkString.IndexOf("sales@");
@@ -70,7 +70,7 @@ namespace EvmeDex.Licensing.Client
 
       // always add a link to the order info page
       LinkLabel.Link orderLink = new LinkLabel.Link();
-      orderLink.LinkData = LicenseCheckUIWrapper.RetrieveSalesUrl();
+      orderLink.LinkData = LicenseCheckWorkflow.RetrieveSalesUrl();
       linkIndexStart = linkString.IndexOf("www.");
       orderLink.Start = linkIndexStart;
       orderLink.Length = linkString.Length - linkIndexStart;

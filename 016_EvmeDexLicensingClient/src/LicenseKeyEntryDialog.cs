@@ -115,9 +115,9 @@ namespace EvmeDex.Licensing.Client
 				// Prepare the support link
 				int nStart;
 				string sSalesContact = string.Format(this.ContactEvmeDexSalesLabel.Text, 
-					LicenseCheckUIWrapper.RetrieveSalesPhoneNumber(),
-					LicenseCheckUIWrapper.RetrieveSalesEmail(), 
-					LicenseCheckUIWrapper.RetrieveSalesUrl()); 
+					LicenseCheckWorkflow.RetrieveSalesPhoneNumber(),
+					LicenseCheckWorkflow.RetrieveSalesEmail(), 
+					LicenseCheckWorkflow.RetrieveSalesUrl()); 
 				this.ContactEvmeDexSalesLabel.Text = sSalesContact;
 				LinkLabel.Link oLink;
 
@@ -125,7 +125,7 @@ namespace EvmeDex.Licensing.Client
 				if (LicenseCheck.IsMailClientInstalled()) // Only create when we notice your email client is installed
 				{
 					oLink = new LinkLabel.Link();
-					oLink.LinkData = LicenseCheckUIWrapper.RetrieveSalesEmail();
+					oLink.LinkData = LicenseCheckWorkflow.RetrieveSalesEmail();
 					// The email link relies on the formatted email containing "sales@" and being
 					// followed by a comma, which the template's "{1}, or {2}" supplies. Without a
 					// match the scan throws, the catch below ends Load early, and the focus and
@@ -139,7 +139,7 @@ namespace EvmeDex.Licensing.Client
 
 				// Create the Website link
 				oLink = new LinkLabel.Link();
-				oLink.LinkData = LicenseCheckUIWrapper.RetrieveSalesUrl();
+				oLink.LinkData = LicenseCheckWorkflow.RetrieveSalesUrl();
 				nStart = sSalesContact.IndexOf("www.");
 				oLink.Start = nStart;
 				oLink.Length = sSalesContact.Length - nStart;

@@ -329,9 +329,9 @@ namespace EvmeDex.Licensing.Client
 
             //sales phone number & email
             string contactText = string.Format(ContactEvmeDexLabel.Text, 
-                LicenseCheckUIWrapper.RetrieveSalesPhoneNumber(), 
-                LicenseCheckUIWrapper.RetrieveSalesEmail(), 
-                LicenseCheckUIWrapper.RetrieveSalesUrl());
+                LicenseCheckWorkflow.RetrieveSalesPhoneNumber(), 
+                LicenseCheckWorkflow.RetrieveSalesEmail(), 
+                LicenseCheckWorkflow.RetrieveSalesUrl());
             this.ContactEvmeDexLabel.Text = contactText;
 
             int linkPos;
@@ -339,7 +339,7 @@ namespace EvmeDex.Licensing.Client
             {
                 LinkLabel.Link Email = new LinkLabel.Link();
                 linkPos = contactText.IndexOf("sales@");
-                Email.LinkData = LicenseCheckUIWrapper.RetrieveSalesEmail();
+                Email.LinkData = LicenseCheckWorkflow.RetrieveSalesEmail();
                 Email.Start = linkPos;
                 while (contactText[linkPos] != Char.Parse(","))
                 {
@@ -351,7 +351,7 @@ namespace EvmeDex.Licensing.Client
             }
 
             LinkLabel.Link Website = new LinkLabel.Link();
-            Website.LinkData = LicenseCheckUIWrapper.RetrieveSalesUrl();
+            Website.LinkData = LicenseCheckWorkflow.RetrieveSalesUrl();
             linkPos = contactText.IndexOf("www.");
             Website.Start = linkPos;
             Website.Length = contactText.Length - linkPos;
@@ -359,16 +359,16 @@ namespace EvmeDex.Licensing.Client
 
             //support phone number & email
             string supportText = string.Format(NeedHelpLabel.Text,
-                LicenseCheckUIWrapper.RetrieveSupportPhoneNumber(),
-                LicenseCheckUIWrapper.RetrieveSupportEmail(),
-                LicenseCheckUIWrapper.RetrieveSupportUrl());
+                LicenseCheckWorkflow.RetrieveSupportPhoneNumber(),
+                LicenseCheckWorkflow.RetrieveSupportEmail(),
+                LicenseCheckWorkflow.RetrieveSupportUrl());
             this.NeedHelpLabel.Text = supportText;
 
             if (LicenseCheck.IsMailClientInstalled())
             {
                 LinkLabel.Link SupportEmail = new LinkLabel.Link();
                 linkPos = supportText.IndexOf("support@");
-                SupportEmail.LinkData = LicenseCheckUIWrapper.RetrieveSupportEmail();
+                SupportEmail.LinkData = LicenseCheckWorkflow.RetrieveSupportEmail();
                 SupportEmail.Start = linkPos;
                 while (supportText[linkPos] != Char.Parse(","))
                 {
@@ -380,7 +380,7 @@ namespace EvmeDex.Licensing.Client
             }
 
             LinkLabel.Link SupportWebsite = new LinkLabel.Link();
-            SupportWebsite.LinkData = LicenseCheckUIWrapper.RetrieveSupportUrl();
+            SupportWebsite.LinkData = LicenseCheckWorkflow.RetrieveSupportUrl();
             linkPos = supportText.IndexOf("www.");
             SupportWebsite.Start = linkPos;
             SupportWebsite.Length = supportText.Length - linkPos;
