@@ -80,11 +80,11 @@ namespace EvmeDex.Licensing.Client
 				return key != null && !String.IsNullOrEmpty(key.GetValue(null) as string);
 		}
 
-		/// <summary>Windows Server editions name themselves in the registry (InstallationType "Server").</summary>
+		/// <summary>Windows Server editions name themselves in the registry (InstallationType "Server", "Server Core", "Nano Server").</summary>
 		public static bool GetIsServer()
 		{
 			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
-				return key != null && String.Equals(key.GetValue("InstallationType") as string, "Server", StringComparison.OrdinalIgnoreCase);
+				return key != null && (key.GetValue("InstallationType") as string ?? "").IndexOf("Server", StringComparison.OrdinalIgnoreCase) >= 0;
 		}
 
 		public static bool AlreadyHasEvalToken(SoftwareProduct hdProduct, int productId)
