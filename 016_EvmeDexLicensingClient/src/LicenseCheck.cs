@@ -8,7 +8,7 @@ namespace EvmeDex.Licensing.Client
 {
 	/// <summary>
 	/// Licensing state shared by the workflow and the dialogs, and the calls to the licensing server.
-	/// Tokens come only from the server; a token made here is an unsigned record that the server must confirm.
+	/// Tokens come only from the server.
 	/// </summary>
 	public static class LicenseCheck
 	{
@@ -25,7 +25,7 @@ namespace EvmeDex.Licensing.Client
 		const string SettingsKey = @"Software\EvmeDex\EvmeDex\Licensing";
 		const string EvalTokenFolder = "EvmeDex";
 
-		/// <summary>Expiration date of a local token, one the server has not confirmed yet.</summary>
+		/// <summary>Expiration date of a local token, one the server has not confirmed yet (see RetrieveLicenseInfo).</summary>
 		public static readonly DateTime BaseDate = new DateTime(2013, 11, 1);
 		public const int MaximumLicenseEntryAttempts = 3;
 
@@ -213,20 +213,12 @@ namespace EvmeDex.Licensing.Client
 		}
 
 		/// <summary>
-		/// A local trial token for this machine: unsigned and dated BaseDate, so it grants nothing until the server confirms it.
+		/// A trial token made on this machine would have to be signed here, and the signing key is not in this code
+		/// (the HMAC keys are placeholders): only the licensing server issues tokens, so this refuses.
 		/// </summary>
 		public static AuthToken CreateLocalTrialAuthToken(LicenseKey licenseKey, int productId)
 		{
-			return new AuthToken
-			{
-				AuthTokenVersion = 1,
-				LicenseKey = licenseKey ?? LicenseKey.FreeTrialLicenseKey,
-				MachineKey = MachineKey,
-				ProductId = productId,
-				LicenseType = LicenseTypeEnum.Trial,
-				ExpirationDate = BaseDate,
-				Hash = new BitVector(31, 0)
-			};
+			throw new InvalidOperationException("A trial authorization can only be issued by the EvmeDex licensing server.");
 		}
 
 		public static AuthToken CreateAndSaveDummyAuthToken(LicenseKey licenseKey, int productId)

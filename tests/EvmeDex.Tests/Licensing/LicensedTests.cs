@@ -53,7 +53,17 @@ namespace EvmeDex.Tests.Licensing
 		[Fact]
 		public void ExpiredLocalTrialToken_IsSentToTheServer_AndRefused()
 		{
-			AuthToken local = LicenseCheck.CreateLocalTrialAuthToken(LicenseKey.FreeTrialLicenseKey, (int)ProductType.EvmeDexAuthor);
+			// An unsigned trial token dated BaseDate: what the client takes for a local token the server must confirm.
+			AuthToken local = new AuthToken
+			{
+				AuthTokenVersion = 1,
+				LicenseKey = LicenseKey.FreeTrialLicenseKey,
+				MachineKey = LicenseCheck.MachineKey,
+				ProductId = (int)ProductType.EvmeDexAuthor,
+				LicenseType = EvmeDex.Licensing.LicenseTypeEnum.Trial,
+				ExpirationDate = LicenseCheck.BaseDate,
+				Hash = new BitVector(31, 0)
+			};
 			File.WriteAllText(_authFile, local.ToString());
 
 			Assert.False(_licensing.Licensed());
