@@ -111,7 +111,7 @@ namespace EvmeDex.Platform.Parser
 									mergeVar.Name);
 							}
 							else if (mergeVar.CompType == CompType.imageVarType && _formProc != null
-									&& _formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.TEXTONLY) {
+									&& _formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.FST_TXT) {
 								SetError(Resources.CANNOT_MERGE_IMAGE_VAR,
 									r,
 									mergeVar.Name);
@@ -562,7 +562,7 @@ namespace EvmeDex.Platform.Parser
 				foreach (Variable v in field.MergeVars) {
 					// Only the first merge variable is checked against picture-field rules.
 					if (mergeVarCount == 0 && _formProc != null
-							&& _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.TEXTONLY) {
+							&& _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_TXT) {
 						// Disallow images except in picture fields.
 
 						bool resultBool;
@@ -750,7 +750,7 @@ namespace EvmeDex.Platform.Parser
 					default:
 						// Span, outline and dot commands are handled only for text-class form
 						// processors. Others pass every remaining field through.
-						if (_formProc.GetClass() == FORMPROC_CLASS.TEXT) {
+						if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT) {
 							if (IsTokenDotCmd()) {
 								DotCommandField();
 							}

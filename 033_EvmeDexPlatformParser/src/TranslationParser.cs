@@ -614,7 +614,7 @@ namespace EvmeDex.Platform.Parser
             {
                 SetError(tmplParseItem.GetLastError(), NO_SCANNER_POS);
             }
-            else if (formProc.GetClass() == FORMPROC_CLASS.GRAPHIC_FORMPROC)
+            else if (formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC)
             {
                 var graphicFormProc = (IGraphicFormProc)formProc;
                 if (!(graphicFormProc is GraphicTemplateFieldFormProc) && graphicFormProc.GetDoc().HasOldFormWizard())
@@ -1402,7 +1402,7 @@ namespace EvmeDex.Platform.Parser
                         return (false);
                     }
 
-                    if (ParseComponent(Component_._COMP_ALLDATA) != null)
+                    if (ParseComponent(M_SORT_KEY_COMPS) != null)
                     {
                         format[index] += GetTokenText();
                         GetNextToken();
@@ -1438,7 +1438,7 @@ namespace EvmeDex.Platform.Parser
                         return (false);
                     }
 
-                    Component comp = ParseComponent(Component_._COMP_TRUEFALSE);
+                    Component comp = ParseComponent(M_FILTER_COMPS);
                     if (comp != null)
                     {
                         if (comp.CompType == CompType.compVarType)
@@ -1809,7 +1809,7 @@ namespace EvmeDex.Platform.Parser
 
             if (Lang.TryGetLangInfo(locale, out LanguageCode langCode, out LangInfo langInfo))
             {
-                locale = langCode != LanguageCode.Custom ? Lang.GetLangID(langCode) : langInfo._id;
+                locale = langCode != LanguageCode.noLanguage ? Lang.GetLangID(langCode) : langInfo._id;
                 EmitPreference(name, locale);
                 return;
             }

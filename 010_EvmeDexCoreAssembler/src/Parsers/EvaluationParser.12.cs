@@ -386,7 +386,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						// overwritten.
 						LocalValues saveVal = _localVals;
 						_localVals = cv.HasLocalVars() ? new LocalValues(cv) : null;
-						filterVal = Script(cv, ParsePurposeType.PURPOSE_Condition);
+						filterVal = Script(cv, ParsePurposeType.FilterComputationScript);
 						_localVals = saveVal;
 					}
 					else
@@ -966,7 +966,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 			// Create the language info
 
-			LangInfo pLang = lang != LanguageCode.NONE ? Lang.GetLangInfo(lang) : langInfo;
+			LangInfo pLang = lang != LanguageCode.noLanguage ? Lang.GetLangInfo(lang) : langInfo;
 
 			if (pLang == null || !pLang.IsValid())
 			{

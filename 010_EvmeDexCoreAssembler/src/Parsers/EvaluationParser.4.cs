@@ -3,8 +3,6 @@ using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.FormProc;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Parser.CalcExpertOrder;
-using EvmeDex.Platform.Parser.Modifiers;
 using EvmeDex.Platform.Utility;
 using Parser_Resources = EvmeDex.Platform.Parser.Properties.Resources;
 
@@ -228,7 +226,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     /// </summary>
     protected override void InsertStatement()
     {
-      if (this._baseParseItem.ParseItemType == ParseItemType.ServerScript)
+      if (this._baseParseItem.ParseItemType == ParseItemType.ScriptItem)
         this.SetError(Parser_Resources.CPT_COMP_INSERT_NOT_ALLOWED_IN_SERVER, this.GetTokenRange(), (object) this.GetTokenText());
       else if (this.EvalOn() && this._scriptInsertType != EvaluationParser.InsertType.None)
       {

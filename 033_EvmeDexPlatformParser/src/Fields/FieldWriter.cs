@@ -772,11 +772,11 @@ namespace EvmeDex.Platform.Parser.Fields
                 LanguageCode lang = Lang.GetLanguage(langCode);
                 // After a separator literal, the old language ID form is used, except for
                 // Esperanto.
-                if (genNumberFormat && lang != LanguageCode.Esperanto)
+                if (genNumberFormat && lang != LanguageCode.noLanguage)
                 {
                     langCode = Lang.GetOldLangID(lang);
                 }
-                else if (lang == LanguageCode.Esperanto || langCode != Lang.GetOldLangID(lang))
+                else if (lang == LanguageCode.noLanguage || langCode != Lang.GetOldLangID(lang))
                 {
                     // Codes that differ from their old ID form, and Esperanto, are written in
                     // quotes.
@@ -822,12 +822,12 @@ namespace EvmeDex.Platform.Parser.Fields
         }
 
         /// <summary>
-        /// Example: Bigger with 20 writes ".z +20". Any direction other than Bigger writes '-'.
+        /// Example: Increase with 20 writes ".z +20". Any direction other than Increase writes '-'.
         /// </summary>
         private static void WriteFontSizeBeginMarkerField(FontSizeBeginMarkerField field, StringBuilder fieldText)
         {
             fieldText.Append(".z ");
-            fieldText.Append(field.FontSizeChangeDirection == FontSizeChangeDirection.Bigger ? '+' : '-');
+            fieldText.Append(field.FontSizeChangeDirection == FontSizeChangeDirection.Increase ? '+' : '-');
             fieldText.Append(field.FontSizePercentChange.ToString());
         }
 
