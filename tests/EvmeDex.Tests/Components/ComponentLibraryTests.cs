@@ -1,0 +1,53 @@
+using System.IO;
+using System.Text;
+using EvmeDex.Platform.Components;
+using Xunit;
+
+namespace EvmeDex.Tests.Components
+{
+	public class ComponentLibraryTests
+	{
+		private static string Save(ComponentCollection collection)
+		{
+			var xml = new StringBuilder();
+			ComponentXmlSerializer.SerializeComponentCollection(xml, collection);
+			return xml.ToString();
+		}
+
+		[Fact]
+		public void ComponentLibrary_SavedAndLoaded_KeepsItsVariables()
+		{
+			var collection = new ComponentCollection();
+			collection.AddComponent(new TextVariable("Client Name", 3, 40));
+			collection.AddComponent(new NumberVariable("Fee", 2));
+			collection.AddComponent(new DateVariable("Start Date"));
+			collection.AddComponent(new TrueFalseVariable("Signed"));
+
+			ComponentCollection loaded = ComponentXmlSerializer.DeserializeComponentCollection(new StringReader(Save(collection)));
+
+			var text = (TextVariable)loaded.FindComponent("Client Name", CompType.textVarType);
+			Assert.Equal(3, text.FieldHeight);
+			Assert.Equal(40, text.MaxLength);
+			Assert.Equal(2, ((NumberVariable)loaded.FindComponent("Fee", CompType.numberVarType)).DecimalPlaces);
+			Assert.NotNull(loaded.FindComponent("Start Date", CompType.dateVarType));
+			Assert.NotNull(loaded.FindComponent("Signed", CompType.trueFalseVarType));
+			Assert.False(loaded.IsModified);
+		}
+
+		[Fact]
+		public void ComponentLibrary_WithAnUnknownComponentType_IsRejected()
+		{
+			var collection = new ComponentCollection();
+			collection.AddComponent(new TextVariable("Client Name"));
+			string xml = Save(collection).Replace("<hd:components>", "<hd:components><hd:gadget name=\"X\" />");
+
+			Assert.Throws<ComponentXmlSerializationException>(() => ComponentXmlSerializer.DeserializeComponentCollection(new StringReader(xml)));
+		}
+
+		[Fact]
+		public void ComponentLibrary_NotAComponentFile_IsRejected()
+		{
+			Assert.Throws<ComponentXmlSerializationException>(() => ComponentXmlSerializer.DeserializeComponentCollection(new StringReader("<library/>")));
+		}
+	}
+}
