@@ -22,6 +22,8 @@ public interface IInterviewSessionManager
 
 	Task<ITemplateContentProvider> GetTemplateContentProviderAsync(string sessionId);
 
+  Task<InterviewDef> GetInterviewDefinitionAsync(string sessionId, string templateName);
+
   /// <summary>
   /// When convertToPdf is true, the stored document is converted to PDF before it is returned.
   /// </summary>
@@ -30,7 +32,7 @@ public interface IInterviewSessionManager
   /// <summary>
   /// Returns null when no preview of that type exists.
   /// </summary>
-  Task<Stream?> GetPreviewStreamAsync(string sessionId, PreviewFormatType previewType);
+  Task<Stream?> GetPreviewStreamAsync(string sessionId, string templateName, PreviewFormatType previewType, bool convertToPdf);
 
 	string GetPreviewParserErrorPage(string errorDetails);
 
