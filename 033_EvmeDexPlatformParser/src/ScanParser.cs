@@ -1542,7 +1542,6 @@ namespace EvmeDex.Platform.Parser
                                     case ValType.NumberList:
                                     case ValType.DateList:
                                     case ValType.TextList:
-                                    case ValType.TextList:
                                       {
                                         // A typed list can be compared with another list of the
                                         // same type or with an untyped TYPE_LIST.
@@ -1632,7 +1631,6 @@ namespace EvmeDex.Platform.Parser
                                       }
                                     case ValType.NumberList:
                                     case ValType.DateList:
-                                    case ValType.TextList:
                                     case ValType.TextList:
                                     case ValType.RecordList:
                                       {
@@ -1744,7 +1742,6 @@ namespace EvmeDex.Platform.Parser
                             }
                           case ValType.NumberList:
                           case ValType.DateList:
-                          case ValType.TextList:
                           case ValType.TextList:
                             {
                               if (leftOperand.Type() != rightOperand.Type() && rightOperand.Type() != ValType.List)
@@ -3182,7 +3179,6 @@ namespace EvmeDex.Platform.Parser
                       case ValType.NumberList:
                       case ValType.DateList:
                       case ValType.TextList:
-                      case ValType.TextList:
                         {
                           None = CompMask.CMM_FORMAT_LIST;
                           break;
@@ -3850,7 +3846,6 @@ namespace EvmeDex.Platform.Parser
                           case ValType.TextList:
                           case ValType.NumberList:
                           case ValType.DateList:
-                          case ValType.TextList:
                             if (scanFormatComponents)
                               {
                                 compMask = CompMask.CMM_FORMAT_LIST;
