@@ -418,8 +418,8 @@ namespace EvmeDex.Platform.Parser {
 
 				case CompType.staticTextType:
 					switch (((Components.DialogElements.DialogElement)comp).Type) {
-						case DialogItemType.TextVariable:									return "LTX";
-						case DialogItemType.ImageVariable:							return "LHD";
+						case DialogItemType.TextDialogElement:									return "LTX";
+						case DialogItemType.ImageDialogElement:							return "LHD";
 						case DialogItemType.MultipleChoiceVariable:
 						// Multiple-choice and push-button items share one code.
 						case DialogItemType.ScriptLinkDialogElement:						return "LVS";

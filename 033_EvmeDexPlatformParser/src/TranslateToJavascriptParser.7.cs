@@ -491,7 +491,7 @@ namespace EvmeDex.Platform.Parser {
 			this.EmitComponentProps(staticTextElement);
 
 			switch (staticTextElement.Type) {
-				case DialogItemType.TextVariable:
+				case DialogItemType.TextDialogElement:
 					TextDialogElement textmItem = (TextDialogElement)staticTextElement;
 					this.EmitTextEvaluatorProp("c", textmItem, null, CompPropID.DIItemText, textmItem.Text, 0);
 					// ItemAndTitle is the default and is left out; Title is sent as "S" and any

@@ -157,7 +157,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 					case DialogItemType.ComputedVariable:
 						finalName = ComponentManagerViewResources.Computation;
 						break;
-					case DialogItemType.TextVariable:
+					case DialogItemType.TextDialogElement:
 						finalName = ComponentManagerViewResources.TextDialogElement;
 						break;
 					case DialogItemType.VerticalSpacingDialogElement:
@@ -325,7 +325,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 						newComponent = new ComputedVariable();
 						windowIcon = dialogItemIconUriString + "ComputationVar.ico";
 						break;
-					case DialogItemType.TextVariable:
+					case DialogItemType.TextDialogElement:
 						newComponent = new TextDialogElement();
 						windowIcon = dialogItemIconUriString + "DialogElementText.ico";
 						break;
