@@ -35,6 +35,25 @@ namespace EvmeDex.Tests.Components
 		}
 
 		[Fact]
+		public void LockedComponentLibrary_KeepsItsComponentsInTheEncodedDataSection()
+		{
+			var collection = new ComponentCollection();
+			collection.AddComponent(new TextVariable("Client Name"));
+			collection.SecurityFlags = SecurityOption.LOCK_FILE;
+
+			string xml = Save(collection);
+			Assert.DoesNotContain("Client Name", xml);
+
+			ComponentCollection loaded = ComponentXmlSerializer.DeserializeComponentCollection(new StringReader(xml));
+			Assert.True(loaded.IsLocked);
+			Assert.NotNull(loaded.FindComponent("Client Name", CompType.textVarType));
+
+			// A data section that no longer matches its hash is refused.
+			string tampered = System.Text.RegularExpressions.Regex.Replace(xml, "hash=\"[^\"]*\"", "hash=\"0000\"");
+			Assert.Throws<ComponentXmlSerializationException>(() => ComponentXmlSerializer.DeserializeComponentCollection(new StringReader(tampered)));
+		}
+
+		[Fact]
 		public void ComponentLibrary_WithAnUnknownComponentType_IsRejected()
 		{
 			var collection = new ComponentCollection();
