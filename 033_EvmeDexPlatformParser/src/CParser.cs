@@ -1667,7 +1667,7 @@ namespace EvmeDex.Platform.Parser
 
 			foreach (CompType compType in s_sortedCompTypes)
 			{
-				if (compType != CompType.Undefined &&
+				if (compType != CompType.lastType &&
 						(Component.CompTypeToMask(compType) & compMask) != 0)
 				{
 					if (cAdded > 0)

@@ -221,7 +221,7 @@ namespace EvmeDex.Platform.Parser
 			}
 		}
 
-		protected override Platform.Components.Component ScanComponentRef(CompRefSite refSite, CompMask compMask, bool mergeRef = false, CompType undefCompType = CompType.Undefined)
+		protected override Platform.Components.Component ScanComponentRef(CompRefSite refSite, CompMask compMask, bool mergeRef = false, CompType undefCompType = CompType.lastType)
 		{
 			string origName = refSite.GetCompName();
 
@@ -342,7 +342,7 @@ namespace EvmeDex.Platform.Parser
 			foreach (var comp in compLib)
 			{
 				list.Add(comp); // copy list for iteration
-				ScanComponent(comp.Name, Platform.Components.Component.CompTypeToMask(comp.CompType), CompType.Undefined);
+				ScanComponent(comp.Name, Platform.Components.Component.CompTypeToMask(comp.CompType), CompType.lastType);
 			}
 
 			// In update-only or read-only mode, references are counted but no component or local
@@ -776,7 +776,7 @@ namespace EvmeDex.Platform.Parser
 					{
 						if (detectedNameType && nameKind == NameKind.Undefined)
 						{
-							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents), CompMask.M_ALL_COMPONENTS, true, CompType.Undefined);
+							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents), CompMask.M_ALL_COMPONENTS, true, CompType.lastType);
 						}
 						else if (detectedNameType && recordComp != null && (nameKind == NameKind.TableColumnRef || nameKind == NameKind.ListColumnRef))
 						{

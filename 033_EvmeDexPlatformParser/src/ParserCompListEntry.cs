@@ -14,7 +14,7 @@ public class ParserCompListEntry : IEquatable<ParserCompListEntry>
 
     protected readonly string CompName;
 
-    protected readonly CompType CompType = CompType.Unspecified;
+    protected readonly CompType CompType = CompType.lastType;
 
     //---------------------------------------------------------------------------
 
@@ -24,7 +24,7 @@ public class ParserCompListEntry : IEquatable<ParserCompListEntry>
     public ParserCompListEntry()
     {
         CompName = string.Empty;
-        CompType = CompType.Unspecified;
+        CompType = CompType.lastType;
     }
 
     //---------------------------------------------------------------------------
@@ -43,7 +43,7 @@ public class ParserCompListEntry : IEquatable<ParserCompListEntry>
     /**
    	 * Creates a new ParserCompListEntry from the specified name and type.
    	 */
-    public ParserCompListEntry(string compName, CompType compType = CompType.Unspecified)
+    public ParserCompListEntry(string compName, CompType compType = CompType.lastType)
     {
         CompName = compName;
         CompType = compType;
@@ -80,7 +80,7 @@ public class ParserCompListEntry : IEquatable<ParserCompListEntry>
 
         // Only the other entry's type acts as a wildcard. With a = ("X", Unspecified) and b =
         // ("X", T), b.Equals(a) is true but a.Equals(b) is false, so == depends on operand order.
-        return CompName == other.GetCompName() && (other.GetCompType() == CompType.Unspecified || other.GetCompType() == CompType);
+        return CompName == other.GetCompName() && (other.GetCompType() == CompType.lastType || other.GetCompType() == CompType);
     }
     //---------------------------------------------------------------------------
 

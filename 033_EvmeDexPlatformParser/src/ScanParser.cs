@@ -88,7 +88,7 @@ namespace EvmeDex.Platform.Parser
         /// Every component reference in the scanner goes through this method. Overriding it lets a
         /// subclass see the reference site, for example its source position, before the lookup.
         /// </summary>
-        protected virtual Component ScanComponentRef(CompRefSite refSite, CompMask compMask, bool mergeRef = false, CompType undefCompType = CompType.CPT_ANY_TYPE)
+        protected virtual Component ScanComponentRef(CompRefSite refSite, CompMask compMask, bool mergeRef = false, CompType undefCompType = CompType.lastType)
           {
             return ScanComponent(refSite.GetCompName(), compMask, undefCompType);
           }
@@ -97,7 +97,7 @@ namespace EvmeDex.Platform.Parser
         /// its properties. Returns null either when the name is undefined or when it exists but
         /// does not fit compMask.
         /// </summary>
-        protected virtual Component ScanComponent(string compName, CompMask compMask, CompType undefCompType = CompType.CPT_ANY_TYPE)
+        protected virtual Component ScanComponent(string compName, CompMask compMask, CompType undefCompType = CompType.lastType)
           {
             Component comp = GetComponent(compName, compMask);
             // Each name is scanned only once. Because the entry is logged before
@@ -190,7 +190,7 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         protected virtual bool IsCompScanned(string compName)
           {
-            ParserCompListEntry compEntry = new ParserCompListEntry(compName, CompType.CPT_ANY_TYPE);
+            ParserCompListEntry compEntry = new ParserCompListEntry(compName, CompType.lastType);
             return _compList.Contains(compEntry);
           }
         protected virtual void LogDefinedComp(Component comp)
@@ -3190,7 +3190,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     if (None != CompMask.M_NULL_MASK)
                       {
-                        ScanComponentRef(new VarDefFormatCompRefSite(variable), None, false, CompType.CPT_ANY_TYPE);
+                        ScanComponentRef(new VarDefFormatCompRefSite(variable), None, false, CompType.lastType);
                       }
                   }
               }
