@@ -192,13 +192,13 @@ namespace EvmeDex.Platform.Import
                         LinkDialogElement linkDialogElement = (LinkDialogElement)dialogElement;
                         linkDialogElement.Caption = ConvertTextContainingFields(linkDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
                         if (!string.IsNullOrEmpty(linkDialogElement.ImageFile))
-                            linkDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(linkDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.LinkFile, _dependencies, _sourceFolderPath, _reportLog);
+                            linkDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(linkDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.InterviewImage, _dependencies, _sourceFolderPath, _reportLog);
                     }
                     else if (dialogElement.Type == DialogItemType.ImageVariable)
                     {
                         ImageDialogElement imageDialogElement = (ImageDialogElement)dialogElement;
                         if (!string.IsNullOrEmpty(imageDialogElement.ImageFile))
-                            imageDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(imageDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.LinkFile, _dependencies, _sourceFolderPath, _reportLog);
+                            imageDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(imageDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.InterviewImage, _dependencies, _sourceFolderPath, _reportLog);
                     }
                 }
                 if (allComponent is MultipleChoiceFormat multipleChoiceFormat)

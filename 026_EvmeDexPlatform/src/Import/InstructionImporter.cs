@@ -152,7 +152,7 @@ namespace EvmeDex.Platform.Import
 					int curFileNameEnd = scanner.GetTokenStart();
 					tok = scanner.GetToken(true);
 					bool isComponent = (tok == Token.periodTkn);
-					FileDependencyType dependencyType = (isComponent) ? FileDependencyType.hdcomponentfile : FileDependencyType.tmpltfile;
+					FileDependencyType dependencyType = (isComponent) ? FileDependencyType.PointedToCmpFile : FileDependencyType.TemplateInsert;
 					scanner.SetScanPosition(curFileNameEnd);
 					tok = scanner.GetToken(false);
 

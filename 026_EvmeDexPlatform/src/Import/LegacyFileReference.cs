@@ -74,7 +74,7 @@ namespace EvmeDex.Platform.Import
 				// /ni marks the dependency as an answer file assembled without an interview;
 				// anything else means with an interview.
 				dependencies.Add(new FileDependency(filePath, 
-					(foundNoInsert) ? FileDependencyType.answerfilewithoutinterview : FileDependencyType.answerfilewithinterview));
+					(foundNoInsert) ? FileDependencyType.Assemble : FileDependencyType.AssembleWithInterview));
 
 				// Output any messaging regarding ill-fitting command line 
 				if (foundRemovedSwitches && foundKeepSwitches)
