@@ -68,7 +68,14 @@ namespace EvmeDex.Platform.Ipc
 					IpcMessage message;
 					while ((message = await IpcWire.ReadAsync(pipe, cancellationToken).ConfigureAwait(false)) != null)
 					{
-						_messageHandler(message);
+						try
+						{
+							_messageHandler(message);
+						}
+						catch (Exception e)
+						{
+							Logger.Log.Error(SubSystem.IPC, e, "Handling the IPC message '{MessageType}' failed.", message.Type);
+						}
 					}
 				}
 				catch (Exception e)
