@@ -38,10 +38,7 @@ namespace EvmeDex.Tests.Ipc
 				File.Copy(Path.Combine(binFolder, "EvmeDex.Tests.IpcPeer.exe.config"), peerExe + ".config", true);
 			string runtime = Path.Combine(_runtimeFolder, name);
 			if (!File.Exists(runtime))
-			{
 				File.Copy("/proc/self/exe", runtime);
-				Process.Start("chmod", "+x \"" + runtime + "\"").WaitForExit();
-			}
 
 			var listening = IpcListener.WaitForMessageAsync(IpcMessageType.Listening, name);
 			var peer = Process.Start(new ProcessStartInfo(runtime, $"\"{peerExe}\" /evmedexlauncher={IpcProcess.ThisIpcProcess} {arguments}")
@@ -77,5 +74,14 @@ namespace EvmeDex.Tests.Ipc
 			IpcListener.Stop();
 			try { Directory.Delete(_runtimeFolder, true); } catch (IOException) { }
 		}
+	}
+}
+
+namespace EvmeDex.Tests.Ipc
+{
+	/// <summary>The IPC tests start processes; they run alone, not beside the other test classes.</summary>
+	[Xunit.CollectionDefinition(nameof(IpcCollection), DisableParallelization = true)]
+	public sealed class IpcCollection : Xunit.ICollectionFixture<IpcPeers>
+	{
 	}
 }

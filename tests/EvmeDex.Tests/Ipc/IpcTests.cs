@@ -10,7 +10,8 @@ using Xunit;
 
 namespace EvmeDex.Tests.Ipc
 {
-	public class IpcTests : IClassFixture<IpcPeers>
+	[Collection(nameof(IpcCollection))]
+	public class IpcTests
 	{
 		private readonly IpcPeers _peers;
 
@@ -26,12 +27,35 @@ namespace EvmeDex.Tests.Ipc
 
 			var author = IpcProcess.Find<AuthorProcess>();
 			Assert.Equal(peer.Id, author.Id);
+			bool otherSenderCalled = false;
+			IpcMessageHandler composerHandler = m => otherSenderCalled = true;
+			IpcListener.Register(IpcMessageType.DeveloperCreate, IpcProcess.GetType<ComposerProcess>(), composerHandler);
 			var request = new[] { "/ws/New.docx", "New", "A new template", "" };
-			var response = await author.PostAndGetResponseAsync(IpcMessageType.DeveloperCreate, request, IpcMessageType.DeveloperCreate);
+			IpcMessage response;
+			try
+			{
+				response = await author.PostAndGetResponseAsync(IpcMessageType.DeveloperCreate, request, IpcMessageType.DeveloperCreate);
+			}
+			finally
+			{
+				IpcListener.Unregister(IpcMessageType.DeveloperCreate, IpcProcess.GetType<ComposerProcess>(), composerHandler);
+			}
 
 			Assert.Equal(request, Assert.IsType<string[]>(response.Payload));
 			Assert.IsType<AuthorProcess>(response.Sender);
 			Assert.Equal(peer.Id, response.Sender.Id);
+			Assert.False(otherSenderCalled);
+		}
+
+		[Fact]
+		public void A_process_string_names_the_type_and_id_of_a_known_program()
+		{
+			var process = IpcProcess.FromString("WorkspaceServices$4242");
+			Assert.IsType<WorkspaceServicesProcess>(process);
+			Assert.Equal(4242, process.Id);
+			Assert.Equal("WorkspaceServices$4242", process.ToString());
+			Assert.Equal(0, IpcProcess.FromString("Author").Id);
+			Assert.Null(IpcProcess.FromString("Notepad$1"));
 		}
 
 		[Fact]
