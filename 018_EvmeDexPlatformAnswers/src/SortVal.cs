@@ -4,6 +4,8 @@ using EvmeDex.Platform.Utility;
 
 namespace EvmeDex.Platform.Answers
 {
+	using SortOrder = EvmeDex.Platform.Utility.SortOrder;
+
 	public static class SortVal
 	{
 		/// <summary>
@@ -93,7 +95,7 @@ namespace EvmeDex.Platform.Answers
 				}
 			}
 
-			if (cmpRslt != 0 && sortOrder == SortOrder.Descending) {
+			if (cmpRslt != 0 && sortOrder == SortOrder.Backward) {
 				cmpRslt = -cmpRslt;
 			}
 
@@ -157,7 +159,7 @@ namespace EvmeDex.Platform.Answers
 
 				// The second key breaks ties only when it is not manual; a manual second key
 				// leaves ties at 0.
-				if (cmpRslt == 0 && _order2 != SortOrder.Manual) {
+				if (cmpRslt == 0 && _order2 != SortOrder.None) {
 					var value3 = _val2[a];
 					var value4 = _val2[b];
 

@@ -626,7 +626,7 @@ namespace EvmeDex.Platform.FormProc
 
         public bool SaveAs(string szFilename)
         {
-            return SaveAs(szFilename, EvmeDex.Platform.Utility.FileType.UNKNOWN, null);
+            return SaveAs(szFilename, EvmeDex.Platform.Utility.FileType.UnknownFileType, null);
         }
 
         public bool SaveAs(string szFilename, EvmeDex.Platform.Utility.FileType fileType)
@@ -681,7 +681,7 @@ namespace EvmeDex.Platform.FormProc
 
         public virtual FORMPROC_SPECIFIC_TYPE GetSpecificType()
         {
-            return EvmeDex.Platform.Utility.FORMPROC_SPECIFIC_TYPE.TXT; 
+            return EvmeDex.Platform.Utility.FORMPROC_SPECIFIC_TYPE.FST_TXT; 
         }
 
         public bool GetFieldText(out string fldText)

@@ -1158,7 +1158,7 @@ namespace EvmeDex.Platform.Author.Models {
 							filePath, importReportLog, conversionReport, dependencies, alreadyProcessedFiles);
 					if (!String.IsNullOrEmpty(destinationTemplatePath) && File.Exists(destinationTemplatePath)) {
 						var generatedFilesPath = AuthorWorkspaceUtilities.GetGeneratedFilesPath(Path.GetDirectoryName(destinationTemplatePath));
-						var translator = new IncrementalTemplateTranslator(IncrementalTranslationOptions.DoNotIncludePartiallyTranslatedTemplate, generatedFilesPath);
+						var translator = new IncrementalTemplateTranslator(IncrementalTranslationOptions.NoTranslationOptions, generatedFilesPath);
 						return (await translator.TranslateTemplateAsync(destinationTemplatePath) as TranslationMetadata);
 					}
 					return null;
@@ -1322,10 +1322,10 @@ namespace EvmeDex.Platform.Author.Models {
 				var securityFlags = descriptor.Collection.SecurityFlags;
 				if (securityFlags != 0) {
 					var flagStrings = new List<String>();
-					if ((securityFlags & SecurityOption.Locked) != 0) {
+					if ((securityFlags & SecurityOption.LOCK_FILE) != 0) {
 						flagStrings.Add(WorkspaceViewResources.Import_LockedCmp);
 					}
-					if ((securityFlags & SecurityOption.ExpirationDate) != 0) {
+					if ((securityFlags & SecurityOption.EXPIRE_FILE) != 0) {
 						flagStrings.Add(WorkspaceViewResources.Import_ExpirationDate);
 					}
 					if ((securityFlags & SecurityOption.Password) != 0) {
@@ -1390,8 +1390,8 @@ namespace EvmeDex.Platform.Author.Models {
 			var useInterviewComputation = compCollection.GetPrefBool("(USE_INTERVIEW_COMPUTATION)", false);
 			if (useInterviewComputation) {
 				var interviewComputationName = compCollection.GetPrefString("(CUSTOM_INTERVIEW)", "INTERVIEW");
-				interviewComputation = (ComputedVariable)(object)compCollection.FindComponent(interviewComputationName, CompMask.Computed);
-				interviewComputation = interviewComputation ?? (ComputedVariable)(object)compCollection.FindComponent("STARTUP", CompMask.Computed);
+				interviewComputation = (ComputedVariable)(object)compCollection.FindComponent(interviewComputationName, CompMask.M_COMPUTED_VAR);
+				interviewComputation = interviewComputation ?? (ComputedVariable)(object)compCollection.FindComponent("STARTUP", CompMask.M_COMPUTED_VAR);
 			}
 			return interviewComputation;
 		} // method GetInterviewComputation
@@ -1433,7 +1433,7 @@ namespace EvmeDex.Platform.Author.Models {
 				// Dependencies are merged into the caller's set only after both steps succeed.
 				Converter.ConvertComponentCollectionTo12(collection, localDependencies, sourceFolderPath, tempConversionLog);
 				destComponentFilePath = Path.Combine(WorkspaceFolderPath, Path.GetFileName(sourceComponentFilePath));
-				await ComponentXmlSerializer.SerializeComponentCollectionAsync(destComponentFilePath, collection, SaveAsVersion.Latest);
+				await ComponentXmlSerializer.SerializeComponentCollectionAsync(destComponentFilePath, collection, SaveAsVersion.CURRENT);
 				foreach (var dependency in localDependencies) {
 					dependencies.Add(dependency);
 				}
@@ -1465,7 +1465,7 @@ namespace EvmeDex.Platform.Author.Models {
 				// Writes a minimal intake template body. The interview itself comes from the
 				// configuration and component files written next.
 				Util.WriteAllText(destTemplateFilePath2,
-"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.schemas.example/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
+"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.evmedex.com/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
 				// The pointed-to collection, when present, supplies the component file that the
 				// new template uses.
 				var effectiveDescriptor = pointedToDescriptor ?? primaryDescriptor;
@@ -1577,13 +1577,13 @@ namespace EvmeDex.Platform.Author.Models {
 			if (additionalTemplates.Length > 0) {
 				templateProperties.AdditionalTemplates = LegacyFileReference.ResolveWithoutSwitches(
 						additionalTemplates, WorkspaceViewResources.ImportLegacyFileReferencesAdditionalTemplate,
-						FileDependencyType.AuxiliaryTemplateFile, dependencies, sourceFolderPath, conversionLog);
+						FileDependencyType.AdditionalTemplate, dependencies, sourceFolderPath, conversionLog);
 			}
 			var otherAdditionalFiles = templateProperties.OtherAdditionalFiles;
 			if (otherAdditionalFiles.Length > 0) {
 				templateProperties.OtherAdditionalFiles = LegacyFileReference.ResolveWithoutSwitches(
 						otherAdditionalFiles, WorkspaceViewResources.ImportLegacyFileReferencesOtherAdditionalFile,
-						FileDependencyType.OtherFile, dependencies, sourceFolderPath, conversionLog);
+						FileDependencyType.AdditionalFile, dependencies, sourceFolderPath, conversionLog);
 			}
 			// Stores only the component file's base name, without extension or folder.
 			templateProperties.PointedToCmp = Path.GetFileNameWithoutExtension(effectiveDescriptor.FilePath);
@@ -1600,7 +1600,7 @@ namespace EvmeDex.Platform.Author.Models {
 			var tempConversionLog = report.GetOrAddSection(WorkspaceViewResources.ImportComponentConversionSection);
 			tempConversionLog.AddInfoEntry(string.Format(WorkspaceViewResources.ImportComponentConversionFileName, Path.GetFileName(destComponentFilePath)));
 			Converter.ConvertComponentCollectionTo12(collection, dependencies, sourceFolderPath, tempConversionLog);
-			await ComponentXmlSerializer.SerializeComponentCollectionAsync(destComponentFilePath, collection, SaveAsVersion.Latest);
+			await ComponentXmlSerializer.SerializeComponentCollectionAsync(destComponentFilePath, collection, SaveAsVersion.CURRENT);
 			return true;
 		} // method WriteComponentFileAsync
 
@@ -1655,7 +1655,7 @@ namespace EvmeDex.Platform.Author.Models {
 				// The configuration and component files have already been copied above, so they
 				// are removed from the set to avoid handling them a second time.
 				localDependencies.Remove(new FileDependency(sourceConfigFilePath, FileDependencyType.ConfigFile));
-				localDependencies.Remove(new FileDependency(sourceComponentFilePath, FileDependencyType.ComponentCollectionFile));
+				localDependencies.Remove(new FileDependency(sourceComponentFilePath, FileDependencyType.BaseCmpFile));
 				foreach (var dependency in localDependencies) {
 					dependencies.Add(dependency);
 				}

@@ -24,13 +24,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // NOT asks its operand for a true/false value; every other prefix operator asks for a
             // number.
-            Value result = Operand((op == Token.notTkn) ? ValType.True_False : ValType.Number);
+            Value result = Operand((op == Token.notTkn) ? ValType.TrueFalse : ValType.Number);
 
             if (result != null) {
                 // Label and VarLength only check that the operand is a number or unanswered. The
                 // value itself is passed through unchanged.
                 if (op == Token.Label || op == Token.VarLength) {
-                    if (result.Type() != ValType.Number && result.Type() != ValType.Unans) {
+                    if (result.Type() != ValType.Number && result.Type() != ValType.Unanswered) {
                         string token = ScannerFactory.GetReservedSymbol(op).ToString();
                         SetError(Resources.SYMBOL_FOLLOWED_BY, opRange,
                             token, Value.ValueName(ValType.Number));
@@ -38,7 +38,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     }
                 }
 
-                else if (result.Type() != ValType.Unans) {
+                else if (result.Type() != ValType.Unanswered) {
                     Value operand = result;
                     // Any operator other than minus that reaches here is handled as NOT. A unary
                     // plus therefore also calls Not(), and the type error below is reported when
@@ -69,7 +69,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     ((NumberValue)result).ApplyPercent();
                     GetNextToken(true);
                 }
-                else if (result.Type() != ValType.Unans)  {
+                else if (result.Type() != ValType.Unanswered)  {
                     SetError(Resources.OPER_PRECEDED_BY, GetTokenRange(), GetTokenText(), Value.ValueName(ValType.Number));
                     result = null;
                 }
@@ -81,14 +81,14 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // get new value, get next token
                     double n = ((NumberValue)result).GetNumber().GetDouble();
                     if (_token == Token.daysTkn)
-                        result = new DMYValue(n, DateUnit.Days);
+                        result = new DMYValue(n, DateUnit.dateDays);
                     else if (_token == Token.monthsTkn)
-                        result = new DMYValue(n, DateUnit.Months);
+                        result = new DMYValue(n, DateUnit.dateMonths);
                     else
-                        result = new DMYValue(n, DateUnit.Years);
+                        result = new DMYValue(n, DateUnit.dateYears);
                     GetNextToken(true);
                 }
-                else if (result.Type() != ValType.Unans) {
+                else if (result.Type() != ValType.Unanswered) {
                     SetError(Resources.KEYWORD_PRECEDED_BY, GetTokenRange(), GetTokenText());
                     result = null;
                 }
@@ -207,13 +207,13 @@ namespace EvmeDex.Core.Assembler.Parsers
                 else {
                     // With evaluation on, a column reference is an error. The token is still
                     // consumed, so parsing goes on past it.
-                    SetError(Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+                    SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
                 }
                 GetNextToken(true);
             }
             else {
                 // Is it a variable name?
-                Variable c = ParseVariableName((CompMask.All & ~(CompMask.TableList | CompMask.TablesColumn)));
+                Variable c = ParseVariableName((CompMask.M_ALL_COMPONENTS & ~(CompMask.TableList | CompMask.TablesColumn)));
 
                 if (c != null) {
                     // Yes
@@ -292,9 +292,9 @@ namespace EvmeDex.Core.Assembler.Parsers
         }
 
         protected override Value ParaNumOperand() {
-            // Paragraph-number tokens are assumed to be consecutive from ParaFirst, so the token
+            // Paragraph-number tokens are assumed to be consecutive from paraNum1Tkn, so the token
             // offset indexes _paraNum.
-            Value val = new NumberValue(_paraNum[_token - Token.ParaFirst]);
+            Value val = new NumberValue(_paraNum[_token - Token.paraNum1Tkn]);
             GetNextToken(true);
 
             return val;
@@ -319,17 +319,17 @@ namespace EvmeDex.Core.Assembler.Parsers
             var cLangDesc = GetCurLang();
             // The language ID comes from the known language code first, then from the custom
             // language info, and falls back to US English when neither is set.
-            return new TextValue((cLangDesc._languageCode != LanguageCode.Unknown)
+            return new TextValue((cLangDesc._languageCode != LanguageCode.noLanguage)
                                         ? Lang.GetLangID(cLangDesc._languageCode)
                                         : (cLangDesc._langInfo != null) ? cLangDesc._langInfo._id: 
-                                        Lang.GetLangID(LanguageCode.EnglishUS)) ;
+                                        Lang.GetLangID(LanguageCode.enu)) ;
         }
 
         protected override Value LanguageCodeOperand() {
             string s = GetTokenText();
             LanguageCode l = Lang.GetLanguage(s);
             // An unrecognised code is kept as the literal token text instead of causing an error.
-            if (l != LanguageCode.Unknown)
+            if (l != LanguageCode.noLanguage)
                 s = Lang.GetLangID(l);
             Value result = new TextValue(s);
             GetNextToken(true);
@@ -641,7 +641,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             case ValType.Date:
                                 val = new DateValue(pValDef.GetDefValue(myParamType));
                                 break;
-                            case ValType.True_False:
+                            case ValType.TrueFalse:
                                 val = new TrueFalseValue(pValDef.GetDefValue(myParamType));
                                 break;
                             case ValType.Multiple:
@@ -655,7 +655,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     else {
                         // VarList parameters are parsed as Var, so any type is accepted here and
                         // the list check below decides.
-                        val = Expression((myParamType == ValType.VarList) ? ValType.Var : myParamType);
+                        val = Expression((myParamType == ValType.List) ? ValType.Var : myParamType);
                     }
 
                     if (val == null)
@@ -665,23 +665,23 @@ namespace EvmeDex.Core.Assembler.Parsers
                         if (i == 0)
                             exprType = val.Type();
 
-                        if (val.Type() == ValType.Unans)
+                        if (val.Type() == ValType.Unanswered)
                             hasUnans = true;
 
-                        if (myParamType == ValType.VarList) { 
+                        if (myParamType == ValType.List) { 
                             // A type mismatch here only records an error. The value is still
                             // appended and success stays true.
                             if (val.Type() != ValType.Multiple && !Value.IsListType(val.Type())) {
                                 // issue wrong expr type error
-                                SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName(ValType.VarList));
+                                SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName(ValType.List));
                             }
                             else if (i == 1) {
                                 /* 2nd and greater parameters need to be a list or we need to
                                  * issue a wrong expr type error.
                                  */
-                                if (exprType != ValType.Unans && !CParser.ListTypesMatch(val.Type(), exprType)) {
+                                if (exprType != ValType.Unanswered && !CParser.ListTypesMatch(val.Type(), exprType)) {
                                     // issue wrong expr type error
-                                    SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName((exprType != ValType.List ? exprType : ValType.VarList)));
+                                    SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName((exprType != ValType.List ? exprType : ValType.List)));
                                 }
                             }
                         }

@@ -10,7 +10,7 @@ using Platform.Components;
 using Platform.Components.DialogElements;
 using Platform.Language;
 using Platform.Parser;
-using Properties;
+using EvmeDex.Platform.Parser.Properties;
 
 /// <summary>
 /// This class contains functionality common to script parsers (in particular, AssemblyParser and ConditionParser)
@@ -36,7 +36,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             if (_localVals.GetLocalType(isParam, index) != ValType.Text)
             {
                 var errMsg = BuildSyntaxErrorMsg(Token.errTkn, varName);
-                errMsg += GetCompExpectedText(CompMask.Variable);
+                errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES);
                 SetError(errMsg, GetTokenRange());
             }
             else if (EvalOn())
@@ -57,20 +57,20 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             if (GetLocalType(_optSrcComp, index) != ValType.Text)
             {
                 var errMsg = BuildSyntaxErrorMsg(Token.errTkn, varName);
-                errMsg += GetCompExpectedText(CompMask.Variable);
+                errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES);
                 SetError(errMsg, GetTokenRange());
             }
             else if (EvalOn())
             {
                 // Column references pass the type check but cannot be inserted. An error is raised
                 // only when evaluation is on.
-                SetError(Platform.Parser.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+                SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
             }
             GetNextToken();
         }
         else
         {
-            var variable = (Variable)GetComponent(varName, CompMask.Variable);
+            var variable = (Variable)GetComponent(varName, CompMask.M_ALL_VARIABLES);
             if (variable != null)
             {
                 if (EvalOn())
@@ -119,7 +119,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
                 default:
                     var errMsg = BuildSyntaxErrorMsg(Token.errTkn, null);
-                    errMsg += GetCompExpectedText(CompMask.Variable | CompMask.Constant);
+                    errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES | CompMask.Constant);
                     SetError(errMsg, GetTokenRange());
                     break;
             }
@@ -134,13 +134,13 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                     if(EvalOn())
                     {
                         lvName = _optSrcComp.GetLocalName(index);
-                        SetError(Platform.Parser.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+                        SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
                     }
                     break;
 
                 default:
                     var errMsg = BuildSyntaxErrorMsg(Token.errTkn, null);
-                    errMsg += GetCompExpectedText(CompMask.Variable | CompMask.Constant);
+                    errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES | CompMask.Constant);
                     SetError(errMsg, GetTokenRange());
                     break;
             }
@@ -148,12 +148,12 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         }
         else
         {
-            variable = ParseVariableName(CompMask.Variable | CompMask.Computed);
+            variable = ParseVariableName(CompMask.M_ALL_VARIABLES | CompMask.M_COMPUTED_VAR);
             if(variable != null)
             {
                 // Computed variables can only be inserted when they yield text. Non-text computed
                 // variables are rejected here rather than converted.
-                if(variable.CompType == CompType.Computed && variable.ValType != ValType.Text)
+                if(variable.CompType == CompType.compVarType && variable.ValType != ValType.Text)
                 {
                     SetError(Platform.Parser.Properties.Resources.INS_NON_TEXT_COMPUTED_VARIABLE, GetTokenRange());
                 }
@@ -496,10 +496,10 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
     #region Variable Assignment
     private ValType ParseParaNumLValue(out int paraNumLevel)
     {
-        // The paragraph-number level is the token's offset from Token.ParaNumLValue, so the level
+        // The paragraph-number level is the token's offset from Token.paraNum1Tkn, so the level
         // tokens must stay contiguous and in order after it in the Token enum. Reordering them
         // would silently change which level gets assigned.
-        paraNumLevel = (int)_token - (int)Token.ParaNumLValue;
+        paraNumLevel = (int)_token - (int)Token.paraNum1Tkn;
         GetNextToken();
 
         return ValType.Number;
@@ -539,7 +539,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
         if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index))
         {
-            SetError(Platform.Parser.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
+            SetError(EvmeDex.Core.Assembler.Properties.Resources.DA_NO_COLUMN_SUPPORTED_YET, GetTokenRange());
             variable = null;
             isLocal = true;
             isParam = false;
@@ -551,7 +551,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         isParam = false;
         index = 0;
 
-        variable = ParseComponent(CompMask.Variable | CompMask.Computed | CompMask.SubstDlg,null) as Variable;
+        variable = ParseComponent(CompMask.M_ALL_VARIABLES | CompMask.M_COMPUTED_VAR | CompMask.SubstDlg,null) as Variable;
         if(variable == null)
         {
             return ValType.Undefined;
@@ -561,11 +561,11 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
         // Computed variables are exempt from these type checks. Undefined and constant types
         // cannot be assigned.
-        if(EvalOn() && variable.CompType != CompType.Computed && valType == ValType.Undefined)
+        if(EvalOn() && variable.CompType != CompType.compVarType && valType == ValType.Undefined)
         {
             SetError(Platform.Parser.Properties.Resources.UNDEFINED_LVALUE_TYPE, GetTokenRange());
         }
-        else if(EvalOn() && variable.CompType != CompType.Computed && valType == ValType.Constant)
+        else if(EvalOn() && variable.CompType != CompType.compVarType && valType == ValType.Constant)
         {
             SetError(Platform.Parser.Properties.Resources.WRONG_LVALUE_TYPE, GetTokenRange(), Value.ValueName(valType));
         }
@@ -591,12 +591,12 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         if(_token == Token.periodTkn || 
             (Token.RecordFieldRef <= _token && _token <= Token.ColumnRef))
         {
-            if(variable.CompType == CompType.Record ||
+            if(variable.CompType == CompType.recordVarType ||
                variable.CompType == CompType.RecordList ||
                variable.CompType == CompType.Set || 
                variable.CompType == CompType.Dictionary)
             {
-                SetError((variable.CompType == CompType.Record)? Platform.Parser.Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Platform.Parser.Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
+                SetError((variable.CompType == CompType.recordVarType)? Platform.Parser.Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Platform.Parser.Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
             }
         }
 
@@ -629,7 +629,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             {
                 // Assigning to a prompt changes a shadow copy of the dialog element, created on
                 // first use, and leaves the shared component unchanged.
-                var dlgElem = (DialogElement)GetShadowComponent(variable.Name,CompMask.DialogElement);
+                var dlgElem = (DialogElement)GetShadowComponent(variable.Name,CompMask.M_STATIC_TEXT_VAR);
                 if(dlgElem == null)
                 {
                     dlgElem = (DialogElement)variable.DeepCopy(false);
@@ -647,7 +647,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         }
         else if(!unansIndexParsed)
         {
-            if(variable.CompType == CompType.Record)
+            if(variable.CompType == CompType.recordVarType)
             {
                 val = ValidateRecordValue((RecordVariable)variable,val);
             }
@@ -734,7 +734,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             if(_localVals.GetLocalType(isParam,index) != ValType.Number)
             {
                 var errMsg = BuildSyntaxErrorMsg(Token.errTkn,null);
-                errMsg += GetCompExpectedText(CompMask.Number);
+                errMsg += GetCompExpectedText(CompMask.M_NUMBER_VAR);
                 SetError(errMsg,GetTokenRange());
                 variable = null;
             }
@@ -751,7 +751,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             isLocal = false;
             isParam = false;
             index = 0;
-            variable = (Variable)ParseComponent(CompMask.Number, null);
+            variable = (Variable)ParseComponent(CompMask.M_NUMBER_VAR, null);
         }
 
         if(variable != null)

@@ -314,8 +314,8 @@ namespace EvmeDex.Platform.Parser.Fields
 				token = scanner.GetToken(true);
 
 				// Make an exact search since the other searches could return a field.
-				var varLookup = (_collection.FindComponent(varName, CompMask.Any) as Variable);
-				if ((varLookup != null) && (varLookup.CompType == CompType.MultiSelect))
+				var varLookup = (_collection.FindComponent(varName, CompMask.M_ALL_COMPONENTS) as Variable);
+				if ((varLookup != null) && (varLookup.CompType == CompType.multiSelectVarType))
 				{
 					// This test relies on the Token enum declaring ListPunctuation through
 					// MergeParagraphReverse as one unbroken range. A marker token right after a
@@ -332,7 +332,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 				// A computed variable followed by "(" takes arguments. Without the parenthesis, it
 				// is handled by the type switch below.
-				if (token == Token.leftParenTkn && varLookup != null && varLookup.CompType == CompType.Computed)
+				if (token == Token.leftParenTkn && varLookup != null && varLookup.CompType == CompType.compVarType)
 				{
 					return TryParseCompVariable_HD11(out field, varName, ref token, fieldParserTools, varLookup as ComputedVariable, scanner);
 				}
@@ -343,24 +343,24 @@ namespace EvmeDex.Platform.Parser.Fields
 					{
 						switch (varLookup.CompType)
 						{
-							case CompType.MultipleChoice:
+							case CompType.multChoiceVarType:
 								// "Name.x" on a multiple-choice variable is left to the expression
 								// parser.
 								if (token != Token.periodTkn)
 									return TryParseMCVariable_HD11(out field, varName, ref token, fieldParserTools);
 								return TryParseExpression_HD11(out field, ref token, fieldParserTools);
 
-							case CompType.MultiSelect:
+							case CompType.multiSelectVarType:
 								return TryParseSelectionVariable(out field, varLookup, ref token, fieldParserTools);
 
-							case CompType.Table:
+							case CompType.tableVarType:
 							case CompType.Row:
 								return TryParseExpression_HD11(out field, ref token, fieldParserTools);
 
-							case CompType.Computed:
+							case CompType.compVarType:
 								return TryParseCompVariable_HD11(out field, varName, ref token, fieldParserTools, varLookup as ComputedVariable, scanner);
 
-							case CompType.Image:
+							case CompType.imageVarType:
 								return TryParseImageVariable(out field, varName, fieldParserTools);
 
 							default:
@@ -393,8 +393,8 @@ namespace EvmeDex.Platform.Parser.Fields
 
 			if (token == Token.identTkn || token == Token.identTkn)
 			{
-				var varLookup = (_collection.FindComponent(scanner.GetTokenText(), CompMask.Any) as Variable);
-				if ((varLookup != null) && (varLookup.CompType == CompType.Table))
+				var varLookup = (_collection.FindComponent(scanner.GetTokenText(), CompMask.M_ALL_COMPONENTS) as Variable);
+				if ((varLookup != null) && (varLookup.CompType == CompType.tableVarType))
 				{
 					token = scanner.GetToken(true);
 					return TryParseSelectionVariable(out field, varLookup, ref token, fieldParserTools);
@@ -639,15 +639,15 @@ namespace EvmeDex.Platform.Parser.Fields
 		private bool TryParseAsk_HD11(out Field field, FieldReader.FieldParserTools tools)
 		{
 			var frstToken = tools._scanner.GetToken(true);
-			// COLOR, OTHERS and FORMAT select the matching ask modes. DEFAULT resets the mode.
-			if (frstToken == Token.Color || frstToken == Token.formatTkn || frstToken == Token.Others || frstToken == Token.defaultTkn)
+			// ALL, UNANSWERED and NONE select the matching ask modes (as FieldWriter writes them). DEFAULT resets the mode.
+			if (frstToken == Token.allTkn || frstToken == Token.unansweredTkn || frstToken == Token.noneTkn || frstToken == Token.defaultTkn)
 			{
 				field = new AskModeField(tools._fieldID)
 				{
-					AskMode = frstToken == Token.Color ? FieldAskMode.Color :
-						frstToken == Token.Others ? FieldAskMode.Else :
-						frstToken == Token.formatTkn ? FieldAskMode.Format :
-						FieldAskMode.Reset
+					AskMode = frstToken == Token.allTkn ? FieldAskMode.All :
+						frstToken == Token.unansweredTkn ? FieldAskMode.Unanswered :
+						frstToken == Token.noneTkn ? FieldAskMode.None :
+						FieldAskMode.Default
 				};
 			}
 			else
@@ -935,8 +935,8 @@ namespace EvmeDex.Platform.Parser.Fields
 				// The sign is required. The number is stored as a percent change in that
 				// direction.
 				var fontSizeChangeDirection = token == Token.plusTkn
-					? FontSizeChangeDirection.Plus
-					: FontSizeChangeDirection.Minus;
+					? FontSizeChangeDirection.Increase
+					: FontSizeChangeDirection.Decrease;
 				token = tools._scanner.GetToken(true);
 				if (token == Token.integerTkn || token == Token.decimalTkn)
 				{
@@ -1106,8 +1106,8 @@ namespace EvmeDex.Platform.Parser.Fields
 				}
 				if (token == Token.identTkn)
 				{
-					// Unlike the merge lookup, this searches with CompMask.All.
-					var component = _collection.FindComponent(tools._scanner.GetTokenText(), CompMask.All);
+					// Unlike the merge lookup, this searches with CompMask.M_ALL_COMPONENTS.
+					var component = _collection.FindComponent(tools._scanner.GetTokenText(), CompMask.M_ALL_COMPONENTS);
 					ParseForInsertOptions_HD11(tools._scanner, ref token, out InsertOptions insertOptions);
 					if (component == null)
 					{
@@ -1121,9 +1121,9 @@ namespace EvmeDex.Platform.Parser.Fields
 						// Image inserts from a variable accept only text, multiple-choice and
 						// computed variables. Any other type becomes an UnknownField with an
 						// error.
-						if (component.CompType == CompType.Text ||
-							component.CompType == CompType.MultipleChoice ||
-							component.CompType == CompType.Computed)
+						if (component.CompType == CompType.textVarType ||
+							component.CompType == CompType.multChoiceVarType ||
+							component.CompType == CompType.compVarType)
 						{
 							var insertVariableImageField = new InsertVariableImageField(tools._fieldID);
 							field = insertVariableImageField;
@@ -1137,7 +1137,7 @@ namespace EvmeDex.Platform.Parser.Fields
 							unknownField.SetLastError("The component must be a text, multiple choice, or computation variable.");
 						}
 					}
-					else if (component.CompType == CompType.Clause)
+					else if (component.CompType == CompType.clauseVarType)
 					{
 						var insertClauseField = new InsertClauseField(tools._fieldID);
 						field = insertClauseField;
@@ -1146,9 +1146,9 @@ namespace EvmeDex.Platform.Parser.Fields
 						insertClauseField.KeepHeader = insertOptions.HasFlag(InsertOptions.Header);
 						insertClauseField.KeepFooter = insertOptions.HasFlag(InsertOptions.Footer);
 					}
-					else if (component.CompType == CompType.Text ||
-						component.CompType == CompType.MultipleChoice ||
-						component.CompType == CompType.Computed)
+					else if (component.CompType == CompType.textVarType ||
+						component.CompType == CompType.multChoiceVarType ||
+						component.CompType == CompType.compVarType)
 					{
 						var insertVariableTemplateField = new InsertVariableTemplateField(tools._fieldID);
 						field = insertVariableTemplateField;

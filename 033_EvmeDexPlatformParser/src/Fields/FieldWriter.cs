@@ -501,7 +501,7 @@ namespace EvmeDex.Platform.Parser.Fields
                     return "0";
                 case ValType.Date:
                     return "TODAY";
-                case ValType.True_False:
+                case ValType.TrueFalse:
                     return "FALSE";
                 case ValType.Image:
                     return "UNANSWERED";
@@ -772,11 +772,11 @@ namespace EvmeDex.Platform.Parser.Fields
                 LanguageCode lang = Lang.GetLanguage(langCode);
                 // After a separator literal, the old language ID form is used, except for
                 // Esperanto.
-                if (genNumberFormat && lang != LanguageCode.Esperanto)
+                if (genNumberFormat && lang != LanguageCode.noLanguage)
                 {
                     langCode = Lang.GetOldLangID(lang);
                 }
-                else if (lang == LanguageCode.Esperanto || langCode != Lang.GetOldLangID(lang))
+                else if (lang == LanguageCode.noLanguage || langCode != Lang.GetOldLangID(lang))
                 {
                     // Codes that differ from their old ID form, and Esperanto, are written in
                     // quotes.
@@ -822,12 +822,12 @@ namespace EvmeDex.Platform.Parser.Fields
         }
 
         /// <summary>
-        /// Example: Bigger with 20 writes ".z +20". Any direction other than Bigger writes '-'.
+        /// Example: Increase with 20 writes ".z +20". Any direction other than Increase writes '-'.
         /// </summary>
         private static void WriteFontSizeBeginMarkerField(FontSizeBeginMarkerField field, StringBuilder fieldText)
         {
             fieldText.Append(".z ");
-            fieldText.Append(field.FontSizeChangeDirection == FontSizeChangeDirection.Bigger ? '+' : '-');
+            fieldText.Append(field.FontSizeChangeDirection == FontSizeChangeDirection.Increase ? '+' : '-');
             fieldText.Append(field.FontSizePercentChange.ToString());
         }
 
@@ -860,15 +860,15 @@ namespace EvmeDex.Platform.Parser.Fields
                 // Component types without a case here fall through and return the empty name.
                 switch (componentType)
                 {
-                    case CompType.Text:
+                    case CompType.textVarType:
                         return "T*"; // bug 14141, only use name letter prefix
                     case CompType.DateTime:
                         return "D*"; // bug 14141, only use name letter prefix
                     case CompType.NumberString:
                         return "N*"; // bug 14141, only use name letter prefix
-                    case CompType.TrueFalse:
+                    case CompType.trueFalseVarType:
                         return "TF*"; // bug 14141, only use name letter prefix
-                    case CompType.Picture:
+                    case CompType.imageVarType:
                         return "M*"; // bug 14141, only use name letter prefix
                 }
             }
