@@ -286,6 +286,7 @@ namespace EvmeDex.Platform.Utility
         AllUsersDocuments,
         CatalogFiles,
         BaseProgramFiles,
+        LocalAppData,
         NumberOfDirectories,
     };
 }

@@ -146,6 +146,9 @@ namespace EvmeDex.Platform.Utility
 						Util.GetHDProfileDir("Locations", "Template Files"),
 						() => GetDirectory(EvmeDexDirectories.MyDocuments).TrimEnd('\\') + "\\EvmeDex Author\\Templates"
 					);
+				case EvmeDexDirectories.LocalAppData:
+					// The user's local application data, e.g. the tracking database kept outside a workspace.
+					return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).TrimEnd('\\') + "\\EvmeDex Author";
 				// Unknown directory types give null, so callers must check before building paths.
 				default:
 					return null;
