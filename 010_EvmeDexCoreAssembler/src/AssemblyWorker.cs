@@ -151,7 +151,7 @@ namespace EvmeDex.Core.Assembler
                     // enumerated, not here.
                     var assemblies = pendingAssemblies.Select(pa =>
                     {
-                        var command = new CommandSwitchParser(CommandSwitchParserType.Save, pa.AssemblyPath);
+                        var command = new CommandSwitchParser(CommandSwitchParserType.TemplateSwitchParser, pa.AssemblyPath);
                         // A follow-up assembly counts as automatic unless its save command asks to
                         // prompt the user.
                         return new AssemblyItem(Path.GetFileName(command.CommandTarget), !command.GetBooleanValue(TemplateSwitchEnum.PROMPTUSER), pa.RepeatStack);
