@@ -10,6 +10,7 @@ using EvmeDex.Core.Types;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Utility.Collections;
 using Constants = EvmeDex.Core.Constants;
+using TargetInterviewVersion = EvmeDex.Platform.Components.TargetInterviewVersion;
 
 namespace EvmeDex.Core;
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading.Tasks;
 using EvmeDex.Core.Sessions;
 using EvmeDex.Core.Types;
+using TargetInterviewVersion = EvmeDex.Platform.Components.TargetInterviewVersion;
 
 namespace EvmeDex.Core;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using TargetInterviewVersion = EvmeDex.Platform.Components.TargetInterviewVersion;
 
 namespace EvmeDex.Core;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using EvmeDex.Core.Types;
+using TargetInterviewVersion = EvmeDex.Platform.Components.TargetInterviewVersion;
 
 namespace EvmeDex.Core.Models;
 

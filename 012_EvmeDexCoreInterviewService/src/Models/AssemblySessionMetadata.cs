@@ -1,3 +1,5 @@
+using TargetInterviewVersion = EvmeDex.Platform.Components.TargetInterviewVersion;
+
 namespace EvmeDex.Core.InterviewService.Models
 {
     /// <summary>

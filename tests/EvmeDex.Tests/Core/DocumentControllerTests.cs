@@ -11,6 +11,7 @@ using EvmeDex.Core.InterviewService.Controllers;
 using EvmeDex.Core.Sessions;
 using EvmeDex.Core.Types;
 using Xunit;
+using TargetInterviewVersion = EvmeDex.Platform.Components.TargetInterviewVersion;
 
 namespace EvmeDex.Tests.Core
 {
