@@ -11,6 +11,11 @@ namespace EvmeDex.Core {
 		/// <summary>
 		/// Indicates EvmeDex Developer, but can also be for other EvmeDex products that use Developer (e.g. Server, Cloud, etc.).
 		/// </summary>
-		Developer
+		Developer,
+
+		/// <summary>
+		/// Not tied to one product: a package any product's runtime can serve.
+		/// </summary>
+		Any
 	}
 } // namespace EvmeDex.Core

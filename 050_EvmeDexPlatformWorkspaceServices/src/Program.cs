@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                 s_localWebServiceUrl = hostContainerBuilderTuple.Item2;
                 var webApp = hostContainerBuilderTuple.Item1;
 
-                webServiceContainer.Resolve<TestAssemblySessionManagerConfig>().AddRuntimeUrl(new RuntimeVersion(ProductVersion.Unknown, TestInterviewPackageContentProvider.EvmeDexVersion), new Uri(s_localWebServiceUrl, "hd/"));
+                webServiceContainer.Resolve<TestAssemblySessionManagerConfig>().AddRuntimeUrl(new RuntimeVersion(ProductVersion.Any, TestInterviewPackageContentProvider.EvmeDexVersion), new Uri(s_localWebServiceUrl, "hd/"));
 
                 s_serviceReferences.Add(webApp);
 

@@ -206,7 +206,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                     return DocumentType.OpenDocument;
                 case PreviewFormatType.OOXML:
                     return DocumentType.FlatOpc;
-                case PreviewFormatType.PDF:
+                case PreviewFormatType.Pdf:
                     return DocumentType.PDF;
                 default:
                     throw new InvalidOperationException("Unsupported preview document type");

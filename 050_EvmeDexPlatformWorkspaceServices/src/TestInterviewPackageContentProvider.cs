@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.WorkspaceServices {
             return (
                     mainTemplateId.TemplateFileName,
                     ProductVersion.Any,
-                    Enum.TryParse(man.TargetInterviewVersion, true, out TargetInterviewVersion iv) ? iv : TargetInterviewVersion.Auto
+                    Enum.TryParse(man.TargetInterviewVersion, true, out TargetInterviewVersion iv) ? iv : TargetInterviewVersion.Default
                     );
         }
 
