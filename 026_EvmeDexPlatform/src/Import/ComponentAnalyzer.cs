@@ -89,7 +89,7 @@ namespace EvmeDex.Platform.Import
       // translation can run as if the collection were stored there.
       return new ComponentContext(
         null,
-        new ComponentCollectionDescriptor(tempPath, collection.Snapshot(), ComponentCollectionMode.TEMP, null));
+        new ComponentCollectionDescriptor(tempPath, collection.Snapshot(), ComponentCollectionMode.Primary, null));
       }
       
     /// <summary>

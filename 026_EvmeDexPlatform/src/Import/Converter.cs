@@ -103,7 +103,7 @@ namespace EvmeDex.Platform.Import
 			// The form is parsed against a snapshot of the collection, described as if it lived in
 			// a .cmp file beside the template.
 			ComponentCollectionDescriptor cmpDesc = new ComponentCollectionDescriptor(
-				System.IO.Path.ChangeExtension(filePath, ".cmp"), collection.Snapshot(), ComponentCollectionMode.Default, null); 
+				System.IO.Path.ChangeExtension(filePath, ".cmp"), collection.Snapshot(), ComponentCollectionMode.Primary, null); 
 			ITemplateContext context = new TemplateContext(filePath, null, cmpDesc, null);
 
 			IFormProcFactory formProcFactory = CFormProcFactory.CreateFormProcFactory();
