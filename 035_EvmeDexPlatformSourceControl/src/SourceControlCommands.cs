@@ -25,7 +25,7 @@ namespace EvmeDex.Platform.SourceControl
             _canExecuteMethod = (parameter) => canExecute(_operation.Command, parameter);
             // Starts as Unsupported, so the command stays collapsed until the first CanExecute
             // query reports otherwise.
-            _canExecute = CommandStatus.Unsupported;
+            _canExecute = CommandStatus.Unavailable;
 
             // The status is re-queried whenever WPF asks CanExecute, which also refreshes
             // visibility as a side effect.
@@ -66,7 +66,7 @@ namespace EvmeDex.Platform.SourceControl
         {
             get
             {
-                if (_canExecute != CommandStatus.Unsupported)
+                if (_canExecute != CommandStatus.Unavailable)
                 {
                     return Visibility.Visible;
                 }
@@ -92,7 +92,7 @@ namespace EvmeDex.Platform.SourceControl
             }
 
             // NotAvailable keeps the command visible but disabled; Unsupported hides it.
-            return _canExecute == CommandStatus.Available;
+            return _canExecute == CommandStatus.Enabled;
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace EvmeDex.Platform.SourceControl
         {
             get
             {
-                if (_canExecute != CommandStatus.Unsupported)
+                if (_canExecute != CommandStatus.Unavailable)
                 {
                     return Visibility.Visible;
                 }
@@ -161,7 +161,7 @@ namespace EvmeDex.Platform.SourceControl
         {
             get
             {
-                return _canExecute == CommandStatus.Available;
+                return _canExecute == CommandStatus.Enabled;
             }
         }
 

@@ -131,7 +131,7 @@ namespace EvmeDex.Platform.SourceControl
                 default:
                     // Unknown names map to Unsupported instead of throwing, so a status query
                     // alone just hides the command.
-                    return CommandStatus.Unsupported;
+                    return CommandStatus.Unavailable;
             }
         }
 
@@ -186,7 +186,7 @@ namespace EvmeDex.Platform.SourceControl
                 case Checkout:
                     return _repository.CheckoutStatus(invoker, targets.ToArray());
                 default:
-                    return CommandStatus.Unsupported;
+                    return CommandStatus.Unavailable;
             }
         }
 

@@ -10,6 +10,10 @@ namespace EvmeDex.Platform.SourceControl
         CheckedOut,
         Added,
         Modified,
-        NotVersioned
+        NotVersioned,
+        Conflicted,
+        CheckedIn,
+        Missing,
+        Deleted
     }
 }
