@@ -284,7 +284,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
         /// <param name="repositoryUri">The repository URI of the remote source control repository.</param>
         /// <param name="localpath">The local destination of the checkout.</param>
         /// <returns>True if the command is successful</returns>
-        public bool ExecuteSubversionCheckout(string repositoryUri, string localpath, long? revision)
+        public bool ExecuteSubversionCheckout(string repositoryUri, string localpath, long? revision = null)
         {
             using (var svnClient = new SvnClient())
             {
@@ -499,7 +499,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                 else if (statuses.Count == 0)
                 {
                     // Nothing to commit, early out.
-                    return CommandResult.Canceled_NoChanges;
+                    return CommandResult.Cancelled;
                 }
 
                 foreach (SvnStatusEventArgs statusarg in statuses)
@@ -527,7 +527,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                     // cancel.
                     if (commitVM.AllSelected == false)
                     {
-                        return CommandResult.Canceled_NoChanges;
+                        return CommandResult.Cancelled;
                     }
 
                     // First iterate over the current selection list and determine if there are new files that need to be
@@ -551,7 +551,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                         if (isCommitSuccessful)
                         {
                             _logger.LogDebug($"Successfully Committed {localpath} to source control.");
-                            return CommandResult.Successful;
+                            return CommandResult.Success;
                         }
                     }
                     else
@@ -564,14 +564,14 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
 
                         if (isCommitSuccessful)
                         {
-                            return CommandResult.Successful;
+                            return CommandResult.Success;
                         }
                     }
 
                     return CommandResult.Error;
                 }
 
-                return CommandResult.Canceled_NoChanges;
+                return CommandResult.Cancelled;
 
             });
 
@@ -618,7 +618,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                 if (commitVM.ChangeList.Count == 0)
                 {
                     // Nothing to commit; early out
-                    return CommandResult.Canceled_NoChanges;
+                    return CommandResult.Cancelled;
                 }
 
                 bool? dialogResult = null;
@@ -636,7 +636,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
 
                     if (commitVM.AllSelected == false)
                     {
-                        return CommandResult.Canceled_NoChanges;
+                        return CommandResult.Cancelled;
                     }
 
                     // Only the paths chosen in the dialog are committed. Empty depth keeps
@@ -651,10 +651,10 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                         return CommandResult.Error;
                     }
 
-                    return CommandResult.Successful;
+                    return CommandResult.Success;
                 }
 
-                return CommandResult.Canceled_NoChanges;
+                return CommandResult.Cancelled;
             });
 
         }
@@ -679,7 +679,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                 if (client.Update(localpath, svnUpdateArgs, out SvnUpdateResult result))
                 {
                     _logger.LogDebug($"Successfully Updated {localpath} from source control.");
-                    return CommandResult.Successful;
+                    return CommandResult.Success;
                 }
 
                 return CommandResult.Error;
@@ -703,7 +703,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                 if (client.Update(targets, svnUpdateArgs, out SvnUpdateResult result))
                 {
                     _logger.LogDebug($"Successfully Updated {string.Join(", ", targets)} from source control.");
-                    return CommandResult.Successful;
+                    return CommandResult.Success;
                 }
 
                 return CommandResult.Error;
@@ -722,7 +722,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
         {
             return ExecuteRetryableCommand((SvnClient client) =>
             {
-                var result = CommandResult.Successful;
+                var result = CommandResult.Success;
 
                 var svnStatusArgs = new SvnStatusArgs();
                 var svnAddArgs = new SvnAddArgs();
@@ -752,7 +752,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
         {
             return ExecuteRetryableCommand((SvnClient client) =>
             {
-                var result = CommandResult.Successful;
+                var result = CommandResult.Success;
 
                 var svnStatusArgs = new SvnStatusArgs();
                 var svnAddArgs = new SvnAddArgs();
@@ -802,7 +802,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                     return CommandResult.Error;
                 }
 
-                return CommandResult.Successful;
+                return CommandResult.Success;
             });
         }
 
@@ -824,7 +824,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                     return CommandResult.Error;
                 }
 
-                return CommandResult.Successful;
+                return CommandResult.Success;
             });
         }
 
@@ -847,7 +847,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                     return CommandResult.Error;
                 }
 
-                return CommandResult.Successful;
+                return CommandResult.Success;
             });
         }
 
@@ -874,14 +874,14 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
 
                 if (results.Count == 0)
                 {
-                    return CommandResult.Canceled_NoChanges;
+                    return CommandResult.Cancelled;
                 }
 
                 bool hasConflicts = results.Any((s) => s.Conflicted);
 
                 if (!hasConflicts)
                 {
-                    return CommandResult.Canceled_NoChanges;
+                    return CommandResult.Cancelled;
                 }
 
                 var conflictsVM = new ResolveConflictViewModel()
@@ -902,7 +902,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                     foreach (SvnConflictData conflict in infoEventArgs.Conflicts)
                     {
                         conflictsVM.Conflicts.Add(new ConflictViewModel(
-                            fullPath: GetRelativePath(conflict.FullPath, localpath),
+                            name: GetRelativePath(conflict.FullPath, localpath),
                             conflictType: conflict.ConflictType.ToString(),
                             conflictReason: conflict.ConflictReason.ToString(),
                             conflictAction: conflict.ConflictAction.ToString(),
@@ -957,10 +957,10 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
 
                     }
 
-                    return CommandResult.Successful;
+                    return CommandResult.Success;
                 }
 
-                return CommandResult.Canceled_NoChanges;
+                return CommandResult.Cancelled;
             });
 
         }
@@ -1002,7 +1002,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
 
                 if (changesVM.ChangeList.Count == 0)
                 {
-                    return CommandResult.Canceled_NoChanges;
+                    return CommandResult.Cancelled;
                 }
 
                 // When nothing is modified there is nothing to revert, and locks held on the
@@ -1019,7 +1019,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                         }
                     }
 
-                    return CommandResult.Successful;
+                    return CommandResult.Success;
                 }
 
                 bool? dialogResult = null;
@@ -1037,7 +1037,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
 
                     if (changesVM.AllSelected == false)
                     {
-                        return CommandResult.Canceled_NoChanges;
+                        return CommandResult.Cancelled;
                     }
 
                     if (changesVM.AllSelected == true)
@@ -1063,7 +1063,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                                 }
                             }
 
-                            return CommandResult.Successful;
+                            return CommandResult.Success;
                         }
                     }
 
@@ -1086,14 +1086,14 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                                 }
                             }
 
-                            return CommandResult.Successful;
+                            return CommandResult.Success;
                         }
                     }
 
                     return CommandResult.Error;
                 }
 
-                return CommandResult.Canceled_NoChanges;
+                return CommandResult.Cancelled;
             });
 
         }
@@ -1129,7 +1129,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
 
                 if (changesVM.ChangeList.Count == 0)
                 {
-                    return CommandResult.Canceled_NoChanges;
+                    return CommandResult.Cancelled;
                 }
 
                 if (!statuses.Any((s) => s.Modified))
@@ -1144,7 +1144,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                         }
                     }
 
-                    return CommandResult.Successful;
+                    return CommandResult.Success;
                 }
 
                 bool? dialogResult = null;
@@ -1162,7 +1162,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
 
                     if (changesVM.AllSelected == false)
                     {
-                        return CommandResult.Canceled_NoChanges;
+                        return CommandResult.Cancelled;
                     }
 
                     // Only the selected paths are reverted, each at Empty depth.
@@ -1185,10 +1185,10 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                         }
                     }
 
-                    return CommandResult.Successful;
+                    return CommandResult.Success;
                 }
 
-                return CommandResult.Canceled_NoChanges;
+                return CommandResult.Cancelled;
             });
 
         }
@@ -1287,7 +1287,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                 // but it is not likely that both messages will show
                 if (lockOwnerAndOutOfDateFiles.Count == 0 && !needsUpdate)
                 {
-                    CommandResult result = CommandResult.Successful;
+                    CommandResult result = CommandResult.Success;
                     // Lock all the files that are ready to be.
                     var svnLockArgs = new SvnLockArgs();
                     // A failed lock does not stop the loop. The remaining files are still locked,
@@ -1552,7 +1552,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                             if (statuses.Count == 0)
                             {
                                 // No local changes reported for the file.
-                                result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.KUnlocked);
+                                result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.Normal);
                             }
                             else
                             {
@@ -1564,24 +1564,24 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                                     // precedence to modifications in the file over all other statuses
                                     if (status.Modified && status.LocalNodeStatus != SvnStatus.Added)
                                     {
-                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.KReadWrite);
+                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.Modified);
                                     }
                                     // precedence to locks over pristine status
                                     else if (status.LocalLock != null)
                                     {
-                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.KLockedMe);
+                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.CheckedOut);
                                     }
                                     else if (status.LocalNodeStatus == SvnStatus.Added)
                                     {
-                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.KLockedOthers);
+                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.Added);
                                     }
                                     else if (status.Versioned)
                                     {
-                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.KUnlocked);
+                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.Normal);
                                     }
                                     else if (!status.Versioned)
                                     {
-                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.KLocal);
+                                        result.Add(GetRelativePath(targetLocalPath, localpath), SCFileStatus.NotVersioned);
                                     }
                                 }
                             }

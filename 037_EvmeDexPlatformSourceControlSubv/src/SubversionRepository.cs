@@ -93,7 +93,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
         public CommandStatus CommitAllStatus(IDialogInvoker dialogExecutor)
         {
             var session = new SubversionCommandSession(_logger, dialogExecutor);
-            return session.HasCommitableChanges(_localPath) ? CommandStatus.Enabled : CommandStatus.Hidden;
+            return session.HasCommitableChanges(_localPath) ? CommandStatus.Enabled : CommandStatus.Unavailable;
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
         public CommandStatus RevertAllStatus(IDialogInvoker dialogExecutor)
         {
             var session = new SubversionCommandSession(_logger, dialogExecutor);
-            return session.HasRevertableChanges(_localPath) ? CommandStatus.Enabled : CommandStatus.Hidden;
+            return session.HasRevertableChanges(_localPath) ? CommandStatus.Enabled : CommandStatus.Unavailable;
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
         public CommandStatus ResolveConflictsStatus(IDialogInvoker dialogExecutor)
         {
             var session = new SubversionCommandSession(_logger, dialogExecutor);
-            return session.HasConflicts(_localPath) ? CommandStatus.Enabled : CommandStatus.Hidden;
+            return session.HasConflicts(_localPath) ? CommandStatus.Enabled : CommandStatus.Unavailable;
         }
 
         /// <summary>
@@ -250,13 +250,13 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
         public CommandResult MoveRename(IDialogInvoker dialogExecutor, MoveRenameArgs[] targets)
         {
             var session = new SubversionCommandSession(_logger, dialogExecutor);
-            var result = CommandResult.CompletedSuccessfully;
+            var result = CommandResult.Success;
             foreach (var tgt in targets)
             {
                 if (session.ExecuteSubversionMove(System.IO.Path.Combine(_localPath, tgt.OldTargetRelativePath),
-                    System.IO.Path.Combine(_localPath, tgt.NewTargetRelativePath)) != CommandResult.CompletedSuccessfully)
+                    System.IO.Path.Combine(_localPath, tgt.NewTargetRelativePath)) != CommandResult.Success)
                 {
-                    result = CommandResult.CompletedWithError;
+                    result = CommandResult.Error;
                 }
             }
             return result;
