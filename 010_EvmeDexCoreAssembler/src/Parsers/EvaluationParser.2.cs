@@ -122,14 +122,14 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             var insType = InsertType.noInsert;
             var insValue = string.Empty;
-            var options = INSERT_FILE_OPTIONS.NONE;
+            var options = INSERT_FILE_OPTIONS.KEEP_NONE;
 
             ParseInsert(ref insType, ref insValue, ref options);
             if (ContParsing())
             {
                 // An INSERT field may end normally or with the repeat-info-table option; any other
                 // token means trailing text the parser did not understand.
-                if ((_token != Token.END_FIELD) && (_token != Token.OPTION_REPEAT_INFO_TBL))
+                if ((_token != Token.endOfSrcTkn) && (_token != Token.OPTION_REPEAT_INFO_TBL))
                 {
                     SetSyntaxError(ParserResources.DA_EXPECT_FIELD_END);
                     return;
@@ -281,7 +281,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 default:
                     // A field that ends straight after LANGUAGE reports a missing code; any other
                     // unexpected token reports a bad one.
-                    SetError(_token == Token.END_FIELD ? ParserResources.AD_MISSING_LANG_CODE : ParserResources.AD_BAD_LANG_CODE, GetTokenRange());
+                    SetError(_token == Token.endOfSrcTkn ? ParserResources.AD_MISSING_LANG_CODE : ParserResources.AD_BAD_LANG_CODE, GetTokenRange());
                     break;
             }
 
@@ -644,7 +644,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                 //Move the marker back so we can process Span
                                 _spanMarker = _marker;
                                 _marker = null;
-                                if (!_modifiedTextCache.InsertIntoFormProc(pTextFormProc, pAnswer.Key, (DocTextValue)pAnsValue, GetFormProcMode(), "END SPAN", out _marker, INSERT_FILE_OPTIONS.NONE))
+                                if (!_modifiedTextCache.InsertIntoFormProc(pTextFormProc, pAnswer.Key, (DocTextValue)pAnsValue, GetFormProcMode(), "END SPAN", out _marker, INSERT_FILE_OPTIONS.KEEP_NONE))
                                 {
                                     // On failure the outer marker is put back, so error handling
                                     // that frees _marker does not free the new marker.

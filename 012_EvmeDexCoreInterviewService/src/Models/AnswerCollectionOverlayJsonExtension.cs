@@ -29,7 +29,7 @@ namespace EvmeDex.Core.InterviewService.Models
                 var answerName = jObject.Value<string>("n");
                 // Answers whose type code maps to Unknown are skipped without touching any stored
                 // answer.
-                var answerType = jObject.Value<string>("t").JSValueCodeToValType();
+                var answerType = AnswerJSUtils.JSValueCodeToValType(jObject.Value<string>("t"));
                 if (answerType == ValType.Undefined)
                     continue;
 
@@ -196,16 +196,16 @@ namespace EvmeDex.Core.InterviewService.Models
                             else
                                 value = new UnansweredValue();
                         }
-                        else if (answerType == ValType.DateTime)
+                        else if (answerType == ValType.Date)
                         {
-                            // Dates are split on slash, space, dash or dot and read as three
-                            // integers in order; "2014-06-13" gives 2014, 6, 13. Fewer than three
+                            // Dates are split on slash, space, dash or dot and read as year, month
+                            // and day; "2014-06-13" gives 13 June 2014. Fewer than three
                             // parts throws, and non-numeric parts make Convert.ToInt32 throw.
                             var dateParts = vToken.ToObject<string>().Split('/', ' ', '-', '.');
                             if (dateParts.Length < 3)
                                 throw new InvalidDataException();
 
-                            value = new DateValue(Convert.ToInt32(dateParts[0]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[2]));
+                            value = new DateValue(Convert.ToInt32(dateParts[2]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[0]));
                         }
                         else if (answerType == ValType.TrueFalse)
                         {
@@ -291,7 +291,7 @@ namespace EvmeDex.Core.InterviewService.Models
                                         if (dateParts.Length < 3)
                                             throw new InvalidDataException();
 
-                                        return new DateValue(Convert.ToInt32(dateParts[0]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[2]));
+                                        return new DateValue(Convert.ToInt32(dateParts[2]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[0]));
                                     });
                         }
                         else if (answerType == ValType.TrueFalseList)
@@ -399,7 +399,7 @@ namespace EvmeDex.Core.InterviewService.Models
                     {
                         var jRecordField = property.Value as JObject;
 
-                        var valueType = jRecordField.Value<string>("t").JSValueCodeToValType();
+                        var valueType = AnswerJSUtils.JSValueCodeToValType(jRecordField.Value<string>("t"));
 
                         var vToken = jRecordField.GetValue("v");
                         var modToken = jRecordField.GetValue("mod");
