@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 				{
 					// NotSignificant gets no icon, so the empty path leads to Binding.DoNothing
 					// below.
-					case SCFileStatus.NotSignificant:
+					case SCFileStatus.None:
 						path = string.Empty;
 						break;
 					case SCFileStatus.Modified:
@@ -40,10 +40,10 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 					case SCFileStatus.CheckedOut:
 						path = "FileCheckedOut.png";
 						break;
-					case SCFileStatus.PendingAdd:
+					case SCFileStatus.Added:
 						path = "FileAdded.png";
 						break;
-					case SCFileStatus.Unmodified:
+					case SCFileStatus.Normal:
 						path = "FileNormal.png";
 						break;
 					case SCFileStatus.NotVersioned:
@@ -76,7 +76,7 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 				string path = string.Empty;
 				switch (fileStatus)
 				{
-					case SCFileStatus.NotSignificant:
+					case SCFileStatus.None:
 						break;
 					case SCFileStatus.Modified:
 						path = SourceControlResources.Modified;
@@ -84,10 +84,10 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 					case SCFileStatus.CheckedOut:
 						path = SourceControlResources.CheckedOut;
 						break;
-					case SCFileStatus.PendingAdd:
+					case SCFileStatus.Added:
 						path = SourceControlResources.PendingAdd;
 						break;
-					case SCFileStatus.Unmodified:
+					case SCFileStatus.Normal:
 						path = SourceControlResources.Unmodified;
 						break;
 					case SCFileStatus.NotVersioned:

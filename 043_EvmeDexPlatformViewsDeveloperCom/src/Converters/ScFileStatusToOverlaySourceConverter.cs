@@ -29,7 +29,7 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 			{
 				// NotSignificant has no overlay, so the binding is left unchanged through
 				// Binding.DoNothing.
-				case SCFileStatus.NotSignificant:
+				case SCFileStatus.None:
 					path = string.Empty;
 					break;
 				case SCFileStatus.Modified:
@@ -38,10 +38,10 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 				case SCFileStatus.CheckedOut:
 					path = "FileCheckedOutOverlay.png";
 					break;
-				case SCFileStatus.PendingAdd:
+				case SCFileStatus.Added:
 					path = "FileAddedOverlay.png";
 					break;
-				case SCFileStatus.Unmodified:
+				case SCFileStatus.Normal:
 					path = "FileNormalOverlay.png";
 					break;
 				case SCFileStatus.NotVersioned:

@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 
 			// Every status except NotSignificant yields Visible, including values with no overlay
 			// image in ScFileStatusToOverlaySourceConverter.
-			bool isNotSignificant = (SCFileStatus)value == SCFileStatus.NotSignificant;
+			bool isNotSignificant = (SCFileStatus)value == SCFileStatus.None;
 			return isNotSignificant ? Visibility.Collapsed : Visibility.Visible;
 		}
 	}

@@ -24,7 +24,7 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 			switch (fileStatus)
 			{
 				// NotSignificant keeps the empty string, so no parentheses are shown.
-				case SCFileStatus.NotSignificant:
+				case SCFileStatus.None:
 					break;
 				case SCFileStatus.Modified:
 					status = SourceControlResources.Modified;
@@ -32,10 +32,10 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
 				case SCFileStatus.CheckedOut:
 					status = SourceControlResources.CheckedOut;
 					break;
-				case SCFileStatus.PendingAdd:
+				case SCFileStatus.Added:
 					status = SourceControlResources.PendingAdd;
 					break;
-				case SCFileStatus.Unmodified:
+				case SCFileStatus.Normal:
 					status = SourceControlResources.Unmodified;
 					break;
 				case SCFileStatus.NotVersioned:

@@ -96,9 +96,9 @@ namespace EvmeDex.Platform.Author.Views.Templates {
       _isBusy = false;
       // Set through the properties rather than the fields so bindings receive the initial
       // Undeclared state.
-      TemplateFileSourceControlStatus = SCFileStatus.Undeclared;
-      TemplateConfigFileSourceControlStatus = SCFileStatus.Undeclared;
-      TemplateComponentFileSourceControlStatus = SCFileStatus.Undeclared;
+      TemplateFileSourceControlStatus = SCFileStatus.None;
+      TemplateConfigFileSourceControlStatus = SCFileStatus.None;
+      TemplateComponentFileSourceControlStatus = SCFileStatus.None;
     }
 
     #endregion Constructor
@@ -277,11 +277,11 @@ namespace EvmeDex.Platform.Author.Views.Templates {
     /// </summary>
     private CommandStatus CanExecuteSrcCtrlCommand(string command, string parameter) {
       if (string.IsNullOrWhiteSpace(parameter)) {
-        return CommandStatus.Hidden;
+        return CommandStatus.Unavailable;
       }
 
       if (_model?.SourceRepository == null) {
-        return CommandStatus.Hidden;
+        return CommandStatus.Unavailable;
       }
 
       // The two source-control paths build the file list on their own instead of using
@@ -625,7 +625,7 @@ namespace EvmeDex.Platform.Author.Views.Templates {
           // dependency type is left out. The same filter applies to the auxiliary list.
           td.HaveDependencyOnFiles.ForEach(dep => {
             if (dep.DependencyType == FileDependencyType.Template || dep.DependencyType == FileDependencyType.Cross || dep.DependencyType == FileDependencyType.QuickLink || dep.DependencyType == FileDependencyType.File) {
-              UsedInTemplates.Add(new WorkspaceTemplateViewModel(dep, SCFileStatus.Undeclared, EventAggregator));
+              UsedInTemplates.Add(new WorkspaceTemplateViewModel(dep, SCFileStatus.None, EventAggregator));
             }
           });
           // UsedInTemplates is private, so nothing reports changes to the derived header, error
@@ -638,7 +638,7 @@ namespace EvmeDex.Platform.Author.Views.Templates {
           AuxiliaryTemplates.Clear();
           td.DependentFiles.ForEach(dep => {
             if (dep.DependencyType == FileDependencyType.Template || dep.DependencyType == FileDependencyType.Cross || dep.DependencyType == FileDependencyType.QuickLink || dep.DependencyType == FileDependencyType.File) {
-              AuxiliaryTemplates.Add(new WorkspaceTemplateViewModel(dep, SCFileStatus.Undeclared, EventAggregator));
+              AuxiliaryTemplates.Add(new WorkspaceTemplateViewModel(dep, SCFileStatus.None, EventAggregator));
             }
           });
           RaisePropertyChanged(nameof(HasAuxiliaryTemplates));
@@ -773,11 +773,11 @@ namespace EvmeDex.Platform.Author.Views.Templates {
         TemplateConfigFileSourceControlStatus = KVPs.SingleOrDefault((x) => x.Key == TemplateConfigFileName).Value;
         // Without a component file, the status is forced to Undeclared rather than taken from a
         // lookup keyed on an empty name.
-        TemplateComponentFileSourceControlStatus = HasComponentFileName ? KVPs.SingleOrDefault((x) => x.Key == TemplateComponentFile).Value : SCFileStatus.Undeclared;
+        TemplateComponentFileSourceControlStatus = HasComponentFileName ? KVPs.SingleOrDefault((x) => x.Key == TemplateComponentFile).Value : SCFileStatus.None;
       } else {
-        TemplateFileSourceControlStatus = SCFileStatus.Undeclared;
-        TemplateConfigFileSourceControlStatus = SCFileStatus.Undeclared;
-        TemplateComponentFileSourceControlStatus = SCFileStatus.Undeclared;
+        TemplateFileSourceControlStatus = SCFileStatus.None;
+        TemplateConfigFileSourceControlStatus = SCFileStatus.None;
+        TemplateComponentFileSourceControlStatus = SCFileStatus.None;
       }
     }
 

@@ -390,9 +390,9 @@ namespace EvmeDex.Platform.Author.Views.Templates
 
             foreach (CheckableTemplateViewModel template in this.ItemList)
             {
-                SCFileStatus status = SCFileStatus.NotControlled;
-                SCFileStatus templateStatus = SCFileStatus.NotControlled;
-                SCFileStatus templateConfigurationStatus = SCFileStatus.NotControlled;
+                SCFileStatus status = SCFileStatus.None;
+                SCFileStatus templateStatus = SCFileStatus.None;
+                SCFileStatus templateConfigurationStatus = SCFileStatus.None;
                 // The status of the .config file is read only when the template file itself has no
                 // entry, because the || stops after the first TryGetValue that succeeds. The two
                 // lookups are then merged in priority order: Conflicted, CheckedIn, Missing,
@@ -896,7 +896,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
 
         private SCFileStatus GetTemplateSourceControlStatus(ISourceControlRepository repository, string templateFileName)
         {
-            SCFileStatus status = SCFileStatus.NotControlled;
+            SCFileStatus status = SCFileStatus.None;
             if (repository is not null)
             {
                 // Grabbing the statuses for all the template's files allows us to check if any have a conflict or are checked-in.

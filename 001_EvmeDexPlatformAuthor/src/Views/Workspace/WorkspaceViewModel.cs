@@ -1021,7 +1021,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
                                     throw new InvalidOperationException("Cannot create a template of type '" + Util.GetTemplateType(context.TemplateFileName) + "'");
                             }
 
-                            this.TemplateListViewModel.AddTemplate(context.TemplateFileName, context.TemplateProperties.TemplateTitle, context.TemplateProperties.TemplateDescription, SCFileStatus.Nothing);
+                            this.TemplateListViewModel.AddTemplate(context.TemplateFileName, context.TemplateProperties.TemplateTitle, context.TemplateProperties.TemplateDescription, SCFileStatus.None);
                             await this.EditTemplateInnerAsync(context.TemplateFileName);
                         }
                         finally
@@ -1204,7 +1204,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
                 }
 
                 // The title and description come from the context's properties.
-                this.TemplateListViewModel.AddTemplate(context.TemplateFileName, context.TemplateProperties.TemplateTitle, context.TemplateProperties.TemplateDescription, SCFileStatus.Nothing);
+                this.TemplateListViewModel.AddTemplate(context.TemplateFileName, context.TemplateProperties.TemplateTitle, context.TemplateProperties.TemplateDescription, SCFileStatus.None);
             }
         });
     }
@@ -1425,7 +1425,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         {
             this.TemplateListViewModel.RemoveTemplate(templateFileName);
         }
-        this.TemplateListViewModel.AddTemplate(newTemplateFileName, templateProperties.TemplateTitle, templateProperties.TemplateDescription, SCFileStatus.Nothing);
+        this.TemplateListViewModel.AddTemplate(newTemplateFileName, templateProperties.TemplateTitle, templateProperties.TemplateDescription, SCFileStatus.None);
         progress.Finished(renameSuccessMsg);
     }
 
