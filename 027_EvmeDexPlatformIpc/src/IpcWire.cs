@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace EvmeDex.Platform.Ipc
 {
@@ -21,7 +24,42 @@ namespace EvmeDex.Platform.Ipc
 			public object Payload { get; set; }
 		}
 
-		private static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+		private static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, SerializationBinder = new PayloadBinder() };
+
+		/// <summary>
+		/// A message names the types of its payload; only the product's own types and plain values
+		/// (strings, numbers, handles, arrays, tuples, lists and dictionaries of these) are created from it.
+		/// </summary>
+		private sealed class PayloadBinder : DefaultSerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				var type = base.BindToType(assemblyName, typeName);
+				if (!IsAllowed(type))
+					throw new JsonSerializationException($"The type '{type}' may not travel in an IPC message.");
+				return type;
+			}
+
+			private static bool IsAllowed(Type type)
+			{
+				if (type.IsArray)
+					return IsAllowed(type.GetElementType());
+				if (type.Assembly.GetName().Name.StartsWith("EvmeDex", StringComparison.Ordinal))
+					return !type.IsGenericType || type.GetGenericArguments().All(IsAllowed);
+				if (type.Assembly != typeof(object).Assembly)
+					return false;
+				if (type.IsGenericType)
+					return s_genericTypes.Contains(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
+				return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+					|| type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(Guid);
+			}
+
+			private static readonly Type[] s_genericTypes =
+			{
+				typeof(Tuple<>), typeof(Tuple<,>), typeof(Tuple<,,>), typeof(Tuple<,,,>), typeof(Tuple<,,,,>), typeof(Tuple<,,,,,>), typeof(Tuple<,,,,,,>),
+				typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(Nullable<>)
+			};
+		}
 
 		public static async Task WriteAsync(Stream stream, IpcMessageType type, IpcProcess sender, object payload, CancellationToken cancellationToken)
 		{
