@@ -6,6 +6,7 @@ using EvmeDex.Core;
 using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Core.DependencyInjection;
 using EvmeDex.Core.Exceptions;
+using EvmeDex.Core.FileStorage;
 using EvmeDex.Core.Types;
 using EvmeDex.Platform.Utility;
 
@@ -206,7 +207,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                     return DocumentType.OpenDocument;
                 case PreviewFormatType.OOXML:
                     return DocumentType.FlatOpc;
-                case PreviewFormatType.PDF:
+                case PreviewFormatType.Pdf:
                     return DocumentType.PDF;
                 default:
                     throw new InvalidOperationException("Unsupported preview document type");

@@ -10,5 +10,7 @@ public enum PreviewFormatType {
 	Html,
 	Mhtml,
 	Pdf,
-	Helper
+	Helper,
+	OASIS,
+	OOXML
 }
