@@ -11,6 +11,11 @@ namespace EvmeDex.Core {
 		/// <summary>
 		/// Indicates EvmeDex Developer, but can also be for other EvmeDex products that use Developer (e.g. Server, Cloud, etc.).
 		/// </summary>
-		Developer
+		Developer,
+
+		/// <summary>
+		/// Any product: the runtime of test interviews, which every product uses.
+		/// </summary>
+		Any
 	}
 } // namespace EvmeDex.Core

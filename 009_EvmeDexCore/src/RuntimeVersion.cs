@@ -13,6 +13,10 @@ public sealed class RuntimeVersion : IEquatable<RuntimeVersion>
     Version = version;
   }
 
+  public RuntimeVersion(ProductVersion product, int version) : this(product, version.ToString(System.Globalization.CultureInfo.InvariantCulture))
+  {
+  }
+
   public ProductVersion Product { get; }
   public string Version { get; }
 

@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                 s_localWebServiceUrl = hostContainerBuilderTuple.Item2;
                 var webApp = hostContainerBuilderTuple.Item1;
 
-                webServiceContainer.Resolve<TestAssemblySessionManagerConfig>().AddRuntimeUrl(new RuntimeVersion(ProductVersion.Unknown, TestInterviewPackageContentProvider.EvmeDexVersion), new Uri(s_localWebServiceUrl, "hd/"));
+                webServiceContainer.Resolve<TestAssemblySessionManagerConfig>().AddRuntimeUrl(new RuntimeVersion(ProductVersion.Any, TestInterviewPackageContentProvider.EvmeDexVersion), new Uri(s_localWebServiceUrl, "hd/"));
 
                 s_serviceReferences.Add(webApp);
 
@@ -526,7 +526,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             // Set the ImageSource of the interview image storage to this legacy (hsd) storage
             // We have to simulate it just like we have to simulate the other services because we don't have
             // any access to the 'real' interview image store without a real DB connection.
-            var imagesDir = Path.Combine(HdDir.GetDirectory(EvmeDexDirectories.Workspace), "Images");
+            var imagesDir = Path.Combine(HdDir.GetDirectory(EvmeDexDirectories.Workspaces), "Images");
             builder.RegisterInstance(new TestImageStore(imagesDir)).As<IImageStore>();
             builder.RegisterType<TestAssemblyImageSource>().InstancePerLifetimeScope().As<IAssemblyImageSource>();
 

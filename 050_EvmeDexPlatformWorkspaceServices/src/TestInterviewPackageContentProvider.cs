@@ -1,7 +1,10 @@
 using EvmeDex.Core;
 using EvmeDex.Platform.Parser.Manifest;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using EvmeDex.Platform.Utility;
 using System.Reflection;
 using System.Threading.Tasks;
 
@@ -56,7 +59,7 @@ namespace EvmeDex.Platform.WorkspaceServices {
             return (
                     mainTemplateId.TemplateFileName,
                     ProductVersion.Any,
-                    Enum.TryParse(man.TargetInterviewVersion, true, out TargetInterviewVersion iv) ? iv : TargetInterviewVersion.Auto
+                    Enum.TryParse(man.TargetInterviewVersion, true, out TargetInterviewVersion iv) ? iv : TargetInterviewVersion.Default
                     );
         }
 
@@ -74,6 +77,16 @@ namespace EvmeDex.Platform.WorkspaceServices {
             if (templateFileName == null) throw new ArgumentNullException(nameof(templateFileName));
             TemplateManifest manifest = await GetDeserializedTemplateManifestAsync(mainTemplateId, templateFileName, ManifestReadFlags.ReadTemplateInfo);
             return manifest.Title;
+        }
+
+        /// <summary>
+        /// The templates of a test package are the templates in its workspace folder.
+        /// </summary>
+        public Task<List<string>> GetTemplateNames(TestMainTemplatePath mainTemplateId) {
+            if (mainTemplateId == null) throw new ArgumentNullException(nameof(mainTemplateId));
+            return Task.FromResult(Directory.EnumerateFiles(mainTemplateId.WorkspaceFolderPath)
+                .Where(f => Util.GetTemplateType(f) != FileType.UnknownFileType)
+                .Select(Path.GetFileName).ToList());
         }
 
         /// <summary>
