@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.WorkspaceServices
     internal class PackageCreationJob
     {
         /// <summary>
-        /// The job starts in the Starting state with its own cancellation source; template names
+        /// The job starts in the Started state with its own cancellation source; template names
         /// may be empty but not null.
         /// </summary>
         public PackageCreationJob(string workspaceFolderPath, string jobId, IEnumerable<string> templateFileNames)
@@ -43,7 +43,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             {
                 JobId = jobId,
                 WorkspaceFolderPath = workspaceFolderPath,
-                CurrentState = PackageCreationState.Starting
+                CurrentState = PackageCreationState.Started
             };
 
             Cancellation = new CancellationTokenSource();
