@@ -6,6 +6,7 @@ using EvmeDex.Core;
 using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Core.DependencyInjection;
 using EvmeDex.Core.Exceptions;
+using EvmeDex.Core.FileStorage;
 using EvmeDex.Core.Types;
 using EvmeDex.Platform.Utility;
 
