@@ -8,8 +8,6 @@ using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Common.Interfaces;
 using EvmeDex.Platform.Views.Common.LocalResources;
-using EvmeDex.Platform.Views.Common.Services;
-using EvmeDex.Platform.Views.Themes.Implementation;
 using Prism.Mvvm;
 using Prism.Services.Dialogs;
 using Prism.Unity;
