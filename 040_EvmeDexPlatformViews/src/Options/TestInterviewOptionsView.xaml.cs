@@ -6,10 +6,6 @@ namespace EvmeDex.Platform.Views.Options {
 	/// Interaction logic for TestInterviewOptionsView.xaml
 	/// </summary>
 	public partial class TestInterviewOptionsView : UserControl {
-		/// <summary>
-		/// InitializeComponent loads the XAML, which holds only an empty Grid, so this page shows
-		/// nothing yet.
-		/// </summary>
 		public TestInterviewOptionsView() {
 			InitializeComponent();
 		}
