@@ -21,7 +21,7 @@ namespace EvmeDex.Platform.Parser {
 		/// </summary>
 		public virtual int GetFillerComponentInfo(string tmplFilePath, string fieldText) {
 			Util.SplitField(fieldText, out string szName, out string szArg1);
-			Component pCmp = GetComponent(tmplFilePath, szName, CompMask.Allbits);
+			Component pCmp = GetComponent(tmplFilePath, szName, CompMask.M_ALL_COMPONENTS);
 
 			if (pCmp == null)
 				return -1;
@@ -36,7 +36,7 @@ namespace EvmeDex.Platform.Parser {
 		public virtual void GetVarDefFmt(string tmplFilePath, string varName, out string defFmt) {
 			Util.SplitField(varName, out string szName, out string szArg1);
 			defFmt = string.Empty;
-			if (!(GetComponent(tmplFilePath, szName, CompMask.Allbits & ~CompMask.SysVars) is Variable pVar))
+			if (!(GetComponent(tmplFilePath, szName, CompMask.M_ALL_COMPONENTS & ~CompMask.M_PERSONAL_INFO) is Variable pVar))
 				return;
 			defFmt = pVar.DefFormat;
 		}
@@ -72,7 +72,7 @@ namespace EvmeDex.Platform.Parser {
 				return string.Empty;
 
 			Util.SplitField(fieldText, out string varName, out string mergeText);
-			Variable pVar = pAccessor.ComponentContext.FindComponent(varName, CompMask.Variables) as Variable;
+			Variable pVar = pAccessor.ComponentContext.FindComponent(varName, CompMask.M_ALL_VARIABLES) as Variable;
 			if (pVar == null)
 				return string.Empty;
 
@@ -89,7 +89,7 @@ namespace EvmeDex.Platform.Parser {
 
 		private static string GetMCMergeText(MultipleChoiceVariable pMCVar, string mergeText, ITemplateContext pAccessor) {
 			// Find the effective merge list, if it exists
-			MultipleChoiceFormat pMCFmt = pAccessor.ComponentContext.FindComponent(mergeText.Length > 0 ? mergeText : pMCVar.DefaultMergeList, CompMask.MCFormats) as MultipleChoiceFormat;
+			MultipleChoiceFormat pMCFmt = pAccessor.ComponentContext.FindComponent(mergeText.Length > 0 ? mergeText : pMCVar.DefaultMergeList, CompMask.M_MULT_CHOICE_FORMAT) as MultipleChoiceFormat;
 
 			if (pMCFmt != null) {// merge format used
 				string szListText = string.Empty;
@@ -135,7 +135,7 @@ namespace EvmeDex.Platform.Parser {
 			// A named true/false format is looked up only when the collection's file version is
 			// below 12. Otherwise the text is used as it stands.
 			if ((mergeText.Length > 0) && (pAccessor.ComponentContext.GetEffectiveCollection().FileVersion < 12))
-				pTFFmt = pAccessor.ComponentContext.FindComponent(mergeText, CompMask.TFFormats) as TrueFalseFormat;
+				pTFFmt = pAccessor.ComponentContext.FindComponent(mergeText, CompMask.M_TRUE_FALSE_FORMAT) as TrueFalseFormat;
 			if (pTFFmt != null) // merge format used
 				mergeText = pTFFmt.Text;
 

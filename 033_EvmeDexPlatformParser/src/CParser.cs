@@ -61,10 +61,10 @@ namespace EvmeDex.Platform.Parser
 		private const int LANGUAGE_CODE_COUNT = 25;
 
 		private static readonly CompType[] s_startingCompTypes = new CompType[] {
-			CompType.Variable, CompType.textVarType, CompType.numberVarType, CompType.dateVarType,
+			CompType.textVarType, CompType.textVarType, CompType.numberVarType, CompType.dateVarType,
 			CompType.trueFalseVarType, CompType.recordVarType, CompType.multChoiceVarType,
-			CompType.singleSelectVarType, CompType.AltTextVariable, CompType.variableListType, CompType.tableVarType,
-			CompType.fixedTableType, CompType.compVarType, CompType.SortedDatabase, CompType.dataBaseType
+			CompType.singleSelectVarType, CompType.multiSelectVarType, CompType.variableListType, CompType.tableVarType,
+			CompType.fixedTableType, CompType.compVarType, CompType.dataBaseType, CompType.dataBaseType
 		};
 		/// <summary>
 		/// Distinct keeps first occurrences, so the common variable types come first and every
@@ -479,7 +479,7 @@ namespace EvmeDex.Platform.Parser
 			}
 			else
 			{
-				return GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.NoneValueVariable));
+				return GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.M_STATIC_TEXT_VAR));
 			}
 		}
 
@@ -493,7 +493,7 @@ namespace EvmeDex.Platform.Parser
 					return true;
 				if (recurse)
 				{
-					Component comp = GetComponent(item.Name, CompMask.VariableListVar);
+					Component comp = GetComponent(item.Name, CompMask.M_VARIABLE_LIST);
 					if (comp != null && comp.CompType == CompType.variableListType &&
 						HasVar((Dialog)comp, var))
 					{
@@ -557,10 +557,9 @@ namespace EvmeDex.Platform.Parser
 				DialogItemInfo item = dialog.Items[i];
 				if (var.Name == item.Name)
 					return true;
-				Dialog nestVarList = GetComponent(item.Name, CompMask.VariableListVar) as Dialog;
+				Dialog nestVarList = GetComponent(item.Name, CompMask.M_VARIABLE_LIST) as Dialog;
 				if (nestVarList != null && nestVarList.CompType == CompType.variableListType &&
-						nestVarList.RepeatType != RepeatType.EveryTime &&
-						nestVarList.RepeatType != RepeatType.EveryTimePlusNone)
+						nestVarList.RepeatType != RepeatType.None)
 				{
 					if (HasAsNestedRepeatDlg(nestVarList, var))
 					{
@@ -631,7 +630,7 @@ namespace EvmeDex.Platform.Parser
 				if (fromType != ValType.Text && fromType != ValType.Number && fromType != ValType.Date &&
 						fromType != ValType.TrueFalse && fromType != ValType.MultipleChoice)
 				{
-					Component comp = !String.IsNullOrEmpty(item.Name) ? GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.NoneValueVariable)) : null;
+					Component comp = !String.IsNullOrEmpty(item.Name) ? GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.M_STATIC_TEXT_VAR)) : null;
 					fromType = comp != null && comp is Variable ? comp.ValType : ValType.Text;
 				}
 				ret = item.Mapping.FromName;
@@ -642,7 +641,7 @@ namespace EvmeDex.Platform.Parser
 		protected Component GetColLinkedVar(DataBase database, int colNum)
 		{
 			DataBaseColumn col = database.Columns[colNum - 1];
-			return GetComponent(col.LinkedVariable, CompMask.ResultOperand);
+			return GetComponent(col.LinkedVariable, CompMask.M_ALL_VARIABLES);
 		}
 
 		protected virtual bool ParseItem(CParseItem parseItem,
@@ -1405,7 +1404,6 @@ namespace EvmeDex.Platform.Parser
 					break;
 
 				case Token.setTkn:
-				case Token.SETCOUNT:
 					SetField();
 					break;
 
@@ -1434,15 +1432,15 @@ namespace EvmeDex.Platform.Parser
 					}
 					break;
 
-				case Token.PARANUM10:
+				case Token.paraNum2Tkn:
 				case Token.paraNum1Tkn:
-				case Token.PARANUMA:
-				case Token.PARANUMa:
-				case Token.PARANUMI:
-				case Token.PARANUMi:
-				case Token.PARANUMF:
-				case Token.PARANUMf:
-				case Token.PARANUMO:
+				case Token.paraNum3Tkn:
+				case Token.paraNum4Tkn:
+				case Token.paraNum5Tkn:
+				case Token.paraNum6Tkn:
+				case Token.paraNum7Tkn:
+				case Token.paraNum8Tkn:
+				case Token.paraNum9Tkn:
 					ParaNumField();
 					break;
 
@@ -1474,8 +1472,8 @@ namespace EvmeDex.Platform.Parser
 						EndSpanField();
 					break;
 
-				case Token.DialogTitle:
-				case Token.DialogSubTitle:
+				case Token.headerTkn:
+				case Token.footerTkn:
 					// Nothing is done with these fields.
 					break;
 
@@ -1550,7 +1548,6 @@ namespace EvmeDex.Platform.Parser
 						break;
 
 					case Token.setTkn:
-					case Token.SETCOUNT:
 						SetField();
 						break;
 
@@ -1579,15 +1576,15 @@ namespace EvmeDex.Platform.Parser
 						}
 						break;
 
-					case Token.PARANUM10:
+					case Token.paraNum2Tkn:
 					case Token.paraNum1Tkn:
-					case Token.PARANUMA:
-					case Token.PARANUMa:
-					case Token.PARANUMI:
-					case Token.PARANUMi:
-					case Token.PARANUMF:
-					case Token.PARANUMf:
-					case Token.PARANUMO:
+					case Token.paraNum3Tkn:
+					case Token.paraNum4Tkn:
+					case Token.paraNum5Tkn:
+					case Token.paraNum6Tkn:
+					case Token.paraNum7Tkn:
+					case Token.paraNum8Tkn:
+					case Token.paraNum9Tkn:
 						ParaNumField();
 						break;
 
@@ -1661,9 +1658,9 @@ namespace EvmeDex.Platform.Parser
 			int cNonDerived = 0;
 			// Record, multiple choice and undefined types are left out of the message, unless
 			// removing them would leave nothing to list.
-			compMask &= (CompMask)(~(CompMask.M_RECORD_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.UndefinedComponent));
+			compMask &= (CompMask)(~(CompMask.M_RECORD_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_NULL_MASK));
 			if (compMask == 0)
-				compMask = compMaskOriginal & ~((CompMask.UndefinedComponent));
+				compMask = compMaskOriginal & ~((CompMask.M_NULL_MASK));
 
 			foreach (CompType compType in s_sortedCompTypes)
 			{
@@ -1675,7 +1672,7 @@ namespace EvmeDex.Platform.Parser
 					s += " ";
 					s += Component.CompTypeName(compType);
 					cAdded++;
-					if ((int)compType < (int)CompType.DerivedVariable)
+					if ((int)compType < (int)CompType.compVarType)
 						cNonDerived++;
 				}
 			}
@@ -1707,7 +1704,7 @@ namespace EvmeDex.Platform.Parser
 		{
 			Value returnValue = null;
 			ParseContext pc = new CompScriptParseContext(_parseItem.ItemFilePath,
-				_parseItem.ComponentContext.GetFilePath(scriptComp), scriptComp.Name,
+				_parseItem.ComponentContext.GetFilePath((Component)scriptComp), scriptComp.Name,
 				scriptComp.CompType, -1, -1, parsePurpose);
 			if (!PushParseContext(pc))
 			{
@@ -1924,7 +1921,6 @@ namespace EvmeDex.Platform.Parser
 						break;
 
 					case Token.setTkn:
-					case Token.SETCOUNT:
 						SetStatement();
 						break;
 
@@ -1941,12 +1937,12 @@ namespace EvmeDex.Platform.Parser
 						break;
 
 					case Token.answeredTkn:
-					case Token.Assembled:
-					case Token.NoRepeat:
-					case Token.Remove:
-					case Token.Required:
-					case Token.Reset:
-					case Token.RestoreDefault:
+					case Token.grayTkn:
+					case Token.ungrayTkn:
+					case Token.hideTkn:
+					case Token.requireTkn:
+					case Token.concealTkn:
+					case Token.exposeTkn:
 					case Token.showTkn:
 						if (ParsingDialogScript())
 						{
@@ -2052,15 +2048,15 @@ namespace EvmeDex.Platform.Parser
 					operand = TauOperand();
 					break;
 
-				case Token.PARANUM10:
+				case Token.paraNum2Tkn:
 				case Token.paraNum1Tkn:
-				case Token.PARANUMA:
-				case Token.PARANUMa:
-				case Token.PARANUMI:
-				case Token.PARANUMi:
-				case Token.PARANUMF:
-				case Token.PARANUMf:
-				case Token.PARANUMO:
+				case Token.paraNum3Tkn:
+				case Token.paraNum4Tkn:
+				case Token.paraNum5Tkn:
+				case Token.paraNum6Tkn:
+				case Token.paraNum7Tkn:
+				case Token.paraNum8Tkn:
+				case Token.paraNum9Tkn:
 					operand = ParaNumOperand();
 					break;
 
@@ -2069,7 +2065,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 
 				case Token.answerFileTkn:
-				case Token.DOCUMENTTITLE:
+				case Token.answerFileNameTkn:
 					operand = AnswerFileOperand();
 					break;
 
@@ -2122,7 +2118,7 @@ namespace EvmeDex.Platform.Parser
 				case Token.formatTkn:
 					operand = FormatFunction();
 					break;
-				case Token.EXPR:
+				case Token.literalPHolderTkn:
 					// Mark all text up through here as part of the error range so the user
 					// knows that the item is invalid. Otherwise the content will be
 					// included in the literal text of the generated item.
@@ -2198,7 +2194,7 @@ namespace EvmeDex.Platform.Parser
 				case Token.roundTkn:
 					operand = RoundFunction();
 					break;
-				case Token.SELECTED:
+				case Token.selectionTkn:
 					operand = SelectionFunction();
 					break;
 				case Token.spaceTkn:
@@ -2669,8 +2665,8 @@ namespace EvmeDex.Platform.Parser
 			{
 				FileType baseFileType = ((TmplParseItem)_baseParseItem).GetTmplFileType();
 				FileType fileType = tmplParseItem.GetTmplFileType();
-				bool compatible = baseFileType == FileType.ClauseFile || baseFileType == FileType.TxtAnswersFile ?
-					fileType == FileType.ClauseFile || fileType == FileType.TxtAnswersFile : baseFileType == fileType;
+				bool compatible = baseFileType == FileType.ClauseFile || baseFileType == FileType.TextAnswerFile ?
+					fileType == FileType.ClauseFile || fileType == FileType.TextAnswerFile : baseFileType == fileType;
 				if (!compatible)
 				{
 					SetError(Resources.CANNOT_INSERT_INTO, GetTokenRange(), Util.GetFileTypeName(fileType), Util.GetFileTypeName(baseFileType));
@@ -3007,13 +3003,12 @@ namespace EvmeDex.Platform.Parser
 			}
 			else if (_formProc != null && (
 					_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_DOCX ||
-					_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.RESOURCE ||
-					_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.COMPTEXT ||
+					_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_EXT ||
 					(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_TXT &&
 					(_baseParseItem.IsTextTemplateItem() &&
-					((TmplParseItem)_baseParseItem).GetTmplFileType() == FileType.TextAssemblySpecification) ||
+					((TmplParseItem)_baseParseItem).GetTmplFileType() == FileType.AutoAssembleFile) ||
 					((TmplParseItem)_baseParseItem).GetTmplFileType() == FileType.ClauseFile ||
-					((TmplParseItem)_baseParseItem).GetTmplFileType() == FileType.TxtAnswersFile))
+					((TmplParseItem)_baseParseItem).GetTmplFileType() == FileType.TextAnswerFile))
 					)
 			{
 				bRet = PushSpan();
@@ -3325,7 +3320,7 @@ namespace EvmeDex.Platform.Parser
 		protected bool IsParsingComponentText()
 		{
 			ParseContext parseContext = GetTopParseContext();
-			return parseContext != null && _formProc != null && _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.COMPTEXT &&
+			return parseContext != null && _formProc != null && _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_EXT &&
 					(parseContext.ContextType == ParseContextType.ComponentText ||
 					(parseContext.ContextType == ParseContextType.ComponentScript &&
 					((CompScriptParseContext)parseContext).InText()));
@@ -3461,7 +3456,7 @@ namespace EvmeDex.Platform.Parser
 			{
 				// Move to format text.  If there is just one entry that is the format.
 				// If we get a non-empty format, start with it.
-				if ((valType == ValType.Text || valType == ValType.AltText) || listType)
+				if ((valType == ValType.Text || valType == ValType.DocText) || listType)
 				{
 					GetNextFormatToken();
 					if (_token == Token.identTkn)
@@ -3682,7 +3677,7 @@ namespace EvmeDex.Platform.Parser
 
 		protected void UnaryOpError(Token opToken, ValType valType, ScriptRange opRange)
 		{
-			if (opToken == Token.OptDeny)
+			if (opToken == Token.dollarTkn)
 			{
 				String operatorStr = ScannerFactory.GetReservedSymbol(opToken).ToString();
 				SetError(Resources.SYMBOL_FOLLOWED_BY, opRange, operatorStr, Value.ValueName(ValType.Number));
@@ -3694,7 +3689,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					sFormatString = Resources.VAL_BAD_POSITIVE;
 				}
-				else if (opToken == Token.OptHash)
+				else if (opToken == Token.notTkn)
 				{
 					sFormatString = Resources.VAL_BAD_NOT;
 				}
@@ -3790,21 +3785,20 @@ namespace EvmeDex.Platform.Parser
 						break;
 
 					// Bookmarks.
-					case Token.PlaceHolder:
-					case Token.PlaceHolderLV1:
-					case Token.PlaceHolderLV2:
-					case Token.PlaceHolderLV3:
-					case Token.PlaceHolderLV4:
-					case Token.PlaceHolderLV5:
-					case Token.PlaceHolderLV6:
-					case Token.PlaceHolderLV7:
-					case Token.PlaceHolderLV8:
-					case Token.PlaceHolderLV9:
+					case Token.varPHolderTkn:
+					case Token.datePHolderTkn:
+					case Token.numberPHolderTkn:
+					case Token.textPHolderTkn:
+					case Token.multChoicePHolderTkn:
+					case Token.trueFalsePHolderTkn:
+					case Token.dateVarPHolderTkn:
+					case Token.numberVarPHolderTkn:
+					case Token.textVarPHolderTkn:
+					case Token.multChoiceVarPHolderTkn:
 						typeName = Resources.SC_PLACEHOLDER;
 						break;
 
 					// Operators
-					case Token.OptHash:
 					case Token.plusTkn:
 					case Token.minusTkn:
 					case Token.multiplyTkn:
@@ -3821,7 +3815,7 @@ namespace EvmeDex.Platform.Parser
 						break;
 
 					// Symbols
-					case Token.OptDeny: // /L/
+					case Token.dollarTkn: // /L/
 					case Token.leftParenTkn: // (
 					case Token.rightParenTkn: // )
 					case Token.commaTkn: // ,
@@ -3829,7 +3823,7 @@ namespace EvmeDex.Platform.Parser
 					case Token.semiColonTkn: // ;
 					case Token.leftSqrBrktTkn: // [
 					case Token.rightSqrBrktTkn: // ]
-					case Token.CARET: // ^
+					case Token.questionMarkTkn: // ^
 					case Token.periodTkn: // .
 					case Token.leftBraceTkn: // {
 					case Token.rightBraceTkn: // }
@@ -3844,28 +3838,28 @@ namespace EvmeDex.Platform.Parser
 					case Token.endIfTkn:
 					case Token.repeatTkn:
 					case Token.limitTkn:
-					case Token.VERIFY:
-					case Token.RANGE:
+					case Token.alwaysTkn:
+					case Token.keepTkn:
 					case Token.listTkn:
 					case Token.nextTkn:
 					case Token.endRepeatTkn:
 					case Token.insertTkn:
 					case Token.endInsertTkn:
 					case Token.askTkn:
-					case Token.BEFORE:
-					case Token.AFTER:
-					case Token.SORTED_UNIQUE:
-					case Token.SORTED_BY:
+					case Token.headerTkn:
+					case Token.footerTkn:
+					case Token.ascendTkn:
+					case Token.filterTkn:
 					case Token.playTkn:
 					case Token.stepTkn:
 					case Token.addTkn:
 					case Token.answeredTkn:
-					case Token.Assembled:
-					case Token.NoRepeat:
-					case Token.Remove:
-					case Token.Required:
-					case Token.Reset:
-					case Token.RestoreDefault:
+					case Token.grayTkn:
+					case Token.ungrayTkn:
+					case Token.hideTkn:
+					case Token.requireTkn:
+					case Token.concealTkn:
+					case Token.exposeTkn:
 					case Token.showTkn:
 					case Token.whileTkn:
 					case Token.endWhileTkn:
@@ -3873,17 +3867,16 @@ namespace EvmeDex.Platform.Parser
 					case Token.decrementTkn:
 					case Token.spanTkn:
 					case Token.endSpanTkn:
-					case Token.DESCENDING:
+					case Token.descendTkn:
 					case Token.unansweredTkn:
-					case Token.RECORD:
+					case Token.tableTkn:
 					case Token.setTkn:
-					case Token.RECORDS:
+					case Token.allTkn:
 					case Token.debugTkn:
-					case Token.SELECT_UNIQUE:
-					case Token.SELECT_BY:
+					case Token.selectTkn:
+					case Token.fromTkn:
 					case Token.languageTkn:
 					case Token.clearTkn:
-					case Token.SETCOUNT:
 						typeName = Resources.SC_KEYWORD;
 						break;
 
@@ -3934,7 +3927,7 @@ namespace EvmeDex.Platform.Parser
 					case Token.todayTkn:
 					case Token.resultTkn:
 					case Token.errorTextTkn:
-					case Token.DOCUMENTTITLE:
+					case Token.answerFileNameTkn:
 					case Token.piTkn:
 					case Token.tauTkn:
 						typeName = Resources.SC_SYS_VAR;
@@ -4022,7 +4015,7 @@ namespace EvmeDex.Platform.Parser
 		protected bool PushTemplatePropertyParseContext(String propName, Int32 propIndex = -1)
 		{
 			CompTextParseContext pc = new CompTextParseContext(_parseItem.ItemFilePath,
-				_parseItem.ComponentContext.FilePath, propName, CompType.Template,
+				_parseItem.ComponentContext.FilePath, propName, CompType.lastType,
 				CompPropID.PRTmplProp, propIndex, -1, ParsePurposeType.UndefinedPurpose);
 			return PushParseContext(pc);
 		}
@@ -4031,7 +4024,7 @@ namespace EvmeDex.Platform.Parser
 			String errorText, String propName, Int32 propIndex = -1)
 		{
 			CompTextParseContext pc = new CompTextParseContext(templateContext.FilePath,
-				templateContext.ComponentContext.FilePath, propName, CompType.Template,
+				templateContext.ComponentContext.FilePath, propName, CompType.lastType,
 				CompPropID.PRTmplProp, propIndex, -1, ParsePurposeType.UndefinedPurpose);
 			Stack<ParseContext> parseContextStack = new Stack<ParseContext>();
 			parseContextStack.Push(pc);
@@ -4045,8 +4038,8 @@ namespace EvmeDex.Platform.Parser
 				case NameKind.Component: return CompPropID.CompName;
 				case NameKind.Parameter: return CompPropID.ParamName;
 				case NameKind.LocalVariable: return CompPropID.LocalVarName;
-				case NameKind.Field: return CompPropID.RecFldName;
-				case NameKind.Column: return CompPropID.ColumnName;
+				case NameKind.RecordField: return CompPropID.RecFldName;
+				case NameKind.TableColumn: return CompPropID.ColumnName;
 			}
 			return CompPropID.CompName;
 		}
@@ -4262,11 +4255,11 @@ namespace EvmeDex.Platform.Parser
 
 		protected bool IsTokenDotCmd()
 		{
-			// Dot commands are the token range FONT_CMD to BACKSLASH_ESCAPE, plus a few
+			// Dot commands are the token range punctBeginDotCmdTkn to mergeParagraphReverseDotCmdTkn, plus a few
 			// punctuation tokens.
-			return _token >= Token.FONT_CMD && _token <= Token.BACKSLASH_ESCAPE ||
-				_token == Token.semiColonTkn || _token == Token.commaTkn || _token == Token.CARET ||
-				_token == Token.colonTkn || _token == Token.OptHash || _token == Token.periodTkn;
+			return _token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn ||
+				_token == Token.semiColonTkn || _token == Token.commaTkn || _token == Token.questionMarkTkn ||
+				_token == Token.colonTkn || _token == Token.notTkn || _token == Token.periodTkn;
 		}
 
 		protected bool ParseDotCommand(out String syntaxErrorText)
@@ -4274,19 +4267,19 @@ namespace EvmeDex.Platform.Parser
 			syntaxErrorText = String.Empty;
 			Token firstToken = _token;
 			GetNextToken();
-			if (firstToken == Token.FONT_CMD)
+			if (firstToken == Token.fontBeginDotCmdTkn)
 			{
 				if (_token == Token.textTkn)
 					GetNextToken();
 			}
-			else if (firstToken == Token.SIZE_CMD || firstToken == Token.STYLE_CMD)
+			else if (firstToken == Token.fontSizeBeginDotCmdTkn || firstToken == Token.webLinkBeginDotCmdTkn)
 			{
 				if (_token == Token.textTkn)
 					GetNextToken();
 				else
 					syntaxErrorText = Resources.DA_EXPECT_TEXT_VALUE;
 			}
-			else if (firstToken == Token.ZOOM_CMD)
+			else if (firstToken == Token.imageDotCmdTkn)
 			{
 				// ZOOM accepts a number with an optional sign.
 				if (_token == Token.integerTkn || _token == Token.decimalTkn)
@@ -4440,12 +4433,12 @@ namespace EvmeDex.Platform.Parser
 
 		public static bool ParseResourceDotCmds(ref String psResource, out String psError)
 		{
-			return ParseDotCmds(ref psResource, out psError, FileType.ResourceFile);
+			return ParseDotCmds(ref psResource, out psError, FileType.UnknownFileType);
 		}
 
 		public static bool ParseTextDotCmds(ref String psResource, out String psError)
 		{
-			return ParseDotCmds(ref psResource, out psError, FileType.TextAssemblySpecification);
+			return ParseDotCmds(ref psResource, out psError, FileType.AutoAssembleFile);
 		}
 
 		/// <summary>
@@ -4461,7 +4454,7 @@ namespace EvmeDex.Platform.Parser
 			if (!HotForms.Load(out error))
 				errorStr += string.Format("Calling {0} failed: {1}\r\n", "HotForms.Load", error);
 
-			IHotFormsSession session = HotForms.CreateSession(HF_STYPE.HF_STYPE_ASSEMBLER, out error);
+			IHotFormsSession session = HotForms.CreateSession(HF_STYPE.AUTOMATOR, out error);
 			if (session == null)
 				errorStr += string.Format("Calling {0} failed: {1}\r\n", "HotForms.CreateSession", error);
 			else
@@ -4843,7 +4836,7 @@ namespace EvmeDex.Platform.Parser
 
 			// The name is looked up as a dialog first. If that fails, it is looked up as any
 			// component, so that "not found" and "wrong kind" produce different errors.
-			repeatContextComp = GetComponent(repeatContextInfo.RepeatContext, CompMask.VariableListVar);
+			repeatContextComp = GetComponent(repeatContextInfo.RepeatContext, CompMask.M_VARIABLE_LIST);
 			if (repeatContextComp == null)
 			{
 				repeatContextComp = GetComponent(repeatContextInfo.RepeatContext, CompMask.M_ALL_COMPONENTS);

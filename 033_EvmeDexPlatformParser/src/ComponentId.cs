@@ -29,5 +29,7 @@ namespace EvmeDex.Platform.Parser
 		public override int GetHashCode() => ((Name ?? string.Empty).GetHashCode() * 397) ^ (int)Type;
 
 		public override string ToString() => $"{Name}:{Type}";
+
+		public string StringDump => string.Format("{0}:{1}", Name, Type);
 	}
 }

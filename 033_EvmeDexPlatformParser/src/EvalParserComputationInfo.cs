@@ -19,7 +19,7 @@ namespace EvmeDex.Platform.Parser {
 			ResetTotal ();
 		}
 
-		public EvalParserComputationInfo (string compName) : base(compName, CompType.ExprAttr) {
+		public EvalParserComputationInfo (string compName) : base(compName, CompType.expressionType) {
 			ResetTotal ();
 		}
 

@@ -377,8 +377,8 @@ namespace EvmeDex.Platform.Parser
             // printed as an empty "()".
             bool bpi = (includeLocs & ParseLocationType.PropertyLocInfo) !=
             0 && (_compType == EvmeDex.Platform.Components.CompType.
-            TemplateScript || _compType == EvmeDex.Platform.Components.
-            CompType.CatalogScript || _compType == EvmeDex.Platform.Components
+            compVarType || _compType == EvmeDex.Platform.Components.
+            CompType.variableListType || _compType == EvmeDex.Platform.Components
             .CompType.fixedTableType);
             bool bfi = (includeLocs & ParseLocationType.FileLocInfo) != 0;
             // The field location is dropped when the base class supplies no text, so "at " is
@@ -403,9 +403,9 @@ namespace EvmeDex.Platform.Parser
                 str += multiLine ? "Property: " : "(";
                 switch (_compType)
                 {
-                    case EvmeDex.Platform.Components.CompType.TemplateScript:
+                    case EvmeDex.Platform.Components.CompType.compVarType:
                     
-                    case EvmeDex.Platform.Components.CompType.CatalogScript:
+                    case EvmeDex.Platform.Components.CompType.variableListType:
                         str += "Script";
                         break;
                     case EvmeDex.Platform.Components.CompType.fixedTableType:

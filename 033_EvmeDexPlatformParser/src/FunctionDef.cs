@@ -345,7 +345,7 @@ namespace EvmeDex.Platform.Parser
         {
             // A computed variable typed vtAny reports vtUnknown, since its result type cannot be
             // fixed ahead of time.
-            return _compVar.ValType == ValType.vtAny ? ValType.Undefined : _compVar.ValType;
+            return _compVar.ValType == ValType.Undefined ? ValType.Undefined : _compVar.ValType;
         }
         /// <inheritdoc/>
         public int GetResBasedOnParamIndex()

@@ -35,7 +35,7 @@ namespace EvmeDex.Platform.Parser
             }
 
             // is there an INTERVIEW computation?
-            if (GetComponent(_compName, CompMask.cmComputed) != null)
+            if (GetComponent(_compName, CompMask.M_COMPUTED_VAR) != null)
             {
                 return true;
             }
@@ -45,7 +45,7 @@ namespace EvmeDex.Platform.Parser
             if ((GetParseItemFlags() & 0x200u) != 0u)     // PIF_ALLOW_STARTUP_AS_INTERVIEW
             {
                 // obsolete - fall back to a STARTUP computation 
-                if (GetComponent("STARTUP", CompMask.cmComputed) != null)
+                if (GetComponent("STARTUP", CompMask.M_COMPUTED_VAR) != null)
                 {
                     _compName = "STARTUP";
                     return true;

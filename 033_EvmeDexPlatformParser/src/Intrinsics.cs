@@ -27,7 +27,7 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		public static ValType MapSelectionRefParamTypeToResType(ValType paramType)
 		{
-			if (paramType == ValType.SelectionQuestion)
+			if (paramType == ValType.MultipleChoice)
 				return ValType.Text;
 			if (Value.IsListType(paramType))
 				return Value.GetListItemType(paramType);
@@ -44,13 +44,13 @@ namespace EvmeDex.Platform.Parser
 			var paramType1 = paramTypes[0];
 			var paramType2 = paramTypes[1];
 
-			if ((paramType1 == ValType.SelectionQuestion) || (paramType2 == ValType.SelectionQuestion))
-				return ValType.SelectionQuestion;
+			if ((paramType1 == ValType.MultipleChoice) || (paramType2 == ValType.MultipleChoice))
+				return ValType.MultipleChoice;
 
 			// If the first list is NaV or Dummy, the second list's type is used. For example,
 			// (Dummy, ListNumber) gives ListNumber and (ListText, ListNumber) gives ListText,
 			// because the second type is never compared when the first one is real.
-			if ((paramType1 == ValType.NaV) || (paramType1 == ValType.Dummy))
+			if ((paramType1 == ValType.Undefined) || (paramType1 == ValType.None))
 				return paramType2;
 			return paramType1;
 		}
@@ -310,7 +310,7 @@ namespace EvmeDex.Platform.Parser
 		/// SelectionBase is only a declared placeholder. The actual result type comes from
 		/// MapSelectionRefParamTypeToResType applied to the "m" argument's type.
 		/// </summary>
-		public static readonly IFunctionDef SelectionFuncDef = new FunctionDef(ValType.SelectionBase, 0, false,
+		public static readonly IFunctionDef SelectionFuncDef = new FunctionDef(ValType.Undefined, 0, false,
 																			   new (string, ParameterDef)[] {
 																				   ("m", SelectionParamDef),
 																				   ("index", NumberValParam) },
@@ -333,7 +333,7 @@ namespace EvmeDex.Platform.Parser
 		/// no type mapper. Its default argument has type Unknown so that it can match any of the
 		/// value slots.
 		/// </summary>
-		public static readonly IFunctionDef ValueFuncDef = new FunctionDef(ValType.SelectionBase, 0, true,
+		public static readonly IFunctionDef ValueFuncDef = new FunctionDef(ValType.Undefined, 0, true,
 																		   new (string, ParameterDef)[] {
 																			   ("v", ValueParamDef),
 																			   ("default", ValueDefaultParamDef) },

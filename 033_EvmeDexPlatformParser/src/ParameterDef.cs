@@ -99,7 +99,7 @@ namespace EvmeDex.Platform.Parser
         {
             // A mask-defined parameter has no single type, so vtAny stands in and the mask is what
             // callers should test.
-            _paramType = ValType.vtAny;
+            _paramType = ValType.Undefined;
             _paramTypeMask = paramTypeMask;
             _paramBasedOnParamIndex = -1;
             _defValues = null;
@@ -114,10 +114,10 @@ namespace EvmeDex.Platform.Parser
         /// Defaults to <c>null</c> meaning that no assumed values are provided.</param>
         public ValueParamDef(int paramBasedOnParamIndex, string[] defValues = null)
         {
-            _paramType = ValType.vtAny;
+            _paramType = ValType.Undefined;
             // The real type comes from the earlier parameter at parse time, so every type is
             // accepted here.
-            _paramTypeMask = Value.ValueTypeToMask(ValType.vtAny);
+            _paramTypeMask = Value.ValueTypeToMask(ValType.Undefined);
             _paramBasedOnParamIndex = paramBasedOnParamIndex;
             _defValues = defValues;
         }

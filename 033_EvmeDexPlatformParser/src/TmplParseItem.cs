@@ -61,7 +61,7 @@ namespace EvmeDex.Platform.Parser {
         // computation.
         if (!this.UseInterviewComputation()) return true;
         // only bother initializing an InterviewParseItem if one is actually referenced
-        if (!TemplateProperties.UseInterviewComputation || GetComponent(TemplateProperties.CustomInterviewOrINTERVIEW, CompType.ANSWER_VAR) == null) return true;
+        if (!TemplateProperties.UseInterviewComputation || GetComponent(TemplateProperties.CustomInterviewOrINTERVIEW, CompType.compVarType) == null) return true;
         uint flags = GetParseItemFlags();
         // Clears bit 0x100 from this item's flags before passing them to the interview item.
         flags &= ~0x100u;

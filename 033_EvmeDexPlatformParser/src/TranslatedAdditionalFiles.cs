@@ -112,7 +112,7 @@ namespace EvmeDex.Platform.Parser
 
                     // Only these file types are accepted as additional templates. Any other type
                     // is reported by file name and not checked for access.
-                    if (fileType != FileType.stDocXFile && fileType != FileType.stDocXTemplate && fileType != FileType.stXPSFile && fileType != FileType.EvmeDexTemplateFile && fileType != FileType.Template && fileType != FileType.ZinstFile && fileType != FileType.ComponentLibrary && fileType != FileType.RTFTemplate && fileType != FileType.DataBaseFile)
+                    if (fileType != FileType.MSWordTemplateM && fileType != FileType.MSWordTemplateX && fileType != FileType.AutomatorPdfTemplate && fileType != FileType.AutomatorTemplate && fileType != FileType.MSWordTemplate && fileType != FileType.AutoInstallFile && fileType != FileType.ComponentFile && fileType != FileType.RichTextTemplate && fileType != FileType.LibraryFile)
                     {
                         string message = string.Format(Properties.Resources.ADDITIONAL_TPL_INVALID_TYPE, cmdLine.GetFileName());
                         errors.Add(CParser.CreateTemplatePropertyError(templateContext, message, prefix, index));

@@ -163,13 +163,13 @@ namespace EvmeDex.Platform.Parser
                 // The cast assumes only a Variable ever gets a valid insertion point. Any other
                 // component type would throw InvalidCastException here.
                 AutoInterviewAction autoInterviewAction = ((Variable)Component).GetAutoIntvwVarType(templateProperties.IrrelevantVariableDefault);
-                // When the action is Irrelevant, the stored definition is returned unchanged.
-                if (autoInterviewAction != AutoInterviewAction.Irrelevant)
+                // When the action is Ignore, the stored definition is returned unchanged.
+                if (autoInterviewAction != AutoInterviewAction.Ignore)
                 {
                     const string autoInterviewPart = "ai";
-                    // Show is written as "H". Every other action that is not Irrelevant is written
+                    // Hide is written as "H". Every other action that is not Ignore is written
                     // as "I".
-                    string autoInterviewValue = autoInterviewAction == AutoInterviewAction.Show ? "H" : "I";
+                    string autoInterviewValue = autoInterviewAction == AutoInterviewAction.Hide ? "H" : "I";
 
                     SourceCodeStream autoIntvwFragment = new SourceCodeStream();
                     autoIntvwFragment.SetPrettyFormatting(_aiPretty);

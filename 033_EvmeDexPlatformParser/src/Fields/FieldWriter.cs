@@ -862,9 +862,9 @@ namespace EvmeDex.Platform.Parser.Fields
                 {
                     case CompType.textVarType:
                         return "T*"; // bug 14141, only use name letter prefix
-                    case CompType.DateTime:
+                    case CompType.dateVarType:
                         return "D*"; // bug 14141, only use name letter prefix
-                    case CompType.NumberString:
+                    case CompType.numberVarType:
                         return "N*"; // bug 14141, only use name letter prefix
                     case CompType.trueFalseVarType:
                         return "TF*"; // bug 14141, only use name letter prefix

@@ -60,7 +60,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			}
 
 			// Only ClauseEditor components are accepted.
-			if (comp.CompType != CompType.ClauseEditor)
+			if (comp.CompType != CompType.spanType)
 			{
 				// The error names the requested ComponentName, which is the name that was looked
 				// up.

@@ -15,7 +15,7 @@ namespace EvmeDex.Platform.Parser.Fields {
         private Align _alignment;
         private char _fillCharacter;
         private string _formatName = "";
-        private CompType _formatType = CompType.Any;
+        private CompType _formatType = CompType.lastType;
         private string _unansweredText = "";
         private string _fontName = "";
 

@@ -16,11 +16,9 @@ namespace EvmeDex.Platform.Parser.Manifest
       CompType.dateVarType,
       CompType.trueFalseVarType,
       CompType.multChoiceVarType,
-      CompType.FileChooser,
-      CompType.PushButton,
-      CompType.RecordList,
-      CompType.TextChoice,
-      CompType.NumberChoice,
+      CompType.tableVarType,
+      CompType.singleSelectVarType,
+      CompType.multiSelectVarType,
       CompType.imageVarType,
       CompType.fixedTableType
     };
@@ -95,7 +93,7 @@ namespace EvmeDex.Platform.Parser.Manifest
 
           switch (variable.CompType)
           {
-            case CompType.RecordList:
+            case CompType.tableVarType:
             case CompType.fixedTableType:
               var columns = new List<object>();
               var rows = new List<List<string>>();
@@ -121,8 +119,8 @@ namespace EvmeDex.Platform.Parser.Manifest
               }
               variableInfo.TableOptions = new { columns, rows };
               break;
-            case CompType.TextChoice:
-            case CompType.NumberChoice:
+            case CompType.singleSelectVarType:
+            case CompType.multiSelectVarType:
               var selectionVariable = (SelectionVariable)variable;
               // Takes only the first cell of each built-in row as the option value.
               variableInfo.SelectOptions = selectionVariable.BuiltIn
@@ -170,11 +168,11 @@ namespace EvmeDex.Platform.Parser.Manifest
         case CompType.imageVarType:
           return "Image";
 
-        case CompType.TextChoice:
-        case CompType.NumberChoice:
+        case CompType.singleSelectVarType:
+        case CompType.multiSelectVarType:
           return ((SelectionVariable)c).AnswerType.ToString();
 
-        case CompType.RecordList:
+        case CompType.tableVarType:
           return "RecordList";
 
         default:

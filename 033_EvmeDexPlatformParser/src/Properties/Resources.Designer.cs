@@ -2293,5 +2293,23 @@ namespace EvmeDex.Platform.Parser.Properties {
                 return ResourceManager.GetString("YEAR_RANGE", resourceCulture);
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Unrecognized assemble switch: {0}.
+        /// </summary>
+        public static string NO_ASSEMBLE_SWITCH {
+            get {
+                return ResourceManager.GetString("NO_ASSEMBLE_SWITCH", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to The component file {0} has no INTERVIEW computation..
+        /// </summary>
+        public static string NO_INTERVIEW_COMPUTATION {
+            get {
+                return ResourceManager.GetString("NO_INTERVIEW_COMPUTATION", resourceCulture);
+            }
+        }
     }
 }
