@@ -448,7 +448,7 @@ namespace EvmeDex.Platform.Parser
             ComponentCollectionFactoryAsync createComponentCollectionAsync = new ComponentCollectionFactoryAsync(Components.ComponentContext.CreateComponentCollectionAsync);
             // The component collection factory is passed in so that components load asynchronously
             // as part of building the context.
-            ITemplateContext templateContext = await createTemplateContextAsync(templateFilePath, AccessMode.ReadOnlyMode, createComponentCollectionAsync, cancellationToken);
+            ITemplateContext templateContext = await createTemplateContextAsync(templateFilePath, AccessMode.ReadOnly, createComponentCollectionAsync, cancellationToken);
             return await CreateAsync(templateFilePath, usePrettyFormatting, templateContext, cancellationToken);
         }
 
@@ -706,13 +706,10 @@ namespace EvmeDex.Platform.Parser
             // Only the types listed in this mask can be tested. Any other type is rejected before
             // any context is built.
             if (!Component.Match(component,
-                CompMask.Ask
-                | CompMask.Compute
-                | CompMask.Set
-                | CompMask.Enumeration
-                | CompMask.M_TABLE_VAR
-                | CompMask.Custom
-                | CompMask.Library))
+                CompMask.M_VARIABLE_LIST
+                | CompMask.M_COMPUTED_VAR
+                | CompMask.M_LIST_VAR
+                | CompMask.M_TABLE_VAR))
                 throw new ArgumentException("Component '" + component.Name + "' has a type that cannot be tested");
             bool usePrettyFormatting = translatedComponents.UsePrettyFormatting;
 
@@ -722,9 +719,9 @@ namespace EvmeDex.Platform.Parser
             // extensions to the cmp path in turn: the template extension first, then the config
             // extension on top of that.
             string tplPath = tc.FilePath;
-            FileType tplType = FileType.HSDS;
+            FileType tplType = FileType.HtmlTemplate;
             string htmlPath = tplPath + Util.GetFileExt(tplType);
-            string cfgPath = htmlPath + Util.GetFileExt(FileType.HSCF);
+            string cfgPath = htmlPath + Util.GetFileExt(FileType.ConfigFile);
             var tcProps = new TemplateProperties()
             {
                 TemplateTitle = String.Format("Testing '{0}'", component.Name),
@@ -734,8 +731,8 @@ namespace EvmeDex.Platform.Parser
             // The test template points at the cmp file by its file name without the extension, so
             // the component file is found through the template properties.
             tcProps.PointedToCmp = Path.GetFileNameWithoutExtension(tplPath);
-            tcProps.GenerateDefaultInterview = tplType != FileType.HSJI;
-            tcProps.UseInterviewComputation = tplType == FileType.HSJI;
+            tcProps.GenerateDefaultInterview = tplType != FileType.JavaScriptInterviewFile;
+            tcProps.UseInterviewComputation = tplType == FileType.JavaScriptInterviewFile;
             var tcPropsDesc = new TemplatePropertiesDescriptor(cfgPath, tcProps.Snapshot(), null);
             // These properties exist only in memory, built from the snapshot. Nothing is written
             // to cfgPath.
@@ -751,7 +748,7 @@ namespace EvmeDex.Platform.Parser
             // "C(UNANSWERED, UNANSWERED)", and any other component keeps its bare name.
             if (component.CompType == CompType.variableListType)
                 questionText = "ASK " + component.Name;
-            else if (component.CompType == CompType.Enumeration || component.CompType == CompType.tableVarType)
+            else if (component.CompType == CompType.listVarType || component.CompType == CompType.tableVarType)
                 questionText = "LIST " + component.Name;
             else if (component.CompType == CompType.compVarType && ((ComputedVariable)component).HasParameters())
                 questionText += "(" + String.Join(", ", Enumerable.Repeat("UNANSWERED", ((ComputedVariable)component).GetParamsCount())) + ")";

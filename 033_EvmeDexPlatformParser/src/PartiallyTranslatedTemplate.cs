@@ -152,7 +152,7 @@ namespace EvmeDex.Platform.Parser {
         }
 
         private static IHotFormsSession CreateFormsSession(out string errmsg) {
-            return HotForms.CreateSession(HF_STYPE.HF_STYPE_REALTIME, out errmsg);
+            return HotForms.CreateSession(HF_STYPE.FILLER, out errmsg);
         }
 
         private static void DestroyFormsSession(IHotFormsSession session) {
@@ -229,15 +229,15 @@ namespace EvmeDex.Platform.Parser {
 
                 parseItem = new GraphicTmplParseItem(templateFilePath, this, graphicFormProc, null, session, null);
             }
-            else if (templateType == FileType.Interview || templateType == FileType.JavaScript) {
+            else if (templateType == FileType.JavaScriptInterviewFile) {
                 parseItem = new InterviewParseItem(templateFilePath, this);
             }
-            else if (templateType == FileType.Word ||
-                templateType == FileType.WordDocx ||
-                templateType == FileType.Text ||
-                templateType == FileType.Markup ||
-                templateType == FileType.WordPerfect ||
-                templateType == FileType.Html) {
+            else if (templateType == FileType.MSWordTemplate ||
+                templateType == FileType.MSWordTemplateX ||
+                templateType == FileType.PlainTextTemplate ||
+                templateType == FileType.RichTextTemplate ||
+                templateType == FileType.WP6Template ||
+                templateType == FileType.HtmlTemplate) {
                 ITextFormProc textFormProc =
                     (ITextFormProc)formProcFactory.CreateTextTemplateFieldFormProc(templateType, templateFields);
 
@@ -405,12 +405,12 @@ namespace EvmeDex.Platform.Parser {
             }
 
             FileType templateType = GetTemplateType(templateFilePath);
-            if (templateType == FileType.None || templateType == FileType.Unknown) {
+            if (templateType == FileType.UnknownFileType) {
                 throw new TemplateTranslationException($"The file '{templateFilePath}' is not a known EvmeDex template");
             }
 
             // .interview files have no fields
-            if (templateType == FileType.Interview || templateType == FileType.JavaScript) {
+            if (templateType == FileType.JavaScriptInterviewFile) {
                 return new List<TemplateField>();
             }
 
@@ -450,7 +450,7 @@ namespace EvmeDex.Platform.Parser {
                         IGraphicFormProc gfp = (IGraphicFormProc)fp;
                         // Graphical fields always allow relative inserts only; text fields test
                         // each insert option at the current position below.
-                        INSERT_FILE_ALLOWED fileInsertFlags = INSERT_FILE_ALLOWED.Relative;
+                        INSERT_FILE_ALLOWED fileInsertFlags = INSERT_FILE_ALLOWED.TEMPLATE;
 
                         gfp.GetFieldLocation(out string fieldLocation);
 
@@ -460,7 +460,7 @@ namespace EvmeDex.Platform.Parser {
                     }
                 }
                 else {
-                    FormProcMode procMode = templateType == FileType.Markup ? FormProcMode.DesignMarkup : FormProcMode.DesignText;
+                    FormProcMode procMode = FormProcMode.TEMPLATE_READ_ONLY;
                     fp = formProcFactory.CreateTextFormProc(templateFilePath, procMode, templateType);
                     while (fp.GetNextField()) {
                         if (!fp.GetFieldText(out string fieldText)) {
@@ -469,20 +469,20 @@ namespace EvmeDex.Platform.Parser {
 
                         ITextFormProc tfp = (ITextFormProc)fp;
                         INSERT_FILE_ALLOWED fileInsertFlags = INSERT_FILE_ALLOWED.NONE;
-                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.FIO_RELATIVE, out string errMessage0)) {
-                            fileInsertFlags |= INSERT_FILE_ALLOWED.Relative;
+                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.KEEP_NONE, out string errMessage0)) {
+                            fileInsertFlags |= INSERT_FILE_ALLOWED.TEMPLATE;
                         }
-                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.FIO_RELATIVESIBLING, out string errMessage1)) {
-                            fileInsertFlags |= INSERT_FILE_ALLOWED.RelativeSibling;
+                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.KEEP_HEADER, out string errMessage1)) {
+                            fileInsertFlags |= INSERT_FILE_ALLOWED.KEEP_HEADER;
                         }
-                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.FIO_CHILDRELATIVE, out string errMessage2)) {
-                            fileInsertFlags |= INSERT_FILE_ALLOWED.RelativeChildren;
+                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.KEEP_FOOTER, out string errMessage2)) {
+                            fileInsertFlags |= INSERT_FILE_ALLOWED.KEEP_FOOTER;
                         }
-                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.FIO_CONTENT, out string errMessage4)) {
-                            fileInsertFlags |= INSERT_FILE_ALLOWED.Content;
+                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.IMAGE_FILE, out string errMessage4)) {
+                            fileInsertFlags |= INSERT_FILE_ALLOWED.IMAGE_FILE;
                         }
-                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.FIO_NUMBERED, out string errMessage5)) {
-                            fileInsertFlags |= INSERT_FILE_ALLOWED.Numbered;
+                        if (tfp.IsValidFileInsertPos(null, INSERT_FILE_OPTIONS.IMAGE_VAR, out string errMessage5)) {
+                            fileInsertFlags |= INSERT_FILE_ALLOWED.IMAGE_VAR;
                         }
 
                         TemplateField field = new TemplateField(fieldText, fileInsertFlags, fieldLocation: null);
