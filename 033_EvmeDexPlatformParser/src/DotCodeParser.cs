@@ -79,7 +79,7 @@ namespace EvmeDex.Platform.Parser
 
 			// Only a NoCase field keeps a pending delayed capitalization alive for the next field;
 			// every other field clears it at the end.
-			bIsOpenField = (tkn == Token.kuscNoCase);
+			bIsOpenField = (tkn == Token.firstCapDotCmdTkn);
 
 			switch (tkn) 
 			{
@@ -111,7 +111,7 @@ namespace EvmeDex.Platform.Parser
 				}
 					break;
 
-				case Token.kuscGroup :
+				case Token.punctBeginDotCmdTkn :
 				{
 
 					if (IsSettingHiddenMarkers()) {
@@ -142,7 +142,7 @@ namespace EvmeDex.Platform.Parser
 								{
 									_scanner.SetSourceText(_fldText);
 									tkn = _scanner.GetToken(true);
-									if (tkn == Token.kuscGroup)
+									if (tkn == Token.punctBeginDotCmdTkn)
 									{
 										tkn = _scanner.GetToken(true);
 										if (tkn == Token.textTkn) 
@@ -160,7 +160,7 @@ namespace EvmeDex.Platform.Parser
 											}
 										}
 									} 
-									else if (tkn == Token.kuscGroupEnd) 
+									else if (tkn == Token.punctEndDotCmdTkn) 
 									{
 										i--;
 									}
@@ -188,7 +188,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscGroupEnd :
+				case Token.punctEndDotCmdTkn :
 				{
 					
 					if (IsSettingHiddenMarkers()) {
@@ -203,20 +203,20 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscCharPropBegin :
+				case Token.boldBeginDotCmdTkn :
 				{
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.BeginCharProp(CharProp.kbBold);
+					_pFP.BeginCharProp(CharProp.CP_BOLD);
 					break;
 				}
 
-				case Token.kuscCharPropEnd :
+				case Token.boldEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbBold);
+					_pFP.EndCharProp(CharProp.CP_BOLD);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -232,13 +232,13 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.BeginCharProp(CharProp.kbItalic);
+					_pFP.BeginCharProp(CharProp.CP_ITALICS);
 					break;
 				}
 
 				case Token.italicsEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbItalic);
+					_pFP.EndCharProp(CharProp.CP_ITALICS);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -289,13 +289,13 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.BeginCharProp(CharProp.kbUnderline);
+					_pFP.BeginCharProp(CharProp.CP_UNDERLINE);
 					break;
 				}
 
 				case Token.underlineEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbUnderline);
+					_pFP.EndCharProp(CharProp.CP_UNDERLINE);
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
@@ -310,13 +310,13 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.BeginCharProp(CharProp.kbAllCaps);
+					_pFP.BeginCharProp(CharProp.CP_CAPS);
 					break;
 				}
 
 				case Token.allCapsEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbAllCaps);
+					_pFP.EndCharProp(CharProp.CP_CAPS);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -325,19 +325,19 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscThrstRghtBegin :
+				case Token.strikeBeginDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.BeginCharProp(CharProp.kbThrstRght);
+					_pFP.BeginCharProp(CharProp.CP_STRIKE);
 					break;
 				}
 
-				case Token.kuscThrstRghtEnd :
+				case Token.strikeEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbThrstRght);
+					_pFP.EndCharProp(CharProp.CP_STRIKE);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -371,20 +371,20 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscThrstLeftBegin :
+				case Token.smallCapsBeginDotCmdTkn :
 				{
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.BeginCharProp(CharProp.kbThrstLeft);
+					_pFP.BeginCharProp(CharProp.CP_SMALL_CAPS);
 					break;
 				}
 
-				case Token.kuscThrstLeftEnd :
+				case Token.smallCapsEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbThrstLeft);
+					_pFP.EndCharProp(CharProp.CP_SMALL_CAPS);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -427,20 +427,20 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscHtmlItemBegin :
+				case Token.hiddenBeginDotCmdTkn :
 				{
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.BeginCharProp(CharProp.kbHtmlItem);
+					_pFP.BeginCharProp(CharProp.CP_HIDDEN);
 					break;
 				}
 
-				case Token.kuscHtmlItemEnd :
+				case Token.hiddenEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbHtmlItem);
+					_pFP.EndCharProp(CharProp.CP_HIDDEN);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -455,7 +455,7 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symOpeningQuote);
+					_pFP.Insert(SymbolCode.SC_LA);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -469,7 +469,7 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symClosingQuote);
+					_pFP.Insert(SymbolCode.SC_RA);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -483,7 +483,7 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symOpeningDblQuote);
+					_pFP.Insert(SymbolCode.SC_LQ);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -498,7 +498,7 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symClosingDblQuote);
+					_pFP.Insert(SymbolCode.SC_RQ);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -506,13 +506,13 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.leftParenTkn :
+				case Token.nonBreakSpaceDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symOpenParen);
+					_pFP.Insert(SymbolCode.SC_NS);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -520,13 +520,13 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.rightParenTkn :
+				case Token.optionalHyphenDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symCloseParen);
+					_pFP.Insert(SymbolCode.SC_OH);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -534,13 +534,13 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscEnDash :
+				case Token.lineBreakDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symEnDash);
+					_pFP.Insert(SymbolCode.SC_LB);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -548,13 +548,13 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscEmDash :
+				case Token.pageBreakDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symEmDash);
+					_pFP.Insert(SymbolCode.SC_PB);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -568,7 +568,7 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symNonbreakingHyphen);
+					_pFP.Insert(SymbolCode.SC_NH);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -576,13 +576,13 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscBullet :
+				case Token.tabCharDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symBullet);
+					_pFP.Insert(SymbolCode.SC_TC);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -590,13 +590,13 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscEndashParen :
+				case Token.paragraphCharDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symEnDashOpenParen);
+					_pFP.Insert(SymbolCode.SC_PC);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -604,13 +604,13 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscEndashSpace :
+				case Token.paragraphMarkDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symEnDashSpace);
+					_pFP.Insert(SymbolCode.SC_PM);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -618,13 +618,13 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscSpaceEndash :
+				case Token.sectionCharDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					_pFP.Insert(SymbolCode.symSpaceEnDash);
+					_pFP.Insert(SymbolCode.SC_SC);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(string.Empty);
@@ -634,8 +634,8 @@ namespace EvmeDex.Platform.Parser
 
 
 				// capitalization
-				case Token.kuscWritingNameLower :
-				case Token.kuscWritingNameUpper :
+				case Token.leadCapBeginDotCmdTkn :
+				case Token.titleCapBeginDotCmdTkn :
 				{
 					bool bCan;
 					int ch;
@@ -645,13 +645,13 @@ namespace EvmeDex.Platform.Parser
 						_pFP.InsertHiddenField(_fldText);
 					}
 
-					if (tkn == Token.kuscWritingNameLower)
+					if (tkn == Token.leadCapBeginDotCmdTkn)
 					{
-						_pFP.BeginCharProp(CharProp.kbWritingNameLower);
+						_pFP.BeginCharProp(CharProp.CP_LCAPS);
 					}
 					else
 
-						_pFP.BeginCharProp(CharProp.kbWritingNameUpper);
+						_pFP.BeginCharProp(CharProp.CP_TCAPS);
 
                     // Both variants uppercase the current character if it can be changed; the
                     // delay flag is read here but not used.
@@ -665,7 +665,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscNoCase :
+				case Token.firstCapDotCmdTkn :
 				{
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -685,9 +685,9 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscWritingLetterEnd :
+				case Token.leadCapEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbWritingNameLower);
+					_pFP.EndCharProp(CharProp.CP_LCAPS);
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
 					}
@@ -695,9 +695,9 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 
-				case Token.kuscWritingNameEnd :
+				case Token.titleCapEndDotCmdTkn :
 				{
-					_pFP.EndCharProp(CharProp.kbWritingNameUpper);
+					_pFP.EndCharProp(CharProp.CP_TCAPS);
 
 					if (IsSettingHiddenMarkers()) {
 						_pFP.InsertHiddenField(_fldText);
@@ -747,7 +747,7 @@ namespace EvmeDex.Platform.Parser
 				}
 
 				// The token is read with false, unlike the other reads in this method.
-				case Token.kuscIncludeField :
+				case Token.imageDotCmdTkn :
 					if (_scanner.GetToken(false) == Token.textTkn)
 						_pFP.InsertFile(_scanner.GetTokenText());
 					break;
@@ -811,7 +811,6 @@ namespace EvmeDex.Platform.Parser
 				case Token.spanTkn:
 				case Token.endSpanTkn:
 				case Token.filterTkn:
-				case Token.kuscSortField:
 				case Token.insertTkn:
 				case Token.concealTkn:
 				case Token.defaultTkn:
@@ -820,24 +819,15 @@ namespace EvmeDex.Platform.Parser
 				case Token.formatTkn:
 				case Token.languageTkn:
 				case Token.endOfSrcTkn:
-				case Token.kuscRegionField:
-				case Token.kuscEndregionField:
-				case Token.kuscIthRegionField:
-				case Token.kuscCaseField:
-				case Token.kuscEndcaseField:
 				case Token.addTkn:
 				case Token.clearTkn:
 				case Token.assembleTkn:
 				case Token.commentTkn:
 				case Token.lineBreakDotCmdTkn:
 				case Token.pageBreakDotCmdTkn:
-				case Token.kuscColumnBreak:
-				case Token.kuscSectionBreak:
 				case Token.tabCharDotCmdTkn:
 				case Token.headerTkn:
 				case Token.footerTkn:
-				case Token.kuscIndentField:
-				case Token.kuscCenterField:
 				case Token.tableTkn:
 					return false;
 				default:

@@ -184,7 +184,7 @@ namespace EvmeDex.Platform.Parser
 
             // Every out value gets a default so that callers see defined values even when the
             // method returns false. Those values carry no meaning in that case.
-            nameKind = NameKind.Answer;
+            nameKind = NameKind.Component;
             nameExists = false;
             extraName = null;
             recordComp = null;
@@ -204,11 +204,11 @@ namespace EvmeDex.Platform.Parser
                         switch (_lstate)
                         {
                             case LitState.Start:
-                                nameKind = NameKind.Unknown;
+                                nameKind = NameKind.RecordField;
                                 nameExists = true;
                                 concluded = true;
                                 // Moving to Ident means further identifiers in the same literal
-                                // conclude nothing until PSMBR returns the state to Expr.
+                                // conclude nothing.
                                 _lstate = LitState.Ident;
                                 break;
                         }
@@ -226,7 +226,7 @@ namespace EvmeDex.Platform.Parser
                         // and template components that have the same name.
                         if (_scriptComp != null && _scriptComp.IsLocalName(name, out isLocal, out localIndex))
                         {
-                            nameKind = isLocal ? NameKind.Local : NameKind.TemporaryAnswer;
+                            nameKind = isLocal ? NameKind.LocalVariable : NameKind.Parameter;
                             nameExists = true;
                             concluded = true;
                         }
@@ -234,7 +234,7 @@ namespace EvmeDex.Platform.Parser
                         {
                             // A Dialog option source reports its names as ordinary answers. Any
                             // other option source reports them as owner answers.
-                            nameKind = _optSrcComp is Dialog ? NameKind.Answer : NameKind.OwnerAnswer;
+                            nameKind = _optSrcComp is Dialog ? NameKind.Component : NameKind.TableColumn;
                             recordComp = _optSrcComp as IRecordComponent;
                             recordCompLocation = _optSrcCompLocation;
                             nameExists = true;
@@ -244,10 +244,10 @@ namespace EvmeDex.Platform.Parser
                         {
                             // A name that is not local to the script or the option source is
                             // looked up among referenceable template components.
-                            var comp = _collection.FindComponent(name, CompMask.Referenceable);
+                            var comp = _collection.FindComponent(name, CompMask.M_ALL_COMPONENTS);
                             if (comp != null)
                             {
-                                nameKind = NameKind.Answer;
+                                nameKind = NameKind.Component;
                                 nameExists = true;
                                 concluded = true;
                                 // Only these component types can have fields, so only they arm the
@@ -256,7 +256,7 @@ namespace EvmeDex.Platform.Parser
                                 if (comp.CompType == CompType.singleSelectVarType ||
                                     comp.CompType == CompType.multiSelectVarType ||
                                     comp.CompType == CompType.recordVarType ||
-                                    comp.CompType == CompType.Detail)
+                                    comp.CompType == CompType.fixedTableType)
                                 {
                                     _prevRecordVar = (Variable)comp;
                                     _state = FldState.Ident;
@@ -268,7 +268,7 @@ namespace EvmeDex.Platform.Parser
                                  * The reference is to an unresolvable name, so we're done.
                                  * We know it's an answer but in actuality nothing was found.
                                  */
-                                nameKind = NameKind.Answer;
+                                nameKind = NameKind.Component;
                                 nameExists = false;
                                 concluded = true;
                             }
@@ -374,31 +374,11 @@ namespace EvmeDex.Platform.Parser
                     _state = FldState.Start;
                     break;
 
-                case Token.DSMBR:
-                    // A DSMBR directly inside the innermost angle-bracket literal, while in Expr,
-                    // starts a new literal name, so the next identifier concludes again.
-                    if (_lstate == LitState.Expr && _endToken == Token.greaterThanTkn)
-                    {
-                        _lstate = LitState.Start;
-                    }
-                    _state = FldState.Start;
-                    break;
-
-                case Token.PSMBR:
-                    // A PSMBR directly inside the angle-bracket literal, after its name, switches
-                    // back to expression state.
-                    if (_lstate == LitState.Ident && _endToken == Token.greaterThanTkn)
-                    {
-                        _lstate = LitState.Expr;
-                    }
-                    _state = FldState.Start;
-                    break;
-
                 default:
                     // Tokens in this range can follow a record or selection variable directly and
                     // are treated as a field reference. Outside that context they only reset field
                     // matching.
-                    if (Token.BeginIntToDoubleFormat <= token && token <= Token.EndIntToDoubleFormat)
+                    if (Token.periodTkn <= token && token <= Token.periodTkn)
                     {
                         if (_state == FldState.Ident)
                         {
@@ -469,11 +449,11 @@ namespace EvmeDex.Platform.Parser
             index = 0;
             isSelVar = false;
 
-            if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.Detail)
+            if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.fixedTableType)
             {
                 // Fields of a Record are reported as Unknown, and fields of a Detail as owner
                 // answers. The result comes solely from the record's own local-name lookup.
-                nameKind = variable.CompType == CompType.recordVarType ? NameKind.Unknown : NameKind.OwnerAnswer;
+                nameKind = variable.CompType == CompType.recordVarType ? NameKind.RecordField : NameKind.TableColumn;
                 recordComp = (IRecordComponent)variable;
                 return recordComp.IsLocalName(name, out index);
             }
@@ -489,7 +469,7 @@ namespace EvmeDex.Platform.Parser
                     // if null, the option source is not a child component of the variable; find it in the collection
                     if (optSrcComp == null)
                     {
-                        optSrcComp = collection.FindComponent(selVar.OptionSource, CompMask.SelVarOptionSource) as IOptionSourceComponent;
+                        optSrcComp = collection.FindComponent(selVar.OptionSource, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
                         // extraName is only set when the option source comes from the collection.
                         // It is null if nothing was found there.
                         extraName = optSrcComp?.Name;
@@ -504,7 +484,7 @@ namespace EvmeDex.Platform.Parser
                     // if found, determine the name kind
                     if (optSrcComp != null)
                     {
-                        nameKind = optSrcComp is Dialog ? NameKind.Answer : NameKind.OwnerAnswer;
+                        nameKind = optSrcComp is Dialog ? NameKind.Component : NameKind.TableColumn;
                         recordComp = optSrcComp as IRecordComponent;
                         isSelVar = true;
                         // isSelVar is set to true before the name test, so it is true even when
@@ -516,7 +496,7 @@ namespace EvmeDex.Platform.Parser
 
             // if the variable wasn't a record or selection variable, or the selection var references a missing option source,
             // return false with an unknown kind of name
-            nameKind = NameKind.Unknown;
+            nameKind = NameKind.RecordField;
             return false;
         }
     }

@@ -50,6 +50,8 @@ namespace EvmeDex.Platform.Parser {
 	}
 
 	public class ScriptRange {
+		public const int NO_POS = -1;
+
 		public ScriptRange(int startPos)
 			: this(startPos, startPos) {
 		}

@@ -42,7 +42,7 @@ namespace EvmeDex.Platform.Parser
 
 			// Component types outside this mask are not translated, and the method returns null
 			// rather than a result.
-			if (!Component.Match(component, CompMask.ScriptComponent | CompMask.M_ALL_VARIABLES | CompMask.M_TEXT_VAR | CompMask.DataType | CompMask.DataVar))
+			if (!Component.Match(component, CompMask.M_VARIABLE_LIST | CompMask.M_ALL_VARIABLES | CompMask.M_TEXT_VAR | CompMask.M_ALL_FORMATS | CompMask.M_DATABASE))
 				return null;
 
 			// Translate it to JS
@@ -134,7 +134,7 @@ namespace EvmeDex.Platform.Parser
 				FileType filetype = Util.GetFileType(filePath);
 				CParseItem parseItem;
 
-				if (filetype == FileType.KeyTemplate || filetype == FileType.BlockTemplate)
+				if (filetype == FileType.AutomatorTemplate || filetype == FileType.AutomatorPdfTemplate)
 				{
 					const INSERT_FILE_ALLOWED allowed = INSERT_FILE_ALLOWED.TEMPLATE;
 					var  tmplField = new TemplateField(fieldText, allowed, fieldLocation);
@@ -144,7 +144,7 @@ namespace EvmeDex.Platform.Parser
 					IHotFormsSession hotFormsSession = new DummyHotFormsSession();
 					parseItem = new GraphicTmplParseItem(filePath, templateContext, formProc, null, hotFormsSession, null);
 				}
-				else if (filetype == FileType.IntakeComponent  || filetype == FileType.IntakeTemplate)
+				else if (filetype == FileType.IntakeTemplate)
 				{
 					// This exception is caught below and reported as a field error, not thrown to
 					// the caller.
@@ -154,7 +154,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					// Only Word templates allow a text document to be inserted from a field. Other
 					// text template types allow no insert.
-					INSERT_FILE_ALLOWED allowed = (filetype == FileType.WordTemplate) ? INSERT_FILE_ALLOWED.TEMPLATE : INSERT_FILE_ALLOWED.NONE;
+					INSERT_FILE_ALLOWED allowed = (filetype == FileType.MSWordTemplateX) ? INSERT_FILE_ALLOWED.TEMPLATE : INSERT_FILE_ALLOWED.NONE;
 					var tmplField = new TemplateField(fieldText, allowed);
 					var fields = new TemplateField[] { tmplField };
 
@@ -216,7 +216,7 @@ namespace EvmeDex.Platform.Parser
 			{
 			   computedVariableName = templateContext.TemplateProperties.CustomInterviewOrINTERVIEW;
 
-				if (templateContext.ComponentContext.FindComponent(computedVariableName, CompType.ScriptComponent) == null)
+				if (templateContext.ComponentContext.FindComponent(computedVariableName, CompType.compVarType) == null)
 				{
 					return true;
 				}
@@ -251,7 +251,7 @@ namespace EvmeDex.Platform.Parser
 
 			try
 			{
-				if (filetype == FileType.KeyTemplate || filetype == FileType.BlockTemplate)
+				if (filetype == FileType.AutomatorTemplate || filetype == FileType.AutomatorPdfTemplate)
 				{
 					var fields = Enumerable.Empty<TemplateField>();
 
@@ -259,7 +259,7 @@ namespace EvmeDex.Platform.Parser
 					IHotFormsSession hotFormsSession = new DummyHotFormsSession();
 					scannerFactory = new GraphicTmplParseItem(path, templateContext, formProc, null, hotFormsSession, null);
 				}
-				else if (filetype == FileType.IntakeComponent || filetype == FileType.IntakeTemplate)
+				else if (filetype == FileType.IntakeTemplate)
 				{
 					scannerFactory = new InterviewParseItem(path, templateContext);
 				}
@@ -280,9 +280,9 @@ namespace EvmeDex.Platform.Parser
 				if (HasMissingCustomInterview(templateContext, out customInterview))
 				{
 					Token customInterviewToken = (templateContext.ComponentContext.FindComponent(customInterview, CompMask.M_ALL_COMPONENTS) != null)
-						? Token.varTkn : Token.UNDEFINED;
+						? Token.varTkn : Token.unknownTkn;
 
-					errorText = parser.BuildSyntaxErrorMsg(customInterviewToken, customInterview) + parser.GetCompExpectedText(CompMask.ScriptComponent);
+					errorText = parser.BuildSyntaxErrorMsg(customInterviewToken, customInterview) + parser.GetCompExpectedText(CompMask.M_VARIABLE_LIST);
 
 					errors.Add(
 						CParser.CreateTemplatePropertyError(templateContext, errorText,
@@ -347,36 +347,36 @@ namespace EvmeDex.Platform.Parser
 			string s;
 
 			if (!EvmeDex.Platform.Components.Component.IsValidName(component.Name, component.CompType, out s))
-				errors.Add(CParser.CreateComponentNameError(parseItem, s, component, location, NameKind.ComponentName));
+				errors.Add(CParser.CreateComponentNameError(parseItem, s, component, location, NameKind.Component));
 
-			if (component.CompType == CompType.ScriptComponent || component.CompType == CompType.Method)
+			if (component.CompType == CompType.compVarType || component.CompType == CompType.variableListType)
 			{
 				var sc = (IScriptComponent)component;
 
-				nameKind = NameKind.Param;
+				nameKind = NameKind.Parameter;
 				for (count = sc.GetParamsCount(), iName = 0; iName < count; iName++)
 				{
 					names2.Add(new Tuple<string, NameKind, int>(sc.GetParam(iName).Name, nameKind, iName));
 				}
 					
-				nameKind = NameKind.Local;
+				nameKind = NameKind.LocalVariable;
 				for (count = sc.GetLocalVarsCount(), iName = 0; iName < count; iName++)
 				{
 					names2.Add(new Tuple<string, NameKind, int>(sc.GetLocalVar(iName).Name, nameKind, iName));
 				}
 			}
 
-			else if (component.CompType == CompType.tableVarType || component.CompType == CompType.DataTable || component.CompType == CompType.fixedTableType)
+			else if (component.CompType == CompType.tableVarType || component.CompType == CompType.recordVarType || component.CompType == CompType.fixedTableType)
 			{
 				var recordComp = component as IRecordComponent;
 
-				nameKind = (component.CompType == CompType.tableVarType) ? NameKind.Field : NameKind.Column;
+				nameKind = (component.CompType == CompType.tableVarType) ? NameKind.RecordField : NameKind.TableColumn;
 				for (count = recordComp.FieldsCount, iName = 0; iName < count; iName++)
 				{
 					names2.Add(new Tuple<string, NameKind, int>(recordComp.Fields[iName].Name, nameKind, iName));
 				}
 			}
-			else if (component.CompType == CompType.Multiple || component.CompType == CompType.listVarType)
+			else if (component.CompType == CompType.multiSelectVarType || component.CompType == CompType.listVarType)
 			{
 				var variable = (SelectionVariable)component;
 
@@ -532,7 +532,7 @@ namespace EvmeDex.Platform.Parser
 			if (string.IsNullOrEmpty(columnName))
 				throw new ArgumentNullException("columnName");
 
-			var topComp = Component.GetTopLevelComponent(recordComp, recordCompLocation);
+			var topComp = Component.GetTopLevelComponent((Component)recordComp, recordCompLocation);
 			CompRefInfo info;
 			if (!_componentRefs.TryGetValue(topComp.Name, out info))
 			{
@@ -676,7 +676,6 @@ namespace EvmeDex.Platform.Parser
 					return FieldKind.Play;
 
 				case Token.setTkn:
-				case Token.VSET:
 					return FieldKind.Set;
 
 				case Token.languageTkn:
@@ -691,11 +690,11 @@ namespace EvmeDex.Platform.Parser
 				case Token.endRepeatTkn:
 					return FieldKind.EndRepeat;
 
-				case Token.SPELLCHECK:
-				case Token.ENDSPELLCHECK:
+				case Token.spellcheckSingleTkn:
+				case Token.spellcheckMultiTkn:
 					return FieldKind.Spellcheck;
 
-				case Token.PARANUM:
+				case Token.paraNum1Tkn:
 				case Token.paraNum2Tkn:
 				case Token.paraNum3Tkn:
 				case Token.paraNum4Tkn:
@@ -726,10 +725,10 @@ namespace EvmeDex.Platform.Parser
 							case Token.endSpanTkn:
 								return FieldKind.EndSpan;
 
-							case Token.BEGINBLOCK:
+							case Token.beginClausesTkn:
 								return FieldKind.BeginClauses;
 
-							case Token.ENDBLOCK:
+							case Token.endClausesTkn:
 								return FieldKind.EndClauses;
 							default:
 								return FieldKind.Merge;

@@ -38,7 +38,7 @@ namespace EvmeDex.Platform.Parser {
 				}
 
 				string ident = this.GetLocalIdent(bfound, index);
-				if(op == Token.PlusPlus) {
+				if(op == Token.incrementTkn) {
 					_invStrm.Append("++");
 				} else {
 					_invStrm.Append("--");
@@ -62,7 +62,7 @@ namespace EvmeDex.Platform.Parser {
 				return;
 			}
 			ProcessComponentReference(var);
-			if(op == Token.PlusPlus) {
+			if(op == Token.incrementTkn) {
 				_invStrm.Append("$.Inc(\"");
 			} else {
 				_invStrm.Append("$.Dec(\"");
@@ -96,13 +96,13 @@ namespace EvmeDex.Platform.Parser {
 					_invStrm.Append(token == Token.grayTkn);
 					_invStrm.Append(");", NEWL());
 					break;
-				case Token.Hidden:
-				case Token.Unhidden:
+				case Token.hideTkn:
+				case Token.showTkn:
 					_invStrm.Append("$.Hid(\"", EscapeName(comp), @""",");
-					_invStrm.Append(token == Token.Hidden);
+					_invStrm.Append(token == Token.hideTkn);
 					_invStrm.Append(");", NEWL());
 					break;
-				case Token.Required:
+				case Token.requireTkn:
 					_invStrm.Append("$.Req(\"", EscapeName(comp), @""");", NEWL());
 					break;
 			}
@@ -117,11 +117,11 @@ namespace EvmeDex.Platform.Parser {
 		private void EmitInsert() {
 			bool isPart = IsTranslatingPart();
 			GetNextToken(false);
-			if (_token == Token.Clause) {
+			if (_token == Token.noTkn) {
 				SetError(Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Resources.CLAUSES_AND_LIBRARIES);
 				return;
 			}
-			if (_token != Token.unknownTkn && _token != Token.VarPath) {
+			if (_token != Token.unknownTkn && _token != Token.textTkn) {
 				SetSyntaxError(Resources.DA_EXPECT_PATHNAME);
 				return;
 			}
@@ -147,12 +147,12 @@ namespace EvmeDex.Platform.Parser {
 				int iIndex;
 				if ( (this._scriptComp != null ) && (this._token == Token.unknownTkn) && this.InScriptParseContext() && this._scriptComp.IsLocalName(varPath, out bfound, out iIndex)) {
 					ValType vt = this._scriptComp.GetLocalType(bfound, iIndex);
-					if(vt == ValType.Text || vt == ValType.Selection) {
+					if(vt == ValType.Text || vt == ValType.MultipleChoice) {
 						this._invStrm.Append(this.GetLocalIdent(bfound, iIndex));
 						GetNextToken(true);
 					} else {
 						string sError = BuildSyntaxErrorMsg(Token.varTkn, null);
-						sError += GetCompExpectedText(CompMask.TextComputed);
+						sError += GetCompExpectedText(CompMask.M_COMPUTED_VAR);
 						SetError(sError, GetTokenRange());
 					}
 				} else if ((this._optSrcComp != null) && (this._token == Token.unknownTkn) && this.InScriptParseContext() && this._optSrcComp.IsLocalName(varPath, out iIndex)) {
@@ -161,10 +161,10 @@ namespace EvmeDex.Platform.Parser {
 					if(rtbl != null) {
 						ProcessColumnReference(rtbl, this._optSrcCompLocation, varPath);
 					} else if(this._optSrcComp is Dialog) {
-						ProcessComponentReference(this.GetComponent(varPath, CompMask.M_ALL_VARIABLES | CompMask.Libraries | CompMask.Clauses));
+						ProcessComponentReference(this.GetComponent(varPath, CompMask.M_ALL_VARIABLES | CompMask.M_CLAUSE_VAR | CompMask.M_CLAUSE_VAR));
 					}
 					ValType vt = this.GetLocalType(this._optSrcComp, iIndex);
-					if(vt == ValType.Text || vt == ValType.Selection) {
+					if(vt == ValType.Text || vt == ValType.MultipleChoice) {
 						this._invStrm.Append(this.GetLocalColumnIdent(iIndex));
 						if(this._optSrcCompColumns != null) {
 							this._optSrcCompColumns.Add(iIndex);
@@ -172,11 +172,11 @@ namespace EvmeDex.Platform.Parser {
 						GetNextToken(true);
 					} else {
 						string sError = BuildSyntaxErrorMsg(Token.varTkn, null);
-						sError += GetCompExpectedText(CompMask.TextComputed);
+						sError += GetCompExpectedText(CompMask.M_COMPUTED_VAR);
 						SetError(sError, GetTokenRange());
 					}
 				} else {
-					Variable var = ParseVariableName(CompMask.Written | CompMask.M_COMPUTED_VAR | CompMask.M_TEXT_VAR);
+					Variable var = ParseVariableName(CompMask.M_STATIC_TEXT_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TEXT_VAR);
 					if (var != null) {
 						if (var.CompType == CompType.compVarType && var.ValType != ValType.Text) {
 							SetError(Resources.INS_NON_TEXT_COMPUTED_VARIABLE, GetTokenRange());
@@ -189,15 +189,15 @@ namespace EvmeDex.Platform.Parser {
 					bool fMerge = true;
 					// In the variable form AS options are consumed but do not change the emitted
 					// call; only NO LEAD turns off merging.
-					if(this._token == Token.As) {
+					if(this._token == Token.noTkn) {
 						do {
 							GetNextToken(true);
-							if(this._token!=Token.Document && this._token!=Token.HTML) {
+							if(this._token!=Token.noTkn && this._token!=Token.noTkn) {
 								break;
 							}
 							
 						} while(this.ContParsing());
-					} else if(this._token == Token.NoLead) {
+					} else if(this._token == Token.noTkn) {
 						fMerge = false;
 						GetNextToken(true);
 					}
@@ -238,31 +238,31 @@ namespace EvmeDex.Platform.Parser {
 				insFile.SetPathAndFileName(Util.EnforceActualFileName(insFile.GetPathAndFileName()));
 				String insertExt;
 				if (insFile.GetExtension(out insertExt) &&
-					(String.Equals(insertExt, Util.GetFileExt(FileType.CLAUSE), StringComparison.OrdinalIgnoreCase) ||
-					 String.Equals(insertExt, Util.GetFileExt(FileType.LIBRARY), StringComparison.OrdinalIgnoreCase))) {
+					(String.Equals(insertExt, Util.GetFileExt(FileType.ClauseFile), StringComparison.OrdinalIgnoreCase) ||
+					 String.Equals(insertExt, Util.GetFileExt(FileType.LibraryFile), StringComparison.OrdinalIgnoreCase))) {
 					SetError(Resources.CPT_NOT_ALLOWED_IN_SERVER, range, Resources.CLAUSES_AND_LIBRARIES);
 					return;
 				}
 
 				GetNextToken(true);
 				INSERT_FILE_OPTIONS fileOptions = 0;
-				if (_token == Token.As) {
+				if (_token == Token.noTkn) {
 					do {
 						GetNextToken(true);
-						if (_token == Token.Document) {
-							fileOptions |= INSERT_FILE_OPTIONS.INS_DOCUMENT;
-						} else if (_token == Token.HTML) {
-							fileOptions |= INSERT_FILE_OPTIONS.INS_HTML;
+						if (_token == Token.noTkn) {
+							fileOptions |= INSERT_FILE_OPTIONS.KEEP_NONE;
+						} else if (_token == Token.noTkn) {
+							fileOptions |= INSERT_FILE_OPTIONS.KEEP_NONE;
 						} else break;
 					} while (ContParsing());
-				} else if (_token == Token.NoLead) {
+				} else if (_token == Token.noTkn) {
 					fileOptions = INSERT_FILE_OPTIONS.IMAGE_FILE;
 					GetNextToken(true);
 				}
 				String errMsg;
 				// For server-class form processors, a template's insert must sit at a valid insert
 				// position for these options.
-				if (!isPart && _formProc.GetClass() == FORMPROC_CLASS.CLASS_SRV &&
+				if (!isPart && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT &&
 					!((ITextFormProc)_formProc).IsValidFileInsertPos(null, fileOptions, out errMsg)) {
 					SetError(Resources.DA_INVALID_INSERT_LOCATION, range, _scanner.GetSourceText());
 					return;
@@ -271,7 +271,7 @@ namespace EvmeDex.Platform.Parser {
 					if ((fileOptions & INSERT_FILE_OPTIONS.IMAGE_FILE) == 0) {
 						FileType baseFileType = Util.GetFileType(insFile);
 						FileType fileType = Util.GetTemplateType(insFile);
-						if (fileType == FileType.UNKNOWN || fileType == FileType.LIBRARY || fileType == FileType.CLAUSE_LIBRARY || fileType == FileType.COMPONENT) {
+						if (fileType == FileType.UnknownFileType || fileType == FileType.LibraryFile || fileType == FileType.LibraryFile || fileType == FileType.ComponentFile) {
 							SetError(Resources.INS_TPL_INVALID_TYPE, range, insFile.GetFileName());
 							return;
 						}
@@ -314,7 +314,7 @@ namespace EvmeDex.Platform.Parser {
 		/// </summary>
 		private void EmitAssemble() {
 			GetNextToken(false);
-			if (_token != Token.VarPath) {
+			if (_token != Token.textTkn) {
 				SetSyntaxError(Resources.DA_EXPECT_PATHNAME);
 				return;
 			}
@@ -417,8 +417,8 @@ namespace EvmeDex.Platform.Parser {
 						}
 					}
 					_invStrm.Append(")");
-					if (_token == Token.periodTkn || (Token.FirstFieldOp <= _token && _token <= Token.LastFieldOp)) {
-						if (variable.CompType == CompType.tableVarType || variable.CompType == CompType.WrittenTable) {
+					if (_token == Token.periodTkn || (Token.periodTkn <= _token && _token <= Token.periodTkn)) {
+						if (variable.CompType == CompType.tableVarType || variable.CompType == CompType.fixedTableType) {
 							// Rewraps the already emitted GV/GVU call so the record field is read
 							// from its result, e.g. $.GV("T") becomes $.GFV($.GV("T"),"field");
 							// syllPos must be taken before "$." is appended or the wrapper lands
@@ -429,7 +429,7 @@ namespace EvmeDex.Platform.Parser {
 								return null;
 							}
 							_invStrm.Append(")");
-						} else if (variable.CompType == CompType.Selection || variable.CompType == CompType.WrittenSelection) {
+						} else if (variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType) {
 							// For selections the variable name is passed again ahead of the value,
 							// e.g. $.GAF("S",$.GV("S"),"field"), so the field can be looked up
 							// through the selection's option source.
@@ -448,11 +448,11 @@ namespace EvmeDex.Platform.Parser {
 				if (ContParsing()) {
 					// A selection not joined by comma, comma-space or semicolon is typed as text
 					// when it is not being merged.
-					if (!mergeRef && valType == ValType.Selection) {
+					if (!mergeRef && valType == ValType.MultipleChoice) {
 						MultipleChoiceVariable mcv = (MultipleChoiceVariable)variable;
-						if (mcv.Style != MultipleChoiceStyle.CommaSpace &&
-								mcv.Style != MultipleChoiceStyle.Comma &&
-								mcv.Style != MultipleChoiceStyle.Semicolon) {
+						if (mcv.Style != MultipleChoiceStyle.Checkboxes &&
+								mcv.Style != MultipleChoiceStyle.CheckboxGrid &&
+								mcv.Style != MultipleChoiceStyle.MultipleSelList) {
 							valType = ValType.Text; // Match other (writ/comp/table/option source)
 						}
 					}
@@ -460,11 +460,11 @@ namespace EvmeDex.Platform.Parser {
 					// from the variable itself rather than a plain dummy of that type.
 					if (variable.CompType == CompType.tableVarType && valType == ValType.NumberList) {
 						vtype = DummyValue(variable);
-					} else if (variable.CompType == CompType.WrittenTable && valType == ValType.TextList) {
+					} else if (variable.CompType == CompType.fixedTableType && valType == ValType.TextList) {
 						vtype = DummyValue(variable);
-					} else if (variable.CompType == CompType.Selection && valType == ValType.NumberList) {
+					} else if (variable.CompType == CompType.singleSelectVarType && valType == ValType.NumberList) {
 						vtype = DummyValue(variable);
-					} else if (variable.CompType == CompType.WrittenSelection && valType == ValType.TextList) {
+					} else if (variable.CompType == CompType.multiSelectVarType && valType == ValType.TextList) {
 						vtype = DummyValue(variable);
 					} else {
 						vtype = Value.DummyValue(valType);
@@ -545,16 +545,16 @@ namespace EvmeDex.Platform.Parser {
 				fieldName = _scanner.GetSourceText().Substring(_scanner.GetTokenStart() + 1, GetTokenText().Length - 1);
 			}
 
-			if (variable.CompType == CompType.Selection || variable.CompType == CompType.WrittenSelection) {
+			if (variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType) {
 				SelectionVariable selVar = (SelectionVariable)variable;
 				if (!String.IsNullOrEmpty(selVar.OptionSource)) {
 					// The option source is looked up first as a private child of the selection,
 					// which also yields a location path; otherwise among top-level computations
 					// and tables, where the location stays null.
-					IOptionSourceComponent srcComponent = selVar.FindChildComponent(selVar.OptionSource, CompMask.Private) as IOptionSourceComponent;
+					IOptionSourceComponent srcComponent = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
 					Component[] srcLocation = null;
 					if (srcComponent == null) {
-						srcComponent = GetComponent(selVar.OptionSource, CompMask.AllComputed | CompMask.M_TABLE_VAR | CompMask.WrittenTable) as IOptionSourceComponent;
+						srcComponent = GetComponent(selVar.OptionSource, CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.M_FIXEDTABLE) as IOptionSourceComponent;
 					} else {
 						srcLocation = Component.CombineLocation(selVar, null, srcComponent as Component);
 					}
@@ -569,14 +569,14 @@ namespace EvmeDex.Platform.Parser {
 							if(rtbl != null) {
 								ProcessColumnReference(rtbl, srcLocation, fieldName);
 							} else if(srcComponent is Dialog) {
-								ProcessComponentReference(GetComponent(fieldName, CompMask.M_ALL_VARIABLES | CompMask.Libraries | CompMask.Clauses));
+								ProcessComponentReference(GetComponent(fieldName, CompMask.M_ALL_VARIABLES | CompMask.M_CLAUSE_VAR | CompMask.M_CLAUSE_VAR));
 							}
 							fieldType = GetLocalType(srcComponent, fieldId);
 							if (!Value.IsValidColumnType(fieldType)) {
 								SetError(Resources.WRONG_COLUMN_TYPE, GetTokenRange(), fieldName, selVar.OptionSource);
 								return false;
 							}
-							if (variable.CompType == CompType.WrittenSelection) {
+							if (variable.CompType == CompType.multiSelectVarType) {
 								// For a written selection the column's item type becomes its list
 								// type; a non-list type, or None, gives Unknown.
 								fieldType = Value.IsListItemType(fieldType) && fieldType != ValType.None ? Value.GetListType(fieldType) : ValType.Undefined;
@@ -587,13 +587,13 @@ namespace EvmeDex.Platform.Parser {
 						}
 					}
 				}
-			} else if (variable.CompType == CompType.tableVarType || variable.CompType == CompType.WrittenTable) {
+			} else if (variable.CompType == CompType.tableVarType || variable.CompType == CompType.fixedTableType) {
 				IRecordComponent table = (IRecordComponent)variable;
 				Component[] tblLocation = null;
 				if (table.IsLocalName(fieldName, out fieldId)) {
 					ProcessColumnReference(table, tblLocation, fieldName);
 					fieldType = table.GetLocalType(fieldId);
-					if (variable.CompType == CompType.WrittenTable) {
+					if (variable.CompType == CompType.fixedTableType) {
 						// For a written table the field is read as a list of the column's item
 						// type; a non-list type, or None, gives Unknown.
 						fieldType = Value.IsListItemType(fieldType) && fieldType != ValType.None ? Value.GetListType(fieldType) : ValType.Undefined;

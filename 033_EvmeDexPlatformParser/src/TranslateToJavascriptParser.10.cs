@@ -42,7 +42,7 @@ namespace EvmeDex.Platform.Parser {
 			int numParams = funcDef.GetNumParams();
 			if (numParams > 0) {
 
-				if (_token != Utility.Token.L_PAREN) {
+				if (_token != Utility.Token.leftParenTkn) {
 					SetSyntaxError(ParserResourceStrings.L_PAREN_EXPECTED);
 					success = false;
 				} else {
@@ -66,7 +66,7 @@ namespace EvmeDex.Platform.Parser {
 					ReferenceParamDef paramDef = (ReferenceParamDef)funcDef.GetParamDef(i);
 
 					// Check for the result/error keywords
-					if (_token == Utility.Token.KW_RESULT) {
+					if (_token == Utility.Token.resultTkn) {
 						if (!ParsingCompVarScript()) {
 							SetError(ParserResourceStrings.KEYWORD_IN_COMPVAR_ONLY, GetTokenRange(), GetTokenText());
 						} else if (_scriptComp != null && _scriptComp.CompType == CompType.compVarType && _scriptComp.ValType == ValType.None) {
@@ -77,7 +77,7 @@ namespace EvmeDex.Platform.Parser {
 						} else {
 							SetError(ParserResourceStrings.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
 						}
-					} else if (_token == Utility.Token.KW_ERROR) {
+					} else if (_token == Utility.Token.errorTextTkn) {
 						if (!ParsingDialogScript()) {
 							SetError(ParserResourceStrings.KEYWORD_IN_DIALOG_ONLY, GetTokenRange(), GetTokenText());
 						} else if (paramDef.AllowLocals()) {
@@ -86,7 +86,7 @@ namespace EvmeDex.Platform.Parser {
 						} else {
 							SetError(ParserResourceStrings.DA_NO_LOCALVARS_EXPECTED, GetTokenRange());
 						}
-					} else if (_token == Utility.Token.KEYWORD) {
+					} else if (_token == Utility.Token.errTkn) {
 						SetSyntaxError(ParserResourceStrings.EXPECTING_VARIABLE);
 						success = false;
 					} else {
@@ -97,7 +97,7 @@ namespace EvmeDex.Platform.Parser {
 						// Local names of the script component are checked first. Then columns of
 						// the optional source component are checked. Anything else is parsed as a
 						// component.
-						if (_scriptComp != null && _token == Utility.Token.IDENT && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isNumbered, out index)) {
+						if (_scriptComp != null && _token == Utility.Token.unknownTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isNumbered, out index)) {
 
 							if (paramDef.AllowLocals()) {
 
@@ -109,7 +109,7 @@ namespace EvmeDex.Platform.Parser {
 									_invStrm.Append(GetLocalIdent(isNumbered, index));
 									GetNextToken(true);
 								} else {
-									string errorStr = base.BuildSyntaxErrorMsg(Utility.Token.TOK_IDENT, null);
+									string errorStr = base.BuildSyntaxErrorMsg(Utility.Token.unknownTkn, null);
 									errorStr += GetCompExpectedText(validVarMask);
 									SetError(errorStr, GetTokenRange());
 									success = false;
@@ -119,7 +119,7 @@ namespace EvmeDex.Platform.Parser {
 								success = false;
 							}
 
-						} else if (_optSrcComp != null && _token == Utility.Token.IDENT && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index)) {
+						} else if (_optSrcComp != null && _token == Utility.Token.unknownTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index)) {
 							if (paramDef.AllowLocals()) {
 								ProcessComponentReference(_optSrcComp, _optSrcCompLocation);
 								IRecordComponent rec = _optSrcComp as IRecordComponent;
@@ -142,7 +142,7 @@ namespace EvmeDex.Platform.Parser {
 									_optSrcCompColumns?.Add(index);
 									GetNextToken(true);
 								} else {
-									string errorStr = base.BuildSyntaxErrorMsg(Utility.Token.TOK_IDENT, null);
+									string errorStr = base.BuildSyntaxErrorMsg(Utility.Token.unknownTkn, null);
 									errorStr += GetCompExpectedText(validVarMask);
 									SetError(errorStr, GetTokenRange());
 									success = false;
@@ -158,7 +158,7 @@ namespace EvmeDex.Platform.Parser {
 							if (comp != null) {
 								// Constants cannot be passed where a variable reference is
 								// required.
-								if (comp.CompType == CompType.CONSTANT) {
+								if (comp.CompType == CompType.clauseVarType) {
 									SetError(ParserResourceStrings.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), ParserResourceStrings.CLAUSES_AND_LIBRARIES);
 									success = false;
 								} else {
@@ -170,7 +170,7 @@ namespace EvmeDex.Platform.Parser {
 
 									// COMPVAR is exempt, since its value type may legitimately be
 									// unset or parameter-based.
-									if (var.CompType != CompType.compVarType && valType == ValType.BASED_ON_PARAM) {
+									if (var.CompType != CompType.compVarType && valType == ValType.Undefined) {
 										SetError(ParserResourceStrings.UNDEFINED_VALUE_TYPE, GetTokenRange(), var.Name);
 										success = false;
 									} else if (var.CompType != CompType.compVarType && valType == ValType.None) {
@@ -181,7 +181,7 @@ namespace EvmeDex.Platform.Parser {
 									// When the result type follows this parameter and the
 									// variable's type comes from a component, keep a dummy of the
 									// variable. The result can then be taken from its first row.
-									if (funcDef.GetResType() == ValType.BASED_ON_PARAM && funcDef.GetResBasedOnParamIndex() == i && valType == ValType.BASED_ON_COMPONENT) {
+									if (funcDef.GetResType() == ValType.Undefined && funcDef.GetResBasedOnParamIndex() == i && valType == ValType.None) {
 										dummyResult = DummyValue(var);
 									}
 									// Reference parameters are passed as the quoted escaped
@@ -192,15 +192,15 @@ namespace EvmeDex.Platform.Parser {
 									GetNextToken(true);
 
 									// Index: check for manual "[", column
-									if (_token == Utility.Token.L_BRACKET && IsOnSameTextLine(eTokenEnd, GetTokenStart())) {
+									if (_token == Utility.Token.leftSqrBrktTkn && IsOnSameTextLine(eTokenEnd, GetTokenStart())) {
 										EmitManualIndex();
 									} else {
 										_invStrm.Append("[]");
 									}
 
 									// check for /FieldName
-									if ((_token == Utility.Token.SLASH || (Utility.Token.PARAM_ALIAS <= _token && _token <= Utility.Token.PARAM_BUTTONHELPTEXT))) {
-										if (paramDef.AllowRecordFields() && (var.CompType == CompType.recordVarType || var.CompType == CompType.tableVarType || var.CompType == CompType.STRING_LIST || var.CompType == CompType.NUMBER_LIST)) {
+									if ((_token == Utility.Token.divideTkn || (Utility.Token.divideTkn <= _token && _token <= Utility.Token.divideTkn))) {
+										if (paramDef.AllowRecordFields() && (var.CompType == CompType.recordVarType || var.CompType == CompType.tableVarType || var.CompType == CompType.singleSelectVarType || var.CompType == CompType.multiSelectVarType)) {
 											_invStrm.Append(",");
 
 											if (!EmitRecordFieldName(var, out valType)) {
@@ -227,7 +227,7 @@ namespace EvmeDex.Platform.Parser {
 				} else {
 					ValueParamDef paramDef = (ValueParamDef)funcDef.GetParamDef(i);
 
-					if (paramDef.GetParamType() != ValType.BASED_ON_PARAM) {
+					if (paramDef.GetParamType() != ValType.Undefined) {
 						paramTypes[i] = paramDef.GetParamType();
 					} else {
 						// Takes the type already recorded for another parameter. That parameter
@@ -239,7 +239,7 @@ namespace EvmeDex.Platform.Parser {
 					// list has already closed. firstParam decides the separator. After an explicit
 					// comma it is true, so no second comma is written. After a parameter that
 					// ended at ")", it is false, so each default gets its own leading comma.
-					if (_token == Utility.Token.R_PAREN && paramDef.IsOptional()) {
+					if (_token == Utility.Token.rightParenTkn && paramDef.IsOptional()) {
 						if (!firstParam) _invStrm.Append(",");
 						switch (paramTypes[i]) {
 							case ValType.Number:
@@ -261,7 +261,7 @@ namespace EvmeDex.Platform.Parser {
 								bool val = Util.StrToBool(paramDef.GetDefValue(paramTypes[i]), false);
 								_invStrm.Append(val);
 								break;
-							case ValType.Text:
+							case ValType.MultipleChoice:
 								_invStrm.Append("\"", Util.EscapeIllegalChars(paramDef.GetDefValue(paramTypes[i]), "<BR>", "<BR>", "\\'", true, "\\\""), "\"");
 								break;
 							default:
@@ -272,7 +272,7 @@ namespace EvmeDex.Platform.Parser {
 
 						// List parameters are parsed with no fixed type so that any expression is
 						// accepted. The list-specific checks below then decide what is allowed.
-						ValType UseValType = paramTypes[i] == ValType.TextList || paramTypes[i] == ValType.NumberList ? ValType.BASED_ON_PARAM : paramTypes[i];
+						ValType UseValType = paramTypes[i] == ValType.TextList || paramTypes[i] == ValType.NumberList ? ValType.Undefined : paramTypes[i];
 						Value v = Expression(UseValType);
 						if (v == null) {
 							success = false;
@@ -316,8 +316,8 @@ namespace EvmeDex.Platform.Parser {
 
 				// A comma is only expected while declared parameters remain and the list has not
 				// closed. Closing early leaves the rest to the optional-default branch.
-				if (success && (i < numParams - 1) && (_token != Utility.Token.R_PAREN)) {	// There are more params
-					if (_token != Utility.Token.COMMA) {
+				if (success && (i < numParams - 1) && (_token != Utility.Token.rightParenTkn)) {	// There are more params
+					if (_token != Utility.Token.commaTkn) {
 						SetSyntaxError(ParserResourceStrings.COMMA_EXPECTED);
 						success = false;
 					} else {
@@ -339,7 +339,7 @@ namespace EvmeDex.Platform.Parser {
 
 			// Verify paren after params
 			if (success && (numParams > 0)) {
-				if (_token != Utility.Token.R_PAREN) {
+				if (_token != Utility.Token.rightParenTkn) {
 					SetSyntaxError(ParserResourceStrings.R_PAREN_EXPECTED);
 					success = false;
 				} else {
@@ -354,14 +354,14 @@ namespace EvmeDex.Platform.Parser {
 			Value retVal = null;
 			if (success) {
 				// determine return type
-				if (funcDef.GetResType() == ValType.BASED_ON_PARAM) {			// to be determined by other parameters
+				if (funcDef.GetResType() == ValType.Undefined) {			// to be determined by other parameters
 					ValType basedOnParamType = paramTypes[funcDef.GetResBasedOnParamIndex()];
 					ValType resType = funcDef.GetResTypeBasedOnRefParamType(basedOnParamType);
 
 					// A record result taken from a component-typed parameter is a copy of the
 					// dummy's first row. This needs at least one row; otherwise a plain dummy of
 					// resType is used.
-					if (dummyResult != null && basedOnParamType == ValType.BASED_ON_COMPONENT && resType == ValType.Record && dummyResult.Type() == ValType.BASED_ON_COMPONENT && ((RecordListValue)dummyResult).Count > 0) {
+					if (dummyResult != null && basedOnParamType == ValType.None && resType == ValType.Record && dummyResult.Type() == ValType.None && ((RecordListValue)dummyResult).Count > 0) {
 						retVal = ((RecordListValue)dummyResult)[0].ValueCopy();
 					} else {
 						retVal = Value.DummyValue(resType);
@@ -407,14 +407,14 @@ namespace EvmeDex.Platform.Parser {
 				case CompType.dateVarType: return "VDA";
 				case CompType.trueFalseVarType: return "VTF";
 				case CompType.multChoiceVarType: return "VMC";
-				case CompType.STRING_LIST: return "VSE";
-				case CompType.NUMBER_LIST: return "VMS";
+				case CompType.singleSelectVarType: return "VSE";
+				case CompType.multiSelectVarType: return "VMS";
 				case CompType.compVarType: return "VCO";
 				
 				case CompType.recordVarType: return "VRE";
 				case CompType.tableVarType: return "VTB";
 
-				case CompType.EVALUATION: return "VIM";
+				case CompType.imageVarType: return "VIM";
 
 				case CompType.staticTextType:
 					switch (((Components.DialogElements.DialogElement)comp).Type) {
@@ -423,25 +423,25 @@ namespace EvmeDex.Platform.Parser {
 						case DialogItemType.MultipleChoiceVariable:
 						// Multiple-choice and push-button items share one code.
 						case DialogItemType.ScriptLinkDialogElement:						return "LVS";
-						case DialogItemType.MarkedList:						return "LSL";
-						case DialogItemType.EditableNumeric:			return "LIE";
-						case DialogItemType.NumericList:					return "LWL";
+						case DialogItemType.SingleSelectVariable:						return "LSL";
+						case DialogItemType.InterviewEventDialogElement:			return "LIE";
+						case DialogItemType.WebLinkDialogElement:					return "LWL";
 						case DialogItemType.MultiSelectVariable:		return "LIM";
 						default:
 							return string.Empty;
 					}
 
-				case CompType.FORMAT_ITEM: return "FTX";
-				case CompType.FORMAT_NUMBER: return "FNU";
-				case CompType.FORMAT_DATE: return "FDA";
-				case CompType.FORMAT_TF: return "FTF";
-				case CompType.FORMAT_MC: return "FMC";
-				case CompType.FORMAT_GROUP: return "FGR";
+				case CompType.textFormatType: return "FTX";
+				case CompType.numberFormatType: return "FNU";
+				case CompType.dateFormatType: return "FDA";
+				case CompType.trueFalseFormatType: return "FTF";
+				case CompType.multChoiceFormatType: return "FMC";
+				case CompType.groupFormatType: return "FGR";
 
-				case CompType.VARDATA: return "VDI";
-				case CompType.PROJECT_REF: return "PRF";
+				case CompType.variableListType: return "VDI";
+				case CompType.preferenceType: return "PRF";
 
-				case CompType.OPTION: return "OPT";
+				case CompType.fixedTableType: return "OPT";
 			}
 			return "";
 

@@ -40,7 +40,7 @@ namespace EvmeDex.Platform.Parser
 			// already written.
 			int mergeInvStreamInsertPos = _invStrm.GetPos();
 
-			hasList = (_token == Token.TLIST);
+			hasList = (_token == Token.listTkn);
 			if (hasList) {
 				GetNextToken(true);
 			}
@@ -71,7 +71,7 @@ namespace EvmeDex.Platform.Parser
 						ProcessColumnReference(recordCmp, _optSrcCompLocation, GetTokenText());
 					}
 					else if (_optSrcComp is Dialog) {
-						ProcessComponentReference(GetComponent(GetTokenText(), CompMask.ATOM));
+						ProcessComponentReference(GetComponent(GetTokenText(), CompMask.M_ALL_VARIABLES));
 					}
 
 					sVarName = GetLocalColumnIdent(index);
@@ -81,7 +81,7 @@ namespace EvmeDex.Platform.Parser
 					GetNextToken(true);
 				}
 				else {
-					mergeVar = ParseVariableName(CompMask.NAMED);
+					mergeVar = ParseVariableName(CompMask.M_ALL_VARIABLES);
 					if (mergeVar != null) {
 						ProcessComponentReference(mergeVar);
 						if (mergeVar.CompType == CompType.clauseVarType) {
@@ -145,11 +145,11 @@ namespace EvmeDex.Platform.Parser
 							}
 
 							if (_token == Token.periodTkn
-									|| (Token.FIRST_COLUMN_KEYWORD <= _token && _token <= Token.LAST_COLUMN_KEYWORD)) {
+									|| (Token.periodTkn <= _token && _token <= Token.periodTkn)) {
 								if (mergeVar.CompType == CompType.recordVarType		
 										|| mergeVar.CompType == CompType.tableVarType
-										|| mergeVar.CompType == CompType.RecordList
-										|| mergeVar.CompType == CompType.TableList) {
+										|| mergeVar.CompType == CompType.tableVarType
+										|| mergeVar.CompType == CompType.fixedTableType) {
 									// mergeVar is list of records/tables or a (currently loaded) record/table.
 									// get record/table field name
 									SourceCodeStream stream = _invStrm;
@@ -186,7 +186,7 @@ namespace EvmeDex.Platform.Parser
 				if (ContParsing()) {
 					// The merge var stands alone when it is followed by 'at', the end of the text
 					// or the end of the field.
-					if (_token == Token.BAT || _token == Token.endOfSrcTkn || _token == Token.rightBraceTkn) {
+					if (_token == Token.colonTkn || _token == Token.endOfSrcTkn || _token == Token.rightBraceTkn) {
 						// A lone variable emits no code at this point. A dummy value of its type
 						// stands in so that the list and format checks below can run.
 						altExpr = Value.DummyValue(altValType);
@@ -195,7 +195,7 @@ namespace EvmeDex.Platform.Parser
 						// Otherwise parse the whole field again as an expression.
 						SetScanPosition(0);
 						GetNextToken(true);
-						hasList = _token == Token.TLIST;	
+						hasList = _token == Token.listTkn;	
 						if (hasList) {
 							GetNextToken(true);
 						}
@@ -266,7 +266,7 @@ namespace EvmeDex.Platform.Parser
 					// After 'at', the text may be a pad spec, a format, or both. If the pad parse
 					// fails, the scanner rewinds to 'at' so that ParseFormat sees the same
 					// position.
-					if (_token == Token.BAT) {
+					if (_token == Token.colonTkn) {
 						// But wait! Just because we see "AT" doesn't mean we've got a format string.
 						// We need to check our format string syntax as well.
 						GetNextFormatToken();
@@ -278,7 +278,7 @@ namespace EvmeDex.Platform.Parser
 						else {
 							// Not a pad string; go back to the 'at'.
 							SetScanPosition(at_pos);
-							_token = Token.BAT;
+							_token = Token.colonTkn;
 						}
 
 						// Parse format string if there is one.
@@ -299,7 +299,7 @@ namespace EvmeDex.Platform.Parser
 						case ValType.Date:
 							// Fm_ddd
 							if (useFormatComponents) {
-								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.DATEFMT));
+								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.M_DATE_FORMAT));
 							}
 							break;
 
@@ -312,23 +312,23 @@ namespace EvmeDex.Platform.Parser
 						case ValType.Number:
 							// Fm_nnn
 							if (useFormatComponents) {
-								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.NMBRFMT));
+								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.M_NUMBER_FORMAT));
 							}
 							break;
 
-						case ValType.Time:
+						case ValType.DMY:
 							// Fm_ttt
 							if (useFormatComponents) {
-								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.TIMEFMT));
+								ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.M_DATE_FORMAT));
 							}
 							break;
 
-						case ValType.Member:
+						case ValType.MultipleChoice:
 							// Fm_mmm
-							ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.MEM_LIST_FMT));
+							ProcessComponentReference(GetComponent(formatStringTable[0], CompMask.M_MULT_CHOICE_FORMAT));
 							// Fm_IfIsEmpty_vp
 							if (formatStringTable.NumEntries() > 1 && useFormatComponents) {
-								ProcessComponentReference(GetComponent(formatStringTable[1], CompMask.VARIABLE_NCV_NS));
+								ProcessComponentReference(GetComponent(formatStringTable[1], CompMask.M_ALL_VARIABLES));
 							}
 							break;
 
@@ -568,7 +568,7 @@ namespace EvmeDex.Platform.Parser
 						bool resultBool;
 						string resultString;
 						resultBool = ((ITextFormProc)_formProc).IsValidFileInsertPos(null,
-							INSERT_FILE_OPTIONS.PICTURE, out resultString);
+							INSERT_FILE_OPTIONS.IMAGE_FILE, out resultString);
 
 						if (v.CompType == CompType.imageVarType && !resultBool) {
 							SetError(Resources.CANNOT_MERGE_IMAGE_VAR_IN_NON_PICTURE_FIELD,
@@ -624,7 +624,7 @@ namespace EvmeDex.Platform.Parser
 							FastTemplateField(fieldText);
 							break;
 						}
-					case Token.TASSEMBLEDFIELD:
+					case Token.askTkn:
 						{
 							AssembleField();
 							break;
@@ -686,18 +686,18 @@ namespace EvmeDex.Platform.Parser
 							EndInsertField();
 							break;
 						}
-					case Token.TSTARTINPUT:
+					case Token.languageTkn:
 						{
 							PlayField();
 							break;
 						}
-					case Token.TSTARTINTERVIEW:
-					case Token.TPLAYOPERATION:
+					case Token.incrementTkn:
+					case Token.decrementTkn:
 						{
 							FastTemplateField(fieldText);
 							break;
 						}
-					case Token.TSPEAK:
+					case Token.setTkn:
 						{
 							FastTemplateField(fieldText);
 							break;
@@ -725,15 +725,15 @@ namespace EvmeDex.Platform.Parser
 							}
 							break;
 						}
-					case Token.TPN_IA:
-					case Token.TPN_IIA:
-					case Token.TPN_1:
-					case Token.TPN_A_:
-					case Token.TPN_I_:
-					case Token.TPN_01:
-					case Token.TPN_BULL1_:
-					case Token.TPN_BULL2_:
-					case Token.TPN_BULL3_:
+					case Token.paraNum1Tkn:
+					case Token.paraNum2Tkn:
+					case Token.paraNum3Tkn:
+					case Token.paraNum4Tkn:
+					case Token.paraNum5Tkn:
+					case Token.paraNum6Tkn:
+					case Token.paraNum7Tkn:
+					case Token.paraNum8Tkn:
+					case Token.paraNum9Tkn:
 						{
 							ParaNumField();
 							break;
@@ -743,9 +743,9 @@ namespace EvmeDex.Platform.Parser
 							DebugField();
 							break;
 						}
-					case Token.OUTLINEFORMAT:
+					case Token.headerTkn:
 						break;
-					case Token.OUTLINEFORMATEND:
+					case Token.footerTkn:
 						break;
 					default:
 						// Span, outline and dot commands are handled only for text-class form
@@ -756,9 +756,6 @@ namespace EvmeDex.Platform.Parser
 							}
 							else {
 								switch (_token) {
-									case Token.OUTLINE:
-									case Token.ENDOUTLINE:
-										break;
 									case Token.spanTkn:
 										if (PreParseSpan()) {
 											SpanField();
@@ -846,11 +843,11 @@ namespace EvmeDex.Platform.Parser
 				}
 
 				if (foundAny && nameIsComponent) {
-					if (nameKind == NameKind.ScriptName) {
+					if (nameKind == NameKind.Component) {
 						ProcessComponentReference(GetComponent(GetTokenText(), CompMask.M_ALL_VARIABLES));
 					}
 					else if (recordComp != null) {
-						if (nameKind != NameKind.ColumnName && nameKind != NameKind.ColumnRef) {
+						if (nameKind != NameKind.TableColumn && nameKind != NameKind.RecordField) {
 							// Not a record column or a local script column, nothing to do.
 							continue;
 						}

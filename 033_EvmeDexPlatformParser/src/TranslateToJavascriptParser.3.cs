@@ -171,8 +171,8 @@ namespace EvmeDex.Platform.Parser
 			// values to record lists, and anything else to text lists.
 			CompMask mask =
 				(val.Type() == ValType.Text) ? CompMask.M_TEXT_VAR :
-				(val.Type() == ValType.Record) ? CompMask.RecordList :
-				CompMask.TextList;
+				(val.Type() == ValType.Record) ? CompMask.M_TABLE_VAR :
+				CompMask.M_LIST_VAR;
 
 			GetNextToken(true);
             bool lFound;
@@ -215,7 +215,7 @@ namespace EvmeDex.Platform.Parser
                 string error;
                 if (val.Type() == ValType.Record
 					&& !CParser.CanAppendRecordValue(
-					ToTableVariable(v), ToRecordValue(val), out error))
+					(TableVariable)v, (RecordValue)val, out error))
 				{
 					SetError(error, range);
 					return;
@@ -292,7 +292,7 @@ namespace EvmeDex.Platform.Parser
 			}
 
             // Only record lists and text lists can be cleared.
-            Variable v = ParseVariableName(CompMask.RecordList | CompMask.TextList);
+            Variable v = ParseVariableName(CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR);
 
             if (v == null)
 			{
@@ -348,7 +348,7 @@ namespace EvmeDex.Platform.Parser
 				SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
 				return;
 			}
-			Component comp = ParseComponent(CompMask.TextLike, null);
+			Component comp = ParseComponent(CompMask.M_TEXT_VAR, null);
 			if (comp != null)
 			{
 				_invStrm.Append("$.Ers(\"", EscapeName(comp), "\");", NEWL());
@@ -402,9 +402,9 @@ namespace EvmeDex.Platform.Parser
 						case ValType.Number:
                         case ValType.Date:
 						case ValType.TrueFalse:
-						case ValType.LogicalCoded:
+						case ValType.DocText:
 							// Coded logical values are compared as text.
-							if (valValType == ValType.LogicalCoded)
+							if (valValType == ValType.DocText)
 							{
 								valValType = ValType.Text;
 							}
@@ -625,7 +625,7 @@ namespace EvmeDex.Platform.Parser
 								_invStrm.Append((modifier == ">") ? "A\"," : "D\",");
 								//HANDLE WITH WHERE field
 								ProcessComponentReference(GetComponent(fieldName,
-									CompMask.AnyField | CompMask.GridVariable | CompMask.M_TABLE_VAR));
+									CompMask.M_ALL_VARIABLES | CompMask.M_TABLE_VAR | CompMask.M_TABLE_VAR));
 							}
 						}
 						// Entry 3 is the filter name. It must be a logical component, a
@@ -636,7 +636,7 @@ namespace EvmeDex.Platform.Parser
 						if (!string.IsNullOrEmpty(filterComp))
 						{
 							Component comp = GetComponent(filterComp,
-								CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.GridFieldset);
+								CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST);
 							ProcessComponentReference(comp);
 
 							if (comp == null)
@@ -650,7 +650,7 @@ namespace EvmeDex.Platform.Parser
 							{
 								SetError(Resources.DA_BAD_FILTER, GetTokenRange());
 							}
-							else if (comp.CompType == CompType.GridFieldset && comp.ValType != ValType.TrueFalse)
+							else if (comp.CompType == CompType.variableListType && comp.ValType != ValType.TrueFalse)
 							{
 								SetError(Resources.DA_BAD_FILTER_VAR, GetTokenRange());
 							}
@@ -728,8 +728,8 @@ namespace EvmeDex.Platform.Parser
 
         protected override void VariableModifierStatement()
 		{
-			if ((Token)_token == Token.tRAND || (Token)_token == Token.tSTANDARD ||
-				(Token)_token == Token.tTARGETED || (Token)_token == Token.noTkn)
+			if ((Token)_token == Token.answeredTkn || (Token)_token == Token.concealTkn ||
+				(Token)_token == Token.exposeTkn || (Token)_token == Token.noTkn)
 			{
 				SetError(Resources.KEYWORD_NO_LONGER_SUPPORTED, GetTokenRange(), GetTokenText());
 				return;
@@ -768,7 +768,7 @@ namespace EvmeDex.Platform.Parser
 					return;
 				}
                 Component comp = ParseComponent(
-					CompMask.TextLike | CompMask.AnyField, null);
+					CompMask.M_TEXT_VAR | CompMask.M_ALL_VARIABLES, null);
 				if (comp != null)
 				{
 					// Modifiers may only target variables that are in this dialog.

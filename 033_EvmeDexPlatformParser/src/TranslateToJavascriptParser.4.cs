@@ -140,7 +140,7 @@ namespace EvmeDex.Platform.Parser
 							case ValType.TextList:
 							case ValType.NumberList:
 							case ValType.DateList:
-							case ValType.DurationList:
+							case ValType.TrueFalseList:
 								// NAType, an untyped empty list, may be compared with any list
 								// type.
 								if (leftValue.Type() != rightValue.Type() && rightValue.Type() != ValType.None)
@@ -196,7 +196,7 @@ namespace EvmeDex.Platform.Parser
 							case ValType.TextList:
 							case ValType.NumberList:
 							case ValType.DateList:
-							case ValType.DurationList:
+							case ValType.TrueFalseList:
 							case ValType.RecordList:
 								// For lists, Contains needs the right operand to be the item type,
 								// e.g. NumberList contains Number.
@@ -270,7 +270,7 @@ namespace EvmeDex.Platform.Parser
 
 				// Date arithmetic takes a Duration on the right, so the right side is parsed
 				// expecting Duration rather than Date.
-				Value rightValue = FactorExpression(leftValue.Type() == ValType.Date ? ValType.Duration : leftValue.Type());
+				Value rightValue = FactorExpression(leftValue.Type() == ValType.Date ? ValType.DMY : leftValue.Type());
 				if (rightValue == null)
 					return null;
 
@@ -307,7 +307,7 @@ namespace EvmeDex.Platform.Parser
 								}
 								case ValType.Date:
 								{
-									if (rightValue.Type() != ValType.Duration)
+									if (rightValue.Type() != ValType.DMY)
 										BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 									else
 										returnType = ValType.Date;
@@ -316,7 +316,7 @@ namespace EvmeDex.Platform.Parser
 								case ValType.TextList:
 								case ValType.NumberList:
 								case ValType.DateList:
-								case ValType.DurationList:
+								case ValType.TrueFalseList:
 								{
 									if (leftValue.Type() != rightValue.Type() && rightValue.Type() != ValType.None)
 										BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
@@ -380,7 +380,7 @@ namespace EvmeDex.Platform.Parser
 										returnType = ValType.Number;
 									break;
 								case ValType.Date:
-									if (rightValue.Type() != ValType.Duration)
+									if (rightValue.Type() != ValType.DMY)
 										BinaryOpError(leftValue.Type(), op, rightValue.Type(), range);
 									else
 										returnType = ValType.Date;
@@ -480,7 +480,7 @@ namespace EvmeDex.Platform.Parser
 			Value result;
 			int remark = _invStrm.GetPos();
 
-			if (_token == Token.minusTkn ||  _token == Token.plusTkn ||  _token == Token.UnaryPlus || _token == Token.notTkn)
+			if (_token == Token.minusTkn ||  _token == Token.plusTkn ||  _token == Token.plusTkn || _token == Token.notTkn)
 				result = PrefixExpression();
 			else
 				result = Operand(expectedValType);
@@ -581,7 +581,7 @@ namespace EvmeDex.Platform.Parser
 					// NA stays NA, so an unanswered count of days still yields a statically null
 					// value.
 					if (result.Type() != ValType.None)
-						result = Value.DummyValue(ValType.Duration);
+						result = Value.DummyValue(ValType.DMY);
 				}
 				else
 				{
@@ -661,7 +661,7 @@ namespace EvmeDex.Platform.Parser
 				// accept the month
 				GetNextToken(true);
 
-				if (_token != Token.YearInteger)
+				if (_token != Token.integerTkn)
 				{
 					SetSyntaxError(Resources.YEAR_EXPECTED);
 					return null;
@@ -766,7 +766,7 @@ namespace EvmeDex.Platform.Parser
 		{
 			_invStrm.Append(Result);
 			GetNextToken(true);
-			var valType = (_scriptComp != null && _scriptComp.CompType == CompType.Formatter) ? _scriptComp.ValType : (_compVarType);
+			var valType = (_scriptComp != null && _scriptComp.CompType == CompType.compVarType) ? _scriptComp.ValType : (_compVarType);
 			// Without a known value type, Result is treated as NA so comparisons with it stay
 			// legal.
 			return Value.DummyValue(valType == ValType.None ? ValType.None : valType);
@@ -822,7 +822,7 @@ namespace EvmeDex.Platform.Parser
 		protected override Value ParaNumOperand()
 		{
 			// The offset from Para1 gives a zero-based paragraph index.
-			_invStrm.Append("$.GPN(", (_token - Token.Para1).ToString(), ")");
+			_invStrm.Append("$.GPN(", (_token - Token.paraNum1Tkn).ToString(), ")");
 			GetNextToken(true);
 			return Value.DummyValue(ValType.Number);
 		}

@@ -384,7 +384,7 @@ namespace EvmeDex.Platform.Parser
         {
             // Attachment variables are not supported here; the method reports the error and
             // returns before anything is written.
-            if(var.CompType == CompType.Attachment)
+            if(var.CompType == CompType.clauseVarType)
             {
                 SetError(ParserProperties.CPT_NOT_ALLOWED_IN_SERVER, NO_SCANNER_POS, ParserProperties.CLAUSES_AND_LIBRARIES);
                 return;
@@ -479,7 +479,7 @@ namespace EvmeDex.Platform.Parser
                 ProcessComponentReference(varList, var);
                 // A Chooser cannot be a dialog item. Setting it to null sends it to the
                 // unsupported-type error below.
-                if(var != null && var.CompType == CompType.Chooser)
+                if(var != null && var.CompType == CompType.listVarType)
                     var = null;
 
                 if(var == null) 
@@ -595,7 +595,7 @@ namespace EvmeDex.Platform.Parser
                 }
 
                 string strVal = string.Empty;
-                if(varList.RepeatType == RepeatType.Repeat)
+                if(varList.RepeatType == RepeatType.Series)
                     strVal = "R";
                 else if(varList.RepeatType == RepeatType.Spreadsheet)
                     strVal = "S";
@@ -622,7 +622,7 @@ namespace EvmeDex.Platform.Parser
                     EmitIntProp("mr", varList.MaxSpreadsheetRows);
 
                 strVal = "";
-                if(varList.GroupType == TrueFalseGroupType.Section)
+                if(varList.GroupType == TrueFalseGroupType.SingleSelect)
                     strVal = "S";
                 else if(varList.GroupType == TrueFalseGroupType.MultipleSelect)
                     strVal = "M";
@@ -636,7 +636,7 @@ namespace EvmeDex.Platform.Parser
                 strVal = string.Empty;
                 if(varList.PromptPosition == PromptPosition.Left)
                     strVal = "L";
-                else if(varList.PromptPosition != PromptPosition.Island) 
+                else if(varList.PromptPosition != PromptPosition.Automatic) 
                     strVal = "A";
 
                 if(!string.IsNullOrEmpty(strVal)) 
@@ -730,15 +730,15 @@ namespace EvmeDex.Platform.Parser
                             dsTypeStr = "CAF";
                             break;
 
-                        case DataSourceType.OtherFile:
+                        case DataSourceType.AnswerFile:
                             dsTypeStr = "AF";
                             break;
 
-                        case DataSourceType.DataFile:
+                        case DataSourceType.Custom:
                             dsTypeStr = "D";
                             break;
 
-                        case DataSourceType.Client:
+                        case DataSourceType.CurrentAnswerFile:
                             dsTypeStr = "C";
                             break;
                     }
@@ -768,16 +768,16 @@ namespace EvmeDex.Platform.Parser
                             string backfillStr = string.Empty;
                             switch(member.BackfillType) 
                             {
-                                case BackfillType.None:
+                                case BackfillType.BackfillNever:
                                     backfillStr = "N";
                                     break;
-                                case BackfillType.Answer:
+                                case BackfillType.BackfillAlways:
                                     backfillStr = "A";
                                     break;
-                                case BackfillType.Passed:
+                                case BackfillType.BackfillPrompt:
                                     backfillStr = "P";
                                     break;
-                                case BackfillType.Default:
+                                case BackfillType.BackfillDoNotAllow:
                                     backfillStr = "D";
                                     break;
                             }

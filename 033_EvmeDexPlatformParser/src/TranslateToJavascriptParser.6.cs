@@ -247,7 +247,7 @@ namespace EvmeDex.Platform.Parser
 		
 				// A key cell must hold exactly one literal; anything after it, such as "12 34", is
 				// reported even when the first literal was accepted.
-				if (_token != Token.Done)
+				if (_token != Token.endOfSrcTkn)
 				{
 					SetError(Properties.Resources.LITERAL_SINGLE_EXPECTED, GetTokenRange());
 				}
@@ -323,7 +323,7 @@ namespace EvmeDex.Platform.Parser
 				{
 					GetNextToken(true);
 				}//while (ContParsing() && _token == Token.commaTkn)
-				if (ContParsing() && _token != Token.Done)
+				if (ContParsing() && _token != Token.endOfSrcTkn)
 				{
 					SetSyntaxError(Properties.Resources.DA_EXPECT_SCRIPT_END);
 				}
@@ -599,10 +599,10 @@ namespace EvmeDex.Platform.Parser
             // still runs and refers to the previous fmt.
             switch (format.CompType)
             {
-                case CompType.ShortDateFormat:
-                case CompType.LongDateFormat:
-                case CompType.ElapsedFormat:
-                case CompType.NumericFormat:
+                case CompType.dateFormatType:
+                case CompType.numberFormatType:
+                case CompType.trueFalseFormatType:
+                case CompType.groupFormatType:
                 case CompType.textFormatType:
                     EmitSimpleFormat(format);
                     break;
@@ -811,7 +811,7 @@ namespace EvmeDex.Platform.Parser
 						}//if (optRecSrc != null)
 						else if (optSrc is Dialog)
 						{
-							ProcessComponentReference(GetComponent(optSrcCol, CompMask.Array | CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.Simple));
+							ProcessComponentReference(GetComponent(optSrcCol, CompMask.M_LIST_VAR | CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_ALL_VARIABLES));
 						}
 						// Suggestions fill a text field, so the source column must be text; a
 						// number or date column is rejected.

@@ -71,7 +71,7 @@ namespace EvmeDex.Platform.Parser {
 				case MultipleChoiceStyle.MultipleSelList:
 					style = "ML";
 					break;
-				case MultipleChoiceStyle.CheckBoxGroup:
+				case MultipleChoiceStyle.CheckboxGrid:
 					style = "CG";
 					break;
 			}
@@ -93,14 +93,14 @@ namespace EvmeDex.Platform.Parser {
 					CompPropID.MCDefaultMergeList,
 					ScriptRange.NO_POS, ScriptRange.NO_POS, ParsePurposeType.UndefinedPurpose);
 				if (this.ContParsing() && this.PushParseContext(parseContext)) {
-					this.ProcessComponentReference(multChoiceVar, this.GetComponent(defaultMergeList, CompMask.INTERVIEW));
+					this.ProcessComponentReference(multChoiceVar, this.GetComponent(defaultMergeList, CompMask.M_MULT_CHOICE_FORMAT));
 					this.PopParseContext();
 				}
 			}
 
 			// Auto-select defaults are only emitted as "dv" when the library is not saving
 			// features for the v7 version.
-			bool saveDVF = _baseParseItem.GetEffectiveCompLib().ShouldSaveEvmeDexVersionFeatures(SaveAsVersion.v7);
+			bool saveDVF = _baseParseItem.GetEffectiveCompLib().ShouldSaveEvmeDexVersionFeatures(SaveAsVersion.EVMEDEX2009);
 			if (autoSelectOptionNames.Count > 0 && !saveDVF) {
 				// auto select options list - begin
 				_invStrm.Append("dv:");
@@ -201,7 +201,7 @@ namespace EvmeDex.Platform.Parser {
 			while (this.ContParsing() && _token == Token.commaTkn) {
 				GetNextToken(true);
 			}
-			if (this.ContParsing() && this._token != Token.EMPTY) {
+			if (this.ContParsing() && this._token != Token.endOfSrcTkn) {
 				this.SetSyntaxError(Resources.DA_EXPECT_SCRIPT_END);
 			}
 
@@ -296,7 +296,7 @@ namespace EvmeDex.Platform.Parser {
 				// The option source is only looked up by name when there is no child fixed table.
 				// A question, table or fixed table is accepted.
 				if (optSrcRef == null) {
-					optSrcRef = this.GetComponent(optSrc, CompMask.QUESTION | CompMask.M_TABLE_VAR | CompMask.M_FIXEDTABLE);
+					optSrcRef = this.GetComponent(optSrc, CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_FIXEDTABLE);
 					this.ProcessComponentReference(optSrcRef);
 				}
 				optSrcComp = optSrcRef as IOptionSourceComponent;
@@ -307,7 +307,7 @@ namespace EvmeDex.Platform.Parser {
 					string errStr;
 					if (this.GetComponent(optSrc, CompMask.M_ALL_COMPONENTS) != null) {
 						errStr = this.BuildSyntaxErrorMsg(Token.textTkn, optSrc);
-						errStr += this.GetCompExpectedText(CompMask.QUESTION | CompMask.M_TABLE_VAR | CompMask.M_FIXEDTABLE);
+						errStr += this.GetCompExpectedText(CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_FIXEDTABLE);
 					} else {
 						errStr = string.Format(Resources.DA_COMP_NOT_FOUND, optSrc);
 					}
@@ -369,7 +369,7 @@ namespace EvmeDex.Platform.Parser {
 					if (this.ContParsing() && this.PushParseContext(parseContext)) {
 						// For a single selection, the option-source type is a list type, so the
 						// message reports its item type instead.
-						ValType answerType = (selVar.CompType == CompType.SingleSelection) ? Value.GetListItemType(ansType) : ansType;
+						ValType answerType = (selVar.CompType == CompType.singleSelectVarType) ? Value.GetListItemType(ansType) : ansType;
 						this.SetError(Resources.SV_MISMATCHED_ANSWERTYPE, ScriptRange.Empty, selVar.OptionSource, Value.ValueName(answerType), Value.ValueName(selVar.AnswerType));
 						this.CheckIfError();
 						this.PopParseContext();
@@ -496,8 +496,8 @@ namespace EvmeDex.Platform.Parser {
 					this.EmitTextEvaluatorProp("c", textmItem, null, CompPropID.DIItemText, textmItem.Text, 0);
 					// ItemAndTitle is the default and is left out; Title is sent as "S" and any
 					// other value as "E".
-					if (textmItem.DisplayTextIn != DisplayTextIn.ItemAndTitle) {
-						this.EmitStringProp("di", (textmItem.DisplayTextIn == DisplayTextIn.Title) ? "S" : "E", true, true);
+					if (textmItem.DisplayTextIn != DisplayTextIn.All) {
+						this.EmitStringProp("di", (textmItem.DisplayTextIn == DisplayTextIn.Spreadsheet) ? "S" : "E", true, true);
 					}
 					break;
 				case DialogItemType.HorizontalDividerDialogElement:
@@ -517,10 +517,6 @@ namespace EvmeDex.Platform.Parser {
 					if (spacingDialogElement.Spacing != 100) {
 						this.EmitIntProp("s", spacingDialogElement.Spacing);
 					}
-					break;
-				case DialogItemType.TextBreak:
-					// A text break is sent as vertical spacing of zero.
-					this.EmitIntProp("s", 0);
 					break;
 				// Every type not handled above, other than the link types listed after it, is
 				// treated as an image element; any other type will fail this cast.
@@ -637,13 +633,13 @@ namespace EvmeDex.Platform.Parser {
 									if (this.PushParseContext(parseContext)) {
 										Component c = null;
 										if (compName != "NONE") {
-											c = this.GetComponent(compName, CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG);
+											c = this.GetComponent(compName, CompMask.M_CLAUSE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_VARIABLE_LIST);
 											if (c == null) {
 												if (this.GetComponent(compName, CompMask.M_ALL_COMPONENTS) == null) {
-													this.SetError(this.BuildSyntaxErrorMsg(Token.minusTkn, compName) + this.GetCompExpectedText(CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG), NO_SCANNER_POS);
+													this.SetError(this.BuildSyntaxErrorMsg(Token.minusTkn, compName) + this.GetCompExpectedText(CompMask.M_CLAUSE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_VARIABLE_LIST), NO_SCANNER_POS);
 												} else {
 													string errStr = this.BuildSyntaxErrorMsg(Token.textTkn, compName);
-													errStr += this.GetCompExpectedText(CompMask.ATTACHMENT | CompMask.IE_VARIABLE | CompMask.VISIBLE_DIALOG);
+													errStr += this.GetCompExpectedText(CompMask.M_CLAUSE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_VARIABLE_LIST);
 													this.SetError(errStr, NO_SCANNER_POS);
 												}
 											}
@@ -689,7 +685,7 @@ namespace EvmeDex.Platform.Parser {
 			this.EmitStringProp("n", compFullName, true, true);
 			this.EmitStringProp("t", this.HDToJSCompCode(comp), true, true);
 			// View-only text has no title property.
-			if (comp.CompType != CompType.ViewOnlyText) {
+			if (comp.CompType != CompType.staticTextType) {
 				this.EmitTextEvaluatorProp("tl", comp, location, CompPropID.TitleText, comp.Title, 0);
 			}
 		}

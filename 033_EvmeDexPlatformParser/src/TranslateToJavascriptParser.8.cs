@@ -20,8 +20,8 @@ namespace EvmeDex.Platform.Parser
             AutoInterviewAction aia = variable.GetAutoIntvwVarType(_baseParseItem.TemplateProperties.IrrelevantVariableDefault);
             // Unanswered is the default and is left out. HideThenShow becomes "H", and every other
             // action becomes "I".
-            if (aia != AutoInterviewAction.Unanswered)
-                EmitStringProp("ai", (aia == AutoInterviewAction.HideThenShow) ? "H" : "I", true, true);
+            if (aia != AutoInterviewAction.Default)
+                EmitStringProp("ai", (aia == AutoInterviewAction.Hide) ? "H" : "I", true, true);
         }
 
         private void EmitVariableProps(Variable variable, bool appendComma = true)
@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Parser
                 switch (variable.CompType)
                 {
                     case CompType.textVarType:
-                    case CompType.NumericText:
+                    case CompType.numberVarType:
                     case CompType.dateVarType:
                         fmt = "F";
                         break;
@@ -68,7 +68,7 @@ namespace EvmeDex.Platform.Parser
                 switch (variable.CompType) //Visual Width
                 {
                     case CompType.textVarType:
-                    case CompType.NumericText:
+                    case CompType.numberVarType:
                     case CompType.dateVarType:
                         fmt = "C";
                         break;
@@ -116,7 +116,7 @@ namespace EvmeDex.Platform.Parser
             {
                 EmitStringProp("df", fmt);
                 if (fmtComp)
-                    ProcessComponentReference(variable, GetComponent(fmt, CompMask.ProcessedMultipleChoiceItem));
+                    ProcessComponentReference(variable, GetComponent(fmt, CompMask.M_MULT_CHOICE_FORMAT));
             }
             fmt = variable.DefUnansText; //Default Unanswered Format
             if (!string.IsNullOrEmpty(fmt))
@@ -259,18 +259,18 @@ namespace EvmeDex.Platform.Parser
             ResourceType rt = resource.ResourceType;
             // Only Text and UrlWithEmbeddedText resources are emitted; every other resource type
             // writes nothing for this prop.
-            if (rt == ResourceType.Text || rt == ResourceType.UrlWithEmbeddedText)
+            if (rt == ResourceType.Text || rt == ResourceType.Url)
             {
                 _invStrm.Append(propName);
                 _invStrm.Append(":");
 
                 _invStrm.Append(BeginJSONBlock());
 
-                if (rt == ResourceType.UrlWithEmbeddedText)
+                if (rt == ResourceType.Url)
                     EmitStringProp("t", "U");
 
                 // A location is written only when it is not Local: "P" for text, "W" for a URL.
-                if (resource.ResourceLocation != ResourceLocation.Local)
+                if (resource.ResourceLocation != ResourceLocation.ResourcePane)
                     EmitStringProp("l", rt == ResourceType.Text ? "P" : "W", true, true);
 
                 if (rt == ResourceType.Text)
@@ -471,11 +471,11 @@ namespace EvmeDex.Platform.Parser
             // These keywords would start a SET/DEFAULT-style statement, not an ASK target. The
             // error is reported, but a $.SAN call is still written, taking true only for UPDATE,
             // and the keyword is consumed so parsing can go on.
-            if (_token == Token.kwCalculate || _token == Token.kwUpdate || _token == Token.setTkn ||_token == Token.defaultTkn)
+            if (_token == Token.addTkn || _token == Token.clearTkn || _token == Token.setTkn ||_token == Token.defaultTkn)
             {
                 SetError(Properties.Resources.DA_EXPECT_VAR_OR_DIALOG, GetTokenRange(), GetTokenText());
                 _invStrm.Append("$.SAN(");
-                _invStrm.Append(_token == Token.kwUpdate);
+                _invStrm.Append(_token == Token.clearTkn);
                 _invStrm.Append(");", new string[] { NEWL() });
                 GetNextToken(true);
                 return;
@@ -501,16 +501,16 @@ namespace EvmeDex.Platform.Parser
                 return;
             }
 
-            Component comp = ParseComponent(CompMask.AllCompsNoSets);
+            Component comp = ParseComponent(CompMask.M_ALL_COMPONENTS);
             if (comp == null)
                 return;
             ProcessComponentReference(comp);
-            if (comp.CompType == CompType.AssemblyJoinClause)
+            if (comp.CompType == CompType.clauseVarType)
             {
                 SetError(Properties.Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Properties.Resources.CLAUSES_AND_LIBRARIES);
                 return;
             }
-            if (comp.CompType == CompType.AssemblyDatabase)
+            if (comp.CompType == CompType.dataBaseType)
             {
                 SetError(Properties.Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Properties.Resources.DATABASE_COMPONENTS);
                 return;
@@ -518,9 +518,9 @@ namespace EvmeDex.Platform.Parser
             GetNextToken(true);
             // WITH RTF is skipped without comment. FROM FILE, however, is rejected because it
             // cannot be carried out on the server.
-            if (_token == Token.kwWithRTF)
+            if (_token == Token.noTkn)
                 GetNextToken(true);
-            if (_token == Token.kwFromFile)
+            if (_token == Token.fromTkn)
             {
                 SetError(Properties.Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Properties.Resources.ASK_FROM);
                 return;
@@ -545,7 +545,7 @@ namespace EvmeDex.Platform.Parser
 
             GetNextToken(true);  // Get ident, SUBTYPE, SELFROW, or RESULT; if it's local, check to see if it's a call
 
-            if (_token == Token.litStringBegin)
+            if (_token == Token.textTkn)
             {
                 SetSyntaxError(Properties.Resources.EXPECTING_VARIABLE);
                 return;
@@ -555,7 +555,7 @@ namespace EvmeDex.Platform.Parser
             // unpaired; those paths always set an error first.
             _invStrm.Append("$.PsU();", new string[] { NEWL() });
 
-            bool isSubType = (_token >= Token.yearsTkn) && (_token <= Token.kwMinSec);
+            bool isSubType = (_token >= Token.yearsTkn) && (_token <= Token.yearsTkn);
             bool isResult = _token == Token.resultTkn;
             bool isError = _token == Token.errTkn;
 
@@ -626,7 +626,7 @@ namespace EvmeDex.Platform.Parser
                         SetError(Properties.Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                         return;
                     }
-                    Variable variable = (Variable)ParseComponent(CompMask.ScriptableVariablesNoCalcsNoOthers);
+                    Variable variable = (Variable)ParseComponent(CompMask.M_ALL_VARIABLES);
                     if (variable == null)
                         return;
                     ProcessComponentReference(variable);
@@ -683,7 +683,7 @@ namespace EvmeDex.Platform.Parser
                     }
                     // An ampersand, or a token between kwMyExe and RS, after the name indicates a
                     // field or column access, which grid-style variables do not support.
-                    if (_token == Token.Ampersand || (_token >= Token.kwMyExe && _token <= Token.RS))
+                    if (_token == Token.periodTkn || (_token >= Token.noTkn && _token <= Token.noTkn))
                     {
                         if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.tableVarType || variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
                             SetError(variable.CompType == CompType.recordVarType ? Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
@@ -779,7 +779,7 @@ namespace EvmeDex.Platform.Parser
                     {
                         ValType expectedType = lhsType;
                         // Since we can't check types at server put time, and some type checking compile errors were causing complaints, we'll do the check here
-                        if (rhsType != ValType.Undefined && rhsType != ValType.Number && rhsType != ValType.Code && rhsType != ValType.Text && rhsType != ValType.TrueFalse && rhsType != ValType.Date)
+                        if (rhsType != ValType.Undefined && rhsType != ValType.Number && rhsType != ValType.DMY && rhsType != ValType.Text && rhsType != ValType.TrueFalse && rhsType != ValType.Date)
                         {
                             SetError(Properties.Resources.WRONG_TYPE, ScriptRange.Create(prevTokenEndPos, GetPrevTokenEnd()));
                             return;

@@ -197,7 +197,7 @@ namespace EvmeDex.Platform.Parser
                     tmplParseItem != null &&
                     tmplParseItem.TemplateProperties != null &&
                     tmplParseItem.TemplateProperties.UseDocumentTitleComputation &&
-                    Util.GetFileType(tmplParseItem.TemplateContext.FilePath) != FileType.HDTMPL)
+                    Util.GetFileType(tmplParseItem.TemplateContext.FilePath) != FileType.UnknownFileType)
                 {
                     string titleCompName = tmplParseItem.TemplateProperties.DocumentTitleComputation;
 
@@ -222,7 +222,7 @@ namespace EvmeDex.Platform.Parser
                     tmplParseItem != null &&
                     tmplParseItem.TemplateProperties != null &&
                     tmplParseItem.TemplateProperties.OutputAsPDFDecision == ConvertToPDFDecision.Condition &&
-                    Util.GetFileType(tmplParseItem.TemplateContext.FilePath) == FileType.HDPKG)
+                    Util.GetFileType(tmplParseItem.TemplateContext.FilePath) == FileType.JavaScriptInterviewFile)
                 {
                     string pdfCompName = tmplParseItem.TemplateProperties.OutputAsPDFCondition;
 
@@ -417,7 +417,7 @@ namespace EvmeDex.Platform.Parser
             // append that Javascript to the invocation stream being built
             string text;
 
-            _formProc.ReadTextFromPosToCurPos(out text, _marker);
+            ((ITextFormProc)_formProc).ReadTextFromPosToCurPos(out text, _marker);
 
             // Empty runs emit nothing, so fields that are next to each other produce no empty
             // sb.push calls.
@@ -438,18 +438,18 @@ namespace EvmeDex.Platform.Parser
             
             if (IsTokenDotCmd())
             {
-                _formProc.MoveToFieldEnd();
+                ((ITextFormProc)_formProc).MoveToFieldEnd();
                 return;
             }
 
             string text;
 
-            _formProc.ReadTextFromPosToCurPos(out text, _marker);
+            ((ITextFormProc)_formProc).ReadTextFromPosToCurPos(out text, _marker);
 
             if (text.Length > 0)
                 _invStrm.Append("sb.push(\"", EscapeControlCharacters(text), "\");", NEWL());
 
-            _formProc.MoveToFieldEnd();
+            ((ITextFormProc)_formProc).MoveToFieldEnd();
             // The marker moves to just past the field, so the next flush starts after this field's
             // text.
             _formProc.GetPos(_marker);
@@ -484,7 +484,7 @@ namespace EvmeDex.Platform.Parser
             // A type mismatch has already been reported by EmitExpression, so emission stops here
             // with no block pushed. An Error type still continues, so blocks and the stack stay
             // balanced for the matching END IF.
-            if (tt != Ans.ValType.TrueFalse && tt != Ans.ValType.Error)
+            if (tt != Ans.ValType.TrueFalse && tt != Ans.ValType.Undefined)
                 return;
 
             _invStrm.Append(";", NEWL());
@@ -518,7 +518,7 @@ namespace EvmeDex.Platform.Parser
 
             Ans.ValType tt = EmitExpression(Ans.ValType.TrueFalse);
 
-            if (tt != Ans.ValType.TrueFalse && tt != Ans.ValType.Error)
+            if (tt != Ans.ValType.TrueFalse && tt != Ans.ValType.Undefined)
                 return;
 
             _invStrm.Append(";", NEWL());
@@ -614,9 +614,9 @@ namespace EvmeDex.Platform.Parser
                 }
             }
 
-            // "ENU" becomes the ENA token so that it reaches the language case list below.
+            // "ENU" becomes the ENG token so that it reaches the language case list below.
             if (_token == Token.identTkn && GetTokenText() == "ENU")   // ENU is an alias for ENA, see 50098
-                _token = Token.LANG_ENA;
+                _token = Token.engTkn;
 
             switch (_token)
             {
@@ -635,75 +635,31 @@ namespace EvmeDex.Platform.Parser
                     return;
                 }
                 case Token.textTkn:
-                case Token.LANG_AFR:
-                case Token.LANG_ALB:
-                case Token.LANG_ARA:
-                case Token.LANG_BAQ:
-                case Token.LANG_BEL:
-                case Token.LANG_BUL:
-                case Token.LANG_CAT:
-                case Token.LANG_CHS:
-                case Token.LANG_CHT:
-                case Token.LANG_CHY:
-                case Token.LANG_CRO:
-                case Token.LANG_CZE:
-                case Token.LANG_DAN:
-                case Token.LANG_DUT:
-                case Token.LANG_ENA:
-                case Token.LANG_ENC:
-                case Token.LANG_ENG:
-                case Token.LANG_ENI:
-                case Token.LANG_ENS:
-                case Token.LANG_ENZ:
-                case Token.LANG_EST:
-                case Token.LANG_FIN:
-                case Token.LANG_FRA:
-                case Token.LANG_FRB:
-                case Token.LANG_FRC:
-                case Token.LANG_FRL:
-                case Token.LANG_FRS:
-                case Token.LANG_GAE:
-                case Token.LANG_GAL:
-                case Token.LANG_GER:
-                case Token.LANG_GEK:
-                case Token.LANG_GRE:
-                case Token.LANG_HEB:
-                case Token.LANG_HIN:
-                case Token.LANG_HUN:
-                case Token.LANG_IND:
-                case Token.LANG_ITA:
-                case Token.LANG_ITS:
-                case Token.LANG_JPN:
-                case Token.LANG_KOR:
-                case Token.LANG_LBU:
-                case Token.LANG_LTH:
-                case Token.LANG_LVI:
-                case Token.LANG_NOR:
-                case Token.LANG_NOB:
-                case Token.LANG_NON:
-                case Token.LANG_PLK:
-                case Token.LANG_PTB:
-                case Token.LANG_PTG:
-                case Token.LANG_RM1:
-                case Token.LANG_ROM:
-                case Token.LANG_RUS:
-                case Token.LANG_SKY:
-                case Token.LANG_SLV:
-                case Token.LANG_SPA:
-                case Token.LANG_SPN:
-                case Token.LANG_SPM:
-                case Token.LANG_SP3:
-                case Token.LANG_SVE:
-                case Token.LANG_TGL:
-                case Token.LANG_THA:
-                case Token.LANG_TRK:
-                case Token.LANG_URD:
-                case Token.LANG_VIT:
-                case Token.LANG_VTNHUE:
-                case Token.LANG_VTNSGN:
-                case Token.LANG_CAT_ALT:
-                case Token.LANG_SPC:
-                case Token.LANG_SPL:
+                case Token.firstLanguageTkn:
+                case Token.areTkn:
+                case Token.belTkn:
+                case Token.chsTkn:
+                case Token.csyTkn:
+                case Token.danTkn:
+                case Token.deaTkn:
+                case Token.desTkn:
+                case Token.deuTkn:
+                case Token.engTkn:
+                case Token.esnTkn:
+                case Token.etiTkn:
+                case Token.fraTkn:
+                case Token.itaTkn:
+                case Token.jpnTkn:
+                case Token.lthTkn:
+                case Token.lviTkn:
+                case Token.nldTkn:
+                case Token.norTkn:
+                case Token.plkTkn:
+                case Token.ptbTkn:
+                case Token.rusTkn:
+                case Token.sveTkn:
+                case Token.thaTkn:
+                case Token.zhhTkn:
                 {
                     // modifies DECIMAL_POINT and THOUSANDS_SEP
                     if (oldFormatLang && _token == Token.textTkn)
@@ -771,13 +727,13 @@ namespace EvmeDex.Platform.Parser
                 }
             }
 
-            Component comp = ParseComponent(CompMask.RepeatableComponent);
+            Component comp = ParseComponent(CompMask.M_ALL_REPEAT_CONTEXTS);
 
             if (comp != null)
             {
                 ProcessComponentReference(comp);
 
-                if (comp.CompType == CompType.LDatabase)
+                if (comp.CompType == CompType.dataBaseType)
                 {
                     SetError(Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Resources.DATABASE_COMPONENTS);
                     return null;
@@ -838,7 +794,7 @@ namespace EvmeDex.Platform.Parser
                         // we're in an auxiliary template; check that our repeat var is the same as
                         // the one specified by the RepeatContext template prop, or that our repeat
                         // var is in the repeat chain of that repeat var
-                        Component rptContext = GetComponent(_parseItem.TemplateProperties.RepeatContext, CompMask.AnswerSupplyingComponent);
+                        Component rptContext = GetComponent(_parseItem.TemplateProperties.RepeatContext, CompMask.M_ALL_REPEAT_CONTEXTS);
 
                         if (rptContext != null && rptContext is Dialog rptContextDlg && rptContextDlg.IsRepeated)
                         {
@@ -857,7 +813,7 @@ namespace EvmeDex.Platform.Parser
                     // optional format spec follows
                     HDStringTable formatInfo = new HDStringTable();
 
-                    if (ParseFormat(Ans.ValType.Dialog, formatInfo, out _))
+                    if (ParseFormat(Ans.ValType.Repeat, formatInfo, out _))
                     {
                         #region break out the format info
 
@@ -888,7 +844,7 @@ namespace EvmeDex.Platform.Parser
                                 string sortOrder = formatInfo[i].Substring(0, 1);
                                 _invStrm.Append(sortOrder == ">" ? "A\"," : "D\",");
 
-                                ProcessComponentReference(GetComponent(f, CompMask.VarListComponent | CompMask.EmbVarOrEmbVarList));
+                                ProcessComponentReference(GetComponent(f, CompMask.M_VARIABLE_LIST | CompMask.M_ALL_VARIABLES));
                             }
                         }
 
@@ -897,7 +853,7 @@ namespace EvmeDex.Platform.Parser
 
                         if (!string.IsNullOrEmpty(filterVarName))
                         {
-                            Component filterVar = GetComponent(filterVarName, CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.InterviewVariable);
+                            Component filterVar = GetComponent(filterVarName, CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_SINGLE_SELECT_VAR);
                             ProcessComponentReference(filterVar);
 
                             if (filterVar == null)
@@ -913,7 +869,7 @@ namespace EvmeDex.Platform.Parser
                                 {
                                     SetError(Resources.DA_BAD_FILTER, GetTokenRange());
                                 }
-                                else if (filterVar.CompType == CompType.InterviewVariable && filterVar.ValType != Ans.ValType.TrueFalse)
+                                else if (filterVar.CompType == CompType.singleSelectVarType && filterVar.ValType != Ans.ValType.TrueFalse)
                                 {
                                     SetError(Resources.DA_BAD_FILTER_VAR, GetTokenRange());
                                 }
@@ -936,7 +892,7 @@ namespace EvmeDex.Platform.Parser
 
                         // In a Word table cell the position is saved and restored around the
                         // search, so the scan for END REPEAT does not move the parser.
-                        if (_formProc.InTable() && _formProc.GetClass() == FORMPROC_CLASS.WORD)
+                        if (_formProc.InTable() && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
                         {
                             ITextFormProc tfp = (ITextFormProc)_formProc;
 
@@ -1036,7 +992,7 @@ namespace EvmeDex.Platform.Parser
 
             // The name is consumed only when it resolves; otherwise the current token is left for
             // the caller.
-            if (ParseComponent(CompMask.StructuredTextVarOnly) != null)
+            if (ParseComponent(CompMask.M_TEXT_VAR) != null)
                 GetNextToken(true);
         }
 

@@ -641,17 +641,17 @@ namespace EvmeDex.Platform.Parser
 
             switch (typePunctToken)
             {
-                case Token.PT_HYPERLINK:
-                    if (_token == Token.TT_HYPER_HREF)
+                case Token.fontBeginDotCmdTkn:
+                    if (_token == Token.textTkn)
                     {
                         GetNextToken();
                     }
 
                     break;
 
-                case Token.PT_HELPTEXT:
-                case Token.PT_PLACEHOLDER:
-                    if (_token == Token.TT_HELP_TEXT)
+                case Token.fontSizeBeginDotCmdTkn:
+                case Token.webLinkBeginDotCmdTkn:
+                    if (_token == Token.textTkn)
                     {
                         GetNextToken();
                     }
@@ -664,8 +664,8 @@ namespace EvmeDex.Platform.Parser
 
                 // The list height may be a plain number or a number preceded by a plus or minus
                 // sign. A sign not followed by a number is a syntax error.
-                case Token.PT_LIST_OPEN_HEIGHT:
-                    if (_token == Token.TT_OPEN_LIST_HEIGHT || _token == Token.TT_FIXED_LIST_HEIGHT)
+                case Token.imageDotCmdTkn:
+                    if (_token == Token.integerTkn || _token == Token.decimalTkn)
                     {
                         GetNextToken();
                     }
@@ -673,7 +673,7 @@ namespace EvmeDex.Platform.Parser
                     {
                         GetNextToken();
 
-                        if (_token == Token.TT_OPEN_LIST_HEIGHT || _token == Token.TT_FIXED_LIST_HEIGHT)
+                        if (_token == Token.integerTkn || _token == Token.decimalTkn)
                         {
                             GetNextToken();
                         }
@@ -692,9 +692,7 @@ namespace EvmeDex.Platform.Parser
 
         protected override FormProcMode GetFormProcMode()
         {
-            return _baseParseItem.IsFormTemplateItem()
-                ? FormProcMode.FORM_PROCESSING_MODE
-                : FormProcMode.DOCUMENT_PROCESSING_MODE;
+            return FormProcMode.BASED_ON_TEMPLATE_INTERVIEW_TRANSLATION;
         }
 
         /// <summary>
@@ -846,12 +844,12 @@ namespace EvmeDex.Platform.Parser
 
             switch (comp.CompType)
             {
-                case CompType.Format:
+                case CompType.textFormatType:
                 case CompType.dateFormatType:
-                case CompType.NumFormat:
-                case CompType.NameFormat:
-                case CompType.AddrFormat:
-                case CompType.PhoneNumFormat:
+                case CompType.numberFormatType:
+                case CompType.trueFalseFormatType:
+                case CompType.multChoiceFormatType:
+                case CompType.groupFormatType:
                     EmitFormat((Format)comp);
                     break;
 
@@ -872,7 +870,7 @@ namespace EvmeDex.Platform.Parser
                     break;
 
                 // Record tables emit nothing of their own here.
-                case CompType.RecordTable:
+                case CompType.dataBaseType:
                     break;
 
                 default:
@@ -880,7 +878,7 @@ namespace EvmeDex.Platform.Parser
                     // that belongs to a dialog is emitted as its top parent dialog rather than on
                     // its own. When translating a part, the immediate dialog is kept instead,
                     // which then falls through to EmitVariable for the component itself.
-                    Dialog varList = comp.CompType != CompType.InterviewDialogItem ? GetVarList(comp) : null;
+                    Dialog varList = comp.CompType != CompType.staticTextType ? GetVarList(comp) : null;
                     if (varList != null)
                     {
                         // The containment is recorded as a component reference, and the dialog is
@@ -1365,7 +1363,7 @@ namespace EvmeDex.Platform.Parser
             {
                 // Only the format is specified
                 GetNextToken();
-                if (_token == Token.TT_FORMAT_NAME)
+                if (_token == Token.identTkn)
                 {
                     format[0] = GetTokenText();
                     GetNextToken();
@@ -1380,10 +1378,10 @@ namespace EvmeDex.Platform.Parser
             int index;
             bool isParam;
             int localIndex;
-            for (index = 1; index <= 2 && (_token == Token.PT_SORT_ASC || _token == Token.PT_SORT_DES); index++)
+            for (index = 1; index <= 2 && (_token == Token.ascendTkn || _token == Token.descendTkn); index++)
             {
                 // Sort ascending/descending
-                format[index] = (_token == Token.PT_SORT_ASC ? ">" : "<");
+                format[index] = (_token == Token.ascendTkn ? ">" : "<");
                 GetNextToken();
 
                 if (_token == Token.identTkn)
@@ -1452,7 +1450,7 @@ namespace EvmeDex.Platform.Parser
                             }
                         }
 
-                        if (comp.CompType == CompType.ExternalVariable && comp.ValType != ValType.TrueFalse)
+                        if (comp.CompType == CompType.singleSelectVarType && comp.ValType != ValType.TrueFalse)
                         {
                             SetError(Properties.Resources.DA_BAD_FILTER_VAR, GetTokenRange());
                             return (false);
@@ -1533,10 +1531,10 @@ namespace EvmeDex.Platform.Parser
                 case CompType.imageVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.IMAGE_TYPE); break;
                 case CompType.trueFalseVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE); break;
                 case CompType.multChoiceVarType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.MULTCHOICE_TYPE); break;
-                case CompType.ExternalVariable: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
+                case CompType.singleSelectVarType: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
                 case CompType.tableVarType: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
                 case CompType.listVarType: AddToVariableCollection(comp.Name, ValTypeToAnswerTypeID(comp.ValType)); break;
-                case CompType.InterviewDialogItem: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.NO_TYPE); break;
+                case CompType.staticTextType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.NO_TYPE); break;
                 // A dialog is recorded as a true/false answer.
                 case CompType.variableListType: AddToVariableCollection(comp.Name, IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE); break;
                 default:
@@ -1609,7 +1607,7 @@ namespace EvmeDex.Platform.Parser
             bool bSuccess = true;
             bool bCustomKeyPresent = false;
 
-            CompMask validCompTypes = CompMask._COMP_ANSWERABLE;
+            CompMask validCompTypes = CompMask.M_ALL_VARIABLES;
 
             var varListParseContext = new VariableListParseContext(_parseItem.ItemFilePath, _parseItem.ComponentContext.GetFilePath(varList), varList.Name);
             if (PushParseContext(varListParseContext))
@@ -1619,7 +1617,7 @@ namespace EvmeDex.Platform.Parser
                     varListParseContext.SetListIndex(i);
 
                     var dlgItem = varList.Items[i];
-                    Component comp = !string.IsNullOrEmpty(dlgItem.Name) ? GetComponent(dlgItem.Name, CompMask._COMP_ALLDATA) : null;
+                    Component comp = !string.IsNullOrEmpty(dlgItem.Name) ? GetComponent(dlgItem.Name, CompMask.M_ALL_COMPONENTS) : null;
                     if (comp != null && (Component.CompTypeToMask(comp.CompType) & validCompTypes) != 0)
                     {
                         string varName = GetVarFromName(varList, i, out ValType valType, out BackfillType backfillType).Trim(' ');
@@ -1635,7 +1633,7 @@ namespace EvmeDex.Platform.Parser
                             {
                                 SetError(Properties.Resources.UNDEFINED_VALUE_TYPE, NO_SCANNER_POS, comp.Name);
                             }
-                            else if (comp.CompType != CompType.compVarType && valType == ValType.Label)
+                            else if (comp.CompType != CompType.compVarType && valType == ValType.None)
                             {
                                 SetError(Properties.Resources.WRONG_VALUE_TYPE, NO_SCANNER_POS, comp.Name, Value.ValueName(valType));
                             }
@@ -1870,9 +1868,9 @@ namespace EvmeDex.Platform.Parser
                         }
                         else
                         {
-                            repeatContextComp = _baseParseItem.ComponentContext.FindComponent(szRepeatContext, CompMask._COMP_ANY);
+                            repeatContextComp = _baseParseItem.ComponentContext.FindComponent(szRepeatContext, CompMask.M_ALL_COMPONENTS);
                             ProcessComponentReference(repeatContextComp);
-                            Token expectedToken = (repeatContextComp != null) ? Token.TT_DESIGN_TIME_ERROR : Token.TT_SEMANTIC_ERR_UNDEF_COMP_NAME;
+                            Token expectedToken = (repeatContextComp != null) ? Token.varTkn : Token.unknownTkn;
                             string szError = BuildSyntaxErrorMsg(expectedToken, szRepeatContext) + GetCompExpectedText(CompMask.M_VARIABLE_LIST);
                             SetError(szError, NO_SCANNER_POS);
                         }
@@ -1886,7 +1884,7 @@ namespace EvmeDex.Platform.Parser
 
             // document title computation
             if (ContParsing() && _baseParseItem.TemplateProperties.UseDocumentTitleComputation &&
-                Util.GetFileType(_baseParseItem.TemplateContext.FilePath) != FileType.Book)
+                Util.GetFileType(_baseParseItem.TemplateContext.FilePath) != FileType.UnknownFileType)
             {
                 if (PushTemplatePropertyParseContext("(DOCUMENT_TITLE_COMPUTATION)"))
                 {
@@ -1911,9 +1909,9 @@ namespace EvmeDex.Platform.Parser
                         }
                         else
                         {
-                            comp = _baseParseItem.ComponentContext.FindComponent(documentTitleComp, CompMask._COMP_ANY);
+                            comp = _baseParseItem.ComponentContext.FindComponent(documentTitleComp, CompMask.M_ALL_COMPONENTS);
                             ProcessComponentReference(comp);
-                            Token expectedToken = (comp != null) ? Token.TT_DESIGN_TIME_ERROR : Token.TT_SEMANTIC_ERR_UNDEF_COMP_NAME;
+                            Token expectedToken = (comp != null) ? Token.varTkn : Token.unknownTkn;
                             string szError = BuildSyntaxErrorMsg(expectedToken, documentTitleComp) + GetCompExpectedText(CompMask.M_COMPUTED_VAR);
                             SetError(szError, NO_SCANNER_POS);
                         }
@@ -1926,8 +1924,8 @@ namespace EvmeDex.Platform.Parser
             }
 
             // pdf conversion condition
-            if (ContParsing() && _baseParseItem.TemplateProperties.OutputAsPDFDecision == ConvertToPDFDecision.AskDuringInterview &&
-                Util.GetFileType(_baseParseItem.TemplateContext.FilePath) == FileType.Interview && PushTemplatePropertyParseContext("(OUTPUT_AS_PDF_CONDITION)"))
+            if (ContParsing() && _baseParseItem.TemplateProperties.OutputAsPDFDecision == ConvertToPDFDecision.Condition &&
+                Util.GetFileType(_baseParseItem.TemplateContext.FilePath) == FileType.JavaScriptInterviewFile && PushTemplatePropertyParseContext("(OUTPUT_AS_PDF_CONDITION)"))
             {
                 // Perform some checks
                 string szPDFCond = _baseParseItem.TemplateProperties.OutputAsPDFCondition;
@@ -1953,9 +1951,9 @@ namespace EvmeDex.Platform.Parser
                     }
                     else
                     {
-                        pdfCondComp = _baseParseItem.ComponentContext.FindComponent(szPDFCond, CompMask._COMP_ANY);
+                        pdfCondComp = _baseParseItem.ComponentContext.FindComponent(szPDFCond, CompMask.M_ALL_COMPONENTS);
                         ProcessComponentReference(pdfCondComp);
-                        Token expectedToken = (pdfCondComp != null) ? Token.TT_DESIGN_TIME_ERROR : Token.TT_SEMANTIC_ERR_UNDEF_COMP_NAME;
+                        Token expectedToken = (pdfCondComp != null) ? Token.varTkn : Token.unknownTkn;
                         string szError = Properties.Resources.DA_COMP_PDF_CONVERSION + BuildSyntaxErrorMsg(expectedToken, szPDFCond) + GetCompExpectedText(CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR);
                         SetError(szError, NO_SCANNER_POS);
                     }
