@@ -151,17 +151,17 @@ namespace EvmeDex.Platform.Parser
                     if (fields == null)
                         fields = ImmutableList<TemplateField>.Empty;
 
-                    // DocX and HdTemplate use the graphical processor, and every other file type
+                    // Automator templates use the graphical processor, and every other file type
                     // uses the text processor.
-                    if (fileType == FileType.DocX || fileType == FileType.HdTemplate)
+                    if (fileType == FileType.AutomatorTemplate || fileType == FileType.AutomatorPdfTemplate)
                         result = formProcFactory.CreateGraphicTemplateFieldFormProc(fileType, fields);
                     else
                         result = formProcFactory.CreateTextTemplateFieldFormProc(fileType, fields);
                 }
-                else if (fileType == FileType.DocX || fileType == FileType.HdTemplate)
-                    result = formProcFactory.CreateGraphicFormProc(templateFilePath, null, session, ReadOnly);
+                else if (fileType == FileType.AutomatorTemplate || fileType == FileType.AutomatorPdfTemplate)
+                    result = formProcFactory.CreateGraphicFormProc(templateFilePath, null, session, FormProcMode.TEMPLATE_READ_ONLY);
                 else
-                    result = formProcFactory.CreateTextFormProc(templateFilePath, Normal);
+                    result = formProcFactory.CreateTextFormProc(templateFilePath, FormProcMode.TEMPLATE_READ_ONLY);
             }
             catch
             {
@@ -196,7 +196,7 @@ namespace EvmeDex.Platform.Parser
                 return Task.FromResult(templateContext);
             }
 
-            return TemplateContext.CreateTemplateContextAsync(templateFilePath, AccessMode.NoAccess, GetComponentCollectionAsync, cancellationToken);
+            return TemplateContext.CreateTemplateContextAsync(templateFilePath, AccessMode.ReadOnly, GetComponentCollectionAsync, cancellationToken);
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace EvmeDex.Platform.Parser
             var fileType = Util.GetFileType(templateFilePath);
             // Graphical templates require a session and a form processor, interview files need
             // neither, and everything else gets a text processor.
-            if (fileType == FileType.DocX || fileType == FileType.HdTemplate)
+            if (fileType == FileType.AutomatorTemplate || fileType == FileType.AutomatorPdfTemplate)
             {
                 if (session == null)
                     throw new ArgumentNullException(nameof(session), "A HotForms seesion is required to create a graphical template parse item.");
@@ -345,7 +345,7 @@ namespace EvmeDex.Platform.Parser
                 var formProc = await GetFormProcessorAsync(templateFilePath, formProcFactory, session, cancellationToken, progress).ConfigureAwait(false);
                 parseItem = new GraphicTmplParseItem(templateFilePath, templateContext, formProc, templateFilePath, session, null, 3u);
             }
-            else if (fileType == FileType.Int || fileType == FileType.JavaScriptScript)
+            else if (fileType == FileType.JavaScriptInterviewFile)
                 parseItem = new InterviewParseItem(templateFilePath, templateContext, 515u);
             else
             {

@@ -83,7 +83,7 @@ namespace EvmeDex.Platform.Parser.Fields
 		#region TryParseField
 		public bool TryParseField(string szField, string id, out Field field)
 		{
-			FormProcType nFormProcType = FormProcType.HD;
+			FormProcType nFormProcType = FormProcType.UnknownFormProc;
 
 			StringBuilder sb = new StringBuilder(
 				Util.ConvertFieldText(szField, nFormProcType));
@@ -119,9 +119,6 @@ namespace EvmeDex.Platform.Parser.Fields
 				case Token.endOfSrcTkn:
 				case Token.commentTkn:
 					return TryParseEmptyField(out field, token, fieldParserTools);
-
-				case Token.Exclamation:
-					return TryParseExclamation_HD11(out field, fieldParserTools);
 
 				case Token.ifTkn:
 					return TryParseIf_HD11(out field, fieldParserTools);
@@ -173,7 +170,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 				case Token.todayTkn:
 				case Token.counterTkn:
-				case Token.Now:
+				case Token.answerFileTkn:
 					return TryParseToken_HD11(out field, fieldParserTools, token);
 
 				case Token.setTkn:
@@ -184,15 +181,15 @@ namespace EvmeDex.Platform.Parser.Fields
 				case Token.clearTkn:
 					return TryParseInstruction_HD11(out field, fieldParserTools, token);
 
-				case Token.ParagraphNumber1:
-				case Token.ParagraphNumber2:
-				case Token.ParagraphNumber3:
-				case Token.ParagraphNumber4:
-				case Token.ParagraphNumber5:
-				case Token.ParagraphNumber6:
-				case Token.ParagraphNumber7:
-				case Token.ParagraphNumber8:
-				case Token.ParagraphNumber9:
+				case Token.paraNum1Tkn:
+				case Token.paraNum2Tkn:
+				case Token.paraNum3Tkn:
+				case Token.paraNum4Tkn:
+				case Token.paraNum5Tkn:
+				case Token.paraNum6Tkn:
+				case Token.paraNum7Tkn:
+				case Token.paraNum8Tkn:
+				case Token.paraNum9Tkn:
 					return TryParseParagraphNumber_HD11(out field, fieldParserTools, token);
 
 				case Token.periodTkn:
@@ -354,7 +351,7 @@ namespace EvmeDex.Platform.Parser.Fields
 								return TryParseSelectionVariable(out field, varLookup, ref token, fieldParserTools);
 
 							case CompType.tableVarType:
-							case CompType.Row:
+							case CompType.fixedTableType:
 								return TryParseExpression_HD11(out field, ref token, fieldParserTools);
 
 							case CompType.compVarType:
@@ -399,7 +396,7 @@ namespace EvmeDex.Platform.Parser.Fields
 					token = scanner.GetToken(true);
 					return TryParseSelectionVariable(out field, varLookup, ref token, fieldParserTools);
 				}
-				else if ((varLookup != null) && (varLookup.CompType == CompType.Row))
+				else if ((varLookup != null) && (varLookup.CompType == CompType.fixedTableType))
 				{
 					token = scanner.GetToken(true);
 					return TryParseTableVariable(out field, varLookup, ref token, fieldParserTools);
@@ -443,7 +440,7 @@ namespace EvmeDex.Platform.Parser.Fields
 
 		public bool TryParseFieldAsExpression(string szField, string id, out ExpressionField expressionField)
 		{
-			FormProcType nFormProcType = FormProcType.HD;
+			FormProcType nFormProcType = FormProcType.UnknownFormProc;
 
 			StringBuilder sb = new StringBuilder(
 				Util.ConvertFieldText(szField, nFormProcType));
@@ -733,13 +730,13 @@ namespace EvmeDex.Platform.Parser.Fields
 				// Handle special inconsistent .NET name.
 				if (tools._scanner.GetTokenText() == "ENU")
 				{
-					token = Token.LangEnUs;
+					token = Token.engTkn;
 				}
 			}
 
 			// This relies on the language tokens being declared as one contiguous range in the
 			// Token enum.
-			if (token >= Token.LangUnknown && token <= Token.LangCheckTag)
+			if (token >= Token.firstLanguageTkn && token <= Token.zhhTkn)
 			{
 				var languageCode = Lang.GetLanguage(tools._scanner.GetTokenText());
 				langField.LanguageCode = Lang.GetLangID(languageCode);
@@ -788,12 +785,12 @@ namespace EvmeDex.Platform.Parser.Fields
 			Token token = tools._scanner.GetToken(false);
 			if (token == Token.textTkn)
 			{
-				CommandSwitchParser parser = new CommandSwitchParser(CommandSwitchParserType.Assemble, tools._scanner.GetTokenText());
+				CommandSwitchParser parser = new CommandSwitchParser(CommandSwitchParserType.TemplateSwitchParser, tools._scanner.GetTokenText());
 				assembleField.FileName = parser.CommandTarget;
 				// Quiet and KeepRepeatContext come from switches inside the file name literal,
 				// which CommandSwitchParser splits off.
-				assembleField.SuppressInterview = parser.Switches.GetBooleanValue(TemplateSwitchEnum.Quiet);
-				assembleField.KeepRepeatContext = parser.Switches.GetBooleanValue(TemplateSwitchEnum.KeepRepeatContext);
+				assembleField.SuppressInterview = parser.Switches.GetBooleanValue(TemplateSwitchEnum.NoInterview);
+				assembleField.KeepRepeatContext = parser.Switches.GetBooleanValue(TemplateSwitchEnum.RepeatContext);
 			}
 			else
 			{
@@ -930,7 +927,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			field = fontSizeBeginMarkerField;
 
 			var token = tools._scanner.GetToken(true);
-			if (token == Token.plusTkn || token == Token.Dash)
+			if (token == Token.plusTkn || token == Token.minusTkn)
 			{
 				// The sign is required. The number is stored as a percent change in that
 				// direction.
@@ -1076,7 +1073,7 @@ namespace EvmeDex.Platform.Parser.Fields
 					field = insertFileImageField;
 					insertFileImageField.FileName = fileName;
 				}
-				else if (fileType == FileType.ClauseLibrary)
+				else if (fileType == FileType.LibraryFile)
 				{
 					var insertClauseLibraryField = new InsertClauseLibraryField(tools._fieldID);
 					field = insertClauseLibraryField;
