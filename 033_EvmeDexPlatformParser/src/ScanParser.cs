@@ -154,7 +154,7 @@ namespace EvmeDex.Platform.Parser
               {
                 ScanComputation(comp as ComputedVariable);
               }
-            else if (comp.CompType < CompType.CPT_FORMAT)
+            else if (comp.CompType < CompType.lastVarType)
               {
                 // Our base comp is a variable.
                 DataBase dbComp = GetDataBase(comp);
@@ -175,7 +175,7 @@ namespace EvmeDex.Platform.Parser
                     ScanVariable(comp);
                   }
               }
-            else if (comp.CompType > CompType.CPT_FORMAT && comp.CompType < CompType.CPT_VARDEF)
+            else if (comp.CompType > CompType.lastVarType && comp.CompType < CompType.lastFormatType)
               {
                 ScanFormat(comp as Format);
               }
@@ -446,7 +446,7 @@ namespace EvmeDex.Platform.Parser
                     }
                   break;
                 }
-              case Token.TOK_KEYWORD:
+              case Token.defaultTkn:
                 {
                   if (isOldLangCode)
                     {
@@ -496,7 +496,7 @@ namespace EvmeDex.Platform.Parser
                 return null;
               }
             var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-            Component comp = ScanComponentRef(compRefSite, CompMask.CMM_REPEAT_VARIABLE);
+            Component comp = ScanComponentRef(compRefSite, CompMask.M_ALL_REPEAT_CONTEXTS);
             if (comp != null)
               {
                 // Strict mode rejects database components as REPEAT subjects.
@@ -507,7 +507,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 // A dialog can only be repeated if its RepeatType is REPEAT_EACH_ANWER or
                 // REPEAT_SPACED.
-                if (UseStrictErrorChecking() && comp.CompType == CompType.variableListType && ((Dialog)comp).RepeatType != RepeatType.REPEAT_EACH_ANWER && ((Dialog)comp).RepeatType != RepeatType.REPEAT_SPACED)
+                if (UseStrictErrorChecking() && comp.CompType == CompType.variableListType && ((Dialog)comp).RepeatType != RepeatType.Series && ((Dialog)comp).RepeatType != RepeatType.Spreadsheet)
                   {
                     SetError(I18N.DA_VARLIST_NOT_REPEATED, GetTokenRange(), comp.Name);
                     return null;
@@ -629,7 +629,7 @@ namespace EvmeDex.Platform.Parser
                 return;
               }
             var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-            ScanComponentRef(compRefSite, CompMask.CMM_CONDITIONAL_COMPONENT);
+            ScanComponentRef(compRefSite, CompMask.M_ALL_VARIABLES);
             GetNextToken();
           }
         protected override void EndSpanField()
@@ -687,7 +687,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    value = ScanVariableReference(ScanVariableName(CompMask.CMM_MERGE_VARIABLE | CompMask.CMM_USER_INDEX), true);
+                    value = ScanVariableReference(ScanVariableName(CompMask.M_ALL_VARIABLES | CompMask.M_NULL_MASK), true);
                   }
                 if (value == null || !ContParsing())
                   {
@@ -696,7 +696,7 @@ namespace EvmeDex.Platform.Parser
                 // Anything other than the end of the field, a format separator or "..." means the
                 // name was only the start of a larger expression. The scan rewinds to position 0
                 // and reparses the field from the beginning, picking up LIST again.
-                if (_token != Token.semiColonTkn && _token != Token.endOfSrcTkn && _token != Token.TOK_DOTDOTDOT)
+                if (_token != Token.semiColonTkn && _token != Token.endOfSrcTkn && _token != Token.colonTkn)
                   {
                     SetScanPosition(0);
                     GetNextToken();
@@ -712,7 +712,7 @@ namespace EvmeDex.Platform.Parser
             if (value == null)
               {
                 int exprTypeStart = GetTokenStart();
-                value = Expression(ValType.TYPE_ANY_NOT_FILE);
+                value = Expression(ValType.Undefined);
                 if (value != null && value.Type() == ValType.Record)
                   {
                     if (UseStrictErrorChecking())
@@ -855,7 +855,7 @@ namespace EvmeDex.Platform.Parser
           {
             GetNextToken();
             int exprStart = GetTokenStart();
-            Value rAns = Expression(ValType.TYPE_ANY_NOT_FILE);
+            Value rAns = Expression(ValType.Undefined);
             if (rAns != null)
               {
                 if (_token != Token.toTkn)
@@ -875,7 +875,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    lAnsVarMask = CompMask.CMM_MC_AND_TABLE_VARIABLE;
+                    lAnsVarMask = CompMask.M_MULT_CHOICE_VAR;
                   }
                 GetNextToken();
 
@@ -930,7 +930,7 @@ namespace EvmeDex.Platform.Parser
                 // target is unresolved (null), so the index syntax is still consumed.
                 if (lAnsVar == null || lAnsVar.CompType == CompType.tableVarType)
                   {
-                    if (_token == Token.TOK_MANUAL_INDEX)
+                    if (_token == Token.leftSqrBrktTkn)
                       {
                         if (IsOnSameTextLine(tempTokenEnd, GetTokenStart()))
                           {
@@ -971,12 +971,12 @@ namespace EvmeDex.Platform.Parser
               }
 
             var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-            Component lAnsVar = ScanComponentRef(compRefSite, CompMask.CMM_MC_AND_TABLE_VARIABLE);
+            Component lAnsVar = ScanComponentRef(compRefSite, CompMask.M_MULT_CHOICE_VAR);
             int tempTokenEnd = GetTokenEnd();
             GetNextToken();
             if (lAnsVar == null || lAnsVar.CompType == CompType.tableVarType)
               {
-                if (_token == Token.TOK_MANUAL_INDEX)
+                if (_token == Token.leftSqrBrktTkn)
                   {
                     if (IsOnSameTextLine(tempTokenEnd, GetTokenStart()))
                       {
@@ -1012,7 +1012,7 @@ namespace EvmeDex.Platform.Parser
               }
 
             var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-            ScanComponentRef(compRefSite, CompMask.CMM_STRING_AND_NUMBER_VARIABLE);
+            ScanComponentRef(compRefSite, CompMask.M_TEXT_VAR);
             GetNextToken();
           }
 
@@ -1163,7 +1163,7 @@ namespace EvmeDex.Platform.Parser
                 GetNextToken();
                 // When '(' follows AS, the text is not a list format, so AS is left for other
                 // parsing to handle.
-                if (_token == Token.TOK_AS && _scanner.GetCurrentChar() != '(')
+                if (_token == Token.listTkn && _scanner.GetCurrentChar() != '(')
                   {
                     GetNextToken();
                     if (_token == Token.textTkn)
@@ -1178,7 +1178,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 // At most two sort keys are accepted. A third INCLUDING or GROUPING falls through
                 // to the statements below.
-                for (int sortKeyNo = 1; sortKeyNo <= 2 && (_token == Token.TOK_INCLUDING || _token == Token.TOK_GROUPING); sortKeyNo++)
+                for (int sortKeyNo = 1; sortKeyNo <= 2 && (_token == Token.ascendTkn || _token == Token.descendTkn); sortKeyNo++)
                   {
                     GetNextToken();
                     if (_token == Token.identTkn)
@@ -1197,7 +1197,7 @@ namespace EvmeDex.Platform.Parser
                             return;
                           }
                         var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-                        ScanComponentRef(compRefSite, CompMask.CMM_NON_NIL_EXPRESSION);
+                        ScanComponentRef(compRefSite, CompMask.M_ALL_VARIABLES);
                         GetNextToken();
                       }
                     else
@@ -1206,7 +1206,7 @@ namespace EvmeDex.Platform.Parser
                         return;
                       }
                   }
-                if (_token == Token.TOK_WHERE)
+                if (_token == Token.filterTkn)
                   {
                     GetNextToken();
                     if (_token == Token.identTkn)
@@ -1225,7 +1225,7 @@ namespace EvmeDex.Platform.Parser
                             return;
                           }
                         var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-                        Component filterVar = ScanComponentRef(compRefSite, CompMask.CMM_LOGICAL_OR_COMPVAR);
+                        Component filterVar = ScanComponentRef(compRefSite, CompMask.M_TRUE_FALSE_VAR);
                         if (filterVar != null)
                           {
                             if (filterVar.CompType == CompType.compVarType)
@@ -1280,7 +1280,7 @@ namespace EvmeDex.Platform.Parser
         protected override void StepStatement()
           {
             GetNextToken();
-            if (_token == Token.TOK_TO_REVERSE || _token == Token.TOK_TO_FORWARD)
+            if (_token == Token.noTkn)
               {
                 GetNextToken();
               }
@@ -1296,7 +1296,7 @@ namespace EvmeDex.Platform.Parser
         protected override void VariableModifierStatement()
           {
             GetNextToken();
-            if (_token != Token.TOK_TO_BE_FOUND)
+            if (_token != Token.allTkn)
               {
                 if (_token == Token.textTkn)
                   {
@@ -1317,7 +1317,7 @@ namespace EvmeDex.Platform.Parser
                     return;
                   }
                 var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-                ScanComponentRef(compRefSite, CompMask.CMM_ASKABLE_VARIABLE);
+                ScanComponentRef(compRefSite, CompMask.M_ALL_DLGITEMS);
               }
             GetNextToken();
           }
@@ -1377,7 +1377,7 @@ namespace EvmeDex.Platform.Parser
                     result = new TrueFalseValue();
                     resultType = ValType.TrueFalse;
                   }
-                if (expectedValType != ValType.TYPE_ANY && resultType != ValType.Unanswered && resultType != expectedValType)
+                if (expectedValType != ValType.Undefined && resultType != ValType.Unanswered && resultType != expectedValType)
                   {
                     SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(exprStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(expectedValType));
                     result = null;
@@ -1470,7 +1470,7 @@ namespace EvmeDex.Platform.Parser
             Value leftValue = TermExpression(expectedValType);
             if (leftValue != null)
               {
-                if (_token == Token.equalTkn || _token == Token.notEqualTkn || _token == Token.greaterThanTkn || _token == Token.greaterThanEquTkn || _token == Token.lessThanTkn || _token == Token.lessThanEquTkn || _token == Token.containsTkn || _token == Token.TOK_HAS_ITEM || _token == Token.TOK_DOES_NOT_HAVE_ITEM)
+                if (_token == Token.equalTkn || _token == Token.notEqualTkn || _token == Token.greaterThanTkn || _token == Token.greaterThanEquTkn || _token == Token.lessThanTkn || _token == Token.lessThanEquTkn || _token == Token.containsTkn || _token == Token.startsWithTkn || _token == Token.endsWithTkn)
                   {
                     Token operatorToken = _token;
                     ScriptRange operatorRange = GetTokenRange();
@@ -1651,8 +1651,8 @@ namespace EvmeDex.Platform.Parser
                                     }
                                   break;
                                 }
-                              case Token.TOK_HAS_ITEM:
-                              case Token.TOK_DOES_NOT_HAVE_ITEM:
+                              case Token.startsWithTkn:
+                              case Token.endsWithTkn:
                                 {
                                   switch (leftValue.Type())
                                     {
@@ -1701,7 +1701,7 @@ namespace EvmeDex.Platform.Parser
                 ScriptRange operatorRange = GetTokenRange();
                 GetNextToken();
                 // The right side of date + or - is read as a duration. Example: date + 3 DAYS.
-                rightOperand = FactorExpression(leftOperand.Type() == ValType.Date ? ValType.TYPE_DURATION : leftOperand.Type());
+                rightOperand = FactorExpression(leftOperand.Type() == ValType.Date ? ValType.DMY : leftOperand.Type());
                 if (rightOperand != null)
                   {
                     ValType resultType = ValType.Undefined;
@@ -1731,7 +1731,7 @@ namespace EvmeDex.Platform.Parser
                             }
                           case ValType.Date:
                             {
-                              if (rightOperand.Type() != ValType.TYPE_DURATION)
+                              if (rightOperand.Type() != ValType.DMY)
                                 {
                                   BinaryOpError(leftOperand.Type(), operatorToken, rightOperand.Type(), operatorRange);
                                   break;
@@ -1819,7 +1819,7 @@ namespace EvmeDex.Platform.Parser
                             }
                           case ValType.Date:
                             {
-                              if (rightOperand.Type() != ValType.TYPE_DURATION)
+                              if (rightOperand.Type() != ValType.DMY)
                                 {
                                   BinaryOpError(leftOperand.Type(), operatorToken, rightOperand.Type(), operatorRange);
                                   break;
@@ -1888,7 +1888,7 @@ namespace EvmeDex.Platform.Parser
         protected override Value UnaryExpression(ValType expectedValType)
           {
             Value result;
-            if (_token == Token.minusTkn || _token == Token.plusTkn || _token == Token.notTkn || _token == Token.TOK_SIGN)
+            if (_token == Token.minusTkn || _token == Token.plusTkn || _token == Token.notTkn || _token == Token.dollarTkn)
               {
                 result = PrefixExpression();
               }
@@ -1898,7 +1898,7 @@ namespace EvmeDex.Platform.Parser
               }
             // Unit keywords come after an operand: HOURS only checks that it follows a number and
             // leaves the value a number. DAYS, MONTHS and YEARS turn the number into a duration.
-            if (result != null && (_token == Token.TOK_HOURS || _token == Token.daysTkn || _token == Token.monthsTkn || _token == Token.yearsTkn))
+            if (result != null && (_token == Token.percentTkn || _token == Token.daysTkn || _token == Token.monthsTkn || _token == Token.yearsTkn))
               {
                 result = PostfixExpression(result);
               }
@@ -1937,7 +1937,7 @@ namespace EvmeDex.Platform.Parser
           {
             if (result.Type() != ValType.Unanswered)
               {
-                if (_token == Token.TOK_HOURS)
+                if (_token == Token.percentTkn)
                   {
                     if (result.Type() == ValType.Number)
                       {
@@ -1954,7 +1954,7 @@ namespace EvmeDex.Platform.Parser
                     if (result.Type() == ValType.Number)
                       {
                         GetNextToken();
-                        result = Value.DummyValue(ValType.TYPE_DURATION);
+                        result = Value.DummyValue(ValType.DMY);
                       }
                     else
                       {
@@ -2075,7 +2075,7 @@ namespace EvmeDex.Platform.Parser
                 GetNextToken();
                 return Value.DummyValue(GetLocalType(_optSrcComp, index));
               }
-            return ScanVariableReference(ScanVariableName(CompMask.CMM_ANY_VARIABLE_COMPONENT));
+            return ScanVariableReference(ScanVariableName(CompMask.M_ALL_VARIABLES));
           }
         protected override Value ResultOperand()
           {
@@ -2401,7 +2401,7 @@ namespace EvmeDex.Platform.Parser
 
             ScriptRange insRange = GetTokenRange();
 
-            if (_token == Token.TOK_ALLOW_NON_TPL)
+            if (_token == Token.noTkn)
               {
                 GetNextToken();
                 // A template name that contains a dot is reported as an error after this keyword.
@@ -2528,7 +2528,7 @@ namespace EvmeDex.Platform.Parser
                                 // A clause is inserted from an HTML file beside the component
                                 // file, with a /cl= switch built from the clause identifier.
                                 HDCmdLine fileName = new HDCmdLine(_parseItem.ComponentContext.GetFilePath(var));
-                                fileName.SetExtension(Util.GetFileExt(FileType.UTF8_HTML_FILE));
+                                fileName.SetExtension(Util.GetFileExt(FileType.HtmlDocument));
                                 string clInsArgs = "/cl=";
                                 clInsArgs += ((ClauseVariable)var).Identifier;
                                 fileName.SetSwitches(clInsArgs);
@@ -2582,13 +2582,13 @@ namespace EvmeDex.Platform.Parser
                             String fileExt;
                             // A component-file extension means a clause library. When GetExtension
                             // fails, fileExt is null and the comparison below is false.
-                            if (fileWithPath.GetExtension(out fileExt) && String.Equals(fileExt, Util.GetFileExt(FileType.COMPONENT_FILE), StringComparison.OrdinalIgnoreCase))
+                            if (fileWithPath.GetExtension(out fileExt) && String.Equals(fileExt, Util.GetFileExt(FileType.ComponentFile), StringComparison.OrdinalIgnoreCase))
                               {
                                 refType = TmplRefListEntry.TmplRefType.refClauseLibraryInsert;
                                 insText = fileWithPath.GetPathAndFileName();
                                 GetNextToken();
                               }
-                            else if (String.Equals(fileExt, Util.GetFileExt(FileType.UTF8_HTML_FILE), StringComparison.OrdinalIgnoreCase))
+                            else if (String.Equals(fileExt, Util.GetFileExt(FileType.HtmlDocument), StringComparison.OrdinalIgnoreCase))
                               {
                                 Util.NotImplemented();
                               }
@@ -2617,18 +2617,18 @@ namespace EvmeDex.Platform.Parser
                 // inserts that produce merge fields, and it changes a template or variable insert
                 // into the matching image kind.
                 INSERT_FILE_OPTIONS insertOptions = (INSERT_FILE_OPTIONS)0;
-                if (_token == Token.TOK_INSERT_OPTION)
+                if (_token == Token.noTkn)
                   {
                     do
                       {
                         GetNextToken();
-                        if (_token == Token.TOK_INSERT_RETURN)
+                        if (_token == Token.noTkn)
                           {
-                            insertOptions |= INSERT_FILE_OPTIONS.FILEINSERT_INLINE;
+                            insertOptions |= INSERT_FILE_OPTIONS.KEEP_NONE;
                           }
-                        else if (_token == Token.TOK_INSERT_LINE)
+                        else if (_token == Token.noTkn)
                           {
-                            insertOptions |= INSERT_FILE_OPTIONS.FILEINSERT_LINE;
+                            insertOptions |= INSERT_FILE_OPTIONS.KEEP_NONE;
                           }
                         else
                           {
@@ -2682,7 +2682,7 @@ namespace EvmeDex.Platform.Parser
           {
             ValType valType = variable.ValType;
             string itemName;
-            if (_token == Token.TOK_COLUMN)
+            if (_token == Token.periodTkn)
               {
                 GetNextToken();
                 if (_token != Token.identTkn && _token != Token.varTkn)
@@ -2770,7 +2770,7 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         private void ScanRecordField()
           {
-            if (_token == Token.TOK_COLUMN)
+            if (_token == Token.periodTkn)
               {
                 GetNextToken();
                 if (_token != Token.identTkn && _token != Token.varTkn)
@@ -2806,14 +2806,14 @@ namespace EvmeDex.Platform.Parser
                         SetError(I18N.WRONG_VALUE_TYPE, varRange, variable.Name, Value.ValueName(varValueType));
                         return null;
                       }
-                    if (_token == Token.TOK_MANUAL_INDEX)
+                    if (_token == Token.leftSqrBrktTkn)
                       {
                         if (IsOnSameTextLine(varRange.EndPos, GetTokenStart()))
                           {
                             ScanManualIndex();
                           }
                       }
-                    if (_token == Token.TOK_COLUMN || (_token >= Token.TOK_COLUMN_LOCAL && _token <= Token.TOK_COLUMN_TABLE))
+                    if (_token == Token.periodTkn || (_token >= Token.periodTkn && _token <= Token.periodTkn))
                       {
                         if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.tableVarType || variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
                           {
@@ -2885,7 +2885,7 @@ namespace EvmeDex.Platform.Parser
                   {
                     ScanParameterList();
                   }
-                else if (_token == Token.TOK_MANUAL_INDEX)
+                else if (_token == Token.leftSqrBrktTkn)
                   {
                     if (IsOnSameTextLine(varRange.EndPos, GetTokenStart()))
                       {
@@ -2894,7 +2894,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 // Handling for users typing colons in the middle of a dialog ref without
                 // specifying the component name so the editor can give intellisense to the users.
-                if (_token == Token.TOK_COLUMN || (_token >= Token.TOK_COLUMN_LOCAL && _token <= Token.TOK_COLUMN_TABLE))
+                if (_token == Token.periodTkn || (_token >= Token.periodTkn && _token <= Token.periodTkn))
                   {
                     ScanRecordField();
                   }
@@ -2918,7 +2918,7 @@ namespace EvmeDex.Platform.Parser
               {
                 ParseTitleText(var, text);
               }
-            if (var.CompType == CompType.CPT_SCRIPTLINK && ((IDialogItem)var).Type == DialogItemType.ScriptLinkDialogElement)
+            if (var.CompType == CompType.staticTextType && ((IDialogItem)var).Type == DialogItemType.ScriptLinkDialogElement)
               {
                 ScanComponentRef(new AtComputeCompRefSite((ScriptLinkDialogElement)var, ((ScriptLinkDialogElement)var).ComputedVariableName), CompMask.M_COMPUTED_VAR);
               }
@@ -3130,7 +3130,7 @@ namespace EvmeDex.Platform.Parser
                         if (database.Filters[index].CondType == CondType.VARIABLE_COND)
                           {
                             DataBaseFilter filter = database.Filters[index];
-                            ScanComponentRef(new DBColCondCompRefSite(database, filter), CompMask.CMM_DB_CONDITION_VARIABLE);
+                            ScanComponentRef(new DBColCondCompRefSite(database, filter), CompMask.M_ALL_VARIABLES);
                           }
                         index++;
                       }
@@ -3144,7 +3144,7 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         private void ScanVarDefFormat(Variable variable)
           {
-            if ((Component.CompTypeToMask(variable.CompType) & CompMask.CMM_FORMATTABLE_VARIABLE) != CompMask.M_NULL_MASK)
+            if ((Component.CompTypeToMask(variable.CompType) & CompMask.M_ALL_VARIABLES) != CompMask.M_NULL_MASK)
               {
                 if (!string.IsNullOrEmpty(variable.DefFormat) && UseFormatComponents())
                   {
@@ -3173,14 +3173,14 @@ namespace EvmeDex.Platform.Parser
                         }
                       case ValType.MultipleChoice:
                         {
-                          None = ((MultipleChoiceVariable)variable).MultipleSelect ? CompMask.CMM_FORMAT_LIST : CompMask.M_TEXT_FORMAT;
+                          None = ((MultipleChoiceVariable)variable).MultipleSelect ? CompMask.M_MULT_CHOICE_FORMAT : CompMask.M_TEXT_FORMAT;
                           break;
                         }
                       case ValType.NumberList:
                       case ValType.DateList:
                       case ValType.TextList:
                         {
-                          None = CompMask.CMM_FORMAT_LIST;
+                          None = CompMask.M_MULT_CHOICE_FORMAT;
                           break;
                         }
                       }
@@ -3388,7 +3388,7 @@ namespace EvmeDex.Platform.Parser
                 ScriptRange valRange = GetTokenRange();
                 Expression(fieldDef.Type);
 
-                while (ContParsing() && _token == Token.TOK_DOTDOTDOT)
+                while (ContParsing() && _token == Token.commaTkn)
                   {
                     GetNextToken();
                   }
@@ -3603,7 +3603,7 @@ namespace EvmeDex.Platform.Parser
             GetNextToken();
             int exprStartPos = GetTokenStart();
             ScriptRange valRange = GetTokenRange();
-            retVal = Expression(ValType.TYPE_ANY_NOT_FILE);
+            retVal = Expression(ValType.Undefined);
             if (UseStrictErrorChecking() && ContParsing() && retVal != null)
               {
                 if (!Value.IsValidColumnType(retVal.Type()))
@@ -3618,7 +3618,7 @@ namespace EvmeDex.Platform.Parser
                   }
               }
 
-            while (ContParsing() && _token == Token.TOK_DOTDOTDOT)
+            while (ContParsing() && _token == Token.commaTkn)
               {
                 GetNextToken();
               }
@@ -3659,7 +3659,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    optSrcLocation = Component.CombineLocation(selVar, null, optSrc);
+                    optSrcLocation = Component.CombineLocation(selVar, null, (Component)optSrc);
                   }
                 if (optSrc != null && !string.IsNullOrWhiteSpace(selVar.DisplayColumn))
                   {
@@ -3693,11 +3693,11 @@ namespace EvmeDex.Platform.Parser
                 Option option = mcVarComp.Options[index];
                 resource = option.HasResource() ? option.Resource : null;
               }
-            else if (comp.CompType == CompType.CPT_SCRIPTLINK)
+            else if (comp.CompType == CompType.staticTextType)
               {
                 resource = null;
               }
-            else if (comp.CompType < CompType.CPT_FORMAT || comp.CompType == CompType.variableListType)
+            else if (comp.CompType < CompType.lastVarType || comp.CompType == CompType.variableListType)
               {
                 resource = ((Variable)comp).HasResource() ? ((Variable)comp).Resource : null;
               }
@@ -3721,7 +3721,7 @@ namespace EvmeDex.Platform.Parser
         private void ScanAsk()
           {
             GetNextToken();
-            if (_token == Token.setTkn || _token == Token.textTkn || _token == Token.askTkn || _token == Token.TOK_KEYWORD)
+            if (_token == Token.setTkn || _token == Token.textTkn || _token == Token.askTkn || _token == Token.defaultTkn)
               {
                 SetError(I18N.DA_EXPECT_VAR_OR_DIALOG, GetTokenRange(), GetTokenText());
                 GetNextToken();
@@ -3747,10 +3747,10 @@ namespace EvmeDex.Platform.Parser
             else
               {
                 var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-                ScanComponentRef(compRefSite, CompMask.CMM_ASKABLE_DIALOG | CompMask.CMM_ASKABLE_VARIABLE);
+                ScanComponentRef(compRefSite, CompMask.M_VARIABLE_LIST | CompMask.M_ALL_DLGITEMS);
               }
             GetNextToken();
-            if (_token == Token.TOK_EXTENDED_ASK)
+            if (_token == Token.noTkn)
               {
                 GetNextToken();
               }
@@ -3782,11 +3782,11 @@ namespace EvmeDex.Platform.Parser
                     GetNextFormatToken();
                     if (_token == Token.identTkn)
                       {
-                        CompMask compMask = (valType == ValType.MultipleChoice) ? CompMask.M_MULT_CHOICE_FORMAT : CompMask.CMM_DATA_SOURCE_FORMAT;
+                        CompMask compMask = (valType == ValType.MultipleChoice) ? CompMask.M_MULT_CHOICE_FORMAT : CompMask.M_TEXT_FORMAT;
                         string compName = GetFormatTokenText();
                         if (GetComponent(compName, compMask) != null)
                           {
-                            ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compName, null, null, isDependentFormat), compMask, false, CompType.CPT_VARDEF);
+                            ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compName, null, null, isDependentFormat), compMask, false, CompType.lastFormatType);
                           }
                         GetNextToken();
                       }
@@ -3838,24 +3838,24 @@ namespace EvmeDex.Platform.Parser
                           case ValType.MultipleChoice:
                             if (scanFormatComponents)
                               {
-                                compMask = CompMask.M_TEXT_FORMAT | CompMask.CMM_FORMAT_LIST;
+                                compMask = CompMask.M_TEXT_FORMAT | CompMask.M_MULT_CHOICE_FORMAT;
                               }
                             break;
-                          case ValType.MultipleChoice:
+                          case ValType.TrueFalseList:
                           case ValType.Repeat:
                           case ValType.TextList:
                           case ValType.NumberList:
                           case ValType.DateList:
                             if (scanFormatComponents)
                               {
-                                compMask = CompMask.CMM_FORMAT_LIST;
+                                compMask = CompMask.M_MULT_CHOICE_FORMAT;
                               }
                             break;
                           }
                         string compName = GetFormatTokenText();
                         if (compMask != CompMask.M_NULL_MASK && GetComponent(compName, compMask) != null)
                           {
-                            ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compName, null, null, isDependentFormat), compMask, false, CompType.CPT_VARDEF);
+                            ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compName, null, null, isDependentFormat), compMask, false, CompType.lastFormatType);
                           }
                         GetNextToken();
                       }
@@ -3909,7 +3909,7 @@ namespace EvmeDex.Platform.Parser
                                 return;
                               }
                             var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compStr, delimiterStr, null, isDependentFormat);
-                            ScanComponentRef(compRefSite, CompMask.CMM_NON_NIL_EXPRESSION);
+                            ScanComponentRef(compRefSite, CompMask.M_ALL_VARIABLES);
                             GetNextFormatToken();
                           }
                         else if (_token != Token.semiColonTkn)
@@ -3939,7 +3939,7 @@ namespace EvmeDex.Platform.Parser
                                 return;
                               }
 
-                            Component tempComp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compStr, null, null, isDependentFormat), CompMask.CMM_LOGICAL_OR_COMPVAR);
+                            Component tempComp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compStr, null, null, isDependentFormat), CompMask.M_TRUE_FALSE_VAR);
 
                             if (tempComp != null)
                               {
@@ -4022,7 +4022,7 @@ namespace EvmeDex.Platform.Parser
                 if (funcDef.GetParamDef(i).GetPassType() == ParameterDef.PassType.passByReference)
                   {
                     ReferenceParamDef paramDef = (ReferenceParamDef)funcDef.GetParamDef(i);
-                    if (_token == Token.TOK_COMPONENT)
+                    if (_token == Token.varTkn)
                       {
                         if (!ParsingCompVarScript())
                           {
@@ -4156,14 +4156,14 @@ namespace EvmeDex.Platform.Parser
                               }
                             int manIdxEndPos = GetTokenEnd();
                             GetNextToken();
-                            if (_token == Token.TOK_MANUAL_INDEX)
+                            if (_token == Token.leftSqrBrktTkn)
                               {
                                 if (IsOnSameTextLine(manIdxEndPos, GetTokenStart()))
                                   {
                                     ScanManualIndex();
                                   }
                               }
-                            if (refComp != null && (_token == Token.TOK_COLUMN || (_token >= Token.TOK_COLUMN_LOCAL && _token <= Token.TOK_COLUMN_TABLE)))
+                            if (refComp != null && (_token == Token.periodTkn || (_token >= Token.periodTkn && _token <= Token.periodTkn)))
                               {
                                 if (paramDef.AllowRecordFields() && (refComp.CompType == CompType.recordVarType || refComp.CompType == CompType.tableVarType || refComp.CompType == CompType.singleSelectVarType || refComp.CompType == CompType.multiSelectVarType))
                                   {
@@ -4200,26 +4200,26 @@ namespace EvmeDex.Platform.Parser
                       {
                         int pxStart = GetTokenStart();
                         ValType pt = paramTypes[i];
-                        Value result = Expression(((pt == ValType.TYPE_FILE || pt == ValType.TYPE_SCRIPTLINK) ? ValType.TYPE_ANY : pt));
+                        Value result = Expression(((pt == ValType.FileHeader || pt == ValType.ClauseLibrary) ? ValType.Undefined : pt));
                         if (result != null)
                           {
-                            if (pt == ValType.TYPE_FILE)
+                            if (pt == ValType.FileHeader)
                               {
                                 if (result.Type() != ValType.Unanswered && result.Type() != ValType.MultipleChoice && !Value.IsListType(result.Type()))
                                   {
-                                    SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.TYPE_FILE));
+                                    SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.FileHeader));
                                   }
                                 else if (result.Type() != ValType.Unanswered && i == 1 && paramTypes[0] != ValType.Unanswered && !CParser.ListTypesMatch(result.Type(), paramTypes[0]))
                                   {
-                                    SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(paramTypes[0] == ValType.List ? ValType.TYPE_FILE : paramTypes[0]));
+                                    SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(paramTypes[0] == ValType.List ? ValType.FileHeader : paramTypes[0]));
                                   }
                                 paramTypes[i] = result.Type();
                               }
-                            else if (pt == ValType.TYPE_SCRIPTLINK)
+                            else if (pt == ValType.ClauseLibrary)
                               {
                                 if (!Value.IsFormattableType(result.Type()))
                                   {
-                                    SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.TYPE_SCRIPTLINK));
+                                    SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(pxStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(ValType.ClauseLibrary));
                                   }
                               }
                           }
@@ -4266,7 +4266,7 @@ namespace EvmeDex.Platform.Parser
                         result2 = Value.DummyValue(resType);
                       }
                   }
-                else if (funcDef.GetResType() == ValType.TYPE_FILE)
+                else if (funcDef.GetResType() == ValType.FileHeader)
                   {
                     result2 = Value.DummyValue(funcDef.GetResTypeBasedOnValParamTypes(paramTypes));
                   }
@@ -4296,7 +4296,7 @@ namespace EvmeDex.Platform.Parser
               }
             while (ContParsing() && _token == Token.commaTkn);
 
-            if (_token != Token.TOK_MANUAL_INDEX_END)
+            if (_token != Token.rightSqrBrktTkn)
               {
                 SetSyntaxError(I18N.EXPECTING_RIGHT_BRACKET);
               }
@@ -4310,7 +4310,7 @@ namespace EvmeDex.Platform.Parser
             do
               {
                 GetNextToken();
-                Expression(ValType.TYPE_ANY);
+                Expression(ValType.Undefined);
               }
             while (ContParsing() && _token == Token.commaTkn);
             if (_token != Token.rightParenTkn)
@@ -4334,7 +4334,7 @@ namespace EvmeDex.Platform.Parser
             GetNextToken();
             Token destToken = _token;
             // The value type of the LValue, used to determine the legality of the RValue.
-            ValType rValType = ValType.TYPE_ANY;
+            ValType rValType = ValType.Undefined;
             RecordVariable tempRecord = null;
             TableVariable tempTable = null;
             SingleSelectVariable tempSingleSelect = null;
@@ -4342,12 +4342,12 @@ namespace EvmeDex.Platform.Parser
 
             // Relies on the language tokens forming one range from TOK_LANGUAGE_ALB to
             // TOK_LANGUAGE_ENU.
-            if (destToken >= Token.TOK_LANGUAGE_ALB && destToken <= Token.TOK_LANGUAGE_ENU)
+            if (destToken >= Token.firstLanguageTkn && destToken <= Token.zhhTkn)
               {
                 rValType = ValType.Number;
                 GetNextToken();
               }
-            else if (destToken == Token.TOK_COMPONENT)
+            else if (destToken == Token.varTkn)
               {
                 if (!ParsingCompVarScript())
                   {
@@ -4404,7 +4404,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    Component comp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.CMM_MC_OR_TABLE_VARIABLE | CompMask.M_VARIABLE_LIST);
+                    Component comp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.M_MULT_CHOICE_VAR | CompMask.M_VARIABLE_LIST);
                     if (comp != null)
                       {
                         rValType = comp.ValType;
@@ -4437,7 +4437,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     int desTokenEndPos = GetTokenEnd();
                     GetNextToken();
-                    if (_token == Token.TOK_MANUAL_INDEX)
+                    if (_token == Token.leftSqrBrktTkn)
                       {
                         if (IsOnSameTextLine(desTokenEndPos, GetTokenStart()))
                           {
@@ -4446,7 +4446,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     // SET cannot assign to a record field or table column. Only whole-variable
                     // targets are allowed.
-                    if (_token == Token.TOK_COLUMN || (_token >= Token.TOK_COLUMN_LOCAL && _token <= Token.TOK_COLUMN_TABLE))
+                    if (_token == Token.periodTkn || (_token >= Token.periodTkn && _token <= Token.periodTkn))
                       {
                         if (comp != null && (comp.CompType == CompType.recordVarType || comp.CompType == CompType.tableVarType || comp.CompType == CompType.singleSelectVarType || comp.CompType == CompType.multiSelectVarType))
                           {
@@ -4477,11 +4477,11 @@ namespace EvmeDex.Platform.Parser
                       {
                         // OK
                       }
-                    else if (rValType != ValType.TYPE_ANY && result.Type() != ValType.Unanswered && result.Type() != rValType && (!Value.IsListType(rValType) || result.Type() != ValType.List))
+                    else if (rValType != ValType.Undefined && result.Type() != ValType.Unanswered && result.Type() != rValType && (!Value.IsListType(rValType) || result.Type() != ValType.List))
                       {
                         SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(exprStartPos, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(rValType));
                       }
-                    else if (destToken == Token.TOK_COMPONENT && rValType == ValType.TYPE_ANY)
+                    else if (destToken == Token.varTkn && rValType == ValType.Undefined)
                       {
                         _compVarResult = result;
                         _compVarType = result.Type();
@@ -4506,7 +4506,7 @@ namespace EvmeDex.Platform.Parser
                             SetError(msg, new ScriptRange(exprStartPos, GetPrevTokenEnd()));
                           }
                       }
-                    if (destToken == Token.TOK_COMPONENT)
+                    if (destToken == Token.varTkn)
                       {
                         ValType resultType = rValType;
                         ValType fromTypeValType = result.Type();
@@ -4578,7 +4578,7 @@ namespace EvmeDex.Platform.Parser
             ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.M_NUMBER_VAR);
             int incDecTokenEndPos = GetTokenEnd();
             GetNextToken();
-            if (_token == Token.TOK_MANUAL_INDEX)
+            if (_token == Token.leftSqrBrktTkn)
               {
                 if (IsOnSameTextLine(incDecTokenEndPos, GetTokenStart()))
                   {
