@@ -134,10 +134,10 @@ namespace ConfigureUpload
                         siteKey.SetValue("SiteName", siteName, RegistryValueKind.String);
                         siteKey.SetValue("RedirectUrl", redirectUrl, RegistryValueKind.String);
 
-                        // SetValue converts the bool to text, so the value is stored as "True" or
-                        // "False"; EnableSecurity is always written, while UserServiceUrl and
-                        // ClientId are written only when security is on.
-                        siteKey.SetValue("EnableSecurity", securityEnabled, RegistryValueKind.String);
+                        // The bool is stored as text, "True" or "False" (Mono's registry refuses a
+                        // bool for a String value); EnableSecurity is always written, while
+                        // UserServiceUrl and ClientId are written only when security is on.
+                        siteKey.SetValue("EnableSecurity", securityEnabled.ToString(), RegistryValueKind.String);
                         if (securityEnabled)
                         {
                             siteKey.SetValue("UserServiceUrl", userServiceUrl, RegistryValueKind.String);
