@@ -14,12 +14,12 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		public static readonly DependencyProperty SelectionCommandProperty =
 			DependencyProperty.RegisterAttached("SelectionCommand", typeof(ICommand), typeof(AddFieldShortcutListView));
 
-		public static void SetSelectionCommandProperty(Views.Common.ComponentSaveNotify element, ICommand value)
+		public static void SetSelectionCommandProperty(DependencyObject element, ICommand value)
 		{
 			element.SetValue(SelectionCommandProperty, value);
 		}
 
-		public static ICommand GetSelectionCommandProperty(Views.Common.ComponentSaveNotify element)
+		public static ICommand GetSelectionCommandProperty(DependencyObject element)
 		{
 			return (ICommand)element.GetValue(SelectionCommandProperty);
 		}

@@ -8,11 +8,11 @@ namespace EvmeDex.Platform.Views.Developer.Common
 	{
 		/// <summary>
 		/// With no column given, uses the first key column of the option source; a missing variable
-		/// or source gives UNKNOWN.
+		/// or source gives Undefined.
 		/// </summary>
 		public static ValType GetEffectiveSingleSelectValueType(Func<string, CompMask, Component> findComponent, string variableName, string selVarColumn)
 		{
-			var svComponent = findComponent(variableName, CompMask.cmpSVar) as SingleSelectVariable;
+			var svComponent = findComponent(variableName, CompMask.M_SINGLE_SELECT_VAR) as SingleSelectVariable;
 
 			var os = GetSelectionVariableOptionSource(findComponent, svComponent);
 
@@ -31,11 +31,11 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
 		/// <summary>
 		/// Maps the element type to its set type; more than one key column always gives
-		/// SET_COMPOSITE.
+		/// RecordList.
 		/// </summary>
 		public static ValType GetEffectiveMultiSelectValueType(Func<string, CompMask, Component> findComponent, string variableName)
 		{
-			var msComponent = findComponent(variableName, CompMask.cmpMSVar) as MultiSelectVariable;
+			var msComponent = findComponent(variableName, CompMask.M_MULTI_SELECT_VAR) as MultiSelectVariable;
 
 			var os = GetSelectionVariableOptionSource(findComponent, msComponent);
 
@@ -43,17 +43,17 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
 			if (os != null && os.KeyCount > 1)
 			{
-				return ValType.SET_COMPOSITE;
+				return ValType.RecordList;
 			}
 
 			// A column type not listed here throws rather than guessing a set type.
 			switch (GetLocalType(findComponent, os, GetLocalIndex(os, defaultColumn)))
 			{
-				case ValType.TrueFalse: return ValType.SET_BOOLEAN;
-				case ValType.Text: return ValType.SET_TEXT;
-				case ValType.Number: return ValType.SET_NUMBER;
-				case ValType.DATETIME: return ValType.SET_DATE;
-				case ValType.COMPOSITE: return ValType.SET_COMPOSITE;
+				case ValType.TrueFalse: return ValType.TrueFalseList;
+				case ValType.Text: return ValType.TextList;
+				case ValType.Number: return ValType.NumberList;
+				case ValType.Date: return ValType.DateList;
+				case ValType.Record: return ValType.RecordList;
 				case ValType.Undefined: return ValType.Undefined;
 				default: throw new Exception("Unsupported column type.");
 			}
@@ -73,7 +73,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
 		/// <summary>
 		/// Returns an empty string when there is no source or key, which later resolves to index -1
-		/// and UNKNOWN.
+		/// and Undefined.
 		/// </summary>
 		private static string CalcDefaultColumn(IOptionSourceComponent optionSource)
 		{
@@ -96,7 +96,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
 		/// <summary>
 		/// Only record components and dialogs can report column types; any other source gives
-		/// UNKNOWN.
+		/// Undefined.
 		/// </summary>
 		private static ValType GetLocalType(Func<string, CompMask, Component> findComponent, IOptionSourceComponent optSrcComp, int index)
 		{

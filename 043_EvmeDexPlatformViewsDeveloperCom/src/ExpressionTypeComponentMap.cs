@@ -28,14 +28,14 @@ namespace EvmeDex.Platform.Views.Developer.Common
                 case ExpressionValueFieldType.multChoiceVarType:
                     return CompType.multChoiceVarType;
                 case ExpressionValueFieldType.compVarType:
-                    return CompType.COMPOUND;
+                    return CompType.compVarType;
                 case ExpressionValueFieldType.singleSelectVarType:
                     return CompType.singleSelectVarType;
                 case ExpressionValueFieldType.multiSelectVarType:
                     return CompType.multiSelectVarType;
                 // A field with no type becomes boilerplate rather than a variable.
                 case ExpressionValueFieldType.none:
-                    return CompType.BOILERPLATE;
+                    return CompType.staticTextType;
                 default:
                     // Any value added to the enum but not listed here fails at this point.
                     throw new ArgumentException(string.Format("The field type {0} does not map to a component type.", fieldType), nameof(fieldType));

@@ -47,11 +47,11 @@ namespace EvmeDex.Platform.Views.Developer.Common
                 // invokes them directly.
                 if (_synchronizationContext != null && _synchronizationContext != SynchronizationContext.Current)
                 {
-                    _synchronizationContext.Post((o) => handler.Invoke(this, EventArgs.Empty), null);
+                    _synchronizationContext.Post((o) => handler.Invoke(this, System.EventArgs.Empty), null);
                 }
                 else
                 {
-                    handler.Invoke(this, EventArgs.Empty);
+                    handler.Invoke(this, System.EventArgs.Empty);
                 }
 
             }
@@ -76,13 +76,13 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
             // While this is set, ICommand.CanExecute reports false, which blocks re-entry.
             _isExecuting = true;
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            CanExecuteChanged?.Invoke(this, System.EventArgs.Empty);
 
             // The flag and the cursor are reset only after the task completes.
             await Execute();
 
             _isExecuting = false;
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            CanExecuteChanged?.Invoke(this, System.EventArgs.Empty);
 
             Mouse.OverrideCursor = null;
         }

@@ -10,6 +10,6 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		/// is allowed only as a result type.
 		/// </summary>
 		public static List<ValType> Values { get; } = new List<ValType> { ValType.Text, ValType.Number, ValType.Date, ValType.TrueFalse };
-		public static List<ValType> ResultValues { get; } = new List<ValType> { ValType.Text, ValType.Number, ValType.Date, ValType.TrueFalse, ValType.Un };
+		public static List<ValType> ResultValues { get; } = new List<ValType> { ValType.Text, ValType.Number, ValType.Date, ValType.TrueFalse, ValType.Undefined };
 	}
 }

@@ -32,10 +32,10 @@ namespace EvmeDex.Platform.Views.Developer.Common.Converters
                     Tuple.Create(ExpressionValueFieldType.singleSelectVarType, CompType.singleSelectVarType),
                     Tuple.Create(ExpressionValueFieldType.multiSelectVarType, CompType.multiSelectVarType),
                     Tuple.Create(ExpressionValueFieldType.multChoiceVarType, CompType.multChoiceVarType),
-                    Tuple.Create(ExpressionValueFieldType.compVarType, CompType.Component),
+                    Tuple.Create(ExpressionValueFieldType.compVarType, CompType.compVarType),
                     Tuple.Create(ExpressionValueFieldType.expressionType, CompType.expressionType)
                 },
                 ExpressionValueFieldType.none,
-                CompType.None);
+                CompType.lastType);
     }
 }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Views.Common;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.Common.Interfaces
 {
