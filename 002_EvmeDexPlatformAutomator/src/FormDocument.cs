@@ -129,7 +129,7 @@ namespace EvmeDex.Platform.Automator
 
             try
             {
-                _model = new FormTemplateModel(Document, TemplateContext, TemplateTranslationService, new Common.SchedulerProvider()) { };
+                _model = new FormTemplateModel(Document, TemplateContext, TemplateTranslationService, new Views.Developer.Common.SchedulerProvider()) { };
                 _model.DoInitialInterviewUpdate();
             }
             catch (Exception ex)
