@@ -126,26 +126,26 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // The list is rebuilt only when the personal list actually changed. The rebuild picks
             // up the stored user formats in their new order.
-            if (FormatInfo.AddToMyFormats(ListFormats, ListFormat.ResolvedChoice, FormatKind.ListFormat))
+            if (FormatInfo.AddToMyFormats(ListFormats, ListFormat.ResolvedChoice, FormatKind.List))
                 ListFormats = GetListFormats();
         }
 
         private bool CanAddToMyListFormats()
         {
-            return FormatInfo.CanAddToMyFormats(ListFormats, ListFormat.ResolvedChoice, FormatKind.ListFormat);
+            return FormatInfo.CanAddToMyFormats(ListFormats, ListFormat.ResolvedChoice, FormatKind.List);
         }
                     
         public DelegateCommand RemoveFromMyListFormatsCommand { get; private set; }
 
         private void RemoveFromMyListFormats()
         {
-            if (FormatInfo.RemoveFromMyFormats(ListFormats, ListFormat.ResolvedChoice, FormatKind.ListFormat))
+            if (FormatInfo.RemoveFromMyFormats(ListFormats, ListFormat.ResolvedChoice, FormatKind.List))
                 ListFormats = GetListFormats();
         }
 
         private bool CanRemoveFromMyListFormats()
         {
-            return FormatInfo.CanRemoveFromMyFormats(ListFormats, ListFormat.ResolvedChoice, FormatKind.ListFormat);
+            return FormatInfo.CanRemoveFromMyFormats(ListFormats, ListFormat.ResolvedChoice, FormatKind.List);
         }
 
         /// <summary>
@@ -202,17 +202,17 @@ namespace EvmeDex.Platform.Views.Developer
         {
             var specialFormats = new List<string>();
             specialFormats.Add(string.Empty); // Default format
-            specialFormats.AddRange(FormatInfo.GetUserFormats(FormatKind.ListFormat));
+            specialFormats.AddRange(FormatInfo.GetUserFormats(FormatKind.List));
 
             // Entries are always built with en_US language info, whatever the document's language.
             var info = Lang.GetLangInfo(LanguageCode.enu);
-            return specialFormats.Select(fmt => new FormatInfo(fmt, FormatKind.ListFormat, info)).ToList();
+            return specialFormats.Select(fmt => new FormatInfo(fmt, FormatKind.List, info)).ToList();
         }
 
         private FormatKind GetMergeColumnFormatKind()
         {
-            // Column types not listed below fall back to FormatKind.Other.
-            var formatKind = FormatKind.Other;
+            // Column types not listed below fall back to FormatKind.None.
+            var formatKind = FormatKind.None;
             switch (GetMergeColumnType())
             {
                 case ValType.Date:
@@ -225,7 +225,7 @@ namespace EvmeDex.Platform.Views.Developer
                     formatKind = FormatKind.Text;
                     break;
                 case ValType.TrueFalse:
-                    formatKind = FormatKind.Boolean;
+                    formatKind = FormatKind.TrueFalse;
                     break;
             }
             return formatKind;
