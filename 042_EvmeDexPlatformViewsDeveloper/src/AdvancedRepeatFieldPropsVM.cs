@@ -1,7 +1,6 @@
 using System;
 
 using EvmeDex.Platform.Components;
-using EvmeDex.Platform.Components.Ast;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Views.Common;

@@ -5,15 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using EvmeDex.Platform.AssemblyMatch;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Translation;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer.Common;
-using EvmeDex.Platform.Views.References;
 
 namespace EvmeDex.Platform.Views.Developer
 {

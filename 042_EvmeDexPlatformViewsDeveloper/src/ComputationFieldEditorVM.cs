@@ -1,6 +1,5 @@
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
-using EvmeDex.Platform.Components.Variables;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;

@@ -3,7 +3,7 @@ namespace EvmeDex.Platform.Views.Developer
     using Prism.Events;
     using EvmeDex.Platform.Components;
     using EvmeDex.Platform.Views.Developer.Common.Interfaces;
-    using EvmeDex.Platform.Views.Developer.DataBinding;
+    using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
     using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
     using System;
 

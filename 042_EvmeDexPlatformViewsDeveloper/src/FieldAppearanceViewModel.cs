@@ -4,7 +4,6 @@ using Prism.Mvvm;
 using System.ComponentModel;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
-using EvmeDex.Platform.Views.Developer.FieldAppearance;
 
 namespace EvmeDex.Platform.Views.Developer
 {

@@ -1,8 +1,7 @@
 using ActiproSoftware.Windows.Controls.SyntaxEditor;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation;
-using EvmeDex.Platform.Scripting;
-using EvmeDex.Platform.Views.Developer.FieldEditor.ViewModels;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using System.Windows.Controls;
 
 namespace EvmeDex.Platform.Views.Developer

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
-using EvmeDex.Platform.Views.Developer.FieldEditor.Events;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Views.Developer.FieldEditor.LocalResources;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Triggers;

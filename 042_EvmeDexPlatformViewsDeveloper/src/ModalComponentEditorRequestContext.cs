@@ -9,6 +9,7 @@ using Prism.Events;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Views.Common;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer
 {

@@ -9,7 +9,6 @@ using Prism.Services.Dialogs;
 
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
-using EvmeDex.Platform.ExceptionServices;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;

@@ -16,7 +16,6 @@ using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.FieldEditor.LocalResources;
 using EvmeDex.Platform.Views.Developer.Services;
-using EvmeDex.Platform.Views.Developer.WpfCommanding;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;

@@ -1,6 +1,5 @@
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
-using EvmeDex.Platform.Components.Dialogs;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Fields;

@@ -1,5 +1,4 @@
 using EvmeDex.Platform.Components;
-using EvmeDex.Platform.Components.Variables;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Fields;

@@ -11,6 +11,7 @@ using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
 using EvmeDex.Platform.Views.Developer.FieldEditor.LocalResources;
 using Prism.Mvvm;
 using System.Text.RegularExpressions;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer
 {

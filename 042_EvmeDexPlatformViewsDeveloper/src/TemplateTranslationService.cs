@@ -1,6 +1,5 @@
 #nullable enable
 using EvmeDex.Platform.Components;
-using EvmeDex.Platform.Components.Reflection;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Parser;

@@ -24,7 +24,6 @@ using EvmeDex.Platform.Views.Developer.Common.ViewModels.Fields;
 using EvmeDex.Platform.Views.Developer.ComponentStudio;
 using EvmeDex.Platform.Views.Developer.LocalResources;
 using EvmeDex.Platform.Views.Developer.Services;
-using EvmeDex.Platform.Views.Developer.TemplateStudio;
 using EvmeDex.Platform.Views.Triggers;
 
 using Prism.Services.Dialogs;

@@ -9,7 +9,6 @@ using System.Text;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Ipc;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.ViewModels;
 using EvmeDex.Platform.WorkspaceServices.Client.Proxies;
 using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
 using Prism.Ioc;

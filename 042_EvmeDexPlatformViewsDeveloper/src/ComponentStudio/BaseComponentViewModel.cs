@@ -30,6 +30,7 @@ using EvmeDex.Platform.Views.Developer.Services;
 using EvmeDex.Platform.Views.Developer.Triggers;
 using EvmeDex.Platform.Views.Triggers;
 using MvvmValidation;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

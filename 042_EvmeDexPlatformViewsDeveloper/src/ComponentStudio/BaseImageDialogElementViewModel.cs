@@ -16,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

@@ -30,7 +30,6 @@ using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.LocalResources;
 using EvmeDex.Platform.Views.Developer.Services;
-using EvmeDex.Platform.Views.Developer.ViewModels;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;

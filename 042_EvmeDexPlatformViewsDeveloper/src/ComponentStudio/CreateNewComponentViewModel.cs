@@ -1,6 +1,5 @@
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common.Behaviors;
-using EvmeDex.Platform.Views.Developer.ReusableDialogs;
 using System;
 using System.Windows;
 

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using EvmeDex.Platform.Components;
 
 using EvmeDex.Platform.Views.Common;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

@@ -23,6 +23,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
 using SortDirection = EvmeDex.Platform.Views.Common.SortDirection;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using EvmeDex.Platform.Content.FormsStudio;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio {

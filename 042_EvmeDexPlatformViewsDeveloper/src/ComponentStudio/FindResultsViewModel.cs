@@ -5,7 +5,6 @@ using System.Collections;
 using System.Linq;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Views.Common;
-using EvmeDex.Platform.Views.Docking;
 using EvmeDex.Platform.Views.Developer.Triggers;
 using ActiproSoftware.Windows.Controls;
 using ActiproSoftware.Windows.Controls.Docking;

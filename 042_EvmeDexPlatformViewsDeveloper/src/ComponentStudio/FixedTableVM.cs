@@ -18,6 +18,7 @@ using EvmeDex.Platform.Views.Developer.Services;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

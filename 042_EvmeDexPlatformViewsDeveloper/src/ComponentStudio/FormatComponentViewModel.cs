@@ -11,6 +11,7 @@ using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.Services;
 using Prism.Events;
 using Prism.Services.Dialogs;
+using Component = EvmeDex.Platform.Components.Component;
 
 #endregion
 

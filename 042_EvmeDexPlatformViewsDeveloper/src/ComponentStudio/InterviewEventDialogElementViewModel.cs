@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using EvmeDex.Platform.Views.Developer.LocalResources;
 using EvmeDex.Platform.Logging;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

@@ -18,6 +18,7 @@ using System.Windows.Data;
 using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Logging;
 using System.Linq;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
-using EvmeDex.Platform.Views.Developer.Components;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

@@ -11,6 +11,7 @@ using System.ServiceModel;
 using Prism.Services.Dialogs;
 using EvmeDex.Platform.Views.Developer.Services;
 using Prism.Commands;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {

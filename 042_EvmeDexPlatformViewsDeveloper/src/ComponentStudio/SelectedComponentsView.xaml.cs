@@ -7,7 +7,6 @@ using Prism.Events;
 using EvmeDex.Platform.Views.Developer.Services;
 using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Answers;
-using EvmeDex.Platform.Views.Developer.Events;
 using Prism.Mvvm;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio {

@@ -18,6 +18,7 @@ using EvmeDex.Platform.WorkspaceServices.Client;
 using EvmeDex.Platform.Controls;
 using System.Runtime.CompilerServices;
 using EvmeDex.Platform.Logging;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {
@@ -523,6 +524,25 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             }
         }
 
+
+        /// <summary>
+        /// The value type of the option source's keys, or None without an option source.
+        /// </summary>
+        public virtual ValType OptionSourceKeyType
+        {
+            get
+            {
+                switch (GetOptionSourceFixedTable(SelectionVariable?.OptionSource))
+                {
+                    case IRecordComponent rc:
+                        return rc.KeysValType;
+                    case Dialog dlg:
+                        return dlg.KeysValType((name, mask) => Context.FindComponent(name, mask));
+                    default:
+                        return ValType.None;
+                }
+            }
+        }
 
         IOptionSourceComponent GetOptionSourceFixedTable(string optionSource)
         {

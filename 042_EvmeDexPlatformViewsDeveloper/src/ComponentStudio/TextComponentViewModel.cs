@@ -13,10 +13,10 @@ using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.LocalResources;
 using EvmeDex.Platform.Views.Developer.Properties;
 using EvmeDex.Platform.Views.Developer.Services;
-using EvmeDex.Platform.Views.Initialization;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
   public class TextComponentViewModel : VariableComponentViewModel {

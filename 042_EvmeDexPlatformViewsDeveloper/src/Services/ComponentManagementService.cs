@@ -10,16 +10,12 @@ using EvmeDex.Platform.Components.DialogElements;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Services.Activities;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.ComponentStudio;
 using EvmeDex.Platform.Views.Developer.LocalResources;
-using EvmeDex.Platform.Views.Developer.Management;
-using EvmeDex.Platform.Views.Developer.Services.Interfaces;
-using EvmeDex.Platform.Views.Developer.ViewModels;
 using Prism.Events;
 using Prism.Services.Dialogs;
 

@@ -32,6 +32,6 @@ namespace EvmeDex.Platform.Views.Developer.Services
         /// <param name="componentFileName">The path to the openTemplatePath (component file.)</param>
         /// <param name="templateDirectory">The path to openTemplatePath's folder.</param>
         /// <returns>An IEnumerable<string> each for Repeat Contexts, Custom Interviews, Title Computation Instructions, and Output as PDF Conditions.</string></returns>
-        Task<(IEnumerable<string> repeatContexts, IEnumerable<string> customInterviews, IEnumerable<string> titleCompInstr, IEnumerable<string> outputAsPDFConditions)> PopulateComponentListsAsync(IContentRepository contentRepository, string repeatContext, string customInterview, string documentTitleComputationName, string outputAsPDFConditionName, string componentFileName, string templateDirectory);
+        Task<(IEnumerable<string> repeatedDialogs, IEnumerable<string> parameterLessComputations, IEnumerable<string> parameterLessComputationsWithResultTypeText, IEnumerable<string> computationsOrTFVars)> PopulateComponentListsAsync(IContentRepository contentRepository, string repeatContext, string customInterview, string documentTitleComputationName, string outputAsPDFConditionName, string componentFileName, string templateDirectory);
     }
 }
