@@ -1,7 +1,6 @@
 using _Word = Microsoft.Office.Interop.Word;
 using EvmeDex.Platform.WordInterface;
 using EvmeDex.Platform.Utility;
-using EvmeDex.Platform.Utility.NullTypes;
 
 
 namespace EvmeDex.Platform.WordAddIn

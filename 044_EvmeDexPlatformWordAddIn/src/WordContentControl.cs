@@ -3,7 +3,6 @@ using System.Diagnostics;
 using _Word = Microsoft.Office.Interop.Word;
 using hd = EvmeDex.Platform.WordInterface;
 using EvmeDex.Platform.Utility;
-using EvmeDex.Platform.Utility.NullTypes;
 using EvmeDex.Platform.Logging;
 
 

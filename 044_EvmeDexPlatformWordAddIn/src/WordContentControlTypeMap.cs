@@ -21,12 +21,12 @@ namespace EvmeDex.Platform.WordAddIn
 					Tuple.Create(hd.WordContentControlType.CheckBox,             _Word.WdContentControlType.wdContentControlCheckBox),
 					Tuple.Create(hd.WordContentControlType.ComboBox,             _Word.WdContentControlType.wdContentControlComboBox),
 					Tuple.Create(hd.WordContentControlType.Date,                 _Word.WdContentControlType.wdContentControlDate),
-					Tuple.Create(hd.WordContentControlType.DropDownList,         _Word.WdContentControlType.wdContentControlDropdownList),
+					Tuple.Create(hd.WordContentControlType.DropdownList,         _Word.WdContentControlType.wdContentControlDropdownList),
 					Tuple.Create(hd.WordContentControlType.Group,                _Word.WdContentControlType.wdContentControlGroup),
 					Tuple.Create(hd.WordContentControlType.Picture,              _Word.WdContentControlType.wdContentControlPicture),
 					Tuple.Create(hd.WordContentControlType.RepeatingSection,     _Word.WdContentControlType.wdContentControlRepeatingSection),
 					Tuple.Create(hd.WordContentControlType.RichText,             _Word.WdContentControlType.wdContentControlRichText),
-					Tuple.Create(hd.WordContentControlType.PlainText,            _Word.WdContentControlType.wdContentControlText)
+					Tuple.Create(hd.WordContentControlType.Text,                 _Word.WdContentControlType.wdContentControlText)
 				},
 				hd.WordContentControlType.Unknown,
 				_Word.WdContentControlType.wdContentControlRichText);

@@ -15,23 +15,23 @@ namespace EvmeDex.Platform.WordAddIn
 		{
 			switch (storyType)
 			{
-				case Microsoft.Office.Interop.Word.WdStoryType.wdMainTextStory: return WordStoryType.MainTextStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdFootnotesStory: return WordStoryType.FootnotesStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdEndnotesStory: return WordStoryType.EndnotesStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdCommentsStory: return WordStoryType.CommentsStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdTextFrameStory: return WordStoryType.TextFrameStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdEvenPagesHeaderStory: return WordStoryType.EvenPagesHeaderStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdPrimaryHeaderStory: return WordStoryType.PrimaryHeaderStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdEvenPagesFooterStory: return WordStoryType.EvenPagesFooterStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdPrimaryFooterStory: return WordStoryType.PrimaryFooterStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdFirstPageHeaderStory: return WordStoryType.FirstPageHeaderStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdFirstPageFooterStory: return WordStoryType.FirstPageFooterStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteSeparatorStory: return WordStoryType.FootnoteSeparatorStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteContinuationSeparatorStory: return WordStoryType.FootnoteContinuationSeparatorStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteContinuationNoticeStory: return WordStoryType.FootnoteContinuationNoticeStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteSeparatorStory: return WordStoryType.EndnoteSeparatorStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteContinuationSeparatorStory: return WordStoryType.EndnoteContinuationSeparatorStory;
-				case Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteContinuationNoticeStory: return WordStoryType.EndnoteContinuationNoticeStory;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdMainTextStory: return WordStoryType.MainText;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdFootnotesStory: return WordStoryType.Footnotes;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdEndnotesStory: return WordStoryType.Endnotes;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdCommentsStory: return WordStoryType.Comments;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdTextFrameStory: return WordStoryType.TextFrame;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdEvenPagesHeaderStory: return WordStoryType.EvenPagesHeader;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdPrimaryHeaderStory: return WordStoryType.PrimaryHeader;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdEvenPagesFooterStory: return WordStoryType.EvenPagesFooter;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdPrimaryFooterStory: return WordStoryType.PrimaryFooter;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdFirstPageHeaderStory: return WordStoryType.FirstPageHeader;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdFirstPageFooterStory: return WordStoryType.FirstPageFooter;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteSeparatorStory: return WordStoryType.FootnoteSeparator;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteContinuationSeparatorStory: return WordStoryType.FootnoteContinuationSeparator;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteContinuationNoticeStory: return WordStoryType.FootnoteContinuationNotice;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteSeparatorStory: return WordStoryType.EndnoteSeparator;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteContinuationSeparatorStory: return WordStoryType.EndnoteContinuationSeparator;
+				case Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteContinuationNoticeStory: return WordStoryType.EndnoteContinuationNotice;
 				default: return WordStoryType.Unknown;
 			}
 		}
@@ -44,23 +44,23 @@ namespace EvmeDex.Platform.WordAddIn
 		{
 			switch (storyType)
 			{
-				case WordStoryType.MainTextStory: return Microsoft.Office.Interop.Word.WdStoryType.wdMainTextStory;
-				case WordStoryType.FootnotesStory: return Microsoft.Office.Interop.Word.WdStoryType.wdFootnotesStory;
-				case WordStoryType.EndnotesStory: return Microsoft.Office.Interop.Word.WdStoryType.wdEndnotesStory;
-				case WordStoryType.CommentsStory: return Microsoft.Office.Interop.Word.WdStoryType.wdCommentsStory;
-				case WordStoryType.TextFrameStory: return Microsoft.Office.Interop.Word.WdStoryType.wdTextFrameStory;
-				case WordStoryType.EvenPagesHeaderStory: return Microsoft.Office.Interop.Word.WdStoryType.wdEvenPagesHeaderStory;
-				case WordStoryType.PrimaryHeaderStory: return Microsoft.Office.Interop.Word.WdStoryType.wdPrimaryHeaderStory;
-				case WordStoryType.EvenPagesFooterStory: return Microsoft.Office.Interop.Word.WdStoryType.wdEvenPagesFooterStory;
-				case WordStoryType.PrimaryFooterStory: return Microsoft.Office.Interop.Word.WdStoryType.wdPrimaryFooterStory;
-				case WordStoryType.FirstPageHeaderStory: return Microsoft.Office.Interop.Word.WdStoryType.wdFirstPageHeaderStory;
-				case WordStoryType.FirstPageFooterStory: return Microsoft.Office.Interop.Word.WdStoryType.wdFirstPageFooterStory;
-				case WordStoryType.FootnoteSeparatorStory: return Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteSeparatorStory;
-				case WordStoryType.FootnoteContinuationSeparatorStory: return Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteContinuationSeparatorStory;
-				case WordStoryType.FootnoteContinuationNoticeStory: return Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteContinuationNoticeStory;
-				case WordStoryType.EndnoteSeparatorStory: return Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteSeparatorStory;
-				case WordStoryType.EndnoteContinuationSeparatorStory: return Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteContinuationSeparatorStory;
-				case WordStoryType.EndnoteContinuationNoticeStory: return Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteContinuationNoticeStory;
+				case WordStoryType.MainText: return Microsoft.Office.Interop.Word.WdStoryType.wdMainTextStory;
+				case WordStoryType.Footnotes: return Microsoft.Office.Interop.Word.WdStoryType.wdFootnotesStory;
+				case WordStoryType.Endnotes: return Microsoft.Office.Interop.Word.WdStoryType.wdEndnotesStory;
+				case WordStoryType.Comments: return Microsoft.Office.Interop.Word.WdStoryType.wdCommentsStory;
+				case WordStoryType.TextFrame: return Microsoft.Office.Interop.Word.WdStoryType.wdTextFrameStory;
+				case WordStoryType.EvenPagesHeader: return Microsoft.Office.Interop.Word.WdStoryType.wdEvenPagesHeaderStory;
+				case WordStoryType.PrimaryHeader: return Microsoft.Office.Interop.Word.WdStoryType.wdPrimaryHeaderStory;
+				case WordStoryType.EvenPagesFooter: return Microsoft.Office.Interop.Word.WdStoryType.wdEvenPagesFooterStory;
+				case WordStoryType.PrimaryFooter: return Microsoft.Office.Interop.Word.WdStoryType.wdPrimaryFooterStory;
+				case WordStoryType.FirstPageHeader: return Microsoft.Office.Interop.Word.WdStoryType.wdFirstPageHeaderStory;
+				case WordStoryType.FirstPageFooter: return Microsoft.Office.Interop.Word.WdStoryType.wdFirstPageFooterStory;
+				case WordStoryType.FootnoteSeparator: return Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteSeparatorStory;
+				case WordStoryType.FootnoteContinuationSeparator: return Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteContinuationSeparatorStory;
+				case WordStoryType.FootnoteContinuationNotice: return Microsoft.Office.Interop.Word.WdStoryType.wdFootnoteContinuationNoticeStory;
+				case WordStoryType.EndnoteSeparator: return Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteSeparatorStory;
+				case WordStoryType.EndnoteContinuationSeparator: return Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteContinuationSeparatorStory;
+				case WordStoryType.EndnoteContinuationNotice: return Microsoft.Office.Interop.Word.WdStoryType.wdEndnoteContinuationNoticeStory;
 				default: throw new NotImplementedException();
 			}
 		}
@@ -211,8 +211,8 @@ namespace EvmeDex.Platform.WordAddIn
 		{
 			switch (direction)
 			{
-				case WordCollapseDirection.CollapseStart : return Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart;
-				case WordCollapseDirection.CollapseEnd   : return Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseEnd;
+				case WordCollapseDirection.Start : return Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart;
+				case WordCollapseDirection.End   : return Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseEnd;
 				default : throw new Exception("Unexpected collapse direction.");
 			}
 		}

@@ -44,11 +44,11 @@ namespace EvmeDex.Platform.WordAddIn {
 			Microsoft.Office.Core.MsoShapeType msoShapeType = CoreItem.Type;
 			switch (msoShapeType) {
 				case Microsoft.Office.Core.MsoShapeType.msoGroup:
-					return WordShapeType.msoGroup;
+					return WordShapeType.Group;
 				case Microsoft.Office.Core.MsoShapeType.msoTextBox:
-					return WordShapeType.msoTextBox;
+					return WordShapeType.TextBox;
 				default:
-					return WordShapeType.msoOther;
+					return WordShapeType.Other;
 			}
 		}
 		#endregion

@@ -524,7 +524,7 @@ namespace EvmeDex.Platform.WordInterface
 				{
 					PopulateContainer(shape.GroupItems, shapeNode);
 				}
-				else if (shape.Type == WordShapeType.Text)
+				else if (shape.Type == WordShapeType.TextBox)
 				{
 					PopulateContainerIncludingTextBoxes(shape.TextFrame.TextRange, shapeNode);
 					shapeNode.Sort();

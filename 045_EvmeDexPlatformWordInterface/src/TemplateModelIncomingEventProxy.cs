@@ -242,7 +242,7 @@ namespace EvmeDex.Platform.WordInterface
                 throw new ArgumentNullException("control");
 
             FieldTag tag;
-            if (control.Type == WordContentControlType.PlainText && 
+            if (control.Type == WordContentControlType.Text && 
                 !string.IsNullOrEmpty(control.Tag) && 
                 FieldTag.TryParse(control.Tag, out tag))
             {
