@@ -59,6 +59,7 @@ namespace Microsoft.Office.Interop.Word
 				throw new InvalidOperationException("The content control is locked.");
 			if (DeleteContents)
 				Range.Text = string.Empty;
+			Document.RaiseContentControlBeforeDelete(this);
 			Document.AllContentControls.Remove(this);
 		}
 	}
@@ -85,6 +86,7 @@ namespace Microsoft.Office.Interop.Word
 			var range = (Range as Range)?.Duplicate ?? _document.ActiveWindow.Selection.Range;
 			var control = new ContentControl(_document, Type, range);
 			_document.AllContentControls.Add(control);
+			_document.RaiseContentControlAfterAdd(control);
 			return control;
 		}
 	}
@@ -336,5 +338,35 @@ namespace Microsoft.Office.Interop.Word
 			IsRecordingCustomRecord = false;
 			CustomRecordName = null;
 		}
+	}
+}
+
+namespace Microsoft.Office.Interop.Word
+{
+	public class Variable
+	{
+		public string Name { get; internal set; }
+		public string Value { get; set; }
+	}
+
+	/// <summary>Document variables: name/value pairs kept with the document.</summary>
+	public class Variables : IEnumerable
+	{
+		readonly List<Variable> _items = new List<Variable>();
+
+		public int Count => _items.Count;
+
+		public Variable this[object index] => index is int i ? _items[i - 1]
+			: _items.FirstOrDefault(v => string.Equals(v.Name, Convert.ToString(index), StringComparison.OrdinalIgnoreCase))
+				?? throw new ArgumentException("The requested member of the collection does not exist.");
+
+		public Variable Add(string Name, object Value = null)
+		{
+			var variable = new Variable { Name = Name, Value = Convert.ToString(Value) };
+			_items.Add(variable);
+			return variable;
+		}
+
+		public IEnumerator GetEnumerator() => _items.GetEnumerator();
 	}
 }

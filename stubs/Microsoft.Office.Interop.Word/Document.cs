@@ -18,6 +18,11 @@ namespace Microsoft.Office.Interop.Word
 	public delegate void ApplicationEvents4_DocumentBeforeSaveEventHandler(Document Doc, ref bool SaveAsUI, ref bool Cancel);
 	public delegate void ApplicationEvents4_WindowActivateEventHandler(Document Doc, Window Wn);
 	public delegate void ApplicationEvents4_WindowDeactivateEventHandler(Document Doc, Window Wn);
+	public delegate void ApplicationEvents4_WindowSelectionChangeEventHandler(Selection Sel);
+	public delegate void DocumentEvents2_ContentControlAfterAddEventHandler(ContentControl NewContentControl, bool InUndoRedo);
+	public delegate void DocumentEvents2_ContentControlBeforeDeleteEventHandler(ContentControl OldContentControl, bool InUndoRedo);
+	public delegate void DocumentEvents2_ContentControlOnEnterEventHandler(ContentControl ContentControl);
+	public delegate void DocumentEvents2_ContentControlOnExitEventHandler(ContentControl ContentControl, ref bool Cancel);
 
 	/// <summary>The application's members, as Word's _Application interface.</summary>
 	public interface _Application
@@ -53,6 +58,9 @@ namespace Microsoft.Office.Interop.Word
 		public event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
 		public event ApplicationEvents4_WindowActivateEventHandler WindowActivate;
 		public event ApplicationEvents4_WindowDeactivateEventHandler WindowDeactivate;
+		public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
+
+		internal void RaiseSelectionChange(Selection selection) => WindowSelectionChange?.Invoke(selection);
 
 		internal void Activate(Document document)
 		{
@@ -223,6 +231,27 @@ namespace Microsoft.Office.Interop.Word
 		public InlineShapes InlineShapes => Content.InlineShapes;
 		public object CustomDocumentProperties { get; } = new Microsoft.Office.Core.DocumentProperties();
 		public object BuiltInDocumentProperties { get; } = BuiltIns();
+		public Variables Variables { get; } = new Variables();
+		public Microsoft.Office.Core.CustomXMLParts CustomXMLParts { get; } = new Microsoft.Office.Core.CustomXMLParts();
+
+		public event DocumentEvents2_ContentControlAfterAddEventHandler ContentControlAfterAdd;
+		public event DocumentEvents2_ContentControlBeforeDeleteEventHandler ContentControlBeforeDelete;
+		public event DocumentEvents2_ContentControlOnEnterEventHandler ContentControlOnEnter;
+		public event DocumentEvents2_ContentControlOnExitEventHandler ContentControlOnExit;
+
+		internal void RaiseContentControlAfterAdd(ContentControl control) => ContentControlAfterAdd?.Invoke(control, false);
+		internal void RaiseContentControlBeforeDelete(ContentControl control) => ContentControlBeforeDelete?.Invoke(control, false);
+		internal void RaiseContentControlOnEnter(ContentControl control) => ContentControlOnEnter?.Invoke(control);
+		internal void RaiseContentControlOnExit(ContentControl control)
+		{
+			var cancel = false;
+			ContentControlOnExit?.Invoke(control, ref cancel);
+		}
+
+		/// <summary>The stand-in records no edits, so there is never anything to undo or redo.</summary>
+		public bool Undo(object Times = null) => false;
+		public bool Redo(object Times = null) => false;
+		public void UndoClear() { }
 
 		static Microsoft.Office.Core.DocumentProperties BuiltIns()
 		{

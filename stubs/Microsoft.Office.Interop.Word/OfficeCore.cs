@@ -55,3 +55,33 @@ namespace Microsoft.Office.Core
 		public IEnumerator GetEnumerator() => _properties.GetEnumerator();
 	}
 }
+
+namespace Microsoft.Office.Core
+{
+	public class CustomXMLPart
+	{
+		internal CustomXMLParts Parts;
+		public string Id { get; internal set; }
+		public string XML { get; internal set; }
+		public void Delete() => Parts.Items.Remove(this);
+	}
+
+	/// <summary>The document's custom XML parts, each kept as its XML text under a new GUID id.</summary>
+	public class CustomXMLParts : IEnumerable
+	{
+		internal readonly List<CustomXMLPart> Items = new List<CustomXMLPart>();
+
+		public int Count => Items.Count;
+
+		public CustomXMLPart Add(string XML = "", object SchemaCollection = null)
+		{
+			var part = new CustomXMLPart { Parts = this, Id = "{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}", XML = XML };
+			Items.Add(part);
+			return part;
+		}
+
+		public CustomXMLPart SelectByID(string Id) => Items.FirstOrDefault(p => p.Id == Id);
+
+		public IEnumerator GetEnumerator() => Items.GetEnumerator();
+	}
+}

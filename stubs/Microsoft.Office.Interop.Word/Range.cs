@@ -294,7 +294,15 @@ namespace Microsoft.Office.Interop.Word
 		{
 			if (story != StoryOf)
 				throw new NotSupportedException("The Word stand-in keeps the selection in the main story.");
+			var left = ParentContentControl;
 			SetBounds(start, end);
+			var entered = ParentContentControl;
+			if (left != entered)
+			{
+				if (left != null) left.Document.RaiseContentControlOnExit(left);
+				if (entered != null) entered.Document.RaiseContentControlOnEnter(entered);
+			}
+			Document.Application.RaiseSelectionChange(this);
 		}
 
 		public Range Range => new Range(StoryOf, Start, End);
