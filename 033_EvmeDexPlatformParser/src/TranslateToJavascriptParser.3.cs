@@ -87,7 +87,7 @@ namespace EvmeDex.Platform.Parser
 			_invStrm = curInvStrm;
 
 			//Enforce a result type for computed variables other than text lists
-			if (ContParsing() && needResult && _compVarType == ValType.Undefined)
+			if (ContParsing() && needResult && _compVarType == ValType.Unanswered)
 			{
 				SetError(Resources.DA_EOF_EXPECT_RESULT_TYPE,
 					ScriptRange.Create(script.Length));
@@ -416,7 +416,7 @@ namespace EvmeDex.Platform.Parser
 									Value.ValueName(scriptValType));
 
 							}
-							else if (_compVarType == ValType.Undefined ||
+							else if (_compVarType == ValType.Unanswered ||
 								_compVarType == ValType.Undefined)
 							{
 								_compVarType = valValType;

@@ -795,7 +795,7 @@ namespace EvmeDex.Platform.Parser
                         // The first typed RESULT assignment fixes the script's result type; later
                         // assignments of another type are reported, while Undefined assignments
                         // never fix or conflict with it.
-                        if (_compVarType == ValType.Undefined || _compVarType == ValType.Undefined)
+                        if (_compVarType == ValType.Unanswered || _compVarType == ValType.Undefined)
                             _compVarType = rhsType;
                         else if (rhsType != ValType.Undefined && rhsType != _compVarType)
                             SetError(Properties.Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(prevTokenEndPos, GetPrevTokenEnd()), Value.ValueName(rhsType), Value.ValueName(_compVarType));

@@ -38,6 +38,22 @@ namespace EvmeDex.Tests.Parser
 		}
 
 		[Fact]
+		public void ComputationScript_TranslatesToJavaScript()
+		{
+			var computation = new ComputedVariable("Greeting", ValType.Text);
+			computation.Script = "\"Dear \" + Client Name";
+			IComponentContext context = Context(new TextVariable("Client Name"), computation);
+
+			TranslatedComponent translated = TranslatePartToJavascriptParser.TranslateComponent(
+				context.FindComponent("Greeting"), context, false);
+
+			Assert.False(translated.HasErrors, string.Join("; ", translated.Errors.Select(e => e.ToString())));
+			string js = translated.GetEmittedDefinition(new TemplateProperties().Snapshot());
+			Assert.Contains("VCO", js);
+			Assert.Contains("\"Dear \"", translated.EmittedMethods);
+		}
+
+		[Fact]
 		public void ComputationScript_WithAnUnknownName_ReportsAnError()
 		{
 			var computation = new ComputedVariable("Greeting", ValType.Text);
