@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
+using EvmeDex.Platform.Views.Developer.Common;
 
 #endregion
 

@@ -9,6 +9,7 @@ using Prism.Mvvm;
 using MvvmValidation;
 
 using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Utility;
 
 using EvmeDex.Platform.Views.Common;

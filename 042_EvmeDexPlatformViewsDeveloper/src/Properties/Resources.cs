@@ -1,0 +1,24 @@
+namespace EvmeDex.Platform.Views.Developer.Properties
+{
+	/// <summary>
+	/// Strings of EvmeDex.Platform.Views.Developer, read from Properties/Resources.resx.
+	/// </summary>
+	internal class Resources
+	{
+		private static global::System.Resources.ResourceManager resourceMan;
+
+		internal static global::System.Resources.ResourceManager ResourceManager
+		{
+			get
+			{
+				if (resourceMan == null)
+					resourceMan = new global::System.Resources.ResourceManager("EvmeDex.Platform.Views.Developer.Properties.Resources", typeof(Resources).Assembly);
+				return resourceMan;
+			}
+		}
+
+		internal static global::System.Globalization.CultureInfo Culture { get; set; }
+
+		internal static string ComponentFileSaveError => ResourceManager.GetString("ComponentFileSaveError", Culture);
+	}
+}
