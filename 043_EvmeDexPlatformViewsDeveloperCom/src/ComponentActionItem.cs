@@ -3,8 +3,8 @@ using System.Windows.Input;
 namespace EvmeDex.Platform.Views.Developer.Common
 {
 	/// <summary>
-	/// An action that a component name selector offers for the name typed in: a line of information
-	/// and a button that runs the command.
+	/// One pending action a component name selector offers: the text explaining it, the caption of
+	/// its button and the command the button (or PerformComponentActionsAsync) runs.
 	/// </summary>
 	public class ComponentActionItem
 	{
