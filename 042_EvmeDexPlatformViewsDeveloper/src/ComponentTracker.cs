@@ -1,0 +1,84 @@
+using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Content;
+using EvmeDex.Platform.Parser;
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Component = EvmeDex.Platform.Components.Component;
+
+namespace EvmeDex.Platform.Views.Developer.Common
+{
+	/// <summary>
+	/// Keeps the translation of a component file's components up to date: every component is
+	/// translated in the background on creation and on each Refresh, and TranslatedComponents is
+	/// announced when a translation finishes.
+	/// </summary>
+	public class ComponentTracker : INotifyPropertyChanged, IDisposable
+	{
+		private readonly ComponentTranslator _translator;
+		private readonly bool _usePrettyFormatting;
+		private TranslatedComponents _translatedComponents;
+		private bool _disposed;
+
+		public ComponentTracker(IComponentRepositoryContext componentRepositoryContext, ComponentTranslator translator, bool usePrettyFormatting)
+		{
+			ComponentRepositoryContext = componentRepositoryContext ?? throw new ArgumentNullException(nameof(componentRepositoryContext));
+			_translator = translator ?? throw new ArgumentNullException(nameof(translator));
+			_usePrettyFormatting = usePrettyFormatting;
+			Refresh();
+		}
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		public IComponentRepositoryContext ComponentRepositoryContext { get; }
+
+		public string FilePath => ComponentRepositoryContext.FilePath;
+
+		/// <summary>
+		/// The translation in progress, or the last one finished.
+		/// </summary>
+		public Task<TranslatedComponents> BackgroundWork { get; private set; }
+
+		public TranslatedComponents TranslatedComponents
+		{
+			get => _translatedComponents;
+			private set
+			{
+				_translatedComponents = value;
+				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TranslatedComponents)));
+			}
+		}
+
+		/// <summary>
+		/// Starts a new translation of all the file's components; the result replaces the previous
+		/// one when it finishes, unless the tracker was disposed meanwhile.
+		/// </summary>
+		public void Refresh()
+		{
+			if (_disposed)
+				throw new ObjectDisposedException(nameof(ComponentTracker));
+			var components = ((IEnumerable<Component>)ComponentRepositoryContext).ToList();
+			var work = Task.Run(() => Translate(components));
+			BackgroundWork = work;
+			work.ContinueWith(t =>
+			{
+				if (!_disposed && BackgroundWork == work)
+					TranslatedComponents = t.Result;
+			}, TaskContinuationOptions.OnlyOnRanToCompletion);
+		}
+
+		private TranslatedComponents Translate(IEnumerable<Component> components)
+		{
+			var translated = components.ToImmutableDictionary(c => c.Name, c => _translator(c, ComponentRepositoryContext, _usePrettyFormatting), StringComparer.OrdinalIgnoreCase);
+			return new TranslatedComponents(ComponentRepositoryContext, _usePrettyFormatting, translated);
+		}
+
+		public void Dispose()
+		{
+			_disposed = true;
+		}
+	}
+}
