@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.WordAddIn
 			_isLicenseValid = _licensing.IsLicenseValid(out _);
 
 			ContentRepository = new FileSystemContentRepository();
-			DialogService = new DialogService();
+			DialogService = CreateDialogService();
 			CreateTemplateService = new WordCreateTemplateService();
 			EditTemplateService = new WordEditTemplateService();
 			// MergeTextService stays null: nothing implements IMergeTextService yet.
@@ -87,6 +87,20 @@ namespace EvmeDex.Platform.WordAddIn
 			(TemplateTranslationService as IDisposable)?.Dispose();
 			(TestBrowserService as IDisposable)?.Dispose();
 			ContentRepository?.Dispose();
+		}
+
+		/// <summary>
+		/// The add-in's dialogs, under the names its template views and their view models show them by. The about,
+		/// confirmation, message-box and wait dialogs have no view class in the sources yet.
+		/// </summary>
+		DialogService CreateDialogService()
+		{
+			var dialogService = new DialogService();
+			dialogService.RegisterDialog(() => new NewTemplateView(), () => new NewTemplateViewModel(dialogService), "NewTemplateView");
+			dialogService.RegisterDialog(() => new TemplatePropertiesView(), () => new TemplatePropertiesViewModel(dialogService, new ComponentEnumerationService()), "TemplatePropertiesView");
+			dialogService.RegisterDialog(() => new FieldAppearanceView(), () => new FieldAppearanceViewModel(), "FieldAppearanceView");
+			dialogService.RegisterDialog(() => new DirectFieldEditorView(), () => new DirectFieldEditorViewModel(), "DirectFieldEditorView");
+			return dialogService;
 		}
 
 		protected override object RequestComAddInAutomationService() => new AddInComAPI(this);
