@@ -402,7 +402,7 @@ namespace EvmeDex.Platform.WordAddIn
 			// Check the document cache to see if cache was out of sync before starting the doc interop
 			if (ViewModel.IsFieldAppearanceUpToDate == false)
 			{
-				await ViewModel.UpdateFieldAppearanceAsync(checkCache: true);
+				await ViewModel.UpdateFieldAppearanceAsync(force: true);
 
 				ViewModel.UndoClear();
 
