@@ -95,6 +95,9 @@ namespace Microsoft.Office.Tools.Ribbon
 	{
 		internal readonly List<RibbonBase> Ribbons = new List<RibbonBase>();
 
+		/// <summary>The ribbons the add-in has made, as its host shows them.</summary>
+		public IReadOnlyList<RibbonBase> LoadedRibbons => Ribbons;
+
 		public RibbonTab CreateRibbonTab() => new RibbonTab();
 		public RibbonGroup CreateRibbonGroup() => new RibbonGroup();
 		public RibbonButton CreateRibbonButton() => new RibbonButton();
