@@ -71,25 +71,25 @@ namespace EvmeDex.Core.Assembler
         {
             var fileType = Util.GetTemplateType(templateFilePath);
 
-            // FileType.None is rejected first so that an unrecognized extension gets a message
+            // FileType.UnknownFileType is rejected first so that an unrecognized extension gets a message
             // naming the file, not the generic message from the default case.
-            if (fileType == FileType.None)
+            if (fileType == FileType.UnknownFileType)
             {
                 throw new ArgumentException($"{$"The template file name '{Path.GetFileName(templateFilePath)}' is not a file type recognized by EvmeDex."}");
             }
 
             switch (fileType)
             {
-                case FileType.Txt:
+                case FileType.PlainTextTemplate:
                     return TemplateType.PlainText;
 
-                case FileType.Pdf:
+                case FileType.AutomatorPdfTemplate:
                     return TemplateType.Pdf;
 
-                case FileType.IntakeSrc:
+                case FileType.IntakeTemplate:
                     return TemplateType.Intake;
 
-                case FileType.Docx:
+                case FileType.MSWordTemplateX:
                     return TemplateType.Docx;
 
                 // Recognized file types with no assembly route end here, for example a file type

@@ -87,7 +87,7 @@ namespace EvmeDex.Core.Assembler
             }
             else
             {
-                if (pMergeVar.CompType == CompType.COMP_MC && _pOpts.GetUseMCOptions())
+                if (pMergeVar.CompType == CompType.multChoiceVarType && _pOpts.GetUseMCOptions())
                 {
                     if (pMCFormat != null)
                     {
@@ -131,7 +131,7 @@ namespace EvmeDex.Core.Assembler
                     szAnnot = pMergeVar.Name;
                 }
 
-                if (pMergeVar.CompType == CompType.COMP_SELECTION && pMergeVar.Title == "NONE")
+                if (pMergeVar.CompType == CompType.singleSelectVarType && pMergeVar.Title == "NONE")
                 {
                     szAnnot = string.Empty;
                 }

@@ -175,7 +175,7 @@ namespace EvmeDex.Core.Assembler
                         if (!string.IsNullOrEmpty(repeatContext[cnt].DialogName))
                         {
                             var component = componentCollection.FindComponent(repeatContext[cnt].DialogName);
-                            if (component.CompType == CompType.COMP_REPEAT)
+                            if (component.CompType == CompType.variableListType)
                             {
                                 _repeatDataVars[cnt]._repeatVarList = (Dialog)component;
                             }
