@@ -104,7 +104,7 @@ namespace EvmeDex.Core.Assembler
             if (formProc.InsertFile(tmplParseItem.TmplFilePath, tmplParseItem.PhysicalTmplFilePath, pMkr, options))
             {
                 // If it's a text file, set the insert trailer.
-                if (formProc.GetClass() == FORMPROC_CLASS.Text)
+                if (formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
                 {
                     ((ITextFormProc)formProc).SetInsertTrailerField(szInsertTrailer);
                 }
