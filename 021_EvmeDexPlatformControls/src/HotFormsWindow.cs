@@ -163,10 +163,10 @@ namespace EvmeDex.Platform.Controls
             // Only Filler is kept as given; every other type, including FillerDebugger, is stored
             // as Automator.
             if ( stype == HF_STYPE.Filler ) {
-                s_appName = !String.IsNullOrEmpty(appName) ? appName : Resources.FV_Filler;
+                s_appName = !String.IsNullOrEmpty(appName) ? appName : Properties.Resources.FV_Filler;
             } else {
                 stype = HF_STYPE.Automator;
-                s_appName = !String.IsNullOrEmpty(appName) ? appName : Resources.FV_Automator;
+                s_appName = !String.IsNullOrEmpty(appName) ? appName : Properties.Resources.FV_Automator;
             }
 
             s_stype = stype;
@@ -896,11 +896,11 @@ namespace EvmeDex.Platform.Controls
         static string s_appName = String.Empty;         // Used for window title.
         static HF_STYPE s_stype = HF_STYPE.Automator;
 
-        public static RoutedUICommand FileSaveAsCommand = new RoutedUICommand(Resources.FV_SaveAs, "FileSaveAs", typeof(HotFormsWindow));
-        public static RoutedUICommand FileCloseCommand = new RoutedUICommand(Resources.FV_Close, "FileClose", typeof(HotFormsWindow));
-        public static RoutedUICommand FileCloseAllCommand = new RoutedUICommand(Resources.FV_CloseAll, "FileCloseAll", typeof(HotFormsWindow));
-        public static RoutedUICommand FileExitCommand = new RoutedUICommand(Resources.FV_Exit, "FileExit", typeof(HotFormsWindow));
-        public static RoutedUICommand ToolsOptionsCommand = new RoutedUICommand(Resources.FV_Options, "ToolsOptions", typeof(HotFormsWindow));
+        public static RoutedUICommand FileSaveAsCommand = new RoutedUICommand(Properties.Resources.FV_SaveAs, "FileSaveAs", typeof(HotFormsWindow));
+        public static RoutedUICommand FileCloseCommand = new RoutedUICommand(Properties.Resources.FV_Close, "FileClose", typeof(HotFormsWindow));
+        public static RoutedUICommand FileCloseAllCommand = new RoutedUICommand(Properties.Resources.FV_CloseAll, "FileCloseAll", typeof(HotFormsWindow));
+        public static RoutedUICommand FileExitCommand = new RoutedUICommand(Properties.Resources.FV_Exit, "FileExit", typeof(HotFormsWindow));
+        public static RoutedUICommand ToolsOptionsCommand = new RoutedUICommand(Properties.Resources.FV_Options, "ToolsOptions", typeof(HotFormsWindow));
 
         protected void InitCommands()
         {
