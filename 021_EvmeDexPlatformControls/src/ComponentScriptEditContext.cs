@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Prism.Events;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Parser;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Controls
 {
