@@ -3,8 +3,7 @@ using EvmeDex.Platform.Components;
 namespace EvmeDex.Platform.Views.Common.EventArgs
 {
 	/// <summary>
-	/// A component has been created: <see cref="Component"/> is the new component, <see cref="AutoOpen"/>
-	/// whether it is to be opened for editing (taken from the <see cref="AddComponentEventArg"/> that asked for it).
+	/// A component was created on request (<see cref="AddComponentEventArg"/>): the new component, and whether it is to be opened for editing.
 	/// </summary>
 	public class ComponentCreatedEventArg : System.EventArgs
 	{
