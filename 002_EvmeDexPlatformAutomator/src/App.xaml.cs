@@ -30,7 +30,7 @@ namespace EvmeDex.Platform.Automator
         public static void Main()
         {
             App app = new App();
-            if (SingleInstanceApplication.StartApplication(app))
+            if (SingleInstanceApplication.StartApplication<App>(app))
                 app.Run();
         }
 
@@ -163,7 +163,7 @@ namespace EvmeDex.Platform.Automator
 
         protected override CommandSwitchParser ParseCommandLine(IEnumerable<string> args)
         {
-            return new CommandSwitchParser(CommandSwitchParserType.Automator, base.NormalizeCommandLineArgs(args));
+            return new CommandSwitchParser(CommandSwitchParserType.AutomatorSwitchParser, base.NormalizeCommandLineArgs(args));
         }
 
 
@@ -246,7 +246,7 @@ namespace EvmeDex.Platform.Automator
 
                     // The path goes through Util.InQuotes and becomes the command target read by
                     // GetFilePathToOpen.
-                    var commandLine = new CommandSwitchParser(CommandSwitchParserType.Automator, Util.InQuotes(templateFilePath));
+                    var commandLine = new CommandSwitchParser(CommandSwitchParserType.AutomatorSwitchParser, Util.InQuotes(templateFilePath));
                     // If OpenFileAsync returns something that is not a Window, the helper
                     // constructor throws, and the message is sent back as the error.
                     var wih = new WindowInteropHelper((await OpenFileAsync(commandLine, true)) as Window);
