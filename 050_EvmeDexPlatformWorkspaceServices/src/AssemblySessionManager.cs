@@ -14,6 +14,7 @@ using EvmeDex.Core.ImageStorage;
 using EvmeDex.Core.Models;
 using EvmeDex.Core.Sessions;
 using EvmeDex.Core.Types;
+using TargetInterviewVersion = EvmeDex.Platform.Components.TargetInterviewVersion;
 using EvmeDex.Platform.Utility;
 
 namespace EvmeDex.Platform.WorkspaceServices

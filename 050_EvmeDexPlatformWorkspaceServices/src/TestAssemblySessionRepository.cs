@@ -11,6 +11,7 @@ using EvmeDex.Core.FileStorage;
 using EvmeDex.Core.Models;
 using EvmeDex.Core.Sessions;
 using EvmeDex.Core.Types;
+using TargetInterviewVersion = EvmeDex.Platform.Components.TargetInterviewVersion;
 
 namespace EvmeDex.Platform.WorkspaceServices
 {
