@@ -14,6 +14,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using EvmeDex.Core;
+using EvmeDex.Core.Models;
 using EvmeDex.Core.Types;
 using EvmeDex.Platform.Database;
 using EvmeDex.Platform.Logging;
