@@ -401,7 +401,7 @@ namespace EvmeDex.Platform.TestBrowser
             // The default Answers folder is created if missing so the dialog can open in it.
             if (string.IsNullOrEmpty(_currentAnswerFile))
             {
-                directory = EvmeDex.Platform.Utility.HdDir.GetDirectory(EvmeDex.Platform.Utility.EvmeDexDirectories.Answers);
+                directory = EvmeDex.Platform.Utility.HdDir.GetDirectory(EvmeDex.Platform.Utility.EvmeDexDirectories.AnswerFiles);
                 if (!Directory.Exists(directory))
                 {
                     Directory.CreateDirectory(directory);
@@ -481,7 +481,7 @@ namespace EvmeDex.Platform.TestBrowser
             var imageEntries = zipFile.Entries.Where(e => e.FullName.StartsWith("Images/") && !string.IsNullOrEmpty(e.Name));
             if (imageEntries.Any())
             {
-                string imageFolder = Path.Combine(EvmeDex.Platform.Utility.HdDir.GetDirectory(EvmeDex.Platform.Utility.EvmeDexDirectories.Answers), ImageAnswerSubFolder);
+                string imageFolder = Path.Combine(EvmeDex.Platform.Utility.HdDir.GetDirectory(EvmeDex.Platform.Utility.EvmeDexDirectories.AnswerFiles), ImageAnswerSubFolder);
                 if (!Directory.Exists(imageFolder))
                 {
                     Directory.CreateDirectory(imageFolder);
@@ -498,7 +498,7 @@ namespace EvmeDex.Platform.TestBrowser
         {
             EvmeDex.Platform.Answers.IAnswerSetStorage storage = new EvmeDex.Platform.Answers.AnswerSetStorage_XML();
             var retVal = storage.Open(new EvmeDex.Platform.Answers.AnswerSetLocation_File(filePath));
-            if (retVal != EvmeDex.Platform.Answers.AnswerSetError.NoError)
+            if (retVal != EvmeDex.Platform.Answers.AnswerSetError.ANS_IO_OK)
             {
                 string error = s_resourceAccessor.GetLocalizedString("OpenAnswersError");
                 RaiseErrorMessage(error);
@@ -540,7 +540,7 @@ namespace EvmeDex.Platform.TestBrowser
                 string directory;
                 if (string.IsNullOrEmpty(_currentAnswerFile))
                 {
-                    directory = EvmeDex.Platform.Utility.HdDir.GetDirectory(EvmeDex.Platform.Utility.EvmeDexDirectories.Answers);
+                    directory = EvmeDex.Platform.Utility.HdDir.GetDirectory(EvmeDex.Platform.Utility.EvmeDexDirectories.AnswerFiles);
                     if (!Directory.Exists(directory))
                     {
                         Directory.CreateDirectory(directory);
