@@ -10,7 +10,6 @@ using Prism.Ioc;
 using Prism.Services.Dialogs;
 
 using EvmeDex.Licensing.Client;
-using EvmeDex.Platform.Action;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Ipc;
 using EvmeDex.Platform.Logging;
@@ -19,7 +18,6 @@ using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.Common;
-using EvmeDex.Platform.Views.Developer.Interfaces;
 using EvmeDex.Platform.Views.Developer.Services;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Common.Interfaces;
