@@ -20,12 +20,11 @@ namespace EvmeDex.Platform.Composer
         /// opens just below and right of the caret.
         /// </summary>
         private const int DocumentPadding = 15;
-        private readonly IEventAggregator _eventAggregator;
+        private IEventAggregator _eventAggregator;
 
         public PlainTextTemplateEditorView()
         {
             this.InitializeComponent();
-            _eventAggregator = ContainerLocator.Current.Resolve<IEventAggregator>();
             this.DataContextChanged += PlainTextTemplateEditorView_DataContextChanged;
         }
 
@@ -38,8 +37,10 @@ namespace EvmeDex.Platform.Composer
             {
                 _eventAggregator.GetEvent<DirectFieldEditorManualPositionEvent>().Unsubscribe(ProcessDirectFieldEditorManualPositionEvent);
             }
-            if (this.DataContext is PlainTextTemplateViewModel)
+            if (this.DataContext is PlainTextTemplateViewModel viewModel)
             {
+                // The view model's own aggregator, on which it subscribes to DirectFieldEditorShowEvent.
+                _eventAggregator = viewModel.WindowEventAggregator;
                 _eventAggregator.GetEvent<DirectFieldEditorManualPositionEvent>().Subscribe(ProcessDirectFieldEditorManualPositionEvent);
             }
         }

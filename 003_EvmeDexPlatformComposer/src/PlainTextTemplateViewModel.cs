@@ -351,6 +351,9 @@ namespace EvmeDex.Platform.Composer
                 !Document.Fields.Any(f => Document.Selection.Contains(f.InnerRange.Start) || Document.Selection.Contains(f.InnerRange.End));
         }
 
+        /// <summary>The window's event aggregator, shared with PlainTextTemplateEditorView.</summary>
+        internal IEventAggregator WindowEventAggregator => EventAggregator;
+
         private void ProcessDirectFieldEditorShowEvent(DirectFieldEditorRequestContext ctx)
         {
             // The original text is captured before the dialog opens so that the callback can tell
