@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.Composer
 		public static void Main()
 		{
 			var app = new App();
-			if (SingleInstanceApplication.StartApplication(app))
+			if (SingleInstanceApplication.StartApplication<App>(app))
 			{
 				app.Run();
 			}
@@ -117,7 +117,7 @@ namespace EvmeDex.Platform.Composer
 				case FileType.PlainTextTemplate:
 					createWindowTask = this.CreatePlainTextTemplateWindow(filePath);
 					break;
-				case FileType.Jats:
+				case FileType.IntakeTemplate:
 					createWindowTask = this.CreateIntakeTemplateWindow(filePath);
 					break;
 				default:
@@ -165,7 +165,7 @@ namespace EvmeDex.Platform.Composer
 			var fileType = Util.GetTemplateType(filePath);
 			// Only intake and plain-text templates are opened as top-level windows; any other
 			// template type stops here with a message.
-			if (fileType != FileType.Jats && fileType != FileType.PlainTextTemplate)
+			if (fileType != FileType.IntakeTemplate && fileType != FileType.PlainTextTemplate)
 			{
 				MessageBox.Show(
 					string.Format(

@@ -150,7 +150,7 @@ namespace EvmeDex.Platform.Composer
 
 			string filePath = parserStackEntry.FilePath;
 			var fileType = Util.GetTemplateType(filePath);
-			if (fileType == FileType.AnswerFile)
+			if (fileType == FileType.IntakeTemplate)
 			{
 				AnswerIntakeViewModel viewModel;
 				AnswerIntakeTemplateView view = GetAnswerIntakeView(filePath, out viewModel);
@@ -166,7 +166,7 @@ namespace EvmeDex.Platform.Composer
 					viewModel.GoToErrorLocation(parserStackEntry);
 				}
 			}
-			else if (fileType == FileType.PlainText)
+			else if (fileType == FileType.PlainTextTemplate)
 			{
 				PlainTextTemplateViewModel viewModel;
 				ComposerTemplateView view = GetPlainTextView(filePath, out viewModel);
@@ -189,8 +189,8 @@ namespace EvmeDex.Platform.Composer
 		/// </summary>
 		private static readonly FileType[] s_editableTemplateTypes = new FileType[]
 		{
-			FileType.AnswerFile,
-			FileType.PlainText
+			FileType.IntakeTemplate,
+			FileType.PlainTextTemplate
 		};
 
 		IOpenFileService OpenFileService { get; }

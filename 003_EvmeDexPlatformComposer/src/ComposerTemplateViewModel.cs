@@ -208,7 +208,7 @@ namespace EvmeDex.Platform.Composer
 
 				// PointedToCmp and AuxiliaryTemplateOnly are assigned after
 				// SetInitialTemplateProps, so any value it gives them is replaced by these.
-				destinationTemplateProperties.SetInitialTemplateProps(FileType.Text);
+				destinationTemplateProperties.SetInitialTemplateProps(FileType.PlainTextTemplate);
 				// The new template shares this template's component pointer, so both use the same
 				// component set.
 				destinationTemplateProperties.PointedToCmp = Model.TemplateRepositoryContext.TemplateProperties.PointedToCmp;
