@@ -39,7 +39,7 @@ namespace EvmeDex.Platform.Composer
 
 		#region Fields
 
-		private ILicensing _licensing = new Licensing(ProductType.EvmeDexDeveloper);
+		private ILicensing _licensing = new EvmeDex.Licensing.Client.Licensing(ProductType.EvmeDexDeveloper);
 		private IComposerCreateTemplateService _createTemplateService;
 		private IEditTemplateService _editTemplateService;
 		private ITemplateTranslationService _templateTranslationService;
