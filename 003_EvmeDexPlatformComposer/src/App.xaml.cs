@@ -10,7 +10,6 @@ using Prism.Ioc;
 using Prism.Services.Dialogs;
 
 using EvmeDex.Licensing.Client;
-using EvmeDex.Platform.Action;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Ipc;
 using EvmeDex.Platform.Logging;
@@ -19,7 +18,6 @@ using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.Common;
-using EvmeDex.Platform.Views.Developer.Interfaces;
 using EvmeDex.Platform.Views.Developer.Services;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Common.Interfaces;
@@ -41,7 +39,7 @@ namespace EvmeDex.Platform.Composer
 
 		#region Fields
 
-		private ILicensing _licensing = new Licensing(ProductType.EvmeDexDeveloper);
+		private ILicensing _licensing = new EvmeDex.Licensing.Client.Licensing(ProductType.EvmeDexDeveloper);
 		private IComposerCreateTemplateService _createTemplateService;
 		private IEditTemplateService _editTemplateService;
 		private ITemplateTranslationService _templateTranslationService;
@@ -59,7 +57,7 @@ namespace EvmeDex.Platform.Composer
 		public static void Main()
 		{
 			var app = new App();
-			if (SingleInstanceApplication.StartApplication(app))
+			if (SingleInstanceApplication.StartApplication<App>(app))
 			{
 				app.Run();
 			}
@@ -119,7 +117,7 @@ namespace EvmeDex.Platform.Composer
 				case FileType.PlainTextTemplate:
 					createWindowTask = this.CreatePlainTextTemplateWindow(filePath);
 					break;
-				case FileType.Jats:
+				case FileType.IntakeTemplate:
 					createWindowTask = this.CreateIntakeTemplateWindow(filePath);
 					break;
 				default:
@@ -167,7 +165,7 @@ namespace EvmeDex.Platform.Composer
 			var fileType = Util.GetTemplateType(filePath);
 			// Only intake and plain-text templates are opened as top-level windows; any other
 			// template type stops here with a message.
-			if (fileType != FileType.Jats && fileType != FileType.PlainTextTemplate)
+			if (fileType != FileType.IntakeTemplate && fileType != FileType.PlainTextTemplate)
 			{
 				MessageBox.Show(
 					string.Format(
