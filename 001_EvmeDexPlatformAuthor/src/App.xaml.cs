@@ -225,7 +225,7 @@ namespace EvmeDex.Platform.Author
                 {
                     if (!AuthorWorkspaceUtilities.IsWorkspaceFolderPathValid(workspaceFolderPath, out string message))
                     {
-                        MessageBox.Show(string.Format(Properties.Resources.WorkspaceFolderPathError, workspaceFolderPath, message), ApplicationName, MessageBoxButton.OK);
+                        MessageBox.Show(string.Format(EvmeDex.Platform.Author.Properties.Resources.WorkspaceFolderPathError, workspaceFolderPath, message), ApplicationName, MessageBoxButton.OK);
                         return null;
                     }
 
@@ -246,7 +246,7 @@ namespace EvmeDex.Platform.Author
             Uri commandLineUri;
             if (!Uri.TryCreate(commandTarget.Trim(), UriKind.Absolute, out commandLineUri) || !commandLineUri.IsFile)
             {
-                MessageBox.Show(string.Format(Properties.Resources.NotFileSystemPathError, commandTarget), ApplicationName, MessageBoxButton.OK);
+                MessageBox.Show(string.Format(EvmeDex.Platform.Author.Properties.Resources.NotFileSystemPathError, commandTarget), ApplicationName, MessageBoxButton.OK);
                 return null;
             }
 
@@ -257,7 +257,7 @@ namespace EvmeDex.Platform.Author
             {
                 if (!AuthorWorkspaceUtilities.IsWorkspaceFolderPathValid(Path.GetDirectoryName(commandLinePath), out string message))
                 {
-                    MessageBox.Show(string.Format(Properties.Resources.WorkspaceFolderPathError, commandLinePath, message), ApplicationName, MessageBoxButton.OK);
+                    MessageBox.Show(string.Format(EvmeDex.Platform.Author.Properties.Resources.WorkspaceFolderPathError, commandLinePath, message), ApplicationName, MessageBoxButton.OK);
                     return null;
                 }
                 // The file name is matched case-insensitively, but the folder is what gets
@@ -276,7 +276,7 @@ namespace EvmeDex.Platform.Author
             }
             else
             {
-                MessageBox.Show(string.Format(Properties.Resources.InvalidCommandLineFileError, commandLinePath), ApplicationName, MessageBoxButton.OK);
+                MessageBox.Show(string.Format(EvmeDex.Platform.Author.Properties.Resources.InvalidCommandLineFileError, commandLinePath), ApplicationName, MessageBoxButton.OK);
                 return null;
             }
         }
@@ -648,7 +648,7 @@ namespace EvmeDex.Platform.Author
                 string workspaceFolderPath = Path.GetDirectoryName(commandTarget);
                 if (!AuthorWorkspaceUtilities.IsWorkspaceFolderPathValid(workspaceFolderPath, out string message))
                 {
-                    MessageBox.Show(string.Format(Properties.Resources.WorkspaceFolderPathError, workspaceFolderPath, message), ApplicationName, MessageBoxButton.OK);
+                    MessageBox.Show(string.Format(EvmeDex.Platform.Author.Properties.Resources.WorkspaceFolderPathError, workspaceFolderPath, message), ApplicationName, MessageBoxButton.OK);
                     return null;
                 }
 
