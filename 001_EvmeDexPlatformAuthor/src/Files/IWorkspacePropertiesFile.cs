@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using EvmeDex.Platform.Content;
-using EvmeDex.Platform.Content.Pagination;
 using EvmeDex.Platform.Utility;
 
 namespace EvmeDex.Platform.Author.Files

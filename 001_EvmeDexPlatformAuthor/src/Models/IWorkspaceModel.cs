@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using EvmeDex.Platform.Author.Files;
 using EvmeDex.Platform.Content;
-using EvmeDex.Platform.Content.Pagination;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.SourceControl;
 using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;

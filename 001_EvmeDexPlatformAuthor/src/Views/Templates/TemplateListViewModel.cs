@@ -3,7 +3,6 @@ using EvmeDex.Platform.Author.LocalResources;
 using EvmeDex.Platform.Author.Models;
 using EvmeDex.Platform.Author.Sorting;
 using EvmeDex.Platform.Author.Triggers;
-using EvmeDex.Platform.Author.ViewModels;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.SourceControl;
 using EvmeDex.Platform.Utility;

@@ -2,7 +2,6 @@ using EvmeDex.Platform.Views;
 using EvmeDex.Platform.Views.Triggers;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.SourceControl;
-using EvmeDex.Platform.SourceControl.API;
 using EvmeDex.Platform.Utility;
 using MvvmValidation;
 using Prism.Commands;
