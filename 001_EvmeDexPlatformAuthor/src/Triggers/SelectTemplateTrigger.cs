@@ -26,7 +26,7 @@ namespace EvmeDex.Platform.Author.Triggers
         /// <summary>
         /// Raising with isSelected false lets a view clear a selection through the same event.
         /// </summary>
-        public void Raise(CheckableTemplateViewModel template, bool isSelected)
+        public void Raise(CheckableTemplateViewModel template, bool isSelected = true)
         {
             if (template == null)
                 throw new ArgumentNullException(nameof(template));
