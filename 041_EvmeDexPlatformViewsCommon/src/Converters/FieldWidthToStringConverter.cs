@@ -20,15 +20,15 @@ namespace EvmeDex.Platform.Views.Common.Converters
             else if (!(value is HC.FieldWidth))
                 throw new ArgumentException("The value parameter must be of type FieldWidth.");
 
-            // EntireAnswer is shown with the FieldWidth_Full label, and ConvertBack maps that
-            // label back to EntireAnswer.
+            // Full is shown with the FieldWidth_Full label, and ConvertBack maps that
+            // label back to Full.
             switch ((HC.FieldWidth)value)
             {
                 case HC.FieldWidth.Default:
                     return LocalResources.ViewsResources.FieldWidth_Default;
                 case HC.FieldWidth.Calculated:
                     return LocalResources.ViewsResources.FieldWidth_Calculated;
-                case HC.FieldWidth.EntireAnswer:
+                case HC.FieldWidth.Full:
                     return LocalResources.ViewsResources.FieldWidth_Full;
                 case HC.FieldWidth.Exact:
                     return LocalResources.ViewsResources.FieldWidth_Exact;
@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
             else if (s == LocalResources.ViewsResources.FieldWidth_Calculated)
                 return HC.FieldWidth.Calculated;
             else if (s == LocalResources.ViewsResources.FieldWidth_Full)
-                return HC.FieldWidth.EntireAnswer;
+                return HC.FieldWidth.Full;
             else if (s == LocalResources.ViewsResources.FieldWidth_Exact)
                 return HC.FieldWidth.Exact;
 
