@@ -19,7 +19,7 @@ namespace EvmeDex.Platform.Views.Common
 
         private string GetSourceFolder()
         {
-	        return Path.Combine(HdDir.GetDirectory(EvmeDexDirectories.EvmeDexApplication), "Tutorials", "CleanTemplates");
+	        return Path.Combine(HdDir.GetDirectory(EvmeDexDirectories.ProgramFiles), "Tutorials", "CleanTemplates");
         }
 
         public bool IsTutorialWorkspaceFolder(string folderPath)
