@@ -418,7 +418,7 @@ namespace EvmeDex.Platform.Views.Options
             this.PromptPercent = _iOptionsModel.GetRegInt("Summary", "Prompt Percent", DefaultPromptPercent);
             // The default answer folder is the Documents folder plus "EvmeDex Author\Answers". It
             // is used only when no stored value exists.
-            string defaultAnswerFileFolder = Path.Combine(HdDir.GetDirectory(EvmeDexDirectories.Documents), "EvmeDex Author", "Answers");
+            string defaultAnswerFileFolder = Path.Combine(HdDir.GetDirectory(EvmeDexDirectories.MyDocuments), "EvmeDex Author", "Answers");
             // Assigning through the property runs folder validation straight away. This sets the
             // validated flag and the error text before the page is ever shown.
             this.AnswerFileFolder = _iOptionsModel.GetRegString("Locations", "Answer Files", defaultAnswerFileFolder);
