@@ -36,7 +36,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 
 			string sLangID = (string)value;
 			langcode lc = lang.GetLanguage(sLangID);
-			if (lc == langcode.Invalid)
+			if (lc == langcode.noLanguage)
 				return string.Empty; // By convention, we return the empty string for languages we don't understand
 			else
 				return lang.GetLangName(lc);
@@ -342,13 +342,13 @@ namespace EvmeDex.Platform.Views.Common.Converters
 				case FileType.RichTextTemplate:
 					imageFileName = "doc_text.png";
 					break;
-				case FileType.PDFTemplate:
+				case FileType.AutomatorPdfTemplate:
 					imageFileName = "doc_pdf.png";
 					break;
 				case FileType.TextQuestionnaire:
 					imageFileName = "doc_blank.png";
 					break;
-				case FileType.Interview:
+				case FileType.IntakeTemplate:
 					imageFileName = "intake.png";
 					break;
 				default:
@@ -474,7 +474,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 					break;
 				case ValType.Number:
 				case ValType.NumberList:
-					componentType = CompType.NumberExt;
+					componentType = CompType.numberVarType;
 					break;
 				case ValType.Date:
 				case ValType.DateList:
@@ -482,7 +482,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 					break;
 				case ValType.TrueFalse:
 				case ValType.TrueFalseList:
-					componentType = CompType.Logic;
+					componentType = CompType.trueFalseVarType;
 					break;
 				case ValType.MultipleChoice:
 					componentType = CompType.multChoiceVarType;
