@@ -22,7 +22,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             // a temporary copy never counts even when its extension matches a component or
             // configuration file.
             return (!Path.GetFileName(filePath).StartsWith("~TMP~") &&
-                (ft == FileType.Component || ft == FileType.Config ||
+                (ft == FileType.ComponentFile || ft == FileType.ConfigFile ||
                  IsEvmeDexTemplate(filePath)));
         }
 
@@ -38,18 +38,18 @@ namespace EvmeDex.Platform.WorkspaceServices
             // which rule applies.
             switch (Util.GetTemplateType(filePath))
             {
-                case FileType.HTMLTemplate:
-                case FileType.XHTMLTemplate:
-                case FileType.DOC:
+                case FileType.MSWordTemplateX:
+                case FileType.PlainTextTemplate:
+                case FileType.IntakeTemplate:
                     // A template counts only when its configuration file sits beside it, named as
                     // the full template path plus the configuration extension; a template without
                     // one returns false.
-                    return File.Exists(filePath + Util.GetFileExt(FileType.Config));
+                    return File.Exists(filePath + Util.GetFileExt(FileType.ConfigFile));
 
-                case FileType.HPTForm:
+                case FileType.AutomatorPdfTemplate:
                     // HPT forms also need the UseHptForms setting on, so the configuration file
                     // alone is not enough for them.
-                    return Util.UseHptForms && File.Exists(filePath + Util.GetFileExt(FileType.Config));
+                    return Util.UseHptForms && File.Exists(filePath + Util.GetFileExt(FileType.ConfigFile));
 
                 // Every other template type is never treated as a workspace template, whether or
                 // not a configuration file exists.
@@ -66,7 +66,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             if (filePath == null) throw new ArgumentNullException("filePath");
             if (string.IsNullOrWhiteSpace(filePath)) throw new ArgumentException("filePath", "Must specifify a valid file path.");
 
-            return (Util.GetFileType(filePath) == FileType.Component);
+            return (Util.GetFileType(filePath) == FileType.ComponentFile);
         }
 
         /// <summary>Returns whether or not a file is a valid EvmeDex config file.</summary>
@@ -77,7 +77,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             if (filePath == null) throw new ArgumentNullException("filePath");
             if (string.IsNullOrWhiteSpace(filePath)) throw new ArgumentException("filePath", "Must specifify a valid file path.");
 
-            return (Util.GetFileType(filePath) == FileType.Config);
+            return (Util.GetFileType(filePath) == FileType.ConfigFile);
         }
     }
 }
