@@ -6,7 +6,9 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using EvmeDex.Platform.Database.DataObjects;
 using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.WorkspaceServices.TemplatePackaging;
 using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
 
 namespace EvmeDex.Platform.WorkspaceServices
@@ -115,21 +117,18 @@ namespace EvmeDex.Platform.WorkspaceServices
             return job.Status;
         }
 
-        /// <summary>Walks each template's dependencies (through the tracking database) and reports the files of the package.</summary>
+        /// <summary>Walks each template's dependencies (DependencyVisitor over the tracked metadata) and reports the files of the package.</summary>
         private async Task CreatePackageAsync(PackageCreationJob job)
         {
             try
             {
+                var visitor = new DependencyVisitor(GetPackageCreationMetadataAsync);
                 var files = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                var pending = new Queue<string>(job.TemplateFileNames);
-                while (pending.Count > 0)
+                foreach (var name in job.TemplateFileNames)
                 {
-                    job.CancellationToken.ThrowIfCancellationRequested();
-                    var name = pending.Dequeue();
-                    if (!files.Add(name)) continue;
                     job.Status.ReportInProgress(name);
-                    foreach (var dependency in TrackingDatabase.GetDependenciesForTemplate(name))
-                        pending.Enqueue(dependency);
+                    var metadata = await visitor.VisitDependenciesAsync(Path.Combine(WorkspaceFolderPath, name), job.CancellationToken).ConfigureAwait(false);
+                    files.UnionWith(metadata.Select(m => m.TemplateFileName));
                 }
                 job.Status.ReportCompleted(string.Join(";", files));
             }
@@ -141,7 +140,15 @@ namespace EvmeDex.Platform.WorkspaceServices
             {
                 job.Status.ReportFailed(ex.Message);
             }
-            await Task.CompletedTask.ConfigureAwait(false);
+        }
+
+        private Task<PackageCreationMetadata> GetPackageCreationMetadataAsync(string templateFilePath, CancellationToken cancellation)
+        {
+            cancellation.ThrowIfCancellationRequested();
+            var dto = TrackingDatabase.GetTemplateMetadata(Path.GetFileName(templateFilePath));
+            return Task.FromResult(new PackageCreationMetadata(dto.TemplateId, dto.IsAuxiliaryOnly, templateFilePath, dto.Title, dto.Description,
+                Path.GetFileName(dto.EffectiveCmpFilePath), dto.DependentFiles.Select(d => new FileDependency(d.FilePath, d.DependencyType)),
+                dto.AdditionalFiles.Select(d => d.FilePath), dto.HasError));
         }
 
         private PackageCreationJob Job(string jobId) =>
