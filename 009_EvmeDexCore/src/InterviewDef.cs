@@ -5,7 +5,8 @@ namespace EvmeDex.Core;
 
 /// <summary>
 /// A template's interview definition as a session serves it: its content, content type and the version of the
-/// definition format. Disposing it closes the content.
+/// definition format. The content goes to whoever serves it (InterviewController hands it to the response, or
+/// compresses and closes it itself), so disposing the definition leaves the content open.
 /// </summary>
 public sealed class InterviewDef : IDisposable
 {
@@ -23,5 +24,5 @@ public sealed class InterviewDef : IDisposable
   public string ContentType { get; }
   public int Version { get; }
 
-  public void Dispose() => Content?.Dispose();
+  public void Dispose() { }
 }

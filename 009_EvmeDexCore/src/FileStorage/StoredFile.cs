@@ -4,7 +4,8 @@ using System.IO;
 namespace EvmeDex.Core.FileStorage;
 
 /// <summary>
-/// A file read from a store: its content stream and what is known about it. Disposing it closes the stream.
+/// A file read from a store: its content stream and what is known about it. The stream goes to whoever serves
+/// it (InterviewController hands it to the response inside `using (storedFile)`), so disposing leaves it open.
 /// </summary>
 public class StoredFile : IDisposable
 {
@@ -17,7 +18,7 @@ public class StoredFile : IDisposable
   public StoredFileMetaInfo MetaInfo { get; }
   public Stream File { get; }
 
-  public void Dispose() => File?.Dispose();
+  public void Dispose() { }
 }
 
 public class StoredFileMetaInfo

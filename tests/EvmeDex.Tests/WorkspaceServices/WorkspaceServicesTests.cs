@@ -4,13 +4,23 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web.Http;
+using System.Web.Http.Dispatcher;
+using System.Reflection;
+using Autofac;
+using Autofac.Integration.WebApi;
 using EvmeDex.Core;
 using EvmeDex.Core.AssemblyTypes;
 using EvmeDex.Core.DependencyInjection;
+using EvmeDex.Core.InterviewService;
+using EvmeDex.Core.InterviewService.Controllers;
 using EvmeDex.Core.PostProcessor;
 using EvmeDex.Core.Types;
 using EvmeDex.Platform;
@@ -22,6 +32,7 @@ using EvmeDex.Platform.WorkspaceServices;
 using EvmeDex.Platform.WorkspaceServices.Contracts;
 using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
 using EvmeDex.Platform.WorkspaceServices.TemplatePackaging;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace EvmeDex.Tests.WorkspaceServices
@@ -58,15 +69,32 @@ namespace EvmeDex.Tests.WorkspaceServices
 		/// The service as Program.InitializeContainer wires it, with the program's own session classes. Only the
 		/// assembly worker is absent (010's AssemblyWorker is not in the build yet): these jobs never assemble.
 		/// </summary>
-		private TemplateService Service()
+		private TemplateService Service() => new TemplateService(Sessions(), BaseUrl);
+
+		private AssemblySessionManager<TestMainTemplatePath> Sessions()
 		{
 			var current = new CurrentAssemblySessionIdentifier();
 			var documentAssembly = new TestDocumentAssembly(new NoAssemblyWorker(),
 				new PostAssemblyWorker<TestMainTemplatePath>(TestContentPathProvider.Create(TestAssemblySessionRepository.TemporaryWorkingFolder)), current);
-			var sessions = new AssemblySessionManager<TestMainTemplatePath>(TestAssemblySessionRepository.Instance,
-				new TestInterviewPackageContentProvider(), documentAssembly, new TestImageStore(Path.Combine(_root, "Images")),
-				new TestAssemblySessionManagerConfig(true), current);
-			return new TemplateService(sessions, BaseUrl);
+			var configuration = new TestAssemblySessionManagerConfig(true);
+			configuration.AddRuntimeUrl(new RuntimeVersion(ProductVersion.Any, TestInterviewPackageContentProvider.EvmeDexVersion), new Uri(BaseUrl, "hd/"));
+			return new AssemblySessionManager<TestMainTemplatePath>(TestAssemblySessionRepository.Instance,
+				new TestInterviewPackageContentProvider(), documentAssembly, new TestImageStore(Path.Combine(_root, "Images")), configuration, current);
+		}
+
+		/// <summary>A workspace with one template, its manifest and its interview as translation leaves them.</summary>
+		private string MakeWorkspaceWithTemplate()
+		{
+			string workspace = MakeWorkspace("Sales");
+			File.WriteAllText(Path.Combine(workspace, "Lease.docx"), "");
+			string manifestPath = AuthorWorkspaceUtilities.GetTemplateManifestFilePath(workspace, "Lease.docx");
+			Directory.CreateDirectory(Path.GetDirectoryName(manifestPath));
+			using (var writer = new StreamWriter(manifestPath))
+				TemplateManifestXmlSerializer.SerializeManifest(writer, new TemplateManifest("13.0", "tpl-1", "Lease.docx", "Lease.cmp", "Lease", "A lease",
+					null, null, null, Enumerable.Empty<VariableDependency>(), Enumerable.Empty<FileDependency>(),
+					Enumerable.Empty<FileDependency>(), Enumerable.Empty<EvmeDex.Platform.Components.DataSource>(), null));
+			File.WriteAllText(AuthorWorkspaceUtilities.GetTemplateInterviewFilePath(workspace, "Lease.docx"), "HD$.interview('Lease');");
+			return workspace;
 		}
 
 		private sealed class NoAssemblyWorker : IAssemblyWorker<TestMainTemplatePath>
@@ -123,14 +151,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 		public async Task TestAssemblySession_WithInterview_GivesItsInterviewUrl_AndItsAnswersCompressed()
 		{
 			ITestAssemblyManagementService service = Service();
-			string workspace = MakeWorkspace("Sales");
-			File.WriteAllText(Path.Combine(workspace, "Lease.docx"), "");
-			string manifestPath = AuthorWorkspaceUtilities.GetTemplateManifestFilePath(workspace, "Lease.docx");
-			Directory.CreateDirectory(Path.GetDirectoryName(manifestPath));
-			using (var writer = new StreamWriter(manifestPath))
-				TemplateManifestXmlSerializer.SerializeManifest(writer, new TemplateManifest("13.0", "tpl-1", "Lease.docx", "Lease.cmp", "Lease", "A lease",
-					null, null, null, Enumerable.Empty<VariableDependency>(), Enumerable.Empty<FileDependency>(),
-					Enumerable.Empty<FileDependency>(), Enumerable.Empty<EvmeDex.Platform.Components.DataSource>(), null));
+			string workspace = MakeWorkspaceWithTemplate();
 			const string answers = "<AnswerSet title=\"Müller\"/>";
 
 			var session = await service.CreateAssemblySessionAsync(workspace, "Lease.docx", answers, presentInterview: true);
@@ -143,6 +164,84 @@ namespace EvmeDex.Tests.WorkspaceServices
 				Assert.Equal(answers, reader.ReadToEnd());
 			await Assert.ThrowsAsync<KeyNotFoundException>(() => service.GetAnswersAsync(session.SessionID));
 			await Assert.ThrowsAsync<ArgumentException>(() => service.CreateAssemblySessionAsync(workspace, "Missing.docx", answers, true));
+		}
+
+		private sealed class ServiceAssemblies : IAssembliesResolver
+		{
+			public ICollection<Assembly> GetAssemblies() => new[] { typeof(InterviewController).Assembly };
+		}
+
+		/// <summary>The interview API (012) with its own routes, over the program's session manager, in memory.</summary>
+		private static HttpClient InterviewApi(AssemblySessionManager<TestMainTemplatePath> sessions)
+		{
+			var configuration = new HttpConfiguration();
+			WebApiConfig.Register(configuration);
+			// Only the service's assembly: the test domain also holds WPF assemblies Mono cannot load.
+			configuration.Services.Replace(typeof(IAssembliesResolver), new ServiceAssemblies());
+			var container = new ContainerBuilder();
+			container.RegisterInstance(sessions).As<IInterviewSessionManager>();
+			container.RegisterApiControllers(typeof(InterviewController).Assembly);
+			configuration.DependencyResolver = new AutofacWebApiDependencyResolver(container.Build());
+			return new HttpClient(new HttpServer(configuration)) { BaseAddress = BaseUrl };
+		}
+
+		[Fact]
+		public async Task InterviewApi_ServesASessionsLinksStateAndInterview_UntilItIsDestroyed()
+		{
+			var sessions = Sessions();
+			var session = await new TemplateService(sessions, BaseUrl).CreateAssemblySessionAsync(MakeWorkspaceWithTemplate(), "Lease.docx", "", true);
+			string id = session.SessionID;
+
+			using (var http = InterviewApi(sessions))
+			{
+				var links = JObject.Parse(await http.GetStringAsync($"ipi/session/{id}"));
+				var put = await http.PutAsync($"ipi/session/{id}/state",
+					new StringContent("{\"CurrentDialog\":\"Parties\",\"InterviewTimezoneOffset\":60,\"Answers\":[]}", Encoding.UTF8, "application/json"));
+				var state = JObject.Parse(await http.GetStringAsync($"ipi/session/{id}/state"));
+				var definition = await http.GetAsync($"ipi/session/{id}/idefs?templateName=Lease.docx");
+				string script = await definition.Content.ReadAsStringAsync();
+				await sessions.DestroySessionAsync(id);
+				var gone = await http.GetAsync($"ipi/session/{id}/state");
+
+				Assert.Equal($"{BaseUrl}ipi/session/{id}/state", (string)links["State"]);
+				Assert.Equal($"{BaseUrl}hd/scripts/", (string)links["RuntimeUrl"]);
+				Assert.Equal(HttpStatusCode.NoContent, put.StatusCode);
+				Assert.Equal("Parties", (string)state["CurrentDialog"]);
+				Assert.Equal(60, (int)state["InterviewTimezoneOffset"]);
+				Assert.Equal("Lease.docx", (string)state["CurrentInterview"]);
+				Assert.Equal(HttpStatusCode.OK, definition.StatusCode);
+				Assert.Equal("HD$.interview('Lease');", script);
+				Assert.Equal(HttpStatusCode.NotFound, gone.StatusCode);
+			}
+		}
+
+		[Fact]
+		public async Task InterviewApi_KeepsAnUploadedImageForTheSession_AndRefusesOtherImageTypes()
+		{
+			var sessions = Sessions();
+			var session = await new TemplateService(sessions, BaseUrl).CreateAssemblySessionAsync(MakeWorkspaceWithTemplate(), "Lease.docx", "", true);
+			byte[] png;
+			using (var bitmap = new System.Drawing.Bitmap(4, 3))
+			using (var file = new MemoryStream())
+			{
+				bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+				png = file.ToArray();
+			}
+			ByteArrayContent Image(string type) { var c = new ByteArrayContent(png); c.Headers.ContentType = new MediaTypeHeaderValue(type); return c; }
+
+			using (var http = InterviewApi(sessions))
+			{
+				var posted = await http.PostAsync($"ipi/session/{session.SessionID}/image", Image("image/png"));
+				string body = await posted.Content.ReadAsStringAsync();
+				Assert.True(posted.IsSuccessStatusCode, body);
+				var imageId = Guid.Parse(JToken.Parse(body).ToString());
+				var stored = await http.GetByteArrayAsync($"ipi/session/{session.SessionID}/answers/images/{imageId}");
+				var gif = await http.PostAsync($"ipi/session/{session.SessionID}/image", Image("image/gif"));
+
+				Assert.Equal(png, stored);
+				Assert.Equal(HttpStatusCode.UnsupportedMediaType, gif.StatusCode);
+			}
+			await sessions.DestroySessionAsync(session.SessionID);
 		}
 
 		[Fact]
