@@ -154,7 +154,7 @@ namespace EvmeDex.Core.Assembler
                         var command = new CommandSwitchParser(CommandSwitchParserType.TemplateSwitchParser, pa.AssemblyPath);
                         // A follow-up assembly counts as automatic unless its save command asks to
                         // prompt the user.
-                        return new AssemblyItem(Path.GetFileName(command.CommandTarget), !command.GetBooleanValue(TemplateSwitchEnum.PROMPTUSER), pa.RepeatStack);
+                        return new AssemblyItem(Path.GetFileName(command.CommandTarget), !command.GetBooleanValue(TemplateSwitchEnum.SaveAnswersPrompt), pa.RepeatStack);
                     });
 
 

@@ -18,5 +18,9 @@ namespace EvmeDex.Platform.FormProc
         startNewSection = 32,
         insertIntoPicture = 64,
         clearFormatting = 128,
+        PAGE_FORMAT_LOCAL = 256,
+        ENFORCE_INCLUDE_EXCLUDE = 512,
+        DEFAULT_INCLUDE = 1024,
+        INSERT_WITH_IF = 2048,
     }
 }

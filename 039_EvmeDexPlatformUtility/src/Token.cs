@@ -272,6 +272,29 @@ namespace EvmeDex.Platform.Utility
         tabCharDotCmdTkn,
         anDotCmdTkn,
         mergeParagraphDotCmdTkn,
-        mergeParagraphReverseDotCmdTkn
+        mergeParagraphReverseDotCmdTkn,
+
+        // Keywords and token kinds that the evaluation parser (010) tests for.
+        inTkn,
+        withTkn,
+        modTkn,
+        intoTkn,
+        outOfTkn,
+        afterTkn,
+        rowTkn,
+        hiddenTkn,
+        includeTkn,
+        excludeTkn,
+        whiteSpaceTkn,
+        mergeFieldTkn,
+        dottedCompNameTkn,
+        quotedCompNameTkn,
+        closeDoubleAngleTkn,
+        paramIdentTkn,
+        repeatInfoTableTkn,
+        boolValOfTkn,
+        textValOfTkn,
+        numValOfTkn,
+        dateValOfTkn
     }
 }

@@ -121,7 +121,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 GetNextToken(true);
 
                 // fieldName must be an identifier or a reserved word token
-                if (_token != Token.identTkn && _token != Token.ReservedWord)
+                if (_token != Token.identTkn && _token != Token.varTkn)
                 {
                     SetSyntaxError(Resources.DA_EXPECT_COLUMN_NAME);
                     return null;
@@ -153,7 +153,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 GetNextToken(true);
 
-                if (_token != Token.identTkn && _token != Token.ReservedWord)
+                if (_token != Token.identTkn && _token != Token.varTkn)
                 {
                     SetSyntaxError(Resources.DA_EXPECT_COLUMN_NAME);
                     return null;
@@ -230,7 +230,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     // Now, if after the variable, we have a '-' operator followed by an identifier, it
                     // represents a record or table column name, so we have more parsing to do.
-                    if (_token == Token.minusTkn || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
+                    if (_token == Token.minusTkn || _token >= Token.minusTkn && _token <= Token.minusTkn)
                     {
                         if (variable.CompType == CompType.recordVarType)
                         {
@@ -299,11 +299,11 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     // The fallback type for a merge reference depends on whether a package dialog
                     // or a document is being processed.
-                    parsePurpose = (_formProc.GetClass() == FORMPROC_CLASS.PACKAGE_DIALOG) ? ParsePurposeType.MergeRefText_Package : ParsePurposeType.MergeRefText_Document;
+                    parsePurpose = (_formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC) ? ParsePurposeType.FormFieldMerge : ParsePurposeType.TextFieldMerge;
                 }
                 else
                 {
-                    parsePurpose = ParsePurposeType.Text;
+                    parsePurpose = ParsePurposeType.TextFieldMerge;
                 }
 
                 if (variable!.CompType == CompType.compVarType)
@@ -416,7 +416,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     if ((variable.CompType == CompType.imageVarType)
                         && _formProc != null
-                        && _formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.INTERVIEW)
+                        && _formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.FST_DOCX)
                     {
                         SetError(Resources.CANNOT_MERGE_IMAGE_VAR, varRange, variable.Name!);
                         return null;
@@ -447,7 +447,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     // Same test as in the look-ahead branch: a '-' or a fused keyword token means
                     // a record, table or selection column follows.
-                    if (_token == Token.minusTkn || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
+                    if (_token == Token.minusTkn || _token >= Token.minusTkn && _token <= Token.minusTkn)
                     {
                         if (variable.CompType == CompType.recordVarType)
                         {
@@ -535,7 +535,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     }
 
                     // throw wrong var type error
-                    var sz = BuildSyntaxErrorMsg(Token.ReservedWord, null);
+                    var sz = BuildSyntaxErrorMsg(Token.varTkn, null);
                     sz += GetCompExpectedText(validVarMask);
                     SetError(sz, GetTokenRange());
                     return false;
@@ -568,7 +568,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         return true;
                     }
 
-                    var msg = BuildSyntaxErrorMsg(Token.ReservedWord, null);
+                    var msg = BuildSyntaxErrorMsg(Token.varTkn, null);
                     msg += GetCompExpectedText(validVarMask);
                     SetError(msg, GetTokenRange());
                     return false;
@@ -624,7 +624,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // Same column test as in ParseVariableReference. Here the column is only
                     // parsed for its name, against dummy values, because the parameter stores a
                     // reference, not a value.
-                    if (_token == Token.minusTkn || _token >= Token.ResumeKeyword && _token <= Token.YMarginKeyword)
+                    if (_token == Token.minusTkn || _token >= Token.minusTkn && _token <= Token.minusTkn)
                     {
                         if (paramDef.AllowRecordFields() && component.CompType == CompType.recordVarType)
                         {

@@ -77,7 +77,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // val.Format.
             if (format != null && string.IsNullOrEmpty(format[0]))
             {
-                if (variable != null && variable.CompType == CompType.varDRLODBCList && _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_HT_CD30)
+                if (variable != null && variable.CompType == CompType.multiSelectVarType && _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_HFT)
                 {
                     // PERF IDEA: Think about preventing this call by putting a flag somewhere.
                     // It seems that text written by user to the desktop assembler uses /n, and the document
@@ -144,7 +144,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     }
                     break;
                 }
-                case ValType.vtParaText:
+                case ValType.DocText:
                 {
                     TextFormat pTextFormat = (bUseFormatCompoments ? (TextFormat)GetComponent(format[0], CompMask.M_TEXT_FORMAT) : null);
                     if (pTextFormat != null)
@@ -157,9 +157,9 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // formats each item. A shorter format table would not supply the item format.
                 case ValType.TextList:
                 case ValType.DateList:
-                case ValType.vtMultipleChoiceList:
+                case ValType.MultipleChoice:
                 case ValType.RecordList:
-                case ValType.vtObjectList:
+                case ValType.UntypedList:
                 {
                     // The item format is stored at element 1 of the array for the 2-element
                     // format string of formatted lists.
@@ -182,7 +182,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 // Objects and field sets take no typed format and fall back to the plain
                 // ValueFormat below.
-                case ValType.vtObject:
+                case ValType.DataBase:
                 case ValType.Record:
                 {
                     break;
@@ -216,7 +216,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             else
             {
                 // [case 9204] if this is a FormProcDocument and it's FPST_HT_5X, encode the literal text for XML.
-                formattedVal = val.Format(vf, pLangInfo, (_formProc != null ? _formProc.GetSpecificType() : FORMPROC_SPECIFIC_TYPE.FPST_HT_5X), insertText);
+                formattedVal = val.Format(vf, pLangInfo, (_formProc != null ? _formProc.GetSpecificType() : FORMPROC_SPECIFIC_TYPE.FST_RTF), insertText);
             }
 
             vf = null;
@@ -260,8 +260,8 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 DialogItemInfo dlgItem = pParent.Items[i];
 
-                Component pComp = GetComponent(dlgItem.Name, CompMask.compmVariable);
-                if (pComp != null && pComp.CompType == CompType.varVariableGrp)
+                Component pComp = GetComponent(dlgItem.Name, CompMask.M_ALL_VARIABLES);
+                if (pComp != null && pComp.CompType == CompType.variableListType)
                 {
                     Dialog pSubDlg = (Dialog)pComp;
                     RepeatType repeatType = pSubDlg.RepeatType;
@@ -364,11 +364,11 @@ namespace EvmeDex.Core.Assembler.Parsers
             // or one of the listed text types in the mode without revisions.
             if (AssembleUsingMarkup() && GetMarkupInsertEnabled() && _formProc != null)
             {
-                if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_HT_5X ||
-                    (GetFormProcMode() == FormProcMode.AssemblingWithoutRevisions &&
-                    (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_HTML_TEXT ||
-                    _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_HT_FORM_MARKERS_ONLY ||
-                    _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_HT_CD30)))
+                if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF ||
+                    (GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY &&
+                    (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_WML ||
+                    _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_EXT ||
+                    _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_HFT)))
                 {
                     // With no parse context on the stack this returns false. Otherwise the top
                     // context must be text, or a script context that is currently in text.
@@ -429,7 +429,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // For BlockComponent tokens
             string tagContentText = string.Empty;
-            if (_token == Token.MERGEFIELD)
+            if (_token == Token.mergeFieldTkn)
             {
                 // TextComponentToken
                 tagContentText = GetTokenText();
@@ -466,7 +466,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             string tagContentText = string.Empty;
 
-            if (_token == Token.MERGEFIELD)
+            if (_token == Token.mergeFieldTkn)
             {
                 tagContentText = GetTokenText();
             }
@@ -496,16 +496,16 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             // It's only valid to call this function if we're hooked up to a formproc.
             // And if we're not, we're in script validation mode.
-            if (!AssembleUsingHiddenFields() || _formProc == null || GetFormProcMode() != FormProcMode.AssemblingWithoutRevisions)
+            if (!AssembleUsingHiddenFields() || _formProc == null || GetFormProcMode() != FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY)
             {
                 return false;
             }
 
             // If we're inserting form markers, we need to do slightly different stuff. Fortunately, we're
             // able to reuse most of the hidden fields output code.
-            if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_HTML_TEXT ||
-                _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_HT_FORM_MARKERS_ONLY ||
-                _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_HT_CD30)
+            if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_WML ||
+                _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_EXT ||
+                _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_HFT)
             {
                 if (base.GetParseContextStackDepth() > 0)
                 {
@@ -536,7 +536,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // decides the result.
             if (!string.IsNullOrEmpty(psTitle))
             {
-                psTitle = this.ParseTitleText(pVar, psTitle, bAnythingParsed, ParsePurposeType.PTT_INSERT);
+                psTitle = this.ParseTitleText(pVar, psTitle, bAnythingParsed, ParsePurposeType.TemplateInsert);
             }
 
             if (ContParsing())
@@ -611,7 +611,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     SetEval(false);
 
-                    if (_scriptComp == null && _formProc != null && _formProc.GetClass() == FORMPROC_CLASS.TEXT_FORMPROC)
+                    if (_scriptComp == null && _formProc != null && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
                     {
                         // Notify FormProc we're in a delete block. The FormProc (or HTMLTextFormProc) is responsible for
                         // figuring out how much content the contiguous delete should remove.
@@ -691,7 +691,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // If the var is a dialog, unanswer all its child vars
             // (actually we have to look it up, so that we get the specific type info, so we have the AskTopLevel attribute)
-            if (variable.CompType == CompType.varVariableGrp)
+            if (variable.CompType == CompType.variableListType)
             {
                 Dialog dlgVar = (Dialog)variable;
                 int childCount = dlgVar.ItemsCount;
@@ -706,7 +706,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
 
             // Unanswer the variable
-            if (variable.CompType != CompType.varRedAddressBlockOLD)
+            if (variable.CompType != CompType.personalInfoType)
             {
                 Answer ans = GetAnswer(variable, indexInfo, AnswerUsage.NotTested);
                 if (ans != null)
@@ -809,11 +809,11 @@ namespace EvmeDex.Core.Assembler.Parsers
                         HDCmdLine templCmdLine = new HDCmdLine(insertText);
                         bool bHasFileExt = templCmdLine.GetExtension(out string pcFileExt);
 
-                        if (bHasFileExt && string.Equals(pcFileExt, Util.GetFileExt(FileType.FT_CLAUSE_LIBRARY), StringComparison.OrdinalIgnoreCase))
+                        if (bHasFileExt && string.Equals(pcFileExt, Util.GetFileExt(FileType.ClauseFile), StringComparison.OrdinalIgnoreCase))
                         {
                             ParseClauseLibraryInsert(insertText, ref insertType, ref insertObject);
                         }
-                        else if (string.Equals(pcFileExt, Util.GetFileExt(FileType.FT_CLAUSETEXT), StringComparison.OrdinalIgnoreCase))
+                        else if (string.Equals(pcFileExt, Util.GetFileExt(FileType.PlainTextDocument), StringComparison.OrdinalIgnoreCase))
                         {
                             ParseClauseTextInsert(insertText, ref insertType, ref insertObject);
                         }
@@ -837,18 +837,18 @@ namespace EvmeDex.Core.Assembler.Parsers
                 insertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
                 // HIDDEN may be followed by any run of INCLUDE and EXCLUDE tokens. Their flags are
                 // combined, and the loop stops at the first other token.
-                if (_token == Token.HIDDEN)
+                if (_token == Token.hiddenTkn)
                 {
                     do
                     {
                         GetNextToken(true);
-                        if (_token == Token.INCLUDE)
+                        if (_token == Token.includeTkn)
                         {
-                            insertOptions |= INSERT_FILE_OPTIONS.IFO_ENFORCE_INCLUDE_EXCLUDE;
+                            insertOptions |= INSERT_FILE_OPTIONS.ENFORCE_INCLUDE_EXCLUDE;
                         }
-                        else if (_token == Token.EXCLUDE)
+                        else if (_token == Token.excludeTkn)
                         {
-                            insertOptions |= INSERT_FILE_OPTIONS.IFO_DEFAULT_INCLUDE;
+                            insertOptions |= INSERT_FILE_OPTIONS.DEFAULT_INCLUDE;
                         }
                         else
                         {
@@ -856,23 +856,23 @@ namespace EvmeDex.Core.Assembler.Parsers
                         }
                     } while (ContParsing());
                 }
-                else if (bTopLevelInsertFile && _token == Token.WITH)
+                else if (bTopLevelInsertFile && _token == Token.withTkn)
                 {
-                    insertOptions = INSERT_FILE_OPTIONS.IFO_INSERT_WITH_IF;
+                    insertOptions = INSERT_FILE_OPTIONS.INSERT_WITH_IF;
                     GetNextToken(true);  // Advance to the next token
                 }
 
                 string ignoredValue;
                 // The insert position is checked only for text form processors, and an invalid
                 // position stops parsing with an error.
-                if (_formProc != null && _formProc.GetClass() == FORMPROC_CLASS.TEXT_FORMPROC && !((ITextFormProc)_formProc).IsValidFileInsertPos(null, insertOptions, out ignoredValue))
+                if (_formProc != null && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT && !((ITextFormProc)_formProc).IsValidFileInsertPos(null, insertOptions, out ignoredValue))
                 {
                     SetError(Resources.DA_INVALID_INSERT_LOCATION, scrRange, _scanner.GetSourceText());
                     return;
                 }
 
                 // If we're evaluating and we don't have an error, check to see if the file is in a repeat context.
-                if (EvalOn() && ContParsing() && bValidateFileInsert && !((insertOptions & INSERT_FILE_OPTIONS.IFO_INSERT_WITH_IF) == INSERT_FILE_OPTIONS.IFO_INSERT_WITH_IF))
+                if (EvalOn() && ContParsing() && bValidateFileInsert && !((insertOptions & INSERT_FILE_OPTIONS.INSERT_WITH_IF) == INSERT_FILE_OPTIONS.INSERT_WITH_IF))
                 {
                     CheckInsertionRepeatContext(insertObject, scrRange, true);
                 }
@@ -918,7 +918,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             GetNextToken(true);
 
-            if (_token == Token.fromTkn || _token == Token.setTkn || _token == Token.ROW || _token == Token.varTkn)
+            if (_token == Token.fromTkn || _token == Token.setTkn || _token == Token.rowTkn || _token == Token.varTkn)
             {
                 // Make certain the next token is actionable.
                 SetError(Resources.DA_EXPECT_VAR_OR_DIALOG, GetTokenRange(), GetTokenText());
@@ -939,7 +939,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     GetNextToken(true);
                     // Without AFTER, the scanner is rewound to the saved position, so the token is
                     // read again.
-                    if (_token != Token.AFTER)
+                    if (_token != Token.afterTkn)
                     {
                         SetScanPosition(targetPos);
                         GetNextToken(true);
@@ -986,7 +986,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 valType = ParseParaNumLValue(out paraNumLevel);
             }
-            else if (token == Token.COMPVAR)
+            else if (token == Token.varTkn)
             {
                 // This keyword is only valid in a comp var script.
                 if (!ParsingCompVarScript())
@@ -997,11 +997,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                 // In an answer source script the result type is the source's type. Paragraph text
                 // is refused there.
-                if (_scriptComp != null && _scriptComp.CompType == CompType.compAnswerSourceScript)
+                if (_scriptComp != null && _scriptComp.CompType == CompType.dataBaseType)
                 {
                     // This is an answer source script.  We use the data type of the answer source, or else fail.
                     valType = _scriptComp.ValType;
-                    if (valType == ValType.vtParaText)
+                    if (valType == ValType.DocText)
                     {
                         SetError(Resources.KEYWORD_IN_COMPVAR_WITH_RESULTTYPE_ONLY, GetTokenRange(), GetTokenText());
                         return;
@@ -1018,7 +1018,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                 GetNextToken(true);
             }
-            else if (token == Token.VARIABLELISTERROR)
+            else if (token == Token.errorTextTkn)
             {
                 // This keyword is only valid in a variable list error script.
                 if (!ParsingDialogScript())
@@ -1045,19 +1045,19 @@ namespace EvmeDex.Core.Assembler.Parsers
                                          indexStack,
                                          ref recordSpecialFieldWanted);
 
-                if (valType == ValType.RecordList && variable != null && variable.CompType == CompType.varTableOLD)
+                if (valType == ValType.RecordList && variable != null && variable.CompType == CompType.tableVarType)
                 {
                     TableVariable _ = (TableVariable)variable;
                 }
-                else if (valType == ValType.Record && variable != null && variable.CompType == CompType.varRecordList)
+                else if (valType == ValType.Record && variable != null && variable.CompType == CompType.recordVarType)
                 {
                     RecordVariable _ = (RecordVariable)variable;
                 }
-                else if (valType == ValType.Record && variable != null && variable.CompType == CompType.varFullODBCList)
+                else if (valType == ValType.Record && variable != null && variable.CompType == CompType.singleSelectVarType)
                 {
                     SingleSelectVariable _ = (SingleSelectVariable)variable;
                 }
-                else if (valType == ValType.RecordList && variable != null && variable.CompType == CompType.varDRLODBCList)
+                else if (valType == ValType.RecordList && variable != null && variable.CompType == CompType.multiSelectVarType)
                 {
                     MultiSelectVariable _ = (MultiSelectVariable)variable;
                 }
@@ -1090,7 +1090,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 else if (rhsVal.Type() != ValType.Unanswered && rhsVal.Type() != valType)
                 {
-                    if (!Value.IsListType(valType) || rhsVal.Type() != ValType.vtObjectList)
+                    if (!Value.IsListType(valType) || rhsVal.Type() != ValType.UntypedList)
                     {
                         SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(starRhsExprAt, GetPrevTokenEnd()), Value.ValueName(rhsVal.Type()), Value.ValueName(valType));
                         rhsVal = null;
@@ -1106,7 +1106,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     {
                         AssignParaNumLValue(paraNumLevel, rhsVal);
                     }
-                    else if (token == Token.COMPVAR)
+                    else if (token == Token.varTkn)
                     {
                         // A VAR assignment only replaces an unanswered result.
                         if (!bVarAssign || (_compVarResult != null && _compVarResult.Type() == ValType.Unanswered))
@@ -1121,7 +1121,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         }
 
                     }
-                    else if (token == Token.VARIABLELISTERROR)
+                    else if (token == Token.errorTextTkn)
                     {
                         // A VAR assignment only replaces an unanswered error.
                         if (!bVarAssign || (_variableListErrorText != null && _variableListErrorText.Type() == ValType.Unanswered))

@@ -45,7 +45,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 				// An unanswered index sets the flag and pushes no level. Every later index in the
 				// same brackets is then also skipped by the EvalOn check below.
-				if (pVal.Type() == ValType.NVT_Nul)
+				if (pVal.Type() == ValType.None)
 					unansIndexParsed = true;
 				else
 				{
@@ -126,9 +126,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 					CompMask.M_MULT_CHOICE_VAR);
 				// Single-select answers are turned into text here. Multiple-select styles stay
 				// multiple-choice values so later formatting can still see each choice.
-				if (mcvar != null && mcvar.Style != MultipleChoiceStyle.YESNOMULTIPLE
-					&& mcvar.Style != MultipleChoiceStyle.PULLDOWNMULTIPLE
-					&& mcvar.Style != MultipleChoiceStyle.BUTTONMULTIPLE)
+				if (mcvar != null && mcvar.Style != MultipleChoiceStyle.Checkboxes
+					&& mcvar.Style != MultipleChoiceStyle.MultipleSelList
+					&& mcvar.Style != MultipleChoiceStyle.CheckboxGrid)
 				{
 					TextValue result_text = MultipleChoiceValue.MultipleChoiceToText(mcResult);
 					if (result_text != null)
@@ -333,10 +333,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 			}
 
 			filterComp = (Variable)GetComponent(filterName,
-											CompMask.CMT_LogicVariable |
+											CompMask.M_TRUE_FALSE_VAR |
 											CompMask.M_COMPUTED_VAR |
-											CompMask.CMT_QVariable |
-											CompMask.CMA_AssignVar);
+											CompMask.M_COMPUTED_VAR |
+											CompMask.M_COMPUTED_VAR);
 
 			if (filterComp == null)
 			{
@@ -356,7 +356,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				}
 			}
 
-			if (filterComp.CompType == CompType.CT_QVariable
+			if (filterComp.CompType == CompType.compVarType
 				&& filterComp.ValType != ValType.TrueFalse)
 			{
 				SetError(Properties.Resources.DA_BAD_FILTER_VAR, GetTokenRange());
@@ -394,7 +394,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 					// An unanswered filter value drops the row without error. Any non-true/false
 					// value fails the whole filter.
-					if (filterVal != null && filterVal.Type() != ValType.NVT_Nul)
+					if (filterVal != null && filterVal.Type() != ValType.None)
 					{
 						if (filterVal.Type() != ValType.TrueFalse)
 							success = false;
@@ -539,7 +539,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			for (int i = 0; i < pParent.ItemsCount; i++)
 			{
 				Variable pVar = GetVar(pParent, i) as Variable;
-				if (pVar != null && pVar.CompType == CompType.CT_RepeatingGroup)
+				if (pVar != null && pVar.CompType == CompType.variableListType)
 				{
 					Dialog pRptVar = (Dialog)pVar;
 					if (pRptVar.Name == pChild.Name)
@@ -547,7 +547,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 					// The search does not go down into column or table repeat groups. A child
 					// nested under those is not reported as the next level.
-					if (pRptVar.RepeatType != RepeatType.NOREPEAT_COLUMNS
+					if (pRptVar.RepeatType != RepeatType.None
 						&& pRptVar.RepeatType != RepeatType.Spreadsheet
 						&& HasNextLevelRepeatDlg(pRptVar, pChild))
 					{
@@ -630,7 +630,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			for (int i = 0; i < repeatData._repeatVarList.ItemsCount; i++)
 			{
 				Variable pVar = GetVar(repeatData._repeatVarList, i) as Variable;
-				if (pVar != null && pVar.CompType == CompType.CT_RepeatingGroup
+				if (pVar != null && pVar.CompType == CompType.variableListType
 					&& HasVar((Dialog)pVar, pNumVar, false))
 				{
 					for (int j = 0; j <= _pRptDataStack.GetTopOfStack(); j++)

@@ -136,7 +136,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			for (var i = 0; bAllPlaceholders && (i < iCount); ++i)
 			{
 				pCmp = GetVar(varList, i);
-				if (pCmp != null && pCmp.CompType != CompType.CT_PLACEHOLDER)
+				if (pCmp != null && pCmp.CompType != CompType.staticTextType)
 					bAllPlaceholders = false;
 			}
 			if (bAllPlaceholders)
@@ -145,14 +145,14 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// The lookahead script runs first so that values computed by scripts are present
 			// before answers are checked.
 			if (pParser != null)
-				pParser.Script(varList, ParsePurposeType.PARSE_PURPOSE_LOOKAHEAD);
+				pParser.Script(varList, ParsePurposeType.AnsweredStateDialogScript);
 
 			bool bIncomplete = false, bAnswered = false, bNoVarsSeen = true, bContentFound = false;
 
 			RepeatPtrStack rndx = new RepeatPtrStack(pNdx);
 
 			// An unscripted repeat group is inspected from its first iteration.
-			if (varList.RepeatType == RepeatType.RT_UNSCRIPTED)
+			if (varList.RepeatType == RepeatType.Spreadsheet)
 				rndx.SetTopRepeatPtr(0);
 
 
@@ -161,7 +161,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				bool bIsCompValid = false;
 				pCmp = GetVar(varList, i);
 
-				if (pCmp != null && pCmp.CompType != CompType.CT_PLACEHOLDER)
+				if (pCmp != null && pCmp.CompType != CompType.staticTextType)
 					bIsCompValid = true;
 
 				if (!bIsCompValid)
@@ -171,23 +171,23 @@ namespace EvmeDex.Core.Assembler.Parsers
 				// are judged together as a group rather than one by one. For this path, a single
 				// checked item makes the whole group count as answered.
 				if ((pCmp.CompType == CompType.trueFalseVarType ||
-					pCmp.CompType == CompType.CT_INTERVIEW ||
-					pCmp.CompType == CompType.CT_FOLDER) &&
-					(varList.GroupType != TrueFalseGroupType.AND ||
-					varList.RepeatType == RepeatType.RT_UNSCRIPTED) &&
+					pCmp.CompType == CompType.variableListType ||
+					pCmp.CompType == CompType.variableListType) &&
+					(varList.GroupType != TrueFalseGroupType.None ||
+					varList.RepeatType == RepeatType.Spreadsheet) &&
 					!bAskUninitializedOnly)
 				{
 					bNoVarsSeen = false;
 
-					if (pCmp.CompType == CompType.CT_FOLDER)
+					if (pCmp.CompType == CompType.variableListType)
 					{
 						bool bIsRepeatingFolder = false;
 
 						if (pParser != null)
 						{
-							bIsRepeatingFolder = ((pCmp.CompType == CompType.CT_FOLDER) &&
+							bIsRepeatingFolder = ((pCmp.CompType == CompType.variableListType) &&
 								((pCmp as Dialog).RepeatType == RepeatType.Series ||
-								(pCmp as Dialog).RepeatType == RepeatType.RT_UNSCRIPTED));
+								(pCmp as Dialog).RepeatType == RepeatType.Spreadsheet));
 						}
 
 						bool bParseEnabled = false;
@@ -265,9 +265,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 				// Repeating child folders are checked one repeat level deeper, and only when the
 				// parser accepts the push.
-				if (pCmp.CompType == CompType.CT_FOLDER && pParser != null &&
+				if (pCmp.CompType == CompType.variableListType && pParser != null &&
 					((pCmp as Dialog).RepeatType == RepeatType.Series ||
-					(pCmp as Dialog).RepeatType == RepeatType.RT_UNSCRIPTED))
+					(pCmp as Dialog).RepeatType == RepeatType.Spreadsheet))
 				{
 					bool bParseEnabled = pParser.GetMarkupInsertEnabled();
 					pParser.SetMarkupInsertEnabled(false);
@@ -335,7 +335,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				{
 					bIncomplete = true;
 				}
-				else if (varList.RepeatType != RepeatType.RT_UNSCRIPTED)
+				else if (varList.RepeatType != RepeatType.Spreadsheet)
 				{
 					bAnswered = true;
 				}
@@ -374,9 +374,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 				int cnt;
 				if (component == null)
 					cnt = 0;
-				else if (component.CompType == CompType.CT_FOLDER)
+				else if (component.CompType == CompType.variableListType)
 					cnt = GetVarListAnswerCount((Dialog)component, topNdx, pAnsSet);
-				else if (component.CompType != CompType.CT_PLACEHOLDER)
+				else if (component.CompType != CompType.staticTextType)
 					cnt = GetVariableAnswerCount((Variable)component, topNdx, pAnsSet);
 				else
 					cnt = 0;
@@ -409,11 +409,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 				var pCmp = GetVar(varList, i);
 
-				if (pCmp != null && pCmp.CompType == CompType.CT_FOLDER)
+				if (pCmp != null && pCmp.CompType == CompType.variableListType)
 				{
 					iLength = GetVarListAnswerCount((Dialog)pCmp, indices, pAnsSet);
 				}
-				else if (pCmp != null && pCmp.CompType != CompType.CT_PLACEHOLDER)
+				else if (pCmp != null && pCmp.CompType != CompType.staticTextType)
 				{
 					Answer pAns = GetAnswer(pCmp, pAnsSet);
 					if (pAns != null)
@@ -699,7 +699,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					status = IsDatabaseAnswered(pCmp, pNdx, pAnsSet, pParser, bAskUninitializedOnly);
 					break;
 
-				case CompType.CT_FOLDER:
+				case CompType.variableListType:
 					status = IsVarListAnswered(pCmp as Dialog, pNdx, pAnsSet, pParser, bAskUninitializedOnly, pbEmptyDlg, bForMaxAnswer);
 					break;
 				
@@ -722,7 +722,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				default:
 					// A placeholder marks the caller's group as empty. Any other simple variable
 					// clears that flag.
-					if (pCmp.CompType != CompType.CT_PLACEHOLDER)
+					if (pCmp.CompType != CompType.staticTextType)
 					{
 						Variable pVar = (Variable)pCmp;
 						if (pbEmptyDlg != null) pbEmptyDlg.Value = false;
@@ -755,7 +755,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			{
 			   pAns = GetAnswer ( comp.Name, ValType.DataBase, pAnsSet );
 			}
-			else if (comp.CompType != CompType.CT_PLACEHOLDER)
+			else if (comp.CompType != CompType.staticTextType)
 			{
 			   Variable pVar = (Variable)comp;
 			   pAns = GetAnswer ( pVar.Name, pVar.ValType, pAnsSet );
@@ -782,7 +782,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			formProc.InsertField(text);
 
 			if (insertHardReturn)
-				formProc.Insert(TEXT_CODE.TEXT_CODE_HARD_RETURN);
+				formProc.Insert(TEXT_CODE._HRT);
 		}
 
 		static void AppendFormField(ITextFormProc formProc, string text, bool insertHardReturn = false)

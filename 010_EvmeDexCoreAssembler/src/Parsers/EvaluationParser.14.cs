@@ -19,9 +19,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 		/// Block form processors take the text unchanged; only text form processors get the period
 		/// handling, the insert-before-end-of-paragraph flag and the font name.
 		/// </summary>
-		private static void InsertFormText(IFormProc formProc, string text, bool bInsBefEOP, string fontName)
+		private static void InsertFormText(IFormProc formProc, string text, bool bInsBefEOP = false, string fontName = null)
 		{
-			if (formProc.GetClass() == FORMPROC_CLASS.BLOCK_FORMPROC)
+			if (formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC)
 			{
 				formProc.Insert(text);
 			}
@@ -36,7 +36,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				if ((nLen > 1) && (text[nLen - 1] == '.'))
 				{
 					char ch;
-					if ((textFormProc.PeekAtNextCode(out ch) == TEXT_CODE.CH_REAL) && (ch == '.'))
+					if ((textFormProc.PeekAtNextCode(out ch) == TEXT_CODE._ASC) && (ch == '.'))
 					{
 						textFormProc.Insert(text.Substring(0, nLen - 1), bInsBefEOP, fontName);
 						textFormProc.ReadNextCode();
@@ -126,13 +126,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 					char ch;
 					var fc = formProc.ReadNextCode(out ch);
-					while (fc != TEXT_CODE.CH_EOD)
+					while (fc != TEXT_CODE._EOF)
 					{
-						if (fc == TEXT_CODE.CH_SINGLE_NEWLINE)
+						if (fc == TEXT_CODE._HRT)
 						{
 							// Only a newline that is not followed by another one is changed; the
 							// second read consumes the repeat so the run is skipped as a whole.
-							if (formProc.PeekAtNextCode() == TEXT_CODE.CH_SINGLE_NEWLINE)
+							if (formProc.PeekAtNextCode() == TEXT_CODE._HRT)
 							{
 								// this handles case where CH_SINGLE_NEWLINE occurs two or more times in a row
 								fc = formProc.ReadNextCode(out ch);
@@ -158,7 +158,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 										if (IsTokenDotCmd() && ParseDotCommand(out newFieldText))
 										{
 											if ((_token == Token.endOfSrcTkn) ||
-												(_token == Token.T_WHITESPACE))
+												(_token == Token.whiteSpaceTkn))
 											{
 												// if it is one of these dot commands we would have done nothing; treat these as a normal CR
 												formProc.MoveToFieldEnd();
@@ -174,7 +174,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 									formProc.ReadNextCode(out ch);
 
 									// transform newline char to WP_SINGLE_NEWLINE char
-									formProc.Insert(TEXT_CODE.CH_SINGLE_NEWLINE);
+									formProc.Insert(TEXT_CODE._HRT);
 									textModified = true;
 								}
 							}
@@ -426,7 +426,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			GetNextToken(true);
 			GetTokenRange();
 			value2 = Expression(fieldDef.Type);
-			while (ContParsing() && _token == Token.T_WHITESPACE)
+			while (ContParsing() && _token == Token.whiteSpaceTkn)
 			{
 				GetNextToken(true);
 			}

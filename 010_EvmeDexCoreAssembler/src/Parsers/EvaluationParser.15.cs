@@ -89,7 +89,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // path and comes back as an empty list through the early return in the other overload.
             // If the key type is not one of the cases below, the value stays as it is and ends as
             // unanswered.
-            if (ValType.none_of_the_above_type == keyValue.Type() && noneOfTheAboveAllowed)
+            if (ValType.None == keyValue.Type() && noneOfTheAboveAllowed)
             {
                 switch (keysType)
                 {

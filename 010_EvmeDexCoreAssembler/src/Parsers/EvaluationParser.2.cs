@@ -41,10 +41,10 @@ namespace EvmeDex.Core.Assembler.Parsers
             if (InMarkupInsertMode())
                 InsertBlockMarkup(Token.elseTkn);
 
-            if ((_formProc.GetClass() == FORMPROC_CLASS.TEXT) && (!EvalOn()))
+            if ((_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT) && (!EvalOn()))
             {
                 // Special handling for text forms that may have intra-row deletes
-                if ((GetFormProcMode() == FormProcMode.TABLE) || (GetFormProcMode() == FormProcMode.REPEATTABLE))
+                if ((GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY) || (GetFormProcMode() == FormProcMode.Preview))
                 {
                     if (_formProc.InTable())
                     {
@@ -66,7 +66,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // Note: The "foolish consistency" of trying to use the same code paths for both
             // workflows and graphical forms, however, fails since we allow suppress deletes options
             // to be managed outside of the main form proc here
-            if ((_scriptComp == null) && (_formProc.GetClass() == FORMPROC_CLASS.TEXT))
+            if ((_scriptComp == null) && (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT))
             {
                 ((ITextFormProc)_formProc).SetContiguousDeleteMode(!EvalOn());
             }
@@ -84,17 +84,17 @@ namespace EvmeDex.Core.Assembler.Parsers
             // Note: The "foolish consistency" of trying to use the same code paths for both
             // workflows and graphical forms, however, fails since we allow suppress deletes options
             // to be managed outside of the main form proc here
-            if ((_scriptComp == null) && (_formProc.GetClass() == FORMPROC_CLASS.TEXT))
+            if ((_scriptComp == null) && (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT))
             {
                 ((ITextFormProc)_formProc).SetContiguousDeleteMode(!EvalOn());
             }
 
             // Handle intra-row deletes for text forms within a table structure
-            if (_formProc.GetClass() == FORMPROC_CLASS.TEXT)
+            if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
             {
                 if (EvalOn())
                 {
-                    if ((GetFormProcMode() == FormProcMode.TABLE) || (GetFormProcMode() == FormProcMode.REPEATTABLE))
+                    if ((GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY) || (GetFormProcMode() == FormProcMode.Preview))
                     {
                         // Intra-row delete mode is cleared only when no enclosing conditional
                         // (flag 0x20) or repeat still needs it. Clearing it while an outer false
@@ -129,12 +129,12 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 // An INSERT field may end normally or with the repeat-info-table option; any other
                 // token means trailing text the parser did not understand.
-                if ((_token != Token.endOfSrcTkn) && (_token != Token.OPTION_REPEAT_INFO_TBL))
+                if ((_token != Token.endOfSrcTkn) && (_token != Token.repeatInfoTableTkn))
                 {
                     SetSyntaxError(ParserResources.DA_EXPECT_FIELD_END);
                     return;
                 }
-                if ((_formProc.GetClass() == FORMPROC_CLASS.GRAPHICAL) && (insType != InsertType.noInsert))
+                if ((_formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC) && (insType != InsertType.noInsert))
                 {
                     // Graphical forms accept only a generic file insert, and only when it does not
                     // carry its own local page format. Every other insert kind is rejected before
@@ -329,7 +329,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             // Graphical forms get the filtered count, the unfiltered count and the
                             // index of the first row mapped through _repeatMap (filtered position
                             // to source row).
-                            if (_formProc.GetClass() == FORMPROC_CLASS.GRAPHICAL)
+                            if (_formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC)
                             {
                                 ((IGraphicFormProc)_formProc).SetFilteredRowCount(rptData._repeatCnt);
                                 ((IGraphicFormProc)_formProc).SetUnfilteredRowCount(rptData._rptCntUnfiltered);
@@ -347,13 +347,13 @@ namespace EvmeDex.Core.Assembler.Parsers
                                 InsertRepeatBody();
                             }
                         }
-                        else if (_formProc.GetClass() == FORMPROC_CLASS.GRAPHICAL)
+                        else if (_formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC)
                         {
                             ((IGraphicFormProc)_formProc).SetFilteredRowCount(rptData._repeatCnt);
                             ((IGraphicFormProc)_formProc).SetUnfilteredRowCount(rptData._rptCntUnfiltered);
                             ((IGraphicFormProc)_formProc).SetCurrentRowIndex(rptData._repeatMap?[rptData._repeatInd] ?? 0);
                         }
-                        else if (_formProc.GetClass() == FORMPROC_CLASS.TEXT)
+                        else if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
                         {
                             if (_formProc.InTable())
                             {
@@ -361,7 +361,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                                 // A repeat that is live in a TABLE-mode form, or any repeat in a
                                 // REPEATTABLE-mode form, takes part in row handling.
-                                if ((repeatingOn && GetFormProcMode() == FormProcMode.TABLE) || (GetFormProcMode() == FormProcMode.REPEATTABLE))
+                                if ((repeatingOn && GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY) || (GetFormProcMode() == FormProcMode.Preview))
                                 {
                                     // When the repeat produces no rows, a hidden repeat field
                                     // keeps the row's structure so later passes still find it.
@@ -384,7 +384,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                 tfp.SetPos(_marker);
                                 if (!rptData._repeatInTableCell && !IsNestedRowRepeat())
                                 {
-                                    if ((repeatingOn && GetFormProcMode() == FormProcMode.TABLE) || (GetFormProcMode() == FormProcMode.REPEATTABLE))
+                                    if ((repeatingOn && GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY) || (GetFormProcMode() == FormProcMode.Preview))
                                     {
                                         // Bit 0x20 on the repeat level records that this repeat
                                         // turned on intra-row delete mode, so a later END IF or
@@ -412,11 +412,11 @@ namespace EvmeDex.Core.Assembler.Parsers
             var pRptData = _pRptDataStack.GetTopLevelData();
 
             IncrementRepeatIndex();
-            if (_formProc.GetClass() == FORMPROC_CLASS.GRAPHICAL)
+            if (_formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC)
             {
                 // Graphical row indexes go through _repeatMap; with filtering, position 2 may map
                 // to source row 5, for example.
-                Assert.True(pRptData._repeatMap != null);
+                System.Diagnostics.Debug.Assert(pRptData._repeatMap != null);
                 ((IGraphicFormProc)_formProc).SetCurrentRowIndex(pRptData._repeatMap[pRptData._repeatInd]);
             }
             else // text
@@ -435,14 +435,14 @@ namespace EvmeDex.Core.Assembler.Parsers
             var rptInTableCell = pRptData._repeatInTableCell;
 
             // For Text forms, insert the text after this repeat.
-            if (_formProc.GetClass() == FORMPROC_CLASS.TEXT && EvalOn())
+            if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT && EvalOn())
             {
                 InsertPostRepeatText();
             }
 
             PopRepeatLevel();
 
-            if (_formProc.GetClass() == FORMPROC_CLASS.TEXT)
+            if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
             {
                 if (rptInTable && !rptInTableCell)
                 {
@@ -458,7 +458,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 if (EvalOn())
                 {
                     // Handle intra-row deletes for text forms within a table structure
-                    if ((GetFormProcMode() == FormProcMode.TABLE) || (GetFormProcMode() == FormProcMode.REPEATTABLE))
+                    if ((GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY) || (GetFormProcMode() == FormProcMode.Preview))
                     {
                         if ((GetCondStackDepth() <= 0) || ((GetTopCondFlags() & 0x20) == 0))
                         {
@@ -483,7 +483,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             // The paragraph-number format is the token's offset from SPECIAL_LOWER_ALPHA. This
             // relies on the format tokens being declared in sequence, starting with it.
-            var paraNumFormat = (int)_token - (int)Token.SPECIAL_LOWER_ALPHA;
+            var paraNumFormat = (int)_token - (int)Token.paraNum1Tkn;
             GetNextToken(true);
             if (EvalOn())
             {
@@ -493,6 +493,15 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 ScanToFieldEnd();
             }
+        }
+
+        /// <summary>
+        /// The span component named by the current token, found as ParseComponent finds components;
+        /// null, with the error set, when the name is missing or is not a span.
+        /// </summary>
+        private EvmeDex.Platform.Components.Span ParseSpan(CompMask compMask)
+        {
+            return ParseComponent(compMask) as EvmeDex.Platform.Components.Span;
         }
 
         protected override void SpanField()
@@ -535,7 +544,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 else if (span.UserCanModify)
                 {
-                    if (EvalOn() && GetAnswer(span.Name, ValType.INTERVIEW_ANSWER) is { } pAnswer)
+                    if (EvalOn() && GetAnswer(span.Name, ValType.DocText) is { } pAnswer)
                     {
                         Value pAnsValue = null;
                         var rptPtrStack = new RepeatPtrStack();
@@ -544,9 +553,9 @@ namespace EvmeDex.Core.Assembler.Parsers
                         // not at a repeat index.
                         pAnsValue = pAnswer.GetValuePtr(rptPtrStack);
 
-                        _spanStmtType = STMT_TYPE.FORMATTED;
+                        _spanStmtType = STMT_TYPE.STMT_TEXT_MODIFIED;
 
-                        if (pAnsValue != null && (pAnsValue.Type() == ValType.INTERVIEW_ANSWER))
+                        if (pAnsValue != null && (pAnsValue.Type() == ValType.DocText))
                         {
                             var tmplType = ((TmplParseItem)_baseParseItem).GetTmplFileType();
                             var ansType = ((DocTextValue)pAnsValue).GetFileType();
@@ -554,19 +563,19 @@ namespace EvmeDex.Core.Assembler.Parsers
                             // Plain text only gets TEXT mode when the template is plain or
                             // resource text and the answer is also plain text; RTF needs both to
                             // be RTF. Every other pairing stays FORMATTED.
-                            if ((tmplType == FileType.RESOURCE) || (tmplType == FileType.PLAIN_TEXT))
+                            if ((tmplType == FileType.PlainTextDocument) || (tmplType == FileType.PlainTextTemplate))
                             {
-                                if (ansType == FileType.PLAIN_TEXT)
+                                if (ansType == FileType.PlainTextTemplate)
                                 {
-                                    _spanStmtType = STMT_TYPE.TEXT;
+                                    _spanStmtType = STMT_TYPE.STMT_TEXT_MODIFIABLE;
                                     // Must be TEXT type, so special codes evaluate, and AUTO_SPAN works
                                     //Note: this may have caused problems with SelectWhereValueEquals
                                     //because HTMLToASCIITransformer strips all characters except for alpha-numerals
                                 }
                             }
-                            else if ((tmplType == FileType.RTF) && (ansType == FileType.RTF))
+                            else if ((tmplType == FileType.RichTextTemplate) && (ansType == FileType.RichTextTemplate))
                             {
-                                _spanStmtType = STMT_TYPE.TEXT;
+                                _spanStmtType = STMT_TYPE.STMT_TEXT_MODIFIABLE;
                             }
                         }
 
@@ -582,7 +591,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             }
                         }
 
-                        if (_spanStmtType == STMT_TYPE.FORMATTED)
+                        if (_spanStmtType == STMT_TYPE.STMT_TEXT_MODIFIED)
                         {
                             if (_spanItem != null)
                             {
@@ -689,7 +698,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     // This covers only spans that SpanField actually opened; NONE means no span is
                     // active.
-                    if (_spanStmtType == STMT_TYPE.FORMATTED || (_spanStmtType == STMT_TYPE.TEXT))
+                    if (_spanStmtType == STMT_TYPE.STMT_TEXT_MODIFIED || (_spanStmtType == STMT_TYPE.STMT_TEXT_MODIFIABLE))
                     {
                         if (_spanItem != null)
                         {
@@ -701,7 +710,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         // occur for RTF interview answers), this addition of the RTF stuff
                         // is far less important (TC now saves its modified text in the form,
                         // but this doesn't seem to break things).
-                        if (_spanStmtType == STMT_TYPE.TEXT && _formProc.GetClass() == FORMPROC_CLASS.TEXT)
+                        if (_spanStmtType == STMT_TYPE.STMT_TEXT_MODIFIABLE && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
                         {
                             var pTextFormProc = (ITextFormProc)_formProc;
                             // The marker for the inserted span text is freed and the insert is
@@ -719,7 +728,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         }
                         // Span state is cleared so a later END SPAN without a SPAN does nothing.
                         _spanItem = null;
-                        _spanStmtType = STMT_TYPE.NONE;
+                        _spanStmtType = STMT_TYPE.STMT_NONE;
                     }
                 }
             }

@@ -18,7 +18,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
       Value result = null;
       Variable variable = null;
-      ValType listItemType = ValType.eval_null;
+      ValType listItemType = ValType.None;
       RepeatPtrStack indices = new RepeatPtrStack();
       bool manualIndex = false;
       string IDText = null;
@@ -43,7 +43,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           } else if ( _optSrcComp != null && InScriptParseContext() && _optSrcComp.IsLocalName( GetTokenText(), out storageIndex ) ) {
             variable = null;
           } else {
-            variable = GetComponent( GetTokenText(), ( CompMask.comp_dynamicVariable | CompMask.M_TABLE_VAR | CompMask.comp_regularVariable | CompMask.comp_ghostVariable ) ) as Variable;
+            variable = GetComponent( GetTokenText(), ( CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_STATIC_TEXT_VAR ) ) as Variable;
           }
         }
 
@@ -54,7 +54,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
           // Select-type processing and choice variables also count as testing the answer, not just
           // referencing it.
-          if ( _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_TYPE_SELECT || variable.CompType == CompType.varChoice ) {
+          if ( _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_HFT || variable.CompType == CompType.multChoiceVarType ) {
             usage |= AnswerUsage.Tested;
           }
 
@@ -69,7 +69,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
         int tokenStart = GetTokenStart();
 
-        if ( _token == Token.identTkn || _token == Token.paramIdentifier ) {
+        if ( _token == Token.identTkn || _token == Token.paramIdentTkn ) {
           // Check for a parameter
           bool bIsParam;
           int storageIndex;
@@ -92,13 +92,13 @@ namespace EvmeDex.Core.Assembler.Parsers {
             }
             GetNextToken( true );
           } else {
-            variable = ParseVariableName( ( CompMask.comp_dynamicVariable | CompMask.M_TABLE_VAR | CompMask.comp_regularVariable | CompMask.comp_ghostVariable ) );
+            variable = ParseVariableName( ( CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_STATIC_TEXT_VAR ) );
           }
 
           if ( variable != null ) {
             AnswerUsage usage = AnswerUsage.Referenced;
 
-            if ( _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_TYPE_SELECT || variable.CompType == CompType.varChoice ) {
+            if ( _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_HFT || variable.CompType == CompType.multChoiceVarType ) {
               usage |= AnswerUsage.Tested;
             }
 
@@ -118,7 +118,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           // 3) "<<{Condition}. ..."               Part of an annoying behavior of the parser reporting errors twice (when checking scripts)
           // 4) "<<Question>>"                     Plain old merge field
           // 5) <<Question.2.5>>                   Plain old merge field with a reference
-          if ( _token != Token.closeDoubleAngle && _token != Token.endOfSrcTkn && _token != Token.tableIdentifier ) {
+          if ( _token != Token.closeDoubleAngleTkn && _token != Token.endOfSrcTkn && _token != Token.tableTkn ) {
 						// The field was not a bare variable reference, so rewind to the start of
 						// the field and parse it again as an expression. Every value taken from
 						// the variable attempt is reset so that none of it reaches the expression
@@ -133,13 +133,13 @@ namespace EvmeDex.Core.Assembler.Parsers {
 						result = null;
 						variable = null;
 						IDText = null;
-						listItemType = ValType.eval_null;
+						listItemType = ValType.None;
 
 						// Let expression parser figure it out.
 						_scriptInsertObject = string.Empty;
 						_scriptInsertType = InsertType.noInsert;
 						_scriptInsertOptions = 0;
-          } else if ( _formProc.GetClass() == FORMPROC_CLASS.FORMPROC_CLASS_GRAPHICAL ) {
+          } else if ( _formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC ) {
             OnParseFormMergeField( variable, indices );
           }
         }
@@ -167,7 +167,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
         
         // The LIST keyword must match the result kind: a list needs LIST, and a scalar must not
         // have it. A null-typed result passes either way.
-        if ( result != null && result.Type() != ValType.eval_null && Value.IsListType( result.Type() ) && !wantsList ) {
+        if ( result != null && result.Type() != ValType.None && Value.IsListType( result.Type() ) && !wantsList ) {
           if ( EvalOn() ) {
             SetError( Resources.CANNOT_MERGE_LIST_VALUE_WITHOUT_LIST_KEYWORD, 
               ScriptRange.Create( tokenStart, GetPrevTokenEnd() ), 
@@ -177,7 +177,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           result = null;
         }
 
-        if ( result != null && result.Type() != ValType.eval_null && !Value.IsListType( result.Type() ) && wantsList ) {
+        if ( result != null && result.Type() != ValType.None && !Value.IsListType( result.Type() ) && wantsList ) {
           if ( EvalOn() ) {
             SetError( Resources.CANNOT_MERGE_SCALAR_VALUE_WITH_LIST_KEYWORD, 
               ScriptRange.Create( tokenStart, GetPrevTokenEnd() ), 
@@ -198,7 +198,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           if ( GetRepeatStackDepth() > 0 ) {
             SetError( EvmeDex.Core.Assembler.Properties.Resources.DA_INSERT_IN_REPEAT, NO_SCANNER_POS );
           } else {
-            if ( _formProc.GetClass() == FORMPROC_CLASS.FORMPROC_CLASS_GRAPHICAL ) {
+            if ( _formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC ) {
               // On graphical forms, generic file inserts are the only allowed kind, and those may
               // not carry the image option.
               if ( _scriptInsertType != InsertType.genericFile || ( _scriptInsertOptions & INSERT_FILE_OPTIONS.IMAGE_FILE ) != 0 ) {
@@ -206,12 +206,12 @@ namespace EvmeDex.Core.Assembler.Parsers {
               }
             }
 
-            if ( EvalOn() && InHiddenFieldInsertMode() && _formProc.GetClass() == FORMPROC_CLASS.FORMPROC_CLASS_TEXT ) {
+            if ( EvalOn() && InHiddenFieldInsertMode() && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT ) {
               // Insert a hidden field.
-              if ( _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_TYPE_ASSEMBLE ||
-                  _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_TYPE_REGREASM ||
-                  _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_TYPE_PREVIEW ) {
-                if ( GetFormProcMode() == FormProcMode.PREASSEMBLY_MODE || GetFormProcMode() == FormProcMode.POSTASSEMBLY_MODE ) {
+              if ( _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF ||
+                  _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_DOCX ||
+                  _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_WML ) {
+                if ( GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview ) {
                   // Rebuild the insert as script text so the hidden field on a text form can
                   // replay it later. For a file "a.doc" with header and footer options this gives:
                   // INSERT "a.doc" KEEP HEADER FOOTER *. A text-literal insert ends in ** instead
@@ -283,7 +283,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
             if ( result != null ) {
               // Dictionary-typed variables are substituted into an existing field instead of
               // having text inserted.
-              if ( variable != null && variable.ValType == ValType.eval_dict ) {
+              if ( variable != null && variable.ValType == ValType.DataBase ) {
                 // Merging into a citation.  We don't want to insert this one but rather substitute.
                 UpdateFieldWithValue( result, variable, IDText, listItemType, indices, manualIndex );
               } else {
@@ -314,7 +314,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
     protected override Value Script( IScriptComponent scriptComp, ParsePurposeType parsePurpose = (ParsePurposeType)0 ) {
       // Choice parameters run with their own local values. The outer locals are saved and restored
       // around the call so nested scripts see the right scope.
-      if ( scriptComp.CompType == CompType.choiceParameters ) { // We're processing the paramaters of a choice.
+      if ( scriptComp.CompType == CompType.expressionType ) { // We're processing the paramaters of a choice.
         // Calculate them once before processing.
         if ( string.IsNullOrEmpty( scriptComp.Script ) ) {
           return null;
@@ -372,7 +372,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
             _compVarType = ValType.MultipleChoice;
           } else {
             _compVarResult = new UnansweredValue();
-            _compVarType = ValType.eval_null;
+            _compVarType = ValType.None;
           }
         }
       } else {
@@ -414,10 +414,10 @@ namespace EvmeDex.Core.Assembler.Parsers {
         if ( recordVal.TryGetFieldRecordValue( fieldName, out RecordFieldValue newRecordFieldVal ) ) {
           ValType valType = newRecordFieldVal.FieldType;
 
-          if ( valType == fieldType || valType == ValType.eval_null ) {
+          if ( valType == fieldType || valType == ValType.None ) {
             // Key fields must be present and non-null. A missing or null key rejects the whole
             // record without setting an error.
-            if ( isKey && newRecordFieldVal.Value.Type() == ValType.eval_null ) {
+            if ( isKey && newRecordFieldVal.Value.Type() == ValType.None ) {
               // May not specify NULL for key values, and must specify values for those
               // keys which don't automatically increment.
               return null;
@@ -466,13 +466,13 @@ namespace EvmeDex.Core.Assembler.Parsers {
           GetNextToken( true );
 
           if ( _token != Token.identTkn ) {
-            SetSyntaxError( allowableCompMask );
+            SetSyntaxError( GetCompExpectedText( allowableCompMask ) );
           } else if ( _localVals != null && InScriptParseContext() && _localVals.IsLocalName( GetTokenText(), out bool isParam, out int storageIndex ) ) {
             SetError( isParam ? Resources.DA_NO_PARAMS_EXPECTED : Resources.DA_NO_LOCALVARS_EXPECTED, GetTokenRange() );
           } else if ( _optSrcComp != null && InScriptParseContext() && _optSrcComp.IsLocalName( GetTokenText(), out int colStorageIndex ) ) {
             SetError( Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange() );
           } else if ( GetComponent( GetTokenText(), CompMask.M_TABLE_VAR ) is TableVariable tableVariable ) {
-            if ( addVal.Type() != ValType.eval_null && addVal.Type() != ValType.Record ) {
+            if ( addVal.Type() != ValType.None && addVal.Type() != ValType.Record ) {
               SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.Record ) );
             } else {
               if ( addVal.Type() == ValType.Record && !CanAppendRecordValue( tableVariable, ( RecordValue )addVal, out string error ) ) {
@@ -487,7 +487,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                 bool manualIndex = false;
                 // A parenthesis counts as a manual index only on the same text line as the name.
                 if ( _token == Token.leftParenTkn && IsOnSameTextLine( tokenEnd, GetTokenStart() ) ) {
-                  if ( !ParseManualIndex( indices, out manualIndex ) ) {
+                  if ( !ParseManualIndex( indices, ref manualIndex ) ) {
                     return;
                   }
                 } else if ( EvalOn() ) {
@@ -506,7 +506,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                       // This should reduce destVal to an l-value.
                       if ( destValue != null ) {
                         // Blank variables will have NULL destination values.
-                        if ( destValue.Type() == ValType.eval_null || destValue.Type() == ValType.RecordList ) {
+                        if ( destValue.Type() == ValType.None || destValue.Type() == ValType.RecordList ) {
                           Value assignVal = AppendRecordValue( tableVariable, destValue, ( RecordValue )addVal, valueRange );
                           if ( assignVal != null ) {
                             AssignVarLValue( destVariable, indices, manualIndex, assignVal );
@@ -528,7 +528,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
               string errorStr = BuildSyntaxErrorMsg( Token.identTkn );
               errorStr += GetCompExpectedText( allowableCompMask );
               SetError( errorStr, GetTokenRange() );
-            } else if ( addVal.Type() != ValType.eval_null && addVal.Type() != ValType.MultipleChoice ) {
+            } else if ( addVal.Type() != ValType.None && addVal.Type() != ValType.MultipleChoice ) {
               SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.MultipleChoice ) );
             } else {
               // Options are added to a shadow copy of the choice variable, created on first use.
@@ -597,7 +597,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
     protected override void ClearStatement() {
       GetNextToken( true );
       if ( _token != Token.identTkn ) {
-        SetSyntaxError( CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR );
+        SetSyntaxError( GetCompExpectedText( CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR ) );
         return;
       }
 
@@ -619,7 +619,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
         RepeatPtrStack indices = new RepeatPtrStack();
         bool manualIndex = false;
         if ( _token == Token.leftParenTkn && IsOnSameTextLine( tokenEnd, GetTokenStart() ) ) {
-          if ( !ParseManualIndex( indices, out manualIndex ) ) {
+          if ( !ParseManualIndex( indices, ref manualIndex ) ) {
             return;
           }
         } else if ( EvalOn() ) {

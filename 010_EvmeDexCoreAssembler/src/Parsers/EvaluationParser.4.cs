@@ -38,7 +38,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       }
       else
       {
-        Component comp = this.ParseComponent(CompMask.EraseTargets, (string) null);
+        Component comp = this.ParseComponent(CompMask.M_ALL_DLGITEMS, (string) null);
         if ((comp != null) && this.EvalOn())
         {
           Answer answer;
@@ -50,7 +50,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             for (int subItemNo = 0; subItemNo < dialog.ItemsCount; ++subItemNo)
             {
               Component var = this.GetVar(dialog, subItemNo);
-              if ((var != null) && (var.CompType != CompType.Answer))
+              if ((var != null) && (var.CompType != CompType.staticTextType))
               {
                 // A null repeat stack is passed, so the answer is fetched without repeat indexes.
                 // AnswerUsage.NotTested keeps the erase from being counted as a test of the
@@ -98,7 +98,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       {
         this.SetError(Parser_Resources.WRONG_LIST_VALUE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()));
       }
-      else if (this.ParsingCompVarScript() && (pOutputType != ValType.Missing && pResult.Type() != ValType.Missing))
+      else if (this.ParsingCompVarScript() && (pOutputType != ValType.Undefined && pResult.Type() != ValType.Undefined))
       {
         ValType valType = pResult.Type();
         if (valType != ValType.Undefined && valType != ValType.TrueFalse && valType != ValType.Number && valType != ValType.Date && valType != ValType.Text && valType != ValType.MultipleChoice)
@@ -123,7 +123,7 @@ namespace EvmeDex.Core.Assembler.Parsers
               this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(pOutputType));
             pResult = (Value) null;
           }
-          else if (this._compVarType == ValType.WorkInProgress || this._compVarType == ValType.Undefined)
+          else if (this._compVarType == ValType.Formattable || this._compVarType == ValType.Undefined)
           {
             if (this.EvalOn())
             {
@@ -257,7 +257,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       HDStringTable optParams = new HDStringTable();
       // IN followed by '(' belongs to an expression and is not a list format, so the current
       // character is checked before IN is consumed.
-      if ((this._token == Token.IN) && (this._scanner.GetCurrentChar() != '('))
+      if ((this._token == Token.inTkn) && (this._scanner.GetCurrentChar() != '('))
       {
         this.GetNextToken(true);
         if (this._token == Token.textTkn)
@@ -294,13 +294,13 @@ namespace EvmeDex.Core.Assembler.Parsers
           this.SetError(Parser_Resources.DA_NO_COLUMN_EXPECTED, this.GetTokenRange());
           return;
         }
-        if (this.ParseComponent(CompMask.SortKeys, (string) null) == null)
+        if (this.ParseComponent(CompMask.M_ALL_VARIABLES, (string) null) == null)
           return;
 
         optParams[sortKeyNo] += this.GetTokenText();
         this.GetNextToken(true);
       }
-      if (this._token == Token.WITH)
+      if (this._token == Token.withTkn)
       {
         this.GetNextToken(true);
         if (this._token == Token.identTkn)
@@ -317,7 +317,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             this.SetError(Parser_Resources.DA_NO_COLUMN_EXPECTED, this.GetTokenRange());
             return;
           }
-          Component filter = this.ParseComponent(CompMask.Filters, (string) null);
+          Component filter = this.ParseComponent(CompMask.M_COMPUTED_VAR, (string) null);
           if (filter != null)
           {
             // A filter must be a Boolean with no parameters. A computed filter with parameters or
@@ -362,7 +362,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // iteration except the first. A non-text result cannot take punctuation and is
             // reported as an error.
             string strPunct = this.GetInterRepeatPunctuation();
-            if (!string.IsNullOrEmpty(strPunct) && this._compVarType != ValType.Undefined && this._compVarType != ValType.WorkInProgress)
+            if (!string.IsNullOrEmpty(strPunct) && this._compVarType != ValType.Undefined && this._compVarType != ValType.Formattable)
             {
               if (this._compVarType != ValType.Text)
               {
@@ -417,7 +417,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     protected override void StepStatement()
     {
       this.GetNextToken(true);
-      if (this._token != Token.INTO && this._token != Token.OUTOF)
+      if (this._token != Token.intoTkn && this._token != Token.outOfTkn)
         return;
 
       this.GetNextToken(true);
@@ -532,7 +532,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       try
       {
         bool wantFormattable = expectedValType == ValType.Formattable;
-        pResult = this.OrExpression(!wantFormattable ? expectedValType : ValType.WorkInProgress);
+        pResult = this.OrExpression(!wantFormattable ? expectedValType : ValType.Formattable);
         if (pResult != null)
         {
           ValType valType = pResult.Type();
@@ -544,7 +544,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           bool flag = wantFormattable ? !Value.IsFormattableType(valType) : valType != expectedValType;
           // A WorkInProgress expectation accepts any type, and an Unknown result is never
           // reported.
-          if (expectedValType != ValType.WorkInProgress && valType != ValType.Undefined & flag)
+          if (expectedValType != ValType.Formattable && valType != ValType.Undefined & flag)
             this.SetError(Parser_Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(pResult.Type()), (object) Value.ValueName(expectedValType));
         }
       }
@@ -576,7 +576,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
           // A Missing right operand skips the shortcut, so Or still decides how a missing value is
           // combined.
-          if (flag && rightOperand.Type() != ValType.Missing)
+          if (flag && rightOperand.Type() != ValType.Undefined)
             opOperand = value.ValueCopy();
           else if ((opOperand = value.Or(rightOperand)) == null)
             this.BinaryOpError(value.Type(), Token.orTkn, rightOperand.Type(), fullRange);
@@ -605,7 +605,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         Value rightOperand = this.ComparisonExpression(value.Type());
         if (rightOperand != null)
         {
-          if (flag && rightOperand.Type() != ValType.Missing)
+          if (flag && rightOperand.Type() != ValType.Undefined)
             opOperand = value.ValueCopy();
           else if ((opOperand = value.And(rightOperand)) == null)
             this.BinaryOpError(value.Type(), Token.andTkn, rightOperand.Type(), fullRange);
@@ -691,7 +691,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         Value value = operand;
         // For date plus or minus, the right side is expected to be a DateSpan, as in a date plus a
         // number of days.
-        Value opOperand = this.FactorExpression(value.Type() == ValType.Date ? ValType.DateSpan : value.Type());
+        Value opOperand = this.FactorExpression(value.Type() == ValType.Date ? ValType.DMY : value.Type());
         if (opOperand != null)
         {
           if (eOperator == Token.plusTkn)
@@ -748,8 +748,8 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       // NOT, MINUS, PLUS and MOD start a prefix expression. A value-conversion postfix such as
       // TEXTVALOF may follow any operand.
-      Value result = this._token != Token.notTkn && this._token != Token.minusTkn && (this._token != Token.plusTkn && this._token != Token.MOD) ? this.Operand(expectedValType) : this.PrefixExpression();
-      if (result != null && (this._token == Token.BOOLVALOF || this._token == Token.TEXTVALOF || this._token == Token.NUMVALOF || this._token == Token.DATEVALOF))
+      Value result = this._token != Token.notTkn && this._token != Token.minusTkn && (this._token != Token.plusTkn && this._token != Token.modTkn) ? this.Operand(expectedValType) : this.PrefixExpression();
+      if (result != null && (this._token == Token.boolValOfTkn || this._token == Token.textValOfTkn || this._token == Token.numValOfTkn || this._token == Token.dateValOfTkn))
         result = this.PostfixExpression(result);
       return result;
     }

@@ -29,7 +29,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             if (result != null) {
                 // Label and VarLength only check that the operand is a number or unanswered. The
                 // value itself is passed through unchanged.
-                if (op == Token.Label || op == Token.VarLength) {
+                if (op == Token.plusTkn || op == Token.minusTkn) {
                     if (result.Type() != ValType.Number && result.Type() != ValType.Unanswered) {
                         string token = ScannerFactory.GetReservedSymbol(op).ToString();
                         SetError(Resources.SYMBOL_FOLLOWED_BY, opRange,
@@ -213,7 +213,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
             else {
                 // Is it a variable name?
-                Variable c = ParseVariableName((CompMask.M_ALL_COMPONENTS & ~(CompMask.TableList | CompMask.TablesColumn)));
+                Variable c = ParseVariableName((CompMask.M_ALL_COMPONENTS & ~(CompMask.M_TABLE_VAR | CompMask.M_FIXEDTABLE)));
 
                 if (c != null) {
                     // Yes
@@ -591,10 +591,10 @@ namespace EvmeDex.Core.Assembler.Parsers
             bool bPassedByRef;
             Value val;
             ValueParameter pValParam;
-            ValType exprType = ValType.Var;
+            ValType exprType = ValType.Undefined;
 
             for (int i = 0; success && i < numParams; i++) {
-                if (funcDef.GetParamDef(i).GetPassType() == ParameterDef.PassType.ByReference) {
+                if (funcDef.GetParamDef(i).GetPassType() == ParameterDef.PassType.passByReference) {
                     if (ParsePassByRefParam((ReferenceParamDef)funcDef.GetParamDef(i), parameters, out bPassedByRef)) {
                         if (bPassedByRef)
                             hasUnans = true;
@@ -613,7 +613,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // index. The declared variable's type is used when there is one, otherwise the
                     // type of the value passed. That earlier parameter must already have been
                     // appended, so definitions have to point backward.
-                    if (pValDef.GetParamType() != ValType.Var) {
+                    if (pValDef.GetParamType() != ValType.Undefined) {
                         myParamType = pValDef.GetParamType();
                     }
                     else {
@@ -644,7 +644,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             case ValType.TrueFalse:
                                 val = new TrueFalseValue(pValDef.GetDefValue(myParamType));
                                 break;
-                            case ValType.Multiple:
+                            case ValType.MultipleChoice:
                                 val = Value.TextToMultipleChoice(
                                     new TextValue(pValDef.GetDefValue(myParamType)),
                                     // Pass the component's name if we have it
@@ -655,7 +655,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     else {
                         // VarList parameters are parsed as Var, so any type is accepted here and
                         // the list check below decides.
-                        val = Expression((myParamType == ValType.List) ? ValType.Var : myParamType);
+                        val = Expression((myParamType == ValType.List) ? ValType.Undefined : myParamType);
                     }
 
                     if (val == null)
@@ -671,7 +671,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         if (myParamType == ValType.List) { 
                             // A type mismatch here only records an error. The value is still
                             // appended and success stays true.
-                            if (val.Type() != ValType.Multiple && !Value.IsListType(val.Type())) {
+                            if (val.Type() != ValType.MultipleChoice && !Value.IsListType(val.Type())) {
                                 // issue wrong expr type error
                                 SetError(Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(wereauBeg, GetPrevTokenEnd()), Value.ValueName(val.Type()), Value.ValueName(ValType.List));
                             }

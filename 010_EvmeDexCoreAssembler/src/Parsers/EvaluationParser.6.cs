@@ -18,7 +18,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			// A value argument has no variable behind it, so only its list length or choice count
 			// can be reported. Other value types fall through to an unanswered value.
-			if (parameters.GetPassType(0) == ParameterDef.PassType.ByVal)
+			if (parameters.GetPassType(0) == ParameterDef.PassType.passByValue)
 			{
 				//Check to see if it's a multichoice answer
 				switch (parameters.GetValParam(0).GetValType())
@@ -376,7 +376,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			// A value argument cannot carry an off-list answer, so the result is always empty
 			// text.
-			if (parameters.GetPassType(0) == ParameterDef.PassType.ByVal)
+			if (parameters.GetPassType(0) == ParameterDef.PassType.passByValue)
 				return new TextValue(string.Empty);
 			else if (parameters.GetVarParam(0).VarType() == C.CompType.multChoiceVarType)
 			{
@@ -405,7 +405,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return new TextValue(text);
 
 				string sourceColumn = textVariable.AnswerSuggestionSourceColumn;
-				C.Component sourceComponent = GetComponent(sourceName, C.CompMask.M_LIST_VAR | C.CompMask.BLOCKLIST | C.CompMask.PARAGRAPHLIST | C.CompMask.M_TABLE_VAR);
+				C.Component sourceComponent = GetComponent(sourceName, C.CompMask.M_LIST_VAR | C.CompMask.M_FIXEDTABLE | C.CompMask.M_VARIABLE_LIST | C.CompMask.M_TABLE_VAR);
 				if (sourceComponent != null)
 				{
 					int columnIndex;

@@ -624,7 +624,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		private Value SumNumFuncEval(CParameters parameters)
 		{
 			// A plain value is returned as is, since there is nothing repeated to add up.
-			if (parameters.GetPassType(0) == ParameterDef.PassType.ptVal)
+			if (parameters.GetPassType(0) == ParameterDef.PassType.passByValue)
 			{
 				if (parameters.GetValParam(0).GetValType() != ValType.Number)
 				{
@@ -762,7 +762,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					for (int i = 0; !found && i < items.Count; i++)
 					{
 						TrueFalseValue tf = v.Equal(items[i]) as TrueFalseValue;
-						if (tf != null && tf.Type() == ValType.vtTruth && tf.GetBool())
+						if (tf != null && tf.Type() == ValType.TrueFalse && tf.GetBool())
 						{
 							found = true;
 						}
@@ -825,7 +825,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		private Value ZeroFuncEval(CParameters parameters)
 		{
-			if (parameters.GetPassType(0) == ParameterDef.PassType.ptVal)
+			if (parameters.GetPassType(0) == ParameterDef.PassType.passByValue)
 			{
 				if (parameters.GetValParam(0).GetValType() == ValType.Unanswered)
 				{
@@ -846,7 +846,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		
 		private Value AnsweredFuncEval(CParameters parameters)
 		{
-			if (parameters.GetPassType(0) == ParameterDef.PassType.ptVal)
+			if (parameters.GetPassType(0) == ParameterDef.PassType.passByValue)
 			{
 				return new TrueFalseValue(parameters.GetValParam(0).GetValType() != ValType.Unanswered);
 			}
@@ -890,7 +890,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			}
 			
 			// The mask removes the for-each components from the usable set.
-			return ParseComponent(CompMask.UsageComp ^ CompMask.ForEachEntryComp ^ CompMask.ForEachTrueComp ^ CompMask.ForEachFalseComp, null);
+			return ParseComponent(CompMask.M_ALL_COMPONENTS ^ CompMask.M_NULL_MASK ^ CompMask.M_NULL_MASK ^ CompMask.M_NULL_MASK, null);
 		}
 	}
 }

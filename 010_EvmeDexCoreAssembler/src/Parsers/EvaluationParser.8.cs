@@ -119,7 +119,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
                 default:
                     var errMsg = BuildSyntaxErrorMsg(Token.errTkn, null);
-                    errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES | CompMask.Constant);
+                    errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES | CompMask.M_EXPRESSION);
                     SetError(errMsg, GetTokenRange());
                     break;
             }
@@ -140,7 +140,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
                 default:
                     var errMsg = BuildSyntaxErrorMsg(Token.errTkn, null);
-                    errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES | CompMask.Constant);
+                    errMsg += GetCompExpectedText(CompMask.M_ALL_VARIABLES | CompMask.M_EXPRESSION);
                     SetError(errMsg, GetTokenRange());
                     break;
             }
@@ -301,9 +301,9 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         // destination format is text, inserted strings are prepared by avoiding
         // cr/lf display characters and by inserting a blank if a null value was inserted
 
-        if(_formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.FPT_RTF &&
-            _formProc.GetClass() == FORMPROC_CLASS.TextFormClass &&
-            (GetFormProcMode() == FormProcMode.FPM_GENERATE || GetFormProcMode() == FormProcMode.FPM_PREPROCESS))
+        if(_formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.FST_RTF &&
+            _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT &&
+            (GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview))
         {
             InsertFormText(insertObject, false);
             if ( InHiddenFieldInsertMode() ) {
@@ -344,7 +344,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
         //
         // Parse the loop variable
-        var repeatComp = ParseComponent(CompMask.SubstDlg, null);
+        var repeatComp = ParseComponent(CompMask.M_VARIABLE_LIST, null);
 
         if(repeatComp != null && EvalOn())
         {
@@ -390,7 +390,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         // Restoring the saved evaluation state first also fixes the contiguous-delete mode below.
         // Text skipped while evaluation was off is deleted.
         SetEval(data._savedEval);
-        if(_scriptComp == null && _formProc != null && _formProc.GetClass() == FORMPROC_CLASS.TextFormClass)
+        if(_scriptComp == null && _formProc != null && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
         {
             var formproc = (ITextFormProc)_formProc;
             // In hidden-field mode, repeats inside tables keep their delete mode unchanged.
@@ -415,7 +415,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
     {
         if (!InMarkupInsertMode()) {
           // Make this behave as it would while generating.
-          if(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPT_RTF || GetFormProcMode() == FormProcMode.FPM_GENERATE || GetFormProcMode() == FormProcMode.FPM_PREPROCESS)
+          if(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF || GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview)
           {
             var preText = _pRptDataStack.GetTopLevelData()._repeatPart.PrePart;
             if(!string.IsNullOrEmpty(preText))
@@ -434,7 +434,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         var fp = (ITextFormProc)_formProc;
         // DOCX output manages its own position. Other formats rewind to the marker before the body
         // is copied.
-        if(fp.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.FPT_DOCX)
+        if(fp.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.FST_DOCX)
         {
             fp.SetPos(_marker);
         }
@@ -465,7 +465,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
     /// </summary>
     private void InsertInterRepeatText()
     {
-        if(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPT_RTF || GetFormProcMode() == FormProcMode.FPM_GENERATE || GetFormProcMode() == FormProcMode.FPM_PREPROCESS)
+        if(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF || GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview)
         {
             var interText = GetInterRepeatPunctuation();
             if(!string.IsNullOrEmpty(interText))
@@ -479,7 +479,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
     {
         if (!InMarkupInsertMode()) {
           // Make this behave as it would while generating.
-          if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPT_RTF || GetFormProcMode() == FormProcMode.FPM_GENERATE || GetFormProcMode() == FormProcMode.FPM_PREPROCESS) {
+          if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF || GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview) {
             var data = _pRptDataStack.GetTopLevelData();
             // GetPart is given the last index and the count, so it chooses the text that follows
             // the final item.
@@ -551,7 +551,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         isParam = false;
         index = 0;
 
-        variable = ParseComponent(CompMask.M_ALL_VARIABLES | CompMask.M_COMPUTED_VAR | CompMask.SubstDlg,null) as Variable;
+        variable = ParseComponent(CompMask.M_ALL_VARIABLES | CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST,null) as Variable;
         if(variable == null)
         {
             return ValType.Undefined;
@@ -565,7 +565,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         {
             SetError(Platform.Parser.Properties.Resources.UNDEFINED_LVALUE_TYPE, GetTokenRange());
         }
-        else if(EvalOn() && variable.CompType != CompType.compVarType && valType == ValType.Constant)
+        else if(EvalOn() && variable.CompType != CompType.compVarType && valType == ValType.None)
         {
             SetError(Platform.Parser.Properties.Resources.WRONG_LVALUE_TYPE, GetTokenRange(), Value.ValueName(valType));
         }
@@ -576,7 +576,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
         // A bracket counts as a manual index only when it is on the same line as the name and the
         // target is not a prompt. Otherwise repeat indices come from the enclosing repeats.
-        if(_token == Token.leftSqrBrktTkn && variable.CompType != CompType.Prompt && IsOnSameTextLine(tokenEnd, GetTokenStart()))
+        if(_token == Token.leftSqrBrktTkn && variable.CompType != CompType.staticTextType && IsOnSameTextLine(tokenEnd, GetTokenStart()))
         {
             if(!ParseManualIndex(indexInfo,ref unansIndexParsed))
             {
@@ -589,12 +589,12 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         }
 
         if(_token == Token.periodTkn || 
-            (Token.RecordFieldRef <= _token && _token <= Token.ColumnRef))
+            (Token.periodTkn <= _token && _token <= Token.periodTkn))
         {
             if(variable.CompType == CompType.recordVarType ||
-               variable.CompType == CompType.RecordList ||
-               variable.CompType == CompType.Set || 
-               variable.CompType == CompType.Dictionary)
+               variable.CompType == CompType.tableVarType ||
+               variable.CompType == CompType.singleSelectVarType || 
+               variable.CompType == CompType.multiSelectVarType)
             {
                 SetError((variable.CompType == CompType.recordVarType)? Platform.Parser.Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Platform.Parser.Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());
             }
@@ -623,7 +623,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                 val = null;
             }
         }
-        else if(variable.CompType == CompType.Prompt)
+        else if(variable.CompType == CompType.staticTextType)
         {
             if(val.Type() == ValType.Text)
             {
@@ -651,15 +651,15 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
             {
                 val = ValidateRecordValue((RecordVariable)variable,val);
             }
-            else if(variable.CompType == CompType.RecordList)
+            else if(variable.CompType == CompType.tableVarType)
             {
                 val = ValidateRecordListValue((TableVariable)variable,val);
             }
-            else if(variable.CompType == CompType.Set)
+            else if(variable.CompType == CompType.singleSelectVarType)
             {
                 val = ValidateKey((SingleSelectVariable)variable,val);
             }
-            else if(variable.CompType == CompType.Dictionary)
+            else if(variable.CompType == CompType.multiSelectVarType)
             {
                 val = ValidateKeys((MultiSelectVariable)variable,val);
             }
@@ -873,7 +873,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
 
 
         //  Determine what to insert
-        if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPT_RTF || GetFormProcMode() == FormProcMode.FPM_GENERATE || GetFormProcMode() == FormProcMode.FPM_PREPROCESS)
+        if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF || GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview)
         {
             var str = string.Empty;
             // The "9.9.a" format prints the outer levels as numbers and the current level as a
@@ -930,7 +930,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
          * destination format is text, inserted strings are prepared by avoiding
          * cr/lf display characters and by inserting a blank if a null value was inserted
          */
-        if(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPT_RTF || GetFormProcMode() == FormProcMode.FPM_GENERATE || GetFormProcMode() == FormProcMode.FPM_PREPROCESS)
+        if(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF || GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview)
         {
             var fmt = new HDStringTable();
             var val = new UnansweredValue();

@@ -55,7 +55,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return;
 				}
 			}
-			if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_TYPE_HDPROCESS || (GetFormProcMode() == FormProcMode.FP_SELECT_RESULT) || (GetFormProcMode() == FormProcMode.FP_SELECTION_SUMMARY))
+			if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_DOCX || (GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY) || (GetFormProcMode() == FormProcMode.Preview))
 			{
 				String mergeText = String.Empty;
 				// Markup is inserted either when the caller forces it or when the answer is
@@ -84,12 +84,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 							defUnansText = variable.DefUnansText;
 							fillChar = variable.DefFillChar;
 							fieldWidth = variable.DefFieldWidth;
-							alignRight = variable.DefAlignment != Alignment.ALIGN_LEFT;
+							alignRight = variable.DefAlignment != MergeAlignment.Left;
 						}
 						fmt.ClearEntries();
 						// The default merge list goes first so that it ends up as fmt[0], ahead of
 						// the default format.
-						if (variable.CompType == CompType.CompMultipleChoice)
+						if (variable.CompType == CompType.multChoiceVarType)
 						{
 							fmt.AppendString(((MultipleChoiceVariable)variable).DefaultMergeList);
 						}
@@ -102,7 +102,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						{
 							mergeText = defUnansText;
 						}
-						else if (_formProc.GetClass() == FORMPROC_CLASS.FP_CLASS_PLAIN_TEXT)
+						else if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
 						{
 							// In plain-text output the unanswered placeholder is built from the
 							// source text before the first ':'. For example, "Client Name : LOWER"
@@ -125,7 +125,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						String noneOfTheAbobeText = String.Empty;
 						if (Value.IsListType(val.Type()))
 						{
-							if (_formProc.GetClass() == FORMPROC_CLASS.FP_CLASS_PLAIN_TEXT)
+							if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
 							{
 								string srcText = _scanner.GetSourceText();
 								if (srcText.StartsWith("LIST"))
@@ -176,7 +176,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							if (mergeText.IndexOf('«') != -1)
 							{
 								ScrubMergeText(ref mergeText);
-								if (_formProc.GetClass() == FORMPROC_CLASS.FP_CLASS_STRUCTURED_TEXT)
+								if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
 								{
 									string summaryText;
 									ParseTextDotCmds(ref mergeText, out summaryText);
@@ -194,11 +194,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 					// markup or non-empty text.
 					if (insertMarkup || (!String.IsNullOrEmpty(mergeText)))
 					{
-						if ((_formProc.GetClass() == FORMPROC_CLASS.FP_CLASS_PLAIN_TEXT) && (variable != null) && ((ITextFormProc)_formProc).CanCreateSpanItem())
+						if ((_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT) && (variable != null) && ((ITextFormProc)_formProc).CanCreateSpanItem())
 						{
 							// The span records the primary component file when one is set, and
 							// otherwise the pointed-to file.
-							spanItem = ((ITextFormProc)_formProc).CreateSpanItem(variable.Name, !String.IsNullOrEmpty(_parseItem.PrimaryCmpFilePath) ? _parseItem.PrimaryCmpFilePath : _parseItem.PointedToCmpFilePath, STMT_TYPE.SYNT_MERGE_STMT);
+							spanItem = ((ITextFormProc)_formProc).CreateSpanItem(variable.Name, !String.IsNullOrEmpty(_parseItem.PrimaryCmpFilePath) ? _parseItem.PrimaryCmpFilePath : _parseItem.PointedToCmpFilePath, STMT_TYPE.STMT_MERGE);
 							if (spanItem != null)
 							{
 								string fmtStr = String.Empty;
@@ -271,13 +271,13 @@ namespace EvmeDex.Core.Assembler.Parsers
 					{
 						MultipleChoiceFormat compFormat = null;
 						string fromatToken = String.Empty;
-						if (variable.CompType == CompType.CompMultipleChoice)
+						if (variable.CompType == CompType.multChoiceVarType)
 						{
 							// The explicit format wins when fmt[0] is non-empty; otherwise the
 							// variable's default merge list is looked up as the multiple-choice
 							// format component.
 							fromatToken = ((fmt.NumEntries() > 0) && (!String.IsNullOrEmpty(fmt[0]))) ? fmt[0] : ((MultipleChoiceVariable)variable).DefaultMergeList;
-							compFormat = (MultipleChoiceFormat)GetComponent(fromatToken, CompMask.CompMask_Format);
+							compFormat = (MultipleChoiceFormat)GetComponent(fromatToken, CompMask.M_MULT_CHOICE_FORMAT);
 						}
 						if (AssembleUsingMarkup())
 						{
@@ -306,7 +306,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			}
 			else
 			{
-				if (variable != null && variable.CompType == CompType.CompMultipleChoice)
+				if (variable != null && variable.CompType == CompType.multChoiceVarType)
 				{
 					// This branch mirrors the markup test of the merging branch. The formatted
 					// result is discarded, so only the side effects of FormatValue take place
@@ -316,7 +316,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						if (!foundPadInfo && !gotFmt && variable != null)
 						{
 							fmt.ClearEntries();
-							if (variable.CompType == CompType.CompMultipleChoice)
+							if (variable.CompType == CompType.multChoiceVarType)
 							{
 								fmt.AppendString(((MultipleChoiceVariable)variable).DefaultMergeList);
 							}
@@ -390,10 +390,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 		Value ParseRecordVariableField(RecordVariable recordVariable, Value recordValue, out String fieldName)
 		{
 			fieldName = null;
-			if (_token == Token.DOTTED_COMPONENT_NAME)
+			if (_token == Token.dottedCompNameTkn)
 			{
 				GetNextToken();
-				if ((_token != Token.identTkn && _token != Token.COMPONENT_NAME_REQUIRING_QUOTES))
+				if ((_token != Token.identTkn && _token != Token.quotedCompNameTkn))
 				{
 					SetSyntaxError(Resources.DA_EXPECT_RECORD_FIELD_NAME);
 					return null;
@@ -480,10 +480,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 		Value ParseTableVariableField(TableVariable tableVariable, Value recordListValue, out String fieldName)
 		{
 			fieldName = null;
-			if (_token == Token.DOTTED_COMPONENT_NAME)
+			if (_token == Token.dottedCompNameTkn)
 			{
 				GetNextToken();
-				if ((_token != Token.identTkn && _token != Token.COMPONENT_NAME_REQUIRING_QUOTES))
+				if ((_token != Token.identTkn && _token != Token.quotedCompNameTkn))
 				{
 					SetSyntaxError(Resources.DA_EXPECT_COLUMN_NAME);
 					return null;
@@ -572,7 +572,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_TABLE_VAR);
 				if (tableComp == null)
 				{
-					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.CompMask_GlobalDefault);
+					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.M_ALL_OPTION_SOURCES);
 				}
 				else
 				{
@@ -595,7 +595,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_TABLE_VAR);
 				if (tableComp == null)
 				{
-					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.CompMask_GlobalDefault);
+					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.M_ALL_OPTION_SOURCES);
 				}
 				else
 				{
@@ -617,7 +617,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				Component tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_TABLE_VAR);
 				if (tableComp == null)
 				{
-					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.CompMask_GlobalDefault);
+					tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.M_ALL_OPTION_SOURCES);
 				}
 				else
 				{
@@ -687,7 +687,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		/// </summary>
 		ValType GetRecordFieldType(Variable variable, String fieldName)
 		{
-			if (variable.CompType == CompType.CompRecord || variable.CompType == CompType.CompRepeatFields)
+			if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.tableVarType)
 			{
 				var recordVar = (IRecordComponent)variable;
 				int index;
@@ -698,7 +698,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					{
 						return ValType.Undefined;
 					}
-					if (variable.CompType == CompType.CompRecord)
+					if (variable.CompType == CompType.recordVarType)
 					{
 						return recordFieldType;
 					}
@@ -708,7 +708,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					}
 				}
 			}
-			else if (variable.CompType == CompType.CompSingleSelect || variable.CompType == CompType.CompMultiSelect)
+			else if (variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
 			{
 				var selVar = (SelectionVariable)variable;
 				if (!String.IsNullOrEmpty(selVar.OptionSource))
@@ -716,7 +716,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					var tableComp = selVar.FindChildComponent(selVar.OptionSource, CompMask.M_TABLE_VAR) as IOptionSourceComponent;
 					if (tableComp == null)
 					{
-						tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.CompMask_GlobalDefault) as IOptionSourceComponent;
+						tableComp = GetComponent(selVar.OptionSource, CompMask.M_TABLE_VAR | CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent;
 					}
 					if (tableComp != null)
 					{
@@ -728,7 +728,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							{
 								return ValType.Undefined;
 							}
-							if (variable.CompType == CompType.CompSingleSelect)
+							if (variable.CompType == CompType.singleSelectVarType)
 							{
 								return tableColType;
 							}

@@ -77,7 +77,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       _ansSet = null; _modifiedTextCache = null; _askMode = AskMode.askAll;
       _pRptDataStack = null;
       _scriptInsertType = InsertType.noInsert; _scriptInsertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
-      _marker = null; _compVarAssigned = false; _spanItem = null; _spanStmtType = STMT_TYPE.ST_NONE; _spanMarker = null; _fieldNumber = 0;
+      _marker = null; _compVarAssigned = false; _spanItem = null; _spanStmtType = STMT_TYPE.STMT_NONE; _spanMarker = null; _fieldNumber = 0;
       _markupInsertEnabled = false; _localVals = null;
       _eval = true; _deleteEndOfPara = false; _textResolved = true;
 
@@ -99,7 +99,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       _scriptInsertObject = string.Empty;
       _scriptInsertType = InsertType.noInsert;
       _scriptInsertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
-      _marker = null; _spanItem = null; _spanStmtType = STMT_TYPE.ST_NONE; _spanMarker = null; _fieldNumber = 0;
+      _marker = null; _spanItem = null; _spanStmtType = STMT_TYPE.STMT_NONE; _spanMarker = null; _fieldNumber = 0;
       _markupInsertEnabled = false;
       // The builder is attached before markup insertion is switched on, so the generator never
       // runs without it.
@@ -139,10 +139,10 @@ namespace EvmeDex.Core.Assembler.Parsers
       {
         // Picture inserts are produced only in assemble or evaluate mode with the default, eval or
         // assemble form processor type. In every other case the insert adds nothing.
-        if ((GetFormProcMode() == FormProcMode.fpAssembleMode || GetFormProcMode() == FormProcMode.fpEvaluateMode) &&
-            (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_DEFAULT ||
-             _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_EVAL ||
-             _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FORMPROC_SPECIFIC_ASSEMBLE))
+        if ((GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview) &&
+            (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF ||
+             _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_WML ||
+             _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_DOCX))
           InsertImageFile(insertObject);
       }
       else // generic text file
@@ -153,7 +153,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         // Raster and vector files get a graphic parse item whose session and document handle come
         // from the base item, which must then be a GraphicTmplParseItem. All other files are read
         // as text.
-        if (fileType == FileType.raster || fileType == FileType.vector)
+        if (fileType == FileType.AutomatorPdfTemplate || fileType == FileType.AutomatorTemplate)
           tpi = new GraphicTmplParseItem(fileName.GetPathAndFileName(),
                                          _baseParseItem.GetTemplateContextFactory(), ((TmplParseItem)_baseParseItem).GetTmplCache(),
                                          null, ((GraphicTmplParseItem)_baseParseItem).GetSession(), ((GraphicTmplParseItem)_baseParseItem).GetDocHandle(),
@@ -312,7 +312,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         SetError(tmplParseItem.GetLastError(), GetTokenRange());
         return;
       }
-      if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+      if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
       {
         var tpf = (ITextFormProc)_formProc;
         var tempMarker = _marker;
@@ -403,7 +403,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
       var fieldIsInsert = IsTokenDotCmd();
 
-      if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+      if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
       {
         var tpf = (ITextFormProc)_formProc;
         var fmm = GetFormProcMode();
@@ -412,7 +412,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         // branch that is not taken, so it is removed in assemble and evaluate modes.
         if (EvalOff())
         {
-          if (fmm == FormProcMode.fpAssembleMode || fmm == FormProcMode.fpEvaluateMode)
+          if (fmm == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || fmm == FormProcMode.Preview)
             tpf.Delete(_marker);
         }
 
@@ -420,7 +420,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         // mode, only an INSERT inside a table is changed.
         var fa = FieldAction.SkipField;
 
-        if (fmm == FormProcMode.fpAssembleMode || fmm == FormProcMode.fpEvaluateMode)
+        if (fmm == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || fmm == FormProcMode.Preview)
         {
           if (EvalOn())
           {
@@ -437,7 +437,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
               // An index span met at an ASSEMBLE gets an extra empty hidden field before the usual
               // handling.
-              if (_token == Token.assembleTkn && _spanStmtType == STMT_TYPE.ST_INDEX) InsertHiddenFormField(string.Empty);  // one-off workaround for CF's problem with .Assemble field numbering
+              if (_token == Token.assembleTkn && _spanStmtType == STMT_TYPE.STMT_INDEX) InsertHiddenFormField(string.Empty);  // one-off workaround for CF's problem with .Assemble field numbering
 
               // In hidden-field mode an INSERT inside a table is deleted rather than hidden, in
               // every mode that reaches this point.
@@ -494,7 +494,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     protected override void OnEndParseTemplateField(Token fieldToken)
     {
       Logger.Log.EndParseTemplateField();
-      if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+      if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
       {
         // delete EOP before field if template had field followed by "|", if evaluating, and no non-empty file was inserted by field
         // we don't delete the EOP for insert or endrepeat since they could be on lines by themselves.
@@ -534,7 +534,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     protected override void SetScanSourceText(string sourceText)
     {
       _deleteEndOfPara = false;
-      if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+      if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
       {
         // When the field text ends in '|', that character is stripped and the paragraph end after
         // the field is kept. Otherwise _deleteEndOfPara is set, and OnEndParseTemplateField may
@@ -565,9 +565,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 
         // Only insert, filter and filter-path contexts take ASSEMBLY_LOCALE. Other contexts keep
         // the inherited language.
-        if (parseContext.ContextType == ParseContextType.insert ||
-            parseContext.ContextType == ParseContextType.filter ||
-            parseContext.ContextType == ParseContextType.filterPath)
+        if (parseContext.ContextType == ParseContextType.TextTmpl ||
+            parseContext.ContextType == ParseContextType.GraphicTmpl ||
+            parseContext.ContextType == ParseContextType.Clause)
         {
           // override the parse context language using the ASSEMBLY_LOCALE property
           var props = _parseItem?.TemplateContext?.TemplateProperties;
@@ -611,9 +611,9 @@ namespace EvmeDex.Core.Assembler.Parsers
       if (InHiddenFieldInsertMode())
       {
         HDCmdLine cmdLine;
-        if (tmplParseItem.ParseItemType == ParseItemType.clauseTemplate)
+        if (tmplParseItem.ParseItemType == ParseItemType.TextTmplItem)
           cmdLine = new HDCmdLine(tmplParseItem.TmplFilePath);
-        else if (tmplParseItem.ParseItemType == ParseItemType.clauseInsert)
+        else if (tmplParseItem.ParseItemType == ParseItemType.ClauseItem)
         {
           cmdLine = new HDCmdLine(((ClauseParseItem)tmplParseItem).ItemFilePath);
           var s = "/cl=";
@@ -790,7 +790,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       Logger.Log.TemplateField(fieldText);
       // Inside an index span every field except ASSEMBLE is treated as a merge field.
-      if (_spanItem != null && _spanItem.GetStmtType() == STMT_TYPE.ST_INDEX && _token != Token.assembleTkn)
+      if (_spanItem != null && _spanItem.GetStmtType() == STMT_TYPE.STMT_INDEX && _token != Token.assembleTkn)
         MergeField();
       else
         base.TemplateField(fieldText);
@@ -834,11 +834,11 @@ namespace EvmeDex.Core.Assembler.Parsers
           // Insert mode follows the branch result. Contiguous delete is used only when no script
           // component is running.
           _formProc.SetInsertMode(EvalOn());
-          if (_scriptComp == null && _formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+          if (_scriptComp == null && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
             ((ITextFormProc)_formProc).SetContiguousDeleteMode(!EvalOn());
 
           // insert a conditional text textResult for directed inserts
-          if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+          if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
           {
             if (InMarkupInsertMode())  // check if we are directed inserts
               InsertBlockMarkup(Token.ifTkn);
@@ -847,8 +847,8 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // A branch not taken inside a table marks the condition as PARSE_IN_TABLE and allows
             // whole cells and marks within the table to be deleted.
-            if (!EvalOn() && (GetFormProcMode() == FormProcMode.fpAssembleMode
-                        || GetFormProcMode() == FormProcMode.fpEvaluateMode))
+            if (!EvalOn() && (GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY
+                        || GetFormProcMode() == FormProcMode.Preview))
             {
               // branch is not being taken:
               // - if within a table,
@@ -895,11 +895,11 @@ namespace EvmeDex.Core.Assembler.Parsers
           ProcessBranchCond(cond);
 
           _formProc.SetInsertMode(EvalOn());
-          if (_scriptComp == null && _formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+          if (_scriptComp == null && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
             ((ITextFormProc)_formProc).SetContiguousDeleteMode(!EvalOn());
 
           // insert a conditional text textResult for directed inserts
-          if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+          if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
           {
             if (flag)  // this was previously an inserting state, so close off the markup for that block
               InsertBlockMarkup(Token.elseIfTkn);
@@ -916,13 +916,13 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
           // turn off scanning past the impending elseif clause
           _formProc.SetInsertMode(false);
-          if (_scriptComp == null && _formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+          if (_scriptComp == null && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
             ((ITextFormProc)_formProc).SetContiguousDeleteMode(true);
 
           // insert a conditional text textResult for directed inserts
-          if (_formProc.GetClass() == FORMPROC_CLASS.ftCompound)
+          if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
           {
-            if (GetFormProcMode() is FormProcMode.fpAssembleMode or FormProcMode.fpEvaluateMode)
+            if (GetFormProcMode() is FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY or FormProcMode.Preview)
             {
               // branch is not being taken...
               // if within a table, set interDeleteFlag to allow entire cells to be deleted and

@@ -97,10 +97,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             // Markup assembly needs both the caller's request and a template whose file type is
             // RTF, OpenXML or clause; any other combination assembles without markup.
-            if (parseItem.ParseItemType == ParseItemType.Template && markupDocument)
+            if (parseItem.ParseItemType == ParseItemType.TextTmplItem && markupDocument)
             {
                 FileType fileType = ((TmplParseItem)parseItem).GetTmplFileType();
-                if (fileType == FileType.Rtf || fileType == FileType.OpenXml || fileType == FileType.Clause)
+                if (fileType == FileType.RichTextTemplate || fileType == FileType.MSWordTemplateX || fileType == FileType.ClauseFile)
                     _assembleUsingMarkup = true;
             }
 
@@ -146,7 +146,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             // If we're assembling and there was no error above, do additional processing if necessary.
             if (ContParsing() &&
-                _formProc.GetClass() == FORMPROC_CLASS.FC_TEXTFORMPROC)
+                _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
             {
                 ITextFormProc iForm = (ITextFormProc)_formProc;
                 // Dot commands get a second pass when text was left unresolved or escaped field
@@ -175,7 +175,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // The title is computed only for the top-level item, never for inserted templates, and
             // never for HPI files.
             if (ContParsing() && _baseParseItem == _parseItem && _baseParseItem.TemplateProperties != null && _baseParseItem.TemplateProperties.UseDocumentTitleComputation &&  
-                Util.GetFileType(_baseParseItem.TemplateContext.FilePath) != FileType.HPI && PushTemplatePropertyParseContext("(DOCUMENT_TITLE_COMPUTATION)"))
+                Util.GetFileType(_baseParseItem.TemplateContext.FilePath) != FileType.JavaScriptInterviewFile && PushTemplatePropertyParseContext("(DOCUMENT_TITLE_COMPUTATION)"))
             {
                 var name = _baseParseItem.TemplateProperties.DocumentTitleComputation;
                 if(!string.IsNullOrEmpty(name))
@@ -234,7 +234,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         // name that exists but isn't a computation gets a bad-reference message,
                         // an unknown name gets an unknown-identifier message.
                         comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_ALL_COMPONENTS);
-                        Token token = comp != null ? Token.BadComponentRef : Token.UnknownIdentifier;
+                        Token token = comp != null ? Token.varTkn : Token.identTkn;
                         var error = BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.M_COMPUTED_VAR);
                         SetError(error, NO_SCANNER_POS);
                     }
@@ -246,10 +246,10 @@ namespace EvmeDex.Core.Assembler.Parsers
             // The PDF decision is made only for the top-level item and only when its file is a
             // clause.
             if (ContParsing() && _baseParseItem == _parseItem && _baseParseItem.TemplateProperties != null &&
-                Util.GetFileType(_baseParseItem.TemplateContext.FilePath) == FileType.Clause)
+                Util.GetFileType(_baseParseItem.TemplateContext.FilePath) == FileType.ClauseFile)
             {
                 ConvertToPDFDecision decision = _baseParseItem.TemplateProperties.OutputAsPDFDecision;
-                if (decision == ConvertToPDFDecision.Evaluate)
+                if (decision == ConvertToPDFDecision.Condition)
                 {
                     if (PushTemplatePropertyParseContext("(OUTPUT_AS_PDF_CONDITION)"))
                     {
@@ -311,7 +311,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             else
                             {
                                 comp = _baseParseItem.ComponentContext.FindComponent(name, CompMask.M_ALL_COMPONENTS);
-                                Token token = comp != null ? Token.BadComponentRef : Token.UnknownIdentifier;
+                                Token token = comp != null ? Token.varTkn : Token.identTkn;
                                 var error = Resources.DA_COMP_PDF_CONVERSION + BuildSyntaxErrorMsg(token, name) + GetCompExpectedText(CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR);
                                 SetError(error, NO_SCANNER_POS);
                             }
@@ -374,7 +374,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
         protected override FormProcMode GetFormProcMode()
         {
-            return FormProcMode.Server;
+            return FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY;
         }
 
         // Not implemented in Server -------------------------
@@ -420,8 +420,8 @@ namespace EvmeDex.Core.Assembler.Parsers
             fileName.SetPath(parentFilePath.GetPath());
             // An RTF reference is swapped for the OpenXML file of the same name, so "a.rtf" looks
             // for "a" with the OpenXML extension.
-            if (Util.GetFileType(fileName) == FileType.Rtf)
-                fileName.SetExtension(Util.GetFileExt(FileType.OpenXml));
+            if (Util.GetFileType(fileName) == FileType.RichTextTemplate)
+                fileName.SetExtension(Util.GetFileExt(FileType.MSWordTemplateX));
 
             if (!fileName.Exists())
             {
@@ -458,11 +458,11 @@ namespace EvmeDex.Core.Assembler.Parsers
             // Graphic inserts go straight to image insertion only for these three text processor
             // types; any other insert is parsed as a template.
             if ((insertOptions & INSERT_FILE_OPTIONS.IMAGE_FILE) != 0
-                && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXTFORMPROC)
+                && _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
             {
-                if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_RTwoWay
-                         || _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_FullStyle
-                         || _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FPST_Apple)
+                if (_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF
+                         || _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_DOCX
+                         || _formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_WML)
                 {
                     InsertImageFile(insertObject);
                     return;
@@ -474,11 +474,11 @@ namespace EvmeDex.Core.Assembler.Parsers
 
             TmplParseItem cpParseItem = null;
 
-            if (fileType == FileType.HFT)
+            if (fileType == FileType.AutomatorTemplate)
             {
                 SetError("Inserting EvmeDex Automator HFT templates is not supported.", NO_SCANNER_POS);
             }
-            else if (fileType == FileType.Graphic)
+            else if (fileType == FileType.AutomatorPdfTemplate)
             {
                 // This cast assumes the top-level item is a graphic template whenever a graphic
                 // file is inserted.
@@ -561,8 +561,8 @@ namespace EvmeDex.Core.Assembler.Parsers
                     var fileName = new HDCmdLine(GetTokenText());
                     HDFileName parentFilePath = new HDFileName((!string.IsNullOrEmpty(_parseItem.PrimaryCmpFilePath)) ? _parseItem.PrimaryCmpFilePath : _parseItem.PointedToCmpFilePath);
                     fileName.SetPath(parentFilePath.GetPath());
-                    if (Util.GetFileType(fileName) == FileType.Rtf)
-                        fileName.SetExtension(Util.GetFileExt(FileType.OpenXml));
+                    if (Util.GetFileType(fileName) == FileType.RichTextTemplate)
+                        fileName.SetExtension(Util.GetFileExt(FileType.MSWordTemplateX));
 
                     if (!fileName.Exists())
                     {

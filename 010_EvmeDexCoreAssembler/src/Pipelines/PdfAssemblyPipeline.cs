@@ -41,7 +41,7 @@ namespace EvmeDex.Core.Assembler.Pipelines
         public override PdfAssemblyDocument OnPipelineStarting(string templateFilePath, AssemblyBase assembly)
         {
             // A null session means creation failed and err holds the reason.
-            _formSession = HotForms.CreateSession(HF_STYPE.HF_STYPE_ASSEMBLER, out var err);
+            _formSession = HotForms.CreateSession(HF_STYPE.AUTOMATOR, out var err);
             if (_formSession == null)
             {
                 throw new FailedAssemblyException("Creating the HotForms session failed: " + err);

@@ -115,7 +115,7 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.Docx
 		private List<SdtElement> GetImageFields(OpenXmlPartRootElement rootElement)
 		{
 			return rootElement.Descendants<SdtElement>()
-				.Where(e => e.IsHDField() && IsPictureControl(e)).ToList<SdtElement>();
+				.Where(e => DocxBaseFormProc.IsHDField(e) && IsPictureControl(e)).ToList<SdtElement>();
 		}
 
 		private IEnumerable<string> GetExistingPartIds(IEnumerable<IdPartPair> parts)
@@ -154,7 +154,7 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.Docx
 				{
 					// Guid.Parse throws on an answer that is not a GUID, which aborts the whole
 					// step.
-					using (var image = await _imageSource.GetImageAsync(Guid.Parse(imageAnswer), includeBytes: false, cancellationToken: cancellationToken))
+					using (var image = await _imageSource.GetImageAsync(Guid.Parse(imageAnswer), asThumbnail: false, cancellationToken: cancellationToken))
 					{
 						// When the image source returns nothing, the field is left in place
 						// unchanged.
@@ -162,9 +162,9 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.Docx
 						{
 							using (var imageStream = new MemoryStream())
 							{
-								using (image.Data)
+								using (image.File)
 								{
-									await image.Data.CopyToAsync(imageStream);
+									await image.File.CopyToAsync(imageStream);
 								}
 
 								// Get image dimensions if needed
@@ -191,7 +191,7 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.Docx
 								if (!partExists)
 								{
 									// If the image HD Field wasn't used anywhere else then we need to add the image part
-									AddImage(addImagePartDelegate, imagePartId, image.MimeType, imageStream);
+									AddImage(addImagePartDelegate, imagePartId, image.MetaInfo.MimeType, imageStream);
 								}
 
 								ReplaceFieldWithImage(imageField, imagePartId, imageWidth, imageHeight);
