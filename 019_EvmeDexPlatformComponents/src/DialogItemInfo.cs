@@ -167,7 +167,7 @@ namespace EvmeDex.Platform.Components
 
         public bool Equals(DialogItemInfo other)
         {
-            if (other == null)
+            if (ReferenceEquals(other, null))
                 return false;
             if (ReferenceEquals(this, other))
                 return true;
@@ -189,7 +189,7 @@ namespace EvmeDex.Platform.Components
         public static bool Equals(DialogItemInfo a, DialogItemInfo b)
         {
             // The reference equals case is handled here.
-            return a == null ? b == null : a.Equals(b);
+            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
         }
 
         public static bool operator ==(DialogItemInfo a, DialogItemInfo b)

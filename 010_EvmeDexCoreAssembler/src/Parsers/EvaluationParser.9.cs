@@ -49,7 +49,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				}
 				// The format is parsed against the answer's own type; an unanswered value falls
 				// back to the variable's type, or to valType when no variable is given.
-				if (!ParseFormat((val.Type() != ValType.None) ? val.Type() : ((variable == null) ? valType : variable.ValType), fmt, out gotFmt))
+				if (!ParseFormat((val.Type() != ValType.Unanswered) ? val.Type() : ((variable == null) ? valType : variable.ValType), fmt, out gotFmt))
 				{
 					// A format error stops the merge, so no text, span or markup is emitted.
 					return;
@@ -61,8 +61,8 @@ namespace EvmeDex.Core.Assembler.Parsers
 				// Markup is inserted either when the caller forces it or when the answer is
 				// missing and markup is possible, so an unanswered field can become an editable
 				// placeholder instead of plain text.
-				Boolean insertMarkup = InMarkupInsertMode() || (val.Type() == ValType.None && CanInsertMarkup());
-				if (val.Type() == ValType.None)
+				Boolean insertMarkup = InMarkupInsertMode() || (val.Type() == ValType.Unanswered && CanInsertMarkup());
+				if (val.Type() == ValType.Unanswered)
 				{
 					ParseContext pc = GetTopParseContext();
 					// Only a computation text context counts unanswered merges.
@@ -95,7 +95,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						}
 						fmt.AppendString(variable.DefFormat);
 					}
-					if (val.Type() == ValType.None)
+					if (val.Type() == ValType.Unanswered)
 					{
 						// Explicit unanswered text wins over any generated placeholder.
 						if (!String.IsNullOrEmpty(defUnansText))
@@ -221,7 +221,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 								pLangInfo._cDecimalSep = pd._chCustomDecimalSeparator;
 								pLangInfo._cThousandsSep = pd._chCustomThousandsSeparator;
 								spanItem.SetLangInfo(pLangInfo);
-								spanItem.SetAnsd(val.Type() != ValType.None);
+								spanItem.SetAnsd(val.Type() != ValType.Unanswered);
 								if (indexInfo.GetTopOfStack() >= 0)
 								{
 									// Repeat indexes are recorded only when they describe where
@@ -311,7 +311,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					// This branch mirrors the markup test of the merging branch. The formatted
 					// result is discarded, so only the side effects of FormatValue take place
 					// here.
-					if (!InMarkupInsertMode() && !(val.Type() == ValType.None && CanInsertMarkup()))
+					if (!InMarkupInsertMode() && !(val.Type() == ValType.Unanswered && CanInsertMarkup()))
 					{
 						if (!foundPadInfo && !gotFmt && variable != null)
 						{
@@ -322,7 +322,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							}
 							fmt.AppendString(variable.DefFormat);
 						}
-						if (val.Type() != ValType.None)
+						if (val.Type() != ValType.Unanswered)
 						{
 							FormatValue(val, fmt, variable, null);
 						}

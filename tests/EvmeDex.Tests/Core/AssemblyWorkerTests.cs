@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using EvmeDex.Core;
+using EvmeDex.Core.Assembler;
+using EvmeDex.Core.Assembler.Autofac;
+using EvmeDex.Core.AssemblyTypes;
+using EvmeDex.Core.FileStorage;
+using EvmeDex.Core.ImageStorage;
+using EvmeDex.Platform.Answers;
+using EvmeDex.Platform.Components;
+using EvmeDex.Platform.FormProc;
+using EvmeDex.Platform.FormProc.OpenXml;
+using EvmeDex.Platform.Utility;
+using Xunit;
+using TrueFalseValue = EvmeDex.Platform.Answers.TrueFalseValue;
+
+namespace EvmeDex.Tests.Core
+{
+	/// <summary>
+	/// Document assembly as WorkspaceServices wires it: the pipeline module in a container and an
+	/// AssemblyWorker over a content folder, with templates and answers made here.
+	/// </summary>
+	public class AssemblyWorkerTests : IDisposable
+	{
+		private readonly string _dir = Path.Combine(Path.GetTempPath(), "asm-tests-" + Guid.NewGuid().ToString("N"));
+		private readonly IContainer _container;
+
+		public AssemblyWorkerTests()
+		{
+			Directory.CreateDirectory(_dir);
+			var builder = new ContainerBuilder();
+			builder.RegisterModule(new BasicAssemblyPipelineModule());
+			builder.RegisterInstance(new NoImages()).As<IAssemblyImageSource>();
+			_container = builder.Build();
+		}
+
+		public void Dispose()
+		{
+			_container.Dispose();
+			try { Directory.Delete(_dir, true); } catch (IOException) { }
+		}
+
+		private sealed class Package : IPackageIdentifier { }
+
+		private sealed class Folder : IContentPathProvider<Package>
+		{
+			private readonly string _dir;
+			public Folder(string dir) { _dir = dir; }
+			public Task<string> GetContentFolderAsync(Package packageIdentifier) => Task.FromResult(_dir);
+			public string AssemblyWorkingPath => _dir;
+			public string ConversionWorkingPath => _dir;
+			public Task RemoveUnusedContentFoldersAsync(IEnumerable<Package> inUsePackages) => Task.CompletedTask;
+		}
+
+		private sealed class NoImages : IAssemblyImageSource
+		{
+			public Task<StoredFile> GetImageAsync(Guid id, bool asThumbnail, CancellationToken cancellationToken) => Task.FromResult<StoredFile>(null);
+		}
+
+		private AssemblyResult Assemble(string templateName, AnswerCollection answers)
+		{
+			var worker = new AssemblyWorker<Package>(new Folder(_dir), int.MaxValue, int.MaxValue, _container.Resolve<CorePipelineFactory>().GetPipeline);
+			return worker.AssembleDocumentAsync(new Package(), templateName, Xml(answers), new AssemblyOptions(), null).GetAwaiter().GetResult();
+		}
+
+		private static string Xml(AnswerCollection answers)
+		{
+			var xml = new StringBuilder();
+			AnswerXmlSerializer.SerializeAnswerCollection(xml, answers, true, true);
+			return xml.ToString();
+		}
+
+		private static AnswerCollection Answers(params Answer[] items)
+		{
+			var answers = new AnswerCollection();
+			foreach (var a in items)
+				answers.Add(a.Key, a);
+			return answers;
+		}
+
+		/// <summary>The template's component file (same name, .cmp) with the given variables.</summary>
+		private void MakeComponents(string templateName, params Component[] components)
+		{
+			var collection = new ComponentCollection();
+			foreach (var c in components)
+				collection.AddComponent(c);
+			ComponentXmlSerializer.SerializeComponentCollection(Path.Combine(_dir, Path.ChangeExtension(templateName, ".cmp")), collection);
+		}
+
+		/// <summary>A DOCX template whose chevron fields are turned into the fields the assembler reads.</summary>
+		private void MakeDocxTemplate(string name, params string[] paragraphs)
+		{
+			string path = Path.Combine(_dir, name);
+			using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
+			{
+				var main = doc.AddMainDocumentPart();
+				var body = new Body();
+				foreach (string p in paragraphs)
+					body.AppendChild(new Paragraph(new Run(new Text(p) { Space = SpaceProcessingModeValues.Preserve })));
+				main.Document = new Document(body);
+				main.AddNewPart<DocumentSettingsPart>().Settings = new Settings();
+			}
+			using (var cv = new DocxConverterFormProc(null, new IdGenerator()))
+			{
+				Assert.True(cv.Open(path), cv.GetError());
+				while (cv.GetNextField11())
+				{
+					Assert.True(cv.GetFieldText11(out string text));
+					Assert.True(cv.DeleteField11());
+					cv.InsertField(text.Trim(), out IConverterField _);
+				}
+				Assert.True(cv.SaveAs(path), cv.GetError());
+			}
+		}
+
+		[Fact]
+		public void Docx_FillsFieldsAndKeepsOnlyTheTakenBranch()
+		{
+			MakeComponents("letter.docx", new TextVariable("Client Name"), new TrueFalseVariable("Married"), new TextVariable("Spouse Name"), new NumberVariable("Fee", 0));
+			MakeDocxTemplate("letter.docx", "Dear \u00ABClient Name\u00BB,", "\u00ABIF Married\u00BB", "Spouse: \u00ABSpouse Name\u00BB", "\u00ABEND IF\u00BB", "Fee: \u00ABFee\u00BB");
+			var result = Assemble("letter.docx", Answers(
+				new Answer("Client Name", ValType.Text, new TextValue("Ann Smith")),
+				new Answer("Married", ValType.TrueFalse, new TrueFalseValue(false)),
+				new Answer("Spouse Name", ValType.Text, new TextValue("Bob")),
+				new Answer("Fee", ValType.Number, new NumberValue(42))));
+
+			Assert.Null(result.AssemblyError);
+			Assert.True(result.HasDocument);
+			using (var doc = WordprocessingDocument.Open(result.Document, false))
+				Assert.Equal("Dear Ann Smith,Fee: 42", doc.MainDocumentPart.Document.Body.InnerText);
+		}
+
+		[Fact]
+		public void Docx_UnansweredVariable_IsReportedAndLeftAsItsPlaceholder()
+		{
+			MakeComponents("memo.docx", new TextVariable("Client Name"), new TextVariable("Author"));
+			MakeDocxTemplate("memo.docx", "To \u00ABClient Name\u00BB from \u00ABAuthor\u00BB");
+			var result = Assemble("memo.docx", Answers(new Answer("Author", ValType.Text, new TextValue("Pat"))));
+
+			Assert.Null(result.AssemblyError);
+			Assert.Equal(new[] { "Client Name" }, result.UnansweredVariables);
+			using (var doc = WordprocessingDocument.Open(result.Document, false))
+				Assert.Equal("To ***Client Name*** from Pat", doc.MainDocumentPart.Document.Body.InnerText);
+		}
+	}
+}
