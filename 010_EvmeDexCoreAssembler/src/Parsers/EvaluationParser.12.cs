@@ -692,9 +692,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 					if (pFmPrc.InTable() == false)
 					{
 						if (token == Token.repeatTkn)
-							nestLevel--;
-						else if (token == Token.endRepeatTkn)
 							nestLevel++;
+						else if (token == Token.endRepeatTkn)
+							nestLevel--;
 					}
 
 					if (nestLevel == 0)

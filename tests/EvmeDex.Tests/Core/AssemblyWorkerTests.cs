@@ -150,5 +150,28 @@ namespace EvmeDex.Tests.Core
 			using (var doc = WordprocessingDocument.Open(result.Document, false))
 				Assert.Equal("To ***Client Name*** from Pat", doc.MainDocumentPart.Document.Body.InnerText);
 		}
+
+		[Fact]
+		public void PlainText_RepeatsTheBlockOncePerEntry()
+		{
+			var children = new Dialog("Children");
+			children.AddItem(new DialogItemInfo("Child Name"));
+			children.RepeatType = RepeatType.Series;
+			MakeComponents("list.ttx", new TextVariable("Client Name"), new TextVariable("Child Name"), children);
+			File.WriteAllText(Path.Combine(_dir, "list.ttx"), "Client: \u00ABClient Name\u00BB\r\n\u00ABREPEAT Children\u00BB- \u00ABChild Name\u00BB\r\n\u00ABEND REPEAT\u00BBEnd");
+			var names = new RepeatValue(ValType.Text);
+			names.Add(new TextValue("Amy"));
+			names.Add(new TextValue("Ben"));
+			var answerSet = AnswerSet.CreateMemAnswerSet(Xml(Answers(new Answer("Client Name", ValType.Text, new TextValue("Ann")), new Answer("Child Name", ValType.Text, names))));
+
+			// The worker hands plain-text results back without the text, so the pipeline it picks is run here.
+			using (var pipeline = _container.Resolve<CorePipelineFactory>().GetPipeline(CorePipelineFactory.ResolveTemplateType("list.ttx")))
+			{
+				var result = pipeline.AssembleDocument(Path.Combine(_dir, "list.ttx"), answerSet, new AssemblyOptions(), new EvmeDex.Platform.Parser.MarkedVariables(),
+					new List<HDContext>(), new HDStringTable(), null, CancellationToken.None).GetAwaiter().GetResult();
+				Assert.True(result.Succeeded, result.Errors?.Message);
+				Assert.Equal("Client: Ann\r\n- Amy\r\n- Ben\r\nEnd", new StreamReader(result.AssembledDocument).ReadToEnd());
+			}
+		}
 	}
 }
