@@ -98,8 +98,15 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 // pad's root type. That ancestor is the container the split is confined to; limit
                 // ends up null if no ancestor matches.
                 for (limit = m_curPos.TopLevel.Node; !(limit == null) && limit.GetType() != contTyp; limit = limit.Parent) ;
-                SplitAt(m_curPos, limit, out txtNode);
-                txtMkr.Node = txtNode;
+                // SplitAt splits every level up to and including the root it is given, so the root
+                // is the child of limit that holds the marker: limit itself stays whole.
+                OpenXmlElement splitRoot = m_curPos.TopLevel.Node;
+                while (splitRoot != null && splitRoot.Parent != limit)
+                    splitRoot = splitRoot.Parent;
+                // A marker at the start of a field or text keeps that node, now the first of the right half.
+                OpenXmlElement startNode = m_curPos.TopLevel.AtNodeStart ? m_curPos.TopLevel.Node : null;
+                SplitAt(m_curPos, splitRoot, out txtNode);
+                txtMkr.Node = startNode ?? txtNode;
                 // After the split the marker sits at the start of the right-hand piece, so the
                 // offset within the old node is folded into the node offset. For example, a node
                 // offset of 10 and a text offset of 3 become 13 and 0.

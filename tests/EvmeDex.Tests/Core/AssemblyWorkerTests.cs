@@ -122,20 +122,29 @@ namespace EvmeDex.Tests.Core
 		}
 
 		[Fact]
-		public void Docx_FillsFieldsAndKeepsOnlyTheTakenBranch()
+		public void Docx_FillsFieldsKeepsOnlyTheTakenBranchAndRepeatsPerEntry()
 		{
-			MakeComponents("letter.docx", new TextVariable("Client Name"), new TrueFalseVariable("Married"), new TextVariable("Spouse Name"), new NumberVariable("Fee", 0));
-			MakeDocxTemplate("letter.docx", "Dear \u00ABClient Name\u00BB,", "\u00ABIF Married\u00BB", "Spouse: \u00ABSpouse Name\u00BB", "\u00ABEND IF\u00BB", "Fee: \u00ABFee\u00BB");
+			var children = new Dialog("Children");
+			children.AddItem(new DialogItemInfo("Child Name"));
+			children.RepeatType = RepeatType.Series;
+			MakeComponents("letter.docx", new TextVariable("Client Name"), new TrueFalseVariable("Married"), new TextVariable("Spouse Name"),
+				new NumberVariable("Fee", 0), new TextVariable("Child Name"), children);
+			MakeDocxTemplate("letter.docx", "Dear \u00ABClient Name\u00BB,", "\u00ABIF Married\u00BB", "Spouse: \u00ABSpouse Name\u00BB", "\u00ABEND IF\u00BB",
+				"\u00ABREPEAT Children\u00BB", "Child: \u00ABChild Name\u00BB", "\u00ABEND REPEAT\u00BB", "Fee: \u00ABFee\u00BB");
+			var names = new RepeatValue(ValType.Text);
+			names.Add(new TextValue("Amy"));
+			names.Add(new TextValue("Ben"));
 			var result = Assemble("letter.docx", Answers(
 				new Answer("Client Name", ValType.Text, new TextValue("Ann Smith")),
 				new Answer("Married", ValType.TrueFalse, new TrueFalseValue(false)),
 				new Answer("Spouse Name", ValType.Text, new TextValue("Bob")),
-				new Answer("Fee", ValType.Number, new NumberValue(42))));
+				new Answer("Fee", ValType.Number, new NumberValue(42)),
+				new Answer("Child Name", ValType.Text, names)));
 
 			Assert.Null(result.AssemblyError);
 			Assert.True(result.HasDocument);
 			using (var doc = WordprocessingDocument.Open(result.Document, false))
-				Assert.Equal("Dear Ann Smith,Fee: 42", doc.MainDocumentPart.Document.Body.InnerText);
+				Assert.Equal("Dear Ann Smith,Child: AmyChild: BenFee: 42", doc.MainDocumentPart.Document.Body.InnerText);
 		}
 
 		[Fact]
