@@ -26,12 +26,12 @@ namespace EvmeDex.Platform.Views.Common.Converters {
 			// The two assembly kinds share one image, and the interview and insert kinds share
 			// another.
 			switch (dependencyType) {
-				case FileDependencyType.AssemblyLink:
-				case FileDependencyType.AutoAssemblyLink:
+				case FileDependencyType.Assemble:
+				case FileDependencyType.AssembleWithInterview:
 					imageName = "aux_assemble.png";
 					break;
-				case FileDependencyType.InterviewLink:
-				case FileDependencyType.InsertLink:
+				case FileDependencyType.AdditionalTemplate:
+				case FileDependencyType.TemplateInsert:
 					imageName = "aux_insert.png";
 					break;
 				default:

@@ -345,7 +345,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 				case FileType.AutomatorPdfTemplate:
 					imageFileName = "doc_pdf.png";
 					break;
-				case FileType.TextQuestionnaire:
+				case FileType.PlainTextTemplate:
 					imageFileName = "doc_blank.png";
 					break;
 				case FileType.IntakeTemplate:
@@ -487,19 +487,9 @@ namespace EvmeDex.Platform.Views.Common.Converters
 				case ValType.MultipleChoice:
 					componentType = CompType.multChoiceVarType;
 					break;
-				case ValType.Variable:
-					componentType = CompType.Variable;
-					break;
-				case ValType.Paragraph:
-					componentType = CompType.Paragraph;
-					break;
-				case ValType.Attachment:
-					componentType = CompType.Attachment;
-					break;
 				case ValType.Undefined:
-				case ValType.Section:
-				case ValType.Supporting:
-					componentType = CompType.SharedSegment;
+					// No component type: lastType has no entry in the display map, so the image is Indeterminate.
+					componentType = CompType.lastType;
 					break;
 			}
 
@@ -507,12 +497,6 @@ namespace EvmeDex.Platform.Views.Common.Converters
 			if (ComponentDisplayInfo.CompTypeDataMap.ContainsKey(componentType))
 			{
 				imageUri = ComponentDisplayInfo.CompTypeDataMap[componentType].ImagePath;
-			}
-			else if (type == ValType.Supporting)
-			{
-				// Supporting Files are not visible in the Text Editor, so there is no reason to have an image defined, but the
-				// type does not correspond to any AssemblyItemType, thus, it is technically unknown.
-				return null;
 			}
 			else
 			{

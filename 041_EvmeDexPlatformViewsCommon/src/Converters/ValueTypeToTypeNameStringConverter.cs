@@ -83,7 +83,6 @@ namespace EvmeDex.Platform.Views.Common.Converters
                 // Unknown and Computation have no localized name and deliberately return the empty
                 // string.
                 case ValType.Undefined:
-                case ValType.Computation:
                     break;
                 // A new ValType member not listed here throws, so every added member needs a case
                 // above.

@@ -10,7 +10,7 @@ namespace EvmeDex.Platform.Views.Common.Validation
     {
         public bool _allowEmpty = true;
         bool _allowTrailingSpace = true;
-        public CompType _compType = CompType.All;
+        public CompType _compType = CompType.textVarType; // any component: the plain name check (as for variables)
 
         #region Public Properties
         public bool AllowEmpty

@@ -1,10 +1,9 @@
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Language;
-using EvmeDex.Platform.Views.Common;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace EvmeDex.Platform.Views.Developer
+namespace EvmeDex.Platform.Views.Common
 {
 	/// <summary>
 	/// One entry of a format list offered for a variable, a repeat or a list (the empty format is the
@@ -19,11 +18,11 @@ namespace EvmeDex.Platform.Views.Developer
 			LangInfo = langInfo;
 		}
 
-		public string Format { get; }
+		public string Format { get; set; }
 
 		public FormatKind Kind { get; }
 
-		public LangInfo LangInfo { get; }
+		public LangInfo LangInfo { get; set; }
 
 		public override string ToString() => Format;
 
@@ -69,7 +68,26 @@ namespace EvmeDex.Platform.Views.Developer
 			}
 		}
 
-		private static void SetUserFormats(FormatKind kind, IEnumerable<string> formats)
+		public static IEnumerable<string> GetDefaultFormats(FormatKind kind)
+		{
+			switch (kind)
+			{
+				case FormatKind.Text:
+					return FormatUtil.GetDefaultTextFormats();
+				case FormatKind.Number:
+					return FormatUtil.GetDefaultNumberFormats();
+				case FormatKind.Date:
+					return FormatUtil.GetDefaultDateFormats();
+				case FormatKind.TrueFalse:
+					return FormatUtil.GetDefaultTrueFalseFormats();
+				case FormatKind.List:
+					return FormatUtil.GetDefaultListFormats();
+				default:
+					return Enumerable.Empty<string>();
+			}
+		}
+
+		public static void SetUserFormats(FormatKind kind, IEnumerable<string> formats)
 		{
 			switch (kind)
 			{
@@ -124,6 +142,34 @@ namespace EvmeDex.Platform.Views.Developer
 				return false;
 			SetUserFormats(kind, GetUserFormats(kind).Where(f => f != format).ToList());
 			return true;
+		}
+
+		/// <summary>
+		/// Refills the list in place with the given formats (the editor's "reset to defaults").
+		/// </summary>
+		public static void UpdateFormatsCollection(IList<FormatInfo> items, IEnumerable<string> formats, FormatKind kind, LangInfo langInfo)
+		{
+			var list = formats.ToList();
+			items.Clear();
+			foreach (var format in list)
+				items.Add(new FormatInfo(format, kind, langInfo));
+		}
+
+		public static IEnumerable<string> GetUserInputMasks() => FormatUtil.GetUserInputMasks();
+
+		public static IEnumerable<string> GetDefaultInputMasks() => FormatUtil.GetDefaultInputMasks();
+
+		public static void SetUserInputMasks(IEnumerable<string> masks) => FormatUtil.SetUserInputMasks(masks);
+
+		/// <summary>
+		/// Refills the list in place with the given input masks (the editor's "reset to defaults").
+		/// </summary>
+		public static void UpdateInputMasksCollection(IList<string> masks, IEnumerable<string> defaults)
+		{
+			var list = defaults.ToList();
+			masks.Clear();
+			foreach (var mask in list)
+				masks.Add(mask);
 		}
 
 		public static bool CanAddToMyInputMasks(IEnumerable<string> masks, string mask)
