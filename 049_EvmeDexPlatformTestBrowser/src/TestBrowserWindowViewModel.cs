@@ -632,17 +632,20 @@ namespace EvmeDex.Platform.TestBrowser
                 // Start the appropriate template editor and find the component definition.
                 switch (EvmeDex.Platform.Utility.Util.GetTemplateType(templateFileName))
                 {
-                    case EvmeDex.Platform.Utility.FileType.Template:
+                    case EvmeDex.Platform.Utility.FileType.MSWordTemplate:
+                    case EvmeDex.Platform.Utility.FileType.MSWordTemplateX:
+                    case EvmeDex.Platform.Utility.FileType.MSWordTemplateM:
                         ipcProcess = await IpcProcess.FindOrStartAsync<WordProcess>();
                         break;
-                    case EvmeDex.Platform.Utility.FileType.AnswerTemplatePackage:
-                    case EvmeDex.Platform.Utility.FileType.AnswerTemplatePackageBlock:
+                    case EvmeDex.Platform.Utility.FileType.PlainTextTemplate:
+                    case EvmeDex.Platform.Utility.FileType.IntakeTemplate:
                         ipcProcess = await IpcProcess.FindOrStartAsync<ComposerProcess>();
                         break;
-                    case EvmeDex.Platform.Utility.FileType.AutomateTemplatePackage:
+                    case EvmeDex.Platform.Utility.FileType.AutomatorTemplate:
+                    case EvmeDex.Platform.Utility.FileType.AutomatorPdfTemplate:
                         ipcProcess = await IpcProcess.FindOrStartAsync<AutomatorProcess>();
                         break;
-                    case EvmeDex.Platform.Utility.FileType.BlockLibrary:
+                    case EvmeDex.Platform.Utility.FileType.ComponentFile:
                         // Block libraries are edited in the process handed to
                         // RefreshAssemblyWindowAsync.
                         ipcProcess = _ipcProcess;

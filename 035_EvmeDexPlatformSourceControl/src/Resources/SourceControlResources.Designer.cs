@@ -154,5 +154,14 @@ namespace EvmeDex.Platform.SourceControl.Resources {
                 return ResourceManager.GetString("UpdateOperationDisplayText", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Metaserver Source Control.
+        /// </summary>
+        public static string SubversionPlugin {
+            get {
+                return ResourceManager.GetString("SubversionPlugin", resourceCulture);
+            }
+        }
     }
 }

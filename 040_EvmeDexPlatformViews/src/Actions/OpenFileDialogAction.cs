@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using EvmeDex.Platform.Controls;
 using EvmeDex.Platform.Controls.Extensions;
+using EvmeDex.Platform.SourceControl.SubversionPlugin;
 using EvmeDex.Platform.Views.Triggers;
 using Microsoft.Win32;
 using Microsoft.Xaml.Behaviors;

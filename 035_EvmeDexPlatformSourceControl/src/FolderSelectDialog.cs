@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
-using EvmeDex.Platform.SubversionPlugin.Controls.Resources;
+using EvmeDex.Platform.SourceControl.Resources;
 
 
 namespace EvmeDex.Platform.SourceControl.SubversionPlugin
@@ -43,7 +43,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                 var errorMsg = this.ValidateFolder(_dialog.FileName);
                 if (!string.IsNullOrEmpty(errorMsg))
                 {
-                    System.Windows.MessageBox.Show(errorMsg, SubversionPluginControlsResources.SubversionPlugin);
+                    System.Windows.MessageBox.Show(errorMsg, SourceControlResources.SubversionPlugin);
                     e.Cancel = true;
                 }
             }
