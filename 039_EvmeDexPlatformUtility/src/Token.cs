@@ -272,6 +272,21 @@ namespace EvmeDex.Platform.Utility
         tabCharDotCmdTkn,
         anDotCmdTkn,
         mergeParagraphDotCmdTkn,
-        mergeParagraphReverseDotCmdTkn
+        mergeParagraphReverseDotCmdTkn,
+
+        // Draft-11 instructions and dialog-script keywords that the import (026) tests for; no
+        // keyword text of the scanners gives them.
+        weirnTkn,
+        wBelowTkn,
+        wAboveTkn,
+        wCrossTkn,
+        useFormatTkn,
+        sendTkn,
+        indexManyToManyTkn,
+        indexOneToOneTkn,
+        askPlainTextTkn,
+        askRichTextTkn,
+        createTkn,
+        curTkn
     }
 }

@@ -12,6 +12,9 @@ namespace EvmeDex.Platform.Components.DialogElements
 		/// Flag bits, so Desktop | Server (3) means the link shows in both.
 		/// </summary>
 		Desktop = 1,
-		Server = 2
+		Server = 2,
+		// A draft-11 setting (shown in the interview and kept in the answer file) that the import (026)
+		// reports; the current serializer neither reads nor writes it.
+		InAnswerFile = 4
 	}
 }

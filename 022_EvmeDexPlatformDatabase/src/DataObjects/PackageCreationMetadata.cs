@@ -87,8 +87,8 @@ namespace EvmeDex.Platform.Database.DataObjects
 			// in "Main.docx" plus the new extension.
 			result.GeneratedHDFiles = new[]
 			{
-				new FileNameInfo(this.TemplateFileName + Util.GetFileExt(FileType.AnswerFileM)),
-				new FileNameInfo(this.TemplateFileName + Util.GetFileExt(FileType.FilledTemplateFile)),
+				new FileNameInfo(this.TemplateFileName + Util.GetFileExt(FileType.JavaScriptInterviewFile)),
+				new FileNameInfo(this.TemplateFileName + Util.GetFileExt(FileType.TemplateManifestFile)),
 			};
 
 			return result;

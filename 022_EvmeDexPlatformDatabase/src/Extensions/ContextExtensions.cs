@@ -339,10 +339,10 @@ namespace EvmeDex.Platform.Database.Extensions
             {
                 var filePath = System.IO.Path.GetFileName(dependentFile.FilePath);
                
-                if (dependentFile.DependencyType == FileDependencyType.INTERVIEW
-                    || dependentFile.DependencyType == FileDependencyType.SUBTEMPLATE_LINKED
-                    || dependentFile.DependencyType == FileDependencyType.INTERVIEW_LINKED
-                    || dependentFile.DependencyType == FileDependencyType.AUX_INTERVIEW
+                if (dependentFile.DependencyType == FileDependencyType.AssembleWithInterview
+                    || dependentFile.DependencyType == FileDependencyType.TemplateInsert
+                    || dependentFile.DependencyType == FileDependencyType.Assemble
+                    || dependentFile.DependencyType == FileDependencyType.AdditionalTemplate
                     )
                 {
                     var templateRepository = context.Templates;
@@ -389,10 +389,10 @@ namespace EvmeDex.Platform.Database.Extensions
                         template.SourceTemplateRefs.Add(templateRef);
                     }
                 }
-                else if (dependentFile.DependencyType == FileDependencyType.AUX_GRAPHIC
-                    || dependentFile.DependencyType == FileDependencyType.INSTRINC_GRAPHIC
-                    || dependentFile.DependencyType == FileDependencyType.INSTRINC_STYLESHEET
-                    || dependentFile.DependencyType == FileDependencyType.INTERVIEW_RULE
+                // The graphics a template depends on; stylesheets and interview rules have no
+                // dependency type of their own.
+                else if (dependentFile.DependencyType == FileDependencyType.InterviewImage
+                    || dependentFile.DependencyType == FileDependencyType.ImageInsert
                     )
                 {
                     // Additional files are keyed by name and type, so the same name with a
@@ -414,8 +414,8 @@ namespace EvmeDex.Platform.Database.Extensions
             foreach (var additionalFile in templateDTO.AdditionalFiles)
             {
                 var fileName = System.IO.Path.GetFileName(additionalFile.FilePath);
-                // Only REGION entries are taken from this list; every other type is ignored.
-                if (additionalFile.DependencyType == FileDependencyType.REGION)
+                // Only AdditionalFile entries are taken from this list; every other type is ignored.
+                if (additionalFile.DependencyType == FileDependencyType.AdditionalFile)
                 {
                     var file = await additionalFilesRepository.FirstOrDefaultAsync(
                             t => t.FileName.Equals(fileName, StringComparison.OrdinalIgnoreCase)

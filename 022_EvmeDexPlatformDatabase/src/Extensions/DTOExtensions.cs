@@ -33,9 +33,9 @@ namespace EvmeDex.Platform.Database.Extensions
                 IsAuxiliaryOnly = template.IsAuxiliaryOnly,
                 HasError = !string.IsNullOrEmpty(template.TranslationError) || template.Errors.Any(),
                 HasInsertDependencies = template.SourceTemplateRefs.Where(tref => tref.TemplateType == (int)FileDependencyType.TemplateInsert).Any(),
-                HasAssembleDependencies = template.SourceTemplateRefs.Where(tref => tref.TemplateType == (int)FileDependencyType.TemplateAssemble || tref.TemplateType == (int)FileDependencyType.TemplateStaticAssemble).Any(),
+                HasAssembleDependencies = template.SourceTemplateRefs.Where(tref => tref.TemplateType == (int)FileDependencyType.AssembleWithInterview || tref.TemplateType == (int)FileDependencyType.Assemble).Any(),
                 IsInserted = template.TargetTemplateRefs.Where(tref => tref.TemplateType == (int)FileDependencyType.TemplateInsert).Any(),
-                IsAssembled = template.TargetTemplateRefs.Where(tref => tref.TemplateType == (int)FileDependencyType.TemplateAssemble || tref.TemplateType == (int)FileDependencyType.TemplateStaticAssemble).Any()
+                IsAssembled = template.TargetTemplateRefs.Where(tref => tref.TemplateType == (int)FileDependencyType.AssembleWithInterview || tref.TemplateType == (int)FileDependencyType.Assemble).Any()
             };
         }
 
@@ -68,7 +68,7 @@ namespace EvmeDex.Platform.Database.Extensions
                 ParserErrors = template.Errors.Select(e => e.ToParserErrorInfo()).ToList(),
                 MissingFiles = template.MissingFiles.Select(mf => mf.FileName).ToList(),
                 AdditionalFiles = template.AdditionalFiles
-                    .Where(af => af.Type == FileDependencyType.ExternalData)
+                    .Where(af => af.Type == FileDependencyType.AdditionalFile)
                     .Select(af => new FileDependencyDTO
                     {
                         FilePath = Path.Combine(workspaceFolderPath, af.FileName),
@@ -76,14 +76,14 @@ namespace EvmeDex.Platform.Database.Extensions
                     })
                     .ToList(),
                 DependentFiles = template.SourceTemplateRefs
-                    .Where(dependentFile => dependentFile.TemplateType == (int)FileDependencyType.ComponentAttach || dependentFile.TemplateType == (int)FileDependencyType.TemplateInsert || dependentFile.TemplateType == (int)FileDependencyType.TemplateAssemble || dependentFile.TemplateType == (int)FileDependencyType.TemplateStaticAssemble)
+                    .Where(dependentFile => dependentFile.TemplateType == (int)FileDependencyType.AdditionalTemplate || dependentFile.TemplateType == (int)FileDependencyType.TemplateInsert || dependentFile.TemplateType == (int)FileDependencyType.AssembleWithInterview || dependentFile.TemplateType == (int)FileDependencyType.Assemble)
                     .Select(df => new FileDependencyDTO
                     {
                         FilePath = Path.Combine(workspaceFolderPath, df.Target.FileName),
                         DependencyType = (FileDependencyType)df.TemplateType
                     })
                     .Union(template.AdditionalFiles
-                        .Where(dependentFile => dependentFile.Type == FileDependencyType.ContentURLAttachAtEnd || dependentFile.Type == FileDependencyType.ContentURLAttachAtFront || dependentFile.Type == FileDependencyType.ContentURLInsert || dependentFile.Type == FileDependencyType.ContentURLSynchronicStatus)
+                        .Where(dependentFile => dependentFile.Type == FileDependencyType.InterviewImage || dependentFile.Type == FileDependencyType.ImageInsert)
                         .Select(af => new FileDependencyDTO
                         {
                             FilePath = Path.Combine(workspaceFolderPath, af.FileName),
@@ -93,20 +93,20 @@ namespace EvmeDex.Platform.Database.Extensions
                     .ToList()
             };
 
-            // A ComponentSelect entry is always appended. Its FilePath is null when the template
+            // A BaseCmpFile entry is always appended. Its FilePath is null when the template
             // has no component file.
             metaData.DependentFiles.Add(new FileDependencyDTO
             {
                 FilePath = metaData.EffectiveCmpFilePath,
-                DependencyType = FileDependencyType.ComponentSelect
+                DependencyType = FileDependencyType.BaseCmpFile
             });
 
-            // A rule-list entry is always appended. Its path is the template path followed by the
-            // RuleList extension, whether or not that file exists.
+            // A config-file entry (the template's rules) is always appended. Its path is the template
+            // path followed by the config extension, whether or not that file exists.
             metaData.DependentFiles.Add(new FileDependencyDTO
             {
-                FilePath = metaData.TemplateFilePath + Util.GetFileExt(FileType.RuleList),
-                DependencyType = FileDependencyType.RuleListExternal
+                FilePath = metaData.TemplateFilePath + Util.GetFileExt(FileType.ConfigFile),
+                DependencyType = FileDependencyType.ConfigFile
             });
 
             // The reference graphs are only built on request. Otherwise they are set to empty

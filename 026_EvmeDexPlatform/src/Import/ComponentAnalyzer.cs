@@ -203,7 +203,8 @@ namespace EvmeDex.Platform.Import
     static List<Token> GetTokens(string script, int pos, int count = int.MaxValue)
       {
       return ScannerFactory
-            .GetScriptTokens(script, pos, count)
+            .GetScriptTokens(script.Substring(pos))
+            .Take(count)
             .Select(ti => ti.Token)
             .ToList();
       }
@@ -224,9 +225,9 @@ namespace EvmeDex.Platform.Import
         return false;
         }
 
-      if ((tokens[0] != Token.TOK_NAME_VAR && tokens[0] != Token.TOK_NAME_COMPUTED)
-      || (tokens[1] != Token.TOK_ASSIGN && tokens[1] != Token.TOK_ASSIGN_VAR)
-      || tokens[2] != Token.TOK_FUNC_SUBSTITUTE
+      if (tokens[0] != Token.identTkn
+      || tokens[1] != Token.equalTkn
+      || tokens[2] != Token.replaceTkn
       || tokens[3] != Token.leftParenTkn
       || tokens[4] == Token.textTkn)
         {
@@ -284,7 +285,7 @@ namespace EvmeDex.Platform.Import
       foreach (var err in errorsToFix)
         {
         var c = componentCollection.FindComponent(err.ComponentName,
-          CompMask.M_COMPUTED_VAR | CompMask.Question)
+          CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST)
           as IScriptComponent;
 
         var topTokenEntry = err.Top as CompScriptParseContext;

@@ -45,7 +45,7 @@ namespace EvmeDex.Platform.Import
                 _reportLog.AddWarningEntry(string.Format(ImportReportMessages.Invalid_Component_Names, (object)(invalidComponentNames + invalidComponentNamesAsLegacyReferences)));
             if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.clauseVarType)))
                 _reportLog.AddErrorEntry(ImportReportMessages.UnsupportedClauseComponent);
-            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.DBRow)))
+            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.dataBaseType)))
                 _reportLog.AddErrorEntry(ImportReportMessages.UnsupportedDatabaseComponent);
             // The span list is copied with ToList before removal, because removing components
             // while enumerating the live collection would invalidate the enumerator. The same
@@ -245,7 +245,7 @@ namespace EvmeDex.Platform.Import
                     return ImportReportMessages.ReadableResourceTypeName_CustomProgram;
                 case ResourceType.FolioInfobase:
                     return ImportReportMessages.ReadableResourceTypeName_FolioInfobase;
-                case ResourceType.None:
+                case ResourceType.Text:
                     return ImportReportMessages.ReadableResourceTypeName_Text;
                 case ResourceType.Url:
                     return ImportReportMessages.ReadableResourceTypeName_Url;
@@ -333,12 +333,12 @@ namespace EvmeDex.Platform.Import
             while (token1 != Token.endOfSrcTkn)
             {
                 Token token2;
-                if (token1 == Token.toTkn || token1 == Token.omitTkn || token1 == Token.QuestionKeyword || token1 == Token.valueTkn)
+                if (token1 == Token.toTkn || token1 == Token.omitTkn || token1 == Token.askTkn || token1 == Token.valueTkn)
                 {
                     int tokenStart = _scanner.GetTokenStart();
                     string tokenText1 = _scanner.GetTokenText();
                     Token token3 = _scanner.GetToken(true);
-                    if (token3 == Token.identTkn || token3 == Token.textTkn || token3 == Token.AssignOp)
+                    if (token3 == Token.identTkn || token3 == Token.textTkn || token3 == Token.equalTkn)
                     {
                         flag = true;
                         int num2 = _scanner.GetTokenStart();
@@ -572,7 +572,7 @@ namespace EvmeDex.Platform.Import
                 {
                     if (token3 == Token.identTkn && this._scanner.GetTokenText() == str1)
                         this._scanner.SetTokenText(newName);
-                    else if (token3 == Token.textTkn && (token1 == Token.CreateKeyword || token1 == Token.CURKeyword || token1 == Token.hideTkn || token1 == Token.REMKeyword || token1 == Token.UnhideKeyword || token1 == Token.omitTkn || token1 == Token.toTkn || token1 == Token.QuestionKeyword || token1 == Token.valueTkn) && this._scanner.GetTokenText() == str1)
+                    else if (token3 == Token.textTkn && (token1 == Token.createTkn || token1 == Token.curTkn || token1 == Token.hideTkn || token1 == Token.commentTkn || token1 == Token.showTkn || token1 == Token.omitTkn || token1 == Token.toTkn || token1 == Token.askTkn || token1 == Token.valueTkn) && this._scanner.GetTokenText() == str1)
                         this._scanner.SetTokenText(Util.StrToHDScriptLiteral(newName));
                     // The previous token is tracked so that a literal is renamed only when it
                     // directly follows a keyword.

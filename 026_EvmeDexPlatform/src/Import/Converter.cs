@@ -116,7 +116,7 @@ namespace EvmeDex.Platform.Import
 				string sessionError;
 				// The parsing session must exist before the form proc is built, because the form
 				// proc is given the session.
-				hotFormsSession = HotForms.CreateSession(HF_STYPE.HF_STYPE_PARSING, out sessionError);
+				hotFormsSession = HotForms.CreateSession(HF_STYPE.AUTOMATOR, out sessionError);
 				if (hotFormsSession == null)
 				{
 					throw new Exception("Failed to create form session: " + sessionError);

@@ -204,19 +204,19 @@ namespace EvmeDex.Platform.Import
 			bool found = false;
 			switch (token)
 			{
-				case Token.ASKALL:
+				case Token.allTkn:
 					report.AddWarningEntry(location + ImportReportMessages.AskAllInstructionWarning);
 					found = true;
 					break;
-				case Token.ASKNONE:
+				case Token.noneTkn:
 					report.AddWarningEntry(location + ImportReportMessages.AskNoneInstructionWarning);
 					found = true;
 					break;
-				case Token.ASKULEVEL:
+				case Token.unansweredTkn:
 					report.AddWarningEntry(location + ImportReportMessages.AskUnansweredInstructionWarning);
 					found = true;
 					break;
-				case Token.ASKDEFAULT:
+				case Token.defaultTkn:
 					report.AddWarningEntry(location + ImportReportMessages.AskDefaultInstructionWarning);
 					found = true;
 					break;

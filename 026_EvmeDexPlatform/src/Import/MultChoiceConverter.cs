@@ -74,15 +74,15 @@ namespace EvmeDex.Platform.Import
 			switch (mcv.Style)
 			{
 				case MultipleChoiceStyle.Combobox:
-				case MultipleChoiceStyle.Lines:
-				case MultipleChoiceStyle.Menu:
+				case MultipleChoiceStyle.RadioButtonGrid:
+				case MultipleChoiceStyle.SingleSelList:
 				case MultipleChoiceStyle.RadioButtons:
 					s = new SingleSelectVariable(mcv.Name, ValType.Text);
 					((SingleSelectVariable)s).Style = CalcSingleSelectStyle(mcv.Style);
 					break;
 				case MultipleChoiceStyle.Checkboxes:
-				case MultipleChoiceStyle.SimpleCheckBoxes:
-				case MultipleChoiceStyle.MultiLineCheckBoxes:
+				case MultipleChoiceStyle.MultipleSelList:
+				case MultipleChoiceStyle.CheckboxGrid:
 					s = new MultiSelectVariable(mcv.Name, ValType.TextList);
 					((MultiSelectVariable)s).Style = CalcMultiSelectStyle(mcv.Style);
 					((MultiSelectVariable)s).NoneOfTheAboveAllowed = mcv.OtherAllowed;
@@ -124,16 +124,16 @@ namespace EvmeDex.Platform.Import
 			switch (mcVar.Style)
 			{
 				case MultipleChoiceStyle.Combobox:
-					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.AsYouType;
+					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.Combobox;
 					break;
-				case MultipleChoiceStyle.Lines:
-					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.Dynamic;
+				case MultipleChoiceStyle.RadioButtonGrid:
+					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.RadioButtonGrid;
 					break;
-				case MultipleChoiceStyle.Menu:
-					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.AsYouType;
+				case MultipleChoiceStyle.SingleSelList:
+					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.Combobox;
 					break;
 				case MultipleChoiceStyle.RadioButtons:
-					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.ButtonMenu;
+					textVariable.AnswerSuggestionStyle = AnswerSuggestionStyle.RadioButtons;
 					break;
 				default:
 					throw new InvalidOperationException("Unexpected multiple-choice style.");
@@ -389,11 +389,11 @@ namespace EvmeDex.Platform.Import
 			switch (style)
 			{
 				case MultipleChoiceStyle.Checkboxes:
-					return MultiSelectStyle.All;
-				case MultipleChoiceStyle.SimpleCheckBoxes:
-					return MultiSelectStyle.Simple;
-				case MultipleChoiceStyle.MultiLineCheckBoxes:
-					return MultiSelectStyle.MultiLine;
+					return MultiSelectStyle.Checkboxes;
+				case MultipleChoiceStyle.MultipleSelList:
+					return MultiSelectStyle.MultipleSelList;
+				case MultipleChoiceStyle.CheckboxGrid:
+					return MultiSelectStyle.CheckboxGrid;
 				default:
 					throw new Exception("Unexpected multiple-select style.");
 			}
@@ -405,10 +405,10 @@ namespace EvmeDex.Platform.Import
 			{
 				case MultipleChoiceStyle.Combobox:
 					return SingleSelectStyle.Combobox;
-				case MultipleChoiceStyle.Lines:
-					return SingleSelectStyle.Lines;
-				case MultipleChoiceStyle.Menu:
-					return SingleSelectStyle.Menu;
+				case MultipleChoiceStyle.RadioButtonGrid:
+					return SingleSelectStyle.RadioButtonGrid;
+				case MultipleChoiceStyle.SingleSelList:
+					return SingleSelectStyle.SingleSelList;
 				case MultipleChoiceStyle.RadioButtons:
 					return SingleSelectStyle.RadioButtons;
 				default:

@@ -146,7 +146,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
         {
         // USEFORMAT is removed without a warning. The other removable fields are logged as
         // unsupported.
-        if (fieldInfo.InitialToken != Utility.Token.TOK_USEFORMAT)
+        if (fieldInfo.InitialToken != Utility.Token.useFormatTkn)
           {
           _report.AddWarningEntry(
             string.Format(
@@ -231,11 +231,11 @@ namespace EvmeDex.Platform.FormProc.OpenXml
       {
       // These start tokens mark fields that have no draft 12 form and are removed instead of
       // upgraded.
-      if (startToken == Platform.Utility.Token.TOK_WEIRN
-        || startToken == Utility.Token.TOK_WBELOW
-        || startToken == Utility.Token.TOK_WABOVE
-        || startToken == Utility.Token.TOK_WCROSS
-        || startToken == Utility.Token.TOK_USEFORMAT)
+      if (startToken == Platform.Utility.Token.weirnTkn
+        || startToken == Utility.Token.wBelowTkn
+        || startToken == Utility.Token.wAboveTkn
+        || startToken == Utility.Token.wCrossTkn
+        || startToken == Utility.Token.useFormatTkn)
         {
         return true;
         }
@@ -248,16 +248,16 @@ namespace EvmeDex.Platform.FormProc.OpenXml
         {
         case Platform.Utility.Token.showTkn:
         case Utility.Token.assembleTkn:
-        case Utility.Token.TOK_WEIRN:
-        case Utility.Token.TOK_WABOVE:
-        case Utility.Token.TOK_SEND:
+        case Utility.Token.weirnTkn:
+        case Utility.Token.wAboveTkn:
+        case Utility.Token.sendTkn:
         case Utility.Token.askTkn:
         case Utility.Token.repeatTkn:
         case Utility.Token.endRepeatTkn:
-        case Utility.Token.TOK_INDEX_MANY_TO_MANY:
-        case Utility.Token.TOK_INDEX_ONE_TO_ONE:
-        case Utility.Token.TOK_ASK_PLAIN_TEXT:
-        case Utility.Token.TOK_ASK_RICH_TEXT:
+        case Utility.Token.indexManyToManyTkn:
+        case Utility.Token.indexOneToOneTkn:
+        case Utility.Token.askPlainTextTkn:
+        case Utility.Token.askRichTextTkn:
           return true;
         default:
           return false;
@@ -470,7 +470,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
     /// </summary>
     private Utility.Token GetNextFormatToken()
       {
-      var stopTokens = new[] { Utility.Token.TOK_FORMATEXAMPLE };
+      var stopTokens = new[] { Utility.Token.colonTkn };
 
       return _scanner.GetToken(":", stopTokens);
       }
@@ -487,12 +487,12 @@ namespace EvmeDex.Platform.FormProc.OpenXml
       // The search for the format example stops at the end of the paragraph. A bracket in a later
       // paragraph is never treated as this field's example.
       while (t != Utility.Token.endOfSrcTkn
-        && t != Utility.Token.TOK_PARAGRAPH
-        && t != Utility.Token.TOK_FORMATEXAMPLE)
+        && t != Utility.Token.paragraphMarkDotCmdTkn
+        && t != Utility.Token.colonTkn)
         {
         t = _scanner.GetToken(true);
         }
-      if (t != Utility.Token.TOK_FORMATEXAMPLE)
+      if (t != Utility.Token.colonTkn)
         {
         return fieldInfo;
         }
@@ -503,11 +503,11 @@ namespace EvmeDex.Platform.FormProc.OpenXml
         {
         var str = _scanner.GetTokenText();
 
-        if (t == Utility.Token.TOK_COMPONENT && !string.IsNullOrEmpty(str))
+        if (t == Utility.Token.identTkn && !string.IsNullOrEmpty(str))
           {
           // if it's a component name, verify that it exists. If it doesn't, escape it so it looks
           // like an unused format instead of being recognized as a component name
-          var fmt = _componentCollection.FindComponent(str, CompMask.Formats) as Format;
+          var fmt = _componentCollection.FindComponent(str, CompMask.M_ALL_FORMATS) as Format;
           // Known formats are replaced by their escaped text. Unknown names are escaped as they
           // stand. The token is rewritten only when escaping changed it.
           var str2 = FormatUtil.EscapeFormatString(fmt == null ? str : fmt.Text);
