@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.IO;
+using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Import;
+using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.Utility;
+using Xunit;
+
+namespace EvmeDex.Tests.Import
+{
+	/// <summary>
+	/// Importing a draft-11 text template as the Author's import calls it.
+	/// </summary>
+	public class ConverterTests
+	{
+		private class Log : IConversionLog
+		{
+			public readonly List<string> Warnings = new List<string>();
+			public readonly List<string> Errors = new List<string>();
+			public void AddInfoEntry(string entry) { }
+			public void AddWarningEntry(string entry) { Warnings.Add(entry); }
+			public void AddErrorEntry(string entry) { Errors.Add(entry); }
+			public bool HasError() { return Errors.Count > 0; }
+		}
+
+		[Fact]
+		public void ConvertsAnOldTextTemplateAndCommentsOutAskAll()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string filePath = Path.Combine(folder, "Letter.ttx");
+				File.WriteAllText(filePath, "\u00ABASK ALL\u00BB\r\nDear \u00ABClient Name\u00BB,\r\n");
+				var log = new Log();
+
+				Converter.ConvertTextTemplateFrom11To12(filePath, new ComponentCollection(), new HashSet<FileDependency>(), folder, log);
+
+				Assert.Empty(log.Errors);
+				Assert.Contains("ASKALL", Assert.Single(log.Warnings));
+				string converted = File.ReadAllText(filePath);
+				Assert.Contains("\u00AB\"\"//ASK ALL\u00BB", converted);
+				Assert.Contains("\u00ABClient Name\u00BB", converted);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+	}
+}
