@@ -148,7 +148,7 @@ namespace EvmeDex.Platform.Parser
 					// A qualified name such as "Sel.Option" selects an option component; an
 					// unqualified selection variable means its built-in component.
 					comp = (compNameQualifiers.Length > 1)
-						? comp.FindChildComponent(compNameQualifiers[1], CompMask.SelOptionCompVar)
+						? comp.FindChildComponent(compNameQualifiers[1], CompMask.M_ALL_OPTION_SOURCES)
 						: selVar.BuiltIn;
 				}
 				// Only script or record components have local names that can be renamed.
@@ -270,7 +270,7 @@ namespace EvmeDex.Platform.Parser
 		{
 			base.ScanVariable(var);
 
-			if (var.CompType == CompType.DialogItem && ((IDialogItem)var).Type == DialogItemType.ImageVariable)
+			if (var.CompType == CompType.staticTextType && ((IDialogItem)var).Type == DialogItemType.ImageDialogElement)
 			{
 				string imageFile = ((Platform.Components.DialogElements.ImageDialogElement)var).ImageFile;
 				if (FindReplaceFilename(imageFile, out string replacedImageFile) && !var.IsReadOnly)
@@ -316,7 +316,7 @@ namespace EvmeDex.Platform.Parser
 			// on an error.
 			if (ContParsing() && _tmplModified && _autoSave && !_formProc.Save())
 			{
-				SetError(_formProc.GetErrorText());
+				SetError(_formProc.GetErrorText(), NO_SCANNER_POS);
 			}
 		}
 
@@ -368,7 +368,7 @@ namespace EvmeDex.Platform.Parser
 						// Create a copy of comp then set its name to the new name and swap it in for comp
 						var clone = comp.DeepCopy(false);
 						clone.Name = replacedName;
-						if (clone.CompType == Platform.Components.CompType.DialogItem)
+						if (clone.CompType == Platform.Components.CompType.staticTextType)
 						{
 							var dialogElement = (Platform.Components.DialogElements.DialogElement)clone;
 							// Keeps the new name from being regenerated automatically over the
@@ -612,7 +612,7 @@ namespace EvmeDex.Platform.Parser
 		protected override void SetScanSourceText(string sourceText)
 		{
 			_deleteEndOfPara = false;
-			if (_formProc.GetClass() == FORMPROC_CLASS.FormProc)
+			if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
 			{
 				if (sourceText.Length > 0 && sourceText[sourceText.Length - 1] == '|')
 				{
@@ -633,7 +633,7 @@ namespace EvmeDex.Platform.Parser
 				fieldText = _scanner.GetSourceText();
 				// A changed FormProc field gets its trailing '|' back, with a space before it
 				// unless the text already ends in one.
-				if (_formProc.GetClass() == FORMPROC_CLASS.FormProc && !_deleteEndOfPara)
+				if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT && !_deleteEndOfPara)
 				{
 					if (fieldText.Length > 0 && fieldText[fieldText.Length - 1] != ' ')
 					{
@@ -691,7 +691,7 @@ namespace EvmeDex.Platform.Parser
 			_mcRefUpdater = null;
 
 			// ReSharper disable once AssignNullToNotNullAttribute
-			if (_convertMultipleChoice && !_createTextVar && prevToken == Token.MergeFieldStart)
+			if (_convertMultipleChoice && !_createTextVar && prevToken == Token.identTkn)
 			{
 				_mcRefUpdater = new MCRefUpdater(
 					_parseItem.ComponentContext,
@@ -718,7 +718,7 @@ namespace EvmeDex.Platform.Parser
 					bool useFormatComponents = processingFormatTokens && !UseFormatComponents();
 
 					// is it an undefined script or record comp reference? (we don't verify it for real until the scanner has seen all the comps)
-					if (prevToken == Token.QualifiedFieldStart && processingFormatTokens && (formatTokenNestingLevel == 2 || formatTokenNestingLevel == 3))
+					if (prevToken == Token.qualifiedFieldStartTkn && processingFormatTokens && (formatTokenNestingLevel == 2 || formatTokenNestingLevel == 3))
 					{
 						string tmp = mergeField;
 						string qual = string.Empty;
@@ -738,7 +738,7 @@ namespace EvmeDex.Platform.Parser
 					{
 						if (detectedNameType)
 						{
-							if (nameKind == (isParam ? NameKind.ParamRef : NameKind.LocalVarRef))
+							if (nameKind == (isParam ? NameKind.Parameter : NameKind.LocalVariable))
 							{
 								ScanLocalRef(_scriptComp, isParam, locIndex, _scanner, useFormatComponents);
 							}
@@ -750,7 +750,7 @@ namespace EvmeDex.Platform.Parser
 						{
 							if (detectedNameType)
 							{
-								if (nameKind == (recordComp2.CompType == CompType.tableVarType ? NameKind.TableColumnRef : NameKind.ListColumnRef))
+								if (nameKind == (recordComp2.CompType == CompType.tableVarType ? NameKind.TableColumn : NameKind.RecordField))
 								{
 									ScanColumnRef(recordComp2, _optSrcCompLocation, locIndex, _scanner, useFormatComponents);
 								}
@@ -774,11 +774,11 @@ namespace EvmeDex.Platform.Parser
 					}
 					else
 					{
-						if (detectedNameType && nameKind == NameKind.Undefined)
+						if (detectedNameType && nameKind == NameKind.Component)
 						{
 							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, mergeField, null, null, useFormatComponents), CompMask.M_ALL_COMPONENTS, true, CompType.lastType);
 						}
-						else if (detectedNameType && recordComp != null && (nameKind == NameKind.TableColumnRef || nameKind == NameKind.ListColumnRef))
+						else if (detectedNameType && recordComp != null && (nameKind == NameKind.TableColumn || nameKind == NameKind.RecordField))
 						{
 							ScanColumnRef(recordComp, recordCompLocation, index, _scanner, useFormatComponents);
 						}
@@ -793,7 +793,7 @@ namespace EvmeDex.Platform.Parser
 						_scanner.SetTokenText(Util.StrToHDScriptLiteral(sRes));
 					}
 				}
-				else if (_token == Token.BookmarkRef)
+				else if (_token == Token.assembleTkn)
 				{
 					// A bookmark reference names a file only when assemblies are searched, so it
 					// is rewritten only then.
@@ -803,7 +803,7 @@ namespace EvmeDex.Platform.Parser
 						FindReplaceFilename();
 					}
 				}
-				else if (_token == Token.Include)
+				else if (_token == Token.insertTkn)
 				{
 					GetNextToken(false);
 					if (_token == Token.textTkn)
@@ -811,7 +811,7 @@ namespace EvmeDex.Platform.Parser
 						FindReplaceFilename();
 					}
 				}
-				else if (_token == Token.MergeFieldEnd)
+				else if (_token == Token.colonTkn)
 				{
 					// The first field end switches to format scanning; each further one goes one
 					// format level deeper.
@@ -866,7 +866,7 @@ namespace EvmeDex.Platform.Parser
 						{
 							if (detectedNameType)
 							{
-								if (nameKind == (isParam ? NameKind.ParamRef : NameKind.LocalVarRef))
+								if (nameKind == (isParam ? NameKind.Parameter : NameKind.LocalVariable))
 								{
 									ScanLocalRef(_scriptComp, isParam, locIndex, _scanner);
 								}
@@ -878,7 +878,7 @@ namespace EvmeDex.Platform.Parser
 							{
 								if (detectedNameType)
 								{
-									if (nameKind == (recordComp2.CompType == CompType.tableVarType ? NameKind.TableColumnRef : NameKind.ListColumnRef))
+									if (nameKind == (recordComp2.CompType == CompType.tableVarType ? NameKind.TableColumn : NameKind.RecordField))
 									{
 										ScanColumnRef(recordComp2, _optSrcCompLocation, locIndex, _scanner);
 									}
@@ -886,19 +886,19 @@ namespace EvmeDex.Platform.Parser
 							}
 							else if (_optSrcComp is Platform.Components.Dialog)
 							{
-								if (detectedNameType && nameKind == NameKind.Undefined)
+								if (detectedNameType && nameKind == NameKind.Component)
 								{
 									ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, null, null, null, false), CompMask.M_ALL_COMPONENTS);
 								}
 							}
 						}
-						else if (detectedNameType && nameKind == NameKind.Undefined)
+						else if (detectedNameType && nameKind == NameKind.Component)
 						{
 							ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, null, null, null, false), CompMask.M_ALL_COMPONENTS);
 						}
 						else if (detectedNameType && recordComp != null)
 						{
-							if (nameKind == NameKind.TableColumnRef || nameKind == NameKind.ListColumnRef)
+							if (nameKind == NameKind.TableColumn || nameKind == NameKind.RecordField)
 							{
 								ScanColumnRef(recordComp, location, index, _scanner);
 							}
@@ -914,35 +914,35 @@ namespace EvmeDex.Platform.Parser
 						}
 					}
 					break;
-					case Token.BookmarkRef:
+					case Token.assembleTkn:
 						GetNextToken(false);
 						if (_token == Token.textTkn && _bLookInAssembles)
 						{
 							FindReplaceFilename();
 						}
 						break;
-					case Token.Include:
+					case Token.insertTkn:
 						GetNextToken(false);
 						if (_token == Token.textTkn)
 						{
 							FindReplaceFilename();
 						}
 						break;
-					case Token.Start:
-					case Token.SubStart:
-					case Token.Finish:
-					case Token.SubFinish:
-					case Token.Visible:
-					case Token.ListItem:
-					case Token.IsSelected:
-					case Token.ListCount:
-					case Token.NameOf:
+					case Token.askTkn:
+					case Token.answeredTkn:
+					case Token.grayTkn:
+					case Token.ungrayTkn:
+					case Token.hideTkn:
+					case Token.requireTkn:
+					case Token.concealTkn:
+					case Token.exposeTkn:
+					case Token.showTkn:
 						// Block keywords are followed by a component name, which is scanned unless
-						// it is an XPath or a local name.
+						// it is a text literal or a local name.
 						GetNextToken();
                         switch (_token)
                         {
-                            case Token.XPath:
+                            case Token.textTkn:
                                 break;
                             default:
                                 if ((_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out bool _, out int _))
@@ -958,13 +958,13 @@ namespace EvmeDex.Platform.Parser
                         }
                         break;
                     // These tokens don't have a component following them (e.g. don't treat these as a block keyword / component name pair)
-                    case Token.ExitFor:
-                    case Token.EndFunction:
-                    case Token.Try:
-                    case Token.Catch:
+                    case Token.endRepeatTkn:
+                    case Token.endWhileTkn:
+                    case Token.endSpanTkn:
+                    case Token.endInsertTkn:
                     case Token.elseTkn:
                     case Token.endIfTkn:
-                    case Token.EndSwitch:
+                    case Token.endTkn:
                     case Token.nextTkn:
                         break;
                 }
@@ -1085,14 +1085,14 @@ namespace EvmeDex.Platform.Parser
 				FileType fileType = Util.GetFileType(cmdLine);
 				// Only template file types may be additional templates; others are reported and
 				// skipped, but the loop continues.
-				if (fileType != FileType.Html && fileType != FileType.Doc && fileType != FileType.Wpt && fileType != FileType.Htm
-				    && fileType != FileType.Rtf && fileType != FileType.Txt && fileType != FileType.Docx && fileType != FileType.Text
-				    && fileType != FileType.Cpt)
+				if (fileType != FileType.HtmlTemplate && fileType != FileType.MSWordTemplate && fileType != FileType.WP6Template && fileType != FileType.HtmlTemplate
+				    && fileType != FileType.RichTextTemplate && fileType != FileType.PlainTextTemplate && fileType != FileType.MSWordTemplateX && fileType != FileType.PlainTextTemplate
+				    && fileType != FileType.AutomatorTemplate)
 				{
 					SetError(Resources.ADDITIONAL_TPL_INVALID_TYPE, NO_SCANNER_POS, cmdLine.GetFileName());
 					continue;
 				}
-				else if (!cmdLine.CanAccess(HDFileName.AccessMask.Exist))
+				else if (!cmdLine.CanAccess(HDFileName.ACCESS_EXISTS))
 				{
 					SetError(Resources.ADDITIONAL_TPL_CANNOT_ACCESS, NO_SCANNER_POS, cmdLine.GetFileName());
 					continue;
@@ -1126,7 +1126,7 @@ namespace EvmeDex.Platform.Parser
 				HDCmdLine cmdLine = new(Util.MakeFullPath(arrOtherAdditFiles[i], ourFilename.GetPath()));
 
 				// in this case, we don't check for valid additional file types... we really can have anything
-				if (!cmdLine.CanAccess(HDFileName.AccessMask.Exist))
+				if (!cmdLine.CanAccess(HDFileName.ACCESS_EXISTS))
 				{
 					SetError(Resources.ADDITIONAL_FILE_CANNOT_ACCESS, NO_SCANNER_POS, cmdLine.GetFileName());
 					continue;
@@ -1177,13 +1177,13 @@ namespace EvmeDex.Platform.Parser
 				HDCmdLine cmdLine = new(Util.MakeFullPath(arrSharedCmps[i], ourFilename.GetPath()));
 
 				FileType fileType = Util.GetFileType(cmdLine);
-				if (fileType != FileType.Cmp)
+				if (fileType != FileType.ComponentFile)
 				{
 					SetError(Resources.SHARED_COMPONENT_FILE_IN_PREFERENCES_IS_INVALID, 
 						NO_SCANNER_POS, cmdLine.GetFileName());
 					continue;
 				}
-				if (!cmdLine.CanAccess(HDFileName.AccessMask.Exist))
+				if (!cmdLine.CanAccess(HDFileName.ACCESS_EXISTS))
 				{
 					SetError(Resources.SHARED_COMPONENT_FILE_IN_PREFERENCES_IS_NOTFOUND, 
 						NO_SCANNER_POS, cmdLine.GetFileName());
@@ -1238,7 +1238,7 @@ namespace EvmeDex.Platform.Parser
 				}
 
 				// Document-title computation is checked for every file type except Wpt.
-				if (_parseItem.TemplateProperties.UseDocumentTitleComputation && Util.GetFileType(_parseItem.TemplateContext.FilePath) != FileType.Wpt)
+				if (_parseItem.TemplateProperties.UseDocumentTitleComputation && Util.GetFileType(_parseItem.TemplateContext.FilePath) != FileType.WP6Template)
 				{
 					string origName = _parseItem.TemplateProperties.DocumentTitleComputation;
 					if (!string.IsNullOrEmpty(origName) && _parentComp == null 
@@ -1255,7 +1255,7 @@ namespace EvmeDex.Platform.Parser
 				// The PDF condition is checked only for Docx templates with conditional PDF
 				// output.
 				if (_parseItem.TemplateProperties.OutputAsPDFDecision == ConvertToPDFDecision.Condition 
-				    && Util.GetFileType(_parseItem.TemplateContext.FilePath) == FileType.Docx)
+				    && Util.GetFileType(_parseItem.TemplateContext.FilePath) == FileType.MSWordTemplateX)
 				{
 					string origName = _parseItem.TemplateProperties.OutputAsPDFCondition;
 					if (!string.IsNullOrEmpty(origName) && _parentComp == null
@@ -1370,7 +1370,7 @@ namespace EvmeDex.Platform.Parser
 					{
 						// A bare name, or a name followed only by a switch, has no format to
 						// convert; it is only given a column of the default merge list.
-						if (_list.Count == 1 || (_list.Count > 1 && _list[1].Token == Token.GeneralSwitch))
+						if (_list.Count == 1 || (_list.Count > 1 && _list[1].Token == Token.generalSwitchTkn))
 						{
 							if (!string.IsNullOrEmpty(mcVar.DefaultMergeList) && !_createTextVar)
 							{
@@ -1379,8 +1379,8 @@ namespace EvmeDex.Platform.Parser
 								ReplaceTokenAt(_list[0].Token, _list[0].Range, $"{_list[0].Text}.{column}", false);
 							}
 						}
-						else if (_list.Count > 2 && _list[1].Token == Token.MergeFieldEnd 
-						                         && _list[2].Token == Token.MergeFieldEnd)
+						else if (_list.Count > 2 && _list[1].Token == Token.colonTkn 
+						                         && _list[2].Token == Token.colonTkn)
 						{
 							if (string.IsNullOrEmpty(mcVar.DefaultMergeList) || _createTextVar)
 							{
@@ -1394,14 +1394,14 @@ namespace EvmeDex.Platform.Parser
 								ReplaceTokenAt(_list[1].Token, _list[1].Range, $".{column}", true);
 							}
 						}
-						else if (_list.Count >= 3 && _list[1].Token == Token.MergeFieldEnd
+						else if (_list.Count >= 3 && _list[1].Token == Token.colonTkn
 						                          && _list[2].Token == Token.identTkn && !string.IsNullOrEmpty(_list[2].Text))
 						{
 							// A number-pad format is kept, and only a further format after it is
 							// turned into a column or reported.
 							if (Components.FormatUtil.GetPadInfo(_list[2].Text, out char _, out int _, out _, out _, out _))
 							{
-								if (_list.Count == 3 || (_list.Count > 3 && _list[3].Token == Token.GeneralSwitch))
+								if (_list.Count == 3 || (_list.Count > 3 && _list[3].Token == Token.generalSwitchTkn))
 								{
 									if (!string.IsNullOrEmpty(mcVar.DefaultMergeList) && !_createTextVar)
 									{
@@ -1410,8 +1410,8 @@ namespace EvmeDex.Platform.Parser
 										ReplaceTokenAt(_list[0].Token, _list[0].Range, $"{_list[0].Text}.{column}", false);
 									}
 								}
-								else if (_list.Count > 4 && _list[3].Token == Token.MergeFieldEnd 
-								                         && _list[4].Token == Token.MergeFieldEnd)
+								else if (_list.Count > 4 && _list[3].Token == Token.colonTkn 
+								                         && _list[4].Token == Token.colonTkn)
 								{
 									if (string.IsNullOrEmpty(mcVar.DefaultMergeList) || _createTextVar)
 									{
@@ -1429,7 +1429,7 @@ namespace EvmeDex.Platform.Parser
 										ReplaceTokenAt(_list[0].Token, _list[0].Range, $"{_list[0].Text}.{column}", false);
 									}
 								}
-								else if (_list.Count >= 5 && _list[3].Token == Token.MergeFieldEnd
+								else if (_list.Count >= 5 && _list[3].Token == Token.colonTkn
 								                          && _list[4].Token == Token.identTkn && !string.IsNullOrEmpty(_list[4].Text))
 								{
 									string tmp = _list[4].Text;
@@ -1481,8 +1481,8 @@ namespace EvmeDex.Platform.Parser
 						}
 					}
 				}
-				else if (_list.Count >= 4 && _list[0].Token == Token.MergeFieldStart && _list[1].Token == Token.identTkn && _list[1].Text == _mcName
-				         && (_list[2].Token == Token.Includepicture || _list[2].Token == Token.Includetext))
+				else if (_list.Count >= 4 && _list[0].Token == Token.identTkn && _list[1].Token == Token.identTkn && _list[1].Text == _mcName
+				         && (_list[2].Token == Token.equalTkn || _list[2].Token == Token.containsTkn))
 				{
 					if (_list[3].Token == Token.textTkn)
 					{
@@ -1494,8 +1494,8 @@ namespace EvmeDex.Platform.Parser
 						}
 					}
 				}
-				else if (_list.Count >= 4 && _list[0].Token == Token.MergeFieldStart && _list[1].Token == Token.textTkn
-				         && (_list[2].Token == Token.Includepicture || _list[2].Token == Token.Includetext))
+				else if (_list.Count >= 4 && _list[0].Token == Token.identTkn && _list[1].Token == Token.textTkn
+				         && (_list[2].Token == Token.equalTkn || _list[2].Token == Token.containsTkn))
 				{
 					if (_list[3].Token == Token.identTkn && _list[3].Text == _mcName)
 					{
@@ -1546,7 +1546,7 @@ namespace EvmeDex.Platform.Parser
 			{
 				// Format tokens are scanned with ':' as separator and a field end as an extra
 				// token, the same way the outer parser reads formats.
-				Token[] _extraTokens = { Token.MergeFieldEnd };
+				Token[] _extraTokens = { Token.colonTkn };
 				return _scanner.GetToken(":", _extraTokens);
 			}
 

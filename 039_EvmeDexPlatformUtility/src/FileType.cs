@@ -71,10 +71,14 @@ namespace EvmeDex.Platform.Utility
         ZIPPEDDCX                   = 51,
         CustomDCX                   = 52,
         ZippedCustomDCX             = 53,
+        /// <summary>
+        /// A zipped package that find/replace (033) leaves unimplemented; no extension maps to it.
+        /// </summary>
+        CPZip                       = 54,
 
 		/// <summary>
 		/// Must track the highest member when a file type is added.
 		/// </summary>
-		LastFileType				= 53
+		LastFileType				= 54
     }
 }

@@ -287,6 +287,11 @@ namespace EvmeDex.Platform.Utility
         askPlainTextTkn,
         askRichTextTkn,
         createTkn,
-        curTkn
+        curTkn,
+
+        // Field token kinds that find/replace (033 FindReplaceScanParser) tests for; the scanners do
+        // not produce them.
+        qualifiedFieldStartTkn,
+        generalSwitchTkn
     }
 }
