@@ -272,6 +272,26 @@ namespace EvmeDex.Platform.Utility
         tabCharDotCmdTkn,
         anDotCmdTkn,
         mergeParagraphDotCmdTkn,
-        mergeParagraphReverseDotCmdTkn
+        mergeParagraphReverseDotCmdTkn,
+
+        // Draft-11 instructions and dialog-script keywords that the import (026) tests for; no
+        // keyword text of the scanners gives them.
+        weirnTkn,
+        wBelowTkn,
+        wAboveTkn,
+        wCrossTkn,
+        useFormatTkn,
+        sendTkn,
+        indexManyToManyTkn,
+        indexOneToOneTkn,
+        askPlainTextTkn,
+        askRichTextTkn,
+        createTkn,
+        curTkn,
+
+        // Field token kinds that find/replace (033 FindReplaceScanParser) tests for; the scanners do
+        // not produce them.
+        qualifiedFieldStartTkn,
+        generalSwitchTkn
     }
 }
