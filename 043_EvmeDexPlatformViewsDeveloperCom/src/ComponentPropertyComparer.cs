@@ -29,12 +29,12 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		/// </summary>
 		private void InitializeCategories()
 		{
-			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.None), null);
-			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Appearance), null);
-			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Validation), null);
-			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Answers), null);
-			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Data), null);
-			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Misc), null);
+			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.General), null);
+			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Display), null);
+			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Script), null);
+			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Behavior), null);
+			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.WindowOptions), null);
+			_categories.Add(ComponentCategories.GetCategoryResourceKey(ComponentCategory.Notes), null);
 		}
 
 		/// <summary>

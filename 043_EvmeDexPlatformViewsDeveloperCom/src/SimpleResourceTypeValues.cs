@@ -10,7 +10,6 @@ namespace EvmeDex.Platform.Views.Developer.Common
     {
         public static List<ResourceType> Values { get; } = new List<ResourceType>
         {
-            ResourceType.Label,
             ResourceType.Text
         };
     }
