@@ -125,7 +125,7 @@ namespace EvmeDex.Platform.Controls
 					case ValType.List:
 						bldr.Append("LIST");
 						break;
-					case ValType.Expression:
+					case ValType.Undefined:
 						bldr.Append("EXPRESSION");
 						break;
                     default:
@@ -150,7 +150,7 @@ namespace EvmeDex.Platform.Controls
 					case (CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append("VAR");
 						break;
-					case (CompMask.M_NUMBER_VAR | CompMask.NumericOrComputed):
+					case (CompMask.M_NUMBER_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append(Strings.NumericOrComputedVar);
 						break;
 					case CompMask.M_VARIABLE_LIST:
@@ -177,22 +177,10 @@ namespace EvmeDex.Platform.Controls
 					case (CompMask.M_VARIABLE_LIST | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append(Strings.VarOrDialog);
 						break;
-					case (CompMask.M_VARIABLE_LIST | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_ALL_REPEAT_CONTEXTS):
-						bldr.Append(Strings.VarOrDialog);
-						break;
-					case (CompMask.M_VARIABLE_LIST | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_ALL_REPEAT_CONTEXTS):
-						bldr.Append(Strings.VarOrDialog);
-						break;
 					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR):
 						bldr.Append(Strings.VarOrDialog);
 						break;
 					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR):
-						bldr.Append(Strings.VarOrDialog);
-						break;
-					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_ALL_REPEAT_CONTEXTS):
-						bldr.Append(Strings.VarOrDialog);
-						break;
-					case (CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_ALL_REPEAT_CONTEXTS):
 						bldr.Append(Strings.VarOrDialog);
 						break;
                     default:

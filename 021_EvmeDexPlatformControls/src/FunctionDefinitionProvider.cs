@@ -185,7 +185,7 @@ namespace EvmeDex.Platform.Controls
                     // Only value parameters can be optional; a reference parameter is cast to
                     // ReferenceParamDef further down instead.
                     var optionalParam = funcDef.GetParamDef(i).GetPassType() ==
-                                             ParameterDef.PassType.Value &&
+                                             ParameterDef.PassType.passByValue &&
                                              ((ValueParamDef)funcDef.GetParamDef(i)).IsOptional();
                     if (optionalParam) tooltipBuilder.Append("[");
                     string curParamName = funcDef.GetParamName(i);
@@ -194,22 +194,13 @@ namespace EvmeDex.Platform.Controls
                         tooltipBuilder.Append(curParamName);
                         tooltipBuilder.Append(": ");
                     }
-                    if (funcDef.GetParamDef(i).GetPassType() == ParameterDef.PassType.Reference)
+                    if (funcDef.GetParamDef(i).GetPassType() == ParameterDef.PassType.passByReference)
                     {
                         // Each case compares the exact mask, so a combination of flags not listed
                         // here writes nothing after the parameter name.
                         switch (((ReferenceParamDef)funcDef.GetParamDef(i)).ValidVarMask())
                         {
-                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp:
-                                tooltipBuilder.Append("Variable");
-                                break;
-                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp |
-                                 CompMask.CJavaScriptComp:
-                                tooltipBuilder.Append("Variable");
-                                break;
                             case CompMask.M_TEXT_VAR:
-                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp
-                                 | CompMask.CTXRTFTextComp:
                                 tooltipBuilder.Append("Text Variable");
                                 break;
                             case CompMask.M_NUMBER_VAR:
@@ -228,7 +219,6 @@ namespace EvmeDex.Platform.Controls
                                 tooltipBuilder.Append("Computation Variable");
                                 break;
                             case CompMask.M_ALL_DLGITEMS:
-                            case CompMask.M_ALL_DLGITEMS | CompMask.CTXRTFTextComp:
                                 tooltipBuilder.Append("Dialog");
                                 break;
                             case CompMask.M_COMPUTED_VAR | CompMask.M_NUMBER_VAR:
@@ -239,48 +229,7 @@ namespace EvmeDex.Platform.Controls
                                 tooltipBuilder.Append("Number Variable");
                                 break;
                             case CompMask.M_TABLE_VAR:
-                            case CompMask.M_TABLE_VAR | CompMask.CTXRTFTextComp:
                                 tooltipBuilder.Append("Table Variable | Multi Select Variable");
-                                break;
-                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TABLE_VAR:
-                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TABLE_VAR | CompMask.CTXRTFTextComp:
-                                // Any later call that assigns alternateDisplay starts over from
-                                // the main text, so when several parameters branch, only the last
-                                // one appears on the second line.
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Table Variable | Multi Select Variable");
-                                tooltipBuilder.Append("Dialog");
-                                break;
-                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR:
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
-                                tooltipBuilder.Append("Variable");
-                                break;
-                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.CTXRTFTextComp:
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
-                                tooltipBuilder.Append("Variable");
-                                break;
-                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR:
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
-                                tooltipBuilder.Append("Variable");
-                                break;
-                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.CTXRTFTextComp:
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
-                                tooltipBuilder.Append("Variable");
-                                break;
-                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR:
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
-                                tooltipBuilder.Append("Variable");
-                                break;
-                            case CompMask.M_ALL_DLGITEMS | CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.CTXRTFTextComp:
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
-                                tooltipBuilder.Append("Variable");
-                                break;
-                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR:
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
-                                tooltipBuilder.Append("Variable");
-                                break;
-                            case CompMask.M_TEXT_VAR | CompMask.CMLTextComp | CompMask.CJavaScriptComp | CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.CTXRTFTextComp:
-                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
-                                tooltipBuilder.Append("Variable");
                                 break;
                         }
                     }
@@ -307,17 +256,14 @@ namespace EvmeDex.Platform.Controls
                             case ValType.RecordList:
                                 tooltipBuilder.Append(Value.ValueName(paramType));
                                 break;
-                            case ValType.ERRVal:
-                                tooltipBuilder.Append(Value.ValueName(paramType));
-                                break;
                             case ValType.Undefined:
-                            case ValType.NoVal:
+                            case ValType.None:
                                 tooltipBuilder.Append("Value");
                                 break;
                         }
                         // A default value is printed only for optional parameters whose type is
                         // ordered below DialogItemVal.
-                        if (optionalParam && paramType < ValType.DialogItemVal)
+                        if (optionalParam && paramType < ValType.Image)
                         {
                             tooltipBuilder.Append(" = ");
                             var defVal = valParamDef.GetDefValue(paramType);
@@ -375,7 +321,7 @@ namespace EvmeDex.Platform.Controls
             var resultType = funcDef.GetResType();
             // Result types outside the range TextVal through DialogItemVal are shown with the
             // generic word "Value".
-            if (resultType < ValType.Text || resultType > ValType.DialogItemVal)
+            if (resultType < ValType.Text || resultType > ValType.Image)
             {
                 resultType = ValType.Undefined;
             }

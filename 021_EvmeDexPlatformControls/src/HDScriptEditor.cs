@@ -1443,13 +1443,13 @@ namespace EvmeDex.Platform.Controls
             ComponentScriptEditContext cctx = this.ScriptEditContext as ComponentScriptEditContext;
             if (cctx != null)
             {
-                CompParameterDefCollection parms = cctx.GetParameters();
+                CompParametersDef parms = cctx.GetParameters();
                 foreach (var p in parms)
                 {
                     session.Items.Add(new CompletionItem(p.Name, null));
                 }
 
-                LocalVarDefCollection locals = cctx.GetLocals();
+                LocalVarsDef locals = cctx.GetLocals();
                 foreach (var l in locals)
                 {
                     session.Items.Add(new CompletionItem(l.Name, null));

@@ -67,7 +67,7 @@ namespace EvmeDex.Platform.Controls
                 //else, this might be a fresh start in an IF statement where we have
                 //if MyShapes then { "Circle" | Rectangle | Triangle } next
                 else if (idx < tkns.Count &&
-                    tkns[idx].Token == Token.Then)
+                    tkns[idx].Token == Token.equalTkn)
                 {
                     idx++;
 
@@ -109,7 +109,7 @@ namespace EvmeDex.Platform.Controls
                 throw new ArgumentNullException(nameof(context));
 
             var items = new List<string>();
-            var comp = context.FindComponent(selectionVarName, CompMask.SelVarOfAnyType);
+            var comp = context.FindComponent(selectionVarName, CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR);
             var multiStartChar = string.Empty;
             var multiEndChar = string.Empty;
             if (comp is SelectionVariable selvar)

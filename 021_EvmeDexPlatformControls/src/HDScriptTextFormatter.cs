@@ -166,21 +166,21 @@ namespace EvmeDex.Platform.Controls
                 {
                     switch (tkn)
                     {
-                        case Token.IfTerm:
-                        case Token.Case:
-                        case Token.REPEATCase:
+                        case Token.ifTkn:
+                        case Token.whileTkn:
+                        case Token.repeatTkn:
                             ++context.IndentLevel;
                             // An opener on the same line cancels a later closer, so "if … else …"
                             // on one line stays indented.
                             --ifDecrement;
                             break;
-                        case Token.CondTerm:
-                        case Token.When:
+                        case Token.elseIfTkn:
+                        case Token.elseTkn:
                             ++ifDecrement;
                             break;
-                        case Token.ElseTerm:
-                        case Token.OtherwiseTerm:
-                        case Token.REPEATOtherwise:
+                        case Token.endIfTkn:
+                        case Token.endWhileTkn:
+                        case Token.endRepeatTkn:
                             --context.IndentLevel;
                             ++ifDecrement;
                             break;

@@ -32,7 +32,7 @@ namespace EvmeDex.Platform.Controls
         {
             //Here, we're using return types as a proxy for defining whether this is a parameter editor, or a widgetstyle editor
             //for backward compatibility with existing uses of this class.
-            if (ScriptEditContext.RequiredValueType == ValType.NoValue)
+            if (ScriptEditContext.RequiredValueType == ValType.None)
             {
                 var errTagger = default(PositionSquiggleTagger);
                 if (Document.Properties.TryGetValue(typeof(PositionSquiggleTagger), out errTagger))

@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.Controls
 
             // Only an existing file of the packaged dashboard template type is reported as a
             // template; everything else opens as a normal document.
-            if ((tmplType != FileType.HDDashboardPackagedTpl7x7)||(!isSkel))
+            if ((tmplType != FileType.AutomatorTemplate)||(!isSkel))
             {
                 return;
             }

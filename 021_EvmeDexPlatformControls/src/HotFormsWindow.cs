@@ -162,10 +162,10 @@ namespace EvmeDex.Platform.Controls
 
             // Only Filler is kept as given; every other type, including FillerDebugger, is stored
             // as Automator.
-            if ( stype == HF_STYPE.Filler ) {
+            if ( stype == HF_STYPE.FILLER ) {
                 s_appName = !String.IsNullOrEmpty(appName) ? appName : Properties.Resources.FV_Filler;
             } else {
-                stype = HF_STYPE.Automator;
+                stype = HF_STYPE.AUTOMATOR;
                 s_appName = !String.IsNullOrEmpty(appName) ? appName : Properties.Resources.FV_Automator;
             }
 
@@ -216,12 +216,12 @@ namespace EvmeDex.Platform.Controls
         {
             // Debugger counts as Automator for feature checks, and FillerDebugger counts as
             // Filler.
-            return s_stype == HF_STYPE.Automator || s_stype == HF_STYPE.Debugger;
+            return s_stype == HF_STYPE.AUTOMATOR;
         }
 
         public static bool IsFiller()
         {
-            return s_stype == HF_STYPE.Filler || s_stype == HF_STYPE.FillerDebugger;
+            return s_stype == HF_STYPE.FILLER;
         }
 
         static void ComponentDispatcherThreadFilterMessage(ref MSG msg, ref bool handled)
@@ -894,7 +894,7 @@ namespace EvmeDex.Platform.Controls
         /// Empty until a session is created, so titles are empty before then.
         /// </summary>
         static string s_appName = String.Empty;         // Used for window title.
-        static HF_STYPE s_stype = HF_STYPE.Automator;
+        static HF_STYPE s_stype = HF_STYPE.AUTOMATOR;
 
         public static RoutedUICommand FileSaveAsCommand = new RoutedUICommand(Properties.Resources.FV_SaveAs, "FileSaveAs", typeof(HotFormsWindow));
         public static RoutedUICommand FileCloseCommand = new RoutedUICommand(Properties.Resources.FV_Close, "FileClose", typeof(HotFormsWindow));

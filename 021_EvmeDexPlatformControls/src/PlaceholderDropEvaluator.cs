@@ -105,7 +105,7 @@ namespace EvmeDex.Platform.Controls
             if(placeHolderText == "VAR")
             {
                 if(compType == CompType.textVarType || compType == CompType.numberVarType || compType == CompType.dateVarType || compType == CompType.trueFalseVarType || compType == CompType.multChoiceVarType || compType == CompType.tableVarType 
-                || compType == CompType.multiSelectVarType || compType == CompType.RecordOrList || compType == CompType.CheckBox)
+                || compType == CompType.multiSelectVarType || compType == CompType.recordVarType)
                 {
                     return true;
                 }
@@ -162,7 +162,6 @@ namespace EvmeDex.Platform.Controls
                         return true;
                    }
                    case CompType.compVarType:
-                   case CompType.CheckBox:
                    {
                         if(valType == ValType.Text)
                         {
@@ -185,7 +184,6 @@ namespace EvmeDex.Platform.Controls
                         return true;
                    }
                    case CompType.compVarType:
-                   case CompType.CheckBox:
                    {
                         if(valType == ValType.Number)
                         {
@@ -206,7 +204,6 @@ namespace EvmeDex.Platform.Controls
                         return true;
                    }
                    case CompType.compVarType:
-                   case CompType.CheckBox:
                    {
                         if(valType == ValType.Date)
                         {
@@ -227,7 +224,6 @@ namespace EvmeDex.Platform.Controls
                         return true;
                    }
                    case CompType.compVarType:
-                   case CompType.CheckBox:
                    {
                         if(valType == ValType.TrueFalse)
                         {
@@ -246,21 +242,13 @@ namespace EvmeDex.Platform.Controls
             {
                 switch(compType)
                 {
-                    case CompType.RecordOrList:
+                    case CompType.recordVarType:
                     case CompType.personalInfoType:
                     {
                         return true;
                    }
                    // Unlike the other general kinds, RECORD does not accept Computation, even with
                    // a record value type.
-                   case CompType.CheckBox:
-                   {
-                        if(valType == ValType.Record)
-                        {
-                            return true;
-                        }
-                   }
-                   break;
                 }
                 return false;
             }
@@ -304,7 +292,7 @@ namespace EvmeDex.Platform.Controls
             {
                 return(true);
             }
-            if(placeHolderText == "MULT_CHOICE" && valueType == ValType.Choice)
+            if(placeHolderText == "MULT_CHOICE" && valueType == ValType.MultipleChoice)
             {
                 return(true);
             }

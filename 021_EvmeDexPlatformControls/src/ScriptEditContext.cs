@@ -652,7 +652,6 @@ namespace EvmeDex.Platform.Controls
                 case Token.requireTkn:
                 case Token.clearTkn:
                 case Token.addTkn:
-                case Token.SortKw:
                 case Token.ascendTkn:
                 case Token.descendTkn:
                 case Token.filterTkn:
@@ -665,19 +664,8 @@ namespace EvmeDex.Platform.Controls
                 case Token.spanTkn:
                 case Token.endSpanTkn:
                 case Token.varListPHolderTkn:
-                case Token.ScriptKw:
                 case Token.debugTkn:
                 case Token.formatTkn:
-                case Token.DefineKw:
-                case Token.LocalKw:
-                case Token.ReturnKw:
-                case Token.FunctionKw:
-                case Token.EndFunctionKw:
-                case Token.ProcedureKw:
-                case Token.EndProcedureKw:
-                case Token.TraceKw:
-                case Token.LetKw:
-                case Token.BreakKw:
                     // Instruction keywords are given the HH keyword flag, whose value 0x0001
                     // equals HD_SOURCETEXT_ATTR_INSTRUCTION.
                     attr = HH_SOURCETEXT_ATTR_KEYWORD;
@@ -716,39 +704,17 @@ namespace EvmeDex.Platform.Controls
                 case Token.unansweredTkn:
                 case Token.yearOfTkn:
                 case Token.zeroTkn:
-                case Token.CapitalizeFn:
-                case Token.SpellFn:
-                case Token.UppercaseFn:
-                case Token.LowercaseFn:
-                case Token.ExistsFn:
-                case Token.ElementFn:
-                case Token.IndexFn:
                 case Token.containsTkn:
                 case Token.startsWithTkn:
                 case Token.endsWithTkn:
-                case Token.SubstringFn:
                 case Token.trimTkn:
                 case Token.textTkn:
-                case Token.NumberFn:
                 case Token.datePHolderTkn:
                 case Token.trueFalsePHolderTkn:
-                case Token.WeekdayFn:
-                case Token.DaysInMonthFn:
-                case Token.AddDaysFn:
-                case Token.AddMonthsFn:
-                case Token.AddYearsFn:
-                case Token.DaysBetweenFn:
-                case Token.MonthsBetweenFn:
-                case Token.YearsBetweenFn:
-                case Token.OrdinalFn:
-                case Token.CardinalFn:
-                case Token.SelectionCountFn:
-                case Token.LastSelectionFn:
                     attr = HD_SOURCETEXT_ATTR_EXPRESSION;
                     break;
 
-                case Token.NameVal: // fall through
-                case Token.Namestr:
+                case Token.identTkn:
                     // A local name of scriptComp takes precedence over a component with the same
                     // name. A name found in neither is UNRECOGNIZED, and either lookup is skipped
                     // when its source is null.
@@ -766,21 +732,8 @@ namespace EvmeDex.Platform.Controls
 
                 case Token.trueTkn:
                 case Token.falseTkn:
-                case Token.DateConst:
-                case Token.DateTimeConst:
-                case Token.EmptyKw:
                 case Token.yearsTkn:
-                case Token.QuarterKw:
                 case Token.monthsTkn:
-                case Token.WeekKw:
-                case Token.WeekdayKw:
-                case Token.DayOfMonthKw:
-                case Token.DayOfYearKw:
-                case Token.HourKw:
-                case Token.MinuteKw:
-                case Token.SecondKw:
-                case Token.MaxYearKw:
-                case Token.MinYearKw:
                 case Token.todayTkn:
                     attr = HD_SOURCETEXT_ATTR_OTHER_VALUE;
                     break;
@@ -790,14 +743,7 @@ namespace EvmeDex.Platform.Controls
                 case Token.multChoicePHolderTkn:
                 case Token.varPHolderTkn:
                 case Token.computedVarPHolderTkn:
-                case Token.TemplatePlaceholder:
-                case Token.FilePlaceholder:
                 case Token.expressionPHolderTkn:
-                case Token.InstrPlaceholder:
-                case Token.ValuePlaceholder:
-                case Token.PathPlaceholder:
-                case Token.FormatPlaceholder:
-                case Token.BodyPlaceholder:
                     attr = HD_SOURCETEXT_ATTR_PLACEHOLDER;
                     break;
 
@@ -822,11 +768,7 @@ namespace EvmeDex.Platform.Controls
                 case Token.colonTkn:
                 // Duration units are coloured as operators, unlike the single date-part keywords
                 // above, which count as values.
-                case Token.WeeksKw:
                 case Token.daysTkn:
-                case Token.HoursKw:
-                case Token.MinutesKw:
-                case Token.SecondsKw:
                     attr = HD_SOURCETEXT_ATTR_OPERATOR;
                     break;
 
@@ -834,16 +776,6 @@ namespace EvmeDex.Platform.Controls
                     attr = HD_SOURCETEXT_ATTR_COMMENT;
                     break;
 
-                case Token.AddOnTokenStr:
-                    // An add-on token followed directly by '(' is treated as a function in an
-                    // expression. Otherwise it is treated as an instruction.
-                    if (_scanner.GetCurrentChar() == '(')
-                        attr = HD_SOURCETEXT_ATTR_EXPRESSION;
-                    else
-                        attr = HD_SOURCETEXT_ATTR_INSTRUCTION;
-                    break;
-
-                case Token.NoError: // Fall through
                 default:
                     attr = HD_SOURCETEXT_ATTR_UNRECOGNIZED;
                     break;
@@ -861,7 +793,7 @@ namespace EvmeDex.Platform.Controls
 
         private static ushort NameKindToAttr(NameKind nameKind)
         {
-            return (nameKind == NameKind.NkLocal ? HD_SOURCETEXT_ATTR_LOCAL : HD_SOURCETEXT_ATTR_COMPONENT);
+            return (nameKind == NameKind.LocalVariable ? HD_SOURCETEXT_ATTR_LOCAL : HD_SOURCETEXT_ATTR_COMPONENT);
         }
 
         /// <summary>
@@ -914,8 +846,8 @@ namespace EvmeDex.Platform.Controls
                     // Detected names are reported as Namestr unless they were already NameVal, so
                     // the token kept shows how the name was written. A detected name that does not
                     // resolve is marked UNRECOGNIZED.
-                    if (token != Token.NameVal) // for outputting if it's a string rather than an actual variable name
-                        token = Token.Namestr;
+                    if (token != Token.textTkn) // for outputting if it's a string rather than an actual variable name
+                        token = Token.identTkn;
                     attr = (result ? NameKindToAttr(nameKind) : HD_SOURCETEXT_ATTR_UNRECOGNIZED);
                 }
 

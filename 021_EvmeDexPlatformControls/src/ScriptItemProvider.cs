@@ -156,7 +156,7 @@ namespace EvmeDex.Platform.Controls {
                         new SimpleScriptItem {PrimarySort = "Z2" + Strings.DateMinusDaysName, Name = Strings.DateMinusDaysName, ToolTip = ControlsResources.DateMinusDays, 
                             PasteText = Strings.DateMinusDays, Category = ScriptItemCategory.DateExpressions, ValueResultType = ValType.Date},
                         new SimpleScriptItem {PrimarySort = "Z3" + Strings.DatePlusMonthsName, Name = Strings.DatePlusMonthsName, ToolTip = ControlsResources.DatePlusMonths, 
-                            PasteText = Strings.DatePlusMonths, Category = ScriptItemCategory.DateExpressions, ValueResultType = ValType.MdyDate},
+                            PasteText = Strings.DatePlusMonths, Category = ScriptItemCategory.DateExpressions, ValueResultType = ValType.Date},
                         new SimpleScriptItem {PrimarySort = "Z4" + Strings.DateMinusMonthsName, Name = Strings.DateMinusMonthsName, ToolTip = ControlsResources.DateMinusMonths, 
                             PasteText = Strings.DateMinusMonths, Category = ScriptItemCategory.DateExpressions, ValueResultType = ValType.Date},
                         new SimpleScriptItem {PrimarySort = "Z5" + Strings.DatePlusYearsName, Name = Strings.DatePlusYearsName, ToolTip = ControlsResources.DatePlusYears, 

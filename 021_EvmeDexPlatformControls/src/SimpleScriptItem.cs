@@ -169,12 +169,6 @@ namespace EvmeDex.Platform.Controls {
 					// the value type it returns.
 					item.ValueResultType = comp.ValType;
 				}
-				else if (d.Type == CompType.BlockedVariable || d.Type == CompType.OptionSetVariable)
-				{
-					// Blocked and option set variables take their value type from the descriptor
-					// instead of loading the component.
-					item.ValueResultType = d.ValueType;
-				}
 			}
 			// ResultType, Name and PasteText are filled for every accepted descriptor; ToolTip,
 			// Category and PrimarySort are left unset.
@@ -228,17 +222,11 @@ namespace EvmeDex.Platform.Controls {
 		/// </summary>
 		public static bool IsVariableComponentType(CompType compType){
 			switch (compType) {
-				case CompType.Switch:
-				case CompType.TableColumn:
 				case CompType.numberVarType:
 				case CompType.textVarType:
 				case CompType.dateVarType:
 				case CompType.trueFalseVarType:
 				case CompType.compVarType:
-				case CompType.PromptSetVariable:
-				case CompType.PromptedTextVariable:
-				case CompType.BlockedVariable:
-				case CompType.OptionSetVariable:
 					return true;
 			}
 			return false;
@@ -249,14 +237,6 @@ namespace EvmeDex.Platform.Controls {
 		/// </summary>
 		public static bool IsFormatComponentType(CompType compType){
 			switch (compType) {
-				case CompType.OptionListFormat:
-				case CompType.OptionColumnListFormat:
-				case CompType.OptionRowListFormat:
-				case CompType.AssemblyFormat:
-				case CompType.AssemblySectionFormat:
-				case CompType.ChildInterviewFormat:
-				case CompType.ParentInterviewFormat:
-				case CompType.AttachmentFormat:
 				case CompType.tableFormatType:
 					return true;
 			}

@@ -12,8 +12,15 @@ using ActiproSoftware.Windows.DocumentManagement;
 
 namespace ActiproSoftware.Windows.Controls.Ribbon
 {
-	/// <summary>A window that hosts a ribbon.</summary>
-	public class RibbonWindow : Window { }
+	/// <summary>A window that hosts a ribbon; its title shows the document's name.</summary>
+	public class RibbonWindow : Window
+	{
+		public string DocumentName
+		{
+			get => Title;
+			set => Title = value;
+		}
+	}
 
 	/// <summary>
 	/// The ribbon: a row with the application menu (behind a "File" button), the quick-access items and the
