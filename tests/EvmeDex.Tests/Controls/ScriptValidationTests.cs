@@ -1,0 +1,46 @@
+using System.IO;
+using EvmeDex.Platform.Answers;
+using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Controls;
+using EvmeDex.Platform.Parser;
+using Xunit;
+
+namespace EvmeDex.Tests.Controls
+{
+	/// <summary>
+	/// The script editor validating the text of a component script, as HDScriptEditor.ValidateScriptItem does.
+	/// </summary>
+	public class ScriptValidationTests
+	{
+		private static ScriptParseItem ParseItem(string editorText)
+		{
+			var collection = new ComponentCollection();
+			collection.AddComponent(new TextVariable("Client Name"));
+			var greeting = new ComputedVariable("Greeting", ValType.Text);
+			collection.AddComponent(greeting);
+			string path = Path.Combine(Path.GetTempPath(), "editor-test.cmp");
+			var descriptor = new ComponentCollectionDescriptor(path,
+				collection.Snapshot(), ComponentCollectionMode.Primary, null);
+			IComponentContext context = new ComponentContext(descriptor);
+			// As ComponentScriptEditContext.GetParseItem builds it: the editor's text, the component from the snapshot.
+			var item = new ScriptParseItem(path, context, editorText, CompType.compVarType);
+			item.SetScriptComponent((IScriptComponent)context.FindComponent("Greeting"));
+			return item;
+		}
+
+		[Fact]
+		public void ComputationScript_IsValidated_AndAnUnclosedParenthesisIsReportedAtItsPlace()
+		{
+			var parser = new ValidationScanParser();
+			Assert.True(parser.Validate(ParseItem("\"Dear \" + Client Name"), out ValType resultType), parser.GetParseErrorText());
+			Assert.Equal(ValType.Text, resultType);
+
+			const string bad = "(\"Dear \" + Client Name";
+			parser = new ValidationScanParser();
+			Assert.False(parser.Validate(ParseItem(bad), out _));
+			Assert.False(string.IsNullOrEmpty(parser.GetParseErrorText()));
+			parser.GetErrorLocation(out int position, out int field, out int fieldPosition);
+			Assert.Equal(bad.Length, CParser.DetermineScriptPosition(position, field, fieldPosition, bad));
+		}
+	}
+}
