@@ -272,6 +272,49 @@ namespace EvmeDex.Platform.Utility
         tabCharDotCmdTkn,
         anDotCmdTkn,
         mergeParagraphDotCmdTkn,
-        mergeParagraphReverseDotCmdTkn
+        mergeParagraphReverseDotCmdTkn,
+
+        // Draft-11 instructions and dialog-script keywords that the import (026) tests for; no
+        // keyword text of the scanners gives them.
+        weirnTkn,
+        wBelowTkn,
+        wAboveTkn,
+        wCrossTkn,
+        useFormatTkn,
+        sendTkn,
+        indexManyToManyTkn,
+        indexOneToOneTkn,
+        askPlainTextTkn,
+        askRichTextTkn,
+        createTkn,
+        curTkn,
+
+        // Field token kinds that find/replace (033 FindReplaceScanParser) tests for; the scanners do
+        // not produce them.
+        qualifiedFieldStartTkn,
+        generalSwitchTkn,
+
+        // Keywords and token kinds that the evaluation parser (010) tests for.
+        inTkn,
+        withTkn,
+        modTkn,
+        intoTkn,
+        outOfTkn,
+        afterTkn,
+        rowTkn,
+        hiddenTkn,
+        includeTkn,
+        excludeTkn,
+        whiteSpaceTkn,
+        mergeFieldTkn,
+        dottedCompNameTkn,
+        quotedCompNameTkn,
+        closeDoubleAngleTkn,
+        paramIdentTkn,
+        repeatInfoTableTkn,
+        boolValOfTkn,
+        textValOfTkn,
+        numValOfTkn,
+        dateValOfTkn
     }
 }
