@@ -300,7 +300,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 							AvailableDocuments = session.PendingAssembledDocuments.Select(doc => new Models.Responses.DocumentInfo
 							{
 								Title = doc.Title,
-								Url = Url.Link("AssembledDocumentRoute", new { sessionID, fileName = doc.FileName })
+								Url = Url.Link("AssembledDocumentRoute", new { sessionID, documentName = doc.FileName })
 							}),
 							ContinueNextInterviewUrl = session.ShowContinueLink ? Url.Link(ContinueNextInterviewRouteName, new { sessionID }) : string.Empty,
 							ReturnToInterviewUrl = Url.Link(ReturnToInterviewRouteName, new { sessionID })
@@ -317,7 +317,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 							AvailableDocuments = session.AssembledDocuments.Select(doc => new Models.Responses.DocumentInfo
 							{
 								Title = doc.Title,
-								Url = Url.Link("AssembledDocumentRoute", new { sessionID, fileName = doc.FileName })
+								Url = Url.Link("AssembledDocumentRoute", new { sessionID, documentName = doc.FileName })
 							}),
 							ContinueNextInterviewUrl = string.Empty,
 							ReturnToInterviewUrl = string.Empty,
@@ -905,7 +905,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 			response.AvailableDocuments = result.AssembledDocuments.Select(doc => new Models.Responses.DocumentInfo()
 			{
 				Title = doc.Title,
-				Url = Url.Link("AssembledDocumentRoute", new { sessionID, fileName = doc.FileName })
+				Url = Url.Link("AssembledDocumentRoute", new { sessionID, documentName = doc.FileName })
 			});
 			response.AssemblyErrors = result.AssemblyErrors;
 			response.UnansweredVariables = result.UnansweredVariables;

@@ -44,7 +44,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 	/// </summary>
 	public class WorkspaceServicesTests : IDisposable
 	{
-		private static readonly Uri BaseUrl = new Uri("http://127.0.0.1:8123/");
+		internal static readonly Uri BaseUrl = new Uri("http://127.0.0.1:8123/");
 		private readonly string _root = Path.Combine(Path.GetTempPath(), "ws-" + Guid.NewGuid().ToString("N"));
 
 		public WorkspaceServicesTests()
@@ -174,12 +174,18 @@ namespace EvmeDex.Tests.WorkspaceServices
 		/// <summary>The interview API (012) with its own routes, over the program's session manager, in memory.</summary>
 		private static HttpClient InterviewApi(AssemblySessionManager<TestMainTemplatePath> sessions)
 		{
+			var container = new ContainerBuilder();
+			container.RegisterInstance(sessions).As<IInterviewSessionManager>();
+			return InterviewApi(container);
+		}
+
+		/// <summary>The interview API (012) as StartWebServices configures it (its routes, Autofac resolving the controllers), in memory.</summary>
+		internal static HttpClient InterviewApi(ContainerBuilder container)
+		{
 			var configuration = new HttpConfiguration();
 			WebApiConfig.Register(configuration);
 			// Only the service's assembly: the test domain also holds WPF assemblies Mono cannot load.
 			configuration.Services.Replace(typeof(IAssembliesResolver), new ServiceAssemblies());
-			var container = new ContainerBuilder();
-			container.RegisterInstance(sessions).As<IInterviewSessionManager>();
 			container.RegisterApiControllers(typeof(InterviewController).Assembly);
 			configuration.DependencyResolver = new AutofacWebApiDependencyResolver(container.Build());
 			return new HttpClient(new HttpServer(configuration)) { BaseAddress = BaseUrl };
