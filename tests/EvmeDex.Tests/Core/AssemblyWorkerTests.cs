@@ -96,9 +96,11 @@ namespace EvmeDex.Tests.Core
 		}
 
 		/// <summary>A DOCX template whose chevron fields are turned into the fields the assembler reads.</summary>
-		private void MakeDocxTemplate(string name, params string[] paragraphs)
+		private void MakeDocxTemplate(string name, params string[] paragraphs) => WriteDocxTemplate(Path.Combine(_dir, name), paragraphs);
+
+		/// <summary>A DOCX template at the path whose chevron fields are turned into the fields the assembler reads.</summary>
+		internal static void WriteDocxTemplate(string path, params string[] paragraphs)
 		{
-			string path = Path.Combine(_dir, name);
 			using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
 			{
 				var main = doc.AddMainDocumentPart();

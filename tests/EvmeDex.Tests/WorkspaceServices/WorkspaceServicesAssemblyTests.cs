@@ -6,15 +6,11 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Autofac;
-using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Wordprocessing;
 using EvmeDex.Core;
 using EvmeDex.Platform;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
-using EvmeDex.Platform.FormProc;
-using EvmeDex.Platform.FormProc.OpenXml;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Manifest;
 using EvmeDex.Platform.Utility;
@@ -49,24 +45,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 			var components = new ComponentCollection();
 			components.AddComponent(new TextVariable("Client Name"));
 			ComponentXmlSerializer.SerializeComponentCollection(Path.Combine(_workspace, Path.ChangeExtension(name, ".cmp")), components);
-			string path = Path.Combine(_workspace, name);
-			using (var doc = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
-			{
-				var main = doc.AddMainDocumentPart();
-				main.Document = new Document(new Body(new Paragraph(new Run(new Text(text) { Space = SpaceProcessingModeValues.Preserve }))));
-				main.AddNewPart<DocumentSettingsPart>().Settings = new Settings();
-			}
-			using (var converter = new DocxConverterFormProc(null, new IdGenerator()))
-			{
-				Assert.True(converter.Open(path), converter.GetError());
-				while (converter.GetNextField11())
-				{
-					Assert.True(converter.GetFieldText11(out string field));
-					Assert.True(converter.DeleteField11());
-					converter.InsertField(field.Trim(), out IConverterField _);
-				}
-				Assert.True(converter.SaveAs(path), converter.GetError());
-			}
+			EvmeDex.Tests.Core.AssemblyWorkerTests.WriteDocxTemplate(Path.Combine(_workspace, name), text);
 			string manifestPath = AuthorWorkspaceUtilities.GetTemplateManifestFilePath(_workspace, name);
 			Directory.CreateDirectory(Path.GetDirectoryName(manifestPath));
 			using (var writer = new StreamWriter(manifestPath))
