@@ -113,7 +113,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 {
                     return result;
                 }
-                if(!NameChecker.IsValidName(ColumnName, out msg, NameKind.FixedTableColumn))
+                if(!NameChecker.IsValidName(ColumnName, out msg, NameKind.TableColumn))
                 {
                     result.AddError(msg);
                 }

@@ -123,7 +123,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             }
 
             string errText;
-            return NameChecker.IsValidName(localName, out errText, IsParam ? NameKind.ParameterName : NameKind.LocalVariable, false) ? "" : errText;
+            return NameChecker.IsValidName(localName, out errText, IsParam ? NameKind.Parameter : NameKind.LocalVariable, false) ? "" : errText;
         }
 
         string GetTrimmedLocalName()

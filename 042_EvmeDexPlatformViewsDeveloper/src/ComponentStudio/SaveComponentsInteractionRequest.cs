@@ -11,7 +11,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 			ComponentFileName = componentFileName;
 			// The answer starts as No, so a prompt that is closed without a choice counts as
 			// declining to save.
-			SaveComponentsResult = SaveComponentsResult.No;
+			SaveComponentsResult = SaveComponentsResult.DontSave;
 			Title = title;
 		}
 

@@ -15,7 +15,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			this.DontSaveCommand = new DelegateCommand(() =>
 			{
 				base.Context.Confirmed = true;
-				base.Context.SaveComponentsResult = Common.SaveComponentsResult.DontSaveChanges;
+				base.Context.SaveComponentsResult = Common.SaveComponentsResult.DontSave;
 				// Calls base.Proceed rather than the override, which would overwrite the result
 				// with SaveChanges.
 				base.Proceed();
@@ -28,14 +28,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			// The result is set before the base call so it is already on the context when the base
 			// handling runs.
-			base.Context.SaveComponentsResult = Common.SaveComponentsResult.SaveChanges;
+			base.Context.SaveComponentsResult = Common.SaveComponentsResult.Save;
 			base.Proceed();
 		}
 
 
 		protected override void Cancel()
 		{
-			base.Context.SaveComponentsResult = Common.SaveComponentsResult.CancelAction;
+			base.Context.SaveComponentsResult = Common.SaveComponentsResult.Cancel;
 			base.Cancel();
 		}
 
