@@ -46,6 +46,8 @@ namespace MvvmValidation
 		public object Target { get; }
 
 		public override string ToString() => ErrorText;
+
+		public static implicit operator string(ValidationError error) => error?.ErrorText;
 	}
 
 	public class ValidationResult

@@ -29,19 +29,19 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 	public class SelectedComponentsVM : BindableBase, IComponentStudioDockingWindow, IDisposable
     {
         private static readonly List<ValType> _allowedListAnswerValTypes = new List<ValType>() {
-                ValType.ItemList,
+                ValType.RecordList,
                 ValType.NumberList,
                 ValType.TextList,
                 ValType.DateList,
-                ValType.TimeList,
+                ValType.TrueFalseList,
             };
 
         private static readonly List<ValType> _allowedAnswerValTypes = new List<ValType>() {
                 ValType.Number,
                 ValType.Text,
                 ValType.Date,
-                ValType.Time,
-                ValType.NoValue,
+                ValType.TrueFalse,
+                ValType.Record,
             };
 
 

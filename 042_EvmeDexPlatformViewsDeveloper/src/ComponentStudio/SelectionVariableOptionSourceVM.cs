@@ -156,7 +156,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		/// <summary>
 		/// For a multi-select variable, an array answer type maps to its element type, e.g.
-		/// VALTYPE_TEXT_ARRAY becomes VALTYPE_TEXT; every other type passes through unchanged.
+		/// TextList becomes Text; every other type passes through unchanged.
 		/// </summary>
 		ValType GetKeyType(ValType answerType)
 		{
@@ -164,11 +164,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			{
 				switch (answerType)
 				{
-				case ValType.VALTYPE_BOOLEAN_ARRAY: return ValType.TrueFalse;
-				case ValType.VALTYPE_DATE_ARRAY: return ValType.Date;
-				case ValType.VALTYPE_NUMBER_ARRAY: return ValType.Number;
-				case ValType.VALTYPE_TERM_ARRAY: return ValType.VALTYPE_TERM;
-				case ValType.VALTYPE_TEXT_ARRAY: return ValType.Text;
+				case ValType.TrueFalseList: return ValType.TrueFalse;
+				case ValType.DateList: return ValType.Date;
+				case ValType.NumberList: return ValType.Number;
+				case ValType.RecordList: return ValType.Record;
+				case ValType.TextList: return ValType.Text;
 				}
 			}
 			return answerType;

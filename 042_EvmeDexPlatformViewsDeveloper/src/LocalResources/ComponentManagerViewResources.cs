@@ -282,7 +282,11 @@ namespace EvmeDex.Platform.Views.Developer.LocalResources
 
 		public static string RecordVariable => ResourceManager.GetString("RecordVariable", Culture);
 
+		public static string RecordVariableAllOptionalKeysError => ResourceManager.GetString("RecordVariableAllOptionalKeysError", Culture);
+
 		public static string RecordVariableDuplicateNameError => ResourceManager.GetString("RecordVariableDuplicateNameError", Culture);
+
+		public static string RecordVariableInvalidTypeError => ResourceManager.GetString("RecordVariableInvalidTypeError", Culture);
 
 		public static string ReferencedBy => ResourceManager.GetString("ReferencedBy", Culture);
 
