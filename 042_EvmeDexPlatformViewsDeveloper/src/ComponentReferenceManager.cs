@@ -10,9 +10,9 @@ using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer.Common;
-using EvmeDex.Platform.Views.Developer.Common.Dialogs;
 using EvmeDex.Platform.Logging;
 
+using Component = EvmeDex.Platform.Components.Component;
 using CT = EvmeDex.Platform.Views.Developer.Common.ComponentTracker;
 
 namespace EvmeDex.Platform.Views.Developer
@@ -464,7 +464,7 @@ namespace EvmeDex.Platform.Views.Developer
 				// The flag is set only when the referrer is the dialog linked to a non-View source
 				// component.
 				bool usedInTabShowAll = sourceComponent != null
-				                        && sourceComponent.CompType != CompType.View
+				                        && sourceComponent.CompType != CompType.variableListType
 				                        && c.CompType == CompType.variableListType
 				                        && c == tcs.ComponentContext.FindLinkedDialog(sourceComponent);
 

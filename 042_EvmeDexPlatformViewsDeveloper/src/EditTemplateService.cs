@@ -36,11 +36,11 @@ namespace EvmeDex.Platform.Views.Developer
 			FileType templateType = Util.GetTemplateType(templateFilePath);
 			switch (templateType)
 			{
-				case FileType.ATTemplate:
+				case FileType.MSWordTemplateX:
 					return this.EditWordTemplateAsync(templateFilePath);
-				case FileType.HasTemplate:
+				case FileType.AutomatorTemplate:
 					return this.EditFormTemplateAsync(templateFilePath);
-				case FileType.INTTemplate:
+				case FileType.IntakeTemplate:
 					return this.EditIntakeTemplateAsync(templateFilePath);
 				case FileType.PlainTextTemplate:
 					return this.EditPlainTextTemplateAsync(templateFilePath);
@@ -67,11 +67,11 @@ namespace EvmeDex.Platform.Views.Developer
 			FileType templateType = Util.GetTemplateType(templateFilePath);
 			switch (templateType)
 			{
-				case FileType.ATTemplate:
+				case FileType.MSWordTemplateX:
 					return await this.FindReplaceRefsInWordTemplateAsync(templateFilePath, findReplaceNameList, findReplaceTmplList, parentComponentName, convertMultipleChoice, createTextVar, readOnly, windowHandle);
-				case FileType.HasTemplate:
+				case FileType.AutomatorTemplate:
 					return await this.FindReplaceRefsInFormTemplateAsync(templateFilePath, findReplaceNameList, findReplaceTmplList, parentComponentName, convertMultipleChoice, createTextVar, readOnly, windowHandle);
-				case FileType.INTTemplate:
+				case FileType.IntakeTemplate:
 					return await this.FindReplaceRefsInIntakeTemplateAsync(templateFilePath, findReplaceNameList, findReplaceTmplList, parentComponentName, convertMultipleChoice, createTextVar, readOnly, windowHandle);
 				case FileType.PlainTextTemplate:
 					return await this.FindReplaceRefsInPlainTextTemplateAsync(templateFilePath, findReplaceNameList, findReplaceTmplList, parentComponentName, convertMultipleChoice, createTextVar, readOnly, windowHandle);
@@ -99,14 +99,14 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		protected virtual Task EditWordTemplateAsync(string templateFilePath)
 		{
-			this.AssertExpectedFileType(templateFilePath, FileType.ATTemplate);
+			this.AssertExpectedFileType(templateFilePath, FileType.MSWordTemplateX);
 			this.AssertValidTemplateFilePath(templateFilePath);
 			return this.SendEditIpcMessageAsync<WordProcess>(templateFilePath);
 		}
 
 		protected virtual Task EditFormTemplateAsync(string templateFilePath)
 		{
-			this.AssertExpectedFileType(templateFilePath, FileType.HasTemplate);
+			this.AssertExpectedFileType(templateFilePath, FileType.AutomatorTemplate);
 			this.AssertValidTemplateFilePath(templateFilePath);
 			return this.SendEditIpcMessageAsync<AutomatorProcess>(templateFilePath);
 		}
@@ -116,7 +116,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		protected virtual Task EditIntakeTemplateAsync(string templateFilePath)
 		{
-			this.AssertExpectedFileType(templateFilePath, FileType.INTTemplate);
+			this.AssertExpectedFileType(templateFilePath, FileType.IntakeTemplate);
 			this.AssertValidTemplateFilePath(templateFilePath);
 			return this.SendEditIpcMessageAsync<ComposerProcess>(templateFilePath);
 		}

@@ -35,7 +35,7 @@ namespace EvmeDex.Platform.Views.Developer
         }
         public override ComponentReferenceType ComponentReferenceType
         {
-            get { return ComponentReferenceType.FileRef; }
+            get { return ComponentReferenceType.Template; }
         }
         public FileType TemplateType { get; }
         public bool IsLocal { get; }

@@ -384,7 +384,7 @@ namespace EvmeDex.Platform.Views.Developer
         private TranslationMetadata UpdateLastModifiedTimes(TranslationMetadata translationMetadata)
         {
             DateTime? templateFileTime = Util.GetFileTimeStamp(translationMetadata.TemplateFilePath);
-            DateTime? configFileTime = Util.GetFileTimeStamp(translationMetadata.TemplateFilePath + Util.GetFileExt(FileType.TemplateConfig));
+            DateTime? configFileTime = Util.GetFileTimeStamp(translationMetadata.TemplateFilePath + Util.GetFileExt(FileType.ConfigFile));
             DateTime? componentFileTime = Util.GetFileTimeStamp(translationMetadata.EffectiveCmpFilePath);
             // Each comparison is false when either side is null, so a missing file never triggers
             // a refresh on its own.

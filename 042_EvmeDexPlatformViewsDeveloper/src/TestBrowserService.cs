@@ -9,6 +9,7 @@ using System.Text;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Ipc;
 using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.WorkspaceServices.Client.Proxies;
 using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
 using Prism.Ioc;

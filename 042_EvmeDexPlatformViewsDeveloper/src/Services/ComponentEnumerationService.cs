@@ -1,3 +1,4 @@
+using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Logging;
@@ -82,8 +83,8 @@ namespace EvmeDex.Platform.Views.Developer.Services {
             IComponentRepositoryContext componentRepositoryContext = null;
             try {
                 // LockForRead is tried first; Open is used only when that call returns null.
-                componentRepositoryContext = await contentRepository.TryGetComponentRepositoryContextAsync(cmpFilePath, AccessMode.LockForRead) 
-                                            ?? await contentRepository.GetComponentRepositoryContextAsync(cmpFilePath, AccessMode.Open);
+                componentRepositoryContext = await contentRepository.TryGetComponentRepositoryContextAsync(cmpFilePath, AccessMode.ReadOnly) 
+                                            ?? await contentRepository.GetComponentRepositoryContextAsync(cmpFilePath, AccessMode.ReadOnly);
                 // Get ALL repeated dialogs
                 IOrderedEnumerable<string> repeatedDialogs = componentRepositoryContext.QueryComponents(CompMask.M_VARIABLE_LIST, null).Items.Select(cd => cd.GetComponent(true))
                         .Cast<Dialog>()
@@ -113,8 +114,8 @@ namespace EvmeDex.Platform.Views.Developer.Services {
                 allParameterLessComputationsWithResultTypeText.AddRange(parameterLessComputationsWithResultTypeText);
 
                 // Get TF variables and all parameterless computations with a boolean result type
-                IOrderedEnumerable<string> computationsOrTFVars = componentRepositoryContext.QueryComponents(CompMask.M_COMPUTED_VAR | CompMask.Global, null).Items.Select(cd => cd.GetComponent(true))
-                        .Where(c => c.CompType == CompType.Global || (c.CompType == CompType.compVarType && ((ComputedVariable)c).ResultType == ValType.TrueFalse && !((ComputedVariable)c).HasParameters()))
+                IOrderedEnumerable<string> computationsOrTFVars = componentRepositoryContext.QueryComponents(CompMask.M_COMPUTED_VAR | CompMask.M_TRUE_FALSE_VAR, null).Items.Select(cd => cd.GetComponent(true))
+                        .Where(c => c.CompType == CompType.trueFalseVarType || (c.CompType == CompType.compVarType && ((ComputedVariable)c).ResultType == ValType.TrueFalse && !((ComputedVariable)c).HasParameters()))
                         .Where(c => c.Name != outputAsPDFConditionName)
                         .Select(c => c.Name)
                         .OrderBy(n => n);

@@ -129,7 +129,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 					case DialogItemType.TrueFalseVariable:
 						finalName = ComponentManagerViewResources.TrueFalseVariable;
 						break;
-					case DialogItemType.MultWithOther:
+					case DialogItemType.MultipleChoiceVariable:
 						finalName = ComponentManagerViewResources.MultipleChoiceVariable;
 						break;
 					case DialogItemType.ImageVariable:
@@ -254,7 +254,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 						windowIcon = dialogItemIconUriString + "SingleSelectVar.ico";
 						break;
 					case CompType.multiSelectVarType:
-						newComponent = new MultiSelectVariable(ValType.StringRichArray);
+						newComponent = new MultiSelectVariable(ValType.TextList);
 						windowIcon = dialogItemIconUriString + "MultiSelectVar.ico";
 						break;
 					case CompType.tableVarType:
@@ -302,7 +302,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 						newComponent = new ImageVariable();
 						windowIcon = dialogItemIconUriString + "ImageVar.ico";
 						break;
-					case DialogItemType.MultWithOther:
+					case DialogItemType.MultipleChoiceVariable:
 						// Multiple-choice variables are gated by a registry flag that defaults to
 						// off.
 						if (Util.GetHDRegBool("Internal", "Use MC variables", false)) {
@@ -364,7 +364,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 						windowIcon = dialogItemIconUriString + "SingleSelectVar.ico";
 						break;
 					case DialogItemType.MultiSelectVariable:
-						newComponent = new MultiSelectVariable(ValType.StringRichArray);
+						newComponent = new MultiSelectVariable(ValType.TextList);
 						windowIcon = dialogItemIconUriString + "MultiSelectVar.ico";
 						break;
 					case DialogItemType.TableVariable:

@@ -216,7 +216,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 				}
 
 				// Only components matching MainRefCompMask are recorded as having parent dialogs.
-				if (!Component.Match(descriptor.Item2.GetComponent(true), CompMask.MainRefCompMask))
+				if (!Component.Match(descriptor.Item2.GetComponent(true), CompMask.M_ALL_COMMON_COMPONENTS))
 				{
 					// Do not include InterviewView components in the repositories
 					return;
@@ -242,7 +242,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 				{
 					Add(comp as Dialog);
 				}
-				else if (Component.Match(comp, CompMask.MainRefCompMask) && _context.FindLinkedDialog(comp) != null)
+				else if (Component.Match(comp, CompMask.M_ALL_COMMON_COMPONENTS) && _context.FindLinkedDialog(comp) != null)
 				{
 					_componentRelativesDictionary[dialogName] = descriptor;
 				}
@@ -269,7 +269,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 					DialogNode node = new DialogNode(dialog);
 					node.Items.AddRange(dialog.Items.Select(i => i.Name)
 						.Where(n => !string.IsNullOrEmpty(n))
-						.Select(n => _context.FindComponent(n, CompMask.MainRefCompMask))
+						.Select(n => _context.FindComponent(n, CompMask.M_ALL_COMMON_COMPONENTS))
 						.Where(c => c != null));
 					_dialogNodes[dialog.Name] = node;
 				}
@@ -344,7 +344,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 					AddRepeatContext(contextName, child.Name);
 				}
 				// Recurse all children that are not in a repeat
-				foreach (DialogNode child in node.Children.Where(n => n.Dlg.RepeatType == RepeatType.Once))
+				foreach (DialogNode child in node.Children.Where(n => n.Dlg.RepeatType == RepeatType.None))
 				{
 					AddRepeatContext(contextName, child);
 				}
@@ -356,7 +356,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 			private void CreateRepeatContexts()
 			{
 				// Add a repeat context for each dialog that is actually a repeat
-				foreach (DialogNode node in _dialogNodes.Values.Where(n => n.Dlg.RepeatType != RepeatType.Once))
+				foreach (DialogNode node in _dialogNodes.Values.Where(n => n.Dlg.RepeatType != RepeatType.None))
 				{
 					AddRepeatContext(node.Name, node);
 				}
@@ -398,7 +398,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 				}
 
 				// If this relative is atomic it isn't a possible variable source when root is in a repeat
-				if (_rootDialog.RepeatType != RepeatType.Once)
+				if (_rootDialog.RepeatType != RepeatType.None)
 				{
 					if (ctx.Contains(_rootDialog.Name))
 					{
@@ -452,7 +452,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 				sb.Append("'" + component.Name + "': " + component.GetType().Name);
 				if (component is Dialog dialog)
 				{
-					if (dialog.RepeatType != RepeatType.Once)
+					if (dialog.RepeatType != RepeatType.None)
 					{
 						sb.Append(", repeated");
 					}
