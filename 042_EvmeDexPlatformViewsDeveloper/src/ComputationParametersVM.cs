@@ -2,7 +2,6 @@ using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Parser.Fields;
-using EvmeDex.Platform.Utility.Extensions;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using Prism.Events;
 using Prism.Mvvm;

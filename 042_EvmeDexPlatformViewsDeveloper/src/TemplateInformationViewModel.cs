@@ -6,9 +6,7 @@ using System.IO;
 using System.Linq;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Views.Common;
-using EvmeDex.Platform.Views.Common.Events;
 using EvmeDex.Platform.Views.Developer.Common;
-using EvmeDex.Platform.Views.Developer.Common.Events;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using Prism.Events;
 

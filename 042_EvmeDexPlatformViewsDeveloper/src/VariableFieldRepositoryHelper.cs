@@ -10,9 +10,6 @@ using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;
-using EvmeDex.Platform.Views.Developer.Common.Dialogs;
-using EvmeDex.Platform.Views.Developer.Common.Resources;
-using EvmeDex.Platform.Views.Developer.Resources;
 
 using Prism.Events;
 using Prism.Logging;
