@@ -1,4 +1,5 @@
 using System;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 
 namespace EvmeDex.Platform.Views.Developer

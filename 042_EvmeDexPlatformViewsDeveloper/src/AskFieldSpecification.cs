@@ -1,4 +1,5 @@
 using EvmeDex.Platform.Parser.Fields;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 
 namespace EvmeDex.Platform.Views.Developer
 {

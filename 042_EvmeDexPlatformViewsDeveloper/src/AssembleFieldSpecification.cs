@@ -1,6 +1,7 @@
 namespace EvmeDex.Platform.Views.Developer
 {
     using global::Prism.Events;
+    using EvmeDex.Platform.Views.Developer.FieldEditor;
     using EvmeDex.Platform.Parser.Fields;
     using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
 

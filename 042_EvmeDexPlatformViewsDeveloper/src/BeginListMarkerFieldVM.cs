@@ -1,4 +1,5 @@
 using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser.Fields;

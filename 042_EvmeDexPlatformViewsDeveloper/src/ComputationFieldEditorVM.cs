@@ -1,4 +1,5 @@
 using EvmeDex.Platform.Answers;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Views.Common;

@@ -1,4 +1,5 @@
 using ActiproSoftware.Text.Wpf;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Controls;

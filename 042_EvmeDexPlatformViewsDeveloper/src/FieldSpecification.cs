@@ -1,4 +1,5 @@
 using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Language;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Utility;
@@ -9,9 +10,6 @@ using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
 using System;
 using System.Linq;
 using System.Collections.Immutable;
-using EvmeDex.Platform.Views.Developer.Common.Interfaces.FieldPropertyGovernors;
-using EvmeDex.Platform.Views.Developer.Common.Interfaces.KeywordOptions;
-using EvmeDex.Platform.Views.Developer.Common.Services;
 
 
 namespace EvmeDex.Platform.Views.Developer {
@@ -29,9 +27,9 @@ namespace EvmeDex.Platform.Views.Developer {
 		private bool _autoChoose;
 		private int _loadNewFieldDepth;
 
-		public const TopFieldType SupportedFieldTypes = Common.TopFieldType.Variable | Common.TopFieldType.Repeat | Common.TopFieldType.If | Common.TopFieldType.Insert | Common.TopFieldType.Assemble | Common.TopFieldType.Ask | Common.TopFieldType.Marker | Common.TopFieldType.PunctuationMarker | Common.TopFieldType.EndMarker | Common.TopFieldType.Language | Common.TopFieldType.IfContinuation | Common.TopFieldType.EndRepeat | Common.TopFieldType.UnsupportedType | Common.TopFieldType.BeginListPunctMarker | Common.TopFieldType.PictureWithBorder;
+		public const TopFieldType SupportedFieldTypes = Common.TopFieldType.Merge | Common.TopFieldType.Repeat | Common.TopFieldType.ConditionalRegion | Common.TopFieldType.SharedContent | Common.TopFieldType.Assemble | Common.TopFieldType.Ask | Common.TopFieldType.FormattingMarker | Common.TopFieldType.Punctuation | Common.TopFieldType.EndMarker | Common.TopFieldType.Language | Common.TopFieldType.ModifyConditionalRegion | Common.TopFieldType.EndRepeat | Common.TopFieldType.OtherInstruction | Common.TopFieldType.BeginListMarker | Common.TopFieldType.Effects;
 
-		public const TopFieldType PairedFieldTypes = Common.TopFieldType.PunctuationMarker | Common.TopFieldType.If | Common.TopFieldType.Repeat | Common.TopFieldType.Span | Common.TopFieldType.Table | Common.TopFieldType.Bookmark | Common.TopFieldType.Hyperlink | Common.TopFieldType.Group | Common.TopFieldType.BeginListPunctMarker;
+		public const TopFieldType PairedFieldTypes = Common.TopFieldType.Punctuation | Common.TopFieldType.ConditionalRegion | Common.TopFieldType.Repeat | Common.TopFieldType.Span | Common.TopFieldType.WebLink | Common.TopFieldType.BeginListMarker;
 
 		public IFieldEditorRegistry Registry { get; }
 
@@ -59,13 +57,13 @@ namespace EvmeDex.Platform.Views.Developer {
 			// Shares the variable spec's property instance so it can also be registered as a value
 			// property here.
 			MergeTextComponentName = VariableFieldSpec.MergeTextComponentName;
-			AddChild(Common.TopFieldType.Variable, VariableFieldSpec);
+			AddChild(Common.TopFieldType.Merge, VariableFieldSpec);
 
 			RepeatFieldSpec = new RepeatFieldSpecification(this);
 			AddChild(Common.TopFieldType.Repeat, RepeatFieldSpec);
 
 			IfFieldSpec = new IfFieldSpecification(this, _componentContext, new ComparisonParser(_componentContext));
-			AddChild(Common.TopFieldType.If, IfFieldSpec);
+			AddChild(Common.TopFieldType.ConditionalRegion, IfFieldSpec);
 
 			InsertFieldSpec = new InsertFieldSpecification(VariableFieldSpec, this);
 			VariableFieldSpec.AddChild(ExpressionValueFieldType.Insert, InsertFieldSpec);
@@ -77,13 +75,13 @@ namespace EvmeDex.Platform.Views.Developer {
 			AddChild(Common.TopFieldType.Ask, AskFieldSpec);
 
 			MarkerFieldSpec = new MarkerFieldSpecification(this);
-			AddChild(Common.TopFieldType.Marker, MarkerFieldSpec);
+			AddChild(Common.TopFieldType.FormattingMarker, MarkerFieldSpec);
 			
 			EndMarkerFieldSpec = new EndMarkerFieldSpecification(this);
 			AddChild(Common.TopFieldType.EndMarker, EndMarkerFieldSpec);
 
 			PunctuationMarkerFieldSpec = new PunctuationMarkerFieldSpecification(this);
-			AddChild(Common.TopFieldType.PunctuationMarker, PunctuationMarkerFieldSpec);
+			AddChild(Common.TopFieldType.Punctuation, PunctuationMarkerFieldSpec);
 
 			MergeValueFieldType = new FieldProperty<ExpressionValueFieldType>(ExpressionValueFieldType.Text, this, this, "MergeValueFieldType");
 
@@ -381,7 +379,7 @@ namespace EvmeDex.Platform.Views.Developer {
 			} else {
 				fieldType = DecisionProperty.ResolvedChoice;
 
-				if (fieldType == Common.TopFieldType.Variable) {
+				if (fieldType == Common.TopFieldType.Merge) {
 					// Any expression value type not listed below, including Text, gives a
 					// TextualVariableField.
 					switch (MergeValueFieldType.ResolvedChoice) {
@@ -425,10 +423,10 @@ namespace EvmeDex.Platform.Views.Developer {
 					return new RepeatField(fieldID);
 				} else if (fieldType == Common.TopFieldType.EndRepeat) {
 					return new EndRepeatField(fieldID);
-				} else if (fieldType == Common.TopFieldType.If) {
+				} else if (fieldType == Common.TopFieldType.ConditionalRegion) {
 					return new IfExpressionField(fieldID);
 
-				} else if (fieldType == Common.TopFieldType.IfContinuation) {
+				} else if (fieldType == Common.TopFieldType.ModifyConditionalRegion) {
 					var ifFieldType = IfFieldSpec.IfFieldType.ResolvedChoice;
 
 					if (ifFieldType == IfFieldTypes.ElseIf) {
@@ -439,13 +437,13 @@ namespace EvmeDex.Platform.Views.Developer {
 						return new EndIfField(fieldID);
 					}
 
-				} else if (fieldType == Common.TopFieldType.Insert) {
+				} else if (fieldType == Common.TopFieldType.SharedContent) {
 					return new InsertTemplateField(fieldID);
 
 				} else if (fieldType == Common.TopFieldType.Language) {
 					return new LanguageField(fieldID);
 
-				} else if (fieldType == Common.TopFieldType.Marker) {
+				} else if (fieldType == Common.TopFieldType.FormattingMarker) {
 					switch (MarkerFieldSpec.MarkerFieldType.ResolvedChoice) {
 						case FormatMarkerFieldType.FontSize:
 							return new FontSizeBeginMarkerField(fieldID);
@@ -470,13 +468,13 @@ namespace EvmeDex.Platform.Views.Developer {
 						case FormatMarkerFieldType.RedUnderscore:
 							return new MarkerField(fieldID, FieldType.RedUnderscoreMarker);
 					}
-				} else if (fieldType == Common.TopFieldType.PunctuationMarker) {
+				} else if (fieldType == Common.TopFieldType.Punctuation) {
 					if (PunctuationMarkerFieldSpec.PunctuationMarkerFieldType.HasResolvedChoice) {
 						return new MarkerField(fieldID, PunctuationMarkerFieldSpec.PunctuationMarkerFieldType.ResolvedChoice);
 					}
-				} else if (fieldType == Common.TopFieldType.PictureWithBorder) {
+				} else if (fieldType == Common.TopFieldType.Effects) {
 					return new MarkerField(fieldID, FieldType.PictureWithBorder);
-				} else if (fieldType == Common.TopFieldType.BeginListPunctMarker) {
+				} else if (fieldType == Common.TopFieldType.BeginListMarker) {
 					return new BeginListPunctMarkerField(fieldID);
 				}
 			}
@@ -508,22 +506,22 @@ namespace EvmeDex.Platform.Views.Developer {
 				case FieldType.TextualVariable:
 				case FieldType.ComputationField:
 				case FieldType.ImageVariable:
-					return Common.TopFieldType.Variable;
+					return Common.TopFieldType.Merge;
 				case FieldType.IfExpression:
-					return Common.TopFieldType.If;
+					return Common.TopFieldType.ConditionalRegion;
 				case FieldType.ElseIfExpression:
 				// ElseIf and Else map to IfContinuation, but EndIf is not listed here and goes
 				// through the default lookup.
 				case FieldType.ElseIf:
 				case FieldType.Else:
-					return Common.TopFieldType.IfContinuation;
+					return Common.TopFieldType.ModifyConditionalRegion;
 				case FieldType.Repeat:
 					return Common.TopFieldType.Repeat;
 				case FieldType.EndRepeat:
 					return Common.TopFieldType.EndRepeat;
 				case FieldType.InsertFileImage:
 				case FieldType.InsertTemplate:
-					return Common.TopFieldType.Variable;
+					return Common.TopFieldType.Merge;
 				case FieldType.Ask:
 					return Common.TopFieldType.Ask;
 				case FieldType.Language:
@@ -531,9 +529,9 @@ namespace EvmeDex.Platform.Views.Developer {
 				case FieldType.Assemble:
 					return Common.TopFieldType.Assemble;
 				case FieldType.BulletedListMarker:
-					return Common.TopFieldType.BeginListPunctMarker;
+					return Common.TopFieldType.BeginListMarker;
 				case FieldType.PictureWithBorder:
-					return Common.TopFieldType.PictureWithBorder;
+					return Common.TopFieldType.Effects;
 				case FieldType.BoldMarker:
 				case FieldType.ItalicMarker:
 				case FieldType.UnderscoreMarker:
@@ -545,9 +543,9 @@ namespace EvmeDex.Platform.Views.Developer {
 				case FieldType.WebLinkBegin:
 				case FieldType.SubscriptMarker:
 				case FieldType.StrikethroughMarker:
-					return Common.TopFieldType.Marker;
+					return Common.TopFieldType.FormattingMarker;
 				default:
-					return EndMarkerFieldVM.EndMarkerFieldTypeDataMap.ContainsKey(fieldType) ? Common.TopFieldType.EndMarker : PunctuationMarkerFieldVM.AllPunctuationMarkerFieldTypeOptions.ContainsKey(fieldType) ? Common.TopFieldType.PunctuationMarker : Common.TopFieldType.UnsupportedType;
+					return EndMarkerFieldVM.EndMarkerFieldTypeDataMap.ContainsKey(fieldType) ? Common.TopFieldType.EndMarker : PunctuationMarkerFieldVM.AllPunctuationMarkerFieldTypeOptions.ContainsKey(fieldType) ? Common.TopFieldType.Punctuation : Common.TopFieldType.OtherInstruction;
 			}
 		}
 
@@ -596,7 +594,7 @@ namespace EvmeDex.Platform.Views.Developer {
 					}
 
 					switch (DecisionProperty.Choice) {
-						case Common.TopFieldType.Variable:
+						case Common.TopFieldType.Merge:
 							if (field is InsertTemplateField) {
 								MergeValueFieldType.Choice = ExpressionValueFieldType.Insert;
 								break;
@@ -625,14 +623,14 @@ namespace EvmeDex.Platform.Views.Developer {
 
 								break;
 							}
-						case Common.TopFieldType.If:
-						case Common.TopFieldType.IfContinuation:
+						case Common.TopFieldType.ConditionalRegion:
+						case Common.TopFieldType.ModifyConditionalRegion:
 							IfFieldSpec.ApplyUpperPropertiesToDecisionTree(field);
 							break;
 						case Common.TopFieldType.Repeat:
 							RepeatFieldSpec.ApplyUpperPropertiesToDecisionTree(field);
 							break;
-						case Common.TopFieldType.PunctuationMarker:
+						case Common.TopFieldType.Punctuation:
 							PunctuationMarkerFieldSpec.ApplyUpperPropertiesToDecisionTree(field);
 							break;
 						case Common.TopFieldType.Ask:
@@ -641,10 +639,10 @@ namespace EvmeDex.Platform.Views.Developer {
 						case Common.TopFieldType.EndMarker:
 							EndMarkerFieldSpec.ApplyUpperPropertiesToDecisionTree(field);
 							break;
-						case Common.TopFieldType.Marker:
+						case Common.TopFieldType.FormattingMarker:
 							MarkerFieldSpec.ApplyUpperPropertiesToDecisionTree((MarkerField)field);
 							break;
-						case Common.TopFieldType.UnsupportedType:
+						case Common.TopFieldType.OtherInstruction:
 							WriteOtherInstructionToDecisionTree(field);
 							break;
 						case Common.TopFieldType.Assemble:
@@ -691,7 +689,7 @@ namespace EvmeDex.Platform.Views.Developer {
 		void WriteExpressionFieldToDecisionTree(ExpressionField field, bool includeUpperProperties) {
 			Statement.Choice = field.Statement;
 			if (includeUpperProperties) {
-				TopFieldType.Choice = Common.TopFieldType.Variable;
+				TopFieldType.Choice = Common.TopFieldType.Merge;
 				MergeValueFieldType.Choice = ExpressionValueFieldType.Expression;
 			}
 			WriteSharedPropertiesToDecisionTree(field);

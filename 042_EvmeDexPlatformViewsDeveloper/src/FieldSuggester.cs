@@ -108,7 +108,7 @@ namespace EvmeDex.Platform.Views.Developer {
 
             //Make sure we always have a member available
             TopFieldType availableTypes = options.AvailableTopFieldTypes & ~TopFieldType.ExternalContent;
-            availableTypes |= TopFieldType.Variable;
+            availableTypes |= TopFieldType.Merge;
 
             // Field kinds the validator reports as missing from the template are offered even if
             // the insertion options left them out.
@@ -118,7 +118,7 @@ namespace EvmeDex.Platform.Views.Developer {
 
             //remove variable decision points if conditional fields outside selection would make component reference unresolvable
             if(!_model.IsSelectionInsertableLocation) {
-                availableTypes &= ~TopFieldType.Variable;
+                availableTypes &= ~TopFieldType.Merge;
             }
 
             //set initial type suggestion to empty
@@ -170,7 +170,7 @@ namespace EvmeDex.Platform.Views.Developer {
                     availableTypes &= ~(TopFieldType.Format | TopFieldType.List | TopFieldType.ExternalContent);
 
                     //remove things that can't go around other fields
-                    availableTypes &= ~(TopFieldType.Marker | TopFieldType.Site | TopFieldType.PositionalTag);
+                    availableTypes &= ~(TopFieldType.FormattingMarker | TopFieldType.Site | TopFieldType.PositionalTag);
 
                     if(!_model.IsSelectionInsertableLocation) {
                         availableTypes &= ~TopFieldType.Modifier;
@@ -180,7 +180,7 @@ namespace EvmeDex.Platform.Views.Developer {
             else {
                 // With no fields in the selection, wrapping text in a variable is the default
                 // suggestion.
-                suggestedRootType = TopFieldType.Variable;
+                suggestedRootType = TopFieldType.Merge;
                 if(GetAllowableOptionClosers(null) == IfFieldTypes.None) {
                     availableTypes &= ~TopFieldType.ModifyConditionalRegion;
                 }
@@ -192,7 +192,7 @@ namespace EvmeDex.Platform.Views.Developer {
                 // only when the selected text is one of the supported punctuation tokens, compared
                 // case-insensitively; for example "," or "AN".
                 if(selEnd > selStart) {
-                    availableTypes &= ~(TopFieldType.Format | TopFieldType.Marker | TopFieldType.Site |
+                    availableTypes &= ~(TopFieldType.Format | TopFieldType.FormattingMarker | TopFieldType.Site |
                         TopFieldType.PositionalTag);
                     if(!_supportedPunctuations.Contains(_model.GetSelectedText())) {
                         availableTypes &= ~TopFieldType.List;
@@ -243,7 +243,7 @@ namespace EvmeDex.Platform.Views.Developer {
             // The children are refreshed only for the kind that resolves; other branches keep
             // their state from earlier updates.
             switch(decisionTree.TopFieldType.GetResolvedChoice(true)) {
-                case TopFieldType.Variable:
+                case TopFieldType.Merge:
                     // A Location merge value has no variable sub-tree to refresh, so this step is
                     // skipped and success stays true.
                     if(decisionTree.MergeValueFieldType.GetResolvedChoice(true) != ExpressionValueFieldType.Location)
@@ -1189,7 +1189,7 @@ namespace EvmeDex.Platform.Views.Developer {
                 fieldType == TopFieldType.Input)
                 return true;
 
-            if(fieldType == TopFieldType.Variable)
+            if(fieldType == TopFieldType.Merge)
                 return false;
 
             throw new Exception("TopFieldType not supported in IsFieldTypePaired.");

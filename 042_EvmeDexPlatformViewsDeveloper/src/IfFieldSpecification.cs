@@ -1,4 +1,5 @@
 using System;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

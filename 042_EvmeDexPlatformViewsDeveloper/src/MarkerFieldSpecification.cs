@@ -1,4 +1,5 @@
 using EvmeDex.Platform.Parser.Fields;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Views.Developer.Common;
 
 namespace EvmeDex.Platform.Views.Developer

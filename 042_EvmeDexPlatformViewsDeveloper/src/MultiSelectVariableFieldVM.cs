@@ -16,8 +16,6 @@ using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
-using EvmeDex.Platform.Views.Developer.Common.FieldEditorIntial;
-using EvmeDex.Platform.Views.Developer.Common.InteractionRequests;
 using EvmeDex.Platform.Views.Developer.ComponentStudio;
 using EvmeDex.Platform.Views.Developer.LocalResources;
 using EvmeDex.Platform.Views.Developer.FieldEditor.LocalResources;

@@ -17,7 +17,6 @@ using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.ComponentStudio;
 using EvmeDex.Platform.Views.Developer.LocalResources;
 using EvmeDex.Platform.Views.Developer.FieldEditor.LocalResources;
-using EvmeDex.Platform.Views.Developer.Common.InteractionRequests;
 
 namespace EvmeDex.Platform.Views.Developer
 {

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Views.Developer.Common;

@@ -18,7 +18,6 @@ using Prism.Events;
 using System;
 using System.Threading.Tasks;
 using eventArgs = EvmeDex.Platform.Views.Developer.Common.EventArgs;
-using Format = EvmeDex.Platform.Views.Developer.FieldEditor.Model.Format;
 
 namespace EvmeDex.Platform.Views.Developer
 {

@@ -1,4 +1,5 @@
 using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Views.Developer.FieldEditor;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer.Common;
