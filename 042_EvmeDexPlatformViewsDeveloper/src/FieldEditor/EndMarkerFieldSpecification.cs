@@ -11,7 +11,7 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor
         #region constructors
 
         public EndMarkerFieldSpecification(IFieldSpecification parent)
-            : base(parent)
+            : base(parent, null)
         {
             // Initialize data members.
             EndMarkerFieldType = new FieldProperty<FieldType>(default(FieldType), this, parent,

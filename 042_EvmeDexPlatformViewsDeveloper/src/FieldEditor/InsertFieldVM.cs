@@ -21,7 +21,7 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor
 	{
 		static InsertFieldVM()
 		{
-			ParentFieldType = TopFieldType.Template;
+			ParentFieldType = TopFieldType.SharedContent;
 		}
 
 		private ITemplateSelectorVM _templateSelector;
