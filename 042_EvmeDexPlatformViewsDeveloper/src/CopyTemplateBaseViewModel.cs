@@ -43,7 +43,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public virtual string WorkspaceFolder { get; set; }
 
-		private FileType _templateFileType = FileType.Docx;
+		private FileType _templateFileType = FileType.MSWordTemplateX;
 		public FileType TemplateType
 		{
 			get { return _templateFileType; }
@@ -483,7 +483,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private static Dictionary<FileType, string> s_allowedFileTypes = new Dictionary<FileType, string>
 		{
-			{ FileType.Docx, Res.WordTemplate }
+			{ FileType.MSWordTemplateX, Res.WordTemplate }
 		};
 
 		private static ResourceAccessor _resourceAccessor = new ResourceAccessor("EvmeDex.Platform.Views.Developer", "NewTemplateViewResources");

@@ -16,36 +16,36 @@ namespace EvmeDex.Platform.Views.Developer
         /// initializers run in textual order and the labels are read from it here.
         /// </summary>
         private static OperatorTextToken[] _listEx = new OperatorTextToken[] {
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Invalid, ValType = Answers.ValType.Undefined, Text = string.Empty, Token = Utility.Token.Equal, PairedToken = Utility.Token.Invalid},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textEqual"), Token = Utility.Token.Equal, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textNotEqual"), Token = Utility.Token.NotEqual, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.StartsWith, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textStartsWith"), Token = Utility.Token.StartsWith, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textContains"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.EndsWith, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textEndsWith"), Token = Utility.Token.EndsWith, PairedToken = Utility.Token.None },
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberEqual"), Token = Utility.Token.Equal, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberNotEqual"), Token = Utility.Token.NotEqual, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThan, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberGreaterThan"), Token = Utility.Token.GreaterThan, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThanOrEqual, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberGreaterThanOrEqual"), Token = Utility.Token.GreaterThanOrEqual, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThan, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberLessThan"), Token = Utility.Token.LessThan, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThanOrEqual, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberLessThanOrEqual"), Token = Utility.Token.LessThanOrEqual, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_textEqual"), Token = Utility.Token.Equal, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_textNotEqual"), Token = Utility.Token.NotEqual, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThan, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateAfter"), Token = Utility.Token.GreaterThan, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThanOrEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateOnOrAfter"), Token = Utility.Token.GreaterThanOrEqual, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThan, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateBefore"), Token = Utility.Token.LessThan, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThanOrEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateOnOrBefore"), Token = Utility.Token.LessThanOrEqual, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.IsTrue, ValType = Answers.ValType.TrueFalse, Text = s_resourceAccessor.GetLocalizedString("comp_IsTrue"), Token = Utility.Token.None, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.IsNotTrue, ValType = Answers.ValType.TrueFalse, Text = s_resourceAccessor.GetLocalizedString("comp_IsNotTrue"), Token = Utility.Token.Not, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.DoesNotContain, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.Not},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MSQuestion, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.DoesNotContain, ValType = Answers.ValType.MSQuestion, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.Not},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MSList, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.DoesNotContain, ValType = Answers.ValType.MSList, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.Not},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.RepTable, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.DoesNotContain, ValType = Answers.ValType.RepTable, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.Not},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.DataSource, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.None},
-                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.DoesNotContain, ValType = Answers.ValType.DataSource, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.Contains, PairedToken = Utility.Token.Not}                                                
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.none, ValType = Answers.ValType.Undefined, Text = string.Empty, Token = Utility.Token.equalTkn, PairedToken = Utility.Token.errTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textEqual"), Token = Utility.Token.equalTkn, PairedToken = Utility.Token.noTkn },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textNotEqual"), Token = Utility.Token.notEqualTkn, PairedToken = Utility.Token.noTkn },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.StartsWith, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textStartsWith"), Token = Utility.Token.startsWithTkn, PairedToken = Utility.Token.noTkn },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textContains"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.noTkn },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.EndsWith, ValType = Answers.ValType.Text, Text = s_resourceAccessor.GetLocalizedString("comp_textEndsWith"), Token = Utility.Token.endsWithTkn, PairedToken = Utility.Token.noTkn },
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberEqual"), Token = Utility.Token.equalTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberNotEqual"), Token = Utility.Token.notEqualTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThan, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberGreaterThan"), Token = Utility.Token.greaterThanTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThanOrEqual, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberGreaterThanOrEqual"), Token = Utility.Token.greaterThanEquTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThan, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberLessThan"), Token = Utility.Token.lessThanTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThanOrEqual, ValType = Answers.ValType.Number, Text = s_resourceAccessor.GetLocalizedString("comp_numberLessThanOrEqual"), Token = Utility.Token.lessThanEquTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_textEqual"), Token = Utility.Token.equalTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_textNotEqual"), Token = Utility.Token.notEqualTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThan, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateAfter"), Token = Utility.Token.greaterThanTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.GreaterThanOrEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateOnOrAfter"), Token = Utility.Token.greaterThanEquTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThan, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateBefore"), Token = Utility.Token.lessThanTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThanOrEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateOnOrBefore"), Token = Utility.Token.lessThanEquTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.IsTrue, ValType = Answers.ValType.TrueFalse, Text = s_resourceAccessor.GetLocalizedString("comp_IsTrue"), Token = Utility.Token.noTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.IsNotTrue, ValType = Answers.ValType.TrueFalse, Text = s_resourceAccessor.GetLocalizedString("comp_IsNotTrue"), Token = Utility.Token.notTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotContains, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.notTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.TextList, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotContains, ValType = Answers.ValType.TextList, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.notTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.List, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotContains, ValType = Answers.ValType.List, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.notTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.RecordList, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotContains, ValType = Answers.ValType.RecordList, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.notTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.DataBase, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotContains, ValType = Answers.ValType.DataBase, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.notTkn}                                                
         };
 
 
@@ -55,7 +55,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         public static Common.ComparisonOperator GetOperator(Utility.Token token, Answers.ValType valType)
         {
-            return GetOperator(token, Utility.Token.None, valType);
+            return GetOperator(token, Utility.Token.noTkn, valType);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace EvmeDex.Platform.Views.Developer
             if (Tokens.TryGetValue(tokKey, out op))
                 return op.Operator;
 
-            return Common.ComparisonOperator.Invalid;
+            return Common.ComparisonOperator.none;
         }
 
         public static string GetTokenText(Common.ComparisonOperator op, Answers.ValType valType)
@@ -125,7 +125,7 @@ namespace EvmeDex.Platform.Views.Developer
         },
         new Common.MultChoiceOperator()
         {
-            Operator = Common.ComparisonOperator.DoesNotContain,
+            Operator = Common.ComparisonOperator.NotContains,
             IsMultSelectOp = true
         }};
         /// <summary>
@@ -180,7 +180,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // Both kinds of invalid input collapse to "". The Invalid/Unknown table entry is
             // therefore stored under the empty key, so only one such entry may exist.
-            if (op == Common.ComparisonOperator.Invalid || valType == Answers.ValType.Undefined)
+            if (op == Common.ComparisonOperator.none || valType == Answers.ValType.Undefined)
                 return "";
 
             return op.ToString() + ":" + valType.ToString();

@@ -98,5 +98,12 @@ namespace EvmeDex.Platform.Views.Developer
 			EndMarkerFieldType = _endMarkerFieldTypeProperty.Choice;
 			RaisePropertyChanged(nameof(EndMarkerFieldType));
 		}
+
+		/// <summary>
+		/// An end marker has no properties of its own to write back, so there is nothing to persist.
+		/// </summary>
+		public override void PersistField(Field field)
+		{
+		}
 	}
 }

@@ -54,7 +54,7 @@ namespace EvmeDex.Platform.Views.Developer
             VariableType = new FieldProperty<CompType>(CompType.Unspecified, this, parent, nameof(VariableType));
             VariableName = new FieldProperty<string>(string.Empty, this, parent, nameof(VariableName));
             SelVarColumn = new FieldProperty<string>(string.Empty, this, parent, nameof(SelVarColumn));
-            Operator = new FieldProperty<ComparisonOperator>(ComparisonOperator.None, this, parent, nameof(Operator));
+            Operator = new FieldProperty<ComparisonOperator>(ComparisonOperator.none, this, parent, nameof(Operator));
             CompareToValue = new FieldProperty<string>(string.Empty, this, parent, nameof(CompareToValue));
             Expression = new WritableFieldProperty<BranchExpressionField, string>(string.Empty, parent, nameof(Expression), this);
 
@@ -180,13 +180,13 @@ namespace EvmeDex.Platform.Views.Developer
 			// An existing operator choice is never replaced, so a default applies only when
 			// nothing was chosen yet. ClearAll also drops any operator suggestion before the
 			// default is chosen.
-			if (Operator.Choice != ComparisonOperator.None)
+			if (Operator.Choice != ComparisonOperator.none)
 			{
 				return;
 			}
 
 			Operator.ClearAll();
-			ComparisonOperator defaultOp = ComparisonOperator.None;
+			ComparisonOperator defaultOp = ComparisonOperator.none;
 
 			// ValueSelected conditions always default to ContainsExactly, whatever the value type.
 			// Types not listed below, such as Undefined, get no default and leave the operator
@@ -222,7 +222,7 @@ namespace EvmeDex.Platform.Views.Developer
 				}
 			}
 
-			if (defaultOp != ComparisonOperator.None)
+			if (defaultOp != ComparisonOperator.none)
 			{
 				Operator.Choice = defaultOp;
 			}
@@ -453,7 +453,7 @@ namespace EvmeDex.Platform.Views.Developer
 			// present in the available operators, if the current choice exists,
 			// add it. This protects against the unlikely case that the choice
 			// item exists but disappears from our list.
-			if (curOpChoice != ComparisonOperator.None)
+			if (curOpChoice != ComparisonOperator.none)
 			{
 				// If the kept choice is missing from the new list, it is put back at the top with
 				// the "choose an operator" text as its label.
@@ -662,7 +662,7 @@ namespace EvmeDex.Platform.Views.Developer
 			// operand.
 			bool hasCompValue = CompareToValue.ResolvedChoice != "";
 			return VariableName.HasChoice
-				   && Operator.HasChoice && Operator.Choice != ComparisonOperator.None
+				   && Operator.HasChoice && Operator.Choice != ComparisonOperator.none
 				   && AreAllParametersCompletedAndHaveChoices
 				   && (hasCompValue || EffectiveValueType == ValType.TrueFalse);
 		}
@@ -877,12 +877,12 @@ namespace EvmeDex.Platform.Views.Developer
 						}
 						updatedVariableName = true;
 
-						if (_comparisonParser.Operator != ComparisonOperator.None)
+						if (_comparisonParser.Operator != ComparisonOperator.none)
 						{
 							Operator.Choice = _comparisonParser.Operator;
 							CompareToValue.Choice = _comparisonParser.Value;
 							bool hasCompValue = CompareToValue.ResolvedChoice != "";
-							bool hasOperator = Operator.HasChoice && Operator.Choice != ComparisonOperator.None;
+							bool hasOperator = Operator.HasChoice && Operator.Choice != ComparisonOperator.none;
 							HasCompleteComparison = VariableName.HasChoice && hasOperator && AreAllParametersCompletedAndHaveChoices
 													&& (hasCompValue || EffectiveValueType == ValType.TrueFalse);
 							UpdateMultChoiceOptions();
@@ -1013,7 +1013,7 @@ namespace EvmeDex.Platform.Views.Developer
 			// This must follow BuildExpressionFromComparison, because that call refreshes the
 			// parameter flags read by AreAllParametersCompletedAndHaveChoices.
 			HasCompleteComparison = hasVar
-									&& Operator.ResolvedChoice != ComparisonOperator.None
+									&& Operator.ResolvedChoice != ComparisonOperator.none
 									&& (hasCompValue || EffectiveValueType == ValType.TrueFalse)
 									&& AreAllParametersCompletedAndHaveChoices;
 
@@ -1126,7 +1126,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			// Is True and Is Not True have no operator text. An empty value type still gets
 			// AppendValues, which adds a trailing space.
-			if (op != ComparisonOperator.None && op != ComparisonOperator.IsNotTrue && op != ComparisonOperator.IsTrue)
+			if (op != ComparisonOperator.none && op != ComparisonOperator.IsNotTrue && op != ComparisonOperator.IsTrue)
 			{
 				expr.Append(' ');
 				expr.Append(ComparisonOperatorInfo.GetTokenText(op, EffectiveValueType));

@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // The null-conditional yields null when the helper returns no result, and that null
             // goes on to AddRange.
-            var linkables = (await _repositoryHelper.GetLinkableDialogsAsync())?.Items;
+            var linkables = (await _repositoryHelper.GetLinkableDialogsAsync(null))?.Items;
             // The same collection instance is cleared and refilled, so bindings to LinkableDialogs
             // stay attached.
             _linkableDialogs.Clear();

@@ -2,6 +2,7 @@ using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Views.Common;
+using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;

@@ -20,7 +20,7 @@ namespace EvmeDex.Platform.Views.Developer
     public MCOptionsChangeNotification() : base()
     {
       // SaveOnly is the default, so closing without an explicit choice keeps that option.
-      MCChangeSaveOption = MCChangeSaveOption.SaveOnly;
+      MCChangeSaveOption = MCChangeSaveOption.Default;
       Title = s_resourceAccessor.GetLocalizedString("EvmeDex");
     }
 
@@ -46,7 +46,7 @@ namespace EvmeDex.Platform.Views.Developer
     private void MakeSelection(MCChangeSaveOption? option)
     {
       // A null command parameter falls back to the same SaveOnly default.
-      _notification.MCChangeSaveOption = option ?? MCChangeSaveOption.SaveOnly;
+      _notification.MCChangeSaveOption = option ?? MCChangeSaveOption.Default;
     }
 
     public RequestContextBase Notification

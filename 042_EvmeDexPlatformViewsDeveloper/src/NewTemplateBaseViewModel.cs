@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         private static Dictionary<FileType, string> s_allowedFileTypes = new Dictionary<FileType, string>
         {
-            { FileType.FT_WPTML, LocalResources.NewTemplateViewResources.WordTemplate }
+            { FileType.MSWordTemplateX, LocalResources.NewTemplateViewResources.WordTemplate }
         };
         private bool _userProvidedTitle;
         private readonly IDialogService _dialogService;
@@ -87,7 +87,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public OpenFileDialogRequest OpenFileDialogRequest { get; private set; }
 
-        private FileType _templateFileType = FileType.FT_WPTML;
+        private FileType _templateFileType = FileType.MSWordTemplateX;
         public FileType TemplateType
         {
             get { return _templateFileType; }
@@ -368,8 +368,8 @@ namespace EvmeDex.Platform.Views.Developer
                     {
                         validationResult.AddError(this.ResourceAccessor.GetLocalizedString("ExistingFileDoesNotExist"));
                     }
-                    else if (File.Exists(this.ExistingFileName + Util.GetFileExt(FileType.FT_DCTML))
-                          || File.Exists(Path.ChangeExtension(this.ExistingFileName, Util.GetFileExt(FileType.FT_ASSEMBLY))))
+                    else if (File.Exists(this.ExistingFileName + Util.GetFileExt(FileType.ConfigFile))
+                          || File.Exists(Path.ChangeExtension(this.ExistingFileName, Util.GetFileExt(FileType.ComponentFile))))
                     {
                         validationResult.AddError(this.ResourceAccessor.GetLocalizedString("ExisitngFileIsTemplate"));
                     }
@@ -402,7 +402,7 @@ namespace EvmeDex.Platform.Views.Developer
                 string documentType = string.Empty;
 
                 // Currently, we only support docx (Word) initial contents
-                if (TemplateType == FileType.FT_WPTML)
+                if (TemplateType == FileType.MSWordTemplateX)
                 {
                     documentType = this.ResourceAccessor.GetLocalizedString("WordDocuments");
                 }
@@ -420,11 +420,11 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 switch (this.TemplateType)
                 {
-                    case FileType.FT_WPTML:
+                    case FileType.MSWordTemplateX:
                         return ".docx";
-                    case FileType.FT_RTF:
+                    case FileType.PlainTextTemplate:
                         return ".txt";
-                    case FileType.FT_PDF:
+                    case FileType.AutomatorPdfTemplate:
                         return ".pdf";
                     default:
                         return this.TemplateExtension;
@@ -471,8 +471,8 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 // Computation templates use an interview computation instead of a generated
                 // default interview; the two flags are always opposite.
-                this.Properties.GenerateDefaultInterview = this.TemplateType != FileType.FT_COMPUTATION;
-                this.Properties.UseInterviewComputation = this.TemplateType == FileType.FT_COMPUTATION;
+                this.Properties.GenerateDefaultInterview = this.TemplateType != FileType.PlainTextTemplate;
+                this.Properties.UseInterviewComputation = this.TemplateType == FileType.PlainTextTemplate;
             }
         }
 
@@ -507,7 +507,7 @@ namespace EvmeDex.Platform.Views.Developer
                 DereferenceLinks = true,
                 Filter = this.DocumentFileFilter,
                 FilterIndex = 0,
-                InitialDirectory = HdDir.GetDirectory(EvmeDexDirectories.ResponsesFolder),
+                InitialDirectory = HdDir.GetDirectory(EvmeDexDirectories.MyDocuments),
                 ValidateNames = true,
                 Multiselect = false,
                 ShowReadOnly = true

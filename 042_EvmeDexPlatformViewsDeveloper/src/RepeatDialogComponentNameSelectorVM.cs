@@ -4,6 +4,7 @@ using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Views.Common;
+using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;

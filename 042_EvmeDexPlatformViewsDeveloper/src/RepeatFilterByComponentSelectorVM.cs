@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
+using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Components;
 using Prism.Events;

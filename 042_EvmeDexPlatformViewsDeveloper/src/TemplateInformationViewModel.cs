@@ -239,7 +239,7 @@ namespace EvmeDex.Platform.Views.Developer
 			this.HasErrors = this.Errors.Count > 0;
 			this.RaisePropertyChanged("ErrorCountText");
 			this.HasAuxiliaryTemplates = this.AuxiliaryTemplates.Count > 0;
-			this.HasAuxiliaryTemplateError = this.AuxiliaryTemplates.Any(vm => vm.TemplateStatus != TemplateStatus.Ok);
+			this.HasAuxiliaryTemplateError = this.AuxiliaryTemplates.Any(vm => vm.TemplateStatus != TemplateStatus.OK);
 			this.RaisePropertyChanged("AuxiliaryTemplateCountText");
 		}
 
@@ -265,7 +265,7 @@ namespace EvmeDex.Platform.Views.Developer
 					TranslationMetadata subMetadata = metadataDict[fileDep.FileName];
 					// add the viewmodel for fileDep
 					var viewModel = new AuxiliaryTemplateViewModel(fileDep.FileName, subMetadata.Title, subMetadata.Description,
-																   subMetadata.HasErrors ? TemplateStatus.Errors : TemplateStatus.Ok,
+																   subMetadata.HasErrors ? TemplateStatus.Error : TemplateStatus.OK,
 																   fileDep.DependencyType, eventAggregator, level);
 					viewModels.Add(viewModel);
 					// add viewmodels for fileDep's dependencies

@@ -82,8 +82,8 @@ namespace EvmeDex.Platform.Views.Developer
             _componentEnumerationService = componentEnumerationService;
             SupportedInterviewVersions = ImmutableList.Create(
                 new KeyValuePair<TargetInterviewVersion, string>(TargetInterviewVersion.Default, _sResourceAccessor.GetLocalizedString("InterviewVersionDefaultName")),
-                new KeyValuePair<TargetInterviewVersion, string>(TargetInterviewVersion.Version1, _sResourceAccessor.GetLocalizedString("InterviewVersionOneName")),
-                new KeyValuePair<TargetInterviewVersion, string>(TargetInterviewVersion.Version2, _sResourceAccessor.GetLocalizedString("InterviewVersionTwoName")));
+                new KeyValuePair<TargetInterviewVersion, string>(TargetInterviewVersion.I1, _sResourceAccessor.GetLocalizedString("InterviewVersionOneName")),
+                new KeyValuePair<TargetInterviewVersion, string>(TargetInterviewVersion.I2, _sResourceAccessor.GetLocalizedString("InterviewVersionTwoName")));
 
             AllOutputAsPDFDecisionItems = ImmutableList.Create(
                 _sResourceAccessor.GetLocalizedString("OutputAsPDFDecisionNoConvert"),
@@ -103,7 +103,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public TemplateProperties Preferences => Context?.TemplateProperties;
 
-        public FileType TemplateType => Context == null ? FileType.Other : Util.GetTemplateType(Context.TemplateFilePath);
+        public FileType TemplateType => Context == null ? FileType.UnknownFileType : Util.GetTemplateType(Context.TemplateFilePath);
         public string DefaultTemplateLocale => "en-US";
         public string DefaultTemplateInterviewVersion => String.Empty;
 
@@ -114,10 +114,10 @@ namespace EvmeDex.Platform.Views.Developer
 
         public IEnumerable<KeyValuePair<TargetInterviewVersion, string>> SupportedInterviewVersions { get; }
 
-        public bool IsGenerateDefaultInterviewReadOnly => TemplateType == FileType.TextTemplate || IsReadOnly;
+        public bool IsGenerateDefaultInterviewReadOnly => TemplateType == FileType.PlainTextTemplate || IsReadOnly;
 
-        public bool IsWordTemplate => (TemplateType == FileType.Docx) || (TemplateType == FileType.Dotx);
-        public bool HasDocumentPreviewTab => TemplateType != FileType.TextTemplate;
+        public bool IsWordTemplate => (TemplateType == FileType.MSWordTemplateX) || (TemplateType == FileType.MSWordTemplate);
+        public bool HasDocumentPreviewTab => TemplateType != FileType.PlainTextTemplate;
         public bool IsReadOnly => Preferences == null || Preferences.IsReadOnly;
 
         public string TemplateId
@@ -279,12 +279,12 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // Text templates always use the interview computation. The setter forces true for them
             // whatever value is passed.
-            get => Preferences != null && ((TemplateType == FileType.TextTemplate) || Preferences.UseInterviewComputation);
+            get => Preferences != null && ((TemplateType == FileType.PlainTextTemplate) || Preferences.UseInterviewComputation);
             set
             {
                 // The setter, like several setters below, dereferences Preferences without a null
                 // check, unlike the guarded setters above.
-                Preferences.UseInterviewComputation = (TemplateType == FileType.TextTemplate) || value;
+                Preferences.UseInterviewComputation = (TemplateType == FileType.PlainTextTemplate) || value;
                 RaisePropertyChanged(nameof(UseCustomInterview));
             }
         }
@@ -386,7 +386,7 @@ namespace EvmeDex.Platform.Views.Developer
             }
         }
 
-        public bool DocumentTitleComputationNameEnabled => Preferences != null && !Preferences.IsReadOnly && TemplateType != FileType.TextTemplate && Preferences.UseDocumentTitleComputation;
+        public bool DocumentTitleComputationNameEnabled => Preferences != null && !Preferences.IsReadOnly && TemplateType != FileType.PlainTextTemplate && Preferences.UseDocumentTitleComputation;
 
         public string DocumentTitleComputationName
         {
@@ -399,16 +399,16 @@ namespace EvmeDex.Platform.Views.Developer
             }
         }
 
-        public bool UseDocumentTitleComputationEnabled => Preferences != null && !Preferences.IsReadOnly && TemplateType != FileType.TextTemplate;
+        public bool UseDocumentTitleComputationEnabled => Preferences != null && !Preferences.IsReadOnly && TemplateType != FileType.PlainTextTemplate;
 
         public bool UseDocumentTitleComputation
         {
             // Document title computation never applies to text templates. The getter reports false
             // and the setter stores false for them.
-            get => Preferences != null && TemplateType != FileType.TextTemplate && Preferences.UseDocumentTitleComputation;
+            get => Preferences != null && TemplateType != FileType.PlainTextTemplate && Preferences.UseDocumentTitleComputation;
             set
             {
-                Preferences.UseDocumentTitleComputation = (TemplateType != FileType.TextTemplate) && value;
+                Preferences.UseDocumentTitleComputation = (TemplateType != FileType.PlainTextTemplate) && value;
                 RaisePropertyChanged(nameof(UseDocumentTitleComputation));
                 // The name field's enabled state depends on this flag, so it is re-raised here.
                 RaisePropertyChanged(nameof(DocumentTitleComputationNameEnabled));

@@ -418,7 +418,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		private static bool UsePlainTextChangeLog()
 		{
-			return Environment.ProcessorCount > 1 && Util.GetHDRegBool("Development", "Plain Text Change Log", defaultValue: true);
+			return Environment.ProcessorCount > 1 && Util.GetHDRegBool("Development", "Plain Text Change Log", defVal: true);
 		}
 
 		/// <summary>

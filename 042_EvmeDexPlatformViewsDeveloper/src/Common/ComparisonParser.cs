@@ -160,7 +160,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             }
 
             // Reached on every failed parse, including a variable type with no case above.
-            Operator = ComparisonOperator.Invalid;
+            Operator = ComparisonOperator.none;
             Value = "";
             VariableName = "";
             VariableType = EvmeDex.Platform.Components.CompType.Invalid;
@@ -277,7 +277,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 return ExpressionValueFieldType.Computation;
             }
             else if (parsingParamsSucceeded && token == Token.endOfSrcTkn) {
-                Operator = ComparisonOperator.Invalid;
+                Operator = ComparisonOperator.none;
                 Value = "";
                 return ExpressionValueFieldType.Computation;
             }

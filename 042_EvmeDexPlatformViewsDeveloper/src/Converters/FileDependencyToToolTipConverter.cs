@@ -16,11 +16,11 @@ namespace EvmeDex.Platform.Views.Developer.Converters {
                 throw new System.ArgumentException("value", "Not type FileDependencyType");
             var dependencyType = (FileDependencyType)value;
             switch (dependencyType) {
-                case FileDependencyType.NDECode:
-                case FileDependencyType.NDE:
+                case FileDependencyType.TemplateInsert:
+                case FileDependencyType.ClauseInsert:
                     return TemplateInformationViewResources.InsertDependencyToolTip;
-                case FileDependencyType.AddIn:
-                case FileDependencyType.DeprecatedAddIn:
+                case FileDependencyType.Assemble:
+                case FileDependencyType.AssembleWithInterview:
                     return TemplateInformationViewResources.AssembleDependencyToolTip;
                 default:
                     // Any dependency type not listed above throws, so a new enum value needs a
