@@ -500,7 +500,7 @@ namespace EvmeDex.Platform.Author
         protected override CommandSwitchParser ParseCommandLine(IEnumerable<string> args)
         {
             // the default command switch parse type should be Author.
-            var commandLineSwitches = new CommandSwitchParser(CommandSwitchParserType.Author, NormalizeCommandLineArgs(args));
+            var commandLineSwitches = new CommandSwitchParser(CommandSwitchParserType.AuthorSwitchParser, NormalizeCommandLineArgs(args));
 
             // check to see if a value for /v= has been set and the commandTarget hasn't via a /o also being passed..
             if (string.IsNullOrEmpty(commandLineSwitches.CommandTarget))
@@ -578,7 +578,7 @@ namespace EvmeDex.Platform.Author
 
                         // Opened in a new window. Only a component studio window gets the
                         // EditComponent call.
-                        var commandLine = new CommandSwitchParser(CommandSwitchParserType.Simple, templateFilePath);
+                        var commandLine = new CommandSwitchParser(CommandSwitchParserType.AuthorSwitchParser, templateFilePath);
                         var topWindow = await OpenFileAsync(commandLine, true);
                         topWindow?.Show();
 
@@ -800,7 +800,7 @@ namespace EvmeDex.Platform.Author
                         {
                             throw new ArgumentNullException("workspaceFolderPath", $"No workspace folder path passed to Author through an IPC call.");
                         }
-                        var commandLine = new CommandSwitchParser(CommandSwitchParserType.Author, Path.Combine(workspaceFolderPath, "AuthorWorkspace.hdw"));
+                        var commandLine = new CommandSwitchParser(CommandSwitchParserType.AuthorSwitchParser, Path.Combine(workspaceFolderPath, "AuthorWorkspace.hdw"));
                         ITopLevelWindow window = await OpenFileAsync(commandLine, true);
                         var handleSource = new WindowInteropHelper(window as Window);
                         // EnsureHandle creates the native handle even if the window has not been

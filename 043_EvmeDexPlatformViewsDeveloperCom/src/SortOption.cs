@@ -10,6 +10,8 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		Status,
 		FileName,
 		RecentlyModified,
-		Name
+		Name,
+		// Author's template list: the file name with its path relative to the workspace.
+		FileNameRelativePath
 	}
 }

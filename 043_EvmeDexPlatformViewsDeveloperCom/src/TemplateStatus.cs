@@ -7,6 +7,10 @@ namespace EvmeDex.Platform.Views.Developer.Common
 	{
 		OK,
 		Error,
-		DependencyError
+		DependencyError,
+		// Checkout states of a template in a workspace (Author's template list sorts on them).
+		CheckedOutToMe,
+		CheckedOutToOther,
+		Available
 	}
 }

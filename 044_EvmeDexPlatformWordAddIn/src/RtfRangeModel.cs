@@ -4,7 +4,6 @@ using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.WordInterface;
-using EvmeDex.Platform.Views.Developer.Model;
 
 namespace EvmeDex.Platform.WordAddIn
 {

@@ -1,5 +1,4 @@
 using EvmeDex.Platform.WordInterface;
-using EvmeDex.Platform.Views.Developer.Model;
 using EvmeDex.Platform.Parser.Fields;
 
 namespace EvmeDex.Platform.WordAddIn

@@ -494,7 +494,7 @@ namespace EvmeDex.Platform.Author.Models {
 
 			componentFilePath = Util.EnforceActualFileName(componentFilePath);
 
-			var cic = new CommandSwitchParser(CommandSwitchParserType.Edit, componentFilePath);
+			var cic = new CommandSwitchParser(CommandSwitchParserType.AuthorSwitchParser, componentFilePath);
 
 			// Editing can change files under source control, so listeners are told to refresh once
 			// the editor has been opened.
@@ -614,15 +614,15 @@ namespace EvmeDex.Platform.Author.Models {
 				filePath = Util.EnforceActualFileName(filePath);
 				var fileType = Util.GetFileType(filePath);
 				switch (fileType) {
-					case FileType.FormTemplate:
-					case FileType.TextTemplate:
-					case FileType.ModularTemplate:
+					case FileType.PlainTextTemplate:
+					case FileType.MSWordTemplateX:
+					case FileType.AutomatorTemplate:
 					case FileType.IntakeTemplate: {
 							if (AuthorWorkspaceUtilities.IsTemplateFilePathValid(filePath, null)) {
 								deletes.Add(DeleteFileAsync(filePath, nameMangle));
 							}
 						} break;
-					case FileType.ComponentCollection: {
+					case FileType.ComponentFile: {
 							if (AuthorWorkspaceUtilities.IsComponentFilePathValid(filePath, null)) {
 								deletes.Add(DeleteFileAsync(filePath, nameMangle));
 							}
@@ -658,14 +658,14 @@ namespace EvmeDex.Platform.Author.Models {
 			var fileType = Util.GetTemplateType(parserStackEntry.FilePath);
 			IpcProcess ipcProcess;
 			switch (fileType) {
-				case FileType.TextTemplate:
+				case FileType.MSWordTemplateX:
 					ipcProcess = await IpcProcess.FindOrStartAsync<WordProcess>();
 					break;
-				case FileType.FormTemplate:
+				case FileType.PlainTextTemplate:
 				case FileType.IntakeTemplate:
 					ipcProcess = await IpcProcess.FindOrStartAsync<ComposerProcess>();
 					break;
-				case FileType.ModularTemplate:
+				case FileType.AutomatorTemplate:
 					ipcProcess = await IpcProcess.FindOrStartAsync<AutomatorProcess>();
 					break;
 				default:
@@ -739,7 +739,7 @@ namespace EvmeDex.Platform.Author.Models {
 					RaisePackageCreationStatusUpdate(initialStatus);
 					lastStatus = initialStatus;
 				}
-				var isActive = initialStatus.CurrentState == PackageCreationState.Starting || initialStatus.CurrentState == PackageCreationState.Running;
+				var isActive = initialStatus.CurrentState == PackageCreationState.Started || initialStatus.CurrentState == PackageCreationState.InProgress;
 				PackageCreationStatus currentStatus = initialStatus;
 				while (isActive) {
 					// GetStatusAsync gives null after 500 ms with no pushed message. The status is
@@ -759,7 +759,7 @@ namespace EvmeDex.Platform.Author.Models {
 
 					// Check to see if we're still active
 					if (currentStatus != null) {
-						isActive = currentStatus.CurrentState == PackageCreationState.Starting || currentStatus.CurrentState == PackageCreationState.Running;
+						isActive = currentStatus.CurrentState == PackageCreationState.Started || currentStatus.CurrentState == PackageCreationState.InProgress;
 					} else {
 						// A null status from the service is treated as finished, so the loop
 						// cannot spin forever on a job that has disappeared.
@@ -1215,8 +1215,8 @@ namespace EvmeDex.Platform.Author.Models {
 			String destTemplateFilePath = null;
 			// A modular template is accepted only when Util.UseHptForms is set. Other template
 			// types and component files are always accepted.
-			if (fileType != FileType.TextTemplate && fileType != FileType.FormTemplate && fileType != FileType.IntakeTemplate && fileType != FileType.ComponentCollection
-					&& (!Util.UseHptForms || fileType != FileType.ModularTemplate)) {
+			if (fileType != FileType.MSWordTemplateX && fileType != FileType.PlainTextTemplate && fileType != FileType.IntakeTemplate && fileType != FileType.ComponentFile
+					&& (!Util.UseHptForms || fileType != FileType.AutomatorTemplate)) {
 				conversionLog.AddErrorEntry(string.Format(WorkspaceViewResources.Import_CannotImportFileType, filePath));
 			} else if (IsSourceFolderInTargetFolder(filePath)) {
 				conversionLog.AddErrorEntry(string.Format(WorkspaceViewResources.ImportAlreadyInWorkspace_Single, Path.GetFileName(filePath)));
@@ -1228,7 +1228,7 @@ namespace EvmeDex.Platform.Author.Models {
 				if (!AuthorWorkspaceUtilities.IsTemplateFilePathLengthValid(Path.Combine(this.WorkspaceFolderPath, Path.GetFileName(filePath)), out message)) {
 					conversionLog.AddErrorEntry(message);
 				} else 
-				if (fileType == FileType.ComponentCollection) {
+				if (fileType == FileType.ComponentFile) {
 					destTemplateFilePath = await ImportComponentFileAsync(filePath, conversionReport, conversionLog, dependencies);
 				} else if (isAuthor) {
 					destTemplateFilePath = await ImportAuthorTemplateFileAsync(filePath, conversionReport, conversionLog, dependencies);
@@ -1522,11 +1522,11 @@ namespace EvmeDex.Platform.Author.Models {
 				if (!report.HasErrors()) {
 					var tempConversionLog = report.GetOrAddSection(WorkspaceViewResources.ImportTemplateConversionSection);
 					switch (fileType) {
-						case FileType.TextTemplate:
-						case FileType.FormTemplate: {
+						case FileType.MSWordTemplateX:
+						case FileType.PlainTextTemplate: {
 								Converter.ConvertTextTemplateFrom11To12(destTemplateFilePath, effectiveDescriptor.Collection, localDependencies, sourceFolderPath, tempConversionLog);
 							} break;
-						case FileType.ModularTemplate: {
+						case FileType.AutomatorTemplate: {
 								Converter.ConvertFormTemplateFrom11To12(destTemplateFilePath, effectiveDescriptor.Collection, localDependencies, sourceFolderPath, tempConversionLog);
 							} break;
 					}
@@ -1742,14 +1742,14 @@ namespace EvmeDex.Platform.Author.Models {
 		/// </summary>
 		private async Task<Tuple<ComponentCollectionDescriptor, ComponentCollectionDescriptor>> ReadComponentFilesAsync(String primaryComponentFilePath) {
 			var primaryComponentCollection = await DeserializeComponentCollectionReadOnlyAsync(primaryComponentFilePath);
-			var primaryDescriptor = new ComponentCollectionDescriptor(primaryComponentFilePath, primaryComponentCollection, ComponentCollectionMode.ReadWrite, Util.GetFileTimeStamp(primaryComponentFilePath));
+			var primaryDescriptor = new ComponentCollectionDescriptor(primaryComponentFilePath, primaryComponentCollection, ComponentCollectionMode.Primary, Util.GetFileTimeStamp(primaryComponentFilePath));
 
 			ComponentCollectionDescriptor pointedToDescriptor = null;
 			var pointedToComponentFileName = primaryDescriptor.Collection.GetPrefString("(POINTED TO CMP)", String.Empty);
 			if (!String.IsNullOrEmpty(pointedToComponentFileName)) {
 				var pointedToComponentFilePath = Path.Combine(Path.GetDirectoryName(primaryComponentFilePath), Path.GetFileNameWithoutExtension(pointedToComponentFileName) + ".cmp");
 				var pointedToComponentCollection = await DeserializeComponentCollectionReadOnlyAsync(pointedToComponentFilePath);
-				pointedToDescriptor = new ComponentCollectionDescriptor(pointedToComponentFilePath, pointedToComponentCollection, ComponentCollectionMode.ReadOnly, Util.GetFileTimeStamp(pointedToComponentFilePath));
+				pointedToDescriptor = new ComponentCollectionDescriptor(pointedToComponentFilePath, pointedToComponentCollection, ComponentCollectionMode.PointedTo, Util.GetFileTimeStamp(pointedToComponentFilePath));
 			}
 			return Tuple.Create(primaryDescriptor, pointedToDescriptor);
 		} // method ReadComponentFilesAsync

@@ -8,10 +8,10 @@ public static class FileTypeOrdering
     {
         switch (templateType)
         {
-            case FileType.HPhtml:         return 0; // HTML templates should be first
-            case FileType.HPml:           return 1; // Legacy Document Assembly should be second
-            case FileType.FlatText:       return 2; // Plain text templates should be third
-            case FileType.FlatTextEvmeDex: return 3; // RTF templates should be fourth
+            case FileType.HtmlTemplate:         return 0; // HTML templates should be first
+            case FileType.MSWordTemplate:           return 1; // Legacy Document Assembly should be second
+            case FileType.PlainTextTemplate:       return 2; // Plain text templates should be third
+            case FileType.RichTextTemplate: return 3; // RTF templates should be fourth
             default:
                 // Any other type sorts after the four listed ones, and such types tie with each
                 // other.

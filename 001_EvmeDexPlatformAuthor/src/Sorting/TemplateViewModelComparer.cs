@@ -57,11 +57,11 @@ namespace EvmeDex.Platform.Author.Sorting
                         titleCompare;
                 // Equal types sort by file name; otherwise FileTypeOrdering sets the rank between
                 // types.
-                case SortOption.TemplateType:
+                case SortOption.Type:
                     return templateX.TemplateType == templateY.TemplateType ?
                         WindowsLogicalStringComparer.DefaultComparer.Compare(templateX.FileName, templateY.FileName) :
                         FileTypeOrdering.Compare(templateX.TemplateType, templateY.TemplateType);
-                case SortOption.TemplateStatus:
+                case SortOption.Status:
                     return templateX.TemplateStatus == templateY.TemplateStatus ?
                         WindowsLogicalStringComparer.DefaultComparer.Compare(templateX.FileName, templateY.FileName) :
                         TemplateStatusOrdering.Compare(templateX.TemplateStatus, templateY.TemplateStatus);

@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Author.Views.Import
 
             // UTF-8 without BOM. RenderHtmlHeader writes the charset meta tag from this same
             // encoding, so the two stay in agreement.
-            using (StreamWriter sw = new StreamWriter(reportFileName, false, Util.GetEncoding(TextFileEncoding.UTF8_NoBOM, true)))
+            using (StreamWriter sw = new StreamWriter(reportFileName, false, Util.GetEncoding(TextFileEncoding.TFE_UTF8, false)))
             using (HtmlTextWriter htmlLog = new HtmlTextWriter(sw))
             {
 

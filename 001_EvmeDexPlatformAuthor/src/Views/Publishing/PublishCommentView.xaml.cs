@@ -42,4 +42,15 @@ namespace EvmeDex.Platform.Author.Views.Publishing
             RaisePropertyChanged(nameof(Comment));
         }
     }
+
+    /// <summary>
+    /// Interaction logic for PublishCommentView.xaml
+    /// </summary>
+    public partial class PublishCommentView : System.Windows.Controls.UserControl
+    {
+        public PublishCommentView()
+        {
+            InitializeComponent();
+        }
+    }
 }

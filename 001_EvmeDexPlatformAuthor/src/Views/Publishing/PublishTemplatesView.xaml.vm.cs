@@ -331,7 +331,7 @@ namespace EvmeDex.Platform.Author.Views.Publishing
                     string comment = string.Empty;
                     // Only the Advance hub asks for a publishing comment; Server uploads send an
                     // empty comment.
-                    if (Context.PublishDestination.HubProductType == TemplateHubType.Advance)
+                    if (Context.PublishDestination.HubProductType == TemplateHubType.EvmeDexAdvance)
                     {
                         var commentRequest = new PublishCommentRequestContext(s_resourceAccessor.GetLocalizedString("Publishing_CommentDialogTitle"));
                         _dialogService.ShowNotification("PublishCommentView", commentRequest, r =>
@@ -394,7 +394,7 @@ namespace EvmeDex.Platform.Author.Views.Publishing
                 PackageCreationStatus packageCreationStatus = await packageTemplatesModel.PackageTemplatesAsync(templateFileNames);
                 // A Complete result still counts as cancelled if the user cancelled meanwhile,
                 // because PackagingInProgress was cleared.
-                if (packageCreationStatus.CurrentState == PackageCreationState.Complete && PackagingInProgress == true)
+                if (packageCreationStatus.CurrentState == PackageCreationState.Completed && PackagingInProgress == true)
                 {
                     Logger.Log.PackagingSucceeded(packageTemplatesModel.WorkspaceFolderPath, _successfulPackageCount, PublishProgressTotal);
                     AppendToProgressText(new string('=', 35));
@@ -454,7 +454,7 @@ namespace EvmeDex.Platform.Author.Views.Publishing
         /// </summary>
         private void PackageTemplatesModel_PackageCreationStatusUpdate(object sender, PackageCreationStatus e)
         {
-            if (e.CurrentState == PackageCreationState.Running)
+            if (e.CurrentState == PackageCreationState.InProgress)
             {
                 JobId = e.JobId;
                 SetCancelState();
@@ -466,17 +466,17 @@ namespace EvmeDex.Platform.Author.Views.Publishing
             // Events that arrive after a cancel are dropped.
             if (PackagingInProgress)
             {
-                if (e.ProgressType == PackageCreationProgressType.PackagingSuccess
-                    || e.ProgressType == PackageCreationProgressType.PackagingFailure
-                    || e.ProgressType == PackageCreationProgressType.PackagingTemplateSkipped)
+                if (e.ProgressType == PackageCreationProgressType.PackageCreationSuccessful
+                    || e.ProgressType == PackageCreationProgressType.PackageCreationFailed
+                    || e.ProgressType == PackageCreationProgressType.PackageCreationWarning)
                 {
-                    if (e.ProgressType == PackageCreationProgressType.PackagingSuccess)
+                    if (e.ProgressType == PackageCreationProgressType.PackageCreationSuccessful)
                     {
                         PublishProgressCount++;
                         _successfulPackageCount++;
                         Logger.Log.PackageCreationSuccessful(e.TemplateFileName);
                     }
-                    else if (e.ProgressType == PackageCreationProgressType.PackagingFailure)
+                    else if (e.ProgressType == PackageCreationProgressType.PackageCreationFailed)
                     {
                         PublishProgressCount++;
                         _failedPackageCount++;
@@ -484,7 +484,7 @@ namespace EvmeDex.Platform.Author.Views.Publishing
                         HasPublishError = true;
                         Logger.Log.PackageCreationFailed(e.TemplateFileName);
                     }
-                    else if (e.ProgressType == PackageCreationProgressType.PackagingTemplateSkipped)
+                    else if (e.ProgressType == PackageCreationProgressType.PackageCreationWarning)
                     {
                         // A skipped template shows the details but is not an error and does not
                         // change the count.
@@ -522,7 +522,7 @@ namespace EvmeDex.Platform.Author.Views.Publishing
                 // workspace maps to "<packages>\a.hdpkg".
                 var packageFilePaths = templateFileNames.Select(t => Path.Combine(localTemplatePackagesPath, t + ".hdpkg")).ToArray();
 
-                if (Context.PublishDestination.HubProductType == TemplateHubType.Server)
+                if (Context.PublishDestination.HubProductType == TemplateHubType.EvmeDexClassic)
                 {
                     // The Server upload reports one extra step beyond the packages, for example 3
                     // packages give a total of 4.

@@ -19,7 +19,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
         /// Maps an error flag in the DTO to TemplateStatus.Error and any other state to Fine.
         /// </summary>
         internal CheckableTemplateViewModel(TemplateInfoDTO templateInfo, SCFileStatus sourceControlStatus, IEventAggregator eventAggregator, TemplateListViewModel templateListViewModel) :
-            this(templateInfo.FileName, templateInfo.Title, templateInfo.Description, templateInfo.HasError ? TemplateStatus.Error : TemplateStatus.Fine, eventAggregator, templateInfo.IsAuxiliaryOnly, templateInfo.IsInserted, templateInfo.IsAssembled, sourceControlStatus, templateListViewModel) { }
+            this(templateInfo.FileName, templateInfo.Title, templateInfo.Description, templateInfo.HasError ? TemplateStatus.Error : TemplateStatus.OK, eventAggregator, templateInfo.IsAuxiliaryOnly, templateInfo.IsInserted, templateInfo.IsAssembled, sourceControlStatus, templateListViewModel) { }
 
         internal CheckableTemplateViewModel(string filename, string title, string description, TemplateStatus templateStatus, IEventAggregator eventAggregator, bool isAuxiliaryOnly, bool isInserted, bool isAssembled, SCFileStatus sourceControlStatus, TemplateListViewModel templateListViewModel) : base(filename, title, description, templateStatus, eventAggregator, isAuxiliaryOnly, isInserted, isAssembled, sourceControlStatus)
         {

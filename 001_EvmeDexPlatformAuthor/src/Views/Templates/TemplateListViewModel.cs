@@ -547,7 +547,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
 
             if (template is null)
             {
-                template = new CheckableTemplateViewModel(templateFileName, title, description, TemplateStatus.Current, this.EventAggregator, false, false, false, sourceControlStatus, this);
+                template = new CheckableTemplateViewModel(templateFileName, title, description, TemplateStatus.OK, this.EventAggregator, false, false, false, sourceControlStatus, this);
                 this.ItemList.Add(template);
             }
 
@@ -659,14 +659,14 @@ namespace EvmeDex.Platform.Author.Views.Templates
             switch (this.TemplateFilterTypeOption)
             {
                 case TemplateFilterTypeOption.DOCX:
-                    if (templateViewModel.TemplateType != FileType.Word2007OpenXml)
+                    if (templateViewModel.TemplateType != FileType.MSWordTemplateX)
                     {
                         return false;
                     }
                     break;
 
                 case TemplateFilterTypeOption.Interview:
-                    if (templateViewModel.TemplateType != FileType.HDInterview)
+                    if (templateViewModel.TemplateType != FileType.IntakeTemplate)
                     {
                         return false;
                     }
@@ -674,7 +674,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
                     break;
 
                 case TemplateFilterTypeOption.Text:
-                    if (templateViewModel.TemplateType != FileType.TextBlocks)
+                    if (templateViewModel.TemplateType != FileType.PlainTextTemplate)
                     {
                         return false;
                     }
@@ -682,7 +682,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
                     break;
 
                 case TemplateFilterTypeOption.HPT:
-                    if (templateViewModel.TemplateType != FileType.PlainText)
+                    if (templateViewModel.TemplateType != FileType.AutomatorTemplate)
                     {
                         return false;
                     }
@@ -806,7 +806,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
                 case SortOption.Type:
                     sortName = TemplateListViewResources.TypeButton_Content;
                     break;
-                case SortOption.SourceControlStatus:
+                case SortOption.Status:
                     sortName = TemplateListViewResources.StatusButton_Content;
                     break;
                 default:

@@ -41,7 +41,7 @@ namespace EvmeDex.Platform.Author.Views.Upload
 
         public string DestinationName { get; set; } = string.Empty;
 
-        public TemplateHubType TemplateHubType { get; set; } = TemplateHubType.Draft;
+        public TemplateHubType TemplateHubType { get; set; } = TemplateHubType.EvmeDexAdvance;
 
         public string ApplicationSecret { get; set; } = string.Empty;
 

@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Author.Views.Upload
 		{
 			// Falls back to MicrosoftOAuth while no context is set, so bindings get a defined
 			// value before the dialog opens.
-			get { return Context?.TemplateHubType ?? TemplateHubType.MicrosoftOAuth; }
+			get { return Context?.TemplateHubType ?? TemplateHubType.EvmeDexAdvance; }
 			set
 			{
 				if (Context.TemplateHubType != value)
@@ -74,7 +74,7 @@ namespace EvmeDex.Platform.Author.Views.Upload
 
 		public bool IsClassicHub
 		{
-			get { return Context?.TemplateHubType == TemplateHubType.Classic; }
+			get { return Context?.TemplateHubType == TemplateHubType.EvmeDexClassic; }
 		}
 
 		public string ApplicationSecret

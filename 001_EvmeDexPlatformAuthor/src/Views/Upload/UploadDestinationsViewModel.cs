@@ -107,7 +107,7 @@ namespace EvmeDex.Platform.Author.Views.Upload {
             get {
                 lock (s_importInitialDirectoryLock) {
                     if (string.IsNullOrWhiteSpace(s_importInitialDirectory)) {
-                        s_importInitialDirectory = HdDir.GetDirectory(EvmeDexDirectories.Box5_Reserved);
+                        s_importInitialDirectory = HdDir.GetDirectory(EvmeDexDirectories.TemplateFiles);
                     }
                     return s_importInitialDirectory;
                 }

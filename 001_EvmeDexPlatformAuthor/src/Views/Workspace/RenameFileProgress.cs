@@ -25,13 +25,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         public void Start(string msg)
         {
             var report = new RenameComponentsProgressReport(
-                Title: msg,
-                Status: "",
-                Completed: 0,
-                Error: false,
-                Finished: false,
-                Start: true,
-                FoundTemplateCount: 0);
+                header: msg,
+                message: "",
+                count: 0,
+                hasError: false,
+                completed: false,
+                startNewRename: true,
+                total: 0);
 
             _reporter.Report(report);
         }
@@ -39,13 +39,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         public void Status(string msg)
         {
             var report = new RenameComponentsProgressReport(
-                Title: msg,
-                Status: "",
-                Completed: 0,
-                Error: false,
-                Finished: false,
-                Start: false,
-                FoundTemplateCount: 0);
+                header: msg,
+                message: "",
+                count: 0,
+                hasError: false,
+                completed: false,
+                startNewRename: false,
+                total: 0);
 
             _reporter.Report(report);
         }
@@ -53,13 +53,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         public void Error(string msg)
         {
             var report = new RenameComponentsProgressReport(
-                Title: msg,
-                Status: "",
-                Completed: 0,
-                Error: true,
-                Finished: false,
-                Start: false,
-                FoundTemplateCount: 0);
+                header: msg,
+                message: "",
+                count: 0,
+                hasError: true,
+                completed: false,
+                startNewRename: false,
+                total: 0);
 
             _reporter.Report(report);
         }
@@ -73,13 +73,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             string fileName = Path.GetFileName(filePath);
 
             var report = new RenameComponentsProgressReport(
-                Title: fileName,
-                Status: "    " + msg,
-                Completed: 0,
-                Error: false,
-                Finished: false,
-                Start: false,
-                FoundTemplateCount: 0);
+                header: fileName,
+                message: "    " + msg,
+                count: 0,
+                hasError: false,
+                completed: false,
+                startNewRename: false,
+                total: 0);
 
             _reporter.Report(report);
         }
@@ -93,13 +93,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             string fileName = Path.GetFileName(filePath);
 
             var report = new RenameComponentsProgressReport(
-                Title: fileName,
-                Status: "    " + msg,
-                Completed: 1,
-                Error: false,
-                Finished: false,
-                Start: false,
-                FoundTemplateCount: 0);
+                header: fileName,
+                message: "    " + msg,
+                count: 1,
+                hasError: false,
+                completed: false,
+                startNewRename: false,
+                total: 0);
 
             _reporter.Report(report);
         }
@@ -111,13 +111,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             // Error lines use a dashed prefix instead of the plain indent so failures stand out
             // among per-file statuses.
             var report = new RenameComponentsProgressReport(
-                Title: fileName,
-                Status: " --- " + msg,
-                Completed: 0,
-                Error: true,
-                Finished: false,
-                Start: false,
-                FoundTemplateCount: 0);
+                header: fileName,
+                message: " --- " + msg,
+                count: 0,
+                hasError: true,
+                completed: false,
+                startNewRename: false,
+                total: 0);
 
             _reporter.Report(report);
         }
@@ -129,13 +129,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         public void AddToTotalCount(int n)
         {
             var report = new RenameComponentsProgressReport(
-                Title: "",
-                Status: "",
-                Completed: 0,
-                Error: false,
-                Finished: false,
-                Start: false,
-                FoundTemplateCount: n);
+                header: "",
+                message: "",
+                count: 0,
+                hasError: false,
+                completed: false,
+                startNewRename: false,
+                total: n);
 
             _reporter.Report(report); 
         }
@@ -143,13 +143,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         public void Finished(string msg)
         {
             var report = new RenameComponentsProgressReport(
-                Title: msg,
-                Status: "",
-                Completed: 0,
-                Error: false,
-                Finished: true,
-                Start: false,
-                FoundTemplateCount: 0);
+                header: msg,
+                message: "",
+                count: 0,
+                hasError: false,
+                completed: true,
+                startNewRename: false,
+                total: 0);
 
             _reporter.Report(report);
         }

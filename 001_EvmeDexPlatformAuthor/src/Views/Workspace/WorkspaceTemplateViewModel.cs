@@ -22,15 +22,15 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         private SCFileStatus _sourceControlStatus;
 
         /// <summary>
-        /// Builds the entry from a dependency record; HasError maps to TemplateStatus.HasErrors,
-        /// otherwise TemplateStatus.None.
+        /// Builds the entry from a dependency record; HasError maps to TemplateStatus.Error,
+        /// otherwise TemplateStatus.OK.
         /// </summary>
         internal WorkspaceTemplateViewModel(TemplateDependencyInfoDTO templateDependencyInfo, SCFileStatus sourceControlStatus, IEventAggregator eventAggregator)
             : this(
                 filePath: templateDependencyInfo.FileName,
                 title: templateDependencyInfo.Title,
                 description: templateDependencyInfo.Description,
-                templateStatus: templateDependencyInfo.HasError ? TemplateStatus.HasErrors : TemplateStatus.None,
+                templateStatus: templateDependencyInfo.HasError ? TemplateStatus.Error : TemplateStatus.OK,
                 fileDependencyType: templateDependencyInfo.DependencyType,
                 eventAggregator: eventAggregator,
                 isAuxiliaryOnly: templateDependencyInfo.IsAuxiliaryOnly,
@@ -41,11 +41,11 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         }
 
         /// <summary>
-        /// Overload for callers without a dependency type; it uses FileDependencyType.Normal.
+        /// Overload for callers without a dependency type; it uses FileDependencyType.NoDependency.
         /// </summary>
         internal WorkspaceTemplateViewModel(string filePath, string title, string description, TemplateStatus templateStatus, IEventAggregator eventAggregator,
             bool isAuxiliaryOnly, bool isInserted, bool isAssembled, SCFileStatus sourceControlStatus)
-            : this(filePath, title, description, templateStatus, FileDependencyType.Normal, eventAggregator, isAuxiliaryOnly, isInserted, isAssembled, sourceControlStatus)
+            : this(filePath, title, description, templateStatus, FileDependencyType.NoDependency, eventAggregator, isAuxiliaryOnly, isInserted, isAssembled, sourceControlStatus)
         {
         }
 
@@ -126,7 +126,7 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         {
             Title = templateInfo.Title;
             Description = templateInfo.Description;
-            TemplateStatus = templateInfo.HasError ? TemplateStatus.HasErrors : TemplateStatus.None;
+            TemplateStatus = templateInfo.HasError ? TemplateStatus.Error : TemplateStatus.OK;
             IsAuxiliaryOnly = templateInfo.IsAuxiliaryOnly;
             IsInserted = templateInfo.IsInserted;
             IsAssembled = templateInfo.IsAssembled;

@@ -751,7 +751,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
                     }
 
                     // All done, let's load this thing!
-                    CommandSwitchParser parser = new CommandSwitchParser(CommandSwitchParserType.Environment, Path.Combine(workspaceFolderPath, "AuthorWorkspace.hdw"));
+                    CommandSwitchParser parser = new CommandSwitchParser(CommandSwitchParserType.AuthorSwitchParser, Path.Combine(workspaceFolderPath, "AuthorWorkspace.hdw"));
                     // The second argument tells the open service that a workspace is already open.
                     await this.OpenFileService.OpenFileAsync(parser, this.Model != null);
                     // The initial folder is remembered only after a successful open, so a failed
@@ -814,7 +814,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         {
             try
             {
-                CommandSwitchParser parser = new CommandSwitchParser(CommandSwitchParserType.Environment, Path.Combine(workspaceFolderPath, "AuthorWorkspace.hdw"));
+                CommandSwitchParser parser = new CommandSwitchParser(CommandSwitchParserType.AuthorSwitchParser, Path.Combine(workspaceFolderPath, "AuthorWorkspace.hdw"));
                 await this.OpenFileService.OpenFileAsync(parser, this.Model != null);
             }
             catch (Exception ex)
@@ -2022,7 +2022,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             return;
         }
 
-        if (destination.HubProductType == TemplateHubType.Advance)
+        if (destination.HubProductType == TemplateHubType.EvmeDexAdvance)
         {
             _lastDestination = destination;
             if (string.IsNullOrWhiteSpace(LastToken))
