@@ -131,7 +131,7 @@ namespace EvmeDex.Platform.Automator
             FormDocument.ContentRepository = SingleInstanceApplication.ContentRepository;
             FormDocument.TemplateTranslationService = new TemplateTranslationService(SingleInstanceApplication.ContentRepository);
             FormDocument.TestBrowserService = new TestBrowserService();
-            FormDocument.EditTemplateService = new AutomatorEditTemplateService(SingleInstanceApplication.ContentRepository);
+            FormDocument.EditTemplateService = new AutomatorEditTemplateService(SingleInstanceApplication.ContentRepository, this);
             // Needed for form diagnostics to work
             HotFormsWindow.TheHotFormsApp = new AutomatorHotFormsApp();
         }

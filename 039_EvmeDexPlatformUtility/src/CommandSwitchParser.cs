@@ -357,6 +357,9 @@ namespace EvmeDex.Platform.Utility {
 
 					//-hdrepoconfig=<file path> Specifies a custom location for the hdrepoconfig.xml file
 					Switches.AddSwitch("hdrepoconfig=", CommandType.StringType, (int)AuthorSwitchEnum.RepoConfigFile);
+
+					// /v=<folder> Workspace folder to open (Author's ParseCommandLine opens its AuthorWorkspace.hdw)
+					Switches.AddSwitch("v=", CommandType.StringType, (int)AuthorSwitchEnum.Workspace);
 					#endregion
 					break;
 			}

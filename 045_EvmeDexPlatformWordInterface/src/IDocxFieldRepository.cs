@@ -7,7 +7,7 @@ namespace EvmeDex.Platform.WordInterface {
 	/// The template's fields in document order, each with the content control that holds it.
 	/// </summary>
 	public interface IDocxFieldRepository {
-		IDocxFieldDeserializer FieldSerializer { get; set; }
+		IDocxFieldDeserializer FieldSerializer { set; }
 		int Add(Field field, IWordContentControl control);
 		int Remove(Field field);
 		int ReplaceField(Field oldField, Field newField);

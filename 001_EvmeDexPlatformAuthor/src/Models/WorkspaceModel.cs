@@ -616,7 +616,7 @@ namespace EvmeDex.Platform.Author.Models {
 				switch (fileType) {
 					case FileType.PlainTextTemplate:
 					case FileType.MSWordTemplateX:
-					case FileType.AutomatorTemplate:
+					case FileType.AutomatorPdfTemplate:
 					case FileType.IntakeTemplate: {
 							if (AuthorWorkspaceUtilities.IsTemplateFilePathValid(filePath, null)) {
 								deletes.Add(DeleteFileAsync(filePath, nameMangle));
@@ -665,7 +665,7 @@ namespace EvmeDex.Platform.Author.Models {
 				case FileType.IntakeTemplate:
 					ipcProcess = await IpcProcess.FindOrStartAsync<ComposerProcess>();
 					break;
-				case FileType.AutomatorTemplate:
+				case FileType.AutomatorPdfTemplate:
 					ipcProcess = await IpcProcess.FindOrStartAsync<AutomatorProcess>();
 					break;
 				default:
@@ -1166,7 +1166,7 @@ namespace EvmeDex.Platform.Author.Models {
 				if (translationMetadata != null) {
 					// Exceptions from here and from the import are recorded in this file's report
 					// and logged. They do not stop the remaining files.
-					await TrackingClient.AddOrUpdateTemplateMetadataAsync(this.WorkspaceFolderPath, translationMetadata.ToTranslationMetadataDTO(), updateFileStats: true);
+					await TrackingClient.AddOrUpdateTemplateMetadataAsync(this.WorkspaceFolderPath, translationMetadata.ToTranslationMetadataDTO(), waitForWrite: true);
 				}
 			} catch (Exception ex) {
 				conversionReport.GetOrAddSection(WorkspaceViewResources.ImportReport).AddErrorEntry(string.Format(WorkspaceViewResources.Import_UnexpectedError, filePath, ex.Message));
@@ -1216,7 +1216,7 @@ namespace EvmeDex.Platform.Author.Models {
 			// A modular template is accepted only when Util.UseHptForms is set. Other template
 			// types and component files are always accepted.
 			if (fileType != FileType.MSWordTemplateX && fileType != FileType.PlainTextTemplate && fileType != FileType.IntakeTemplate && fileType != FileType.ComponentFile
-					&& (!Util.UseHptForms || fileType != FileType.AutomatorTemplate)) {
+					&& (!Util.UseHptForms || fileType != FileType.AutomatorPdfTemplate)) {
 				conversionLog.AddErrorEntry(string.Format(WorkspaceViewResources.Import_CannotImportFileType, filePath));
 			} else if (IsSourceFolderInTargetFolder(filePath)) {
 				conversionLog.AddErrorEntry(string.Format(WorkspaceViewResources.ImportAlreadyInWorkspace_Single, Path.GetFileName(filePath)));
@@ -1526,7 +1526,7 @@ namespace EvmeDex.Platform.Author.Models {
 						case FileType.PlainTextTemplate: {
 								Converter.ConvertTextTemplateFrom11To12(destTemplateFilePath, effectiveDescriptor.Collection, localDependencies, sourceFolderPath, tempConversionLog);
 							} break;
-						case FileType.AutomatorTemplate: {
+						case FileType.AutomatorPdfTemplate: {
 								Converter.ConvertFormTemplateFrom11To12(destTemplateFilePath, effectiveDescriptor.Collection, localDependencies, sourceFolderPath, tempConversionLog);
 							} break;
 					}
@@ -1957,7 +1957,7 @@ namespace EvmeDex.Platform.Author.Models {
 			public async Task RemoveAllBlockedTemplatesAsync() {
 				// Every blocked name is re-enabled in one call and the list is cleared afterwards.
 				// If the call throws, the names stay listed for the next attempt.
-				await BlockingClient.EnableTemplateTranslationAsync(_workspace.WorkspaceFolderPath, _blockedTemplates.ToArray(), updateFileStats: false);
+				await BlockingClient.EnableTemplateTranslationAsync(_workspace.WorkspaceFolderPath, _blockedTemplates.ToArray(), retranslate: false);
 				_blockedTemplates.Clear();
 			} // method RemoveAllBlockedTemplatesAsync
 		} // class ImportBlockedTranslationList

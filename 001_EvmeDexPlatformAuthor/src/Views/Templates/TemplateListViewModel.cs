@@ -682,7 +682,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
                     break;
 
                 case TemplateFilterTypeOption.HPT:
-                    if (templateViewModel.TemplateType != FileType.AutomatorTemplate)
+                    if (templateViewModel.TemplateType != FileType.AutomatorPdfTemplate)
                     {
                         return false;
                     }
