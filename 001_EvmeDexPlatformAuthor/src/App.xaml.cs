@@ -676,7 +676,7 @@ namespace EvmeDex.Platform.Author
             });
 
             // Open the library.
-            var context = await ContentRepository.GetComponentRepositoryContextAsync(componentFilePath, AccessMode.Editing);
+            var context = await ContentRepository.GetComponentRepositoryContextAsync(componentFilePath, AccessMode.ReadWrite);
             var view = new EvmeDex.Platform.Views.Developer.ComponentStudio.ComponentStudioView();
             var viewModel = new WorkspaceComponentStudioViewModel(
                 ContentRepository,

@@ -45,7 +45,7 @@ namespace EvmeDex.Platform.Author.Services
 
         public async Task CreateWordTemplateAsync(string workspaceFolderPath, string templateFileName, TemplateProperties templateProperties, string basedOnFilePath)
         {
-            AssertExpectedFileType(templateFileName, FileType.WordTemplate);
+            AssertExpectedFileType(templateFileName, FileType.MSWordTemplateX);
             AssertValidTemplateProperties(templateProperties);
 
             var helper = new TemplateCreationHelper(workspaceFolderPath, templateFileName, templateProperties);
@@ -88,7 +88,7 @@ namespace EvmeDex.Platform.Author.Services
 
         public async Task CreateFormTemplateAsync(string workspaceFolderPath, string templateFileName, TemplateProperties templateProperties, string basedOnFilePath)
         {
-            AssertExpectedFileType(templateFileName, FileType.PdfTemplate);
+            AssertExpectedFileType(templateFileName, FileType.AutomatorPdfTemplate);
             AssertValidTemplateProperties(templateProperties);
 
             var helper = new TemplateCreationHelper(workspaceFolderPath, templateFileName, templateProperties);
@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.Author.Services
 
         public async Task CreatePlainTextTemplateAsync(string workspaceFolderPath, string templateFileName, TemplateProperties templateProperties, string basedOnFilePath)
         {
-            AssertExpectedFileType(templateFileName, FileType.PlainText);
+            AssertExpectedFileType(templateFileName, FileType.PlainTextTemplate);
             AssertValidTemplateProperties(templateProperties);
 
             var helper = new TemplateCreationHelper(workspaceFolderPath, templateFileName, templateProperties);

@@ -232,7 +232,7 @@ namespace EvmeDex.Platform.Author.Views.Templates {
     }
 
     private void OpenTemplateConfigFileLocation() {
-      var selectedFile = $"/select,{Path.Combine(Model.WorkspaceFolderPath, TemplateFileName + Util.GetFileExt(FileType.TemplateConfig))}";
+      var selectedFile = $"/select,{Path.Combine(Model.WorkspaceFolderPath, TemplateFileName + Util.GetFileExt(FileType.ConfigFile))}";
       Process.Start("explorer.exe", selectedFile);
     }
 
@@ -287,13 +287,13 @@ namespace EvmeDex.Platform.Author.Views.Templates {
       // The two source-control paths build the file list on their own instead of using
       // TemplateConfigFileName. With nothing loaded, TemplateFileName is empty, so the config
       // entry is only the extension.
-      var templateAndConfigFiles = new[] { TemplateFileName, TemplateFileName + Util.GetFileExt(FileType.TemplateConfig), TemplateComponentFile };
+      var templateAndConfigFiles = new[] { TemplateFileName, TemplateFileName + Util.GetFileExt(FileType.ConfigFile), TemplateComponentFile };
 
       return _model.SourceRepository.FileCommandStatus(command, templateAndConfigFiles);
     }
 
     private void ExecuteSrcCtrlCommand(string command, string parameter) {
-      var templateAndConfigFiles = new[] { TemplateFileName, TemplateFileName + Util.GetFileExt(FileType.TemplateConfig), TemplateComponentFile };
+      var templateAndConfigFiles = new[] { TemplateFileName, TemplateFileName + Util.GetFileExt(FileType.ConfigFile), TemplateComponentFile };
 
       EventAggregator.PublishEvent<RaiseSourceControlCommandEvent, SourceControlCommandArgs>(new SourceControlCommandArgs() { Command = command, Parameters = templateAndConfigFiles });
     }
@@ -595,25 +595,25 @@ namespace EvmeDex.Platform.Author.Views.Templates {
           // The path is written a second time because the details can return a different form of
           // it than the one requested; every later use reads this value.
           TemplateFileName = td.TemplateFilePath; // this calls edittemplateproperties.canexecutechanged
-          TemplateConfigFileName = td.TemplateFilePath + Util.GetFileExt(FileType.TemplateConfig);
+          TemplateConfigFileName = td.TemplateFilePath + Util.GetFileExt(FileType.ConfigFile);
           TemplateComponentFile = td.EffectiveCmpFileName ?? string.Empty;
 
 
           // icons/labels
           switch (Util.GetTemplateType(TemplateFileName)) {
-            case FileType.Word:
+            case FileType.MSWordTemplateX:
               TemplateIcon = "pack://application:,,,/Images/doc_word_lrg.png";
               TemplateTypeName = TemplateDetailsViewResources.TemplateTypeText_Word;
               break;
-            case FileType.Text:
+            case FileType.PlainTextTemplate:
               TemplateIcon = "pack://application:,,,/Images/doc_text_lrg.png";
               TemplateTypeName = TemplateDetailsViewResources.TemplateTypeText_PlainText;
               break;
-            case FileType.PDF:
+            case FileType.AutomatorPdfTemplate:
               TemplateIcon = "pack://application:,,,/Images/pdf_lrg.png";
               TemplateTypeName = TemplateDetailsViewResources.TemplateTypeText_PDF;
               break;
-            case FileType.InterviewTemplate:
+            case FileType.IntakeTemplate:
               TemplateIcon = "pack://application:,,,/Images/intake_lrg.png";
               TemplateTypeName = TemplateDetailsViewResources.TemplateTypeText_InterviewTemplate;
               break;

@@ -28,16 +28,16 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             !H.Util.UseHptForms ? 
             new Dictionary<H.FileType, string>()
             {
-                                                    {H.FileType.Dot, s_resourceAccessor.GetLocalizedString("WordTemplate")},
-                                                    {H.FileType.Txt, s_resourceAccessor.GetLocalizedString("PlainTextTemplate")},
-                                                    {H.FileType.Anw, s_resourceAccessor.GetLocalizedString("AnswerIntake")},
+                                                    {H.FileType.MSWordTemplateX, s_resourceAccessor.GetLocalizedString("WordTemplate")},
+                                                    {H.FileType.PlainTextTemplate, s_resourceAccessor.GetLocalizedString("PlainTextTemplate")},
+                                                    {H.FileType.IntakeTemplate, s_resourceAccessor.GetLocalizedString("AnswerIntake")},
             } :
             new Dictionary<H.FileType, string>()
             {
-                                                    {H.FileType.Dot, s_resourceAccessor.GetLocalizedString("WordTemplate")},
-                                                    {H.FileType.Txt, s_resourceAccessor.GetLocalizedString("PlainTextTemplate")},
-                                                    {H.FileType.Anw, s_resourceAccessor.GetLocalizedString("AnswerIntake")},
-                                                    {H.FileType.Interview, s_resourceAccessor.GetLocalizedString("FormTemplate")}
+                                                    {H.FileType.MSWordTemplateX, s_resourceAccessor.GetLocalizedString("WordTemplate")},
+                                                    {H.FileType.PlainTextTemplate, s_resourceAccessor.GetLocalizedString("PlainTextTemplate")},
+                                                    {H.FileType.IntakeTemplate, s_resourceAccessor.GetLocalizedString("AnswerIntake")},
+                                                    {H.FileType.AutomatorPdfTemplate, s_resourceAccessor.GetLocalizedString("FormTemplate")}
             };
     }
 }

@@ -40,19 +40,19 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             {
                 s_allowedFileTypes = new Dictionary<FileType, string>
                 {
-                    { FileType.DocumentFileType_DOCX, s_resourceAccessor.GetLocalizedString("WordTemplate") },
-                    { FileType.DocumentFileType_TXT, s_resourceAccessor.GetLocalizedString("PlainTextTemplate") },
-                    { FileType.DocumentFileType_HTML, s_resourceAccessor.GetLocalizedString("AnswerIntake") },
+                    { FileType.MSWordTemplateX, s_resourceAccessor.GetLocalizedString("WordTemplate") },
+                    { FileType.PlainTextTemplate, s_resourceAccessor.GetLocalizedString("PlainTextTemplate") },
+                    { FileType.IntakeTemplate, s_resourceAccessor.GetLocalizedString("AnswerIntake") },
                 };
             }
             else
             {
                 s_allowedFileTypes = new Dictionary<FileType, string>
                 {
-                    { FileType.DocumentFileType_DOCX, s_resourceAccessor.GetLocalizedString("WordTemplate") },
-                    { FileType.DocumentFileType_TXT, s_resourceAccessor.GetLocalizedString("PlainTextTemplate") },
-                    { FileType.DocumentFileType_HTML, s_resourceAccessor.GetLocalizedString("AnswerIntake") },
-                    { FileType.DocumentFileType_PDF, s_resourceAccessor.GetLocalizedString("FormTemplate") },
+                    { FileType.MSWordTemplateX, s_resourceAccessor.GetLocalizedString("WordTemplate") },
+                    { FileType.PlainTextTemplate, s_resourceAccessor.GetLocalizedString("PlainTextTemplate") },
+                    { FileType.IntakeTemplate, s_resourceAccessor.GetLocalizedString("AnswerIntake") },
+                    { FileType.AutomatorPdfTemplate, s_resourceAccessor.GetLocalizedString("FormTemplate") },
                 };
             }
         }
@@ -77,13 +77,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
 
                 switch (TemplateType)
                 {
-                    case FileType.DocumentFileType_DOCX:
+                    case FileType.MSWordTemplateX:
                         filterBeginning = s_resourceAccessor.GetLocalizedString("WordDocuments");
                         break;
-                    case FileType.DocumentFileType_TXT:
+                    case FileType.PlainTextTemplate:
                         filterBeginning = s_resourceAccessor.GetLocalizedString("PlainTextDocuments");
                         break;
-                    case FileType.DocumentFileType_PDF:
+                    case FileType.AutomatorPdfTemplate:
                         filterBeginning = s_resourceAccessor.GetLocalizedString("FormDocuments");
                         break;
                 }
@@ -106,16 +106,16 @@ namespace EvmeDex.Platform.Author.Views.Workspace
 
                 switch (TemplateType)
                 {
-                    case FileType.DocumentFileType_DOCX:
+                    case FileType.MSWordTemplateX:
                         filterBeginning = s_resourceAccessor.GetLocalizedString("WordTemplates");
                         break;
-                    case FileType.DocumentFileType_TXT:
+                    case FileType.PlainTextTemplate:
                         filterBeginning = s_resourceAccessor.GetLocalizedString("PlainTextTemplates");
                         break;
-                    case FileType.DocumentFileType_HTML:
+                    case FileType.IntakeTemplate:
                         filterBeginning = s_resourceAccessor.GetLocalizedString("InterviewTemplates");
                         break;
-                    case FileType.DocumentFileType_PDF:
+                    case FileType.AutomatorPdfTemplate:
                         filterBeginning = s_resourceAccessor.GetLocalizedString("FormTemplates");
                         break;
                 }
@@ -134,11 +134,11 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             {
                 switch (TemplateType)
                 {
-                    case FileType.DocumentFileType_DOCX:
+                    case FileType.MSWordTemplateX:
                         return ".docx";
-                    case FileType.DocumentFileType_PDF:
+                    case FileType.AutomatorPdfTemplate:
                         return ".pdf";
-                    case FileType.DocumentFileType_TXT:
+                    case FileType.PlainTextTemplate:
                         return ".txt";
                     default:
                         return TemplateExtension;
@@ -172,7 +172,7 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         //  interview template.
         public override bool CanHaveInitialContent
         {
-            get { return this.TemplateType != FileType.DocumentFileType_HTML; }
+            get { return this.TemplateType != FileType.IntakeTemplate; }
         }
     }
 }
