@@ -19,7 +19,7 @@ namespace EvmeDex.Platform.WordAddIn
 		{
 		}
 
-		static readonly FileType[] s_editableTemplateTypes = new FileType[] { FileType.WordTemplate };
+		static readonly FileType[] s_editableTemplateTypes = new FileType[] { FileType.MSWordTemplateX };
 
 		public override IEnumerable<FileType> InProcessEditableTemplateTypes => s_editableTemplateTypes;
 

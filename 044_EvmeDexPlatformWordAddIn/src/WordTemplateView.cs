@@ -60,7 +60,7 @@ namespace EvmeDex.Platform.WordAddIn
 
 			// The repository context is fetched before the type check, so a non-template path
 			// still costs the repository call before this throws.
-			if (Util.GetTemplateType(templateFilePath) != FileType.EvmeDexTemplate)
+			if (Util.GetTemplateType(templateFilePath) != FileType.MSWordTemplateX)
 				throw new Exception("The file '" + templateFilePath + "' cannot be edited as a template.");
 
 			WordDocument wordDocument = new WordDocument(vstoDocument);
@@ -284,7 +284,7 @@ namespace EvmeDex.Platform.WordAddIn
 			}
 
 			TemplateProperties templateProperties = new TemplateProperties();
-			templateProperties.SetInitialTemplateProps(FileType.EvmeDexTemplate);
+			templateProperties.SetInitialTemplateProps(FileType.MSWordTemplateX);
 
 			templateProperties.TemplateTitle = (String.IsNullOrEmpty(doc.Path) ? string.Empty : Path.GetFileNameWithoutExtension(doc.Name));
 

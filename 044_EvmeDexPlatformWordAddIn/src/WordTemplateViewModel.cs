@@ -454,7 +454,7 @@ namespace EvmeDex.Platform.WordAddIn
                     TemplateTitle = title,
                     TemplateDescription = description,
                 };
-                templateProperties.SetInitialTemplateProps(FileType.hdTemplate);
+                templateProperties.SetInitialTemplateProps(FileType.MSWordTemplateX);
                 // The inserted template points at the same component as the template it is
                 // inserted into.
                 templateProperties.PointedToCmp = this.Model.TemplateRepositoryContext.TemplateProperties.PointedToCmp;
@@ -781,8 +781,8 @@ namespace EvmeDex.Platform.WordAddIn
                             CheckFileExists = false,
                             CheckPathExists  = true,
                             DereferenceLinks = true,
-                            DefaultExt = Util.GetFileExt(FileType.hdTemplate),
-                            Filter = s_resourceAccessor.GetLocalizedString("WordDocument") + "|*" + Util.GetFileExt(FileType.hdWordTemplate),
+                            DefaultExt = Util.GetFileExt(FileType.MSWordTemplateX),
+                            Filter = s_resourceAccessor.GetLocalizedString("WordDocument") + "|*" + Util.GetFileExt(FileType.MSWordDocumentX),
                             FilterIndex = 0,
                             ValidateNames = true,
                             OverwritePrompt = false,

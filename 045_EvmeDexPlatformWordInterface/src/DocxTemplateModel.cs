@@ -91,7 +91,7 @@ namespace EvmeDex.Platform.WordInterface {
 		}
 
 		public ITextFormProc GetFieldsFormProc() {
-			return new FieldsFormProc(this, FileType.FT_DOCX_DMF);
+			return new FieldsFormProc(this, FileType.MSWordTemplateX);
 		}
 
 		const char CommentIndicator = '¢';
@@ -108,7 +108,7 @@ namespace EvmeDex.Platform.WordInterface {
 		const char KeepSectionPropertiesIndicator = '§';
 		const char KeepStylesIndicator = 'ˢ';
 
-		private static readonly FileType[] s_allowedInsertTemplateTypes = new FileType[] { FileType.FT_DOCX_DMF };
+		private static readonly FileType[] s_allowedInsertTemplateTypes = new FileType[] { FileType.MSWordTemplateX };
 
 		//characters that will prevent us from injecting 0-width characters between fields
 		private static readonly char[] s_multipleFieldIndicators = { CommentIndicator, PreserveEmptyParagraphIndicator };
@@ -166,7 +166,7 @@ namespace EvmeDex.Platform.WordInterface {
 																				templateTranslationService, 
 																				schedulerProvider) {
 			//is this a docx?
-			if (!System.String.Equals(System.IO.Path.GetExtension(hostDoc.FullName), Util.GetFileExt(FileType.FT_DOCX_DMF), StringComparison.OrdinalIgnoreCase)) {
+			if (!System.String.Equals(System.IO.Path.GetExtension(hostDoc.FullName), Util.GetFileExt(FileType.MSWordTemplateX), StringComparison.OrdinalIgnoreCase)) {
 				throw new ArgumentException("Not a DOCX template.", "hostDoc");
 			}
 			if (tableCountMonitor == null) throw new ArgumentNullException(nameof(tableCountMonitor));
@@ -2124,13 +2124,13 @@ namespace EvmeDex.Platform.WordInterface {
 		}
 		private string GetTemplateIconPath(string templatePath) {
 			StringBuilder sb = new StringBuilder();
-			sb.Append(HdDir.GetDirectory(EvmeDexDirectories.ROOT)).Append(s_iconDirectory).Append(GetTemplateIconFileName(templatePath));
+			sb.Append(HdDir.GetDirectory(EvmeDexDirectories.ProgramFiles)).Append(s_iconDirectory).Append(GetTemplateIconFileName(templatePath));
             return sb.ToString();
 		}
 		private string GetTemplateIconFileName(string templatePath) {
 			string ext;
 			HDFileName hdFileName = new HDFileName(templatePath);
-			if (hdFileName.GetExtension(out ext) && (string.Compare(ext, Util.GetFileExt(FileType.FT_DOCX_DMF), true) == 0)) {
+			if (hdFileName.GetExtension(out ext) && (string.Compare(ext, Util.GetFileExt(FileType.MSWordTemplateX), true) == 0)) {
 				return s_docWordIcon;
 			}
  			return s_docTextIcon;
@@ -2152,7 +2152,7 @@ namespace EvmeDex.Platform.WordInterface {
 		}
 		private string GetInsertImageIconPath() {
 			StringBuilder sb = new StringBuilder();
-			sb.Append(HdDir.GetDirectory(EvmeDexDirectories.ROOT)).Append(s_iconDirectory).Append(s_insertImageIcon);
+			sb.Append(HdDir.GetDirectory(EvmeDexDirectories.ProgramFiles)).Append(s_iconDirectory).Append(s_insertImageIcon);
 			return sb.ToString();
 		}
 		private string CreateAssembleFieldText(AssembleField field) {
