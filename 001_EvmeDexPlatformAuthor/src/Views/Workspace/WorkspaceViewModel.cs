@@ -63,16 +63,16 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
     /// culture needs a restart to show.
     /// </summary>
     private static readonly string s_authorImportFilter = CreateImportFilter(Util.UseHptForms
-        ? new[] { CreateFileTypeFilter("DocxTemplates", FileType.WordDocument), CreateFileTypeFilter("AnswerIntakeTemplates", FileType.Intake), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainText), CreateFileTypeFilter("HPTTemplates", FileType.OfflineForm) }
-        : new[] { CreateFileTypeFilter("DocxTemplates", FileType.WordDocument), CreateFileTypeFilter("AnswerIntakeTemplates", FileType.Intake), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainText) });
+        ? new[] { CreateFileTypeFilter("DocxTemplates", FileType.MSWordTemplateX), CreateFileTypeFilter("AnswerIntakeTemplates", FileType.IntakeTemplate), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainTextTemplate), CreateFileTypeFilter("HPTTemplates", FileType.AutomatorPdfTemplate) }
+        : new[] { CreateFileTypeFilter("DocxTemplates", FileType.MSWordTemplateX), CreateFileTypeFilter("AnswerIntakeTemplates", FileType.IntakeTemplate), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainTextTemplate) });
 
     private static readonly string s_evmeDex11ImportFilter = CreateImportFilter(Util.UseHptForms
-        ? new[] { CreateFileTypeFilter("DocxTemplates", FileType.WordDocument), CreateFileTypeFilter("InterviewTemplates", FileType.ComponentFile), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainText), CreateFileTypeFilter("HPTTemplates", FileType.OfflineForm) }
-        : new[] { CreateFileTypeFilter("DocxTemplates", FileType.WordDocument), CreateFileTypeFilter("InterviewTemplates", FileType.ComponentFile), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainText) });
+        ? new[] { CreateFileTypeFilter("DocxTemplates", FileType.MSWordTemplateX), CreateFileTypeFilter("InterviewTemplates", FileType.ComponentFile), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainTextTemplate), CreateFileTypeFilter("HPTTemplates", FileType.AutomatorPdfTemplate) }
+        : new[] { CreateFileTypeFilter("DocxTemplates", FileType.MSWordTemplateX), CreateFileTypeFilter("InterviewTemplates", FileType.ComponentFile), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainTextTemplate) });
 
     private static readonly string s_preEvmeDex11ImportFilter = CreateImportFilter(Util.UseHptForms
-        ? new[] { CreateFileTypeFilter("InterviewTemplates", FileType.ComponentFile), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainText), CreateFileTypeFilter("HPTTemplates", FileType.OfflineForm) }
-        : new[] { CreateFileTypeFilter("InterviewTemplates", FileType.ComponentFile), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainText) });
+        ? new[] { CreateFileTypeFilter("InterviewTemplates", FileType.ComponentFile), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainTextTemplate), CreateFileTypeFilter("HPTTemplates", FileType.AutomatorPdfTemplate) }
+        : new[] { CreateFileTypeFilter("InterviewTemplates", FileType.ComponentFile), CreateFileTypeFilter("ComponentFiles", FileType.ComponentFile), CreateFileTypeFilter("PlainTextTemplates", FileType.PlainTextTemplate) });
 
     private IWorkspaceModel _model;
     private bool _isWaiting;
@@ -185,7 +185,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         this._evmeDex11ImportDirectory = Util.GetHD11RegString("Locations", "Template Files", null);
         if (string.IsNullOrWhiteSpace(this._evmeDex11ImportDirectory))
         {
-            this._evmeDex11ImportDirectory = HdDir.GetDirectory(EvmeDexDirectories.Templates);
+            this._evmeDex11ImportDirectory = HdDir.GetDirectory(EvmeDexDirectories.TemplateFiles);
         }
         // Filter indexes count from 1 in the file dialog, so 1 selects the first type.
         this._authorImportFilterIndex = 1;
@@ -420,11 +420,11 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
     {
         switch (templateType)
         {
-            case FileType.OfflineForm:
+            case FileType.AutomatorPdfTemplate:
                 return new List<string>() { s_viewsDeveloperResourceAccessor.GetLocalizedString(EvmeDex.Platform.Views.Developer.LocalResources.NewTemplateViewResources.CurrentPDF) };
 
-            case FileType.EvmeDexForm:
-            case FileType.WordDocument:
+            case FileType.MSWordTemplate:
+            case FileType.MSWordTemplateX:
                 return await this.CreateTemplateService.GetOpenWordDocumentsAsync();
         }
 
@@ -956,7 +956,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         }
 
         var templateProps = new TemplateProperties();
-        templateProps.SetInitialTemplateProps(FileType.Unknown);
+        templateProps.SetInitialTemplateProps(FileType.UnknownFileType);
         var context = new WorkspaceNewTemplateRequestContext(WorkspaceViewModel.s_resourceAccessor.GetLocalizedString("NewTemplateWindowTitle"), this.Model.ContentRepository, templateProps, (IGetOpenDocumentsService)this) { WorkspaceFolderPath = this.WorkspaceFolderPath };
 
         this._dialogService.ShowNotification("WorkspaceNewTemplateView", context, async r =>
@@ -1001,19 +1001,19 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
                             string sourceFileName = context.UseExistingFile ? context.ExistingFileName : null;
                             switch (Util.GetTemplateType(context.TemplateFileName))
                             {
-                                case FileType.WordDocument:
+                                case FileType.MSWordTemplateX:
                                     await this.CreateTemplateService.CreateWordTemplateAsync(this.Model.WorkspaceFolderPath, context.TemplateFileName, context.TemplateProperties, sourceFileName);
                                     break;
 
-                                case FileType.OfflineForm:
+                                case FileType.AutomatorPdfTemplate:
                                     await this.CreateTemplateService.CreateFormTemplateAsync(this.Model.WorkspaceFolderPath, context.TemplateFileName, context.TemplateProperties, sourceFileName);
                                     break;
 
-                                case FileType.PlainText:
+                                case FileType.PlainTextTemplate:
                                     await this.CreateTemplateService.CreatePlainTextTemplateAsync(this.Model.WorkspaceFolderPath, context.TemplateFileName, context.TemplateProperties, sourceFileName);
                                     break;
 
-                                case FileType.Intake:
+                                case FileType.IntakeTemplate:
                                     await this.CreateTemplateService.CreateIntakeTemplateAsync(this.Model.WorkspaceFolderPath, context.TemplateFileName, context.TemplateProperties);
                                     break;
 
@@ -1518,10 +1518,10 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
     {
         switch (Util.GetTemplateType(templateFileName))
         {
-            case FileType.OfflineForm:
+            case FileType.AutomatorPdfTemplate:
                 return WorkspaceViewModel.s_resourceAccessor.GetLocalizedString("WaitingForAutomatorMessage");
 
-            case FileType.WordDocument:
+            case FileType.MSWordTemplateX:
                 return WorkspaceViewModel.s_resourceAccessor.GetLocalizedString("WaitingForWordAddInMessage");
 
             default:
