@@ -23,11 +23,5 @@ namespace EvmeDex.Platform.Views.Developer.Properties
 		internal static string AssemblyWindowParserError => ResourceManager.GetString("AssemblyWindowParserError", Culture);
 		internal static string AssemblyWindowUnknownError => ResourceManager.GetString("AssemblyWindowUnknownError", Culture);
 		internal static string ComponentFileSaveError => ResourceManager.GetString("ComponentFileSaveError", Culture);
-
-		internal static string AssemblyWindowTranslationError => ResourceManager.GetString("AssemblyWindowTranslationError", Culture);
-
-		internal static string AssemblyWindowParserError => ResourceManager.GetString("AssemblyWindowParserError", Culture);
-
-		internal static string AssemblyWindowUnknownError => ResourceManager.GetString("AssemblyWindowUnknownError", Culture);
 	}
 }
