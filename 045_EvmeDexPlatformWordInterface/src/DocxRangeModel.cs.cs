@@ -26,9 +26,9 @@ namespace EvmeDex.Platform.WordInterface {
 					// they must lie strictly inside it. Middle controls are always kept. With a
 					// single control, both end checks apply to it.
 					if (j == 0 && RangeBoundsControl(control) || (0 < j && j < i - 1) || (j == i - 1 && RangeBoundsControl(control))) {
-						var field = _templateModel.GetAndUpdateField(control, _templateFields);
-						if (field != null) {
-							fields.Add(field);
+						var @field = _templateModel.GetAndUpdateField(control, _templateFields);
+						if (@field != null) {
+							fields.Add(@field);
 						}
 					}
 					j += 1;

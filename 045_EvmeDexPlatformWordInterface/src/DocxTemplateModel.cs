@@ -856,12 +856,12 @@ namespace EvmeDex.Platform.WordInterface {
 		public Field SelectedField {
 			get {
 				this.ThrowIfDisposed();
-				Field field;
+				Field @field;
 				IWordContentControl control = Document.Selection.Range.ParentContentControl;
 				if (control != null) {
-					field = GetAndUpdateField(control, _fields);
-					if (field != null) {
-						return field;
+					@field = GetAndUpdateField(control, _fields);
+					if (@field != null) {
+						return @field;
 					}
 				} else {
 					ITextRange selection = this.Selection;
@@ -870,28 +870,28 @@ namespace EvmeDex.Platform.WordInterface {
 					if (selection.Fields.Count <= 1) {
 						//no fields, we are wholely inside a field if this is non-zero
 						if (fieldCount == 1) {
-							field = selection.Fields[0];
+							@field = selection.Fields[0];
 						} else {
 							//this is the start and end of the selection actual range
 							IWordRange selectionRange = Document.Selection.Range;
 							//try the start
 							IWordRange positionToTest = selectionRange.Duplicate;
 							positionToTest.Collapse(WordCollapseDirection.Start);
-							field = this.FieldAtPosition(positionToTest);
+							@field = this.FieldAtPosition(positionToTest);
 							//and then the end
-							if (field == null) {
+							if (@field == null) {
 								positionToTest = selectionRange.Duplicate;
 								positionToTest.Collapse(WordCollapseDirection.End);
-								field = this.FieldAtPosition(positionToTest);
+								@field = this.FieldAtPosition(positionToTest);
 							}
 						}
-						if (field != null) {
+						if (@field != null) {
 							//the selection must be within the content of the field (not at or outside the brackets
-							ITextRange fieldContentRange = GetFieldContentRange(field);
+							ITextRange fieldContentRange = GetFieldContentRange(@field);
 							// The selection must lie within the control content, not on the
 							// surrounding boundary characters.
 							if (fieldContentRange.Start <= selection.Start && fieldContentRange.End >= selection.End) {
-								return field;
+								return @field;
 							}
 						}
 					}
@@ -1578,35 +1578,34 @@ namespace EvmeDex.Platform.WordInterface {
 		private Color GetFieldColor(Field field) {
 			Color displayColor;
 			switch (field.FieldType) {
-				case FieldType.SimpleVariable:
-				case FieldType.ListVariable:
-				case FieldType.ComputationVariable:
+				case FieldType.Variable:
+				case FieldType.MultChoiceVariable:
+				case FieldType.Expression:
 					displayColor = s_placeholderFieldColor;
 					break;
-				case FieldType.Conditional:
-				case FieldType.BooleanOperator:
-				case FieldType.ElseIf:
+				case FieldType.IfExpression:
+				case FieldType.ElseIfExpression:
 				case FieldType.Else:
-				case FieldType.Endif:
+				case FieldType.EndIf:
 					displayColor = s_conditionalFieldColor;
 					break;
 				case FieldType.Repeat:
 				case FieldType.EndRepeat:
 					displayColor = s_repeatFieldColor;
 					break;
-				case FieldType.TemplateInsert:
-				case FieldType.RTFFileInsert:
-				case FieldType.TextFileInsert:
-				case FieldType.HTMLInsert:
-				case FieldType.HTMLURLInsert:
-				case FieldType.XPSInsert:
+				case FieldType.InsertTemplate:
+				case FieldType.InsertVariableTemplate:
+				case FieldType.InsertClause:
+				case FieldType.InsertClauseLibrary:
+				case FieldType.InsertFileImage:
+				case FieldType.InsertVariableImage:
 					displayColor = s_insertFieldColor;
 					break;
-				case FieldType.Assemble:
+				case FieldType.AssembleTemplate:
 					displayColor = s_assembleFieldColor;
 					break;
 				case FieldType.Ask:
-				case FieldType.AskAgain:
+				case FieldType.AskMode:
 					displayColor = s_askFieldColor;
 					break;
 				case FieldType.Language:
@@ -1615,65 +1614,65 @@ namespace EvmeDex.Platform.WordInterface {
 				case FieldType.Image:
 					displayColor = s_placeholderFieldColor;
 					break;
-				case FieldType.Block:
-				case FieldType.CounterIf:
-				case FieldType.CounterFor:
-				case FieldType.CounterEndFor:
-				case FieldType.CounterNext:
-				case FieldType.CounterSubtotalVariable:
-				case FieldType.CounterEndIf:
-				case FieldType.AlignmentStart:
-				case FieldType.AlignmentEnd:
-				case FieldType.SelectTemplate:
-				case FieldType.SelectTemplateItem:
-				case FieldType.IndentStart:
-				case FieldType.IndentEnd:
-				case FieldType.LineSpaceStart:
-				case FieldType.LineSpaceEnd:
-				case FieldType.TableHeaderStart:
-				case FieldType.TableHeaderEnd:
-				case FieldType.TableColumnStart:
-				case FieldType.TableColumnEnd:
-				case FieldType.PaginationEnd:
-				case FieldType.TableParagraphStart:
-				case FieldType.TableParagraphEnd:
-				case FieldType.ProgrammingComment:
-				case FieldType.Font:
-				case FieldType.NumberGroupStart:
-				case FieldType.NumberGroupEnd:
-				case FieldType.Language_End:
-				case FieldType.Decimal_Places:
-				case FieldType.Number_Group_Chars:
-				case FieldType.Negative_Sign:
-				case FieldType.Decimal_Sign:
-				case FieldType.Reset_Numbering:
-				case FieldType.Set_Counter:
-				case FieldType.Set_Reg:
-				case FieldType.Page_Number:
-				case FieldType.Page_Number_Last:
-				case FieldType.Cross_Reference:
-				case FieldType.Cross_Reference_Teaser:
-				case FieldType.Comment:
-				case FieldType.File_Name:
-				case FieldType.File_Path:
-				case FieldType.Section_Number:
-				case FieldType.Section_Number_Last:
-				case FieldType.Document_Type_Name:
-				case FieldType.Document_Type_Prefix:
-				case FieldType.Document_Type_Suffix:
-				case FieldType.Subsection_Number:
-				case FieldType.Subsection_Number_Last:
-				case FieldType.Subsubsection_Number:
-				case FieldType.Subsubsection_Number_Last:
-				case FieldType.Table_Number:
-				case FieldType.Table_Number_Last:
-				case FieldType.Chapter_Number:
-				case FieldType.Chapter_Number_Last:
-				case FieldType.Part_Number:
-				case FieldType.Part_Number_Last:
-				case FieldType.First_Page_Number:
-				case FieldType.First_Page_Number_Last:
-				case FieldType.Reset_All_Counters:
+				case FieldType.Span:
+				case FieldType.EndSpan:
+				case FieldType.Play:
+				case FieldType.Debug:
+				case FieldType.PersonalInfo:
+				case FieldType.ParagraphNumber:
+				case FieldType.Instruction:
+				case FieldType.Token:
+				case FieldType.An:
+				case FieldType.BeginListPunctuation:
+				case FieldType.ListPunctuationDelimiter:
+				case FieldType.EndListPunctuation:
+				case FieldType.Period:
+				case FieldType.Exclamation:
+				case FieldType.Comma:
+				case FieldType.Semicolon:
+				case FieldType.Colon:
+				case FieldType.Not:
+				case FieldType.QuestionMark:
+				case FieldType.AllCapsBegin:
+				case FieldType.AllCapsEnd:
+				case FieldType.BoldBegin:
+				case FieldType.BoldEnd:
+				case FieldType.FontNameBegin:
+				case FieldType.FontNameEnd:
+				case FieldType.HiddenBegin:
+				case FieldType.HiddenEnd:
+				case FieldType.ItalicsBegin:
+				case FieldType.ItalicsEnd:
+				case FieldType.SmallCapsBegin:
+				case FieldType.SmallCapsEnd:
+				case FieldType.UnderlineBegin:
+				case FieldType.UnderlineEnd:
+				case FieldType.WebLinkBegin:
+				case FieldType.WebLinkEnd:
+				case FieldType.StrikeBegin:
+				case FieldType.StrikeEnd:
+				case FieldType.FontSizeBegin:
+				case FieldType.FontSizeEnd:
+				case FieldType.LeadCapsBegin:
+				case FieldType.LeadCapsEnd:
+				case FieldType.TitleCapsBegin:
+				case FieldType.TitleCapsEnd:
+				case FieldType.FirstCap:
+				case FieldType.LeftApost:
+				case FieldType.RightApost:
+				case FieldType.LeftQuote:
+				case FieldType.RightQuote:
+				case FieldType.LineBreak:
+				case FieldType.NonBreakHyphen:
+				case FieldType.NonBreakSpace:
+				case FieldType.PageBreak:
+				case FieldType.OptionalHyphen:
+				case FieldType.Pilcrow:
+				case FieldType.NewParagraph:
+				case FieldType.SectionChar:
+				case FieldType.Tab:
+				case FieldType.MergeParagraph:
+				case FieldType.MergeParagraphReverse:
 					displayColor = s_markerFieldColor;
 					break;
 				default:
@@ -1704,7 +1703,7 @@ namespace EvmeDex.Platform.WordInterface {
 						case Components.CompType.multChoiceVarType:
 							rVal = "MC";
 							break;
-						case Components.CompType.ASSEMBLY_TYPE:
+						case Components.CompType.compVarType:
 							rVal = "comp";
 							break;
 						case Components.CompType.singleSelectVarType:
