@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Office.Interop.Word's Application, Documents, Document, Window, View and Pane: documents
 // are kept in memory as text (paragraphs ended by '\r'); a .docx is read and written through DocumentFormat.OpenXml
-// with its paragraphs' text only (formatting, tables and the like are not kept), any other file as plain text.
+// with its paragraphs' text and, when opened, its run-level content controls (formatting, tables and the like are not kept), any other file as plain text.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -128,6 +128,7 @@ namespace Microsoft.Office.Interop.Word
 				return open;
 			}
 			var document = new Document(_application, path, Document.ReadText(path));
+			document.ReadContentControls(path);
 			Items.Add(document);
 			_application.RaiseOpened(document, false);
 			return document;
@@ -319,6 +320,53 @@ namespace Microsoft.Office.Interop.Word
 		{
 			var extension = System.IO.Path.GetExtension(path).ToLowerInvariant();
 			return extension == ".docx" || extension == ".docm" || extension == ".dotx" || extension == ".dotm";
+		}
+
+		/// <summary>
+		/// The run-level content controls (w:sdt in a paragraph) of a .docx over the text they hold, with their tag, title and
+		/// placeholder text (the glossary part named by w:placeholder).
+		/// </summary>
+		internal void ReadContentControls(string path)
+		{
+			if (!IsWordXml(path))
+				return;
+			using (var package = WordprocessingDocument.Open(path, false))
+			{
+				var main = package.MainDocumentPart;
+				if (main?.Document?.Body == null)
+					return;
+				var placeholders = (main.GlossaryDocumentPart?.GlossaryDocument?.Descendants<W.DocPart>() ?? Enumerable.Empty<W.DocPart>())
+					.ToDictionary(d => d.DocPartProperties?.DocPartName?.Val?.Value ?? string.Empty, d => d.DocPartBody?.InnerText ?? string.Empty);
+				int offset = 0;
+				foreach (var paragraph in main.Document.Body.Descendants<W.Paragraph>())
+				{
+					var spans = new Dictionary<W.SdtRun, int[]>();
+					int position = offset;
+					foreach (var text in paragraph.Descendants<W.Text>())
+					{
+						var sdt = text.Ancestors<W.SdtRun>().FirstOrDefault();
+						if (sdt != null && !spans.ContainsKey(sdt))
+							spans[sdt] = new[] { position, position };
+						position += text.Text.Length;
+						if (sdt != null)
+							spans[sdt][1] = position;
+					}
+					foreach (var span in spans)
+					{
+						var properties = span.Key.SdtProperties;
+						var control = new ContentControl(this, WdContentControlType.wdContentControlRichText, new Range(MainStory, span.Value[0], span.Value[1]))
+						{
+							Tag = properties?.GetFirstChild<W.Tag>()?.Val?.Value,
+							Title = properties?.GetFirstChild<W.SdtAlias>()?.Val?.Value,
+						};
+						var name = properties?.GetFirstChild<W.SdtPlaceholder>()?.DocPartReference?.Val?.Value;
+						if (name != null && placeholders.TryGetValue(name, out var placeholder))
+							control.SetPlaceholderText(Text: placeholder);
+						AllContentControls.Add(control);
+					}
+					offset += paragraph.InnerText.Length + 1;
+				}
+			}
 		}
 
 		internal static string ReadText(string path)
