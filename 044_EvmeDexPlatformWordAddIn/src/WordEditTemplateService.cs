@@ -59,7 +59,7 @@ namespace EvmeDex.Platform.WordAddIn
 			// WordTemplateViewModel.
 			if (view?.ViewModel is WordTemplateViewModel vm)
 			{
-				WordAddIn.WindowManager.BringWindowToForeGround(view.WindowHandle);
+				Views.Common.WindowManager.BringWindowToForeGround(view.WindowHandle);
 				vm.GoToErrorLocation(parserStackEntry);
 			}
 		}

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using EvmeDex.Platform.Content;
+using EvmeDex.Platform.Ipc;
 using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Views.Developer;
@@ -26,7 +27,6 @@ using Microsoft.Win32;
 using EvmeDex.Platform.WordAddIn.Properties;
 using Microsoft.Office.Interop.Word;
 using Prism.Services.Dialogs;
-using EvmeDex.Platform.Views.Developer.Tutorials.Interfaces;
 using Prism.Events;
 using System.Windows.Forms;
 

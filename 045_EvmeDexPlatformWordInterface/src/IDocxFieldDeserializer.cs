@@ -5,9 +5,8 @@ namespace EvmeDex.Platform.WordInterface {
 	/// Reads a field from the content control that holds it and writes one back; the template model does both for
 	/// the field repository.
 	/// </summary>
-	public interface IDocxFieldDeserializer {
+	public interface IDocxFieldDeserializer : IFieldIDGenerator {
 		Field DeserializeFieldFromControl(IWordContentControl control);
 		void SerializeFieldToControl(Field field, IWordContentControl control);
-		string NewFieldId();
 	}
 }

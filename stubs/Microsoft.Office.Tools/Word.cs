@@ -42,6 +42,7 @@ namespace Microsoft.Office.Tools.Word
 		}
 
 		public Wd.Document InnerObject { get; }
+		public Wd.Application Application => InnerObject.Application;
 		public string FullName => InnerObject.FullName;
 		public Wd.Window ActiveWindow => InnerObject.ActiveWindow;
 

@@ -1,0 +1,17 @@
+// The part of WordTemplateView missing from the sources: the VSTO document the view edits and its task panes, set
+// once by its constructor (the tutorials pane only in a tutorial workspace).
+using Microsoft.Office.Tools;
+
+namespace EvmeDex.Platform.WordAddIn
+{
+	internal partial class WordTemplateView
+	{
+		internal Microsoft.Office.Tools.Word.Document Document { get; }
+
+		internal CustomTaskPane OutlineTaskPane { get; }
+
+		internal CustomTaskPane FieldsTaskPane { get; }
+
+		internal CustomTaskPane TutorialsTaskPane { get; }
+	}
+}
