@@ -39,55 +39,70 @@ namespace EvmeDex.Tests.WordAddIn
 		[Fact]
 		public void OpeningADocxTemplate_CreatesItsModelWithTheTemplatesFields()
 		{
-			string templatePath = Path.Combine(_folder, "Letter.docx");
-			string cmpPath = Path.Combine(_folder, "Letter.cmp");
-			WriteTemplate(templatePath, "Dear ", "Client Name", ", thank you.");
-
 			using (var content = new FileSystemContentRepository())
+			using (var model = OpenTemplate(content, ("f1", "Client Name")))
 			{
-				content.CreateComponentRepository(cmpPath);
-				IComponentRepository repository = content.GetComponentRepository(cmpPath, AccessMode.ReadWrite, ComponentCollectionMode.Primary);
-				repository.Add(new TextVariable("Client Name"));
-				repository.SaveChanges();
-				content.ReleaseComponentRepository(repository);
-				content.SaveTemplateProperties(templatePath, new TemplateProperties { PointedToCmp = "Letter" });
-
-				var word = new Microsoft.Office.Interop.Word.Application();
-				var document = new WordDocument(new Microsoft.Office.Tools.Word.ApplicationFactory().GetVstoObject(word.Documents.Open(templatePath)));
-				var dispatcher = Dispatcher.CurrentDispatcher;
-				using (var translation = new TemplateTranslationService(content))
-				using (ITemplateRepositoryContext template = content.GetTemplateRepositoryContext(templatePath, AccessMode.ReadWrite))
-				using (var model = new DocxTemplateModel(document, template, translation, new SchedulerProvider(),
-					new TemplateModelIncomingEventProxy(document, dispatcher), new DocxFieldRepository(document),
-					new TableCountMonitor(document, new ProxyDispatcherTimer(dispatcher))))
-				{
-					Assert.Equal(templatePath, model.TemplateFilePath);
-					Assert.Equal(1, model.GetFieldCount());
-					var field = Assert.IsAssignableFrom<IVariableField>(model.GetField(0));
-					Assert.Equal("Client Name", field.VariableName);
-					Assert.Single(model.GetTemplateFieldSnapshot());
-				}
+				Assert.Equal(Path.Combine(_folder, "Letter.docx"), model.TemplateFilePath);
+				Assert.Equal(1, model.GetFieldCount());
+				var field = Assert.IsAssignableFrom<IVariableField>(model.GetField(0));
+				Assert.Equal("Client Name", field.VariableName);
+				Assert.Single(model.GetTemplateFieldSnapshot());
 			}
 		}
 
-		/// <summary>A DOCX with one paragraph whose middle run is a field: a content control tagged as a field whose placeholder holds the field's text.</summary>
-		private static void WriteTemplate(string path, string before, string fieldText, string after)
+		[Fact]
+		public void OpeningADocxTemplate_GivesACopiedFieldItsOwnID()
 		{
-			using (var package = WordprocessingDocument.Create(path, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+			using (var content = new FileSystemContentRepository())
+			using (var model = OpenTemplate(content, ("f1", "Client Name"), ("f1", "Client Name")))
+			{
+				Assert.Equal(2, model.GetFieldCount());
+				Assert.Equal("f1", model.GetField(0).ID);
+				Assert.NotEqual("f1", model.GetField(1).ID);
+			}
+		}
+
+		/// <summary>
+		/// Writes Letter.docx with one paragraph holding the fields (content controls tagged as fields whose placeholder holds
+		/// the field's text) and Letter.cmp with the variable; opens the template in Word and builds its model as the
+		/// add-in's template view does.
+		/// </summary>
+		private DocxTemplateModel OpenTemplate(FileSystemContentRepository content, params (string ID, string Text)[] fields)
+		{
+			string templatePath = Path.Combine(_folder, "Letter.docx");
+			string cmpPath = Path.Combine(_folder, "Letter.cmp");
+			using (var package = WordprocessingDocument.Create(templatePath, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
 			{
 				var main = package.AddMainDocumentPart();
-				var control = new W.SdtRun(
-					new W.SdtProperties(new W.Tag { Val = FieldTag.MakeCurrentFieldTagText("f1") },
-						new W.SdtPlaceholder(new W.DocPartReference { Val = "field-f1" })),
-					new W.SdtContentRun(new W.Run(new W.Text("[" + fieldText + "]"))));
-				main.Document = new W.Document(new W.Body(new W.Paragraph(
-					new W.Run(new W.Text(before) { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }),
-					control,
-					new W.Run(new W.Text(after)))));
-				main.AddNewPart<GlossaryDocumentPart>().GlossaryDocument = new W.GlossaryDocument(new W.DocParts(new W.DocPart(
-					new W.DocPartProperties(new W.DocPartName { Val = "field-f1" }),
-					new W.DocPartBody(new W.Paragraph(new W.Run(new W.Text(fieldText)))))));
+				var paragraph = new W.Paragraph(new W.Run(new W.Text("Dear ") { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }));
+				var docParts = new W.DocParts();
+				for (int i = 0; i < fields.Length; i++)
+				{
+					paragraph.Append(new W.SdtRun(
+						new W.SdtProperties(new W.Tag { Val = FieldTag.MakeCurrentFieldTagText(fields[i].ID) },
+							new W.SdtPlaceholder(new W.DocPartReference { Val = "field" + i })),
+						new W.SdtContentRun(new W.Run(new W.Text("[" + fields[i].Text + "]")))));
+					paragraph.Append(new W.Run(new W.Text(", ")));
+					docParts.Append(new W.DocPart(new W.DocPartProperties(new W.DocPartName { Val = "field" + i }),
+						new W.DocPartBody(new W.Paragraph(new W.Run(new W.Text(fields[i].Text))))));
+				}
+				main.Document = new W.Document(new W.Body(paragraph));
+				main.AddNewPart<GlossaryDocumentPart>().GlossaryDocument = new W.GlossaryDocument(docParts);
 			}
+
+			content.CreateComponentRepository(cmpPath);
+			IComponentRepository repository = content.GetComponentRepository(cmpPath, AccessMode.ReadWrite, ComponentCollectionMode.Primary);
+			repository.Add(new TextVariable("Client Name"));
+			repository.SaveChanges();
+			content.ReleaseComponentRepository(repository);
+			content.SaveTemplateProperties(templatePath, new TemplateProperties { PointedToCmp = "Letter" });
+
+			var word = new Microsoft.Office.Interop.Word.Application();
+			var document = new WordDocument(new Microsoft.Office.Tools.Word.ApplicationFactory().GetVstoObject(word.Documents.Open(templatePath)));
+			var dispatcher = Dispatcher.CurrentDispatcher;
+			return new DocxTemplateModel(document, content.GetTemplateRepositoryContext(templatePath, AccessMode.ReadWrite),
+				new TemplateTranslationService(content), new SchedulerProvider(), new TemplateModelIncomingEventProxy(document, dispatcher),
+				new DocxFieldRepository(document), new TableCountMonitor(document, new ProxyDispatcherTimer(dispatcher)));
 		}
 	}
 }
