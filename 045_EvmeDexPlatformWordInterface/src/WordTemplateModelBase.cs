@@ -41,7 +41,6 @@ namespace EvmeDex.Platform.WordInterface {
 			_templateModelIncomingEventProxy = templateModelIncomingEventProxy ?? throw new ArgumentNullException(nameof(templateModelIncomingEventProxy));
 			TemplateRepositoryContext = templateRepositoryContext ?? throw new ArgumentNullException(nameof(templateRepositoryContext));
 			_templateTranslationService = templateTranslationService ?? throw new ArgumentNullException(nameof(templateTranslationService));
-			SchedulerProvider = schedulerProvider ?? throw new ArgumentNullException(nameof(schedulerProvider));
 			TemplateTracker = _templateTranslationService.Add(this);
 			_templateModelIncomingEventProxy.WordThrottledSelectionChanged += IncomingEventProxy_SelectionChanged;
 		}
@@ -57,8 +56,6 @@ namespace EvmeDex.Platform.WordInterface {
 		public event EventHandler IsReadOnlyChanged;
 
 		protected IWordDocument Document { get; }
-
-		protected ISchedulerProvider SchedulerProvider { get; }
 
 		public string TemplateFilePath => TemplateRepositoryContext.FilePath;
 
@@ -116,8 +113,6 @@ namespace EvmeDex.Platform.WordInterface {
 		protected void RaiseExceptionThrown(object sender, UnhandledExceptionEventArgs e) { ExceptionThrown?.Invoke(sender, e); }
 
 		protected void RaiseUserRequest(object sender, NotificationEventArgs e) { OnNotifyUser?.Invoke(sender, e); }
-
-		protected void RaiseIsReadOnlyChanged() { IsReadOnlyChanged?.Invoke(this, EventArgs.Empty); }
 
 		#endregion
 
