@@ -47,6 +47,9 @@ namespace EvmeDex.Platform.Automator
 
         protected override void RegisterTypes(Prism.Ioc.IContainerRegistry containerRegistry)
         {
+            RegisterServices.Register(containerRegistry);
+            Views.Developer.RegisterDialogs.RegisterTypes(containerRegistry);
+            Platform.Views.RegisterDialogs.RegisterTypes(containerRegistry);
         }
 
         #endregion
@@ -113,7 +116,7 @@ namespace EvmeDex.Platform.Automator
 
         protected override string ApplicationName
         {
-            get { return Properties.Resources.ApplicationName; }
+            get { return EvmeDex.Platform.Automator.Properties.Resources.ApplicationName; }
         }
 
 

@@ -145,7 +145,7 @@ namespace EvmeDex.Platform.Automator
                 // language "en". An empty extraction gives an empty list.
                 builder.Add(new TemplateField(strings[i],
                     bRTFs[i] ?
-                    INSERT_FILE_ALLOWED.IFA_RTF : INSERT_FILE_ALLOWED.IFA_TXT,
+                    INSERT_FILE_ALLOWED.TEMPLATE : INSERT_FILE_ALLOWED.NONE,
                     availLangs[i]));
             }
 
