@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using System.Windows;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
@@ -23,17 +22,14 @@ namespace EvmeDex.Platform.Automator
         /// Every call returns the same shared single-entry array rather than a new list.
         /// </summary>
         public override IEnumerable<FileType> InProcessEditableTemplateTypes { get { return s_editableTemplateTypes; } }
-        /// <summary>
-        /// Automator is the form template editor: the template opens here as on Author's request.
-        /// </summary>
         protected override Task EditFormTemplateAsync(string templateFilePath)
         {
-            return ((App)Application.Current).OpenFileAsync(new CommandSwitchParser(CommandSwitchParserType.AutomatorSwitchParser, Util.InQuotes(templateFilePath)), true);
+            throw new NotImplementedException("Need to implement editing a form template in Automator.");
         }
         protected override Task<FindReplaceRefsResult> FindReplaceRefsInFormTemplateAsync(string templateFilePath, FindReplaceNameList findReplaceNameList, FindReplaceTmplList findReplaceTmplList, string parentComponentName, bool convertMultipleChoice, bool createTextVar, bool readOnly, IntPtr windowHandle)
         {
             throw new NotImplementedException("Need to implement finding and replacing references in a form template in Automator.");
         }
-        private static readonly FileType[] s_editableTemplateTypes = new FileType[] { FileType.AutomatorTemplate };
+        private static readonly FileType[] s_editableTemplateTypes = new FileType[] { FileType.InterviewTemplate };
     }
 }

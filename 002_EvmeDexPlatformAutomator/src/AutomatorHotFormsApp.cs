@@ -11,7 +11,7 @@ namespace EvmeDex.Platform.Automator
             isTpl = false;
             warnMsg = string.Empty;
             // Other file types and missing files return with isTpl false and an empty warning.
-            if (Util.GetFileType(filePath) != FileType.AutomatorTemplate || !File.Exists(filePath))
+            if (Util.GetFileType(filePath) != FileType.InterviewTemplate || !File.Exists(filePath))
                 return;
 
             if (AuthorWorkspaceUtilities.IsTemplateFilePathValid(filePath, out warnMsg))
