@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using EvmeDex.Platform.Database;
 using EvmeDex.Platform.Database.Contexts;
+using EvmeDex.Platform.Database.Extensions;
 using EvmeDex.Platform.Database.Models;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
@@ -33,37 +35,31 @@ namespace EvmeDex.Platform.WorkspaceServices
         private static Template Find(ComponentTrackingContext context, string templateFileName) =>
             context.Templates.Get().ToList().FirstOrDefault(t => Same(t.FileName, templateFileName));
 
-        public Task AddOrUpdateTemplateMetadataAsync(TranslationMetadataDTO templateDTO, string evmeDexVersion, CancellationToken cancellation)
+        /// <summary>
+        /// Stores a new template or merges the metadata into the stored one (022's ContextExtensions), then posts the
+        /// change notices to the authoring programs. Component links are merged only for the parser's metadata, the
+        /// only source PreprocessTranslationMetadataDTO builds them for.
+        /// </summary>
+        public async Task AddOrUpdateTemplateMetadataAsync(TranslationMetadataDTO templateDTO, string evmeDexVersion, CancellationToken cancellation)
         {
+            var notifier = new TrackingDatabaseChangeNotifier(_workspaceFolderPath);
             using (var context = Open())
             {
-                var template = Find(context, System.IO.Path.GetFileName(templateDTO.TemplateFilePath));
-                if (template == null)
-                {
-                    template = new Template { FileName = System.IO.Path.GetFileName(templateDTO.TemplateFilePath) };
-                    context.Templates.Insert(template);
-                }
-                template.Title = templateDTO.Title;
-                template.Description = templateDTO.Description;
-                template.EvmeDexVersion = evmeDexVersion;
-                cancellation.ThrowIfCancellationRequested();
-                context.SaveChanges();
+                var templateInDb = Find(context, System.IO.Path.GetFileName(templateDTO.TemplateFilePath));
+                var template = await context.PreprocessTranslationMetadataDTO(templateDTO, evmeDexVersion, templateInDb, cancellation).ConfigureAwait(false);
+                if (templateInDb == null)
+                    context.StoreTemplate(_workspaceFolderPath, template, notifier, cancellation);
+                else
+                    await context.UpdateTemplateAndDependencies(_workspaceFolderPath, templateInDb, template,
+                        templateDTO.MetadataSource == TranslationMetadataSource.Parser, notifier, cancellation).ConfigureAwait(false);
             }
-            return Task.CompletedTask;
+            await notifier.FireEventsAsync(cancellation).ConfigureAwait(false);
         }
 
         public TranslationMetadataDTO GetTemplateMetadata(string templateFileName)
         {
             using (var context = Open())
-            {
-                var template = Find(context, templateFileName);
-                return template == null ? null : new TranslationMetadataDTO
-                {
-                    TemplateFilePath = System.IO.Path.Combine(_workspaceFolderPath, template.FileName),
-                    Title = template.Title,
-                    Description = template.Description
-                };
-            }
+                return Find(context, templateFileName)?.ToTranslationMetadataDTO(_workspaceFolderPath);
         }
 
         public IEnumerable<string> GetDependenciesForTemplate(string templateFileName)
@@ -100,18 +96,7 @@ namespace EvmeDex.Platform.WorkspaceServices
         public Task<IEnumerable<TemplateInfoDTO>> GetTemplateListAsync()
         {
             using (var context = Open())
-            {
-                return Task.FromResult<IEnumerable<TemplateInfoDTO>>(context.Templates.Get().ToList().Select(t => new TemplateInfoDTO
-                {
-                    FileName = t.FileName,
-                    Title = t.Title,
-                    Description = t.Description,
-                    HasError = t.Errors.Any() || !string.IsNullOrEmpty(t.TranslationError),
-                    HasInsertDependencies = t.SourceTemplateRefs.Any(),
-                    IsInserted = t.TargetTemplateRefs.Any(),
-                    IsAuxiliaryOnly = t.IsAuxiliaryOnly
-                }).ToList());
-            }
+                return Task.FromResult<IEnumerable<TemplateInfoDTO>>(context.Templates.Get().ToList().Select(t => t.ToTemplateInfoDTO()).ToList());
         }
 
         public Task<TemplateDetailsDTO> GetTemplateDetailsAsync(string templateFileName)
