@@ -180,7 +180,7 @@ namespace EvmeDex.Platform.Composer
 		protected override void TemplateRepositoryContext_ComponentCollectionChanged(object sender, ComponentCollectionChangedEventArgs e)
 		{
 			// Refresh before the base handler so the commands and titles reflect the removed file.
-			if (e.Action == ComponentCollectionChangedAction.RemoveFile)
+			if (e.Action == ComponentCollectionChangedAction.Remove)
 			{
 				this.RefreshViewModel();
 			}

@@ -194,7 +194,7 @@ namespace EvmeDex.Platform.Composer
 		protected override EvmeDex.Platform.Utility.CommandSwitchParser ParseCommandLine(IEnumerable<string> args)
 		{
 			// Important that we specify the CommandSwitchParserType when instantiating the CommandSwitchParser and the process we connect to.
-			return new CommandSwitchParser(Utility.CommandSwitchParserType.Composer | Utility.CommandSwitchParserType.Author,
+			return new CommandSwitchParser(Utility.CommandSwitchParserType.TemplateSwitchParser | Utility.CommandSwitchParserType.AuthorSwitchParser,
 				this.NormalizeCommandLineArgs(args));
 		}
 
@@ -493,7 +493,7 @@ namespace EvmeDex.Platform.Composer
 					}
 					// calling open file directly assumes this is not triggered by double-clicking a .hdt file or spawning a new instance of Composer from Word
 					var commandLine = new CommandSwitchParser(
-						Utility.CommandSwitchParserType.Composer | Utility.CommandSwitchParserType.Author, templateFilePath);
+						Utility.CommandSwitchParserType.TemplateSwitchParser | Utility.CommandSwitchParserType.AuthorSwitchParser, templateFilePath);
 					// A result that is not a Window leaves the handle as IntPtr.Zero, which is
 					// still sent as a success.
 					var window = await this.OpenFileAsync(commandLine, true) as Window;
@@ -558,7 +558,7 @@ namespace EvmeDex.Platform.Composer
 
 					// calling open file directly assumes this is not triggered by double-clicking a .hdt file or spawning a new instance of Composer from Word
 					var commandLine = new CommandSwitchParser(
-						Utility.CommandSwitchParserType.Composer | Utility.CommandSwitchParserType.Author, templateFilePath);
+						Utility.CommandSwitchParserType.TemplateSwitchParser | Utility.CommandSwitchParserType.AuthorSwitchParser, templateFilePath);
 					// A window that does not implement IParserErrorTargetWindow yields IntPtr.Zero
 					// as a successful reply.
 					var targetWindow = await this.OpenFileAsync(commandLine, true) as IParserErrorTargetWindow;
@@ -664,7 +664,7 @@ namespace EvmeDex.Platform.Composer
 
 					// calling open file directly assumes this is not triggered by double-clicking a .hdt file or spawning a new instance of Composer from Word
 					var commandLine = new CommandSwitchParser(
-						Utility.CommandSwitchParserType.Composer | Utility.CommandSwitchParserType.Author, templateFilePath);
+						Utility.CommandSwitchParserType.TemplateSwitchParser | Utility.CommandSwitchParserType.AuthorSwitchParser, templateFilePath);
 					var targetWindow = await this.OpenFileAsync(commandLine, true) as EvmeDex.Platform.Views.Common.Interfaces.IParserErrorTargetWindow;
 					if (targetWindow != null)
 					{

@@ -49,13 +49,13 @@ namespace EvmeDex.Platform.Composer
 		/// </summary>
 		protected override Task EditIntakeTemplateAsync(string templateFilePath)
 		{
-			var args = new CommandSwitchParser(CommandSwitchParserType.Uri, templateFilePath);
+			var args = new CommandSwitchParser(CommandSwitchParserType.OtherFileSwitchParser, templateFilePath);
 			return OpenFileService.OpenFileAsync(args, true);
 		}
 
 		protected override Task EditPlainTextTemplateAsync(string templateFilePath)
 		{
-			var args = new CommandSwitchParser(CommandSwitchParserType.Uri, templateFilePath);
+			var args = new CommandSwitchParser(CommandSwitchParserType.OtherFileSwitchParser, templateFilePath);
 			return OpenFileService.OpenFileAsync(args, true);
 		}
 
