@@ -157,7 +157,7 @@ namespace EvmeDex.Platform.Composer
 			if (!Uri.TryCreate(token.Trim(), UriKind.Absolute, out pathUri) || !pathUri.IsFile)
 			{
 				MessageBox.Show(
-					string.Format(Resources.NotFileSystemPathError, token), this.ApplicationName, MessageBoxButton.OK);
+					string.Format(Composer.Properties.Resources.NotFileSystemPathError, token), this.ApplicationName, MessageBoxButton.OK);
 				return null;
 			}
 
@@ -169,7 +169,7 @@ namespace EvmeDex.Platform.Composer
 			{
 				MessageBox.Show(
 					string.Format(
-						Resources.NotEvmeDexTemplateFileError, filePath), this.ApplicationName, MessageBoxButton.OK);
+						Composer.Properties.Resources.NotEvmeDexTemplateFileError, filePath), this.ApplicationName, MessageBoxButton.OK);
 				return null;
 			}
 
@@ -200,7 +200,7 @@ namespace EvmeDex.Platform.Composer
 
 		#endregion
 
-		protected override string ApplicationName => Resources.ApplicationName;
+		protected override string ApplicationName => Composer.Properties.Resources.ApplicationName;
 
 		/// <summary>
 		/// The placement strings are read before any window is created so the windows can restore
