@@ -11,6 +11,8 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		// Checkout states of a template in a workspace (Author's template list sorts on them).
 		CheckedOutToMe,
 		CheckedOutToOther,
-		Available
+		Available,
+		// A template named by a dependency that is not in the workspace (Author's template details).
+		Missing
 	}
 }

@@ -621,10 +621,10 @@ namespace EvmeDex.Platform.Author.Views.Templates {
 
           // used in templates
           UsedInTemplates.Clear();
-          // Only Template, Cross, QuickLink and File dependencies are listed; every other
+          // Only template-insert, assemble (with or without interview) and additional-template dependencies are listed; every other
           // dependency type is left out. The same filter applies to the auxiliary list.
           td.HaveDependencyOnFiles.ForEach(dep => {
-            if (dep.DependencyType == FileDependencyType.Template || dep.DependencyType == FileDependencyType.Cross || dep.DependencyType == FileDependencyType.QuickLink || dep.DependencyType == FileDependencyType.File) {
+            if (dep.DependencyType == FileDependencyType.TemplateInsert || dep.DependencyType == FileDependencyType.Assemble || dep.DependencyType == FileDependencyType.AssembleWithInterview || dep.DependencyType == FileDependencyType.AdditionalTemplate) {
               UsedInTemplates.Add(new WorkspaceTemplateViewModel(dep, SCFileStatus.None, EventAggregator));
             }
           });
@@ -637,7 +637,7 @@ namespace EvmeDex.Platform.Author.Views.Templates {
           // auxiliary templates
           AuxiliaryTemplates.Clear();
           td.DependentFiles.ForEach(dep => {
-            if (dep.DependencyType == FileDependencyType.Template || dep.DependencyType == FileDependencyType.Cross || dep.DependencyType == FileDependencyType.QuickLink || dep.DependencyType == FileDependencyType.File) {
+            if (dep.DependencyType == FileDependencyType.TemplateInsert || dep.DependencyType == FileDependencyType.Assemble || dep.DependencyType == FileDependencyType.AssembleWithInterview || dep.DependencyType == FileDependencyType.AdditionalTemplate) {
               AuxiliaryTemplates.Add(new WorkspaceTemplateViewModel(dep, SCFileStatus.None, EventAggregator));
             }
           });
