@@ -47,6 +47,11 @@ namespace EvmeDex.Platform.Automator
 
         protected override void RegisterTypes(Prism.Ioc.IContainerRegistry containerRegistry)
         {
+            // Component Studio resolves the developer services and shows the developer and common
+            // dialogs, registered here as Author and Composer do.
+            EvmeDex.Platform.Views.Developer.RegisterServices.Register(containerRegistry);
+            EvmeDex.Platform.Views.Developer.RegisterDialogs.RegisterTypes(containerRegistry);
+            EvmeDex.Platform.Views.RegisterDialogs.RegisterTypes(containerRegistry);
         }
 
         #endregion
