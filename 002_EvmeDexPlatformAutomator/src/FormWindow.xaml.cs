@@ -1,6 +1,5 @@
 using ActiproSoftware.Windows;
 using EvmeDex.Platform.Controls;
-using EvmeDex.Platform.Controls.Converters;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Components;
-using EvmeDex.Platform.Resources;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.Common;

@@ -23,8 +23,6 @@ using EvmeDex.Platform.Views;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
-using EvmeDex.Platform.Views.Developer.Common.Events;
-using EvmeDex.Platform.Views.Developer.Parameters;
 using EvmeDex.Platform.Views.Developer.Services;
 using EvmeDex.Platform.Views.Triggers;
 

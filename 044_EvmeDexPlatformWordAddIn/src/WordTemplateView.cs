@@ -26,7 +26,6 @@ using Microsoft.Win32;
 using EvmeDex.Platform.WordAddIn.Properties;
 using Microsoft.Office.Interop.Word;
 using Prism.Services.Dialogs;
-using EvmeDex.Platform.Views.Developer.Tutorials.Interfaces;
 using Prism.Events;
 using System.Windows.Forms;
 
