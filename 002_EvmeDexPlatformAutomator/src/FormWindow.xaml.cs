@@ -1,6 +1,5 @@
 using ActiproSoftware.Windows;
 using EvmeDex.Platform.Controls;
-using EvmeDex.Platform.Views.Common.Converters;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views;
@@ -25,7 +24,7 @@ namespace EvmeDex.Platform.Automator
 
             // Create a new session right up front (the design is different from the Author, where there is an
             // implicit session that has to be emptied out of documents and then used).
-            CondCreateSession(HF_STYPE.AUTOMATOR, null);
+            CondCreateSession(HF_STYPE.HF_STYPE_TD, null);
 
             // The field editor is linked to the window only once the native window source exists.
             this.SourceInitialized += new EventHandler(FormWindow_SourceInitialized);

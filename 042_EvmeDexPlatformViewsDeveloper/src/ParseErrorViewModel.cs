@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using System.Linq;
 using EvmeDex.Platform.Parser;
 using Prism.Commands;
@@ -9,8 +8,10 @@ using Prism.Mvvm;
 namespace EvmeDex.Platform.Views.Developer
 {
 	/// <summary>
-	/// One entry of an error list: the parser's message and the stack of places it came through. The
-	/// last stack entry is where the error is; going there publishes <see cref="GoToErrorLocationEvent"/>.
+	/// One translation or parser error of a template, as the template details and template
+	/// information panes list it: the message and the parser stack that led to it. Going to an entry
+	/// publishes GoToErrorLocationEvent, which the window's owner answers by opening the file at that
+	/// place (Author: WorkspaceViewModel.GotoError).
 	/// </summary>
 	public class ParseErrorViewModel : BindableBase
 	{
@@ -18,36 +19,23 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public ParseErrorViewModel(string message, IEventAggregator eventAggregator, IEnumerable<ParserStackEntry> errorStack = null)
 		{
-			Message = message ?? string.Empty;
+			Message = message;
 			_eventAggregator = eventAggregator;
-			ErrorStack = errorStack == null ? ImmutableArray<ParserStackEntry>.Empty : errorStack.ToImmutableArray();
-			GoToErrorLocationCommand = new DelegateCommand(GoToErrorLocation, () => HasLocation);
+			ErrorStack = (errorStack ?? Enumerable.Empty<ParserStackEntry>()).ToList();
+			GoToErrorCommand = new DelegateCommand<ParserStackEntry>(GoToError, entry => entry != null);
 		}
 
 		public string Message { get; }
 
-		public ImmutableArray<ParserStackEntry> ErrorStack { get; }
+		public IReadOnlyList<ParserStackEntry> ErrorStack { get; }
 
-		/// <summary>The entry where the error is; null for an error with no location (a translation error).</summary>
-		public ParserStackEntry ErrorLocation => ErrorStack.IsDefaultOrEmpty ? null : ErrorStack[ErrorStack.Length - 1];
+		public bool HasErrorStack => ErrorStack.Count > 0;
 
-		public bool HasLocation => ErrorLocation != null;
+		public DelegateCommand<ParserStackEntry> GoToErrorCommand { get; }
 
-		public string FilePath => ErrorLocation?.FilePath ?? string.Empty;
-
-		public string LocationText => ErrorLocation?.LocationText ?? string.Empty;
-
-		/// <summary>"message [location]", or the message alone.</summary>
-		public string DisplayText => HasLocation && !string.IsNullOrEmpty(LocationText) ? $"{Message} [{LocationText}]" : Message;
-
-		public DelegateCommand GoToErrorLocationCommand { get; }
-
-		private void GoToErrorLocation()
+		private void GoToError(ParserStackEntry entry)
 		{
-			if (HasLocation)
-			{
-				_eventAggregator?.GetEvent<GoToErrorLocationEvent>().Publish(ErrorLocation);
-			}
+			_eventAggregator.PublishEvent<GoToErrorLocationEvent, ParserStackEntry>(entry);
 		}
 	}
 }
