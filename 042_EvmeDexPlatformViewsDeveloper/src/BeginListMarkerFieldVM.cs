@@ -142,7 +142,7 @@ namespace EvmeDex.Platform.Views.Developer
 
     public static TopFieldType ParentFieldType
     {
-      get { return TopFieldType.BeginListPunctuationMarkers; }
+      get { return TopFieldType.BeginListMarker; }
     }
 
     public ISelectionMonitor SelectionMonitor { get; }
@@ -308,7 +308,7 @@ namespace EvmeDex.Platform.Views.Developer
       {
         var start = _fieldCreator.CreateField( _model.NewFieldId() );
         // Each marker of the pair takes its own new id.
-        Field end = new MarkerField( _model.NewFieldId(), FieldType.BeginListMarkerPunctuation );
+        Field end = new MarkerField( _model.NewFieldId(), FieldType.BeginListPunctuation );
         this._instructionInserter.InsertPairedMarkerFields( start, end );
       }
       finally

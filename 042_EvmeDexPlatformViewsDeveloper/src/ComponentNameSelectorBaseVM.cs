@@ -280,7 +280,7 @@ namespace EvmeDex.Platform.Views.Developer
     }
     public string ComponentNotes { get; set; }
 
-    private CompType _selectedComponentType = CompType.Invalid;
+    private CompType _selectedComponentType = CompType.lastType;
     public CompType SelectedComponentType
     {
       get { return _selectedComponentType; }
@@ -384,7 +384,7 @@ namespace EvmeDex.Platform.Views.Developer
       }
       else
       {
-        SelectedComponentType = CompType.Invalid;
+        SelectedComponentType = CompType.lastType;
         SelectedValueType = ValType.Undefined;
       }
 
@@ -609,7 +609,6 @@ namespace EvmeDex.Platform.Views.Developer
       switch (action)
       {
         case ComponentCollectionChangedAction.Add:
-        case ComponentCollectionChangedAction.ManyAdded:
         case ComponentCollectionChangedAction.Reset: return true;
         default: return false;
       }

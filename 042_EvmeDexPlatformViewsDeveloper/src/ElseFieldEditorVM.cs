@@ -125,7 +125,7 @@ namespace EvmeDex.Platform.Views.Developer
 			// Maps the stored field kind to the choice enum; any other field type maps to None,
 			// which always counts as a change.
 			IfFieldTypes field2ifType = (field.FieldType == FieldType.Else) ? IfFieldTypes.Else
-				: (field.FieldType == FieldType.ElseIf) ? IfFieldTypes.ElseIf : IfFieldTypes.None;
+				: (field.FieldType == FieldType.ElseIfExpression) ? IfFieldTypes.ElseIf : IfFieldTypes.None;
 
 			// This group has no try/finally, so an exception below leaves the undo group open.
 			_model.BeginUndoGroup(FieldEditorLocResources.InsertEvmeDexFieldUndoGroup);

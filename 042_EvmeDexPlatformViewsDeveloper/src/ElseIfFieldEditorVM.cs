@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public bool IsElseOptionAvailable => _ifFieldSpec.AvailableIfFieldTypes.HasFlag(IfFieldTypes.Else);
 
-		public bool IsElseIfFieldVariableSelected => _ifConditionType.ResolvedChoice != ExpressionValueFieldType.BooleanConst;
+		public bool IsElseIfFieldVariableSelected => _ifConditionType.ResolvedChoice != ExpressionValueFieldType.none;
 
 		/// <summary>
 		/// Validation and creation of any missing components must finish before the base class

@@ -74,7 +74,7 @@ namespace EvmeDex.Platform.Views.Developer
 			_model.EndProgSelChange();
 
 			// Set the top field type to EndIf to move back to the view.
-			_topFieldType.Choice = TopFieldType.EndIf;
+			_topFieldType.Choice = TopFieldType.ModifyConditionalRegion;
 		}
 
 		public override void Update()
@@ -127,6 +127,6 @@ namespace EvmeDex.Platform.Views.Developer
 			_model.UpdateFieldText(field);
 			_model.EndUndoGroup();
 		}
-		public static TopFieldType ParentFieldType { get; } = TopFieldType.EndIf;
+		public static TopFieldType ParentFieldType { get; } = TopFieldType.ModifyConditionalRegion;
 	}
 }

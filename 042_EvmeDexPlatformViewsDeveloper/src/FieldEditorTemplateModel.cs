@@ -111,7 +111,7 @@ namespace EvmeDex.Platform.Views.Developer
 			bool didFind;
 			do
 			{
-				didFind = _templateModel.FindNext(textToFind, end, FindFlags.None);
+				didFind = _templateModel.FindNext(textToFind, end, FindFlags.MatchCase);
 				// Need to watch out if selection is sitting inside a field.  Move it forward a character until we get out.
 				if (_templateModel.SelectedField != null)
 				{

@@ -51,8 +51,8 @@ namespace EvmeDex.Platform.Views.Developer
 		private static readonly IEnumerable<IfConditionTypeOptionListBoxItem> s_conditionTypeOptions =
 			new System.Collections.ObjectModel.ObservableCollection<IfConditionTypeOptionListBoxItem>
 			{
-				new IfConditionTypeOptionListBoxItem(IfConditionType.Variable, showInMoreLess: false, iconResourcePath: ""),
-				new IfConditionTypeOptionListBoxItem(IfConditionType.Expression, showInMoreLess: false, iconResourcePath: "")
+				new IfConditionTypeOptionListBoxItem(IfConditionType.Variable, advanced: false, groupName: ""),
+				new IfConditionTypeOptionListBoxItem(IfConditionType.Expression, advanced: false, groupName: "")
 			};
 
 		/// <summary>

@@ -20,7 +20,7 @@ namespace EvmeDex.Platform.Views.Developer
     /// </summary>
     public class IfFieldVM : AdvancedFieldEditorLeafVM
     {
-        private static readonly TopFieldType s_parentFieldType = TopFieldType.IfFields;
+        private static readonly TopFieldType s_parentFieldType = TopFieldType.ConditionalRegion;
 
         public IfFieldVM(
             ISelectionMonitor selectionMonitor,
@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // Reads the backing field directly, so it reflects whatever property object
             // IfConditionType was last set to.
-            get { return _ifConditionType.ResolvedChoice != ExpressionValueFieldType.None; }
+            get { return _ifConditionType.ResolvedChoice != ExpressionValueFieldType.none; }
         }
         #endregion
 

@@ -90,6 +90,6 @@ namespace EvmeDex.Platform.Views.Developer
 		protected override bool CanExecuteInsert() { return false; }
 		protected override Task ExecuteInsert() { throw new NotImplementedException(); }
 
-		public static TopFieldType ParentFieldType { get; } = TopFieldType.InstructionField;
+		public static TopFieldType ParentFieldType { get; } = TopFieldType.OtherInstruction;
 	}
 }

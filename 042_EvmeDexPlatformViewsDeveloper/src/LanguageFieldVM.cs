@@ -211,7 +211,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public TopFieldType ParentFieldType
         {
-            get { return TopFieldType.TextToken; }
+            get { return TopFieldType.Language; }
         }
 
         protected override System.Threading.Tasks.Task ExecuteInsert()

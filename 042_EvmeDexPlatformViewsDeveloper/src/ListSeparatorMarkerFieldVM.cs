@@ -77,7 +77,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public static TopFieldType ParentFieldType
         {
-            get { return TopFieldType.ListSeparatorMarkerField; }
+            get { return TopFieldType.ListSeparatorMarker; }
         }
 
         public ISelectionMonitor SelectionMonitor { get; }

@@ -154,14 +154,14 @@ namespace EvmeDex.Platform.Views.Developer
                                 insertingField = new ComputationField(_model.NewFieldId());
                                 break;
                             }
-                        case CompType.Choice:
+                        case CompType.multChoiceVarType:
                             {
                                 insertingField = new MultipleChoiceField(_model.NewFieldId());
                                 break;
                             }
-                        case CompType.Selection:
+                        case CompType.singleSelectVarType:
                         // Both selection kinds insert the same field type.
-                        case CompType.SelectionSave:
+                        case CompType.multiSelectVarType:
                             {
                                 insertingField = new SelectionField(_model.NewFieldId());
                                 break;

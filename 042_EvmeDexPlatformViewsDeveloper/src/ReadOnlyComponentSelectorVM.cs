@@ -56,7 +56,7 @@ namespace EvmeDex.Platform.Views.Developer
 			if (descriptor != null)
 			{
 				// Since we just need a lightweight version without the model or content, allow creation of a descriptor-only component.
-				component = descriptor.GetComponent(createDescriptorOnly: true);
+				component = descriptor.GetComponent(attachToCollection: false);
 			}
 			return Task.FromResult(component);
 		}

@@ -222,7 +222,7 @@ namespace EvmeDex.Platform.Views.Developer
         private ITextRange GetBeginRepeatFieldRange(TextRepeatType textRepeatType, ITextRange start)
         {
             ITextRange tableRange = _model.GetTableRange(start);
-            if (textRepeatType != TextRepeatType.NewRow || tableRange == null)
+            if (textRepeatType != TextRepeatType.Table || tableRange == null)
             {
                 return start;
             }
@@ -243,7 +243,7 @@ namespace EvmeDex.Platform.Views.Developer
         private ITextRange GetEndRepeatFieldRange(TextRepeatType textRepeatType, ITextRange end)
         {
             ITextRange tableRange = _model.GetTableRange(end);
-            if (textRepeatType != TextRepeatType.NewRow || tableRange == null)
+            if (textRepeatType != TextRepeatType.Table || tableRange == null)
             {
                 return end;
             }
@@ -311,7 +311,7 @@ namespace EvmeDex.Platform.Views.Developer
             var selection = _model.Selection;
             int selectionStart = selection.Start;
             List<Field> fields;
-            if (TextRepeatType.NewRow == repeatType)
+            if (TextRepeatType.Table == repeatType)
             {
                 ITextRange selectionStartRange = selection.CreateNewRange(selectionStart, selectionStart);
                 ITextRange rowRange = _model.GetRowRange(selectionStartRange);
@@ -376,7 +376,7 @@ namespace EvmeDex.Platform.Views.Developer
 
                 //Begin
                 BeginUndoGroup("Insert REPEAT block.");
-                if (repeatType == TextRepeatType.NewRow)
+                if (repeatType == TextRepeatType.Table)
                 {
                     // ENDREPEAT goes in before REPEAT. Inserting at the later position first keeps
                     // the earlier row-start offset valid.

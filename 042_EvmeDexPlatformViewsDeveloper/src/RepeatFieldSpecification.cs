@@ -17,7 +17,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             FieldSpec = parent;
 
-            TextRepeatType = new FieldProperty<TextRepeatType>(EvmeDex.Platform.Views.Developer.Common.TextRepeatType.Dynamic, this, parent, nameof(TextRepeatType));
+            TextRepeatType = new FieldProperty<TextRepeatType>(EvmeDex.Platform.Views.Developer.Common.TextRepeatType.Standard, this, parent, nameof(TextRepeatType));
             // The component type drives the decision tree, as set by DecisionProperty below.
             RepeatComponentType = new FieldProperty<CompType>(CompType.textVarType, this, parent, "ComponentType");
             RepeatComponentName = new WritableFieldProperty<RepeatField, string>("", parent, "ComponentName", this);

@@ -48,7 +48,7 @@ namespace EvmeDex.Platform.Views.Developer
 		private IFieldCreator _fieldCreator;
 		public static readonly Dictionary<TextRepeatType, OptionData> TextRepeatTypeDataMap = new Dictionary<TextRepeatType, OptionData>()
 			{
-				{ Common.TextRepeatType.Regular, new OptionData() {ItemName = FieldEditorLocResources.OPT_RPT_SelectedText,
+				{ Common.TextRepeatType.Standard, new OptionData() {ItemName = FieldEditorLocResources.OPT_RPT_SelectedText,
 					ImagePath= new Uri("Images\\RegularRepeat.png", UriKind.Relative) }},
 				{Common.TextRepeatType.Table, new OptionData() {ItemName = FieldEditorLocResources.OPT_RPT_TableRow,
 					ImagePath= new Uri("Images\\TableRepeat.png", UriKind.Relative) } }
@@ -60,7 +60,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		static readonly IEnumerable<TextRepeatTypeOptionListBoxItem> s_textRepeatTypeOptionList = new List<TextRepeatTypeOptionListBoxItem>
 		{
-			new TextRepeatTypeOptionListBoxItem(Common.TextRepeatType.Regular,false,""),
+			new TextRepeatTypeOptionListBoxItem(Common.TextRepeatType.Standard,false,""),
 			new TextRepeatTypeOptionListBoxItem(Common.TextRepeatType.Table, false,"")
 		};
 
@@ -435,7 +435,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			TextRepeatType resolvedTextRepeatType = TextRepeatType.ResolvedChoice;
 			IsRepeatFieldDetailShown = ((isRegularRepeatAllowed != isTableRepeatAllowed) ||
-																 ((resolvedTextRepeatType == Common.TextRepeatType.Regular) && isRegularRepeatAllowed) ||
+																 ((resolvedTextRepeatType == Common.TextRepeatType.Standard) && isRegularRepeatAllowed) ||
 																 ((resolvedTextRepeatType == Common.TextRepeatType.Table) && isTableRepeatAllowed));
 		}
 
@@ -593,7 +593,7 @@ namespace EvmeDex.Platform.Views.Developer
 			{
 				bool shouldInclude =
 					((item.Option == Common.TextRepeatType.Table) && isTableRepeatAllowed) ||
-					((item.Option == Common.TextRepeatType.Regular) && isRegularRepeatAllowed);
+					((item.Option == Common.TextRepeatType.Standard) && isRegularRepeatAllowed);
 
 				bool updateIndex = false;
 				if (i >= TextRepeatTypeOptions.Count())

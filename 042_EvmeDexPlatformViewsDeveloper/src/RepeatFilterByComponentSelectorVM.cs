@@ -108,7 +108,7 @@ namespace EvmeDex.Platform.Views.Developer
       /// Only computations whose value type is true/false are offered, matching the filter's need
       /// for a yes/no result.
       /// </summary>
-      private readonly ValueMask _valueMask = ValueMask.True;
+      private readonly ValueMask _valueMask = ValueMask.TrueFalse;
 
       protected IEnumerable<IComponentDescriptor> GetComponents() {
          return _repositoryHelper.GetComponentDescriptorsByTypeAndValueType(CompMask.M_COMPUTED_VAR, _valueMask, "Name").Items;

@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Views.Developer
       _variableFieldRepositoryHelper = repositoryHelper;
       // The mask must be set before UpdateComponents runs, because the CompMask override returns
       // it and the component list is filtered by it.
-      _mask = CompMask.AllTextualVariable;
+      _mask = CompMask.M_TEXT_VAR;
       UpdateComponents();
     }
 

@@ -340,7 +340,7 @@ namespace EvmeDex.Platform.Views.Developer
                 string field = dlg.GetLocalName(i);
                 if (field == columnName)
                 {
-                    var resourceComponent = FindComponent(field, CompMask.cmVarsAndSelVars);
+                    var resourceComponent = FindComponent(field, CompMask.M_ALL_VARIABLES);
                     if (resourceComponent != null && resourceComponent is Variable)
                     {
                         return ((Variable)resourceComponent).ValType;
@@ -412,7 +412,7 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 bool isKey = dlg.GetLocalIsKey(i);
                 string field = dlg.GetLocalName(i);
-                var component = FindComponent(field, CompMask.cmVarsAndSelVars);
+                var component = FindComponent(field, CompMask.M_ALL_VARIABLES);
                 if (component != null && component is Variable)
                 {
                     Variable variable = component as Variable;

@@ -50,14 +50,14 @@ namespace EvmeDex.Platform.Views.Developer
             if (svar.OptionSource == "BUILTIN") { return svar.BuiltIn; }
             string name = svar.OptionSource;
             // An empty name, or a component that is not an option source, yields null.
-            if (!string.IsNullOrEmpty(name)) { return _context.ComponentRepositoryContext.FindComponent(name, CompMask.OptionSourceComponents) as IOptionSourceComponent; }
+            if (!string.IsNullOrEmpty(name)) { return _context.ComponentRepositoryContext.FindComponent(name, CompMask.M_ALL_OPTION_SOURCES) as IOptionSourceComponent; }
             return null;
         }
 
         protected override SelectionVariable GetSelectionVariable()
         {
             // Returns null when the selected name does not resolve to a selection variable.
-            return _context.ComponentRepositoryContext.FindComponent(_variableSelector.ComponentName, CompMask.SelectionVar) as SelectionVariable;
+            return _context.ComponentRepositoryContext.FindComponent(_variableSelector.ComponentName, (CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR)) as SelectionVariable;
         }
 	}
 }

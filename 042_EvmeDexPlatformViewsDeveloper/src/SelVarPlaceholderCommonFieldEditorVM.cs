@@ -71,7 +71,7 @@ namespace EvmeDex.Platform.Views.Developer
             if (!string.IsNullOrEmpty(name))
             {
                 // Only tables of any type and dialogs are searched as option sources.
-                IComponentDescriptor optionSource = _repositoryHelper.GetComponentDescriptorByNameAndType(name, CompMask.cmTableOfAnyType | CompMask.cmDialogs);
+                IComponentDescriptor optionSource = _repositoryHelper.GetComponentDescriptorByNameAndType(name, CompMask.M_ALL_OPTION_SOURCES);
                 if (optionSource != null)
                 {
                     return optionSource.GetComponent(true) as IOptionSourceComponent;

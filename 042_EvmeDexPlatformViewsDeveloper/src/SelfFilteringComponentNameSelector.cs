@@ -60,7 +60,7 @@ namespace EvmeDex.Platform.Views.Developer
       /// </summary>
       private void SetFilteredComponents(IEnumerable<IComponentDescriptor> components)
       {
-         IComparer<IComponentDescriptor> comparer = new ComparerOfIComponentDescriptor();
+         var comparer = new ComparerOfIComponentDescriptor();
          
          var itemsToBeRemoved = FilteredComponents.Except(components, comparer).ToList();
          foreach (var item in itemsToBeRemoved)
