@@ -1,4 +1,5 @@
 using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
+using Prism.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +10,7 @@ namespace EvmeDex.Platform.Views.Developer
 	/// A node of a field specification's decision tree: it owns value properties, hears their
 	/// choice changes and passes them on to its parent, so the root learns of every change below it.
 	/// </summary>
-	public abstract class DecisionNode : IDecisionNode
+	public abstract class DecisionNode : BindableBase, IDecisionNode
 	{
 		protected DecisionNode(IDecisionNode parent)
 		{
@@ -27,6 +28,13 @@ namespace EvmeDex.Platform.Views.Developer
 			ValueProperties.Add(prop);
 			prop.AddChoiceChangedHandler(OnDescendantChoiceChanged);
 			prop.AddResolvedChoiceChangedHandler(OnDescendantResolvedChoiceChanged);
+		}
+
+		public void RemoveValueProperty(IFieldProperty prop)
+		{
+			prop.RemoveChoiceChangedHandler(OnDescendantChoiceChanged);
+			prop.RemoveResolvedChoiceChangedHandler(OnDescendantResolvedChoiceChanged);
+			ValueProperties.Remove(prop);
 		}
 
 		public virtual void ApplyToOwnAndChildProperties(Action<IFieldProperty> a)

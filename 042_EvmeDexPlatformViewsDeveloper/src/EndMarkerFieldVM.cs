@@ -66,12 +66,12 @@ namespace EvmeDex.Platform.Views.Developer
 				{ FieldType.HiddenEnd, new OptionData { ItemName = s_HiddinEndTitle, ImagePath= new Uri(@"Images\hiddenendmarker.png", UriKind.Relative), ItemAltName = s_HiddinEndTitle } },
 				{ FieldType.ItalicsEnd, new OptionData { ItemName = s_ItalicsEndTitle, ImagePath= new Uri(@"Images\italicendmarker.png", UriKind.Relative), ItemAltName = s_ItalicsEndTitle } },
 				{ FieldType.SmallCapsEnd, new OptionData { ItemName = s_SmallCapsEndTitle, ImagePath= new Uri(@"Images\smallcapsendmarker.png", UriKind.Relative), ItemAltName = s_SmallCapsEndTitle} },
-				{ FieldType.UnderliningEnd, new OptionData { ItemName = s_UnderlineEndTitle, ImagePath= new Uri(@"Images\underlineendmarker.png", UriKind.Relative), ItemAltName = s_UnderlineEndTitle }  },
+				{ FieldType.UnderlineEnd, new OptionData { ItemName = s_UnderlineEndTitle, ImagePath= new Uri(@"Images\underlineendmarker.png", UriKind.Relative), ItemAltName = s_UnderlineEndTitle }  },
 				{ FieldType.WebLinkEnd, new OptionData { ItemName = s_WebLinkEndTitle, ImagePath= new Uri(@"Images\weblinkend.png", UriKind.Relative), ItemAltName = s_WebLinkEndTitle  } },
-				{ FieldType.StrikethroughEnd, new OptionData { ItemName = s_StrikeEndTitle, ImagePath= new Uri(@"Images\strikethroughendmarker.png", UriKind.Relative), ItemAltName = s_StrikeEndTitle  } },
+				{ FieldType.StrikeEnd, new OptionData { ItemName = s_StrikeEndTitle, ImagePath= new Uri(@"Images\strikethroughendmarker.png", UriKind.Relative), ItemAltName = s_StrikeEndTitle  } },
 				{ FieldType.FontSizeEnd, new OptionData { ItemName = s_FontSizeEndTitle, ImagePath= new Uri(@"Images\fontsizeendmarker.png", UriKind.Relative), ItemAltName = s_FontSizeEndTitle } },
-				{ FieldType.LeadingCapsEnd, new OptionData { ItemName = s_LeadCapsEndTitle, ImagePath= new Uri(@"Images\leadingcapsendmarker.png", UriKind.Relative), ItemAltName = s_LeadCapsEndTitle } },
-				{ FieldType.ListEnd, new OptionData { ItemName = s_ListEndTitle, ImagePath= new Uri(@"Images\listendmarker.png", UriKind.Relative), ItemAltName = s_ListEndTitle } }
+				{ FieldType.LeadCapsEnd, new OptionData { ItemName = s_LeadCapsEndTitle, ImagePath= new Uri(@"Images\leadingcapsendmarker.png", UriKind.Relative), ItemAltName = s_LeadCapsEndTitle } },
+				{ FieldType.EndListPunctuation, new OptionData { ItemName = s_ListEndTitle, ImagePath= new Uri(@"Images\listendmarker.png", UriKind.Relative), ItemAltName = s_ListEndTitle } }
 
 		};
 

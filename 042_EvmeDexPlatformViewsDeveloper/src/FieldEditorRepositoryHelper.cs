@@ -177,10 +177,10 @@ namespace EvmeDex.Platform.Views.Developer
 					break;
 				case CompType.textVarType:
 				case CompType.multChoiceVarType:
-				case CompType.SelectionVariable:
+				case CompType.singleSelectVarType:
 				case CompType.listVarType:
 				case CompType.trueFalseVarType:
-				case CompType.NavEdit:
+				case CompType.multiSelectVarType:
 				case CompType.numberVarType:
 					retVal = Res.VariableName;
 					break;
@@ -197,7 +197,7 @@ namespace EvmeDex.Platform.Views.Developer
 			    var conflictingComponent = ((IComponentCollection)ComponentContext).FindComponent(name);
 				if ((conflictingComponent != null) && !compTypes.Any(type => conflictingComponent.CompType == type))
 					return new Tuple<bool, CompType>(true, conflictingComponent.CompType);
-				return new Tuple<bool, CompType>(false, CompType.NotSet);
+				return new Tuple<bool, CompType>(false, CompType.lastType);
 		}
 
 		public bool DoesComponentNameAlreadyExist(string name)

@@ -13,6 +13,8 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		void Raise( );
 
+		event System.EventHandler ResetFieldEditorFocusEvent;
+
 		#endregion
 	}
 }

@@ -93,7 +93,7 @@ namespace EvmeDex.Platform.Views.Developer
                 _model.BeginUndoGroup("Update EvmeDex List Separator block.");
                 // An existing list separator marker is updated in place; any other field is
                 // swapped for a freshly created one with a new id.
-                if (field is MarkerField && field.FieldType == FieldType.B15_ListSeparator)
+                if (field is MarkerField && field.FieldType == FieldType.ListPunctuationDelimiter)
                 {
                     _fieldCreator.SaveDecisionTreeToField(field);
                     _model.UpdateFieldText(field);

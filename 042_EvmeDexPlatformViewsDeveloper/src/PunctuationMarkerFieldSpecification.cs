@@ -6,7 +6,7 @@ namespace EvmeDex.Platform.Views.Developer
 	public class PunctuationMarkerFieldSpecification : FieldSpecificationBase<FieldType>, IPunctuationMarkerFieldSpecification
 	{
 		public PunctuationMarkerFieldSpecification(IFieldSpecification parent)
-			: base(parent)
+			: base(parent, null)
 		{
 			// Starts at None until a field is applied; this property also serves as the
 			// decision-tree property.

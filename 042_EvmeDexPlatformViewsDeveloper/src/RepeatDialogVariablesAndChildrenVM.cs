@@ -32,7 +32,7 @@ namespace EvmeDex.Platform.Views.Developer
          get { return _displayedDialogItems; }
 
          private set {
-            IComparer<IComponentDescriptor> comparer = new ComparerOfIComponentDescriptor();
+            var comparer = new ComparerOfIComponentDescriptor();
             // The list counts as new when the count differs or any position compares unequal. A
             // list with the same items in a new order counts as new, so the order shown stays
             // current.
@@ -42,7 +42,7 @@ namespace EvmeDex.Platform.Views.Developer
                RaisePropertyChanged("DisplayedDialogItems");
                // This runs only when the list is new, so the variable collection is not touched on
                // a refresh that changes nothing.
-               SetDialogVariables(DisplayedDialogItems.Where(x => x.Type != CompType.Instruction));
+               SetDialogVariables(DisplayedDialogItems.Where(x => x.Type != CompType.staticTextType));
             }
          }
       }
@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Views.Developer
       /// not reference equality.
       /// </summary>
       protected virtual void SetDialogVariables(IEnumerable<IComponentDescriptor> variables) {
-         IComparer<IComponentDescriptor> comparer = new ComparerOfIComponentDescriptor();
+         var comparer = new ComparerOfIComponentDescriptor();
          var itemsToBeRemoved = DialogVariables.Except(variables, comparer).ToList();
          foreach (var item in itemsToBeRemoved) {
             DialogVariables.Remove(item);
@@ -73,7 +73,7 @@ namespace EvmeDex.Platform.Views.Developer
          var d = _repositoryHelper.FindDialog(name);
          if (d != null) {
             foreach (DialogItemInfo item in d?.Items) {
-               var component = _repositoryHelper.GetComponentDescriptorByNameAndType(item.Name, CompMask.AllDialogInterviewItems );
+               var component = _repositoryHelper.GetComponentDescriptorByNameAndType(item.Name, CompMask.M_ALL_DLGITEMS );
                if (component != null) {
                   list.Add(component);
                }

@@ -61,7 +61,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public void CreateComputation(string name, ValType valType)
         {
-            if (IsNewComponentNameValid(name, CompType.CtComputation))
+            if (IsNewComponentNameValid(name, CompType.compVarType))
             {
                 var comp = new ComputedVariable(name, valType);
 
@@ -74,12 +74,12 @@ namespace EvmeDex.Platform.Views.Developer
 
             // Only the two table kinds can serve as option sources, and the type is rejected
             // before the name is checked.
-            if (type != CompType.CtTable && type != CompType.CtFixedTable)
-                throw new ArgumentOutOfRangeException(nameof(type), string.Format("The '{0}' parameter must be a valid option source. The only supported options source are {1} and {2}.", nameof(type), CompType.CtFixedTable,CompType.CtTable));
+            if (type != CompType.tableVarType && type != CompType.fixedTableType)
+                throw new ArgumentOutOfRangeException(nameof(type), string.Format("The '{0}' parameter must be a valid option source. The only supported options source are {1} and {2}.", nameof(type), CompType.fixedTableType,CompType.tableVarType));
 
             if (IsNewComponentNameValid(name, type))
             {
-                if (type == CompType.CtTable)
+                if (type == CompType.tableVarType)
                 {
                     var comp = new TableVariable(name);
                     // Every new option source starts with a text column named Key.
@@ -88,7 +88,7 @@ namespace EvmeDex.Platform.Views.Developer
                     ComponentContext.Repository.Add(comp);
                 }
 
-                if (type == CompType.CtFixedTable)
+                if (type == CompType.fixedTableType)
                 {
                     var comp = new FixedTable(name);
                     comp.Fields.Add(new RecordFieldDef("Key", ValType.Text, true, false));
@@ -100,9 +100,9 @@ namespace EvmeDex.Platform.Views.Developer
 
         public void CreateMultipleChoiceVariable(string name, OptionList optionList)
         {
-            if (IsNewComponentNameValid(name, CompType.CtMC))
+            if (IsNewComponentNameValid(name, CompType.multChoiceVarType))
             {
-                var comp = ComponentCollection.MakeComponent(name, CompType.CtMC) as MultipleChoiceVariable;
+                var comp = ComponentCollection.MakeComponent(name, CompType.multChoiceVarType) as MultipleChoiceVariable;
                 // Copied so that later edits to the caller's list do not reach the stored
                 // variable.
                 comp.Options = optionList.DeepCopy();
