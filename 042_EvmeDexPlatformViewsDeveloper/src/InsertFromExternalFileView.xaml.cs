@@ -19,10 +19,10 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			switch (option)
 			{
-				case InsertExternalContentOptionType.InsertField:
+				case InsertExternalContentOptionType.Template:
 					return new InsertFieldView();
 
-				case InsertExternalContentOptionType.InsertText:
+				case InsertExternalContentOptionType.Image:
 					return new InsertFromExternalFileView();
 
 				default:
