@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace EvmeDex.Platform.Views.Developer.ComponentStudio
+{
+	/// <summary>
+	/// The Behavior tab of a computation: its result type.
+	/// </summary>
+	public partial class BehaviorPropertiesCOView : UserControl
+	{
+		public BehaviorPropertiesCOView()
+		{
+			InitializeComponent();
+		}
+	}
+}
