@@ -29,7 +29,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             double uploadDetailsHeight, collapsedHeight;
             var vm = DataContext as RenameComponentsProgressViewModel;
-            var window = EvmeDex.Platform.Controls.Extensions.DependencyObjectExtensions.GetVisualParent<Window>(this);
+            var window = EvmeDex.Platform.Controls.Extensions.VisualTreeExtensions.GetVisualParent<Window>(this);
             if (vm != null && window != null)
             {
                 collapsedHeight = window.ActualHeight + 17; // add 17 as the horizontal scroll bar appears when collapsed.
