@@ -31,19 +31,19 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         protected override bool GetIsRegDialogWidthAutomatic()
         {
-            return Variable.FieldWidth == FieldWidth.Automatic;
+            return Variable.FieldWidth == FieldWidth.Calculated;
         }
 
         protected override bool GetIsRegDialogWidthFull()
         {
             // A width of NotSet counts as Full, so a new date field shows as full width.
-            return Variable.FieldWidth == FieldWidth.Full || Variable.FieldWidth == FieldWidth.NotSet;
+            return Variable.FieldWidth == FieldWidth.Full || Variable.FieldWidth == FieldWidth.Default;
         }
 
         protected override CompMask GetVariableFormatCompMask()
         {
-            // Date fields share the single-select date format mask.
-            return CompMask.SingleSelectDate;
+            // Date fields share the date format mask.
+            return CompMask.M_DATE_FORMAT;
         }
     }
 }

@@ -76,7 +76,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				propertyName == nameof(Justification) ||
 				propertyName == nameof(FontSize))
 			{
-				tag = ExpanderTag.LookAndFeel;
+				tag = ExpanderTag.DisplayTab;
 			}
 
 			return base.SetFocusedProperty(propertyName, focusData, tag);

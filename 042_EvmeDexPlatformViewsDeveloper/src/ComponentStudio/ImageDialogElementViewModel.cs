@@ -45,7 +45,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			if (propertyName == nameof(Justification))
 			{
-				tag = ExpanderTag.LookAndFeel;
+				tag = ExpanderTag.DisplayTab;
 			}
 
 			return base.SetFocusedProperty(propertyName, focusData, tag);

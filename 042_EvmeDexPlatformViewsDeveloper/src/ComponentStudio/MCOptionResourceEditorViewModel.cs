@@ -16,7 +16,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             // The component type is fixed as a multiple-choice list, whatever the type of the
             // variable passed in.
-            componentType = global::EvmeDex.Platform.Components.CompType.MultipleChoiceList;
+            componentType = global::EvmeDex.Platform.Components.CompType.multChoiceVarType;
             _component = variable;
         }
 

@@ -4,6 +4,9 @@ using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;
+using EvmeDex.Platform.Views.Developer.Services;
+using Prism.Events;
+using Prism.Services.Dialogs;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {
@@ -13,6 +16,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
     /// </summary>
     public class MultiSelectVariableVM : SelectionVariableVM
     {
+        public MultiSelectVariableVM(MultiSelectVariable component, IDialogService dialogService, IMergeTextService mergeTextService,
+            IAdvancedMergeFieldService advancedMergeFieldService, IComponentManagementService componentManagementService,
+            IEventAggregator eventAggregator, IComponentRepositoryContext context, IComponentTranslationService componentTranslationService,
+            ITestBrowserService testBrowserService, ISchedulerProvider schedulerProvider, bool isNewComponent, bool isModal)
+            : base(component, dialogService, mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator,
+                context, componentTranslationService, testBrowserService, schedulerProvider, isNewComponent, isModal)
+        {
+        }
         public bool NoneOfTheAboveAllowed
         {
             get
@@ -48,10 +59,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                         return ValType.DateList;
                     case ValType.Number:
                         return ValType.NumberList;
-                    case ValType.TextResponse:
+                    case ValType.Text:
                         return ValType.TextList;
-                    case ValType.UniqueNumber:
-                        return ValType.UniqueNumberArray;
                     default:
                         return keyVT;
                 }
@@ -178,11 +187,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             switch (propertyName)
             {
                 case "NoneOfTheAboveAllowed":
-                    tag = ExpanderTag.Options;
+                    tag = ExpanderTag.OptionsTab;
                     break;
 
                 case "Style":
-                    tag = ExpanderTag.Options;
+                    tag = ExpanderTag.OptionsTab;
                     if (SelectionVariable is MultiSelectVariable)
                     {
                         switch (MSStyle)

@@ -309,11 +309,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			}
 			set
 			{
-				if (value & Variable.FieldWidth != FieldWidth.Automatic)
+				if (value & Variable.FieldWidth != FieldWidth.Calculated)
 				{
 					using (Variable.UndoGroup())
 					{
-						Variable.FieldWidth = FieldWidth.Automatic;
+						Variable.FieldWidth = FieldWidth.Calculated;
 						Variable.FieldWidthValue = -2;
 					}
 				}

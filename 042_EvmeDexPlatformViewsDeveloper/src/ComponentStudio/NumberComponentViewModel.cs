@@ -115,11 +115,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             set
             {
-                if (value && Variable.FieldWidth != FieldWidth.Automatic)
+                if (value && Variable.FieldWidth != FieldWidth.Calculated)
                 {
                     using (Variable.UndoGroup())
                     {
-                        Variable.FieldWidth = FieldWidth.Automatic;
+                        Variable.FieldWidth = FieldWidth.Calculated;
                         Variable.FieldWidthValue = 0;
                     }
                 }
@@ -166,19 +166,19 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             switch (propertyName)
             {
                 case "DecimalPlaces":
-                    tag = ExpanderTag.Details;
+                    tag = ExpanderTag.DisplayTab;
                     propertyName = "DecimalPlaces";
                     break;
                 case "CurrencySymbol":
-                    tag = ExpanderTag.Details;
+                    tag = ExpanderTag.DisplayTab;
                     propertyName = "Component.CurrencySymbol";
                     break;
                 case "Min":
-                    tag = ExpanderTag.Details;
+                    tag = ExpanderTag.DisplayTab;
                     propertyName = "Minimum";
                     break;
                 case "Max":
-                    tag = ExpanderTag.Details;
+                    tag = ExpanderTag.DisplayTab;
                     propertyName = "Maximum";
                     break;
             }
@@ -190,7 +190,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         /// </summary>
         protected override bool GetIsRegDialogWidthAutomatic()
         {
-            return Variable.FieldWidth == FieldWidth.Automatic || Variable.FieldWidth == FieldWidth.Default;
+            return Variable.FieldWidth == FieldWidth.Calculated || Variable.FieldWidth == FieldWidth.Default;
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         protected override CompMask GetVariableFormatCompMask()
         {
-            return CompMask.NumberVariableFormat;
+            return CompMask.M_NUMBER_FORMAT;
         }
     }
 }

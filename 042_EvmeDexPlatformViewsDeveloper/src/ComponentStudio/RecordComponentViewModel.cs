@@ -95,7 +95,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
         protected override bool GetIsRegDialogWidthFull() {
             // None is treated like Full, so a variable without a set width still gets the
             // full-width dialog.
-            return Variable.FieldWidth == Components.FieldWidth.Full || Variable.FieldWidth == Components.FieldWidth.None;
+            return Variable.FieldWidth == Components.FieldWidth.Full || Variable.FieldWidth == Components.FieldWidth.Default;
         }
 
         /// <summary>

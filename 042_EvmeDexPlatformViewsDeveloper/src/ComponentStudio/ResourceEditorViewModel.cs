@@ -148,14 +148,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		public bool ShowInResourcePane
 		{
-			get { return (_resource.ResourceLocation == ResourceLocation.Default); }
+			get { return (_resource.ResourceLocation == ResourceLocation.ResourcePane); }
 			set
 			{
 				// Only link resources can open outside the pane. For text, this setter does
 				// nothing.
 				if (_resource.ResourceType == ResourceType.Url)
 				{
-					_resource.ResourceLocation = value ? ResourceLocation.Default : ResourceLocation.UseSystemBrowser;
+					_resource.ResourceLocation = value ? ResourceLocation.ResourcePane : ResourceLocation.Window;
 					RaisePropertyChanged(nameof(ShowInResourcePane));
 				}
 			}

@@ -115,13 +115,13 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             get { return base.IsRegDialogWidthAutomatic; }
             set
             {
-                if (value && Variable.FieldWidth != FieldWidth.Automatic)
+                if (value && Variable.FieldWidth != FieldWidth.Calculated)
                 {
                     // Width mode and its value change inside one undo group, so a single undo
                     // restores both. Automatic is stored as -2.
                     using (Variable.UndoGroup())
                     {
-                        Variable.FieldWidth = FieldWidth.Automatic;
+                        Variable.FieldWidth = FieldWidth.Calculated;
                         Variable.FieldWidthValue = -2;
                     }
                 }
@@ -351,12 +351,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 case "Prompt":
                 case "DisplayColumn":
-                    tag = ExpanderTag.VariableConfigure;
+                    tag = ExpanderTag.DisplayTab;
                     break;
                 case "Cells":
                 case "Fields":
                 case "OptionSource":
-                    tag = ExpanderTag.VariableData;
+                    tag = ExpanderTag.SelVarOptionsTab;
                     break;
             }
 

@@ -1,11 +1,23 @@
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Views.Developer.Common;
 using System.ComponentModel;
+using EvmeDex.Platform.Content;
+using EvmeDex.Platform.Views.Developer.Services;
+using Prism.Events;
+using Prism.Services.Dialogs;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {
     public class SingleSelectVariableVM : SelectionVariableVM
     {
+        public SingleSelectVariableVM(SingleSelectVariable component, IDialogService dialogService, IMergeTextService mergeTextService,
+            IAdvancedMergeFieldService advancedMergeFieldService, IComponentManagementService componentManagementService,
+            IEventAggregator eventAggregator, IComponentRepositoryContext context, IComponentTranslationService componentTranslationService,
+            ITestBrowserService testBrowserService, ISchedulerProvider schedulerProvider, bool isNewComponent, bool isModal)
+            : base(component, dialogService, mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator,
+                context, componentTranslationService, testBrowserService, schedulerProvider, isNewComponent, isModal)
+        {
+        }
         /// <summary>
         /// Picks the format component mask from the answer value type; any other value type, or a
         /// variable that is not single-select, gets CompMask.M_NULL_MASK.
@@ -17,16 +29,16 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             switch (v.ValType)
             {
                 case EvmeDex.Platform.Answers.ValType.Text:
-                    return CompMask.SingleSelectText;
+                    return CompMask.M_TEXT_FORMAT;
 
                 case EvmeDex.Platform.Answers.ValType.NumberList:
-                    return CompMask.SingleSelectNum;
+                    return CompMask.M_NUMBER_FORMAT;
 
                 case EvmeDex.Platform.Answers.ValType.Date:
-                    return CompMask.SingleSelectDate;
+                    return CompMask.M_DATE_FORMAT;
 
                 case EvmeDex.Platform.Answers.ValType.TrueFalse:
-                    return CompMask.SingleSelectTF;
+                    return CompMask.M_TRUE_FALSE_FORMAT;
 
                 default: return CompMask.M_NULL_MASK;
             }
@@ -136,14 +148,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         }
 
         /// <summary>
-        /// Focus on Style is sent to the Answers panel and retargeted to the flag for the current
+        /// Focus on Style is sent to the Display panel and retargeted to the flag for the current
         /// style; an unlisted style keeps the name "Style".
         /// </summary>
         public override FocusedProperty SetFocusedProperty(string propertyName, object focusData, ExpanderTag tag)
         {
             if (propertyName == nameof(SingleSelectVariable.Style))
             {
-                tag = ExpanderTag.Answers;
+                tag = ExpanderTag.DisplayTab;
                 if ((SelectionVariable is SingleSelectVariable) == true)
                 {
                     switch (SSStyle)

@@ -65,12 +65,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         protected override bool GetIsRegDialogWidthFull()
         {
             // A width of NotSet counts as Full.
-            return Variable.FieldWidth == FieldWidth.Full || Variable.FieldWidth == FieldWidth.NotSet;
+            return Variable.FieldWidth == FieldWidth.Full || Variable.FieldWidth == FieldWidth.Default;
         }
 
         protected override CompMask GetVariableFormatCompMask()
         {
-            return CompMask.RecordList;
+            return CompMask.M_TABLE_FORMAT;
         }
 
         public override FocusedProperty SetFocusedProperty(string propertyName, object focusData, ExpanderTag tag)

@@ -475,11 +475,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
         case "AnswerSuggestionSourceColumn":
         case "AnswerSuggestionSourceName":
         case "AnswerSuggestionStyle":
-          tag = ExpanderTag.TEXT;
+          tag = ExpanderTag.DisplayTab;
           break;
 
         case "EnterKeyInsertParagraph":
-          tag = ExpanderTag.TEXT;
+          tag = ExpanderTag.DisplayTab;
           // Sigh. Since this isn't an AskElement property, it has the "Component." prefix.
           propertyName = "Component.EnterKeyInsertParagraph";
           break;
@@ -604,11 +604,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
     protected override Boolean GetIsRegDialogWidthFull() {
       // NONE is treated like FULL, so a field with no width set gets the full-width dialog.
-      return (Variable.FieldWidth == FieldWidth.FULL || Variable.FieldWidth == FieldWidth.NONE);
+      return (Variable.FieldWidth == FieldWidth.Full || Variable.FieldWidth == FieldWidth.Default);
     }
 
     protected override CompMask GetVariableFormatCompMask() {
-      return CompMask.TX;
+      return CompMask.M_TEXT_FORMAT;
     }
 
     #region Validation - Possible failure messages
@@ -709,7 +709,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
     #region Change functions
 
     private void OnComponentCollectionChanged(object sender, ComponentCollectionChangedEventArgs e) {
-      if(e.Action == ComponentCollectionChangedAction.COMPONENT_NAME_CHANGE) {
+      if(e.Action == ComponentCollectionChangedAction.Update) {
         OnComponentChanged(e.Item.Name);
       } else if(e.Action == ComponentCollectionChangedAction.Add) {
         OnComponentAdded(e.Item);

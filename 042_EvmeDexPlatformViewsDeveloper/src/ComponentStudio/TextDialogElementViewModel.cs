@@ -84,7 +84,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			if (propertyName == nameof(TextDialogElement.Text) ||
 				propertyName == nameof(DisplayTextIn))
 			{
-				tag = ExpanderTag.LookAndFeel;
+				tag = ExpanderTag.DisplayTab;
 			}
 
 			return base.SetFocusedProperty(propertyName, focusData, tag);

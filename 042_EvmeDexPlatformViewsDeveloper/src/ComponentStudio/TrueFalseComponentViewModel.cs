@@ -54,7 +54,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         /// </summary>
         protected override CompMask GetVariableFormatCompMask()
         {
-            return CompMask.TrueFalseVariableFormat;
+            return CompMask.M_TRUE_FALSE_FORMAT;
         }
     }
 }

@@ -89,6 +89,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		}
 		#endregion
 
+		/// <summary>
+		/// Lists the option sources and checks the current one, before the view shows them.
+		/// </summary>
+		public void Initialize()
+		{
+			Validate();
+		}
+
 		protected Variable GetVariable() => _variable;
 
 		protected void SetVariable(Variable variable)

@@ -49,7 +49,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			if (propertyName == nameof(Spacing))
 			{
-				tag = ExpanderTag.LookAndFeel;
+				tag = ExpanderTag.DisplayTab;
 			}
 
 			return base.SetFocusedProperty(propertyName, focusData, tag);

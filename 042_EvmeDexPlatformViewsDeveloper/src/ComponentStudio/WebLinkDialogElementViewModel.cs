@@ -101,7 +101,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			// expander whatever tag was passed.
 			if (propertyName == nameof(WebLinkDialogElementViewModel.WindowOpenFeatures))
 			{
-				tag = ExpanderTag.AdvanceSettings;
+				tag = ExpanderTag.WindowOptionsTab;
 			}
 
 			return base.SetFocusedProperty(propertyName, focusData, tag);
