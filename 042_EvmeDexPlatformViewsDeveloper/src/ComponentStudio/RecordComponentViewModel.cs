@@ -18,7 +18,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
     public class RecordComponentViewModel : VariableComponentViewModel {
         private IRecordComponent _record;
 
-        public RecordDefinitionViewModel RecordDefinition { get; } = new RecordDefinitionViewModel(NameKind.ComponentName);
+        public RecordDefinitionViewModel RecordDefinition { get; } = new RecordDefinitionViewModel(NameKind.Component);
 
         public RecordComponentViewModel(Component component, IDialogService dialogService,
                 IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService,

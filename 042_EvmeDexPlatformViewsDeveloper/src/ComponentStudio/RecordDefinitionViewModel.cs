@@ -26,6 +26,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
 		internal Task<MvvmValidation.ValidationResult> ValidationResultTask;
 
+		/// <param name="nameKind">The naming rule the field names are checked against.</param>
+		public RecordDefinitionViewModel(NameKind nameKind) {
+			_nameKind = nameKind;
+		}
+
 		/// <summary>
 		/// Marks every repeat of an earlier name as duplicated; the first occurrence stays clean,
 		/// so with names A, B, A only index 2 is flagged.

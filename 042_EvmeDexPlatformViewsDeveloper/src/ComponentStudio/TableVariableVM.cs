@@ -17,7 +17,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         /// Constructed once here; its record component is only filled in by UpdateComponentAsync.
         /// </summary>
         public RecordDefinitionViewModel RecordDefinition { get; } =
-            new RecordDefinitionViewModel(NameKind.RecordModel);
+            new RecordDefinitionViewModel(NameKind.RecordField);
 
         public TableVariableVM(TableVariable component, IDialogService dialogService,
             IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService,
