@@ -176,7 +176,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			get
 			{
-				return LinkElement?.LinkDisplayType ?? LinkDisplayType.Inline;
+				return LinkElement?.LinkDisplayType ?? LinkDisplayType.Hyperlink;
 			}
 			set
 			{
@@ -281,7 +281,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						showText = true;
 
 					}
-					else if (showText && LinkElement.LinkDisplayType == LinkDisplayType.Inline)
+					else if (showText && LinkElement.LinkDisplayType == LinkDisplayType.Hyperlink)
 					{
 						//This will clear the Image checkbox if the text is checked and display type is Inline
 						showImage = false;
@@ -299,7 +299,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						showText = true;
 
 					}
-					else if (showImage && LinkElement.LinkDisplayType == LinkDisplayType.Inline)
+					else if (showImage && LinkElement.LinkDisplayType == LinkDisplayType.Hyperlink)
 					{
 						//This will clear the Text checkbox if the image is selected and display type is Inline
 						showText = false;

@@ -1281,10 +1281,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         protected SaveComponentsResult PromptToSaveComponents()
         {
             SaveComponentsInteractionRequest context;
-            var result = SaveComponentsResult.Yes;
-            // If there is no context or nothing is modified, the result is Yes with no prompt. A
-            // failed save returns Error and reports the recovery file written by
-            // WriteRecoveryComponentFile.
+            var result = SaveComponentsResult.Save;
+            // If there is no context or nothing is modified, the result is Save with no prompt. A
+            // failed save returns DontSave (closing goes on) and reports the recovery file written
+            // by WriteRecoveryComponentFile.
             if (this.ComponentRepositoryContext != null && (this.ComponentRepositoryContext.IsModified))
             {
                 context = new SaveComponentsInteractionRequest(this.ComponentRepositoryContext.FilePath, sResourceAccessor.GetLocalizedString("ApplicationName"));
@@ -1295,7 +1295,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     result = context.SaveComponentsResult;
                 });
 
-                if (context.Confirmed && result == SaveComponentsResult.Yes)
+                if (context.Confirmed && result == SaveComponentsResult.Save)
                 {
                     try
                     {
@@ -1305,7 +1305,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     {
                         Logger.Log.Exception(ex);
                         this.MessageBoxRequest.Raise(new MessageBoxRequestContext(string.Format(sResourceAccessor.GetLocalizedString("SaveComponentsErrorWithRecovery"), this.ComponentRepositoryContext.FilePath, ex.Message, this.ComponentRepositoryContext.WriteRecoveryComponentFile()), this.ApplicationName) { Button = MessageBoxButton.OK, Image = MessageBoxImage.Hand });
-                        result = SaveComponentsResult.Error;
+                        result = SaveComponentsResult.DontSave;
                     }
                 }
             }
@@ -1621,7 +1621,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                         if (!string.IsNullOrEmpty(context.SearchText))
                         {
                             this.FindResultsViewModel.SearchCriteria = context;
-                            this.FindResultsViewModel.FindResults = this.ComponentRepositoryContext.QueryComponents().Items.FindInMatchingComponents(context).ToList();
+                            this.FindResultsViewModel.FindResults = this.ComponentRepositoryContext.QueryComponents(CompMask.M_ALL_COMPONENTS).Items.FindInMatchingComponents(context).ToList();
                         }
                         else
                         {
@@ -2086,7 +2086,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 string progressStatus = ComponentManagerViewResources.RenameComponentsStartScanning;
 
                 renameComponentsProgressReporter.Report(new RenameComponentsProgressReport(progressStatus, string.Empty, 0,
-                    reportCriticalError: false, reportCompleteness: false, scanningForReferences: true, existingComponentReferences: 0));
+                    hasError: false, completed: false, startNewRename: true, total: 0));
 
                 // First pass with readOnly true and no format list. It only counts references to
                 // the names being renamed, so nothing in the templates changes. If this pass
@@ -2117,7 +2117,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 progressStatus = ComponentManagerViewResources.RenameComponentsStartUpdating;
 
                 renameComponentsProgressReporter.Report(new RenameComponentsProgressReport(progressStatus, string.Empty, 0,
-                    reportCriticalError: false, reportCompleteness: false, scanningForReferences: false, existingComponentReferences: 0));
+                    hasError: false, completed: false, startNewRename: false, total: 0));
 
                 if (!await componentManagementService.FindReplaceRefsInTemplates(editTemplateService, templateFilesNeedingRefsUpdatedList, findReplaceNameList, convertMultipleChoice, createTextVar, readOnly, mcFormats, windowHandle, renameComponentsProgressReporter))
                 {
@@ -2164,7 +2164,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
                     string resourceString = convertMultipleChoice ? ComponentManagerViewResources.ConvertInComponentFileComplete : ComponentManagerViewResources.RenameInComponentFileComplete;
                     RenameComponentsProgressReport componentFileScanCompletedArgs = new RenameComponentsProgressReport(resourceString, string.Empty, 0,
-                    reportCriticalError: false, reportCompleteness: true, scanningForReferences: false, existingComponentReferences: 0);
+                    hasError: false, completed: true, startNewRename: false, total: 0);
                     renameComponentsProgressReporter.Report(componentFileScanCompletedArgs);
                 }
 
@@ -2176,7 +2176,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 }
 
                 progressStatus = convertMultipleChoice ? ComponentManagerViewResources.ConvertComponentComplete : ComponentManagerViewResources.RenameComponentsComplete;
-                var renameCompleteArgs = new RenameComponentsProgressReport(progressStatus, string.Empty, 1, reportCriticalError: false, reportCompleteness: true, scanningForReferences: false, existingComponentReferences: 0);
+                var renameCompleteArgs = new RenameComponentsProgressReport(progressStatus, string.Empty, 1, hasError: false, completed: true, startNewRename: false, total: 0);
                 renameComponentsProgressReporter.Report(renameCompleteArgs);
             }
             catch (Exception)
@@ -2195,14 +2195,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             string header = sResourceAccessor.GetLocalizedString(nameof(ComponentManagerViewResources.RenameComponentsGeneralExecptionHeader));
             string message = sResourceAccessor.GetLocalizedString(nameof(ComponentManagerViewResources.RenameComponentsGeneralExecptionMessage));
-            renameComponentsProgressReporter.Report(new RenameComponentsProgressReport(header, message, 0, reportCriticalError: true, reportCompleteness: true, scanningForReferences: false, existingComponentReferences: 0));
+            renameComponentsProgressReporter.Report(new RenameComponentsProgressReport(header, message, 0, hasError: true, completed: true, startNewRename: false, total: 0));
         }
 
         private static async Task<bool> FindReplaceRefsInTemplates(IEditTemplateService editTemplateService, IEnumerable<string> tmplFilesNeedingRefsUpdated, FindReplaceNameList findReplaceNameList, string parentComponentName, bool convertMultipleChoice, bool createTextVar, bool readOnly, List<string> mcFormats, IntPtr windowHandle, IProgress<RenameComponentsProgressReport> renameComponentsProgressReporter)
         {
             string initialMessage = convertMultipleChoice ? ComponentManagerViewResources.ConvertComponentInitialMessage : ComponentManagerViewResources.RenameComponentsInitialMessage;
             renameComponentsProgressReporter.Report(new RenameComponentsProgressReport(initialMessage, string.Empty, 0,
-                reportCriticalError: false, reportCompleteness: false, scanningForReferences: true, existingComponentReferences: 0));
+                hasError: false, completed: false, startNewRename: true, total: 0));
 
             bool result = true;
 
@@ -2216,7 +2216,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                         string simpleFileName = Path.GetFileName(filePath);
                         var progressMessage = string.Format(ComponentManagerViewResources.RenameComponentsStartedTemplate, simpleFileName);
                         renameComponentsProgressReporter.Report(new RenameComponentsProgressReport(progressMessage, string.Empty, 0,
-                            reportCriticalError: false, reportCompleteness: false, scanningForReferences: false, existingComponentReferences: 0));
+                            hasError: false, completed: false, startNewRename: false, total: 0));
 
                         FindReplaceRefsResult renamesResult = await editTemplateService.FindReplaceRefsAsync(filePath, findReplaceNameList, new FindReplaceTmplList(), parentComponentName, convertMultipleChoice, createTextVar, readOnly, windowHandle);
 
@@ -2237,8 +2237,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
                             string statusMessage = string.Format(ComponentManagerViewResources.RenameComponentsTemplateError, simpleFileName);
                             var reporterArgs = new RenameComponentsProgressReport(statusMessage, sb.ToString(), 1,
-                                reportCriticalError: criticalError,
-                                reportCompleteness: false, scanningForReferences: false, existingComponentReferences: 0);
+                                hasError: criticalError,
+                                completed: false, startNewRename: false, total: 0);
                             renameComponentsProgressReporter.Report(reporterArgs);
 
                             // A template with parser errors makes the result false, but the
@@ -2249,16 +2249,16 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                         {
                             string statusMessage = string.Format(ComponentManagerViewResources.RenameComponentsSuccssfullyProcessedTemplate, simpleFileName);
                             var reporterArgs = new RenameComponentsProgressReport(statusMessage, subMessageText, 1,
-                                reportCriticalError: criticalError,
-                                reportCompleteness: false, scanningForReferences: false, existingComponentReferences: 0);
+                                hasError: criticalError,
+                                completed: false, startNewRename: false, total: 0);
                             renameComponentsProgressReporter.Report(reporterArgs);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    renameComponentsProgressReporter.Report(new RenameComponentsProgressReport(ComponentManagerViewResources.RenameComponentsGenericExceptionInTemplates, ex.Message, 0, reportCriticalError: true,
-                        reportCompleteness: true, scanningForReferences: false, existingComponentReferences: 0));
+                    renameComponentsProgressReporter.Report(new RenameComponentsProgressReport(ComponentManagerViewResources.RenameComponentsGenericExceptionInTemplates, ex.Message, 0, hasError: true,
+                        completed: true, startNewRename: false, total: 0));
                     result = false;
 
                     Logger.Log.Exception(ex);

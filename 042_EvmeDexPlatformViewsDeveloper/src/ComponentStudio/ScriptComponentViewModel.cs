@@ -957,7 +957,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 String errMsg;
                 // The same name check applies to parameters and local variables, but with the
                 // NameKind of the list the item is added to.
-                if (NameChecker.IsValidName(newName, out errMsg, (coll is CompParametersDef ? NameKind.Parameter : NameKind.LocalVariable), isExternalCode: false))
+                if (NameChecker.IsValidName(newName, out errMsg, (coll is CompParametersDef ? NameKind.Parameter : NameKind.LocalVariable), relaxedRules: false))
                 {
                     if (coll is CompParametersDef)
                     {

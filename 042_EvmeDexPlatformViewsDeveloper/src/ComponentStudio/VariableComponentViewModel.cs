@@ -38,7 +38,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             AutoInterviewActions.Add(AutoInterviewAction.Default, BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("Default"));
             AutoInterviewActions.Add(AutoInterviewAction.Gray, BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoGrayIrrelevant"));
             AutoInterviewActions.Add(AutoInterviewAction.Hide,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("AutoHideIrrelevant"));
-            AutoInterviewActions.Add(AutoInterviewAction.ShowIrrelevant,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("ShowIrrelevant"));
+            AutoInterviewActions.Add(AutoInterviewAction.Ignore,    BaseComponentViewModel.s_resourceAccessor.GetLocalizedString("ShowIrrelevant"));
         }
 
 		#endregion
@@ -445,7 +445,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			get
 			{
-				if (this.Variable.ColumnWidth != ColumnWidth.Exact)
+				if (this.Variable.ColumnWidth != ColumnWidth.AtLeast)
 					return this.Variable.ColumnWidth.ToString();
 				else
 					return this.Variable.ColumnWidthValue.ToString();
@@ -463,7 +463,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					}
 					else
 					{
-						this.Variable.ColumnWidth = ColumnWidth.Exact;
+						this.Variable.ColumnWidth = ColumnWidth.AtLeast;
 						int thisWidth;
 						if (int.TryParse(value, out thisWidth))
 						{
@@ -505,14 +505,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			{
 				if (value && !GetIsSpreadDialogWidthExact())
 				{
-					this.Variable.ColumnWidth = ColumnWidth.Exact;
+					this.Variable.ColumnWidth = ColumnWidth.AtLeast;
 				}
 			}
 		}
 
 		private bool GetIsSpreadDialogWidthExact()
 		{
-			return Variable.ColumnWidth == ColumnWidth.Exact;
+			return Variable.ColumnWidth == ColumnWidth.AtLeast;
 		}
 
 		public int ExactSpreadColumnWidth
