@@ -18,7 +18,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
     public class RecordComponentViewModel : VariableComponentViewModel {
         private IRecordComponent _record;
 
-        public RecordDefinitionViewModel RecordDefinition { get; } = new RecordDefinitionViewModel(NameKind.ComponentName);
+        public RecordDefinitionViewModel RecordDefinition { get; } = new RecordDefinitionViewModel(NameKind.Component);
 
         public RecordComponentViewModel(Component component, IDialogService dialogService,
                 IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService,
@@ -95,7 +95,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
         protected override bool GetIsRegDialogWidthFull() {
             // None is treated like Full, so a variable without a set width still gets the
             // full-width dialog.
-            return Variable.FieldWidth == Components.FieldWidth.Full || Variable.FieldWidth == Components.FieldWidth.None;
+            return Variable.FieldWidth == Components.FieldWidth.Full || Variable.FieldWidth == Components.FieldWidth.Default;
         }
 
         /// <summary>
