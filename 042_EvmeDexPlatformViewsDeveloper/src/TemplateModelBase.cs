@@ -1,7 +1,6 @@
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.FormProc;
 using EvmeDex.Platform.Parser;
-using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using System;
@@ -11,7 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace EvmeDex.Platform.Automator
+namespace EvmeDex.Platform.Views.Developer
 {
     /// <summary>
     /// What every template model shares: it registers with the template translation service (which
@@ -19,7 +18,7 @@ namespace EvmeDex.Platform.Automator
     /// saves the template file with its related files. A model supplies the file writing, the field
     /// snapshot and the parse item.
     /// </summary>
-    internal abstract class TemplateModelBase : ITemplateModel, ITranslationTemplateModel
+    public abstract class TemplateModelBase : ITemplateModel, ITranslationTemplateModel
     {
         protected bool _disposed;
         private readonly ITemplateTranslationService _templateTranslationService;
