@@ -1,12 +1,6 @@
 using System;
-using System.Collections.Generic;
-using System.Collections.Immutable;
-using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using EvmeDex.Platform.Content;
-using EvmeDex.Platform.FormProc;
-using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.Common;
@@ -15,81 +9,33 @@ using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 
 namespace EvmeDex.Platform.WordInterface {
 	/// <summary>
-	/// What a template model over a Word document shares: it registers with the template translation
-	/// service, which keeps the interview up to date from the field snapshot; it forwards the document's
-	/// selection changes (not while code moves the selection), the field events and the save and close
-	/// events; and it answers the undo, story, table and paragraph questions from the document. The model
-	/// supplies the fields: the snapshot, the parse item and what happens as fields are added, deleted
-	/// and modified.
+	/// What a template model over a Word document adds to <see cref="TemplateModelBase"/>: the template file is the
+	/// document, saved by Word; it forwards the document's selection changes (not while code moves the selection) and
+	/// the field events; and it answers the undo, story, table and paragraph questions from the document. The model
+	/// supplies the fields: the snapshot, the parse item and what happens as fields are added, deleted and modified.
 	/// </summary>
-	public abstract class WordTemplateModelBase : ITranslationTemplateModel {
-		protected bool _disposed;
+	public abstract class WordTemplateModelBase : TemplateModelBase {
 		protected readonly ITemplateModelIncomingEventProxy _templateModelIncomingEventProxy;
 		protected int _progSelChangeDepth;
-		private readonly ITemplateTranslationService _templateTranslationService;
-		private IImmutableList<TemplateField> _fieldSnapshot;
-		private IEnumerable<TranslationMetadata> _translationMetadata = Enumerable.Empty<TranslationMetadata>();
-		private int _fieldChangesDepth;
-		private bool _fieldChangedDuringChanges;
 
 		protected WordTemplateModelBase(IWordDocument hostDoc,
 										ITemplateModelIncomingEventProxy templateModelIncomingEventProxy,
 										ITemplateRepositoryContext templateRepositoryContext,
 										ITemplateTranslationService templateTranslationService,
-										ISchedulerProvider schedulerProvider) {
+										ISchedulerProvider schedulerProvider)
+			: base(templateRepositoryContext, templateTranslationService, schedulerProvider) {
 			Document = hostDoc ?? throw new ArgumentNullException(nameof(hostDoc));
 			_templateModelIncomingEventProxy = templateModelIncomingEventProxy ?? throw new ArgumentNullException(nameof(templateModelIncomingEventProxy));
-			TemplateRepositoryContext = templateRepositoryContext ?? throw new ArgumentNullException(nameof(templateRepositoryContext));
-			_templateTranslationService = templateTranslationService ?? throw new ArgumentNullException(nameof(templateTranslationService));
-			TemplateTracker = _templateTranslationService.Add(this);
 			_templateModelIncomingEventProxy.WordThrottledSelectionChanged += IncomingEventProxy_SelectionChanged;
 		}
 
-		#region ITemplateModel events and properties
-
-		public event EventHandler<IBeforeCloseEventArgs> BeforeClose;
-		public event EventHandler<IBeforeSaveEventArgs> BeforeSave;
-		public event EventHandler AfterSave;
-		public event EventHandler BeginProgramaticSave;
-		public event EventHandler EndProgramaticSave;
-		public event EventHandler<TranslationMetadataEventArgs> TranslationMetadataUpdated;
-		public event EventHandler IsReadOnlyChanged;
-
 		protected IWordDocument Document { get; }
 
-		public string TemplateFilePath => TemplateRepositoryContext.FilePath;
+		public override bool IsReadOnly => Document.IsReadOnly;
 
-		/// <summary>
-		/// A workspace holds its templates directly in its folder.
-		/// </summary>
-		public string WorkspaceFolderPath => Path.GetDirectoryName(TemplateFilePath);
+		public override bool IsTemplateFileModified => !Document.IsSaved;
 
-		public ITemplateRepositoryContext TemplateRepositoryContext { get; }
-
-		public IComponentRepositoryContext ComponentRepositoryContext => TemplateRepositoryContext.ComponentRepositoryContext;
-
-		public TemplateTracker TemplateTracker { get; }
-
-		/// <summary>
-		/// Set by the translation service after each update; raises TranslationMetadataUpdated.
-		/// </summary>
-		public IEnumerable<TranslationMetadata> TranslationMetadata {
-			get { return _translationMetadata; }
-			set {
-				_translationMetadata = value ?? Enumerable.Empty<TranslationMetadata>();
-				TranslationMetadataUpdated?.Invoke(this, new TranslationMetadataEventArgs(TemplateFilePath, _translationMetadata));
-			}
-		}
-
-		public abstract bool SupportsImages { get; }
-
-		public abstract bool SupportsRichFormats { get; }
-
-		public bool IsReadOnly => Document.IsReadOnly;
-
-		public bool IsTemplateFileModified => !Document.IsSaved;
-
-		#endregion
+		protected override void WriteTemplateFile() { Document.Save(); }
 
 		#region ITextTemplateModel events
 
@@ -116,111 +62,7 @@ namespace EvmeDex.Platform.WordInterface {
 
 		#endregion
 
-		#region Save and close
-
-		public void RaiseBeforeSave(IBeforeSaveEventArgs eventArgs) { OnBeforeSave(eventArgs); }
-
-		public void RaiseAfterSave() { OnAfterSave(); }
-
-		public void RaiseBeforeClose(IBeforeCloseEventArgs eventArgs) { OnBeforeClose(eventArgs); }
-
-		protected virtual void OnBeforeSave(IBeforeSaveEventArgs eventArgs) { BeforeSave?.Invoke(this, eventArgs); }
-
-		protected virtual void OnAfterSave() { AfterSave?.Invoke(this, EventArgs.Empty); }
-
-		protected virtual void OnBeforeClose(IBeforeCloseEventArgs eventArgs) { BeforeClose?.Invoke(this, eventArgs); }
-
-		/// <summary>
-		/// Saves the document for the translation service, between BeginProgramaticSave and
-		/// EndProgramaticSave; false when Word fails to save it.
-		/// </summary>
-		public bool SaveTemplateFile() {
-			ThrowIfDisposed();
-			BeginProgramaticSave?.Invoke(this, EventArgs.Empty);
-			try {
-				Document.Save();
-				return true;
-			} catch (Exception ex) {
-				Logging.Logger.Log.Exception(ex);
-				return false;
-			} finally {
-				EndProgramaticSave?.Invoke(this, EventArgs.Empty);
-			}
-		}
-
-		public bool SaveTemplateAndRelatedFiles() {
-			ThrowIfDisposed();
-			var eventArgs = new BeforeSaveEventArgs();
-			RaiseBeforeSave(eventArgs);
-			if (eventArgs.Cancel || !SaveTemplateFile())
-				return false;
-			SaveTemplateRelatedFiles();
-			RaiseAfterSave();
-			return true;
-		}
-
-		public async Task<bool> SaveTemplateAndRelatedFilesAsync(IProgress<string> progress = null) {
-			ThrowIfDisposed();
-			var eventArgs = new BeforeSaveEventArgs();
-			RaiseBeforeSave(eventArgs);
-			if (eventArgs.Cancel || !SaveTemplateFile())
-				return false;
-			await SaveTemplateRelatedFilesAsync();
-			RaiseAfterSave();
-			return true;
-		}
-
-		public void SaveTemplateRelatedFiles() {
-			ThrowIfDisposed();
-			_templateTranslationService.SaveTemplateRelatedFiles(TemplateFilePath);
-		}
-
-		public Task SaveTemplateRelatedFilesAsync() {
-			ThrowIfDisposed();
-			return _templateTranslationService.SaveTemplateRelatedFilesAsync(TemplateFilePath);
-		}
-
-		public string WriteRecoveryComponentFile() {
-			ThrowIfDisposed();
-			return ComponentRepositoryContext.WriteRecoveryComponentFile();
-		}
-
-		#endregion
-
-		#region Interview and fields
-
-		public void DoInitialInterviewUpdate() {
-			ThrowIfDisposed();
-			_templateTranslationService.DoInitialUpdate(TemplateFilePath);
-		}
-
-		public Task<bool> PrepareTestFilesAsync() {
-			ThrowIfDisposed();
-			return _templateTranslationService.PrepareTestFilesAsync(TemplateFilePath);
-		}
-
-		public IImmutableList<TemplateField> GetTemplateFieldSnapshot() {
-			ThrowIfDisposed();
-			return _fieldSnapshot ?? (_fieldSnapshot = GetFieldSnapshot());
-		}
-
-		protected abstract IImmutableList<TemplateField> GetFieldSnapshot();
-
-		protected abstract CParseItem CreateParseItem();
-
-		/// <summary>
-		/// The fields changed: the snapshot is taken again when next asked for, and the translation
-		/// service starts updating the interview; between BeginFieldChanges and EndFieldChanges only
-		/// once, at the end.
-		/// </summary>
-		protected void FieldChanged() {
-			_fieldSnapshot = null;
-			if (_fieldChangesDepth > 0) {
-				_fieldChangedDuringChanges = true;
-				return;
-			}
-			_templateTranslationService.BeginUpdate(TemplateFilePath);
-		}
+		#region Fields
 
 		protected virtual void OnFieldAdded(Field field, int index) { FieldChanged(); }
 
@@ -229,34 +71,11 @@ namespace EvmeDex.Platform.WordInterface {
 		protected virtual void OnFieldModified(Field field, int index) { FieldChanged(); }
 
 		/// <summary>
-		/// Starts a run of field changes that undo as one step and update the interview once.
-		/// Pair every call with EndFieldChanges.
+		/// Starts a run of field changes that undo as one step. Pair every call with EndFieldChanges.
 		/// </summary>
-		protected void BeginFieldChanges(string undoGroupName) {
-			if (_fieldChangesDepth++ == 0)
-				_fieldChangedDuringChanges = false;
-			BeginUndoGroup(undoGroupName);
-		}
+		protected void BeginFieldChanges(string undoGroupName) { BeginUndoGroup(undoGroupName); }
 
-		protected void EndFieldChanges() {
-			EndUndoGroup();
-			if (--_fieldChangesDepth == 0 && _fieldChangedDuringChanges) {
-				_fieldChangedDuringChanges = false;
-				FieldChanged();
-			}
-		}
-
-		/// <summary>
-		/// Finds (and unless read-only, replaces and saves) the names and template references in
-		/// this template's parse item.
-		/// </summary>
-		public FindReplaceRefsResult FindReplaceReferences(FindReplaceNameList findReplaceNameList, FindReplaceTmplList findReplaceTmplList, string parentComponentName, bool convertMultipleChoice, bool createTextVar, bool readOnly) {
-			ThrowIfDisposed();
-			var parser = new FindReplaceScanParser(!readOnly);
-			if (!parser.FindReplaceRefs(CreateParseItem(), findReplaceNameList, false, findReplaceTmplList, false, parentComponentName, convertMultipleChoice, createTextVar, readOnly))
-				return new FindReplaceRefsResult(TemplateFilePath, parser.GetParseErrorText());
-			return new FindReplaceRefsResult(TemplateFilePath, parser.MCFormats);
-		}
+		protected void EndFieldChanges() { EndUndoGroup(); }
 
 		public abstract bool HasInconsistentFieldAppearance();
 
@@ -355,12 +174,12 @@ namespace EvmeDex.Platform.WordInterface {
 
 		#region Undo
 
-		public void BeginUndoGroup(string undoGroupName) {
+		public override void BeginUndoGroup(string undoGroupName) {
 			ThrowIfDisposed();
 			Document.Application.UndoRecord.StartCustomRecord(undoGroupName);
 		}
 
-		public void EndUndoGroup() {
+		public override void EndUndoGroup() {
 			ThrowIfDisposed();
 			Document.Application.UndoRecord.EndCustomRecord();
 		}
@@ -439,24 +258,10 @@ namespace EvmeDex.Platform.WordInterface {
 
 		#region Dispose
 
-		protected void ThrowIfDisposed() {
-			if (_disposed)
-				throw new ObjectDisposedException(GetType().Name);
-		}
-
-		public void Dispose() {
-			Dispose(true);
-			GC.SuppressFinalize(this);
-		}
-
-		protected virtual void Dispose(bool disposing) {
-			if (_disposed)
-				return;
-			if (disposing) {
+		protected override void Dispose(bool disposing) {
+			if (!_disposed && disposing)
 				_templateModelIncomingEventProxy.WordThrottledSelectionChanged -= IncomingEventProxy_SelectionChanged;
-				_templateTranslationService.Remove(this);
-			}
-			_disposed = true;
+			base.Dispose(disposing);
 		}
 
 		#endregion
