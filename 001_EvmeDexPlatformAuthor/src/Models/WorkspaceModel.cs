@@ -1328,7 +1328,7 @@ namespace EvmeDex.Platform.Author.Models {
 					if ((securityFlags & SecurityOption.EXPIRE_FILE) != 0) {
 						flagStrings.Add(WorkspaceViewResources.Import_ExpirationDate);
 					}
-					if ((securityFlags & SecurityOption.Password) != 0) {
+					if ((securityFlags & SecurityOption.LOCK_ASM_FORM) != 0) {
 						flagStrings.Add(WorkspaceViewResources.Import_PasswordProtectedDocument);
 					}
 					var fileName = Path.GetFileName(descriptor.FilePath);

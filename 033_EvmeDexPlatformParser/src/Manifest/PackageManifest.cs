@@ -7,6 +7,7 @@ namespace EvmeDex.Platform.Parser.Manifest
 	/// </summary>
 	public class PackageManifest
 	{
+		public string EvmeDexVersion { get; set; }
 		public TemplateInfo MainTemplate { get; set; }
 		public List<TemplateInfo> OtherTemplates { get; set; } = new List<TemplateInfo>();
 	}
