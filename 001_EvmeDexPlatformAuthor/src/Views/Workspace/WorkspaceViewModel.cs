@@ -46,6 +46,7 @@ using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Options;
 using EvmeDex.Platform.Views.Triggers;
 using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
+using Prism.Events;
 using Prism.Commands;
 using Prism.Services.Dialogs;
 
@@ -267,10 +268,10 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
 
                 this.TemplateListViewModel.ItemListView.MoveCurrentToFirst();
 
-                this.RaisePropertyChanged(() => this.WindowTitle);
-                this.RaisePropertyChanged(() => this.WorkspaceName);
-                this.RaisePropertyChanged(() => this.WorkspaceFolderPath);
-                this.RaisePropertyChanged(() => this.IsWorkspaceOpen);
+                this.RaisePropertyChanged(nameof(WindowTitle));
+                this.RaisePropertyChanged(nameof(WorkspaceName));
+                this.RaisePropertyChanged(nameof(WorkspaceFolderPath));
+                this.RaisePropertyChanged(nameof(IsWorkspaceOpen));
                 // With no workspace the folder path is empty, so this check also decides tutorial
                 // visibility when the model is cleared.
                 this.IsTutorialPaneVisible = AuthorWorkspaceUtilities.IsTutorialWorkspace(this.WorkspaceFolderPath);
@@ -281,11 +282,11 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
                 {
                     this.TutorialModel.InstallDocument("Sales Agreement.docx", true);
                 }
-                this.RaisePropertyChanged(() => this.HasSourceControlModulesLoadedAndIsOpen);
-                this.RaisePropertyChanged(() => this.CanAddToSourceControl);
-                this.RaisePropertyChanged(() => this.IsUnderSourceControl);
-                this.RaisePropertyChanged(() => this.UploadDestinations);
-                this.RaisePropertyChanged(() => this.HasUploadDestinations);
+                this.RaisePropertyChanged(nameof(HasSourceControlModulesLoadedAndIsOpen));
+                this.RaisePropertyChanged(nameof(CanAddToSourceControl));
+                this.RaisePropertyChanged(nameof(IsUnderSourceControl));
+                this.RaisePropertyChanged(nameof(UploadDestinations));
+                this.RaisePropertyChanged(nameof(HasUploadDestinations));
                 this.CreateTemplateCommand.RaiseCanExecuteChanged();
                 this.ImportTemplateCommand.RaiseCanExecuteChanged();
                 this.ForceDatabaseRefreshCommand.RaiseCanExecuteChanged();
@@ -346,7 +347,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             if (value != this._isTutorialPaneVisible)
             {
                 this._isTutorialPaneVisible = value;
-                this.RaisePropertyChanged(() => this.IsTutorialPaneVisible);
+                this.RaisePropertyChanged(nameof(IsTutorialPaneVisible));
             }
         }
     }
@@ -359,7 +360,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             if (value != this._isWaiting)
             {
                 this._isWaiting = value;
-                this.RaisePropertyChanged(() => this.IsWaiting);
+                this.RaisePropertyChanged(nameof(IsWaiting));
             }
         }
     }
@@ -372,7 +373,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             if (value != this._isBusy)
             {
                 this._isBusy = value;
-                this.RaisePropertyChanged(() => this.IsBusy);
+                this.RaisePropertyChanged(nameof(IsBusy));
             }
         }
     }
@@ -385,7 +386,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             if (value != this._busyMessage)
             {
                 this._busyMessage = value;
-                this.RaisePropertyChanged(() => this.BusyMessage);
+                this.RaisePropertyChanged(nameof(BusyMessage));
             }
         }
     }
@@ -398,7 +399,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             if (value != this._showWaitingForMessage)
             {
                 this._showWaitingForMessage = value;
-                this.RaisePropertyChanged(() => this.ShowWaitingForMessage);
+                this.RaisePropertyChanged(nameof(ShowWaitingForMessage));
             }
         }
     }
@@ -411,7 +412,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             if (value != this._waitingForMessage)
             {
                 this._waitingForMessage = value;
-                this.RaisePropertyChanged(() => this.WaitingForMessage);
+                this.RaisePropertyChanged(nameof(WaitingForMessage));
             }
         }
     }
@@ -565,7 +566,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             if (value != this._isMenuOpen)
             {
                 this._isMenuOpen = value;
-                this.RaisePropertyChanged(() => this.IsMenuOpen);
+                this.RaisePropertyChanged(nameof(IsMenuOpen));
             }
         }
     }
@@ -578,7 +579,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
             if (value != this._isHelpMenuOpen)
             {
                 this._isHelpMenuOpen = value;
-                this.RaisePropertyChanged(() => this.IsHelpMenuOpen);
+                this.RaisePropertyChanged(nameof(IsHelpMenuOpen));
             }
         }
     }
@@ -632,9 +633,9 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
 
     private void Model_SourceRepositoryChanged(object sender, EventArgs e)
     {
-        this.RaisePropertyChanged(() => this.CanAddToSourceControl);
-        this.RaisePropertyChanged(() => this.IsUnderSourceControl);
-        this.RaisePropertyChanged(() => this.SourceControlModule);
+        this.RaisePropertyChanged(nameof(CanAddToSourceControl));
+        this.RaisePropertyChanged(nameof(IsUnderSourceControl));
+        this.RaisePropertyChanged(nameof(SourceControlModule));
         this.RaiseGlobalSrcCtrlCommandStatusChanged();
     }
 
@@ -1785,7 +1786,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         if (templateProperties != null)
         {
             string templateFilePath = Path.Combine(this.WorkspaceFolderPath, templateFileName);
-            var context = new EditTemplatePropertiesRequestContext(templateFilePath, templateProperties, templateProperties.IsReadOnly, this.Model.ContentRepository);
+            var context = new EditTemplatePropertiesRequestContext(templateFilePath, templateProperties, templateProperties.IsReadOnly, this.Model.ContentRepository, false);
 
             this._dialogService.ShowNotification("TemplatePropertiesView", context, async r =>
             {
