@@ -56,20 +56,20 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         public static readonly Dictionary<TopFieldType, OptionData> FieldTypeDataMap = new Dictionary<TopFieldType, OptionData>()
         {
-            { TopFieldType.VariableField,         new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_InsertMergeField"),         ImagePath = new Uri("Images\\merge.png", UriKind.Relative),                     ItemAltName = Resources.GetLocalizedString("InsertMergeField_Title") } },
-            { TopFieldType.IfField,               new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_CreateAConditionalRegion"), ImagePath = new Uri("Images\\if.png", UriKind.Relative),                        ItemAltName = Resources.GetLocalizedString("CreateAConditionalRegion_Title") } },
-            { TopFieldType.RegionSplitterIfField, new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_ModifyConditionalRegion"), ImagePath = new Uri("Images\\else.png", UriKind.Relative),                      ItemAltName = Resources.GetLocalizedString("ModifyConditionalRegion_Title") } },
-            { TopFieldType.RepeatField,           new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_CreateARepeatedRegion"),    ImagePath = new Uri("Images\\repeat.png", UriKind.Relative),                    ItemAltName = Resources.GetLocalizedString("CreateARepeatedRegion_Title") } },
-            { TopFieldType.EndRepeatField,        new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_EndARepeatedRegion"),      ImagePath = new Uri("Images\\repeat.png", UriKind.Relative),                    ItemAltName = Resources.GetLocalizedString("EndARepeatedRegion_Title") } },
-            { TopFieldType.InstructionField,      new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_OtherInstruction"),        ImagePath = new Uri("Images\\InsertField.png", UriKind.Relative),               ItemAltName = Resources.GetLocalizedString("OtherInstruction_Title") } },
-            { TopFieldType.AskField,              new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_AskInstruction"),            ImagePath = new Uri("Images\\Ask.png", UriKind.Relative),                       ItemAltName = Resources.GetLocalizedString("AskInstruction_Title") } },
-            { TopFieldType.LanguageField,         new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_LanguageInstruction"),      ImagePath = new Uri("Images\\Language.png", UriKind.Relative),                  ItemAltName = Resources.GetLocalizedString("LanguageInstruction_Title") } },
-            { TopFieldType.AssembleField,         new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_AssembleInstruction"),      ImagePath = new Uri("Images\\Assemble.png", UriKind.Relative),                  ItemAltName = Resources.GetLocalizedString("AssembleInstruction_Title") } },
-            { TopFieldType.FormatMarkerField,     new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_FormattingMarker"),         ImagePath = new Uri("Images\\AddFormattingMarkers.png", UriKind.Relative),      ItemAltName = Resources.GetLocalizedString("OPT_TOP_FormattingMarker_Title") } },
-            { TopFieldType.BeginListMarkerField,  new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_ListMarker"),               ImagePath = new Uri("Images\\AddListMarkers.png", UriKind.Relative),            ItemAltName = Resources.GetLocalizedString("OPT_TOP_ListMarker_Title") } },
-            { TopFieldType.ListSeparatorMarkerField,  new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_ListSeparatorMarker"),   ImagePath = new Uri("Images\\AddSeparatorMarkers.png", UriKind.Relative),       ItemAltName = Resources.GetLocalizedString("OPT_TOP_ListSeparatorMarker_Title") } },
-            { TopFieldType.EndMarkerField,        new OptionData() { ItemName = Resources.GetLocalizedString("OPT_EndMarker"),                    ImagePath = new Uri("Images\\EndMarker.png", UriKind.Relative),                 ItemAltName = Resources.GetLocalizedString("OPT_EndMarker") } },
-            { TopFieldType.PunctuationMarkerField,new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_AddPunctuationMarker"),     ImagePath = new Uri("Images\\PunctField.png", UriKind.Relative),                ItemAltName = "" } },
+            { Common.TopFieldType.Merge,         new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_InsertMergeField"),         ImagePath = new Uri("Images\\merge.png", UriKind.Relative),                     ItemAltName = Resources.GetLocalizedString("InsertMergeField_Title") } },
+            { Common.TopFieldType.ConditionalRegion,               new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_CreateAConditionalRegion"), ImagePath = new Uri("Images\\if.png", UriKind.Relative),                        ItemAltName = Resources.GetLocalizedString("CreateAConditionalRegion_Title") } },
+            { Common.TopFieldType.ModifyConditionalRegion, new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_ModifyConditionalRegion"), ImagePath = new Uri("Images\\else.png", UriKind.Relative),                      ItemAltName = Resources.GetLocalizedString("ModifyConditionalRegion_Title") } },
+            { Common.TopFieldType.Repeat,           new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_CreateARepeatedRegion"),    ImagePath = new Uri("Images\\repeat.png", UriKind.Relative),                    ItemAltName = Resources.GetLocalizedString("CreateARepeatedRegion_Title") } },
+            { Common.TopFieldType.EndRepeat,        new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_EndARepeatedRegion"),      ImagePath = new Uri("Images\\repeat.png", UriKind.Relative),                    ItemAltName = Resources.GetLocalizedString("EndARepeatedRegion_Title") } },
+            { Common.TopFieldType.OtherInstruction,      new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_OtherInstruction"),        ImagePath = new Uri("Images\\InsertField.png", UriKind.Relative),               ItemAltName = Resources.GetLocalizedString("OtherInstruction_Title") } },
+            { Common.TopFieldType.Ask,              new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_AskInstruction"),            ImagePath = new Uri("Images\\Ask.png", UriKind.Relative),                       ItemAltName = Resources.GetLocalizedString("AskInstruction_Title") } },
+            { Common.TopFieldType.Language,         new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_LanguageInstruction"),      ImagePath = new Uri("Images\\Language.png", UriKind.Relative),                  ItemAltName = Resources.GetLocalizedString("LanguageInstruction_Title") } },
+            { Common.TopFieldType.Assemble,         new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_AssembleInstruction"),      ImagePath = new Uri("Images\\Assemble.png", UriKind.Relative),                  ItemAltName = Resources.GetLocalizedString("AssembleInstruction_Title") } },
+            { Common.TopFieldType.FormattingMarker,     new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_FormattingMarker"),         ImagePath = new Uri("Images\\AddFormattingMarkers.png", UriKind.Relative),      ItemAltName = Resources.GetLocalizedString("OPT_TOP_FormattingMarker_Title") } },
+            { Common.TopFieldType.BeginListMarker,  new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_ListMarker"),               ImagePath = new Uri("Images\\AddListMarkers.png", UriKind.Relative),            ItemAltName = Resources.GetLocalizedString("OPT_TOP_ListMarker_Title") } },
+            { Common.TopFieldType.ListSeparatorMarker,  new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_ListSeparatorMarker"),   ImagePath = new Uri("Images\\AddSeparatorMarkers.png", UriKind.Relative),       ItemAltName = Resources.GetLocalizedString("OPT_TOP_ListSeparatorMarker_Title") } },
+            { Common.TopFieldType.EndMarker,        new OptionData() { ItemName = Resources.GetLocalizedString("OPT_EndMarker"),                    ImagePath = new Uri("Images\\EndMarker.png", UriKind.Relative),                 ItemAltName = Resources.GetLocalizedString("OPT_EndMarker") } },
+            { Common.TopFieldType.Punctuation,new OptionData() { ItemName = Resources.GetLocalizedString("OPT_TOP_AddPunctuationMarker"),     ImagePath = new Uri("Images\\PunctField.png", UriKind.Relative),                ItemAltName = "" } },
         };
 
         /// <summary>
@@ -78,27 +78,27 @@ namespace EvmeDex.Platform.Views.Developer
         /// the flags the field specification allows and copies the entries that remain.
         /// </summary>
         private static readonly List<FieldTypeOptionListBoxItem> s_possibleFieldTypeOptions = new List<FieldTypeOptionListBoxItem>()
-            {   new FieldTypeOptionListBoxItem(TopFieldType.VariableField,          isAdvanced: false, groupName: FieldEditorLocResources.InsertingContent),
-                new FieldTypeOptionListBoxItem(TopFieldType.IfField,                isAdvanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.RegionSplitterIfField,  isAdvanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.RepeatField,            isAdvanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.EndRepeatField,         isAdvanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.ListSeparatorMarkerField,      isAdvanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.InstructionField,       isAdvanced: false, groupName: FieldEditorLocResources.OtherOperations),
+            {   new FieldTypeOptionListBoxItem(Common.TopFieldType.Merge,          advanced: false, groupName: FieldEditorLocResources.InsertingContent),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.ConditionalRegion,                advanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.ModifyConditionalRegion,  advanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.Repeat,            advanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.EndRepeat,         advanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.ListSeparatorMarker,      advanced: false, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.OtherInstruction,       advanced: false, groupName: FieldEditorLocResources.OtherOperations),
 
-                new FieldTypeOptionListBoxItem(TopFieldType.VariableField,          isAdvanced: true, groupName: FieldEditorLocResources.InsertingContent),
-                new FieldTypeOptionListBoxItem(TopFieldType.IfField,                isAdvanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.RegionSplitterIfField,  isAdvanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.RepeatField,            isAdvanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.EndRepeatField,         isAdvanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.BeginListMarkerField,   isAdvanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.ListSeparatorMarkerField,      isAdvanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.FormatMarkerField,      isAdvanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
-                new FieldTypeOptionListBoxItem(TopFieldType.AskField,               isAdvanced: true, groupName: FieldEditorLocResources.OtherOperations),
-                new FieldTypeOptionListBoxItem(TopFieldType.AssembleField,          isAdvanced: true, groupName: FieldEditorLocResources.OtherOperations),
-                new FieldTypeOptionListBoxItem(TopFieldType.PunctuationMarkerField, isAdvanced: true, groupName: FieldEditorLocResources.OtherOperations),
-                new FieldTypeOptionListBoxItem(TopFieldType.LanguageField,          isAdvanced: true, groupName: FieldEditorLocResources.OtherOperations),
-                new FieldTypeOptionListBoxItem(TopFieldType.InstructionField,       isAdvanced: true, groupName: FieldEditorLocResources.OtherOperations),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.Merge,          advanced: true, groupName: FieldEditorLocResources.InsertingContent),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.ConditionalRegion,                advanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.ModifyConditionalRegion,  advanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.Repeat,            advanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.EndRepeat,         advanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.BeginListMarker,   advanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.ListSeparatorMarker,      advanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.FormattingMarker,      advanced: true, groupName: FieldEditorLocResources.RegionsAndRules),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.Ask,               advanced: true, groupName: FieldEditorLocResources.OtherOperations),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.Assemble,          advanced: true, groupName: FieldEditorLocResources.OtherOperations),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.Punctuation, advanced: true, groupName: FieldEditorLocResources.OtherOperations),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.Language,          advanced: true, groupName: FieldEditorLocResources.OtherOperations),
+                new FieldTypeOptionListBoxItem(Common.TopFieldType.OtherInstruction,       advanced: true, groupName: FieldEditorLocResources.OtherOperations),
             };
 
         /// <summary>
@@ -145,8 +145,8 @@ namespace EvmeDex.Platform.Views.Developer
             var variableTypeProperty = new FieldProperty<CompType>(CompType.expressionType, null, fieldDecisionTreeVMHelper, "VariableType");
 
             var advancedMergeFieldPropsVM = new AdvancedMergeFieldPropsVM(advancedMergeFieldService, fieldDecisionTreeVMHelper.VariableFieldSpec.VariableName, variableTypeProperty, editorContext,
-                var: fieldDecisionTreeVMHelper.VariableFieldSpec.VariableFormat, vlf: fieldDecisionTreeVMHelper.VariableFieldSpec.MergeSelectionListFormat,
-                ut: fieldDecisionTreeVMHelper.UnansweredText, font: fieldDecisionTreeVMHelper.FontName, width: fieldDecisionTreeVMHelper.FieldWidth, align: fieldDecisionTreeVMHelper.Alignment, fill: fieldDecisionTreeVMHelper.FillCharacter);
+                formatName: fieldDecisionTreeVMHelper.VariableFieldSpec.VariableFormat, listFormatName: fieldDecisionTreeVMHelper.VariableFieldSpec.MergeSelectionListFormat,
+                unansweredText: fieldDecisionTreeVMHelper.UnansweredText, fontName: fieldDecisionTreeVMHelper.FontName, fieldWidth: fieldDecisionTreeVMHelper.FieldWidth, alignment: fieldDecisionTreeVMHelper.Alignment, fillCharacter: fieldDecisionTreeVMHelper.FillCharacter);
             var variableComponentNameSelectorVM = new VariableComponentNameSelectorVM(fieldDecisionTreeVMHelper.IfFieldSpec.VariableName,
                 fieldDecisionTreeVMHelper.IfFieldSpec.VariableType, variableFieldRepositoryHelper, fieldEditorViewModel, eventAggregator, fieldEditorViewModel, schedulerProvider)
             {
@@ -286,42 +286,42 @@ namespace EvmeDex.Platform.Views.Developer
                         fieldDecisionTreeVMHelper, fieldEditorViewModel, variableTypeProperty, fieldEditorViewModel._linkableDialogCache, advancedMergeFieldPropsVM);
                 // Text, number, logical, date and picture merge values all use the same
                 // variableEditorVM instance; the other value types get editors of their own.
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.Text, variableEditorVM);
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.Number, variableEditorVM);
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.Logical, variableEditorVM);
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.Date, variableEditorVM);
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.SimpleSelect, SingleSelectVariableFieldEditorVM.Create(dialogService, editorContext, schedulerProvider, componentTranslationService, fieldEditorTemplateModel,
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.textVarType, variableEditorVM);
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.numberVarType, variableEditorVM);
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.trueFalseVarType, variableEditorVM);
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.dateVarType, variableEditorVM);
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.singleSelectVarType, SingleSelectVariableFieldEditorVM.Create(dialogService, editorContext, schedulerProvider, componentTranslationService, fieldEditorTemplateModel,
                         eventAggregator, fieldDecisionTreeVMHelper, fieldEditorViewModel, variableTypeProperty, fieldEditorViewModel._linkableDialogCache, advancedMergeFieldPropsVM));
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.MultipleChoice, MultiSelectVariableFieldVM.Create(editorContext, schedulerProvider, fieldEditorTemplateModel,
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.multiSelectVarType, MultiSelectVariableFieldVM.Create(editorContext, schedulerProvider, fieldEditorTemplateModel,
                         dialogService, eventAggregator, fieldDecisionTreeVMHelper, fieldEditorViewModel, variableTypeProperty, fieldEditorViewModel._linkableDialogCache, advancedMergeFieldPropsVM));
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.Picture, variableEditorVM);
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.MergeContent, MCVariableFieldEditorVM.Create(editorContext, componentTranslationService, fieldEditorTemplateModel,
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.imageVarType, variableEditorVM);
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.multChoiceVarType, MCVariableFieldEditorVM.Create(editorContext, componentTranslationService, fieldEditorTemplateModel,
                         dialogService, mergeTextService, eventAggregator, fieldDecisionTreeVMHelper, fieldEditorViewModel, variableTypeProperty, fieldEditorViewModel._linkableDialogCache, advancedMergeFieldPropsVM));
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.ComputedValue, ComputationFieldEditorVM.Create(variableFieldRepositoryHelper, dialogService, fieldEditorTemplateModel, eventAggregator,
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.compVarType, ComputationFieldEditorVM.Create(variableFieldRepositoryHelper, dialogService, fieldEditorTemplateModel, eventAggregator,
                         fieldDecisionTreeVMHelper, fieldEditorViewModel, variableTypeProperty, advancedMergeFieldPropsVM));
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.Instruction, new ExpressionFieldEditorVM(fieldDecisionTreeVMHelper.Statement,
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.expressionType, new ExpressionFieldEditorVM(fieldDecisionTreeVMHelper.Statement,
                         fieldDecisionTreeVMHelper.FormatName, fieldDecisionTreeVMHelper.MergeTextComponentName, fieldDecisionTreeVMHelper.PreserveEmptyParagraph,
                         fieldDecisionTreeVMHelper.Comment, fieldDecisionTreeVMHelper, fieldEditorTemplateModel, fieldEditorViewModel, fieldEditorViewModel, advancedMergeFieldPropsVM,
                         expressionFindReplaceModel, fieldReader, instructionFieldEditorCommonFieldProps, eventAggregator));
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.OtherFile, insertFieldVM);
-                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.ComponentIndex, insertImageFieldVM);
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.insertTemplateType, insertFieldVM);
+                mergeFieldSelectorVM.AddChildFieldEditor(ExpressionValueFieldType.insertImageType, insertImageFieldVM);
 
                 // Registers one child editor per top field type. A type that can be chosen in the
                 // list but has no entry here has no panel to show.
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.VariableField, mergeFieldSelectorVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.IfField, ifFieldEditorVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.RegionSplitterIfField, ConditionalRegionSplitterVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.RepeatField, repeatFieldFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.EndRepeatField, endRepeatFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.InstructionField, instructionFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.AskField, askFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.LanguageField, languageFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.AssembleField, assembleFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.FormatMarkerField, formatMarkerFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.BeginListMarkerField, beginListMarkerFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.ListSeparatorMarkerField, listSeperatorMarkerFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.EndMarkerField, endMarkerFieldEditorVM);
-                fieldEditorViewModel.AddChildFieldEditor(TopFieldType.PunctuationMarkerField, punctuationEditorVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.Merge, mergeFieldSelectorVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.ConditionalRegion, ifFieldEditorVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.ModifyConditionalRegion, ConditionalRegionSplitterVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.Repeat, repeatFieldFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.EndRepeat, endRepeatFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.OtherInstruction, instructionFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.Ask, askFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.Language, languageFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.Assemble, assembleFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.FormattingMarker, formatMarkerFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.BeginListMarker, beginListMarkerFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.ListSeparatorMarker, listSeperatorMarkerFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.EndMarker, endMarkerFieldEditorVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.Punctuation, punctuationEditorVM);
             }
 
             return fieldEditorViewModel;
@@ -1190,7 +1190,7 @@ namespace EvmeDex.Platform.Views.Developer
         // Navigation
         public override void OnNavigationOutsideField()
         {
-            CurrentNavigationType = NavigationType.OutsideField;
+            CurrentNavigationType = NavigationType.RemainingOutsideField;
 
             try
             {
