@@ -565,7 +565,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 			}
 			else {
 				FindReplaceScanParser parser = new FindReplaceScanParser();
-				if (parser.FindReplaceNames(pi, findReplaceNameList, includeMCOtherElements: true, languageID: null, convang: convertMultipleChoice, createTextVar: createTextVar, readOnly: readOnly)) {
+				if (parser.FindReplaceNames(pi, findReplaceNameList, convertMultipleChoice: convertMultipleChoice, createTextVar: createTextVar, readOnly: readOnly)) {
 					mcFormats?.AddRange(parser.MCFormats);
 					bool fl = false;
 					var specificErrorMessage = string.Empty;
