@@ -35,40 +35,40 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			s_conditionTypeOptions = new ObservableCollection<ExpressionTypeOptionListBoxItem>
 			{
-				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.TrueFalse,
+				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.trueFalseVarType,
 						false, FieldEditorLocResources.Interview_answers)
 				{ItemName = FieldEditorLocResources.OPT_COND_TrueFalse},
-				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.SingleSelect_variable,
+				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.singleSelectVarType,
 						false, FieldEditorLocResources.Interview_answers)
 				{ ItemName = FieldEditorLocResources.OPT_COND_SingleSelect_variable},
-				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.MultipleSelect_variable,
+				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.multiSelectVarType,
 						false, FieldEditorLocResources.Interview_answers)
 				{ ItemName = FieldEditorLocResources.OPT_COND_MultiSelect_variable},
-				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.Number_variable,
+				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.numberVarType,
 						false, FieldEditorLocResources.Interview_answers)
 				{ ItemName = FieldEditorLocResources.OPT_COND_Number_variable},
-				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.Date_variable,
+				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.dateVarType,
 						false, FieldEditorLocResources.Interview_answers)
 				{ ItemName = FieldEditorLocResources.OPT_COND_Date_variable},
-				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.Text_variable,
+				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.textVarType,
 						false, FieldEditorLocResources.Interview_answers)
 				{ ItemName = FieldEditorLocResources.OPT_COND_Text_variable},
-				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.Computation,
+				new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.compVarType,
 						false, FieldEditorLocResources.Computed_value)
 				{ ItemName = FieldEditorLocResources.OPT_COND_Computation},
-                new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.Expression,
+                new ExpressionTypeOptionListBoxItem( ExpressionValueFieldType.expressionType,
                         false, FieldEditorLocResources.Computed_value)
                 {ItemName = FieldEditorLocResources.OPT_COND_Expression}
             };
 
 			// The ItemName values set in the initializers above are overwritten here by
-			// ComponentDisplayInfo data. Any option whose type maps to CompType.Invalid_type makes
+			// ComponentDisplayInfo data. Any option whose type maps to CompType.lastType makes
 			// the static constructor throw, and the whole type is then unusable for the life of
 			// the AppDomain.
 			foreach( ExpressionTypeOptionListBoxItem items in s_conditionTypeOptions)
             {
                 CompType compType = ExpressionValueFieldTypeConverter.ToCompType(items.Option);
-                if (compType == CompType.Invalid_type)
+                if (compType == CompType.lastType)
                 {
                     throw new Exception( "Unsupported type.");
                 }
@@ -119,7 +119,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         public bool IsComparisonEditorVisible => IfFieldSpecification.IsVariableType(IfConditionType.ResolvedChoice);
 
-        public bool IsExpressionEditorVisible => IfConditionType.ResolvedChoice == ExpressionValueFieldType.Expression;
+        public bool IsExpressionEditorVisible => IfConditionType.ResolvedChoice == ExpressionValueFieldType.expressionType;
 
         /// <summary>
         /// Only the visible editor is checked. When the comparison editor is hidden, errors come

@@ -471,11 +471,11 @@ namespace EvmeDex.Platform.Views.Developer {
                 curField = _model.GetField(curIndex);
 
                 switch(curField.FieldType) {
-                    case FieldType.If:
-                        fieldStack.Push(FieldType.If);
+                    case FieldType.IfExpression:
+                        fieldStack.Push(FieldType.IfExpression);
                         break;
                     case FieldType.Else:
-                    case FieldType.ElseIf:
+                    case FieldType.ElseIfExpression:
                         if(fieldStack.Count == 0) {
                             siblingField = curField;
                         }
@@ -485,7 +485,7 @@ namespace EvmeDex.Platform.Views.Developer {
                         if(fieldStack.Count == 0) {
                             siblingField = curField;
                         }
-                        else if(fieldStack.Peek() == FieldType.If)
+                        else if(fieldStack.Peek() == FieldType.IfExpression)
                             fieldStack.Pop();
                         else
                             return null;
@@ -793,7 +793,7 @@ namespace EvmeDex.Platform.Views.Developer {
                 Field curField = precedingFields[i];
 
                 switch(curField.FieldType) {
-                    case FieldType.If:
+                    case FieldType.IfExpression:
                         // An if at depth zero opens the block that contains the selection. A
                         // deeper if closes a block that an endif pushed earlier in this backward
                         // scan.
@@ -807,13 +807,13 @@ namespace EvmeDex.Platform.Views.Developer {
                         }
                         break;
                     case FieldType.Else:
-                    case FieldType.ElseIf:
+                    case FieldType.ElseIfExpression:
                         if(fieldSets.Count == 0) {
                             openField = curField;
                         }
                         break;
                     case FieldType.EndIf:
-                        fieldSets.Push(FieldType.If);
+                        fieldSets.Push(FieldType.IfExpression);
                         break;
                     case FieldType.Repeat:
                         // A repeat or span that is not closed before the selection encloses it.
@@ -855,11 +855,11 @@ namespace EvmeDex.Platform.Views.Developer {
                     break;
 
                 switch(curField.FieldType) {
-                    case FieldType.If:
-                        fieldSets.Push(FieldType.If);
+                    case FieldType.IfExpression:
+                        fieldSets.Push(FieldType.IfExpression);
                         break;
                     case FieldType.Else:
-                    case FieldType.ElseIf:
+                    case FieldType.ElseIfExpression:
                         // Only the first sibling at depth zero becomes closeField; later branches
                         // are ignored until the endif.
                         if(fieldSets.Count == 0 && closeField == null) {
@@ -877,7 +877,7 @@ namespace EvmeDex.Platform.Views.Developer {
 
                             return true;
                         }
-                        else if(fieldSets.Peek() == FieldType.If) {
+                        else if(fieldSets.Peek() == FieldType.IfExpression) {
                             fieldSets.Pop();
                         }
                         //endif field not in a matching spot: not the exposed area (contained by opening fields.)
@@ -989,16 +989,16 @@ namespace EvmeDex.Platform.Views.Developer {
 
                 switch(curField.FieldType) {
                     //an opened field that needs to be closed as part of the conditional
-                    case FieldType.If:
-                        openedFields.Push(FieldType.If);
+                    case FieldType.IfExpression:
+                        openedFields.Push(FieldType.IfExpression);
                         break;
 
                     //any lone else or lone elseif without an if is invalid
                     case FieldType.Else:
-                    case FieldType.ElseIf:
+                    case FieldType.ElseIfExpression:
                         // Else and elseif must sit directly under an if; one under a repeat or
                         // span inside the selection fails here.
-                        if(!(openedFields.Count > 0 && openedFields.Peek() == FieldType.If)) {
+                        if(!(openedFields.Count > 0 && openedFields.Peek() == FieldType.IfExpression)) {
                             error = FieldEditorResources.Resources.GetLocalizedString("ElseOnlyFieldError");
                             return false;
                         }
@@ -1006,7 +1006,7 @@ namespace EvmeDex.Platform.Views.Developer {
 
                     //any lone endif without an if is invalid
                     case FieldType.EndIf:
-                        if(openedFields.Count > 0 && openedFields.Peek() == FieldType.If)
+                        if(openedFields.Count > 0 && openedFields.Peek() == FieldType.IfExpression)
                             openedFields.Pop();
                         else {
                             error = FieldEditorResources.Resources.GetLocalizedString("EndIfOnlyFieldError");
@@ -1051,7 +1051,7 @@ namespace EvmeDex.Platform.Views.Developer {
             if(openedFields.Count > 0) {
                 FieldType openType = openedFields.Peek();
 
-                if(openType == FieldType.If) {
+                if(openType == FieldType.IfExpression) {
                     error = FieldEditorResources.Resources.GetLocalizedString("IfOnlyFieldError");
                 }
                 else if(openType == FieldType.Repeat) {
@@ -1213,7 +1213,7 @@ namespace EvmeDex.Platform.Views.Developer {
             foreach(Field curField in fieldsBeforeSel.Reverse()) {
                 // End markers are matched by field type; both this check and the begin check also
                 // test the class type.
-                if(curField is MarkerField && curField.FieldType == FieldType.EndListPunctMarker) {
+                if(curField is MarkerField && curField.FieldType == FieldType.EndListPunctuation) {
                     punctCount++;
                 }
                 else if(curField is BeginListPunctMarkerField) {
@@ -1239,7 +1239,7 @@ namespace EvmeDex.Platform.Views.Developer {
                     if(curField is BeginListPunctMarkerField) {
                         punctCount++;
                     }
-                    else if(curField is MarkerField && curField.FieldType == FieldType.EndListPunctMarker) {
+                    else if(curField is MarkerField && curField.FieldType == FieldType.EndListPunctuation) {
                         // The first end marker not used up by a nested begin closes the list that
                         // contains the selection.
                         if(punctCount == 0) {

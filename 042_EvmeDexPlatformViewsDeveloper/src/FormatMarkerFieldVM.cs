@@ -174,7 +174,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // Same rule as in the type-change handler: a type must be chosen and the selection
             // must not be inside a field.
-            IsInsertAllowed = FormatMarkerFieldType.ResolvedChoice != Common.FormatMarkerFieldType.Undefined && !SelectionMonitor.IsSelectionInField;
+            IsInsertAllowed = FormatMarkerFieldType.ResolvedChoice != Common.FormatMarkerFieldType.None && !SelectionMonitor.IsSelectionInField;
         }
 
         public override void PersistField(Field field)
@@ -202,7 +202,7 @@ namespace EvmeDex.Platform.Views.Developer
             Field field = _fieldCreator.CreateField(_model.NewFieldId());
 
             // Capitalize-next affects only the following character, so it has no end marker.
-            if (formatType == Common.FormatMarkerFieldType.CapitalizeNext)
+            if (formatType == Common.FormatMarkerFieldType.CapitalizeNextCharacter)
             {
                 _model.BeginUndoGroup("Insert EvmeDex Format Marker block.");
                 try
@@ -245,16 +245,16 @@ namespace EvmeDex.Platform.Views.Developer
         {
             switch (formatType)
             {
-                case Common.FormatMarkerFieldType.AllCaps: return FieldType.F8_AllCapsEnd;
-                case Common.FormatMarkerFieldType.Bold: return FieldType.F4_BoldEnd;
-                case Common.FormatMarkerFieldType.FontSize: return FieldType.F3_FontSizeEnd;
-                case Common.FormatMarkerFieldType.Italic: return FieldType.F5_ItalicEnd;
-                case Common.FormatMarkerFieldType.SmallCaps: return FieldType.F10_SmallCapsEnd;
-                case Common.FormatMarkerFieldType.Strikethrough: return FieldType.F6_StrikethroughEnd;
-                case Common.FormatMarkerFieldType.Underline: return FieldType.F7_UnderlineEnd;
-                case Common.FormatMarkerFieldType.Hidden: return FieldType.F9_HiddenEnd;
-                case Common.FormatMarkerFieldType.LeadingCaps: return FieldType.F2_LeadingCapsEnd;
-                case Common.FormatMarkerFieldType.WebLink: return FieldType.F11_WebLinkEnd;
+                case Common.FormatMarkerFieldType.AllCaps: return FieldType.AllCapsEnd;
+                case Common.FormatMarkerFieldType.Bold: return FieldType.BoldEnd;
+                case Common.FormatMarkerFieldType.FontSize: return FieldType.FontSizeEnd;
+                case Common.FormatMarkerFieldType.Italic: return FieldType.ItalicsEnd;
+                case Common.FormatMarkerFieldType.SmallCaps: return FieldType.SmallCapsEnd;
+                case Common.FormatMarkerFieldType.Strikethrough: return FieldType.StrikeEnd;
+                case Common.FormatMarkerFieldType.Underline: return FieldType.UnderlineEnd;
+                case Common.FormatMarkerFieldType.Hidden: return FieldType.HiddenEnd;
+                case Common.FormatMarkerFieldType.LeadingCaps: return FieldType.LeadCapsEnd;
+                case Common.FormatMarkerFieldType.WebLink: return FieldType.WebLinkEnd;
                 default: throw new NotImplementedException("Unknown paired formatting marker field.");
             }
         }
@@ -283,7 +283,7 @@ namespace EvmeDex.Platform.Views.Developer
                 ShowWebLinkProperties = false;
             }
 
-            IsInsertAllowed = FormatMarkerFieldType.ResolvedChoice != Common.FormatMarkerFieldType.Undefined && !SelectionMonitor.IsSelectionInField;
+            IsInsertAllowed = FormatMarkerFieldType.ResolvedChoice != Common.FormatMarkerFieldType.None && !SelectionMonitor.IsSelectionInField;
 
             Validate();
             // Raised last, after both flags are set, so the combined visibility reads final
@@ -403,7 +403,7 @@ namespace EvmeDex.Platform.Views.Developer
             },
             new FormatMarkerFieldTypeOptionListBoxItem()
             {
-                Option = Common.FormatMarkerFieldType.CapitalizeNext,
+                Option = Common.FormatMarkerFieldType.CapitalizeNextCharacter,
                 ItemName = FieldEditorLocResources.FormatMarkerFieldTypeTitle_CapitalizeNextCharacter,
                 ItemAltName = FieldEditorLocResources.FormatMarkerFieldTypeTitle_CapitalizeNextCharacter_Alt,
                 GroupName = FieldEditorLocResources.FormatMarkerFieldTypeGroup_Capitalization,

@@ -56,7 +56,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         public bool IsFieldVariable => ExpressionTypeComponentMap.IsVarType(this.MergeFieldType.ResolvedChoice);
 
-        public bool IsFieldExpression => MergeFieldType.ResolvedChoice == ExpressionValueFieldType.OtherExpression;
+        public bool IsFieldExpression => MergeFieldType.ResolvedChoice == ExpressionValueFieldType.expressionType;
 
         public ISelectionMonitor SelectionMonitor { get; }
 
@@ -73,49 +73,49 @@ namespace EvmeDex.Platform.Views.Developer
             // lists, in this order.
             SupportedMergeFieldTypeOptions = new ObservableCollection<ExpressionTypeOptionListBoxItem>()
             {
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Text, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Number, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Date, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.SingleSelect, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.MultiSelect, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.MultipleChoice, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Image, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.TemplateFile, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderExternalFilesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Computation, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderComputedGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.textVarType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.numberVarType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.dateVarType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.singleSelectVarType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.multiSelectVarType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.multChoiceVarType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.imageVarType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.insertTemplateType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderExternalFilesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.compVarType, false, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderComputedGroup),
 
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Text, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Number, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Date, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.TrueFalse, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.SingleSelect, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.MultiSelect, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.MultipleChoice, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Image, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.TemplateFile, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderExternalFilesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.InsertImage, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderExternalFilesGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.Computation, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderComputedGroup),
-                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.OtherExpression, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderComputedGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.textVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.numberVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.dateVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.trueFalseVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.singleSelectVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.multiSelectVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.multChoiceVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.imageVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderVariablesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.insertTemplateType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderExternalFilesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.insertImageType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderExternalFilesGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.compVarType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderComputedGroup),
+                new ExpressionTypeOptionListBoxItem(ExpressionValueFieldType.expressionType, true, FieldEditor.LocalResources.FieldEditorLocResources.PlaceholderComputedGroup),
             };
 
             // OtherExpression shares the computation icon. TemplateFile and InsertImage are the
             // only entries that use local icons.
             MergeFieldTypeToOptionInfo = new Dictionary<ExpressionValueFieldType, OptionInfo>
             {
-                { ExpressionValueFieldType.Text, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Text_variable, "TextVar.png", false) },
-                { ExpressionValueFieldType.Number, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Number_variable, "NumberVar.png", false) },
-                { ExpressionValueFieldType.Date, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Date_variable, "DateVar.png", false) },
-                { ExpressionValueFieldType.TrueFalse, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_TrueFalse_variable, "TrueFalseVar.png", false) },
-                { ExpressionValueFieldType.SingleSelect, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_SingleSelect_variable, "SingleSelectVar.png", false) },
-                { ExpressionValueFieldType.MultiSelect, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_MultiSelect_variable, "MultiSelectVar.png", false) },
-                { ExpressionValueFieldType.Image, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Image_variable, "ImageVar.png", false) },
-                { ExpressionValueFieldType.MultipleChoice, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_MultipleChoice_variable, "MultChoiceVar.png", false) },
-                { ExpressionValueFieldType.Computation, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Computation, "ComputationVar.png", false) },
-                { ExpressionValueFieldType.OtherExpression, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Other_expression, "ComputationVar.png", false) },
-                { ExpressionValueFieldType.TemplateFile, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Insert_Template, "TemplatePlaceholder.png", true) },
-                { ExpressionValueFieldType.InsertImage, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Insert_Image, "InsertImage.png", true) },
+                { ExpressionValueFieldType.textVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Text_variable, "TextVar.png", false) },
+                { ExpressionValueFieldType.numberVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Number_variable, "NumberVar.png", false) },
+                { ExpressionValueFieldType.dateVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Date_variable, "DateVar.png", false) },
+                { ExpressionValueFieldType.trueFalseVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_TrueFalse_variable, "TrueFalseVar.png", false) },
+                { ExpressionValueFieldType.singleSelectVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_SingleSelect_variable, "SingleSelectVar.png", false) },
+                { ExpressionValueFieldType.multiSelectVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_MultiSelect_variable, "MultiSelectVar.png", false) },
+                { ExpressionValueFieldType.imageVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Image_variable, "ImageVar.png", false) },
+                { ExpressionValueFieldType.multChoiceVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_MultipleChoice_variable, "MultChoiceVar.png", false) },
+                { ExpressionValueFieldType.compVarType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Computation, "ComputationVar.png", false) },
+                { ExpressionValueFieldType.expressionType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Other_expression, "ComputationVar.png", false) },
+                { ExpressionValueFieldType.insertTemplateType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Insert_Template, "TemplatePlaceholder.png", true) },
+                { ExpressionValueFieldType.insertImageType, new OptionInfo(FieldEditor.LocalResources.FieldEditorLocResources.OPT_MERGE_Insert_Image, "InsertImage.png", true) },
             };
 
-            ParentFieldType = TopFieldType.MergeTag;
+            ParentFieldType = TopFieldType.Merge;
 
             // Fills in the display name and icon on the shared static items once, so the
             // per-instance copies made with the copy constructor can take them from there.
@@ -182,7 +182,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         private static CompType GetVarType(ExpressionValueFieldType t)
         {
-            return ExpressionTypeComponentMap.IsVarType(t) ? ExpressionTypeComponentMap.GetCompType(t) : CompType.Unknown;
+            return ExpressionTypeComponentMap.IsVarType(t) ? ExpressionTypeComponentMap.GetCompType(t) : CompType.lastType;
         }
 
         /// <summary>
