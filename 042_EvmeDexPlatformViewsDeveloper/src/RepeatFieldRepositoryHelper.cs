@@ -134,7 +134,7 @@ namespace EvmeDex.Platform.Views.Developer
                                     throw new System.Exception("The variable does not exist.");
                                 }
                                 //Add the dialog item.
-                                dlg.AddItem(choice, VariablePlacement.Appended, null);
+                                dlg.AddItem(choice, VariablePlacement.Default, null);
                             }
                             index++;
                         }

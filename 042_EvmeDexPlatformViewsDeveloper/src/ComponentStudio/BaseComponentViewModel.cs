@@ -1,3 +1,4 @@
+using EvmeDex.Platform.Answers;
 using ActiproSoftware.Windows.Controls.Docking;
 using Microsoft.Xaml.Behaviors.Layout;
 using Prism.Commands;
@@ -316,9 +317,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal, isNewComponent);
 					break;
-				case CompType.Script:
+				case CompType.compVarType:
 					vm = ScriptComponentViewModel.FactoryMethod(new ComponentScriptEditContext(context.GetEditorContext(),
-							component, ScriptEditorListRestriction.Unrestricted, eventAggregator), componentTranslationService, dialogService,
+							component, ScriptEditorListRestriction.Any, eventAggregator), componentTranslationService, dialogService,
 						mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator, testBrowserService, schedulerProvider);
 					break;
 				case CompType.fixedTableType:
@@ -331,7 +332,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					// exception below.
 					switch (((DialogElement)component).Type)
 					{
-						case DialogItemType.Instructions:
+						case DialogItemType.TextDialogElement:
 							vm = new TextDialogElementViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 							break;
@@ -603,7 +604,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			// Testing needs the translation service and a writable context.
 			return ComponentTranslationService != null && !Context.IsReadOnly &&
-				Component.Match(Component, CompMask._CompMask_ALL);
+				Component.Match(Component, CompMask.M_ALL_COMPONENTS);
 		}
 
 		private void TestComponent()
@@ -927,22 +928,22 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case "RegularWidth":
 				case "SpreadsheetWidth":
 				case "Prompt":
-					tag = ExpanderTag.Options;
+					tag = ExpanderTag.OptionsTab;
 					break;
 				case "Annotation":
-					tag = ExpanderTag.Notes;
+					tag = ExpanderTag.NotesTab;
 					break;
 				case "Url":
 				case "AnchorTag":
 					if (!(Component is WebLinkDialogElement))
 					{
-						tag = ExpanderTag.Options;
+						tag = ExpanderTag.OptionsTab;
 					}
 					break;
 				case "Text":
 					if (!(Component is Format) && !(Component is TextDialogElement) && !(Component is MultipleChoiceVariable))
 					{
-						tag = ExpanderTag.Options;
+						tag = ExpanderTag.OptionsTab;
 					}
 
 					// Text lives in the additional information area, so that area is expanded.
@@ -995,14 +996,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 									}
 								}
 								propertyIndex2 = e.Index;
-								tag = ExpanderTag.Cells;
+								tag = ExpanderTag.FixedTableValuesTab;
 							}
 						}
 						else if (e.Target is RecordFieldDef)
 						{
 							var fieldDef = e.Target as RecordFieldDef;
 							propertyIndex = fixedTableVM.RecordDefinition.FieldsCollection.IndexOf(fieldDef);
-							tag = ExpanderTag.Record;
+							tag = ExpanderTag.RecordDefTab;
 						}
 					}
 				}
@@ -1158,7 +1159,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// Before the reference observer exists, any editable component can be.
 		/// </summary>
 		public bool CanRenameInPlace =>
-			Component != null && !Component.IsReadOnly && (this.ComponentReferenceObserver == null || (this.ComponentReferenceObserver.ComponentReferences.Count <= 0 && Component.CompType != CompType.Script &&
+			Component != null && !Component.IsReadOnly && (this.ComponentReferenceObserver == null || (this.ComponentReferenceObserver.ComponentReferences.Count <= 0 && Component.CompType != CompType.compVarType &&
 																									  Component.CompType != CompType.variableListType));
 
 		public bool HasError => !string.IsNullOrEmpty(ErrorMessage);

@@ -22,7 +22,7 @@ using EvmeDex.Platform.Views.Developer.Services;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
-using SortDirection = EvmeDex.Platform.Views.Common.SortDirection;
+using SortDirection = System.ComponentModel.ListSortDirection;
 using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio

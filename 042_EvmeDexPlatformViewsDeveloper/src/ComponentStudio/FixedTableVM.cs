@@ -195,7 +195,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				FieldNumber = -1,
 				FieldOffset = 0,
 				Offset = 0,
-				ContainerTag = Component.Name == @"BUILTIN" ? ExpanderTag.ComponentStudioParserTag : ExpanderTag.Rows
+				ContainerTag = Component.Name == @"BUILTIN" ? ExpanderTag.ComponentStudioParserTag : ExpanderTag.FixedTableValuesTab
 			};
 
 			SetComponentPropertyFocusRequest.Raise (focusedProperty);
@@ -741,11 +741,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		public override FocusedProperty SetFocusedProperty (string propertyName, object focusData, ExpanderTag tag)
 		{
 			if (propertyName == "Cells") {
-				tag = ExpanderTag.Rows;
+				tag = ExpanderTag.FixedTableValuesTab;
 			} else if (propertyName == "RecordFieldDef.Name" || propertyName == "Type" || propertyName == "IsKey" || propertyName == "IsOptional") {
-				tag = ExpanderTag.Fields;
+				tag = ExpanderTag.RecordDefTab;
 			} else if (propertyName == @"Annotation") {
-				tag = ExpanderTag.Annotation;
+				tag = ExpanderTag.NotesTab;
 			}
 			return base.SetFocusedProperty (propertyName, focusData, tag);
 		}

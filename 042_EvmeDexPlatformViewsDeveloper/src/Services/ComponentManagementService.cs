@@ -387,8 +387,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 				componentTranslationService,
 				testBrowserService,
 				new SchedulerProvider(),
-				true,
-				isDelayedLoad: false
+				true
 			);
 			// Only computed variables take the view model's suggested name up front; every other
 			// type opens with an empty name the user must fill in.
