@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			IEventAggregator eventAggregator, IComponentRepositoryContext componentRepositoryContext, IComponentTranslationService componentTranslationService, ITestBrowserService testBrowserService,
 			ISchedulerProvider schedulerProvider, bool isInModalDialog, bool isNewComponent)
 		{
-			var context = new ComponentScriptEditContext(componentRepositoryContext.GetEditorContext(), component, ScriptEditorListRestriction.All & ~ScriptEditorListRestriction.Types & ~ScriptEditorListRestriction.Reps,
+			var context = new ComponentScriptEditContext(componentRepositoryContext.GetEditorContext(), component, ScriptEditorListRestriction.Any & ~ScriptEditorListRestriction.Types & ~ScriptEditorListRestriction.Reps,
 				eventAggregator);
 
 			if (context == null)
@@ -638,7 +638,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				throw new ArgumentOutOfRangeException();
 			}
 
-			InsertDialogItem(string.Empty, t.Value, -1, VariablePlacement.None, true);
+			InsertDialogItem(string.Empty, t.Value, -1, VariablePlacement.Default, true);
 		}
 
 		public void MoveDialogItem(int oldIndex, int newIndex, bool startNewRow, bool nextOnSameLine)
@@ -790,10 +790,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			switch (propertyName)
 			{
 				case "AddIterationButtonText":
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "RepeatTitle":
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "MaxSpreadsheetRows":
 					propertyName = "Component.MaxSpreadsheetRows";
@@ -803,41 +803,41 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case "LinkVariables":
 				case "HideIfVarsUnused":
 				case "AlwaysStop":
-					tag = ExpanderTag.Behavior;
+					tag = ExpanderTag.BehaviorTab;
 					break;
 				case "PromptAlignLeft":
 					propertyName = "Component.PromptAlignLeft";
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "MaxPromptWidth":
 					propertyName = "Component.MaxPromptWidth";
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "HideSpreadsheetButtons":
 					propertyName = "Component.HideSpreadsheetButtons";
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "TrimEndmostIterations":
 					propertyName = "Component.TrimEndmostIterations";
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "IsOnParent":
 					propertyName = "Component.IsOnParent";
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "HideChildButtons":
 					propertyName = "Component.HideChildButtons";
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "PromptPosition":
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "ChildPrompt":
 					propertyName = "Prompt";
-					tag = ExpanderTag.Presentation;
+					tag = ExpanderTag.DisplayTab;
 					break;
 				case "IsKey":
-					tag = ExpanderTag.Content;
+					tag = ExpanderTag.ContentsTab;
 					break;
 			}
 
@@ -850,7 +850,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					{
 						SelectedValue = DialogItems[undoneArgs.Index];
 					}
-					tag = ExpanderTag.Content;
+					tag = ExpanderTag.ContentsTab;
 
 					//Dialog collection changes should only happen from Dialog Editor, so switch to that pane if we're showing Variable Manager
 					if(ActivePanel == DialogContentView.VariableManager)
@@ -1180,7 +1180,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case ExpanderTag.Textset:
                     ActivePanel = DialogContentView.TextSets;
                     break;
-                case ExpanderTag.Content:
+                case ExpanderTag.ContentsTab:
                     ActivePanel = DialogContentView.Dialog;
                     break;
                 default:
