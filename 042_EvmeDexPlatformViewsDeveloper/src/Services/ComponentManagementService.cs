@@ -387,8 +387,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 				componentTranslationService,
 				testBrowserService,
 				new SchedulerProvider(),
-				true,
-				isDelayedLoad: false
+				true
 			);
 			// Only computed variables take the view model's suggested name up front; every other
 			// type opens with an empty name the user must fill in.
@@ -565,7 +564,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 			}
 			else {
 				FindReplaceScanParser parser = new FindReplaceScanParser();
-				if (parser.FindReplaceNames(pi, findReplaceNameList, includeMCOtherElements: true, languageID: null, convang: convertMultipleChoice, createTextVar: createTextVar, readOnly: readOnly)) {
+				if (parser.FindReplaceNames(pi, findReplaceNameList, convertMultipleChoice: convertMultipleChoice, createTextVar: createTextVar, readOnly: readOnly)) {
 					mcFormats?.AddRange(parser.MCFormats);
 					bool fl = false;
 					var specificErrorMessage = string.Empty;
