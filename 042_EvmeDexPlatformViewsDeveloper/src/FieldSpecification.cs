@@ -66,7 +66,7 @@ namespace EvmeDex.Platform.Views.Developer {
 			AddChild(Common.TopFieldType.ConditionalRegion, IfFieldSpec);
 
 			InsertFieldSpec = new InsertFieldSpecification(VariableFieldSpec, this);
-			VariableFieldSpec.AddChild(ExpressionValueFieldType.Insert, InsertFieldSpec);
+			VariableFieldSpec.AddChild(ExpressionValueFieldType.insertTemplateType, InsertFieldSpec);
 
 			AssembleFieldSpec = new AssembleFieldSpecification(this);
 			AddChild(Common.TopFieldType.Assemble, AssembleFieldSpec);
@@ -83,7 +83,7 @@ namespace EvmeDex.Platform.Views.Developer {
 			PunctuationMarkerFieldSpec = new PunctuationMarkerFieldSpecification(this);
 			AddChild(Common.TopFieldType.Punctuation, PunctuationMarkerFieldSpec);
 
-			MergeValueFieldType = new FieldProperty<ExpressionValueFieldType>(ExpressionValueFieldType.Text, this, this, "MergeValueFieldType");
+			MergeValueFieldType = new FieldProperty<ExpressionValueFieldType>(ExpressionValueFieldType.textVarType, this, this, "MergeValueFieldType");
 
 			Language = new WritableFieldProperty<LanguageField, string>("", this, "LanguageCode", this);
 			ThousandsSeparator = new WritableFieldProperty<LanguageField, char>(Char.MinValue, this, "ThousandsSeparator", this);
@@ -97,7 +97,7 @@ namespace EvmeDex.Platform.Views.Developer {
 			FontName = new WritableFieldProperty<TextualField, string>("", this, "FontName", this);
 			IsNonbreaking = new WritableFieldProperty<TextualField, bool>(false, this, "IsNonbreaking", this);
 			FieldWidth = new WritableFieldProperty<TextualField, int>(0, this, "FieldWidth", this);
-			Alignment = new WritableFieldProperty<TextualField, TextualField.Align>(TextualField.Align.LeadingEdge, this, "Alignment", this);
+			Alignment = new WritableFieldProperty<TextualField, TextualField.Align>(TextualField.Align.Left, this, "Alignment", this);
 			FillCharacter = new WritableFieldProperty<TextualField, char>(Char.MinValue, this, "FillCharacter", this);
 			BeginListMarkerFormat = new WritableFieldProperty<BeginListPunctMarkerField, string>("", this, "Format", this);
 
@@ -384,28 +384,28 @@ namespace EvmeDex.Platform.Views.Developer {
 					// TextualVariableField.
 					switch (MergeValueFieldType.ResolvedChoice) {
 
-						case ExpressionValueFieldType.Expression: {
+						case ExpressionValueFieldType.expressionType: {
 							return new ExpressionField(fieldID);
 						}
-						case ExpressionValueFieldType.Insert: {
+						case ExpressionValueFieldType.insertTemplateType: {
 							return new InsertTemplateField(fieldID);
 						}
-						case ExpressionValueFieldType.InsertFileImage: {
+						case ExpressionValueFieldType.insertImageType: {
 							return new InsertFileImageField(fieldID);
 						}
-						case ExpressionValueFieldType.Computation: {
+						case ExpressionValueFieldType.compVarType: {
 							return new ComputationField(fieldID);
 						}
-						case ExpressionValueFieldType.MultipleChoice: {
+						case ExpressionValueFieldType.multChoiceVarType: {
 							return new MultipleChoiceField(fieldID);
 						}
-						case ExpressionValueFieldType.Picture: {
+						case ExpressionValueFieldType.imageVarType: {
 							return new ImageVariableField(fieldID);
 						}
-						case ExpressionValueFieldType.Selection: {
+						case ExpressionValueFieldType.singleSelectVarType: {
 							return new SelectionField(fieldID);
 						}
-						case ExpressionValueFieldType.MultipleSelection: {
+						case ExpressionValueFieldType.multiSelectVarType: {
 							return new MultiSelectField(fieldID);
 						}
 						default: {
@@ -450,30 +450,18 @@ namespace EvmeDex.Platform.Views.Developer {
 						case FormatMarkerFieldType.WebLink:
 							return new WebLinkBeginMarkerField(fieldID);
 						case FormatMarkerFieldType.Strikethrough:
-							return new MarkerField(fieldID, FieldType.StrikethroughMarker);
+							return new MarkerField(fieldID, FieldType.StrikeBegin);
 						case FormatMarkerFieldType.Bold:
-							return new MarkerField(fieldID, FieldType.BoldMarker);
+							return new MarkerField(fieldID, FieldType.BoldBegin);
 						case FormatMarkerFieldType.Italic:
-							return new MarkerField(fieldID, FieldType.ItalicMarker);
-						case FormatMarkerFieldType.Underscore:
-							return new MarkerField(fieldID, FieldType.UnderscoreMarker);
-						case FormatMarkerFieldType.BlueUnderscore:
-							return new MarkerField(fieldID, FieldType.BlueUnderscoreMarker);
-						case FormatMarkerFieldType.Subscript:
-							return new MarkerField(fieldID, FieldType.SubscriptMarker);
-						case FormatMarkerFieldType.GreenUnderscore:
-							return new MarkerField(fieldID, FieldType.GreenUnderscoreMarker);
-						case FormatMarkerFieldType.Superscript:
-							return new MarkerField(fieldID, FieldType.SuperscriptMarker);
-						case FormatMarkerFieldType.RedUnderscore:
-							return new MarkerField(fieldID, FieldType.RedUnderscoreMarker);
+							return new MarkerField(fieldID, FieldType.ItalicsBegin);
+						case FormatMarkerFieldType.Underline:
+							return new MarkerField(fieldID, FieldType.UnderlineBegin);
 					}
 				} else if (fieldType == Common.TopFieldType.Punctuation) {
 					if (PunctuationMarkerFieldSpec.PunctuationMarkerFieldType.HasResolvedChoice) {
 						return new MarkerField(fieldID, PunctuationMarkerFieldSpec.PunctuationMarkerFieldType.ResolvedChoice);
 					}
-				} else if (fieldType == Common.TopFieldType.Effects) {
-					return new MarkerField(fieldID, FieldType.PictureWithBorder);
 				} else if (fieldType == Common.TopFieldType.BeginListMarker) {
 					return new BeginListPunctMarkerField(fieldID);
 				}
@@ -503,8 +491,7 @@ namespace EvmeDex.Platform.Views.Developer {
 		public static TopFieldType ToTopFieldType(FieldType fieldType) {
 			switch (fieldType) {
 				case FieldType.Expression:
-				case FieldType.TextualVariable:
-				case FieldType.ComputationField:
+				case FieldType.Variable:
 				case FieldType.ImageVariable:
 					return Common.TopFieldType.Merge;
 				case FieldType.IfExpression:
@@ -512,7 +499,6 @@ namespace EvmeDex.Platform.Views.Developer {
 				case FieldType.ElseIfExpression:
 				// ElseIf and Else map to IfContinuation, but EndIf is not listed here and goes
 				// through the default lookup.
-				case FieldType.ElseIf:
 				case FieldType.Else:
 					return Common.TopFieldType.ModifyConditionalRegion;
 				case FieldType.Repeat:
@@ -526,23 +512,16 @@ namespace EvmeDex.Platform.Views.Developer {
 					return Common.TopFieldType.Ask;
 				case FieldType.Language:
 					return Common.TopFieldType.Language;
-				case FieldType.Assemble:
+				case FieldType.AssembleTemplate:
 					return Common.TopFieldType.Assemble;
-				case FieldType.BulletedListMarker:
+				case FieldType.BeginListPunctuation:
 					return Common.TopFieldType.BeginListMarker;
-				case FieldType.PictureWithBorder:
-					return Common.TopFieldType.Effects;
-				case FieldType.BoldMarker:
-				case FieldType.ItalicMarker:
-				case FieldType.UnderscoreMarker:
-				case FieldType.BlueUnderscoreMarker:
-				case FieldType.GreenUnderscoreMarker:
-				case FieldType.RedUnderscoreMarker:
+				case FieldType.BoldBegin:
+				case FieldType.ItalicsBegin:
+				case FieldType.UnderlineBegin:
 				case FieldType.FontSizeBegin:
-				case FieldType.SuperscriptMarker:
 				case FieldType.WebLinkBegin:
-				case FieldType.SubscriptMarker:
-				case FieldType.StrikethroughMarker:
+				case FieldType.StrikeBegin:
 					return Common.TopFieldType.FormattingMarker;
 				default:
 					return EndMarkerFieldVM.EndMarkerFieldTypeDataMap.ContainsKey(fieldType) ? Common.TopFieldType.EndMarker : PunctuationMarkerFieldVM.AllPunctuationMarkerFieldTypeOptions.ContainsKey(fieldType) ? Common.TopFieldType.Punctuation : Common.TopFieldType.OtherInstruction;
@@ -596,10 +575,10 @@ namespace EvmeDex.Platform.Views.Developer {
 					switch (DecisionProperty.Choice) {
 						case Common.TopFieldType.Merge:
 							if (field is InsertTemplateField) {
-								MergeValueFieldType.Choice = ExpressionValueFieldType.Insert;
+								MergeValueFieldType.Choice = ExpressionValueFieldType.insertTemplateType;
 								break;
 							} else if (field is InsertFileImageField) {
-								MergeValueFieldType.Choice = ExpressionValueFieldType.InsertFileImage;
+								MergeValueFieldType.Choice = ExpressionValueFieldType.insertImageType;
 								break;
 							} else {
 								// Any field that reaches this branch as Variable is cast to
@@ -610,7 +589,7 @@ namespace EvmeDex.Platform.Views.Developer {
 								// For the Expression merge type, the statement is seeded here from
 								// the field: the full written text for a table variable, or the
 								// variable name for a multiple choice field.
-								if (MergeValueFieldType.Choice == ExpressionValueFieldType.Expression) {
+								if (MergeValueFieldType.Choice == ExpressionValueFieldType.expressionType) {
 									if (field is TableVariableField) {
 										Statement.Choice = FieldWriter.Write(field, false);
 									} else {
@@ -680,7 +659,7 @@ namespace EvmeDex.Platform.Views.Developer {
 			// Expression and the ComputationField..EndRepeat range of field types have dedicated
 			// handling, so reaching here with one of them is rejected. This relies on the enum
 			// order of FieldType.
-			if (t == FieldType.Expression || (t >= FieldType.ComputationField && t <= FieldType.EndRepeat)) {
+			if (t == FieldType.Expression || (t >= FieldType.Variable && t <= FieldType.EndRepeat)) {
 				throw new ArgumentOutOfRangeException("field");
 			}
 			Statement.Choice = FieldWriter.Write(field, false);
@@ -690,7 +669,7 @@ namespace EvmeDex.Platform.Views.Developer {
 			Statement.Choice = field.Statement;
 			if (includeUpperProperties) {
 				TopFieldType.Choice = Common.TopFieldType.Merge;
-				MergeValueFieldType.Choice = ExpressionValueFieldType.Expression;
+				MergeValueFieldType.Choice = ExpressionValueFieldType.expressionType;
 			}
 			WriteSharedPropertiesToDecisionTree(field);
 		}

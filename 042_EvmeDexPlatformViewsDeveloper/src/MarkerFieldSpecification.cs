@@ -14,14 +14,14 @@ namespace EvmeDex.Platform.Views.Developer
     public MarkerFieldSpecification( IFieldSpecification parent )
         : base( parent, null )
     {
-      MarkerFieldType = new FieldProperty<FormatMarkerFieldType>( FormatMarkerFieldType.Invalid, this, parent, "MarkerFieldType" );
+      MarkerFieldType = new FieldProperty<FormatMarkerFieldType>( FormatMarkerFieldType.None, this, parent, "MarkerFieldType" );
       // The marker type is the property whose choice selects the branch of the decision tree.
       DecisionProperty = MarkerFieldType;
 
       // Defaults are Invalid direction, a 0 percent change and an empty link until read from an
       // instruction.
       this.FontSizeChangeDirection = new WritableFieldProperty<FontSizeBeginMarkerField, Parser.Fields.FontSizeChangeDirection>(
-                Parser.Fields.FontSizeChangeDirection.Invalid, parent, "FontSizeChangeDirection", this );
+                Parser.Fields.FontSizeChangeDirection.Increase, parent, "FontSizeChangeDirection", this );
       this.FontSizePercentChange = new WritableFieldProperty<FontSizeBeginMarkerField, int>( 0, parent, "FontSizePercentChange", this );
       this.WebLink = new WritableFieldProperty<WebLinkBeginMarkerField, string>( string.Empty, parent, "Link", this );
 
@@ -53,48 +53,32 @@ namespace EvmeDex.Platform.Views.Developer
 
       switch( markerType )
       {
-        case FieldType.BeginBoldMarker:
+        case FieldType.BoldBegin:
           this.MarkerFieldType.Choice = FormatMarkerFieldType.Bold;
           break;
 
-        case FieldType.BeginDblUnderlineMarker:
-          this.MarkerFieldType.Choice = FormatMarkerFieldType.DblUnderline;
-          break;
-
-        case FieldType.BeginAllCapsMarker:
+        case FieldType.AllCapsBegin:
           this.MarkerFieldType.Choice = FormatMarkerFieldType.AllCaps;
           break;
 
-        case FieldType.BeginSmallCapsMarker:
+        case FieldType.SmallCapsBegin:
           this.MarkerFieldType.Choice = FormatMarkerFieldType.SmallCaps;
           break;
 
-        case FieldType.BeginStrikethroughMarker:
+        case FieldType.StrikeBegin:
           this.MarkerFieldType.Choice = FormatMarkerFieldType.Strikethrough;
           break;
 
-        case FieldType.BeginSuperscriptMarker:
-          this.MarkerFieldType.Choice = FormatMarkerFieldType.Superscript;
-          break;
-
-        case FieldType.BeginSubscriptMarker:
-          this.MarkerFieldType.Choice = FormatMarkerFieldType.Subscript;
-          break;
-
-        case FieldType.BeginItalicMarker:
+        case FieldType.ItalicsBegin:
           this.MarkerFieldType.Choice = FormatMarkerFieldType.Italic;
           break;
 
-        case FieldType.BeginUnderlineMarker:
+        case FieldType.UnderlineBegin:
           this.MarkerFieldType.Choice = FormatMarkerFieldType.Underline;
           break;
 
-        case FieldType.BeginDoubleStruckMarker:
-          this.MarkerFieldType.Choice = FormatMarkerFieldType.DoubleStruck;
-          break;
-
-        case FieldType.BeginLinkMarker:
-          this.MarkerFieldType.Choice = FormatMarkerFieldType.Link;
+        case FieldType.WebLinkBegin:
+          this.MarkerFieldType.Choice = FormatMarkerFieldType.WebLink;
           break;
 
         default:

@@ -26,7 +26,7 @@ namespace EvmeDex.Platform.Views.Developer
             : base(fieldSpec, null)
         {
             FieldSpec = fieldSpec;
-            VariableType = new FieldProperty<ExpressionValueFieldType>(ExpressionValueFieldType.Undefined, this, fieldSpec, nameof(VariableType));
+            VariableType = new FieldProperty<ExpressionValueFieldType>(ExpressionValueFieldType.none, this, fieldSpec, nameof(VariableType));
             VariableName = new WritableTrimmedStringFieldProperty<IVariableField>(fieldSpec, nameof(VariableName), this);
             MergeTextComponentName = new WritableFieldProperty<MultipleChoiceField, string>("", fieldSpec, nameof(MergeTextComponentName), this);
             // The option source starts as "BUILTIN", while the other text properties start empty.
@@ -66,14 +66,14 @@ namespace EvmeDex.Platform.Views.Developer
             var comp = _componentContext.FindComponent(varField.VariableName);
             // A name that matches no component is treated as CompType.None, which maps to an
             // Undefined field type.
-            var compType = comp == null ? CompType.None : comp.CompType;
+            var compType = comp == null ? CompType.lastType : comp.CompType;
             if (varField != null)
             {
                 VariableType.Choice = GetMergeFieldType(compType);
             }
             else
             {
-                VariableType.Choice = GetMergeFieldType(CompType.Undefined);
+                VariableType.Choice = GetMergeFieldType(CompType.lastType);
             }
             if (compType == CompType.compVarType)
             {
@@ -126,32 +126,26 @@ namespace EvmeDex.Platform.Views.Developer
             switch (compType)
             {
                 case CompType.textVarType:
-                    return ExpressionValueFieldType.Text;
+                    return ExpressionValueFieldType.textVarType;
                 case CompType.numberVarType:
-                    return ExpressionValueFieldType.Number;
+                    return ExpressionValueFieldType.numberVarType;
                 case CompType.dateVarType:
-                    return ExpressionValueFieldType.Date;
+                    return ExpressionValueFieldType.dateVarType;
                 case CompType.imageVarType:
-                    return ExpressionValueFieldType.Picture;
-                case CompType.tableVarType:
-                    return ExpressionValueFieldType.Table;
+                    return ExpressionValueFieldType.imageVarType;
                 case CompType.multChoiceVarType:
                     // A multiple-choice component becomes a MultipleChoice field only when the
                     // "Use MC variables" registry flag is set; otherwise it falls back to
                     // Selection.
                     if (Util.GetHDRegBool("Internal", "Use MC variables", false))
-                        return ExpressionValueFieldType.MultipleChoice;
-                    return ExpressionValueFieldType.Selection;
+                        return ExpressionValueFieldType.multChoiceVarType;
+                    return ExpressionValueFieldType.singleSelectVarType;
                 case CompType.compVarType:
-                    return ExpressionValueFieldType.ComputedVariable;
-                case CompType.Selection:
-                    return ExpressionValueFieldType.Selection;
-                case CompType.File:
-                    return ExpressionValueFieldType.File;
-                case CompType.Folder:
-                    return ExpressionValueFieldType.Folder;
-                case CompType.None:
-                    return ExpressionValueFieldType.Undefined;
+                    return ExpressionValueFieldType.compVarType;
+                case CompType.singleSelectVarType:
+                    return ExpressionValueFieldType.singleSelectVarType;
+                case CompType.lastType:
+                    return ExpressionValueFieldType.none;
                 // CompType.Undefined reaches this branch, so the else path above throws unless
                 // Undefined is handled in a case.
                 default:
