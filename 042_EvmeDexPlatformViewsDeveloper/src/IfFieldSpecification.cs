@@ -15,6 +15,7 @@ using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.FieldEditor.LocalResources;
 using EvmeDex.Platform.Parser.Fields;
 using System.ComponentModel;
+using Component = EvmeDex.Platform.Components.Component;
 
 namespace EvmeDex.Platform.Views.Developer
 {
@@ -50,8 +51,8 @@ namespace EvmeDex.Platform.Views.Developer
             _comparisonParser = comparisonParser;
 
             IfFieldType = new ObservedFieldProperty<IfFieldTypes>(IfFieldTypes.None, this, parent, nameof(IfFieldType));
-            IfConditionType = new FieldProperty<ExpressionValueFieldType>(ExpressionValueFieldType.Unspecified, this, parent, nameof(IfConditionType));
-            VariableType = new FieldProperty<CompType>(CompType.Unspecified, this, parent, nameof(VariableType));
+            IfConditionType = new FieldProperty<ExpressionValueFieldType>(ExpressionValueFieldType.none, this, parent, nameof(IfConditionType));
+            VariableType = new FieldProperty<CompType>(CompType.lastType, this, parent, nameof(VariableType));
             VariableName = new FieldProperty<string>(string.Empty, this, parent, nameof(VariableName));
             SelVarColumn = new FieldProperty<string>(string.Empty, this, parent, nameof(SelVarColumn));
             Operator = new FieldProperty<ComparisonOperator>(ComparisonOperator.none, this, parent, nameof(Operator));
@@ -95,7 +96,7 @@ namespace EvmeDex.Platform.Views.Developer
                 // The option list is only refetched when the replaced component is the
                 // MultipleChoiceVariable currently selected by name. Any other change in the
                 // collection only refreshes the operator list.
-                if (e.Action == ComponentCollectionChangedAction.ItemReplaced && e.Item != null && e.Item is MultipleChoiceVariable && e.Item.Name.Equals(VariableName.ResolvedChoice))
+                if (e.Action == ComponentCollectionChangedAction.Update && e.Item != null && e.Item is MultipleChoiceVariable && e.Item.Name.Equals(VariableName.ResolvedChoice))
                 {
                     UpdateMultChoiceOptions();
                 }
@@ -131,7 +132,7 @@ namespace EvmeDex.Platform.Views.Developer
 			{
 				return ExpressionValueFieldTypeConverter.ToCompType(ifType);
 			}
-			return CompType.Unspecified;
+			return CompType.lastType;
 		}
 
 		private void OperatorChanged()
@@ -191,9 +192,9 @@ namespace EvmeDex.Platform.Views.Developer
 			// ValueSelected conditions always default to ContainsExactly, whatever the value type.
 			// Types not listed below, such as Undefined, get no default and leave the operator
 			// cleared.
-			if (IfConditionType.ResolvedChoice == ExpressionValueFieldType.ValueSelected)
+			if (IfConditionType.ResolvedChoice == ExpressionValueFieldType.multiSelectVarType)
 			{
-				defaultOp = ComparisonOperator.ContainsExactly;
+				defaultOp = ComparisonOperator.Contains;
 			}
 			else
 			{
@@ -202,22 +203,22 @@ namespace EvmeDex.Platform.Views.Developer
 					case ValType.Text:
 					case ValType.Number:
 					case ValType.Date:
-						defaultOp = ComparisonOperator.EqualTo;
+						defaultOp = ComparisonOperator.Equal;
 						break;
 					case ValType.TrueFalse:
 						defaultOp = ComparisonOperator.IsTrue;
 						break;
 					case ValType.MultipleChoice:
-						defaultOp = ComparisonOperator.EqualTo;
+						defaultOp = ComparisonOperator.Equal;
 						break;
 					case ValType.Record:
-						defaultOp = ComparisonOperator.ContainsExactly;
+						defaultOp = ComparisonOperator.Contains;
 						break;
 					case ValType.TextList:
 					case ValType.NumberList:
 					case ValType.DateList:
 					case ValType.TrueFalseList:
-						defaultOp = ComparisonOperator.ContainsExactly;
+						defaultOp = ComparisonOperator.Contains;
 						break;
 				}
 			}
@@ -259,7 +260,7 @@ namespace EvmeDex.Platform.Views.Developer
 				return;
 			}
 
-			if (varType == CompType.Single)
+			if (varType == CompType.singleSelectVarType)
 			{
 				EffectiveValueType = ComponentHelper.GetEffectiveSingleSelectValueType(
 					_componentContext.FindComponent, 
@@ -268,7 +269,7 @@ namespace EvmeDex.Platform.Views.Developer
 				return;
 			}
 
-			if (varType == CompType.Flow)
+			if (varType == CompType.multiSelectVarType)
 			{
 				EffectiveValueType = ComponentHelper.GetEffectiveMultiSelectValueType(
 					_componentContext.FindComponent,
@@ -285,13 +286,13 @@ namespace EvmeDex.Platform.Views.Developer
 		private void UpdateIsSelectionVariable()
 		{
 			CompType variableType = VariableType.ResolvedChoice;
-			IsSelectionVariable = variableType == CompType.Single || variableType == CompType.Flow;
+			IsSelectionVariable = variableType == CompType.singleSelectVarType || variableType == CompType.multiSelectVarType;
 		}
 
         private void UpdateIsSingleSelectVariable()
         {
             CompType variableType = VariableType.ResolvedChoice;
-            IsSingleSelectVariable = variableType == CompType.Single;
+            IsSingleSelectVariable = variableType == CompType.singleSelectVarType;
         }
 
         public void UpdateVariable()
@@ -390,7 +391,7 @@ namespace EvmeDex.Platform.Views.Developer
 			CompType variableTypeToLookup;
 			if (typeof(T) == typeof(MultipleChoiceVariable))
 			{
-				variableTypeToLookup = CompType.Multi;
+				variableTypeToLookup = CompType.multChoiceVarType;
 			}
 			else if (typeof(T) == typeof(ComputedVariable))
 			{
@@ -432,7 +433,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			AvailableOperators.Clear();
 
-			if (IfConditionType.ResolvedChoice == ExpressionValueFieldType.ValueSelected)
+			if (IfConditionType.ResolvedChoice == ExpressionValueFieldType.multiSelectVarType)
 			{
 				foreach (OperatorTextToken opToken in ComparisonOperatorInfo.GetMultipleSelectOperators())
 				{
@@ -497,7 +498,7 @@ namespace EvmeDex.Platform.Views.Developer
 			MultChoiceOptions.Clear();
 			string variableName = VariableName.ResolvedChoice;
 
-			if (VariableType.ResolvedChoice == CompType.Multi && Component.IsValidName(variableName, out string errorMessage))
+			if (VariableType.ResolvedChoice == CompType.multChoiceVarType && Component.IsValidName(variableName, out string errorMessage))
 			{
 				MultipleChoiceVariable multChoice = _componentContext.FindComponent(VariableName.ResolvedChoice) as MultipleChoiceVariable;
 
@@ -697,7 +698,7 @@ namespace EvmeDex.Platform.Views.Developer
 							   && IsValidComponentNameRule.IsValidComponentName(VariableName.ResolvedChoice, true, false, out var errMsg)
 							   && !IsMissingSingleSelectColumn();
 			}
-			else if (ifConditionType == ExpressionValueFieldType.Complex)
+			else if (ifConditionType == ExpressionValueFieldType.expressionType)
 			{
 				// A complex condition counts as complete as soon as the expression text is not
 				// empty. The text is not validated here.
@@ -711,7 +712,7 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			// A single-select variable is only incomplete when no column has produced a concrete
 			// value type. Any other kind of variable never counts as missing a column.
-			if (_componentContext.FindComponent(VariableName.ResolvedChoice, CompMask.Single) is SingleSelectVariable singleSelectVariable)
+			if (_componentContext.FindComponent(VariableName.ResolvedChoice, CompMask.M_SINGLE_SELECT_VAR) is SingleSelectVariable singleSelectVariable)
 			{
 				if (EffectiveValueType == ValType.Undefined)
 				{
@@ -758,12 +759,12 @@ namespace EvmeDex.Platform.Views.Developer
 				Operator.Choice = _comparisonParser.Operator;
 				CompareToValue.Choice = _comparisonParser.Value;
 
-				if (IfConditionType.Choice == ExpressionValueFieldType.Computed)
+				if (IfConditionType.Choice == ExpressionValueFieldType.compVarType)
 				{
 					UpdateParameters(_comparisonParser.Parameters);
 				}
 
-				if (IfConditionType.Choice == ExpressionValueFieldType.SelWhat)
+				if (IfConditionType.Choice == ExpressionValueFieldType.singleSelectVarType)
 				{
 					SelVarColumn.Choice = _comparisonParser.SelVarColumn;
 				}
@@ -793,7 +794,7 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			if (IsVariableType(IfConditionType.ResolvedChoice))
 			{
-				return FieldEditorUtil.FilterBadComponentName(VariableName.ResolvedChoice, out errMsg, FieldEditorLocResources.DialogName);
+				return FieldEditorUtil.FilterBadComponentName(VariableName.ResolvedChoice, out errMsg, FieldEditorLocResources.DialogName, false);
 			}
 
 			errMsg = string.Empty;
@@ -804,8 +805,8 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			// Every type other than Complex and Unspecified counts as a variable comparison,
 			// including ValueSelected and SelWhat.
-			return type != ExpressionValueFieldType.Complex &&
-				   type != ExpressionValueFieldType.Unspecified;
+			return type != ExpressionValueFieldType.expressionType &&
+				   type != ExpressionValueFieldType.none;
 		}
 
 		private void UpdatePropertiesFromExpression()
@@ -828,7 +829,7 @@ namespace EvmeDex.Platform.Views.Developer
 						UpdatePropertiesFromComputationExpression();
 					}
 				}
-				else if (parsedIfConditionType == ExpressionValueFieldType.Complex)
+				else if (parsedIfConditionType == ExpressionValueFieldType.expressionType)
 				{
 					MultChoiceOptions.Clear();
 					VariableName.ClearAll();
@@ -865,13 +866,13 @@ namespace EvmeDex.Platform.Views.Developer
 				// choice and the parser recognised a variable type. An empty parsed name leaves
 				// the wizard fields untouched.
 				if (Expression.HasChoice
-					&& _comparisonParser.VariableType != CompType.Unspecified)
+					&& _comparisonParser.VariableType != CompType.lastType)
 				{
 					operatorMatched = true;
 					if (_comparisonParser.VariableName != string.Empty)
 					{
 						VariableName.Choice = _comparisonParser.VariableName;
-						if (_comparisonParser.VariableType == CompType.Single)
+						if (_comparisonParser.VariableType == CompType.singleSelectVarType)
 						{
 							SelVarColumn.Choice = _comparisonParser.SelVarColumn;
 						}
@@ -943,9 +944,9 @@ namespace EvmeDex.Platform.Views.Developer
 					return ValType.Number;
 				case CompType.dateVarType:
 					return ValType.Date;
-				case CompType.True:
+				case CompType.trueFalseVarType:
 					return ValType.TrueFalse;
-				case CompType.Multi:
+				case CompType.multChoiceVarType:
 					return ValType.MultipleChoice;
 				case CompType.compVarType:
 					{
@@ -969,11 +970,11 @@ namespace EvmeDex.Platform.Views.Developer
 				case ValType.Date:
 					return CompType.dateVarType;
 				case ValType.TrueFalse:
-					return CompType.True;
+					return CompType.trueFalseVarType;
 				case ValType.MultipleChoice:
-					return CompType.Multi;
+					return CompType.multChoiceVarType;
 				default:
-					return CompType.Unspecified;
+					return CompType.lastType;
 			}
 		}
 
@@ -1100,7 +1101,7 @@ namespace EvmeDex.Platform.Views.Developer
 				expr.Append(' ');
 			}
 
-			expr.Append(Keyword.GetTokenString(Token.CONTAINSEXACTLY));
+			expr.Append(Keyword.GetTokenString(Token.containsTkn));
 
 			AppendValues(expr);
 
@@ -1114,7 +1115,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private bool IsListNotOperator(ComparisonOperator op)
 		{
-			return op == ComparisonOperator.NotContainsExactly;
+			return op == ComparisonOperator.NotContains;
 		}
 
 		private string BuildExpressionFromTextNumberDateComparison()
@@ -1156,7 +1157,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			// The column is only appended as a dotted suffix, for example Client.Name, when a
 			// non-empty column was chosen.
-			if (VariableType.ResolvedChoice == CompType.Single && SelVarColumn.HasNonEmptyChoice)
+			if (VariableType.ResolvedChoice == CompType.singleSelectVarType && SelVarColumn.HasNonEmptyChoice)
 			{
 				expr.AppendFormat(".{0}", SelVarColumn.ResolvedChoice);
 			}
@@ -1169,7 +1170,7 @@ namespace EvmeDex.Platform.Views.Developer
 			if (!String.IsNullOrEmpty(compareToValue))
 			{
 				// Need quotes?
-				bool needQuotes = VariableType.ResolvedChoice == CompType.Multi || (EffectiveValueType == ValType.Text || EffectiveValueType == ValType.TextList);
+				bool needQuotes = VariableType.ResolvedChoice == CompType.multChoiceVarType || (EffectiveValueType == ValType.Text || EffectiveValueType == ValType.TextList);
 				if (needQuotes)
 				{
 					expr.Append('\"');

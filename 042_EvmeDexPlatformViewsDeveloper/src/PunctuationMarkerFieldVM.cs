@@ -214,9 +214,9 @@ namespace EvmeDex.Platform.Views.Developer
       AllPunctuationMarkerFieldTypeOptions { get; } = new Dictionary<FieldType, PunctuationMarkerFieldTypeOptionListBoxItem>
       {
         {
-          FieldType.AutomaticMarkerPeriod, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.Period, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerPeriod,
+            Option = FieldType.Period,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_Period,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_Period,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_ConditionalPunctuation,
@@ -225,9 +225,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerComma, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.Comma, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerComma,
+            Option = FieldType.Comma,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_Comma,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_Comma,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_ConditionalPunctuation,
@@ -236,9 +236,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerSemicolon, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.Semicolon, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerSemicolon,
+            Option = FieldType.Semicolon,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_Semicolon,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_Semicolon,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_ConditionalPunctuation,
@@ -247,9 +247,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerColon, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.Colon, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerColon,
+            Option = FieldType.Colon,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_Colon,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_Colon,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_ConditionalPunctuation,
@@ -258,9 +258,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerExclamation, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.Exclamation, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerExclamation,
+            Option = FieldType.Exclamation,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_Exclamation,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_Exclamation,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_ConditionalPunctuation,
@@ -269,9 +269,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerQuestion, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.QuestionMark, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerQuestion,
+            Option = FieldType.QuestionMark,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_QuestionMark,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_QuestionMark,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_ConditionalPunctuation,
@@ -280,9 +280,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.Conditional, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.An, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.Conditional,
+            Option = FieldType.An,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_An,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_An,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_ConditionalText,
@@ -291,9 +291,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerLineBreak, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.LineBreak, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerLineBreak,
+            Option = FieldType.LineBreak,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_LineBreak,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_LineBreak,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Breaks,
@@ -302,9 +302,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerParaBreak, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.NewParagraph, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerParaBreak,
+            Option = FieldType.NewParagraph,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_NewParagraph,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_NewParagraph,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Breaks,
@@ -313,9 +313,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerPageBreak, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.PageBreak, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerPageBreak,
+            Option = FieldType.PageBreak,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_PageBreak,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_PageBreak,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Breaks,
@@ -324,9 +324,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutoMarkerSuppressParaBreak, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.MergeParagraph, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutoMarkerSuppressParaBreak,
+            Option = FieldType.MergeParagraph,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_MergeParagraph,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_MergeParagraph,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Breaks,
@@ -335,9 +335,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutoMarkerSuppressParaBreakReverse, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.MergeParagraphReverse, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutoMarkerSuppressParaBreakReverse,
+            Option = FieldType.MergeParagraphReverse,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_MergeParagraphReverse,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_MergeParagraphReverse,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Breaks,
@@ -346,9 +346,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerLeftApost, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.LeftApost, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerLeftApost,
+            Option = FieldType.LeftApost,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_LeftApost,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_LeftApost,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -357,9 +357,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerRightApost, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.RightApost, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerRightApost,
+            Option = FieldType.RightApost,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_RightApost,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_RightApost,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -369,9 +369,9 @@ namespace EvmeDex.Platform.Views.Developer
 
         },
         {
-          FieldType.AutomaticMarkerLeftQuote, new PunctuationMarkerFieldTypeOptionListBoxItem()
+          FieldType.LeftQuote, new PunctuationMarkerFieldTypeOptionListBoxItem()
           {
-            Option = FieldType.AutomaticMarkerLeftQuote,
+            Option = FieldType.LeftQuote,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_LeftQuote,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_LeftQuote,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -381,9 +381,9 @@ namespace EvmeDex.Platform.Views.Developer
         },
         {
 
-          FieldType.AutomaticMarkerRightQuote, new PunctuationMarkerFieldTypeOptionListBoxItem()
+          FieldType.RightQuote, new PunctuationMarkerFieldTypeOptionListBoxItem()
           {
-            Option = FieldType.AutomaticMarkerRightQuote,
+            Option = FieldType.RightQuote,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_RightQuote,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_RightQuote,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -392,9 +392,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerPara, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.Pilcrow, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerPara,
+            Option = FieldType.Pilcrow,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_Pilcrow,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_Pilcrow,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -403,9 +403,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
 
         },
-        { FieldType.AutoMarkerSection, new PunctuationMarkerFieldTypeOptionListBoxItem
+        { FieldType.SectionChar, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutoMarkerSection,
+            Option = FieldType.SectionChar,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_SectionChar,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_SectionChar,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -414,9 +414,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerTab, new PunctuationMarkerFieldTypeOptionListBoxItem()
+          FieldType.Tab, new PunctuationMarkerFieldTypeOptionListBoxItem()
           {
-            Option = FieldType.AutomaticMarkerTab,
+            Option = FieldType.Tab,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_Tab,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_Tab,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -425,9 +425,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerNonBreaking, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.NonBreakSpace, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerNonBreaking,
+            Option = FieldType.NonBreakSpace,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_NonBreakSpace,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_NonBreakSpace,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -436,9 +436,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerNonBreakingHyphen, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.NonBreakHyphen, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerNonBreakingHyphen,
+            Option = FieldType.NonBreakHyphen,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_NonBreakHyphen,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_NonBreakHyphen,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,
@@ -447,9 +447,9 @@ namespace EvmeDex.Platform.Views.Developer
           }
         },
         {
-          FieldType.AutomaticMarkerOptionalHyphen, new PunctuationMarkerFieldTypeOptionListBoxItem
+          FieldType.OptionalHyphen, new PunctuationMarkerFieldTypeOptionListBoxItem
           {
-            Option = FieldType.AutomaticMarkerOptionalHyphen,
+            Option = FieldType.OptionalHyphen,
             ItemName = FieldEditorLocResources.PunctuationMarkerFieldTypeTitle_OptionalHyphen,
             ItemAltName = FieldEditorLocResources.PunctuationMarkerFieldTypeAltTitle_OptionalHyphen,
             GroupName = FieldEditorLocResources.PunctuationMarkerFieldTypeGroup_Other,

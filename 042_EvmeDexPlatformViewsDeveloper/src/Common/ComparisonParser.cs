@@ -60,7 +60,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             // previous parse would otherwise leak into this one.
             Error = "";
             Parameters.Clear();
-            VariableType = CompType.Invalid;
+            VariableType = CompType.lastType;
             ValType = Answers.ValType.Undefined;
             SelVarColumn = string.Empty;
 
@@ -93,7 +93,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                                 break;
 
                             if (ParseTextValues(ref token, scanner))
-                                return ExpressionValueFieldType.Text;
+                                return ExpressionValueFieldType.textVarType;
                             break;
 
                         case CompType.numberVarType:
@@ -103,7 +103,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                                 break;
 
                             if (ParseNumberValues(ref token, scanner))
-                                return ExpressionValueFieldType.Number;
+                                return ExpressionValueFieldType.numberVarType;
                             break;
 
                         case CompType.dateVarType:
@@ -113,7 +113,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                                 break;
 
                             if (ParseDateValues(ref token, scanner))
-                                return ExpressionValueFieldType.Date;
+                                return ExpressionValueFieldType.dateVarType;
                             break;
 
                         case CompType.trueFalseVarType:
@@ -122,20 +122,20 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                             // must already end the expression.
                             token = scanner.GetToken(true);
                             if (ParseTrueFalseValues(ref token, scanner))
-                                return ExpressionValueFieldType.TrueFalse;
+                                return ExpressionValueFieldType.trueFalseVarType;
                             break;
 
                         case CompType.compVarType:
 
                             var computationFieldType = ParseComputationValues(scanner);
-                            if (computationFieldType != ExpressionValueFieldType.Error)
+                            if (computationFieldType != ExpressionValueFieldType.none)
                                 return computationFieldType;
                             break;
 
                         case CompType.singleSelectVarType:
 
                             var singleSelectFieldType = ParseSingleSelectValues(scanner);
-                            if (singleSelectFieldType != ExpressionValueFieldType.Error)
+                            if (singleSelectFieldType != ExpressionValueFieldType.none)
                                 return singleSelectFieldType;
                             break;
 
@@ -143,7 +143,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                             // Multiple selections compare for equality only, so the operator is
                             // fixed afterwards rather than read from the text.
                             ExpressionValueFieldType multiSelectFieldType = ParseMultiSelectValues(scanner, false);
-                            if (multiSelectFieldType != ExpressionValueFieldType.Error) {
+                            if (multiSelectFieldType != ExpressionValueFieldType.none) {
                                 Operator = ComparisonOperatorInfo.GetOperator(Token.equalTkn, this.ValType);
                                 return multiSelectFieldType;
                             }
@@ -155,7 +155,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             }
             else if (token == Token.notTkn) {
                 var notFieldType = ParseNotToken(scanner);
-                if (notFieldType != ExpressionValueFieldType.Invalid)
+                if (notFieldType != ExpressionValueFieldType.expressionType)
                     return notFieldType;
             }
 
@@ -163,11 +163,11 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             Operator = ComparisonOperator.none;
             Value = "";
             VariableName = "";
-            VariableType = EvmeDex.Platform.Components.CompType.Invalid;
+            VariableType = EvmeDex.Platform.Components.CompType.lastType;
             Variable = null;
             Parameters.Clear();
 
-            return HasError ? ExpressionValueFieldType.Error : ExpressionValueFieldType.Invalid;
+            return HasError ? ExpressionValueFieldType.none : ExpressionValueFieldType.expressionType;
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
             if (ssVar != null) {
                 Token token = scanner.GetToken(true);
-                if (token == Token.ColumnSeparator) {
+                if (token == Token.periodTkn) {
 
                     token = scanner.GetToken(true);
                     // The second check is always true when the first holds, so a permissive
@@ -190,14 +190,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                         token = scanner.GetToken(true); // Read past identifier
                     }
                     else
-                        return ExpressionValueFieldType.Error;
-                }
-                else if (token >= Token.Text01 && token <= Token.Text44) {
-                    // Strips the first character of the text token to get the column name. For
-                    // example, a token starting at 10 with text length 5 yields the 4 characters
-                    // from index 11.
-                    SelVarColumn = scanner.GetSourceText().Substring(scanner.GetTokenStart() + 1, scanner.GetTokenText().Length - 1);
-                    token = scanner.GetToken(true);
+                        return ExpressionValueFieldType.none;
                 }
 
                 bool valueParsed = false;
@@ -210,11 +203,11 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 // data, so it relies on the scanner continuing to report EndOfData.
                 token = scanner.GetToken(true);
                 if (token == Token.endOfSrcTkn && valueParsed)
-                    return ExpressionValueFieldType.SingleSelect;
+                    return ExpressionValueFieldType.singleSelectVarType;
                 else if (!valueParsed)
-                    return ExpressionValueFieldType.Error;
+                    return ExpressionValueFieldType.none;
             }
-            return ExpressionValueFieldType.Error;
+            return ExpressionValueFieldType.none;
         }
 
         /// <summary>
@@ -224,13 +217,9 @@ namespace EvmeDex.Platform.Views.Developer.Common {
         private ExpressionValueFieldType ParseMultiSelectValues(IScanner scanner, bool requireRightParen) {
             if (Variable is MultiSelectVariable) {
                 Token token = scanner.GetToken(true);
-                if (token == Token.ColumnSeparator) {
+                if (token == Token.periodTkn) {
                     // Multiple select variable can't be qualified with a column.
-                    return ExpressionValueFieldType.Error;
-                }
-                else if (token >= Token.Text01 && token <= Token.Text44) {
-                    // Multiple select variable can't be qualified with a column.
-                    return ExpressionValueFieldType.Error;
+                    return ExpressionValueFieldType.none;
                 }
 
                 bool valueParsed = false;
@@ -242,18 +231,18 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 this.ValType = valType;
                 if (ValType == EvmeDex.Platform.Answers.ValType.UntypedList) {
                     // The value type of the list can't be determined from the expression.
-                    return ExpressionValueFieldType.Error;
+                    return ExpressionValueFieldType.none;
                 }
 
                 ParseValueType(scanner, ValType, ref token, ref valueParsed, requireRightParen);
 
                 token = scanner.GetToken(true);
                 if (token == Token.endOfSrcTkn && valueParsed)
-                    return ExpressionValueFieldType.MultiSelect;
+                    return ExpressionValueFieldType.multiSelectVarType;
                 else if (!valueParsed)
-                    return ExpressionValueFieldType.Error;
+                    return ExpressionValueFieldType.none;
             }
-            return ExpressionValueFieldType.Error;
+            return ExpressionValueFieldType.none;
         }
 
         // Try to parse the tokens for a computation
@@ -274,15 +263,15 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
             token = scanner.GetToken(true);
             if (token == Token.endOfSrcTkn && valueParsed) {
-                return ExpressionValueFieldType.Computation;
+                return ExpressionValueFieldType.compVarType;
             }
             else if (parsingParamsSucceeded && token == Token.endOfSrcTkn) {
                 Operator = ComparisonOperator.none;
                 Value = "";
-                return ExpressionValueFieldType.Computation;
+                return ExpressionValueFieldType.compVarType;
             }
             else
-                return ExpressionValueFieldType.Error;
+                return ExpressionValueFieldType.none;
         }
 
         /// <summary>
@@ -383,12 +372,12 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                     Parameters.Add(new ComputationParmValue(expectedParm.Name, expectedParm.Type, parmValue));
 
                     token = scanner.GetToken(true);
-                    if (token != Token.ListDelimiter && token != Token.rightParenTkn) {
+                    if (token != Token.commaTkn && token != Token.rightParenTkn) {
                         result = false;
                         break;
                     }
                     else {
-                        if (token == Token.ListDelimiter)
+                        if (token == Token.commaTkn)
                             token = scanner.GetToken(true); // Read past listDelimiter
                     }
 
@@ -488,7 +477,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
         private bool ParseDateValues(ref Token token, IScanner scanner, bool requireRightParen) {
             Operator = ComparisonOperatorInfo.GetOperator(token, EvmeDex.Platform.Answers.ValType.Date);
             token = scanner.GetToken(true);
-            if (token == Token.DateString)
+            if (token == Token.textTkn)
                 return false; // Having date part work enclosed in quotes is pointless.
 
             string dateText;
@@ -541,26 +530,26 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                     VariableType = multiselectVar.CompType;
 
                     var multiSelectType = ParseMultiSelectValues(scanner, true);
-                    if (ExpressionValueFieldType.Error != multiSelectType) {
+                    if (ExpressionValueFieldType.none != multiSelectType) {
                         Operator = ComparisonOperatorInfo.GetOperator(Token.equalTkn, Token.notTkn, ValType);
-                        return ExpressionValueFieldType.MultiSelect;
+                        return ExpressionValueFieldType.multiSelectVarType;
                     }
 
-                    return ExpressionValueFieldType.Invalid;
+                    return ExpressionValueFieldType.expressionType;
                 }
                 else if (hasParens) // but not a multiselect var, so no need to continue
-                    return ExpressionValueFieldType.Invalid;
+                    return ExpressionValueFieldType.expressionType;
 
                 if (Variable != null) {
 
                     // Set before the rest is checked, so these values stay even if the result
                     // turns out to be Invalid.
-                    Operator = ComparisonOperator.IsFalse;
+                    Operator = ComparisonOperator.IsNotTrue;
                     Value = "";
 
                     token = scanner.GetToken(true);
 
-                    if (token == Token.ColumnSeparator) {
+                    if (token == Token.periodTkn) {
                         token = scanner.GetToken(true);
 
                         if (token == Token.identTkn) {
@@ -576,7 +565,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                             }
                         }
 
-                        return ExpressionValueFieldType.Invalid;
+                        return ExpressionValueFieldType.expressionType;
                     }
                     else if (token == Token.endOfSrcTkn) {
 
@@ -584,11 +573,11 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                             case EvmeDex.Platform.Components.CompType.trueFalseVarType:
                                 VariableType = EvmeDex.Platform.Components.CompType.trueFalseVarType;
-                                return ExpressionValueFieldType.TrueFalse;
+                                return ExpressionValueFieldType.trueFalseVarType;
 
                             case EvmeDex.Platform.Components.CompType.compVarType:
                                 VariableType = EvmeDex.Platform.Components.CompType.compVarType;
-                                return ExpressionValueFieldType.Computation;
+                                return ExpressionValueFieldType.compVarType;
 
                             case EvmeDex.Platform.Components.CompType.singleSelectVarType:
                                 return ParseTFSelectionVariable(scanner, Variable.CompType);
@@ -605,7 +594,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                             ParseParameters(ref token, computationVar, scanner);
                             if (Token.endOfSrcTkn == token) {
                                 VariableType = EvmeDex.Platform.Components.CompType.compVarType;
-                                return ExpressionValueFieldType.Computation;
+                                return ExpressionValueFieldType.compVarType;
                             }
                         }
                     }
@@ -613,8 +602,8 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
             }
 
-            VariableType = EvmeDex.Platform.Components.CompType.Invalid;
-            return ExpressionValueFieldType.Invalid;
+            VariableType = EvmeDex.Platform.Components.CompType.lastType;
+            return ExpressionValueFieldType.expressionType;
         }
 
         /// <summary>
@@ -622,11 +611,11 @@ namespace EvmeDex.Platform.Views.Developer.Common {
         /// </summary>
         ExpressionValueFieldType ParseTFSelectionVariable(IScanner scanner, CompType compType) {
             if (scanner.GetToken(true) != Token.endOfSrcTkn)
-                return ExpressionValueFieldType.Invalid;
+                return ExpressionValueFieldType.expressionType;
 
             VariableType = compType;
-            return VariableType == CompType.singleSelectVarType ? ExpressionValueFieldType.SingleSelect :
-                VariableType == CompType.multiSelectVarType ? ExpressionValueFieldType.MultiSelect : ExpressionValueFieldType.Invalid;
+            return VariableType == CompType.singleSelectVarType ? ExpressionValueFieldType.singleSelectVarType :
+                VariableType == CompType.multiSelectVarType ? ExpressionValueFieldType.multiSelectVarType : ExpressionValueFieldType.expressionType;
         }
 
         // for each parameter, get the corresponding type and return that value.
