@@ -28,12 +28,9 @@ namespace EvmeDex.Platform.Views.Developer
 
         private void _context_ComponentCollectionChanged(object sender, Platform.Components.ComponentCollectionChangedEventArgs e)
         {
-            // Unknown actions are ignored. Any other change may add, remove or rename the option
-            // source, so the properties are recomputed.
-            if (e.Action != Platform.Components.ComponentCollectionChangedAction.Unknown)
-            {
-                UpdateOptionSourceProperties();
-            }
+            // Any change may add, remove or rename the option source, so the properties are
+            // recomputed (this version declares no Unknown action to ignore).
+            UpdateOptionSourceProperties();
         }
 
         protected override  Platform.Components.Component FindComponent(string name, CompMask mask)

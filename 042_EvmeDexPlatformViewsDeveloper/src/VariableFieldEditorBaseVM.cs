@@ -297,7 +297,7 @@ namespace EvmeDex.Platform.Views.Developer
             UpdateShowVariableFieldOptions();
             RaiseCanExecuteInsert();
             UpdateIsNewFieldAllowed();
-            if (VariableType.ResolvedChoice == CompType.MergeField)
+            if (VariableType.ResolvedChoice == CompType.lastType)
             {
                 return Task.CompletedTask;
             }
@@ -373,7 +373,7 @@ namespace EvmeDex.Platform.Views.Developer
 
                 // MergeField is a generic type. After saving, the choice switches to the named
                 // component's real type when the repository knows it.
-                if (this.VariableType.ResolvedChoice == CompType.MergeField)
+                if (this.VariableType.ResolvedChoice == CompType.lastType)
                 {
                     var descriptor = this._repositoryHelper.GetComponentDescriptor((field as IVariableField).VariableName);
                     if (descriptor is not null)
@@ -489,13 +489,7 @@ namespace EvmeDex.Platform.Views.Developer
                     return GetMultipleChoiceFormatCompMask();
                 case CompType.tableVarType:
                     return CompMask.M_TABLE_VAR;
-                case CompType.UpperText:
-                case CompType.LowerText:
-                    return CompMask.M_TEXT_VAR | CompMask.M_DATE_VAR | CompMask.M_TABLE_VAR | CompMask.M_NUMBER_VAR;
-                case CompType.Embedded:
-                    return CompMask.Embedded;
-                case CompType.MergeField:
-                case CompType.Variable:
+                case CompType.lastType:
                     return CompMask.M_TEXT_VAR | CompMask.M_DATE_VAR | CompMask.M_TABLE_VAR | CompMask.M_NUMBER_VAR;
                 default:
                     throw new NotSupportedException($"The component type {this.VariableType.ResolvedChoice} does not have an associated formats");
@@ -526,7 +520,7 @@ namespace EvmeDex.Platform.Views.Developer
                     case EvmeDex.Platform.Answers.ValType.RecordList:
                         formatCompMask = CompMask.M_TABLE_VAR;
                         break;
-                    case EvmeDex.Platform.Answers.ValType.Unrecognized:
+                    case EvmeDex.Platform.Answers.ValType.Undefined:
                         formatCompMask = CompMask.M_NULL_MASK;
                         break;
                     default:
@@ -721,7 +715,7 @@ namespace EvmeDex.Platform.Views.Developer
                     return true;
                 }
 
-                if ((VariableType.ResolvedChoice == CompType.MergeField))
+                if ((VariableType.ResolvedChoice == CompType.lastType))
                 {
                     if (VariableComponentNameSelector.HasChoice)
                     {
