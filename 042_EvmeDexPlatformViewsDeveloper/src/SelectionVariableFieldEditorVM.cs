@@ -1,9 +1,12 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Prism.Events;
 using Prism.Services.Dialogs;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Controls;
+using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
@@ -54,6 +57,17 @@ namespace EvmeDex.Platform.Views.Developer
         protected ValType GetMergeColumnType()
         {
             return SelVarCommonFieldEditorVM.GetColumnType();
+        }
+
+        /// <summary>
+        /// Two format lists are equal when they hold the same format strings in the same order;
+        /// a null list equals only another null list.
+        /// </summary>
+        protected static bool AreListFormatListsEqual(IEnumerable<FormatInfo> first, IEnumerable<FormatInfo> second)
+        {
+            if (first is null || second is null)
+                return first is null && second is null;
+            return first.Select(f => f.Format).SequenceEqual(second.Select(f => f.Format));
         }
 
         /// <summary>
