@@ -28,12 +28,7 @@ namespace EvmeDex.Platform.Views.Developer
     {
         private static readonly FileType[] s_allowedInsertTemplateTypes = new FileType[] { FileType.PlainTextTemplate };
 
-        private readonly IdGenerator _idGenerator = new IdGenerator();
-        /// <summary>
-        /// The parser field read from each document field, kept while its text is unchanged so the
-        /// field keeps its ID.
-        /// </summary>
-        private readonly Dictionary<FieldTextContent, Field> _fields = new Dictionary<FieldTextContent, Field>();
+        private readonly PlainTextFieldMap _fields = new PlainTextFieldMap();
         private int _progSelChangeDepth;
 
         public PlainTextTemplateModel(TextDocument document, ITemplateRepositoryContext templateRepositoryContext, ITemplateTranslationService templateTranslationService, ISchedulerProvider schedulerProvider)
@@ -72,7 +67,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public bool ScreenUpdating { get; set; } = true;
 
-        public string NewFieldId() => _idGenerator.NewFieldId();
+        public string NewFieldId() => _fields.NewFieldId();
 
         #region Text and fields
 
@@ -86,8 +81,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// <summary>
         /// The fields lying wholly within the range.
         /// </summary>
-        public List<Field> GetFieldsInRange(PlainTextRange range) =>
-            Document.Fields.Where(f => f.IsContainedWithinRange(range.Range)).Select(ToField).ToList();
+        public List<Field> GetFieldsInRange(PlainTextRange range) => _fields.FieldsInRange(Document, range.Range, ComponentRepositoryContext);
 
         public Field SelectedField => Document.SelectedField == null ? null : ToField(Document.SelectedField);
 
@@ -124,16 +118,13 @@ namespace EvmeDex.Platform.Views.Developer
         public void InsertField(Field field, ITextRange range)
         {
             ThrowIfDisposed();
-            _fields[Document.InsertField(field.ToString(), ToTextRange(range))] = field;
+            _fields.Insert(Document, field, ToTextRange(range));
         }
 
         public void InsertPairedFields(Field startingField, Field endingField, ITextRange range)
         {
             ThrowIfDisposed();
-            TextRange textRange = ToTextRange(range);
-            // The ending field goes in first so the range's start is still where the text begins.
-            _fields[Document.InsertField(endingField.ToString(), new TextRange(textRange.End, textRange.End))] = endingField;
-            _fields[Document.InsertField(startingField.ToString(), new TextRange(textRange.Start, textRange.Start))] = startingField;
+            _fields.InsertPaired(Document, startingField, endingField, ToTextRange(range));
         }
 
         public void InsertPairedMarkerFields(Field startingField, Field endingField, ITextRange range) => InsertPairedFields(startingField, endingField, range);
@@ -155,18 +146,13 @@ namespace EvmeDex.Platform.Views.Developer
         public void UpdateFieldText(Field field)
         {
             ThrowIfDisposed();
-            FieldTextContent content = GetContent(field);
-            content.FieldText = field.ToString();
-            _fields[content] = field;
+            _fields.UpdateText(Document, field);
         }
 
         public void ReplaceField(Field oldField, Field newField)
         {
             ThrowIfDisposed();
-            FieldTextContent content = GetContent(oldField);
-            TextPointer position = content.Range.Start;
-            Document.DeleteField(content);
-            _fields[Document.InsertField(newField.ToString(), new TextRange(position, position))] = newField;
+            _fields.Replace(Document, oldField, newField);
             FieldReplaced?.Invoke(this, new FieldReplacedEventArgs(oldField, newField));
         }
 
@@ -308,34 +294,17 @@ namespace EvmeDex.Platform.Views.Developer
 
         private static TextRange ToTextRange(ITextRange range) => ((PlainTextRange)range).Range;
 
-        /// <summary>
-        /// The parser field of a document field, read again when its text has changed since it was
-        /// last read. Text no field reader takes becomes an expression field.
-        /// </summary>
-        private Field ToField(FieldTextContent content)
-        {
-            string text = content.FieldText;
-            if (_fields.TryGetValue(content, out Field field) && field.ToString() == text)
-                return field;
-            var reader = new FieldReader(new FieldComponentCollection(ComponentRepositoryContext));
-            if (!reader.TryParseField(text, NewFieldId(), out field) || field == null)
-                field = new ExpressionField(NewFieldId()) { Statement = text };
-            _fields[content] = field;
-            return field;
-        }
+        private Field ToField(FieldTextContent content) => _fields.ToField(content, ComponentRepositoryContext);
 
-        private FieldTextContent FindContent(Field field) =>
-            field == null ? null : _fields.FirstOrDefault(p => p.Value == field && Document.Fields.Contains(p.Key)).Key;
+        private FieldTextContent FindContent(Field field) => _fields.Find(field, Document.Fields);
 
-        private FieldTextContent GetContent(Field field) =>
-            FindContent(field) ?? throw new ArgumentException("The field is not in this template.", nameof(field));
+        private FieldTextContent GetContent(Field field) => _fields.Get(field, Document.Fields);
 
         private void Document_TextChanged(object sender, System.EventArgs e) => FieldChanged();
 
         private void Document_FieldsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            foreach (FieldTextContent removed in _fields.Keys.Where(k => !Document.Fields.Contains(k)).ToList())
-                _fields.Remove(removed);
+            _fields.RemoveMissing(Document.Fields);
             FieldChanged();
         }
 
