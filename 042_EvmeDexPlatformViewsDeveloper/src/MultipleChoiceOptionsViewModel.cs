@@ -20,6 +20,8 @@ using EvmeDex.Platform.Views.Developer.Services;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
+using Component = EvmeDex.Platform.Components.Component;
+using ResourceLocation = EvmeDex.Platform.Components.ResourceLocation;
 
 namespace EvmeDex.Platform.Views.Developer
 {
@@ -775,7 +777,7 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			get
 			{
-				IEnumerable<IComponentDescriptor> items = ComponentContext.QueryComponents(CompMask.DecisionList, null).Items;
+				IEnumerable<IComponentDescriptor> items = ComponentContext.QueryComponents(CompMask.M_MULT_CHOICE_FORMAT, null).Items;
 				var matchingList = items.Where(x =>
 				{
 					// The fallback list is left out here because it is added separately at the
@@ -1326,7 +1328,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 				// The prototype, or a model option without a resource, gets an empty embedded text
 				// resource.
-				var resource = i < OptionList.Count && OptionList[i].Resource != null ? OptionList[i].Resource : new Resource(ResourceType.Text, ResourceLocation.Embedded, string.Empty, string.Empty);
+				var resource = i < OptionList.Count && OptionList[i].Resource != null ? OptionList[i].Resource : new Resource(ResourceType.Text, ResourceLocation.ResourcePane, string.Empty, string.Empty);
 				option.Resource.ResourceType = resource.ResourceType;
 				option.Resource.Url = resource.Url;
 				option.Resource.Text = resource.Text;
@@ -1341,7 +1343,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private IComponentDescriptor GetPreExistingMatchingMergeTextComponent(MultipleChoiceFormat newFormat)
 		{
-			return ComponentContext.QueryComponents(CompMask.DecisionList, null).Items.Where(x =>
+			return ComponentContext.QueryComponents(CompMask.M_MULT_CHOICE_FORMAT, null).Items.Where(x =>
 			{
 				var f = x.GetComponent(true) as MultipleChoiceFormat;
 				if (f != null && f.ChoicesCount == newFormat.ChoicesCount)
