@@ -258,8 +258,10 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			// XOR clears the bit for valueType, so the query matches variables of every other
 			// choice or computation value type; this assumes that bit is part of
-			// AllChoiceAndComputation.
-			var allComputationValuesExceptedValueTypeMask = ValueMask.AllChoiceAndComputation ^ Value.ValueTypeToMask(valueType);
+			// allChoiceAndComputation (the value types ComponentDisplayInfo names).
+			var allChoiceAndComputation = ValueMask.Text | ValueMask.Number | ValueMask.Date | ValueMask.TrueFalse | ValueMask.MultipleChoice | ValueMask.Record | ValueMask.Image |
+				ValueMask.TextList | ValueMask.NumberList | ValueMask.DateList | ValueMask.TrueFalseList | ValueMask.RecordList;
+			var allComputationValuesExceptedValueTypeMask = allChoiceAndComputation ^ Value.ValueTypeToMask(valueType);
 			// The name is not passed to this query, so any variable with a differing value type
 			// counts as a conflict.
 			var conflictingComponent = ((IComponentQuery)ComponentContext).QueryComponents(CompMask.M_ALL_VARIABLES, allComputationValuesExceptedValueTypeMask, null);

@@ -151,7 +151,7 @@ namespace EvmeDex.Platform.Views.Developer
                 fieldDecisionTreeVMHelper.IfFieldSpec.VariableType, variableFieldRepositoryHelper, fieldEditorViewModel, eventAggregator, fieldEditorViewModel, schedulerProvider)
             {
                 DefaultComputationReturnType = EvmeDex.Platform.Answers.ValType.Number,
-                ValueMask = EvmeDex.Platform.Answers.ValueMask.SelfReference | EvmeDex.Platform.Answers.ValueMask.Strings | EvmeDex.Platform.Answers.ValueMask.Integers | EvmeDex.Platform.Answers.ValueMask.TrueFalseLogical | EvmeDex.Platform.Answers.ValueMask.Numeric | EvmeDex.Platform.Answers.ValueMask.ConvertibleStrings
+                ValueMask = EvmeDex.Platform.Answers.ValueMask.Text | EvmeDex.Platform.Answers.ValueMask.Number | EvmeDex.Platform.Answers.ValueMask.Date | EvmeDex.Platform.Answers.ValueMask.TrueFalse | EvmeDex.Platform.Answers.ValueMask.MultipleChoice
             };
 
             var textModel = model as ITextTemplateModel;

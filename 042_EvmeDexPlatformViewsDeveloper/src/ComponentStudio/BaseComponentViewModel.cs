@@ -320,12 +320,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case CompType.compVarType:
 					vm = ScriptComponentViewModel.FactoryMethod(new ComponentScriptEditContext(context.GetEditorContext(),
 							component, ScriptEditorListRestriction.Any, eventAggregator), componentTranslationService, dialogService,
-						mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator, testBrowserService, schedulerProvider);
+						mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator, testBrowserService, schedulerProvider, isModal);
 					break;
 				case CompType.fixedTableType:
 					vm = new FixedTableVM((FixedTable)component, dialogService, mergeTextService, advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, new FixedTableClipboardManager(new ClipboardManager()),
-						new MouseWaitStateManager(), isModal: isModal);
+						new MouseWaitStateManager(), isFirstColumnFixed: false, isModal: isModal);
 					break;
 				case CompType.staticTextType:
 					// A dialog element type without a case here leaves vm null and ends in the
@@ -369,18 +369,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case CompType.numberFormatType:
 				case CompType.dateFormatType:
 				case CompType.trueFalseFormatType:
-				case CompType.ImageFormat:
 					vm = new FormatComponentViewModel(component, dialogService, mergeTextService,
 						advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
-				// Alt text has no specialised editor and uses this base class directly.
-				case CompType.AltText:
-					vm = new BaseComponentViewModel(component, dialogService, mergeTextService,
-						advancedMergeFieldService,
-						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
-					break;
-				case CompType.MergeText:
+				case CompType.multChoiceFormatType:
 					vm = new MergeTextComponentViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
@@ -851,7 +844,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				var firstLocation = locations?.FirstOrDefault();
 				// Only the first location is used. Without one, the referencing component is
 				// simply opened.
-				var stackEntry = firstLocation != null ? firstLocation.ToParserStackEntry() : null;
+				var stackEntry = firstLocation != null ? CParser.ToParserStackEntry(firstLocation) : null;
 				if (stackEntry != null)
 				{
 					GotoParseLocation(stackEntry);
@@ -871,7 +864,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				var templateReference = reference as TemplateToComponentReference;
 				var locations = templateReference.Locations;
 				var firstLocation = locations?.FirstOrDefault();
-				var stackEntry = firstLocation != null ? firstLocation.ToParserStackEntry() : null;
+				var stackEntry = firstLocation != null ? CParser.ToParserStackEntry(firstLocation) : null;
 				if (stackEntry != null)
 				{
 					_eventAggregator.GetEvent<GoToErrorLocationEvent>().Publish(stackEntry);
@@ -1410,7 +1403,6 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		public bool IsFormat => Component.CompType == CompType.textFormatType ||
 			Component.CompType == CompType.dateFormatType ||
 			Component.CompType == CompType.trueFalseFormatType ||
-			Component.CompType == CompType.ImageFormat ||
 			Component.CompType == CompType.numberFormatType;
 
 		public bool IsNew => !Component.IsReadOnly && Component.CompLib == null;
