@@ -5,6 +5,7 @@ using Prism.Events;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Fields;
+using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Views.Developer.Common;
@@ -23,6 +24,25 @@ namespace EvmeDex.Platform.Views.Developer
         private IFieldEditorTemplateModel _tplModel;
 
         public static TopFieldType ParentFieldType { get; } = TopFieldType.Assemble;
+
+        #region Factory
+
+        /// <summary>
+        /// Builds the editor with a template selector over the templates of the workspace folder
+        /// that may be assembled from this template.
+        /// </summary>
+        public static AssembleFieldVM Create(string workspaceFolderPath, IFieldProperty<bool> suppressInterview, IFieldProperty<string> fileName,
+            IFieldEditorTemplateModel tplModel, ITemplateTranslationService templateTranslationService, FileType[] allowedTemplateTypes,
+            IInstructionInserter instructionInserter, IFieldCreator fieldCreator, IAdvancedCommonFieldPropsVM advancedCommonFieldPropsVM,
+            IEventAggregator eventAggregator, ISelectionMonitor selectionMonitor, IUserNotification exceptionNotification, IFieldProperty<bool> keepRepeatContext)
+        {
+            var templateSelector = new TemplateSelectorVM(new TemplateSelectorModel(templateTranslationService, workspaceFolderPath, allowedTemplateTypes),
+                eventAggregator, fileName, selectionMonitor);
+            return new AssembleFieldVM(suppressInterview, templateSelector, instructionInserter, tplModel, fieldCreator, advancedCommonFieldPropsVM,
+                selectionMonitor, exceptionNotification, keepRepeatContext, eventAggregator);
+        }
+
+        #endregion
 
         #region Constructors
 

@@ -10,6 +10,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 	/// </summary>
 	public class CreateNewLocalInteractionRequest : RequestContextBase
 	{
+		public CreateNewLocalInteractionRequest(string title)
+		{
+			Title = title;
+		}
+
 		public override string Title { get; }
 		public string Name { get; set; }
 		public CompParametersDef Parameters { get; set; }

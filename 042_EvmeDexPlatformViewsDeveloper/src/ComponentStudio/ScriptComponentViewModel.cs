@@ -58,13 +58,44 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         #endregion
 
+        #region Constructor
+
+        /// <summary>
+        /// Edits the component of the script edit context in that context's repository.
+        /// </summary>
+        protected ScriptComponentViewModel(ComponentScriptEditContext scriptEditContext, IComponentTranslationService componentTranslationService,
+            IDialogService dialogService, IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService,
+            IComponentManagementService componentManagementService, IEventAggregator eventAggregator, ITestBrowserService testBrowserService,
+            ISchedulerProvider schedulerProvider, bool isModal)
+            : base(scriptEditContext.Component, dialogService, mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator,
+                scriptEditContext.ComponentRepositoryContext, componentTranslationService, testBrowserService, schedulerProvider, isModal)
+        {
+            ScriptEditContext = scriptEditContext;
+
+            AddNewParameterCommand = new DelegateCommand(AddNewParameter);
+            RenameParameterCommand = new DelegateCommand(RenameParameter);
+            RemoveParameterCommand = new DelegateCommand(RemoveParameter);
+            MoveParameterLeftCommand = new DelegateCommand(MoveParamLeft, CanMoveParamLeft);
+            MoveParameterRightCommand = new DelegateCommand(MoveParamRight, CanMoveParamRight);
+
+            AddNewLocalVariableCommand = new DelegateCommand(AddNewLocalVariable);
+            RenameLocalVariableCommand = new DelegateCommand(RenameLocalVariable);
+            RemoveLocalVariableCommand = new DelegateCommand(RemoveLocalVariable);
+            MoveLocalLeftCommand = new DelegateCommand(MoveLocalLeft, CanMoveLocalLeft);
+            MoveLocalRightCommand = new DelegateCommand(MoveLocalRight, CanMoveLocalRight);
+
+            OpenComponentCommand = new DelegateCommand<string>(ExecuteOpenComponentCommand, CanExecuteOpenComponentCommand);
+        }
+
+        #endregion
+
         #region Public Methods
 
         public async override Task InitializeAsync(Component component)
         {
             await base.InitializeAsync(component);
 
-            ActivePanel = DialogContentView.Behavior;
+            ActivePanel = DialogContentView.Script;
             ActiveSidePanel = 0;
 
             if (this.Component is ComputedVariable)
@@ -185,11 +216,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 if (this.Component is ComputedVariable)
                 {
-                    return ToolbarModeType.ComputedVariable;
+                    return ToolbarModeType.Computation;
                 }
                 else
                 {
-                    return ToolbarModeType.ScriptVariable;
+                    return ToolbarModeType.Dialog;
                 }
             }
         }
@@ -235,9 +266,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     this.RaisePropertyChanged("HasLocalsOrParameters");
                     // The components list is told whether the script panel is shown, so it follows
                     // ActivePanel without a separate binding.
-                    this.ComponentsViewModel.ShowingScriptPanel = _activePanel == DialogContentView.Behavior;
+                    this.ComponentsViewModel.ShowingScriptPanel = _activePanel == DialogContentView.Script;
 
-                    if (value != DialogContentView.Behavior)
+                    if (value != DialogContentView.Script)
                     {
                         // Side panels above index 1 belong to the Behavior view only; leaving it
                         // falls back to the first panel.
@@ -286,10 +317,6 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
                     if (_componentsViewModel != null)
                     {
-                        // Remove the discard changes menu item from the component test/preview in script view,
-                        // where the user could lose any unsaved changes they've made to the current component.
-                        _componentsViewModel.ContextMenuItems.RemoveAll(m => m.Type == EvmeDex.Platform.Views.Common.MenuItemType.DiscardChangesMenuItem);
-
                         // Removed before adding, so assigning the same kind of instance again
                         // never subscribes twice.
                         _componentsViewModel.CreateComponentHandler -= ComponentsViewModel_CreateComponentHandler;
@@ -403,7 +430,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 // A computed variable whose result type is dhNone hides the Behavior tab;
                 // non-computed components report dhText, so for them the tab always shows.
-                return !(this.ResultType == ValType.dhNone);
+                return !(this.ResultType == ValType.None);
             }
         }
 
@@ -412,7 +439,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             get
             {
                 // Components other than computed variables report text as their result type.
-                ValType retVal = ValType.dhText;
+                ValType retVal = ValType.Text;
                 ComputedVariable compVariable = this.Component as ComputedVariable;
                 if (compVariable != null)
                 {
@@ -456,23 +483,23 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 // focuses the same field.
                 case "ValType":
                 case "ResultType":
-                    tag = ExpanderTag.ResultType;
+                    tag = ExpanderTag.ScriptTab;
                     propertyName = "ResultType";
                     break;
                 // The component's Script property is shown as ExpressionText here, so focus
                 // requests are renamed to match.
                 case "Script":
-                    tag = ExpanderTag.ResultType;
+                    tag = ExpanderTag.ScriptTab;
                     propertyName = "ExpressionText";
                     break;
                 case "ExpressionText":
-                    tag = ExpanderTag.ResultType;
+                    tag = ExpanderTag.ScriptTab;
                     break;
                 case "LocalVars":
-                    tag = ExpanderTag.ResultType;
+                    tag = ExpanderTag.ScriptTab;
                     break;
                 case "Parameters":
-                    tag = ExpanderTag.BehaviorSummary;
+                    tag = ExpanderTag.BehaviorTab;
                     break;
                 default:
                     break;
@@ -942,10 +969,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 // Only number, string, boolean and token types are accepted; any other type is
                 // dropped with nothing logged.
-                if (requestItem.ValueType != ValType.dhNumber
-                    && requestItem.ValueType != ValType.dhString
-                    && requestItem.ValueType != ValType.dhBool
-                    && requestItem.ValueType != ValType.dhToken)
+                if (requestItem.ValueType != ValType.Number
+                    && requestItem.ValueType != ValType.Text
+                    && requestItem.ValueType != ValType.TrueFalse)
                 {
                     return;
                 }
@@ -1134,19 +1160,16 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             // not a computed variable uses the text mask.
             switch (compVar.ValType)
             {
-                case ValType.dhNumber:
+                case ValType.Number:
                     formatMask = CompMask.M_TEXT_VAR;
                     break;
-                case ValType.dhString:
+                case ValType.Text:
                     formatMask = CompMask.M_DATE_VAR;
                     break;
-                case ValType.dhBool:
+                case ValType.TrueFalse:
                     formatMask = CompMask.M_TRUE_FALSE_VAR;
                     break;
-                case ValType.dhToken:
-                    formatMask = CompMask.TokenSet;
-                    break;
-                case ValType.dhNone:
+                case ValType.None:
                     formatMask = CompMask.M_NULL_MASK;
                     break;
                 default:
