@@ -52,8 +52,9 @@ namespace EvmeDex.Platform.Views.Developer
       _modelHelper = modelHelper;
       ComputationParametersViewModel = computationParametersVM;
       variableSelector.IsValidationPendingChanged += VariableSelector_IsValidationPendingChanged;
-      // Only variables whose value matches ValueMask.Se are accepted as the computed variable.
-      variableSelector.AcceptableValueMask = ValueMask.Se;
+      // Only computations whose value is one a field can merge (text, number, date, true/false,
+      // multiple choice, image) are accepted as the computed variable.
+      variableSelector.AcceptableValueMask = ValueMask.Text | ValueMask.Number | ValueMask.Date | ValueMask.TrueFalse | ValueMask.MultipleChoice | ValueMask.Image;
     }
 
     public IComputationParametersVM<ComputationField> ComputationParametersViewModel
@@ -172,9 +173,8 @@ namespace EvmeDex.Platform.Views.Developer
 
     public bool GetShowFormatOptions()
     {
-      // Format options are hidden for audio and image values and shown for every other type.
-      return VariableComponentNameSelector.SelectedValueType != ValType.Audio
-        && VariableComponentNameSelector.SelectedValueType != ValType.Image;
+      // Format options are hidden for image values and shown for every other type.
+      return VariableComponentNameSelector.SelectedValueType != ValType.Image;
     }
 
     protected override bool CanExecuteInsert()

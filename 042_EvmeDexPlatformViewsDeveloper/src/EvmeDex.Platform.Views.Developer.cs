@@ -118,7 +118,7 @@ namespace EvmeDex.Platform.Views.Developer {
     public override void Update() {
       // A plain Variable type has no option list, so the editor is emptied. For MCVar, the list is
       // reloaded from the stored component.
-      if (VariableType.ResolvedChoice == CompType.Variable) {
+      if (VariableType.ResolvedChoice == CompType.lastType) {
         VariableSelector.ResetOptions();
       }
       if (VariableType.ResolvedChoice == CompType.multChoiceVarType) {
@@ -454,10 +454,14 @@ namespace EvmeDex.Platform.Views.Developer {
     /// </summary>
     public ValType DefaultComputationReturnType { get; set; } = ValType.Text;
 
-    public ValueMask ValueMask { get; set; } = ValueMask.VariableComponentValueMask | ValueMask.TableComponentValueMask;
+    // Value types of the components a variable field may name; tables hold a list of records.
+    private const ValueMask VariableComponentValueMask = ValueMask.Text | ValueMask.Number | ValueMask.Date | ValueMask.TrueFalse | ValueMask.MultipleChoice | ValueMask.Image;
+    private const ValueMask TableComponentValueMask = ValueMask.RecordList;
+
+    public ValueMask ValueMask { get; set; } = VariableComponentValueMask | TableComponentValueMask;
 
     // Value types which are suitable for the Jump to File variable field in addition to those suitable for Value variables
-    public ValueMask AcceptableValueMask { get; set; } = ValueMask.AcceptableJumpToFileValueMask;
+    public ValueMask AcceptableValueMask { get; set; } = VariableComponentValueMask;
     #endregion
 
     #region Public Constructor
@@ -577,8 +581,7 @@ namespace EvmeDex.Platform.Views.Developer {
         whatWillBeCreated.Append(questionPart1);
 
         // Questions and Computations do not have a "Variable" suffix, so we don't need to add it in these cases.
-        if (FilterComponentType != CompType.Question &&
-          FilterComponentType != CompType.compVarType) {
+        if (FilterComponentType != CompType.compVarType) {
           string linkVarKey = "Variable_lower";
           whatWillBeCreated.AppendFormat(" {0}", s_resourceAccessor.GetLocalizedString(linkVarKey));
         }
@@ -713,7 +716,7 @@ namespace EvmeDex.Platform.Views.Developer {
       if (!DoesComponentExist) {
         // For a new name, Variable and Unknown are treated as no type chosen yet, so the user must
         // pick a specific type before the name is accepted.
-        if (varType == CompType.Variable || varType == CompType.Unknown) {
+        if (varType == CompType.lastType) {
           return s_resourceAccessor.GetLocalizedString("ChooseVariableType_Text");
         }
       }
@@ -736,14 +739,11 @@ namespace EvmeDex.Platform.Views.Developer {
       // File and Table get their own value masks. Every other type, including MCVar and
       // Computation, uses the variable mask.
       switch (_variableComponentType.ResolvedChoice) {
-        case CompType.File:
-          ValueMask = ValueMask.JumpToFileValueMask;
-          break;
         case CompType.tableVarType:
-          ValueMask = ValueMask.TableComponentValueMask;
+          ValueMask = TableComponentValueMask;
           break;
         default:
-          ValueMask = ValueMask.VariableComponentValueMask;
+          ValueMask = VariableComponentValueMask;
           break;
       }
     }

@@ -39,7 +39,8 @@ namespace EvmeDex.Platform.Views.Developer
 			ISchedulerProvider schedulerProvider
 		) : base(variableName, new MultiSelectProperty(), repositoryHelper, selectionMonitor, eventAggregator, exceptionNotification, schedulerProvider)
 		{
-			base.ValueMask = ValueMask.MCSvMask | ValueMask.CompMask;
+			// A selection variable takes the value type of its option source's keys.
+			base.ValueMask = ValueMask.Text | ValueMask.Number | ValueMask.Date | ValueMask.TrueFalse | ValueMask.MultipleChoice;
 			UpdateComponents();
 		}
 
@@ -68,18 +69,18 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			public CompType Suggestion
 			{
-				get { return CompType.ComponentNameList; }
+				get { return CompType.multiSelectVarType; }
 			}
 
 			public CompType Choice
 			{
-				get { return CompType.ComponentNameList; }
+				get { return CompType.multiSelectVarType; }
 				set { } // ignored
 			}
 
 			public CompType ResolvedChoice
 			{
-				get { return CompType.ComponentNameList; }
+				get { return CompType.multiSelectVarType; }
 				set { } // ignored
 			}
 
@@ -162,7 +163,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			public CompType GetResolvedChoice(bool defaultToSuggestion)
 			{
-				return CompType.ComponentNameList;
+				return CompType.multiSelectVarType;
 			}
 
 			public void LoadFromField(Field field)

@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// Names of these component types are acceptable as an option source. This array is used by
         /// CheckNameMatchesComponentType.
         /// </summary>
-        private CompType[] _componentTypes { get; } = new CompType[] { CompType.variableListType, CompType.OptionSource, CompType.Query };
+        private CompType[] _componentTypes { get; } = new CompType[] { CompType.variableListType, CompType.fixedTableType, CompType.tableVarType };
 
         #region Private Fields
 
@@ -212,7 +212,7 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     var request = new SelectNewComponentTypeInteractionRequest(ComponentManagerViewResources.SelectNewOptionSourceTypeTitle)
                     {
-                        AvailableComponentTypes = new HashSet<CompType> { CompType.OptionSource, CompType.variableListType },
+                        AvailableComponentTypes = new HashSet<CompType> { CompType.fixedTableType, CompType.variableListType },
                         ComponentName = osNAme,
                         IsNameValidAsComponentName = (name) =>
                         {
@@ -386,7 +386,7 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     // For Select and MultiSelect variables the create text names the previously
                     // linked source. Other variable types get the update wording.
-                    string informationText = (componentType == CompType.multiSelectVarType || componentType == CompType.Select) ?
+                    string informationText = (componentType == CompType.multiSelectVarType || componentType == CompType.singleSelectVarType) ?
                            string.Format(s_resourceAccessor.GetLocalizedString("CreateOptionSourceAndSetOnSelectionText"), _lastOptionSourceName) :
                            string.Format(s_resourceAccessor.GetLocalizedString("UpdateSelectionVariableOptionSourceText"), typeText, variableName, _lastOptionSourceName);
                     string buttonText = s_resourceAccessor.GetLocalizedString("CreateOptionSourceAndUpdateVariableButtonText");

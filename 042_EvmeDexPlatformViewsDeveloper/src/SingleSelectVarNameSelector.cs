@@ -53,18 +53,18 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			public CompType Suggestion
 			{
-				get { return CompType.ComponentName; }
+				get { return CompType.singleSelectVarType; }
 			}
 
 			public CompType Choice
 			{
-				get { return CompType.ComponentName; }
+				get { return CompType.singleSelectVarType; }
 				set { } // ignored
 			}
 
 			public CompType ResolvedChoice
 			{
-				get { return CompType.ComponentName; }
+				get { return CompType.singleSelectVarType; }
 				set { } // ignored
 			}
 
@@ -147,7 +147,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			public CompType GetResolvedChoice(bool defaultToSuggestion)
 			{
-				return CompType.ComponentName;
+				return CompType.singleSelectVarType;
 			}
 
 			public void LoadFromField(Field field)

@@ -203,7 +203,6 @@ namespace EvmeDex.Platform.Views.Developer
 				case CompType.numberVarType:
 				case CompType.dateVarType:
 				case CompType.trueFalseVarType:
-				case CompType.Embedded:
 					return true;
 				default:
 					return false;
