@@ -248,7 +248,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             if (propertyName == "ImageFile")
             {
-                tag = ExpanderTag.FormattingTab;
+                tag = ExpanderTag.DisplayTab;
             }
             return base.SetFocusedProperty(propertyName, focusData, tag);
         }

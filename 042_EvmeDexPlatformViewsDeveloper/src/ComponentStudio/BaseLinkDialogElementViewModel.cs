@@ -80,7 +80,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			// opens that section whatever tag was passed.
 			if (propertyName == "Caption" || propertyName == "LinkDisplayStyle" || propertyName == "LinkDisplayType" || propertyName == "ButtonWidth" || propertyName == "ButtonHeight")
 			{
-				tag = ExpanderTag.Appearance;
+				tag = ExpanderTag.DisplayTab;
 			}
 
 			return base.SetFocusedProperty(propertyName, focusData, tag);
@@ -141,7 +141,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				if (LinkElement != null && LinkElement.ImageFile != newValue)
 				{
 					LinkElement.ImageFile = newValue;
-					ImageFileValidator.Validate<Object>(() => ImageFilePath);
+					ImageFileValidator.Validate(() => ImageFilePath);
 
 					RaisePropertyChanged("ImageFilePath");
 				}
@@ -339,7 +339,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					}
 					// Showing or hiding the image changes whether the path is checked, so it is
 					// checked again here.
-					ImageFileValidator.Validate<Object>(() => ImageFilePath);
+					ImageFileValidator.Validate(() => ImageFilePath);
 					RaisePropertyChanged("ShowImage");
 				}
 			}

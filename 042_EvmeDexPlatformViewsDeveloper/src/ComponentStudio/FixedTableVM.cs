@@ -195,7 +195,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				FieldNumber = -1,
 				FieldOffset = 0,
 				Offset = 0,
-				ContainerTag = Component.Name == @"BUILTIN" ? ExpanderTag.ComponentStudioParserTag : ExpanderTag.FixedTableValuesTab
+				ContainerTag = Component.Name == @"BUILTIN" ? ExpanderTag.SelVarOptionsTab : ExpanderTag.FixedTableValuesTab
 			};
 
 			SetComponentPropertyFocusRequest.Raise (focusedProperty);

@@ -102,7 +102,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
       // lands on this view model's property.
       if (propertyName == "Text")
       {
-        tag = ExpanderTag.TextCode;
+        tag = ExpanderTag.ContentsTab;
         propertyName = "FormatText";
       }
 

@@ -116,7 +116,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			// Focusing Choices is redirected to WrappedChoices inside the TextCode expander.
 			if (propertyName == "Choices")
 			{
-				tag = ExpanderTag.TextCode;
+				tag = ExpanderTag.ContentsTab;
 				propertyName = "WrappedChoices";
 			}
 

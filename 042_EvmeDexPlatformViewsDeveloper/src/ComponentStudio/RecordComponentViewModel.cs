@@ -83,10 +83,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
                 case nameof(RecordFieldDef.Type):
                 case nameof(RecordFieldDef.IsOptional):
                 case nameof(RecordFieldDef.IsKey):
-                    tag = ExpanderTag.Variable;
+                    tag = ExpanderTag.RecordDefTab;
                     break;
-                case nameof(RecordComponentViewModel.Annotation):
-                    tag = ExpanderTag.General;
+                case nameof(Component.Annotation):
+                    tag = ExpanderTag.NotesTab;
                     break;
             }
             return base.SetFocusedProperty(propertyName, focusData, tag);

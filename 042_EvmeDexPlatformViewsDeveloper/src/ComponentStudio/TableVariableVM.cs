@@ -81,7 +81,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 propertyName == "RecordFieldDef.Name" ||
                 propertyName == "Type" ||
                 propertyName == "IsOptional" ||
-                propertyName == "IsKey") tag = ExpanderTag.Fields;
+                propertyName == "IsKey") tag = ExpanderTag.TableVarColumnsTab;
             return base.SetFocusedProperty(propertyName, focusData, tag);
         }
 
