@@ -442,7 +442,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						break;
 					}
 
-					tag = ExpanderTag.Layout;
+					tag = ExpanderTag.LayoutTab;
 
 					// Select the VM property that corresponds to the new style
 					
@@ -482,19 +482,19 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				// Prompt was changed - so on focus, we expand the Layout expander
 				case nameof(Prompt):
 				{
-					tag = ExpanderTag.Layout;
+					tag = ExpanderTag.LayoutTab;
 					break;
 				}
 
 				case "MCOptionPromptText":
 				{
-					tag = ExpanderTag.Content;
+					tag = ExpanderTag.ContentsTab;
 					break;
 				}
 
 				case ("MCOptionResourceText"):
 				{
-					tag = ExpanderTag.Content;
+					tag = ExpanderTag.ContentsTab;
 					propertyName = nameof(Variable.Text);
 					if (focusData is ComponentTextParserStackEntry)
 					{
@@ -523,7 +523,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					if ((focusData as ComponentUndoneEventArgs)?.Target is Resource
 						&& ((focusData as ComponentUndoneEventArgs).Target as Resource)?.Owner is Option)
 					{
-						tag = ExpanderTag.Content;
+						tag = ExpanderTag.ContentsTab;
 						int index = (_multipleChoiceVariable.Options.IndexOf(
 							((focusData as ComponentUndoneEventArgs).Target as Resource)?.Owner as Option));
 						if (index >= 0)
@@ -533,19 +533,19 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					}
 					else
 					{
-						tag = ExpanderTag.Layout;
+						tag = ExpanderTag.LayoutTab;
 					}
 					break;
 				}
 				case (nameof(MultipleChoiceVariable.Options)):
 				case (nameof(MultipleChoiceVariable.DefaultMergeList)):
 				{
-					tag = ExpanderTag.Content;
+					tag = ExpanderTag.ContentsTab;
 					break;
 				}
 				case nameof(MultipleChoiceVariable.OtherAllowed):
 				{
-					tag = ExpanderTag.Layout;
+					tag = ExpanderTag.LayoutTab;
 					// The focus path goes through the component, as in Component.OtherAllowed.
 					propertyName = nameof(Component) + "." + nameof(MultipleChoiceVariable.OtherAllowed);
 					break;

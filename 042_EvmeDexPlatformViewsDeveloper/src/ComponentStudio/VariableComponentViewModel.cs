@@ -669,24 +669,20 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			bool formatCheck = false;
 			bool linkCheck = false;
 			// Format lists depend on translation and legacy variable components, and the help text
-			// depends on dialogs. Reset rechecks both, and Move checks links against packages.
+			// depends on dialogs. Reset rechecks both.
 			switch (e.Action)
 			{
 				case ComponentCollectionChangedAction.Add:
-					formatCheck = Component.Match(e.Item, CompMask.TextTranslate | CompMask.LegacyRegVar | CompMask.LegacyRepVar);
-					linkCheck = Component.Match(e.Item, CompMask.DialogWithLayoutInfo);
+					formatCheck = Component.Match(e.Item, CompMask.M_ALL_FORMATS);
+					linkCheck = Component.Match(e.Item, CompMask.M_VARIABLE_LIST);
 					break;
 				case ComponentCollectionChangedAction.Remove:
-					formatCheck = Component.Match(e.Item, CompMask.TextTranslate | CompMask.LegacyRegVar | CompMask.LegacyRepVar);
-					linkCheck = Component.Match(e.Item, CompMask.DialogWithLayoutInfo);
+					formatCheck = Component.Match(e.Item, CompMask.M_ALL_FORMATS);
+					linkCheck = Component.Match(e.Item, CompMask.M_VARIABLE_LIST);
 					break;
 				case ComponentCollectionChangedAction.Reset:
 					formatCheck = true;
 					linkCheck = true;
-					break;
-				case ComponentCollectionChangedAction.Move:
-					formatCheck = Component.Match(e.Item, CompMask.TextTranslate | CompMask.LegacyRegVar | CompMask.LegacyRepVar);
-					linkCheck = Component.Match(e.Item, CompMask.AnyPackage);
 					break;
 			}
 
@@ -722,10 +718,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case "FieldWidthValue":
 				case "ColumnWidth":
                 case "ColumnWidthValue":
-					tag = ExpanderTag.RegularLook;
+					tag = ExpanderTag.DisplayTab;
 					break;
                 case "TrueFalseSameLine":
-                    tag = ExpanderTag.RegularLook;
+                    tag = ExpanderTag.DisplayTab;
                     // This property is exposed through the Component path rather than a view model
                     // wrapper, so the name is rewritten before the base resolves it.
                     propertyName = "Component.TrueFalseSameLine";
@@ -739,7 +735,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case "DefFieldWidth":
 				case "DefAlignment":
 				case "DefFillChar":
-					tag = ExpanderTag.Dialog;
+					tag = ExpanderTag.BehaviorTab;
 					break;
 			}
 			return base.SetFocusedProperty(propertyName, focusData, tag);
