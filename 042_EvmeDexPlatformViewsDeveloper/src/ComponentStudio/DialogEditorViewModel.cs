@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			IEventAggregator eventAggregator, IComponentRepositoryContext componentRepositoryContext, IComponentTranslationService componentTranslationService, ITestBrowserService testBrowserService,
 			ISchedulerProvider schedulerProvider, bool isInModalDialog, bool isNewComponent)
 		{
-			var context = new ComponentScriptEditContext(componentRepositoryContext.GetEditorContext(), component, ScriptEditorListRestriction.Any & ~ScriptEditorListRestriction.Types & ~ScriptEditorListRestriction.Reps,
+			var context = new ComponentScriptEditContext(componentRepositoryContext.GetEditorContext(), component, ScriptEditorListRestriction.Dialog,
 				eventAggregator);
 
 			if (context == null)
@@ -657,23 +657,23 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				{
 					// newIndex is the index of the item starting the new row
 					// so we need to remove NewRow flag from that item
-					Dialog.Items[newIndex].Placement &= ~VariablePlacement.NewRow;
+					Dialog.Items[newIndex].Placement &= ~VariablePlacement.OnPreviousLine;
 				}
 				else
 				{
 					// ensure that this item is on the same line as previous
-					Dialog.Items[newIndex].Placement |= VariablePlacement.NewRow;
+					Dialog.Items[newIndex].Placement |= VariablePlacement.OnPreviousLine;
 				}
 				
 				if (Dialog.Items.Count > newIndex+1)
 				{
 					if(nextOnSameLine)
 					{
-						Dialog.Items[newIndex + 1].Placement |= VariablePlacement.NewRow;
+						Dialog.Items[newIndex + 1].Placement |= VariablePlacement.OnPreviousLine;
 					}
 					else
 					{
-						Dialog.Items[newIndex + 1].Placement &= ~VariablePlacement.NewRow;
+						Dialog.Items[newIndex + 1].Placement &= ~VariablePlacement.OnPreviousLine;
 					}
 				}
 			}
@@ -770,7 +770,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 							if (nextOnSameLine && Dialog.Items.Count > index + 1)
 							{
-								Dialog.Items[index + 1].Placement |= VariablePlacement.NewRow;
+								Dialog.Items[index + 1].Placement |= VariablePlacement.OnPreviousLine;
 							}
 						}
 						else

@@ -91,7 +91,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             UpdateAreKeysAllowed();
         }
 
-        private DlgItemKeyType _keyType = DlgItemKeyType.Optional;
+        private DlgItemKeyType _keyType = DlgItemKeyType.IsNotKey;
 
         //Called from the constructor.
         private DialogItemViewModel(DialogItemsInfo infoCollection, int index, IComponentRepositoryContext componentRepositoryContext, Dialog dialog)
@@ -182,19 +182,19 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             // treats as "joined to the previous item's row".
             get
             {
-                return (Item.Placement & VariablePlacement.FirstInRow) ==
-                    VariablePlacement.FirstInRow;
+                return (Item.Placement & VariablePlacement.OnPreviousLine) ==
+                    VariablePlacement.OnPreviousLine;
             }
 
             set
             {
                 if (value)
                 {
-                    Item.Placement |= VariablePlacement.FirstInRow;
+                    Item.Placement |= VariablePlacement.OnPreviousLine;
                 }
                 else
                 {
-                    Item.Placement &= ~VariablePlacement.FirstInRow;
+                    Item.Placement &= ~VariablePlacement.OnPreviousLine;
                 }
             }
         }
@@ -288,12 +288,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
                 if (_index > 0)
                 {
-                    if ((Item.Placement & VariablePlacement.FirstInRow) ==
-                    VariablePlacement.FirstInRow)
+                    if ((Item.Placement & VariablePlacement.OnPreviousLine) ==
+                    VariablePlacement.OnPreviousLine)
                     {
                         _previousItems.Add(_infoCollection[_index - 1]);
-                        if (_index > 1 && (_infoCollection[_index - 1].Placement & VariablePlacement.FirstInRow) ==
-                            VariablePlacement.FirstInRow)
+                        if (_index > 1 && (_infoCollection[_index - 1].Placement & VariablePlacement.OnPreviousLine) ==
+                            VariablePlacement.OnPreviousLine)
                         {
                             _previousItems.Add(_infoCollection[_index - 2]);
                         }
@@ -323,14 +323,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 // matches the backward walk in PreviousItems.
                 if (precedingItemCount < 2 &&
                     _index < _infoCollection.Count - 1 &&
-                    (_infoCollection[_index + 1].Placement & VariablePlacement.FirstInRow) ==
-                    VariablePlacement.FirstInRow)
+                    (_infoCollection[_index + 1].Placement & VariablePlacement.OnPreviousLine) ==
+                    VariablePlacement.OnPreviousLine)
                 {
                     _followingItems.Add(_infoCollection[_index + 1]);
                     if (_index < _infoCollection.Count - 2 &&
                         precedingItemCount == 0 &&
-                        (_infoCollection[_index + 2].Placement & VariablePlacement.FirstInRow) ==
-                        VariablePlacement.FirstInRow)
+                        (_infoCollection[_index + 2].Placement & VariablePlacement.OnPreviousLine) ==
+                        VariablePlacement.OnPreviousLine)
                     {
                         _followingItems.Add(_infoCollection[_index + 2]);
                     }
@@ -363,11 +363,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         private void UpdateKeyType()
         {
             if (Item.IsKey)
-                this.KeyType = DlgItemKeyType.Required;
+                this.KeyType = DlgItemKeyType.IsKey;
             else if (AllowedAsKey())
-                this.KeyType = DlgItemKeyType.Optional;
+                this.KeyType = DlgItemKeyType.IsNotKey;
             else
-                this.KeyType = DlgItemKeyType.ViewOnly;
+                this.KeyType = DlgItemKeyType.NotAvailable;
         }
 
         private bool AllowedAsKey()
@@ -382,13 +382,13 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             // only through the value type of its option source.
             switch (ComponentType)
             {
-                case DialogItemType.Check:
-                case DialogItemType.TextBox:
+                case DialogItemType.TrueFalseVariable:
+                case DialogItemType.NumberVariable:
                 case DialogItemType.TextVariable:
-                case DialogItemType.Form:
+                case DialogItemType.DateVariable:
                     return true;
 
-                case DialogItemType.SingleSelectionControl:
+                case DialogItemType.SingleSelectVariable:
                     return SingleSelVarOptionSourceHasSingleKey();
 
                 default:
