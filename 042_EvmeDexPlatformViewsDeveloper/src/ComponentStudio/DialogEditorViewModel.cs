@@ -526,7 +526,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			try
 			{
-				if (compType == CompType.Data)
+				if (compType == CompType.dataBaseType)
 				{
 					return true;
 				}
@@ -555,22 +555,17 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 			switch (itemType)
 			{
-				case DialogItemType.Statement:
-				case DialogItemType.Heading:
-				case DialogItemType.DisplayText:
+				case DialogItemType.TextDialogElement:
 				case DialogItemType.WebLinkDialogElement:
-				case DialogItemType.Line:
+				case DialogItemType.HorizontalDividerDialogElement:
 				case DialogItemType.ScriptLinkDialogElement:
 				case DialogItemType.VerticalSpacingDialogElement:
 					return true;
 
-				case DialogItemType.Auto_Field:
 				case DialogItemType.TrueFalseVariable:
 				case DialogItemType.DateVariable:
 				case DialogItemType.NumberVariable:
 				case DialogItemType.TextVariable:
-				case DialogItemType.Payload:
-				case DialogItemType.Multi_Text:
 				case DialogItemType.MultipleChoiceVariable:
 				case DialogItemType.ComputedVariable:
 					if (Dialog.HasVariable(itemName))
@@ -599,7 +594,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private bool IsComponentRelativeOfDialog(string itemName)
 		{
-			var compDescriptors = Context.QueryComponents(CompMask.M_ALL_COMPONENTS & ~CompMask.Folders).Items;
+			var compDescriptors = Context.QueryComponents(CompMask.M_ALL_COMPONENTS).Items;
 			var componentService = new ComponentRelativesService(Context);
 			return componentService.IsComponentRelativeOfDialog(itemName, Dialog, compDescriptors);
 		}
@@ -730,7 +725,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					var newComponent = Context.FindComponent(itemName);
 					Dialog linkedDialogComponent = null;
 					
-					if (newComponent != null && newComponent.CompType != CompType.Data)
+					if (newComponent != null && newComponent.CompType != CompType.dataBaseType)
 					{
 						bool proceed = true;
 
@@ -851,10 +846,6 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						SelectedValue = DialogItems[undoneArgs.Index];
 					}
 					tag = ExpanderTag.ContentsTab;
-
-					//Dialog collection changes should only happen from Dialog Editor, so switch to that pane if we're showing Variable Manager
-					if(ActivePanel == DialogContentView.VariableManager)
-						ActivePanel = DialogContentView.Dialog;
 				}
 			}
 			// if the undone argument was not a Items changed argument then we dont want to change the 
@@ -1059,7 +1050,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		private bool CanDeleteItems()
 		{
 			return (Component?.IsReadOnly == false 
-				&& !(ActivePanel == DialogContentView.VariableManager) && SelectedValue != null);
+				&& SelectedValue != null);
 		}
 
 		private void DeleteItems()
@@ -1089,7 +1080,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					foreach (var dialogItem in Dialog.Items)
 					{
 						// We only want to check variables, which excludes data components.
-						if (Context.FindComponent(dialogItem.Name).CompType != CompType.Data)
+						if (Context.FindComponent(dialogItem.Name).CompType != CompType.dataBaseType)
 						{
 							var linkedDialog = await GetLinkedDialog(dialogItem.Name);
 
@@ -1126,7 +1117,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private bool CanEditItems()
 		{
-			return ((ActivePanel != DialogContentView.VariableManager) && (SelectedValue != null));
+			return (SelectedValue != null);
 		}
 
 		private void EditItems()
@@ -1174,14 +1165,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             switch (tag)
             {
-                case ExpanderTag.Variables:
-                    ActivePanel = DialogContentView.VariableManager;
-                    break;
-                case ExpanderTag.Textset:
-                    ActivePanel = DialogContentView.TextSets;
-                    break;
                 case ExpanderTag.ContentsTab:
-                    ActivePanel = DialogContentView.Dialog;
+                    ActivePanel = DialogContentView.List;
                     break;
                 default:
                     return;

@@ -424,7 +424,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				// multiple select change
 				case nameof(MultipleSelect):
 				{
-					propertyName = nameof(Variable.Style);
+					propertyName = nameof(MultipleChoiceVariable.Style);
 					break;
 				}
 				// Style of this mc variable has been changed - need to potentially focus on multiple or single select
@@ -650,7 +650,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			if (!MultipleSelect)
 				return CompMask.M_COMPUTED_VAR;
 			else
-				return CompMask.ListNumber;
+				return CompMask.M_GROUP_FORMAT;
 		}
 
 		#endregion
