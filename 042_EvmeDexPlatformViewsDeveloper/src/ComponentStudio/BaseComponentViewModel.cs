@@ -105,6 +105,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private string _titleWatermark = "";
 
+		/// <summary>For the XAML designer only (DialogEditorViewModel's parameterless constructor).</summary>
+		protected BaseComponentViewModel() : base(new EventAggregator())
+		{
+		}
+
 		// as this is internal base class was not documented.
 		internal BaseComponentViewModel(Component component, IDialogService dialogService,
 			IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService,

@@ -495,7 +495,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case ("MCOptionResourceText"):
 				{
 					tag = ExpanderTag.ContentsTab;
-					propertyName = nameof(Variable.Text);
+					propertyName = "Text";
 					if (focusData is ComponentTextParserStackEntry)
 					{
 						ComponentTextParserStackEntry stackEntry = focusData as ComponentTextParserStackEntry;
@@ -515,7 +515,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				//otherwise simply expand the layout expander and select the Top Level Resource Text.
 				//This is done as we are unable to discern that an option resource has changed and call any different
 				//than a change to the toplevel resource effectively.
-				case (nameof(Text)):
+				case ("Text"):
 				{
 					// Undoing an option's resource text arrives as a Text change. Its owner
 					// identifies the option; if the option is no longer in the list, IndexOf

@@ -60,6 +60,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         #region Constructor
 
+        /// <summary>For the XAML designer only.</summary>
+        protected ScriptComponentViewModel()
+        {
+        }
+
         /// <summary>
         /// Edits the component of the script edit context in that context's repository.
         /// </summary>

@@ -45,6 +45,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		#region Constructor
 
+		/// <summary>For the XAML designer only.</summary>
+		protected VariableComponentViewModel()
+		{
+		}
+
 		public VariableComponentViewModel(Component component, IDialogService dialogService,
 			IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService,
 			IComponentManagementService componentManagementService,
