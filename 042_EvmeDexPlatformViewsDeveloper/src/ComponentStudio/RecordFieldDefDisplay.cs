@@ -30,9 +30,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         public DialogItemType DialogItemType
         {
-            // Reads as Prompt when no type has been set, but the image lookup in ImageUri checks
+            // Reads as a text element when no type has been set, but the image lookup in ImageUri checks
             // the raw nullable value.
-            get => _dialogItemType ?? DialogItemType.Prompt;
+            get => _dialogItemType ?? DialogItemType.TextDialogElement;
             set
             {
                 if (_dialogItemType != value)
@@ -88,28 +88,21 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     typeToFind = CompType.trueFalseVarType;
                     break;
                 case ValType.Undefined:
-                case ValType.FileName:
-                case ValType.DirectoryName:
-                    typeToFind = CompType.AnyType;
+                    typeToFind = CompType.lastType;
                     break;
 
                 case ValType.Image:
                     break;
                 case ValType.RecordList:
                     break;
-                case ValType.Indeterminate:
-                    break;
-                case ValType.Undefined:
-                    break;
                 default:
                     break;
             }
-            // If no icon is found, the indeterminate image is used, except for directory names,
-            // which get no image at all.
+            // If no icon is found, the indeterminate image is used.
             if (ComponentDisplayInfo.CompTypeDataMap.ContainsKey(typeToFind))
                 return ComponentDisplayInfo.CompTypeDataMap[typeToFind].ImagePath;
             else
-                return type == ValType.DirectoryName ? null : new Uri("/EvmeDex.Platform.Views;component/Images/Components/Indeterminate.png", UriKind.Relative);
+                return new Uri("/EvmeDex.Platform.Views;component/Images/Components/Indeterminate.png", UriKind.Relative);
         }
     }
 }

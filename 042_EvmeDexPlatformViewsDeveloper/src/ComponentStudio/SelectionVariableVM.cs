@@ -81,9 +81,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         
         public ValType VariableAnswerType
         {
-            // Reports tt_list when the component is not a selection variable, so bindings always
+            // Reports None when the component is not a selection variable, so bindings always
             // get a value.
-            get => !(Component is SelectionVariable sv) ? ValType.tt_list : sv.AnswerType;
+            get => !(Component is SelectionVariable sv) ? ValType.None : sv.AnswerType;
             set
             {
                 // Read-only components silently ignore edits from the view.
