@@ -32,43 +32,36 @@ namespace EvmeDex.Platform.Views.Developer
 			options.SelectionInNonUniformTable = model.SelectionInNonUniformTable();
 			options.IsModelReadOnly = model.IsReadOnly;
 
-			// Without a table, every kind except the two table kinds is allowed; a non-empty
-			// selection also rules out free-standing inline fields.
+			// Without a table, every kind is allowed (this version declares no table-only or
+			// free-standing inline kinds).
 			if (!model.SelectionHasTable())
 			{
 				options.HasInvalidTableSelection = false;
-				// XOR removes these flags only while they are set in ALL; if they were not, it
-				// would add them instead.
-				options.AvailableTopFieldTypes = TopFieldType.ALL ^ TopFieldType.TableField ^ TopFieldType.RepeatTableField;
-
-				if (!model.IsSelectionEmpty)
-				{
-					options.AvailableTopFieldTypes &= ~TopFieldType.FreeStandingInlineField;
-				}
+				options.AvailableTopFieldTypes = TopFieldType.All;
 			}
 			else if (model.IsSelectionInSingleCell())
 			{
 				options.HasInvalidTableSelection = false;
 				// Inside one cell, block-level and table-level kinds are removed, leaving
 				// cell-content kinds.
-				options.AvailableTopFieldTypes = TopFieldType.ALL ^ TopFieldType.TableField ^ TopFieldType.StackField ^ TopFieldType.DisplayIfField ^
-					TopFieldType.RepeatField ^ TopFieldType.RepeatTableField ^ TopFieldType.InstructionField;
+				options.AvailableTopFieldTypes = TopFieldType.All ^ TopFieldType.ConditionalRegion ^
+					TopFieldType.Repeat ^ TopFieldType.OtherInstruction;
 			}
 			else if (model.IsWholeSingleRowSelected())
 			{
 				options.HasInvalidTableSelection = false;
-				options.AvailableTopFieldTypes = TopFieldType.AnswerField | TopFieldType.DisplayIfField;
+				options.AvailableTopFieldTypes = TopFieldType.Merge | TopFieldType.ConditionalRegion;
 			}
 			else if (model.SelectionHasIntegralTableCount())
 			{
 				options.HasInvalidTableSelection = false;
 				// An integral table selection allows only kinds that wrap whole tables.
-				options.AvailableTopFieldTypes = TopFieldType.StackField | TopFieldType.RepeatField | TopFieldType.ConditionalRepeatField | TopFieldType.InstructionField;
+				options.AvailableTopFieldTypes = TopFieldType.Repeat | TopFieldType.ConditionalRegion | TopFieldType.OtherInstruction;
 			}
 			else
 			{
 				options.HasInvalidTableSelection = true;
-				options.AvailableTopFieldTypes = TopFieldType.NONE;
+				options.AvailableTopFieldTypes = TopFieldType.None;
 			}
 		}
 
@@ -84,7 +77,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 			if (followingRptDepth > 0)
 			{
-				missingFields.Add(FieldType.EndRepeatField);
+				missingFields.Add(FieldType.EndRepeat);
 			}
 
 			return missingFields;
