@@ -107,7 +107,7 @@ namespace EvmeDex.Platform.Views.Developer {
             }
 
             //Make sure we always have a member available
-            TopFieldType availableTypes = options.AvailableTopFieldTypes & ~TopFieldType.ExternalContent;
+            TopFieldType availableTypes = options.AvailableTopFieldTypes & ~TopFieldType.SharedContent;
             availableTypes |= TopFieldType.Merge;
 
             // Field kinds the validator reports as missing from the template are offered even if
@@ -153,7 +153,7 @@ namespace EvmeDex.Platform.Views.Developer {
                     // Both helpers currently always return false, so this branch always suggests
                     // ConditionalRegion.
                     if(HasRepeatedMergeField(out repeatCmp) && !InContainingRepeatBlock(repeatCmp)) {
-                        suggestedRootType = TopFieldType.Input;
+                        suggestedRootType = TopFieldType.Repeat;
                     }
                     else {
                         suggestedRootType = TopFieldType.ConditionalRegion;
@@ -167,14 +167,11 @@ namespace EvmeDex.Platform.Views.Developer {
 
                     // Format, list and external content cannot wrap a selection that already
                     // contains fields.
-                    availableTypes &= ~(TopFieldType.Format | TopFieldType.List | TopFieldType.ExternalContent);
+                    availableTypes &= ~(TopFieldType.ListSeparatorMarker | TopFieldType.Punctuation | TopFieldType.SharedContent);
 
                     //remove things that can't go around other fields
-                    availableTypes &= ~(TopFieldType.FormattingMarker | TopFieldType.Site | TopFieldType.PositionalTag);
+                    availableTypes &= ~TopFieldType.FormattingMarker;
 
-                    if(!_model.IsSelectionInsertableLocation) {
-                        availableTypes &= ~TopFieldType.Modifier;
-                    }
                 }
             }
             else {
@@ -192,10 +189,9 @@ namespace EvmeDex.Platform.Views.Developer {
                 // only when the selected text is one of the supported punctuation tokens, compared
                 // case-insensitively; for example "," or "AN".
                 if(selEnd > selStart) {
-                    availableTypes &= ~(TopFieldType.Format | TopFieldType.FormattingMarker | TopFieldType.Site |
-                        TopFieldType.PositionalTag);
+                    availableTypes &= ~(TopFieldType.ListSeparatorMarker | TopFieldType.FormattingMarker);
                     if(!_supportedPunctuations.Contains(_model.GetSelectedText())) {
-                        availableTypes &= ~TopFieldType.List;
+                        availableTypes &= ~TopFieldType.Punctuation;
                     }
                 }
                 // Format is kept only when the selection lies between a begin and an end list
@@ -203,16 +199,12 @@ namespace EvmeDex.Platform.Views.Developer {
                 // empty selection passes the text test only if Contains accepts an empty string,
                 // which String.Contains does.
                 if(!(SelectionInListMarkers(out var beginField) && beginField.Format.Contains(_model.GetSelectedText()))) {
-                    availableTypes &= ~TopFieldType.Format;
+                    availableTypes &= ~TopFieldType.ListSeparatorMarker;
                 }
             }
 
             //This gets the top level flags, but not the children (that comes later.)
 
-            availableTypes &= ~(TopFieldType.WorkEdit | TopFieldType.WorkRead | TopFieldType.Subflag | TopFieldType.Tag | TopFieldType.Paragraph);
-            // The suggestion is masked the same way as the available set so that it can never name
-            // a kind that has been removed.
-            suggestedRootType &= ~(TopFieldType.WorkEdit | TopFieldType.WorkRead | TopFieldType.Subflag | TopFieldType.Tag | TopFieldType.Paragraph);
 
             decisionTree.AvailableTopFieldTypes = availableTypes;
 
@@ -244,10 +236,7 @@ namespace EvmeDex.Platform.Views.Developer {
             // their state from earlier updates.
             switch(decisionTree.TopFieldType.GetResolvedChoice(true)) {
                 case TopFieldType.Merge:
-                    // A Location merge value has no variable sub-tree to refresh, so this step is
-                    // skipped and success stays true.
-                    if(decisionTree.MergeValueFieldType.GetResolvedChoice(true) != ExpressionValueFieldType.Location)
-                        success = UpdateVariableDecisionTree(decisionTree.MergeValueFieldType, decisionTree.VariableFieldSpec, rangeFields);
+                    success = UpdateVariableDecisionTree(decisionTree.MergeValueFieldType, decisionTree.VariableFieldSpec, rangeFields);
                     break;
                 case TopFieldType.ConditionalRegion:
                     UpdateConditionalRegionDecisionTreeInternal(decisionTree.IfFieldSpec, allowedStartingEndIf);
@@ -255,7 +244,7 @@ namespace EvmeDex.Platform.Views.Developer {
                 case TopFieldType.ModifyConditionalRegion:
                     UpdateModifyConditionalRegionDecisionTree(decisionTree.IfFieldSpec, allowedStartingEndIf);
                     break;
-                case TopFieldType.Input:
+                case TopFieldType.Repeat:
                     break;
             }
 
@@ -275,7 +264,7 @@ namespace EvmeDex.Platform.Views.Developer {
 
             // The count is never raised above zero here, so this early exit is never taken.
             if(otherMergeFieldCount > 0) {
-                mergeFieldType.SetSuggestion(ExpressionValueFieldType.Text);
+                mergeFieldType.SetSuggestion(ExpressionValueFieldType.textVarType);
                 return true;
             }
 
@@ -290,11 +279,11 @@ namespace EvmeDex.Platform.Views.Developer {
                 // The handler captures the fields rather than the parameters, so it always acts on
                 // the spec stored on the first call.
                 mergeFieldType.AddResolvedChoiceChangedHandler((s, e) => {
-                    if(_mergeFieldType.HasResolvedChoice && _mergeFieldType.ResolvedChoice != ExpressionValueFieldType.Value) {
-                        if(_mergeFieldType.ResolvedChoice == ExpressionValueFieldType.Date && _detectedDateFormat != null) {
+                    if(_mergeFieldType.HasResolvedChoice && _mergeFieldType.ResolvedChoice != ExpressionValueFieldType.none) {
+                        if(_mergeFieldType.ResolvedChoice == ExpressionValueFieldType.dateVarType && _detectedDateFormat != null) {
                             _varSpec.VariableFormat.ResolvedChoice = _detectedDateFormat;
                         }
-                        else if(_mergeFieldType.ResolvedChoice == ExpressionValueFieldType.Number && _detectedNumberFormat != null) {
+                        else if(_mergeFieldType.ResolvedChoice == ExpressionValueFieldType.numberVarType && _detectedNumberFormat != null) {
                             _varSpec.VariableFormat.ResolvedChoice = _detectedNumberFormat;
                         }
                     }
@@ -307,14 +296,14 @@ namespace EvmeDex.Platform.Views.Developer {
                 // If Date or Number is already chosen, the matching format is applied at once.
                 // Otherwise both kinds are detected and kept for the handler to apply if the user
                 // switches type later.
-                if(mergeFieldType.HasResolvedChoice && mergeFieldType.ResolvedChoice != ExpressionValueFieldType.Value) {
-                    if(mergeFieldType.ResolvedChoice == ExpressionValueFieldType.Date) {
+                if(mergeFieldType.HasResolvedChoice && mergeFieldType.ResolvedChoice != ExpressionValueFieldType.none) {
+                    if(mergeFieldType.ResolvedChoice == ExpressionValueFieldType.dateVarType) {
                         //date choice: is there a date format?
                         if(SelectionMatchesDate(selText, out format)) {
                             varSpec.VariableFormat.ResolvedChoice = format;
                         }
                     }
-                    else if(mergeFieldType.ResolvedChoice == ExpressionValueFieldType.Number) {
+                    else if(mergeFieldType.ResolvedChoice == ExpressionValueFieldType.numberVarType) {
                         if(SelectionMatchesNumber(selText, out format)) {
                             varSpec.VariableFormat.ResolvedChoice = format;
                         }
@@ -383,24 +372,18 @@ namespace EvmeDex.Platform.Views.Developer {
         /// <param name="fieldCount">Number of fields in the selection.</param>
         /// <returns></returns>
         private bool IsAllowed(ExpressionValueFieldType type, int fieldCount) {
-            // Location is tested before the field-count rule, so it can still be offered when the
-            // selection holds fields. It needs an insertable location that is not within a single
-            // table cell.
-            if(type == ExpressionValueFieldType.Location)
-                return _model.IsSelectionInsertableLocation && !_model.IsSelectionInSingleCell();
-
             //If there are already children, no expression choices are allowed
             if(fieldCount > 0)
                 return false;
 
-            // Signature and image need model support for images as well as an insertable location.
-            if(type == ExpressionValueFieldType.Signature || type == ExpressionValueFieldType.Image) {
+            // Images need model support for images as well as an insertable location.
+            if(type == ExpressionValueFieldType.imageVarType) {
                 return _model.SupportsImages && _model.IsSelectionInsertableLocation;
             }
 
             // MultipleChoice is offered only when the "Use MC variables" registry flag is set, and
             // it defaults to off.
-            return type != ExpressionValueFieldType.MultipleChoice || Util.GetHDRegBool("Internal", "Use MC variables", false);
+            return type != ExpressionValueFieldType.multChoiceVarType || Util.GetHDRegBool("Internal", "Use MC variables", false);
         }
 
         /// <summary>
@@ -1181,12 +1164,12 @@ namespace EvmeDex.Platform.Views.Developer {
         }
 
         /// <summary>
-        /// Any kind other than ConditionalRegion, Input or Variable throws, so callers must only
+        /// Any kind other than ConditionalRegion, Repeat or Merge throws, so callers must only
         /// pass those three.
         /// </summary>
         bool IsFieldTypePaired(TopFieldType fieldType) {
             if(fieldType == TopFieldType.ConditionalRegion ||
-                fieldType == TopFieldType.Input)
+                fieldType == TopFieldType.Repeat)
                 return true;
 
             if(fieldType == TopFieldType.Merge)
