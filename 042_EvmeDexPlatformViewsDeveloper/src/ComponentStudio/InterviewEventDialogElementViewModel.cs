@@ -23,22 +23,19 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 	class InterviewEventDialogElementViewModel : BaseLinkDialogElementViewModel
 	{
 		/// <summary>
-		/// Maps the type chosen in the picker to the masks of selectable targets; Variable means
-		/// any of the listed kinds. Its keys also supply VarTypes.
+		/// Maps the type chosen in the picker to the masks of selectable targets; lastType (no type
+		/// chosen) means any of the listed kinds. Its keys also supply VarTypes.
 		/// </summary>
 		private static Dictionary<CompType, CompMask> s_typesToMasks = new Dictionary<CompType, CompMask>()
 			{
-				{CompType.Variable, CompMask.DE_InterviewEvent_Numeric | CompMask.DE_InterviewEvent_Text | CompMask.DE_InterviewEvent_Date
-					| CompMask.DE_InterviewEvent_TrueFalse | CompMask.DE_InterviewEvent_MultipleChoice | CompMask.DE_InterviewEvent_Dialog
-					| CompMask.DE_InterviewEvent_Address | CompMask.DE_InterviewEvent_Name},
-				{CompType.numberVarType, CompMask.DE_InterviewEvent_Numeric},
-				{CompType.textVarType,    CompMask.DE_InterviewEvent_Text},
-				{CompType.dateVarType,    CompMask.DE_InterviewEvent_Date},
-				{CompType.trueFalseVarType, CompMask.DE_InterviewEvent_TrueFalse},
-				{CompType.multChoiceVarType, CompMask.DE_InterviewEvent_MultipleChoice},
-				{CompType.Address, CompMask.DE_InterviewEvent_Address},
-				{CompType.Name, CompMask.DE_InterviewEvent_Name},
-				{CompType.variableListType, CompMask.DE_InterviewEvent_Dialog},
+				{CompType.lastType, CompMask.M_NUMBER_VAR | CompMask.M_TEXT_VAR | CompMask.M_DATE_VAR
+					| CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_VARIABLE_LIST},
+				{CompType.numberVarType, CompMask.M_NUMBER_VAR},
+				{CompType.textVarType,    CompMask.M_TEXT_VAR},
+				{CompType.dateVarType,    CompMask.M_DATE_VAR},
+				{CompType.trueFalseVarType, CompMask.M_TRUE_FALSE_VAR},
+				{CompType.multChoiceVarType, CompMask.M_MULT_CHOICE_VAR},
+				{CompType.variableListType, CompMask.M_VARIABLE_LIST},
 			};
 
 		/// <summary>
@@ -51,10 +48,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				{CompType.textVarType,    DialogItemType.TextVariable},
 				{CompType.dateVarType,    DialogItemType.DateVariable},
 				{CompType.trueFalseVarType, DialogItemType.TrueFalseVariable},
-				{CompType.Address, DialogItemType.Address},
-				{CompType.Name, DialogItemType.Name},
 				{CompType.variableListType, DialogItemType.Dialog},
-				{CompType.listVarType, DialogItemType.List},
 			};
 
 		private string _invalidComponentTargetError;
@@ -136,7 +130,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		private bool TryGetVariableType(string variableName, out CompType type)
 		{
 			// Searches all supported variable kinds, not just the currently selected type.
-			var target = Context.QueryComponents(s_typesToMasks[CompType.Variable])
+			var target = Context.QueryComponents(s_typesToMasks[CompType.lastType])
 				.Items.Where(x => x.Name == variableName).FirstOrDefault();
 
 			if (target != null)
@@ -144,7 +138,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				type = target.Type;
 				return true;
 			}
-			type = CompType.Variable;
+			type = CompType.lastType;
 			return false;
 		}
 
@@ -219,7 +213,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			// validly named target does not exist yet and would be created.
 			return !string.IsNullOrWhiteSpace(SelectedVariable) &&
 						(string.IsNullOrWhiteSpace(InvalidComponentTargetError) || (
-							NameChecker.IsValidName(SelectedVariable, out _, NameKind.FriendlyName, false)
+							NameChecker.IsValidName(SelectedVariable, out _, NameKind.Component, false)
 							&& (Context.FindComponent(SelectedVariable) == null)
 						)
 					);
@@ -227,7 +221,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private bool CanCreateComponent()
 		{
-			return NameChecker.IsValidName(SelectedVariable, out _, NameKind.FriendlyName, false)
+			return NameChecker.IsValidName(SelectedVariable, out _, NameKind.Component, false)
 						&& (Context.FindComponent(SelectedVariable) == null);
 		}
 
@@ -235,7 +229,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			if (!string.IsNullOrEmpty(SelectedVariable))
 			{
-				if (!NameChecker.IsValidName(SelectedVariable, out string error, NameKind.FriendlyName, false))
+				if (!NameChecker.IsValidName(SelectedVariable, out string error, NameKind.Component, false))
 				{
 					return RuleResult.Invalid(error);
 				}

@@ -629,10 +629,13 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
                         // Layout, structural and multi-valued item types cannot serve as a display
                         // column, so they are excluded.
-                        if (item.Type != DialogItemType.EvmeDexDataSource && item.Type != DialogItemType.PrefixSeparator
-                            && item.Type != DialogItemType.Selection && item.Type != DialogItemType.ItemList && item.Type != DialogItemType.PageBreakSeparator
-                            && item.Type != DialogItemType.Answer && item.Type != DialogItemType.AnswerValue && item.Type != DialogItemType.Folder && item.Type != DialogItemType.DialogStart
-                            && item.Type != DialogItemType.DialogEnd && item.Type != DialogItemType.Br && item.Type != DialogItemType.InsertText)
+                        // (this version's item types: dialogs and dialog elements, multi-select and table variables).
+                        if (item.Type != DialogItemType.Dialog && item.Type != DialogItemType.TextDialogElement
+                            && item.Type != DialogItemType.HorizontalDividerDialogElement && item.Type != DialogItemType.VerticalSpacingDialogElement
+                            && item.Type != DialogItemType.ScriptLinkDialogElement && item.Type != DialogItemType.ApplicationLinkDialogElement
+                            && item.Type != DialogItemType.WebLinkDialogElement && item.Type != DialogItemType.ImageDialogElement
+                            && item.Type != DialogItemType.InterviewEventDialogElement
+                            && item.Type != DialogItemType.MultiSelectVariable && item.Type != DialogItemType.TableVariable)
                         {
                             columns.Add(new RecordFieldDefDisplay() { Name = item.Name, DialogItemType = item.Type });
                         }
