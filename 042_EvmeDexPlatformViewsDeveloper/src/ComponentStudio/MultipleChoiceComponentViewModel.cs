@@ -424,7 +424,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				// multiple select change
 				case nameof(MultipleSelect):
 				{
-					propertyName = nameof(Variable.Style);
+					propertyName = nameof(MultipleChoiceVariable.Style);
 					break;
 				}
 				// Style of this mc variable has been changed - need to potentially focus on multiple or single select
@@ -442,7 +442,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						break;
 					}
 
-					tag = ExpanderTag.Layout;
+					tag = ExpanderTag.LayoutTab;
 
 					// Select the VM property that corresponds to the new style
 					
@@ -482,20 +482,20 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				// Prompt was changed - so on focus, we expand the Layout expander
 				case nameof(Prompt):
 				{
-					tag = ExpanderTag.Layout;
+					tag = ExpanderTag.LayoutTab;
 					break;
 				}
 
 				case "MCOptionPromptText":
 				{
-					tag = ExpanderTag.Content;
+					tag = ExpanderTag.ContentsTab;
 					break;
 				}
 
 				case ("MCOptionResourceText"):
 				{
-					tag = ExpanderTag.Content;
-					propertyName = nameof(Variable.Text);
+					tag = ExpanderTag.ContentsTab;
+					propertyName = "Text";
 					if (focusData is ComponentTextParserStackEntry)
 					{
 						ComponentTextParserStackEntry stackEntry = focusData as ComponentTextParserStackEntry;
@@ -515,7 +515,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				//otherwise simply expand the layout expander and select the Top Level Resource Text.
 				//This is done as we are unable to discern that an option resource has changed and call any different
 				//than a change to the toplevel resource effectively.
-				case (nameof(Text)):
+				case ("Text"):
 				{
 					// Undoing an option's resource text arrives as a Text change. Its owner
 					// identifies the option; if the option is no longer in the list, IndexOf
@@ -523,7 +523,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					if ((focusData as ComponentUndoneEventArgs)?.Target is Resource
 						&& ((focusData as ComponentUndoneEventArgs).Target as Resource)?.Owner is Option)
 					{
-						tag = ExpanderTag.Content;
+						tag = ExpanderTag.ContentsTab;
 						int index = (_multipleChoiceVariable.Options.IndexOf(
 							((focusData as ComponentUndoneEventArgs).Target as Resource)?.Owner as Option));
 						if (index >= 0)
@@ -533,19 +533,19 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					}
 					else
 					{
-						tag = ExpanderTag.Layout;
+						tag = ExpanderTag.LayoutTab;
 					}
 					break;
 				}
 				case (nameof(MultipleChoiceVariable.Options)):
 				case (nameof(MultipleChoiceVariable.DefaultMergeList)):
 				{
-					tag = ExpanderTag.Content;
+					tag = ExpanderTag.ContentsTab;
 					break;
 				}
 				case nameof(MultipleChoiceVariable.OtherAllowed):
 				{
-					tag = ExpanderTag.Layout;
+					tag = ExpanderTag.LayoutTab;
 					// The focus path goes through the component, as in Component.OtherAllowed.
 					propertyName = nameof(Component) + "." + nameof(MultipleChoiceVariable.OtherAllowed);
 					break;
@@ -650,7 +650,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			if (!MultipleSelect)
 				return CompMask.M_COMPUTED_VAR;
 			else
-				return CompMask.ListNumber;
+				return CompMask.M_GROUP_FORMAT;
 		}
 
 		#endregion
