@@ -69,9 +69,9 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
     private static readonly CompMask s_simpleAllVariables =
         CompMask.M_TEXT_VAR | CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_NUMBER_VAR |
-        CompMask.M_MULT_CHOICE_VAR | CompMask.ShortText;
+        CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR;
 
-    private static readonly CompMask s_allSupplementalComponents = CompMask.M_STATIC_TEXT_VAR | CompMask.MILStyle;
+    private static readonly CompMask s_allSupplementalComponents = CompMask.M_STATIC_TEXT_VAR | CompMask.M_MULT_CHOICE_FORMAT;
 
     private static readonly string s_simpleAllCommonComponentsID = "AllCommonComponents";
     private static readonly string s_simpleAllVariablesID = "AllVariables";
@@ -87,8 +87,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         // RecordSeriesList, FixedTable, Date, Computed and Boolean are added to the aggregate
         // masks no matter what the switches say; the switches only control whether separate filter
         // entries appear.
-        s_simpleAllCommonComponents |= CompMask.RecordSeriesList;
-        s_simpleAllVariables |= CompMask.RecordSeriesList;
+        s_simpleAllCommonComponents |= CompMask.M_RECORD_VAR;
+        s_simpleAllVariables |= CompMask.M_RECORD_VAR;
         s_simpleAllCommonComponents |= CompMask.M_FIXEDTABLE;
         s_simpleAllCommonComponents |= CompMask.M_DATE_VAR;
         s_simpleAllCommonComponents |= CompMask.M_COMPUTED_VAR;
@@ -106,7 +106,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         s_compMasks.Add(CompMask.M_SINGLE_SELECT_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_SINGLE_SELECT_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_SINGLE_SELECT_VAR.ToString() + toolTipPostfix), 2));
         s_compMasks.Add(CompMask.M_MULTI_SELECT_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_MULTI_SELECT_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_MULTI_SELECT_VAR.ToString() + toolTipPostfix), 2));
         s_compMasks.Add(CompMask.M_NUMBER_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_NUMBER_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_NUMBER_VAR.ToString() + toolTipPostfix), 2));
-        s_compMasks.Add(CompMask.ShortText, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.ShortText.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.ShortText.ToString() + toolTipPostfix), 2));
+        s_compMasks.Add(CompMask.M_TABLE_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_TABLE_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_TABLE_VAR.ToString() + toolTipPostfix), 2));
         
         if (useMultiChoice)
         {
@@ -115,7 +115,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
         if (useRecordVariables)
         {
-            s_compMasks.Add(CompMask.RecordSeriesList, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.RecordSeriesList.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.RecordSeriesList.ToString() + toolTipPostfix), 2));
+            s_compMasks.Add(CompMask.M_RECORD_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_RECORD_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_RECORD_VAR.ToString() + toolTipPostfix), 2));
         }
 
         s_compMasks.Add(CompMask.M_DATE_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_DATE_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_DATE_VAR.ToString() + toolTipPostfix), 2));
@@ -125,13 +125,13 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         const string M_VARIABLE_LIST = "M_VARIABLE_LIST";
         s_compMasks.Add(CompMask.M_VARIABLE_LIST, new ComponentFilter(s_resourceAccessor.GetLocalizedString(M_VARIABLE_LIST), s_resourceAccessor.GetLocalizedString(M_VARIABLE_LIST + toolTipPostfix), 1));
 
-        s_compMasks.Add(CompMask.Script, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.Script.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.Script.ToString() + toolTipPostfix), 1));
+        s_compMasks.Add(CompMask.M_EXPRESSION, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_EXPRESSION.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_EXPRESSION.ToString() + toolTipPostfix), 1));
         s_compMasks.Add(CompMask.M_FIXEDTABLE, new ComponentFilter(s_resourceAccessor.GetLocalizedString("M_FIXEDTABLE"), s_resourceAccessor.GetLocalizedString("M_FIXEDTABLE" + toolTipPostfix), 1));
         s_compMasks.Add(s_allSupplementalComponents, new ComponentFilter(s_resourceAccessor.GetLocalizedString(s_allSupplementalComponentsID), s_resourceAccessor.GetLocalizedString(s_allSupplementalComponentsID + toolTipPostfix), 0));
         s_compMasks.Add(CompMask.M_STATIC_TEXT_VAR, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_STATIC_TEXT_VAR.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_STATIC_TEXT_VAR.ToString() + toolTipPostfix), 1));
         if (useMultiChoice)
         {
-            s_compMasks.Add(CompMask.MILStyle, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.MILStyle.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.MILStyle.ToString() + toolTipPostfix), 1));
+            s_compMasks.Add(CompMask.M_MULT_CHOICE_FORMAT, new ComponentFilter(s_resourceAccessor.GetLocalizedString(CompMask.M_MULT_CHOICE_FORMAT.ToString()), s_resourceAccessor.GetLocalizedString(CompMask.M_MULT_CHOICE_FORMAT.ToString() + toolTipPostfix), 1));
         }
     }
 
@@ -181,7 +181,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         _componentTypeMask = s_resourceAccessor.GetLocalizedString(CompMask.M_ALL_COMMON_COMPONENTS.ToString());
         _componentTypeMaskToolTip = s_resourceAccessor.GetLocalizedString(CompMask.M_ALL_COMMON_COMPONENTS.ToString() + toolTipPostfix);
 
-        _duplicateMenuItem = new MenuItem(MenuItemType.Custom, DuplicateComponentsCommand, new Uri("/EvmeDex.Platform.Views.Developer;component/ComponentStudio/Images/DuplicateComponent16.png", UriKind.Relative)) { Visibility = Visibility.Visible };
+        _duplicateMenuItem = new MenuItem(MenuItemType.Duplicate, DuplicateComponentsCommand, new Uri("/EvmeDex.Platform.Views.Developer;component/ComponentStudio/Images/DuplicateComponent16.png", UriKind.Relative)) { Visibility = Visibility.Visible };
 
         ContextMenuItems = new List<MenuItem>
         {
@@ -207,7 +207,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         foreach (var kvp in s_compMasks)
         {
             _compMasks.Add(kvp.Key, kvp.Value);
-            if (kvp.Key == CompMask.ShortText && hasMultiChoiceComponents)
+            if (kvp.Key == CompMask.M_TABLE_VAR && hasMultiChoiceComponents)
             {
                 if (!contains_s_compMasks_HasMultiChoice)
                 {
@@ -240,7 +240,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 DictCompMaskToString.Add(s_allSupplementalComponentsID, mask);
                 availableComponentFilters.Add(_compMasks[mask]);
             }
-            else if (Component == null || ((mask & CompMask.AnyFormat) == 0 && (mask & CompMask.Style) == 0))
+            else if (Component == null || ((mask & CompMask.M_ALL_FORMATS) == 0 && (mask & CompMask.M_MULT_CHOICE_FORMAT) == 0))
             {
                 var maskString = mask == CompMask.M_VARIABLE_LIST ? "M_VARIABLE_LIST" : mask.ToString();
 
@@ -298,7 +298,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         }
 
         MessageBoxRequest.Raise(new MessageBoxRequestContext(
-            message: string.Format(errorMessageFormat, exceptionMessage),
+            text: string.Format(errorMessageFormat, exceptionMessage),
             caption: ComponentManagerViewResources.ApplicationName)
         {
             Button = MessageBoxButton.OK,
@@ -577,7 +577,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
     protected virtual MessageBoxResult AskYesNoCancel(string msg)
     {
         MessageBoxRequestContext context = new MessageBoxRequestContext(
-                            message: msg,
+                            text: msg,
                             caption: ComponentManagerViewResources.ApplicationName)
         {
             Button = MessageBoxButton.YesNoCancel,
@@ -1057,7 +1057,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                     _removedCheckedItems.Add(e.Item.Name);
                 }
                 break;
-            case ComponentCollectionChangedAction.Changed:
+            case ComponentCollectionChangedAction.Update:
                 var item = ItemList.Where(d => d.Name == e.Item.Name).FirstOrDefault();
                 if (e.Item is SingleSelectVariable || e.Item is MultiSelectVariable || e.Item is ComputedVariable)
                 {
@@ -1188,7 +1188,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
         // An unknown mask, including "Available components", falls back to every non-supplemental
         // type, with supplemental bits always removed.
-        var compFlag = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] & ~CompMask.Supplemental : CompMask.AnyExceptSupplemental;
+        var compFlag = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] & ~s_allSupplementalComponents : CompMask.M_ALL_COMPONENTS & ~s_allSupplementalComponents;
 
         // "Available components" skips this type check here and applies its own check further
         // down.
@@ -1335,7 +1335,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             // identity of type and name rather than by reference; entries no longer in the
             // repository are removed and only the new ones are created.
             var descriptors = new HashSet<IComponentDescriptor>(
-                ComponentRepositoryContext.QueryComponents(CompMask.M_ALL_COMPONENTS & ~CompMask.Supplemental).Items,
+                ComponentRepositoryContext.QueryComponents(CompMask.M_ALL_COMPONENTS & ~s_allSupplementalComponents).Items,
                 new ComponentDescriptorEqualityComparer());
 
             // ToList snapshots the stale entries first, because removing from ItemList while
@@ -1408,8 +1408,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             // A full refresh runs for every action except Changed and CommentChanged. A Changed
             // event triggers it only for a different dialog while a dialog is being edited, or for
             // single-select, multi-select and fixed-table components, whose value types can shift.
-            if (((e.Action != ComponentCollectionChangedAction.Changed && e.Action != ComponentCollectionChangedAction.CommentChanged) ||
-                (e.Action == ComponentCollectionChangedAction.Changed && ((Component is EvmeDex.Platform.Components.Dialog && e.Item is EvmeDex.Platform.Components.Dialog && Component != e.Item) || (e.Item.CompType == CompType.singleSelectVarType || e.Item.CompType == CompType.multiSelectVarType || e.Item.CompType == CompType.fixedTableType))))
+            if (((e.Action != ComponentCollectionChangedAction.Update && e.Action != ComponentCollectionChangedAction.Property) ||
+                (e.Action == ComponentCollectionChangedAction.Update && ((Component is EvmeDex.Platform.Components.Dialog && e.Item is EvmeDex.Platform.Components.Dialog && Component != e.Item) || (e.Item.CompType == CompType.singleSelectVarType || e.Item.CompType == CompType.multiSelectVarType || e.Item.CompType == CompType.fixedTableType))))
                 )
             {
                 await RefreshComponentList(e);
@@ -1526,7 +1526,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.M_ALL_COMPONENTS;
 
             if ((mask & CompMask.M_TEXT_VAR) == CompMask.M_TEXT_VAR)
-                list.Add(DialogItemType.BlockText);
+                list.Add(DialogItemType.TextVariable);
 
             if ((mask & CompMask.M_SINGLE_SELECT_VAR) == CompMask.M_SINGLE_SELECT_VAR)
                 list.Add(DialogItemType.SingleSelectVariable);
@@ -1540,17 +1540,17 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             if (Util.GetHDRegBool("Internal", "Use MC variables", false) && (mask & CompMask.M_MULT_CHOICE_VAR) == CompMask.M_MULT_CHOICE_VAR)
                 list.Add(DialogItemType.MultipleChoiceVariable);
 
-            if (Util.GetHDRegBool("Internal", "Use record variables", false) && (mask & CompMask.RecordSeriesList) == CompMask.RecordSeriesList)
-                list.Add(DialogItemType.RecordSeriesList);
+            if (Util.GetHDRegBool("Internal", "Use record variables", false) && (mask & CompMask.M_RECORD_VAR) == CompMask.M_RECORD_VAR)
+                list.Add(DialogItemType.RecordVariable);
 
             if ((mask & CompMask.M_DATE_VAR) == CompMask.M_DATE_VAR)
-                list.Add(DialogItemType.DateTime);
+                list.Add(DialogItemType.DateVariable);
 
             if ((mask & CompMask.M_COMPUTED_VAR) == CompMask.M_COMPUTED_VAR)
                 list.Add(DialogItemType.ComputedVariable);
 
-            if ((mask & CompMask.ShortText) == CompMask.ShortText)
-                list.Add(DialogItemType.ShortText);
+            if ((mask & CompMask.M_TABLE_VAR) == CompMask.M_TABLE_VAR)
+                list.Add(DialogItemType.TableVariable);
 
             if ((mask & CompMask.M_TRUE_FALSE_VAR) == CompMask.M_TRUE_FALSE_VAR)
                 list.Add(DialogItemType.TrueFalseVariable);
@@ -1572,8 +1572,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             // Script and fixed-table creation are not offered under "Available components".
             if (TypeMask != s_availableComponentsFilter.Mask)
             {
-                if ((mask & CompMask.Script) == CompMask.Script)
-                    list.Add(CompType.Script);
+                if ((mask & CompMask.M_EXPRESSION) == CompMask.M_EXPRESSION)
+                    list.Add(CompType.expressionType);
 
                 if (mask.HasFlag(CompMask.M_FIXEDTABLE))
                     list.Add(CompType.fixedTableType);
@@ -1595,7 +1595,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 list.Add(DialogItemType.TextDialogElement);
                 list.Add(DialogItemType.HorizontalDividerDialogElement);
                 list.Add(DialogItemType.VerticalSpacingDialogElement);
-                list.Add(DialogItemType.Escape);
+                list.Add(DialogItemType.ScriptLinkDialogElement);
                 list.Add(DialogItemType.InterviewEventDialogElement);
                 list.Add(DialogItemType.WebLinkDialogElement);
                 list.Add(DialogItemType.ImageVariable);
@@ -1617,8 +1617,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             {
                 var mask = DictCompMaskToString.ContainsKey(TypeMask) ? DictCompMaskToString[TypeMask] : CompMask.M_ALL_COMPONENTS;
 
-                if ((mask & CompMask.MILStyle) == CompMask.MILStyle)
-                    list.Add(CompType.MILStyle);
+                if ((mask & CompMask.M_MULT_CHOICE_FORMAT) == CompMask.M_MULT_CHOICE_FORMAT)
+                    list.Add(CompType.multChoiceFormatType);
             }
             return list;
         }
@@ -1801,7 +1801,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 else if (component is HorizontalDividerDialogElement)
                     descriptorEx.DialogItemType = DialogItemType.HorizontalDividerDialogElement;
                 else if (component is ScriptLinkDialogElement)
-                    descriptorEx.DialogItemType = DialogItemType.Escape;
+                    descriptorEx.DialogItemType = DialogItemType.ScriptLinkDialogElement;
                 else if (component is InterviewEventDialogElement)
                     descriptorEx.DialogItemType = DialogItemType.InterviewEventDialogElement;
                 else if (component is WebLinkDialogElement)
@@ -1818,7 +1818,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                     descriptorEx.Image = ComponentDisplayInfo.DialogItemTypeDataMap[descriptorEx.DialogItemType].ImagePath;
                 }
             }
-            else if (cmpDes.Type == CompType.textVarType || cmpDes.Type == CompType.numberVarType || cmpDes.Type == CompType.DateTime || cmpDes.Type == CompType.singleSelectVarType || cmpDes.Type == CompType.multChoiceVarType || cmpDes.Type == CompType.Script || cmpDes.Type == CompType.variableListType || cmpDes.Type == CompType.listVarType)
+            else if (cmpDes.Type == CompType.textVarType || cmpDes.Type == CompType.numberVarType || cmpDes.Type == CompType.dateVarType || cmpDes.Type == CompType.singleSelectVarType || cmpDes.Type == CompType.multChoiceVarType || cmpDes.Type == CompType.expressionType || cmpDes.Type == CompType.variableListType || cmpDes.Type == CompType.listVarType)
             {
                 descriptorEx.DialogItemType = EvmeDex.Platform.Components.Dialog.CompTypeToDialogItemType(cmpDes.Type);
             }
@@ -1886,7 +1886,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
         /// </summary>
         public AccessMode AccessMode => _cmpDes != null ? _cmpDes.AccessMode : AccessMode.ReadWrite;
 
-        public ComponentCollectionMode ComponentCollectionMode => _cmpDes != null ? _cmpDes.ComponentCollectionMode : ComponentCollectionMode.Repository;
+        public ComponentCollectionMode ComponentCollectionMode => _cmpDes != null ? _cmpDes.ComponentCollectionMode : ComponentCollectionMode.Primary;
 
         public bool IsOverride
         {
