@@ -236,7 +236,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		public static async Task<BaseComponentViewModel> FactoryMethod(Component component, IDialogService dialogService,
 			IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService,
 			IComponentManagementService componentManagementService, IEventAggregator eventAggregator, IComponentRepositoryContext context,
-			IComponentTranslationService componentTranslationService, ITestBrowserService testBrowserService, ISchedulerProvider schedulerProvider, bool isNewComponent, bool isModal = false)
+			IComponentTranslationService componentTranslationService, ITestBrowserService testBrowserService, ISchedulerProvider schedulerProvider, bool isNewComponent = false, bool isModal = false)
 		{
 			if (component == null)
 			{

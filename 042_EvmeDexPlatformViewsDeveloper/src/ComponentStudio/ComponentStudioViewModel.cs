@@ -155,7 +155,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		static ComponentStudioViewModel()
         {
             // The order of this list is the order of the new-variable types. Registry flags can
-            // add multiple choice and record types after Date and before Table, Chapter and Rule.
+            // add multiple choice and record types after Date and before Table and Computed.
             sNewVariableTypes = new List<DialogItemType>
             {
                 DialogItemType.NumberVariable,
@@ -171,13 +171,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 sNewVariableTypes.Add(DialogItemType.RecordVariable);
             }
-            sNewVariableTypes.Add(DialogItemType.TblVar);
-            sNewVariableTypes.Add(DialogItemType.ChapVar);
-            sNewVariableTypes.Add(DialogItemType.Rule);
+            sNewVariableTypes.Add(DialogItemType.TableVariable);
+            sNewVariableTypes.Add(DialogItemType.ComputedVariable);
             
             sNewMiscComponentTypes = new List<DialogItemType>
             {
-                DialogItemType.Note,
+                DialogItemType.TextDialogElement,
                 DialogItemType.Dialog,
             };
         }
@@ -587,7 +586,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 {
                     this.EditComponent(e.ComponentLocation, "Options", e);
                 }
-                else if (e.Kind == ComponentUndoneKind.Renamed)
+                else if (e.Kind == ComponentUndoneKind.Property && e.PropName == nameof(Component.Name))
                 {
                     this.EditComponent(e.ComponentLocation, "Name", e);
                 }
@@ -596,11 +595,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     this.EditComponent(e.ComponentLocation, e.PropName, e);
                 }
             }
-            else if (e.Kind == ComponentUndoneKind.PropertyChanged)
+            else if (e.Kind == ComponentUndoneKind.Property)
             {
                 this.EditPreference(e.PropName);
             }
-            else if (e.Kind == ComponentUndoneKind.CollectionChanged && e.CompName == "(SHARED CMP)")
+            else if ((e.Kind == ComponentUndoneKind.AddComponent || e.Kind == ComponentUndoneKind.RemoveComponent) && e.CompName == "(SHARED CMP)")
             {
                 this.EditPreference(e.CompName);
             }
@@ -2000,6 +1999,49 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             }
         }
 
+        /// <summary>Asks for the new names and the references to update, then renames the components with
+        /// progress shown. A conversion keeps the names, so it skips the rename dialog and updates every
+        /// reference that the rename dialog would check by default.</summary>
+        private static async Task RaiseRenameComponentsRequestAsync(RenameComponentsProgressReporter renameComponentsProgressReporter, IDialogService dialogService, IComponentManagementService componentManagementService, IEventAggregator eventAggregator, IEnumerable<IComponentDescriptor> components, IComponentRepositoryContext componentContext, IEditTemplateService editTemplateService, IComponentTranslationService componentTranslationService, IntPtr windowHandle, MessageBoxRequest messageBoxRequest, Action<Component> onCompCreatedCallback, bool convertMultipleChoice, bool createTextVar)
+        {
+            var componentList = components.ToList();
+            var references = new List<ComponentReference>();
+            foreach (var component in componentList)
+            {
+                references.AddRange(await componentTranslationService.GetUpToDateComponentReferencesAsync(componentContext.FilePath, component.Name));
+            }
+
+            var requestContext = new RenameComponentsRequestContext(componentList, componentContext.Repository, references, editTemplateService.InProcessEditableTemplateTypes);
+            IEnumerable<string> templateFiles;
+            IEnumerable<string> cmpFiles;
+            if (convertMultipleChoice)
+            {
+                templateFiles = references.Where(r => r.ComponentReferenceType == ComponentReferenceType.Template && editTemplateService.InProcessEditableTemplateTypes.Contains(Util.GetFileType(r.FileName))).Select(r => r.FilePath).Distinct().ToList();
+                cmpFiles = references.Where(r => r.ComponentReferenceType == ComponentReferenceType.Component).Select(r => r.FileName).Distinct().ToList();
+            }
+            else
+            {
+                // The rename dialog is modal, so its result is known when ShowNotification returns.
+                dialogService.ShowNotification("RenameComponentsView", requestContext, r => { });
+                if (!requestContext.Confirmed)
+                {
+                    return;
+                }
+
+                templateFiles = requestContext.TmplFilesNeedingRefsUpdated;
+                cmpFiles = requestContext.CmpFilesNeedingRefsUpdated;
+            }
+
+            // Two passes over the templates and the component file, plus the final report.
+            var progressContext = new RenameComponentsProgressRequestContext(renameComponentsProgressReporter, convertMultipleChoice ? ComponentManagerViewResources.ConvertTitle : ComponentManagerViewResources.RenameComponents)
+            {
+                TotalCount = 2 * templateFiles.Count() + (cmpFiles.Any() ? 2 : 0) + 1
+            };
+            dialogService.Show("RenameComponentsProgressView", progressContext, r => { });
+
+            await RenameComponentsAsync(requestContext.RenameDataList, convertMultipleChoice, createTextVar, editTemplateService, templateFiles, cmpFiles, componentContext, windowHandle, componentManagementService, progressContext, onCompCreatedCallback);
+        }
+
         /// <summary>Renames the components asynchronous.</summary>
         /// <param name="renameDetails">The rename details.</param>
         /// <param name="convertMultipleChoice">If set to <c>true</c>, convert multiple choice.</param>
@@ -2285,7 +2327,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
                     // Unused references are deleted during the scan. Formats are collected only
                     // when the scan succeeds.
-                    if (findRepScan.FindReplaceNames(compFileParseItem, findReplaceNameList, deleteUnused: true, parentComponentName: parentComponentName, convertMultipleChoice: convertMultipleChoice, createTextVar: createTextVar, readOnly: readOnly))
+                    if (findRepScan.FindReplaceNames(compFileParseItem, findReplaceNameList, parentCompName: parentComponentName, convertMultipleChoice: convertMultipleChoice, createTextVar: createTextVar, readOnly: readOnly))
                     {
                         mcFormats?.AddRange(findRepScan.MCFormats);
                     }
@@ -2340,7 +2382,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             var repository = context.Repository;
             // Duplication reuses the rename dialog. RenameDataList holds the name chosen for each
             // copy.
-            RenameComponentsRequestContext requestContext = new RenameComponentsRequestContext(components, repository, Enumerable.Empty<ComponentReference>(), Enumerable.Empty<FileType>(), convertMultipleChoice: true);
+            RenameComponentsRequestContext requestContext = new RenameComponentsRequestContext(components, repository, Enumerable.Empty<ComponentReference>(), Enumerable.Empty<FileType>(), isDuplicate: true);
 
             dialogService.ShowNotification("RenameComponentsView", requestContext, r =>
             {
@@ -2530,7 +2572,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 AddExtension = true,
                 CheckFileExists = true,
                 CheckPathExists = true,
-                DefaultExt = Util.GetFileExt(FileType.Component),
+                DefaultExt = Util.GetFileExt(FileType.ComponentFile),
                 DereferenceLinks = true,
                 Filter = dlgfilter,
                 FilterIndex = 0,
@@ -2578,15 +2620,15 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             if (this.CurrentComponent != null)
             {
-                // Grid variables focus Cells, and long and medium text variables focus
+                // Fixed tables focus Cells, and single and multi select variables focus
                 // DisplayColumn. Other script components switch to the Script panel first.
-                if (parserStackEntry.ComponentType == CompType.GridVar)
+                if (parserStackEntry.ComponentType == CompType.fixedTableType)
                 {
-                    this.CurrentComponent.SetFocusedProperty("Cells", parserStackEntry, ExpanderTag.Panel);
+                    this.CurrentComponent.SetFocusedProperty("Cells", parserStackEntry, ExpanderTag.FixedTableValuesTab);
                 }
-                else if (parserStackEntry.ComponentType == CompType.LongTextVar || parserStackEntry.ComponentType == CompType.MedTextVar)
+                else if (parserStackEntry.ComponentType == CompType.singleSelectVarType || parserStackEntry.ComponentType == CompType.multiSelectVarType)
                 {
-                    this.CurrentComponent.SetFocusedProperty("DisplayColumn", parserStackEntry, ExpanderTag.TextVariable);
+                    this.CurrentComponent.SetFocusedProperty("DisplayColumn", parserStackEntry, ExpanderTag.DisplayTab);
                 }
                 else if (this.CurrentComponent is ScriptComponentViewModel currentComponent)
                 {
@@ -2619,12 +2661,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             }
 
             var currentComponent = (DialogEditorViewModel)this.CurrentComponent;
-            var expanderTag = ExpanderTag.VariableList;
+            var expanderTag = ExpanderTag.ContentsTab;
             // The expander follows the active panel. The entry's ListIndex selects the item in
             // DialogItems.
-            if (currentComponent.ActivePanel == DialogContentView.Optional)
+            if (currentComponent.ActivePanel == DialogContentView.Layout)
             {
-                expanderTag = ExpanderTag.OptionalList;
+                expanderTag = ExpanderTag.LayoutTab;
             }
 
             currentComponent.SelectedValue = currentComponent.DialogItems[parserStackEntry.ListIndex];
@@ -2662,7 +2704,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 throw new ArgumentNullException(nameof(component));
             }
 
-            if (!Component.Match(component, CompMask.Package | CompMask.Interview | CompMask.M_VARIABLE_LIST))
+            if (!Component.Match(component, CompMask.M_ALL_VARIABLES | CompMask.M_VARIABLE_LIST))
             {
                 new ArgumentOutOfRangeException(nameof(component), $"A component of type '{component.CompType}' cannot be tested.");
             }

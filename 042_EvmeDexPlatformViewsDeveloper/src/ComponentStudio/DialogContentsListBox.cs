@@ -151,9 +151,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							// Row under the pointer, clamped to the item count so the drop index
 							// can point just past the last item.
 							var itemNumber = Math.Min(Items.Count, (int)Math.Round(Math.Min(Items.Count, (itemPosition.Y + ScrollViewer.VerticalOffset) / itemHeight), 0));
-							if (viewModel.ActivePanel == DialogContentView.DialogItems)
+							if (viewModel.ActivePanel == DialogContentView.List)
 								_dropIndex = itemNumber;
-							else if (viewModel.ActivePanel == DialogContentView.PromptGroup)
+							else if (viewModel.ActivePanel == DialogContentView.Layout)
 							{
 								const int EdgeMargin = 10;
 								var originalSource = (FrameworkElement)e.OriginalSource;
@@ -259,22 +259,22 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							// Several dropped components are always placed as a new paragraph and
 							// never inserted as a unit.
 							var insertAsUnitary = components.Count() == 1 && !_followingNewRow;
-							var placement = _startNewRow || components.Count() > 1 ? VariablePlacement.NewPara : VariablePlacement.OnPreviousLine;
+							var placement = _startNewRow || components.Count() > 1 ? VariablePlacement.Default : VariablePlacement.OnPreviousLine;
 							// One undo group, so a multi-component drop is undone in one step.
 							using (vm.Component.UndoGroup())
 							{
 								foreach (var component in components)
 								{
-									// Pictures become Illustration items; other types go through
+									// Pictures become ImageVariable items; other types go through
 									// the dialog's type mapping.
-									var itemType = component.CompType == CompType.imageVarType ? EvmeDex.Platform.Components.DialogItemType.Illustration : EvmeDex.Platform.Components.Dialog.CompTypeToDialogItemType(component.CompType);
+									var itemType = component.CompType == CompType.imageVarType ? EvmeDex.Platform.Components.DialogItemType.ImageVariable : EvmeDex.Platform.Components.Dialog.CompTypeToDialogItemType(component.CompType);
 									vm.InsertDialogItem(component.Name, itemType, dropIndex++, placement, insertAsUnitary);
 								}
 							}
 						}
 						else if (itemData.DialogItemResultType.HasValue)
 						{
-							var placement = _startNewRow ? VariablePlacement.NewPara : VariablePlacement.OnPreviousLine;
+							var placement = _startNewRow ? VariablePlacement.Default : VariablePlacement.OnPreviousLine;
 							vm.InsertDialogItem(itemData.DisplayText, itemData.DialogItemResultType.Value, _dropIndex, placement, !_followingNewRow);
 						}
 					}

@@ -173,7 +173,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 		/// </summary>
 		private void OnComponentCollectionChanged(object sender, ComponentCollectionChangedEventArgs e) {
 			// see if it's the (possibly renamed) table that's changed
-			if (e.Action == ComponentCollectionChangedAction.Renamed && e.Item.Name == FixedTable.Name) {
+			if (e.Action == ComponentCollectionChangedAction.Update && e.Item.Name == FixedTable.Name) {
 				OnFixedTablePropertiesChanged();
 			}
 		}

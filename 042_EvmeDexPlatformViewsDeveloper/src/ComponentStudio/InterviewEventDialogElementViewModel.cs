@@ -245,9 +245,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						return RuleResult.Invalid($"'{SelectedVariable}' does not exist. Click the Edit Component button to create it.");
 					}
 				}
-				// Relies on CompType ordering: values at or above Variable count as an existing
-				// component of an unsuitable kind.
-				if (target.CompType >= CompType.Variable)
+				// A component outside the supported variable masks is an existing component
+				// of an unsuitable kind.
+				if (!Component.Match(target, s_typesToMasks[CompType.lastType]))
 				{
 					return RuleResult.Invalid(
 						string.Format(

@@ -54,11 +54,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		public string OkButtonText => !IsRename ? ComponentManagerViewResources.DuplicateButton_Label : ComponentManagerViewResources.RenameButton_Label;
 
 		/// <summary>
-		/// Write-only: null becomes an empty array, so the backing field is never left as a default
+		/// Null becomes an empty array, so the backing field is never left as a default
 		/// array once it has been set.
 		/// </summary>
 		public IEnumerable<string> CmpFilesNeedingRefsUpdated
 		{
+			get => _cmpFilesNeedingRefsUpdated.IsDefault ? ImmutableArray<string>.Empty : _cmpFilesNeedingRefsUpdated;
 			set
 			{
 				_cmpFilesNeedingRefsUpdated = value != null ? ImmutableArray.CreateRange(value) : ImmutableArray<string>.Empty;
@@ -67,6 +68,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		public IEnumerable<string> TmplFilesNeedingRefsUpdated
 		{
+			get => _tmplFilesNeedingRefsUpdated.IsDefault ? ImmutableArray<string>.Empty : _tmplFilesNeedingRefsUpdated;
 			set
 			{
 				_tmplFilesNeedingRefsUpdated = value != null ? ImmutableArray.CreateRange(value) : ImmutableArray<string>.Empty;

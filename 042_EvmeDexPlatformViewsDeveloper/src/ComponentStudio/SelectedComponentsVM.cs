@@ -117,9 +117,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         public DelegateCommand DuplicateComponentsCommand { get; private set; }
         bool CanDuplicateComponents()
         {
-            // Duplication is blocked if any selected descriptor is a TempScreen, even when the
+            // Duplication is blocked if any selected descriptor is an ImageVariable, even when the
             // rest could be duplicated.
-            return (!IsReadOnly && !ComponentListView.IsEmpty && !ComponentListView.Cast<IComponentDescriptorEx>().Any(d => d.DialogItemType.Equals(DialogItemType.TempScreen)));
+            return (!IsReadOnly && !ComponentListView.IsEmpty && !ComponentListView.Cast<IComponentDescriptorEx>().Any(d => d.DialogItemType.Equals(DialogItemType.ImageVariable)));
         }
         void DuplicateComponents()
         {
