@@ -13,6 +13,13 @@ namespace EvmeDex.Platform.Views.Common
         Rename,
         Duplicate,
         Separator,
-        Other
+        Other,
+        CreateNode,
+        ApplicationProperty,
+        CreateRegularComponentVariable,
+        DateComponentVariable,
+        TableComponentVariable,
+        TextComponentVariable,
+        AssistantVariable
     }
 }

@@ -45,16 +45,16 @@ namespace EvmeDex.Platform.Views.Developer
               { CompType.dateVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/DateVar.ico" },
               { CompType.variableListType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/Dialog.ico" },
               { CompType.staticTextType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/DialogElement.ico" },
-              { CompType.Input_MC, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/MultChoiceVar.ico" },
+              { CompType.multChoiceVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/MultChoiceVar.ico" },
               { CompType.numberVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/NumberVar.ico" },
               { CompType.textVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TextVar.ico" },
               { CompType.trueFalseVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TrueFalseVar.ico" },
-              { CompType.Input_Single, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/SingleSelectVar.ico" },
-              { CompType.Input_Multi, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/MultiSelectVar.ico" },
+              { CompType.singleSelectVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/SingleSelectVar.ico" },
+              { CompType.multiSelectVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/MultiSelectVar.ico" },
               { CompType.recordVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/RecordVar.ico" },
               { CompType.tableVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/TableVar.ico" },
-              { CompType.TableTemplate, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/FixedTable.ico" },
-              { CompType.AutoVar, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/ComputationVar.ico" },
+              { CompType.fixedTableType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/FixedTable.ico" },
+              { CompType.expressionType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/ComputationVar.ico" },
               { CompType.imageVarType, "pack://application:,,,/EvmeDex.Platform.Views;component/Images/Components/ImageVar.ico" },
         });
 
@@ -150,19 +150,19 @@ namespace EvmeDex.Platform.Views.Developer
           case CompType.imageVarType:
             varTypeString = varTypeString + " " + FieldEditorLocResources.Variable;
             break;
-          case CompType.Input_MC:
+          case CompType.multChoiceVarType:
             varTypeString = ComponentManagerViewResources.MultipleChoiceVariable;
             break;
-          case CompType.Input_Single:
+          case CompType.singleSelectVarType:
             varTypeString = ComponentManagerViewResources.SingleSelectVariable;
             break;
-          case CompType.Input_Multi:
+          case CompType.multiSelectVarType:
             varTypeString = ComponentManagerViewResources.MultiSelectVariable;
             break;
           case CompType.tableVarType:
             varTypeString = ComponentManagerViewResources.TableVariable;
             break;
-          case CompType.TextTranslation:
+          case CompType.multChoiceFormatType:
             varTypeString = ComponentManagerViewResources.MergeText;
             break;
           case CompType.staticTextType:
@@ -220,7 +220,7 @@ namespace EvmeDex.Platform.Views.Developer
       BaseComponentViewModel vm = ComponentViewModels.FirstOrDefault(existing => existing.Component == component) ?? await BaseComponentViewModel.FactoryMethod(
         component, _dialogService, _mergeTextService, _advancedMergeFieldService, _componentManagementService,
         EventAggregator, ComponentRepositoryContext, this.ComponentTranslationService, this.TestBrowserService,
-        new SchedulerProvider(), registerComponentTypeEditingSubscription: false, registerComponentDependencyTracking: true);
+        new SchedulerProvider(), isNewComponent: false, isModal: true);
 
       // Reopening the component already on top does nothing, so repeated open requests do not
       // stack duplicates. A reused lower editor is pushed again, so it can appear twice.
@@ -437,7 +437,7 @@ namespace EvmeDex.Platform.Views.Developer
         throw new ArgumentNullException(nameof(component));
       }
       // Only variables and dialogs can be tested.
-      if (!Component.Match(component, CompMask.M_ALL_VARIABLES | CompMask.hdDialog))  {
+      if (!Component.Match(component, CompMask.M_ALL_VARIABLES | CompMask.M_VARIABLE_LIST))  {
         throw new ArgumentOutOfRangeException(nameof(component), string.Format("A component of type '{0}' cannot be tested.", component.CompType));
       }
       if (ComponentVM.Context.IsReadOnly) {

@@ -139,7 +139,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// <summary>
         /// Gets toolbarMode type.
         /// </summary>
-        public ToolbarModeType ToolbarMode => ToolbarModeType.Ribbon;
+        public ToolbarModeType ToolbarMode => ToolbarModeType.Expression;
 
         /// <summary>
         /// Gets or sets the expression text.

@@ -38,7 +38,7 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor.Converters
       }
 
       // TextValue has no entry of its own and shows as no selection.
-      if (optionType == ExpressionValueFieldType.TextValue)
+      if (optionType == ExpressionValueFieldType.none)
       {
         return null;
       }
@@ -46,14 +46,14 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor.Converters
       // The two format-marker kinds reuse the shared entries in SupportedMergeFieldTypeOptions, so
       // the selected item is the same instance as one in the list; FirstOrDefault gives null when
       // no entry matches.
-      if (optionType == ExpressionValueFieldType.TextRepeatFormatMarker)
+      if (optionType == ExpressionValueFieldType.insertTemplateType)
       {
-        return MergeFieldEditorVM.SupportedMergeFieldTypeOptions.FirstOrDefault(f => f.Option == ExpressionValueFieldType.TextRepeatFormatMarker);
+        return MergeFieldEditorVM.SupportedMergeFieldTypeOptions.FirstOrDefault(f => f.Option == ExpressionValueFieldType.insertTemplateType);
       }
 
-      if (optionType == ExpressionValueFieldType.EvaluateResultsFormatMarker)
+      if (optionType == ExpressionValueFieldType.insertImageType)
       {
-        return MergeFieldEditorVM.SupportedMergeFieldTypeOptions.FirstOrDefault(f => f.Option == ExpressionValueFieldType.EvaluateResultsFormatMarker);
+        return MergeFieldEditorVM.SupportedMergeFieldTypeOptions.FirstOrDefault(f => f.Option == ExpressionValueFieldType.insertImageType);
       }
 
       // Every other kind gets a fresh item that is not the same instance as any list entry.
@@ -61,7 +61,7 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor.Converters
       // EvaluateResultsFormat maps straight to its CompType; the rest go through
       // ExpressionTypeComponentMap, and the resulting CompType must be a key in CompTypeDataMap,
       // otherwise the indexer throws.
-      CompType compType = optionType == ExpressionValueFieldType.EvaluateResultsFormat ? CompType.EvaluateResultsFormat : ExpressionTypeComponentMap.GetCompType(optionType);
+      CompType compType = optionType == ExpressionValueFieldType.expressionType ? CompType.expressionType : ExpressionTypeComponentMap.GetCompType(optionType);
       var data = ComponentDisplayInfo.CompTypeDataMap[compType];
 
       item.ItemName = data.ItemName;
