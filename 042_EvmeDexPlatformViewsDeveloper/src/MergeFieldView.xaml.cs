@@ -23,23 +23,23 @@ namespace EvmeDex.Platform.Views.Developer
             // types give null and show no sub-editor.
             switch (option)
             {
-            case ExpressionValueFieldType.NAME:
-            case ExpressionValueFieldType.TEXT:
-            case ExpressionValueFieldType.NUMBER:
-            case ExpressionValueFieldType.MULTICHOICE:
-            case ExpressionValueFieldType.DATE:
-            case ExpressionValueFieldType.YESNO:
-            case ExpressionValueFieldType.COLOR:
+            case ExpressionValueFieldType.singleSelectVarType:
+            case ExpressionValueFieldType.textVarType:
+            case ExpressionValueFieldType.numberVarType:
+            case ExpressionValueFieldType.multChoiceVarType:
+            case ExpressionValueFieldType.dateVarType:
+            case ExpressionValueFieldType.trueFalseVarType:
+            case ExpressionValueFieldType.multiSelectVarType:
                 return new VariableFieldPropertyView(option);
-            case ExpressionValueFieldType.IMAGE:
+            case ExpressionValueFieldType.imageVarType:
                 return new FieldEditor.ImageVariableFieldPropertyEditorView();
-            case ExpressionValueFieldType.COMPUTATION:
+            case ExpressionValueFieldType.compVarType:
                 return new ComputationFieldView();
-            case ExpressionValueFieldType.EXPRESSION:
+            case ExpressionValueFieldType.expressionType:
                 return new ExpressionFieldView();
-            case ExpressionValueFieldType.TEXTCOMPONENT:
+            case ExpressionValueFieldType.insertTemplateType:
                 return new InsertFieldView();
-            case ExpressionValueFieldType.IMAGECOMPONENT:
+            case ExpressionValueFieldType.insertImageType:
                 return new InsertImageFieldView();
             default:
                 return null;

@@ -23,17 +23,17 @@ namespace EvmeDex.Platform.Views.Developer
         {
             switch (option)
             {
-                case ExpressionValueFieldType.TextMultiSelect:
+                case ExpressionValueFieldType.multChoiceVarType:
                     MergeFieldContent.Content = new MCVariableFieldView();
                     AdditionalMergeFieldContent.Content = new MCAddtionalPropertiesView();
                     FormatFieldContent.Content = new VariableFieldPropertyFormatsView();
                     break;
-                case ExpressionValueFieldType.SingleSelect:
+                case ExpressionValueFieldType.singleSelectVarType:
                     MergeFieldContent.Content = new SelectionVariableFieldView();
                     AdditionalMergeFieldContent.Content = new SelectionAddtionalPropertiesView();
                     FormatFieldContent.Content = new VariableFieldPropertyFormatsView();
                     break;
-                case ExpressionValueFieldType.MultiSelect:
+                case ExpressionValueFieldType.multiSelectVarType:
                     MergeFieldContent.Content = new SelectionVariableFieldView();
                     AdditionalMergeFieldContent.Content = new SelectionAddtionalPropertiesView();
                     FormatFieldContent.Content = new MutliSelectPropertyFormatsView();
