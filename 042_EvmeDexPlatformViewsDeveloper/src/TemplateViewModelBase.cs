@@ -102,9 +102,9 @@ namespace EvmeDex.Platform.Views.Developer
             {
                 GoToFormTemplateErrorLocation(graphicalTemplateStackEntry);
             }
-            else if (parserStackEntry is TextTemplateParserStackEntry textTemplateStackEntry)
+            else if (parserStackEntry is TextTemplateParserStackEntry textStackEntry)
             {
-                GoToTextTemplateErrorLocation(textTemplateStackEntry);
+                GoToTextTemplateErrorLocation(textStackEntry);
             }
             else if (parserStackEntry is ClauseParserStackEntry)
             {
@@ -248,7 +248,7 @@ namespace EvmeDex.Platform.Views.Developer
                     {
                         try
                         {
-                            newComponentRepositoryContext = contentRepository.GetComponentRepositoryContext(newComponentFileName, AccessMode.Update);
+                            newComponentRepositoryContext = contentRepository.GetComponentRepositoryContext(newComponentFileName, AccessMode.ReadWrite);
                         }
                         catch (Exception ex)
                         {
@@ -471,7 +471,7 @@ namespace EvmeDex.Platform.Views.Developer
         protected async Task OpenWorkspaceAsync()
         {
             string workspaceFolderPath = Path.GetDirectoryName(TemplateFilePath);
-            var commandSwitchParser = new CommandSwitchParser(CommandSwitchParserType.Posix);
+            var commandSwitchParser = new CommandSwitchParser(CommandSwitchParserType.AuthorSwitchParser);
             commandSwitchParser.Switches.SetStringValue(AuthorSwitchEnum.Workspace, workspaceFolderPath);
             IpcProcess ipcProcess = await IpcProcess.FindOrStartAsync<AuthorProcess>(commandSwitchParser.ToString());
             IpcMessage response = await ipcProcess.PostAndGetResponseAsync(IpcMessageType.OpenWorkspace, new string[] { workspaceFolderPath }, IpcMessageType.OpenWorkspaceSuccess);
@@ -585,7 +585,7 @@ namespace EvmeDex.Platform.Views.Developer
             else
             {
                 // Open the template on demand
-                using (templateContext = ContentRepository.GetTemplateRepositoryContext(templateFilePath, AccessMode.Update))
+                using (templateContext = ContentRepository.GetTemplateRepositoryContext(templateFilePath, AccessMode.ReadWrite))
                 {
                     // Dispatch to overload
                     EditTemplateProperties(templateContext);
@@ -991,7 +991,7 @@ namespace EvmeDex.Platform.Views.Developer
                     {
                         try
                         {
-                            newComponentRepositoryContext = contentRepository.GetComponentRepositoryContext(newComponentFileName, AccessMode.Update);
+                            newComponentRepositoryContext = contentRepository.GetComponentRepositoryContext(newComponentFileName, AccessMode.ReadWrite);
 
                             // Runs only after the new context has been obtained, so derived
                             // classes are told about a change only when one can actually happen.
