@@ -177,7 +177,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// <param name="text">Some string that has fields in it.</param>
 		/// <param name="fieldNumber">This is formatted like Document diagnostics field numbers, ex. 1, 2, 3, 4, 5.</param>
 		/// <returns>Returns absolute offset into the document in characters.</returns>
-		public static int GetFieldOffset(string text, int fieldNumber, int fieldPosition)
+		public static int GetFieldOffset(this string text, int fieldNumber, int fieldPosition)
 		{
 
 			//Figures out where the caret should go in the text box
@@ -525,7 +525,7 @@ namespace EvmeDex.Platform.Views.Developer
 					{
 						// Only the first Template or DefaultValue tab found is considered; the
 						// loop stops there whether or not that tab is visible.
-						if((ExpanderTag)tabItem.Tag == ExpanderTag.Template ||(ExpanderTag)tabItem.Tag == ExpanderTag.DefaultValue)
+						if((ExpanderTag)tabItem.Tag == ExpanderTag.FieldEditorTab ||(ExpanderTag)tabItem.Tag == ExpanderTag.ChildFieldEditorTab)
 						{
 							if(tabItem.Visibility == Visibility.Visible)
 							{

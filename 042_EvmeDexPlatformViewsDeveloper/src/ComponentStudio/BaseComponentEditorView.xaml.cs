@@ -105,31 +105,31 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         /// </summary>
         private static readonly Dictionary<ComponentViews, ComponentViewInfo> _viewInfoDictionary = new Dictionary<ComponentViews, ComponentViewInfo>()
         {
-            {ComponentViews.Display, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.DisplayTabHeader, ExpanderTag = ExpanderTag.ComponentDisplayProperties, ViewType = typeof(ComponentDisplayPropertiesView) } },
-            {ComponentViews.Notes, new ComponentViewInfo<System.Windows.Data.Binding> { Header = new Binding("NotesTabHeader"), ExpanderTag = ExpanderTag.NotesEditor, ViewType = typeof(NotesView) } },
-            {ComponentViews.Script, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Script, ExpanderTag = ExpanderTag.ScriptEditor, ViewType = typeof(ComponentScriptEditorView) } },
-            {ComponentViews.Behavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.Behavior, ViewType = typeof(BehaviorPropertiesView) } },
-            {ComponentViews.DialogBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.Behavior, ViewType = typeof(BehaviorPropertiesDIView) } },
-            {ComponentViews.DialogContent, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Contents_Header, ExpanderTag = ExpanderTag.DialogContent, ViewType = typeof(DialogContentsEditor) } },
-            {ComponentViews.DialogLayout, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Layout, ExpanderTag = ExpanderTag.DialogLayout, ViewType = typeof(DialogContentsEditor) } },
-            {ComponentViews.ComputationBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.Behavior, ViewType = typeof(BehaviorPropertiesCOView) } },
-            {ComponentViews.MCOptions, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Options, ExpanderTag = ExpanderTag.Options, ViewType = typeof(OptionsTabView) } },
-            {ComponentViews.FormatBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.Behavior, ViewType = typeof(BehaviorPropertiesFormatView) } },
-            {ComponentViews.MCFormatBehaivor, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.Behavior, ViewType = typeof(MergeTextEditorView) } },
-            {ComponentViews.WindowOptions, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.WindowOptions, ExpanderTag = ExpanderTag.WindowOptions, ViewType = typeof(DialogElementWebLinkWindowOptionsView) } },
-            {ComponentViews.Components, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Components, ExpanderTag = ExpanderTag.Component, ViewType = typeof(ComponentsView) } },
-            {ComponentViews.DialogScriptModels, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Models, ExpanderTag = ExpanderTag.Component, ViewType = typeof(Controls.DraggableScriptItemListViewControl) } },
-            {ComponentViews.ComputationModels, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Models, ExpanderTag = ExpanderTag.Component, ViewType = typeof(Controls.DraggableScriptItemListViewControl) } },
-            {ComponentViews.ReferencedBy, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.InfoHeader, ExpanderTag = ExpanderTag.Info, ViewType = typeof(ReferencedByView) } },
-            {ComponentViews.FieldEditor, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.FieldEditor, ExpanderTag = ExpanderTag.FieldEditor, ViewType = typeof(FieldEditorView) } },
-            {ComponentViews.ChildFieldEditor, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.FieldEditor, ExpanderTag = ExpanderTag.ChildFieldEditor, ViewType = typeof(FieldEditorView) } },
-            {ComponentViews.RecordDefinition, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.RecordDefinition, ExpanderTag = ExpanderTag.RecordDefinitionEditor, ViewType = typeof(RecordDefinitionView) } },
-            {ComponentViews.FixedTableColumns, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.FixedTableColumns, ExpanderTag = ExpanderTag.RecordDefinitionEditor, ViewType = typeof(RecordDefinitionView) } },
-            {ComponentViews.FixedTableValues, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.FixedTableValues, ExpanderTag = ExpanderTag.FixedTableValuesEditor, ViewType = typeof(FixedTableValuesView) } },
-            {ComponentViews.SelectionVarOptions, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Options, ExpanderTag = ExpanderTag.SelectionVariableOptions, ViewType = typeof(SelectionVariableOptionsView) } },
-            {ComponentViews.TableVarColumns, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.TableVarColumns, ExpanderTag = ExpanderTag.TableVarColumns, ViewType = typeof(RecordDefinitionView) } },
-            {ComponentViews.TableVarBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.Behavior, ViewType = typeof(TableVarBehaviorView) } },
-            {ComponentViews.ImageVarBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.Behavior, ViewType = typeof(ImageVarBehaviorView) } }
+            {ComponentViews.Display, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.DisplayTabHeader, ExpanderTag = ExpanderTag.DisplayTab, ViewType = typeof(ComponentDisplayPropertiesView) } },
+            {ComponentViews.Notes, new ComponentViewInfo<System.Windows.Data.Binding> { Header = new Binding("NotesTabHeader"), ExpanderTag = ExpanderTag.NotesTab, ViewType = typeof(NotesView) } },
+            {ComponentViews.Script, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Script, ExpanderTag = ExpanderTag.ScriptTab, ViewType = typeof(ComponentScriptEditorView) } },
+            {ComponentViews.Behavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.BehaviorTab, ViewType = typeof(BehaviorPropertiesView) } },
+            {ComponentViews.DialogBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.BehaviorTab, ViewType = typeof(BehaviorPropertiesDIView) } },
+            {ComponentViews.DialogContent, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Contents_Header, ExpanderTag = ExpanderTag.ContentsTab, ViewType = typeof(DialogContentsEditor) } },
+            {ComponentViews.DialogLayout, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Layout, ExpanderTag = ExpanderTag.LayoutTab, ViewType = typeof(DialogContentsEditor) } },
+            {ComponentViews.ComputationBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.BehaviorTab, ViewType = typeof(BehaviorPropertiesCOView) } },
+            {ComponentViews.MCOptions, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Options, ExpanderTag = ExpanderTag.OptionsTab, ViewType = typeof(OptionsTabView) } },
+            {ComponentViews.FormatBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.BehaviorTab, ViewType = typeof(BehaviorPropertiesFormatView) } },
+            {ComponentViews.MCFormatBehaivor, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.BehaviorTab, ViewType = typeof(MergeTextEditorView) } },
+            {ComponentViews.WindowOptions, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.WindowOptions, ExpanderTag = ExpanderTag.WindowOptionsTab, ViewType = typeof(DialogElementWebLinkWindowOptionsView) } },
+            {ComponentViews.Components, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Components, ExpanderTag = ExpanderTag.ComponentsTab, ViewType = typeof(ComponentsView) } },
+            {ComponentViews.DialogScriptModels, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Models, ExpanderTag = ExpanderTag.ModelsTab, ViewType = typeof(Controls.DraggableScriptItemListViewControl) } },
+            {ComponentViews.ComputationModels, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Models, ExpanderTag = ExpanderTag.ModelsTab, ViewType = typeof(Controls.DraggableScriptItemListViewControl) } },
+            {ComponentViews.ReferencedBy, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.InfoHeader, ExpanderTag = ExpanderTag.ReferencedByTab, ViewType = typeof(ReferencedByView) } },
+            {ComponentViews.FieldEditor, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.FieldEditor, ExpanderTag = ExpanderTag.FieldEditorTab, ViewType = typeof(FieldEditorView) } },
+            {ComponentViews.ChildFieldEditor, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.FieldEditor, ExpanderTag = ExpanderTag.ChildFieldEditorTab, ViewType = typeof(FieldEditorView) } },
+            {ComponentViews.RecordDefinition, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.RecordDefinition, ExpanderTag = ExpanderTag.RecordDefTab, ViewType = typeof(RecordDefinitionView) } },
+            {ComponentViews.FixedTableColumns, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.FixedTableColumns, ExpanderTag = ExpanderTag.RecordDefTab, ViewType = typeof(RecordDefinitionView) } },
+            {ComponentViews.FixedTableValues, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.FixedTableValues, ExpanderTag = ExpanderTag.FixedTableValuesTab, ViewType = typeof(FixedTableValuesView) } },
+            {ComponentViews.SelectionVarOptions, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Options, ExpanderTag = ExpanderTag.SelVarOptionsTab, ViewType = typeof(SelectionVariableOptionsView) } },
+            {ComponentViews.TableVarColumns, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.TableVarColumns, ExpanderTag = ExpanderTag.TableVarColumnsTab, ViewType = typeof(RecordDefinitionView) } },
+            {ComponentViews.TableVarBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.BehaviorTab, ViewType = typeof(TableVarBehaviorView) } },
+            {ComponentViews.ImageVarBehavior, new ComponentViewInfo<string> { Header = ComponentManagerViewResources.Behavior, ExpanderTag = ExpanderTag.BehaviorTab, ViewType = typeof(ImageVarBehaviorView) } }
         };
 
         /// <summary>
@@ -403,17 +403,17 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case CompType.variableListType:
                     AddTabs(PropertiesTabControl.Items, DialogPropertyTabs);
                     break;
-                case CompType.Variable:
-                case CompType.AssemblyVariable:
-                case CompType.ResponderVariable:
-                case CompType.ContactPointVariable:
+                case CompType.textVarType:
+                case CompType.numberVarType:
+                case CompType.dateVarType:
+                case CompType.trueFalseVarType:
                     AddTabs(PropertiesTabControl.Items, VariablePropertyTabs);
                     break;
-                case CompType.Select:
-                case CompType.multChoiceVarType:
+                case CompType.singleSelectVarType:
+                case CompType.multiSelectVarType:
                     AddTabs(PropertiesTabControl.Items, SelectionVariablePropertyTabs);
                     break;
-                case CompType.RecordDef:
+                case CompType.recordVarType:
                     AddTabs(PropertiesTabControl.Items, RecordDefPropertyTabs);
                     break;
                 case CompType.tableVarType:
@@ -422,11 +422,11 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case CompType.imageVarType:
                     AddTabs(PropertiesTabControl.Items, ImageVarPropertyTabs);
                     break;
-                case CompType.FormatVar:
+                case CompType.multChoiceVarType:
                     AddTabs(PropertiesTabControl.Items, MCVariablePropertyTabs);
                     break;
                 case CompType.textFormatType:
-                case CompType.BooleanFormat:
+                case CompType.trueFalseFormatType:
                 case CompType.dateFormatType:
                 case CompType.numberFormatType:
                 case CompType.tableFormatType:
@@ -575,7 +575,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     int selectedTab = this.PropertiesTabControl.SelectedIndex;
                     if (this.DataContext != null && !((BaseComponentViewModel)this.DataContext).IsBehaviorTabVisible)
                     {
-                        if (this.PropertiesTabControl.Items[selectedTab] is AdvancedTabItem selectedTabItem && (ExpanderTag)selectedTabItem.Tag == ExpanderTag.Behavior)
+                        if (this.PropertiesTabControl.Items[selectedTab] is AdvancedTabItem selectedTabItem && (ExpanderTag)selectedTabItem.Tag == ExpanderTag.BehaviorTab)
                         {
                             // When the Behavior tab becomes hidden while selected, the selection
                             // moves to the tab just before it. Otherwise the tab control would
@@ -700,7 +700,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             };
 
             // different visibility depending on our type
-            if (viewInfo.ExpanderTag == ExpanderTag.Behavior)
+            if (viewInfo.ExpanderTag == ExpanderTag.BehaviorTab)
             {
                 // Behavior tabs of every component kind follow IsBehaviorTabVisible on the view
                 // model present when the tab is built. The binding source is fixed at this point.
@@ -714,7 +714,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     }
                 );
             }
-            else if (viewInfo.ExpanderTag == ExpanderTag.ChildFieldEditor)
+            else if (viewInfo.ExpanderTag == ExpanderTag.ChildFieldEditorTab)
             {
                 // case 29198
                 if (this.DataContext is SelectionVariableVM)
@@ -753,7 +753,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     tabItem.Visibility = Visibility.Collapsed;
                 }
             }
-            else if (viewInfo.ExpanderTag == ExpanderTag.FieldEditor)
+            else if (viewInfo.ExpanderTag == ExpanderTag.FieldEditorTab)
             {
                 MultiBinding isVisibleBinding = new MultiBinding() { Converter = new BooleanMultiAndToVisibilityConverter() };
                 // Same rule for the main field editor, but read from the component's own view
@@ -855,16 +855,16 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             switch (cmp.CompType)
             {
-                case CompType.AssemblyVariable:
-                case CompType.Variable:
-                case CompType.ResponderVariable:
-                case CompType.ContactPointVariable:
-                case CompType.FormatVar:
-                case CompType.Select:
+                case CompType.numberVarType:
+                case CompType.textVarType:
+                case CompType.dateVarType:
+                case CompType.trueFalseVarType:
                 case CompType.multChoiceVarType:
+                case CompType.singleSelectVarType:
+                case CompType.multiSelectVarType:
                 case CompType.staticTextType:
                 case CompType.compVarType:
-                case CompType.RecordDef:
+                case CompType.recordVarType:
                 case CompType.tableVarType:
                 case CompType.imageVarType:
                 case CompType.multChoiceFormatType:
@@ -939,7 +939,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                                     if (tag is ExpanderTag)
                                     {
                                         ExpanderTag tab = (ExpanderTag)tag;
-                                        if (tab == ExpanderTag.ChildFieldEditor)
+                                        if (tab == ExpanderTag.ChildFieldEditorTab)
                                         {
                                             // The child field editor tab shares FieldEditorView
                                             // with the main field editor. The early return keeps
@@ -1044,7 +1044,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     {
                         if(tab.Tag is ExpanderTag)
                         {
-                            if (((ExpanderTag)tab.Tag) == ExpanderTag.FieldEditor || ((ExpanderTag)tab.Tag) == ExpanderTag.ChildFieldEditor)
+                            if (((ExpanderTag)tab.Tag) == ExpanderTag.FieldEditorTab || ((ExpanderTag)tab.Tag) == ExpanderTag.ChildFieldEditorTab)
                             {
                                 if (tab.IsVisible && !tab.IsSelected)
                                 {
