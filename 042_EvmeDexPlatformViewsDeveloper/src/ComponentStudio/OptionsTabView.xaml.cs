@@ -13,7 +13,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		public bool RequestSetFocus(RequestSetFocusArgs args)
 		{
-			if (args.FocusProperty.ContainerTag == ExpanderTag.ComponentEditorOptions)
+			if (args.FocusProperty.ContainerTag == ExpanderTag.OptionsTab)
 			{
 				// Option requests only apply to a multiple-choice component; for any other data
 				// context the request is left unhandled.
