@@ -24,7 +24,7 @@ namespace EvmeDex.Platform.Automator
 
             // Create a new session right up front (the design is different from the Author, where there is an
             // implicit session that has to be emptied out of documents and then used).
-            CondCreateSession(HF_STYPE.HF_STYPE_TD, null);
+            CondCreateSession(HF_STYPE.AUTOMATOR, null);
 
             // The field editor is linked to the window only once the native window source exists.
             this.SourceInitialized += new EventHandler(FormWindow_SourceInitialized);
