@@ -14,7 +14,7 @@ namespace EvmeDex.Platform.Author.ViewMonitors
             // yields null and is skipped.
             foreach (var window in Application.Current.Windows)
             {
-                string openFilePath = (window as ComponentStudioView)?.GetModel<WorkspaceComponentStudioViewModel>()?.ComponentFilePath;
+                string openFilePath = ((window as ComponentStudioView)?.DataContext as WorkspaceComponentStudioViewModel)?.ComponentFilePath;
                 // Paths are compared with EqualFilePath rather than string equality, so
                 // differences that it treats as equal still match.
                 if (!string.IsNullOrEmpty(openFilePath) && Util.EqualFilePath(openFilePath, componentFilePath))
