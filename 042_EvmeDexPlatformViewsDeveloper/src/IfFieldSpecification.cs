@@ -695,7 +695,7 @@ namespace EvmeDex.Platform.Views.Developer
 			if (IsVariableType(ifConditionType))
 			{
 				hasCondition = AreComparisonPropertiesComplete()
-							   && IsValidComponentNameRule.IsValidComponentName(VariableName.ResolvedChoice, true, false, out var errMsg)
+							   && Component.IsValidName(VariableName.ResolvedChoice.TrimEnd(), out var errMsg)
 							   && !IsMissingSingleSelectColumn();
 			}
 			else if (ifConditionType == ExpressionValueFieldType.expressionType)
