@@ -49,6 +49,7 @@ namespace EvmeDex.Platform.Views
         /// </summary>
         protected SingleInstanceApplication() : base()
         {
+            AppDomain.CurrentDomain.UnhandledException += AppDomainUnhandledException;
         }
 
         /// <summary>
