@@ -60,8 +60,9 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		{
 			if (_disposed)
 				throw new ObjectDisposedException(nameof(ComponentTracker));
-			var components = ((IEnumerable<Component>)ComponentRepositoryContext).ToList();
-			var work = Task.Run(() => Translate(components));
+			// The translator takes read-only components in a read-only context: the context's snapshot.
+			IComponentContext snapshot = ComponentRepositoryContext.Snapshot();
+			var work = Task.Run(() => Translate(snapshot));
 			BackgroundWork = work;
 			work.ContinueWith(t =>
 			{
@@ -70,10 +71,12 @@ namespace EvmeDex.Platform.Views.Developer.Common
 			}, TaskContinuationOptions.OnlyOnRanToCompletion);
 		}
 
-		private TranslatedComponents Translate(IEnumerable<Component> components)
+		private TranslatedComponents Translate(IComponentContext snapshot)
 		{
-			var translated = components.ToImmutableDictionary(c => c.Name, c => _translator(c, ComponentRepositoryContext, _usePrettyFormatting), StringComparer.OrdinalIgnoreCase);
-			return new TranslatedComponents(ComponentRepositoryContext, _usePrettyFormatting, translated);
+			// The translator gives null for the component types it does not translate.
+			var translated = snapshot.Select(c => _translator(c, snapshot, _usePrettyFormatting)).Where(t => t != null)
+				.ToImmutableDictionary(t => t.Component.Name, StringComparer.OrdinalIgnoreCase);
+			return new TranslatedComponents(snapshot, _usePrettyFormatting, translated);
 		}
 
 		public void Dispose()

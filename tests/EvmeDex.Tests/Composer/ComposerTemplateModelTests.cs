@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Immutable;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using EvmeDex.Platform.Answers;
+using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Content;
+using EvmeDex.Platform.FileSystemContent;
+using EvmeDex.Platform.FormProc;
+using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.Parser.Fields;
+using EvmeDex.Platform.Utility;
+using EvmeDex.Platform.Views.Developer;
+using EvmeDex.Platform.Views.Developer.Common;
+using Xunit;
+
+namespace EvmeDex.Tests.Composer
+{
+	/// <summary>
+	/// Composer's template windows as its App opens them (CreateIntakeTemplateWindow, CreatePlainTextTemplateWindow): the App's
+	/// content repository and template translation service, checkout, a read-write template context, the model. The view models
+	/// and views are WPF and do not load here; the closing prompt's "Yes" saves with SaveTemplateAndRelatedFiles.
+	/// </summary>
+	public class ComposerTemplateModelTests : IDisposable
+	{
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "evmedex-composer-" + Guid.NewGuid().ToString("N"));
+		private readonly FileSystemContentRepository _content = new FileSystemContentRepository();
+		private readonly TemplateTranslationService _translation;
+
+		public ComposerTemplateModelTests()
+		{
+			Directory.CreateDirectory(_folder);
+			_translation = new TemplateTranslationService(_content);
+		}
+
+		public void Dispose()
+		{
+			_translation.Dispose();
+			_content.Dispose();
+			Directory.Delete(_folder, true);
+		}
+
+		private void WriteComponents(string cmpPath, params Component[] components)
+		{
+			_content.CreateComponentRepository(cmpPath);
+			IComponentRepository repository = _content.GetComponentRepository(cmpPath, AccessMode.ReadWrite, ComponentCollectionMode.Primary);
+			foreach (var component in components)
+				repository.Add(component);
+			repository.SaveChanges();
+			_content.ReleaseComponentRepository(repository);
+		}
+
+		/// <summary>The App's steps before it builds a model: the file type it dispatches on, checkout, a read-write context.</summary>
+		private ITemplateRepositoryContext Open(string template, FileType expected)
+		{
+			Assert.Equal(expected, Util.GetFileType(template));
+			Assert.True(_content.CheckoutForEdit(template));
+			return _content.GetTemplateRepositoryContext(template, AccessMode.ReadWrite);
+		}
+
+		[Fact]
+		public void AnAnswerIntake_OpensOnItsInterviewComponent_AndSavesItsPropertiesAndComponents()
+		{
+			string template = Path.Combine(_folder, "Intake.hdint");
+			_content.SaveTemplateProperties(template, new TemplateProperties { UseInterviewComputation = true, TemplateTitle = "Intake" });
+			WriteComponents(Path.Combine(_folder, "Intake.cmp"), new TextVariable("Client Name"), new ComputedVariable("INTERVIEW", ValType.Text) { Script = "ASK Client Name" });
+			File.WriteAllText(template, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.evmedex.com/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
+
+			// new AnswerIntakeModel(context, _templateTranslationService, new SchedulerProvider()) (the class is internal to Composer).
+			ITemplateRepositoryContext context = Open(template, FileType.IntakeTemplate);
+			using (var model = (TemplateModelBase)Activator.CreateInstance(Type.GetType("EvmeDex.Platform.Composer.AnswerIntakeModel, Composer", true),
+				BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { context, _translation, new SchedulerProvider() }, null))
+			{
+				Assert.Same(context, _translation.FindTemplateRepositoryContext(template));
+				Assert.Equal(Path.Combine(_folder, "Intake.cmp"), model.ComponentRepositoryContext.FilePath);
+				Assert.IsType<ComputedVariable>(model.ComponentRepositoryContext.FindComponent(context.TemplateProperties.CustomInterviewOrINTERVIEW));
+				Assert.Empty(model.GetTemplateFieldSnapshot());
+
+				// What the template properties dialog applies, then the save.
+				context.TemplateProperties.TemplateTitle = "Client intake";
+				Assert.True(model.SaveTemplateAndRelatedFiles());
+			}
+
+			Assert.Contains("<hd:property name=\"(TEMPLATE TITLE)\">Client intake</hd:property>", File.ReadAllText(template + ".config"));
+			Assert.Null(_translation.FindTemplateRepositoryContext(template));
+		}
+
+		[Fact]
+		public void APlainTextTemplate_FieldEditedAndSaved_WritesTheTemplateAndItsComponents()
+		{
+			string template = Path.Combine(_folder, "Letter.ttx");
+			File.WriteAllText(template, "Dear \u00ABClient Name\u00BB, your fee is \u00ABFee\u00BB.");
+			WriteComponents(Path.Combine(_folder, "Letter.cmp"), new TextVariable("Client Name"), new NumberVariable("Fee"));
+			_content.SaveTemplateProperties(template, new TemplateProperties { PointedToCmp = "Letter" });
+
+			ITemplateRepositoryContext context = Open(template, FileType.PlainTextTemplate);
+			using (var model = new TextTemplateModel(context, _translation))
+			{
+				Assert.Equal(new[] { "Client Name", "Fee" }, model.GetTemplateFieldSnapshot().Select(f => f.FieldText));
+
+				// The direct field editor's result, read as PlainTextTemplateViewModel reads it, replaces the first field.
+				var reader = new FieldReader(new FieldComponentCollection(model.ComponentRepositoryContext));
+				Assert.True(reader.TryParseField("Customer Name", "1", out Field field));
+				model.ReplaceField("Client Name", field.ToString());
+				model.ComponentRepositoryContext.Repository.Add(new TextVariable("Customer Name"));
+
+				Assert.True(model.SaveTemplateAndRelatedFiles());
+			}
+
+			Assert.Equal("Dear \u00ABCustomer Name\u00BB, your fee is \u00ABFee\u00BB.", File.ReadAllText(template));
+			IComponentRepository saved = _content.GetComponentRepository(Path.Combine(_folder, "Letter.cmp"), AccessMode.ReadOnly, ComponentCollectionMode.Primary);
+			Assert.True(saved.Contains("Customer Name"));
+			_content.ReleaseComponentRepository(saved);
+		}
+
+		/// <summary>
+		/// PlainTextTemplateModel keeps its text in a TextDocument (021 PlainTextDocument: WPF selection and ranges), which does not
+		/// load under Mono. This stands for it one level down: the text of the file and its guillemet fields, saved as the document
+		/// saves; TemplateModelBase, the translation service and the repository context are the product's.
+		/// </summary>
+		private sealed class TextTemplateModel : TemplateModelBase
+		{
+			private string _text;
+
+			public TextTemplateModel(ITemplateRepositoryContext context, ITemplateTranslationService translation)
+				: base(context, translation, new SchedulerProvider()) => _text = File.ReadAllText(context.FilePath);
+
+			public void ReplaceField(string oldText, string newText)
+			{
+				_text = _text.Replace("\u00AB" + oldText + "\u00BB", "\u00AB" + newText + "\u00BB");
+				FieldChanged();
+			}
+
+			public override bool SupportsImages => false;
+			public override bool SupportsRichFormats => false;
+			public override bool IsReadOnly => false;
+			public override bool IsTemplateFileModified => _text != File.ReadAllText(TemplateFilePath);
+			protected override void WriteTemplateFile() => File.WriteAllText(TemplateFilePath, _text);
+			protected override IImmutableList<TemplateField> GetFieldSnapshot() =>
+				_text.Split('\u00AB').Skip(1).Select(s => new TemplateField(s.Substring(0, s.IndexOf('\u00BB')))).ToImmutableList();
+			protected override CParseItem CreateParseItem() => throw new NotSupportedException();
+			public override void BeginUndoGroup(string undoGroupName) { }
+			public override void EndUndoGroup() { }
+		}
+	}
+}
