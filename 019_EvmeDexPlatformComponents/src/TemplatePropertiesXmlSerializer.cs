@@ -82,6 +82,8 @@ namespace EvmeDex.Platform.Components
 			catch (ArgumentException ex) {
 				throw new TemplatePropertiesSerializationException(Properties.Resources.CMP_INVALID_XML, ex);
 			}
+			// The loaded values are the file's, so they are not a change (as a loaded component collection).
+			result.IsModified = false;
 			return result;
 		}
 

@@ -320,6 +320,7 @@ namespace EvmeDex.Platform.Content {
 			ThrowIfDisposed();
 			if (_templateProperties != null) {
 				_contentRepository.SaveTemplateProperties(_templateFilePath, _templateProperties);
+				_templateProperties.IsModified = false;
 				// The stored time stamp is updated after writing, so RefreshProperties does not
 				// reload the file this context just saved.
 				ConfigTimeStamp = Util.GetFileTimeStamp(_configFilePath);
@@ -336,6 +337,7 @@ namespace EvmeDex.Platform.Content {
 			ThrowIfDisposed();
 			if (_templateProperties != null) {
 				await _contentRepository.SaveTemplatePropertiesAsync(_templateFilePath, _templateProperties);
+				_templateProperties.IsModified = false;
 				ConfigTimeStamp = Util.GetFileTimeStamp(_configFilePath);
 			}
 		}

@@ -76,10 +76,13 @@ namespace EvmeDex.Tests.Composer
 				Assert.Equal(Path.Combine(_folder, "Intake.cmp"), model.ComponentRepositoryContext.FilePath);
 				Assert.IsType<ComputedVariable>(model.ComponentRepositoryContext.FindComponent(context.TemplateProperties.CustomInterviewOrINTERVIEW));
 				Assert.Empty(model.GetTemplateFieldSnapshot());
+				Assert.False(model.IsTemplateFileModified);
 
 				// What the template properties dialog applies, then the save.
 				context.TemplateProperties.TemplateTitle = "Client intake";
+				Assert.True(model.IsTemplateFileModified);
 				Assert.True(model.SaveTemplateAndRelatedFiles());
+				Assert.False(model.IsTemplateFileModified);
 			}
 
 			Assert.Contains("<hd:property name=\"(TEMPLATE TITLE)\">Client intake</hd:property>", File.ReadAllText(template + ".config"));
