@@ -51,6 +51,7 @@ namespace EvmeDex.Platform.FormProc
 					break;
 
 				case FileType.HtmlTemplate:
+				case FileType.PlainTextTemplate:
 					Class = FORMPROC_CLASS.FC_TEXT;
 					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_TXT;
 					break;

@@ -28,8 +28,12 @@ namespace EvmeDex.Platform.Views.Developer.Common
 			ComponentRepositoryContext = componentRepositoryContext ?? throw new ArgumentNullException(nameof(componentRepositoryContext));
 			_translator = translator ?? throw new ArgumentNullException(nameof(translator));
 			_usePrettyFormatting = usePrettyFormatting;
+			// Each change to the component file starts a new translation.
+			ComponentRepositoryContext.Changed += ComponentRepositoryContext_Changed;
 			Refresh();
 		}
+
+		private void ComponentRepositoryContext_Changed(object sender, System.EventArgs e) => Refresh();
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
@@ -81,6 +85,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
 		public void Dispose()
 		{
+			ComponentRepositoryContext.Changed -= ComponentRepositoryContext_Changed;
 			_disposed = true;
 		}
 	}

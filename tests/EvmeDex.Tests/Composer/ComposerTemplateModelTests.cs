@@ -30,7 +30,8 @@ namespace EvmeDex.Tests.Composer
 
 		public ComposerTemplateModelTests()
 		{
-			Directory.CreateDirectory(_folder);
+			// A workspace folder, with the generated-files folder workspace services keep in it.
+			Directory.CreateDirectory(EvmeDex.Platform.AuthorWorkspaceUtilities.GetGeneratedFilesPath(_folder));
 			_translation = new TemplateTranslationService(_content);
 		}
 
@@ -63,8 +64,10 @@ namespace EvmeDex.Tests.Composer
 		public void AnAnswerIntake_OpensOnItsInterviewComponent_AndSavesItsPropertiesAndComponents()
 		{
 			string template = Path.Combine(_folder, "Intake.hdint");
-			_content.SaveTemplateProperties(template, new TemplateProperties { UseInterviewComputation = true, TemplateTitle = "Intake" });
-			WriteComponents(Path.Combine(_folder, "Intake.cmp"), new TextVariable("Client Name"), new ComputedVariable("INTERVIEW", ValType.Text) { Script = "ASK Client Name" });
+			var properties = new TemplateProperties { UseInterviewComputation = true, TemplateTitle = "Intake" };
+			properties.GenerateNewTemplateId();
+			_content.SaveTemplateProperties(template, properties);
+			WriteComponents(Path.Combine(_folder, "Intake.cmp"), new TextVariable("Client Name"), new ComputedVariable("INTERVIEW") { Script = "ASK Client Name" });
 			File.WriteAllText(template, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.evmedex.com/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
 
 			// new AnswerIntakeModel(context, _templateTranslationService, new SchedulerProvider()) (the class is internal to Composer).
@@ -95,7 +98,9 @@ namespace EvmeDex.Tests.Composer
 			string template = Path.Combine(_folder, "Letter.ttx");
 			File.WriteAllText(template, "Dear \u00ABClient Name\u00BB, your fee is \u00ABFee\u00BB.");
 			WriteComponents(Path.Combine(_folder, "Letter.cmp"), new TextVariable("Client Name"), new NumberVariable("Fee"));
-			_content.SaveTemplateProperties(template, new TemplateProperties { PointedToCmp = "Letter" });
+			var properties = new TemplateProperties { PointedToCmp = "Letter" };
+			properties.GenerateNewTemplateId();
+			_content.SaveTemplateProperties(template, properties);
 
 			ITemplateRepositoryContext context = Open(template, FileType.PlainTextTemplate);
 			using (var model = new TextTemplateModel(context, _translation))
@@ -111,6 +116,10 @@ namespace EvmeDex.Tests.Composer
 				Assert.True(model.SaveTemplateAndRelatedFiles());
 			}
 
+			// The interview the translation service writes asks for the field's new variable.
+			string interview = File.ReadAllText(Path.Combine(EvmeDex.Platform.AuthorWorkspaceUtilities.GetGeneratedFilesPath(_folder), "Letter.ttx.js"));
+			Assert.Contains("$.Mrg(\"Customer Name\");$.Mrg(\"Fee\");", interview);
+			Assert.DoesNotContain("Client Name", interview);
 			Assert.Equal("Dear \u00ABCustomer Name\u00BB, your fee is \u00ABFee\u00BB.", File.ReadAllText(template));
 			IComponentRepository saved = _content.GetComponentRepository(Path.Combine(_folder, "Letter.cmp"), AccessMode.ReadOnly, ComponentCollectionMode.Primary);
 			Assert.True(saved.Contains("Customer Name"));
