@@ -12,6 +12,8 @@ using EvmeDex.Platform.Ipc;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer;
+using EvmeDex.Platform.Views;
+using EvmeDex.Platform.Views.Developer.ComponentStudio;
 using EvmeDex.Platform.Views.Developer.Services;
 using Prism.Services.Dialogs;
 using Word = Microsoft.Office.Interop.Word;
@@ -25,7 +27,7 @@ namespace EvmeDex.Platform.WordAddIn
 
 		internal Dispatcher UIDispatcher { get; private set; }
 		internal IContentRepository ContentRepository { get; private set; }
-		internal IDialogService DialogService { get; private set; }
+		IDialogService _dialogService;
 		internal IWordCreateTemplateService CreateTemplateService { get; private set; }
 		internal IEditTemplateService EditTemplateService { get; private set; }
 		internal IMergeTextService MergeTextService { get; private set; }
@@ -57,10 +59,9 @@ namespace EvmeDex.Platform.WordAddIn
 			_isLicenseValid = _licensing.IsLicenseValid(out _);
 
 			ContentRepository = new FileSystemContentRepository();
-			DialogService = CreateDialogService();
 			CreateTemplateService = new WordCreateTemplateService();
 			EditTemplateService = new WordEditTemplateService();
-			// MergeTextService stays null: nothing implements IMergeTextService yet.
+			MergeTextService = new MergeTextService();
 			AdvancedMergeFieldService = new AdvancedMergeFieldService();
 			ComponentManagementService = new ComponentManagementService();
 			TemplateTranslationService = new TemplateTranslationService(ContentRepository);
@@ -89,17 +90,42 @@ namespace EvmeDex.Platform.WordAddIn
 			ContentRepository?.Dispose();
 		}
 
+		/// <summary>The add-in's dialog service, made when first asked for (its dialogs are WPF views).</summary>
+		internal IDialogService DialogService => _dialogService ?? (_dialogService = CreateDialogService());
+
 		/// <summary>
-		/// The add-in's dialogs, under the names its template views and their view models show them by. The about,
-		/// confirmation, message-box and wait dialogs have no view class in the sources yet.
+		/// The add-in's dialogs, under the names its template views, their view models and the editors of 042 they host
+		/// show them by (the view's type name, as 042's RegisterDialogs registers them for the programs).
 		/// </summary>
 		DialogService CreateDialogService()
 		{
 			var dialogService = new DialogService();
-			dialogService.RegisterDialog(() => new NewTemplateView(), () => new NewTemplateViewModel(dialogService), "NewTemplateView");
-			dialogService.RegisterDialog(() => new TemplatePropertiesView(), () => new TemplatePropertiesViewModel(dialogService, new ComponentEnumerationService()), "TemplatePropertiesView");
-			dialogService.RegisterDialog(() => new FieldAppearanceView(), () => new FieldAppearanceViewModel(), "FieldAppearanceView");
-			dialogService.RegisterDialog(() => new DirectFieldEditorView(), () => new DirectFieldEditorViewModel(), "DirectFieldEditorView");
+			void Register<TView>(Func<TView> view, Func<IDialogAware> viewModel) where TView : System.Windows.FrameworkElement
+				=> dialogService.RegisterDialog(view, viewModel, typeof(TView).Name);
+			Register(() => new NewTemplateView(), () => new NewTemplateViewModel(dialogService));
+			Register(() => new TemplatePropertiesView(), () => new TemplatePropertiesViewModel(dialogService, new ComponentEnumerationService()));
+			Register(() => new FieldAppearanceView(), () => new FieldAppearanceViewModel());
+			Register(() => new WaitDialogView(), () => new WaitDialogViewModel());
+			Register(() => new AboutDialogView(), () => new AboutDialogViewModel());
+			Register(() => new ConfirmationView(), () => new ConfirmationViewModel());
+			Register(() => new SaveComponentsView(), () => new SaveComponentsViewModel());
+			Register(() => new FindInComponentsView(), () => new FindInComponentsViewModel());
+			Register(() => new ComponentFilePropertiesView(), () => new ComponentFilePropertiesViewModel());
+			Register(() => new CreateNewComponentView(), () => new CreateNewComponentViewModel());
+			Register(() => new RenameComponentsView(), () => new RenameComponentsViewModel());
+			Register(() => new RenameComponentsProgressView(), () => new RenameComponentsProgressViewModel());
+			Register(() => new ConfirmLinkedDialogChangeView(), () => new ConfirmLinkedDialogChangeViewModel());
+			Register(() => new CreateFixedTableColumnView(), () => new CreateFixedTableColumnViewModel());
+			Register(() => new RenameLocalView(), () => new RenameLocalVM());
+			Register(() => new CreateNewLocalView(), () => new CreateNewLocalViewModel());
+			Register(() => new GoToLineNumberView(), () => new GoToLineNumberViewModel());
+			Register(() => new DirectFieldEditorView(), () => new DirectFieldEditorViewModel());
+			Register(() => new SelectNewComponentTypeView(), () => new SelectNewComponentTypeViewModel());
+			Register(() => new DeleteComponentsView(), () => new DeleteComponentsViewModel());
+			Register(() => new PopOutExpressionEditorView(), () => new PopOutExpressionEditorViewModel(dialogService, MergeTextService, AdvancedMergeFieldService, ComponentManagementService));
+			Register(() => new ModalComponentEditorView(), () => new ModalComponentEditorViewModel(dialogService, MergeTextService, AdvancedMergeFieldService, ComponentManagementService));
+			Register(() => new MessageBoxView(), () => new MessageBoxViewModel());
+			Register(() => new DeleteSingleComponentView(), () => new DeleteSingleComponentViewModel());
 			return dialogService;
 		}
 

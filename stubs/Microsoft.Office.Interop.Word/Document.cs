@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.Office.Interop.Word's Application, Documents, Document, Window, View and Pane: documents
 // are kept in memory as text (paragraphs ended by '\r'); a .docx is read and written through DocumentFormat.OpenXml
-// with its paragraphs' text and, when opened, its run-level content controls (formatting, tables and the like are not kept), any other file as plain text.
+// with its paragraphs' text and, when opened, its run-level content controls, saved with the Title and Comments built-in
+// properties as its core properties (formatting, tables and the like are not kept), any other file as plain text.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,6 +61,27 @@ namespace Microsoft.Office.Interop.Word
 		public event ApplicationEvents4_WindowDeactivateEventHandler WindowDeactivate;
 		public event ApplicationEvents4_WindowSelectionChangeEventHandler WindowSelectionChange;
 
+		/// <summary>
+		/// The exceptions of add-ins' handlers of the open, new-document, change and window events: Word goes on with its
+		/// own work when a handler fails, as it does with a COM event sink's failure.
+		/// </summary>
+		public IList<Exception> EventHandlerExceptions { get; } = new List<Exception>();
+
+		void Raise(Delegate handlers, params object[] args)
+		{
+			foreach (var handler in handlers?.GetInvocationList() ?? new Delegate[0])
+			{
+				try
+				{
+					handler.DynamicInvoke(args);
+				}
+				catch (System.Reflection.TargetInvocationException e)
+				{
+					EventHandlerExceptions.Add(e.InnerException);
+				}
+			}
+		}
+
 		internal void RaiseSelectionChange(Selection selection) => WindowSelectionChange?.Invoke(selection);
 
 		internal void Activate(Document document)
@@ -68,21 +90,21 @@ namespace Microsoft.Office.Interop.Word
 			if (previous == document)
 				return;
 			if (previous != null)
-				WindowDeactivate?.Invoke(previous, previous.ActiveWindow);
+				Raise(WindowDeactivate, previous, previous.ActiveWindow);
 			Documents.Active = document;
-			DocumentChange?.Invoke();
+			Raise(DocumentChange);
 			if (document != null)
-				WindowActivate?.Invoke(document, document.ActiveWindow);
+				Raise(WindowActivate, document, document.ActiveWindow);
 		}
 
-		internal void RaiseDocumentChange() => DocumentChange?.Invoke();
+		internal void RaiseDocumentChange() => Raise(DocumentChange);
 
 		internal void RaiseOpened(Document document, bool isNew)
 		{
 			if (isNew)
-				NewDocument?.Invoke(document);
+				Raise(NewDocument, document);
 			else
-				DocumentOpen?.Invoke(document);
+				Raise(DocumentOpen, document);
 			Activate(document);
 		}
 
@@ -309,11 +331,20 @@ namespace Microsoft.Office.Interop.Word
 				{
 					var main = package.AddMainDocumentPart();
 					main.Document = new W.Document(new W.Body(paragraphs.Select(p => new W.Paragraph(new W.Run(new W.Text(p) { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve })))));
+					var builtIns = (Microsoft.Office.Core.DocumentProperties)BuiltInDocumentProperties;
+					package.PackageProperties.Title = BuiltIn(builtIns, "Title");
+					package.PackageProperties.Description = BuiltIn(builtIns, "Comments");
 				}
 			}
 			else
 				File.WriteAllText(path, string.Join(Environment.NewLine, paragraphs));
 			Saved = true;
+		}
+
+		static string BuiltIn(Microsoft.Office.Core.DocumentProperties properties, string name)
+		{
+			var value = Convert.ToString(properties[name].Value);
+			return string.IsNullOrEmpty(value) ? null : value;
 		}
 
 		static bool IsWordXml(string path)

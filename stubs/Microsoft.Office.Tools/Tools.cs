@@ -97,6 +97,9 @@ namespace Microsoft.Office.Tools
 		/// <summary>The object that other programs reach through the add-in's COMAddIn.Object.</summary>
 		public object ComAddInObject { get; private set; }
 
+		/// <summary>The exceptions of the ribbons' Load handlers: Office goes on without the failed callback.</summary>
+		public IList<Exception> RibbonLoadExceptions { get; } = new List<Exception>();
+
 		public event EventHandler Startup;
 		public event EventHandler Shutdown;
 
@@ -104,7 +107,7 @@ namespace Microsoft.Office.Tools
 		protected virtual RibbonBase[] CreateRibbonObjects() => new RibbonBase[0];
 		protected virtual object RequestComAddInAutomationService() => null;
 
-		/// <summary>Loads the add-in: initializes it, creates its ribbons, raises Startup, then loads the ribbons.</summary>
+		/// <summary>Loads the add-in: initializes it, creates its ribbons, raises Startup, then loads the ribbons (a failed Load is kept in RibbonLoadExceptions).</summary>
 		public void OnConnection()
 		{
 			Initialize();
@@ -112,7 +115,16 @@ namespace Microsoft.Office.Tools
 			Startup?.Invoke(this, EventArgs.Empty);
 			ComAddInObject = RequestComAddInAutomationService();
 			foreach (var ribbon in _ribbons)
-				ribbon.OnLoad();
+			{
+				try
+				{
+					ribbon.OnLoad();
+				}
+				catch (Exception e)
+				{
+					RibbonLoadExceptions.Add(e);
+				}
+			}
 		}
 
 		/// <summary>Unloads the add-in: raises Shutdown and removes its task panes and ribbons.</summary>

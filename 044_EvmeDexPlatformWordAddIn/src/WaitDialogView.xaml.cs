@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace EvmeDex.Platform.WordAddIn
+{
+	/// <summary>The wait dialog shown while field appearance is updated: the message of its WaitDialogViewModel.</summary>
+	public partial class WaitDialogView : UserControl
+	{
+		public WaitDialogView()
+		{
+			InitializeComponent();
+		}
+	}
+}
