@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using DocumentFormat.OpenXml.Packaging;
 using EvmeDex.Platform;
 using EvmeDex.Platform.Ipc;
@@ -84,6 +85,19 @@ namespace EvmeDex.Tests.WordAddIn
 			{
 				File.Delete(path);
 			}
+		}
+
+		[Fact]
+		public async Task OpeningATemplate_OpensItInWord_AndMakesItsTemplateView_UpToWpf()
+		{
+			string templatePath = Path.Combine(_workspace, "Letter.docx");
+			using (var package = WordprocessingDocument.Create(templatePath, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+				package.AddMainDocumentPart().Document = new W.Document(new W.Body(new W.Paragraph()));
+
+			var stop = await Record.ExceptionAsync(() => _addIn.EditTemplate(templatePath));
+
+			Assert.Equal(templatePath, _addIn.ActiveDocument.FullName);
+			StopsAtWpf(stop); // EditTemplate looks up the template view: WordTemplateView
 		}
 
 		[Fact]
