@@ -142,6 +142,10 @@ namespace EvmeDex.Platform.FileSystemContent
 
 		public void SaveChanges()
 		{
+			// A read-only repository has no changes to save (Automator saves its template's settings through a
+			// read-only template context, which saves its component context after them).
+			if (AccessMode != AccessMode.ReadWrite && !IsModified)
+				return;
 			ThrowIfNotWritable();
 			ComponentXmlSerializer.SerializeComponentCollection(FilePath, _collection, _collection.SaveAsVersion);
 			_collection.IsModified = false;
@@ -150,6 +154,8 @@ namespace EvmeDex.Platform.FileSystemContent
 
 		public async Task SaveChangesAsync(CancellationToken cancellationToken = default(CancellationToken))
 		{
+			if (AccessMode != AccessMode.ReadWrite && !IsModified)
+				return;
 			ThrowIfNotWritable();
 			await ComponentXmlSerializer.SerializeComponentCollectionAsync(FilePath, _collection, _collection.SaveAsVersion, cancellationToken).ConfigureAwait(false);
 			_collection.IsModified = false;

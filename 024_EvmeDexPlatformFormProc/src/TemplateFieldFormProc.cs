@@ -63,6 +63,8 @@ namespace EvmeDex.Platform.FormProc
 
 				case FileType.GifFile:
 				case FileType.JpgFile:
+				case FileType.AutomatorTemplate:
+				case FileType.AutomatorPdfTemplate:
 					Class = FORMPROC_CLASS.FC_GRAPHIC;
 					SpecificType = FORMPROC_SPECIFIC_TYPE.FST_HFT;
 					break;

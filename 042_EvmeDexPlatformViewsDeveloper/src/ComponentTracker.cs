@@ -60,8 +60,9 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		{
 			if (_disposed)
 				throw new ObjectDisposedException(nameof(ComponentTracker));
-			var components = ((IEnumerable<Component>)ComponentRepositoryContext).ToList();
-			var work = Task.Run(() => Translate(components));
+			// The translator and TranslatedComponents take read-only components and context: the file's snapshot.
+			var snapshot = ComponentRepositoryContext.Snapshot();
+			var work = Task.Run(() => Translate(snapshot));
 			BackgroundWork = work;
 			work.ContinueWith(t =>
 			{
@@ -70,10 +71,9 @@ namespace EvmeDex.Platform.Views.Developer.Common
 			}, TaskContinuationOptions.OnlyOnRanToCompletion);
 		}
 
-		private TranslatedComponents Translate(IEnumerable<Component> components)
+		private TranslatedComponents Translate(IComponentContext snapshot)
 		{
-			var translated = components.ToImmutableDictionary(c => c.Name, c => _translator(c, ComponentRepositoryContext, _usePrettyFormatting), StringComparer.OrdinalIgnoreCase);
-			return new TranslatedComponents(ComponentRepositoryContext, _usePrettyFormatting, translated);
+			return TranslatedComponents.Create(snapshot, _usePrettyFormatting, _translator);
 		}
 
 		public void Dispose()

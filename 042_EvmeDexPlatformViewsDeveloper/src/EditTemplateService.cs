@@ -39,6 +39,7 @@ namespace EvmeDex.Platform.Views.Developer
 				case FileType.MSWordTemplateX:
 					return this.EditWordTemplateAsync(templateFilePath);
 				case FileType.AutomatorTemplate:
+				case FileType.AutomatorPdfTemplate:
 					return this.EditFormTemplateAsync(templateFilePath);
 				case FileType.IntakeTemplate:
 					return this.EditIntakeTemplateAsync(templateFilePath);
@@ -70,6 +71,7 @@ namespace EvmeDex.Platform.Views.Developer
 				case FileType.MSWordTemplateX:
 					return await this.FindReplaceRefsInWordTemplateAsync(templateFilePath, findReplaceNameList, findReplaceTmplList, parentComponentName, convertMultipleChoice, createTextVar, readOnly, windowHandle);
 				case FileType.AutomatorTemplate:
+				case FileType.AutomatorPdfTemplate:
 					return await this.FindReplaceRefsInFormTemplateAsync(templateFilePath, findReplaceNameList, findReplaceTmplList, parentComponentName, convertMultipleChoice, createTextVar, readOnly, windowHandle);
 				case FileType.IntakeTemplate:
 					return await this.FindReplaceRefsInIntakeTemplateAsync(templateFilePath, findReplaceNameList, findReplaceTmplList, parentComponentName, convertMultipleChoice, createTextVar, readOnly, windowHandle);
@@ -106,7 +108,9 @@ namespace EvmeDex.Platform.Views.Developer
 
 		protected virtual Task EditFormTemplateAsync(string templateFilePath)
 		{
-			this.AssertExpectedFileType(templateFilePath, FileType.AutomatorTemplate);
+			// Form templates are .hpt (what Author creates and Automator opens) or .hft.
+			if (Util.GetTemplateType(templateFilePath) != FileType.AutomatorPdfTemplate)
+				this.AssertExpectedFileType(templateFilePath, FileType.AutomatorTemplate);
 			this.AssertValidTemplateFilePath(templateFilePath);
 			return this.SendEditIpcMessageAsync<AutomatorProcess>(templateFilePath);
 		}

@@ -43,6 +43,8 @@ namespace EvmeDex.Tests.Content
 				var names = repository.QueryComponents("", CompMask.M_ALL_VARIABLES).Items.Select(d => d.Name).OrderBy(n => n).ToList();
 				Assert.Equal(new[] { "Client Name", "Fee" }, names);
 				Assert.Equal(CompType.textVarType, repository.QueryComponents("Client").Items.Single().Type);
+				// A read-only repository writes no changes (unchanged, it has none to save).
+				repository.Add(new TextVariable("Matter"));
 				Assert.Throws<InvalidOperationException>(() => repository.SaveChanges());
 			}
 		}
