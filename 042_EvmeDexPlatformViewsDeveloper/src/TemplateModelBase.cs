@@ -215,7 +215,11 @@ namespace EvmeDex.Platform.Views.Developer
             if (_disposed)
                 return;
             if (disposing)
+            {
                 _templateTranslationService.Remove(this);
+                // The model holds the context its program opened for it (FormDocument.CloseComponents drops its own reference).
+                TemplateRepositoryContext.Dispose();
+            }
             _disposed = true;
         }
     }

@@ -37,8 +37,9 @@ namespace EvmeDex.Tests.Automator
 				string templatePath = CreateWorkspace(content);
 				var translation = new TemplateTranslationService(content);
 				// What FormDocument.LoadComponents does when the viewer has opened a template.
+				ITemplateRepositoryContext context = content.GetTemplateRepositoryContext(templatePath, AccessMode.ReadOnly);
 				using (var model = New<TemplateModelBase>("FormTemplateModel", new NativeFormDocument(templatePath, new[] { "Tenant Name" }),
-					content.GetTemplateRepositoryContext(templatePath, AccessMode.ReadOnly), translation, new SchedulerProvider()))
+					context, translation, new SchedulerProvider()))
 				{
 					model.DoInitialInterviewUpdate();
 
@@ -52,6 +53,8 @@ namespace EvmeDex.Tests.Automator
 					Assert.False(interview.HasErrors, string.Join("; ", interview.Errors.Select(e => e.Message)));
 					Assert.Contains("Tenant Name", interview.EmittedComponentsList);
 				}
+				// Closing the document (FormDocument.CloseComponents) closes the template's context with its model.
+				Assert.True(context.IsDisposed);
 				((IDisposable)translation).Dispose();
 			}
 		}
