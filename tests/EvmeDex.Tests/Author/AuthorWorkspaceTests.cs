@@ -108,5 +108,71 @@ namespace EvmeDex.Tests.Author
 
 			await Assert.ThrowsAsync<FileNotFoundException>(() => OpenAsync(folder));
 		}
+
+		/// <summary>WorkspaceViewModel.RenameTemplateInternal's first step: FileReferenceUpdater.UpdateAsync.</summary>
+		private static async Task<bool> UpdateReferencesAsync(string folder, TemplateProperties renamed, Reports<RenameComponentsProgressReport> reports, params Tuple<string, string>[] renames)
+		{
+			var progress = Activator.CreateInstance(Author.GetType("EvmeDex.Platform.Author.Views.Workspace.RenameFileProgress"), new object[] { reports });
+			var updater = Activator.CreateInstance(Author.GetType("EvmeDex.Platform.Author.FileReferenceUpdater"), true);
+			var update = updater.GetType().GetMethod("UpdateAsync", BindingFlags.Instance | BindingFlags.NonPublic);
+			var oldConfig = renames[0].Item1 + ".config";
+			return await (Task<bool>)update.Invoke(updater, new object[] { folder, renames.ToList(), oldConfig, renamed, progress, CancellationToken.None });
+		}
+
+		[Fact]
+		public async Task RenameTemplate_PointsTheOtherTemplatesAtTheNewNames()
+		{
+			var folder = await NewWorkspaceAsync("Leases");
+			WriteTemplate(folder, "Lease.docx", "Lease");
+			File.WriteAllText(Path.Combine(folder, "Lease.cmp"), "<cmp/>");
+			WriteTemplate(folder, "Cover.docx", "Lease", "Lease.docx", "Other.docx");
+			WriteTemplate(folder, "Other.docx", "Other");
+			var otherConfig = File.ReadAllText(Path.Combine(folder, "Other.docx.config"));
+			var renamed = TemplatePropertiesXmlSerializer.DeserializeTemplateProperties(Path.Combine(folder, "Lease.docx.config"));
+			var reports = new Reports<RenameComponentsProgressReport>();
+
+			Assert.True(await UpdateReferencesAsync(folder, renamed, reports,
+				Tuple.Create(Path.Combine(folder, "Lease.docx"), Path.Combine(folder, "Rental.docx")),
+				Tuple.Create(Path.Combine(folder, "Lease.cmp"), Path.Combine(folder, "Rental.cmp"))));
+
+			var cover = TemplatePropertiesXmlSerializer.DeserializeTemplateProperties(Path.Combine(folder, "Cover.docx.config"));
+			Assert.Equal(new[] { "Rental.docx", "Other.docx" }, cover.AdditionalTemplates);
+			Assert.Equal("Rental", cover.PointedToCmp);
+			Assert.Equal("Rental", renamed.PointedToCmp);
+			Assert.Equal(otherConfig, File.ReadAllText(Path.Combine(folder, "Other.docx.config")));
+			Assert.Contains(reports.Items, r => r.Message.Contains("Rental.docx") && !r.HasError);
+		}
+
+		[Fact]
+		public async Task RenameTemplate_StopsAtAConfigurationItCannotRead()
+		{
+			var folder = await NewWorkspaceAsync("Broken");
+			WriteTemplate(folder, "Lease.docx", "Lease");
+			File.WriteAllText(Path.Combine(folder, "Cover.docx.config"), "not xml");
+			var reports = new Reports<RenameComponentsProgressReport>();
+
+			Assert.False(await UpdateReferencesAsync(folder, new TemplateProperties(), reports,
+				Tuple.Create(Path.Combine(folder, "Lease.docx"), Path.Combine(folder, "Rental.docx"))));
+			Assert.Contains(reports.Items, r => r.HasError && r.Message.Contains("Cover.docx.config"));
+		}
+
+		[Fact]
+		public async Task RemoveTemplate_TakesTheFileOutOfTheWorkspace()
+		{
+			var folder = await NewWorkspaceAsync("Removals");
+			WriteTemplate(folder, "Lease.docx", "Lease");
+			File.WriteAllText(Path.Combine(folder, "notes.txt"), "");
+			// Not disposed: its tracking client (050 over WCF net.pipe) can't be made under Mono, and Dispose aborts it.
+			var model = await OpenAsync(folder);
+
+			// A file that is no template or component file is refused before anything is removed.
+			await Assert.ThrowsAsync<InvalidOperationException>(() => model.RemoveWorkspaceFilesAsync(new[] { "notes.txt" }));
+
+			// The file goes first; then the tracking service is told, which fails here (no 050, no net.pipe client).
+			await Assert.ThrowsAnyAsync<Exception>(() => model.RemoveWorkspaceFilesAsync(new[] { "Lease.docx" }));
+
+			Assert.False(File.Exists(Path.Combine(folder, "Lease.docx")));
+			Assert.True(File.Exists(Path.Combine(folder, "notes.txt")));
+		}
 	}
 }
