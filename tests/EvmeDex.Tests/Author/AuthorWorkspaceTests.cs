@@ -174,5 +174,145 @@ namespace EvmeDex.Tests.Author
 			Assert.False(File.Exists(Path.Combine(folder, "Lease.docx")));
 			Assert.True(File.Exists(Path.Combine(folder, "notes.txt")));
 		}
+
+		/// <summary>WorkspaceViewModel.ManageUploadDestinations once "UploadDestinationsView" is confirmed.</summary>
+		private static async Task AddDestinationAsync(IWorkspaceModel model, UploadDestination destination)
+		{
+			var file = await model.EditWorkspacePropertiesAsync();
+			Assert.False(file.IsReadOnly);
+			file.Properties.UploadDestinations.Add(destination);
+			await file.WriteChangesAsync();
+			file.Dispose();
+			await model.RefreshWorkspacePropertiesAsync();
+		}
+
+		[Fact]
+		public async Task UploadDestinations_AreWrittenToTheWorkspaceFile_AndTheCurrentOneIsRemembered()
+		{
+			var folder = await NewWorkspaceAsync("Destinations");
+			var model = await OpenAsync(folder);
+			var changed = 0;
+			model.WorkspacePropertiesChanged += (s, e) => changed++;
+
+			await AddDestinationAsync(model, new UploadDestination { Name = "Office hub", UploadUrl = "http://127.0.0.1:1/", ClientId = "author" });
+			await AddDestinationAsync(model, new UploadDestination { Name = "Branch hub", UploadUrl = "http://127.0.0.1:2/" });
+
+			Assert.Equal(2, changed);
+			var stored = (await WorkspacePropertiesFile.ReadPropertiesAsync(Path.Combine(folder, "AuthorWorkspace.hdw"))).UploadDestinations;
+			Assert.Equal(new[] { "Office hub", "Branch hub" }, stored.Select(d => d.Name));
+			Assert.Equal("author", stored[0].ClientId);
+			Assert.Equal(stored.Select(d => d.Name), model.WorkspaceProperties.UploadDestinations.Select(d => d.Name));
+
+			// Job 25: the chosen destination is kept per workspace folder (registry "UploadDestinations").
+			model.SetCurrentUploadDestination("Branch hub");
+			Assert.Equal("Branch hub", (await OpenAsync(folder)).GetCurrentUploadDestination());
+		}
+
+		/// <summary>A small hub on 127.0.0.1 made in the test: an identity server and the upload API.</summary>
+		private sealed class TestHub : IDisposable
+		{
+			private readonly HttpListener _listener = new HttpListener();
+			public readonly List<string> Requests = new List<string>();
+			public readonly Guid SessionId = Guid.NewGuid();
+
+			public TestHub(bool refuseUploads)
+			{
+				var free = new TcpListener(IPAddress.Loopback, 0);
+				free.Start();
+				Url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+				free.Stop();
+				_listener.Prefixes.Add(Url);
+				_listener.Start();
+				new Thread(() => { while (Answer(refuseUploads)) { } }) { IsBackground = true }.Start();
+			}
+
+			public string Url { get; }
+
+			private bool Answer(bool refuseUploads)
+			{
+				HttpListenerContext call;
+				try { call = _listener.GetContext(); } catch (Exception) { return false; }
+				var path = call.Request.Url.AbsolutePath;
+				var body = new StreamReader(call.Request.InputStream).ReadToEnd();
+				lock (Requests) Requests.Add(call.Request.HttpMethod + " " + path + " " + call.Request.Headers["Authorization"] + " " + body);
+				string reply = null;
+				if (path == "/connect/token") reply = "{\"access_token\":\"tok-7\",\"token_type\":\"Bearer\",\"expires_in\":3600}";
+				else if (path == "/api/uploads/sessions") reply = "\"" + SessionId + "\"";
+				else if (path == "/api/uploads" && !refuseUploads) reply = "{\"Id\":\"" + Guid.NewGuid() + "\",\"UploadSessionId\":\"" + SessionId + "\"}";
+				call.Response.StatusCode = reply == null ? 500 : 200;
+				call.Response.ContentType = "application/json";
+				var bytes = Encoding.UTF8.GetBytes(reply ?? "{\"message\":\"refused\"}");
+				call.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				call.Response.Close();
+				return true;
+			}
+
+			public void Dispose() => _listener.Close();
+		}
+
+		/// <summary>A package as 050 leaves it in the workspace's local packages folder.</summary>
+		private static void WritePackage(string folder, string templateFileName)
+		{
+			var path = Path.Combine(AuthorWorkspaceUtilities.GetLocalTemplatePackagesPath(folder), templateFileName + ".hdpkg");
+			using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+			using (var writer = new StreamWriter(zip.CreateEntry("PackageManifest.json").Open()))
+				writer.Write($"{{\"EvmeDexVersion\":\"6.0\",\"MainTemplate\":{{\"TemplateId\":\"{Guid.NewGuid()}\",\"FileName\":\"{templateFileName}\",\"Title\":\"Lease title\"}}}}");
+		}
+
+		/// <summary>
+		/// What PublishTemplatesViewModel does for a classic hub after the packages are made: the destination
+		/// comes from the workspace file and names the test hub; the model asks for a token, opens a session
+		/// and sends each package.
+		/// </summary>
+		private async Task<(IWorkspaceModel model, List<string> packages, UploadDestination destination)> PublishSetupAsync(TestHub hub)
+		{
+			var folder = await NewWorkspaceAsync("Publish");
+			var model = await OpenAsync(folder);
+			await AddDestinationAsync(model, new UploadDestination
+			{
+				Name = "Test hub", HubProductType = TemplateHubType.EvmeDexClassic, UploadUrl = hub.Url, IdentityServer = hub.Url,
+				ClientId = "author", Secret = AesUtil.Encrypt("secret"), RedirectUrl = hub.Url + "review/"
+			});
+			WritePackage(folder, "Lease.docx");
+			var packages = new List<string> { Path.Combine(AuthorWorkspaceUtilities.GetLocalTemplatePackagesPath(folder), "Lease.docx.hdpkg") };
+			return (model, packages, model.WorkspaceProperties.UploadDestinations.Single());
+		}
+
+		[Fact]
+		public async Task Publish_SendsThePackageToTheHubTheDestinationNames()
+		{
+			using (var hub = new TestHub(refuseUploads: false))
+			{
+				var (model, packages, destination) = await PublishSetupAsync(hub);
+				var progress = new Reports<UploadProgressReport>();
+
+				var redirect = await model.UploadPackagesAsync(packages, destination, progress, CancellationToken.None);
+
+				Assert.Equal(hub.Url + "review/" + hub.SessionId, redirect);
+				Assert.Equal(3, hub.Requests.Count);
+				Assert.StartsWith("POST /connect/token Basic ", hub.Requests[0]);
+				Assert.StartsWith("POST /api/uploads/sessions Bearer tok-7", hub.Requests[1]);
+				Assert.StartsWith("POST /api/uploads Bearer tok-7", hub.Requests[2]);
+				Assert.Contains("Lease title", hub.Requests[2]);
+				Assert.DoesNotContain(progress.Items, r => r.HasError);
+				Assert.Equal(2, progress.Items.Last().Count);
+			}
+		}
+
+		[Fact]
+		public async Task Publish_ARefusedUploadIsReportedAndThrown()
+		{
+			using (var hub = new TestHub(refuseUploads: true))
+			{
+				var (model, packages, destination) = await PublishSetupAsync(hub);
+				var progress = new Reports<UploadProgressReport>();
+
+				await Assert.ThrowsAnyAsync<Exception>(() => model.UploadPackagesAsync(packages, destination, progress, CancellationToken.None));
+
+				Assert.Equal(3, hub.Requests.Count);
+				Assert.True(progress.Items.Last().HasError);
+				Assert.Contains("Lease.docx.hdpkg", progress.Items.Last().Message);
+			}
+		}
 	}
 }
