@@ -109,6 +109,33 @@ namespace EvmeDex.Tests.Author
 			await Assert.ThrowsAsync<FileNotFoundException>(() => OpenAsync(folder));
 		}
 
+		[Fact]
+		public async Task CopyTemplate_TheCopyHasItsOwnIdAndComponentFile()
+		{
+			// WorkspaceViewModel.CopyTemplate's steps once "CopyTemplateView" is confirmed with "copy the component file".
+			var folder = await NewWorkspaceAsync("Copies");
+			WriteTemplate(folder, "Lease.docx", "Lease");
+			File.WriteAllText(Path.Combine(folder, "Lease.cmp"), "<cmp/>");
+			var original = TemplatePropertiesXmlSerializer.DeserializeTemplateProperties(Path.Combine(folder, "Lease.docx.config"));
+			original.GenerateNewTemplateId();
+			TemplatePropertiesXmlSerializer.SerializeTemplateProperties(Path.Combine(folder, "Lease.docx.config"), original);
+
+			var copy = TemplatePropertiesXmlSerializer.DeserializeTemplateProperties(Path.Combine(folder, "Lease.docx.config"));
+			copy.GenerateNewTemplateId();
+			copy.PointedToCmp = "Rental";
+			File.Copy(Path.Combine(folder, "Lease.cmp"), Path.Combine(folder, "Rental.cmp"));
+			TemplatePropertiesXmlSerializer.SerializeTemplateProperties(Path.Combine(folder, "Rental.docx.config"), copy);
+			File.Copy(Path.Combine(folder, "Lease.docx"), Path.Combine(folder, "Rental.docx"));
+
+			var stored = TemplatePropertiesXmlSerializer.DeserializeTemplateProperties(Path.Combine(folder, "Rental.docx.config"));
+			Assert.False(string.IsNullOrEmpty(stored.TemplateId));
+			Assert.NotEqual(original.TemplateId, stored.TemplateId);
+			Assert.Equal("Rental", stored.PointedToCmp);
+			Assert.True(Util.IsValidPointedToCmp(stored.PointedToCmp, out var cmpFileName, out _));
+			Assert.True(File.Exists(Path.Combine(folder, cmpFileName)));
+			Assert.Equal("Lease", TemplatePropertiesXmlSerializer.DeserializeTemplateProperties(Path.Combine(folder, "Lease.docx.config")).PointedToCmp);
+		}
+
 		/// <summary>WorkspaceViewModel.RenameTemplateInternal's first step: FileReferenceUpdater.UpdateAsync.</summary>
 		private static async Task<bool> UpdateReferencesAsync(string folder, TemplateProperties renamed, Reports<RenameComponentsProgressReport> reports, params Tuple<string, string>[] renames)
 		{
