@@ -235,6 +235,30 @@ namespace EvmeDex.Tests.Author
 			Assert.Equal("Branch hub", (await OpenAsync(folder)).GetCurrentUploadDestination());
 		}
 
+		[Fact]
+		public async Task UploadDestinationsFile_FromTheCommandLine_IsReadIntoADestinationOfTheWorkspace()
+		{
+			// /hdrepoconfig=FILE (App.GetCommandLineRepoConfiguration) and the Import button of "UploadDestinationsView" read it alike.
+			var folder = await NewWorkspaceAsync("Imported");
+			var file = Path.Combine(_root, "site.hdrepoconfig");
+			File.WriteAllLines(file, new[] { "Office hub", "https://hub.example/api/uploads/sessions/", "https://hub.example/api/uploads/",
+				"https://hub.example/review/", "true", "https://id.example/", "author" });
+			var destination = HdRepoConfigReader.Read(file);
+			var model = await OpenAsync(folder);
+
+			await AddDestinationAsync(model, destination);
+
+			var stored = (await OpenAsync(folder)).WorkspaceProperties.UploadDestinations.Single();
+			Assert.Equal(TemplateHubType.EvmeDexClassic, stored.HubProductType);
+			Assert.Equal("https://hub.example/", stored.UploadUrl);
+			Assert.Equal("https://id.example/", stored.IdentityServer);
+			Assert.Equal("author", stored.ClientId);
+
+			// Session and upload addresses on different hubs are refused.
+			File.WriteAllLines(file, new[] { "Office hub", "https://hub.example/api/uploads/sessions/", "https://other.example/api/uploads/", "https://hub.example/review/", "false" });
+			Assert.Throws<InvalidDataException>(() => HdRepoConfigReader.Read(file));
+		}
+
 		/// <summary>A small hub on 127.0.0.1 made in the test: an identity server and the upload API.</summary>
 		private sealed class TestHub : IDisposable
 		{
