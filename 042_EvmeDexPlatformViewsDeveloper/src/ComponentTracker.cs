@@ -64,8 +64,8 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		{
 			if (_disposed)
 				throw new ObjectDisposedException(nameof(ComponentTracker));
-			// The translator takes read-only components in a read-only context: the context's snapshot.
-			IComponentContext snapshot = ComponentRepositoryContext.Snapshot();
+			// The translator and TranslatedComponents take read-only components and context: the file's snapshot.
+			var snapshot = ComponentRepositoryContext.Snapshot();
 			var work = Task.Run(() => Translate(snapshot));
 			BackgroundWork = work;
 			work.ContinueWith(t =>
@@ -77,10 +77,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
 		private TranslatedComponents Translate(IComponentContext snapshot)
 		{
-			// The translator gives null for the component types it does not translate.
-			var translated = snapshot.Select(c => _translator(c, snapshot, _usePrettyFormatting)).Where(t => t != null)
-				.ToImmutableDictionary(t => t.Component.Name, StringComparer.OrdinalIgnoreCase);
-			return new TranslatedComponents(snapshot, _usePrettyFormatting, translated);
+			return TranslatedComponents.Create(snapshot, _usePrettyFormatting, _translator);
 		}
 
 		public void Dispose()
