@@ -4357,8 +4357,9 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		protected bool ParsingCompLib()
 		{
+			// An interview item is a component item (ParseCompLib parses it); without it here it was cast to a template item.
 			return _baseParseItem.ParseItemType >= ParseItemType.FirstParseItem &&
-				_baseParseItem.ParseItemType <= ParseItemType.ScriptItem;
+				_baseParseItem.ParseItemType <= ParseItemType.ScriptItem || _baseParseItem.ParseItemType == ParseItemType.InterviewItem;
 		}
 
 		protected bool ContParsing()

@@ -229,7 +229,7 @@ namespace EvmeDex.Platform.Parser {
 
                 parseItem = new GraphicTmplParseItem(templateFilePath, this, graphicFormProc, null, session, null);
             }
-            else if (templateType == FileType.JavaScriptInterviewFile) {
+            else if (templateType == FileType.JavaScriptInterviewFile || templateType == FileType.IntakeTemplate) {
                 parseItem = new InterviewParseItem(templateFilePath, this);
             }
             else if (templateType == FileType.MSWordTemplate ||

@@ -61,13 +61,13 @@ namespace EvmeDex.Tests.Composer
 		}
 
 		[Fact]
-		public void AnAnswerIntake_OpensOnItsInterviewComponent_AndSavesItsPropertiesAndComponents()
+		public void AnAnswerIntake_OpensOnItsInterviewComponent_AndSavesItsPropertiesAndInterview()
 		{
 			string template = Path.Combine(_folder, "Intake.hdint");
 			var properties = new TemplateProperties { UseInterviewComputation = true, TemplateTitle = "Intake" };
 			properties.GenerateNewTemplateId();
 			_content.SaveTemplateProperties(template, properties);
-			WriteComponents(Path.Combine(_folder, "Intake.cmp"), new TextVariable("Client Name"), new ComputedVariable("INTERVIEW") { Script = "ASK Client Name" });
+			WriteComponents(Path.Combine(_folder, "Intake.cmp"), new TextVariable("Client Name"), new ComputedVariable("INTERVIEW", ValType.Text) { Script = "ASK Client Name\r\nClient Name" });
 			File.WriteAllText(template, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.evmedex.com/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
 
 			// new AnswerIntakeModel(context, _templateTranslationService, new SchedulerProvider()) (the class is internal to Composer).
@@ -89,6 +89,10 @@ namespace EvmeDex.Tests.Composer
 			}
 
 			Assert.Contains("<hd:property name=\"(TEMPLATE TITLE)\">Client intake</hd:property>", File.ReadAllText(template + ".config"));
+			// Its interview, translated from the INTERVIEW computation, asks what the script asks.
+			string interview = File.ReadAllText(Path.Combine(EvmeDex.Platform.AuthorWorkspaceUtilities.GetGeneratedFilesPath(_folder), "Intake.hdint.js"));
+			Assert.Contains("$.Ask(\"Client Name\",false);", interview);
+			Assert.Contains("s:\"Client intake\"", interview);
 			Assert.Null(_translation.FindTemplateRepositoryContext(template));
 		}
 
