@@ -43,11 +43,11 @@ namespace EvmeDex.Platform.Composer
 
 		/// <summary>
 		/// An answer intake template has no fields that could name a component or a template: its parse
-		/// item holds its empty field snapshot, so a find/replace finds nothing in it and succeeds; the
-		/// references in its components are replaced in the component file.
+		/// item is its interview, as its translation parses it, so a find/replace renames the components
+		/// its properties name (the custom interview); the references in its components are replaced in
+		/// the component file.
 		/// </summary>
-		protected override CParseItem CreateParseItem() =>
-			new TextTmplParseItem(TemplateFilePath, TemplateRepositoryContext, new TextTemplateFieldFormProc(FileType.IntakeTemplate, GetTemplateFieldSnapshot()));
+		protected override CParseItem CreateParseItem() => new InterviewParseItem(TemplateFilePath, TemplateRepositoryContext);
 
 		/// <summary>
 		/// The template has no text whose edits could be grouped; its components keep their own undo.

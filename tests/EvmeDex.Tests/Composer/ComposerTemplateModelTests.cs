@@ -60,21 +60,28 @@ namespace EvmeDex.Tests.Composer
 			return _content.GetTemplateRepositoryContext(template, AccessMode.ReadWrite);
 		}
 
-		[Fact]
-		public void AnAnswerIntake_OpensOnItsInterviewComponent_AndSavesItsPropertiesAndInterview()
+		/// <summary>An answer intake made in the workspace, opened as App.CreateIntakeTemplateWindow opens it.</summary>
+		private TemplateModelBase OpenIntake(string template)
 		{
-			string template = Path.Combine(_folder, "Intake.hdint");
 			var properties = new TemplateProperties { UseInterviewComputation = true, TemplateTitle = "Intake" };
 			properties.GenerateNewTemplateId();
 			_content.SaveTemplateProperties(template, properties);
-			WriteComponents(Path.Combine(_folder, "Intake.cmp"), new TextVariable("Client Name"), new ComputedVariable("INTERVIEW", ValType.Text) { Script = "ASK Client Name\r\nClient Name" });
+			WriteComponents(Path.ChangeExtension(template, ".cmp"), new TextVariable("Client Name"), new ComputedVariable("INTERVIEW", ValType.Text) { Script = "ASK Client Name\r\nClient Name" });
 			File.WriteAllText(template, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.evmedex.com/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
 
 			// new AnswerIntakeModel(context, _templateTranslationService, new SchedulerProvider()) (the class is internal to Composer).
 			ITemplateRepositoryContext context = Open(template, FileType.IntakeTemplate);
-			using (var model = (TemplateModelBase)Activator.CreateInstance(Type.GetType("EvmeDex.Platform.Composer.AnswerIntakeModel, Composer", true),
-				BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { context, _translation, new SchedulerProvider() }, null))
+			return (TemplateModelBase)Activator.CreateInstance(Type.GetType("EvmeDex.Platform.Composer.AnswerIntakeModel, Composer", true),
+				BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { context, _translation, new SchedulerProvider() }, null);
+		}
+
+		[Fact]
+		public void AnAnswerIntake_OpensOnItsInterviewComponent_AndSavesItsPropertiesAndInterview()
+		{
+			string template = Path.Combine(_folder, "Intake.hdint");
+			using (TemplateModelBase model = OpenIntake(template))
 			{
+				ITemplateRepositoryContext context = model.TemplateRepositoryContext;
 				Assert.Same(context, _translation.FindTemplateRepositoryContext(template));
 				Assert.Equal(Path.Combine(_folder, "Intake.cmp"), model.ComponentRepositoryContext.FilePath);
 				Assert.IsType<ComputedVariable>(model.ComponentRepositoryContext.FindComponent(context.TemplateProperties.CustomInterviewOrINTERVIEW));
@@ -94,6 +101,20 @@ namespace EvmeDex.Tests.Composer
 			Assert.Contains("$.Ask(\"Client Name\",false);", interview);
 			Assert.Contains("s:\"Client intake\"", interview);
 			Assert.Null(_translation.FindTemplateRepositoryContext(template));
+		}
+
+		[Fact]
+		public void RenamingAnAnswerIntakesInterview_RenamesTheInterviewItsPropertiesName()
+		{
+			// What Composer's FindReplaceRefs request runs on an open answer intake (AnswerIntakeViewModel.FindReplaceRefs).
+			using (TemplateModelBase model = OpenIntake(Path.Combine(_folder, "Intake.hdint")))
+			{
+				FindReplaceRefsResult result = model.FindReplaceReferences(new FindReplaceNameList(new[] { ("INTERVIEW", "Client Interview") }),
+					new FindReplaceTmplList(), null, false, false, false);
+
+				Assert.False(result.HasError);
+				Assert.Equal("Client Interview", model.TemplateRepositoryContext.TemplateProperties.CustomInterview);
+			}
 		}
 
 		[Fact]
