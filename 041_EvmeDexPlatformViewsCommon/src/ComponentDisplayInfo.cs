@@ -31,7 +31,11 @@ namespace EvmeDex.Platform.Views.Common
 			{ CompType.recordVarType, Item(ViewsResources.Record_Header, "RecordVar") },
 			{ CompType.tableVarType, Item(ViewsResources.Table_Header, "TableVar") },
 			{ CompType.imageVarType, Item(ViewsResources.ImageValType, "ImageVar") },
-			{ CompType.staticTextType, Item(ViewsResources.Dialog_Header, "Dialog") },
+			{ CompType.staticTextType, Item(ViewsResources.TextDialogElement, "DialogElementText") },
+			{ CompType.variableListType, Item(ViewsResources.Dialog_Header, "Dialog") },
+			{ CompType.multChoiceFormatType, Item(ComponentsViewResources.M_MULT_CHOICE_FORMAT, "MultChoiceVar") },
+			{ CompType.fixedTableType, Item(ComponentsViewResources.M_FIXEDTABLE, "TableVar") },
+			{ CompType.expressionType, Item(ViewsResources.Computation_Header, "ComputationVar") },
 		};
 
 		public static readonly Dictionary<DialogItemType, OptionData> DialogItemTypeDataMap = new Dictionary<DialogItemType, OptionData>
