@@ -1,10 +1,14 @@
 // Stand-in for the Actipro Docking controls (ActiproSoftware.Windows.Controls.Docking): a dock site holding
-// document and tool windows (ContentControls), their activation and state, and the advanced tab control.
+// document and tool windows (ContentControls), their activation and state, windows made for the items of a
+// document/tool items source, and the advanced tab control.
 using System;
+using System.Collections;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace ActiproSoftware.Windows.Controls.Docking
 {
@@ -30,7 +34,10 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
 	/// <summary>
 	/// Holds document and tool windows; shows the active window as its content. A window joins the site
-	/// when added to Documents or ToolWindows.
+	/// when added to Documents or ToolWindows. Each item of DocumentItemsSource / ToolItemsSource gets a
+	/// DocumentWindow / ToolWindow whose DataContext and Content are the item, shown with the item template
+	/// (selector); the window's Title/IsOpen/IsActive/IsSelected are bound to the item's properties of the
+	/// same name and type where it has them.
 	/// </summary>
 	public class DockSite : ContentControl
 	{
@@ -44,6 +51,20 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		public ObservableCollection<ToolWindow> ToolWindows { get; } = new ObservableCollection<ToolWindow>();
 		public DockingWindow ActiveWindow { get; private set; }
 
+		public static readonly DependencyProperty DocumentItemsSourceProperty = DependencyProperty.Register("DocumentItemsSource", typeof(IEnumerable), typeof(DockSite), new PropertyMetadata(null, OnItemsSourceChanged));
+		public static readonly DependencyProperty ToolItemsSourceProperty = DependencyProperty.Register("ToolItemsSource", typeof(IEnumerable), typeof(DockSite), new PropertyMetadata(null, OnItemsSourceChanged));
+		public static readonly DependencyProperty DocumentItemTemplateProperty = DependencyProperty.Register("DocumentItemTemplate", typeof(DataTemplate), typeof(DockSite));
+		public static readonly DependencyProperty DocumentItemTemplateSelectorProperty = DependencyProperty.Register("DocumentItemTemplateSelector", typeof(DataTemplateSelector), typeof(DockSite));
+		public static readonly DependencyProperty ToolItemTemplateProperty = DependencyProperty.Register("ToolItemTemplate", typeof(DataTemplate), typeof(DockSite));
+		public static readonly DependencyProperty ToolItemTemplateSelectorProperty = DependencyProperty.Register("ToolItemTemplateSelector", typeof(DataTemplateSelector), typeof(DockSite));
+
+		public IEnumerable DocumentItemsSource { get { return (IEnumerable)GetValue(DocumentItemsSourceProperty); } set { SetValue(DocumentItemsSourceProperty, value); } }
+		public IEnumerable ToolItemsSource { get { return (IEnumerable)GetValue(ToolItemsSourceProperty); } set { SetValue(ToolItemsSourceProperty, value); } }
+		public DataTemplate DocumentItemTemplate { get { return (DataTemplate)GetValue(DocumentItemTemplateProperty); } set { SetValue(DocumentItemTemplateProperty, value); } }
+		public DataTemplateSelector DocumentItemTemplateSelector { get { return (DataTemplateSelector)GetValue(DocumentItemTemplateSelectorProperty); } set { SetValue(DocumentItemTemplateSelectorProperty, value); } }
+		public DataTemplate ToolItemTemplate { get { return (DataTemplate)GetValue(ToolItemTemplateProperty); } set { SetValue(ToolItemTemplateProperty, value); } }
+		public DataTemplateSelector ToolItemTemplateSelector { get { return (DataTemplateSelector)GetValue(ToolItemTemplateSelectorProperty); } set { SetValue(ToolItemTemplateSelectorProperty, value); } }
+
 		public event EventHandler<DockingWindowEventArgs> WindowActivated;
 		public event EventHandler<DockingWindowsEventArgs> WindowsDragged;
 
@@ -56,6 +77,63 @@ namespace ActiproSoftware.Windows.Controls.Docking
 				if (w.ParentContainer == null)
 					w.ParentContainer = this;
 			}
+		}
+
+		private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var site = (DockSite)d;
+			if (e.OldValue is INotifyCollectionChanged oldSource)
+				oldSource.CollectionChanged -= site.OnItemsSourceCollectionChanged;
+			if (e.NewValue is INotifyCollectionChanged newSource)
+				newSource.CollectionChanged += site.OnItemsSourceCollectionChanged;
+			site.SyncItemWindows();
+		}
+
+		private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => SyncItemWindows();
+
+		/// <summary>Removes the windows whose item left its source and makes windows for the new items.</summary>
+		private void SyncItemWindows()
+		{
+			SyncItemWindows(DocumentItemsSource, Documents, () => new DocumentWindow(), DocumentItemTemplate, DocumentItemTemplateSelector);
+			SyncItemWindows(ToolItemsSource, ToolWindows, () => new ToolWindow(), ToolItemTemplate, ToolItemTemplateSelector);
+		}
+
+		private void SyncItemWindows<T>(IEnumerable source, ObservableCollection<T> windows, Func<T> create, DataTemplate template, DataTemplateSelector selector) where T : DockingWindow
+		{
+			var items = source?.Cast<object>().ToList() ?? new System.Collections.Generic.List<object>();
+			foreach (var window in windows.Where(w => w.IsItemContainer && !items.Contains(w.Content)).ToList())
+			{
+				windows.Remove(window);
+				if (ActiveWindow == window)
+				{
+					ActiveWindow = null;
+					Content = null;
+				}
+			}
+			foreach (var item in items.Where(i => !windows.Any(w => w.IsItemContainer && w.Content == i)))
+			{
+				var window = create();
+				window.IsItemContainer = true;
+				window.DataContext = item;
+				window.Content = item;
+				window.ContentTemplate = template;
+				window.ContentTemplateSelector = selector;
+				windows.Add(window);
+				BindToItem(window, item, DockingWindow.TitleProperty, BindingMode.OneWay);
+				BindToItem(window, item, DockingWindow.IsOpenProperty, BindingMode.TwoWay);
+				BindToItem(window, item, DockingWindow.IsSelectedProperty, BindingMode.TwoWay);
+				BindToItem(window, item, DockingWindow.IsActiveProperty, BindingMode.TwoWay);
+			}
+		}
+
+		private static void BindToItem(DockingWindow window, object item, DependencyProperty property, BindingMode mode)
+		{
+			var itemProperty = item.GetType().GetProperty(property.Name);
+			if (itemProperty == null || itemProperty.PropertyType != property.PropertyType)
+				return;
+			if (itemProperty.GetSetMethod() == null)
+				mode = BindingMode.OneWay;
+			window.SetBinding(property, new Binding(property.Name) { Source = item, Mode = mode });
 		}
 
 		internal void OnWindowActivated(DockingWindow window)
@@ -92,6 +170,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		public DockingWindowState State { get { return (DockingWindowState)GetValue(StateProperty); } set { SetValue(StateProperty, value); } }
 		public string SerializationId { get; set; }
 		public DockSite DockSite { get; internal set; }
+		/// <summary>True for a window the dock site made for an item of its items source.</summary>
+		internal bool IsItemContainer { get; set; }
 		/// <summary>The container (tab group) that holds the window.</summary>
 		public object ParentContainer { get; internal set; }
 
