@@ -13,7 +13,8 @@ namespace EvmeDex.Tests.Composer
 
 	/// <summary>
 	/// Composer's start (App.OnStartup) ends with Shutdown() when its licence check, new Licensing(ProductType.EvmeDexDeveloper),
-	/// returns false. The App is a WPF Application and does not load under Mono; this is its check, with no user interface,
+	/// returns false; Author's (new Licensing(ProductType.EvmeDexAuthor)) the same. Each App is a WPF Application and does not
+	/// load under Mono; this is their check, with no user interface,
 	/// the licensing server set to the refusing stand-in and a machine key given (WMI can't compute one here).
 	/// </summary>
 	[Collection("Composer licence")]
@@ -37,14 +38,16 @@ namespace EvmeDex.Tests.Composer
 			_server.Dispose();
 		}
 
-		[Fact]
-		public void WithNoTokenForComposersProduct_TheCheckRefuses_SoTheStartEnds()
+		[Theory]
+		[InlineData(ProductType.EvmeDexDeveloper, LicenseCheck.SoftwareProduct.EvmeDexDeveloper)] // Composer
+		[InlineData(ProductType.EvmeDexAuthor, LicenseCheck.SoftwareProduct.EvmeDexAuthor)] // Author
+		public void WithNoTokenForTheProgramsProduct_TheCheckRefuses_SoTheStartEnds(ProductType product, LicenseCheck.SoftwareProduct tokenProduct)
 		{
 			string authFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\EvmeDex",
-				LicenseCheck.SoftwareProduct.EvmeDexDeveloper + ".auth");
+				tokenProduct + ".auth");
 			Assert.False(File.Exists(authFile));
 
-			ILicensing licensing = new EvmeDex.Licensing.Client.Licensing(ProductType.EvmeDexDeveloper);
+			ILicensing licensing = new EvmeDex.Licensing.Client.Licensing(product);
 
 			Assert.False(licensing.Licensed());
 			Assert.Empty(_server.Requests);
