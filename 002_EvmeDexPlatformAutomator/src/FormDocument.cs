@@ -556,7 +556,7 @@ namespace EvmeDex.Platform.Automator
             TemplateProperties properties = isReadOnly ? origProperties.Snapshot() : origProperties.DeepCopy(false);
 
             // The interview page gets focus only when propertyToFocus is exactly "INTERVIEW".
-            bool showDialog = TemplatePropertiesView.ShowModalDialog(fileName, folder, properties, type, propertyToFocus == "INTERVIEW", componentContext);
+            bool showDialog = TemplatePropertiesView.ShowModalDialog(fileName, folder, properties, type, propertyToFocus == "INTERVIEW", componentContext, ContentRepository);
             // Changes are dropped if the dialog was not confirmed or if either copy became
             // read-only while it was open.
             if (!showDialog || (properties.IsReadOnly) || origProperties.IsReadOnly)

@@ -103,7 +103,7 @@ namespace EvmeDex.Platform.Views.Developer {
         }
 
         public static bool ShowModalDialog(string templatePath, string templateDirectory, TemplateProperties properties,
-            FileType templateType, bool focusInterviewComputation, IComponentRepositoryContext context = null) {
+            FileType templateType, bool focusInterviewComputation, IComponentRepositoryContext context = null, IContentRepository contentRepository = null) {
             bool confirmed = false;
 
             TemplatePropertiesView view = new TemplatePropertiesView();
@@ -134,13 +134,9 @@ namespace EvmeDex.Platform.Views.Developer {
                 title += s_resourceAccessor.GetLocalizedString("ReadOnly");
             }
 
-            var requestContext = new TemplatePropertiesEditInteractionRequest(title) {
-                Properties = properties,
-                TemplateDirectory = templateDirectory,
-                TemplateFileName = templatePath,
-                TemplateType = templateType,
-                ComponentRepositoryContext = context,
-            };
+            // The dialog's view model reads an EditTemplatePropertiesRequestContext (the view shown is a new one, so focus goes by name).
+            var requestContext = new EditTemplatePropertiesRequestContext(System.IO.Path.Combine(templateDirectory, templatePath), properties,
+                properties.IsReadOnly, contentRepository, true, focusInterviewComputation ? "(CUSTOM_INTERVIEW)" : null);
 
             viewModel.DialogService.ShowNotification(nameof(TemplatePropertiesView), requestContext, r => {
                 confirmed = requestContext.Confirmed;

@@ -15,6 +15,7 @@ using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views;
 using EvmeDex.Platform.Views.Developer.ComponentStudio;
 using EvmeDex.Platform.Views.Developer.Services;
+using Prism.Mvvm;
 using Prism.Services.Dialogs;
 using Word = Microsoft.Office.Interop.Word;
 
@@ -100,6 +101,11 @@ namespace EvmeDex.Platform.WordAddIn
 		DialogService CreateDialogService()
 		{
 			var dialogService = new DialogService();
+			// 042's components pane and script editor show their dialogs through this when no Prism container is set (as here).
+			WordAddInDialogServiceSingleton.Instance = dialogService;
+			// No container here: TemplatePropertiesView's AutoWireViewModel would make its view model with a parameterless constructor.
+			ViewModelLocationProvider.SetDefaultViewModelFactory(type => type == typeof(TemplatePropertiesViewModel)
+				? new TemplatePropertiesViewModel(dialogService, new ComponentEnumerationService()) : Activator.CreateInstance(type));
 			void Register<TView>(Func<TView> view, Func<IDialogAware> viewModel) where TView : System.Windows.FrameworkElement
 				=> dialogService.RegisterDialog(view, viewModel, typeof(TView).Name);
 			Register(() => new NewTemplateView(), () => new NewTemplateViewModel(dialogService));
