@@ -1,6 +1,6 @@
-// The add-in's VSTO-generated parts (ThisAddIn.Designer.cs with Globals), missing from the sources: written as the
-// shortest code their callers need. Word's host creates ThisAddIn with the VSTO factory and Word's application,
-// then calls OnConnection (stand-in VSTO runtime in stubs/Microsoft.Office.Tools).
+// The add-in's host-item parts and Globals: Word's host creates ThisAddIn with the VSTO factory and Word's
+// application, then calls OnConnection, which runs the add-in's start (InternalStartup) and makes its ribbon;
+// Globals hands the add-in, the factory and the loaded ribbons to the add-in's classes.
 namespace EvmeDex.Platform.WordAddIn
 {
 	public sealed partial class ThisAddIn : Microsoft.Office.Tools.AddInBase

@@ -1,7 +1,8 @@
-// The add-in's host item (ThisAddIn.cs, missing from the sources): its start and stop, the services and licence
-// state that the add-in's classes use, the template views it opens for Word's documents, the Word-side IPC
-// requests, and the COM object other programs reach. Written as the shortest code its callers need.
+// The add-in's host item: its start and stop, the services and licence state that the add-in's classes use, the
+// template views it opens for Word's documents (one per template, only while licensed), the Word-side IPC requests,
+// and the COM object other programs reach.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
@@ -9,7 +10,9 @@ using EvmeDex.Licensing.Client;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.FileSystemContent;
 using EvmeDex.Platform.Ipc;
+using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.SourceControl;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views;
@@ -67,6 +70,7 @@ namespace EvmeDex.Platform.WordAddIn
 			ComponentManagementService = new ComponentManagementService();
 			TemplateTranslationService = new TemplateTranslationService(ContentRepository);
 			TestBrowserService = new TestBrowserService();
+			SourceControlResolver.LoadPlugins();
 
 			IpcListener.Start();
 			RegisterIpcHandlers(true);
@@ -143,7 +147,18 @@ namespace EvmeDex.Platform.WordAddIn
 		void Application_DocumentOpen(Word.Document doc)
 		{
 			if (_isLicenseValid && IsEvmeDex12Template(doc))
-				UIDispatcher.InvokeAsync(() => OpenTemplateView(doc));
+				UIDispatcher.InvokeAsync(async () =>
+				{
+					try
+					{
+						await OpenTemplateView(doc);
+					}
+					catch (Exception ex)
+					{
+						Logger.Log.Exception(ex);
+						System.Windows.Forms.MessageBox.Show(string.Format(Properties.Resources.EditTemplateError, ex.Message), Properties.Resources.ApplicationName);
+					}
+				});
 		}
 
 		void Application_WindowActivate(Word.Document doc, Word.Window wn)
@@ -151,19 +166,43 @@ namespace EvmeDex.Platform.WordAddIn
 			ActiveTemplateChanged?.Invoke(this, new ActiveTemplateChangedEventArgs(WordTemplateView.GetTemplateView(doc.FullName)));
 		}
 
-		Task<WordTemplateView> OpenTemplateView(Word.Document doc, string localTemplateFilePath = null)
+		/// <summary>Template views being made, by template path (on the UI thread).</summary>
+		readonly Dictionary<string, Task> _openingTemplateViews = new Dictionary<string, Task>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>
+		/// Makes the document's template view, none while unlicensed: one per template path, however the open began (a
+		/// view made or being made is awaited). Once it is made the ribbon hears of the active document's view.
+		/// </summary>
+		async Task OpenTemplateView(Word.Document doc, string localTemplateFilePath = null)
 		{
-			return WordTemplateView.CreateTemplateView(doc, ContentRepository, DialogService, MergeTextService, AdvancedMergeFieldService,
-				ComponentManagementService, TemplateTranslationService, TestBrowserService, localTemplateFilePath);
+			if (!_isLicenseValid)
+				return;
+			var path = TemplatePath(doc, null, localTemplateFilePath);
+			if (!_openingTemplateViews.TryGetValue(path, out var opening))
+			{
+				if (WordTemplateView.GetTemplateView(path) != null)
+					return;
+				_openingTemplateViews.Add(path, opening = WordTemplateView.CreateTemplateView(doc, ContentRepository, DialogService, MergeTextService,
+					AdvancedMergeFieldService, ComponentManagementService, TemplateTranslationService, TestBrowserService, localTemplateFilePath));
+			}
+			try
+			{
+				await opening;
+			}
+			finally
+			{
+				_openingTemplateViews.Remove(path);
+			}
+			if (ActiveDocument != null)
+				Application_WindowActivate(ActiveDocument, null); // the ribbon hears of the active document's template view
 		}
 
-		/// <summary>Opens the template in Word (or brings it forward) with its template view.</summary>
+		/// <summary>Opens the template in Word (or brings it forward) with its template view (none while unlicensed).</summary>
 		internal async Task EditTemplate(string templateFilePath)
 		{
 			var doc = Application.Documents.Open(templateFilePath);
 			doc.Activate();
-			if (WordTemplateView.GetTemplateView(doc.FullName) == null)
-				await OpenTemplateView(doc);
+			await OpenTemplateView(doc);
 		}
 
 		/// <summary>Creates the template file (from <paramref name="basedOnFileName"/> when given) with its title and description.</summary>
@@ -198,7 +237,8 @@ namespace EvmeDex.Platform.WordAddIn
 		static string TemplatePath(Word.Document doc, ITemplateRepositoryContext templateContext, string localTemplateFilePath)
 			=> templateContext?.FilePath ?? (string.IsNullOrEmpty(localTemplateFilePath) ? doc.FullName : localTemplateFilePath);
 
-		WordTemplateView ActiveTemplateView => ActiveDocument == null ? null : WordTemplateView.GetTemplateView(ActiveDocument.FullName);
+		/// <summary>The active document's template view; none while unlicensed (the ribbon then hides the view's commands too).</summary>
+		WordTemplateView ActiveTemplateView => !_isLicenseValid || ActiveDocument == null ? null : WordTemplateView.GetTemplateView(ActiveDocument.FullName);
 
 		#endregion
 
@@ -215,7 +255,10 @@ namespace EvmeDex.Platform.WordAddIn
 			{
 				var response = await workspaceServices.PostAndGetResponseAsync(IpcMessageType.GetWorkspaceServicesBaseUrl, string.Empty, IpcMessageType.GetWorkspaceServicesBaseUrlSuccess);
 				if (response.Payload is string url && Uri.TryCreate(url, UriKind.Absolute, out var baseUrl))
+				{
 					BaseWebServiceUrl = baseUrl;
+					HelpFileHelper.Intialize(baseUrl);
+				}
 			}
 		}
 
@@ -308,20 +351,20 @@ namespace EvmeDex.Platform.WordAddIn
 			return string.Empty;
 		});
 
-		/// <summary>EditComponentRequest {path, component}: opens the template at the component; the answer is the window's handle.</summary>
+		/// <summary>EditComponentRequest {path, component}: opens the template at the component; the answer is the window's handle (zero with no template view).</summary>
 		void OnIpcEditComponent(IpcMessage message) => Answer(message, IpcMessageType.EditComponentRequest, async () =>
 		{
 			var args = Arguments(message, 2);
 			await EditTemplate(args[0]);
-			return WordTemplateView.GetTemplateView(args[0]).EditComponent(args[1]);
+			return WordTemplateView.GetTemplateView(args[0])?.EditComponent(args[1]) ?? IntPtr.Zero;
 		});
 
-		/// <summary>GoToParserErrorRequest {parser stack entry}: opens the template at the error; the answer is the window's handle.</summary>
+		/// <summary>GoToParserErrorRequest {parser stack entry}: opens the template at the error; the answer is the window's handle (zero with no template view).</summary>
 		void OnIpcGotoErrorForFilePath(IpcMessage message) => Answer(message, IpcMessageType.GoToParserErrorRequest, async () =>
 		{
 			var entry = message.Payload as ParserStackEntry ?? throw new ArgumentException("GoToParserErrorRequest takes a parser stack entry.");
 			await EditTemplate(entry.FilePath);
-			return WordTemplateView.GetTemplateView(entry.FilePath).GoToErrorLocation(entry);
+			return WordTemplateView.GetTemplateView(entry.FilePath)?.GoToErrorLocation(entry) ?? IntPtr.Zero;
 		});
 
 		/// <summary>FindReplaceRefsRequest {payload}: finds and replaces references in an open template; the answer is the result.</summary>

@@ -1,5 +1,5 @@
-// The part of WordTemplateView missing from the sources: the VSTO document the view edits and its task panes, set
-// once by its constructor (the tutorials pane only in a tutorial workspace).
+// WordTemplateView's VSTO document and task panes, set once by its constructor (the tutorials pane only in a
+// tutorial workspace).
 using Microsoft.Office.Tools;
 
 namespace EvmeDex.Platform.WordAddIn

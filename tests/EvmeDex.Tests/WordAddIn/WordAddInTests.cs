@@ -88,20 +88,21 @@ namespace EvmeDex.Tests.WordAddIn
 		}
 
 		[Fact]
-		public async Task OpeningATemplate_OpensItInWord_AndMakesItsTemplateView_UpToWpf()
+		public async Task OpeningATemplateAsIpcRequestsDo_Unlicensed_OpensItInWordWithNoTemplateView()
 		{
 			string templatePath = Path.Combine(_workspace, "Letter.docx");
 			using (var package = WordprocessingDocument.Create(templatePath, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
 				package.AddMainDocumentPart().Document = new W.Document(new W.Body(new W.Paragraph()));
 
-			var stop = await Record.ExceptionAsync(() => _addIn.EditTemplate(templatePath));
+			Assert.False(_addIn.IsLicenseValid);
+			await _addIn.EditTemplate(templatePath); // as EditTemplateRequest, EditComponentRequest, GoToParserErrorRequest do
 
 			Assert.Equal(templatePath, _addIn.ActiveDocument.FullName);
-			StopsAtWpf(stop); // EditTemplate looks up the template view: WordTemplateView
+			Assert.Empty(_addIn.CustomTaskPanes);
 		}
 
 		[Fact]
-		public void ComApiCalls_ReachTheAddInsActiveTemplateView()
+		public void ComApiCalls_Unlicensed_ReachNoTemplateView()
 		{
 			var api = Assert.IsAssignableFrom<IAddInComAPI>(_addIn.ComAddInObject);
 			string templatePath = Path.Combine(_workspace, "Letter.docx");
@@ -109,8 +110,10 @@ namespace EvmeDex.Tests.WordAddIn
 				package.AddMainDocumentPart().Document = new W.Document(new W.Body(new W.Paragraph()));
 			_word.Documents.Open(templatePath);
 
-			StopsAtWpf(Record.Exception(() => api.GoToFieldEditor()));
-			StopsAtWpf(Record.Exception(() => api.ShowMergeFieldAssistant("Client")));
+			api.GoToFieldEditor();
+			api.ShowMergeFieldAssistant("Client");
+			api.DeleteCurrentField();
+			Assert.Empty(_addIn.CustomTaskPanes);
 		}
 
 		[Fact]
