@@ -12,5 +12,11 @@ namespace EvmeDex.Platform.Ipc
 		public override string ApplicationName => "Microsoft Word";
 
 		internal override string ExeName => "WINWORD";
+
+		/// <summary>
+		/// Word is not beside EvmeDex.Platform.dll: it is where Windows registers it (App Paths\Winword.exe); null when
+		/// no Word is installed, which StartAsync reports as an unknown executable.
+		/// </summary>
+		internal override string ExePath => WordUtil.InstalledWordPath;
 	}
 }
