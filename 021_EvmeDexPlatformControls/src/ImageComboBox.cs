@@ -27,15 +27,15 @@ namespace EvmeDex.Platform.Controls
 
             ImageHeightProperty = DependencyProperty.Register(
                 "ImageHeight", typeof(double), typeof(ImageComboBox),
-                new UIPropertyMetadata(null));
+                new UIPropertyMetadata(double.NaN));
 
             ImageWidthProperty = DependencyProperty.Register(
                 "ImageWidth", typeof(double), typeof(ImageComboBox),
-                new UIPropertyMetadata(null));
+                new UIPropertyMetadata(double.NaN));
 
             ImageMarginProperty = DependencyProperty.Register(
                 "ImageMargin", typeof(Thickness), typeof(ImageComboBox),
-                new UIPropertyMetadata(null));
+                new UIPropertyMetadata(new Thickness()));
 
             ImageOpacityProperty = DependencyProperty.Register(
                 "ImageOpacity", typeof(double), typeof(ImageComboBox),
