@@ -35,6 +35,9 @@ namespace EvmeDex.Platform.Views.Developer
           // the default.
           FieldTextBox.CaretIndex = FieldTextBox.Text.Length;
         }
+        // The window is the rectangle itself: no title bar or frame around the text box.
+        ((Window)Parent).WindowStyle = WindowStyle.None;
+        ((Window)Parent).ResizeMode = ResizeMode.NoResize;
         ((Window)Parent).Left = viewModel.Context != null ? viewModel.Context.Left : 0;
         ((Window)Parent).Top = viewModel.Context != null ? viewModel.Context.Top : 0;
         ((Window)Parent).Width = viewModel.Context != null ? viewModel.Context.Width : 0;

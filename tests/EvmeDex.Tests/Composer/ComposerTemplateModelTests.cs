@@ -13,6 +13,7 @@ using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.Common;
+using Prism.Events;
 using Xunit;
 
 namespace EvmeDex.Tests.Composer
@@ -149,6 +150,38 @@ namespace EvmeDex.Tests.Composer
 			IComponentRepository saved = _content.GetComponentRepository(Path.Combine(_folder, "Letter.cmp"), AccessMode.ReadOnly, ComponentCollectionMode.Primary);
 			Assert.True(saved.Contains("Customer Name"));
 			_content.ReleaseComponentRepository(saved);
+		}
+
+		[Fact]
+		public void APlainTextTemplatesParseError_IsListedInItsFieldsPane_AndGoesToItsLocation()
+		{
+			string template = Path.Combine(_folder, "Letter.ttx");
+			File.WriteAllText(template, "Dear client,\r\n\u00ABIF\u00BB\r\nThank you.");
+			WriteComponents(Path.Combine(_folder, "Letter.cmp"));
+			var properties = new TemplateProperties { PointedToCmp = "Letter" };
+			properties.GenerateNewTemplateId();
+			_content.SaveTemplateProperties(template, properties);
+			var events = new EventAggregator();
+			ParserStackEntry wentTo = null;
+			events.GetEvent<GoToErrorLocationEvent>().Subscribe(entry => wentTo = entry);
+
+			using (var model = new TextTemplateModel(Open(template, FileType.PlainTextTemplate), _translation))
+			{
+				// The fields pane's template information (FieldsViewModel makes it on the window's aggregator), given the
+				// template's metadata as the translation service makes it from the model's fields and hands it to the model.
+				var pane = new TemplateInformationViewModel(model, events);
+				var translated = model.TemplateTracker.GetUpToDateInterview(model.GetTemplateFieldSnapshot());
+				model.TranslationMetadata = new[] { new TranslationMetadata(Util.GetFileTimeStamp(template), translated, Enumerable.Empty<FileDependency>()) };
+
+				Assert.True(pane.HasErrors);
+				// What TemplateInformationView shows of the error and runs when it is clicked.
+				var error = pane.Errors.First();
+				Assert.False(string.IsNullOrEmpty(error.DisplayText));
+				Assert.Equal(template, error.FilePath, StringComparer.OrdinalIgnoreCase);
+				error.GoToErrorLocationCommand.Execute();
+			}
+
+			Assert.Equal(template, wentTo?.FilePath, StringComparer.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
