@@ -154,7 +154,12 @@ namespace EvmeDex.Platform.Automator
             Dispatcher.CurrentDispatcher.InvokeAsync(async () => {
                 try {
                     CommandSwitchParser commandLine = ParseCommandLine(e.Args);
-                    await Ipc.IpcProcess.FindOrStartAsync<WorkspaceServicesProcess>();
+                    var workspaceServicesProcess = await Ipc.IpcProcess.FindOrStartAsync<WorkspaceServicesProcess>();
+                    // Help pages are served by WorkspaceServices, as for Author and Composer.
+                    IpcMessage response = await workspaceServicesProcess.PostAndGetResponseAsync(IpcMessageType.GetWorkspaceServicesBaseUrl,
+                        string.Empty, IpcMessageType.GetWorkspaceServicesBaseUrlSuccess);
+                    if (response.Payload is string url && Uri.TryCreate(url, UriKind.Absolute, out Uri helpBaseUrl))
+                        HelpFileHelper.Intialize(helpBaseUrl);
                     await OpenFileAsync(commandLine, true);
                 } catch (Exception ex) {
                     Logger.Log.Exception(ex);
@@ -189,21 +194,20 @@ namespace EvmeDex.Platform.Automator
             base.OnRegisterIPCMessages();
             IpcListener.Register(
                 IpcMessageType.EditTemplateRequest,
-                IpcProcess.GetType<AuthorProcess>(),
                 EditTemplate
             );
         }
 
 
         /// <summary>
-        /// Unregistering needs the same message type, sender type and handler that were registered.
+        /// Unregistering needs the same message type and handler that were registered (from any sender:
+        /// Author, Composer and the Word add-in send EditTemplateRequest for form templates).
         /// </summary>
         protected override void OnUnregisterIPCMessages()
         {
             base.OnUnregisterIPCMessages();
             IpcListener.Unregister(
                 IpcMessageType.EditTemplateRequest,
-                IpcProcess.GetType<AuthorProcess>(),
                 EditTemplate
             );
         }

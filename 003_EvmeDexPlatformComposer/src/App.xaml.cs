@@ -322,15 +322,15 @@ namespace EvmeDex.Platform.Composer
 		#region Handling Messages via IPC
 
 		/// <summary>
-		/// Each message type is bound per sender process; the same handler serves Author and Word,
-		/// and each registration has a matching Unregister below that must be kept in step.
+		/// EditTemplateRequest is answered from any program that sends it (Author, Automator, Word);
+		/// the other message types are bound per sender process. Each registration has a matching
+		/// Unregister below that must be kept in step.
 		/// </summary>
 		protected override void OnRegisterIPCMessages()
 		{
 			base.OnRegisterIPCMessages();
 
-			IpcListener.Register(IpcMessageType.EditTemplateRequest, IpcProcess.GetType<AuthorProcess>(), OnEditTemplateRequest);
-			IpcListener.Register(IpcMessageType.EditTemplateRequest, IpcProcess.GetType<WordProcess>(), OnEditTemplateRequest);
+			IpcListener.Register(IpcMessageType.EditTemplateRequest, OnEditTemplateRequest);
 			IpcListener.Register(IpcMessageType.GoToParserErrorRequest, IpcProcess.GetType<AuthorProcess>(), OnGoToParserErrorRequest);
 			IpcListener.Register(IpcMessageType.EditComponentRequest, IpcProcess.GetType<TestBrowserProcess>(), OnEditComponentRequest);
 			IpcListener.Register(IpcMessageType.FindReplaceRefsRequest, IpcProcess.GetType<AuthorProcess>(), OnFindReplaceRefsRequest);
@@ -343,8 +343,7 @@ namespace EvmeDex.Platform.Composer
 		{
 			base.OnUnregisterIPCMessages();
 
-			IpcListener.Unregister(IpcMessageType.EditTemplateRequest, IpcProcess.GetType<AuthorProcess>(), OnEditTemplateRequest);
-			IpcListener.Unregister(IpcMessageType.EditTemplateRequest, IpcProcess.GetType<WordProcess>(), OnEditTemplateRequest);
+			IpcListener.Unregister(IpcMessageType.EditTemplateRequest, OnEditTemplateRequest);
 			IpcListener.Unregister(IpcMessageType.GoToParserErrorRequest, IpcProcess.GetType<AuthorProcess>(), OnGoToParserErrorRequest);
 			IpcListener.Unregister(IpcMessageType.EditComponentRequest, IpcProcess.GetType<TestBrowserProcess>(), OnEditComponentRequest);
 			IpcListener.Unregister(IpcMessageType.FindReplaceRefsRequest, IpcProcess.GetType<AuthorProcess>(), OnFindReplaceRefsRequest);

@@ -51,6 +51,8 @@ namespace EvmeDex.Platform.Composer
             // points, then scaled for DPI, so the popup lands next to the caret on any monitor.
             var documentRect = DocumentEditor.Document.Selection.Start.GetCharacterRect(LogicalDirection.Forward);
             ctx.ManualPosition = ScreenInfo.GetScaledPoint(this.PointToScreen(new Point(documentRect.Left + DocumentPadding, documentRect.Top + DocumentPadding)), this);
+            // DirectFieldEditorView sizes its window from ManualSize: a line high, 150 wide as the Word add-in's at a caret.
+            ctx.ManualSize = new Rect(ctx.ManualPosition, new Size(150, documentRect.Height));
             _eventAggregator.GetEvent<DirectFieldEditorShowEvent>().Publish(ctx);
         }
 

@@ -88,7 +88,7 @@ namespace EvmeDex.Platform.Automator.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed to read the component file..
+        ///   Looks up a localized string similar to Failed to read the component file: {0}.
         /// </summary>
         internal static string ReadingCmpFailed {
             get {
@@ -97,7 +97,7 @@ namespace EvmeDex.Platform.Automator.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed to write the component file..
+        ///   Looks up a localized string similar to Failed to write the component file: {0}.
         /// </summary>
         internal static string WritingCmpFailed {
             get {
