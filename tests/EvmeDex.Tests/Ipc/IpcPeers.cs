@@ -11,7 +11,8 @@ namespace EvmeDex.Tests.Ipc
 	/// The test process takes WorkspaceServices' part (its pipe is "WorkspaceServices$&lt;pid&gt;") and
 	/// starts the other ends as real processes: the peer program (EvmeDex.Tests.IpcPeer) copied as
 	/// "&lt;Name&gt;.exe" and run by a copy of the Mono runtime named "&lt;Name&gt;", so that the
-	/// process list shows it under the program's name as IpcProcess expects.
+	/// process list shows it under the program's name as IpcProcess expects. The copy stays outside the test output,
+	/// which holds the real programs of those names, and finds its libraries there through MONO_PATH.
 	/// </summary>
 	public sealed class IpcPeers : IDisposable
 	{
@@ -32,7 +33,7 @@ namespace EvmeDex.Tests.Ipc
 		public Process Start(string name, string arguments = "")
 		{
 			string binFolder = Path.GetDirectoryName(new Uri(typeof(IpcPeers).Assembly.CodeBase).LocalPath);
-			string peerExe = Path.Combine(binFolder, name + ".exe");
+			string peerExe = Path.Combine(_runtimeFolder, name + ".exe");
 			File.Copy(Path.Combine(binFolder, "EvmeDex.Tests.IpcPeer.exe"), peerExe, true);
 			if (File.Exists(Path.Combine(binFolder, "EvmeDex.Tests.IpcPeer.exe.config")))
 				File.Copy(Path.Combine(binFolder, "EvmeDex.Tests.IpcPeer.exe.config"), peerExe + ".config", true);
@@ -45,7 +46,8 @@ namespace EvmeDex.Tests.Ipc
 			{
 				UseShellExecute = false,
 				RedirectStandardInput = true,
-				WorkingDirectory = binFolder
+				WorkingDirectory = binFolder,
+				Environment = { ["MONO_PATH"] = binFolder }
 			});
 			if (!listening.Wait(TimeSpan.FromSeconds(60)))
 				throw new TimeoutException($"The {name} peer did not report Listening.");
