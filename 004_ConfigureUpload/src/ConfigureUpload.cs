@@ -134,9 +134,9 @@ namespace ConfigureUpload
                         siteKey.SetValue("SiteName", siteName, RegistryValueKind.String);
                         siteKey.SetValue("RedirectUrl", redirectUrl, RegistryValueKind.String);
 
-                        // The bool is stored as text, "True" or "False" (Mono's registry refuses a
-                        // bool for a String value); EnableSecurity is always written, while
-                        // UserServiceUrl and ClientId are written only when security is on.
+                        // The bool is stored as its text, "True" or "False"; EnableSecurity is
+                        // always written, while UserServiceUrl and ClientId are written only when
+                        // security is on.
                         siteKey.SetValue("EnableSecurity", securityEnabled.ToString(), RegistryValueKind.String);
                         if (securityEnabled)
                         {

@@ -507,7 +507,7 @@ namespace EvmeDex.Licensing.Client {
 			try {
 				if (LicenseWasDeauthorized) {
 					if (LicenseCheck.DebugLicensingMessages()) {
-						MessageBox.Show("LicenseInformation: DeauthorizeLicenseDialog.LicenseWasDeauthorized is true.");
+						MessageBox.Show("LicenseInformation: LicenseWasDeauthorized is true.");
 					}
 					errorMessage = "Your EvmeDex license has been deauthorized.";
 					if (LicenseUIEnabled) {

@@ -218,7 +218,7 @@ namespace EvmeDex.Platform.Controls
                             case CompMask.M_COMPUTED_VAR:
                                 tooltipBuilder.Append("Computation Variable");
                                 break;
-                            case CompMask.M_ALL_DLGITEMS:
+                            case CompMask.M_VARIABLE_LIST:
                                 tooltipBuilder.Append("Dialog");
                                 break;
                             case CompMask.M_COMPUTED_VAR | CompMask.M_NUMBER_VAR:
@@ -229,7 +229,19 @@ namespace EvmeDex.Platform.Controls
                                 tooltipBuilder.Append("Number Variable");
                                 break;
                             case CompMask.M_TABLE_VAR:
+                            case CompMask.M_TABLE_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_MULT_CHOICE_VAR:
                                 tooltipBuilder.Append("Table Variable | Multi Select Variable");
+                                break;
+                            case CompMask.M_VARIABLE_LIST | CompMask.M_TABLE_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_MULT_CHOICE_VAR:
+                                // Any later call that assigns alternateDisplay starts over from
+                                // the main text, so when several parameters branch, only the last
+                                // one appears on the second line.
+                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Table Variable | Multi Select Variable");
+                                tooltipBuilder.Append("Dialog");
+                                break;
+                            case CompMask.M_VARIABLE_LIST | CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_CLAUSE_VAR | CompMask.M_RECORD_VAR | CompMask.M_TABLE_VAR | CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR:
+                                alternateDisplay = new StringBuilder().Append(tooltipBuilder).Append("Dialog");
+                                tooltipBuilder.Append("Variable");
                                 break;
                         }
                     }
@@ -237,8 +249,8 @@ namespace EvmeDex.Platform.Controls
                     {
                         ValueParamDef valParamDef = (ValueParamDef)funcDef.GetParamDef(i);
                         ValType paramType = valParamDef.GetParamType();
-                        // DialogItemVal and any kinds not listed fall through without writing a
-                        // type name.
+                        // Image and any kinds not listed fall through without writing a type
+                        // name.
                         switch (paramType)
                         {
                             case ValType.Date:
@@ -262,7 +274,7 @@ namespace EvmeDex.Platform.Controls
                                 break;
                         }
                         // A default value is printed only for optional parameters whose type is
-                        // ordered below DialogItemVal.
+                        // ordered below Image.
                         if (optionalParam && paramType < ValType.Image)
                         {
                             tooltipBuilder.Append(" = ");
@@ -319,8 +331,8 @@ namespace EvmeDex.Platform.Controls
                 alternateDisplay.Append(" : ");
             }
             var resultType = funcDef.GetResType();
-            // Result types outside the range TextVal through DialogItemVal are shown with the
-            // generic word "Value".
+            // Result types outside the range Text through Image are shown with the generic
+            // word "Value".
             if (resultType < ValType.Text || resultType > ValType.Image)
             {
                 resultType = ValType.Undefined;

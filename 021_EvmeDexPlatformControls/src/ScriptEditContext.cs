@@ -708,7 +708,6 @@ namespace EvmeDex.Platform.Controls
                 case Token.startsWithTkn:
                 case Token.endsWithTkn:
                 case Token.trimTkn:
-                case Token.textTkn:
                 case Token.datePHolderTkn:
                 case Token.trueFalsePHolderTkn:
                     attr = HD_SOURCETEXT_ATTR_EXPRESSION;
@@ -727,6 +726,7 @@ namespace EvmeDex.Platform.Controls
                         attr = HD_SOURCETEXT_ATTR_UNRECOGNIZED;
                     break;
 
+                case Token.textTkn:
                     attr = HD_SOURCETEXT_ATTR_TEXT_VALUE;
                     break;
 
@@ -774,6 +774,15 @@ namespace EvmeDex.Platform.Controls
 
                 case Token.commentTkn:
                     attr = HD_SOURCETEXT_ATTR_COMMENT;
+                    break;
+
+                case Token.dllcallTkn:
+                    // The add-on token (DLLCALL) followed directly by '(' is treated as a function
+                    // in an expression. Otherwise it is treated as an instruction.
+                    if (_scanner.GetCurrentChar() == '(')
+                        attr = HD_SOURCETEXT_ATTR_EXPRESSION;
+                    else
+                        attr = HD_SOURCETEXT_ATTR_INSTRUCTION;
                     break;
 
                 default:
@@ -843,7 +852,7 @@ namespace EvmeDex.Platform.Controls
 
                 if (detector.TryDetectName(token, out var nameKind, out var result))
                 {
-                    // Detected names are reported as Namestr unless they were already NameVal, so
+                    // Detected names are reported as identTkn unless they were already textTkn, so
                     // the token kept shows how the name was written. A detected name that does not
                     // resolve is marked UNRECOGNIZED.
                     if (token != Token.textTkn) // for outputting if it's a string rather than an actual variable name

@@ -169,6 +169,12 @@ namespace EvmeDex.Platform.Controls {
 					// the value type it returns.
 					item.ValueResultType = comp.ValType;
 				}
+				else if (d.Type == CompType.singleSelectVarType || d.Type == CompType.multiSelectVarType)
+				{
+					// Selection variables, whose options come from an option source, take their
+					// value type from the descriptor instead of loading the component.
+					item.ValueResultType = d.ValueType;
+				}
 			}
 			// ResultType, Name and PasteText are filled for every accepted descriptor; ToolTip,
 			// Category and PrimarySort are left unset.
@@ -227,6 +233,8 @@ namespace EvmeDex.Platform.Controls {
 				case CompType.dateVarType:
 				case CompType.trueFalseVarType:
 				case CompType.compVarType:
+				case CompType.singleSelectVarType:
+				case CompType.multiSelectVarType:
 					return true;
 			}
 			return false;
@@ -237,6 +245,13 @@ namespace EvmeDex.Platform.Controls {
 		/// </summary>
 		public static bool IsFormatComponentType(CompType compType){
 			switch (compType) {
+				case CompType.textFormatType:
+				case CompType.numberFormatType:
+				case CompType.dateFormatType:
+				case CompType.trueFalseFormatType:
+				case CompType.multChoiceFormatType:
+				case CompType.groupFormatType:
+				case CompType.rowFormatType:
 				case CompType.tableFormatType:
 					return true;
 			}

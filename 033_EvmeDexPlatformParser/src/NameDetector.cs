@@ -378,7 +378,7 @@ namespace EvmeDex.Platform.Parser
                     // Tokens in this range can follow a record or selection variable directly and
                     // are treated as a field reference. Outside that context they only reset field
                     // matching.
-                    if (Token.periodTkn <= token && token <= Token.periodTkn)
+                    if (Token.punctBeginDotCmdTkn <= token && token <= Token.mergeParagraphReverseDotCmdTkn)
                     {
                         if (_state == FldState.Ident)
                         {

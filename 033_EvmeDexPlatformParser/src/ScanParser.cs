@@ -2813,7 +2813,7 @@ namespace EvmeDex.Platform.Parser
                             ScanManualIndex();
                           }
                       }
-                    if (_token == Token.periodTkn || (_token >= Token.periodTkn && _token <= Token.periodTkn))
+                    if (_token == Token.periodTkn || (_token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn))
                       {
                         if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.tableVarType || variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
                           {
@@ -2894,7 +2894,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 // Handling for users typing colons in the middle of a dialog ref without
                 // specifying the component name so the editor can give intellisense to the users.
-                if (_token == Token.periodTkn || (_token >= Token.periodTkn && _token <= Token.periodTkn))
+                if (_token == Token.periodTkn || (_token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn))
                   {
                     ScanRecordField();
                   }
@@ -4163,7 +4163,7 @@ namespace EvmeDex.Platform.Parser
                                     ScanManualIndex();
                                   }
                               }
-                            if (refComp != null && (_token == Token.periodTkn || (_token >= Token.periodTkn && _token <= Token.periodTkn)))
+                            if (refComp != null && (_token == Token.periodTkn || (_token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn)))
                               {
                                 if (paramDef.AllowRecordFields() && (refComp.CompType == CompType.recordVarType || refComp.CompType == CompType.tableVarType || refComp.CompType == CompType.singleSelectVarType || refComp.CompType == CompType.multiSelectVarType))
                                   {
@@ -4446,7 +4446,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     // SET cannot assign to a record field or table column. Only whole-variable
                     // targets are allowed.
-                    if (_token == Token.periodTkn || (_token >= Token.periodTkn && _token <= Token.periodTkn))
+                    if (_token == Token.periodTkn || (_token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn))
                       {
                         if (comp != null && (comp.CompType == CompType.recordVarType || comp.CompType == CompType.tableVarType || comp.CompType == CompType.singleSelectVarType || comp.CompType == CompType.multiSelectVarType))
                           {

@@ -417,7 +417,7 @@ namespace EvmeDex.Platform.Parser {
 						}
 					}
 					_invStrm.Append(")");
-					if (_token == Token.periodTkn || (Token.periodTkn <= _token && _token <= Token.periodTkn)) {
+					if (_token == Token.periodTkn || (Token.punctBeginDotCmdTkn <= _token && _token <= Token.mergeParagraphReverseDotCmdTkn)) {
 						if (variable.CompType == CompType.tableVarType || variable.CompType == CompType.fixedTableType) {
 							// Rewraps the already emitted GV/GVU call so the record field is read
 							// from its result, e.g. $.GV("T") becomes $.GFV($.GV("T"),"field");
@@ -535,7 +535,7 @@ namespace EvmeDex.Platform.Parser {
 			String fieldName;
 			if (_token == Token.periodTkn) {
 				GetNextToken(true);
-				if (_token != Token.unknownTkn && _token != Token.varTkn) {
+				if (_token != Token.identTkn && _token != Token.varTkn) {
 					SetSyntaxError(variable.CompType == CompType.tableVarType ? Resources.DA_EXPECT_RECORD_FIELD_NAME : Resources.DA_EXPECT_COLUMN_NAME);
 					return false;
 				}

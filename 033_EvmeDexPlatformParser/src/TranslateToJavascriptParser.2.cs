@@ -145,7 +145,7 @@ namespace EvmeDex.Platform.Parser
 							}
 
 							if (_token == Token.periodTkn
-									|| (Token.periodTkn <= _token && _token <= Token.periodTkn)) {
+									|| (Token.punctBeginDotCmdTkn <= _token && _token <= Token.mergeParagraphReverseDotCmdTkn)) {
 								if (mergeVar.CompType == CompType.recordVarType		
 										|| mergeVar.CompType == CompType.tableVarType
 										|| mergeVar.CompType == CompType.tableVarType

@@ -681,9 +681,10 @@ namespace EvmeDex.Platform.Parser
                         manualIndex = _invStrm.ToString();
                         _invStrm = curInvStrm;
                     }
-                    // An ampersand, or a token between kwMyExe and RS, after the name indicates a
-                    // field or column access, which grid-style variables do not support.
-                    if (_token == Token.periodTkn || (_token >= Token.noTkn && _token <= Token.noTkn))
+                    // A period, or a dotted keyword token (punctBeginDotCmdTkn through
+                    // mergeParagraphReverseDotCmdTkn), after the name indicates a field or column
+                    // access, which grid-style variables do not support.
+                    if (_token == Token.periodTkn || (_token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn))
                     {
                         if (variable.CompType == CompType.recordVarType || variable.CompType == CompType.tableVarType || variable.CompType == CompType.singleSelectVarType || variable.CompType == CompType.multiSelectVarType)
                             SetError(variable.CompType == CompType.recordVarType ? Properties.Resources.RECORD_FIELD_NOT_SUPPORTED : Properties.Resources.COLUMN_NOT_SUPPORTED, GetTokenRange());

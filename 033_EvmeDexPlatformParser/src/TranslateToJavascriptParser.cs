@@ -197,7 +197,7 @@ namespace EvmeDex.Platform.Parser
                     tmplParseItem != null &&
                     tmplParseItem.TemplateProperties != null &&
                     tmplParseItem.TemplateProperties.UseDocumentTitleComputation &&
-                    Util.GetFileType(tmplParseItem.TemplateContext.FilePath) != FileType.UnknownFileType)
+                    Util.GetFileType(tmplParseItem.TemplateContext.FilePath) != FileType.HDTMPL)
                 {
                     string titleCompName = tmplParseItem.TemplateProperties.DocumentTitleComputation;
 
@@ -222,7 +222,7 @@ namespace EvmeDex.Platform.Parser
                     tmplParseItem != null &&
                     tmplParseItem.TemplateProperties != null &&
                     tmplParseItem.TemplateProperties.OutputAsPDFDecision == ConvertToPDFDecision.Condition &&
-                    Util.GetFileType(tmplParseItem.TemplateContext.FilePath) == FileType.JavaScriptInterviewFile)
+                    Util.GetFileType(tmplParseItem.TemplateContext.FilePath) == FileType.HDPKG)
                 {
                     string pdfCompName = tmplParseItem.TemplateProperties.OutputAsPDFCondition;
 
@@ -615,7 +615,7 @@ namespace EvmeDex.Platform.Parser
             }
 
             // "ENU" becomes the ENG token so that it reaches the language case list below.
-            if (_token == Token.identTkn && GetTokenText() == "ENU")   // ENU is an alias for ENA, see 50098
+            if (_token == Token.identTkn && GetTokenText() == "ENU")   // ENU is an alias for ENG, see 50098
                 _token = Token.engTkn;
 
             switch (_token)

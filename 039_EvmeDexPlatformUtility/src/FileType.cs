@@ -2,7 +2,7 @@ namespace EvmeDex.Platform.Utility
 {
     /// <summary>
     /// First and Last markers share values with real members, so range checks use
-    /// FirstTemplateType..LastTemplateType (1..11) and FirstFileType..LastFileType (1..49).
+    /// FirstTemplateType..LastTemplateType (1..11) and FirstFileType..LastFileType (1..56).
     /// </summary>
     public enum FileType
     {
@@ -75,10 +75,16 @@ namespace EvmeDex.Platform.Utility
         /// A zipped package that find/replace (033) leaves unimplemented; no extension maps to it.
         /// </summary>
         CPZip                       = 54,
+        /// <summary>
+        /// The template and template package kinds the JavaScript translation (033) tests for; no
+        /// extension maps to them.
+        /// </summary>
+        HDTMPL                      = 55,
+        HDPKG                       = 56,
 
 		/// <summary>
 		/// Must track the highest member when a file type is added.
 		/// </summary>
-		LastFileType				= 54
+		LastFileType				= 56
     }
 }

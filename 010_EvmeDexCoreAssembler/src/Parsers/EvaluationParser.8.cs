@@ -589,7 +589,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         }
 
         if(_token == Token.periodTkn || 
-            (Token.periodTkn <= _token && _token <= Token.periodTkn))
+            (Token.punctBeginDotCmdTkn <= _token && _token <= Token.mergeParagraphReverseDotCmdTkn))
         {
             if(variable.CompType == CompType.recordVarType ||
                variable.CompType == CompType.tableVarType ||

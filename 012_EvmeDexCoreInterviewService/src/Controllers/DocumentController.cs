@@ -299,8 +299,8 @@ namespace EvmeDex.Core.InterviewService.Controllers
                 try
                 {
                     Logger.Log.Debug(SubSystem.InterviewService, $"AssembleForOngoingInterview: calling AssembleForOngoingInterview");
-                    // A missing options object or Format falls back to RTF output, and a missing
-                    // TemplateName is passed through as null.
+                    // A missing options object or Format falls back to the preferred output format,
+                    // and a missing TemplateName is passed through as null.
                     AssemblePendingInterviewQueueResult result = await _assemblySessionManager.AssembleForOngoingInterview(sessionId, ongoingInterviewAssemblyOptions?.TemplateName, ongoingInterviewAssemblyOptions?.Format ?? FormatType.Preferred);
                     // A null result is reported as 404.
                     if (result == null)

@@ -67,6 +67,26 @@ namespace EvmeDex.Tests.Parser
 		}
 
 		[Fact]
+		public void ComputationScript_ReadingSelectionColumns_TranslatesToColumnReads()
+		{
+			// ".X" after a name scans as the strike dot command, which the parser takes as the column X;
+			// ".Y" scans as a period and the name Y.
+			var points = new TableVariable("Points");
+			points.Fields.Add(new RecordFieldDef("X", ValType.Number));
+			points.Fields.Add(new RecordFieldDef("Y", ValType.Number));
+			var computation = new ComputedVariable("Sum", ValType.Number);
+			computation.Script = "Point.X + Point.Y";
+			IComponentContext context = Context(points, new SingleSelectVariable("Point", "Points"), computation);
+
+			TranslatedComponent translated = TranslatePartToJavascriptParser.TranslateComponent(
+				context.FindComponent("Sum"), context, false);
+
+			Assert.False(translated.HasErrors, string.Join("; ", translated.Errors.Select(e => e.ToString())));
+			Assert.Contains("$.GAF(\"Point\",$.GV(\"Point\"),\"X\")", translated.EmittedMethods);
+			Assert.Contains("$.GAF(\"Point\",$.GV(\"Point\"),\"Y\")", translated.EmittedMethods);
+		}
+
+		[Fact]
 		public void TemplateManifest_WrittenAndRead_KeepsItsDependencies()
 		{
 			var manifest = new TemplateManifest("13.0", "tpl-1", "Lease.docx", "Lease.cmp", "Lease", "A lease",
