@@ -2,14 +2,14 @@ using System.Windows.Controls;
 
 namespace EvmeDex.Platform.Views.Options
 {
-	/// <summary>
-	/// The "My Formats" options page: an editor per format kind and one for input masks.
-	/// </summary>
-	public partial class MyFormatsOptionsView : UserControl
-	{
-		public MyFormatsOptionsView()
-		{
-			InitializeComponent();
-		}
-	}
+    /// <summary>
+    /// The "My Formats" options page: an editor per format kind and one for input masks.
+    /// </summary>
+    public partial class MyFormatsOptionsView : UserControl
+    {
+        public MyFormatsOptionsView()
+        {
+            InitializeComponent();
+        }
+    }
 }
