@@ -158,10 +158,9 @@ namespace EvmeDex.Platform.SourceControl
             // Perform the dialog request if there is an action specified.
             if (args.Specification?.DialogAction != null)
             {
-                // If Owner is null or not yet shown, WindowInteropHelper gives a zero handle and
-                // the dialog runs without an owner.
-                var owner = new WindowInteropHelper(Owner);
-                args.Specification.DialogAction(owner.Handle);
+                // Without an Owner, or with one not yet shown, the handle is zero and the dialog
+                // runs without an owner.
+                args.Specification.DialogAction(Owner == null ? IntPtr.Zero : new WindowInteropHelper(Owner).Handle);
             }
         }
 
