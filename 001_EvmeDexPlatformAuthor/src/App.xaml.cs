@@ -101,7 +101,7 @@ namespace EvmeDex.Platform.Author
             containerRegistry.RegisterDialog<UploadDestinationConfirmationView, UploadDestinationConfirmationViewModel>();
             containerRegistry.RegisterDialog<UploadDestinationEditorView, UploadDestinationEditorViewModel>();
             containerRegistry.RegisterDialog<ConfirmDiscardChangesView, ConfirmDiscardChangesViewModel>();
-            containerRegistry.RegisterDialog<WorkspaceNewTemplateView, WorkspaceNewTemplateViewModel>();
+            containerRegistry.RegisterDialog<NewTemplateView, WorkspaceNewTemplateViewModel>("WorkspaceNewTemplateView");
             containerRegistry.RegisterDialog<CopyTemplateView, WorkspaceCopyTemplateViewModel>();
             containerRegistry.RegisterDialog<ImportTemplatesView, ImportTemplatesViewModel>();
             containerRegistry.RegisterDialog<ConfirmRemoveTemplatesView, ConfirmRemoveTemplatesViewModel>();

@@ -172,6 +172,9 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         this.SubscribeToEvents();
         var templateList = new ObservableCollection<CheckableTemplateViewModel>();
         this.TemplateListViewModel = new TemplateListViewModel(templateList, eventAggregator, schedulerProvider);
+        // The File menu copies or renames the template selected in the list, as the list's own commands do.
+        this.CopyTemplateCommand = new DelegateCommand(() => this.TemplateListViewModel.CopyTemplateCommand.Execute(null), () => this.TemplateListViewModel.CurrentItem != null).ObservesProperty(() => this.TemplateListViewModel.CurrentItem);
+        this.RenameTemplateCommand = new DelegateCommand(() => this.TemplateListViewModel.RenameTemplateCommand.Execute(null), () => this.TemplateListViewModel.CurrentItem != null).ObservesProperty(() => this.TemplateListViewModel.CurrentItem);
         this.TemplateDetailsViewModel = new TemplateDetailsViewModel(eventAggregator);
         this.TemplateDetailsListViewModel = new TemplateDetailsListViewModel(templateList, eventAggregator);
         this.TutorialViewModel = tutorialViewModel ?? throw new ArgumentNullException("tutorialViewModel");
