@@ -17,6 +17,8 @@ namespace EvmeDex.Platform.Views
                 return;
             }
             containerRegistry.RegisterDialog<OptionsView, OptionsViewModel>();
+            // The options dialog's view model is made with the options model the programs share.
+            containerRegistry.RegisterInstance(typeof(EvmeDex.Platform.Utility.IOptionsModel), EvmeDex.Platform.Utility.OptionsModel.GetStaticInstance());
         }
     }
 }

@@ -278,6 +278,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             this.FindComponentsCommand = new DelegateCommand(this.FindComponents, this.CanFindComponents);
             this.ReplaceComponentsCommand = new DelegateCommand(this.ReplaceComponents, this.CanReplaceComponents);
             this.HelpCommand = new DelegateCommand(this.ShowHelp);
+            this.OptionsCommand = new DelegateCommand(() => this._dialogService.ShowNotification("OptionsView", new EvmeDex.Platform.Views.Options.OptionsRequestContext(sResourceAccessor.GetLocalizedString("Options")), r => { }));
             this.PrimaryDocumentChangedCommand = new DelegateCommand<EventData>(this.PrimaryDocumentChanged);
             this.CyclePanesCommand = new DelegateCommand<bool?>(this.CyclePanes);
             this.CloseWindowRequest = new CloseWindowRequest();
