@@ -17,10 +17,12 @@ namespace EvmeDex.Core;
 public abstract class BaseDocumentAssembly<TKey> : IDocumentAssembly<TKey> where TKey : IPackageIdentifier
 {
   private readonly CurrentAssemblySessionIdentifier _currentAssemblySession;
+  private readonly IPostAssemblyWorker _postAssemblyWorker;
 
-  protected BaseDocumentAssembly(CurrentAssemblySessionIdentifier currentAssemblySession)
+  protected BaseDocumentAssembly(CurrentAssemblySessionIdentifier currentAssemblySession, IPostAssemblyWorker postAssemblyWorker)
   {
     _currentAssemblySession = currentAssemblySession ?? throw new ArgumentNullException(nameof(currentAssemblySession));
+    _postAssemblyWorker = postAssemblyWorker ?? throw new ArgumentNullException(nameof(postAssemblyWorker));
   }
 
   public Task<DocumentAssemblyResult> AssembleDocument(string sessionId, ProductVersion workerVersion, TKey packageIdentifier, string templateName,
@@ -38,11 +40,9 @@ public abstract class BaseDocumentAssembly<TKey> : IDocumentAssembly<TKey> where
     return AssembleDocumentPreview(workerVersion, packageIdentifier, templateName, answers, options);
   }
 
-  /// <summary>Hosts without a PDF converter of their own do not offer this.</summary>
-  public virtual Task<Stream> ConvertDocxToPdfAsync(Stream documentStream)
-  {
-    throw new NotSupportedException("This document assembly does not convert documents to PDF.");
-  }
+  /// <summary>Converts through the post-assembly worker, with the fields updated as for any PDF output.</summary>
+  public virtual Task<Stream> ConvertDocxToPdfAsync(Stream documentStream) =>
+    _postAssemblyWorker.ConvertDocument(DocumentType.Docx, documentStream, DocumentType.PDF, new FileConversionOptionsDTO { UpdateFields = true });
 
   public abstract void ThrowIfUnsupportedWorkerVersion(ProductVersion workerVersion);
 

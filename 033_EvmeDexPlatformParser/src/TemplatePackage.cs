@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Threading.Tasks;
@@ -48,12 +49,41 @@ namespace EvmeDex.Platform.Parser
 			}
 		}
 
+		/// <summary>
+		/// Writes a package: its manifests, then each file (value: its path) under its entry name (key).
+		/// </summary>
+		public static async Task CreateAsync(string packageFilePath, PackageManifest manifest, string variableManifest, IEnumerable<KeyValuePair<string, string>> files)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(packageFilePath));
+			using (var archive = new ZipArchive(File.Create(packageFilePath), ZipArchiveMode.Create))
+			{
+				WriteEntry(archive, ManifestEntryName, JsonConvert.SerializeObject(manifest));
+				WriteEntry(archive, VariableManifestEntryName, variableManifest);
+				foreach (var file in files)
+				{
+					using (var source = File.OpenRead(file.Value))
+					using (var entry = archive.CreateEntry(file.Key).Open())
+					{
+						await source.CopyToAsync(entry).ConfigureAwait(false);
+					}
+				}
+			}
+		}
+
 		/// <summary>The whole package file as read by <see cref="OpenAsync"/>.</summary>
 		public byte[] ToByteArray() => _content ?? throw new InvalidOperationException("The package is not open.");
 
 		public void Dispose()
 		{
 			_content = null;
+		}
+
+		private static void WriteEntry(ZipArchive archive, string entryName, string text)
+		{
+			using (var writer = new StreamWriter(archive.CreateEntry(entryName).Open()))
+			{
+				writer.Write(text);
+			}
 		}
 
 		private static string ReadEntry(ZipArchiveEntry entry)

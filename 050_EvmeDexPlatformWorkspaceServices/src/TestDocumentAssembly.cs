@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.WorkspaceServices
         public TestDocumentAssembly(
             IAssemblyWorker<TestMainTemplatePath> assemblyWorker,
             IPostAssemblyWorker postAssemblyWorker,
-            CurrentAssemblySessionIdentifier currentAssemblySessionToken) : base(currentAssemblySessionToken)
+            CurrentAssemblySessionIdentifier currentAssemblySessionToken) : base(currentAssemblySessionToken, postAssemblyWorker)
         {
             _assemblyWorker = assemblyWorker ?? throw new ArgumentNullException(nameof(assemblyWorker));
             _postAssemblyWorker = postAssemblyWorker ?? throw new ArgumentNullException(nameof(postAssemblyWorker));

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using EvmeDex.Platform.Database;
 using EvmeDex.Platform.Database.Contexts;
+using EvmeDex.Platform.Database.DataObjects;
 using EvmeDex.Platform.Database.Extensions;
 using EvmeDex.Platform.Database.Models;
 using EvmeDex.Platform.Parser;
@@ -54,6 +55,33 @@ namespace EvmeDex.Platform.WorkspaceServices
                         templateDTO.MetadataSource == TranslationMetadataSource.Parser, notifier, cancellation).ConfigureAwait(false);
             }
             await notifier.FireEventsAsync(cancellation).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Removes the templates' rows: their errors and their references from and to other templates (which do not
+        /// cascade), the templates (the rest cascades), then the components no template uses any more.
+        /// </summary>
+        public async Task RemoveTemplatesAsync(ICollection<string> templateFileNames, ITrackingDatabaseChangeNotifier notifier, CancellationToken cancellation)
+        {
+            using (var context = Open())
+            {
+                foreach (var template in context.Templates.Get().ToList().Where(t => templateFileNames.Contains(t.FileName, StringComparer.OrdinalIgnoreCase)))
+                {
+                    context.ClearErrors(template);
+                    context.TemplateToTemplateRefs.Delete(template.SourceTemplateRefs.Concat(template.TargetTemplateRefs).ToList());
+                    notifier.AddTrackingDatabaseUpdatedEvent(template.FileName, template.ComponentFile == null ? new string[0] : new[] { template.ComponentFile.FileName });
+                    context.Templates.Delete(template);
+                }
+                await context.SaveChangesAsync(cancellation).ConfigureAwait(false);
+                await context.RemoveDanglingComponents(cancellation).ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>Each stored template with the time of the file it was translated from.</summary>
+        public List<FileChangeInfo> GetTemplateChangeInfo()
+        {
+            using (var context = Open())
+                return context.Templates.Get().ToList().Select(t => new FileChangeInfo { FileName = t.FileName, LastModifiedTime = t.LastModifiedTime.UtcDateTime }).ToList();
         }
 
         public TranslationMetadataDTO GetTemplateMetadata(string templateFileName)

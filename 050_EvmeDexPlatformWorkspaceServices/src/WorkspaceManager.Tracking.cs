@@ -6,17 +6,22 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using EvmeDex.Platform.Database;
 using EvmeDex.Platform.Database.DataObjects;
+using EvmeDex.Platform.Ipc;
+using EvmeDex.Platform.Logging;
 using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.Utility;
+using EvmeDex.Platform.WorkspaceServices.Properties;
 using EvmeDex.Platform.WorkspaceServices.TemplatePackaging;
 using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
 
 namespace EvmeDex.Platform.WorkspaceServices
 {
     /// <summary>
-    /// The tracking jobs of a workspace that TemplateService asks for: file removal, template metadata
-    /// (queued or written at once, one writer at a time), template translation, package creation jobs and
-    /// reconciling the database with the folder.
+    /// The tracking jobs of a workspace that TemplateService and the watcher ask for: file removal, template
+    /// metadata (queued or written at once, one writer at a time), template translation, package creation jobs
+    /// and reconciling the database with the folder.
     /// </summary>
     internal sealed partial class WorkspaceManager
     {
@@ -65,12 +70,89 @@ namespace EvmeDex.Platform.WorkspaceServices
             return TrackingDatabase.GetTemplateMetadata(templateFileName);
         }
 
-        /// <summary>Removes a file of the workspace folder; a file already gone is no error.</summary>
+        /// <summary>Removes a file of the workspace folder (a file already gone is no error) and, if it was a template, its rows.</summary>
         public Task RemoveFileAsync(string fileName)
         {
             var path = Path.Combine(WorkspaceFolderPath, Path.GetFileName(fileName));
             if (File.Exists(path)) File.Delete(path);
-            return Task.CompletedTask;
+            return RemoveTemplatesAsync(new[] { path });
+        }
+
+        /// <summary>
+        /// Deleted files leave the database. Author is told of each template among them (TemplateDeleted) also when the
+        /// database cannot be reached: the file is gone either way.
+        /// </summary>
+        private async Task RemoveTemplatesAsync(IEnumerable<string> filePaths)
+        {
+            var names = filePaths.Where(IsTemplateName).Select(Path.GetFileName).ToList();
+            if (names.Count == 0) return;
+            var notifier = new TrackingDatabaseChangeNotifier(WorkspaceFolderPath);
+            foreach (var name in names)
+            {
+                Logger.Log.WorkspaceServicesProcessingDeletedFile(name);
+                await CancelTemplateTranslationAsync(name).ConfigureAwait(false);
+                notifier.AddTemplateDeletedEvent(name);
+            }
+            try
+            {
+                using (await WaitForDBWriteAsync().ConfigureAwait(false))
+                    await TrackingDatabase.RemoveTemplatesAsync(names, notifier, CancellationToken).ConfigureAwait(false);
+            }
+            finally
+            {
+                await notifier.FireEventsAsync().ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>By its name alone (its configuration file may be gone with it): a template type, no component or library file, no temporary copy.</summary>
+        private static bool IsTemplateName(string filePath)
+        {
+            var type = Util.GetTemplateType(filePath);
+            return type != FileType.UnknownFileType && type != FileType.ComponentFile && type != FileType.LibraryFile
+                && !Path.GetFileName(filePath).StartsWith("~TMP~");
+        }
+
+        /// <summary>The watcher's changed or new file: its template (a configuration file stands for its template) is translated again and recorded.</summary>
+        private void OnEvmeDexFileChanged(string filePath)
+        {
+            try
+            {
+                if (WorkspaceUtilities.IsEvmeDexConfigFile(filePath)) filePath = Path.ChangeExtension(filePath, null);
+                var name = Path.GetFileName(filePath);
+                if (File.Exists(filePath) && WorkspaceUtilities.IsEvmeDexTemplate(filePath) && !_translationDisabled.ContainsKey(name))
+                {
+                    Logger.Log.WorkspaceServicesProcessingChangedFile(filePath);
+                    StartTranslation(name);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log.Exception(ex);
+            }
+        }
+
+        /// <summary>The watcher's deleted files: those still gone (a save that replaces a file also reports it deleted) leave the database.</summary>
+        private void OnEvmeDexFilesDeleted(string[] filePaths)
+        {
+            try
+            {
+                var gone = filePaths.Where(p => !File.Exists(p)).ToList();
+                TrackTask(async _ =>
+                {
+                    try
+                    {
+                        await RemoveTemplatesAsync(gone).ConfigureAwait(false);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log.Exception(ex);
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                Logger.Log.Exception(ex);
+            }
         }
 
         public void EnableTemplateTranslations(string[] templateFileNames, bool retranslate)
@@ -117,24 +199,50 @@ namespace EvmeDex.Platform.WorkspaceServices
             return job.Status;
         }
 
-        /// <summary>Walks each template's dependencies (DependencyVisitor over the tracked metadata) and reports the files of the package.</summary>
+        /// <summary>
+        /// Writes each template's package (PackageBuilder over the templates DependencyVisitor finds from the tracked
+        /// metadata) and tells Author how each went. A template that cannot be packaged fails the job with its errors;
+        /// a Word-only auxiliary template is skipped with a warning.
+        /// </summary>
         private async Task CreatePackageAsync(PackageCreationJob job)
         {
             try
             {
                 var visitor = new DependencyVisitor(GetPackageCreationMetadataAsync);
-                var files = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                var errors = new List<string>();
                 foreach (var name in job.TemplateFileNames)
                 {
-                    job.Status.ReportInProgress(name);
-                    var metadata = await visitor.VisitDependenciesAsync(Path.Combine(WorkspaceFolderPath, name), job.CancellationToken).ConfigureAwait(false);
-                    files.UnionWith(metadata.Select(m => m.TemplateFileName));
+                    job.CancellationToken.ThrowIfCancellationRequested();
+                    job.Status.ReportInProgress(string.Format(Resources.PackagingProgress_RetrievingMetadata, name));
+                    try
+                    {
+                        var templates = await visitor.VisitDependenciesAsync(Path.Combine(WorkspaceFolderPath, name), job.CancellationToken).ConfigureAwait(false);
+                        if (templates[0].AuxiliaryTemplateOnly)
+                        {
+                            await PostPackageCreationProgressAsync(job, PackageCreationProgressType.PackageCreationWarning, name,
+                                string.Format(Resources.PackagingError_TemplateIsAuxiliaryOnly, name)).ConfigureAwait(false);
+                            continue;
+                        }
+                        job.Status.ReportInProgress(string.Format(Resources.PackagingProgress_CreatingPackageFile, name));
+                        await PackageBuilder.WritePackageAsync(WorkspaceFolderPath, templates, job.CancellationToken).ConfigureAwait(false);
+                        await PostPackageCreationProgressAsync(job, PackageCreationProgressType.PackageCreationSuccessful, name,
+                            string.Format(Resources.PackagingProgress_TemplateSucceeded, name)).ConfigureAwait(false);
+                    }
+                    catch (PackageBuilderException ex)
+                    {
+                        errors.AddRange(ex.Errors);
+                        await PostPackageCreationProgressAsync(job, PackageCreationProgressType.PackageCreationFailed, name,
+                            string.Format(Resources.PackagingProgress_TemplateFailed, name), ex.Errors.ToList()).ConfigureAwait(false);
+                    }
                 }
-                job.Status.ReportCompleted(string.Join(";", files));
+                if (errors.Count > 0)
+                    job.Status.ReportFailed(string.Join(Environment.NewLine, errors));
+                else
+                    job.Status.ReportCompleted(Resources.PackagingStatus_PackagingCompleted);
             }
             catch (OperationCanceledException)
             {
-                job.Status.ReportCancelled(string.Empty);
+                job.Status.ReportCancelled(Resources.PackagingStatus_PackagingCancelled);
             }
             catch (Exception ex)
             {
@@ -142,12 +250,44 @@ namespace EvmeDex.Platform.WorkspaceServices
             }
         }
 
+        /// <summary>The package-creation progress Author registers for; nothing when no Author runs.</summary>
+        private async Task PostPackageCreationProgressAsync(PackageCreationJob job, PackageCreationProgressType type, string templateFileName, string message, List<string> details = null)
+        {
+            var author = IpcProcess.FindRecent<AuthorProcess>();
+            if (author == null) return;
+            try
+            {
+                await author.PostAsync(IpcMessageType.PackageCreationProgressChanged, new PackageCreationProgress
+                {
+                    WorkspaceFolderPath = WorkspaceFolderPath,
+                    JobId = job.Status.JobId,
+                    ProgressType = type,
+                    TemplateFileName = templateFileName,
+                    Message = message,
+                    MessageDetails = details
+                }).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                IpcProcess.RemoveRecent(author);
+                Logger.Log.Error(SubSystem.WorkspaceServices, ex.Message);
+            }
+        }
+
+        /// <summary>A template the database lacks, or one translated with errors, cannot be packaged.</summary>
         private Task<PackageCreationMetadata> GetPackageCreationMetadataAsync(string templateFilePath, CancellationToken cancellation)
         {
             cancellation.ThrowIfCancellationRequested();
-            var dto = TrackingDatabase.GetTemplateMetadata(Path.GetFileName(templateFilePath));
+            var name = Path.GetFileName(templateFilePath);
+            var dto = TrackingDatabase.GetTemplateMetadata(name)
+                ?? throw new PackageBuilderException(new[] { $"{name}: {Resources.PackagingError_NoDependencyInfo}" });
+            if (dto.HasError)
+                throw new PackageBuilderException(new[] { dto.TranslationError }.Concat(dto.ParserErrors.Select(e => e.Error))
+                    .Where(e => !string.IsNullOrEmpty(e)).Select(e => $"{name}: {e}").ToList());
+            // The component and configuration files are added by PackageCreationMetadata.ToTemplateInfo.
             return Task.FromResult(new PackageCreationMetadata(dto.TemplateId, dto.IsAuxiliaryOnly, templateFilePath, dto.Title, dto.Description,
-                Path.GetFileName(dto.EffectiveCmpFilePath), dto.DependentFiles.Select(d => new FileDependency(d.FilePath, d.DependencyType)),
+                Path.GetFileName(dto.EffectiveCmpFilePath), dto.DependentFiles.Where(d => d.DependencyType != FileDependencyType.BaseCmpFile
+                    && d.DependencyType != FileDependencyType.ConfigFile).Select(d => new FileDependency(d.FilePath, d.DependencyType)),
                 dto.AdditionalFiles.Select(d => d.FilePath), dto.HasError));
         }
 
@@ -166,13 +306,39 @@ namespace EvmeDex.Platform.WorkspaceServices
             _packageJobs.TryRemove(jobId, out _);
         }
 
-        /// <summary>Translates again the tracked templates still in the folder that are not disabled (all of them when forced).</summary>
+        /// <summary>Brings the database up to date with the folder (see UpdateTemplatesAsync) and waits for it.</summary>
         public async Task ReconcileWorkspaceAsync(bool forceDatabaseRebuild)
         {
-            var names = (await TrackingDatabase.GetTemplateListAsync().ConfigureAwait(false)).Select(t => t.FileName)
-                .Where(n => File.Exists(Path.Combine(WorkspaceFolderPath, n)) && (forceDatabaseRebuild || !_translationDisabled.ContainsKey(n))).ToArray();
-            EnableTemplateTranslations(names, forceDatabaseRebuild);
+            await UpdateTemplatesAsync(forceDatabaseRebuild, CancellationToken).ConfigureAwait(false);
             await CompleteInProgressTasks().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Rows of templates no longer in the folder go; the folder's templates that the database lacks or holds from
+        /// another version of the file are translated again, unless disabled. A rebuild empties the database first and
+        /// translates them all.
+        /// </summary>
+        private async Task UpdateTemplatesAsync(bool rebuild, CancellationToken cancellation)
+        {
+            var inFolder = Directory.EnumerateFiles(WorkspaceFolderPath).Where(WorkspaceUtilities.IsEvmeDexTemplate)
+                .ToDictionary(Path.GetFileName, File.GetLastWriteTimeUtc, StringComparer.OrdinalIgnoreCase);
+            var tracked = new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase);
+            if (rebuild)
+            {
+                using (await WaitForDBWriteAsync().ConfigureAwait(false))
+                    lock (s_database) Database.Database.CleanDatabase(WorkspaceFolderPath);
+            }
+            else
+            {
+                foreach (var template in TrackingDatabase.GetTemplateChangeInfo())
+                    tracked[template.FileName] = template.LastModifiedTime;
+            }
+            cancellation.ThrowIfCancellationRequested();
+            await RemoveTemplatesAsync(tracked.Keys.Where(n => !inFolder.ContainsKey(n)).Select(n => Path.Combine(WorkspaceFolderPath, n))).ConfigureAwait(false);
+            var names = inFolder.Where(f => !tracked.TryGetValue(f.Key, out var time) || time != f.Value).Select(f => f.Key)
+                .Where(n => rebuild || !_translationDisabled.ContainsKey(n)).ToArray();
+            Logger.Log.WorkspaceServicesTemplatesNeedingUpdate(WorkspaceFolderPath, names.Length);
+            EnableTemplateTranslations(names, true);
         }
     }
 }

@@ -847,7 +847,7 @@ namespace EvmeDex.Platform.Database.Extensions
         /// component-to-component reference in either direction. This covers all templates, not
         /// just the one being updated.
         /// </summary>
-        private static async Task RemoveDanglingComponents(this ComponentTrackingContext context, CancellationToken cancellation)
+        public static async Task RemoveDanglingComponents(this ComponentTrackingContext context, CancellationToken cancellation)
         {
             var cmpsToBeDeleted = await context.Components.Get(cmp => cmp.TemplateRefs.Count == 0 && cmp.MeAsSourceReferences.Count == 0 && cmp.MeAsTargetReferences.Count == 0).ToListAsync(cancellation);
 

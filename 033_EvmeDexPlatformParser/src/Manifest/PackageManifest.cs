@@ -10,5 +10,7 @@ namespace EvmeDex.Platform.Parser.Manifest
 		public string EvmeDexVersion { get; set; }
 		public TemplateInfo MainTemplate { get; set; }
 		public List<TemplateInfo> OtherTemplates { get; set; } = new List<TemplateInfo>();
+		/// <summary>The package's files signed by PackageSigner.</summary>
+		public string Signature { get; set; }
 	}
 }

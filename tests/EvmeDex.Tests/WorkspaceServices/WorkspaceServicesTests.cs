@@ -24,7 +24,10 @@ using EvmeDex.Core.InterviewService.Controllers;
 using EvmeDex.Core.PostProcessor;
 using EvmeDex.Core.Types;
 using EvmeDex.Platform;
+using EvmeDex.Platform.Answers;
+using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Database.DataObjects;
+using EvmeDex.Platform.FileSystemContent;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Manifest;
 using EvmeDex.Platform.Utility;
@@ -312,6 +315,69 @@ namespace EvmeDex.Tests.WorkspaceServices
 			Assert.Equal(3, visited.Count);
 			var info = all.Single(m => m.TemplateFileName == "Lease.docx").ToTemplateInfo();
 			Assert.Equal(new[] { "Lease.docx.js", "Lease.docx.manifest.xml" }, info.GeneratedHDFiles.Select(f => f.FileName));
+		}
+
+		/// <summary>A DOCX template with one paragraph as the workspace holds it, with its component and configuration files.</summary>
+		internal static string MakeTemplate(string workspace, string name, string text, params Component[] components)
+		{
+			string path = Path.Combine(workspace, name);
+			EvmeDex.Tests.Core.AssemblyWorkerTests.WriteDocxTemplate(path, text);
+			var collection = new ComponentCollection();
+			foreach (var component in components)
+				collection.AddComponent(component);
+			ComponentXmlSerializer.SerializeComponentCollection(Path.ChangeExtension(path, ".cmp"), collection);
+			using (var content = new FileSystemContentRepository())
+				content.SaveTemplateProperties(path, new TemplateProperties { PointedToCmp = Path.GetFileNameWithoutExtension(name), TemplateId = Guid.NewGuid().ToString("D") });
+			return path;
+		}
+
+		[Fact]
+		public async Task Package_OfATemplateWithAnInsert_HoldsBothTemplatesWithTheirFilesAndManifests()
+		{
+			string workspace = MakeWorkspace("Sales");
+			string lease = MakeTemplate(workspace, "Lease.docx", "\u00ABTenant\u00BB", new TextVariable("Tenant"));
+			MakeTemplate(workspace, "Schedule.docx", "\u00ABRent\u00BB", new NumberVariable("Rent"));
+			Directory.CreateDirectory(AuthorWorkspaceUtilities.GetGeneratedFilesPath(workspace));
+			foreach (string name in new[] { "Lease.docx", "Schedule.docx" })
+			{
+				File.WriteAllText(AuthorWorkspaceUtilities.GetTemplateInterviewFilePath(workspace, name), "HD$.interview();");
+				File.WriteAllText(AuthorWorkspaceUtilities.GetTemplateManifestFilePath(workspace, name), "<manifest/>");
+			}
+			var visitor = new DependencyVisitor((path, token) => Task.FromResult(new PackageCreationMetadata(Guid.NewGuid().ToString("D"), false, path,
+				Path.GetFileNameWithoutExtension(path), "", Path.ChangeExtension(Path.GetFileName(path), ".cmp"),
+				path == lease ? new[] { new FileDependency("Schedule.docx", FileDependencyType.TemplateInsert) } : new FileDependency[0], new string[0], false)));
+			var templates = await visitor.VisitDependenciesAsync(lease, CancellationToken.None);
+
+			string packagePath = await PackageBuilder.WritePackageAsync(workspace, templates, CancellationToken.None);
+
+			Assert.Equal(Path.Combine(AuthorWorkspaceUtilities.GetLocalTemplatePackagesPath(workspace), "Lease.docx.hdpkg"), packagePath);
+			using (var package = new TemplatePackage())
+			{
+				await package.OpenAsync(packagePath, string.Empty);
+				Assert.Equal(templates[0].TemplateId, package.Manifest.MainTemplate.TemplateId);
+				Assert.Equal("Schedule.docx", package.Manifest.OtherTemplates.Single().FileName);
+				Assert.False(string.IsNullOrEmpty(package.Manifest.Signature));
+				var variables = JObject.Parse(package.VariableManifest);
+				Assert.Equal("Lease.docx", (string)variables["FileName"]);
+				Assert.Equal(new[] { "Rent:Number", "Tenant:Text" }, variables["Variables"].Select(v => $"{v["Name"]}:{v["Type"]}").OrderBy(v => v));
+			}
+			using (var archive = new ZipArchive(File.OpenRead(packagePath)))
+				Assert.Equal(new[] { "Lease.cmp", "Lease.docx", "Lease.docx.config", "Lease.docx.js", "Lease.docx.manifest.xml", "PackageManifest.json",
+					"Schedule.cmp", "Schedule.docx", "Schedule.docx.config", "Schedule.docx.js", "Schedule.docx.manifest.xml", "VariableManifest.json" },
+					archive.Entries.Select(e => e.FullName.Replace("Templates/", "")).OrderBy(n => n, StringComparer.Ordinal));
+		}
+
+		[Fact]
+		public async Task Package_WithAFileMissing_FailsWithItsError_AndIsNotWritten()
+		{
+			string workspace = MakeWorkspace("Sales");
+			string lease = MakeTemplate(workspace, "Lease.docx", "\u00ABTenant\u00BB", new TextVariable("Tenant"));
+			var metadata = new PackageCreationMetadata(Guid.NewGuid().ToString("D"), false, lease, "Lease", "", "Lease.cmp", new FileDependency[0], new string[0], false);
+
+			var error = await Assert.ThrowsAsync<PackageBuilderException>(() => PackageBuilder.WritePackageAsync(workspace, new[] { metadata }, CancellationToken.None));
+
+			Assert.Equal(new[] { "Lease.docx: the file 'Lease.docx.js' is missing.", "Lease.docx: the file 'Lease.docx.manifest.xml' is missing." }, error.Errors);
+			Assert.False(Directory.Exists(AuthorWorkspaceUtilities.GetLocalTemplatePackagesPath(workspace)));
 		}
 
 		[Fact]
