@@ -21,6 +21,9 @@ namespace EvmeDex.Platform.Controls
             InitializeComponent();
             fieldType.ItemsSource = Enum.GetValues(typeof(HF_FLDTYPE));
             displayType.ItemsSource = Enum.GetValues(typeof(HF_DSPTYPE));
+            // The viewer (and its field information) is made when the form view's host window is built in the
+            // window's first layout, after the window's SourceInitialized set FormWindow.
+            Loaded += (s, e) => DataContext = DataContext ?? _formWindow?.FieldInfo;
         }
 
         /// <summary>

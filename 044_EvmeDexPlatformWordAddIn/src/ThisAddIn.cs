@@ -136,6 +136,7 @@ namespace EvmeDex.Platform.WordAddIn
 			Register(() => new ModalComponentEditorView(), () => new ModalComponentEditorViewModel(dialogService, MergeTextService, AdvancedMergeFieldService, ComponentManagementService));
 			Register(() => new MessageBoxView(), () => new MessageBoxViewModel());
 			Register(() => new DeleteSingleComponentView(), () => new DeleteSingleComponentViewModel());
+			Register(() => new EvmeDex.Platform.Views.Options.OptionsView(), () => new EvmeDex.Platform.Views.Options.OptionsViewModel()); // Component Studio's Options
 			return dialogService;
 		}
 

@@ -35,7 +35,8 @@ namespace EvmeDex.Platform.WordAddIn
 	internal partial class WordTemplateView
 	{
 		private static bool s_templateOpened;
-		private static IEventAggregator _eventAggregator;
+		// The view's own aggregator, the one its view model publishes on and listens to (one per template view).
+		private readonly IEventAggregator _eventAggregator;
 		private WordTemplateViewModel _viewModel;
 		private bool _fieldAppearanceUpdated;
 		private bool _displayFieldAppearanceWhenSetToForeground;
@@ -43,8 +44,6 @@ namespace EvmeDex.Platform.WordAddIn
 
 		internal static async Task<WordTemplateViewModel> CreateWordTemplateViewModel(Microsoft.Office.Interop.Word.Document document, IContentRepository contentRepository, IDialogService dialogService, IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService, IComponentManagementService componentManagementService, IEventAggregator eventAggregator, ITemplateTranslationService templateTranslationService, ITestBrowserService testBrowserService, string localTemplateFilePath = null)
 		{
-			_eventAggregator = eventAggregator;
-
 			var vstoDocument = Globals.Factory.GetVstoObject(document);
 
 			InitializeSynchronizationContext();
@@ -106,7 +105,6 @@ namespace EvmeDex.Platform.WordAddIn
 			Logger.Log.CreatingWordEditorWindow();
 
 			eventAggregator = new EventAggregator();
-			_eventAggregator = eventAggregator;
 
 			// ScreenUpdating stays off while the panes are created and placed, so their
 			// hidden-then-restored placement is not drawn. It is switched back on before the
@@ -160,7 +158,7 @@ namespace EvmeDex.Platform.WordAddIn
 				Globals.ThisAddIn.Application.ScreenUpdating = true;
 
 				var viewModel = await CreateWordTemplateViewModel(document, contentRepository, dialogService, mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator, templateTranslationService, testBrowserService, localTemplateFilePath);
-				WordTemplateView view = new WordTemplateView(Globals.Factory.GetVstoObject(document), viewModel, fieldEditorTaskPane, outlineTaskPane, tutorialsTaskPane, localTemplateFilePath);
+				WordTemplateView view = new WordTemplateView(Globals.Factory.GetVstoObject(document), viewModel, eventAggregator, fieldEditorTaskPane, outlineTaskPane, tutorialsTaskPane, localTemplateFilePath);
 
 				// Field appearance and the first interview update are queued after the view is
 				// returned. The caller can register and show the view first, and the undo stack is
@@ -339,7 +337,7 @@ namespace EvmeDex.Platform.WordAddIn
 
 		#region Machinery
 
-		private WordTemplateView(Microsoft.Office.Tools.Word.Document document, WordTemplateViewModel viewModel, CustomTaskPane fieldEditorTaskPane, CustomTaskPane outlineTaskPane, CustomTaskPane tutorialsTaskPane, string localTemplateFilePath = null)
+		private WordTemplateView(Microsoft.Office.Tools.Word.Document document, WordTemplateViewModel viewModel, IEventAggregator eventAggregator, CustomTaskPane fieldEditorTaskPane, CustomTaskPane outlineTaskPane, CustomTaskPane tutorialsTaskPane, string localTemplateFilePath = null)
 		{
 			if (document == null)
 				throw new ArgumentNullException(nameof(document));
@@ -374,6 +372,7 @@ namespace EvmeDex.Platform.WordAddIn
 
 			Globals.Ribbons.Ribbon.InitializeRibbon(Document.InnerObject, localTemplateFilePath);
 
+			_eventAggregator = eventAggregator;
 			ViewModel = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
 		}
 
