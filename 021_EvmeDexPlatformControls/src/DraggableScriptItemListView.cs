@@ -2,6 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
+using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Content;
 
 namespace EvmeDex.Platform.Controls
 {
@@ -64,8 +66,9 @@ namespace EvmeDex.Platform.Controls
 		}
 
 		/// <summary>
-		/// The dragged data of an item: a script item pastes its paste text; anything else (a component)
-		/// pastes its display text.
+		/// The dragged data of an item: a script item pastes its paste text; a component or a local variable
+		/// pastes its name, anything else its display text. A component that a dialog can hold also carries its
+		/// type, by which a dialog's contents (DialogContentsListBox) take the drop.
 		/// </summary>
 		protected virtual HDScriptClipboardData CreateClipboardData(object item)
 		{
@@ -81,7 +84,14 @@ namespace EvmeDex.Platform.Controls
 					ValueResultType = scriptItem.ValueResultType
 				};
 			}
-			string text = item.ToString();
+			if (item is IComponentDescriptor descriptor)
+			{
+				DialogItemType? itemType = null;
+				try { itemType = Dialog.CompTypeToDialogItemType(descriptor.Type); }
+				catch (System.ArgumentOutOfRangeException) { }
+				return new HDScriptClipboardData { DisplayText = descriptor.Name, PasteText = descriptor.Name, ResultType = itemType.HasValue ? descriptor.Type : (CompType?)null, DialogItemResultType = itemType };
+			}
+			string text = (item as ILocalVarDef)?.Name ?? item.ToString();
 			return new HDScriptClipboardData { DisplayText = text, PasteText = text };
 		}
 	}

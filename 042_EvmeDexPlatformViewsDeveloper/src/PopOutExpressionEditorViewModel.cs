@@ -229,6 +229,8 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         private void OpenComponent(IEnumerable<IComponentDescriptor> obj)
         {
+            // The modal editor takes the open requests made inside it, so this one stands aside while it shows.
+            EventAggregator.GetEvent<OpenComponentsEvent>().Unsubscribe(OpenComponent);
             foreach (IComponentDescriptor componentDescriptor in obj)
             {
                 try
@@ -254,6 +256,7 @@ namespace EvmeDex.Platform.Views.Developer
                     Logger.Log.Exception(ex);
                 }
             }
+            EventAggregator.GetEvent<OpenComponentsEvent>().Subscribe(OpenComponent);
         }
 
         /// <summary>
@@ -275,6 +278,22 @@ namespace EvmeDex.Platform.Views.Developer
                 // directly here.
                 EventAggregator.GetEvent<OpenComponentsEvent>().Publish(new List<IComponentDescriptor> { descriptor });
             }
+        }
+
+        /// <summary>
+        /// While the dialog is open, a component opened from its components pane or its script
+        /// (OpenComponentsEvent) opens in a modal component editor.
+        /// </summary>
+        public override void OnDialogOpened(IDialogParameters parameters)
+        {
+            base.OnDialogOpened(parameters);
+            EventAggregator?.GetEvent<OpenComponentsEvent>().Subscribe(OpenComponent);
+        }
+
+        public override void OnDialogClosed()
+        {
+            EventAggregator?.GetEvent<OpenComponentsEvent>().Unsubscribe(OpenComponent);
+            WindowClosed();
         }
 
         public void WindowClosed()

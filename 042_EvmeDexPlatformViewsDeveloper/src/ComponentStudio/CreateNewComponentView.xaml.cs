@@ -14,11 +14,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		public CreateNewComponentView()
 		{
 			InitializeComponent();
-			if (DataContext is CreateNewComponentViewModel vm)
-			{
-				Loaded += CreateNewComponentView_Loaded;
-				Unloaded += CreateNewComponentView_Unloaded;
-			}
+			// The dialog service sets the DataContext only after the view is made, so the handlers
+			// are hooked whatever it holds now; they read the view model when they run.
+			Loaded += CreateNewComponentView_Loaded;
+			Unloaded += CreateNewComponentView_Unloaded;
 		}
 
 		/// <summary>

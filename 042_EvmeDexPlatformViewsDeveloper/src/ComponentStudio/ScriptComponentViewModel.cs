@@ -345,10 +345,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 switch (this.Component.CompType)
                 {
                     case CompType.compVarType:
-                        // CompType decides the cast: Computation is a ComputedVariable and String
+                        // CompType decides the cast: a computation is a ComputedVariable and a dialog
                         // is a Dialog; any other type has no local variables.
                         return ((ComputedVariable)this.Component).LocalVars.Count > 0;
-                    case CompType.textVarType:
+                    case CompType.variableListType:
                         return ((Dialog)this.Component).LocalVars.Count > 0;
                     default:
                         return false;
@@ -419,7 +419,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             }
         }
 
-        public IEnumerable<ValType> ComputationResultTypes { get; }
+        public IEnumerable<ValType> ComputationResultTypes { get; } = SimpleValTypeValues.ResultValues;
 
         public bool ShowResultType
         {
@@ -587,7 +587,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case CompType.compVarType:
                     locals = ((ComputedVariable)this.Component).LocalVars;
                     break;
-                case CompType.textVarType:
+                case CompType.variableListType:
                     locals = ((Dialog)this.Component).LocalVars;
                     break;
                 default:
@@ -870,7 +870,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case CompType.compVarType:
                     locals = ((ComputedVariable)this.Component).LocalVars;
                     break;
-                case CompType.textVarType:
+                case CompType.variableListType:
                     locals = ((Dialog)this.Component).LocalVars;
                     break;
             }                     
@@ -902,7 +902,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case CompType.compVarType:
                     locals = ((ComputedVariable)this.Component).LocalVars;
                     break;
-                case CompType.textVarType:
+                case CompType.variableListType:
                     locals = ((Dialog)this.Component).LocalVars;
                     break;
             }    

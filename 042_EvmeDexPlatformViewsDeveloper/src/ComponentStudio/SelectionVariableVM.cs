@@ -55,7 +55,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             OptionSource = new SelectionVariableOptionSourceVM(component, dialogService, eventAggregator, context, isNewComponent);            
         }
 
-        public List<ValType> VariableAnswerTypes { get; } = new List<ValType>();
+        public List<ValType> VariableAnswerTypes { get; } = new List<ValType>(SimpleValTypeValues.Values);
         public ObservableCollection<RecordFieldDefDisplay> Columns { get; } = new ObservableCollection<RecordFieldDefDisplay>();
 
         
