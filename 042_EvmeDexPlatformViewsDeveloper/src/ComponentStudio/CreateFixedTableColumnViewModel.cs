@@ -30,7 +30,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 	    public bool IsTypeReadOnly => Context?.IsBuiltInTable ?? false;
 
-	    public IEnumerable<ValType> ValidFieldTypes { get; private set; }
+	    public IEnumerable<ValType> ValidFieldTypes { get; private set; } = SimpleValTypeValues.Values;
 
         public string ColumnName
         {

@@ -19,7 +19,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		public string Name { get; set; }
 		public CompParametersDef Parameters { get; set; }
 		public LocalVarsDef LocalVariables { get; set; }
-		public ValType ValueType { get; set; }
-		public IEnumerable<ValType> AvailableValueTypes { get; set; }
+		// The types a parameter or local variable may have (ScriptComponentViewModel.AddLocal drops any other).
+		public ValType ValueType { get; set; } = ValType.Text;
+		public IEnumerable<ValType> AvailableValueTypes { get; set; } = new[] { ValType.Text, ValType.Number, ValType.TrueFalse };
 	}
 }

@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             if (scriptEditcontext.Component != null)
             {
-                if (scriptEditcontext.Component.CompType != CompType.compVarType && scriptEditcontext.Component.CompType != CompType.textVarType)
+                if (scriptEditcontext.Component.CompType != CompType.compVarType && scriptEditcontext.Component.CompType != CompType.variableListType)
                 {
                     throw new ArgumentException(s_resourceAccessor.GetLocalizedString("Error_CannotCreateScriptComponentVM"));
                 }
@@ -661,7 +661,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 throw new ArgumentNullException("scriptCmp");
             }
 
-            if (scriptCmp.CompType != CompType.compVarType && scriptCmp.CompType != CompType.textVarType)
+            if (scriptCmp.CompType != CompType.compVarType && scriptCmp.CompType != CompType.variableListType)
             {
                 // Only Computation and String components carry scripts with locals; parameters
                 // exist only on Computation, as the next check requires.
