@@ -34,11 +34,11 @@ namespace EvmeDex.Platform.Controls
             var tokenText = tkns[idx].TokenText;
             var tokenLoc = tkns[idx].TokenEnd; //we want this regardless where we find an item.
 
-            if (tkns[idx].Token == Token.unknownTkn)
+            if (tkns[idx].Token == Token.endOfSrcTkn)
             {
                 idx += 1;
-                // A lone Unknown token means nothing precedes it on the line, so every completion
-                // applies from the end of the line.
+                // The end-of-source token alone means nothing precedes it on the line, so every
+                // completion applies from the end of the line.
                 if (idx >= tkns.Count)
                     return (CompletionSessionItemCategory.All, string.Empty, lineLength);
                 tokenText = tkns[idx].TokenText;

@@ -162,7 +162,7 @@ namespace EvmeDex.Platform.Controls
                 // Counts surplus closing and middle keywords on the line; each positive unit
                 // removes one leading tab, so an else line sits at its if's level.
                 var ifDecrement = 0;
-                while (tkn != Token.unknownTkn)
+                while (tkn != Token.endOfSrcTkn)
                 {
                     switch (tkn)
                     {

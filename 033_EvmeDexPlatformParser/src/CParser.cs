@@ -479,7 +479,7 @@ namespace EvmeDex.Platform.Parser
 			}
 			else
 			{
-				return GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.M_STATIC_TEXT_VAR));
+				return GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.M_NULL_MASK));
 			}
 		}
 
@@ -630,7 +630,7 @@ namespace EvmeDex.Platform.Parser
 				if (fromType != ValType.Text && fromType != ValType.Number && fromType != ValType.Date &&
 						fromType != ValType.TrueFalse && fromType != ValType.MultipleChoice)
 				{
-					Component comp = !String.IsNullOrEmpty(item.Name) ? GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.M_STATIC_TEXT_VAR)) : null;
+					Component comp = !String.IsNullOrEmpty(item.Name) ? GetComponent(item.Name, CompMask.M_ALL_COMPONENTS & ~(CompMask.M_NULL_MASK)) : null;
 					fromType = comp != null && comp is Variable ? comp.ValType : ValType.Text;
 				}
 				ret = item.Mapping.FromName;

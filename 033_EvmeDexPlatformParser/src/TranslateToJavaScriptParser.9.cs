@@ -27,7 +27,7 @@ namespace EvmeDex.Platform.Parser {
 			int varEnd;
 			// Script-local variables are changed in place with ++ or -- on the generated local
 			// identifier instead of through $.Inc/$.Dec, and only numeric locals are accepted.
-			if(_scriptComp != null && _token == Token.unknownTkn && InScriptParseContext() && _scriptComp.IsLocalName(this.GetTokenText(), out bfound, out index)) {
+			if(_scriptComp != null && _token == Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(this.GetTokenText(), out bfound, out index)) {
 				// someone asked for a local variable
 				ValType vt = _scriptComp.GetLocalType(bfound, index);
 				if(vt != ValType.Number) {
@@ -52,7 +52,7 @@ namespace EvmeDex.Platform.Parser {
 			int column;
 			// A column name of the current option source is rejected here, since only locals and
 			// variables can be incremented.
-			if(this._optSrcComp != null && _token == Token.unknownTkn && InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out column)) {
+			if(this._optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && this._optSrcComp.IsLocalName(this.GetTokenText(), out column)) {
 				SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
 				return;
 			}				
@@ -121,7 +121,7 @@ namespace EvmeDex.Platform.Parser {
 				SetError(Resources.CPT_NOT_ALLOWED_IN_SERVER, GetTokenRange(), Resources.CLAUSES_AND_LIBRARIES);
 				return;
 			}
-			if (_token != Token.unknownTkn && _token != Token.textTkn) {
+			if (_token != Token.identTkn && _token != Token.textTkn) {
 				SetSyntaxError(Resources.DA_EXPECT_PATHNAME);
 				return;
 			}
@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.Parser {
 			}
 			// A bare name with no dot is treated as a variable whose text is inserted; a dotted
 			// name or a path token is a file reference.
-			if (_token == Token.unknownTkn && !varPath.Contains(".")) {
+			if (_token == Token.identTkn && !varPath.Contains(".")) {
 				// $.PsU and $.PpU bracket the $.InV call; the closing call is emitted only while
 				// parsing continues.
 				_invStrm.Append("$.PsU();", NEWL());
@@ -145,7 +145,7 @@ namespace EvmeDex.Platform.Parser {
 				// Check for local variable
 				bool bfound;
 				int iIndex;
-				if ( (this._scriptComp != null ) && (this._token == Token.unknownTkn) && this.InScriptParseContext() && this._scriptComp.IsLocalName(varPath, out bfound, out iIndex)) {
+				if ( (this._scriptComp != null ) && (this._token == Token.identTkn) && this.InScriptParseContext() && this._scriptComp.IsLocalName(varPath, out bfound, out iIndex)) {
 					ValType vt = this._scriptComp.GetLocalType(bfound, iIndex);
 					if(vt == ValType.Text || vt == ValType.MultipleChoice) {
 						this._invStrm.Append(this.GetLocalIdent(bfound, iIndex));
@@ -155,7 +155,7 @@ namespace EvmeDex.Platform.Parser {
 						sError += GetCompExpectedText(CompMask.M_COMPUTED_VAR);
 						SetError(sError, GetTokenRange());
 					}
-				} else if ((this._optSrcComp != null) && (this._token == Token.unknownTkn) && this.InScriptParseContext() && this._optSrcComp.IsLocalName(varPath, out iIndex)) {
+				} else if ((this._optSrcComp != null) && (this._token == Token.identTkn) && this.InScriptParseContext() && this._optSrcComp.IsLocalName(varPath, out iIndex)) {
 					ProcessComponentReference(this._optSrcComp, this._optSrcCompLocation);
 					IRecordComponent rtbl = this._optSrcComp as IRecordComponent;
 					if(rtbl != null) {

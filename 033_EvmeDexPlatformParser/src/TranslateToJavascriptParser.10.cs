@@ -97,7 +97,7 @@ namespace EvmeDex.Platform.Parser {
 						// Local names of the script component are checked first. Then columns of
 						// the optional source component are checked. Anything else is parsed as a
 						// component.
-						if (_scriptComp != null && _token == Utility.Token.unknownTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isNumbered, out index)) {
+						if (_scriptComp != null && _token == Utility.Token.identTkn && InScriptParseContext() && _scriptComp.IsLocalName(GetTokenText(), out isNumbered, out index)) {
 
 							if (paramDef.AllowLocals()) {
 
@@ -119,7 +119,7 @@ namespace EvmeDex.Platform.Parser {
 								success = false;
 							}
 
-						} else if (_optSrcComp != null && _token == Utility.Token.unknownTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index)) {
+						} else if (_optSrcComp != null && _token == Utility.Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out index)) {
 							if (paramDef.AllowLocals()) {
 								ProcessComponentReference(_optSrcComp, _optSrcCompLocation);
 								IRecordComponent rec = _optSrcComp as IRecordComponent;
@@ -198,8 +198,8 @@ namespace EvmeDex.Platform.Parser {
 										_invStrm.Append("[]");
 									}
 
-									// check for /FieldName
-									if ((_token == Utility.Token.divideTkn || (Utility.Token.divideTkn <= _token && _token <= Utility.Token.divideTkn))) {
+									// check for .FieldName
+									if ((_token == Utility.Token.periodTkn || (Utility.Token.punctBeginDotCmdTkn <= _token && _token <= Utility.Token.mergeParagraphReverseDotCmdTkn))) {
 										if (paramDef.AllowRecordFields() && (var.CompType == CompType.recordVarType || var.CompType == CompType.tableVarType || var.CompType == CompType.singleSelectVarType || var.CompType == CompType.multiSelectVarType)) {
 											_invStrm.Append(",");
 
@@ -419,14 +419,14 @@ namespace EvmeDex.Platform.Parser {
 				case CompType.staticTextType:
 					switch (((Components.DialogElements.DialogElement)comp).Type) {
 						case DialogItemType.TextDialogElement:									return "LTX";
-						case DialogItemType.ImageDialogElement:							return "LHD";
-						case DialogItemType.MultipleChoiceVariable:
-						// Multiple-choice and push-button items share one code.
-						case DialogItemType.ScriptLinkDialogElement:						return "LVS";
-						case DialogItemType.SingleSelectVariable:						return "LSL";
+						case DialogItemType.HorizontalDividerDialogElement:							return "LHD";
+						case DialogItemType.VerticalSpacingDialogElement:
+						// Vertical spacing and application-link items share one code.
+						case DialogItemType.ApplicationLinkDialogElement:						return "LVS";
+						case DialogItemType.ScriptLinkDialogElement:						return "LSL";
 						case DialogItemType.InterviewEventDialogElement:			return "LIE";
 						case DialogItemType.WebLinkDialogElement:					return "LWL";
-						case DialogItemType.MultiSelectVariable:		return "LIM";
+						case DialogItemType.ImageDialogElement:		return "LIM";
 						default:
 							return string.Empty;
 					}

@@ -417,7 +417,7 @@ namespace EvmeDex.Platform.Parser
                     EmitMultipleChoiceVariable((MultipleChoiceVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.MULTCHOICE_TYPE;
                     break;
-                case CompType.listVarType:
+                case CompType.tableVarType:
                     EmitTableVariable((TableVariable) var);
                     answerTypeID = IVarCollection.AnswerTypeID.RECORD_LIST_TYPE;
                     break;

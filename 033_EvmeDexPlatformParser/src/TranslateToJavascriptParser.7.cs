@@ -518,6 +518,10 @@ namespace EvmeDex.Platform.Parser {
 						this.EmitIntProp("s", spacingDialogElement.Spacing);
 					}
 					break;
+				case DialogItemType.ApplicationLinkDialogElement:
+					// An application link is sent as vertical spacing of zero.
+					this.EmitIntProp("s", 0);
+					break;
 				// Every type not handled above, other than the link types listed after it, is
 				// treated as an image element; any other type will fail this cast.
 				default:

@@ -115,9 +115,9 @@ namespace EvmeDex.Core.Assembler.Parsers
             // fieldName only after a non-null result.
             fieldName = null!;
 
-            if (_token == Token.minusTkn)
+            if (_token == Token.periodTkn)
             {
-                // first, swallow the '-'
+                // first, swallow the '.'
                 GetNextToken(true);
 
                 // fieldName must be an identifier or a reserved word token
@@ -132,7 +132,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             else
             {
                 // Reached when the column name arrived fused into one keyword token rather than as
-                // '-' plus a name. The first character of the token text is dropped and the rest
+                // '.' plus a name. The first character of the token text is dropped and the rest
                 // is read straight from the source, so a 5-character token yields a 4-character
                 // column name.
                 fieldName = _scanner.GetSourceText()!.Substring(_scanner.GetTokenStart() + 1, GetTokenText().Length - 1);
@@ -149,7 +149,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
             fieldName = null!;
 
-            if (_token == Token.minusTkn)
+            if (_token == Token.periodTkn)
             {
                 GetNextToken(true);
 
@@ -228,9 +228,9 @@ namespace EvmeDex.Core.Assembler.Parsers
                         GetRepeatIndices(variable, indexInfo);
                     }
 
-                    // Now, if after the variable, we have a '-' operator followed by an identifier, it
+                    // Now, if after the variable, we have a '.' followed by an identifier, it
                     // represents a record or table column name, so we have more parsing to do.
-                    if (_token == Token.minusTkn || _token >= Token.minusTkn && _token <= Token.minusTkn)
+                    if (_token == Token.periodTkn || _token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn)
                     {
                         if (variable.CompType == CompType.recordVarType)
                         {
@@ -445,9 +445,9 @@ namespace EvmeDex.Core.Assembler.Parsers
                         GetRepeatIndices(variable, indexInfo);
                     }
 
-                    // Same test as in the look-ahead branch: a '-' or a fused keyword token means
+                    // Same test as in the look-ahead branch: a '.' or a fused keyword token means
                     // a record, table or selection column follows.
-                    if (_token == Token.minusTkn || _token >= Token.minusTkn && _token <= Token.minusTkn)
+                    if (_token == Token.periodTkn || _token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn)
                     {
                         if (variable.CompType == CompType.recordVarType)
                         {
@@ -624,7 +624,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // Same column test as in ParseVariableReference. Here the column is only
                     // parsed for its name, against dummy values, because the parameter stores a
                     // reference, not a value.
-                    if (_token == Token.minusTkn || _token >= Token.minusTkn && _token <= Token.minusTkn)
+                    if (_token == Token.periodTkn || _token >= Token.punctBeginDotCmdTkn && _token <= Token.mergeParagraphReverseDotCmdTkn)
                     {
                         if (paramDef.AllowRecordFields() && component.CompType == CompType.recordVarType)
                         {

@@ -390,7 +390,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		Value ParseRecordVariableField(RecordVariable recordVariable, Value recordValue, out String fieldName)
 		{
 			fieldName = null;
-			if (_token == Token.dottedCompNameTkn)
+			if (_token == Token.periodTkn)
 			{
 				GetNextToken();
 				if ((_token != Token.identTkn && _token != Token.quotedCompNameTkn))
@@ -480,7 +480,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		Value ParseTableVariableField(TableVariable tableVariable, Value recordListValue, out String fieldName)
 		{
 			fieldName = null;
-			if (_token == Token.dottedCompNameTkn)
+			if (_token == Token.periodTkn)
 			{
 				GetNextToken();
 				if ((_token != Token.identTkn && _token != Token.quotedCompNameTkn))

@@ -71,6 +71,21 @@ namespace EvmeDex.Tests.Core
 			return worker.AssembleDocumentAsync(new Package(), templateName, Xml(answers), new AssemblyOptions(), null).GetAwaiter().GetResult();
 		}
 
+		/// <summary>
+		/// Runs the pipeline the worker picks for a plain-text template (the worker hands plain-text
+		/// results back without the text) and gives the assembled text.
+		/// </summary>
+		private string AssemblePlainText(string templateName, AnswerCollection answers)
+		{
+			using (var pipeline = _container.Resolve<CorePipelineFactory>().GetPipeline(CorePipelineFactory.ResolveTemplateType(templateName)))
+			{
+				var result = pipeline.AssembleDocument(Path.Combine(_dir, templateName), AnswerSet.CreateMemAnswerSet(Xml(answers)), new AssemblyOptions(),
+					new EvmeDex.Platform.Parser.MarkedVariables(), new List<HDContext>(), new HDStringTable(), null, CancellationToken.None).GetAwaiter().GetResult();
+				Assert.True(result.Succeeded, result.Errors?.Message);
+				return new StreamReader(result.AssembledDocument).ReadToEnd();
+			}
+		}
+
 		private static string Xml(AnswerCollection answers)
 		{
 			var xml = new StringBuilder();
@@ -163,6 +178,19 @@ namespace EvmeDex.Tests.Core
 		}
 
 		[Fact]
+		public void PlainText_ReadsSelectionAndTableColumnsAfterAPeriod()
+		{
+			var kids = new TableVariable("Kids");
+			kids.Fields.Add(new RecordFieldDef("Id", ValType.Text, true));
+			kids.Fields.Add(new RecordFieldDef("Name", ValType.Text));
+			MakeComponents("column.ttx", kids, new SingleSelectVariable("Pick", "Kids"));
+			File.WriteAllText(Path.Combine(_dir, "column.ttx"), "Picked: \u00ABPick.Name\u00BB\u00ABIF ANSWERED(Kids.Name)\u00BB of 2\u00ABEND IF\u00BB");
+			Func<string, string, Value> row = (id, name) => new RecordValue(new[] { new RecordFieldValue("Id", new TextValue(id)), new RecordFieldValue("Name", new TextValue(name)) });
+			Assert.Equal("Picked: Ben of 2", AssemblePlainText("column.ttx", Answers(new Answer("Pick", ValType.Text, new TextValue("b")),
+				new Answer("Kids", ValType.RecordList, new RecordListValue(new[] { row("a", "Amy"), row("b", "Ben") })))));
+		}
+
+		[Fact]
 		public void PlainText_RepeatsTheBlockOncePerEntry()
 		{
 			var children = new Dialog("Children");
@@ -173,16 +201,8 @@ namespace EvmeDex.Tests.Core
 			var names = new RepeatValue(ValType.Text);
 			names.Add(new TextValue("Amy"));
 			names.Add(new TextValue("Ben"));
-			var answerSet = AnswerSet.CreateMemAnswerSet(Xml(Answers(new Answer("Client Name", ValType.Text, new TextValue("Ann")), new Answer("Child Name", ValType.Text, names))));
-
-			// The worker hands plain-text results back without the text, so the pipeline it picks is run here.
-			using (var pipeline = _container.Resolve<CorePipelineFactory>().GetPipeline(CorePipelineFactory.ResolveTemplateType("list.ttx")))
-			{
-				var result = pipeline.AssembleDocument(Path.Combine(_dir, "list.ttx"), answerSet, new AssemblyOptions(), new EvmeDex.Platform.Parser.MarkedVariables(),
-					new List<HDContext>(), new HDStringTable(), null, CancellationToken.None).GetAwaiter().GetResult();
-				Assert.True(result.Succeeded, result.Errors?.Message);
-				Assert.Equal("Client: Ann\r\n- Amy\r\n- Ben\r\nEnd", new StreamReader(result.AssembledDocument).ReadToEnd());
-			}
+			Assert.Equal("Client: Ann\r\n- Amy\r\n- Ben\r\nEnd", AssemblePlainText("list.ttx",
+				Answers(new Answer("Client Name", ValType.Text, new TextValue("Ann")), new Answer("Child Name", ValType.Text, names))));
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Components.DialogElements;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Parser.Manifest;
 using Xunit;
@@ -70,12 +71,12 @@ namespace EvmeDex.Tests.Parser
 		public void ComputationScript_ReadingSelectionColumns_TranslatesToColumnReads()
 		{
 			// ".X" after a name scans as the strike dot command, which the parser takes as the column X;
-			// ".Y" scans as a period and the name Y.
+			// ".Y" scans as a period and the name Y, in an expression and as a reference parameter.
 			var points = new TableVariable("Points");
 			points.Fields.Add(new RecordFieldDef("X", ValType.Number));
 			points.Fields.Add(new RecordFieldDef("Y", ValType.Number));
 			var computation = new ComputedVariable("Sum", ValType.Number);
-			computation.Script = "Point.X + Point.Y";
+			computation.Script = "Point.X + Point.Y + COUNT(Points.Y)";
 			IComponentContext context = Context(points, new SingleSelectVariable("Point", "Points"), computation);
 
 			TranslatedComponent translated = TranslatePartToJavascriptParser.TranslateComponent(
@@ -84,6 +85,45 @@ namespace EvmeDex.Tests.Parser
 			Assert.False(translated.HasErrors, string.Join("; ", translated.Errors.Select(e => e.ToString())));
 			Assert.Contains("$.GAF(\"Point\",$.GV(\"Point\"),\"X\")", translated.EmittedMethods);
 			Assert.Contains("$.GAF(\"Point\",$.GV(\"Point\"),\"Y\")", translated.EmittedMethods);
+			Assert.Contains("$.Cnt(\"Points\",[],\"Y\")", translated.EmittedMethods);
+		}
+
+		[Fact]
+		public void ComputationScript_UsingItsParameters_TranslatesToLocalReads()
+		{
+			var computation = new ComputedVariable("Total", ValType.Number);
+			computation.AddParameter("Amount", ValType.Number);
+			computation.AddParameter("Name", ValType.Text);
+			computation.Script = "INCREMENT Amount\r\nINSERT Name\r\nAmount";
+			IComponentContext context = Context(computation);
+
+			TranslatedComponent translated = TranslatePartToJavascriptParser.TranslateComponent(
+				context.FindComponent("Total"), context, false);
+
+			Assert.False(translated.HasErrors, string.Join("; ", translated.Errors.Select(e => e.ToString())));
+			Assert.Contains("++p0;", translated.EmittedMethods);
+			Assert.Contains("$.InV(p1,true);", translated.EmittedMethods);
+		}
+
+		[Fact]
+		public void Dialog_WithElementsATableAndALocal_TranslatesEachItem()
+		{
+			var kids = new TableVariable("Kids");
+			kids.Fields.Add(new RecordFieldDef("Name", ValType.Text));
+			var dialog = new Dialog("Family");
+			foreach (string item in new[] { "Intro", "Kids", "Launch" })
+				dialog.AddItem(new DialogItemInfo(item));
+			dialog.AddLocalVar(new LocalVarDef("Seen", ValType.Text));
+			dialog.Script = "IF ANSWERED(Seen) HIDE Kids END IF";
+			IComponentContext context = Context(new TextDialogElement("Intro"), kids, new ApplicationLinkDialogElement("Launch"), dialog);
+			var properties = new TemplateProperties().Snapshot();
+
+			TranslatedComponent translated = TranslatePartToJavascriptParser.TranslateComponent(context.FindComponent("Family"), context, false);
+			Assert.False(translated.HasErrors, string.Join("; ", translated.Errors.Select(e => e.ToString())));
+			Assert.Contains("compDict[\"Intro\"]", translated.GetEmittedDefinition(properties));
+			Assert.Contains("$.Ans(l0)", translated.EmittedMethods);
+			Assert.Contains("t:\"VTB\"", TranslatePartToJavascriptParser.TranslateComponent(context.FindComponent("Kids"), context, false).GetEmittedDefinition(properties));
+			Assert.Contains("t:\"LVS\",s:0", TranslatePartToJavascriptParser.TranslateComponent(context.FindComponent("Launch"), context, false).GetEmittedDefinition(properties));
 		}
 
 		[Fact]

@@ -1,0 +1,23 @@
+using System.Threading;
+using EvmeDex.Platform.Controls;
+using Xunit;
+
+namespace EvmeDex.Tests.Controls
+{
+	/// <summary>
+	/// The script editor's format command re-indenting a script, as HDScriptTextFormatter.Format does.
+	/// </summary>
+	public class ScriptFormatterTests
+	{
+		[Fact]
+		public void Script_IsIndentedByItsBlocks()
+		{
+			string formatted = null;
+			// Run apart so that a line the formatter never finishes fails the test instead of hanging the run.
+			var worker = new Thread(() => formatted = new HDScriptTextFormatter().FormatText("IF Married\r\n  SET Fee TO 1\r\nELSE\r\nSET Fee TO 2\r\nEND IF")) { IsBackground = true };
+			worker.Start();
+			Assert.True(worker.Join(10000));
+			Assert.Equal("IF Married\r\n\tSET Fee TO 1\r\nELSE\r\n\tSET Fee TO 2\r\nEND IF", formatted);
+		}
+	}
+}
