@@ -687,7 +687,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    value = ScanVariableReference(ScanVariableName(CompMask.M_ALL_VARIABLES | CompMask.M_NULL_MASK), true);
+                    value = ScanVariableReference(ScanVariableName(CompMask.M_ALL_VARIABLES | CompMask.M_RECORD_VAR | CompMask.M_NULL_MASK), true);
                   }
                 if (value == null || !ContParsing())
                   {
@@ -875,7 +875,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    lAnsVarMask = CompMask.M_MULT_CHOICE_VAR;
+                    lAnsVarMask = CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR;
                   }
                 GetNextToken();
 
@@ -971,7 +971,7 @@ namespace EvmeDex.Platform.Parser
               }
 
             var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-            Component lAnsVar = ScanComponentRef(compRefSite, CompMask.M_MULT_CHOICE_VAR);
+            Component lAnsVar = ScanComponentRef(compRefSite, CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR);
             int tempTokenEnd = GetTokenEnd();
             GetNextToken();
             if (lAnsVar == null || lAnsVar.CompType == CompType.tableVarType)
@@ -1012,7 +1012,7 @@ namespace EvmeDex.Platform.Parser
               }
 
             var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-            ScanComponentRef(compRefSite, CompMask.M_TEXT_VAR);
+            ScanComponentRef(compRefSite, CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR);
             GetNextToken();
           }
 
@@ -2075,7 +2075,7 @@ namespace EvmeDex.Platform.Parser
                 GetNextToken();
                 return Value.DummyValue(GetLocalType(_optSrcComp, index));
               }
-            return ScanVariableReference(ScanVariableName(CompMask.M_ALL_VARIABLES));
+            return ScanVariableReference(ScanVariableName(CompMask.M_ALL_VARIABLES | CompMask.M_RECORD_VAR));
           }
         protected override Value ResultOperand()
           {
@@ -4404,7 +4404,7 @@ namespace EvmeDex.Platform.Parser
                   }
                 else
                   {
-                    Component comp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), CompMask.M_MULT_CHOICE_VAR | CompMask.M_VARIABLE_LIST);
+                    Component comp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner), M_SET_COMPS);
                     if (comp != null)
                       {
                         rValType = comp.ValType;

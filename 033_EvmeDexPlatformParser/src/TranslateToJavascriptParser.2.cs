@@ -81,7 +81,7 @@ namespace EvmeDex.Platform.Parser
 					GetNextToken(true);
 				}
 				else {
-					mergeVar = ParseVariableName(CompMask.M_ALL_VARIABLES);
+					mergeVar = ParseVariableName(CompMask.M_ALL_VARIABLES | CompMask.M_RECORD_VAR);
 					if (mergeVar != null) {
 						ProcessComponentReference(mergeVar);
 						if (mergeVar.CompType == CompType.clauseVarType) {

@@ -754,7 +754,7 @@ namespace EvmeDex.Platform.Parser
 				return Value.DummyValue(GetLocalType(_optSrcComp, index));
 			}
 
-			if (!(ParseVariableName(CompMask.M_ALL_VARIABLES) is Variable variable))
+			if (!(ParseVariableName(CompMask.M_ALL_VARIABLES | CompMask.M_RECORD_VAR) is Variable variable))
 				return null;
 
 			// emit the variable reference code

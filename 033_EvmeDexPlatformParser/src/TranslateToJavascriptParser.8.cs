@@ -626,7 +626,7 @@ namespace EvmeDex.Platform.Parser
                         SetError(Properties.Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
                         return;
                     }
-                    Variable variable = (Variable)ParseComponent(CompMask.M_ALL_VARIABLES);
+                    Variable variable = (Variable)ParseComponent(CompMask.M_ALL_VARIABLES | CompMask.M_RECORD_VAR);
                     if (variable == null)
                         return;
                     ProcessComponentReference(variable);

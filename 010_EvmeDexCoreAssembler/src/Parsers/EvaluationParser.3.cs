@@ -43,7 +43,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           } else if ( _optSrcComp != null && InScriptParseContext() && _optSrcComp.IsLocalName( GetTokenText(), out storageIndex ) ) {
             variable = null;
           } else {
-            variable = GetComponent( GetTokenText(), ( CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_STATIC_TEXT_VAR ) ) as Variable;
+            variable = GetComponent( GetTokenText(), ( CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_STATIC_TEXT_VAR | CompMask.M_RECORD_VAR ) ) as Variable;
           }
         }
 
@@ -92,7 +92,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
             }
             GetNextToken( true );
           } else {
-            variable = ParseVariableName( ( CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_STATIC_TEXT_VAR ) );
+            variable = ParseVariableName( ( CompMask.M_COMPUTED_VAR | CompMask.M_TABLE_VAR | CompMask.M_ALL_VARIABLES | CompMask.M_STATIC_TEXT_VAR | CompMask.M_RECORD_VAR ) );
           }
 
           if ( variable != null ) {
@@ -118,7 +118,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           // 3) "<<{Condition}. ..."               Part of an annoying behavior of the parser reporting errors twice (when checking scripts)
           // 4) "<<Question>>"                     Plain old merge field
           // 5) <<Question.2.5>>                   Plain old merge field with a reference
-          if ( _token != Token.closeDoubleAngleTkn && _token != Token.endOfSrcTkn && _token != Token.tableTkn ) {
+          if ( _token != Token.closeDoubleAngleTkn && _token != Token.endOfSrcTkn && _token != Token.colonTkn ) {
 						// The field was not a bare variable reference, so rewind to the start of
 						// the field and parse it again as an expression. Every value taken from
 						// the variable attempt is reset so that none of it reaches the expression
@@ -166,8 +166,8 @@ namespace EvmeDex.Core.Assembler.Parsers {
         }
         
         // The LIST keyword must match the result kind: a list needs LIST, and a scalar must not
-        // have it. A null-typed result passes either way.
-        if ( result != null && result.Type() != ValType.None && Value.IsListType( result.Type() ) && !wantsList ) {
+        // have it. An unanswered result passes either way.
+        if ( result != null && result.Type() != ValType.Unanswered && Value.IsListType( result.Type() ) && !wantsList ) {
           if ( EvalOn() ) {
             SetError( Resources.CANNOT_MERGE_LIST_VALUE_WITHOUT_LIST_KEYWORD, 
               ScriptRange.Create( tokenStart, GetPrevTokenEnd() ), 
@@ -177,7 +177,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           result = null;
         }
 
-        if ( result != null && result.Type() != ValType.None && !Value.IsListType( result.Type() ) && wantsList ) {
+        if ( result != null && result.Type() != ValType.Unanswered && !Value.IsListType( result.Type() ) && wantsList ) {
           if ( EvalOn() ) {
             SetError( Resources.CANNOT_MERGE_SCALAR_VALUE_WITH_LIST_KEYWORD, 
               ScriptRange.Create( tokenStart, GetPrevTokenEnd() ), 

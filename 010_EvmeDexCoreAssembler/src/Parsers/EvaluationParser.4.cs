@@ -532,7 +532,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       try
       {
         bool wantFormattable = expectedValType == ValType.Formattable;
-        pResult = this.OrExpression(!wantFormattable ? expectedValType : ValType.Formattable);
+        pResult = this.OrExpression(!wantFormattable ? expectedValType : ValType.Undefined);
         if (pResult != null)
         {
           ValType valType = pResult.Type();
@@ -542,9 +542,9 @@ namespace EvmeDex.Core.Assembler.Parsers
             valType = ValType.TrueFalse;
           }
           bool flag = wantFormattable ? !Value.IsFormattableType(valType) : valType != expectedValType;
-          // A WorkInProgress expectation accepts any type, and an Unknown result is never
+          // An Undefined expectation accepts any type, and an Undefined result is never
           // reported.
-          if (expectedValType != ValType.Formattable && valType != ValType.Undefined & flag)
+          if (expectedValType != ValType.Undefined && valType != ValType.Undefined & flag)
             this.SetError(Parser_Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(pResult.Type()), (object) Value.ValueName(expectedValType));
         }
       }

@@ -551,7 +551,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         isParam = false;
         index = 0;
 
-        variable = ParseComponent(CompMask.M_ALL_VARIABLES | CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST,null) as Variable;
+        variable = ParseComponent(CompMask.M_ALL_VARIABLES | CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST | CompMask.M_RECORD_VAR,null) as Variable;
         if(variable == null)
         {
             return ValType.Undefined;

@@ -12,10 +12,12 @@ namespace EvmeDex.Tests.Controls
 	/// </summary>
 	public class ScriptValidationTests
 	{
-		private static ScriptParseItem ParseItem(string editorText)
+		private static ScriptParseItem ParseItem(string editorText, params Component[] more)
 		{
 			var collection = new ComponentCollection();
 			collection.AddComponent(new TextVariable("Client Name"));
+			foreach (var c in more)
+				collection.AddComponent(c);
 			var greeting = new ComputedVariable("Greeting", ValType.Text);
 			collection.AddComponent(greeting);
 			string path = Path.Combine(Path.GetTempPath(), "editor-test.cmp");
@@ -41,6 +43,18 @@ namespace EvmeDex.Tests.Controls
 			Assert.False(string.IsNullOrEmpty(parser.GetParseErrorText()));
 			parser.GetErrorLocation(out int position, out int field, out int fieldPosition);
 			Assert.Equal(bad.Length, CParser.DetermineScriptPosition(position, field, fieldPosition, bad));
+		}
+
+		[Fact]
+		public void ComputationScript_SettingRecordsClearingATableAndErasingANumber_IsValid()
+		{
+			var home = new RecordVariable("Home");
+			home.Fields.Add(new RecordFieldDef("City", ValType.Text));
+			var work = new RecordVariable("Work");
+			work.Fields.Add(new RecordFieldDef("City", ValType.Text));
+			var parser = new ValidationScanParser();
+			Assert.True(parser.Validate(ParseItem("SET Client Name TO Home.City\r\nSET Home TO Work\r\nCLEAR Kids\r\nERASE Fee\r\nClient Name",
+				home, work, new TableVariable("Kids"), new NumberVariable("Fee", 0)), out _), parser.GetParseErrorText());
 		}
 	}
 }

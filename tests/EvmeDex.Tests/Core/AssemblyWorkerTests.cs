@@ -191,6 +191,25 @@ namespace EvmeDex.Tests.Core
 		}
 
 		[Fact]
+		public void PlainText_MergesAnExpressionAFormattedListAndRecordFields()
+		{
+			var kids = new TableVariable("Kids");
+			kids.Fields.Add(new RecordFieldDef("Name", ValType.Text));
+			var pets = new TableVariable("Pets");
+			pets.Fields.Add(new RecordFieldDef("Name", ValType.Text));
+			var home = new RecordVariable("Home");
+			home.Fields.Add(new RecordFieldDef("City", ValType.Text));
+			var work = new RecordVariable("Work");
+			work.Fields.Add(new RecordFieldDef("City", ValType.Text));
+			MakeComponents("merge.ttx", kids, pets, home, work);
+			File.WriteAllText(Path.Combine(_dir, "merge.ttx"), "\u00ABCOUNT(Kids)\u00BB kids, pets \u00ABLIST Pets.Name:a, b and c\u00BB, in \u00ABHome.City\u00BB\u00ABSET Home TO Work\u00BB, then \u00ABHome.City\u00BB");
+			Func<string, string, Value> record = (field, text) => new RecordValue(new[] { new RecordFieldValue(field, new TextValue(text)) });
+			Assert.Equal("2 kids, pets ***LIST Pets.Name***, in Oslo, then Rome", AssemblePlainText("merge.ttx", Answers(
+				new Answer("Kids", ValType.RecordList, new RecordListValue(new[] { record("Name", "Amy"), record("Name", "Ben") })),
+				new Answer("Home", ValType.Record, record("City", "Oslo")), new Answer("Work", ValType.Record, record("City", "Rome")))));
+		}
+
+		[Fact]
 		public void PlainText_RepeatsTheBlockOncePerEntry()
 		{
 			var children = new Dialog("Children");

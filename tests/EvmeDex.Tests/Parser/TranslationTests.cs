@@ -106,6 +106,23 @@ namespace EvmeDex.Tests.Parser
 		}
 
 		[Fact]
+		public void RecordVariable_SetInAScriptAndMergedInAText_Translates()
+		{
+			var home = new RecordVariable("Home");
+			home.Fields.Add(new RecordFieldDef("City", ValType.Text));
+			var move = new ComputedVariable("Move", ValType.Text);
+			move.Script = "SET Home TO Work\r\n\"moved\"";
+			IComponentContext context = Context(home, new RecordVariable("Work"), move, new TextDialogElement("Intro", "From \u00ABHome.City\u00BB"));
+
+			foreach (string name in new[] { "Move", "Intro" })
+			{
+				TranslatedComponent translated = TranslatePartToJavascriptParser.TranslateComponent(context.FindComponent(name), context, false);
+				Assert.False(translated.HasErrors, string.Join("; ", translated.Errors.Select(e => e.ToString())));
+				Assert.Contains(name == "Move" ? "$.SV(\"Home\",$.GV(\"Work\"))" : "$.Mrg(\"Home\")", translated.EmittedMethods);
+			}
+		}
+
+		[Fact]
 		public void Dialog_WithElementsATableAndALocal_TranslatesEachItem()
 		{
 			var kids = new TableVariable("Kids");
