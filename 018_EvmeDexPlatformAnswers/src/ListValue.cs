@@ -243,6 +243,26 @@ namespace EvmeDex.Platform.Answers
             return "[" + string.Join(", ", _values.Select(v => v.ToString())) + "]";
         }
 
+        /// <summary>
+        /// Formats each item with the list format's item format and puts the parts of its group format (such as
+        /// "a, b and c") around and between them. Without a group format the items are separated by
+        /// betweenTextValue when given, and otherwise by line breaks, as multiple choice values are.
+        /// </summary>
+        public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, HF fst = HF.FST_RTF, string betweenTextValue = null)
+        {
+            var listValFmt = (ListValueFormat)pValFmt;
+            string groupFormat = listValFmt.FormatString;
+            bool bDontBreak = IsDontBreakFormat(ref groupFormat);
+            var gfp = new GroupFormatParts(string.Empty, betweenTextValue ?? "\r\n", betweenTextValue ?? "\r\n", string.Empty);
+            gfp.ComputeGroupParts(groupFormat);
+            var sb = new System.Text.StringBuilder();
+            for (int i = 0; i < _values.Length; i++)
+                sb.Append(i == 0 ? gfp.PrePart : string.Empty).Append(FormatListItem(_values[i], listValFmt, pLangInfo, fst)).Append(gfp.GetPart(i, _values.Length));
+            if (bDontBreak)
+                MakeDontBreakValue(sb, fst);
+            return sb.ToString();
+        }
+
         string FormatListItem(Value itemValue, ListValueFormat listValFmt, LangInfo pLangInfo, HF fst)
         {
             if (itemValue.Type() == ValType.Undefined)

@@ -642,7 +642,7 @@ namespace EvmeDex.Platform.Parser
           }
         /// <summary>
         /// Parses a merge field: an optional LIST keyword, an expression or variable, and an
-        /// optional format after a semicolon. Values that cannot be merged — records, record lists,
+        /// optional format after a colon. Values that cannot be merged — records, record lists,
         /// and lists without LIST or scalars with LIST — are reported only in strict mode. In every
         /// mode the value becomes null, so no format is scanned for them.
         /// </summary>
@@ -693,10 +693,10 @@ namespace EvmeDex.Platform.Parser
                   {
                     return;
                   }
-                // Anything other than the end of the field, a format separator or "..." means the
-                // name was only the start of a larger expression. The scan rewinds to position 0
-                // and reparses the field from the beginning, picking up LIST again.
-                if (_token != Token.semiColonTkn && _token != Token.endOfSrcTkn && _token != Token.colonTkn)
+                // Anything other than the end of the field, a format separator or a closing chevron
+                // means the name was only the start of a larger expression. The scan rewinds to
+                // position 0 and reparses the field from the beginning, picking up LIST again.
+                if (_token != Token.colonTkn && _token != Token.endOfSrcTkn && _token != Token.closeDoubleAngleTkn)
                   {
                     SetScanPosition(0);
                     GetNextToken();
@@ -748,9 +748,9 @@ namespace EvmeDex.Platform.Parser
                   }
                 value = null;
               }
-            // A semicolon starts a format. The format token is read ahead to find out whether it
+            // A colon starts a format. The format token is read ahead to find out whether it
             // is a number picture with decimal places.
-            if (value != null && _token == Token.semiColonTkn)
+            if (value != null && _token == Token.colonTkn)
               {
                 int savedPosition = GetScanPosition();
                 GetNextFormatToken();
@@ -759,7 +759,7 @@ namespace EvmeDex.Platform.Parser
                 bool isLeft;
                 string padStringName;
                 string padStringValue;
-                // When GetPadInfo returns false, the scan position is rewound and the semicolon is
+                // When GetPadInfo returns false, the scan position is rewound and the colon is
                 // restored, so ScanFormat sees the format from its start.
                 bool currentNumberFormatHasDecimalPlaces = FormatUtil.GetPadInfo(GetFormatTokenText(), out padChar, out padWidth, out isLeft, out padStringName, out padStringValue);
                 if (currentNumberFormatHasDecimalPlaces)
@@ -769,7 +769,7 @@ namespace EvmeDex.Platform.Parser
                 else
                   {
                     SetScanPosition(savedPosition);
-                    _token = Token.semiColonTkn;
+                    _token = Token.colonTkn;
                   }
                 ScanFormat(value.Type());
               }
@@ -1225,7 +1225,7 @@ namespace EvmeDex.Platform.Parser
                             return;
                           }
                         var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-                        Component filterVar = ScanComponentRef(compRefSite, CompMask.M_TRUE_FALSE_VAR);
+                        Component filterVar = ScanComponentRef(compRefSite, M_FILTER_COMPS);
                         if (filterVar != null)
                           {
                             if (filterVar.CompType == CompType.compVarType)
@@ -3747,7 +3747,7 @@ namespace EvmeDex.Platform.Parser
             else
               {
                 var compRefSite = new ScannerCompRefSite(GetTopLocationParseContext(), _scanner);
-                ScanComponentRef(compRefSite, CompMask.M_VARIABLE_LIST | CompMask.M_ALL_DLGITEMS);
+                ScanComponentRef(compRefSite, M_ASK_COMPS);
               }
             GetNextToken();
             if (_token == Token.noTkn)
@@ -3757,8 +3757,8 @@ namespace EvmeDex.Platform.Parser
           }
 
         /// <summary>
-        /// Parses the part of a field after the value: ";format" and, for REPEAT and selection
-        /// fields, ";sortkeys;filter;S". Format components are looked up only when
+        /// Parses the part of a field after the value: ":format" and, for REPEAT and selection
+        /// fields, ":sortkeys:filter:S". Format components are looked up only when
         /// UseFormatComponents is true. When it is false, references are marked as dependent
         /// formats instead.
         /// </summary>
@@ -3777,7 +3777,7 @@ namespace EvmeDex.Platform.Parser
               {
                 // Multiple-choice, selection and list values can carry an extra leading format
                 // segment before the regular one.
-                if (_token == Token.semiColonTkn && (valType == ValType.MultipleChoice || valType == ValType.MultipleChoice || Value.IsListType(valType)))
+                if (_token == Token.colonTkn && (valType == ValType.MultipleChoice || valType == ValType.MultipleChoice || Value.IsListType(valType)))
                   {
                     GetNextFormatToken();
                     if (_token == Token.identTkn)
@@ -3790,7 +3790,7 @@ namespace EvmeDex.Platform.Parser
                           }
                         GetNextToken();
                       }
-                    else if (_token != Token.semiColonTkn)
+                    else if (_token != Token.colonTkn)
                       {
                         if (valType == ValType.MultipleChoice)
                           {
@@ -3803,7 +3803,7 @@ namespace EvmeDex.Platform.Parser
                         return;
                       }
                   }
-                if (_token == Token.semiColonTkn)
+                if (_token == Token.colonTkn)
                   {
                     GetNextFormatToken();
                     if (_token == Token.identTkn)
@@ -3861,7 +3861,7 @@ namespace EvmeDex.Platform.Parser
                       }
                     else if (valType == ValType.Repeat || valType == ValType.MultipleChoice)
                       {
-                        if (_token != Token.semiColonTkn)
+                        if (_token != Token.colonTkn)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_LIST_FORMAT);
                             return;
@@ -3879,7 +3879,7 @@ namespace EvmeDex.Platform.Parser
                     // Sort keys are limited to two. Each starts with a one-character direction
                     // prefix that is split off the name. Example: "+Name" gives delimiter "+" and
                     // component "Name".
-                    for (i = 1; i <= 2 && _token == Token.semiColonTkn; i++)
+                    for (i = 1; i <= 2 && _token == Token.colonTkn; i++)
                       {
                         GetNextFormatToken();
                         if (_token == Token.identTkn)
@@ -3912,13 +3912,13 @@ namespace EvmeDex.Platform.Parser
                             ScanComponentRef(compRefSite, CompMask.M_ALL_VARIABLES);
                             GetNextFormatToken();
                           }
-                        else if (_token != Token.semiColonTkn)
+                        else if (_token != Token.colonTkn)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_LIST_SORT_KEY);
                             return;
                           }
                       }
-                    if (valType == ValType.Repeat && _token == Token.semiColonTkn)
+                    if (valType == ValType.Repeat && _token == Token.colonTkn)
                       {
                         GetNextFormatToken();
                         if (_token == Token.identTkn)
@@ -3939,7 +3939,7 @@ namespace EvmeDex.Platform.Parser
                                 return;
                               }
 
-                            Component tempComp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compStr, null, null, isDependentFormat), CompMask.M_TRUE_FALSE_VAR);
+                            Component tempComp = ScanComponentRef(new ScannerCompRefSite(GetTopLocationParseContext(), _scanner, compStr, null, null, isDependentFormat), M_FILTER_COMPS);
 
                             if (tempComp != null)
                               {
@@ -3959,13 +3959,13 @@ namespace EvmeDex.Platform.Parser
                               }
                             GetNextToken();
                           }
-                        else if (_token != Token.semiColonTkn)
+                        else if (_token != Token.colonTkn)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_FILTER);
                             return;
                           }
                       }
-                    if (valType == ValType.Repeat && _token == Token.semiColonTkn)
+                    if (valType == ValType.Repeat && _token == Token.colonTkn)
                       {
                         GetNextFormatToken();
                         if (_token == Token.identTkn)
@@ -3981,7 +3981,7 @@ namespace EvmeDex.Platform.Parser
                                 return;
                               }
                           }
-                        else if (_token != Token.semiColonTkn)
+                        else if (_token != Token.colonTkn)
                           {
                             SetSyntaxError(I18N.DA_EXPECT_SORT_FIRST);
                             return;

@@ -167,12 +167,12 @@ namespace EvmeDex.Platform.Parser
 				return;
 			}
 			ScriptRange range = ScriptRange.Create(exprStart, GetPrevTokenEnd());
-			// The target mask follows the value type: text may be added to text variables, record
-			// values to record lists, and anything else to text lists.
+			// The target mask follows the value type: text is added to a multiple choice variable as
+			// an option, and a record to a table.
 			CompMask mask =
-				(val.Type() == ValType.Text) ? CompMask.M_TEXT_VAR :
+				(val.Type() == ValType.Text) ? CompMask.M_MULT_CHOICE_VAR :
 				(val.Type() == ValType.Record) ? CompMask.M_TABLE_VAR :
-				CompMask.M_LIST_VAR;
+				CompMask.M_MULT_CHOICE_VAR;
 
 			GetNextToken(true);
             bool lFound;
@@ -221,7 +221,7 @@ namespace EvmeDex.Platform.Parser
 					return;
 				}
             }
-            else if (v.CompType == CompType.textVarType)
+            else if (v.CompType == CompType.multChoiceVarType)
 			{
 				if (val.Type() != ValType.Undefined && val.Type() != ValType.Text)
 				{
@@ -291,8 +291,8 @@ namespace EvmeDex.Platform.Parser
 				return;
 			}
 
-            // Only record lists and text lists can be cleared.
-            Variable v = ParseVariableName(CompMask.M_TABLE_VAR | CompMask.M_LIST_VAR);
+            // Only tables and multiple choice variables can be cleared.
+            Variable v = ParseVariableName(CompMask.M_TABLE_VAR | CompMask.M_MULT_CHOICE_VAR);
 
             if (v == null)
 			{
@@ -348,7 +348,7 @@ namespace EvmeDex.Platform.Parser
 				SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
 				return;
 			}
-			Component comp = ParseComponent(CompMask.M_TEXT_VAR, null);
+			Component comp = ParseComponent(CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR, null);
 			if (comp != null)
 			{
 				_invStrm.Append("$.Ers(\"", EscapeName(comp), "\");", NEWL());
@@ -628,15 +628,15 @@ namespace EvmeDex.Platform.Parser
 									CompMask.M_ALL_VARIABLES | CompMask.M_TABLE_VAR | CompMask.M_TABLE_VAR));
 							}
 						}
-						// Entry 3 is the filter name. It must be a logical component, a
-						// parameterless logical computed variable, or a logical grid fieldset.
+						// Entry 3 is the filter name. It must be a true/false variable, a
+						// parameterless true/false computed variable, or a true/false selection.
 						string filterComp = headerFooter[3];
 						_invStrm.Append("\"", EscapeControlCharacters(filterComp), "\",false);", NEWL());
 
 						if (!string.IsNullOrEmpty(filterComp))
 						{
 							Component comp = GetComponent(filterComp,
-								CompMask.M_TRUE_FALSE_VAR | CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST);
+								M_FILTER_COMPS);
 							ProcessComponentReference(comp);
 
 							if (comp == null)
@@ -650,7 +650,7 @@ namespace EvmeDex.Platform.Parser
 							{
 								SetError(Resources.DA_BAD_FILTER, GetTokenRange());
 							}
-							else if (comp.CompType == CompType.variableListType && comp.ValType != ValType.TrueFalse)
+							else if (comp.CompType == CompType.singleSelectVarType && comp.ValType != ValType.TrueFalse)
 							{
 								SetError(Resources.DA_BAD_FILTER_VAR, GetTokenRange());
 							}

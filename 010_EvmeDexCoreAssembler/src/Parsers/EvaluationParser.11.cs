@@ -157,7 +157,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // formats each item. A shorter format table would not supply the item format.
                 case ValType.TextList:
                 case ValType.DateList:
-                case ValType.MultipleChoice:
+                case ValType.TrueFalseList:
                 case ValType.RecordList:
                 case ValType.UntypedList:
                 {

@@ -18,7 +18,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 
       Value result = null;
       Variable variable = null;
-      ValType listItemType = ValType.None;
+      ValType listItemType = ValType.Unanswered;
       RepeatPtrStack indices = new RepeatPtrStack();
       bool manualIndex = false;
       string IDText = null;
@@ -133,7 +133,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 						result = null;
 						variable = null;
 						IDText = null;
-						listItemType = ValType.None;
+						listItemType = ValType.Unanswered;
 
 						// Let expression parser figure it out.
 						_scriptInsertObject = string.Empty;
@@ -372,7 +372,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
             _compVarType = ValType.MultipleChoice;
           } else {
             _compVarResult = new UnansweredValue();
-            _compVarType = ValType.None;
+            _compVarType = ValType.Unanswered;
           }
         }
       } else {
@@ -414,10 +414,10 @@ namespace EvmeDex.Core.Assembler.Parsers {
         if ( recordVal.TryGetFieldRecordValue( fieldName, out RecordFieldValue newRecordFieldVal ) ) {
           ValType valType = newRecordFieldVal.FieldType;
 
-          if ( valType == fieldType || valType == ValType.None ) {
+          if ( valType == fieldType || valType == ValType.Unanswered ) {
             // Key fields must be present and non-null. A missing or null key rejects the whole
             // record without setting an error.
-            if ( isKey && newRecordFieldVal.Value.Type() == ValType.None ) {
+            if ( isKey && newRecordFieldVal.Value.Type() == ValType.Unanswered ) {
               // May not specify NULL for key values, and must specify values for those
               // keys which don't automatically increment.
               return null;
@@ -458,10 +458,10 @@ namespace EvmeDex.Core.Assembler.Parsers {
           SetSyntaxError( Token.toTkn, "TO" );
         } else {
           ScriptRange valueRange = ScriptRange.Create( valueRangeStart, GetPrevTokenEnd() );
-          // The value type limits the target: a multiple-choice value needs a choice variable, a
+          // The value type limits the target: text (an option) needs a choice variable, a
           // record needs a table, and anything else may go to either. This only shapes the error
           // text.
-          CompMask allowableCompMask = ( addVal.Type() == ValType.MultipleChoice ? CompMask.M_MULT_CHOICE_VAR : ( addVal.Type() == ValType.Record ? CompMask.M_TABLE_VAR : ( CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR ) ) );
+          CompMask allowableCompMask = ( addVal.Type() == ValType.Text ? CompMask.M_MULT_CHOICE_VAR : ( addVal.Type() == ValType.Record ? CompMask.M_TABLE_VAR : ( CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR ) ) );
 
           GetNextToken( true );
 
@@ -472,7 +472,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           } else if ( _optSrcComp != null && InScriptParseContext() && _optSrcComp.IsLocalName( GetTokenText(), out int colStorageIndex ) ) {
             SetError( Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange() );
           } else if ( GetComponent( GetTokenText(), CompMask.M_TABLE_VAR ) is TableVariable tableVariable ) {
-            if ( addVal.Type() != ValType.None && addVal.Type() != ValType.Record ) {
+            if ( addVal.Type() != ValType.Unanswered && addVal.Type() != ValType.Record ) {
               SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.Record ) );
             } else {
               if ( addVal.Type() == ValType.Record && !CanAppendRecordValue( tableVariable, ( RecordValue )addVal, out string error ) ) {
@@ -506,7 +506,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                       // This should reduce destVal to an l-value.
                       if ( destValue != null ) {
                         // Blank variables will have NULL destination values.
-                        if ( destValue.Type() == ValType.None || destValue.Type() == ValType.RecordList ) {
+                        if ( destValue.Type() == ValType.Unanswered || destValue.Type() == ValType.RecordList ) {
                           Value assignVal = AppendRecordValue( tableVariable, destValue, ( RecordValue )addVal, valueRange );
                           if ( assignVal != null ) {
                             AssignVarLValue( destVariable, indices, manualIndex, assignVal );
@@ -528,8 +528,8 @@ namespace EvmeDex.Core.Assembler.Parsers {
               string errorStr = BuildSyntaxErrorMsg( Token.identTkn );
               errorStr += GetCompExpectedText( allowableCompMask );
               SetError( errorStr, GetTokenRange() );
-            } else if ( addVal.Type() != ValType.None && addVal.Type() != ValType.MultipleChoice ) {
-              SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.MultipleChoice ) );
+            } else if ( addVal.Type() != ValType.Unanswered && addVal.Type() != ValType.Text ) {
+              SetError( Resources.WRONG_EXPR_TYPE1, valueRange, Value.ValueName( addVal.Type() ), Value.ValueName( ValType.Text ) );
             } else {
               // Options are added to a shadow copy of the choice variable, created on first use.
               // The defined variable itself is not changed.
@@ -550,7 +550,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
                 }
               }
 
-              if ( shadowComp != null && EvalOn() && addVal.Type() == ValType.MultipleChoice ) {
+              if ( shadowComp != null && EvalOn() && addVal.Type() == ValType.Text ) {
                 // GetText can return '\0's
                 string optionName = ( ( TextValue )addVal ).GetText();
                 // "name|prompt" sets both parts. For "Red|Crimson" the name is "Red" and the

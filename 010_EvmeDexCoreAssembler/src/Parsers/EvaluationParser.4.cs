@@ -84,7 +84,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     {
       int startPos = this.GetTokenStart();
       // In a computed-variable script the declared type of the script component is the target.
-      // Otherwise the target is the type collected so far, which may be WorkInProgress or Unknown.
+      // Otherwise the target is the type collected so far, which may be Undefined or Unanswered.
       ValType pOutputType = !this.ParsingCompVarScript() ? this._compVarType : this._scriptComp.ValType;
       Value pResult = this.OrExpression(pOutputType);
       if (pResult == null)
@@ -98,10 +98,10 @@ namespace EvmeDex.Core.Assembler.Parsers
       {
         this.SetError(Parser_Resources.WRONG_LIST_VALUE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()));
       }
-      else if (this.ParsingCompVarScript() && (pOutputType != ValType.Undefined && pResult.Type() != ValType.Undefined))
+      else if (this.ParsingCompVarScript() && (pOutputType != ValType.None && pResult.Type() != ValType.None))
       {
         ValType valType = pResult.Type();
-        if (valType != ValType.Undefined && valType != ValType.TrueFalse && valType != ValType.Number && valType != ValType.Date && valType != ValType.Text && valType != ValType.MultipleChoice)
+        if (valType != ValType.Unanswered && valType != ValType.TrueFalse && valType != ValType.Number && valType != ValType.Date && valType != ValType.Text && valType != ValType.MultipleChoice)
         {
           this.SetError(Parser_Resources.WRONG_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()));
           pResult = (Value) null;
@@ -115,15 +115,15 @@ namespace EvmeDex.Core.Assembler.Parsers
             pResult = Value.MultipleChoiceToText((MultipleChoiceValue) pResult);
             valType = ValType.Text;
           }
-          // An Unknown result is always accepted, because it comes from parsing with evaluation
+          // An unanswered result is always accepted, because it comes from parsing with evaluation
           // off or from an unanswered value. Any other type must equal the declared output type.
-          if (valType != ValType.Undefined && valType != pOutputType)
+          if (valType != ValType.Unanswered && valType != pOutputType)
           {
             if (this.EvalOn())
               this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(pOutputType));
             pResult = (Value) null;
           }
-          else if (this._compVarType == ValType.Formattable || this._compVarType == ValType.Undefined)
+          else if (this._compVarType == ValType.Undefined || this._compVarType == ValType.Unanswered)
           {
             if (this.EvalOn())
             {
@@ -133,7 +133,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             else
               pResult = (Value) null;
           }
-          else if (valType != ValType.Undefined && valType != this._compVarType)
+          else if (valType != ValType.Unanswered && valType != this._compVarType)
           {
             this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(this._compVarType));
             pResult = (Value) null;
@@ -184,7 +184,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             condVal = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
             valType = ValType.TrueFalse;
           }
-          if (valType != ValType.TrueFalse && valType != ValType.Undefined)
+          if (valType != ValType.TrueFalse && valType != ValType.Unanswered)
           {
             this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(ValType.TrueFalse));
             condVal = (Value) null;
@@ -362,7 +362,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // iteration except the first. A non-text result cannot take punctuation and is
             // reported as an error.
             string strPunct = this.GetInterRepeatPunctuation();
-            if (!string.IsNullOrEmpty(strPunct) && this._compVarType != ValType.Undefined && this._compVarType != ValType.Formattable)
+            if (!string.IsNullOrEmpty(strPunct) && this._compVarType != ValType.Unanswered && this._compVarType != ValType.Undefined)
             {
               if (this._compVarType != ValType.Text)
               {
@@ -455,7 +455,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         {
           if (condVal.Type() == ValType.Text)
             condVal = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
-          if (condVal.Type() != ValType.TrueFalse && condVal.Type() != ValType.Undefined)
+          if (condVal.Type() != ValType.TrueFalse && condVal.Type() != ValType.Unanswered)
           {
             this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(condStart, this.GetPrevTokenEnd()), (object) Value.ValueName(condVal.Type()), (object) Value.ValueName(ValType.TrueFalse));
           }
@@ -542,9 +542,9 @@ namespace EvmeDex.Core.Assembler.Parsers
             valType = ValType.TrueFalse;
           }
           bool flag = wantFormattable ? !Value.IsFormattableType(valType) : valType != expectedValType;
-          // An Undefined expectation accepts any type, and an Undefined result is never
+          // An Undefined expectation accepts any type, and an unanswered result is never
           // reported.
-          if (expectedValType != ValType.Undefined && valType != ValType.Undefined & flag)
+          if (expectedValType != ValType.Undefined && valType != ValType.Unanswered & flag)
             this.SetError(Parser_Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(pResult.Type()), (object) Value.ValueName(expectedValType));
         }
       }
@@ -565,18 +565,18 @@ namespace EvmeDex.Core.Assembler.Parsers
         ScriptRange fullRange = this.GetTokenRange();
         this.GetNextToken(true);
         Value value = opOperand;
-        // Short-circuit: once the left operand is true, or Unknown, the right side is parsed with
+        // Short-circuit: once the left operand is true, or unanswered, the right side is parsed with
         // evaluation off and the left value is kept. Evaluation is switched back on after the
         // right side is parsed.
-        bool flag = this.EvalOn() && (value.Type() == ValType.Undefined || value.Type() == ValType.TrueFalse && ((TrueFalseValue) value).GetBool());
+        bool flag = this.EvalOn() && (value.Type() == ValType.Unanswered || value.Type() == ValType.TrueFalse && ((TrueFalseValue) value).GetBool());
         if (flag)
           this.SetEval(false);
         Value rightOperand = this.AndExpression(value.Type());
         if (rightOperand != null)
         {
-          // A Missing right operand skips the shortcut, so Or still decides how a missing value is
+          // A None right operand skips the shortcut, so Or still decides how a None value is
           // combined.
-          if (flag && rightOperand.Type() != ValType.Undefined)
+          if (flag && rightOperand.Type() != ValType.None)
             opOperand = value.ValueCopy();
           else if ((opOperand = value.Or(rightOperand)) == null)
             this.BinaryOpError(value.Type(), Token.orTkn, rightOperand.Type(), fullRange);
@@ -597,15 +597,15 @@ namespace EvmeDex.Core.Assembler.Parsers
         ScriptRange fullRange = this.GetTokenRange();
         this.GetNextToken(true);
         Value value = opOperand;
-        // Short-circuit for AND mirrors OR: a false or Unknown left side disables evaluation of
+        // Short-circuit for AND mirrors OR: a false or unanswered left side disables evaluation of
         // the right side.
-        bool flag = this.EvalOn() && (value.Type() == ValType.Undefined || value.Type() == ValType.TrueFalse && !((TrueFalseValue) value).GetBool());
+        bool flag = this.EvalOn() && (value.Type() == ValType.Unanswered || value.Type() == ValType.TrueFalse && !((TrueFalseValue) value).GetBool());
         if (flag)
           this.SetEval(false);
         Value rightOperand = this.ComparisonExpression(value.Type());
         if (rightOperand != null)
         {
-          if (flag && rightOperand.Type() != ValType.Undefined)
+          if (flag && rightOperand.Type() != ValType.None)
             opOperand = value.ValueCopy();
           else if ((opOperand = value.And(rightOperand)) == null)
             this.BinaryOpError(value.Type(), Token.andTkn, rightOperand.Type(), fullRange);

@@ -141,7 +141,7 @@ namespace EvmeDex.Platform.Answers.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Boolean~Boolean List~Clause~Date~Date List~Doc Text~Formattable~Formattable List~Header~None~Null~Number~Number List~Picture~Record~Record List~Repeat Block~Text~Text List~Undefined~???~untyped list.
+        ///   Looks up a localized string similar to Null~Text~Number~Date~???~Boolean~Multiple Choice~Formattable List~???~Undefined~Header~Formattable~Repeat Block~Clause~Doc Text~None~Record~Text List~Number List~Date List~Boolean List~Record List~untyped list~Picture.
         /// </summary>
         internal static string VAL_TYPE_NAMES {
             get {

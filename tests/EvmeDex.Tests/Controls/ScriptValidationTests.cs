@@ -37,6 +37,10 @@ namespace EvmeDex.Tests.Controls
 			Assert.True(parser.Validate(ParseItem("\"Dear \" + Client Name"), out ValType resultType), parser.GetParseErrorText());
 			Assert.Equal(ValType.Text, resultType);
 
+			parser = new ValidationScanParser();
+			Assert.False(parser.Validate(ParseItem("12"), out _));
+			Assert.Contains("Number, Text", parser.GetParseErrorText());
+
 			const string bad = "(\"Dear \" + Client Name";
 			parser = new ValidationScanParser();
 			Assert.False(parser.Validate(ParseItem(bad), out _));
@@ -46,15 +50,16 @@ namespace EvmeDex.Tests.Controls
 		}
 
 		[Fact]
-		public void ComputationScript_SettingRecordsClearingATableAndErasingANumber_IsValid()
+		public void ComputationScript_SettingRecordsClearingErasingAskingAClauseFilteringARepeatAndAFormattedMerge_IsValid()
 		{
 			var home = new RecordVariable("Home");
 			home.Fields.Add(new RecordFieldDef("City", ValType.Text));
 			var work = new RecordVariable("Work");
 			work.Fields.Add(new RecordFieldDef("City", ValType.Text));
 			var parser = new ValidationScanParser();
-			Assert.True(parser.Validate(ParseItem("SET Client Name TO Home.City\r\nSET Home TO Work\r\nCLEAR Kids\r\nERASE Fee\r\nClient Name",
-				home, work, new TableVariable("Kids"), new NumberVariable("Fee", 0)), out _), parser.GetParseErrorText());
+			Assert.True(parser.Validate(ParseItem("SET Client Name TO Home.City\r\nSET Home TO Work\r\nCLEAR Kids\r\nERASE Fee\r\nASK Will\r\n"
+				+ "REPEAT Family FILTER Adult\r\nEND REPEAT\r\n\"\u00ABClient Name:LOWER\u00BB\"", home, work, new TableVariable("Kids"), new NumberVariable("Fee", 0),
+				new ClauseVariable("Will"), new Dialog("Family") { RepeatType = RepeatType.Series }, new ComputedVariable("Adult", ValType.TrueFalse)), out _), parser.GetParseErrorText());
 		}
 	}
 }

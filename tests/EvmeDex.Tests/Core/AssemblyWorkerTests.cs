@@ -191,22 +191,32 @@ namespace EvmeDex.Tests.Core
 		}
 
 		[Fact]
-		public void PlainText_MergesAnExpressionAFormattedListAndRecordFields()
+		public void PlainText_MergesExpressionsFormattedListsRecordFieldsAndAComputationThatAddsARecord()
 		{
 			var kids = new TableVariable("Kids");
 			kids.Fields.Add(new RecordFieldDef("Name", ValType.Text));
+			kids.Fields.Add(new RecordFieldDef("Grown", ValType.TrueFalse));
 			var pets = new TableVariable("Pets");
 			pets.Fields.Add(new RecordFieldDef("Name", ValType.Text));
+			pets.Fields.Add(new RecordFieldDef("Age", ValType.Number));
 			var home = new RecordVariable("Home");
 			home.Fields.Add(new RecordFieldDef("City", ValType.Text));
 			var work = new RecordVariable("Work");
 			work.Fields.Add(new RecordFieldDef("City", ValType.Text));
-			MakeComponents("merge.ttx", kids, pets, home, work);
-			File.WriteAllText(Path.Combine(_dir, "merge.ttx"), "\u00ABCOUNT(Kids)\u00BB kids, pets \u00ABLIST Pets.Name:a, b and c\u00BB, in \u00ABHome.City\u00BB\u00ABSET Home TO Work\u00BB, then \u00ABHome.City\u00BB");
+			var pet = new RecordVariable("Pet");
+			pet.Fields.Add(new RecordFieldDef("Name", ValType.Text));
+			pet.Fields.Add(new RecordFieldDef("Age", ValType.Number));
+			// A computation's result is merged; its script adds an option and a record with an unanswered field to the empty table.
+			MakeComponents("merge.ttx", kids, pets, home, work, pet, new MultipleChoiceVariable("Kinds"),
+				new ComputedVariable("Adopt", ValType.Text) { Script = "ADD \"Cat\" TO Kinds\r\nADD Pet TO Pets\r\n\", adopted \"" });
+			File.WriteAllText(Path.Combine(_dir, "merge.ttx"), "\u00ABCOUNT(Kids)\u00BB kids (\u00ABLIST Kids.Name::a, b and c\u00BB; \u00ABLIST Kids.Grown:grown/young:a, b and c\u00BB), pets \u00ABLIST Pets.Name:a, b and c\u00BB, in \u00ABHome.City\u00BB"
+				+ "\u00ABSET Home TO Work\u00BB, then \u00ABHome.City\u00BB\u00ABAdopt\u00BB\u00ABLIST Pets.Name\u00BB");
 			Func<string, string, Value> record = (field, text) => new RecordValue(new[] { new RecordFieldValue(field, new TextValue(text)) });
-			Assert.Equal("2 kids, pets ***LIST Pets.Name***, in Oslo, then Rome", AssemblePlainText("merge.ttx", Answers(
-				new Answer("Kids", ValType.RecordList, new RecordListValue(new[] { record("Name", "Amy"), record("Name", "Ben") })),
-				new Answer("Home", ValType.Record, record("City", "Oslo")), new Answer("Work", ValType.Record, record("City", "Rome")))));
+			Func<string, bool, Value> kid = (name, grown) => new RecordValue(new[] { new RecordFieldValue("Name", new TextValue(name)), new RecordFieldValue("Grown", new TrueFalseValue(grown)) });
+			Assert.Equal("2 kids (Amy and Ben; grown and young), pets ***LIST Pets.Name***, in Oslo, then Rome, adopted Rex", AssemblePlainText("merge.ttx", Answers(
+				new Answer("Kids", ValType.RecordList, new RecordListValue(new[] { kid("Amy", true), kid("Ben", false) })),
+				new Answer("Home", ValType.Record, record("City", "Oslo")), new Answer("Work", ValType.Record, record("City", "Rome")),
+				new Answer("Pet", ValType.Record, new RecordValue(new[] { new RecordFieldValue("Name", new TextValue("Rex")), new RecordFieldValue("Age", new UnansweredValue()) })))));
 		}
 
 		[Fact]

@@ -123,6 +123,24 @@ namespace EvmeDex.Tests.Parser
 		}
 
 		[Fact]
+		public void ComputationScript_AddingAnOptionClearingErasingANumberAndFilteringARepeat_Translates()
+		{
+			var kids = new TableVariable("Kids");
+			kids.Fields.Add(new RecordFieldDef("Grown", ValType.TrueFalse));
+			var tidy = new ComputedVariable("Tidy", ValType.Text);
+			tidy.Script = "ADD \"Cat\" TO Kinds\r\nCLEAR Kinds\r\nERASE Fee\r\nREPEAT Family FILTER Grown Up\r\nEND REPEAT\r\n\"done\"";
+			IComponentContext context = Context(kids, new MultipleChoiceVariable("Kinds"), new NumberVariable("Fee", 0), new Dialog("Family") { RepeatType = RepeatType.Series },
+				new SingleSelectVariable("Grown Up", "Kids", ValType.TrueFalse), tidy);
+
+			TranslatedComponent translated = TranslatePartToJavascriptParser.TranslateComponent(context.FindComponent("Tidy"), context, false);
+
+			Assert.False(translated.HasErrors, string.Join("; ", translated.Errors.Select(e => e.ToString())));
+			Assert.Contains("\"Kinds\");", translated.EmittedMethods);
+			Assert.Contains("$.Clr(\"Kinds\");", translated.EmittedMethods);
+			Assert.Contains("$.Ers(\"Fee\");", translated.EmittedMethods);
+		}
+
+		[Fact]
 		public void Dialog_WithElementsATableAndALocal_TranslatesEachItem()
 		{
 			var kids = new TableVariable("Kids");
