@@ -8,7 +8,8 @@ namespace EvmeDex.Platform.Views.Options
 {
     /// <summary>
     /// The options dialog: one page per kind of option, each with its own view model over the options model.
-    /// OK saves every page, and is possible only while no page has errors.
+    /// OK saves every page, and is possible only while no page has errors. The Form page is not among them: its
+    /// save is not implemented in this version (FormOptionsViewModel.SaveChanges throws).
     /// </summary>
     public class OptionsViewModel : DialogViewModelBase<OptionsRequestContext>
     {
@@ -27,7 +28,6 @@ namespace EvmeDex.Platform.Views.Options
                 new OptionsPageDetails(OptionsPage.General, m => new GeneralOptionsViewModel(m)),
                 new OptionsPageDetails(OptionsPage.Workspace, m => new WorkspaceOptionsViewModel(m)),
                 new OptionsPageDetails(OptionsPage.TestInterview, m => new TestInterviewOptionsViewModel(m)),
-                new OptionsPageDetails(OptionsPage.Form, m => new FormOptionsViewModel(m)),
                 new OptionsPageDetails(OptionsPage.ScriptEditor, m => new ScriptEditorOptionsViewModel(m)),
                 new OptionsPageDetails(OptionsPage.MyFormats, m => new MyFormatsOptionsViewModel(m, null)),
             };
