@@ -64,6 +64,8 @@ namespace EvmeDex.Platform.Author.Views.Upload {
                     _selectedUploadSite = value;
 
                     RaisePropertyChanged(nameof(SelectedUploadSite));
+                    EditUploadSiteCommand.RaiseCanExecuteChanged();
+                    DeleteUploadSiteCommand.RaiseCanExecuteChanged();
                     MoveDownCommand.RaiseCanExecuteChanged();
                     MoveUpCommand.RaiseCanExecuteChanged();
                 }
