@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.Xaml.Behaviors' Behavior, Behavior<T>, TriggerBase, TriggerAction, TriggerAction<T>, EventTriggerBase,
 // EventTrigger and InvokeCommandAction: behaviors hook their element on attach; an event trigger listens to the named event of
-// its source (SourceObject, else the element) and invokes its actions with the event's arguments.
+// its source (SourceObject once set, a binding too, waiting while it is null; else the element) and invokes its actions with
+// the event's arguments.
 using System;
 using System.Reflection;
 using System.Windows;
@@ -110,7 +111,7 @@ namespace Microsoft.Xaml.Behaviors
 		EventInfo _event;
 		Delegate _handler;
 
-		/// <summary>The object whose event is listened to; the associated element when not set.</summary>
+		/// <summary>The object whose event is listened to: none while it is set (or bound) to null; the associated element when not set.</summary>
 		public object SourceObject
 		{
 			get => GetValue(SourceObjectProperty);
@@ -145,7 +146,7 @@ namespace Microsoft.Xaml.Behaviors
 		void HookSource()
 		{
 			UnhookSource();
-			var source = SourceObject ?? AssociatedObject;
+			var source = ReadLocalValue(SourceObjectProperty) == DependencyProperty.UnsetValue ? AssociatedObject : SourceObject;
 			var name = GetEventName();
 			if (source == null || string.IsNullOrEmpty(name))
 				return;
