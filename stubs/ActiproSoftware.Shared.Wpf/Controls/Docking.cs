@@ -1,6 +1,7 @@
 // Stand-in for the Actipro Docking controls (ActiproSoftware.Windows.Controls.Docking): a dock site holding
-// document and tool windows (ContentControls), their activation and state, windows made for the items of a
-// document/tool items source, and the advanced tab control.
+// document and tool windows (ContentControls), laid out with the tool windows in a column beside the selected
+// document, their activation and state, windows made for the items of a document/tool items source, and the
+// advanced tab control.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -8,6 +9,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 
 namespace ActiproSoftware.Windows.Controls.Docking
@@ -33,7 +35,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 	}
 
 	/// <summary>
-	/// Holds document and tool windows; shows the active window as its content. A window joins the site
+	/// Holds document and tool windows; shows the open tool windows in a column on the left and, beside them, the
+	/// document selected or activated last (the front document). A window joins the site
 	/// when added to Documents or ToolWindows. Each item of DocumentItemsSource / ToolItemsSource gets a
 	/// DocumentWindow / ToolWindow whose DataContext and Content are the item, shown with the item template
 	/// (selector); the window's Title/IsOpen/IsActive/IsSelected are bound to the item's properties of the
@@ -45,7 +48,19 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		{
 			Documents.CollectionChanged += (s, e) => Attach(e.NewItems);
 			ToolWindows.CollectionChanged += (s, e) => Attach(e.NewItems);
+			var column = new FrameworkElementFactory(typeof(UniformGrid));
+			column.SetValue(UniformGrid.ColumnsProperty, 1);
+			var tools = new ItemsControl { ItemsSource = ToolWindows, ItemsPanel = new ItemsPanelTemplate(column) };
+			var layout = new Grid();
+			layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
+			Grid.SetColumn(_front, 1);
+			layout.Children.Add(tools);
+			layout.Children.Add(_front);
+			Content = layout;
 		}
+
+		private readonly ContentControl _front = new ContentControl();
 
 		public ObservableCollection<DocumentWindow> Documents { get; } = new ObservableCollection<DocumentWindow>();
 		public ObservableCollection<ToolWindow> ToolWindows { get; } = new ObservableCollection<ToolWindow>();
@@ -74,6 +89,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			foreach (DockingWindow w in windows)
 			{
 				w.DockSite = this;
+				w.SetBinding(VisibilityProperty, new Binding(nameof(DockingWindow.IsOpen)) { Source = w, Converter = new BooleanToVisibilityConverter() });
 				if (w.ParentContainer == null)
 					w.ParentContainer = this;
 			}
@@ -105,10 +121,9 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			{
 				windows.Remove(window);
 				if (ActiveWindow == window)
-				{
 					ActiveWindow = null;
-					Content = null;
-				}
+				if (_front.Content == window)
+					ShowDocument(Documents.LastOrDefault());
 			}
 			foreach (var item in items.Where(i => !windows.Any(w => w.IsItemContainer && w.Content == i)))
 			{
@@ -141,8 +156,22 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			if (ActiveWindow != null && ActiveWindow != window)
 				ActiveWindow.IsActive = false;
 			ActiveWindow = window;
-			Content = window;
+			if (window is DocumentWindow)
+				ShowDocument(window);
 			WindowActivated?.Invoke(this, new DockingWindowEventArgs(window));
+		}
+
+		/// <summary>Brings a document in front: it becomes selected and the one shown before is no longer selected.</summary>
+		internal void ShowDocument(DockingWindow document)
+		{
+			if (_front.Content == document)
+				return;
+			var previous = _front.Content as DockingWindow;
+			_front.Content = document;
+			if (previous != null)
+				previous.IsSelected = false;
+			if (document != null)
+				document.IsSelected = true;
 		}
 
 		/// <summary>Moves windows into another container (a tab group) and tells the listeners.</summary>
@@ -160,7 +189,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(DockingWindow));
 		public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register("IsOpen", typeof(bool), typeof(DockingWindow), new PropertyMetadata(true));
 		public static readonly DependencyProperty IsActiveProperty = DependencyProperty.Register("IsActive", typeof(bool), typeof(DockingWindow), new PropertyMetadata(false, OnIsActiveChanged));
-		public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(DockingWindow));
+		public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(DockingWindow), new PropertyMetadata(false, OnIsSelectedChanged));
 		public static readonly DependencyProperty StateProperty = DependencyProperty.Register("State", typeof(DockingWindowState), typeof(DockingWindow));
 
 		public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
@@ -199,6 +228,12 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			var window = (DockingWindow)d;
 			if ((bool)e.NewValue)
 				window.DockSite?.OnWindowActivated(window);
+		}
+
+		private static void OnIsSelectedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			if ((bool)e.NewValue && d is DocumentWindow window)
+				window.DockSite?.ShowDocument(window);
 		}
 	}
 
