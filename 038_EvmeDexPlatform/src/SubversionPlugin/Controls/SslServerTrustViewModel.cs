@@ -24,6 +24,8 @@ namespace EvmeDex.Platform.SubversionPlugin.Controls {
 
 		public bool HasCommonNameMismatch { get; set; }
 
+		public bool HasCommonNameMatch => !HasCommonNameMismatch;
+
 		public bool IsUnknownCA { get; set; }
 
 		public bool IsKnownCA => !IsUnknownCA;
