@@ -35,6 +35,8 @@ namespace EvmeDex.Platform.Views.Developer
 				case TopFieldType.Merge: return new MergeFieldView();
 				case TopFieldType.ConditionalRegion: return new IfFieldView();
 				case TopFieldType.ModifyConditionalRegion: return new ConditionalRegionSplitterView();
+				case TopFieldType.Repeat: return new RepeatFieldView();
+				case TopFieldType.Assemble: return new AssembleFieldView();
 				case TopFieldType.EndRepeat: return new EndRepeatFieldView();
 				case TopFieldType.OtherInstruction: return new InstructionFieldView();
 				case TopFieldType.Ask: return new AskFieldView();
