@@ -107,7 +107,7 @@ namespace EvmeDex.Platform.Composer.LocalResources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The workspace could not be opened in Author..
+        ///   Looks up a localized string similar to The workspace could not be opened in Author: {0}.
         /// </summary>
         public static string GoToWorkspaceError {
             get {
@@ -134,7 +134,7 @@ namespace EvmeDex.Platform.Composer.LocalResources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The template could not be saved..
+        ///   Looks up a localized string similar to The template could not be saved: {0}.
         /// </summary>
         public static string SaveTemplateError {
             get {
@@ -161,7 +161,7 @@ namespace EvmeDex.Platform.Composer.LocalResources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The template could not be tested..
+        ///   Looks up a localized string similar to The template could not be tested: {0}.
         /// </summary>
         public static string TestInterviewError {
             get {

@@ -819,7 +819,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Expected to..
+        ///   Looks up a localized string similar to Expected the {0}..
         /// </summary>
         public static string DA_EXPECT_TO {
             get {
@@ -1710,7 +1710,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Comment.
+        ///   Looks up a localized string similar to comment.
         /// </summary>
         public static string SC_COMMENT {
             get {
@@ -1719,7 +1719,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Dot command.
+        ///   Looks up a localized string similar to dot command {0}.
         /// </summary>
         public static string SC_DOT_COMMAND {
             get {
@@ -1728,7 +1728,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to End of script.
+        ///   Looks up a localized string similar to end of script.
         /// </summary>
         public static string SC_END_OF_SCRIPT {
             get {
@@ -1737,7 +1737,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Found the.
+        ///   Looks up a localized string similar to Found the {0}. .
         /// </summary>
         public static string SC_FOUND_THE {
             get {
@@ -1746,7 +1746,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Function.
+        ///   Looks up a localized string similar to function {0}.
         /// </summary>
         public static string SC_FUNCTION {
             get {
@@ -1755,7 +1755,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Keyword.
+        ///   Looks up a localized string similar to keyword {0}.
         /// </summary>
         public static string SC_KEYWORD {
             get {
@@ -1764,7 +1764,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Logical value.
+        ///   Looks up a localized string similar to logical value {0}.
         /// </summary>
         public static string SC_LOGICAL_VALUE {
             get {
@@ -1773,7 +1773,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Month.
+        ///   Looks up a localized string similar to month {0}.
         /// </summary>
         public static string SC_MONTH {
             get {
@@ -1782,7 +1782,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Number.
+        ///   Looks up a localized string similar to number {0}.
         /// </summary>
         public static string SC_NUMBER {
             get {
@@ -1791,7 +1791,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Operator.
+        ///   Looks up a localized string similar to operator {0}.
         /// </summary>
         public static string SC_OPERATOR {
             get {
@@ -1800,7 +1800,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Placeholder.
+        ///   Looks up a localized string similar to placeholder {0}.
         /// </summary>
         public static string SC_PLACEHOLDER {
             get {
@@ -1809,7 +1809,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Symbol.
+        ///   Looks up a localized string similar to symbol {0}.
         /// </summary>
         public static string SC_SYMBOL {
             get {
@@ -1818,7 +1818,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to System variable.
+        ///   Looks up a localized string similar to system variable {0}.
         /// </summary>
         public static string SC_SYS_VAR {
             get {
@@ -1827,7 +1827,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Text value.
+        ///   Looks up a localized string similar to text value {0}.
         /// </summary>
         public static string SC_TEXT_VALUE {
             get {
@@ -1836,7 +1836,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Unrecognized text.
+        ///   Looks up a localized string similar to unrecognized text {0}.
         /// </summary>
         public static string SC_UNRECOGNIZED_TEXT {
             get {
@@ -1845,7 +1845,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Variable.
+        ///   Looks up a localized string similar to variable {0}.
         /// </summary>
         public static string SC_VARIABLE_1 {
             get {
@@ -2142,7 +2142,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to When expecting..
+        ///   Looks up a localized string similar to Expecting.
         /// </summary>
         public static string WHEN_EXPECTING {
             get {
@@ -2151,7 +2151,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to When expecting..
+        ///   Looks up a localized string similar to  or.
         /// </summary>
         public static string WHEN_EXPECTING2 {
             get {
@@ -2160,7 +2160,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to When expecting..
+        ///   Looks up a localized string similar to  component..
         /// </summary>
         public static string WHEN_EXPECTING3 {
             get {
@@ -2169,7 +2169,7 @@ namespace EvmeDex.Platform.Parser.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to When expecting..
+        ///   Looks up a localized string similar to  variable..
         /// </summary>
         public static string WHEN_EXPECTING4 {
             get {

@@ -13,10 +13,12 @@ using EvmeDex.Platform;
 using EvmeDex.Platform.Author;
 using EvmeDex.Platform.Author.Files;
 using EvmeDex.Platform.Author.Models;
+using EvmeDex.Platform.Author.Views.Import;
 using EvmeDex.Platform.Author.Views.Publishing;
 using EvmeDex.Platform.Author.Views.Workspace;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.FileSystemContent;
+using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.Common;
@@ -107,6 +109,36 @@ namespace EvmeDex.Tests.Author
 			var folder = Directory.CreateDirectory(Path.Combine(_root, "Empty")).FullName;
 
 			await Assert.ThrowsAsync<FileNotFoundException>(() => OpenAsync(folder));
+		}
+
+		[Fact]
+		public async Task ImportingATemplateWhoseComponentFileIsInTheWorkspace_ImportsItWithAWarning()
+		{
+			// ImportFilesAsync's step for each file (ImportFileAsync, which ImportIfNotProcessedAsync runs); the steps around it block
+			// and refresh translation in WorkspaceServices over WCF net.pipe, which fails under Mono.
+			var folder = await NewWorkspaceAsync("Imports");
+			File.WriteAllText(Path.Combine(folder, "Letter.cmp"), "<shared/>");
+			var source = Directory.CreateDirectory(Path.Combine(_root, "Source")).FullName;
+			EvmeDex.Tests.Core.AssemblyWorkerTests.WriteDocxTemplate(Path.Combine(source, "Letter.docx"), "Dear client,");
+			ComponentXmlSerializer.SerializeComponentCollection(Path.Combine(source, "Letter.cmp"), new ComponentCollection());
+			var properties = new TemplateProperties { TemplateTitle = "Letter", PointedToCmp = "Letter" };
+			properties.GenerateNewTemplateId();
+			TemplatePropertiesXmlSerializer.SerializeTemplateProperties(Path.Combine(source, "Letter.docx.config"), properties);
+
+			var log = new ImportReportLog();
+			var report = log.GetOrAddConversionReport("Letter.docx");
+			using (var model = await OpenAsync(folder))
+			{
+				var import = model.GetType().GetMethod("ImportFileAsync", BindingFlags.Instance | BindingFlags.NonPublic);
+				await (Task)import.Invoke(model, new object[] { Path.Combine(source, "Letter.docx"), log, report, new HashSet<FileDependency>(), new HashSet<string>() });
+			}
+
+			Assert.False(report.HasErrors(), string.Join("\n", report.GetErrors()));
+			Assert.True(File.Exists(Path.Combine(folder, "Letter.docx")));
+			Assert.Equal("<shared/>", File.ReadAllText(Path.Combine(folder, "Letter.cmp")));
+			var html = Path.Combine(_root, "ImportLog.html");
+			log.WriteReportFile(html);
+			Assert.Matches(">Warning</td><td class=\"entryMessage\"><pre [^>]*>[^<]*Letter\\.cmp", File.ReadAllText(html));
 		}
 
 		[Fact]
