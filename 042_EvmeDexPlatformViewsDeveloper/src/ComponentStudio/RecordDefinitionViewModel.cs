@@ -29,6 +29,22 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 		/// <param name="nameKind">The naming rule the field names are checked against.</param>
 		public RecordDefinitionViewModel(NameKind nameKind) {
 			_nameKind = nameKind;
+			InsertItemCommand = new DelegateCommand(InsertItem, CanInsertItem);
+			DeleteItemCommand = new DelegateCommand(DeleteItem, CanDeleteItem);
+			MoveItemUpCommand = new DelegateCommand(MoveItemUp, CanMoveItemUp);
+			MoveItemDownCommand = new DelegateCommand(MoveItemDown, CanMoveItemDown);
+			Validator = new ValidationHelper();
+			// The list is validated by running each field's own rules, which read the flags the
+			// duplicate and all-optional checks set.
+			Validator.AddRule(nameof(FieldsWithValidation), () => {
+				var result = new RuleResult();
+				foreach (IValidatable field in FieldsWithValidation) {
+					foreach (var error in field.Validate().Result.ErrorList) {
+						result.AddError(error);
+					}
+				}
+				return result;
+			});
 		}
 
 		/// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.FileSystemContent;
@@ -48,6 +50,36 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				var dialog = (Dialog)context.FindComponent("Client Details", CompType.variableListType);
 				Assert.Equal("About the client", dialog.Title);
 			}
+		}
+
+		[Fact]
+		public void TableColumns_InTheTableEditor_AreMovedInsertedDeletedAndChecked()
+		{
+			var table = new TableVariable("Children");
+			table.AddField("Name", ValType.Text);
+			table.AddField("Age", ValType.Number);
+			// As TableVariableVM.UpdateComponentAsync hands its table to the column grid.
+			var columns = new RecordDefinitionViewModel(NameKind.RecordField) { RecordComponent = table };
+			Assert.Equal(3, columns.FieldsWithValidation.Count);
+
+			columns.SelectedIndex = 0;
+			Assert.False(columns.MoveItemUpCommand.CanExecute());
+			columns.MoveItemDownCommand.Execute();
+			Assert.Equal(new[] { "Age", "Name" }, table.Fields.Select(f => f.Name));
+
+			columns.SelectedIndex = 1;
+			columns.InsertItemCommand.Execute();
+			Assert.Equal(new[] { "Age", "", "Name" }, table.Fields.Select(f => f.Name));
+			// One blank column at a time.
+			Assert.False(columns.InsertItemCommand.CanExecute());
+
+			table.Fields[1].Name = "Age";
+			Assert.True(columns.FieldsWithValidation[1].HasErrors);
+			Assert.False(columns.FieldsWithValidation[0].HasErrors);
+
+			columns.DeleteItemCommand.Execute();
+			Assert.Equal(new[] { "Age", "Name" }, table.Fields.Select(f => f.Name));
+			Assert.False(columns.FieldsWithValidation[0].HasErrors);
 		}
 
 		[Fact]
