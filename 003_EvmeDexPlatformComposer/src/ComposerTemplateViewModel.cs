@@ -144,6 +144,8 @@ namespace EvmeDex.Platform.Composer
 			Model.TemplateRepositoryContext.Changed += TemplateRepositoryContext_Changed;
 			Model.TemplateRepositoryContext.ComponentCollectionChanged += TemplateRepositoryContext_ComponentCollectionChanged;
 			Model.IsReadOnlyChanged += Model_IsReadOnlyChanged;
+
+			base.SubscribeToEvents();
 		}
 
 		/// <summary>Unsubscribe from all events in this View Model.  This is typically called by the Dispose method.</summary>
@@ -162,6 +164,8 @@ namespace EvmeDex.Platform.Composer
 			Model.TemplateRepositoryContext.Changed -= TemplateRepositoryContext_Changed;
 			Model.TemplateRepositoryContext.ComponentCollectionChanged -= TemplateRepositoryContext_ComponentCollectionChanged;
 			Model.IsReadOnlyChanged -= Model_IsReadOnlyChanged;
+
+			base.UnSubscribeFromEvents();
 		}
 		#endregion
 
