@@ -73,6 +73,21 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// <returns></returns>
 		public override async Task UpdateComponentAsync()
 		{
+			// The grid edits the format's choices through their wrappers, and its menu through the
+			// options presenter.
+			if (_mcFormat != null)
+			{
+				_mcFormat.PropertyChanged -= _mcFormat_PropertyChanged;
+				WrappedChoices.WrappedCollection.CollectionChanged -= WrappedCollection_CollectionChanged;
+			}
+			_mcFormat = (MultipleChoiceFormat)Component;
+			_mcFormat.PropertyChanged += _mcFormat_PropertyChanged;
+			_optionsPresenter = _optionsPresenter ?? new OptionCollectionViewModel<string>(this);
+			WrappedChoices = WrappedChoices ?? new ValueWrappedObservableCollectionWithAddBehavior<string, MergeTextValueWrapper>();
+			WrappedChoices.Initialize(_mcFormat.Choices, _mcFormat.UndoGroup,
+				() => new MergeTextValueWrapper(PropertyTemplateModel, _dialogService, _schedulerProvider, _eventAggregator));
+			WrappedChoices.WrappedCollection.CollectionChanged += WrappedCollection_CollectionChanged;
+			RaisePropertyChanged(nameof(WrappedChoices));
 			await base.UpdateComponentAsync();
 		}
 
