@@ -19,6 +19,14 @@ namespace EvmeDex.Tests.SourceControl
 	{
 		private readonly string _root = Path.Combine(Path.GetTempPath(), "sc-" + Guid.NewGuid().ToString("N"));
 
+		// Where the programs (and these tests) put the plug-in, and the rule the layer hands it for a folder to retrieve into.
+		private static readonly string PluginPath = Path.Combine(Path.GetDirectoryName(Util.GetExecutingAssemblyFilePath()),
+			SourceControlResolver.PluginsSubFolder, "Subversion" + SourceControlResolver.PluginSubFolderExtension,
+			"EvmeDex.Platform.SourceControl.SubversionPlugin.dll");
+
+		private static readonly ValidateLocalPathCallback NewWorkspaceRule = (ValidateLocalPathCallback)Delegate.CreateDelegate(
+			typeof(ValidateLocalPathCallback), typeof(SourceControlModule).GetMethod("LocalPathIsValidNewWorkspace", BindingFlags.NonPublic | BindingFlags.Static));
+
 		public SourceControlTests()
 		{
 			Directory.CreateDirectory(_root);
@@ -32,10 +40,7 @@ namespace EvmeDex.Tests.SourceControl
 		[Fact]
 		public void LoadPlugins_FindsTheSubversionPluginWhereTheProgramsPutIt_AndListsItsCommands()
 		{
-			string folder = Path.Combine(Path.GetDirectoryName(Util.GetExecutingAssemblyFilePath()),
-				SourceControlResolver.PluginsSubFolder, "Subversion" + SourceControlResolver.PluginSubFolderExtension);
-			string plugin = Path.Combine(folder, "EvmeDex.Platform.SourceControl.SubversionPlugin.dll");
-			Assert.True(File.Exists(plugin));
+			Assert.True(File.Exists(PluginPath));
 
 			// Under Mono, MEF cannot read the plug-in assembly (its dialogs are WPF windows), which the
 			// resolver logs; on Windows this registers the module.
@@ -43,7 +48,7 @@ namespace EvmeDex.Tests.SourceControl
 
 			// The export the resolver imports, composed from the plug-in's module with the layer's
 			// PluginLogger (the ILogger it imports).
-			var moduleType = Assembly.LoadFrom(plugin).GetType("EvmeDex.Platform.SourceControl.SubversionPlugin.SubversionSourceControl");
+			var moduleType = Assembly.LoadFrom(PluginPath).GetType("EvmeDex.Platform.SourceControl.SubversionPlugin.SubversionSourceControl");
 			using (var container = new CompositionContainer(new AggregateCatalog(new TypeCatalog(moduleType), new TypeCatalog(typeof(PluginLogger)))))
 			{
 				var module = container.GetExports<ISourceModule, ISourceControlIdentity>().Single();
@@ -74,9 +79,7 @@ namespace EvmeDex.Tests.SourceControl
 		[Fact]
 		public void NewWorkspacePath_IsRefusedWhenTooLongOrInsideAWorkspace()
 		{
-			// The rule the layer hands to a plug-in for a folder to retrieve a workspace into.
-			var validate = (ValidateLocalPathCallback)Delegate.CreateDelegate(typeof(ValidateLocalPathCallback),
-				typeof(SourceControlModule).GetMethod("LocalPathIsValidNewWorkspace", BindingFlags.NonPublic | BindingFlags.Static));
+			var validate = NewWorkspaceRule;
 			string workspace = Path.Combine(_root, "Sales");
 			Directory.CreateDirectory(workspace);
 			File.WriteAllText(Path.Combine(workspace, AuthorWorkspaceUtilities.WorkspaceConfigFileName), "");
@@ -94,6 +97,22 @@ namespace EvmeDex.Tests.SourceControl
 			var inside = validate(Path.Combine(workspace, "sub"));
 			Assert.False(inside.IsLocalPathValid);
 			Assert.Contains("already in a source control workspace", inside.ValidationErrorMessage);
+		}
+
+		[Fact]
+		public void CheckoutExistingDialog_RefusesARepositoryWhoseFolderIsAlreadyThere_ByItsUnescapedName()
+		{
+			// "From SVN" checks out https://host/svn/Sales%20Forms into <local path>/Sales Forms; that folder already
+			// being there makes the checkout return nothing, so the dialog must not offer it.
+			Directory.CreateDirectory(Path.Combine(_root, "Sales Forms"));
+			var type = Assembly.LoadFrom(PluginPath).GetType("EvmeDex.Platform.SourceControl.SubversionPlugin.CheckoutExistingViewModel");
+			object viewModel = Activator.CreateInstance(type, NewWorkspaceRule, _root);
+			type.GetProperty("RepositoryURI").SetValue(viewModel, "https://host/svn/Sales%20Forms");
+			Assert.False((bool)type.GetProperty("CanCheckout").GetValue(viewModel));
+			Assert.Equal("Sales Forms already exists at " + _root + ".", type.GetProperty("ErrorMessage").GetValue(viewModel));
+
+			type.GetProperty("RepositoryURI").SetValue(viewModel, "https://host/svn/Sales%20Letters");
+			Assert.True((bool)type.GetProperty("CanCheckout").GetValue(viewModel));
 		}
 
 		[Fact]

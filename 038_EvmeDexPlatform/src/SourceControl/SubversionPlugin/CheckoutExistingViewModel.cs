@@ -109,7 +109,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                     {
                         if (Directory.Exists(LocalPath))
                         {
-                            string subDirName = Path.GetFileName(uri.AbsolutePath.TrimEnd('/'));
+                            string subDirName = Path.GetFileName(Uri.UnescapeDataString(uri.AbsolutePath).TrimEnd('/'));
                             if (Directory.Exists(Path.Combine(LocalPath, subDirName)))
                             {
                                 ErrorMessage = string.Format("{0} already exists at {1}.", subDirName, LocalPath);
