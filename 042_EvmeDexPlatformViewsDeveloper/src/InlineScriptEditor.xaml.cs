@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.Views.Developer
 	public partial class InlineScriptEditor : UserControl
 	{
 		/// <summary>
-		/// The XAML declares no content, so InitializeComponent only loads an empty control.
+		/// The XAML holds the expression text box, bound to the composite expression editor's Expression.
 		/// </summary>
 		public InlineScriptEditor()
 		{
