@@ -157,7 +157,7 @@ namespace EvmeDex.Platform.WordAddIn
 					catch (Exception ex)
 					{
 						Logger.Log.Exception(ex);
-						System.Windows.Forms.MessageBox.Show(string.Format(Properties.Resources.EditTemplateError, ex.Message), Properties.Resources.ApplicationName);
+						System.Windows.Forms.MessageBox.Show(string.Format(Properties.Resources.EditTemplateError, doc.FullName, ex.Message), Properties.Resources.ApplicationName);
 					}
 				});
 		}

@@ -143,7 +143,8 @@ namespace EvmeDex.Platform.Composer.LocalResources {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The template could not be saved: {0} Your changes were written to the recovery file '{1}'..
+        ///   Looks up a localized string similar to The template could not be saved: {0}
+        ///Your changes were written to the recovery file '{1}'..
         /// </summary>
         public static string SaveTemplateErrorWithRecovery {
             get {

@@ -369,7 +369,8 @@ namespace EvmeDex.Platform.Views.Common.LocalResources {
 		}
 
 		/// <summary>
-		///   Looks up a localized string similar to .
+		///   Looks up a localized string similar to 
+		///    {0}.
 		/// </summary>
 		public static string Tutorial_FileListItem {
 			get { return ResourceManager.GetString("Tutorial_FileListItem", resourceCulture); }
