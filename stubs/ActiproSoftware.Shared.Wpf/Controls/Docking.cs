@@ -161,7 +161,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			WindowActivated?.Invoke(this, new DockingWindowEventArgs(window));
 		}
 
-		/// <summary>Brings a document in front: it becomes selected and the one shown before is no longer selected.</summary>
+		/// <summary>Brings a document in front: it becomes selected and the one shown before is no longer selected (nor active).</summary>
 		internal void ShowDocument(DockingWindow document)
 		{
 			if (_front.Content == document)
@@ -169,7 +169,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			var previous = _front.Content as DockingWindow;
 			_front.Content = document;
 			if (previous != null)
-				previous.IsSelected = false;
+				previous.IsSelected = previous.IsActive = false;
 			if (document != null)
 				document.IsSelected = true;
 		}
