@@ -1,5 +1,5 @@
 // Stand-in for the Actipro Ribbon (ActiproSoftware.Windows.Controls.Ribbon, .Ribbon.Controls, .Ribbon.Input):
-// a ribbon shown as a tab control of tabs and groups, labelled buttons, popup buttons and menus, the
+// a ribbon shown as a tab control of tabs and groups, labelled buttons and toggle buttons, popup buttons and menus, the
 // application menu and the ribbon window.
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -115,10 +115,18 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 
 		private static void OnLabelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var button = (Button)d;
+			var button = (ContentControl)d;
 			if (button.Content == null || button.Content == e.OldValue)
 				button.Content = e.NewValue;
 		}
+	}
+
+	/// <summary>A checkable button with a label.</summary>
+	public class ToggleButton : System.Windows.Controls.Primitives.ToggleButton
+	{
+		public static readonly DependencyProperty LabelProperty = Button.LabelProperty.AddOwner(typeof(ToggleButton));
+
+		public string Label { get { return (string)GetValue(LabelProperty); } set { SetValue(LabelProperty, value); } }
 	}
 
 	/// <summary>A button that opens its popup content (for example a menu) below itself.</summary>
