@@ -1,6 +1,7 @@
 // Stand-in for the Actipro Ribbon (ActiproSoftware.Windows.Controls.Ribbon, .Ribbon.Controls, .Ribbon.Input):
 // a ribbon shown as a tab control of tabs and groups, labelled buttons and toggle buttons, popup buttons and menus, the
 // application menu and the ribbon window.
+using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -113,7 +114,7 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 		public ImageSource ImageSourceSmall { get; set; }
 		public ImageSource ImageSourceLarge { get; set; }
 
-		private static void OnLabelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		internal static void OnLabelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var button = (ContentControl)d;
 			if (button.Content == null || button.Content == e.OldValue)
@@ -124,18 +125,38 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
 	/// <summary>A checkable button with a label.</summary>
 	public class ToggleButton : System.Windows.Controls.Primitives.ToggleButton
 	{
-		public static readonly DependencyProperty LabelProperty = Button.LabelProperty.AddOwner(typeof(ToggleButton));
+		public static readonly DependencyProperty LabelProperty = Button.LabelProperty.AddOwner(typeof(ToggleButton), new PropertyMetadata(null, Button.OnLabelChanged));
 
 		public string Label { get { return (string)GetValue(LabelProperty); } set { SetValue(LabelProperty, value); } }
 	}
 
-	/// <summary>A button that opens its popup content (for example a menu) below itself.</summary>
+	/// <summary>
+	/// A button that opens its popup content (for example a menu) below itself. The popup is the button's logical
+	/// child, so its content inherits the DataContext, finds names and routes commands through the button's tree.
+	/// </summary>
 	[ContentProperty("PopupContent")]
 	public class PopupButton : Button
 	{
 		private readonly Popup _popup = new Popup { StaysOpen = false, Placement = PlacementMode.Bottom };
 
-		public PopupButton() { _popup.PlacementTarget = this; }
+		public PopupButton()
+		{
+			_popup.PlacementTarget = this;
+			AddLogicalChild(_popup);
+			// A click on a button in the popup (which bubbles here through the popup) closes it, as a menu does.
+			AddHandler(ClickEvent, new RoutedEventHandler((s, e) => { if (e.OriginalSource != this) _popup.IsOpen = false; }));
+		}
+
+		protected override IEnumerator LogicalChildren
+		{
+			get
+			{
+				var children = new ArrayList { _popup };
+				for (var content = base.LogicalChildren; content != null && content.MoveNext();)
+					children.Add(content.Current);
+				return children.GetEnumerator();
+			}
+		}
 
 		public object PopupContent
 		{
