@@ -639,6 +639,11 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                         return CommandResult.Cancelled;
                     }
 
+                    foreach (ChangeViewModel change in commitVM.ChangeList.Where(fi => fi.IsSelected && fi.ContentStatus == SvnStatus.NotVersioned.ToString()))
+                    {
+                        client.Add(Path.Combine(localpath, change.Name), new SvnAddArgs());
+                    }
+
                     // Only the paths chosen in the dialog are committed. Empty depth keeps
                     // unselected children of a selected folder out of the commit.
                     commitArgs.Depth = SvnDepth.Empty;

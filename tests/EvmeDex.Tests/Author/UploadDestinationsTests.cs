@@ -60,5 +60,25 @@ namespace EvmeDex.Tests.Author
 			delete.Click();
 			Assert.True(viewModel.HasUnsavedChanges);
 		}
+
+		[Fact]
+		public void MoveDown_IsOffWithoutASelection_AndMovesTheSelectedDestination()
+		{
+			var properties = new AuthorWorkspaceProperties();
+			properties.UploadDestinations.Add(new UploadDestination { Name = "First", UploadUrl = "http://127.0.0.1:1/" });
+			properties.UploadDestinations.Add(new UploadDestination { Name = "Second", UploadUrl = "http://127.0.0.1:2/" });
+			var viewModel = new UploadDestinationsViewModel(null);
+			var moveDown = new Button(viewModel.MoveDownCommand);
+			viewModel.OnDialogOpened(new DialogParameters { { "Context", new ManageUploadDestinationsRequestContext("Upload Destinations", properties, false) } });
+
+			viewModel.SelectedUploadSite = null;
+			Assert.False(moveDown.IsEnabled);
+			moveDown.Click();
+
+			viewModel.SelectedUploadSite = viewModel.UploadSites[0];
+			moveDown.Click();
+			Assert.Equal("Second", viewModel.UploadSites[0].Name);
+			Assert.False(moveDown.IsEnabled);
+		}
 	}
 }

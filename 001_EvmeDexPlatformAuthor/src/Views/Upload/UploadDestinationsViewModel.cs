@@ -322,9 +322,8 @@ namespace EvmeDex.Platform.Author.Views.Upload {
         #region Move Site Down Command
         public DelegateCommand MoveDownCommand { get; }
         private bool CanMoveSiteDown() {
-            // With no selection, IndexOf gives -1, which is below Count - 1 whenever the list has
-            // any items, so this check alone does not require a selection.
-            return IsEditable && (UploadSites.IndexOf(SelectedUploadSite) < UploadSites.Count() - 1);
+            // Moving down needs a selected destination that is not the last.
+            return CanModifyUploadSite() && (UploadSites.IndexOf(SelectedUploadSite) < UploadSites.Count() - 1);
         }
 
         private void MoveSiteDown() {

@@ -57,6 +57,15 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             }
         }
 
+        // The template is made in the open workspace's folder, which the context brings.
+        public override string WorkspaceFolder => this.Context?.WorkspaceFolderPath;
+
+        protected override void RaisePropertyChangedEvents()
+        {
+            this.RaisePropertyChanged(nameof(WorkspaceFolder));
+            base.RaisePropertyChangedEvents();
+        }
+
         /// <summary>
         /// Gets the allowed template types for the current platform.
         /// </summary>
