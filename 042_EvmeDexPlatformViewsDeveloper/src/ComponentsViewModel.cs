@@ -1573,7 +1573,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             if (TypeMask != s_availableComponentsFilter.Mask)
             {
                 if ((mask & CompMask.M_EXPRESSION) == CompMask.M_EXPRESSION)
-                    list.Add(CompType.expressionType);
+                    list.Add(CompType.compVarType);
 
                 if (mask.HasFlag(CompMask.M_FIXEDTABLE))
                     list.Add(CompType.fixedTableType);
@@ -1818,7 +1818,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                     descriptorEx.Image = ComponentDisplayInfo.DialogItemTypeDataMap[descriptorEx.DialogItemType].ImagePath;
                 }
             }
-            else if (cmpDes.Type == CompType.textVarType || cmpDes.Type == CompType.numberVarType || cmpDes.Type == CompType.dateVarType || cmpDes.Type == CompType.singleSelectVarType || cmpDes.Type == CompType.multChoiceVarType || cmpDes.Type == CompType.expressionType || cmpDes.Type == CompType.variableListType || cmpDes.Type == CompType.listVarType)
+            else if (cmpDes.Type == CompType.textVarType || cmpDes.Type == CompType.numberVarType || cmpDes.Type == CompType.dateVarType || cmpDes.Type == CompType.singleSelectVarType || cmpDes.Type == CompType.multChoiceVarType || cmpDes.Type == CompType.compVarType || cmpDes.Type == CompType.variableListType || cmpDes.Type == CompType.listVarType)
             {
                 descriptorEx.DialogItemType = EvmeDex.Platform.Components.Dialog.CompTypeToDialogItemType(cmpDes.Type);
             }

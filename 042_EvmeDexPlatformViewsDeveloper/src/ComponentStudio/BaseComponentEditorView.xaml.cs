@@ -430,6 +430,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case CompType.dateFormatType:
                 case CompType.numberFormatType:
                 case CompType.tableFormatType:
+                case CompType.groupFormatType:
                     AddTabs(PropertiesTabControl.Items, FormatPropertyTabs);
                     break;
                 case CompType.textValidationType:

@@ -349,7 +349,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 							vm = new ScriptLinkDialogElementViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isNewComponent, isModal);
 							break;
-						case DialogItemType.ImageVariable:
+						case DialogItemType.ImageDialogElement:
 							vm = new ImageDialogElementViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 								componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 							break;
@@ -374,8 +374,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case CompType.numberFormatType:
 				case CompType.dateFormatType:
 				case CompType.trueFalseFormatType:
+				case CompType.groupFormatType:
 					vm = new FormatComponentViewModel(component, dialogService, mergeTextService,
 						advancedMergeFieldService,
+						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
+					break;
+				case CompType.textValidationType:
+					// Its editor shows only the notes, which every component view model has.
+					vm = new BaseComponentViewModel(component, dialogService, mergeTextService, advancedMergeFieldService,
 						componentManagementService, eventAggregator, context, componentTranslationService, testBrowserService, schedulerProvider, isModal);
 					break;
 				case CompType.multChoiceFormatType:

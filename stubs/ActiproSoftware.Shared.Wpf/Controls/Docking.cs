@@ -1,7 +1,7 @@
 // Stand-in for the Actipro Docking controls (ActiproSoftware.Windows.Controls.Docking): a dock site holding
 // document and tool windows (ContentControls), laid out with the tool windows in a column beside the selected
-// document, their activation and state, windows made for the items of a document/tool items source, and the
-// advanced tab control.
+// document (which has a close button), their activation, closing and state, windows made for the items of a
+// document/tool items source, and the advanced tab control.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -36,7 +36,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
 	/// <summary>
 	/// Holds document and tool windows; shows the open tool windows in a column on the left and, beside them, the
-	/// document selected or activated last (the front document). A window joins the site
+	/// document selected or activated last (the front document), with a button that closes it (WindowClosed), after
+	/// which the last open document is activated. A window joins the site
 	/// when added to Documents or ToolWindows. Each item of DocumentItemsSource / ToolItemsSource gets a
 	/// DocumentWindow / ToolWindow whose DataContext and Content are the item, shown with the item template
 	/// (selector); the window's Title/IsOpen/IsActive/IsSelected are bound to the item's properties of the
@@ -54,13 +55,19 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			var layout = new Grid();
 			layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 			layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
-			Grid.SetColumn(_front, 1);
+			var front = new DockPanel();
+			DockPanel.SetDock(_close, Dock.Top);
+			_close.Click += (s, e) => CloseFrontDocument();
+			front.Children.Add(_close);
+			front.Children.Add(_front);
+			Grid.SetColumn(front, 1);
 			layout.Children.Add(tools);
-			layout.Children.Add(_front);
+			layout.Children.Add(front);
 			Content = layout;
 		}
 
 		private readonly ContentControl _front = new ContentControl();
+		private readonly Button _close = new Button { Content = "\u00D7", HorizontalAlignment = HorizontalAlignment.Right, Visibility = Visibility.Collapsed };
 
 		public ObservableCollection<DocumentWindow> Documents { get; } = new ObservableCollection<DocumentWindow>();
 		public ObservableCollection<ToolWindow> ToolWindows { get; } = new ObservableCollection<ToolWindow>();
@@ -81,6 +88,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 		public DataTemplateSelector ToolItemTemplateSelector { get { return (DataTemplateSelector)GetValue(ToolItemTemplateSelectorProperty); } set { SetValue(ToolItemTemplateSelectorProperty, value); } }
 
 		public event EventHandler<DockingWindowEventArgs> WindowActivated;
+		public event EventHandler<DockingWindowEventArgs> WindowClosed;
 		public event EventHandler<DockingWindowsEventArgs> WindowsDragged;
 
 		private void Attach(System.Collections.IList windows)
@@ -123,7 +131,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 				if (ActiveWindow == window)
 					ActiveWindow = null;
 				if (_front.Content == window)
-					ShowDocument(Documents.LastOrDefault());
+					ActivateLastDocument();
 			}
 			foreach (var item in items.Where(i => !windows.Any(w => w.IsItemContainer && w.Content == i)))
 			{
@@ -161,6 +169,24 @@ namespace ActiproSoftware.Windows.Controls.Docking
 			WindowActivated?.Invoke(this, new DockingWindowEventArgs(window));
 		}
 
+		/// <summary>Closes the front document and tells the listeners; the last open document then comes in front, active.</summary>
+		private void CloseFrontDocument()
+		{
+			if (!(_front.Content is DockingWindow window))
+				return;
+			window.Close();
+			WindowClosed?.Invoke(this, new DockingWindowEventArgs(window));
+			if (_front.Content == window)
+				ActivateLastDocument();
+		}
+
+		private void ActivateLastDocument()
+		{
+			var document = Documents.LastOrDefault(d => d.IsOpen);
+			ShowDocument(document);
+			document?.Activate();
+		}
+
 		/// <summary>Brings a document in front: it becomes selected and the one shown before is no longer selected (nor active).</summary>
 		internal void ShowDocument(DockingWindow document)
 		{
@@ -168,6 +194,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 				return;
 			var previous = _front.Content as DockingWindow;
 			_front.Content = document;
+			_close.Visibility = document != null ? Visibility.Visible : Visibility.Collapsed;
+			_close.ToolTip = ActiproSoftware.Products.Docking.SR.GetString("UIAdvancedTabItemCloseButtonToolTip");
 			if (previous != null)
 				previous.IsSelected = previous.IsActive = false;
 			if (document != null)
