@@ -237,9 +237,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				else if (_selectedDescriptor.GetComponent(true) is IOptionSourceComponent optionSource)
 				{
 					if (!optionSource.HasFields)
-						error = FieldEditorLocResources.OptionSourceNoFields;
+						error = string.Format(FieldEditorLocResources.OptionSourceNoFields, name);
 					else if (!ValidateOptionSourceKeyType(optionSource))
-						error = FieldEditorLocResources.OptionSourceNoKey;
+						error = string.Format(FieldEditorLocResources.OptionSourceNoKey, name);
 				}
 			}
 			if (_optionSourceError != error)
