@@ -57,8 +57,13 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             }
         }
 
-        // The template is made in the open workspace's folder, which the context brings.
-        public override string WorkspaceFolder => this.Context?.WorkspaceFolderPath;
+        // The template is made in the open workspace's folder, which the context brings. The view's
+        // folder box binds two-way, so the property keeps a setter (a getter-only override is read-only).
+        public override string WorkspaceFolder
+        {
+            get { return this.Context?.WorkspaceFolderPath; }
+            set { if (this.Context != null) this.Context.WorkspaceFolderPath = value; }
+        }
 
         protected override void RaisePropertyChangedEvents()
         {
