@@ -1598,7 +1598,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 list.Add(DialogItemType.ScriptLinkDialogElement);
                 list.Add(DialogItemType.InterviewEventDialogElement);
                 list.Add(DialogItemType.WebLinkDialogElement);
-                list.Add(DialogItemType.ImageVariable);
+                list.Add(DialogItemType.ImageDialogElement);
             }
 
             return list;
@@ -1807,7 +1807,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 else if (component is WebLinkDialogElement)
                     descriptorEx.DialogItemType = DialogItemType.WebLinkDialogElement;
                 else if (component is ImageDialogElement)
-                    descriptorEx.DialogItemType = DialogItemType.ImageVariable;
+                    descriptorEx.DialogItemType = DialogItemType.ImageDialogElement;
                 else if (component is VerticalSpacingDialogElement)
                     descriptorEx.DialogItemType = DialogItemType.VerticalSpacingDialogElement;
                 else

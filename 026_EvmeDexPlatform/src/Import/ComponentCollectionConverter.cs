@@ -185,16 +185,16 @@ namespace EvmeDex.Platform.Import
                         textDialogElement.Text = ConvertTextContainingFields(textDialogElement.Text, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Text_DisplayName));
                     if (dialogElement is HorizontalDividerDialogElement dividerDialogElement)
                         dividerDialogElement.Caption = ConvertTextContainingFields(dividerDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
-                    // Button, link and image items are cast to LinkDialogElement; this relies on
-                    // those item types always being link elements.
-                    if (dialogElement.Type == DialogItemType.ScriptLinkDialogElement || dialogElement.Type == DialogItemType.WebLinkDialogElement || dialogElement.Type == DialogItemType.ImageVariable)
+                    // Script, web and interview event links (application links were replaced
+                    // above) are cast to LinkDialogElement; all three are link elements.
+                    if (dialogElement.Type == DialogItemType.ScriptLinkDialogElement || dialogElement.Type == DialogItemType.WebLinkDialogElement || dialogElement.Type == DialogItemType.InterviewEventDialogElement)
                     {
                         LinkDialogElement linkDialogElement = (LinkDialogElement)dialogElement;
                         linkDialogElement.Caption = ConvertTextContainingFields(linkDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
                         if (!string.IsNullOrEmpty(linkDialogElement.ImageFile))
                             linkDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(linkDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.InterviewImage, _dependencies, _sourceFolderPath, _reportLog);
                     }
-                    else if (dialogElement.Type == DialogItemType.ImageVariable)
+                    else if (dialogElement.Type == DialogItemType.ImageDialogElement)
                     {
                         ImageDialogElement imageDialogElement = (ImageDialogElement)dialogElement;
                         if (!string.IsNullOrEmpty(imageDialogElement.ImageFile))

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using EvmeDex.Platform.Components;
+using EvmeDex.Platform.Components.DialogElements;
 using EvmeDex.Platform.Import;
 using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
@@ -41,6 +42,30 @@ namespace EvmeDex.Tests.Import
 				string converted = File.ReadAllText(filePath);
 				Assert.Contains("\u00AB\"\"//ASK ALL\u00BB", converted);
 				Assert.Contains("\u00ABClient Name\u00BB", converted);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void ImportRecordsAnImageDialogElementsImageFileAsADependency()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			try
+			{
+				File.WriteAllBytes(Path.Combine(folder, "logo.png"), new byte[0]);
+				var components = new ComponentCollection();
+				components.AddComponent(new ImageDialogElement("Logo", "logo.png"));
+				var dependencies = new HashSet<FileDependency>();
+
+				new ComponentCollectionConverter(components, dependencies, folder, new Log()).Convert();
+
+				var dependency = Assert.Single(dependencies);
+				Assert.Equal(FileDependencyType.InterviewImage, dependency.DependencyType);
+				Assert.Equal("logo.png", Path.GetFileName(dependency.FileName));
 			}
 			finally
 			{
