@@ -164,14 +164,15 @@ namespace Xceed.Wpf.Toolkit
 				Text = text;
 		}
 
-		/// <summary>Typed digits set Value (kept within Minimum..Maximum); other text leaves Value as it was.</summary>
+		/// <summary>Typed digits set Value as typed (the text is not rewritten while typing; the bound source checks the range);
+		/// other text leaves Value as it was. The up and down keys keep Value within Minimum..Maximum.</summary>
 		protected override void OnTextChanged(TextChangedEventArgs e)
 		{
 			base.OnTextChanged(e);
 			if (string.IsNullOrEmpty(Text))
 				Value = null;
 			else if (int.TryParse(Text, NumberStyles.Integer, CultureInfo.CurrentCulture, out int value))
-				Value = Math.Max(Minimum, Math.Min(Maximum, value));
+				Value = value;
 		}
 
 		protected override void OnPreviewKeyDown(KeyEventArgs e)

@@ -22,6 +22,7 @@ using EvmeDex.Platform.Parser;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.Common;
+using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
 using Xunit;
 
 namespace EvmeDex.Tests.Author
@@ -395,6 +396,60 @@ namespace EvmeDex.Tests.Author
 				Assert.Equal(3, hub.Requests.Count);
 				Assert.True(progress.Items.Last().HasError);
 				Assert.Contains("Lease.docx.hdpkg", progress.Items.Last().Message);
+			}
+		}
+
+		/// <summary>Packs at once and records what is uploaded, with which comment.</summary>
+		private sealed class Packager : IPackageTemplatesModel
+		{
+			public readonly List<string> Comments = new List<string>();
+			public string WorkspaceFolderPath => Path.GetTempPath();
+			public event EventHandler<PackageCreationStatus> PackageCreationStatusUpdate { add { } remove { } }
+			public event EventHandler<PackageCreationProgress> PackageCreationProgressUpdate { add { } remove { } }
+			public Task<PackageCreationStatus> PackageTemplatesAsync(IEnumerable<string> templateFileNames) =>
+				Task.FromResult(new PackageCreationStatus { CurrentState = PackageCreationState.Completed });
+			public Task CancelTemplatePackagingAsync(string jobId) => Task.CompletedTask;
+			public Task<string> UploadPackagesAsync(IEnumerable<string> packageFilePaths, UploadDestination destination, IProgress<UploadProgressReport> progress, CancellationToken cancellationToken) => Task.FromResult(string.Empty);
+			public Task<string> UploadPackagesToAdvanceAsync(IEnumerable<string> packageFilePaths, UploadDestination destination, IProgress<UploadProgressReport> progress, IAdvanceAuthorization advanceAuthorization, string comment, CancellationToken cancellationToken)
+			{
+				Comments.Add(comment);
+				return Task.FromResult(string.Empty);
+			}
+		}
+
+		/// <summary>Answers the comment prompt ("PublishCommentView") as the user does: a comment and OK, or Cancel.</summary>
+		private sealed class CommentPrompt : Prism.Services.Dialogs.IDialogService, IAdvanceAuthorization
+		{
+			private readonly string _comment;
+			public CommentPrompt(string comment) => _comment = comment;
+			public string LastToken => "token";
+			public void ShowAuthorizationDialog() { }
+			public void Show(string name, Prism.Services.Dialogs.IDialogParameters parameters, Action<Prism.Services.Dialogs.IDialogResult> callback) => throw new NotSupportedException();
+			public void Show(string name, Prism.Services.Dialogs.IDialogParameters parameters, Action<Prism.Services.Dialogs.IDialogResult> callback, string windowName) => throw new NotSupportedException();
+			public void ShowDialog(string name, Prism.Services.Dialogs.IDialogParameters parameters, Action<Prism.Services.Dialogs.IDialogResult> callback, string windowName) => ShowDialog(name, parameters, callback);
+			public void ShowDialog(string name, Prism.Services.Dialogs.IDialogParameters parameters, Action<Prism.Services.Dialogs.IDialogResult> callback)
+			{
+				var prompt = new PublishCommentViewModel();
+				prompt.OnDialogOpened(parameters);
+				prompt.Comment = _comment;
+				(_comment == null ? prompt.CancelCommand : prompt.OkCommand).Execute();
+				callback(new Prism.Services.Dialogs.DialogResult());
+			}
+		}
+
+		[Fact]
+		public void Publish_ToAnAdvanceHub_UploadsWithTheComment_AndNothingOnceThePromptIsCancelled()
+		{
+			foreach (var comment in new[] { "First release", null })
+			{
+				var packager = new Packager();
+				var prompt = new CommentPrompt(comment);
+				var destination = new UploadDestination { Name = "Hub", HubProductType = TemplateHubType.EvmeDexAdvance };
+				var publish = new PublishTemplatesViewModel(prompt);
+
+				publish.OnDialogOpened(new Prism.Services.Dialogs.DialogParameters { { "Context", new PublishTemplatesRequestContext("Upload", new[] { "Lease.docx" }, packager, destination, prompt) } });
+
+				Assert.Equal(comment == null ? new string[0] : new[] { comment }, packager.Comments);
 			}
 		}
 	}

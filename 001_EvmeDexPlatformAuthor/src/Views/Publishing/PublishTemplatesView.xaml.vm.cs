@@ -343,6 +343,12 @@ namespace EvmeDex.Platform.Author.Views.Publishing
                             }
                         });
 
+                        // The declined prompt has closed the publish dialog, so nothing is uploaded.
+                        if (!commentRequest.Confirmed)
+                        {
+                            return;
+                        }
+
                         // Reads the comment right after ShowNotification, so this relies on the
                         // prompt having completed by then.
                         if (!string.IsNullOrEmpty(commentRequest.Comment))

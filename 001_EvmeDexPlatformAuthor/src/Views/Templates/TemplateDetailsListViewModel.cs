@@ -4,6 +4,7 @@ using Prism.Events;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
@@ -41,9 +42,11 @@ namespace EvmeDex.Platform.Author.Views.Templates
             SubscribeToEvents();
 
             PublishTemplatesCommand = new DelegateCommand(PublishTemplates, CanPublishTemplates);
-            DeleteTemplatesCommand = new DelegateCommand(DeleteTemplates);
+            DeleteTemplatesCommand = new DelegateCommand(DeleteTemplates, () => !TemplateListView.IsEmpty);
             RemoveTemplateCommand = new DelegateCommand<CheckableTemplateViewModel>(RemoveTemplate);
-            ExtendSelectionCommand = new DelegateCommand(ExtendSelection);
+            ExtendSelectionCommand = new DelegateCommand(ExtendSelection, () => !TemplateListView.IsEmpty);
+            // The commands on the checked templates are off while none is checked.
+            ((INotifyCollectionChanged)listView).CollectionChanged += (s, e) => { PublishTemplatesCommand.RaiseCanExecuteChanged(); DeleteTemplatesCommand.RaiseCanExecuteChanged(); ExtendSelectionCommand.RaiseCanExecuteChanged(); };
         }
 
         public ICollectionView TemplateListView { get; }
@@ -61,7 +64,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
         {
             // Upload stays disabled until a ChangeUploadSiteEvent has supplied a non-empty site
             // name.
-            return !String.IsNullOrEmpty(_uploadSiteName);
+            return !String.IsNullOrEmpty(_uploadSiteName) && !TemplateListView.IsEmpty;
         }
 
         private void PublishTemplates()

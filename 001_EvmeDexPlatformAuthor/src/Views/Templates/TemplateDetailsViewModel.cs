@@ -740,6 +740,7 @@ namespace EvmeDex.Platform.Author.Views.Templates {
       EditComponentFileCommand.RaiseCanExecuteChanged();
       RemoveTemplateCommand.RaiseCanExecuteChanged();
       OpenTemplateFileLocationCommand.RaiseCanExecuteChanged();
+      OpenTemplateConfigFileLocationCommand.RaiseCanExecuteChanged();
       OpenComponentFileLocationCommand.RaiseCanExecuteChanged();
       ExtendSelectionCommand.RaiseCanExecuteChanged();
       RaisePropertyChanged(nameof(IsUnderSourceControl));

@@ -292,6 +292,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
                 this.RaisePropertyChanged(nameof(HasUploadDestinations));
                 this.CreateTemplateCommand.RaiseCanExecuteChanged();
                 this.ImportTemplateCommand.RaiseCanExecuteChanged();
+                this.ManageUploadDestinationsCommand.RaiseCanExecuteChanged();
                 this.ForceDatabaseRefreshCommand.RaiseCanExecuteChanged();
                 this.RaiseGlobalSrcCtrlCommandStatusChanged();
             }
