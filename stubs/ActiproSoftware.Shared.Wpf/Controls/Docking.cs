@@ -130,8 +130,12 @@ namespace ActiproSoftware.Windows.Controls.Docking
 				windows.Remove(window);
 				if (ActiveWindow == window)
 					ActiveWindow = null;
-				if (_front.Content == window)
+				// Only a front document that was active hands the activation on; one that was only
+				// shown (a preview replaced on selection) leaves the keyboard focus where it is.
+				if (_front.Content == window && window.IsActive)
 					ActivateLastDocument();
+				else if (_front.Content == window)
+					ShowDocument(Documents.LastOrDefault(d => d.IsOpen));
 			}
 			foreach (var item in items.Where(i => !windows.Any(w => w.IsItemContainer && w.Content == i)))
 			{
@@ -176,8 +180,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 				return;
 			window.Close();
 			WindowClosed?.Invoke(this, new DockingWindowEventArgs(window));
-			if (_front.Content == window)
-				ActivateLastDocument();
+			ActivateLastDocument();
 		}
 
 		private void ActivateLastDocument()
