@@ -426,7 +426,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         switch (templateType)
         {
             case FileType.AutomatorPdfTemplate:
-                return new List<string>() { s_viewsDeveloperResourceAccessor.GetLocalizedString(EvmeDex.Platform.Views.Developer.LocalResources.NewTemplateViewResources.CurrentPDF) };
+                return new List<string>() { s_viewsDeveloperResourceAccessor.GetLocalizedString(nameof(EvmeDex.Platform.Views.Developer.LocalResources.NewTemplateViewResources.CurrentPDF)) };
 
             case FileType.MSWordTemplate:
             case FileType.MSWordTemplateX:
