@@ -20,6 +20,8 @@ namespace EvmeDex.Platform.WordAddIn
             Globals.ThisAddIn.ActiveTemplateChanged += ThisAddIn_ActiveTemplateChanged;
             Globals.ThisAddIn.Application.WindowActivate += Application_WindowActivate;
             Globals.ThisAddIn.Application.WindowDeactivate += Application_WindowDeactivate;
+            // The template commands act on the active template view, so they wait for one.
+            this.EnableButtons(false);
             this.InitializeRibbon();
         }
 

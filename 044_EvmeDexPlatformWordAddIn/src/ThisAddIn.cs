@@ -164,7 +164,9 @@ namespace EvmeDex.Platform.WordAddIn
 
 		void Application_WindowActivate(Word.Document doc, Word.Window wn)
 		{
-			ActiveTemplateChanged?.Invoke(this, new ActiveTemplateChangedEventArgs(WordTemplateView.GetTemplateView(doc.FullName)));
+			var view = WordTemplateView.GetTemplateView(doc.FullName);
+			view?.ViewSetToForeground(); // a field-appearance notice kept for when its window comes forward
+			ActiveTemplateChanged?.Invoke(this, new ActiveTemplateChangedEventArgs(view));
 		}
 
 		/// <summary>Template views being made, by template path (on the UI thread).</summary>

@@ -35,8 +35,9 @@ namespace EvmeDex.Platform.WordAddIn
 	internal partial class WordTemplateView
 	{
 		private static bool s_templateOpened;
-		// The view's own aggregator, the one its view model publishes on and listens to (one per template view).
-		private readonly IEventAggregator _eventAggregator;
+		// The aggregator of the view's view model, the one it publishes on and listens to (a Save As that moves the view
+		// gives it a new view model with its own aggregator).
+		private IEventAggregator _eventAggregator;
 		private WordTemplateViewModel _viewModel;
 		private bool _fieldAppearanceUpdated;
 		private bool _displayFieldAppearanceWhenSetToForeground;
@@ -166,6 +167,7 @@ namespace EvmeDex.Platform.WordAddIn
 				Globals.ThisAddIn.UIDispatcher.InvokeAsync(async () =>
 				{
 					await view.InitialUpdateFieldAppearance();
+					view.NotifyUserIfFieldAppearanceUpdated(Globals.ThisAddIn.GetActiveWindowHandle());
 					viewModel.DoInitialInterviewUpdate();
 				});
 
@@ -441,6 +443,7 @@ namespace EvmeDex.Platform.WordAddIn
 
 					if (_viewModel != null)
 					{
+						_eventAggregator = _viewModel.Events;
 						_viewModel.SaveTemplateDialogRequest.SaveDialogOpened += SaveTemplateDialogRequest_SaveDialogOpened;
 						_viewModel.MessageBoxRequest.DisplayMessageBox += MessageBoxRequest_MessageBoxOpened;
 

@@ -232,6 +232,11 @@ namespace EvmeDex.Platform.WordAddIn
 
         internal MergeFieldShortcutViewModel MergeFieldShortcutViewModel { get; }
 
+        /// <summary>
+        /// The aggregator this view model and its panes publish on; its template view relays the direct field editor's requests through it.
+        /// </summary>
+        internal IEventAggregator Events => EventAggregator;
+
 
         /// <summary>
         /// Is field appearance up to date.

@@ -63,6 +63,14 @@ namespace EvmeDex.Tests.WordAddIn
 		}
 
 		[Fact]
+		public void Starting_TheTemplateCommandsWaitForATemplateView()
+		{
+			var controls = _factory.GetRibbonFactory().LoadedRibbons.Single().Tabs.SelectMany(t => t.Groups).SelectMany(g => g.Items).ToList();
+			Assert.All(controls.Where(c => c.Label != "Create Template" && c.Label != "Update License" && c.Label != "Author Help"), c => Assert.False(c.Enabled, c.Label));
+			Assert.True(controls.Single(c => c.Label == "Create Template").Enabled);
+		}
+
+		[Fact]
 		public void ReadmeExample_OpensADocxAndPressesTwoRibbonButtons_UpToTheirWpfViews()
 		{
 			var path = Path.Combine(_workspace, "..", Path.GetFileName(_workspace) + ".docx");
