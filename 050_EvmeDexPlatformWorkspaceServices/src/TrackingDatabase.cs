@@ -107,8 +107,9 @@ namespace EvmeDex.Platform.WorkspaceServices
         {
             using (var context = Open())
             {
-                var found = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 var pending = new Queue<string>(templateFileNames ?? Enumerable.Empty<string>());
+                // The given templates stay in the selection that Author extends with their users.
+                var found = new HashSet<string>(pending, StringComparer.OrdinalIgnoreCase);
                 var templates = context.Templates.Get().ToList();
                 while (pending.Count > 0)
                 {
@@ -139,9 +140,24 @@ namespace EvmeDex.Platform.WorkspaceServices
                     Description = t.Description,
                     EffectiveCmpFileName = t.ComponentFile?.FileName,
                     TranslationError = t.TranslationError,
-                    IsAuxiliaryOnly = t.IsAuxiliaryOnly
+                    IsAuxiliaryOnly = t.IsAuxiliaryOnly,
+                    ParserErrors = t.Errors.Select(e => e.ToParserErrorInfo()).ToList(),
+                    DependentFiles = t.SourceTemplateRefs.Select(r => Dependency(r.Target, r.TemplateType)).ToList(),
+                    HaveDependencyOnFiles = t.TargetTemplateRefs.Select(r => Dependency(r.Source, r.TemplateType)).ToList()
                 });
             }
+        }
+
+        /// <summary>A template the details name as using, or used by, another one, and how.</summary>
+        private static TemplateDependencyInfoDTO Dependency(Template template, int dependencyType)
+        {
+            var info = template.ToTemplateInfoDTO();
+            return new TemplateDependencyInfoDTO
+            {
+                FileName = info.FileName, Title = info.Title, Description = info.Description, HasError = info.HasError, IsAuxiliaryOnly = info.IsAuxiliaryOnly,
+                HasInsertDependencies = info.HasInsertDependencies, HasAssembleDependencies = info.HasAssembleDependencies,
+                IsInserted = info.IsInserted, IsAssembled = info.IsAssembled, DependencyType = (FileDependencyType)dependencyType
+            };
         }
 
         public Task<TemplateDeletionResultDTO> GetTemplateDetailsFilteredForDeleteAsync(string[] templateFileNames)

@@ -195,6 +195,7 @@ namespace EvmeDex.Platform.WorkspaceServices
         {
             var job = new PackageCreationJob(WorkspaceFolderPath, Guid.NewGuid().ToString("N"), templateFileNames);
             _packageJobs[job.Status.JobId] = job;
+            job.Status.StatusChanged += (s, e) => _ = PostToAuthorAsync(IpcMessageType.PackageCreationStatusChanged, job.Status);
             job.CreationTask = TrackTask(_ => CreatePackageAsync(job));
             return job.Status;
         }
@@ -250,22 +251,25 @@ namespace EvmeDex.Platform.WorkspaceServices
             }
         }
 
-        /// <summary>The package-creation progress Author registers for; nothing when no Author runs.</summary>
-        private async Task PostPackageCreationProgressAsync(PackageCreationJob job, PackageCreationProgressType type, string templateFileName, string message, List<string> details = null)
+        private Task PostPackageCreationProgressAsync(PackageCreationJob job, PackageCreationProgressType type, string templateFileName, string message, List<string> details = null) =>
+            PostToAuthorAsync(IpcMessageType.PackageCreationProgressChanged, new PackageCreationProgress
+            {
+                WorkspaceFolderPath = WorkspaceFolderPath,
+                JobId = job.Status.JobId,
+                ProgressType = type,
+                TemplateFileName = templateFileName,
+                Message = message,
+                MessageDetails = details
+            });
+
+        /// <summary>The package-creation status and progress Author registers for (the payload is written as it is now); nothing when no Author runs.</summary>
+        private static async Task PostToAuthorAsync(IpcMessageType type, object payload)
         {
             var author = IpcProcess.FindRecent<AuthorProcess>();
             if (author == null) return;
             try
             {
-                await author.PostAsync(IpcMessageType.PackageCreationProgressChanged, new PackageCreationProgress
-                {
-                    WorkspaceFolderPath = WorkspaceFolderPath,
-                    JobId = job.Status.JobId,
-                    ProgressType = type,
-                    TemplateFileName = templateFileName,
-                    Message = message,
-                    MessageDetails = details
-                }).ConfigureAwait(false);
+                await author.PostAsync(type, payload).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

@@ -46,11 +46,26 @@ namespace EvmeDex.Platform.WorkspaceServices
                     Logger.Log.WorkspaceServicesStartingWorkspaceManager(WorkspaceFolderPath);
                     _started = Task.Run(() =>
                     {
+                        CopyVariableDictionary();
                         lock (s_database) Database.Database.SetUpAndStartDatabase(WorkspaceFolderPath);
                         TrackTask(StartWatcherAsync);
                     });
                 }
                 return _started;
+            }
+        }
+
+        /// <summary>The variable dictionary set for the user (Locations\Variable Dictionary File) is copied into the workspace, where the field editor reads it.</summary>
+        private void CopyVariableDictionary()
+        {
+            try
+            {
+                new VariableDictionaryFileProvider().CopyVariableDictionaryToWorkspace(WorkspaceFolderPath);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log.Exception(ex);
+                Program.DisplayErrorNotification(Properties.Resources.VariableDictionaryError_CouldNotCopyToWorkspace);
             }
         }
 
