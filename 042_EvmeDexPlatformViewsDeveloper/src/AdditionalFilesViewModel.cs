@@ -7,7 +7,7 @@ namespace EvmeDex.Platform.Views.Developer
 {
     /// <summary>
     /// Base for a list of extra template files; subclasses supply AddFiles, and both commands stay
-    /// disabled until Files is assigned and while IsReadWrite is false.
+    /// disabled until Files is assigned and while IsReadWrite is false; Remove also until a file is selected.
     /// </summary>
     public abstract class AdditionalFilesViewModel : BindableBase
     {
@@ -45,7 +45,17 @@ namespace EvmeDex.Platform.Views.Developer
         public string Label { get; set; }
         public string DialogTitle { get; set; }
         public string Filter { get; set; }
-        public string SelectedFile { get; set; }
+        private string _selectedFile;
+
+        public string SelectedFile
+        {
+            get => _selectedFile;
+            set
+            {
+                _selectedFile = value;
+                RemoveFileCommand.RaiseCanExecuteChanged();
+            }
+        }
 
         private string _templateDirectory;
 
@@ -75,7 +85,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         private bool CanRemoveFile(string fileName)
         {
-            return Files != null && IsReadWrite;
+            return Files != null && IsReadWrite && (fileName ?? SelectedFile) != null;
         }
 
         private void RemoveFile(string fileName)
