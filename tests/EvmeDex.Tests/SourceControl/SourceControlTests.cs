@@ -116,6 +116,15 @@ namespace EvmeDex.Tests.SourceControl
 		}
 
 		[Fact]
+		public void AuthenticationPrompt_NamesTheServerRealmInPlainQuotes()
+		{
+			// AuthenticationDialog formats this text with the realm SharpSvn asks for credentials about.
+			var strings = Assembly.LoadFrom(PluginPath).GetType("EvmeDex.Platform.SubversionPlugin.Controls.Resources.SubversionPluginControlsResources");
+			string text = (string)strings.GetProperty("ServerRequiresAuthenticationMessage", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.Equal("The username and password are invalid for '<https://host:443> Sales repository'.", string.Format(text, "<https://host:443> Sales repository"));
+		}
+
+		[Fact]
 		public void FileCommand_RunsOnlyWhenThePluginReportsEnabled_AndNotifiesVisibilityOnChangeOnly()
 		{
 			var operation = SourceControlRepository.Operations.SupportedCommands.Single(c => c.Command == "Commit");

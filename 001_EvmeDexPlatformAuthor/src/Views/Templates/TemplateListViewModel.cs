@@ -392,11 +392,10 @@ namespace EvmeDex.Platform.Author.Views.Templates
                 SCFileStatus status = SCFileStatus.None;
                 SCFileStatus templateStatus = SCFileStatus.None;
                 SCFileStatus templateConfigurationStatus = SCFileStatus.None;
-                // The status of the .config file is read only when the template file itself has no
-                // entry, because the || stops after the first TryGetValue that succeeds. The two
-                // lookups are then merged in priority order: Conflicted, CheckedIn, Missing,
-                // Deleted, Added, and otherwise NotControlled.
-                if (statuses.TryGetValue(template.FileName, out templateStatus) || statuses.TryGetValue(template.FileName + ".config", out templateConfigurationStatus))
+                // Both lookups run (|, not ||: the template file has an entry whenever it is
+                // versioned) and are merged in priority order: Conflicted, CheckedIn, Missing,
+                // Deleted, Added, and otherwise None, as GetTemplateSourceControlStatus does.
+                if (statuses.TryGetValue(template.FileName, out templateStatus) | statuses.TryGetValue(template.FileName + ".config", out templateConfigurationStatus))
                 {
                     if (templateStatus == SCFileStatus.Conflicted || templateConfigurationStatus == SCFileStatus.Conflicted)
                     {
