@@ -135,7 +135,7 @@ namespace EvmeDex.Platform.WorkspaceServices
                 var t = Find(context, templateFileName);
                 return Task.FromResult(t == null ? null : new TemplateDetailsDTO
                 {
-                    TemplateFilePath = System.IO.Path.Combine(_workspaceFolderPath, t.FileName),
+                    TemplateFilePath = t.FileName, // Author reads it as the workspace file name (its statuses and events name files so)
                     Title = t.Title,
                     Description = t.Description,
                     EffectiveCmpFileName = t.ComponentFile?.FileName,
