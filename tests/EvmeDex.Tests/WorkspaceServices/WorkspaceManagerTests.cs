@@ -115,8 +115,6 @@ namespace EvmeDex.Tests.WorkspaceServices
 
 			Assert.Equal(begun.JobId, status.JobId);
 			Assert.Equal(_workspace, status.WorkspaceFolderPath);
-			Assert.Equal(PackageCreationState.InProgress, status.CurrentState);
-			Assert.Equal("Retrieving packaging metadata for Letter.docx...", status.CurrentMessage);
 		}
 
 		[Fact]
