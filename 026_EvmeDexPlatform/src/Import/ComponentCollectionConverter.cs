@@ -289,7 +289,7 @@ namespace EvmeDex.Platform.Import
                     case Token.insertTkn:
                         _instructionImporter.ConvertInsertInstruction(_scanner, _reportLog, false, location1);
                         continue;
-                    case Token.leftSqrBrktTkn:
+                    case Token.askTkn:
                         InstructionImporter.ConvertAskInstruction(_scanner, _reportLog, false, location1);
                         continue;
                     case Token.textTkn:

@@ -72,5 +72,20 @@ namespace EvmeDex.Tests.Import
 				Directory.Delete(folder, true);
 			}
 		}
+
+		[Fact]
+		public void ImportCommentsOutAskAllInAComputationScript()
+		{
+			var components = new ComponentCollection();
+			var computation = new ComputedVariable("Compute") { Script = "ASK ALL\r\nSET Total TO Price[1]" };
+			components.AddComponent(computation);
+			var log = new Log();
+
+			new ComponentCollectionConverter(components, new HashSet<FileDependency>(), Path.GetTempPath(), log).Convert();
+
+			Assert.Empty(log.Errors);
+			Assert.Contains(log.Warnings, w => w.Contains("ASKALL"));
+			Assert.StartsWith("//ASK ALL", computation.Script);
+		}
 	}
 }
