@@ -57,18 +57,18 @@ namespace EvmeDex.Platform.Import
 			// bare file name with both quote characters removed, e.g. "\"a.anx”" becomes "a.anx".
 			string fileRef = scanner.GetTokenText();
 			// Word 2004 will read smart quotes at the beginning and end of an Assemble instruction argument as part of the argument.
-			if (tok == Token.textTkn &&
+			if (tok == Token.unknownTkn &&
 				fileRef.Length > 0 &&
 				fileRef[0] == '\"' &&
 				fileRef[fileRef.Length - 1] == WORD_CLOSING_SMART_QUOTE)
 			{
-				tok = Token.identTkn;
+				tok = Token.textTkn;
 				fileRef = fileRef.Substring(1, fileRef.Length - 2);
 			}
 
-			// Any argument other than a plain name, such as an expression, is left unchanged and
+			// Any argument other than a text literal, such as an expression, is left unchanged and
 			// only logged.
-			if (tok != Token.identTkn)
+			if (tok != Token.textTkn)
 			{
 				report.AddWarningEntry(location + ImportReportMessages.UpgradeAssemble_InvalidInstruction);
 				return;
@@ -118,19 +118,19 @@ namespace EvmeDex.Platform.Import
 
 			string fileRef = scanner.GetTokenText();
 			// Word 2004 will read smart quotes at the beginning and end of an Insert instruction argument as part of the argument.
-			if (tok == Token.textTkn &&
+			if (tok == Token.unknownTkn &&
 				fileRef.Length > 0 &&
 				fileRef[0] == '\"' &&
 				fileRef[fileRef.Length - 1] == WORD_CLOSING_SMART_QUOTE)
 			{
-				tok = Token.identTkn;
+				tok = Token.textTkn;
 				fileRef = fileRef.Substring(1, fileRef.Length - 2);
 			}
 
 			switch (tok)
 			{
 				case Token.decimalTkn:
-				case Token.identTkn:
+				case Token.textTkn:
 					//If file reference is using the Answer Template Construct or it is a variable name return
 					//The variable check is fragile, but all the info we have at this point is the text.
 					//fileName looks like a ref to Answer Template Construct

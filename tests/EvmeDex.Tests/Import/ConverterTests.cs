@@ -87,5 +87,27 @@ namespace EvmeDex.Tests.Import
 			Assert.Contains(log.Warnings, w => w.Contains("ASKALL"));
 			Assert.StartsWith("//ASK ALL", computation.Script);
 		}
+
+		[Fact]
+		public void ImportResolvesInsertAndAssembleFileReferencesAsDependencies()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			try
+			{
+				string filePath = Path.Combine(folder, "Letter.ttx");
+				File.WriteAllText(filePath, "\u00ABINSERT \"Sub.ttx\"\u00BB\r\n\u00ABASSEMBLE \"Other.ttx /ni\"\u00BB\r\n");
+				var dependencies = new HashSet<FileDependency>();
+
+				Converter.ConvertTextTemplateFrom11To12(filePath, new ComponentCollection(), dependencies, folder, new Log());
+
+				Assert.Contains(dependencies, d => d.DependencyType == FileDependencyType.TemplateInsert && Path.GetFileName(d.FileName) == "Sub.ttx");
+				Assert.Contains(dependencies, d => d.DependencyType == FileDependencyType.Assemble && Path.GetFileName(d.FileName) == "Other.ttx");
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
 	}
 }
