@@ -120,6 +120,9 @@ namespace EvmeDex.Platform.Parser.Fields
 				case Token.commentTkn:
 					return TryParseEmptyField(out field, token, fieldParserTools);
 
+				case Token.notTkn:
+					return TryParseExclamation_HD11(out field, fieldParserTools);
+
 				case Token.ifTkn:
 					return TryParseIf_HD11(out field, fieldParserTools);
 

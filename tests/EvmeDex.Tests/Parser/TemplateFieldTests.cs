@@ -3,6 +3,7 @@ using System.Linq;
 using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Parser;
+using EvmeDex.Platform.Parser.Fields;
 using Xunit;
 
 namespace EvmeDex.Tests.Parser
@@ -49,6 +50,20 @@ namespace EvmeDex.Tests.Parser
 			Assert.True(field.HasError);
 			Assert.Equal(4, field.Error.FieldNumber);
 			Assert.False(string.IsNullOrEmpty(field.Error.Message));
+		}
+
+		[Fact]
+		public void AnExclamationMarkField_ReadsBackAsTheMarkerTheWriterWrites()
+		{
+			var collection = new ComponentCollection();
+			collection.AddComponent(new TrueFalseVariable("Signed"));
+			var reader = new FieldReader(new FieldComponentCollection(collection));
+
+			Assert.True(reader.TryParseField("!", "1", out Field marker));
+			Assert.Equal(FieldType.Exclamation, marker.FieldType);
+			Assert.Equal("!", FieldWriter.Write(marker));
+			Assert.True(reader.TryParseField("NOT Signed", "2", out Field expression));
+			Assert.Equal(FieldType.Expression, expression.FieldType);
 		}
 	}
 }
