@@ -234,7 +234,7 @@ namespace EvmeDex.Platform.Parser.Fields
 					return TryParseMarkerField_HD11(out field, FieldType.HiddenBegin, fieldParserTools);
 				case Token.hiddenEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.HiddenEnd, fieldParserTools);
-				case Token.imageTkn:
+				case Token.imageDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Image, fieldParserTools);
 				case Token.italicsBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.ItalicsBegin, fieldParserTools);

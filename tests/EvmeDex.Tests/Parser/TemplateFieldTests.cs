@@ -53,16 +53,19 @@ namespace EvmeDex.Tests.Parser
 		}
 
 		[Fact]
-		public void AnExclamationMarkField_ReadsBackAsTheMarkerTheWriterWrites()
+		public void ExclamationAndImageMarkerFields_ReadBackAsTheMarkersTheWriterWrites()
 		{
 			var collection = new ComponentCollection();
 			collection.AddComponent(new TrueFalseVariable("Signed"));
 			var reader = new FieldReader(new FieldComponentCollection(collection));
 
-			Assert.True(reader.TryParseField("!", "1", out Field marker));
-			Assert.Equal(FieldType.Exclamation, marker.FieldType);
-			Assert.Equal("!", FieldWriter.Write(marker));
-			Assert.True(reader.TryParseField("NOT Signed", "2", out Field expression));
+			Assert.True(reader.TryParseField("!", "1", out Field exclamation));
+			Assert.Equal(FieldType.Exclamation, exclamation.FieldType);
+			Assert.Equal("!", FieldWriter.Write(exclamation));
+			Assert.True(reader.TryParseField(".img", "2", out Field image));
+			Assert.Equal(FieldType.Image, image.FieldType);
+			Assert.Equal(".img", FieldWriter.Write(image));
+			Assert.True(reader.TryParseField("NOT Signed", "3", out Field expression));
 			Assert.Equal(FieldType.Expression, expression.FieldType);
 		}
 	}
