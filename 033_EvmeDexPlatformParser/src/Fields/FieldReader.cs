@@ -120,6 +120,9 @@ namespace EvmeDex.Platform.Parser.Fields
 				case Token.commentTkn:
 					return TryParseEmptyField(out field, token, fieldParserTools);
 
+				case Token.notTkn:
+					return TryParseExclamation_HD11(out field, fieldParserTools);
+
 				case Token.ifTkn:
 					return TryParseIf_HD11(out field, fieldParserTools);
 
@@ -231,7 +234,7 @@ namespace EvmeDex.Platform.Parser.Fields
 					return TryParseMarkerField_HD11(out field, FieldType.HiddenBegin, fieldParserTools);
 				case Token.hiddenEndDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.HiddenEnd, fieldParserTools);
-				case Token.imageTkn:
+				case Token.imageDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.Image, fieldParserTools);
 				case Token.italicsBeginDotCmdTkn:
 					return TryParseMarkerField_HD11(out field, FieldType.ItalicsBegin, fieldParserTools);
