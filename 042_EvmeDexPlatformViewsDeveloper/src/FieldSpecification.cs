@@ -497,9 +497,8 @@ namespace EvmeDex.Platform.Views.Developer {
 				case FieldType.IfExpression:
 					return Common.TopFieldType.ConditionalRegion;
 				case FieldType.ElseIfExpression:
-				// ElseIf and Else map to IfContinuation, but EndIf is not listed here and goes
-				// through the default lookup.
 				case FieldType.Else:
+				case FieldType.EndIf:
 					return Common.TopFieldType.ModifyConditionalRegion;
 				case FieldType.Repeat:
 					return Common.TopFieldType.Repeat;

@@ -21,14 +21,19 @@ namespace EvmeDex.Tests.ViewsDeveloper
 
 		public void Dispose() => Directory.Delete(_folder, true);
 
+		private async Task<IComponentRepositoryContext> CreateComponentsAsync(FileSystemContentRepository content)
+		{
+			string cmpPath = Path.Combine(_folder, "Letter.cmp");
+			await content.CreateComponentRepositoryAsync(cmpPath);
+			return await content.GetComponentRepositoryContextAsync(cmpPath, AccessMode.ReadWrite);
+		}
+
 		[Fact]
 		public async Task IfField_BuiltFromAComparison_IsWrittenAndReadBackIntoTheSameTree()
 		{
-			string cmpPath = Path.Combine(_folder, "Letter.cmp");
 			using (var content = new FileSystemContentRepository())
 			{
-				await content.CreateComponentRepositoryAsync(cmpPath);
-				IComponentRepositoryContext context = await content.GetComponentRepositoryContextAsync(cmpPath, AccessMode.ReadWrite);
+				IComponentRepositoryContext context = await CreateComponentsAsync(content);
 				context.Repository.Add(new TextVariable("Client Name"));
 				// The field editor's component context, as FieldEditorViewModel.Create makes it.
 				var components = new FieldEditorComponentContext(new EditorComponentContext(context));
@@ -54,6 +59,23 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				Assert.Equal("Client Name", readBack.IfFieldSpec.VariableName.ResolvedChoice);
 				Assert.Equal(ComparisonOperator.NotEqual, readBack.IfFieldSpec.Operator.ResolvedChoice);
 				Assert.Equal("Smith \"Jr\"", readBack.IfFieldSpec.CompareToValue.ResolvedChoice);
+			}
+		}
+
+		[Fact]
+		public async Task EndIfField_EnteredInTheEditor_LoadsAsAnEndIf()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var components = new FieldEditorComponentContext(new EditorComponentContext(await CreateComponentsAsync(content)));
+				Assert.True(new FieldReader(components).TryParseField("END IF", "1", out Field field));
+
+				var editor = new FieldSpecification(components, new FieldEditorRegistry());
+				editor.WriteFieldToDecisionTree(field);
+
+				Assert.Equal(TopFieldType.ModifyConditionalRegion, editor.TopFieldType.ResolvedChoice);
+				Assert.Equal(IfFieldTypes.EndIf, editor.IfFieldSpec.IfFieldType.ResolvedChoice);
+				Assert.Equal("END IF", FieldWriter.Write(editor.CreateField("2")));
 			}
 		}
 	}
