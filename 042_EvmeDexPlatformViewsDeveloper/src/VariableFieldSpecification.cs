@@ -131,6 +131,12 @@ namespace EvmeDex.Platform.Views.Developer
                     return ExpressionValueFieldType.numberVarType;
                 case CompType.dateVarType:
                     return ExpressionValueFieldType.dateVarType;
+                case CompType.trueFalseVarType:
+                    return ExpressionValueFieldType.trueFalseVarType;
+                case CompType.multiSelectVarType:
+                    return ExpressionValueFieldType.multiSelectVarType;
+                case CompType.tableVarType:
+                    return ExpressionValueFieldType.expressionType;
                 case CompType.imageVarType:
                     return ExpressionValueFieldType.imageVarType;
                 case CompType.multChoiceVarType:

@@ -78,5 +78,23 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				Assert.Equal("END IF", FieldWriter.Write(editor.CreateField("2")));
 			}
 		}
+
+		[Fact]
+		public async Task TrueFalseMergeField_EnteredInTheEditor_LoadsAsATrueFalseMerge()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				IComponentRepositoryContext context = await CreateComponentsAsync(content);
+				context.Repository.Add(new TrueFalseVariable("Flag"));
+				var components = new FieldEditorComponentContext(new EditorComponentContext(context));
+				Assert.True(new FieldReader(components).TryParseField("Flag:yes/no", "1", out Field field));
+
+				var editor = new FieldSpecification(components, new FieldEditorRegistry());
+				editor.WriteFieldToDecisionTree(field);
+
+				Assert.Equal(ExpressionValueFieldType.trueFalseVarType, editor.MergeValueFieldType.ResolvedChoice);
+				Assert.Equal("Flag:yes/no", FieldWriter.Write(editor.CreateField("2")));
+			}
+		}
 	}
 }
