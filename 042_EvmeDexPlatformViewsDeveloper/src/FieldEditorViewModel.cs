@@ -412,7 +412,7 @@ namespace EvmeDex.Platform.Views.Developer
 
             NavigateToTemplateCommand = new DelegateCommand(NavigateToTemplate);
 
-            UpdateFieldCommand = new DelegateCommand(UpdateField);
+            UpdateFieldCommand = new DelegateCommand(UpdateField, () => IsSelectionInField);
         }
 
         /// <summary>
@@ -728,8 +728,6 @@ namespace EvmeDex.Platform.Views.Developer
         public DelegateCommand UpdateFieldCommand { get; private set; }
         private void UpdateField()
         {
-            // _curField may be null when the cursor is outside a field; the update is passed on to
-            // the base class unchecked.
             PersistField(_curField);
             HasInconsistentFieldAppearance = _model.HasInconsistentFieldAppearance();
         }
@@ -871,6 +869,7 @@ namespace EvmeDex.Platform.Views.Developer
                     RaisePropertyChanged(nameof(IsSelectionInField));
                     RaiseIsSelectionInFieldChanged();
                     ClearAllChoicesCommand.RaiseCanExecuteChanged();
+                    UpdateFieldCommand.RaiseCanExecuteChanged();
                 }
             }
         }
