@@ -255,9 +255,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 
       this.GetNextToken(true);
       HDStringTable optParams = new HDStringTable();
-      // IN followed by '(' belongs to an expression and is not a list format, so the current
-      // character is checked before IN is consumed.
-      if ((this._token == Token.inTkn) && (this._scanner.GetCurrentChar() != '('))
+      // LIST followed by '(' belongs to an expression and is not a list format, so the current
+      // character is checked before LIST is consumed.
+      if ((this._token == Token.listTkn) && (this._scanner.GetCurrentChar() != '('))
       {
         this.GetNextToken(true);
         if (this._token == Token.textTkn)
@@ -300,7 +300,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         optParams[sortKeyNo] += this.GetTokenText();
         this.GetNextToken(true);
       }
-      if (this._token == Token.withTkn)
+      if (this._token == Token.filterTkn)
       {
         this.GetNextToken(true);
         if (this._token == Token.identTkn)
@@ -746,10 +746,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 
     protected override Value UnaryExpression(ValType expectedValType)
     {
-      // NOT, MINUS, PLUS and MOD start a prefix expression. A value-conversion postfix such as
-      // TEXTVALOF may follow any operand.
-      Value result = this._token != Token.notTkn && this._token != Token.minusTkn && (this._token != Token.plusTkn && this._token != Token.modTkn) ? this.Operand(expectedValType) : this.PrefixExpression();
-      if (result != null && (this._token == Token.boolValOfTkn || this._token == Token.textValOfTkn || this._token == Token.numValOfTkn || this._token == Token.dateValOfTkn))
+      // NOT, MINUS, PLUS and $ start a prefix expression. A percent sign or a DAYS, MONTHS or
+      // YEARS unit may follow any operand.
+      Value result = this._token != Token.notTkn && this._token != Token.minusTkn && (this._token != Token.plusTkn && this._token != Token.dollarTkn) ? this.Operand(expectedValType) : this.PrefixExpression();
+      if (result != null && (this._token == Token.percentTkn || this._token == Token.daysTkn || this._token == Token.monthsTkn || this._token == Token.yearsTkn))
         result = this.PostfixExpression(result);
       return result;
     }

@@ -27,9 +27,9 @@ namespace EvmeDex.Core.Assembler.Parsers
             Value result = Operand((op == Token.notTkn) ? ValType.TrueFalse : ValType.Number);
 
             if (result != null) {
-                // Label and VarLength only check that the operand is a number or unanswered. The
+                // Plus and dollar only check that the operand is a number or unanswered. The
                 // value itself is passed through unchanged.
-                if (op == Token.plusTkn || op == Token.minusTkn) {
+                if (op == Token.plusTkn || op == Token.dollarTkn) {
                     if (result.Type() != ValType.Number && result.Type() != ValType.Unanswered) {
                         string token = ScannerFactory.GetReservedSymbol(op).ToString();
                         SetError(Resources.SYMBOL_FOLLOWED_BY, opRange,

@@ -182,9 +182,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 		Value DateOfFuncEval(CParameters parameters)
 		{
 			//Note: the first 3 parameters have been validated by the compiler to be numbers
-			int year = (int)parameters.GetValParam(0).NumberVal().GetNumber().GetDouble();
+			int day = (int)parameters.GetValParam(0).NumberVal().GetNumber().GetDouble();
 			int month = (int)parameters.GetValParam(1).NumberVal().GetNumber().GetDouble();
-			int day = (int)parameters.GetValParam(2).NumberVal().GetNumber().GetDouble();
+			int year = (int)parameters.GetValParam(2).NumberVal().GetNumber().GetDouble();
 
 			if (Util.IsValidDate(day, month, year))
 				return new DateValue(day, month, year);

@@ -21,7 +21,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     private const byte PARSE_COND_WAS_MARKUP = 0x08;
     private const byte PARSE_EVAL_ON = 16;
     private const byte PARSE_IN_TABLE = 32;
-    private const byte PARSE_EVAL_OFF = 0x40;
+    private const byte PARSE_EVAL_OFF = 0x01;
     private const byte PARSE_RPT_WAS_MARKUP = 0x01;
     private const byte PARSE_RPT_EVAL_ON = 0x10;
     private const int PARSE_MAX_PARAGRAPH_NUMBERS = 9;
@@ -877,9 +877,9 @@ namespace EvmeDex.Core.Assembler.Parsers
     /// <summary>Override of parent method</summary>
     protected override void ElseIfField()
     {
-      // An ELSE IF is evaluated only if the IF was reached while evaluating. PARSE_EVAL_OFF marks
-      // a block that was skipped as a whole, so none of its branches may switch evaluation back
-      // on.
+      // An ELSE IF is evaluated only if the IF was reached while evaluating and no earlier branch
+      // was taken. PARSE_EVAL_OFF (0x01, as ELSE reads it) marks both, so none of the later
+      // branches may switch evaluation back on.
       SetEval((GetTopCondFlags() & PARSE_EVAL_OFF) == 0);
       GetNextToken(true);
 
