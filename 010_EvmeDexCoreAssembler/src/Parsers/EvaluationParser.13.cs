@@ -245,7 +245,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						{
 							ValType type = pAns.GetValueTypeFromValue(pNdx);
 
-							if (type != ValType.None || pParser == null || pParser.GetAskMode() == AskMode.askNone)
+							if (type != ValType.Unanswered || pParser == null || pParser.GetAskMode() == AskMode.askNone)
 							{
 								if ((type == ValType.TrueFalse) && (pAns.GetValuePtr(pNdx) as TrueFalseValue).GetBool())
 									bContentFound = true;
@@ -502,7 +502,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// A field counts as answered only when it is declared, present and non-empty, and its
 			// value type matches the declared field type.
 			return recordVar.IsLocalName(recordFieldName, out recVarIdx) && recordVal.HasField(recordFieldName) && recordVal[recordFieldName] is Value recordFieldVal
-				? recordFieldVal.Type() != ValType.None && recordFieldVal.Type() == recordVar.Fields[recVarIdx].Type
+				? recordFieldVal.Type() != ValType.Unanswered && recordFieldVal.Type() == recordVar.Fields[recVarIdx].Type
 				: false;
 		}
 
@@ -517,7 +517,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return pAns.WasAnsweredOnLoad() || !recordVar.WarnIfUnanswered ? AnsweredStatus.allAnswered : AnsweredStatus.noneAnswered;
 				}
 
-				if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
+				if (pAns.GetValueTypeFromValue(pNdx) != ValType.Unanswered)
 				{
 					Value pVal = pAns.GetValuePtr(pNdx);
 					if (pVal != null)
@@ -571,7 +571,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			int recVarIdx;
 			return tableVar.IsLocalName(recordFieldName, out recVarIdx) && recordVal.HasField(recordFieldName) && recordVal[recordFieldName] is Value recordFieldVal
-				? recordFieldVal.Type() != ValType.None && recordFieldVal.Type() == tableVar.Fields[recVarIdx].Type
+				? recordFieldVal.Type() != ValType.Unanswered && recordFieldVal.Type() == tableVar.Fields[recVarIdx].Type
 				: false;
 		}
 
@@ -598,7 +598,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return pAns.WasAnsweredOnLoad() || !tableVar.WarnIfUnanswered ? AnsweredStatus.allAnswered : AnsweredStatus.noneAnswered;
 				}
 
-				if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
+				if (pAns.GetValueTypeFromValue(pNdx) != ValType.Unanswered)
 				{
 					Value pVal = pAns.GetValuePtr(pNdx);
 					if (pVal != null)
@@ -632,7 +632,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					if (pAns.WasAnsweredOnLoad() || !selVar.WarnIfUnanswered)
 						status = AnsweredStatus.allAnswered;
 				}
-				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
+				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.Unanswered)
 					status = AnsweredStatus.allAnswered;
 
 				if (status != AnsweredStatus.noneAnswered)
@@ -643,7 +643,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						// match the requested field. A stale key therefore counts as unanswered.
 						var validatedKeyVal = recordFieldName == null ? ValidateKey(selVar, pVal) : GetSingleSelectVariableField(selVar, recordFieldName, pVal);
 
-						if (validatedKeyVal != null && validatedKeyVal.Type() != ValType.None)
+						if (validatedKeyVal != null && validatedKeyVal.Type() != ValType.Unanswered)
 							return AnsweredStatus.allAnswered;
 					}
 				}
@@ -666,7 +666,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					if (pAns.WasAnsweredOnLoad() || !selVar.WarnIfUnanswered)
 						status = AnsweredStatus.allAnswered;
 				}
-				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
+				else if (pAns.GetValueTypeFromValue(pNdx) != ValType.Unanswered)
 					status = AnsweredStatus.allAnswered;
 
 				if (status != AnsweredStatus.noneAnswered)
@@ -675,7 +675,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					{
 						var validatedKeysVal = recordFieldName == null ? ValidateKeys(selVar, pVal) : GetMultiSelectVariableField(selVar, recordFieldName, pVal);
 
-						if (validatedKeysVal != null && validatedKeysVal.Type() != ValType.None)
+						if (validatedKeysVal != null && validatedKeysVal.Type() != ValType.Unanswered)
 							return AnsweredStatus.allAnswered;
 					}
 				}
@@ -732,7 +732,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							if (bAskUninitializedOnly)
 								return pAns.WasAnsweredOnLoad() || !pVar.WarnIfUnanswered ? AnsweredStatus.allAnswered : AnsweredStatus.noneAnswered;
 							
-							if (pAns.GetValueTypeFromValue(pNdx) != ValType.None)
+							if (pAns.GetValueTypeFromValue(pNdx) != ValType.Unanswered)
 								return AnsweredStatus.allAnswered;
 						}
 					}

@@ -220,17 +220,17 @@ namespace EvmeDex.Tests.Core
 		}
 
 		[Fact]
-		public void PlainText_TakesOneBranch_NegatesAddsDaysAndFiltersARepeat()
+		public void PlainText_TakesOneBranch_NegatesAddsDaysFiltersARepeatAndKnowsUnanswered()
 		{
 			var kids = new Dialog("Kids");
 			kids.AddItem(new DialogItemInfo("Child"));
 			kids.AddItem(new DialogItemInfo("Age"));
 			kids.RepeatType = RepeatType.Series;
-			MakeComponents("calc.ttx", new NumberVariable("Fee", 0), new TrueFalseVariable("Ok"), new TextVariable("Child"), new NumberVariable("Age", 0), kids, new TextVariable("Names"),
+			MakeComponents("calc.ttx", new NumberVariable("Fee", 0), new TrueFalseVariable("Ok"), new TextVariable("Child"), new NumberVariable("Age", 0), kids, new TextVariable("Names"), new TextVariable("Spouse"),
 				new ComputedVariable("Adult", ValType.TrueFalse) { Script = "Age >= 18" },
 				new ComputedVariable("Grown", ValType.Text) { Script = "SET Names TO \"\"\r\nREPEAT Kids LIST \"a, b\" FILTER Adult\r\nSET Names TO Names + Child\r\nEND REPEAT\r\nNames" });
 			File.WriteAllText(Path.Combine(_dir, "calc.ttx"), "\u00ABIF Fee > 100\u00BBbig\u00ABELSE IF Fee > 10\u00BBmid\u00ABELSE\u00BBsmall\u00ABEND IF\u00BB"
-				+ "\u00ABIF NOT Ok\u00BB\u00ABIF Ok\u00BBa\u00ABELSE\u00BBb\u00ABEND IF\u00BB\u00ABEND IF\u00BB, \u00AB5 - -Fee\u00BB, \u00ABDATE OF(3, 6, 1990) + 3 DAYS\u00BB, \u00ABGrown\u00BB");
+				+ "\u00ABIF NOT Ok\u00BB\u00ABIF Ok\u00BBa\u00ABELSE\u00BBb\u00ABEND IF\u00BB\u00ABEND IF\u00BB, \u00AB5 - -Fee\u00BB, \u00ABDATE OF(3, 6, 1990) + 3 DAYS\u00BB, \u00ABGrown\u00BB\u00ABIF ANSWERED(Spouse)\u00BB, wed\u00ABEND IF\u00BB");
 			var names = new RepeatValue(ValType.Text);
 			var ages = new RepeatValue(ValType.Number);
 			foreach (var (name, age) in new[] { ("Amy", 30), ("Ben", 12), ("Cy", 40) })
