@@ -45,7 +45,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 				// An unanswered index sets the flag and pushes no level. Every later index in the
 				// same brackets is then also skipped by the EvalOn check below.
-				if (pVal.Type() == ValType.None)
+				if (pVal.Type() == ValType.Unanswered)
 					unansIndexParsed = true;
 				else
 				{
@@ -394,7 +394,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 					// An unanswered filter value drops the row without error. Any non-true/false
 					// value fails the whole filter.
-					if (filterVal != null && filterVal.Type() != ValType.None)
+					if (filterVal != null && filterVal.Type() != ValType.Unanswered)
 					{
 						if (filterVal.Type() != ValType.TrueFalse)
 							success = false;

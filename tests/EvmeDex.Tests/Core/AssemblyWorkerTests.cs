@@ -226,19 +226,20 @@ namespace EvmeDex.Tests.Core
 			kids.AddItem(new DialogItemInfo("Child"));
 			kids.AddItem(new DialogItemInfo("Age"));
 			kids.RepeatType = RepeatType.Series;
-			MakeComponents("calc.ttx", new NumberVariable("Fee", 0), new TrueFalseVariable("Ok"), new TextVariable("Child"), new NumberVariable("Age", 0), kids, new TextVariable("Names"), new TextVariable("Spouse"),
+			MakeComponents("calc.ttx", new NumberVariable("Fee", 0), new TrueFalseVariable("Ok"), new TextVariable("Child"), new NumberVariable("Age", 0), kids, new TextVariable("Names"), new TextVariable("Spouse"), new NumberVariable("Pick", 0),
 				new ComputedVariable("Adult", ValType.TrueFalse) { Script = "Age >= 18" },
 				new ComputedVariable("Grown", ValType.Text) { Script = "SET Names TO \"\"\r\nREPEAT Kids LIST \"a, b\" FILTER Adult\r\nSET Names TO Names + Child\r\nEND REPEAT\r\nNames" });
 			File.WriteAllText(Path.Combine(_dir, "calc.ttx"), "\u00ABIF Fee > 100\u00BBbig\u00ABELSE IF Fee > 10\u00BBmid\u00ABELSE\u00BBsmall\u00ABEND IF\u00BB"
-				+ "\u00ABIF NOT Ok\u00BB\u00ABIF Ok\u00BBa\u00ABELSE\u00BBb\u00ABEND IF\u00BB\u00ABEND IF\u00BB, \u00AB5 - -Fee\u00BB, \u00ABDATE OF(3, 6, 1990) + 3 DAYS\u00BB, \u00ABGrown\u00BB\u00ABIF ANSWERED(Spouse)\u00BB, wed\u00ABEND IF\u00BB");
+				+ "\u00ABIF NOT Ok\u00BB\u00ABIF Ok\u00BBa\u00ABELSE\u00BBb\u00ABEND IF\u00BB\u00ABEND IF\u00BB, \u00AB5 - -Fee\u00BB, \u00ABDATE OF(3, 6, 1990) + 3 DAYS\u00BB, \u00ABGrown\u00BB\u00ABIF ANSWERED(Spouse)\u00BB, wed\u00ABEND IF\u00BB, \u00ABChild[Pick]\u00BB");
 			var names = new RepeatValue(ValType.Text);
 			var ages = new RepeatValue(ValType.Number);
-			foreach (var (name, age) in new[] { ("Amy", 30), ("Ben", 12), ("Cy", 40) })
+			foreach (var (name, age) in new[] { ("Amy", 30), ("Ben", 12), ("Dee", -1), ("Cy", 40) })
 			{
 				names.Add(new TextValue(name));
-				ages.Add(new NumberValue(age));
+				ages.Add(age < 0 ? new UnansweredValue() : (Value)new NumberValue(age));
 			}
-			Assert.Equal("big, 205, June 6, 1990, AmyCy", AssemblePlainText("calc.ttx", Answers(new Answer("Fee", ValType.Number, new NumberValue(200)),
+			// Dee's unanswered age drops her from the filter; an unanswered index leaves the field unanswered.
+			Assert.Equal("big, 205, June 6, 1990, AmyCy, ***Child[Pick]***", AssemblePlainText("calc.ttx", Answers(new Answer("Fee", ValType.Number, new NumberValue(200)),
 				new Answer("Ok", ValType.TrueFalse, new TrueFalseValue(true)), new Answer("Child", ValType.Text, names), new Answer("Age", ValType.Number, ages))));
 		}
 
