@@ -673,19 +673,20 @@ namespace EvmeDex.Platform.Parser
 
                     if (Lang.TryGetLangInfo(LangCode, out newLang, out LangInfo langInfo))
                     {
-                        // Separators and date format come from the language info only for ENU
-                        // without an old code. Otherwise zero chars and null are passed unless the
-                        // old code supplied separators.
-                        if (!oldFormatLang && newLang == LanguageCode.enu)
+                        // Separators and date format come from the language info only for a
+                        // custom language (a culture name with no language code) without an old
+                        // code. Otherwise zero chars and null are passed unless the old code
+                        // supplied separators.
+                        if (!oldFormatLang && newLang == LanguageCode.noLanguage)
                         {
                             THOUSANDS_SEP = langInfo._thousandsSep;
                             DECIMAL_POINT = langInfo._decimalPoint;
                             DEFAULT_DATE_FORMAT = langInfo._defaultDateFormat;
                         }
 
-                        // ENU keeps the id from its language info; other languages use their
-                        // canonical id.
-                        LangCode = newLang != LanguageCode.enu ? Lang.GetLangID(newLang) : langInfo._id;
+                        // A custom language keeps the culture name of its language info; other
+                        // languages use their canonical id.
+                        LangCode = newLang != LanguageCode.noLanguage ? Lang.GetLangID(newLang) : langInfo._id;
                         EmitSetLng(LangCode, THOUSANDS_SEP, DECIMAL_POINT, DEFAULT_DATE_FORMAT);
 
                         GetNextToken(true);

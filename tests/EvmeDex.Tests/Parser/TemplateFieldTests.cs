@@ -42,6 +42,15 @@ namespace EvmeDex.Tests.Parser
 		}
 
 		[Fact]
+		public void LanguageField_OfACultureName_SetsThatCultureWithItsSeparators()
+		{
+			TranslatedTemplateField field = TranslatePartToJavascriptParser.TranslateTemplateField("LANGUAGE \"en-AU\"", Template(), false, 5, null);
+
+			Assert.False(field.HasError, field.Error?.Message);
+			Assert.Contains("$.SetLng(\"en-AU\", \",\", \".\"", field.EmittedInterviewFunctionPart);
+		}
+
+		[Fact]
 		public void IfWithAnUnclosedParenthesis_IsReportedAtItsField()
 		{
 			TranslatedTemplateField field = TranslatePartToJavascriptParser.TranslateTemplateField("IF (Signed", Template(), false, 4, null);
