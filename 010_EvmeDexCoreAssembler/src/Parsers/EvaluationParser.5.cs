@@ -40,8 +40,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                 else if (result.Type() != ValType.Unanswered) {
                     Value operand = result;
-                    // Any operator other than minus that reaches here is handled as NOT. A unary
-                    // plus therefore also calls Not(), and the type error below is reported when
+                    // Minus negates and NOT calls Not(); the type error below is reported when
                     // that gives null.
                     if (op == Token.minusTkn)
                         result = operand.Minus();
