@@ -37,7 +37,7 @@ namespace EvmeDex.Licensing.Client
 
 		private void DeauthorizeButton_Click(object sender, EventArgs e)
 		{
-			string question = String.Format("Deauthorize {0} on this machine? {0} will close, and you can then authorize your license key on another machine.", ProductString);
+			string question = String.Format("Deauthorize {0} on this machine? You can then authorize your license key on another machine.", ProductString);
 			if (MessageBox.Show(question, "EvmeDex Licensing", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
 				return;
 			LicenseWasDeauthorized = true;

@@ -8,7 +8,7 @@ namespace EvmeDex.Licensing.Client
 		/// <summary>{0} is the product name.</summary>
 		internal static string LicenseNowDeauthorized
 		{
-			get { return "Your {0} license is now deauthorized on this machine. {0} will now close."; }
+			get { return "Your {0} license is now deauthorized on this machine."; }
 		}
 
 		internal static string LicensingMessageTitle
