@@ -174,10 +174,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     }
                     if (overwrite)
                     {
-                        // The final argument stops CopyFile from overwriting, even when the user
-                        // agreed to replace the file; if the copy fails, it is logged and
-                        // ImageFilePath stays unchanged.
-                        if (!Util.CopyFile(selectedItemFilePath, destPath, false))
+                        // The user has agreed to replace an existing file; if the copy fails, it
+                        // is logged and ImageFilePath stays unchanged.
+                        if (!Util.CopyFile(selectedItemFilePath, destPath, true))
                         {
                             Logger.Log.Error(SubSystem.ComponentStudio, "Could not copy image file to the workspace folder.");
                             return;

@@ -1168,6 +1168,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 case ExpanderTag.ContentsTab:
                     ActivePanel = DialogContentView.List;
                     break;
+                case ExpanderTag.LayoutTab:
+                    ActivePanel = DialogContentView.Layout;
+                    break;
+                case ExpanderTag.ScriptTab:
+                    ActivePanel = DialogContentView.Script;
+                    break;
                 default:
                     return;
             }

@@ -39,8 +39,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			};
 
 		/// <summary>
-		/// Types a new target can be created as; MultipleChoice and Variable have no entry, so
-		/// creating with them throws KeyNotFoundException.
+		/// Types a new target can be created as; with no entry for the chosen type (multiple
+		/// choice, any), Create and creating through Edit are not offered.
 		/// </summary>
 		private static Dictionary<CompType, DialogItemType> s_typesToDITypes = new Dictionary<CompType, DialogItemType>()
 			{
@@ -89,6 +89,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			RaisePropertyChanged(nameof(VariableList));
 			ComponentValidator.Validate(() => SelectedVariable);
+			CreateComponentCommand.RaiseCanExecuteChanged();
 		}
 
 		public string SelectedVariable
@@ -214,7 +215,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			return !string.IsNullOrWhiteSpace(SelectedVariable) &&
 						(string.IsNullOrWhiteSpace(InvalidComponentTargetError) || (
 							NameChecker.IsValidName(SelectedVariable, out _, NameKind.Component, false)
-							&& (Context.FindComponent(SelectedVariable) == null)
+							&& (Context.FindComponent(SelectedVariable) == null) && s_typesToDITypes.ContainsKey(SelectedType)
 						)
 					);
 		}
@@ -222,7 +223,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		private bool CanCreateComponent()
 		{
 			return NameChecker.IsValidName(SelectedVariable, out _, NameKind.Component, false)
-						&& (Context.FindComponent(SelectedVariable) == null);
+						&& (Context.FindComponent(SelectedVariable) == null) && s_typesToDITypes.ContainsKey(SelectedType);
 		}
 
 		private RuleResult ValidateComponentTarget()

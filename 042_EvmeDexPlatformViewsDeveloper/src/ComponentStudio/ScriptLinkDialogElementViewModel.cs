@@ -74,7 +74,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         private void _componentCollection_ComponentCollectionChanged(ComponentCollectionChangedEventArgs e)
         {
             RaisePropertyChanged("ComputationList");
-            ScriptLinkValidator.Validate(() => LinkTarget);        }
+            ScriptLinkValidator.Validate(() => LinkTarget);
+            CreateScriptComponentCommand.RaiseCanExecuteChanged();
+        }
 
         public bool IsNewComponent { get; }
 
