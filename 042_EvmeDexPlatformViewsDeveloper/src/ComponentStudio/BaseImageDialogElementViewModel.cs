@@ -176,7 +176,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     {
                         // The user has agreed to replace an existing file; if the copy fails, it
                         // is logged and ImageFilePath stays unchanged.
-                        if (!Util.CopyFile(selectedItemFilePath, destPath, true))
+                        if (!Util.CopyFile(selectedItemFilePath, destPath, false))
                         {
                             Logger.Log.Error(SubSystem.ComponentStudio, "Could not copy image file to the workspace folder.");
                             return;

@@ -22,7 +22,7 @@ namespace EvmeDex.Tests.Utility
 		}
 
 		[Fact]
-		public void CopyFile_WithoutOverwrite_FailsOnAnExistingTargetAndKeepsIt()
+		public void CopyFile_FailingIfItExists_KeepsAnExistingTarget_AndOtherwiseReplacesIt()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "EvmeDexUtilTests_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
@@ -33,10 +33,10 @@ namespace EvmeDex.Tests.Utility
 				File.WriteAllText(src, "new");
 				File.WriteAllText(dst, "old");
 
-				Assert.False(Util.CopyFile(src, dst, false));
+				Assert.False(Util.CopyFile(src, dst, true));
 				Assert.Equal("old", File.ReadAllText(dst));
 				Assert.False(Util.EqualFileBytes(src, dst));
-				Assert.True(Util.CopyFile(src, dst, true));
+				Assert.True(Util.CopyFile(src, dst, false));
 				Assert.True(Util.EqualFileBytes(src, dst));
 				Assert.Null(Util.GetFileTimeStamp(Path.Combine(dir, "missing.txt")));
 			}
