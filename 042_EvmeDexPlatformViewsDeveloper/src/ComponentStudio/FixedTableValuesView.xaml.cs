@@ -151,6 +151,16 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             dataContext.RowValidate();
         }
 
+        private void OptionData_ColumnReordering(object sender, DataGridColumnReorderingEventArgs e)
+        {
+            if (!(this.DataContext is FixedTableVM dataContext))
+                return;
+
+            // Raised when the header drag starts: records the dragged column's position.
+            dataContext.ColumnDisplayIndex = e.Column.DisplayIndex;
+            dataContext.ReorderingColumnCommand.Execute();
+        }
+
         private void OptionData_ColumnReordered(object sender, DataGridColumnEventArgs e)
         {
             if (!(this.DataContext is FixedTableVM dataContext))
@@ -164,6 +174,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             }
             else
             {
+                dataContext.ColumnDisplayIndex = e.Column.DisplayIndex;
                 dataContext.ReorderColumnCommand.Execute();
             }
         }

@@ -67,6 +67,23 @@ namespace ActiproSoftware.Windows.Controls.Ribbon.Input
 		object Tag { get; set; }
 		bool Handled { get; set; }
 	}
+
+	/// <summary>
+	/// The parameter XAML gives a ribbon control's command: a Freezable, so that a binding on its Tag finds the
+	/// control's DataContext and names.
+	/// </summary>
+	public class CheckableCommandParameter : Freezable, ICheckableCommandParameter
+	{
+		public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(CheckableCommandParameter));
+		public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(CheckableCommandParameter));
+		public static readonly DependencyProperty HandledProperty = DependencyProperty.Register("Handled", typeof(bool), typeof(CheckableCommandParameter));
+
+		public object Tag { get { return GetValue(TagProperty); } set { SetValue(TagProperty, value); } }
+		public bool? IsChecked { get { return (bool?)GetValue(IsCheckedProperty); } set { SetValue(IsCheckedProperty, value); } }
+		public bool Handled { get { return (bool)GetValue(HandledProperty); } set { SetValue(HandledProperty, value); } }
+
+		protected override Freezable CreateInstanceCore() => new CheckableCommandParameter();
+	}
 }
 
 namespace ActiproSoftware.Windows.Controls.Ribbon.Controls
