@@ -27,19 +27,24 @@ namespace EvmeDex.Platform.Views.Common
 		public override string ToString() => Format;
 
 		/// <summary>
-		/// The kind of format list for a component mask; a mask that names several kinds gets None.
+		/// The kind of format list for a component mask (a variable's, as the field editor gives, or a format's, as
+		/// Component Studio gives); a mask that names several kinds gets None.
 		/// </summary>
 		public static FormatKind GetFormatKind(CompMask mask)
 		{
 			switch (mask)
 			{
 				case CompMask.M_TEXT_VAR:
+				case CompMask.M_TEXT_FORMAT:
 					return FormatKind.Text;
 				case CompMask.M_NUMBER_VAR:
+				case CompMask.M_NUMBER_FORMAT:
 					return FormatKind.Number;
 				case CompMask.M_DATE_VAR:
+				case CompMask.M_DATE_FORMAT:
 					return FormatKind.Date;
 				case CompMask.M_TRUE_FALSE_VAR:
+				case CompMask.M_TRUE_FALSE_FORMAT:
 					return FormatKind.TrueFalse;
 				case CompMask.M_LIST_VAR:
 				case CompMask.M_ALL_REPEAT_CONTEXTS:

@@ -518,8 +518,8 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			get
 			{
-				// Lists other variables to copy from, leaving out this one.
-				return ComponentContext.QueryComponents(CompMask.M_ALL_VARIABLES, null).Items.Where(x => x.Name != _variableName).Select(x => x.Name);
+				// Lists the other multiple-choice variables to copy from (CopyOptions takes only those), leaving out this one.
+				return ComponentContext.QueryComponents(CompMask.M_MULT_CHOICE_VAR, null).Items.Where(x => x.Name != _variableName).Select(x => x.Name);
 			}
 		}
 

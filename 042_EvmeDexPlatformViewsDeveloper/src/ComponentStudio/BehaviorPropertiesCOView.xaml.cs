@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 {
 	/// <summary>
-	/// The Behavior tab of a computation: its result type.
+	/// The Behavior tab of a computation: its result type, parameters and merge defaults.
 	/// </summary>
 	public partial class BehaviorPropertiesCOView : UserControl
 	{

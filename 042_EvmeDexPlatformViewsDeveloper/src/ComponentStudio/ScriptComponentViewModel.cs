@@ -1074,6 +1074,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             {
                 case "ValType":
                     this.RaisePropertyChanged("ResultType");
+                    // The default format list follows the result type.
+                    this.Refresh();
                     break;
                 case "Script":
                     this.RaisePropertyChanged("ExpressionText");
@@ -1166,13 +1168,16 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             switch (compVar.ValType)
             {
                 case ValType.Number:
-                    formatMask = CompMask.M_TEXT_VAR;
+                    formatMask = CompMask.M_NUMBER_FORMAT;
                     break;
                 case ValType.Text:
-                    formatMask = CompMask.M_DATE_VAR;
+                    formatMask = CompMask.M_TEXT_FORMAT;
+                    break;
+                case ValType.Date:
+                    formatMask = CompMask.M_DATE_FORMAT;
                     break;
                 case ValType.TrueFalse:
-                    formatMask = CompMask.M_TRUE_FALSE_VAR;
+                    formatMask = CompMask.M_TRUE_FALSE_FORMAT;
                     break;
                 case ValType.None:
                     formatMask = CompMask.M_NULL_MASK;

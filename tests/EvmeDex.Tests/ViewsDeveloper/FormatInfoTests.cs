@@ -20,6 +20,8 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		public void DateFormat_AddedToMyFormats_IsKeptAndOfferedUntilRemoved()
 		{
 			Assert.Equal(FormatKind.Date, FormatInfo.GetFormatKind(CompMask.M_DATE_VAR));
+			// Component Studio's variable editors give the format's mask.
+			Assert.Equal(FormatKind.Date, FormatInfo.GetFormatKind(CompMask.M_DATE_FORMAT));
 			Assert.True(FormatInfo.CanAddToMyFormats(OfferedDateFormats(), NewDateFormat, FormatKind.Date));
 
 			Assert.True(FormatInfo.AddToMyFormats(OfferedDateFormats(), NewDateFormat, FormatKind.Date));
