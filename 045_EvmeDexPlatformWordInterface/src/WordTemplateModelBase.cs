@@ -133,13 +133,19 @@ namespace EvmeDex.Platform.WordInterface {
 		}
 
 		/// <summary>
-		/// Selects the next match of the text after the selection, up to endPos. Word's find is
-		/// given the text only.
+		/// Selects the next match of the text after the selection, wrapping to the document start,
+		/// up to endPos (the search ends there once it has wrapped or began before it). Word's find
+		/// is given the text only.
 		/// </summary>
 		public bool FindNext(string text, int endPos, FindFlags flags) {
 			ThrowIfDisposed();
 			IWordSelection selection = Document.Selection;
-			return selection.Find(text, true) && selection.Range.End <= endPos;
+			int from = selection.Range.End;
+			if (!selection.Find(text, false))
+				return false;
+			IWordRange found = selection.Range;
+			bool wrapped = found.Start < from;
+			return from < endPos ? !wrapped && found.End <= endPos : !wrapped || found.End <= endPos;
 		}
 
 		public bool SelectionHasTable() {

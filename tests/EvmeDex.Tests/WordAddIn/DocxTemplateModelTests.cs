@@ -40,7 +40,7 @@ namespace EvmeDex.Tests.WordAddIn
 		public void OpeningADocxTemplate_CreatesItsModelWithTheTemplatesFields()
 		{
 			using (var content = new FileSystemContentRepository())
-			using (var model = OpenTemplate(content, ("f1", "Client Name")))
+			using (var model = OpenTemplate(content, "Dear ", ("f1", "Client Name")))
 			{
 				Assert.Equal(Path.Combine(_folder, "Letter.docx"), model.TemplateFilePath);
 				Assert.Equal(1, model.GetFieldCount());
@@ -54,7 +54,7 @@ namespace EvmeDex.Tests.WordAddIn
 		public void OpeningADocxTemplate_GivesACopiedFieldItsOwnID()
 		{
 			using (var content = new FileSystemContentRepository())
-			using (var model = OpenTemplate(content, ("f1", "Client Name"), ("f1", "Client Name")))
+			using (var model = OpenTemplate(content, "Dear ", ("f1", "Client Name"), ("f1", "Client Name")))
 			{
 				Assert.Equal(2, model.GetFieldCount());
 				Assert.Equal("f1", model.GetField(0).ID);
@@ -62,19 +62,39 @@ namespace EvmeDex.Tests.WordAddIn
 			}
 		}
 
+		[Fact]
+		public void ReplacingEachMatchWithAField_MovesToTheNextMatchAfterTheNewField()
+		{
+			using (var content = new FileSystemContentRepository())
+			using (var model = OpenTemplate(content, "Smith or Smith, ", ("f1", "Client Name")))
+			{
+				// The field editor's replace pass (Replace on the selected "Smith", then on each match it moves to).
+				model.Selection.CreateNewRange(0, 5).Select();
+				var findReplace = new FindReplaceModel(new FieldEditorTemplateModel(model), null, null);
+				findReplace.EnterReplaceModeImplementation();
+				findReplace.ReplaceSelectionWithField(new TextualVariableField(model.NewFieldId()) { VariableName = "Client Name" }, true);
+
+				Assert.True(findReplace.FindNextReplacementLocation());
+				Assert.Equal("Smith", model.Selection.Text);
+				findReplace.ReplaceSelectionWithField(new TextualVariableField(model.NewFieldId()) { VariableName = "Client Name" }, false);
+				Assert.False(findReplace.FindNextReplacementLocation());
+				Assert.Equal(3, model.GetFieldCount());
+			}
+		}
+
 		/// <summary>
-		/// Writes Letter.docx with one paragraph holding the fields (content controls tagged as fields whose placeholder holds
+		/// Writes Letter.docx with one paragraph holding the opening text and the fields (content controls tagged as fields whose placeholder holds
 		/// the field's text) and Letter.cmp with the variable; opens the template in Word and builds its model as the
 		/// add-in's template view does.
 		/// </summary>
-		private DocxTemplateModel OpenTemplate(FileSystemContentRepository content, params (string ID, string Text)[] fields)
+		private DocxTemplateModel OpenTemplate(FileSystemContentRepository content, string opening, params (string ID, string Text)[] fields)
 		{
 			string templatePath = Path.Combine(_folder, "Letter.docx");
 			string cmpPath = Path.Combine(_folder, "Letter.cmp");
 			using (var package = WordprocessingDocument.Create(templatePath, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
 			{
 				var main = package.AddMainDocumentPart();
-				var paragraph = new W.Paragraph(new W.Run(new W.Text("Dear ") { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }));
+				var paragraph = new W.Paragraph(new W.Run(new W.Text(opening) { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }));
 				var docParts = new W.DocParts();
 				for (int i = 0; i < fields.Length; i++)
 				{
@@ -100,8 +120,9 @@ namespace EvmeDex.Tests.WordAddIn
 			var word = new Microsoft.Office.Interop.Word.Application();
 			var document = new WordDocument(new Microsoft.Office.Tools.Word.ApplicationFactory().GetVstoObject(word.Documents.Open(templatePath)));
 			var dispatcher = Dispatcher.CurrentDispatcher;
+			// Selection and enter/exit notices are paused: they go through Dispatcher.InvokeAsync, which Mono lacks.
 			return new DocxTemplateModel(document, content.GetTemplateRepositoryContext(templatePath, AccessMode.ReadWrite),
-				new TemplateTranslationService(content), new SchedulerProvider(), new TemplateModelIncomingEventProxy(document, dispatcher),
+				new TemplateTranslationService(content), new SchedulerProvider(), new TemplateModelIncomingEventProxy(document, dispatcher) { PauseSelectionChangeEvents = true, PauseControlEnterExitEvents = true },
 				new DocxFieldRepository(document), new TableCountMonitor(document, new ProxyDispatcherTimer(dispatcher)));
 		}
 	}
