@@ -315,7 +315,7 @@ namespace EvmeDex.Platform.Views.Common.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Create new component.
+        ///   Looks up a localized string similar to Create new {0} component.
         /// </summary>
         public static string CreateNewSpecificComponent {
             get {
@@ -1248,7 +1248,7 @@ namespace EvmeDex.Platform.Views.Common.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sort Options.
+        ///   Looks up a localized string similar to Sort Options: {0} {1}.
         /// </summary>
         public static string SortOptionsToolTipTemplate {
             get {

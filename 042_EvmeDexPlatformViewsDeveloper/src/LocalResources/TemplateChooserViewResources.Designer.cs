@@ -60,7 +60,7 @@ namespace EvmeDex.Platform.Views.Developer.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cannot populate that type of templates..
+        ///   Looks up a localized string similar to Cannot populate that type of templates. Templates of these types can be created: {0}..
         /// </summary>
         public static string CannotCreateTemplateType {
             get {
@@ -150,7 +150,7 @@ namespace EvmeDex.Platform.Views.Developer.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The selected name does not contain a valid file name..
+        ///   Looks up a localized string similar to The selected name "{0}" does not contain a valid file name..
         /// </summary>
         public static string InvalidFileNameError {
             get {
@@ -177,7 +177,7 @@ namespace EvmeDex.Platform.Views.Developer.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Selection is multiple templates..
+        ///   Looks up a localized string similar to Selection must be a template of one of these types: {0}..
         /// </summary>
         public static string InvalidTemplateType_Multiple {
             get {
@@ -186,7 +186,7 @@ namespace EvmeDex.Platform.Views.Developer.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Selection must be a single template..
+        ///   Looks up a localized string similar to Selection must be a {0} template..
         /// </summary>
         public static string InvalidTemplateType_Single {
             get {
@@ -285,7 +285,7 @@ namespace EvmeDex.Platform.Views.Developer.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Selected file has an unsupported template type..
+        ///   Looks up a localized string similar to Selected file has an unsupported template type. Expected "{0}"..
         /// </summary>
         public static string TemplateTypeIncorrect {
             get {

@@ -23,6 +23,9 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			protected override Task EditFormTemplateAsync(string templateFilePath) { Editor = "Automator"; return Task.CompletedTask; }
 			protected override Task EditIntakeTemplateAsync(string templateFilePath) { Editor = "Composer"; return Task.CompletedTask; }
 			protected override Task EditPlainTextTemplateAsync(string templateFilePath) { Editor = "Composer"; return Task.CompletedTask; }
+
+			/// <summary>The service's own Word step, with any path.</summary>
+			public Task BaseEditWordTemplateAsync(string templateFilePath) => base.EditWordTemplateAsync(templateFilePath);
 		}
 
 		[Theory]
@@ -46,6 +49,14 @@ namespace EvmeDex.Tests.ViewsDeveloper
 
 			await Assert.ThrowsAsync<NotImplementedException>(() => service.EditTemplateAsync(@"C:\Templates\Answers.anx"));
 			Assert.Null(service.Editor);
+		}
+
+		[Fact]
+		public async Task EditWordTemplate_OfAnotherType_NamesTheExpectedExtension()
+		{
+			var e = await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => new RecordingEditTemplateService().BaseEditWordTemplateAsync(@"C:\Templates\Notice.ttx"));
+
+			Assert.Contains("\".docx\"", e.Message);
 		}
 	}
 }
