@@ -34,12 +34,16 @@ namespace EvmeDex.Platform.Views.Common
 			switch (mask)
 			{
 				case CompMask.M_TEXT_VAR:
+				case CompMask.M_TEXT_FORMAT:
 					return FormatKind.Text;
 				case CompMask.M_NUMBER_VAR:
+				case CompMask.M_NUMBER_FORMAT:
 					return FormatKind.Number;
 				case CompMask.M_DATE_VAR:
+				case CompMask.M_DATE_FORMAT:
 					return FormatKind.Date;
 				case CompMask.M_TRUE_FALSE_VAR:
+				case CompMask.M_TRUE_FALSE_FORMAT:
 					return FormatKind.TrueFalse;
 				case CompMask.M_LIST_VAR:
 				case CompMask.M_ALL_REPEAT_CONTEXTS:

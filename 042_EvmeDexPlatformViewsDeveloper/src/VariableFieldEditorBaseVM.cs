@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using EvmeDex.Platform.Views.Common;
+using EvmeDex.Platform.Views.Developer.Common;
 using EvmeDex.Platform.Views.Developer.Common.EventArgs;
 using EvmeDex.Platform.Views.Developer.Common.Interfaces;
 using EvmeDex.Platform.Views.Developer.FieldEditor.DataBinding;
@@ -489,6 +490,13 @@ namespace EvmeDex.Platform.Views.Developer
                     return GetMultipleChoiceFormatCompMask();
                 case CompType.tableVarType:
                     return CompMask.M_TABLE_VAR;
+                // These three take the masks Component Studio gives the same variables.
+                case CompType.trueFalseVarType:
+                    return CompMask.M_TRUE_FALSE_FORMAT;
+                case CompType.singleSelectVarType:
+                    return GetSingleSelectFormatCompMask();
+                case CompType.multiSelectVarType:
+                    return CompMask.M_TEXT_FORMAT;
                 case CompType.lastType:
                     return CompMask.M_TEXT_VAR | CompMask.M_DATE_VAR | CompMask.M_TABLE_VAR | CompMask.M_NUMBER_VAR;
                 default:
@@ -549,6 +557,11 @@ namespace EvmeDex.Platform.Views.Developer
             }
             return formatCompMask;
 
+        }
+        private CompMask GetSingleSelectFormatCompMask()
+        {
+            var descriptor = this._repositoryHelper.GetComponentDescriptorByNameAndType(this.VariableComponentNameSelector.ComponentName, this.VariableType.ResolvedChoice);
+            return ComponentHelper.GetSingleSelectFormatCompMask(descriptor?.GetComponent(true) as SingleSelectVariable);
         }
         #endregion Methods
 

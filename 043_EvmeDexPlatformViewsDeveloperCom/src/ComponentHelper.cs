@@ -30,6 +30,32 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		}
 
 		/// <summary>
+		/// The format component mask from the answer value type; any other value type, or a
+		/// variable that is not single-select, gets CompMask.M_NULL_MASK.
+		/// </summary>
+		public static CompMask GetSingleSelectFormatCompMask(SingleSelectVariable v)
+		{
+			if (v == null) return CompMask.M_NULL_MASK;
+
+			switch (v.ValType)
+			{
+				case ValType.Text:
+					return CompMask.M_TEXT_FORMAT;
+
+				case ValType.NumberList:
+					return CompMask.M_NUMBER_FORMAT;
+
+				case ValType.Date:
+					return CompMask.M_DATE_FORMAT;
+
+				case ValType.TrueFalse:
+					return CompMask.M_TRUE_FALSE_FORMAT;
+
+				default: return CompMask.M_NULL_MASK;
+			}
+		}
+
+		/// <summary>
 		/// Maps the element type to its set type; more than one key column always gives
 		/// RecordList.
 		/// </summary>

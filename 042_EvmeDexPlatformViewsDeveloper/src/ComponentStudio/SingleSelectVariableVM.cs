@@ -19,29 +19,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
         }
         /// <summary>
-        /// Picks the format component mask from the answer value type; any other value type, or a
-        /// variable that is not single-select, gets CompMask.M_NULL_MASK.
+        /// Picks the format component mask from the answer value type (see
+        /// ComponentHelper.GetSingleSelectFormatCompMask).
         /// </summary>
         protected override CompMask GetVariableFormatCompMask()
         {
-            if (!(Variable is SingleSelectVariable v)) return CompMask.M_NULL_MASK;
-
-            switch (v.ValType)
-            {
-                case EvmeDex.Platform.Answers.ValType.Text:
-                    return CompMask.M_TEXT_FORMAT;
-
-                case EvmeDex.Platform.Answers.ValType.NumberList:
-                    return CompMask.M_NUMBER_FORMAT;
-
-                case EvmeDex.Platform.Answers.ValType.Date:
-                    return CompMask.M_DATE_FORMAT;
-
-                case EvmeDex.Platform.Answers.ValType.TrueFalse:
-                    return CompMask.M_TRUE_FALSE_FORMAT;
-
-                default: return CompMask.M_NULL_MASK;
-            }
+            return ComponentHelper.GetSingleSelectFormatCompMask(Variable as SingleSelectVariable);
         }
 
         public SingleSelectStyle SSStyle

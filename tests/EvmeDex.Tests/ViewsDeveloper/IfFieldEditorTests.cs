@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Threading;
+using EvmeDex.Platform.Answers;
 using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.Controls;
@@ -8,7 +12,11 @@ using EvmeDex.Platform.FileSystemContent;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Utility;
 using EvmeDex.Platform.Views.Developer;
+using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;
+using EvmeDex.Platform.Views.Developer.Common.Interfaces;
+using EvmeDex.Platform.Views.Developer.Services;
+using Prism.Events;
 using Xunit;
 
 namespace EvmeDex.Tests.ViewsDeveloper
@@ -95,6 +103,56 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				Assert.Equal(ExpressionValueFieldType.trueFalseVarType, editor.MergeValueFieldType.ResolvedChoice);
 				Assert.Equal("Flag:yes/no", FieldWriter.Write(editor.CreateField("2")));
 			}
+		}
+
+		[Fact]
+		public async Task TrueFalseMergeField_TypeChosen_OffersTheTrueFalseFormats()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var editorContext = new EditorComponentContext(await CreateComponentsAsync(content));
+				var editor = new FieldSpecification(new FieldEditorComponentContext(editorContext), new FieldEditorRegistry());
+				// The field editor runs on the UI thread, whose dispatcher its name selector schedules on.
+				_ = Dispatcher.CurrentDispatcher;
+				var events = new EventAggregator();
+				var host = new EditorHost();
+				var repository = new VariableFieldRepositoryHelper(editorContext, events);
+				var spec = editor.VariableFieldSpec;
+				// As FieldEditorViewModel.Create builds the merge field's variable editor.
+				var variableType = new FieldProperty<CompType>(CompType.expressionType, null, editor, "VariableType");
+				var names = new VariableComponentNameSelectorVM(spec.VariableName, variableType, repository, host, events, host, new SchedulerProvider());
+				var advanced = new AdvancedMergeFieldPropsVM(new AdvancedMergeFieldService(), spec.VariableName, variableType, editorContext, spec.VariableFormat, spec.MergeSelectionListFormat,
+					editor.UnansweredText, editor.FontName, editor.FieldWidth, editor.Alignment, editor.FillCharacter);
+				var variableEditor = new VariableFieldEditorVM(editor, variableType, spec.VariableFormat, names, null, advanced,
+					new AdvancedCommonFieldPropsVM(spec.FieldSpec.Comment, spec.FieldSpec.PreserveEmptyParagraph), null, null, repository, editor, host, events, host);
+
+				variableType.Choice = CompType.trueFalseVarType;
+
+				Assert.Empty(host.Notices);
+				Assert.Equal(new[] { string.Empty }.Concat(FormatInfo.GetUserFormats(FormatKind.TrueFalse)), variableEditor.VariableFormats.Select(f => f.Format));
+				Assert.All(variableEditor.VariableFormats, f => Assert.Equal(FormatKind.TrueFalse, f.Kind));
+			}
+		}
+
+		/// <summary>The field editor's own view model stands here as selection monitor and notifier: no selection, notices kept.</summary>
+		private sealed class EditorHost : ISelectionMonitor, IUserNotification
+		{
+			public readonly List<string> Notices = new List<string>();
+			public int SelectionStart => 0;
+			public int SelectionEnd => 0;
+			public bool IsSelectionInField { get; set; }
+			public bool IsSelectionEmpty { get; set; } = true;
+			public Field SelectedField => null;
+			public NavigationType CurrentNavigationType => default(NavigationType);
+			public event EventHandler IsSelectionInFieldChanged { add { } remove { } }
+			public event EventHandler IsSelectionEmptyChanged { add { } remove { } }
+			public void OnNavigation() { }
+			public void UpdateSelectionProperties() { }
+			public void ReplaceField(Field oldField, Field newField) { }
+			public void EnterUpdatingFieldProperties() { }
+			public void ExitUpdatingFieldProperties() { }
+			public void RaiseNotificationRequestOfException(Exception ex) => Notices.Add(ex.Message);
+			public void RaiseNotificationRequest(string title, string content) => Notices.Add(content);
 		}
 	}
 }
