@@ -48,6 +48,9 @@ namespace EvmeDex.Platform.Views.Common
 					return FormatKind.TrueFalse;
 				case CompMask.M_LIST_VAR:
 				case CompMask.M_ALL_REPEAT_CONTEXTS:
+				// Group formats are the "Repeat Formats" list; a table variable's default format is its list format.
+				case CompMask.M_GROUP_FORMAT:
+				case CompMask.M_TABLE_FORMAT:
 					return FormatKind.List;
 				default:
 					return FormatKind.None;

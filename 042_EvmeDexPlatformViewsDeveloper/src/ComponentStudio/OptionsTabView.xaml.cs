@@ -11,6 +11,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			InitializeComponent();
 		}
 
+		private void CopyOptionsBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			// A button does not ask its command again when its CommandParameter (the variable chosen) changes.
+			(MergeTextView.DataContext as IMultipleChoiceOptionsVM)?.CopyOptionsCommand.RaiseCanExecuteChanged();
+		}
+
 		public bool RequestSetFocus(RequestSetFocusArgs args)
 		{
 			if (args.FocusProperty.ContainerTag == ExpanderTag.OptionsTab)

@@ -22,6 +22,9 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			Assert.Equal(FormatKind.Date, FormatInfo.GetFormatKind(CompMask.M_DATE_VAR));
 			// Component Studio's variable editors give the format's mask.
 			Assert.Equal(FormatKind.Date, FormatInfo.GetFormatKind(CompMask.M_DATE_FORMAT));
+			// A multiple-select choice's and a table variable's default format are list formats.
+			Assert.Equal(FormatKind.List, FormatInfo.GetFormatKind(CompMask.M_GROUP_FORMAT));
+			Assert.Equal(FormatKind.List, FormatInfo.GetFormatKind(CompMask.M_TABLE_FORMAT));
 			Assert.True(FormatInfo.CanAddToMyFormats(OfferedDateFormats(), NewDateFormat, FormatKind.Date));
 
 			Assert.True(FormatInfo.AddToMyFormats(OfferedDateFormats(), NewDateFormat, FormatKind.Date));
