@@ -222,7 +222,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The component named {0} is pointing to a configuration component with an invalid ComponentFileName..
+        ///   Looks up a localized string similar to The component named {0} is pointing to a configuration component with an invalid ComponentFileName &apos;{1}&apos;.
+        ///
+        ///{2}.
         /// </summary>
         internal static string ConfigInvalidPointedToCmp {
             get {
@@ -258,7 +260,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Copy File failed. Unable to copy &apos;{0}&apos; to &apos;{1}&apos;..
+        ///   Looks up a localized string similar to Copy File failed. Unable to copy &apos;{0}&apos; to &apos;{1}&apos;. {2}.
         /// </summary>
         internal static string CopyFileFailed {
             get {
@@ -285,7 +287,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to There was an error while trying to create your workspace..
+        ///   Looks up a localized string similar to There was an error while trying to create your workspace &quot;{0}&quot;.
+        ///
+        ///{1}.
         /// </summary>
         internal static string CreateWorkspaceError {
             get {
@@ -294,7 +298,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Creating workspace.
+        ///   Looks up a localized string similar to Creating workspace {0}.
         /// </summary>
         internal static string CreatingNewWorkspaceMessage {
             get {
@@ -303,7 +307,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Creating template.
+        ///   Looks up a localized string similar to Creating template {0}.
         /// </summary>
         internal static string CreatingTemplateBusyMessage {
             get {
@@ -357,7 +361,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to edit the components at this time..
+        ///   Looks up a localized string similar to Unable to edit the components of &quot;{0}&quot; at this time.
+        ///
+        ///{1}.
         /// </summary>
         internal static string EditComponentError {
             get {
@@ -366,7 +372,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Editing template.
+        ///   Looks up a localized string similar to Editing template {0}.
         /// </summary>
         internal static string EditingTemplateBusyMessage {
             get {
@@ -375,7 +381,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to EvmeDex was unable to launch the associated program for the selected template..
+        ///   Looks up a localized string similar to EvmeDex was unable to launch the associated program for the selected template &quot;{0}&quot;.
+        ///
+        ///{1}.
         /// </summary>
         internal static string EditTemplateError {
             get {
@@ -476,7 +484,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to There was an error while trying to refresh the Answer Assembly database..
+        ///   Looks up a localized string similar to There was an error while trying to refresh the Answer Assembly database.
+        ///
+        ///{0}.
         /// </summary>
         internal static string ForceDatabaseRefresh_Error {
             get {
@@ -485,7 +495,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Refreshing the Answer Assembly database..
+        ///   Looks up a localized string similar to Refreshing the Answer Assembly database for {0}..
         /// </summary>
         internal static string ForceDatabaseRefreshConfirmation_BusyMessage {
             get {
@@ -512,7 +522,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Looking for error.
+        ///   Looks up a localized string similar to Looking for error in {0}.
         /// </summary>
         internal static string GoingToErrorBusyMessage {
             get {
@@ -521,7 +531,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Could not go to the selected error..
+        ///   Looks up a localized string similar to Could not go to the selected error in &quot;{0}&quot;.
+        ///
+        ///{1}.
         /// </summary>
         internal static string GoToErrorLocationError {
             get {
@@ -611,7 +623,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Import complete. You can now open this file..
+        ///   Looks up a localized string similar to Import complete. You can now open this file &lsquo;{0}&rsquo;..
         /// </summary>
         internal static string Import_AddedToWorkspace {
             get {
@@ -620,7 +632,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to EvmeDex was unable to import this template because it is a format that EvmeDex can not import.  The Platformntent maybe of a type that can not be opened with the current collection of EvmeDex authoring tools..
+        ///   Looks up a localized string similar to EvmeDex was unable to import this template &lsquo;{0}&rsquo; because it is a format that EvmeDex can not import.  The Platformntent maybe of a type that can not be opened with the current collection of EvmeDex authoring tools..
         /// </summary>
         internal static string Import_CannotImportFileType {
             get {
@@ -692,7 +704,8 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to This conversion of your template will remove the security setting enforcement. Authors with the EvmeDex Word add-in will be free to save as other file types and to export to PDF..
+        ///   Looks up a localized string similar to This conversion of your template will remove the security setting enforcement of &lsquo;{0}&rsquo;. Authors with the EvmeDex Word add-in will be free to save as other file types and to export to PDF.
+        ///{1}.
         /// </summary>
         internal static string Import_SecuritySettings {
             get {
@@ -746,7 +759,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The additional file {0} could not be found..
+        ///   Looks up a localized string similar to The additional file {0} could not be found: {1}.
         /// </summary>
         internal static string ImportAdditionalFileImportFailed {
             get {
@@ -830,7 +843,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Component Files &amp; Conversion Information.
+        ///   Looks up a localized string similar to Component Files &amp; Conversion Information: {0}.
         /// </summary>
         internal static string ImportComponentConversionFileName {
             get {
@@ -1173,7 +1186,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to EvmeDex tried to throw a clean exception, void the transaction and exit the process but something else went wrong.  Please contact EvmeDex..
+        ///   Looks up a localized string similar to EvmeDex tried to throw a clean exception, void the transaction and exit the process but something else went wrong.  Please contact EvmeDex.
+        ///
+        ///{0}.
         /// </summary>
         internal static string NewTemplateError {
             get {
@@ -1290,7 +1305,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to EvmeDex ran into a problem trying to open this workspace..
+        ///   Looks up a localized string similar to EvmeDex ran into a problem trying to open this workspace &quot;{0}&quot;.
+        ///
+        ///{1}.
         /// </summary>
         internal static string OpenWorkspaceError {
             get {
@@ -1362,7 +1379,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Read File failed. Unable to open &apos;{0}&apos;..
+        ///   Looks up a localized string similar to Read File failed. Unable to open &apos;{0}&apos;. {1}.
         /// </summary>
         internal static string ReadFileFailed {
             get {
@@ -1371,7 +1388,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Field Labels and Formatting Options could not be retrieved..
+        ///   Looks up a localized string similar to Field Labels and Formatting Options could not be retrieved for &quot;{0}&quot;.
+        ///
+        ///{1}.
         /// </summary>
         internal static string ReadTemplateConfigFileError {
             get {
@@ -1398,7 +1417,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to There was an error while trying to remove the selected templates from the workspace..
+        ///   Looks up a localized string similar to There was an error while trying to remove the selected templates from the workspace.
+        ///
+        ///{1}.
         /// </summary>
         internal static string RemoveTemplatesError {
             get {
@@ -1407,7 +1428,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Rename File failed. Unable to rename &apos;{0}&apos; to &apos;{1}&apos;..
+        ///   Looks up a localized string similar to Rename File failed. Unable to rename &apos;{0}&apos; to &apos;{1}&apos;. {2}.
         /// </summary>
         internal static string RenameFileFailed {
             get {
@@ -1461,7 +1482,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to There was an error trying to find your EvmeDex Cloud plugin..
+        ///   Looks up a localized string similar to There was an error trying to find your EvmeDex Cloud plugin {0} {1}.
+        ///
+        ///{2}.
         /// </summary>
         internal static string SourceControlPlugInError {
             get {
@@ -1488,7 +1511,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A template with that name already exists..
+        ///   Looks up a localized string similar to A template with that name already exists: {0}.
         /// </summary>
         internal static string TemplateAlreadyExists {
             get {
@@ -1506,7 +1529,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to This file is locked and cannot be renamed..
+        ///   Looks up a localized string similar to This file &quot;{0}&quot; is locked and cannot be renamed..
         /// </summary>
         internal static string TemplateIsLocked {
             get {
@@ -1515,7 +1538,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The file is locked and cannot be renamed. Please unlock and try again..
+        ///   Looks up a localized string similar to The file &quot;{0}&quot; is locked and cannot be renamed. Please unlock and try again..
         /// </summary>
         internal static string TemplateIsLockedCannotRename {
             get {
@@ -1525,6 +1548,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         
         /// <summary>
         ///   Looks up a localized string similar to Files related to the target file are locked and cannot be renamed. The following are locked (this may not include all locked files):
+        ///{0}
         ///Do you want to rename unlocked files and update component files for the target?.
         /// </summary>
         internal static string TemplateIsLockedCannotRenameOther {
@@ -1552,7 +1576,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to There was an error while trying to translate the selected answer file..
+        ///   Looks up a localized string similar to There was an error while trying to translate the selected answer file.
+        ///
+        ///{0}.
         /// </summary>
         internal static string TranslationError {
             get {
@@ -1642,7 +1668,7 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Write File failed. Unable to write &apos;{0}&apos;..
+        ///   Looks up a localized string similar to Write File failed. Unable to write &apos;{0}&apos;. {1}.
         /// </summary>
         internal static string WriteFileFailed {
             get {
@@ -1651,7 +1677,9 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Field labels and formatting options could not be saved..
+        ///   Looks up a localized string similar to Field labels and formatting options could not be saved for &quot;{0}&quot;.
+        ///
+        ///{1}.
         /// </summary>
         internal static string WriteTemplateConfigFileError {
             get {

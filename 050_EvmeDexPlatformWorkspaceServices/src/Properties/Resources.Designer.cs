@@ -93,7 +93,7 @@ namespace EvmeDex.Platform.WorkspaceServices.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The selected folder does not exist or is not configured as a workspace. Please select a valid folder..
+        ///   Looks up a localized string similar to The selected folder &quot;{0}&quot; does not exist or is not configured as a workspace. Please select a valid folder..
         /// </summary>
         internal static string InvalidWorkspaceMessage {
             get {

@@ -213,7 +213,9 @@ namespace EvmeDex.Tests.Author
 
 			Assert.False(await UpdateReferencesAsync(folder, new TemplateProperties(), reports,
 				Tuple.Create(Path.Combine(folder, "Lease.docx"), Path.Combine(folder, "Rental.docx"))));
-			Assert.Contains(reports.Items, r => r.HasError && r.Message.Contains("Cover.docx.config"));
+			// The report names the file and carries the reader's reason.
+			var reason = (await Record.ExceptionAsync(() => TemplatePropertiesXmlSerializer.DeserializeTemplatePropertiesAsync(Path.Combine(folder, "Cover.docx.config")))).Message;
+			Assert.Contains(reports.Items, r => r.HasError && r.Message.EndsWith("'Cover.docx.config'. " + reason));
 		}
 
 		[Fact]

@@ -83,7 +83,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 				Assert.Equal("localhost", url.Host);
 				Assert.Equal("/", url.AbsolutePath);
 				Assert.Equal(string.Empty, opened.Payload);
-				Assert.StartsWith("The selected folder does not exist or is not configured as a workspace.", Assert.IsType<string>(refused.Payload));
+				Assert.StartsWith($"The selected folder \"{_root}\" does not exist or is not configured as a workspace.", Assert.IsType<string>(refused.Payload));
 				Assert.Contains("<title>EvmeDex Test Interview Window</title>", page);
 				Assert.False(process.HasExited);
 			}

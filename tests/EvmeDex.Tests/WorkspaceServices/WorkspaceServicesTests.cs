@@ -130,7 +130,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 			var noConfig = await Assert.ThrowsAsync<Exception>(() => service.GetTemplateListAsync(plain));
 
 			Assert.Equal($"Workspace folder '{missing}' does not exist.", noFolder.Message);
-			Assert.StartsWith("The selected folder does not exist or is not configured as a workspace.", noConfig.Message);
+			Assert.StartsWith($"The selected folder \"{plain}\" does not exist or is not configured as a workspace.", noConfig.Message);
 		}
 
 		[Fact]
@@ -264,7 +264,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 			var invalid = await Assert.ThrowsAsync<ArgumentException>(() => WorkspaceLocator.CreateWorkspaceManager(plain));
 			var empty = await Assert.ThrowsAsync<ArgumentException>(() => WorkspaceLocator.CreateWorkspaceManager(" "));
 
-			Assert.StartsWith("The selected folder does not exist or is not configured as a workspace.", invalid.Message);
+			Assert.StartsWith($"The selected folder \"{plain}\" does not exist or is not configured as a workspace.", invalid.Message);
 			Assert.StartsWith("No templates were found in the selected workspace.", empty.Message);
 			await WorkspaceLocator.CloseAllWorkspacesAsync();
 		}
