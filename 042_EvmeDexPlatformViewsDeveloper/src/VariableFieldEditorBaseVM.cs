@@ -490,7 +490,9 @@ namespace EvmeDex.Platform.Views.Developer
                     return GetMultipleChoiceFormatCompMask();
                 case CompType.tableVarType:
                     return CompMask.M_TABLE_VAR;
-                // These three take the masks Component Studio gives the same variables.
+                // These four take the masks Component Studio gives the same variables.
+                case CompType.imageVarType:
+                    return CompMask.M_IMAGE_VAR;
                 case CompType.trueFalseVarType:
                     return CompMask.M_TRUE_FALSE_FORMAT;
                 case CompType.singleSelectVarType:

@@ -182,9 +182,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                 if (token == Token.periodTkn) {
 
                     token = scanner.GetToken(true);
-                    // The second check is always true when the first holds, so a permissive
-                    // identifier is rejected as a column name.
-                    if (token == Token.identTkn && token != Token.identTkn) {
+                    if (token == Token.identTkn) {
 
                         SelVarColumn = scanner.GetTokenText();
                         token = scanner.GetToken(true); // Read past identifier

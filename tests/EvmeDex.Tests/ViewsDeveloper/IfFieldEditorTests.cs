@@ -71,6 +71,38 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public async Task IfField_OnASingleSelectColumn_IsReadBackWithItsColumn()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				IComponentRepositoryContext context = await CreateComponentsAsync(content);
+				var kids = new TableVariable("Kids");
+				kids.Fields.Add(new RecordFieldDef("Id", ValType.Text, true));
+				kids.Fields.Add(new RecordFieldDef("Name", ValType.Text));
+				context.Repository.Add(kids);
+				context.Repository.Add(new SingleSelectVariable("Pick", "Kids"));
+				var components = new FieldEditorComponentContext(new EditorComponentContext(context));
+
+				var editor = new FieldSpecification(components, new FieldEditorRegistry());
+				editor.TopFieldType.Choice = TopFieldType.ConditionalRegion;
+				editor.IfFieldSpec.IfConditionType.Choice = ExpressionValueFieldType.singleSelectVarType;
+				editor.IfFieldSpec.VariableName.Choice = "Pick";
+				editor.IfFieldSpec.SelVarColumn.ResolvedChoice = "Name";
+				editor.IfFieldSpec.CompareToValue.Choice = "Ben";
+				string text = FieldWriter.Write(editor.CreateField("1"));
+				Assert.Equal("IF Pick.Name = \"Ben\"", text);
+
+				Assert.True(new FieldReader(components).TryParseField(text, "2", out Field field));
+				var readBack = new FieldSpecification(components, new FieldEditorRegistry());
+				readBack.WriteFieldToDecisionTree(field);
+
+				Assert.Equal(ExpressionValueFieldType.singleSelectVarType, readBack.IfFieldSpec.IfConditionType.ResolvedChoice);
+				Assert.Equal("Name", readBack.IfFieldSpec.SelVarColumn.ResolvedChoice);
+				Assert.Equal("Ben", readBack.IfFieldSpec.CompareToValue.ResolvedChoice);
+			}
+		}
+
+		[Fact]
 		public async Task EndIfField_EnteredInTheEditor_LoadsAsAnEndIf()
 		{
 			using (var content = new FileSystemContentRepository())
@@ -106,7 +138,7 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
-		public async Task TrueFalseMergeField_TypeChosen_OffersTheTrueFalseFormats()
+		public async Task TrueFalseAndImageMergeFields_TypeChosen_OfferTheirFormats()
 		{
 			using (var content = new FileSystemContentRepository())
 			{
@@ -131,6 +163,12 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				Assert.Empty(host.Notices);
 				Assert.Equal(new[] { string.Empty }.Concat(FormatInfo.GetUserFormats(FormatKind.TrueFalse)), variableEditor.VariableFormats.Select(f => f.Format));
 				Assert.All(variableEditor.VariableFormats, f => Assert.Equal(FormatKind.TrueFalse, f.Kind));
+
+				// An image variable, on the same editor, offers only "no format".
+				variableType.Choice = CompType.imageVarType;
+
+				Assert.Empty(host.Notices);
+				Assert.Equal(new[] { string.Empty }, variableEditor.VariableFormats.Select(f => f.Format));
 			}
 		}
 

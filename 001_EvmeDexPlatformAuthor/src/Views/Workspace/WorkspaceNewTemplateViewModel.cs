@@ -173,8 +173,11 @@ namespace EvmeDex.Platform.Author.Views.Workspace
                 try
                 {
                     // Cleared before the await, so the list stays empty while the request is
-                    // pending, and stays empty if it fails.
+                    // pending, and stays empty if it fails. The editable box clears its text (and so
+                    // the chosen name) when its selected item leaves the list: the name is put back.
+                    var chosen = ExistingFileName;
                     CurrentDocuments.Clear();
+                    ExistingFileName = chosen;
                     var docs = await requestContext.GetOpenDocumentsService.GetOpenDocumentsAsync(this.TemplateType);
                     CurrentDocuments.AddRange(docs);
                 }
