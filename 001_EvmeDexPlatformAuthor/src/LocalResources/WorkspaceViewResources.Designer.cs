@@ -704,7 +704,8 @@ namespace EvmeDex.Platform.Author.LocalResources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to This conversion of your template will remove the security setting enforcement of &lsquo;{0}&rsquo;. Authors with the EvmeDex Word add-in will be free to save as other file types and to export to PDF..
+        ///   Looks up a localized string similar to This conversion of your template will remove the security setting enforcement of &lsquo;{0}&rsquo;. Authors with the EvmeDex Word add-in will be free to save as other file types and to export to PDF.
+        ///{1}.
         /// </summary>
         internal static string Import_SecuritySettings {
             get {
