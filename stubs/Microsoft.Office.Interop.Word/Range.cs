@@ -140,7 +140,8 @@ namespace Microsoft.Office.Interop.Word
 		public RangeInformation Information => new RangeInformation(this);
 		public Font Font { get; } = new Font();
 		public int NoProofing { get; set; }
-		public Find Find => new Find(this);
+		Find _find;
+		public Find Find => _find ?? (_find = new Find(this)); // one per range: its settings (Wrap) stay set, as Word's do
 
 		public ContentControls ContentControls => new ContentControls(Document, this);
 		public ContentControl ParentContentControl => Document.AllContentControls.Where(c => c.Range.StoryOf == StoryOf && c.Range.Start <= _start && c.Range.End >= _end && c.Range != this)

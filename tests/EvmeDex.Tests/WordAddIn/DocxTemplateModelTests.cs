@@ -63,13 +63,13 @@ namespace EvmeDex.Tests.WordAddIn
 		}
 
 		[Fact]
-		public void ReplacingEachMatchWithAField_MovesToTheNextMatchAfterTheNewField()
+		public void ReplacingEachMatchWithAField_MovesToTheNextMatchAfterTheNewFieldThenWrapsToTheStart()
 		{
 			using (var content = new FileSystemContentRepository())
-			using (var model = OpenTemplate(content, "Smith or Smith, ", ("f1", "Client Name")))
+			using (var model = OpenTemplate(content, "Smith, Smith or Smith, ", ("f1", "Client Name")))
 			{
-				// The field editor's replace pass (Replace on the selected "Smith", then on each match it moves to).
-				model.Selection.CreateNewRange(0, 5).Select();
+				// The field editor's replace pass (Replace on the selected middle "Smith", then on each match it moves to).
+				model.Selection.CreateNewRange(7, 12).Select();
 				var findReplace = new FindReplaceModel(new FieldEditorTemplateModel(model), null, null);
 				findReplace.EnterReplaceModeImplementation();
 				findReplace.ReplaceSelectionWithField(new TextualVariableField(model.NewFieldId()) { VariableName = "Client Name" }, true);
@@ -77,8 +77,11 @@ namespace EvmeDex.Tests.WordAddIn
 				Assert.True(findReplace.FindNextReplacementLocation());
 				Assert.Equal("Smith", model.Selection.Text);
 				findReplace.ReplaceSelectionWithField(new TextualVariableField(model.NewFieldId()) { VariableName = "Client Name" }, false);
+				Assert.True(findReplace.FindNextReplacementLocation());
+				Assert.Equal(0, model.Selection.Start);
+				findReplace.ReplaceSelectionWithField(new TextualVariableField(model.NewFieldId()) { VariableName = "Client Name" }, false);
 				Assert.False(findReplace.FindNextReplacementLocation());
-				Assert.Equal(3, model.GetFieldCount());
+				Assert.Equal(4, model.GetFieldCount());
 			}
 		}
 
