@@ -1322,16 +1322,16 @@ namespace EvmeDex.Platform.Author.Models {
 				var securityFlags = descriptor.Collection.SecurityFlags;
 				if (securityFlags != 0) {
 					var flagStrings = new List<String>();
+					var fileName = Path.GetFileName(descriptor.FilePath);
 					if ((securityFlags & SecurityOption.LOCK_FILE) != 0) {
-						flagStrings.Add(WorkspaceViewResources.Import_LockedCmp);
+						flagStrings.Add(String.Format(WorkspaceViewResources.Import_LockedCmp, fileName));
 					}
 					if ((securityFlags & SecurityOption.EXPIRE_FILE) != 0) {
-						flagStrings.Add(WorkspaceViewResources.Import_ExpirationDate);
+						flagStrings.Add(String.Format(WorkspaceViewResources.Import_ExpirationDate, fileName, descriptor.Collection.ExpirationDate?.ToShortDateString()));
 					}
 					if ((securityFlags & SecurityOption.LOCK_ASM_FORM) != 0) {
 						flagStrings.Add(WorkspaceViewResources.Import_PasswordProtectedDocument);
 					}
-					var fileName = Path.GetFileName(descriptor.FilePath);
 					var flags = String.Join(", ", flagStrings);
 					conversionLog.AddErrorEntry(String.Format(WorkspaceViewResources.Import_SecuritySettings, fileName, flags));
 				}
