@@ -34,13 +34,14 @@ namespace Microsoft.Office.Interop.Word
 		{
 			Document = document;
 			Type = type;
-			Range = range;
+			Live = range;
 			ID = (++document.LastContentControlId).ToString();
 		}
 
 		internal Document Document { get; }
 		public WdContentControlType Type { get; set; }
-		public Range Range { get; }
+		internal Range Live { get; } // the control's own bounds, moved by edits
+		public Range Range => Live.Duplicate; // a new range on each access, as in Word: collapsing it leaves the control as it is
 		public string Title { get; set; }
 		public string Tag { get; set; }
 		public string ID { get; }
@@ -48,7 +49,7 @@ namespace Microsoft.Office.Interop.Word
 		public bool LockContentControl { get; set; }
 		public BuildingBlock PlaceholderText { get; private set; }
 		public bool ShowingPlaceholderText => Range.Start == Range.End && PlaceholderText != null;
-		public ContentControl ParentContentControl => Range.ParentContentControl;
+		public ContentControl ParentContentControl => Live.ParentContentControl;
 
 		public void SetPlaceholderText(BuildingBlock BuildingBlock = null, Range Range = null, object Text = null)
 			=> PlaceholderText = BuildingBlock ?? new BuildingBlock { Value = Range?.Text ?? Convert.ToString(Text) };
@@ -76,8 +77,8 @@ namespace Microsoft.Office.Interop.Word
 		}
 
 		internal override IList<ContentControl> List => _document.AllContentControls
-			.Where(c => _within == null || (c.Range.StoryOf == _within.StoryOf && c.Range.Start >= _within.Start && c.Range.End <= _within.End))
-			.OrderBy(c => c.Range.Start).ToList();
+			.Where(c => _within == null || (c.Live.StoryOf == _within.StoryOf && c.Live.Start >= _within.Start && c.Live.End <= _within.End))
+			.OrderBy(c => c.Live.Start).ToList();
 
 		public ContentControl Add(WdContentControlType Type, ref object Range) => Add(Type, Range);
 

@@ -144,8 +144,8 @@ namespace Microsoft.Office.Interop.Word
 		public Find Find => _find ?? (_find = new Find(this)); // one per range: its settings (Wrap) stay set, as Word's do
 
 		public ContentControls ContentControls => new ContentControls(Document, this);
-		public ContentControl ParentContentControl => Document.AllContentControls.Where(c => c.Range.StoryOf == StoryOf && c.Range.Start <= _start && c.Range.End >= _end && c.Range != this)
-			.OrderBy(c => c.Range.End - c.Range.Start).FirstOrDefault();
+		public ContentControl ParentContentControl => Document.AllContentControls.Where(c => c.Live.StoryOf == StoryOf && c.Live.Start <= _start && c.Live.End >= _end && c.Live != this)
+			.OrderBy(c => c.Live.End - c.Live.Start).FirstOrDefault();
 		public Paragraphs Paragraphs => new Paragraphs(this);
 		public Tables Tables => new Tables();
 		public Rows Rows => new Rows();

@@ -58,7 +58,7 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Please enter a valid repository URL.
+        ///   Looks up a localized string similar to The repository URL &quot;{0}&quot; is not a valid workspace. Please enter a valid repository URL.
         /// </summary>
         internal static string InvalidWorkspaceMessage {
             get {

@@ -63,6 +63,21 @@ namespace EvmeDex.Tests.WordAddIn
 		}
 
 		[Fact]
+		public void InsertingAField_GivesItAContentRangeOverItsText()
+		{
+			using (var content = new FileSystemContentRepository())
+			using (var model = OpenTemplate(content, "Dear Smith, "))
+			{
+				var field = new TextualVariableField(model.NewFieldId()) { VariableName = "Client Name" };
+				model.InsertField(field, model.Selection.CreateNewRange(5, 10));
+
+				var range = model.GetFieldContentRange(field);
+				Assert.Equal(5, range.Start);
+				Assert.Equal(field.FieldDisplayText, range.Text);
+			}
+		}
+
+		[Fact]
 		public void ReplacingEachMatchWithAField_MovesToTheNextMatchAfterTheNewFieldThenWrapsToTheStart()
 		{
 			using (var content = new FileSystemContentRepository())
