@@ -873,6 +873,7 @@ namespace EvmeDex.Platform.Components
                     case CompType.textVarType:
                     case CompType.dateVarType:
                     case CompType.trueFalseVarType:
+                    case CompType.imageVarType:
                         if (nMaxWidth == 0) // Width 
                         {
                             WriteAttribute(writer, CMPX_VAR_WIDTHTYPE, CMPX_VAR_FULL);
@@ -963,6 +964,7 @@ namespace EvmeDex.Platform.Components
                     case CompType.textVarType:
                     case CompType.dateVarType:
                     case CompType.trueFalseVarType:
+                    case CompType.imageVarType:
                         if (nMaxWidth == 0) // Width 
                         {
                             await WriteAttributeAsync(writer, CMPX_VAR_WIDTHTYPE, CMPX_VAR_FULL);

@@ -354,8 +354,15 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			get { return GetIsRegDialogWidthDefault(); }
 			set
 			{
+				// Default holds no width (0, as the overrides store), so an exact width entered before is not saved.
 				if (value && Variable.FieldWidth != FieldWidth.Default)
-					this.Variable.FieldWidth = FieldWidth.Default;
+				{
+					using (this.Variable.UndoGroup())
+					{
+						this.Variable.FieldWidth = FieldWidth.Default;
+						this.Variable.FieldWidthValue = 0;
+					}
+				}
 			}
 		}
 

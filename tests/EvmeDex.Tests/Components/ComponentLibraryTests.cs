@@ -35,6 +35,21 @@ namespace EvmeDex.Tests.Components
 		}
 
 		[Fact]
+		public void ImageVariable_SavedAndLoaded_KeepsItsWidthOnTheDialog()
+		{
+			var collection = new ComponentCollection();
+			collection.AddComponent(new ImageVariable("Logo") { FieldWidth = FieldWidth.Exact, FieldWidthValue = 30 });
+			collection.AddComponent(new ImageVariable("Photo") { FieldWidth = FieldWidth.Calculated, FieldWidthValue = -1 });
+
+			ComponentCollection loaded = ComponentXmlSerializer.DeserializeComponentCollection(new StringReader(Save(collection)));
+
+			var logo = (ImageVariable)loaded.FindComponent("Logo", CompType.imageVarType);
+			Assert.Equal(FieldWidth.Exact, logo.FieldWidth);
+			Assert.Equal(30, logo.FieldWidthValue);
+			Assert.Equal(FieldWidth.Calculated, ((ImageVariable)loaded.FindComponent("Photo", CompType.imageVarType)).FieldWidth);
+		}
+
+		[Fact]
 		public void LockedComponentLibrary_KeepsItsComponentsInTheEncodedDataSection()
 		{
 			var collection = new ComponentCollection();
