@@ -45,7 +45,7 @@ namespace EvmeDex.Tests.Composer
 		{
 			string authFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\EvmeDex",
 				tokenProduct + ".auth");
-			Assert.False(File.Exists(authFile));
+			File.Delete(authFile); // one left by a run that ended before LicensedTests could remove its own
 
 			ILicensing licensing = new EvmeDex.Licensing.Client.Licensing(product);
 

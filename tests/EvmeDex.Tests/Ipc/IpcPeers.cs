@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using EvmeDex.Platform.Ipc;
 
@@ -51,7 +53,21 @@ namespace EvmeDex.Tests.Ipc
 			});
 			if (!listening.Wait(TimeSpan.FromSeconds(60)))
 				throw new TimeoutException($"The {name} peer did not report Listening.");
+			// Its pipe is made on a pool thread of its own, which may come after Listening; IpcProcess.Find looks for the pipe.
+			string pipe = Path.Combine(Path.GetTempPath(), $"CoreFxPipe_{name}${peer.Id}");
+			for (int i = 0; i < 300 && !File.Exists(pipe); i++)
+				Thread.Sleep(100);
 			return peer;
+		}
+
+		/// <summary>
+		/// Whether the peer has ended: on exit it leaves the process list IpcProcess reads (a zombie has no name there) at
+		/// once, while Process.HasExited turns true only when this runtime reaps it, which under load comes later.
+		/// </summary>
+		public static bool HasEnded(Process peer)
+		{
+			string stat = $"/proc/{peer.Id}/stat";
+			return peer.HasExited || !File.Exists(stat) || File.ReadAllText(stat).Split(')').Last().TrimStart().StartsWith("Z");
 		}
 
 		public static void Stop(Process peer)

@@ -67,7 +67,7 @@ namespace EvmeDex.Tests.Ipc
 				var filler = IpcProcess.Find<FillerProcess>();
 				await Assert.ThrowsAsync<IpcProcessTerminatedException>(() =>
 					filler.PostAndGetResponseAsync(IpcMessageType.EditTemplateRequest, new[] { "/ws/Main.docx" }, IpcMessageType.EditTemplateResponse));
-				Assert.True(peer.HasExited);
+				Assert.True(IpcPeers.HasEnded(peer));
 			}
 			finally
 			{

@@ -39,6 +39,8 @@ namespace EvmeDex.Tests.WordAddIn
 			s_thisIpcProcess.SetValue(null, new Lazy<IpcProcess>(() => new WordProcess { Id = Process.GetCurrentProcess().Id }));
 			Directory.CreateDirectory(_workspace);
 			File.WriteAllText(Path.Combine(_workspace, AuthorWorkspaceUtilities.WorkspaceConfigFileName), "<AuthorWorkspace />");
+			// Unlicensed: no Author token, as one left by a run that ended early would be read with a machine key WMI can't give here.
+			File.Delete(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\EvmeDex\EvmeDexAuthor.auth");
 
 			_addIn = new ThisAddIn(_factory, _word);
 			_addIn.OnConnection();
