@@ -36,8 +36,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
 	/// <summary>
 	/// Holds document and tool windows; shows the open tool windows in a column on the left and, beside them, the
-	/// document selected or activated last (the front document), with a button that closes it (WindowClosed), after
-	/// which the last open document is activated. A window joins the site
+	/// document selected or activated last (the front document, told by PrimaryDocumentChanged), with a button that
+	/// closes it (WindowClosed), after which the last open document is activated. A window joins the site
 	/// when added to Documents or ToolWindows. Each item of DocumentItemsSource / ToolItemsSource gets a
 	/// DocumentWindow / ToolWindow whose DataContext and Content are the item, shown with the item template
 	/// (selector); the window's Title/IsOpen/IsActive/IsSelected are bound to the item's properties of the
@@ -89,6 +89,8 @@ namespace ActiproSoftware.Windows.Controls.Docking
 
 		public event EventHandler<DockingWindowEventArgs> WindowActivated;
 		public event EventHandler<DockingWindowEventArgs> WindowClosed;
+		/// <summary>Raised when another document (or none) comes in front, with that document.</summary>
+		public event EventHandler<DockingWindowEventArgs> PrimaryDocumentChanged;
 		public event EventHandler<DockingWindowsEventArgs> WindowsDragged;
 
 		private void Attach(System.Collections.IList windows)
@@ -203,6 +205,7 @@ namespace ActiproSoftware.Windows.Controls.Docking
 				previous.IsSelected = previous.IsActive = false;
 			if (document != null)
 				document.IsSelected = true;
+			PrimaryDocumentChanged?.Invoke(this, new DockingWindowEventArgs(document));
 		}
 
 		/// <summary>Moves windows into another container (a tab group) and tells the listeners.</summary>
