@@ -7,7 +7,9 @@ using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.FileSystemContent;
 using EvmeDex.Platform.Utility;
+using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.ComponentStudio;
+using Prism.Services.Dialogs;
 using Xunit;
 
 namespace EvmeDex.Tests.ViewsDeveloper
@@ -101,6 +103,32 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				rename.NewName = "Hourly Fee";
 				Assert.False(rename.HasNameClash);
 				Assert.True(rename.IsNewNameValid);
+			}
+		}
+
+		[Fact]
+		public async Task Rename_TemplateUntickedInTheDialog_IsNotRewritten()
+		{
+			string cmpPath = Path.Combine(_folder, "Shared.cmp");
+			using (var content = new FileSystemContentRepository())
+			{
+				await content.CreateComponentRepositoryAsync(cmpPath);
+				IComponentRepositoryContext context = await content.GetComponentRepositoryContextAsync(cmpPath, AccessMode.ReadWrite);
+				context.Repository.Add(new TextVariable("Client Name"));
+				string letter = Path.Combine(_folder, "Letter.ttx"), notice = Path.Combine(_folder, "Notice.ttx");
+				// As ComponentStudioViewModel.RaiseRenameComponentsRequestAsync opens the Rename dialog.
+				var request = new RenameComponentsRequestContext(new[] { context.GetDescriptor(context.FindComponent("Client Name")) }, context.Repository,
+					new ComponentReference[] { new TemplateToComponentReference(letter), new TemplateToComponentReference(notice) }, new[] { Util.GetFileType(letter) });
+				var dialog = new RenameComponentsViewModel();
+				dialog.OnDialogOpened(new DialogParameters { { "Context", request } });
+				request.RenameDataList.Single().NewName = "Customer Name";
+				Assert.All(dialog.TemplateReferences, t => Assert.True(t.Update && t.CanUpdate));
+
+				dialog.TemplateReferences.Single(t => t.FileName == "Notice.ttx").Update = false;
+				dialog.OkCommand.Execute();
+
+				Assert.True(request.Confirmed);
+				Assert.Equal(new[] { letter }, request.TmplFilesNeedingRefsUpdated);
 			}
 		}
 	}
