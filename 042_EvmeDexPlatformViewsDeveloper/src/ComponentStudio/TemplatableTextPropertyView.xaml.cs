@@ -1,9 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Documents;
 using System.Windows.Input;
 
 using EvmeDex.Platform.Controls;
+using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;
 
 namespace EvmeDex.Platform.Views.Developer.ComponentStudio
@@ -69,6 +71,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             vm.EventAggregator.GetEvent<FocusChangedToNonTemplatableLocationInsideComponentStudio>().Unsubscribe(EventAggregator_FocusChangedToNonTemplatableLocationInsideComponentStudio);
             vm.PropertyChanged -= Vm_PropertyChanged;
+            vm.DirectFieldEditorPositionRequested -= PositionDirectFieldEditor;
         }
 
         private void SubscribeToViewModelEvents(TemplatableTextPropertyViewModel vm)
@@ -83,6 +86,16 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             UnsubscribeFromViewModelEvents(vm);
             vm.EventAggregator.GetEvent<FocusChangedToNonTemplatableLocationInsideComponentStudio>().Subscribe(EventAggregator_FocusChangedToNonTemplatableLocationInsideComponentStudio);
             vm.PropertyChanged += Vm_PropertyChanged;
+            vm.DirectFieldEditorPositionRequested += PositionDirectFieldEditor;
+        }
+
+        private void PositionDirectFieldEditor(DirectFieldEditorRequestContext ctx)
+        {
+            // The field editor opens over the caret: its rectangle in editor coordinates, taken to
+            // screen points scaled for DPI, a line high and 150 wide as Composer's editor view sizes it.
+            var caretRect = DocumentEditor.Document.Selection.Start.GetCharacterRect(LogicalDirection.Forward);
+            ctx.ManualPosition = ScreenInfo.GetScaledPoint(DocumentEditor.PointToScreen(caretRect.TopLeft), this);
+            ctx.ManualSize = new Rect(ctx.ManualPosition, new Size(150, caretRect.Height));
         }
 
         private void Vm_PropertyChanged(object sender, PropertyChangedEventArgs e)

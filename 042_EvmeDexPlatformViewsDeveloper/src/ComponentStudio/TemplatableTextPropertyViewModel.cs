@@ -162,6 +162,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         public Prism.Commands.DelegateCommand DirectFieldEditCommand { get; }
 
+        /// <summary>
+        /// Raised before the direct field editor opens; the view sets the request's ManualSize
+        /// (the caret's rectangle on screen), which DirectFieldEditorView places its window at.
+        /// </summary>
+        internal event Action<DirectFieldEditorRequestContext> DirectFieldEditorPositionRequested;
+
         private bool CanOpenDirectFieldEditor()
         {
             // Without a selection there is nothing to edit or replace.
@@ -202,6 +208,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                 IsNewField = this.Document.SelectedField == null,
                 FieldText = currentText
             };
+            DirectFieldEditorPositionRequested?.Invoke(ctx);
             _dialogService.ShowNotification("DirectFieldEditorView", ctx,
                 r =>
                 {
