@@ -30,6 +30,15 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 	    public bool IsTypeReadOnly => Context?.IsBuiltInTable ?? false;
 
+		public override void OnDialogOpened(Prism.Services.Dialogs.IDialogParameters parameters)
+		{
+			base.OnDialogOpened(parameters);
+
+			// The context arrives with the dialog parameters: IsTypeReadOnly is raised again to
+			// refresh the binding made before it was set.
+			RaisePropertyChanged(nameof(IsTypeReadOnly));
+		}
+
 	    public IEnumerable<ValType> ValidFieldTypes { get; private set; } = SimpleValTypeValues.Values;
 
         public string ColumnName
