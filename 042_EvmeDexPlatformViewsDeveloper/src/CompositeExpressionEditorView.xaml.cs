@@ -24,5 +24,14 @@ namespace EvmeDex.Platform.Views.Developer
 				this.ExpressionEditor.UpdateLayout();
 			}
 		}
+
+		void Operator_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			// Rebuilding the operator list clears the box's selection while the chosen operator stays
+			// as it was: the box reads it back, and selects it once the list holds it again.
+			var box = (ComboBox)sender;
+			if (box.SelectedItem == null)
+				box.GetBindingExpression(ComboBox.SelectedValueProperty)?.UpdateTarget();
+		}
 	}
 }
