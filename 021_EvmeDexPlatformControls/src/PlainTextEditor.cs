@@ -512,9 +512,6 @@ namespace EvmeDex.Platform.Controls {
 
 			// Reset all properties and editor
 			if(editor.Document != null) {
-				// The box is a template part: a document bound before the first layout (the view's
-				// DataContext set in its constructor) applies the template first.
-				editor.ApplyTemplate();
 				// A new document starts with no selected field, and its Selection points at the
 				// box's own selection object.
 				editor.Document.SelectedField = null;
