@@ -196,6 +196,8 @@ namespace EvmeDex.Platform.Automator
                 IpcMessageType.EditTemplateRequest,
                 EditTemplate
             );
+
+            TrackingDatabaseManager.RegisterIpcListner(Dispatcher.CurrentDispatcher);
         }
 
 
@@ -210,6 +212,8 @@ namespace EvmeDex.Platform.Automator
                 IpcMessageType.EditTemplateRequest,
                 EditTemplate
             );
+
+            TrackingDatabaseManager.UnregisterIpcListner();
         }
 
 

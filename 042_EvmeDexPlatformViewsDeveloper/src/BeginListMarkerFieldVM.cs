@@ -98,6 +98,7 @@ namespace EvmeDex.Platform.Views.Developer
       // Fills the format list once here; later refreshes come from the refresh event, Update and
       // the add/remove commands.
       UpdateListMarkerFormats();
+      SubscribeToEvents();
     }
     #endregion Constructors
 
