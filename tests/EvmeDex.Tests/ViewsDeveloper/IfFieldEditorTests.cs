@@ -11,6 +11,7 @@ using EvmeDex.Platform.Controls;
 using EvmeDex.Platform.FileSystemContent;
 using EvmeDex.Platform.Parser.Fields;
 using EvmeDex.Platform.Utility;
+using EvmeDex.Platform.Views;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer.Common;
@@ -169,6 +170,34 @@ namespace EvmeDex.Tests.ViewsDeveloper
 
 				Assert.Empty(host.Notices);
 				Assert.Equal(new[] { string.Empty }, variableEditor.VariableFormats.Select(f => f.Format));
+			}
+		}
+
+		[Fact]
+		public async Task ListMarkerEditor_RefreshedAfterAComponentFileChange_OffersTheListFormatsNowSaved()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var editorContext = new EditorComponentContext(await CreateComponentsAsync(content));
+				var editor = new FieldSpecification(new FieldEditorComponentContext(editorContext), new FieldEditorRegistry());
+				var events = new EventAggregator();
+				var host = new EditorHost();
+				// As FieldEditorViewModel.Create builds it; the template model is not read until a field is written.
+				var listMarker = new BeginListMarkerFieldVM(editor.BeginListMarkerFormat, new VariableFieldRepositoryHelper(editorContext, events),
+					new FieldEditorTemplateModel(null), new InstructionInserter(null), editor, host, events, host);
+
+				// Another editor saves a list format to My Formats; the reloaded component file is then announced.
+				const string format = "a / b / c";
+				Assert.True(FormatInfo.AddToMyFormats(listMarker.ListMarkerFormats, format, FormatKind.List));
+				try
+				{
+					events.GetEvent<FieldEditorRefreshEvent>().Publish();
+					Assert.Contains(format, listMarker.ListMarkerFormats.Select(f => f.Format));
+				}
+				finally
+				{
+					FormatInfo.RemoveFromMyFormats(listMarker.ListMarkerFormats, format, FormatKind.List);
+				}
 			}
 		}
 
