@@ -1143,6 +1143,13 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
             TotalSelectedCount = SelectedItems.Count();
             // Duplicate is hidden when any selected item is an image variable.
             _duplicateMenuItem.Visibility = CanDuplicateComponents() ? Visibility.Visible : Visibility.Collapsed;
+            // The context menu's entries ask their commands again for the new selection.
+            EditComponentsCommand.RaiseCanExecuteChanged();
+            RenameComponentsCommand.RaiseCanExecuteChanged();
+            DuplicateComponentsCommand.RaiseCanExecuteChanged();
+            CutComponentsCommand.RaiseCanExecuteChanged();
+            CopyComponentsCommand.RaiseCanExecuteChanged();
+            DeleteComponentsCommand.RaiseCanExecuteChanged();
         }
     }
 

@@ -2536,7 +2536,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             if (this.ComponentRepositoryContext != null && !this.ComponentRepositoryContext.IsDisposed && !string.IsNullOrEmpty(this.NewSharedComponentFileName))
             {
-                string newPath = Util.MakeFullPath(this.NewSharedComponentFileName);
+                string newPath = Util.MakeFullPath(this.NewSharedComponentFileName, Path.GetDirectoryName(this.ComponentRepositoryContext.FilePath));
                 // A shared file is accepted only if it exists on disk, its path has no ';', and it
                 // is not this component file itself. The last check ignores case.
                 return System.IO.File.Exists(newPath) && !newPath.Contains(";") && string.Compare(newPath, this.ComponentRepositoryContext.FilePath, true) != 0;
@@ -2549,7 +2549,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             var path = Path.GetDirectoryName(this.ComponentRepositoryContext.FilePath);
             // Only the file name is stored, not the folder. CanAddSharedComponentFile resolves it
-            // through Util.MakeFullPath.
+            // through Util.MakeFullPath in the component file's folder, where the loaders read it.
             var localName = Path.GetFileName(this.NewSharedComponentFileName);
 
             var allSharedComponentFiles = this.SharedComponentFiles;
