@@ -436,6 +436,8 @@ namespace EvmeDex.Platform.WordAddIn
 
 						_eventAggregator.GetEvent<DirectFieldEditorSizeEvent>().Unsubscribe(ProcessDirectFieldEditorSizeEvent);
 
+						// The merge field assistant shows the old view model's shortcut model: closed, it is built anew for the next.
+						_shortcutPopup?.Close();
 						_viewModel.CloseCommand.Execute();
 					}
 
