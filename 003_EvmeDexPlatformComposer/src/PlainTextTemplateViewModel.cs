@@ -34,6 +34,12 @@ namespace EvmeDex.Platform.Composer
             ((IPlainTextDocument)_model.Document).TextChanged += Document_TextChanged;
             EventAggregator.GetEvent<DirectFieldEditorShowEvent>().Subscribe(ProcessDirectFieldEditorShowEvent);
             _model.IsReadOnlyChanged += Model_IsReadOnlyChanged;
+            // Quick Field and Edit Field follow the caret; Undo and Redo follow the history the
+            // editor writes into the document after each change.
+            _model.SelectionChanged += Model_SelectionChanged;
+            _model.FieldEntered += Model_SelectionChanged;
+            _model.FieldExited += Model_SelectionChanged;
+            Document.PropertyChanged += Document_PropertyChanged;
 
             // The stored choice is read back from the settings store, and HasFieldEditor is the
             // default when no value is saved. The backing field is assigned directly, so no
@@ -672,6 +678,20 @@ namespace EvmeDex.Platform.Composer
             // Undo and redo availability depend on document history, which changes with each edit.
             UndoCommand?.RaiseCanExecuteChanged();
             RedoCommand?.RaiseCanExecuteChanged();
+        }
+
+        private void Model_SelectionChanged(object sender, EventArgs e)
+        {
+            FastFieldOpenCommand.RaiseCanExecuteChanged();
+            DirectFieldEditCommand.RaiseCanExecuteChanged();
+        }
+
+        private void Document_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(PlainTextDocument.CanUndo))
+                UndoCommand?.RaiseCanExecuteChanged();
+            else if (e.PropertyName == nameof(PlainTextDocument.CanRedo))
+                RedoCommand?.RaiseCanExecuteChanged();
         }
 
         private void Model_IsReadOnlyChanged(object sender, EventArgs e)

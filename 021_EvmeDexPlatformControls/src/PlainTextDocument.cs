@@ -572,9 +572,10 @@ namespace EvmeDex.Platform.Controls {
 		}
 
 		/// <summary>
-		/// This flag is set from outside and is not tied to UndoAction.
+		/// This flag is set from outside and is not tied to UndoAction; a change is raised.
 		/// </summary>
-		public bool CanUndo { get; set; }
+		public bool CanUndo { get => _canUndo; set => SetProperty(ref _canUndo, value); }
+		private bool _canUndo;
 
 		/// <summary>
 		/// Does nothing when no UndoAction is set. The same holds for the other action-backed
@@ -584,7 +585,8 @@ namespace EvmeDex.Platform.Controls {
 			UndoAction?.Invoke();
 		}
 
-		public bool CanRedo { get; set; }
+		public bool CanRedo { get => _canRedo; set => SetProperty(ref _canRedo, value); }
+		private bool _canRedo;
 
 		public void Redo() {
 			RedoAction?.Invoke();
