@@ -12,9 +12,8 @@ namespace EvmeDex.Platform.Author.Actions
 
 			if (args.IsSelected)
 			{
-				// IList.Add returns the new index, so IsChecked is set only when the item lands
-				// past index 0; a first item added at index 0 stays unchecked.
-				if (this.AssociatedObject.SelectedItems.Add(args.Template) > 0) args.Template.IsChecked = true;
+				// IList.Add returns the new index; the item is checked wherever it lands.
+				if (this.AssociatedObject.SelectedItems.Add(args.Template) >= 0) args.Template.IsChecked = true;
 			}
 			else if(this.AssociatedObject.SelectedItems.Contains(args.Template))
 			{

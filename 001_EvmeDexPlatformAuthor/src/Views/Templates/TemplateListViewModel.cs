@@ -846,13 +846,6 @@ namespace EvmeDex.Platform.Author.Views.Templates
             {
                 var template = new CheckableTemplateViewModel(ti, GetTemplateSourceControlStatus(sourceRepository, ti.FileName), this.EventAggregator, this);
 
-                if (checkedItems != null && checkedItems.Contains(ti.FileName))
-                {
-                    // Items checked before a refresh are selected again through
-                    // SelectTemplateRequest, before they are added to ItemList.
-                    this.SelectTemplateRequest.Raise(template);
-                }
-
                 // Due to how the config file is saved, there are a some cases where it temporarily exists via an added notice prior to the template existing.
                 // This causes an "empty" template to be loaded.
                 foreach (var extra in this.ItemList.Where(t => string.Equals(t.FileName, template.FileName, StringComparison.OrdinalIgnoreCase)).ToList())
@@ -861,6 +854,13 @@ namespace EvmeDex.Platform.Author.Views.Templates
                 }
 
                 this.ItemList.Add(template);
+
+                if (checkedItems != null && checkedItems.Contains(ti.FileName))
+                {
+                    // Items checked before a refresh are selected again through
+                    // SelectTemplateRequest, once the list holds them.
+                    this.SelectTemplateRequest.Raise(template);
+                }
             }
         }
 
