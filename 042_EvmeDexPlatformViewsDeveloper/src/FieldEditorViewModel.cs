@@ -575,8 +575,8 @@ namespace EvmeDex.Platform.Views.Developer
         private bool _persistingField = false;
 
         /// <summary>
-        /// Re-entry guard: a nested call during a persist is ignored. The flag is not reset if
-        /// base.PersistField throws, so later persists would be skipped silently from then on.
+        /// Re-entry guard: a nested call during a persist is ignored. The flag is reset even when
+        /// base.PersistField throws, so a failed persist does not skip the later ones.
         /// </summary>
         public override void PersistField(Field field)
         {
@@ -584,10 +584,14 @@ namespace EvmeDex.Platform.Views.Developer
                 return;
 
             _persistingField = true;
-
-            base.PersistField(field);
-
-            _persistingField = false;
+            try
+            {
+                base.PersistField(field);
+            }
+            finally
+            {
+                _persistingField = false;
+            }
         }
 
         #region ClearAllChoices

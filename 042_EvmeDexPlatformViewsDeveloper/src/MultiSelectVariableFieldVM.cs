@@ -159,6 +159,9 @@ namespace EvmeDex.Platform.Views.Developer
 
             AddToMyListFormatsCommand = new DelegateCommand(AddToMyListFormats, CanAddToMyListFormats);
             RemoveFromMyListFormatsCommand = new DelegateCommand(RemoveFromMyListFormats, CanRemoveFromMyListFormats);
+            // A view built before Initialize (Composer's, at a multi-select field) reads them again.
+            RaisePropertyChanged(nameof(AddToMyListFormatsCommand));
+            RaisePropertyChanged(nameof(RemoveFromMyListFormatsCommand));
 
             ListFormat.AddResolvedChoiceChangedHandler(ListFormat_ResolvedChoiceChanged);
         }
