@@ -97,7 +97,7 @@ namespace EvmeDex.Tests.Database
 		}
 
 		[Fact]
-		public void Each_snapshot_holds_the_schema_its_migrations_create_and_the_last_one_leaves_the_rest_to_automatic_migration()
+		public void EachSnapshot_HoldsTheSchemaItsMigrationsCreate_AndTheLastLeavesTheRestToAutomaticMigration()
 		{
 			Assert.Equal(SchemaCreatedBy(new initial()), SchemaInTarget(new initial()));
 			Assert.Equal(SchemaCreatedBy(new initial(), new TranslationError()), SchemaInTarget(new TranslationError()));
