@@ -586,8 +586,8 @@ namespace EvmeDex.Platform.WordAddIn
 			Document.BeforeClose -= Document_BeforeClose;
 			Document.Shutdown -= Document_Shutdown;
 
-			// Closing the popup raises ShortcutPopup_Closed, which unsubscribes through ViewModel
-			// only when it is not null; by this point it is already null.
+			// Setting ViewModel to null has already closed the popup (its Closed handler unhooked
+			// the old view model), so this finds nothing left to close.
 			_shortcutPopup?.Close();
 		}
 
