@@ -77,6 +77,8 @@ namespace EvmeDex.Platform.Views.Developer
 					}
 
 					_templateFileType = value;
+					// The rewritten name is checked again, as the name setter does.
+					Validator.Validate(() => TemplateFilePath);
 					RaisePropertyChangedEvents();
 				}
 			}

@@ -121,6 +121,12 @@ namespace EvmeDex.Platform.Views.Developer
                     // The field is assigned only after the name is rewritten, because the rewrite
                     // reads the old type's extension from it.
                     this._templateFileType = value;
+                    // The rewritten name is checked again, as the name setter does, so OK does not
+                    // keep the result of the old name.
+                    if (!string.IsNullOrEmpty(this.Context.TemplateFileName))
+                    {
+                        this.Validator.Validate(() => TemplateFilePath);
+                    }
                     UpdateTemplateProperties();
                     this.RaisePropertyChangedEvents();
                 }

@@ -612,8 +612,9 @@ namespace EvmeDex.Platform.Views.Developer
             // elsewhere in this method.
             if (string.IsNullOrWhiteSpace(Context.PropertyToFocus)) return;
             // Focusing a named property is queued on the dispatcher so that handlers run after the
-            // bindings raised above have been applied.
-            Dispatcher.CurrentDispatcher.InvokeAsync(() => { EditTemplateProperty?.Invoke(this, new TemplatePropertyFocusEventArgs(Context)); });
+            // bindings raised above have been applied, and after the view's Loaded handler (the
+            // dialog is shown only after this method) has subscribed.
+            Dispatcher.CurrentDispatcher.InvokeAsync(() => { EditTemplateProperty?.Invoke(this, new TemplatePropertyFocusEventArgs(Context)); }, DispatcherPriority.Loaded);
         }
 
         protected override bool CanProceed()

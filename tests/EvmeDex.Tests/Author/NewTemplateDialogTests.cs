@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Threading.Tasks;
 using EvmeDex.Platform.Author.Views.Workspace;
 using EvmeDex.Platform.Components;
@@ -37,6 +38,28 @@ namespace EvmeDex.Tests.Author
 				Assert.True(viewModel.UseExistingFile);
 				Assert.Equal(2, viewModel.CurrentDocuments.Count);
 			}
+		}
+
+		[Fact]
+		public void TypeChanged_ToOneWhoseFileExists_RefusesOk()
+		{
+			var viewModel = new WorkspaceNewTemplateViewModel(null);
+			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(folder);
+			using (var content = new FileSystemContentRepository())
+			{
+				var context = new WorkspaceNewTemplateRequestContext("New Template", content, new TemplateProperties(), new OpenInWord()) { WorkspaceFolderPath = folder };
+				viewModel.OnDialogOpened(new DialogParameters { { "Context", context } });
+				File.WriteAllText(Path.Combine(folder, "Letter" + Util.GetFileExt(FileType.PlainTextTemplate)), string.Empty);
+
+				viewModel.TemplateFilePath = "Letter";
+				Assert.True(viewModel.OkCommand.CanExecute());
+				viewModel.TemplateType = FileType.PlainTextTemplate;
+
+				Assert.Equal("Letter" + Util.GetFileExt(FileType.PlainTextTemplate), viewModel.TemplateFilePath);
+				Assert.False(viewModel.OkCommand.CanExecute());
+			}
+			Directory.Delete(folder, true);
 		}
 	}
 }
