@@ -201,6 +201,61 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			}
 		}
 
+		[Fact]
+		public async Task FieldEditor_APersistThatThrows_DoesNotSkipTheNextPersist()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var editorContext = new EditorComponentContext(await CreateComponentsAsync(content));
+				var spec = new FieldSpecification(new FieldEditorComponentContext(editorContext), new FieldEditorRegistry());
+				_ = Dispatcher.CurrentDispatcher;
+				var events = new EventAggregator();
+				var model = (IFieldEditorTemplateModel)new NoSelectionModel().GetTransparentProxy();
+				var viewModel = new FieldEditorViewModel(spec.TopFieldType, model, editorContext, null, null, spec, null, null, events,
+					new ResetFieldEditorFocusRequest(), new SchedulerProvider());
+				var merge = new FailsOnceEditor(events);
+				viewModel.AddChildFieldEditor(TopFieldType.Merge, merge);
+				viewModel.ActivateChild(TopFieldType.Merge);
+				var field = new TextualVariableField("1");
+
+				// The throttled path and navigation catch this and carry on; the next persist must still write.
+				Assert.Throws<IOException>(() => viewModel.PersistField(field));
+				viewModel.PersistField(field);
+
+				Assert.Equal(1, merge.Written);
+			}
+		}
+
+		/// <summary>A template model with no selection and no fields: every member returns its default.</summary>
+		private sealed class NoSelectionModel : System.Runtime.Remoting.Proxies.RealProxy
+		{
+			public NoSelectionModel() : base(typeof(IFieldEditorTemplateModel)) { }
+
+			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+			{
+				var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+				object value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		/// <summary>An editor whose first write fails, as a locked document would make it.</summary>
+		private sealed class FailsOnceEditor : FieldEditorNodeVM
+		{
+			private bool _failed;
+			public int Written;
+			public FailsOnceEditor(EventAggregator events) : base(events) { }
+			public override void Update() { }
+			public override void SubscribeToEvents() { }
+			public override void UnSubscribeFromEvents() { }
+			public override void PersistField(Field field)
+			{
+				if (!_failed) { _failed = true; throw new IOException("The document is locked."); }
+				Written++;
+			}
+		}
+
 		/// <summary>The field editor's own view model stands here as selection monitor and notifier: no selection, notices kept.</summary>
 		private sealed class EditorHost : ISelectionMonitor, IUserNotification
 		{
