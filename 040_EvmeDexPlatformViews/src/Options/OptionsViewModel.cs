@@ -59,6 +59,9 @@ namespace EvmeDex.Platform.Views.Options
 
         protected override void Proceed()
         {
+            // A page not yet checked is checked before any page is saved, so a refusal saves nothing.
+            if (!CanProceed())
+                return;
             foreach (var page in Pages)
                 page.Model?.SaveChanges();
             base.Proceed();

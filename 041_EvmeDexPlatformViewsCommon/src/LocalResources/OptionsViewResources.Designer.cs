@@ -40,14 +40,14 @@ namespace EvmeDex.Platform.Views.Common.LocalResources {
 		}
 
 		/// <summary>
-		///   Looks up a localized string similar to Warn before deleting a hidden row of a spreadsheet variable.
+		///   Looks up a localized string similar to Don't warn before deleting a hidden row of a spreadsheet variable.
 		/// </summary>
 		public static string DontWarnDeleteHiddenRowSV {
 			get { return ResourceManager.GetString("DontWarnDeleteHiddenRowSV", resourceCulture); }
 		}
 
 		/// <summary>
-		///   Looks up a localized string similar to Warn before updating field appearances on import.
+		///   Looks up a localized string similar to Don't warn before updating field appearances on import.
 		/// </summary>
 		public static string DontWarnUpdateFieldAppearancesImport11 {
 			get { return ResourceManager.GetString("DontWarnUpdateFieldAppearancesImport11", resourceCulture); }
