@@ -45,5 +45,36 @@ namespace EvmeDex.Tests.Views
 			Assert.False(reloaded.CanSaveChanges());
 			Assert.True(reloaded.HasErrors);
 		}
+
+		[Fact]
+		public void Options_OkWithAStoredFolderThatFailsSavesNoPage()
+		{
+			IOptionsModel options = OptionsModel.GetStaticInstance();
+			string folder = options.GetRegString("Locations", "Workspace Files");
+			string notices = options.GetRegString("Window", "Show Workspace Services Notifications");
+			try
+			{
+				options.WriteRegString("Locations", "Workspace Files", "relative");
+				options.WriteRegBool("Window", "Show Workspace Services Notifications", true);
+				// OnDialogOpened would also make the Script Editor page, which needs WPF: the two pages are set here.
+				var context = new OptionsRequestContext("Options");
+				var dialog = new OptionsViewModel(options) { Context = context };
+				var general = new GeneralOptionsViewModel(options);
+				dialog.Pages[0].Model = general;
+				dialog.Pages[1].Model = new WorkspaceOptionsViewModel(options);
+				general.ShowDevSrvTrayNotices = false;
+
+				dialog.OkCommand.Execute();
+
+				Assert.True(options.GetRegBool("Window", "Show Workspace Services Notifications", false));
+				Assert.False(context.Confirmed);
+			}
+			finally
+			{
+				// An absent value reads as empty: null deletes it again.
+				options.WriteRegString("Locations", "Workspace Files", folder == "" ? null : folder);
+				options.WriteRegString("Window", "Show Workspace Services Notifications", notices == "" ? null : notices);
+			}
+		}
 	}
 }
