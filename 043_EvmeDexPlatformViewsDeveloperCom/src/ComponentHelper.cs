@@ -42,7 +42,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 				case ValType.Text:
 					return CompMask.M_TEXT_FORMAT;
 
-				case ValType.NumberList:
+				case ValType.Number:
 					return CompMask.M_NUMBER_FORMAT;
 
 				case ValType.Date:

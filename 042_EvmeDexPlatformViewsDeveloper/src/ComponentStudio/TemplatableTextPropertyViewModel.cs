@@ -100,6 +100,12 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             this.FastFieldOpenCommand = new Prism.Commands.DelegateCommand(this.OpenFastField, this.CanOpenFastField);
             this.DirectFieldEditCommand = new Prism.Commands.DelegateCommand(this.OpenDirectFieldEditor, this.CanOpenDirectFieldEditor);
+            // Both follow the caret, as Composer's ribbon commands do.
+            this.Document.SelectionChanged += (s, e) =>
+            {
+                ((Prism.Commands.DelegateCommand)this.FastFieldOpenCommand).RaiseCanExecuteChanged();
+                this.DirectFieldEditCommand.RaiseCanExecuteChanged();
+            };
         }
 
         internal Prism.Events.IEventAggregator EventAggregator { get; }
