@@ -100,12 +100,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             this.FastFieldOpenCommand = new Prism.Commands.DelegateCommand(this.OpenFastField, this.CanOpenFastField);
             this.DirectFieldEditCommand = new Prism.Commands.DelegateCommand(this.OpenDirectFieldEditor, this.CanOpenDirectFieldEditor);
-            // Both follow the caret, as Composer's ribbon commands do.
-            this.Document.SelectionChanged += (s, e) =>
+            // Both follow the caret and the field entered or left, as Composer's ribbon commands do.
+            EventHandler requery = (s, e) =>
             {
                 ((Prism.Commands.DelegateCommand)this.FastFieldOpenCommand).RaiseCanExecuteChanged();
                 this.DirectFieldEditCommand.RaiseCanExecuteChanged();
             };
+            this.Document.SelectionChanged += requery;
+            this.Document.SelectedFieldChanged += (s, e) => requery(s, e);
         }
 
         internal Prism.Events.IEventAggregator EventAggregator { get; }
