@@ -33,6 +33,8 @@ namespace EvmeDex.Tests.DeveloperCommon
 			Assert.Equal(ValType.Number, ComponentHelper.GetEffectiveSingleSelectValueType(Find, "Rate", null));
 			Assert.Equal(ValType.Date, ComponentHelper.GetEffectiveSingleSelectValueType(Find, "Rate", "Due"));
 			Assert.Equal(ValType.Undefined, ComponentHelper.GetEffectiveSingleSelectValueType(Find, "Rate", "NoSuchColumn"));
+			// Its formats follow its answer type.
+			Assert.Equal(CompMask.M_NUMBER_FORMAT, ComponentHelper.GetSingleSelectFormatCompMask(new SingleSelectVariable("Rate", "Rates", ValType.Number)));
 		}
 
 		[Fact]
