@@ -671,34 +671,39 @@ namespace EvmeDex.Platform.Author
             Application.Current.Dispatcher.Invoke(() =>
             {
                 // The wait cursor covers loading the repository context and building the view
-                // model. It is reset once the view model exists.
+                // model. It is reset once the view model exists or its creation fails.
                 Mouse.OverrideCursor = Cursors.Wait;
             });
 
-            // Open the library.
-            var context = await ContentRepository.GetComponentRepositoryContextAsync(componentFilePath, AccessMode.ReadWrite);
-            var view = new EvmeDex.Platform.Views.Developer.ComponentStudio.ComponentStudioView();
-            var viewModel = new WorkspaceComponentStudioViewModel(
-                ContentRepository,
-                context,
-                _editTemplateService,
-                ContainerLocator.Current.Resolve<IDialogService>(),
-                ContainerLocator.Current.Resolve<IMergeTextService>(),
-                ContainerLocator.Current.Resolve<IAdvancedMergeFieldService>(),
-                ContainerLocator.Current.Resolve<IComponentManagementService>(),
-                new EventAggregator(),
-                new WindowInteropHelper(view).EnsureHandle(),
-                _componentTranslationService,
-                _testBrowserService);
-
-            view.DataContext = viewModel;
-
-            Application.Current.Dispatcher.Invoke(() =>
+            try
             {
-                Mouse.OverrideCursor = null;
-            });
+                // Open the library.
+                var context = await ContentRepository.GetComponentRepositoryContextAsync(componentFilePath, AccessMode.ReadWrite);
+                var view = new EvmeDex.Platform.Views.Developer.ComponentStudio.ComponentStudioView();
+                var viewModel = new WorkspaceComponentStudioViewModel(
+                    ContentRepository,
+                    context,
+                    _editTemplateService,
+                    ContainerLocator.Current.Resolve<IDialogService>(),
+                    ContainerLocator.Current.Resolve<IMergeTextService>(),
+                    ContainerLocator.Current.Resolve<IAdvancedMergeFieldService>(),
+                    ContainerLocator.Current.Resolve<IComponentManagementService>(),
+                    new EventAggregator(),
+                    new WindowInteropHelper(view).EnsureHandle(),
+                    _componentTranslationService,
+                    _testBrowserService);
 
-            return view;
+                view.DataContext = viewModel;
+
+                return view;
+            }
+            finally
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    Mouse.OverrideCursor = null;
+                });
+            }
         }
 
         private async Task<ITopLevelWindow> CreateEmptyWorkspaceWindow()
