@@ -1868,6 +1868,8 @@ namespace EvmeDex.Platform.Author.Models {
 					IPCTemplateAddedEvent -= WorkspaceModel_IPCTemplateAddedEvent;
 					IPCTemplateChangedEvent -= WorkspaceModel_IPCTemplateChangedEvent;
 					IPCTemplateDeletedEvent -= WorkspaceModel_IPCTemplateDeletedEvent;
+					IPCPackageCreationStatusChangedEvent -= WorkspaceModel__IPCPackageCreationStatusChangedEvent;
+					IPCPackageCreationProgressEvent -= WorkspaceModel__IPCPackageCreationProgressEvent;
 					// An opened channel is closed cleanly, and aborted if closing throws. A
 					// channel in any other state can only be aborted.
 					if (_trackingClient != null) {
