@@ -399,7 +399,7 @@ namespace EvmeDex.Platform.Author.Views.Import
 
             public IConversionLog this[long index]
             {
-                get { return _reportSections[(object)index] as IConversionLog; }
+                get { return _reportSections[(int)index] as IConversionLog; }
             }
 
             public IConversionLog this[string sectionName]
