@@ -240,7 +240,7 @@ namespace EvmeDex.Platform.Author.Views.Workspace
             var request = new OpenFileDialogRequestContext(s_resourceAccessor.GetLocalizedString("BrowseWorkspaceFolder"))
             {
                 IsFolderSelect = true,
-                InitialDirectory = WorkspaceFolderLocation.Trim(),
+                InitialDirectory = WorkspaceFolderLocation?.Trim(),
                 FolderValidator = folderLocation => ValidateWorkspaceFolderLocation(folderLocation)
             };
 
