@@ -1840,10 +1840,11 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
                 return;
             }
 
-            var templateDeletionInfo = await this.Model.GetTemplateDetailsFilteredForDeletionAsync(templateFileNames);
-
+            TemplateDeletionResultDTO templateDeletionInfo;
             try
             {
+                templateDeletionInfo = await this.Model.GetTemplateDetailsFilteredForDeletionAsync(templateFileNames);
+
                 // Check if there open component file(s).
                 if (templateDeletionInfo.OrphanedComponentFiles.Any(f => this.IsCmpInUse(f)))
                 {
