@@ -565,11 +565,12 @@ namespace EvmeDex.Platform.Composer
 							catch (Exception ex)
 							{
 								DisplayModalErrorMessage(s_resourceAccessor.GetLocalizedString("SaveTemplateError"), ex);
+								e.Cancel = true;
 							}
 						}
 						else if (request.Result == MessageBoxResult.Cancel)
 						{
-							// Only Cancel keeps the window open. No closes it without saving.
+							// Cancel keeps the window open. No closes it without saving.
 							e.Cancel = true;
 						}
 					});
