@@ -638,10 +638,20 @@ namespace EvmeDex.Platform.Composer
             {
                 Document.SetFocus();
                 var cursor = Document.Selection.Start;
+                var last = cursor;
+                bool wrapped = false;
                 // Each call replaces the current match and reports whether a further match was
-                // found, so the loop runs until none remains. The start position is read once
-                // before the loop and passed unchanged on every pass.
-                while (Document.ReplaceCurrentAndFindNext(FindText, ReplaceText, cursor, MatchCase, WholeWord)) { }
+                // found. The search runs to the document end, then wraps once to the start
+                // position. After the wrap, a match before the last one or at or after the start
+                // position lies in replaced text, so the loop stops there.
+                while (Document.ReplaceCurrentAndFindNext(FindText, ReplaceText, cursor, MatchCase, WholeWord))
+                {
+                    var start = Document.Selection.Start;
+                    if (wrapped && (start.CompareTo(last) < 0 || start.CompareTo(cursor) >= 0))
+                        break;
+                    wrapped |= start.CompareTo(last) < 0;
+                    last = start;
+                }
             }
 
             Logger.Log.Debug(SubSystem.TemplateEditing, "Executing the Replace All command.");
