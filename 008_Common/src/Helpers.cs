@@ -29,9 +29,9 @@ namespace Common
 
                 // skip past host token
                 int index = 0;
-                // The host token is letters, digits and hyphens only. The scan stops at the first
+                // The host token is letters, digits, hyphens and dots only. The scan stops at the first
                 // other character.
-                for (; index < url.Length && (char.IsLetterOrDigit(url[index]) || url[index] == '-'); index++)
+                for (; index < url.Length && (char.IsLetterOrDigit(url[index]) || url[index] == '-' || url[index] == '.'); index++)
                 { }
 
                 if (index < url.Length && url[index] == ':')
