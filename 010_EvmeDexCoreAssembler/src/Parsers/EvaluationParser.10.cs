@@ -319,9 +319,9 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     // bump the total used for this comp.
                     var pCompTotal = GetComputationInfo(variable.Name);
-                    // The computation total is reset only at repeat index 0. Inside a repeat,
+                    // The computation total is reset outside a repeat and at repeat index 0. Inside a repeat,
                     // later rotations keep adding to the same total in IncrementTotal below.
-                    if (pCompTotal != null && _pRptDataStack!.StackLevelValid() && _pRptDataStack.GetTopLevelData()!._repeatInd == 0)
+                    if (pCompTotal != null && (!_pRptDataStack!.StackLevelValid() || _pRptDataStack.GetTopLevelData()!._repeatInd == 0))
                     {
                         // Reset total if not within repeat loop
                         pCompTotal.ResetTotal();
