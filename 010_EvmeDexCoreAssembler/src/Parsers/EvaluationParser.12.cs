@@ -254,6 +254,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 							   (c >= 'A' && c <= 'F' ? c - 'A' + 10 : -1)));
 				if (hexDigit == -1)
 					return false;
+				color |= (uint)hexDigit;
 			}
 
 			// has to end in |
@@ -940,7 +941,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			// Create the value format to use
 			MCValueFormat valFmt = new MCValueFormat(
 				pGroupFmt == null ? format[1] : pGroupFmt.Text,
-				mcVar.MultipleSelect);
+				mcVar != null && mcVar.MultipleSelect);
 
 			// Fill & format the value
 			for (int i = 0;
