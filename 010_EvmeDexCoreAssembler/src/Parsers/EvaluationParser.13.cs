@@ -191,6 +191,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 						}
 
 						bool bParseEnabled = false;
+						RepeatPtrStack rFolderNdx = pNdx;
 						// Markup insertion is switched off during lookahead so nested parsing
 						// writes no text. The previous setting is restored after the recursive
 						// call.
@@ -201,11 +202,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 							// tell the parser this is an unscripted repeat loop so it can track
 							// the repeat number appropriately during the lookahead parse phase
 							pParser.PushUnscriptedRepeat(pCmp as Dialog);
-							new RepeatPtrStack(pNdx).Push();
+							rFolderNdx = new RepeatPtrStack(pNdx);
+							rFolderNdx.Push();
 						}
 
 						BoolRef lpbEmptyDlg = new BoolRef();
-						AnsweredStatus eAns = IsVarListAnswered(pCmp as Dialog, pNdx, pAnsSet, pParser, bAskUninitializedOnly, lpbEmptyDlg, bForMaxAnswer);
+						AnsweredStatus eAns = IsVarListAnswered(pCmp as Dialog, rFolderNdx, pAnsSet, pParser, bAskUninitializedOnly, lpbEmptyDlg, bForMaxAnswer);
 
 						if (lpbEmptyDlg.Value == false && pbEmptyDlg != null)
 							pbEmptyDlg.Value = false;
