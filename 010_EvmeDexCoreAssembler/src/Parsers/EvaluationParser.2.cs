@@ -548,9 +548,10 @@ namespace EvmeDex.Core.Assembler.Parsers
                     {
                         Value pAnsValue = null;
                         var rptPtrStack = new RepeatPtrStack();
+                        GetRepeatIndices(rptPtrStack);
 
-                        // An empty repeat pointer stack reads the answer's value at the top level,
-                        // not at a repeat index.
+                        // The repeat pointer stack holds the current repeat indices, so the
+                        // answer's value is read for the current row.
                         pAnsValue = pAnswer.GetValuePtr(rptPtrStack);
 
                         _spanStmtType = STMT_TYPE.STMT_TEXT_MODIFIED;
