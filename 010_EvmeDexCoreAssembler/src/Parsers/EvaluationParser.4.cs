@@ -374,10 +374,10 @@ namespace EvmeDex.Core.Assembler.Parsers
                 int length = text.Length;
                 string str = text + strPunct;
                 // When the joined text has a newline at index length-1, the two characters before
-                // the original end are cut and "\r\n" is appended in their place.
+                // the original end are cut and the punctuation then "\r\n" is appended in their place.
                 if (length > 1 && str[length - 1] == '\n')
                 {
-                  str = str.Substring(0, length - 2);
+                  str = str.Substring(0, length - 2) + strPunct;
                   str += "\r\n";
                 }
                 this._compVarResult = (Value) new TextValue(str);
