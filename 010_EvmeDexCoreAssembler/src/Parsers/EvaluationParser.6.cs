@@ -466,7 +466,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				while (oldIndexOfFirstCharacter != -1)
 				{
 					indexOfFirstCharacter = oldIndexOfFirstCharacter;
-					oldIndexOfFirstCharacter = string1.IndexOf(string2, indexOfFirstCharacter + 1, StringComparison.OrdinalIgnoreCase);
+					oldIndexOfFirstCharacter = (indexOfFirstCharacter < string1.Length) ? string1.IndexOf(string2, indexOfFirstCharacter + 1, StringComparison.OrdinalIgnoreCase) : -1;
 				}
 			}
 			return new NumberValue((indexOfFirstCharacter == -1) ? 0 : indexOfFirstCharacter + 1);
