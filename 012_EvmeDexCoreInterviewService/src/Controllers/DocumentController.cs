@@ -94,7 +94,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                 // The stream is wrapped without being read here. Only the file name part of
                 // documentName is used for the download name, so any path segments the client
                 // sends are dropped.
-                return GetDocumentResponseMessage(Request, new StreamContent(content), contentType, System.IO.Path.GetFileName(documentName));
+                return GetDocumentResponseMessage(Request, new StreamContent(content), contentType, canConvertToPdf ? System.IO.Path.ChangeExtension(System.IO.Path.GetFileName(documentName), ".pdf") : System.IO.Path.GetFileName(documentName));
             }
         }
 
@@ -148,7 +148,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                 // names. The preview route below sets the plain FileName instead.
                 message.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
                 {
-                    FileNameStar = System.IO.Path.GetFileName(documentName)
+                    FileNameStar = canConvertToPdf ? System.IO.Path.ChangeExtension(System.IO.Path.GetFileName(documentName), ".pdf") : System.IO.Path.GetFileName(documentName)
                 };
                 return message;
             }
@@ -220,7 +220,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                 Stream content = await _assemblySessionManager.GetPreviewStreamAsync(sessionID, previewOptions.TemplateName, previewOptions.PreviewFormat, canConvertToPdf);
                 var contentType = new MediaTypeHeaderValue(canConvertToPdf ? MimeTypes.GetMimeType($"{Path.GetExtension(previewOptions.TemplateName)}.pdf") : MimeTypes.GetMimeType(previewOptions.TemplateName));
 
-                return GetDocumentResponseMessage(Request, new StreamContent(content), contentType, System.IO.Path.GetFileName(previewOptions.TemplateName));
+                return GetDocumentResponseMessage(Request, new StreamContent(content), contentType, canConvertToPdf ? System.IO.Path.ChangeExtension(System.IO.Path.GetFileName(previewOptions.TemplateName), ".pdf") : System.IO.Path.GetFileName(previewOptions.TemplateName));
             }
         }
 
@@ -275,7 +275,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
                     message.Content.Headers.ContentType = contentType;
                     message.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
                     {
-                        FileName = Path.GetFileName(previewOptions.TemplateName)
+                        FileName = canConvertToPdf ? Path.ChangeExtension(Path.GetFileName(previewOptions.TemplateName), ".pdf") : Path.GetFileName(previewOptions.TemplateName)
                     };
                 }
                 return message;

@@ -64,7 +64,7 @@ namespace EvmeDex.Tests.Core
 			var asPdf = await Controller(sessions).GetDocument("s1", "Letter.docx", "pdf");
 			Assert.True(sessions.AskedPdf);
 			Assert.Equal("application/pdf", asPdf.Content.Headers.ContentType.MediaType);
-			Assert.Equal("Letter.docx", asPdf.Content.Headers.ContentDisposition.FileNameStar);
+			Assert.Equal("Letter.pdf", asPdf.Content.Headers.ContentDisposition.FileNameStar);
 
 			var asStored = await Controller(sessions).GetDocument("s1", "Letter.docx");
 			Assert.False(sessions.AskedPdf);
