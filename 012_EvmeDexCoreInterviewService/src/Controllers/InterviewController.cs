@@ -731,7 +731,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 								var xx = System.Text.RegularExpressions.Regex.Replace(x, @"(?<index>scripts/)(?<name>([^\.\\/:*?""\'\'<>|]+|loader)\.js)(?<quote>["";\)])", "${index}bes-loader-base.js${quote}", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
 								s.Dispose();
-								var buffer = System.Text.ASCIIEncoding.ASCII.GetBytes(xx);
+								var buffer = System.Text.Encoding.UTF8.GetBytes(xx);
 								// The rewritten text replaces Content, so the compression below
 								// and the disposal of interviewDef both act on the new stream.
 								interviewDef.Content = new System.IO.MemoryStream(buffer);
@@ -743,6 +743,7 @@ namespace EvmeDex.Core.InterviewService.Controllers
 							{
 								await sourceStream.CopyToAsync(compressionStream);
 								await compressionStream.FlushAsync();
+								compressionStream.Close();
 								result.Content = new ByteArrayContent(compressedStream.ToArray());
 								result.Content.Headers.ContentType = new MediaTypeHeaderValue(interviewDef.ContentType);
 								result.Content.Headers.ContentEncoding.Add("gzip");
