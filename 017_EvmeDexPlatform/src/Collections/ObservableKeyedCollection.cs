@@ -58,7 +58,7 @@ namespace EvmeDex.Platform.Collections
         {
             _keyFunction = keyFunction ?? throw new ArgumentNullException(nameof(keyFunction));
 
-            // Initial items go straight into Items, so no change events are raised for them. A
+            // Initial items go through the base insert, so no change events are raised for them. A
             // null collection leaves the collection empty.
             CopyFrom(collection);
         }
@@ -73,7 +73,7 @@ namespace EvmeDex.Platform.Collections
                 using (var enumerator = collection.GetEnumerator())
                 {
                     while (enumerator.MoveNext()) 
-                        items.Add(enumerator.Current);
+                        base.InsertItem(items.Count, enumerator.Current);
                 }
             }
         }
