@@ -87,10 +87,10 @@ namespace EvmeDex.Platform.Answers
 				if (lastError != AnswerSetError.ANS_IO_OK)
 				{
 					// Record the error and fall back to an empty memory answer collection
-					if (answerSet != null && answerSet._storage != null)
+					if (answerSet != null)
 					{
 						// A storage-specific error takes priority over the generic failure code.
-						if (answerSet._storage.GetLastError() != AnswerSetError.ANS_IO_OK)
+						if (answerSet._storage != null && answerSet._storage.GetLastError() != AnswerSetError.ANS_IO_OK)
 						{
 							lastError = answerSet._storage.GetLastError();
 						}
@@ -521,8 +521,8 @@ namespace EvmeDex.Platform.Answers
 			{
 				return;
 			}
-			// The answer object itself is stored rather than a copy; the index table is not marked
-			// stale here.
+			// The answer object itself is stored rather than a copy; the index table is marked
+			// stale afterward.
 			var collection = _storage == null ? _answerCollection : _storage.GetMemLib();
 			if (collection.ContainsKey(answer.Key))
 			{
@@ -531,6 +531,7 @@ namespace EvmeDex.Platform.Answers
 			{
 				collection.Add(answer.Key, answer);
 			}
+			this._isAnswerTableValid = false;
 		}
 
 		/// <summary>
