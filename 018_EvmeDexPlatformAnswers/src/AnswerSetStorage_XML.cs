@@ -52,14 +52,14 @@ namespace EvmeDex.Platform.Answers
 			// Empty names fail with an error code instead of throwing.
 			if (string.IsNullOrEmpty(fileName))
 			{
-				return AnswerSetError.ANS_IO_FAILED;
+				return _lastError = AnswerSetError.ANS_IO_FAILED;
 			}
 
 			try
 			{
 				AnswerXmlSerializer.DeserializeAnswerCollection(fileName, _memLib);
 				_filePath = fileName;
-				return AnswerSetError.ANS_IO_OK;
+				return _lastError = AnswerSetError.ANS_IO_OK;
 			}
 			catch
 			{
@@ -67,7 +67,7 @@ namespace EvmeDex.Platform.Answers
 				// no save path is kept.
 				_memLib.Clear();
 				_filePath = null;
-				return AnswerSetError.ANS_IO_FAILED;
+				return _lastError = AnswerSetError.ANS_IO_FAILED;
 			}
 		}
 
@@ -82,13 +82,13 @@ namespace EvmeDex.Platform.Answers
 		{
 			if (_mode == AnswerSetAccessMode.READ_ONLY_ACCESS)
 			{
-				return AnswerSetError.ANS_IO_READONLY;
+				return _lastError = AnswerSetError.ANS_IO_READONLY;
 			}
 
 			// Without a successful Open or SaveAs there is no path, so Save fails.
 			if (string.IsNullOrEmpty(_filePath))
 			{
-				return AnswerSetError.ANS_IO_FAILED;
+				return _lastError = AnswerSetError.ANS_IO_FAILED;
 			}
 
 			try
@@ -96,11 +96,11 @@ namespace EvmeDex.Platform.Answers
 				// This is the only mode change the code reads; read-only access returns before the
 				// write.
 				AnswerXmlSerializer.SerializeAnswerCollection(_filePath, _memLib, saveAllAnswers, false);
-				return AnswerSetError.ANS_IO_OK;
+				return _lastError = AnswerSetError.ANS_IO_OK;
 			}
 			catch (Exception)
 			{
-				return AnswerSetError.ANS_IO_FAILED;
+				return _lastError = AnswerSetError.ANS_IO_FAILED;
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace EvmeDex.Platform.Answers
 
 			if (string.IsNullOrEmpty(fileName))
 			{
-				return AnswerSetError.ANS_IO_FAILED;
+				return _lastError = AnswerSetError.ANS_IO_FAILED;
 			}
 
 			try
@@ -132,11 +132,11 @@ namespace EvmeDex.Platform.Answers
 				// The path and type change only after a successful write.
 				_filePath = fileName;
 				_ansSetType = type;
-				return AnswerSetError.ANS_IO_OK;
+				return _lastError = AnswerSetError.ANS_IO_OK;
 			}
 			catch
 			{
-				return AnswerSetError.ANS_IO_FAILED;
+				return _lastError = AnswerSetError.ANS_IO_FAILED;
 			}
 		}
 
