@@ -260,16 +260,16 @@ namespace EvmeDex.Platform.Answers
 
 			// keep a copy of the XML for the exception
 			string originalXml;
-			// The stream is left open (leaveOpen true) so it can be rewound and parsed again. The
-			// captured text is only used to fill exceptions.
+			// The stream is left open (leaveOpen true) so it can be rewound and parsed again, with
+			// the encoding the XML declares. A stream that cannot seek is parsed from the captured
+			// text, which is also used to fill exceptions.
 			using (var sr = new StreamReader(input, Encoding.UTF8, true, 1024, true))
 				originalXml = sr.ReadToEnd();
-			// This requires a seekable stream, because a stream that cannot seek throws here once
-			// it has been fully read.
-			input.Position = 0;
+			if (input.CanSeek)
+				input.Position = 0;
 
 			// create an XML reader for the input
-			using (XmlReader answerReader = XmlReader.Create(input, s_readerSettings))
+			using (XmlReader answerReader = input.CanSeek ? XmlReader.Create(input, s_readerSettings) : XmlReader.Create(new StringReader(originalXml), s_readerSettings))
 			{
 				ReadXml(answerReader, collection, originalXml);
 			}
