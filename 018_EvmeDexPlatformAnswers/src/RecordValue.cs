@@ -170,12 +170,12 @@ namespace EvmeDex.Platform.Answers
         }
 
         /// <summary>
-        /// Only field names in order are hashed. Records with the same fields but different answers
-        /// therefore share a hash.
+        /// Only the names of answered fields are hashed, in ordinal order. Records with the same
+        /// answered fields but different answers therefore share a hash.
         /// </summary>
         public override int GetHashCode()
         {
-            return string.Join("|", FieldNames).GetHashCode();
+            return string.Join("|", _fieldNames.Where(n => _fieldDict[n].Value.Type() != ValType.Unanswered).OrderBy(n => n, StringComparer.Ordinal)).GetHashCode();
         }
 
         public override string ToString()
