@@ -175,9 +175,9 @@ namespace EvmeDex.Platform.Answers
 						// unanswered; otherwise the walk stays on the current list.
 						var foundAnswered = true;
 
-						for (int i = 0; i < _valueList.Count; i++)
+						for (int i = 0; i < pRepVal._valueList.Count; i++)
                         {
-							var valType = _valueList[i].Type();
+							var valType = pRepVal._valueList[i].Type();
 							if ((valType != ValType.Repeat && valType != ValType.Unanswered && i != repeatPtr))
                             {
 								foundAnswered = false;
