@@ -1031,6 +1031,8 @@ namespace EvmeDex.Platform.Components
             {
                 // Releasing ownership of our components, clear undo to avoid any Ownership issues with stored undos
                 ClearUndo();
+                foreach (Component comp in _components.Values)
+                    comp.Owner = null;
                 
                 _components.Clear();
 
