@@ -35,9 +35,10 @@ namespace EvmeDex.Platform.Components
 			FileStream fs = null;
 			Logger.Log.CreatingComponentCollection(componentFilePath, accessMode.ToString(), false);
 			ComponentCollection comps;
-			// The cache is keyed by path alone, so a hit returns whatever was stored for that path
-			// whatever accessMode is requested, without opening the file.
-			if (componentCollectionCache == null || !componentCollectionCache.TryGetValue(componentFilePath, out comps))
+			// The cache is keyed by path alone, so a hit is only used when its read-only state
+			// matches the requested accessMode; otherwise the file is loaded again.
+			if (componentCollectionCache == null || !componentCollectionCache.TryGetValue(componentFilePath, out comps) ||
+				comps.IsReadOnly != (accessMode == AccessMode.ReadOnly))
 			{
 				try
 				{
