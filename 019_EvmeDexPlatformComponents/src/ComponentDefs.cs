@@ -186,10 +186,10 @@ namespace EvmeDex.Platform.Components {
 		}
 
 		/// <summary>
-		/// Only a read-only def hashes by name. A mutable def returns a constant, so its hash
-		/// cannot move while its name changes.
+		/// Every def returns a constant, so its hash cannot move while its name changes and
+		/// equal defs always hash alike.
 		/// </summary>
-		public override int GetHashCode() { return _isReadOnly ? _name.GetHashCode() : 0; }
+		public override int GetHashCode() { return 0; }
 
 		public static bool Equals(RecordFieldDef a, RecordFieldDef b) { return (object)a != null ? a.Equals(b) : (object)b == null; }
 		public static bool operator ==(RecordFieldDef a, RecordFieldDef b) { return Equals(a, b); }
