@@ -191,10 +191,12 @@ namespace EvmeDex.Platform.Components
             }
             catch (XmlException ex)
             {
+                collection.ResetCollection();
                 throw new ComponentXmlSerializationException(Properties.Resources.CMP_INVALID_XML, ex);
             }
             catch (Exception ex)
             {
+                collection.ResetCollection();
                 throw new ComponentXmlSerializationException(Properties.Resources.CMP_FATAL_ERROR, ex);
             }
 
@@ -288,14 +290,17 @@ namespace EvmeDex.Platform.Components
             }
             catch (OperationCanceledException)
             {
+                collection.ResetCollection();
                 throw;
             }
             catch (System.Xml.XmlException ex)
             {
+                collection.ResetCollection();
                 throw new ComponentXmlSerializationException(Properties.Resources.CMP_INVALID_XML, ex);
             }
             catch (Exception ex)
             {
+                collection.ResetCollection();
                 throw new ComponentXmlSerializationException(Properties.Resources.CMP_FATAL_ERROR, ex);
             }
 
