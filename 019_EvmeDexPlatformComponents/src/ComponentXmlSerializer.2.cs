@@ -757,10 +757,10 @@ public static partial class ComponentXmlSerializer {
 	}
 
 	/// <summary>
-	/// The number is written with Int32.ToString(), which uses the current culture.
+	/// The number is written with XmlConvert.ToString(), which does not depend on the current culture.
 	/// </summary>
 	private static void WriteAttribute(XmlWriter writer, String name, Int32 value) {
-		writer.WriteAttributeString(null, name, null, value.ToString());
+		writer.WriteAttributeString(null, name, null, XmlConvert.ToString(value));
 	}
 	#endregion
 	#endregion
