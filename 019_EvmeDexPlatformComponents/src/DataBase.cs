@@ -135,8 +135,8 @@ namespace EvmeDex.Platform.Components {
         /// <summary>
         /// With readOnly the collections are taken as snapshots and keep no owner link to this
         /// copy, so edits are not tracked through it; otherwise they are deep-copied and re-owned
-        /// so undo records go to the new component. The resource is shared by reference in both
-        /// cases.
+        /// so undo records go to the new component. The resource is shared by reference only with
+        /// readOnly; otherwise it is copied into a new resource owned by this copy.
         /// </summary>
         public DataBase(DataBase other, bool readOnly = false)
             : base(other, readOnly) {
@@ -179,6 +179,11 @@ namespace EvmeDex.Platform.Components {
 
             _prompt = other._prompt;
             _resource = other._resource;
+            if (!readOnly && other._resource != null) {
+                _resource = new Resource();
+                _resource.Assign(other._resource);
+                _resource.Owner = this;
+            }
 
             _askedMode = other._askedMode;
         }
