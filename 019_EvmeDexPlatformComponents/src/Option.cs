@@ -136,7 +136,8 @@ namespace EvmeDex.Platform.Components {
 			if ((object)other == null)
 				other = Option.Empty;
 
-			if (!Equals(other)) {
+			if (!string.Equals(_name, other._name, StringComparison.Ordinal) || !string.Equals(_prompt, other._prompt, StringComparison.Ordinal)
+				|| _isAutoSelect != other._isAutoSelect || !object.Equals(_resource, other._resource)) {
 				ThrowIfReadOnly();
 				using (UndoGroup()) {
 					this.Name = other.Name;
