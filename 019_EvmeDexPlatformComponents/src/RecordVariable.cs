@@ -238,7 +238,7 @@ namespace EvmeDex.Platform.Components
 
     public void InsertField(int index, string name, ValType type)
     {
-      if (index < 0 || index >= Fields.Count)
+      if (index < 0 || index > Fields.Count)
         throw new ArgumentException(nameof(index));
 
       // An empty name is allowed, but a name made only of whitespace is rejected.
