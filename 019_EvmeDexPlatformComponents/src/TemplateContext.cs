@@ -181,12 +181,12 @@ namespace EvmeDex.Platform.Components
 					throw new TemplateContextException(String.Format(TemplateDesignerProperties.CONFIG_POINTED_TO_CMP_NOTFOUND, Path.GetFileName(configFilePath), fileName), ex);
 				}
 				// When the config file points to a version 11 or earlier CMP, that CMP becomes the
-				// primary collection and the config's properties descriptor is kept. No shared
+				// primary collection and the properties are built from it, not from the config. No shared
 				// collections are loaded on this path, and the result is not cached.
 				if (pointedToCollectionDescriptor.Collection.FileVersion < 12) {
 					// The pointed to CMP is actually a HD11 CMP file and the .template.config file is an
 					// empty shell. Use the template properties from the pointed to CMP.
-					return new TemplateContext(templateFilePath, propertiesDescriptor, null, pointedToCollectionDescriptor);
+					return new TemplateContext(templateFilePath, null, pointedToCollectionDescriptor);
 				}
 
 				// Create the shared collection descriptors.
