@@ -253,7 +253,7 @@ namespace EvmeDex.Platform.Components
 		{
 			if (s_timeValidatorHM == null)
 			{
-				s_timeValidatorHM = new Regex(@"(\d+)(.*)");
+				s_timeValidatorHM = new Regex(@"([0-9]+)(.*)");
 				s_timeValidatorAP = new Regex(@"\b([APap])(.*)");
 			}
 
@@ -340,21 +340,24 @@ namespace EvmeDex.Platform.Components
 				if (!string.IsNullOrEmpty(minutes))
 				{
 					if (addLeadingZero && minutes.Length == 1)
+					{
+						if (caretPosition >= sb.Length) caretPosition++;
 						sb.Append('0');
+					}
 					sb.Append(minutes);
 
 					if (maxHours == 12)
 					{
 						if (addLeadingZero)
 						{
-							sb.Append(' ');
 							if (caretPosition >= sb.Length) caretPosition++;
+							sb.Append(' ');
 						}
 
 						if (!string.IsNullOrEmpty(ampm))
 						{
 							sb.Append(ampm);
-							if (caretPosition >= sb.Length) caretPosition += ampm.Length;
+							if (caretPosition > sb.Length + tail.Length) caretPosition += ampm.Length;
 						}
 
 						// Appends the rest of the mask after the letter, "m" or ".m.", once text
