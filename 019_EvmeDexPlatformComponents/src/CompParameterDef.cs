@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Components {
 			return object.ReferenceEquals(this, other) || (_name == other._name && _type == other._type);
 		}
 		public override int GetHashCode() {
-			return _isReadOnly ? _name.GetHashCode() : 0;
+			return 0;
 		}
 	}
 }

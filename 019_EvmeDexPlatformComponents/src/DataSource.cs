@@ -155,8 +155,8 @@ namespace EvmeDex.Platform.Components
 
         public override int GetHashCode()
         {
-            // Hash code is only useful for immutable objects.
-            return _isReadOnly ? _id.GetHashCode() : 0;
+            // A constant: the fields can change, and a read-only object must hash like an equal mutable one.
+            return 0;
         }
 
         public static bool Equals(DataSource a, DataSource b)

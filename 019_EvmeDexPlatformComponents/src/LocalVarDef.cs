@@ -112,9 +112,9 @@ namespace EvmeDex.Platform.Components {
 				&& this._type == other._type;
 		}
 		public override int GetHashCode() {
-			// Mutable instances all hash to 0 because Name can change after they are added to a
-			// hash set. Read-only snapshots hash by name.
-			return _isReadOnly ? this._name.GetHashCode() : 0;
+			// All instances hash to 0: Name can change after they are added to a hash set, and a
+			// read-only snapshot can equal a mutable instance, which must share its hash.
+			return 0;
 		}
 
 		public static bool Equals(LocalVarDef a, LocalVarDef b) {

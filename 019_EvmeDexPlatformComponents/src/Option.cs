@@ -172,9 +172,9 @@ namespace EvmeDex.Platform.Components {
 		}
 
 		public override int GetHashCode() {
-			// Lowercasing keeps the hash in line with the case-insensitive Equals. Mutable options
-			// hash to 0 because the name can change.
-			return _isReadOnly ? this._name.ToLower().GetHashCode() : 0;
+			// Every option hashes to 0: the name can change, and a read-only option can equal a
+			// mutable one, which must share its hash.
+			return 0;
 		}
 
 		public static bool Equals(Option a, Option b) {

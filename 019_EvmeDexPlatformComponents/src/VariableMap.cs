@@ -160,18 +160,15 @@ namespace EvmeDex.Platform.Components
         }
 
         /// <summary>
-        /// Gets the hash code for this object (If object is read-only).
+        /// Gets the hash code for this object.
         /// </summary>
         /// <returns>The hash code.</returns>
         public override int GetHashCode()
         {
             // Mutable instances all hash to 0, so a later property change cannot move them within
-            // a hash-based collection. Read-only ones hash on the name alone, which equal
-            // instances always share.
-            if (!_isReadOnly)
-                return 0;
-
-            return _fromName.GetHashCode();
+            // a hash-based collection. Read-only ones also hash to 0, because they can equal a
+            // mutable instance and equal instances must share a hash code.
+            return 0;
         }
 
         /// <summary>
