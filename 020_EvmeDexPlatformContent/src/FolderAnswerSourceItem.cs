@@ -57,11 +57,15 @@ namespace EvmeDex.Platform.Content
             get => _childItems;
             set
             {
-                // Replacing the collection only swaps the reference; no CollectionChanged handler
-                // is attached here.
+                // Replacing the collection moves the CollectionChanged handler from the old
+                // collection to the new one.
                 if (value != _childItems)
                 {
+                    if (_childItems != null)
+                        _childItems.CollectionChanged -= ChildItems_CollectionChanged;
                     _childItems = value;
+                    if (_childItems != null)
+                        _childItems.CollectionChanged += ChildItems_CollectionChanged;
                 }
             }
         }
