@@ -189,7 +189,7 @@ namespace EvmeDex.Platform.Content
         {
             // Builds a new Uri from the string form instead of sharing the source instance. A null
             // argument fails in the base constructor or here on Url.
-            _uri = new Uri(uriLibraryItem.Url.ToString());
+            _uri = new Uri(uriLibraryItem.Url.OriginalString, UriKind.RelativeOrAbsolute);
         }
 
         #endregion
