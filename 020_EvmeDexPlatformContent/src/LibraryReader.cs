@@ -395,9 +395,8 @@ namespace EvmeDex.Platform.Content
             string args = string.Empty;
             if (iQuote != -1)
             {
-                // Cuts off one character before the space, not at it; Trim then strips any
-                // trailing space.
-                src = src.Substring(0, iQuote - 1).Trim();
+                // Cuts at the space; Trim then strips any trailing space.
+                src = src.Substring(0, iQuote).Trim();
                 args = filename.Substring(iQuote);
             }
             Uri url;
