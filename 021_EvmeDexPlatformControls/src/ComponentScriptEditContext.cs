@@ -116,8 +116,9 @@ namespace EvmeDex.Platform.Controls
             // uses that snapshot rather than the edited instance.
             Component cmp = Component == null ? null : ctx.FindComponent(Component.Name);
 
-            // Component.CompType is read even when Component is null, so a null component throws
-            // here.
+            // With no component there is nothing to parse against, so null is returned.
+            if (Component == null)
+                return null;
             ScriptParseItem parseItem = new ScriptParseItem(filePath, ctx, text, Component.CompType, null, 0u);
             IScriptComponent scrComp = cmp as IScriptComponent;
             if (scrComp != null)
@@ -209,9 +210,9 @@ namespace EvmeDex.Platform.Controls
             }
             else
             {
-                // Anything here that is not a ComputedVariable is treated as a Dialog.
+                // A Dialog is compared on its locals; any other component type is not validated here.
                 Dialog dlg = Component as Dialog;
-                if (_prevLocalVars != dlg.LocalVars)
+                if (dlg != null && _prevLocalVars != dlg.LocalVars)
                 {
                     _prevLocalVars = dlg.LocalVars.Snapshot();
                     base.OnInvokeScriptValidation(args);
