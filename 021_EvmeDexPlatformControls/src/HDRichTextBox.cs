@@ -35,7 +35,7 @@ namespace EvmeDex.Platform.Controls {
         /// </summary>
         protected override Size ArrangeOverride(Size arrangeBounds) {
             var result = base.ArrangeOverride(arrangeBounds);
-            double paddingWidth = arrangeBounds.Width - (Padding.Left + Padding.Right);
+            double paddingWidth = Math.Max(0, arrangeBounds.Width - (Padding.Left + Padding.Right));
 
             Document.PageWidth = paddingWidth;
             return result;
