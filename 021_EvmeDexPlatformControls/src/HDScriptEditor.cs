@@ -1364,6 +1364,9 @@ namespace EvmeDex.Platform.Controls
 
             // allow letter numbers, underscore, and hyphen
             allowedChars.AddCategory(UnicodeCategory.LetterNumber, false);
+            allowedChars.AddCategory(UnicodeCategory.UppercaseLetter, false);
+            allowedChars.AddCategory(UnicodeCategory.LowercaseLetter, false);
+            allowedChars.AddCategory(UnicodeCategory.DecimalDigitNumber, false);
             allowedChars.Add('_');
             allowedChars.Add('-');
 
