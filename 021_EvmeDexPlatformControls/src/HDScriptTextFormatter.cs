@@ -63,7 +63,7 @@ namespace EvmeDex.Platform.Controls
                 return;
 
             //get the original text
-            var text = textSnapshot.Document.CurrentSnapshot.GetText(LineTerminator.Newline);
+            var text = snapshotRange.GetText(LineTerminator.CarriageReturnNewline);
 
             //reformat the text
             var newText = FormatText(text);

@@ -149,6 +149,7 @@ namespace ActiproSoftware.Text
 		public int Length => TextRange.Length;
 		public bool IsZeroLength => TextRange.IsZeroLength;
 		public string Text => Snapshot?.GetSubstring(TextRange) ?? string.Empty;
+		public string GetText(LineTerminator lineTerminator) => lineTerminator == LineTerminator.CarriageReturnNewline ? Text.Replace("\n", "\r\n") : lineTerminator == LineTerminator.CarriageReturn ? Text.Replace('\n', '\r') : Text;
 		public TextPosition StartPosition => Snapshot.OffsetToPosition(StartOffset);
 		public TextPosition EndPosition => Snapshot.OffsetToPosition(EndOffset);
 		public TextPositionRange PositionRange => new TextPositionRange(StartPosition, EndPosition);
