@@ -16,8 +16,8 @@ namespace EvmeDex.Platform.Controls
     static Dictionary<Tuple<Key, ModifierKeys>, KeyCommand> s_keyDictionary;
     
     /// <summary>
-    /// Maps exact key and modifier pairs. Dictionary.Add throws on a repeated pair, which fails
-    /// type initialization.
+    /// Maps exact key and modifier pairs. The Alt+Backspace pairs are set, not added, as the
+    /// standard gestures may already hold them.
     /// </summary>
     static KeyCommandEvaluator()
     {
@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Controls
       }
       // Alt+Backspace is added alongside the standard Undo gestures; Alt+Shift+Backspace plays the
       // same role for Redo.
-      s_keyDictionary.Add(new Tuple<Key, ModifierKeys>(Key.Back, ModifierKeys.Alt), KeyCommand.Undo);
+      s_keyDictionary[new Tuple<Key, ModifierKeys>(Key.Back, ModifierKeys.Alt)] = KeyCommand.Undo;
 
       foreach (var binding in ApplicationCommands.Redo.InputGestures)
       {
@@ -40,7 +40,7 @@ namespace EvmeDex.Platform.Controls
           s_keyDictionary.Add(new Tuple<Key, ModifierKeys>(keyBinding.Key, keyBinding.Modifiers), KeyCommand.Redo);
         }
       }
-      s_keyDictionary.Add(new Tuple<Key, ModifierKeys>(Key.Back, ModifierKeys.Alt | ModifierKeys.Shift), KeyCommand.Redo);
+      s_keyDictionary[new Tuple<Key, ModifierKeys>(Key.Back, ModifierKeys.Alt | ModifierKeys.Shift)] = KeyCommand.Redo;
     }
 
     public static KeyCommand GetKeyCommand(KeyEventArgs e)
