@@ -189,7 +189,7 @@ namespace EvmeDex.Platform.Controls {
 		public void GoToFieldLocation(int fieldNumber, int fieldPosition) {
 			// Special case: Some components (e.g. HTML viewer) have the habit of firing "go to source" events with the location
 			// { 0, 0 }. We'll interpret that as meaning "Do nothing, except maybe grab focus". That makes brak.htm work.
-			if (fieldNumber == 0 && fieldPosition == 0 && Fields.Count == 0) {
+			if (fieldNumber == 0 && fieldPosition == 0) {
 				SetFocus();
 				return;
 			}
@@ -447,7 +447,7 @@ namespace EvmeDex.Platform.Controls {
 				}
 				i++;
 			}
-			while (i < Fields.Count) {
+			while (i < Fields.Count && Fields[i].Range.Start.CompareTo(endPosition) < 0) {
 				TextPointer rangeEndBeforeField = Fields[i].Range.Start;
 				if (startPosition.CompareTo(rangeEndBeforeField) < 0) {
 					if (MatchText(startPosition, rangeEndBeforeField, text, matchCase, matchWholeWord)) {
@@ -474,7 +474,7 @@ namespace EvmeDex.Platform.Controls {
 				string queryText = p.GetTextInRun(LogicalDirection.Forward);
 				if (!string.IsNullOrEmpty(queryText)) {
 					int index = MatchText(queryText, text, matchCase, matchWholeWord);
-					if (-1 != index) {
+					if (-1 != index && p.GetOffsetToPosition(endPosition) >= index + text.Length) {
 						TextPointer start = p.GetPositionAtOffset(index, LogicalDirection.Forward);
 						TextPointer end = start.GetPositionAtOffset(text.Length, LogicalDirection.Forward);
 						Selection.Select(start, end);
