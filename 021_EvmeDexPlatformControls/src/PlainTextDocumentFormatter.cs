@@ -341,8 +341,21 @@ namespace EvmeDex.Platform.Controls {
 				}
 				else if (block is Section) {
 					BuildBlockCollection(sb, (block as Section).Blocks, isFirst);
+					isFirst = isFirst && !HasParagraph((block as Section).Blocks);
 				}
 			}
+		}
+
+		private static bool HasParagraph(BlockCollection blocks) {
+			foreach (var block in blocks) {
+				if (block is Paragraph) {
+					return true;
+				}
+				if (block is Section && HasParagraph((block as Section).Blocks)) {
+					return true;
+				}
+			}
+			return false;
 		}
 
 		private static void BuildInlineCollection(StringBuilder sb, InlineCollection inlines) {
