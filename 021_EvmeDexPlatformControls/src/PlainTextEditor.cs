@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.Controls {
 	/// <summary>
 	/// Text editor with EvmeDex Field manipulation features.
 	/// </summary>
-	[TemplatePart(Name = "RichTextBoxContentElement", Type = typeof(RichTextBox))]
+	[TemplatePart(Name = "RichTextBoxContent", Type = typeof(RichTextBox))]
 	public class PlainTextEditor : Control, IDisposable {
 		private ClipboardListener _clipboardListener;
 		private Window _componentStudioWindow;
@@ -516,7 +516,8 @@ namespace EvmeDex.Platform.Controls {
 				// box's own selection object.
 				editor.Document.SelectedField = null;
 				editor.UpdateRichTextContentFromTextContents();
-				editor.Document.Selection = editor.RichTextBoxContentElement.Selection;
+				if(editor.RichTextBoxContentElement != null)
+					editor.Document.Selection = editor.RichTextBoxContentElement.Selection;
 			}
 
 			editor.UpdateIsEmptyProperty();
@@ -543,7 +544,7 @@ namespace EvmeDex.Platform.Controls {
 
 		// Called to update the contents of the rich-text editor from the DOM.
 		private void UpdateRichTextContentFromTextContents() {
-			if(Document == null)
+			if(Document == null || RichTextBoxContentElement == null)
 				return;
 
 			if(_preventRichTextContentChange)
@@ -908,7 +909,7 @@ namespace EvmeDex.Platform.Controls {
 					field.RaiseFieldTextChanged();
 				// The predicate skips ranges already covered by a known field, so rescanning
 				// restored text never adds a duplicate.
-				Document.TextFormatter.ScanForNewFields(startInsert, endInsert, range => !Document.Fields.Any(f => f.ContainsRange(range)), (c, r) => AddFieldTextContent(c, r.End));
+				Document.TextFormatter?.ScanForNewFields(startInsert, endInsert, range => !Document.Fields.Any(f => f.ContainsRange(range)), (c, r) => AddFieldTextContent(c, r.End));
 			}
 		}
 
@@ -942,7 +943,7 @@ namespace EvmeDex.Platform.Controls {
 		/// <param name="disposing">Indicates if this is method is being was called to dispose of managed resources (as well as unmanaged).</param>
 		protected virtual void Dispose(bool disposing) {
 			// A second Dispose does nothing. The window's Closing handler and the clipboard
-			// listener are released whether or not managed disposal was requested.
+			// listener are released only when managed disposal was requested.
 			if (_disposed)
 				return;
 
@@ -957,11 +958,11 @@ namespace EvmeDex.Platform.Controls {
 				}
 				this.Loaded -= new RoutedEventHandler(PlainTextEditor_Loaded);
 				BindingOperations.ClearAllBindings(this);
-			}
-			if(_componentStudioWindow != null)
-				_componentStudioWindow.Closing -= new System.ComponentModel.CancelEventHandler(Window_Closing);
+				if(_componentStudioWindow != null)
+					_componentStudioWindow.Closing -= new System.ComponentModel.CancelEventHandler(Window_Closing);
 
-			CleanupClipboardListener();
+				CleanupClipboardListener();
+			}
 
 			_disposed = true;
 		}
