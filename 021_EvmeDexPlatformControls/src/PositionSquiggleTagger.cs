@@ -44,11 +44,14 @@ namespace EvmeDex.Platform.Controls
     {
       if (snapshotRanges != null && TagPositions.Any())
       {
+        int previousEndOffset = int.MinValue;
         foreach (TextSnapshotRange snapshotRange in snapshotRanges)
         {
           string snapshotRangeText = snapshotRange.Text;
           foreach (var squiggle in TagPositions)
           {
+            if (squiggle.Item1 >= snapshotRange.EndOffset || squiggle.Item2 <= snapshotRange.StartOffset || squiggle.Item1 < previousEndOffset)
+              continue;
             var squiggleText = new SquiggleTag();
             squiggleText.ClassificationType = ClassificationTypes.CompilerError;
             squiggleText.ContentProvider = new PlainTextContentProvider(squiggle.Item3);
@@ -56,6 +59,7 @@ namespace EvmeDex.Platform.Controls
             // msg) becomes a 5-character span starting at offset 10.
             yield return new TagSnapshotRange<ISquiggleTag>(TextSnapshotRange.FromSpan(snapshotRange.Snapshot, squiggle.Item1, squiggle.Item2 - squiggle.Item1), squiggleText);
           }
+          previousEndOffset = snapshotRange.EndOffset;
         }
       }
     }
