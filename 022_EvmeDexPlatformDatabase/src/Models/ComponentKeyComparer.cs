@@ -27,9 +27,13 @@ namespace EvmeDex.Platform.Database.Models
 
 		public override int GetHashCode(Component obj)
 		{
-			// Includes Id, ComponentFileId and Name, so every pair the Equals above treats as
-			// equal produces the same hash.
-			return obj.Id.GetHashCode() ^ obj.ComponentFileId.GetHashCode() ^ obj.Name.GetHashCode();
+			// Saved components hash by Id alone, unsaved ones (Id 0) by ComponentFileId and Name,
+			// so every pair the Equals above treats as equal produces the same hash.
+			if (obj.Id != 0)
+			{
+				return obj.Id.GetHashCode();
+			}
+			return obj.ComponentFileId.GetHashCode() ^ obj.Name.GetHashCode();
 		}
 	}
 }
