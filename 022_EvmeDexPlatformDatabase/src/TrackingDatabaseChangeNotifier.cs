@@ -95,15 +95,16 @@ namespace EvmeDex.Platform.Database
                     SendIpcMessagesAsync(composerProcess, _databaseUpdatedEvents, cancellationToken),
                     SendIpcMessagesAsync(automatorProcess, _databaseUpdatedEvents, cancellationToken)
                 );
+                _databaseUpdatedEvents.Clear();
             }
 
-            // Queued events are not cleared after sending, so a later call sends them again along
-            // with any new ones.
+            // Queued events are cleared after sending, so a later call sends only new ones.
             if (_templateChangeEvents.Any())
             {
                 // Template add, update and delete notices go only to the AuthorProcess; the other
                 // three apps receive only tracking store updates.
                 await SendIpcMessagesAsync(authorProcess, _templateChangeEvents, cancellationToken);
+                _templateChangeEvents.Clear();
             }
         }
 
