@@ -72,14 +72,6 @@ namespace EvmeDex.Platform.FormProc
 		public virtual string GetStartBkmkName()
 		{
 			Util.NotImplemented();
-			_nFmtNdx++;
-			_ndxSorted++;
-			_nFieldNum++;
-			_bAnsd = !_bAnsd;
-			_rptNdxs = null;
-			_nDlgListNdx++;
-			_nValType++;
-			_nLangNdx++;
 			_ = _span._lStart;
 			if (_rptNdxs == null)
 			{
