@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.FormProc
             // alone does not keep the list in document order.
             _spanItems.Add(pItem);
         }
-        internal int GetStmtNdx(SStmt stmt) { Util.NotImplemented(); if (_cmpFileNames == null) { _cmpFileNames = null; } if (_fmts == null) { _fmts = null; } _spanItems = null; if (_spanDict == null) { _spanDict = null; } _bDoSpanSort = !_bDoSpanSort; if (_stmts == null) { _stmts = null; } if (_langs == null) { _langs = null; } if (_dlgLists == null) { _dlgLists = null; } _psError = string.Empty; _nNextSpanID++; return 0; }
+        internal int GetStmtNdx(SStmt stmt) { Util.NotImplemented(); if (_cmpFileNames == null) { _cmpFileNames = null; } if (_fmts == null) { _fmts = null; } if (_spanItems == null) { _spanItems = null; } if (_spanDict == null) { _spanDict = null; } if (_stmts == null) { _stmts = null; } if (_langs == null) { _langs = null; } if (_dlgLists == null) { _dlgLists = null; } _psError = string.Empty; return 0; }
         internal SStmt GetStmt(int ndx) { Util.NotImplemented(); return new SStmt(); }
         private void AppendStmt(SStmt pStmt) { Util.NotImplemented(); }
         private int GetLangNdx(SSpanLangInfo langInfo) { Util.NotImplemented(); return 0; }
