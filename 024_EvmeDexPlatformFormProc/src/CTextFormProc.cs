@@ -202,9 +202,9 @@ namespace EvmeDex.Platform.FormProc
             SetPos(mkr);
             FreeMarker(mkr);
 
-            // Returns HasError(), so true means an error text is present, not that the append
+            // Returns true when no error text is present, so true means the append
             // succeeded.
-            return HasError();
+            return !HasError();
         }
 
         public virtual bool Append(TEXT_CODE code)
@@ -221,8 +221,8 @@ namespace EvmeDex.Platform.FormProc
             SetPos(mkr);
             FreeMarker(mkr);
 
-            // Same return sense as the string overload: true when an error text is set.
-            return HasError();
+            // Same return sense as the string overload: true when no error text is set.
+            return !HasError();
         }
 
         public virtual bool ReadTextFromPosToCurPos(out string pStr, IFormMarker pMkr)
@@ -264,6 +264,7 @@ namespace EvmeDex.Platform.FormProc
 
             // move until we find our field
             TEXT_CODE code = PeekAtNextCode();
+            GetPos(tmpMkr);
             // tmpMkr records the position before each code is consumed, so the final SetPos leaves
             // the cursor just ahead of the _BF code rather than past it.
             for (; code != TEXT_CODE._BF && code != TEXT_CODE._EOF; code = ReadNextCode())
@@ -272,7 +273,7 @@ namespace EvmeDex.Platform.FormProc
             }
 
             // If the first peeked code is already _BF or _EOF, the loop body never runs and tmpMkr
-            // still holds whatever AllocMarker gave it.
+            // still holds the starting position.
             SetPos(tmpMkr);
 
             FreeMarker(tmpMkr);
@@ -570,7 +571,7 @@ namespace EvmeDex.Platform.FormProc
             string szText;
             GetFieldText(out szText, true);
             DeleteField();
-            // InsertHiddenField returns HasError(), so true here means an error is present.
+            // InsertHiddenField returns !HasError(), so true here means no error is present.
             return InsertHiddenField(szText);
         }
 
@@ -584,7 +585,7 @@ namespace EvmeDex.Platform.FormProc
             Insert(TEXT_CODE._EF);
             EndRun();
 
-            return HasError();
+            return !HasError();
         }
 
         // clears the field state
