@@ -510,6 +510,7 @@ namespace EvmeDex.Platform.FormProc
 
             // A trailer belongs to one insert level, so the new level begins without one.
             _insertTrailer = "";
+            _atTrailer = false;
 
             return true;
         }
