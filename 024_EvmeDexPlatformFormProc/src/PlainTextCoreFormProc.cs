@@ -49,6 +49,8 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         /// <param name="filePath"></param>
         public PlainTextCoreFormProc(String filePath, FormProcMode mode)
+            :
+            base(mode)
         {
             Init();
 
@@ -66,6 +68,8 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         /// <param name="file"></param>
         public PlainTextCoreFormProc(TCharVFile file, FormProcMode mode)
+            :
+            base(mode)
         {
             Init();
 
@@ -426,7 +430,7 @@ namespace EvmeDex.Platform.FormProc
 
 			FreeMarker(mkr2);
 
-			return HasError();
+			return !HasError();
 		}
 
 		/**
