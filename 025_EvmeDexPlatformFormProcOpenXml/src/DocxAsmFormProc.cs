@@ -1176,6 +1176,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             }
             else
             {
+                if (_altInsertFormProc == null)
+                {
+                    _docxInsertStack.Pop();
+
+                    return false;
+                }
+
                 _altInsertFormProc.GoToLastInsertPos();
             }
 
