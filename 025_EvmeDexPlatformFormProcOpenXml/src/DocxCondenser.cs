@@ -163,6 +163,9 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			{
 				RecordOrphanedParts(_usedHeaderIds, m_doc.MainDocumentPart.HeaderParts);
 				RecordOrphanedParts(_usedFooterIds, m_doc.MainDocumentPart.FooterParts);
+				// Separator notes are referenced only from settings, so mark them as condensing does.
+				if (m_doc.MainDocumentPart.DocumentSettingsPart != null && m_doc.MainDocumentPart.DocumentSettingsPart.Settings != null)
+					MarkSpecialNotes();
 				// Unlike CondenseDocument, this checks only the part and not its root element, so
 				// a part with no root would throw here.
 				if (m_doc.MainDocumentPart.WordprocessingCommentsPart != null)
