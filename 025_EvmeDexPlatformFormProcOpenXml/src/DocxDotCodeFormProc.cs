@@ -179,6 +179,9 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		/// </summary>
 		override protected bool ParseComment(DocxFormProcMkr mkr, CommentReference r)
 		{
+			if (m_comments == null)
+				return base.ParseComment(mkr, r);
+
 			Comment cmt;
 			if (!m_comments.TryGetValue(r.Id.Value, out cmt))
 				return false;
