@@ -21,7 +21,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
 			// Map of style ids that have to be renamed when merged into this Document
       Dictionary<string, string> styleIdMap = new Dictionary<string, string>();
-			if (null != srcStylePart)
+			if (null != srcStylePart && null != src.MainDocumentPart.StyleDefinitionsPart)
 			{
 				Styles dstStyles = srcStylePart.Styles;
 				Styles srcStyles = src.MainDocumentPart.StyleDefinitionsPart.Styles;
