@@ -309,6 +309,8 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
             // Since this property is whether FindNext() has been called once after creation, it's okay to compare it immediately
             // Also the level walking logic wouldn't work right if we didn't return an appropriate value here
+            if (left.m_atStart != right.m_atStart)
+                return left.m_atStart ? -1 : 1;
             if (left.AtEnd != right.AtEnd)
                 return left.AtEnd ? 1 : -1;
 
