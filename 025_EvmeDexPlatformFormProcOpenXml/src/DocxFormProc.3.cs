@@ -640,11 +640,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                     return false;
                 DocxFormProcMkr revEnd = new DocxFormProcMkr(revBeg);
                 // Read forward until the character code checked here is found or the end is
-                // reached. The span between the two markers is then deleted and replaced by the
-                // new text.
+                // reached. When it is found, the span between the two markers is deleted and
+                // replaced by the new text.
                 while (!revEnd.TopLevel.AtEnd && c != 187)
                     if (!ReadNextChar(ref revEnd, out c))
                         return false;
+                if (c != 187)
+                    return false;
                 if (!Delete(ref revBeg, ref revEnd))
                     return false;
                 return Insert(text);
