@@ -333,9 +333,13 @@ public partial class DocxFormProc : DocxBaseFormProc, INotesBroker, IDisposable
 		OpenXmlElement ancestorRow = GetAncestor<TableRow>(curNode);
 		if (ancestorRow == null)
 			return false;
-		// The running count starts at the marker's absolute text position, which is the node's
-		// offset plus the offset inside the node.
-		int txtCnt = txtMkr.NodeTxtOffset + txtMkr.TxtOffset;
+		// The running count starts at the end of the current node, which is the node's offset
+		// plus the whole length of the node.
+		int txtCnt = txtMkr.NodeTxtOffset;
+		if (curNode is Text)
+			txtCnt += (curNode as Text).Text.Length;
+		else if (IsHDField(curNode))
+			txtCnt += curNode.InnerText.Length;
 
 		while (FindNextMatchingNodeEx(ref curNode, ancestorRow,
 									  (OpenXmlElement x) => x is Text || x is Paragraph || IsHDField(x),
@@ -383,7 +387,7 @@ public partial class DocxFormProc : DocxBaseFormProc, INotesBroker, IDisposable
 		if (ancestorRow == null)
 			return false;
 
-		// Unlike SeekToNextRow, the count here includes the whole length of the current node,
+		// As in SeekToNextRow, the count here includes the whole length of the current node,
 		// because the target is past all of the row's text.
 		int txtCnt = txtMkr.NodeTxtOffset;
 		if (curNode is Text)
