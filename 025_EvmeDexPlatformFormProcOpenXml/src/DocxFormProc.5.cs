@@ -371,8 +371,8 @@ public partial class DocxFormProc : DocxBaseFormProc,INotesBroker
 
     /// <summary>
     /// Clones the comment under a fresh comment ID, gives each of its paragraphs a fresh paraId and
-    /// clones the matching CommentEx. Every paragraph with a paraId must have a CommentEx keyed by
-    /// that ID in m_commentExs, or the lookup throws. The new CommentEx entries are only collected
+    /// clones the matching CommentEx. A paragraph with no CommentEx keyed by its paraId in
+    /// m_commentExs gets no CommentEx copy. The new CommentEx entries are only collected
     /// in newCmtExs; the caller registers them after parent links are remapped.
     /// </summary>
     private string ReplicateComment(Comment comment, Dictionary<string, string> paraIDMap, Dictionary<string, CommentEx> newCmtExs)
@@ -387,10 +387,13 @@ public partial class DocxFormProc : DocxBaseFormProc,INotesBroker
                 string oldParaId = para.ParagraphId.Value;
                 paraIDMap.Add(oldParaId, newParaId);
                 para.ParagraphId.Value = newParaId;
-                var existingCmtEx = m_commentExs[oldParaId];
-                var newCmtEx = (CommentEx)existingCmtEx.CloneNode(true);
-                newCmtEx.ParaId.Value = newParaId;
-                newCmtExs.Add(oldParaId, newCmtEx);
+                CommentEx existingCmtEx;
+                if (m_commentExs != null && m_commentExs.TryGetValue(oldParaId, out existingCmtEx))
+                {
+                    var newCmtEx = (CommentEx)existingCmtEx.CloneNode(true);
+                    newCmtEx.ParaId.Value = newParaId;
+                    newCmtExs.Add(oldParaId, newCmtEx);
+                }
             }
 
         }
