@@ -413,10 +413,10 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		{
 			OpenXmlElement parent = dstMkr.TopLevel.Node;
 			OpenXmlElement boundNode = dstMkr.TopLevel.GetBoundingNode();
-			// A bound that is the Document itself is replaced by its first child, the body, so the
+			// A bound that is the Document itself is replaced by its body, so the
 			// climb below stops at body level.
 			if (boundNode is Document)
-				boundNode = boundNode.FirstChild;
+				boundNode = ((Document)boundNode).Body;
 
 			// The climb returns null when the marker node is not under the bound.
 			while (parent != null && parent.Parent != boundNode)
