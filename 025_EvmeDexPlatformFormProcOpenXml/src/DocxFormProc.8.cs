@@ -87,6 +87,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 }
 
 				targetSectProps.InsertAfter(p, prevInsertedProp);
+				prevInsertedProp = p;
 			}
         }
 
