@@ -259,15 +259,15 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 var mainDocPart = dstPart as MainDocumentPart;
 
                 // Comment parts are skipped by MergePartChildren as special parts, so their own
-                // child relationships are merged here into the destination comment parts. They
-                // share partMap with the main part.
+                // child relationships are merged here into the destination comment parts. Each
+                // gets its own map, because relationship ids are scoped to their parent part.
                 if (srcMainDocPart.WordprocessingCommentsPart != null)
                     MergePartChildren(srcMainDocPart.WordprocessingCommentsPart, GetValidCommentsPart(mainDocPart), mergeMaps,
-                    partMap, false);
+                    new Dictionary<string, string>(), false);
 
                 if (srcMainDocPart.WordprocessingCommentsExPart != null)
                     MergePartChildren(srcMainDocPart.WordprocessingCommentsExPart, GetValidCommentsExPart(mainDocPart), mergeMaps,
-                    partMap, false);
+                    new Dictionary<string, string>(), false);
             }
             UpdateRefsInText(srcMainDocPart, mergeMaps, partMap);
         }
