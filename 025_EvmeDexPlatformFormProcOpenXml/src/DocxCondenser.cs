@@ -34,7 +34,8 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				RemoveOrphanedParts(_usedFooterIds, m_doc.MainDocumentPart.FooterParts);
 				// Separator notes are referenced only from settings, not the body. Marking them
 				// first keeps them from being removed as orphans.
-				MarkSpecialNotes();
+				if (m_doc.MainDocumentPart.DocumentSettingsPart != null && m_doc.MainDocumentPart.DocumentSettingsPart.Settings != null)
+					MarkSpecialNotes();
 				if (m_doc.MainDocumentPart.WordprocessingCommentsPart != null && m_doc.MainDocumentPart.WordprocessingCommentsPart.Comments != null)
 					RemoveOrphanedElements(_usedCommentIds, m_doc.MainDocumentPart.WordprocessingCommentsPart.Comments, typeof(W.Comment));
 				if (m_doc.MainDocumentPart.FootnotesPart != null && m_doc.MainDocumentPart.FootnotesPart.Footnotes != null)

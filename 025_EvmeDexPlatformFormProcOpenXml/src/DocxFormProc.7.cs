@@ -387,7 +387,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		{
 			// Raise an error if we have a Mail Merge -- we can't support this, and to continue
 			// would corrupt the output document.
-			if (srcProc.Doc.MainDocumentPart.DocumentSettingsPart.Settings.GetFirstChild<MailMerge>() != null)
+			if (srcProc.Doc.MainDocumentPart.DocumentSettingsPart?.Settings?.GetFirstChild<MailMerge>() != null)
 			{
 				SetError("Mail merge is not currently allowed in an inserted template.");
 				return false;

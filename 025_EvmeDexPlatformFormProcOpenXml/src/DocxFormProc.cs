@@ -169,7 +169,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
       // Remove spelling and grammar errors added by Word
       //
       bool changed = false;
-      OpenXmlElement firstElem = this.Doc.MainDocumentPart.DocumentSettingsPart.Settings.FirstChild;
+      OpenXmlElement firstElem = this.Doc.MainDocumentPart.DocumentSettingsPart?.Settings?.FirstChild;
       OpenXmlElement nextElem;
       // Walks the settings children and drops every ProofState, so documents processed here carry
       // no saved spelling or grammar state; the part is queued for saving only when something was
@@ -398,9 +398,11 @@ namespace EvmeDex.Platform.FormProc.OpenXml
         endPart.Endnotes = endnotesRoot;
       }
       else {
-        // The endnote part is rebuilt entirely from m_endnotes, so an endnote missing from the
-        // dictionary is dropped from the document on flush.
-        endnotesRoot.RemoveAllChildren();
+        // Endnotes held in m_endnotes are detached and appended again below; endnotes missing
+        // from the dictionary stay in the part.
+        foreach (var existing in m_endnotes.Values) {
+          existing.Remove();
+        }
       }
       if (m_txtBldr != null) {
         // add the Endnotes just created
@@ -449,9 +451,11 @@ namespace EvmeDex.Platform.FormProc.OpenXml
         footnotesPart.Footnotes = footnotesRoot;
       }
       else {
-        // The footnote part is rebuilt from m_footnotes alone; anything not in the dictionary is
-        // removed from the document.
-        footnotesRoot.RemoveAllChildren();
+        // Footnotes held in m_footnotes are detached and appended again below; anything not in
+        // the dictionary stays in the part.
+        foreach (var existing in m_footnotes.Values) {
+          existing.Remove();
+        }
       }
       if (m_txtBldr != null) {
         // add the Footnotes just created
