@@ -60,7 +60,8 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 		public void ParagraphMergeUpdate(Paragraph sourcePara, Paragraph targetPara, OpenXmlElement sourceLeaf, OpenXmlElement targetLeaf)
 		{
 			foreach (DocxFormProcMkr mkr in m_list)
-				ParagraphMergeSingleMarkerUpdate(mkr, sourcePara, targetPara, sourceLeaf, targetLeaf);
+				if (mkr.TopLevel.IsTextLevel())
+					ParagraphMergeSingleMarkerUpdate(mkr, sourcePara, targetPara, sourceLeaf, targetLeaf);
 		}
 
 		public void ParagraphMergeSingleMarkerUpdate(DocxFormProcMkr mkr, Paragraph sourcePara, Paragraph targetPara, OpenXmlElement sourceLeaf, OpenXmlElement targetLeaf)
