@@ -63,9 +63,11 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             }
 
             DocumentFormat.OpenXml.Wordprocessing.DocumentVariables   docDefVars = null;
-            // This assumes the document has a settings part. Only the first DocumentVariables
+            // A document without a settings part has no variables. Only the first DocumentVariables
             // element is used.
-            foreach (var child in m_doc.MainDocumentPart.DocumentSettingsPart.Settings)
+            var settingsPart = m_doc.MainDocumentPart.DocumentSettingsPart;
+            if (settingsPart != null)
+            foreach (var child in settingsPart.Settings)
             {
                 if (child is DocumentFormat.OpenXml.Wordprocessing.DocumentVariables)
                 {
