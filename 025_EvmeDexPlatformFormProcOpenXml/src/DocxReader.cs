@@ -22,13 +22,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
         /// <summary>
         /// Keyed by part URI, so a header or footer shared by several sections is read only once
-        /// per reader.
+        /// per opened document.
         /// </summary>
         protected Dictionary<string, object> m_visitedParts;
         protected OpenXmlPart m_part;
         /// <summary>
-        /// The comment, footnote and endnote sets are never cleared, so a second Read on the same
-        /// reader skips everything already visited.
+        /// The comment, footnote and endnote sets are cleared only when a document is opened, so a
+        /// second Read on the same document skips everything already visited.
         /// </summary>
         protected Dictionary<string, object> m_visitedCmts;
         protected Dictionary<long, object> m_visitedFootnotes;
@@ -78,6 +78,10 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             m_doc = _file.Doc;
             m_error = "";
             m_isEditable = isEditable;
+            m_visitedParts.Clear();
+            m_visitedCmts.Clear();
+            m_visitedFootnotes.Clear();
+            m_visitedEndnotes.Clear();
         }
 
         // Read all tagged content
