@@ -303,7 +303,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 node is InsertedRun ||
                 node is RubyContent ||
                 node is RubyBase ||
-                node is SdtContentBlock;
+                node is SdtContentRun;
         }
 
         private static bool HasAttribute(XElement element, string name, string value)
