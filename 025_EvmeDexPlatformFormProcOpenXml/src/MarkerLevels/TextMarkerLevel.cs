@@ -218,8 +218,11 @@ namespace EvmeDex.Platform.FormProc.OpenXml.MarkerLevels
 				return false;
 			}
 
-			// NodeTxtOffset is not compared, yet GetHashCode includes it, so two equal levels may
-			// hash differently.
+			// NodeTxtOffset and TxtOffset are both compared, matching GetHashCode.
+			if (m_nodeTxtOffset != p.m_nodeTxtOffset)
+			{
+				return false;
+			}
 			if (m_txtOffset != p.m_txtOffset)
 			{
 				return false;
