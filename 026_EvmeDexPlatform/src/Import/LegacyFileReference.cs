@@ -304,7 +304,7 @@ namespace EvmeDex.Platform.Import
 				fileName = fileName.Substring(2);
 			}
 			// Substitute for single '\' at beginning
-			else if (fileName[0] == '\\' && !(fileName.StartsWith(@"\\")) && !String.IsNullOrEmpty(sourceFolderPath))
+			else if (fileName.Length > 0 && fileName[0] == '\\' && !(fileName.StartsWith(@"\\")) && !String.IsNullOrEmpty(sourceFolderPath))
 			{
 				string root = Path.GetPathRoot(sourceFolderPath);
 				fileName = fileName.Substring(1);
