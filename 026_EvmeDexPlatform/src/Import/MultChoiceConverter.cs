@@ -40,13 +40,13 @@ namespace EvmeDex.Platform.Import
 
 			using (col.UndoGroup())
 			{
-				// The MC variable is removed first so that the replacement, which reuses its name,
-				// can be added. UndoGroup lets the whole swap be undone as one step.
-				col.RemoveComponent(mcv);
+				// The MC variable is removed once its replacement is built, so that the replacement,
+				// which reuses its name, can be added. UndoGroup lets the whole swap be undone as one step.
 				FixedTable f;
 				if (createTextVar)
 				{
 					c = BuildTextVariable(mcv, col, mcFormats ?? Enumerable.Empty<string>(), out f);
+					col.RemoveComponent(mcv);
 					// An existing component named "<name>_Options" is replaced by the new
 					// suggestion table. The table is added before the text variable, which refers
 					// to it by name.
@@ -59,6 +59,7 @@ namespace EvmeDex.Platform.Import
 				else
 				{
 					c = BuildSelectionVariable(mcv, col, mcFormats ?? Enumerable.Empty<string>());
+					col.RemoveComponent(mcv);
 					col.AddComponent(c);
 				}
 			}
