@@ -45,10 +45,18 @@ namespace EvmeDex.Platform.Ipc
 				Task.Factory.StartNew(
 					async () =>
 					{
-						// Listening starts before NotifyLauncher so the launcher only hears
-						// "Listening" once messages can be received.
-						s_pipeReader.StartListening(cancellationToken);
-						await NotifyLauncher();
+						try
+						{
+							// Listening starts before NotifyLauncher so the launcher only hears
+							// "Listening" once messages can be received.
+							s_pipeReader.StartListening(cancellationToken);
+							await NotifyLauncher();
+						}
+						catch (OperationCanceledException) { }
+						catch (Exception e)
+						{
+							Logger.Log.Exception(e);
+						}
 					},
 					cancellationToken,
 					TaskCreationOptions.None,
@@ -194,7 +202,15 @@ namespace EvmeDex.Platform.Ipc
 			}
 
 			handlerInvoker._references -= 1;
-			s_invokers.TryUpdate(handler, handlerInvoker, handlerInvoker);
+			if (handlerInvoker._references <= 0)
+			{
+				HandlerInvoker removedInvoker;
+				s_invokers.TryRemove(handler, out removedInvoker);
+			}
+			else
+			{
+				s_invokers.TryUpdate(handler, handlerInvoker, handlerInvoker);
+			}
 		}
 
 		#endregion Internal Register and Unregister
