@@ -16,6 +16,6 @@ namespace EvmeDex.Platform.Ipc
 			ProcessName = processName;
 		}
 
-		private string ProcessName { get; }
+		public string ProcessName { get; }
 	}
 }
