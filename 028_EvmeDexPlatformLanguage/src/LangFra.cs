@@ -712,7 +712,7 @@ namespace EvmeDex.Platform.Language {
 							// Only million and milliard take a plural "s"; mille never does.
 							if (curPowTen == 2 || curPowTen == 3)
 							{
-								if(tenPow != 1)
+								if((int)(tmpRect - powTen * 1000.0) != 1)
 									tmp2 += "s";
 
 							}
