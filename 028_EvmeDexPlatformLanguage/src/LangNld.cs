@@ -108,7 +108,7 @@ namespace EvmeDex.Platform.Language
                        {"een", "twee", "drie", "vier", "vijf", "zes", "zeven", "acht",
                        "negen", 
                        null };
-        private const string Alp_Start = "tedvzanhmb";
+        private const string Alp_Start = "tedvzanhmbëé";
         private static readonly int[] s_alp_OnesLen = new int[]
                        { 3, 4, 4, 4, 4, 3, 5, 4, 5 };
         private static readonly string[] s_alp_Tens = new string[]
@@ -183,6 +183,13 @@ namespace EvmeDex.Platform.Language
                     ordinal = false;
                     return s_alp_OnesLen[i - 1];
                 }
+            }
+            if (buf.StartsWith("één", StringComparison.OrdinalIgnoreCase))
+            {
+                val = 1;
+                tkn = AlpToken.onesTkn;
+                ordinal = false;
+                return 3;
             }
             return 0;
         }
@@ -403,7 +410,7 @@ namespace EvmeDex.Platform.Language
                             // Tens are tried before teens, and teens before ones, so the longest
                             // word wins where one word starts with another: "zeventig" before
                             // "zeven", "achttien" before "acht".
-                            if ((((len = GetTens(subStr, ref k, ref prevTkn, ref ordinal)) > 0) ||
+                            else if ((((len = GetTens(subStr, ref k, ref prevTkn, ref ordinal)) > 0) ||
                                 ((len = GetTeens(subStr, ref k, ref prevTkn, ref ordinal)) > 0) ||
                                 ((len = GetOnes(subStr, ref k, ref prevTkn, ref ordinal)) > 0)))
                             {
