@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Language {
 
         private const int Alp_ZeroLen = 4;
 
-        private const string Alp_Start = "tefsanå "; // alphabetical word start
+        private const string Alp_Start = "tefsanåhm"; // alphabetical word start
 
         private const string Alp_Hundred = "hundra";
 
@@ -383,7 +383,8 @@ namespace EvmeDex.Platform.Language {
             char nextSpaceChar = '\0';
             AlpToken prevTkn = AlpToken.noneTkn;
 
-            var len = str.Length;
+            var strLen = str.Length;
+            var len = 0;
             var maxPower = 2; // ixOnes is zero based, so the highest power accepted is ixOnes = 2
             actLen = 0;
             num = 0;
@@ -401,10 +402,10 @@ namespace EvmeDex.Platform.Language {
             var OrdFlag = false;
             var val = 0;
             var part = 0;
-            // The loop runs to ixStr == len so that the '\0' read past the end finishes the last
-            // token.
-            for (var ixStr = 0; ixStr <= len && !done;) {
-                var ch = ixStr < len ? str[ixStr] : '\0';
+            // The loop runs to ixStr == strLen so that the '\0' read past the end finishes the
+            // last token.
+            for (var ixStr = 0; ixStr <= strLen && !done;) {
+                var ch = ixStr < strLen ? str[ixStr] : '\0';
                 if (IsAlpStart(ch)) {
                     OrdFlag = false;
                     var buf = str.Substring(ixStr);
@@ -441,6 +442,8 @@ namespace EvmeDex.Platform.Language {
                                     if (nextSpaceChar != 0 && spaceChar == 0) {
                                         spaceChar = nextSpaceChar;
                                     }
+
+                                    break;
                                 }
                             }
 
