@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Language {
                         ch = ixPos < strLen ? char.ToUpper(str[ixPos++]) : (char)0;
                     }
 
-                    if (!cntFive && ch == Five[ixOnes]) {
+                    else if (!cntFive && ch == Five[ixOnes]) {
                         // A one followed by the five letter is four. 3 is added on top of the one
                         // already counted. Neither form may follow a five.
                         value += 3 * s_oneVal[ixOnes];
