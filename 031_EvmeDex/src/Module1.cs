@@ -1103,7 +1103,7 @@ internal partial class Module1
         {
             str = null;
         }
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayVariableDlg(str);
+        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayIfDlg(str);
         return result;
     }
 
