@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Parser.Fields {
                     SetLastError(String.Format(
                         "Found the component {0} when expecting a Text, Number, Date, True/False, Multiple Choice, Clause, Dialog, or Database component.",
                         component.Name));
-                    break;
+                    return false;
             }
             return true;
         }
