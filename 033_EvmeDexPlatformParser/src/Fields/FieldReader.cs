@@ -618,7 +618,7 @@ namespace EvmeDex.Platform.Parser.Fields
 						// with "S". So "S" or "s" sets sortFirst, and anything longer or different
 						// leaves it false.
 						sortFirst = string.Compare(FormatUtil.UnescapeFormatString(sortAndFilterPrefix), "S", true) == 0;
-						sortAndFilterPrefix = sortAndFilterPrefix.Substring(1);
+						sortAndFilterPrefix = sortAndFilterPrefix.Length > 0 ? sortAndFilterPrefix.Substring(1) : "";
 					}
 				}
 				else
