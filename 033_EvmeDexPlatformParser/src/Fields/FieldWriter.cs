@@ -431,7 +431,7 @@ namespace EvmeDex.Platform.Parser.Fields
         {
             // Nonbreaking fields have a star format name built for them; when no format name is
             // set, a type-letter default such as "T*" is used.
-            string format = field.IsNonbreaking ? CreateNonbreakingFormatName(field.FormatName.Trim(), field.FormatType) : field.FormatName.Trim();
+            string format = GetWrittenFormat(field);
             if (!string.IsNullOrEmpty(format))
             {
                 MultipleChoiceField multipleChoiceField = field as MultipleChoiceField;
@@ -460,7 +460,7 @@ namespace EvmeDex.Platform.Parser.Fields
                 {
                     // With no format name, an empty format slot is written so the list format
                     // stays in its own position: "LIST name::listformat".
-                    if (string.IsNullOrEmpty(multiSelectField.FormatName))
+                    if (string.IsNullOrEmpty(GetWrittenFormat(field)))
                     {
                         fieldText.Append(':');
                     }
@@ -476,7 +476,7 @@ namespace EvmeDex.Platform.Parser.Fields
                     fieldText.Insert(0, "LIST ");
                     if (!string.IsNullOrEmpty(tableVariableField.MergeListFormat))
                     {
-                        if (string.IsNullOrEmpty(tableVariableField.FormatName))
+                        if (string.IsNullOrEmpty(GetWrittenFormat(field)))
                         {
                             fieldText.Append(':');
                         }
@@ -485,6 +485,11 @@ namespace EvmeDex.Platform.Parser.Fields
                     }
                 }
             }
+        }
+
+        private static string GetWrittenFormat(TextualField field)
+        {
+            return field.IsNonbreaking ? CreateNonbreakingFormatName(field.FormatName.Trim(), field.FormatType) : field.FormatName.Trim();
         }
 
         /// <summary>
