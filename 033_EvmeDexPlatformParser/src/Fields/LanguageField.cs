@@ -42,6 +42,8 @@ namespace EvmeDex.Platform.Parser.Fields
 			LanguageField lf = (LanguageField)src;
 
 			LanguageCode = lf.LanguageCode;
+			ThousandsSeparator = lf.ThousandsSeparator;
+			DecimalSeparator = lf.DecimalSeparator;
 		}
 
 		#endregion
