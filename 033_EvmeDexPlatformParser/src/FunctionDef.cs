@@ -361,8 +361,8 @@ namespace EvmeDex.Platform.Parser
         /// <inheritdoc/>
         public ValType GetResTypeBasedOnValParamTypes(ValType[] paramTypes)
         {
-            // Throws if the array is empty.
-            return paramTypes[0];
+            // The result type does not depend on the value parameter types.
+            return GetResType();
         }
         /// <inheritdoc/>
         public bool IsIntrinsic()
