@@ -1084,7 +1084,7 @@ namespace EvmeDex.Platform.Parser.Manifest
 						}
 						// Fields are read before the DataSource is built, because reading them
 						// advances the reader through this element's children.
-						dataSources.Add(new DataSource(id, name, dataSourceType, ReadDataSourceFields(reader)));
+						dataSources.Add(new DataSource(id, name, dataSourceType, reader.IsEmptyElement ? Enumerable.Empty<DataSourceField>() : ReadDataSourceFields(reader)));
 					}
 				}
 				else if (reader.NodeType == XmlNodeType.EndElement)
@@ -1428,7 +1428,7 @@ namespace EvmeDex.Platform.Parser.Manifest
 							default:
 								throw new InvalidDataException("Invalid data source type '" + reader.GetAttribute(s_typeAttr) + "'.");
 						}
-						dataSources.Add(new DataSource(id, name, dataSourceType, await ReadDataSourceFieldsAsync(reader)));
+						dataSources.Add(new DataSource(id, name, dataSourceType, reader.IsEmptyElement ? Enumerable.Empty<DataSourceField>() : await ReadDataSourceFieldsAsync(reader)));
 					}
 				}
 				else if (reader.NodeType == XmlNodeType.EndElement)
