@@ -224,21 +224,22 @@ namespace EvmeDex.Platform.Parser.Manifest
     }
 
     /// <summary>
-    /// Depths are pushed down one level per repeated dialog, in dictionary order. A child only
-    /// inherits a parent's depth if the parent is visited first, and a non-repeated dialog passes
-    /// nothing on, so deeper chains may not add up fully.
+    /// A dialog's depth is the number of repeated dialogs on its parent chain, itself included.
     /// </summary>
     private void CalculateDialogRepeatDepths()
     {
       foreach (KeyValuePair<string, DialogInfo> dialogKvp in _dialogs)
       {
-        if (_repeatedDialogs.Contains(dialogKvp.Key))
+        int depth = 0;
+        var visited = new HashSet<string>();
+        string name = dialogKvp.Key;
+        while (name != null && visited.Add(name) && _dialogs.TryGetValue(name, out DialogInfo info))
         {
-          dialogKvp.Value.MaxRepeatDepth++;
-
-          foreach (string childDialogName in dialogKvp.Value.ChildDialogs)
-            _dialogs[childDialogName].MaxRepeatDepth += dialogKvp.Value.MaxRepeatDepth;
+          if (_repeatedDialogs.Contains(name))
+            depth++;
+          name = info.ParentDialog;
         }
+        dialogKvp.Value.MaxRepeatDepth = depth;
       }
     }
 
