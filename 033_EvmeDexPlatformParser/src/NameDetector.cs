@@ -237,6 +237,7 @@ namespace EvmeDex.Platform.Parser
                             nameKind = _optSrcComp is Dialog ? NameKind.Component : NameKind.TableColumn;
                             recordComp = _optSrcComp as IRecordComponent;
                             recordCompLocation = _optSrcCompLocation;
+                            index = localIndex;
                             nameExists = true;
                             concluded = true;
                         }
