@@ -501,6 +501,9 @@ namespace EvmeDex.Platform.Parser {
                 throw new TemplateTranslationGeneralException(
                     string.Format(Properties.Resources.Translation_Error_Fatal, Path.GetFileName(templateFilePath)), fpfex);
             }
+            catch (OperationCanceledException) {
+                throw;
+            }
             catch (Exception ex) {
                 throw new TemplateTranslationGeneralException(
                     string.Format(Properties.Resources.Translation_Error_Unexpected, Path.GetFileName(templateFilePath)), ex);
