@@ -14,8 +14,8 @@ namespace EvmeDex.Platform.Parser
 		/// </summary>
 		private bool _countingFields;
 		/// <summary>
-		/// One running field count per open repeat level, indexed by _repeatLevel. The array holds
-		/// four entries, so PushRepeat nested deeper than four levels runs past its end.
+		/// One running field count per open repeat level, indexed by _repeatLevel. The array starts
+		/// with four entries and PushRepeat grows it when repeats nest deeper.
 		/// </summary>
 		private int[] _repeatOffsets = new int[4];
 		private int _fieldNumber;
@@ -58,6 +58,7 @@ namespace EvmeDex.Platform.Parser
 			_repeatLevel = textParseContext._repeatLevel;
 			// Only levels 0 through _repeatLevel hold live counts, so deeper slots are left at
 			// zero.
+			_repeatOffsets = new int[textParseContext._repeatOffsets.Length];
 			for (int i = 0; i <= _repeatLevel; i++)
 				_repeatOffsets[i] = textParseContext._repeatOffsets[i];
 			_inScript = textParseContext._inScript;
@@ -274,7 +275,11 @@ namespace EvmeDex.Platform.Parser
 			if (InScript() && _scriptParseContext.InText())
 				_scriptParseContext.PushRepeat();
 			else if (_countingFields)
+			{
+				if (_repeatLevel + 1 >= _repeatOffsets.Length)
+					Array.Resize(ref _repeatOffsets, _repeatOffsets.Length * 2);
 				_repeatOffsets[++_repeatLevel] = 0;
+			}
 		}
 
 		/// <summary>
