@@ -348,8 +348,11 @@ namespace EvmeDex.Platform.Parser {
 
 				this.PopParseContext();
 			}
-			// This loop runs even when the parse context above was not pushed. Each key field must
+			// Nothing more is emitted when no option source was resolved above. Each key field must
 			// have a type that can be used as a column.
+			if (optSrcComp == null) {
+				return;
+			}
 			foreach (int keyIndex in optSrcComp.KeyIndices) {
 				parseContext = new CompTextParseContext(_parseItem.ItemFilePath, _parseItem.ComponentContext.GetFilePath(selVar), selVar.Name, selVar.CompType, CompPropID.SVOptSrc);
 				if (this.ContParsing() && this.PushParseContext(parseContext)) {
