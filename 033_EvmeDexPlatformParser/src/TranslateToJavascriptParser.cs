@@ -131,9 +131,10 @@ namespace EvmeDex.Platform.Parser
                     comp = iparseItem.GetItemComponent();
 
                 // An override component takes precedence over the item component. The pushed
-                // context is popped only on the error path here.
+                // context is popped on both the error and success paths here.
                 if (ContParsing() && comp != null && PushTemplatePropertyParseContext("(CUSTOM_INTERVIEW)"))
                 {
+                    bool contextPopped = false;
                     ProcessComponentReference(comp);
 
                     if (comp.CompType == CompType.compVarType)
@@ -142,13 +143,17 @@ namespace EvmeDex.Platform.Parser
                         {
                             SetError(Resources.DA_COMP_NO_PARAMS_EXPECTED, NO_SCANNER_POS, comp.Name);
                             PopParseContext();
+                            contextPopped = true;
                             CheckIfError();
                         }
                     }
+
+                    if (!contextPopped)
+                        PopParseContext();
                 }
 
-                // This relies on comp being non-null when parsing continues.
-                if (ContParsing())
+                // The script call is emitted only when a component was found.
+                if (ContParsing() && comp != null)
                 {
                     _invStrm.Append("$.PsU();", NEWL());
                     // Each call to a component script is wrapped in $.PsU/$.PpU, the same pairing
