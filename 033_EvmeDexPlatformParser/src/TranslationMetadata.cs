@@ -156,6 +156,7 @@ namespace EvmeDex.Platform.Parser
 			this.EffectiveCmpFilePath = translationMetadata.EffectiveCmpFilePath;
 			this.Title = translationMetadata.Title;
 			this.Description = translationMetadata.Description;
+			this.IsAuxiliaryOnly = translationMetadata.IsAuxiliaryOnly;
 
 			// update the times from the passed parameters
 			this.TemplateFileLastModifiedTime = templateFileLastModifiedTime;
