@@ -681,6 +681,8 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                 // user. If the user gives no choice, the library default resolution applies.
                 svnUpdateArgs.Conflict += OnConflict;
 
+                if (revision != null) svnUpdateArgs.Revision = (long)revision;
+
                 if (client.Update(localpath, svnUpdateArgs, out SvnUpdateResult result))
                 {
                     _logger.LogDebug($"Successfully Updated {localpath} from source control.");
@@ -704,6 +706,8 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
                 // Execute update command to bring changes from base to working copy directory
                 var svnUpdateArgs = new SvnUpdateArgs();
                 svnUpdateArgs.Conflict += OnConflict;
+
+                if (revision != null) svnUpdateArgs.Revision = (long)revision;
 
                 if (client.Update(targets, svnUpdateArgs, out SvnUpdateResult result))
                 {
