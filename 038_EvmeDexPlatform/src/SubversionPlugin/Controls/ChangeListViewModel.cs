@@ -32,11 +32,19 @@ namespace EvmeDex.Platform.SubversionPlugin.Controls
                     if (_changeList != null)
                     {
                         _changeList.CollectionChanged -= ChangeList_CollectionChanged;
+                        foreach (ChangeViewModel change in _changeList)
+                        {
+                            if (change != null) change.PropertyChanged -= ChangeItem_PropertyChanged;
+                        }
                     }
                     _changeList = value;
                     if (_changeList != null)
                     {
                         _changeList.CollectionChanged += ChangeList_CollectionChanged;
+                        foreach (ChangeViewModel change in _changeList)
+                        {
+                            if (change != null) change.PropertyChanged += ChangeItem_PropertyChanged;
+                        }
                     }
                     RaisePropertyChanged(nameof(ChangeList));
                     RaisePropertyChanged(nameof(AllSelected));
