@@ -26,7 +26,7 @@ namespace EvmeDex.Platform.Utility {
 		public Task<IDisposable> LockAsync(CancellationToken cancellation) {
 			var wait = this._semaphore.WaitAsync(cancellation);
 
-			if (!wait.IsCompleted) {
+			if (wait.Status != TaskStatus.RanToCompletion) {
 				return wait.ContinueWith((_, state) => (IDisposable)state,
 																this._releaser.Result,
 																cancellation,
