@@ -21,8 +21,8 @@ namespace EvmeDex.Platform.Utility {
 		/// </summary>
 		private SortedList<string, CommandSwitch> _listSwitches = new SortedList<string, CommandSwitch>();
 		/// <summary>
-		/// Only switches that were parsed or set with a value are kept here, keyed by the format
-		/// that set them. Equals, GetHashCode and ToString all read this list, so a switch that was
+		/// Only switches that were parsed or set with a value are kept here, keyed by the switch's
+		/// own format. Equals, GetHashCode and ToString all read this list, so a switch that was
 		/// never set has no effect on any of them.
 		/// </summary>
 		private SortedList<string, CommandSwitch> _listSwitchesWithValues = new SortedList<string, CommandSwitch>();
@@ -50,23 +50,24 @@ namespace EvmeDex.Platform.Utility {
 				return;
 			}
 
-			// If the target is changing, we will fire a SwitchChanged event.
-			SwitchesChanged?.Invoke(this, EventArgs.Empty);
-
-			// The event fires before any state is copied, so handlers still see the old values.
 			CommandTarget = other.CommandTarget;
 			CommandArgsString = other.CommandArgsString;
 
 			// First, we need to copy list of switches.
 			_listSwitches = new SortedList<string, CommandSwitch>();
 			foreach (string key in other._listSwitches.Keys) {
-				CommandSwitch cmdSwitch = new CommandSwitch();
-				cmdSwitch.Assign(other._listSwitches[key]);
-				// The key is taken from the copied switch's Format, not from other's key. With an
-				// alias this means the alias slot gets its own separate copy, and the copy is
-				// keyed by the primary format; a second alias of the same switch would make Add
-				// throw on the duplicate key.
-				_listSwitches.Add(cmdSwitch.Format, cmdSwitch);
+				CommandSwitch source = other._listSwitches[key];
+				CommandSwitch cmdSwitch = null;
+				// An alias shares its object with the primary format, so the copy already made
+				// for that object is reused and kept under other's key.
+				foreach (string copiedKey in _listSwitches.Keys) {
+					if (ReferenceEquals(other._listSwitches[copiedKey], source)) { cmdSwitch = _listSwitches[copiedKey]; break; }
+				}
+				if (cmdSwitch == null) {
+					cmdSwitch = new CommandSwitch();
+					cmdSwitch.Assign(source);
+				}
+				_listSwitches.Add(key, cmdSwitch);
 			}
 
 			// And now, we need to copy the list of switches with values.
@@ -87,17 +88,21 @@ namespace EvmeDex.Platform.Utility {
 				CommandSwitch ourSwitch = _listSwitches[otherSwitch.Format];
 				_dictEnumToSwitches.Add(key, ourSwitch);
 			}
+
+			// If the target is changing, we will fire a SwitchChanged event.
+			// The event fires after all state is copied, so handlers see the new values.
+			SwitchesChanged?.Invoke(this, EventArgs.Empty);
 		}
 		#endregion
 
 		/// <summary>
-		/// Starts from the target's hash, then adds the list's hash and the hash of each set
-		/// switch. The list's own hash is reference-based, so two instances that Equals calls equal
-		/// can still hash differently.
+		/// Starts from the target's hash, then adds the list's count and the hash of each set
+		/// switch. Only what Equals compares is used, so two instances that Equals calls equal
+		/// hash alike.
 		/// </summary>
 		public override int GetHashCode() {
 			int hash = CommandTarget.GetHashCode();
-			hash += _listSwitchesWithValues.GetHashCode();
+			hash += _listSwitchesWithValues.Count;
 			for (int i = 0; i < _listSwitchesWithValues.Count; i++) {
 				CommandSwitch cs = _listSwitchesWithValues.Values[i];
 				hash += cs.GetHashCode();
@@ -181,8 +186,7 @@ namespace EvmeDex.Platform.Utility {
 		/// <summary>
 		/// Returns the part of the line before the first switch, with the quotes removed, and sets
 		/// switchesOffset to the index where parsing of switches should begin. Offsets refer to the
-		/// trimmed string, while Parse applies them to the untrimmed line, so leading whitespace
-		/// shifts them.
+		/// trimmed string, and Parse trims the line before applying them.
 		/// </summary>
 		public static string ParseCommandTarget(string cmdLine, out int switchesOffset) {
 			cmdLine = cmdLine.Trim();
@@ -236,6 +240,7 @@ namespace EvmeDex.Platform.Utility {
 
 		public void Parse(string cmdLine) {
 			int idx;
+			cmdLine = cmdLine.Trim();
 			CommandTarget = ParseCommandTarget(cmdLine, out idx);
 			// Stores the raw switch text so callers can read it even when a switch in it is
 			// unknown.
@@ -314,10 +319,10 @@ namespace EvmeDex.Platform.Utility {
 					// Parse the individual switch
 					validSwitch = cmdSwitch.ParseSwitch(cmdDesc, switchString);
 					if (validSwitch) {
-						// Two spellings of the same switch land under separate keys here, each
-						// keyed by the spelling that was parsed.
-						if (!_listSwitchesWithValues.ContainsKey(cmdDesc)) {
-							_listSwitchesWithValues.Add(cmdDesc, cmdSwitch);
+						// Every spelling of the same switch lands under the switch's own format,
+						// the key the setters use.
+						if (!_listSwitchesWithValues.ContainsKey(cmdSwitch.Format)) {
+							_listSwitchesWithValues.Add(cmdSwitch.Format, cmdSwitch);
 						}
 					}
 				}
@@ -430,8 +435,8 @@ namespace EvmeDex.Platform.Utility {
 					if (cmdSwitch.BooleanValue != val) {
 						cmdSwitch.BooleanValue = val;
 						// Add has no ContainsKey guard here. The check just above rules out the
-						// duplicate only while the list stays in step with BooleanValue, which a
-						// parsed alias key does not guarantee.
+						// duplicate while the list stays in step with BooleanValue, which parsing
+						// keeps by keying every spelling under the switch's format.
 						if (val) { _listSwitchesWithValues.Add(cmdSwitch.Format, cmdSwitch); }
 						else { _listSwitchesWithValues.Remove(cmdSwitch.Format); }
 						bSuccess = true;
@@ -572,7 +577,7 @@ namespace EvmeDex.Platform.Utility {
 		/// <summary>
 		/// Rebuilds the switches in format order, each one followed by a space. Only values that
 		/// contain a space are wrapped in quotes, and a switch set through an alias is printed
-		/// under the alias format because the lookup goes by key.
+		/// under its primary format.
 		/// </summary>
 		public override string ToString() {
 			StringBuilder sb = new StringBuilder();
