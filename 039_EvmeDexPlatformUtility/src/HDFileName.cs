@@ -20,12 +20,12 @@ namespace EvmeDex.Platform.Utility
         public const String ODMADOCID = @"::ODMA\";
         public const String PLUGIN = @"PLUGIN\{";
 
-        protected String _scheme;
-        protected String _root;
-        protected String _path;
-        protected String _name;
-        protected String _extension;
-        protected String _params;
+        protected String _scheme = String.Empty;
+        protected String _root = String.Empty;
+        protected String _path = String.Empty;
+        protected String _name = String.Empty;
+        protected String _extension = String.Empty;
+        protected String _params = String.Empty;
 
         protected Boolean _bHasExt;
         protected Boolean _bIsRemote;
@@ -366,6 +366,7 @@ namespace EvmeDex.Platform.Utility
             }
 
             HDFileName.SubstPathPlaceholders(ref szFilename);
+            extPos = szFilename.LastIndexOf('.');
 
             // The last '.' wins: "a.b.c" gives name "a.b", extension "c". "file." still sets
             // _bHasExt with an empty extension, so GetFileName rebuilds "file.", and ".profile"
@@ -571,9 +572,11 @@ namespace EvmeDex.Platform.Utility
 
                 this.SetFileName(fileName);
 
-                // A name is accepted only when no such file exists yet and, if asked for, the
-                // empty file could be created; otherwise a new GUID is tried.
-                bValidName = !Exists() && (!bCreate || CreateEmptyFile(GetPathAndFileName()));
+                // A name is accepted only when no such file exists yet; otherwise a new GUID is
+                // tried. If asked for, the empty file is then created, and a failure throws.
+                bValidName = !Exists();
+                if (bValidName && bCreate && !CreateEmptyFile(GetPathAndFileName()))
+                    throw new IOException("Could not create file " + GetPathAndFileName());
             }
         }
 
@@ -845,7 +848,7 @@ namespace EvmeDex.Platform.Utility
         {                                    
             Boolean bIsDirectory = false;
 
-            if (this.IsNull() == false && this.Exists() == true)
+            if (this.IsNull() == false && Directory.Exists(GetPathAndFileName()) == true)
             {
                 FileAttributes fa;
                 fa = File.GetAttributes(GetPathAndFileName());                
