@@ -100,6 +100,8 @@ namespace EvmeDex.Platform.Utility
 
     public static bool operator ==( Number a,Number b )
     {
+      if( (object)a == null || (object)b == null )
+        return (object)a == (object)b;
       // Follow the rule that null == null should be false even when a == b
       if( a.IsNull() || b.IsNull() )
         return false;
@@ -109,6 +111,8 @@ namespace EvmeDex.Platform.Utility
 
     public static bool operator !=( Number a,Number b )
     {
+      if( (object)a == null || (object)b == null )
+        return (object)a != (object)b;
       // Follow the rule that null == null should be false even when a == b
       if( a.IsNull() || b.IsNull() )
         return false;
