@@ -659,10 +659,9 @@ namespace EvmeDex.Platform.Utility
 
         public override int GetHashCode()
         {
-            // Mutable instances all hash to 0 because their contents and Count can change while
-            // held in a hash set; only read-only instances hash on Count, which stays fixed for
-            // them.
-            return _isReadOnly ? Count.GetHashCode() : 0;
+            // All instances hash to 0 because mutable contents and Count can change while held
+            // in a hash set, and a read-only instance must hash the same as an equal mutable one.
+            return 0;
         }
 
         public static bool Equals(UndoableCollection<T> a, UndoableCollection<T> b)
