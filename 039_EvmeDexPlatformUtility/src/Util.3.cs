@@ -928,8 +928,19 @@ namespace EvmeDex.Platform.Utility
                     if (mruEntries.Count == maxEntriesToRead)
                         break;
                 }
-                // Swallow any exceptions, continue processing other entries.
-                catch { }
+                // Swallow exceptions from a malformed entry and continue processing other
+                // entries. Stop when the slot itself cannot be read at all.
+                catch
+                {
+                    try
+                    {
+                        GetHDRegString(section, string.Format(entryTemplate, index - 1), null);
+                    }
+                    catch
+                    {
+                        break;
+                    }
+                }
             }
 
             return mruEntries;
