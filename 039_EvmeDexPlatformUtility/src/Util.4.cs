@@ -211,13 +211,14 @@ namespace EvmeDex.Platform.Utility
             var sb = new StringBuilder();
 
             TypeAttributes attributes = t.Attributes;
-            // The visibility checks run in order, and the first matching flag decides the
+            // The visibility checks run in order, and the first matching value decides the
             // modifier.
-            if (attributes.HasFlag(TypeAttributes.Public))
+            TypeAttributes visibility = attributes & TypeAttributes.VisibilityMask;
+            if (visibility == TypeAttributes.Public || visibility == TypeAttributes.NestedPublic)
                 sb.Append(ignorePublic ? "" : "public ");
-            else if (attributes.HasFlag(TypeAttributes.VisibilityMask))
+            else if (visibility == TypeAttributes.NestedFamORAssem)
                 sb.Append("protected internal ");
-            else if (attributes.HasFlag(TypeAttributes.NestedFamily))
+            else if (visibility == TypeAttributes.NestedFamily)
                 sb.Append("protected ");
             else
                 sb.Append("private ");
