@@ -218,7 +218,7 @@ namespace EvmeDex.Platform.Utility
             {
                 // ReadBytes advances the current position, which is what walks the loop through
                 // the buffer.
-                int n = ReadBytes(temp1, temp1Len);
+                int n = ReadBytes(temp1, len < temp1Len ? (int)len : temp1Len);
                 int m = OSWriteBytes(fHandle, temp1, n);
                 if (m == -1)
                 {
