@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.Views.Behaviors
   public class WindowFadeOnCloseBehavior : Behavior<Window>
   {
     public static readonly DependencyProperty FadeDurationProperty =
-      DependencyProperty.Register("FadeDuration", typeof(TimeSpan), typeof(WindowFadeOnCloseBehavior), new PropertyMetadata(TimeSpan.MinValue));
+      DependencyProperty.Register("FadeDuration", typeof(TimeSpan), typeof(WindowFadeOnCloseBehavior), new PropertyMetadata(TimeSpan.Zero));
 
     public TimeSpan FadeDuration
     {
