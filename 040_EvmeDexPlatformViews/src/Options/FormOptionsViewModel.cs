@@ -489,13 +489,6 @@ namespace EvmeDex.Platform.Views.Options
             else if (SendRows) _iOptionsModel.WriteRegString("Form", "Field Overflow Table", "Row");
             else if (SendCells) _iOptionsModel.WriteRegString("Form", "Field Overflow Table", "Cell");
 
-            // The five font settings are reset to empty on every call, whatever was stored before.
-            _iOptionsModel.WriteRegString("Form", "Addendum Header Font", "");
-            _iOptionsModel.WriteRegString("Form", "Addendum Footer Font", "");
-            _iOptionsModel.WriteRegString("Form", "Addendum Label Font", "");
-            _iOptionsModel.WriteRegString("Form", "Field Font", "");
-            _iOptionsModel.WriteRegString("Form", "Check Box Font", "");
-
             _iOptionsModel.WriteRegString("Form", "Addendum Header Horizontal", HeaderHorizAlign);
             _iOptionsModel.WriteRegString("Form", "Addendum Footer Horizontal", FooterHorizAlign);
 
