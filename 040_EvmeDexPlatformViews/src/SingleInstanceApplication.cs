@@ -206,7 +206,7 @@ namespace EvmeDex.Platform.Views
 
                 // The raw command target is tried first; the path from GetFilePathToOpen is used
                 // only when that finds no window.
-                window = FindWindow(commandLine.CommandTarget);
+                window = FindWindow(commandLine.CommandTarget ?? string.Empty);
                 if (window == null)
                 {
                     string filePath = this.GetFilePathToOpen(commandLine);
@@ -215,7 +215,7 @@ namespace EvmeDex.Platform.Views
                     {
                         return null;
                     }
-                    window = FindWindow(filePath);
+                    window = FindWindow(filePath ?? string.Empty);
                 }
 
                 if (window != null)
