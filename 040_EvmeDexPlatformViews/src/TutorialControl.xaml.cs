@@ -27,6 +27,7 @@ namespace EvmeDex.Platform.Views
             _receiver = new WebBrowserEventReceiver(this);
 
             WebView2Extensions.SetInitialProperties(BrowserControl);
+            BrowserControl.NavigationStarting += (s, a) => BrowserControl.CoreWebView2?.RemoveHostObjectFromScript("WebBrowserEventReceiver");
         }
 
         public string StartUri
@@ -119,12 +120,17 @@ namespace EvmeDex.Platform.Views
 
         /// <summary>
         /// Runs after every navigation. AddHostObjectToScript replaces the object of the same name,
-        /// so re-adding is harmless, and pages can only reach the receiver once a navigation has
-        /// completed.
+        /// so re-adding is harmless, and only pages with the same scheme and server as StartUri can
+        /// reach the receiver, once a navigation has completed.
         /// </summary>
         private void BrowserControl_Navigated(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
-            BrowserControl.CoreWebView2.AddHostObjectToScript("WebBrowserEventReceiver", _receiver);
+            Uri start;
+            if (Uri.TryCreate(StartUri, UriKind.Absolute, out start) && BrowserControl.Source != null
+                && Uri.Compare(BrowserControl.Source, start, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0)
+                BrowserControl.CoreWebView2.AddHostObjectToScript("WebBrowserEventReceiver", _receiver);
+            else
+                BrowserControl.CoreWebView2.RemoveHostObjectFromScript("WebBrowserEventReceiver");
         }
     }
 }
