@@ -331,6 +331,8 @@ namespace EvmeDex.Platform.Views.Common.Converters
 				throw new ArgumentException("targetType", "Not type ImageSource");
 			if (value != null && value.GetType() != typeof(FileType))
 				throw new ArgumentException("value", "Not type FileType");
+			if (value == null)
+				return null;
 
 			FileType type = (FileType)value;
 			string imageFileName;
@@ -403,7 +405,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 			}
 
 			Image retVal;
-			if (imageCache.TryGetValue(bitmapImage, out retVal))
+			if (imageCache.TryGetValue(bitmapImage, out retVal) && retVal.Parent == null && VisualTreeHelper.GetParent(retVal) == null)
 				return retVal;
 
 			retVal = new Image
@@ -412,7 +414,7 @@ namespace EvmeDex.Platform.Views.Common.Converters
 				Source = bitmapImage,
 				Stretch = System.Windows.Media.Stretch.None
 			};
-			imageCache.Add(bitmapImage, retVal);
+			imageCache[bitmapImage] = retVal;
 			return retVal;
 		}
 
