@@ -120,11 +120,13 @@ namespace EvmeDex.Platform.Views.Common
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Move:
-                    _sourceCollection.Move(e.OldStartingIndex, e.NewStartingIndex);
+                    if (e.OldStartingIndex < _sourceCollection.Count && e.NewStartingIndex < _sourceCollection.Count)
+                        _sourceCollection.Move(e.OldStartingIndex, e.NewStartingIndex);
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
-                    _sourceCollection.RemoveAt(e.OldStartingIndex);
+                    if (e.OldStartingIndex < _sourceCollection.Count)
+                        _sourceCollection.RemoveAt(e.OldStartingIndex);
                     break;
 
                 case NotifyCollectionChangedAction.Add:
@@ -186,6 +188,16 @@ namespace EvmeDex.Platform.Views.Common
                             indexToInsert++;
                         }
                     }
+                    break;
+
+                case NotifyCollectionChangedAction.Reset:
+                    WrappedCollection.Clear();
+                    foreach (TValue item in _sourceCollection)
+                    {
+                        WrappedCollection.Add(CreateWrappedValue(item));
+                    }
+                    // Add the last row
+                    WrappedCollection.Add(CreateWrappedValue());
                     break;
             }
             WrappedCollection.CollectionChanged += WrappedCollection_CollectionChanged;
