@@ -52,10 +52,12 @@ namespace EvmeDex.Platform.Views.Developer.Actions
             }
             else if (!view.IsLoaded)
             {
-                // Defers the same focus request until the view loads. The handler is never
-                // detached, so it runs again on every later Loaded event of this view.
-                view.Loaded += (sender, e) =>
+                // Defers the same focus request until the view loads. The handler detaches
+                // itself on its first run, so it does not run again on later Loaded events.
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (sender, e) =>
                 {
+                    view.Loaded -= onLoaded;
                     try
                     {
                         // We implemented the ISetFocusable interface for this particular control due to a recurring problem with this 
@@ -74,6 +76,7 @@ namespace EvmeDex.Platform.Views.Developer.Actions
                         Logger.Log.Exception(ex);
                     }
                 };
+                view.Loaded += onLoaded;
             }
         }
     }
