@@ -517,7 +517,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             if (!exclude.HasFlag(PropertyType.FormatName))
             {
-                if (_advancedMergeFieldService.IsDefaultFormat(_formatName.ResolvedChoice) && !_advancedMergeFieldService.IsDefaultFormat(v.DefFormat))
+                if (_advancedMergeFieldService.IsDefaultFormat(GetFormatNameProp().ResolvedChoice) && !_advancedMergeFieldService.IsDefaultFormat(v.DefFormat))
                 {
                     GetFormatNameProp().ResolvedChoice = v.DefFormat;
                 }
