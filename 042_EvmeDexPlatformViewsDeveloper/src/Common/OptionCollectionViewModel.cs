@@ -101,8 +101,8 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		public Boolean CanInsertOption()
 		{
 			// SelectedIndex may be -1 and can still insert; InsertOption then uses position 0.
-			// With an empty list, 0 < 0 is false, so nothing can be inserted.
-			return !IsReadOnly && SelectedIndex < Options.Count;
+			// An index equal to Count is allowed, so an empty list can still receive an option.
+			return !IsReadOnly && SelectedIndex <= Options.Count;
 		}
 
 		/// <summary>
@@ -193,7 +193,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
 			Options.RemoveAt(removeIndex);
 			// The index is set again even though its value stays the same, so the command states
 			// are refreshed. After the last item is removed it equals Count, which turns off
-			// insert, remove and move.
+			// remove and move.
 			this.SelectedIndex = removeIndex;
 
 			// The owner gets the selection index after the removal, which is also the index that
