@@ -43,7 +43,7 @@ namespace EvmeDex.Platform.Views.Developer {
         public virtual bool Equals(ComponentReference other) {
             return other != null
                 && Util.EqualFilePath(this.FilePath, other.FilePath)
-                && _locations == other._locations
+                && _locations.SequenceEqual(other._locations)
                 && this.Index == other.Index;
         }
 
