@@ -659,7 +659,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			{
 				// References are captured before the dialog opens. The same list is shown to the
 				// user and then used to clean up dialogs.
-				var componentReferences = ComponentReferenceExtensions.TrimAndSort(ComponentReferenceObserver.ComponentReferences);
+				var componentReferences = ComponentReferenceExtensions.TrimAndSort(ComponentReferenceObserver?.ComponentReferences ?? new ObservableCollection<ComponentReference>());
 				var title = s_resourceAccessor.GetLocalizedString(nameof(ComponentManagerViewResources.DeleteComponents));
 				var request = new DeleteSingleComponentInteractionRequest(title, Component, componentReferences);
 				var bDelete = false;
