@@ -89,9 +89,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 			var selectedText = activeView.SelectedText;
 			var fullText = syntaxEditor.Document.CurrentSnapshot.GetText();
 			var offset = syntaxEditor.ActiveView.PositionToOffset(syntaxEditor.Caret.Position);
-			// The caret column is taken before the text is replaced, because assigning Text resets
+			// The caret line and column are taken before the text is replaced, because assigning Text resets
 			// the selection.
 			var startPosition = activeView.Selection.StartPosition.Character;
+			var startLine = System.Math.Min(activeView.Selection.StartPosition.Line, activeView.Selection.EndPosition.Line);
 			if (selectedText == string.Empty) {
 				var postCaretText = fullText.Substring(offset);
 
@@ -120,7 +121,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 			syntaxEditor.Focus();
 
 			// Puts the caret immediately in front of the selected text.
-			syntaxEditor.Caret.Position = new ActiproSoftware.Text.TextPosition(activeView.Selection.StartPosition.Line, startPosition + startMarker.Length - caretOffset);
+			syntaxEditor.Caret.Position = new ActiproSoftware.Text.TextPosition(startLine, startPosition + startMarker.Length - caretOffset);
 		}
 	}
 }
