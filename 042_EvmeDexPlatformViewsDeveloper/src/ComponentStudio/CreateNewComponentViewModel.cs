@@ -98,7 +98,13 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			if (e.PropertyName == nameof(Context.ComponentVM) )
 			{
+				if (ComponentVM != null)
+				{
+					ComponentVM.PropertyChanged -= ComponentVM_PropertyChanged;
+					ComponentVM.PropertyChanged += ComponentVM_PropertyChanged;
+				}
 				RaisePropertyChanged(nameof(ComponentVM));
+				OkCommand.RaiseCanExecuteChanged();
 			}
 		}
 		/// <summary>
