@@ -123,7 +123,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 		/// collection are already tracked.
 		/// </summary>
 		private void OnOptionColumnsChanged(RecordFieldsDef oldVal, RecordFieldsDef newVal) {
-			if (this.OptionColumns != null) {
+			if (oldVal != null || newVal != null) {
 				if (oldVal != null) {
 					CollectionChangedEventManager.RemoveHandler(oldVal, OptionColumns_CollectionChanged);
 				}
@@ -245,9 +245,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 				var c = CurrentCell.Column as DataGridTemplatableTextColumn;
 				if (c != null) {
 					var r = CurrentCell.Item as FixedTableDataGridRow;
-					// DisplayIndex is used as the index into the row's cells, so the bounds check
+					// The column's position in Columns is used as the index into the row's cells, so the bounds check
 					// guards against a column position beyond the row's cell list.
-					if (r != null && c.DisplayIndex >= 0 && c.DisplayIndex < r.Cells.Count && r.Cells[c.DisplayIndex].TemplateViewModel.IsFastFieldOpen) {
+					int ci = Columns.IndexOf(c);
+					if (r != null && ci >= 0 && ci < r.Cells.Count && r.Cells[ci].TemplateViewModel.IsFastFieldOpen) {
 						var source = e.OriginalSource as DependencyObject;
 						if (source != null) {
 							// look for a field view as a visual parent, if it's there, ask it to process up/down arrow keys and enter
