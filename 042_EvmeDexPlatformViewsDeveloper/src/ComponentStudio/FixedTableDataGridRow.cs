@@ -94,7 +94,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						if (col.IsKey)
 						{
 							hasError = true;
-							if (!KeysWithErrors.Contains(col))
+							if (i >= Cells.Count)
+								result.AddError(string.Format(ComponentManagerViewResources.FixedTableError_KeyValueMissing, col.Name));
+							else if (!KeysWithErrors.Contains(col))
 							{
 								// Setting ErrorText raises the cell's Validate event, which would
 								// re-enter Validate from inside a rule; the flag makes
@@ -120,7 +122,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					}
 
 					//check for duplicate key
-					if (col.IsKey && !IsKeyContentUnique(Cells[i].Content, i))
+					if (col.IsKey && i < Cells.Count && !IsKeyContentUnique(Cells[i].Content, i))
 					{
 						hasError = true;
 						if (!KeysWithErrors.Contains(col))
@@ -292,7 +294,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 						if (i < Cells.Count)
 							Cells[i].Content = FixedTableRow.Cells[i];
 						else
-							Cells.Add(_fixedTableVM.CreateGridCell(FixedTableRow.Cells[i]));
+							AddCell(_fixedTableVM.CreateGridCell(FixedTableRow.Cells[i]), FixedTableRow);
 					}
 					break;
 				
