@@ -594,10 +594,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				}
 				break;
 			case NotifyCollectionChangedAction.Move:
-				// The arguments here are in the opposite order from the component move. Any change
+				// The arguments here are in the same order as the component move. Any change
 				// must keep the grid order identical to the component order, or later index-based
 				// syncing writes to the wrong rows.
-				Rows.Move (e.NewStartingIndex, e.OldStartingIndex);
+				Rows.Move (e.OldStartingIndex, e.NewStartingIndex);
 				break;
 			case NotifyCollectionChangedAction.Reset:
 				// Each removed grid row is disposed as it goes. LoadRowsFromComponent then
