@@ -60,7 +60,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
 				// Only the last row may have an ignorable empty name, since it is the row being
 				// filled in; an empty name elsewhere still counts.
-				field.CanIgnoreEmptyName = index == FieldsWithValidation.Count - 1;
+				field.CanIgnoreEmptyName = index == FieldsWithValidation.Count - 1 && String.IsNullOrWhiteSpace(name);
 				Boolean keyExists = items.ContainsKey(name);
 
 				// Don't report errors for an end-user-ignorable empty name
