@@ -159,12 +159,15 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         }
 
         /// <summary>
-        /// Unsubscribes from the reporter; unlike the subscription, this assumes Context and
-        /// Reporter are set.
+        /// Unsubscribes from the reporter; like the subscription, this skips a missing Context or
+        /// Reporter.
         /// </summary>
         public override void OnDialogClosed()
         {
-            Context.Reporter.ProgressChanged -= Reporter_ProgressChanged;
+            if (Context != null && Context.Reporter != null)
+            {
+                Context.Reporter.ProgressChanged -= Reporter_ProgressChanged;
+            }
         }
 
         private RenameComponentsProgressViewModel.RenameState State
