@@ -306,10 +306,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 			// The as-cast gives null for any Template-type reference that is not a
 			// TemplateToComponentReference, and later r.FileName would then throw.
-			var tplToCmpRefs = Context?.ComponentReferences
+			var tplToCmpRefs = Context?.ComponentReferences?
 				.Where(reference => reference.ComponentReferenceType == EvmeDex.Platform.Views.Developer.Common.ComponentReferenceType.Template)
 				.Select(reference => reference as TemplateToComponentReference)
-				.Distinct();
+				.Distinct() ?? Enumerable.Empty<TemplateToComponentReference>();
 
 			// Extra entries are removed before missing ones are added, so view models whose files
 			// are still referenced keep their Update state. Matching is by FileName only.
