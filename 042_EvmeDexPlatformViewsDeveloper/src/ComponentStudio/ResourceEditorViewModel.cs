@@ -25,7 +25,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// The Resource cast throws if the variable's resource is not a Resource.
 		/// </summary>
 		public ResourceEditorViewModel(DataBase databaseVariable, ComponentPropertyTemplateModel propertyTemplateModel, ISchedulerProvider schedulerProvider, 
-			IEventAggregator eventAggregator, IDialogService dialogService) : this((Resource)databaseVariable.Resource, propertyTemplateModel, schedulerProvider, eventAggregator)
+			IEventAggregator eventAggregator, IDialogService dialogService) : this((Resource)databaseVariable.Resource, propertyTemplateModel, schedulerProvider, eventAggregator, dialogService)
 		{
 			// store the value of the component type
 			componentType = databaseVariable.CompType;
@@ -45,9 +45,15 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		}
 
 		public ResourceEditorViewModel(Resource resource, ComponentPropertyTemplateModel propertyTemplateModel, ISchedulerProvider schedulerProvider, 
-			IEventAggregator eventAggregator)
+			IEventAggregator eventAggregator) : this(resource, propertyTemplateModel, schedulerProvider, eventAggregator, null)
+		{
+		}
+
+		private ResourceEditorViewModel(Resource resource, ComponentPropertyTemplateModel propertyTemplateModel, ISchedulerProvider schedulerProvider, 
+			IEventAggregator eventAggregator, IDialogService dialogService)
 		{
 			_resource = resource;
+			_dialogService = dialogService;
 			_resource.PropertyChanged += _resource_PropertyChanged;
 
 			// create the template text property
@@ -166,9 +172,9 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			get
 			{
 				// For a type other than link or text, this is empty. A link with no address yields
-				// null here, and the trim then throws.
+				// an empty string here.
 				string expanderText = ResourceType == ResourceType.Url
-					? ResourceUrl
+					? (ResourceUrl ?? string.Empty)
 					: (ResourceType == ResourceType.Text ? ResourceText.Text : string.Empty);
 
 				// Leading line breaks are stripped so the collapsed expander shows the first line
