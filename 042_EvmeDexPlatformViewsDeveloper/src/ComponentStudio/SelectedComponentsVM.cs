@@ -375,12 +375,14 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
             // The collection instance is kept and refilled rather than replaced, so bindings to
             // SelectedComponents see the change through collection notifications;
-            // AreSelectedComponentsAllSameType is not raised here.
+            // the dependent properties are raised after the refill.
             SelectedComponents.Clear();
             foreach (var comp in selComponents)
             {
                 SelectedComponents.Add(comp);
             }
+            RaisePropertyChanged(nameof(AreSelectedComponentsAllSameType));
+            RaisePropertyChanged(nameof(SelectionVariableAnswerTypes));
             RenameComponentsCommand.RaiseCanExecuteChanged();
             DuplicateComponentsCommand.RaiseCanExecuteChanged();
             DeleteComponentsCommand.RaiseCanExecuteChanged();
