@@ -134,8 +134,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			string existingOptionSource = ((SelectionVariable)variable).OptionSource;
 
-			// Throws if the variable's OptionSource is null.
-			if (existingOptionSource.Equals(BuiltInTableComponentDescriptor.InternalName, StringComparison.InvariantCulture))
+			// A null OptionSource is not the built-in table's internal name here.
+			if (BuiltInTableComponentDescriptor.InternalName.Equals(existingOptionSource, StringComparison.InvariantCulture))
 			{
 				if (String.IsNullOrEmpty(newOptionSource))
 				{
