@@ -1088,7 +1088,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
       // _disposed is checked but not set here, so OptionSource is disposed before the base class
       // runs its own disposal.
       if(disposing && !_disposed) {
-        OptionSource.Dispose();
+        OptionSource?.Dispose();
       }
 
       base.Dispose(disposing);
