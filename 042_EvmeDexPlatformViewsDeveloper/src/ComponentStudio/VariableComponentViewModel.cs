@@ -780,6 +780,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				case "AskAutomatically":
 					RaisePropertyChanged(nameof(AskAutomatically));
 					RaisePropertyChanged(nameof(AskAutomaticallyHelpText));
+					_ = FindLinkedDialogAsync();
 					break;
 				case "WarnIfUnanswered":
 					RaisePropertyChanged(nameof(WarnIfUnanswered));
