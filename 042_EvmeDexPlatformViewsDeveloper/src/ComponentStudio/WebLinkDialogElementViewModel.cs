@@ -155,7 +155,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 					.Split(',')
 					.Where(s => !string.IsNullOrWhiteSpace(s) && s.Contains("="))
 					.Select(s => s.Trim().Split('='))
-					.ToDictionary(a => a[0].Trim().ToLowerInvariant(), a => a[1].Trim().ToLowerInvariant());
+					.GroupBy(a => a[0].Trim().ToLowerInvariant())
+					.ToDictionary(g => g.Key, g => g.Last()[1].Trim().ToLowerInvariant());
 
 			// Every option is refreshed and re-checked, as any of them may have changed with the
 			// new string.
