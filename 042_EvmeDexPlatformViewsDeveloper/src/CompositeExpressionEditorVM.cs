@@ -213,12 +213,11 @@ namespace EvmeDex.Platform.Views.Developer
                 this.RaisePropertyChanged(nameof(this.IsComparisonEditorVisible));
                 this.RaisePropertyChanged(nameof(this.IsExpressionEditorVisible));
             }));
-            // If a source error event fires while OnHasErrorUpdated has no subscribers, invoking
-            // the null delegate throws NullReferenceException.
-            this.ComparisonEditorVM.OnHasErrorUpdated += new Common.Interfaces.ComponentSelectionValidationEvent((sender, e) => this.OnHasErrorUpdated((object)this, (EventArgs)e));
+            // Source error events are forwarded to OnHasErrorUpdated only when it has subscribers.
+            this.ComparisonEditorVM.OnHasErrorUpdated += new Common.Interfaces.ComponentSelectionValidationEvent((sender, e) => this.OnHasErrorUpdated?.Invoke((object)this, (EventArgs)e));
             // scriptEditContext must be non-null at this point, or this subscription throws
             // NullReferenceException.
-            this.ScriptEditContext.ErrorChanged += (sender, e) => OnHasErrorUpdated(this, e);
+            this.ScriptEditContext.ErrorChanged += (sender, e) => OnHasErrorUpdated?.Invoke(this, e);
         }
 
 
