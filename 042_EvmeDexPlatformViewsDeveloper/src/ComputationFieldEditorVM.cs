@@ -117,6 +117,7 @@ namespace EvmeDex.Platform.Views.Developer
       // field is assigned, as the existing note requires.
       ComputationParametersViewModel.UpdateParametersForView(VariableComponentNameSelector.ComponentName);
       await ComputationParametersViewModel.ValidateParameters();
+      RaiseCanExecuteInsert();
 
       /// Selected computed field must be populated after all the parameters have been
       /// added to the ComputationParameters because it calls ToXml on the variables..
@@ -127,8 +128,8 @@ namespace EvmeDex.Platform.Views.Developer
     public override void PersistField(Field field)
     {
       // Writes when the selection is in a field, or, outside a field, while AreParametersValid is
-      // false.
-      if (_selectionMonitor.IsSelectionInField || !ComputationParametersViewModel.AreParametersValid)
+      // true.
+      if (_selectionMonitor.IsSelectionInField || ComputationParametersViewModel.AreParametersValid)
       {
         base.PersistField(field);
       }
@@ -181,7 +182,7 @@ namespace EvmeDex.Platform.Views.Developer
     {
       // Insert also waits for any pending validation of the variable name, so a half-checked name
       // cannot be inserted.
-      return !_computationParametersViewModel.AreParametersValid && !VariableComponentNameSelector.IsValidationPending && base.CanExecuteInsert();
+      return _computationParametersViewModel.AreParametersValid && !VariableComponentNameSelector.IsValidationPending && base.CanExecuteInsert();
     }
 
     private void VariableSelector_IsValidationPendingChanged(object sender, EventArgs e)

@@ -243,9 +243,8 @@ namespace EvmeDex.Platform.Views.Developer
                 }
             }
 
-            // Receives pHasError itself, so the property ends up true exactly when a failing or
-            // empty parameter was found.
-            AreParametersValid = pHasError;
+            // The property ends up false exactly when a failing or empty parameter was found.
+            AreParametersValid = !pHasError;
         }
         #endregion
         #endregion
