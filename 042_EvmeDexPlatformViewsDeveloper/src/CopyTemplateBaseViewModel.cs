@@ -119,6 +119,7 @@ namespace EvmeDex.Platform.Views.Developer
 						if (!_userProvidedTitle)
 						{
 							Properties.TemplateTitle = Path.GetFileNameWithoutExtension(value);
+							Validator.Validate(() => TemplateTitle);
 							RaisePropertyChanged("TemplateTitle");
 						}
 
