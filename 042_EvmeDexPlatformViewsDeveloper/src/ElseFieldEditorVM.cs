@@ -127,26 +127,30 @@ namespace EvmeDex.Platform.Views.Developer
 			IfFieldTypes field2ifType = (field.FieldType == FieldType.Else) ? IfFieldTypes.Else
 				: (field.FieldType == FieldType.ElseIfExpression) ? IfFieldTypes.ElseIf : IfFieldTypes.None;
 
-			// This group has no try/finally, so an exception below leaves the undo group open.
+			// The finally closes the undo group even when an exception below escapes.
 			_model.BeginUndoGroup(FieldEditorLocResources.InsertEvmeDexFieldUndoGroup);
-
-			// The user has changed the option
-			if (_ifFieldType.ResolvedChoice != field2ifType)
+			try
 			{
-				// Changing the kind needs a whole new field, because the type cannot be changed in
-				// place.
-				Field newField = _fieldCreator.CreateField( _model.NewFieldId());
-				_selectionMonitor.ReplaceField( field, newField);
+				// The user has changed the option
+				if (_ifFieldType.ResolvedChoice != field2ifType)
+				{
+					// Changing the kind needs a whole new field, because the type cannot be changed in
+					// place.
+					Field newField = _fieldCreator.CreateField( _model.NewFieldId());
+					_selectionMonitor.ReplaceField( field, newField);
+				}
+				// The user has just changed the query/prompt or variable
+				else
+				{
+					// The decision tree must be saved before the field text is regenerated from it.
+					_fieldSpec.SaveDecisionTreeToField( field);
+					_model.UpdateFieldText( field);
+				}
 			}
-			// The user has just changed the query/prompt or variable
-			else
+			finally
 			{
-				// The decision tree must be saved before the field text is regenerated from it.
-				_fieldSpec.SaveDecisionTreeToField( field);
-				_model.UpdateFieldText( field);
+				_model.EndUndoGroup();
 			}
-
-			_model.EndUndoGroup();
 		}
 
 		protected IFieldEditorTemplateModel _model;

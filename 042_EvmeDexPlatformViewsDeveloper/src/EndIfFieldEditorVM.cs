@@ -118,14 +118,20 @@ namespace EvmeDex.Platform.Views.Developer
 
 		/// <summary>
 		/// The decision tree is saved and the field text refreshed inside one undo group, so undo
-		/// reverts both together. If either call throws, the group is left open.
+		/// reverts both together. If either call throws, the group is still closed.
 		/// </summary>
 		public override void PersistField(Field field)
 		{
 			_model.BeginUndoGroup(FieldEditorLocResources.InsertEvmeDexFieldUndoGroup);
-			_fieldSpec.SaveDecisionTreeToField(field);
-			_model.UpdateFieldText(field);
-			_model.EndUndoGroup();
+			try
+			{
+				_fieldSpec.SaveDecisionTreeToField(field);
+				_model.UpdateFieldText(field);
+			}
+			finally
+			{
+				_model.EndUndoGroup();
+			}
 		}
 		public static TopFieldType ParentFieldType { get; } = TopFieldType.ModifyConditionalRegion;
 	}

@@ -120,8 +120,10 @@ namespace EvmeDex.Platform.Views.Developer
          try
          {
             _model.BeginUndoGroup(FieldEditorLocResources.InsertEvmeDexFieldUndoGroup);
+            insertGroupBegun = true;
             _fieldCreator.SaveDecisionTreeToField(field);
             _model.UpdateFieldText(field);
+            insertGroupBegun = false;
             _model.EndUndoGroup();
          }
          catch (Exception e)
