@@ -17,9 +17,8 @@ namespace EvmeDex.Platform.Views.Developer
         public ExpressionEditor()
         {
             InitializeComponent();
-            // DataContext is read right after InitializeComponent, so the list only gets its model
-            // if one is already inherited or set in XAML; a DataContext assigned later is not
-            // picked up.
+            // DataContext is read right after InitializeComponent; a DataContext assigned later
+            // reaches the list through its binding in ExpressionEditor.xaml.
             if (DataContext is PopOutExpressionEditorViewModel vm)
             {
                 intrinsics.DataContext = vm.ScriptItemListViewModel;
