@@ -204,9 +204,15 @@ namespace EvmeDex.Platform.Views.Developer
             // "0.00" gives "Total:0.00".
             string text = this.CreateFieldText();
 
-            // The parse result is ignored; on failure the returned field is whatever the reader
-            // leaves in the out parameter.
-            this.FieldReader.TryParseField(text, this._model.NewFieldId(), out Field field);
+            // If the text does not parse as a more specific field type, it is kept as a plain
+            // expression field holding the raw text.
+            if (!this.FieldReader.TryParseField(text, this._model.NewFieldId(), out Field field))
+            {
+                field = new ExpressionField(this._model.NewFieldId())
+                {
+                    Statement = text
+                };
+            }
 
             return field;
         }
