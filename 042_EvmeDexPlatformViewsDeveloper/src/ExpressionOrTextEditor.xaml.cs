@@ -120,12 +120,14 @@ namespace EvmeDex.Platform.Views.Developer
 			singleLineEditor.IsMultiLine = false;
 			// These bindings are one-way to source: the editor pushes text and errors into this
 			// control, and incoming text is pushed back by ExpresssionTextSetCallBack instead.
+			var currentExpressionText = ExpressionText;
 			var expressionTextBinding = new Binding("ExpressionText")
 			{
 				Source = this,
 				Mode = BindingMode.OneWayToSource
 			};
 			singleLineEditor.SetBinding(HDScriptEditor.ThrottledTextProperty, expressionTextBinding);
+			singleLineEditor.ThrottledText = currentExpressionText ?? string.Empty;
 
 			var errorTextBinding = new Binding("ErrorText")
 			{
@@ -154,12 +156,14 @@ namespace EvmeDex.Platform.Views.Developer
 				TextWrapping = TextWrapping.Wrap
 			};
 
+			var currentExpressionText = ExpressionText;
 			var textBinding = new Binding("ExpressionText")
 			{
 				Source = this,
 				Mode = BindingMode.OneWayToSource
 			};
 			textBox.SetBinding(TextBox.TextProperty, textBinding);
+			textBox.Text = currentExpressionText ?? string.Empty;
 			// A plain text box never produces script errors, so any earlier error state is reset
 			// here.
 			ErrorText = string.Empty;
