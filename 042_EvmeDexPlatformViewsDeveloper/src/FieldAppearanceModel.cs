@@ -34,7 +34,6 @@ namespace EvmeDex.Platform.Views.Developer
         private static readonly string s_rightDelimiter = s_nameTable.Add("RightDelimiter");
 
         private static string s_fieldApperanceNamespaceUri = "http://www.evmedex.com/schemas/field-appearance/2015";
-        private static FieldAppearanceModel s_fieldAppearanceModel;
         private static readonly XmlReaderSettings s_v2015ReaderSettings;
         private static readonly XmlWriterSettings s_writerSettings;
         private static bool s_hasXMLValidationError;
@@ -179,14 +178,9 @@ namespace EvmeDex.Platform.Views.Developer
                             // s_nameTable.
                             if (reader.ReadState == ReadState.Interactive && reader.NodeType == XmlNodeType.Element && (object)reader.LocalName == (object)s_fieldAppearanceElem)
                             {
-                                if (s_fieldAppearanceModel == null)
-                                {
-                                    s_fieldAppearanceModel = new FieldAppearanceModel();
-                                }
-                                // A single shared static instance is returned and changed on each
-                                // successful parse. Attributes that are missing keep the values
-                                // from the previous parse rather than the defaults.
-                                model = s_fieldAppearanceModel;
+                                // A new instance is returned on each successful parse.
+                                // Attributes that are missing keep the defaults.
+                                model = new FieldAppearanceModel();
 
                                 if (reader.MoveToFirstAttribute())
                                 {
