@@ -63,8 +63,8 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor.Converters
         throw new ArgumentException("Invalid type to convert from.", nameof(value));
       }
 
-      // ConvertBack returns the entry's Option but only accepts TopFieldType as the target type.
-      if (targetType != typeof(Common.TopFieldType))
+      // ConvertBack returns the entry's Option and accepts FieldType or TopFieldType as the target type.
+      if (targetType != typeof(Common.TopFieldType) && targetType != typeof(FieldType))
       {
         throw new ArgumentException("Invalid type to convert to.", nameof(targetType));
       }
