@@ -91,6 +91,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		private void SetWindowBounds(Point topLeft, PresentationSource source)
 		{	
+			topLeft = source.CompositionTarget.TransformFromDevice.Transform(topLeft);
 			foreach (var screen in System.Windows.Forms.Screen.AllScreens)
 			{
 				var screenRect = new Rect(screen.Bounds.X, screen.Bounds.Y, screen.Bounds.Width, screen.Bounds.Height);
