@@ -314,7 +314,7 @@ namespace EvmeDex.Platform.Views.Developer
                 // A change is acted on only when this test passes; when the new value equals the
                 // cached suggestion, nothing is stored, HasSuggestion keeps its current state and
                 // no event is raised.
-                if (((_choice == null) != (value == null)) || (_suggestion != null && value != null && !_suggestion.Equals(value)))
+                if (((_suggestion == null) != (value == null)) || (_suggestion != null && value != null && !_suggestion.Equals(value)))
                 {
                     _suggestion = value;
 
