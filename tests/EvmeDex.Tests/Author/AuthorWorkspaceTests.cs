@@ -113,6 +113,21 @@ namespace EvmeDex.Tests.Author
 		}
 
 		[Fact]
+		public async Task AClosedWorkspace_NoLongerHearsPackageMessages()
+		{
+			// Closing a workspace window disposes its model; WorkspaceServices' package status and progress
+			// messages reach the open models through static events.
+			var model = await OpenAsync(await NewWorkspaceAsync("Closed"));
+			model.Dispose();
+
+			foreach (var name in new[] { "IPCPackageCreationStatusChangedEvent", "IPCPackageCreationProgressEvent" })
+			{
+				var handlers = (Delegate)model.GetType().GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+				Assert.DoesNotContain(model, (handlers?.GetInvocationList() ?? new Delegate[0]).Select(h => h.Target));
+			}
+		}
+
+		[Fact]
 		public async Task ImportingATemplateWhoseComponentFileIsInTheWorkspace_ImportsItWithAWarning()
 		{
 			// ImportFilesAsync's step for each file (ImportFileAsync, which ImportIfNotProcessedAsync runs); the steps around it block
