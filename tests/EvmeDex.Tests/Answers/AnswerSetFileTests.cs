@@ -47,6 +47,18 @@ namespace EvmeDex.Tests.Answers
 		}
 
 		[Fact]
+		public void AnswerSet_OpenedFromAMissingFile_StartsEmptyAndCountsAnswersAddedLater()
+		{
+			var location = new AnswerSetLocation_File(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".anx"));
+			IAnswerSet answerSet = AnswerSet.CreateAnswerSet(AnswerSetLocationType.ANSWERSETLOCATION_FILE, location);
+
+			Assert.Equal(AnswerSetError.ANS_IO_FILE_DOESNT_EXIST_ERROR, answerSet.GetLastError());
+			Assert.Equal(0, answerSet.GetAnswerCount());
+			answerSet.AddOrUpdateAnswer(new Answer("Client Name", ValType.Text, new TextValue("Ann Smith")));
+			Assert.Equal(1, answerSet.GetAnswerCount());
+		}
+
+		[Fact]
 		public void AnswerSet_NotAnAnswerFile_IsRejected()
 		{
 			Assert.ThrowsAny<Exception>(() => AnswerXmlSerializer.DeserializeAnswerCollection(new StringReader("<notAnswers/>")));
