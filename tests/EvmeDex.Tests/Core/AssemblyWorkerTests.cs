@@ -244,6 +244,14 @@ namespace EvmeDex.Tests.Core
 		}
 
 		[Fact]
+		public void PlainText_SumsAComputationUsedOutsideARepeatOnceNotPerUse()
+		{
+			MakeComponents("sum.ttx", new NumberVariable("Fee", 0), new ComputedVariable("Share", ValType.Number) { Script = "Fee / 2" });
+			File.WriteAllText(Path.Combine(_dir, "sum.ttx"), "\u00ABShare\u00BB, \u00ABShare\u00BB, \u00ABSUM(Share)\u00BB");
+			Assert.Equal("100, 100, 100", AssemblePlainText("sum.ttx", Answers(new Answer("Fee", ValType.Number, new NumberValue(200)))));
+		}
+
+		[Fact]
 		public void PlainText_RepeatsTheBlockOncePerEntry()
 		{
 			var children = new Dialog("Children");
