@@ -83,5 +83,18 @@ namespace EvmeDex.Tests.Components
 		{
 			Assert.Throws<ComponentXmlSerializationException>(() => ComponentXmlSerializer.DeserializeComponentCollection(new StringReader("<library/>")));
 		}
+
+		[Fact]
+		public void EditingTheResourceOfACopiedDatabase_LeavesTheOriginalsResourceAlone()
+		{
+			var database = new DataBase("Clients");
+			database.Resource.Text = "Pick the client.";
+
+			var copy = (DataBase)database.DeepCopy();
+			copy.Resource.Text = "Pick a client record.";
+
+			Assert.Equal("Pick the client.", database.Resource.Text);
+			Assert.Equal("Pick a client record.", copy.Resource.Text);
+		}
 	}
 }
