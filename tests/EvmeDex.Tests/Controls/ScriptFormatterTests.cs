@@ -1,4 +1,5 @@
 using System.Threading;
+using ActiproSoftware.Text;
 using EvmeDex.Platform.Controls;
 using Xunit;
 
@@ -18,6 +19,18 @@ namespace EvmeDex.Tests.Controls
 			worker.Start();
 			Assert.True(worker.Join(10000));
 			Assert.Equal("IF Married\r\n\tSET Fee TO 1\r\nELSE\r\n\tSET Fee TO 2\r\nEND IF", formatted);
+		}
+
+		[Fact]
+		public void EditorDocument_IsIndentedByItsBlocks()
+		{
+			var document = new CodeDocument();
+			document.SetText("IF Married\n  SET Fee TO 1\nEND IF");
+			// As HDScriptEditor.FormatDocument calls it: the whole document, whose snapshot has \n line ends.
+			var worker = new Thread(() => new HDScriptTextFormatter().Format(document.CurrentSnapshot.SnapshotRange)) { IsBackground = true };
+			worker.Start();
+			Assert.True(worker.Join(10000));
+			Assert.Equal("IF Married\n\tSET Fee TO 1\nEND IF", document.CurrentSnapshot.GetText());
 		}
 	}
 }
