@@ -86,6 +86,21 @@ namespace EvmeDex.Tests.FormProc
 		}
 
 		[Fact]
+		public void ReadsTheFieldsOfADocxWithoutASettingsPart()
+		{
+			string path = MakeDocx("nosettings.docx", Para("Dear \u00ABClient Name\u00BB,"));
+			using (var doc = WordprocessingDocument.Open(path, true))
+				doc.MainDocumentPart.DeletePart(doc.MainDocumentPart.DocumentSettingsPart);
+			var fp = DocxFormProcFactory.CreateDocxFormProc(path, FormProcMode.TEMPLATE_READ_WRITE, false);
+			try
+			{
+				Assert.Equal("", ((IFormProc)fp).GetErrorText());
+				Assert.Equal(new[] { "Client Name" }, ReadFields(fp));
+			}
+			finally { ((IDisposable)fp).Dispose(); }
+		}
+
+		[Fact]
 		public void WritesAFieldResultBackAndReadsItAgain()
 		{
 			string path = MakeDocx("write.docx", Para("Dear \u00ABClient Name\u00BB, you owe \u00ABAmount\u00BB."));
