@@ -181,5 +181,26 @@ namespace EvmeDex.Tests.Parser
 			Assert.Equal("Schedule.docx", dependency.FileName);
 			Assert.Equal(FileDependencyType.TemplateInsert, dependency.DependencyType);
 		}
+
+		[Fact]
+		public void TemplateManifest_ADataSourceWithoutFields_KeepsTheNextDataSourceAndItsFields()
+		{
+			var dataSources = new[]
+			{
+				new DataSource("ds-1", "Answers", DataSourceType.CurrentAnswerFile, Enumerable.Empty<DataSourceField>()),
+				new DataSource("ds-2", "Clients", DataSourceType.AnswerFile, new[] { new DataSourceField("Client Name", ValType.Text, BackfillType.BackfillNever, true) }),
+			};
+			var manifest = new TemplateManifest("13.0", "tpl-1", "Lease.docx", "Lease.cmp", "Lease", "A lease",
+				null, null, null, Enumerable.Empty<VariableDependency>(), Enumerable.Empty<FileDependency>(),
+				Enumerable.Empty<FileDependency>(), dataSources, null);
+			var text = new StringWriter();
+			TemplateManifestXmlSerializer.SerializeManifest(text, manifest);
+
+			TemplateManifest read = TemplateManifestXmlSerializer.DeserializeManifest(new StringReader(text.ToString()), ManifestReadFlags.ReadDataSources);
+
+			Assert.Equal(2, read.DataSourceDependencies.Count);
+			Assert.Empty(read.DataSourceDependencies.Single(d => d.Name == "Answers").GetFields());
+			Assert.Equal("Client Name", Assert.Single(read.DataSourceDependencies.Single(d => d.Name == "Clients").GetFields()).Name);
+		}
 	}
 }
