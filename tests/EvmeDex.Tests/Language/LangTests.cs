@@ -104,6 +104,8 @@ namespace EvmeDex.Tests.Language
 		[InlineData(LanguageCode.enu, "NINTH", 22, "TWENTY-SECOND")]
 		[InlineData(LanguageCode.enu, "Nine Thousand", 2005, "Two Thousand Five")]
 		[InlineData(LanguageCode.enu, "NONE", 0, "NONE")]
+		[InlineData(LanguageCode.fra, "neuf", 21000000, "vingt et un millions")]
+		[InlineData(LanguageCode.sve, "nio tusen", 2005, "tvåtusenfem")]
 		public void NumbersInWords_ComeFromTheLanguageModule(LanguageCode language, string example, double value, string expected)
 		{
 			LangInfo langInfo = Lang.GetLangInfo(language);
