@@ -31,6 +31,26 @@ namespace EvmeDex.Tests.Utility
 		}
 
 		[Fact]
+		public void LeadingSpaces_BeforeAQuotedTarget_ParseLikeWithout()
+		{
+			var parser = new CommandSwitchParser(CommandSwitchParserType.TemplateSwitchParser, "  \"C:\\Templates\\My Letter.docx\" /ni");
+
+			Assert.Equal("C:\\Templates\\My Letter.docx", parser.Switches.CommandTarget);
+			Assert.Equal("/ni", parser.Switches.CommandArgsString);
+			Assert.True(parser.Switches.GetBooleanValue(TemplateSwitchEnum.NoInterviewAnswerFilenamePrompt));
+		}
+
+		[Fact]
+		public void SwitchGivenByItsAlias_TurnedOff_IsNotWrittenBack()
+		{
+			var parser = new CommandSwitchParser(CommandSwitchParserType.TemplateSwitchParser, "Letter.docx /an");
+
+			parser.Switches.SetBooleanValue(TemplateSwitchEnum.NoInterviewAnswerFilenamePrompt, false);
+
+			Assert.Equal("", parser.Switches.ToString());
+		}
+
+		[Fact]
 		public void UnmatchedQuote_IsRejected()
 		{
 			Assert.Throws<ArgumentException>(() =>
