@@ -226,6 +226,17 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			}
 		}
 
+		[Fact]
+		public async Task ComputationWithoutParameters_Validated_CountsAsValid()
+		{
+			var parameters = new EvmeDex.Platform.Views.Developer.FieldEditor.PlaceholderComputationParametersVM(null, null, null, null, null);
+
+			await parameters.ValidateParameters();
+
+			// The computation field editor inserts and writes outside a field only while this is true.
+			Assert.True(parameters.AreParametersValid);
+		}
+
 		/// <summary>A template model with no selection and no fields: every member returns its default.</summary>
 		private sealed class NoSelectionModel : System.Runtime.Remoting.Proxies.RealProxy
 		{
