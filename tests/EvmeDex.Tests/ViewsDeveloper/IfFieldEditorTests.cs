@@ -237,6 +237,29 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			Assert.True(parameters.AreParametersValid);
 		}
 
+		[Fact]
+		public async Task EndRepeatField_AnUpdateThatFails_StillClosesItsUndoGroup()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var components = new FieldEditorComponentContext(new EditorComponentContext(await CreateComponentsAsync(content)));
+				Assert.True(new FieldReader(components).TryParseField("END REPEAT", "1", out Field field));
+				var spec = new FieldSpecification(components, new FieldEditorRegistry());
+				spec.WriteFieldToDecisionTree(field);
+				var repeat = spec.RepeatFieldSpec;
+				var document = new LockedDocumentModel();
+				var host = new EditorHost();
+				// As EndRepeatFieldVM.Create builds it for the field editor.
+				var endRepeat = new EndRepeatFieldVM((IFieldEditorTemplateModel)document.GetTransparentProxy(),
+					new AdvancedCommonFieldPropsVM(repeat.FieldSpec.Comment, repeat.FieldSpec.PreserveEmptyParagraph), repeat.FieldSpec, new InstructionInserter(null), host, host, new EventAggregator());
+
+				endRepeat.PersistField(field);
+
+				Assert.Equal(new[] { "The document is locked." }, host.Notices);
+				Assert.Equal(0, document.OpenUndoGroups);
+			}
+		}
+
 		/// <summary>A template model with no selection and no fields: every member returns its default.</summary>
 		private sealed class NoSelectionModel : System.Runtime.Remoting.Proxies.RealProxy
 		{
@@ -245,6 +268,25 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
 			{
 				var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+				object value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		/// <summary>A template model whose field text cannot be updated, as a locked document would make it; undo groups are counted.</summary>
+		private sealed class LockedDocumentModel : System.Runtime.Remoting.Proxies.RealProxy
+		{
+			public int OpenUndoGroups;
+			public LockedDocumentModel() : base(typeof(IFieldEditorTemplateModel)) { }
+
+			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+			{
+				var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+				if (call.MethodName == nameof(IFieldEditorTemplateModel.UpdateFieldText))
+					return new System.Runtime.Remoting.Messaging.ReturnMessage(new IOException("The document is locked."), call);
+				if (call.MethodName == nameof(IFieldEditorTemplateModel.BeginUndoGroup)) OpenUndoGroups++;
+				if (call.MethodName == nameof(IFieldEditorTemplateModel.EndUndoGroup)) OpenUndoGroups--;
 				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
 				object value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
