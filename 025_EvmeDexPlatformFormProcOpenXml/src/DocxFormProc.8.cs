@@ -350,6 +350,10 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			else
 			{
 				dstNode = dstMkr.TopLevel.Node;
+				// The first paragraph's runs go after dstNode, so a marker at the start of its node
+				// takes the node before it.
+				if (dstMkr.TopLevel.AtNodeStart && dstNode.PreviousSibling() != null)
+					dstNode = dstNode.PreviousSibling();
 			}
 
 			// merge the first node into the existing structure, swallowing text pieces and inserting paragraphs

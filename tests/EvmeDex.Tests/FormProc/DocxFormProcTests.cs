@@ -37,6 +37,8 @@ namespace EvmeDex.Tests.FormProc
 				var main = doc.AddMainDocumentPart();
 				main.Document = new Document(new Body(paragraphs));
 				main.AddNewPart<DocumentSettingsPart>().Settings = new Settings();
+				main.AddNewPart<FontTablePart>().Fonts = new Fonts(new Font { Name = "Calibri" });
+				main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles();
 			}
 			return path;
 		}
@@ -183,6 +185,38 @@ namespace EvmeDex.Tests.FormProc
 			Assert.True(dp.SaveAs(path), dp.GetErrorTxt());
 			using (var doc = WordprocessingDocument.Open(path, false))
 				Assert.Equal("Hello Pat world", doc.MainDocumentPart.Document.Body.InnerText);
+		}
+
+		[Fact]
+		public void AnInsertInMidParagraphLandsWhereTheFieldWas()
+		{
+			string inner = MakeDocx("inner.docx", Para("Inner text"));
+			string outer = MakeDocx("outer.docx", Para("Before \u00ABINSERT Inner\u00BB after"));
+			string outPath = Path.Combine(_dir, "assembled.docx");
+			var fp = DocxFormProcFactory.CreateDocxFormProc(outer, FormProcMode.TEMPLATE_READ_WRITE, false);
+			try
+			{
+				var ifp = (IFormProc)fp;
+				ifp.Reset();
+				Assert.True(ifp.GetNextField());
+				Assert.True(fp.DeleteField());
+				IFormMarker mkr = ifp.AllocMarker();
+				ifp.GetPos(mkr);
+				Assert.True(ifp.InsertFile(inner, inner, mkr));
+				fp.SetInsertTrailerField("END INSERT");
+				IFormMarker emb = ifp.AllocMarker();
+				if (!fp.GetStartOfEmbeddedFormProcPos(emb))
+					emb.Duplicate(mkr);
+				fp.SetPos(emb);
+				ifp.GetPos(emb);
+				bool inserted;
+				Assert.True(ifp.EndInsertFile(false, out inserted), ifp.GetErrorText());
+				Assert.True(ifp.SaveAs(outPath), ifp.GetErrorText());
+			}
+			finally { ((IDisposable)fp).Dispose(); }
+
+			using (var doc = WordprocessingDocument.Open(outPath, false))
+				Assert.Equal("Before Inner text after", doc.MainDocumentPart.Document.Body.InnerText);
 		}
 
 		[Fact]
