@@ -1338,7 +1338,8 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			OpenXmlElement parent = firstRight != null ? firstRight.Parent : node.Parent;
 			if (firstRight == null)
 				child = null;
-			while (parent != null)
+			// A body is never split: with the body as root, the split stops at its child.
+			while (parent != null && !(parent is Body))
 			{
 				OpenXmlElement rightParent = parent.CloneNode(false);
 				DuplicateProperties(parent, rightParent);

@@ -485,9 +485,9 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				if (tml.AtEnd) return true;
 				return false;
 			}
-			// A position on any non-text, non-paragraph element counts as the end of the
-			// paragraph.
-			if (!(node is W.Text)) return true; // paragraphs only contain text-type nodes
+			// On any other element (a run left by a deleted field, say) it's at the end only if no
+			// visible content follows in the paragraph.
+			if (!(node is W.Text)) return !ParaHasEntityContentAfter(pos, GetParaNode(node));
 			// it's text-type; if there's text left in this node, the end hasn't been reached
 			if (tml.TxtOffset < ((W.Text)node).Text.Length) return false;
 			// look forward for text

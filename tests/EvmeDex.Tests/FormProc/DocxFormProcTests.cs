@@ -187,11 +187,15 @@ namespace EvmeDex.Tests.FormProc
 				Assert.Equal("Hello Pat world", doc.MainDocumentPart.Document.Body.InnerText);
 		}
 
-		[Fact]
-		public void AnInsertInMidParagraphLandsWhereTheFieldWas()
+		[Theory]
+		[InlineData("Before \u00ABINSERT Inner\u00BB after", null, "Before Inner text after")]
+		[InlineData("\u00ABINSERT Inner\u00BB after", null, "Inner text after")]
+		[InlineData("Before \u00ABINSERT Inner\u00BB after", "More", "Before Inner textMore after")]
+		public void AnInsertInsideAParagraphLandsWhereTheFieldWas(string outerText, string innerMore, string expected)
 		{
-			string inner = MakeDocx("inner.docx", Para("Inner text"));
-			string outer = MakeDocx("outer.docx", Para("Before \u00ABINSERT Inner\u00BB after"));
+			string inner = innerMore == null ? MakeDocx("inner.docx", Para("Inner text"))
+				: MakeDocx("inner.docx", Para("Inner text"), Para(innerMore));
+			string outer = MakeDocx("outer.docx", Para(outerText));
 			string outPath = Path.Combine(_dir, "assembled.docx");
 			var fp = DocxFormProcFactory.CreateDocxFormProc(outer, FormProcMode.TEMPLATE_READ_WRITE, false);
 			try
@@ -216,7 +220,7 @@ namespace EvmeDex.Tests.FormProc
 			finally { ((IDisposable)fp).Dispose(); }
 
 			using (var doc = WordprocessingDocument.Open(outPath, false))
-				Assert.Equal("Before Inner text after", doc.MainDocumentPart.Document.Body.InnerText);
+				Assert.Equal(expected, doc.MainDocumentPart.Document.Body.InnerText);
 		}
 
 		[Fact]
