@@ -276,8 +276,8 @@ namespace EvmeDex.Platform.Views.Developer
         private void ExpressionEditorVM_OnHasErrorUpdated(object sender, EventArgs e)
         {
             // The error update may be raised off the UI thread's normal flow, so the command
-            // refresh is marshalled through the current dispatcher.
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(new Action(() => { InsertCommand.RaiseCanExecuteChanged(); }));
+            // refresh is marshalled through the UI dispatcher captured when this view model was built.
+            _uiDispatcher.Invoke(new Action(() => { InsertCommand.RaiseCanExecuteChanged(); }));
         }
 
         // when either IfConditionType or VariableType choice changes -> update Insert control enabled and visible properties
@@ -309,6 +309,8 @@ namespace EvmeDex.Platform.Views.Developer
         private IInstructionInserter _instructionInserter;
         private IFieldProperty<CompType> _variableType;
         private IIfFieldSpecification _ifFieldSpec;
+        // Built on the UI thread, as the else-if editor is (there may be no WPF Application, e.g. in the Word add-in).
+        private readonly System.Windows.Threading.Dispatcher _uiDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
         #endregion
     }
 }
