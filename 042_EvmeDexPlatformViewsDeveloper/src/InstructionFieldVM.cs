@@ -52,6 +52,11 @@ namespace EvmeDex.Platform.Views.Developer
 					_model.ReplaceField(field, newField);
 				}
 			}
+			catch (FormatException e)
+			{
+				// Text no field reader takes is reported, and the field is left as it was.
+				_userNotification.RaiseNotificationRequest(FieldEditorLocResources.ErrorTitle, e.Message);
+			}
 			finally
 			{
 				_model.EndUndoGroup();
@@ -62,7 +67,10 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			// Parses the edited statement into a fresh field with a new id; comment and
 			// empty-paragraph settings are then taken from the common props.
-			_fieldReader.TryParseField(Statement.ResolvedChoice, _model.NewFieldId(), out Field newField);
+			if (!_fieldReader.TryParseField(Statement.ResolvedChoice, _model.NewFieldId(), out Field newField) && newField == null)
+			{
+				throw new FormatException("The field statement could not be parsed.");
+			}
 			// Note that properties are not copied - they may not apply, and they may be too specialized to copy well.
 			newField.Comment = CommonFieldProps.Comment.ResolvedChoice;
 			newField.PreserveEmptyParagraph = CommonFieldProps.PreserveEmptyPara.ResolvedChoice;
