@@ -368,8 +368,9 @@ namespace EvmeDex.Platform.Views.Developer
             if (HasNoErrors)
                 await PerformComponentActionsAsync();
 
-            // dialogName was read before MakeSuggestionChoice, so the lookup uses the name as it
-            // was on entry.
+            // dialogName is read again after MakeSuggestionChoice, so the lookup uses the chosen
+            // name.
+            dialogName = ComponentName;
             var descriptor = _repositoryHelper.GetComponentDescriptorByNameAndType(dialogName, _componentType);
             if (descriptor != null)
                 comp = descriptor.GetComponent(true);

@@ -420,7 +420,6 @@ namespace EvmeDex.Platform.Views.Developer
             string dialogName = ComponentName;
 
             // If no choice has been made, the suggested name is accepted before creating anything.
-            // The name used for the lookup is still the one captured above.
             if (!HasChoice)
             {
                 _componentName.MakeSuggestionChoice();
@@ -431,8 +430,9 @@ namespace EvmeDex.Platform.Views.Developer
                 await PerformComponentActionsAsync();
             }
 
-            // The lookup returns null if the actions did not run or failed, and null is then
-            // returned.
+            // The lookup uses the chosen name. It returns null if the actions did not run or failed,
+            // and null is then returned.
+            dialogName = ComponentName;
             var cd = _repositoryHelper.GetComponentDescriptorByNameAndType(dialogName, CompMask);
             if (cd != null)
             {

@@ -121,11 +121,11 @@ namespace EvmeDex.Platform.Views.Developer
     {
       Component component = null;
 
-      string componentName = ComponentName;
       if (!HasChoice)
       {
         _componentName.MakeSuggestionChoice();
       }
+      string componentName = ComponentName;
 
       // The dialog is created or updated with an empty variable list inside one undo group, so the
       // step can be undone as a whole; with errors nothing is written, but an existing dialog is
