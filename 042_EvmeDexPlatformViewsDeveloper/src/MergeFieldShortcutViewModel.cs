@@ -230,6 +230,7 @@ namespace EvmeDex.Platform.Views.Developer
             // Captured here, on the calling UI thread, because the continuation runs on a pool
             // thread.
             Dispatcher uiThread = Dispatcher.CurrentDispatcher;
+            CancellationToken token = _updateCancellationSource.Token;
 
             if(hintText == null)
             {
@@ -245,6 +246,10 @@ namespace EvmeDex.Platform.Views.Developer
                 // and the exception is swallowed by the awaiting caller.
                 IEnumerable<IComponentDescriptor> items = results.Result;
                 uiThread.Invoke(() => {
+                    if (token.IsCancellationRequested)
+                    {
+                        return;
+                    }
                     FilteredComponents = new ObservableCollection<IComponentDescriptor>(items);
                     // A single match is auto-selected only for a non-blank hint, so an empty
                     // filter never preselects.
@@ -283,6 +288,7 @@ namespace EvmeDex.Platform.Views.Developer
             try
             {
                 // A fresh source per search, since a cancelled one cannot be reused.
+                _updateCancellationSource?.Cancel();
                 _updateCancellationSource = new CancellationTokenSource();
                 _updateFilteredComponentsTask = UpdateFilteredComponentsAsync(hintText);
                 await _updateFilteredComponentsTask;
