@@ -292,6 +292,8 @@ namespace EvmeDex.Platform.Views.Developer
 
         while (toKeep.Any())
           ComponentViewModels.Push(toKeep.Pop());
+        BackCommand.RaiseCanExecuteChanged();
+        EditComponentCommand.RaiseCanExecuteChanged();
 
         foreach (var vm in toDispose)
           vm.Dispose();
@@ -428,20 +430,23 @@ namespace EvmeDex.Platform.Views.Developer
     }
 
     /// <summary>
-    /// The guards throw inside an async void handler, so the exceptions are not returned to the
+    /// The guards log and return inside an async void handler, so nothing is returned to the
     /// event publisher.
     /// </summary>
     private async void TestComponent(Component component)
     {
       if (component == null) {
-        throw new ArgumentNullException(nameof(component));
+        Logger.Log.Exception(new ArgumentNullException(nameof(component)));
+        return;
       }
       // Only variables and dialogs can be tested.
       if (!Component.Match(component, CompMask.M_ALL_VARIABLES | CompMask.M_VARIABLE_LIST))  {
-        throw new ArgumentOutOfRangeException(nameof(component), string.Format("A component of type '{0}' cannot be tested.", component.CompType));
+        Logger.Log.Exception(new ArgumentOutOfRangeException(nameof(component), string.Format("A component of type '{0}' cannot be tested.", component.CompType)));
+        return;
       }
       if (ComponentVM.Context.IsReadOnly) {
-        throw new InvalidOperationException("A read-only component cannot be tested.");
+        Logger.Log.Exception(new InvalidOperationException("A read-only component cannot be tested."));
+        return;
       }
       if (ComponentTranslationService != null && ComponentTracker != null && TestBrowserService != null) {
         try  {

@@ -2713,7 +2713,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             // Testing needs a writable file and is refused otherwise.
             if (this.ComponentRepositoryContext.IsReadOnly)
             {
-                throw new InvalidOperationException("A read-only component cannot be tested.");
+                Logger.Log.Exception(new InvalidOperationException("A read-only component cannot be tested."));
+                return;
             }
 
             if (this.ComponentTranslationService != null)
