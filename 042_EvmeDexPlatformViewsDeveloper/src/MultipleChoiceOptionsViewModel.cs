@@ -219,7 +219,7 @@ namespace EvmeDex.Platform.Views.Developer
 				return;
 			}
 
-			var sourceComponent = (MultipleChoiceVariable)ComponentContext.FindComponent(sourceName);
+			var sourceComponent = ComponentContext.FindComponent(sourceName) as MultipleChoiceVariable;
 			if (sourceComponent == null)
 			{
 				return;
@@ -1569,6 +1569,10 @@ namespace EvmeDex.Platform.Views.Developer
 						RegisterMultipleChoiceOptionPropertyChangedEvents(option, false);
 					}
 				}
+
+				// Detach from the bound merge lists while the guard is still set.
+				SetDefaultMergeList(null);
+				SetFallbackMergeList(null);
 
 				// Unsubscribe from outbound events
 				OptionsChanged = null;
