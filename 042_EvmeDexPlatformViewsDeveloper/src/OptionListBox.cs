@@ -159,6 +159,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         private void OnSuggestionChanged(IOptionsItem oldVal, IOptionsItem newVal)
         {
+            ViewModel.Suggestion = newVal;
             UpdateSuggestedItem();
 
             // Collapses only when the first suggestion arrives (null to non-null) with AutoChoose
