@@ -14,13 +14,12 @@ namespace EvmeDex.Platform.Views.Developer {
             if (o == null)
                 return false;
             // Items are equal when their Option values are equal, regardless of other state.
-            return Option.Equals(o.Option);
+            return object.Equals(Option, o.Option);
         }
 
         public override int GetHashCode() {
-            // Hashes only Option to stay consistent with Equals; a null Option throws here and in
-            // Equals.
-            return Option.GetHashCode();
+            // Hashes only Option to stay consistent with Equals; a null Option hashes to zero.
+            return Option == null ? 0 : Option.GetHashCode();
         }
     }
 }
