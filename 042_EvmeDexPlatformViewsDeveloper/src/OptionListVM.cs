@@ -168,6 +168,7 @@ namespace EvmeDex.Platform.Views.Developer
                     RaiseItemListChanged();
                     RaisePropertyChanged(nameof(ItemList));
                     UpdateFilteredList();
+                    TurnOnAdvancedCommand.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -387,7 +388,7 @@ namespace EvmeDex.Platform.Views.Developer
             foreach (var item in list)
             {
                 // If this item should show in simple mode or advanced mode, we might add it
-                if (Advanced == item.Advanced || (item.Advanced && comparer != null && IsMatch(comparer, item)))
+                if (Advanced || !item.Advanced || (item.Advanced && comparer != null && IsMatch(comparer, item)))
                 {
                     // Items with the same name are shown once, and the first one in list order
                     // wins.
