@@ -168,9 +168,10 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     _keyboardActivatedFocusMonitor = value;
                     RaisePropertyChanged(nameof(HasKeyboardActivatedFocusAndTypeToCharacter));
-                    // This subscribes without unsubscribing from a previous monitor, and if the
-                    // value is set to null, it throws.
-                    _keyboardActivatedFocusMonitor.HasKeyboardActivatedFocusChanged += KeyboardActivatedFocusMonitor_HasKeyboardActivatedFocusChanged;
+                    // This subscribes without unsubscribing from a previous monitor; a null value
+                    // is not subscribed.
+                    if (_keyboardActivatedFocusMonitor != null)
+                        _keyboardActivatedFocusMonitor.HasKeyboardActivatedFocusChanged += KeyboardActivatedFocusMonitor_HasKeyboardActivatedFocusChanged;
                     RaisePropertyChanged(nameof(KeyboardActivatedFocusMonitor));
                 }
             }
