@@ -34,9 +34,11 @@ namespace EvmeDex.Platform.Views.Developer
 		{
 			if (!(field is ComputationField)) return;
 			ComputationField compField = (ComputationField)field;
-			// This throws if the field has fewer parameters than _parameterIndex + 1, because
-			// loading does not pad the list.
-			Choice = compField.Parameters[_parameterIndex];
+			// If the field has fewer parameters than _parameterIndex + 1, the missing slot is
+			// treated as the empty value; loading does not pad the list.
+			Choice = compField.Parameters.Count > _parameterIndex
+				? compField.Parameters[_parameterIndex]
+				: _emptyValue;
 		}
 
 		public override void SaveToField(Field field)
