@@ -172,7 +172,7 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     // The text is trimmed before it is stored, so leading and trailing whitespace
                     // typed in the pop-out never reaches Expression.
-                    Expression.Choice = request.ExpressionText.Trim();
+                    Expression.Choice = request.ExpressionText?.Trim();
                 }
             });
         }

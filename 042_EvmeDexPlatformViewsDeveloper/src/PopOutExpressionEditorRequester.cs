@@ -40,7 +40,7 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     // Trimmed before writing back, so surrounding whitespace typed in the editor
                     // never reaches the stored formula.
-                    expressionSetter(request.ExpressionText.Trim());
+                    expressionSetter(request.ExpressionText?.Trim());
                 }
             });
         }
