@@ -31,9 +31,19 @@ namespace Prism.Events
 		}
 	}
 
-	public sealed class SubscriptionToken : IEquatable<SubscriptionToken>
+	public sealed class SubscriptionToken : IEquatable<SubscriptionToken>, IDisposable
 	{
 		readonly Guid _id = Guid.NewGuid();
+		Action<SubscriptionToken> _unsubscribe;
+
+		public SubscriptionToken(Action<SubscriptionToken> unsubscribe) => _unsubscribe = unsubscribe;
+
+		/// <summary>Removes the subscription from the event that issued this token.</summary>
+		public void Dispose()
+		{
+			_unsubscribe?.Invoke(this);
+			_unsubscribe = null;
+		}
 
 		public bool Equals(SubscriptionToken other) => other != null && other._id == _id;
 
@@ -50,7 +60,7 @@ namespace Prism.Events
 		{
 			if (action == null)
 				throw new ArgumentNullException(nameof(action));
-			var token = new SubscriptionToken();
+			var token = new SubscriptionToken(Unsubscribe);
 			lock (_subscriptions)
 				_subscriptions.Add(new KeyValuePair<SubscriptionToken, Delegate>(token, action));
 			return token;

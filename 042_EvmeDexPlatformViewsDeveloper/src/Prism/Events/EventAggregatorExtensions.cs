@@ -169,8 +169,8 @@ namespace Prism.Events
       if (token == null)
         throw new ArgumentNullException("token");
 
-      // The token is matched only against subscriptions on the base PubSubEvent instance.
-      eventAggregator.GetEvent<PubSubEvent>().Unsubscribe(token);
+      // The token removes itself from the event instance that issued it.
+      token.Dispose();
     }
 
     /// <summary>
@@ -183,7 +183,7 @@ namespace Prism.Events
       if (token == null)
         throw new ArgumentNullException("token");
 
-      eventAggregator.GetEvent<PubSubEvent>().Unsubscribe(token);
+      token.Dispose();
       // As with the action overloads, the decrement happens whether or not the token matched a
       // subscription.
       --refCount;
