@@ -56,7 +56,21 @@ namespace EvmeDex.Platform.Views.Developer
             get => _repeatedVariables;
             set
             {
+                if (_repeatedVariables != null)
+                {
+                    foreach (var variable in _repeatedVariables)
+                    {
+                        RemoveValueProperty(variable);
+                    }
+                }
                 _repeatedVariables = value;
+                if (_repeatedVariables != null)
+                {
+                    foreach (var variable in _repeatedVariables)
+                    {
+                        AddValueProperty(variable);
+                    }
+                }
                 RaisePropertyChanged(nameof(RepeatedVariables));
             }
         }
