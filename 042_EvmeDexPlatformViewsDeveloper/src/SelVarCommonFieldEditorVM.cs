@@ -40,7 +40,7 @@ namespace EvmeDex.Platform.Views.Developer
         #region : public properties and constructor
         /// <summary>
         /// The column name property may be null, and then no resolved-choice handler is attached.
-        /// The ColumnName getter still reads it without a null check.
+        /// The ColumnName getter then returns null.
         /// </summary>
         public SelVarCommonFieldEditorVM(IVariableComponentNameSelector variableSelector, IFieldProperty<string> columnName)
         {
@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Views.Developer
         #region : public properties
         public string ColumnName
         {
-            get { return _columnName.ResolvedChoice; }
+            get { return _columnName?.ResolvedChoice; }
             // A null value is ignored. Runs of whitespace collapse to one space, so "Unit   Price"
             // is stored as "Unit Price".
             set
