@@ -32,9 +32,9 @@ namespace EvmeDex.Platform.Views.Developer
                     if (recDef != null)
                     {
                         string txt = vm.SelVarCommonFieldEditorVM.ColumnName;
-                        // Throws if ColumnName is null here. The comparison is exact and
+                        // A null ColumnName counts as a mismatch. The comparison is exact and
                         // case-sensitive.
-                        if (!txt.Equals(recDef.Name))
+                        if (!string.Equals(txt, recDef.Name))
                         {
                             // we must clear the selected item if the text and value don't match (because the combobox only updates one direction - from value to text)
 
