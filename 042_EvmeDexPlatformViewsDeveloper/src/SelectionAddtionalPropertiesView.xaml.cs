@@ -30,8 +30,8 @@ namespace EvmeDex.Platform.Views.Developer
                     if (fieldDef != null)
                     {
                         var propValue = vm.SelVarCommonFieldEditorVM.ColumnName;
-                        // Throws if ColumnName is null.
-                        if (!propValue.Equals(fieldDef.Name))
+                        // A null ColumnName counts as differing from the pick.
+                        if (!object.Equals(propValue, fieldDef.Name))
                         {
                             // Clearing the selection can push null back into ColumnName through
                             // the binding, so the value read before is restored below.
