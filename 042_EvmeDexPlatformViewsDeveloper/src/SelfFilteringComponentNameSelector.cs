@@ -47,10 +47,9 @@ namespace EvmeDex.Platform.Views.Developer
 
       private void SetFilteredComponents()
       {
-         // With no choice, the filtered list is left as it is rather than cleared.
-         if (!HasChoice) { return; }
+         // With no choice, the filtered list holds every component.
          IEnumerable<IComponentDescriptor> filteredComponents;
-         filteredComponents = Components.Where(x => x.Name != ComponentName);
+         filteredComponents = HasChoice ? Components.Where(x => x.Name != ComponentName) : Components;
          SetFilteredComponents(filteredComponents);
       }
 
