@@ -202,9 +202,9 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     if (_validationTask != null && !_validationTask.IsCompleted && !_validationTask.IsCanceled && !_validationTask.IsFaulted)
                     {
-                        // ContinueWith on an async method yields a Task<Task>, so awaiting the
-                        // chain waits only for the inner task to start, not to finish.
-                        _validationTask = _validationTask.ContinueWith(_ => ValidateSelectedTemplateAsync());
+                        // ContinueWith on an async method yields a Task<Task>. It is unwrapped so
+                        // the chain waits for the inner task to finish.
+                        _validationTask = _validationTask.ContinueWith(_ => ValidateSelectedTemplateAsync()).Unwrap();
                         return;
                     }
                     _validationTask = ValidateSelectedTemplateAsync();
@@ -240,7 +240,7 @@ namespace EvmeDex.Platform.Views.Developer
                 vals.templateHasErrors != _templateHasErrors ||
                 vals.isValidCreateTemplateType != _isValidCreateTemplateType)
             {
-                await _uiDispatcher.InvokeAsync(async () =>
+                await await _uiDispatcher.InvokeAsync(async () =>
                 {
                     // Multiple instances can be queued up. We don't need to revalidate template names that
                     // were queued up before the one we are about to execute.
@@ -430,7 +430,7 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     if (_validationTask != null && !_validationTask.IsCompleted && !_validationTask.IsCanceled && !_validationTask.IsFaulted)
                     {
-                        _validationTask = _validationTask.ContinueWith(_ => ValidateSelectedTemplateAsync());
+                        _validationTask = _validationTask.ContinueWith(_ => ValidateSelectedTemplateAsync()).Unwrap();
                         return;
                     }
                     _validationTask = ValidateSelectedTemplateAsync();
