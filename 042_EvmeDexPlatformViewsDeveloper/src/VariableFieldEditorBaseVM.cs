@@ -428,9 +428,12 @@ namespace EvmeDex.Platform.Views.Developer
         /// </summary>
         protected override async Task ExecuteInsert()
         {
+            if (!await this.PreprocessFieldInsertion())
+            {
+                return;
+            }
             try
             {
-                await this.PreprocessFieldInsertion();
                 _modelHelper.BeginUndoGroup("Insert EvmeDex field(s).");
                 _modelHelper.BeginProgSelChange();
                 if (!this.InReplaceMode)
