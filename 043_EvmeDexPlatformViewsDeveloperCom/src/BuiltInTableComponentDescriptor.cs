@@ -51,11 +51,11 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		}
 
 		/// <summary>
-		/// Returns a null Task rather than a completed task, so awaiting it throws.
+		/// Returns a completed task whose result is null.
 		/// </summary>
 		public Task<Component> GetComponentAsync(bool attachToCollection = true)
 		{
-			return null;
+			return Task.FromResult<Component>(null);
 		}
 
 		public override string ToString()
