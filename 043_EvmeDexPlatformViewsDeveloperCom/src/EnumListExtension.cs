@@ -82,10 +82,13 @@ namespace EvmeDex.Platform.Views.Developer.Common
 			{
 				if (actualEnumType == _enumType) { return enumValues; }
 
-				// Index 0 is left at the enum's default (zero) value, not null, because the array
-				// is typed to the enum.
-				Array tempArray = Array.CreateInstance(actualEnumType, enumValues.Length + 1);
-				enumValues.CopyTo(tempArray, 1);
+				// Index 0 is left null, so "no value" can be chosen, because the array
+				// is typed to the Nullable enum.
+				Array tempArray = Array.CreateInstance(_enumType, enumValues.Length + 1);
+				for (int i = 0; i < enumValues.Length; i++)
+				{
+					tempArray.SetValue(enumValues.GetValue(i), i + 1);
+				}
 				return tempArray;
 			}
 		}
