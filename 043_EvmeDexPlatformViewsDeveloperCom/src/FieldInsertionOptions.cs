@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
         {
             if(!(obj is FieldInsertionOptions))
             {
-                throw new ArgumentOutOfRangeException(nameof(obj));
+                return false;
             }
 
             return AreEqual(this, (FieldInsertionOptions)obj);
@@ -76,6 +76,14 @@ namespace EvmeDex.Platform.Views.Developer.Common
         /// </summary>
         private static bool AreEqual(FieldInsertionOptions opt1, FieldInsertionOptions opt2)
         {
+            if (ReferenceEquals(opt1, opt2))
+            {
+                return true;
+            }
+            if (ReferenceEquals(opt1, null) || ReferenceEquals(opt2, null))
+            {
+                return false;
+            }
             return opt1.HasInvalidTableSelection == opt2.HasInvalidTableSelection &&
                    opt1.AvailableTopFieldTypes == opt2.AvailableTopFieldTypes &&
                    opt1.SelectionInNonUniformTable == opt2.SelectionInNonUniformTable;
