@@ -33,6 +33,11 @@ namespace EvmeDex.Platform.Views.Developer.Common
         private T _intermediateTargetProperty;
 
         /// <summary>
+        /// True while the intermediate property holds an edit not yet written to the view model
+        /// </summary>
+        private bool _hasPendingEdit;
+
+        /// <summary>
         /// Subscription to our observable event stream responding to changes in the intermediate property from the UI
         /// </summary>
         private IDisposable _eventSubscription;
@@ -173,7 +178,9 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
         private void FrameworkElement_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            DetachFromSource();
             SetDataContext(e.NewValue);
+            AttachToSource();
         }
 
         private void SetDataContext(object dataContext)
@@ -213,6 +220,11 @@ namespace EvmeDex.Platform.Views.Developer.Common
         {
             // This writes the latest edit at once, without waiting out the throttle, when a view
             // model on the path asks for pending data.
+            if (!_hasPendingEdit)
+            {
+                return;
+            }
+
             SetSourceProperty(_intermediateTargetProperty);
         }
 
@@ -379,6 +391,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
             // The value is stored before the event is raised, so when the throttle fires it reads
             // the newest edit rather than one carried in the event.
             _intermediateTargetProperty = newValue;
+            _hasPendingEdit = true;
             _intermediateTargetPropertyChanged?.Invoke(this, new System.EventArgs());
         }
 
@@ -392,6 +405,8 @@ namespace EvmeDex.Platform.Views.Developer.Common
         /// </summary>
         private void SetSourceProperty(T value)
         {
+            _hasPendingEdit = false;
+
             // The data context can be null whenever the control first loads and the data context is set
             // in the Loaded event of the control.
             if (_dataContext == null)
@@ -400,7 +415,10 @@ namespace EvmeDex.Platform.Views.Developer.Common
             }
 
             GetPropertyInfo(out var propOwner, out var propInfo);
-            propInfo.SetValue(propOwner, value);
+            if (propOwner != null)
+            {
+                propInfo.SetValue(propOwner, value);
+            }
         }
 
         private void GetPropertyInfo(out object propOwner, out PropertyInfo propInfo)
@@ -456,12 +474,13 @@ namespace EvmeDex.Platform.Views.Developer.Common
             // value back as an intermediate change and sends it to the source again after the
             // throttle.
             _target.SetValue(_targetProperty, GetSourcePropertyValue());
+            _hasPendingEdit = false;
         }
 
         private T GetSourcePropertyValue()
         {
             GetPropertyInfo(out var propOwner, out var propInfo);
-            return (T)propInfo.GetValue(propOwner);
+            return propOwner == null ? _defVal : (T)propInfo.GetValue(propOwner);
         }
 
         #region ViewModel Binding
@@ -483,11 +502,11 @@ namespace EvmeDex.Platform.Views.Developer.Common
 
         private object ProvideValue()
         {
-            // This returns null until Loaded has set the data context. ProvideValue runs while the
-            // markup is parsed, so this first value is normally null.
+            // This returns the default value until Loaded has set the data context. ProvideValue runs while the
+            // markup is parsed, so this first value is normally the default value.
             if (_dataContext == null)
             {
-                return null;
+                return _defVal;
             }
 
             // This resolves Path as a single property name, so for a dotted path GetProperty
