@@ -5,8 +5,8 @@ using Microsoft.Office.Core;
 namespace EvmeDex.Platform.WordAddIn
 {
 	/// <summary>
-	/// The parameterless constructor leaves the property unset, so Name and Value need the other
-	/// constructor.
+	/// The parameterless constructor leaves the property unset, so Name and Value then use the
+	/// enumerated core item.
 	/// </summary>
 	class WordDocumentProperty : WordEnumeratedItem<DocumentProperty>, IWordDocumentProperty
 	{
@@ -26,15 +26,15 @@ namespace EvmeDex.Platform.WordAddIn
 
 		public string Name
 		{
-			get { return _coreProperty.Name; }
-			set { _coreProperty.Name = value; }
+			get { return (_coreProperty ?? CoreItem).Name; }
+			set { (_coreProperty ?? CoreItem).Name = value; }
 		}
 
 		public string Value
 		{
 			// A direct cast, so a non-string property value throws InvalidCastException.
-			get { return (string)_coreProperty.Value; }
-			set { _coreProperty.Value = value; }
+			get { return (string)(_coreProperty ?? CoreItem).Value; }
+			set { (_coreProperty ?? CoreItem).Value = value; }
 		}
 
 		#endregion
