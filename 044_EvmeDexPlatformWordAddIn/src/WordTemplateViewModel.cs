@@ -683,7 +683,15 @@ namespace EvmeDex.Platform.WordAddIn
                     }
                     else if (requestContext.ForceFieldUpdate)
                     {
-                        await UpdateFieldAppearanceAsync();
+                        try
+                        {
+                            await UpdateFieldAppearanceAsync();
+                        }
+                        catch (Exception err)
+                        {
+                            Logger.Log.Exception(err);
+                            MessageBoxRequest.Raise(new MessageBoxRequestContext(err.Message));
+                        }
                     }
                 }
             });
