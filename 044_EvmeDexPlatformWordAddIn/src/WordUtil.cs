@@ -368,7 +368,7 @@ namespace EvmeDex.Platform.WordAddIn
 
             // Escape characters must exist, and in blocks of two, b/c \\[ means a normal double set of braces.  No matter
             // what we do with context, we need an even number of escape chars.
-            return (nEscapedBrackets > 0) && ((nEscapedBrackets % 2) != 0);
+            return (nEscapedBrackets != 0) && ((nEscapedBrackets % 2) != 0);
         }
 
         private static int CountNumBeginRepeatsInTables(int openMarkerPos, int closeMarkerPos)
@@ -410,13 +410,13 @@ namespace EvmeDex.Platform.WordAddIn
             int closeMarker = strField.IndexOf(WordUtil.CloseMarker);
 
             // Iterate through stark open[ and closed] brackets; if there are inequal numbers, return true.
-            while (openMarker > 0)
+            while (openMarker >= 0)
             {
                 nBracketDiff++;
                 openMarker = strField.IndexOf(WordUtil.OpenMarker, openMarker + 1);
             }
 
-            while (closeMarker > 0)
+            while (closeMarker >= 0)
             {
                 nBracketDiff--;
                 closeMarker = strField.IndexOf(WordUtil.CloseMarker, closeMarker + 1);
