@@ -424,6 +424,7 @@ namespace EvmeDex.Platform.WordInterface
 					{
 						var header = new DocxHeaderNode(headerFooter, Converters.GetHeaderStoryType(headerFooterIndex));
 						PopulateContainerIncludingTextBoxes(headerFooter.Range, header);
+						header.Sort();
 						if (header.Count > 0)
 							container.Add(header);
 					}
@@ -439,6 +440,7 @@ namespace EvmeDex.Platform.WordInterface
 					{
 						var footer = new DocxFooterNode(headerFooter, Converters.GetFooterStoryType(headerFooterIndex));
 						PopulateContainerIncludingTextBoxes(headerFooter.Range, footer);
+						footer.Sort();
 						if (footer.Count > 0)
 							container.Add(footer);
 					}
