@@ -476,10 +476,13 @@ namespace EvmeDex.Platform.WordInterface {
 				WordContentControlType controlType = (field.FieldType == FieldType.Image) ? WordContentControlType.Picture : WordContentControlType.RichText;
 				// Image fields need a picture control; every other field type is stored in a
 				// rich-text control.
-				IWordContentControl control = Document.ContentControls.Add(controlType, range);
-				// Re-enabled straight after Add; an exception from Add leaves the flag set, since
-				// the finally block only restores screen updating.
-				_templateModelIncomingEventProxy.PauseControlAddEvents = false;
+				IWordContentControl control;
+				try {
+					control = Document.ContentControls.Add(controlType, range);
+				} finally {
+					// Re-enabled straight after Add, whether or not Add succeeds.
+					_templateModelIncomingEventProxy.PauseControlAddEvents = false;
+				}
 				//we serialize our field data in the Tag property
 				SerializeFieldToControl(field, control);
 
@@ -788,8 +791,8 @@ namespace EvmeDex.Platform.WordInterface {
 			// prior version of DOCXTemplateModel had a bug: when replacing the statement of an existing field (via replace() method) the new statements
 			// get parsed and a new field create with a new new field id, The new field id results in reporting for the new field being placed in different
 			// location in zip file (under different GUID). Resulting in misplaced reporting of fields. Adding fieldid parm resolves this issue.
-			reader.TryParseField(text, NewFieldId(), out newField);
-			// A new ID is drawn for the parsed result, but the repository is only touched when the
+			reader.TryParseField(text, field.ID, out newField);
+			// The parsed result keeps the existing ID, and the repository is only touched when the
 			// text actually differs; otherwise the existing field and its ID are kept.
 			if (newField.ToString() != field.ToString()) {
 				//if they are different, replace the field in the repo
