@@ -156,7 +156,18 @@ namespace EvmeDex.Platform.WordInterface
 
         private void RaiseMissingContentControlAfterAddEvent( IWordContentControl control )
         {
-            if (control.Tag != null)
+            string tag;
+            try
+            {
+                // A control that Word has already removed can no longer be read.
+                tag = control.Tag;
+            }
+            catch (Exception)
+            {
+                return;
+            }
+
+            if (tag != null)
             {
                 RaiseContentControlAfterAdd(control);
             }
