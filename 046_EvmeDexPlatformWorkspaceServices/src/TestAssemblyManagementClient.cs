@@ -8,16 +8,22 @@ using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
 using EvmeDex.Platform.WorkspaceServices.Contracts;
 using EvmeDex.Platform.Parser;
 using System.Text;
+using System.Xml;
 
 namespace EvmeDex.Platform.WorkspaceServices.Client.Proxies
 {
 	/// <summary>
-	/// WCF client for test assembly sessions; unlike the tracking client it keeps the default
-	/// binding quotas, so large answer payloads can exceed the receive limit.
+	/// WCF client for test assembly sessions; it raises the binding quotas, so large answer
+	/// payloads stay within the receive limit.
 	/// </summary>
 	public class TestAssemblyManagementClient : ClientBase<ITestAssemblyManagementService>, ITestAssemblyManagementService
 	{
-		public TestAssemblyManagementClient() : base(new NetNamedPipeBinding(), new EndpointAddress($"net.pipe://localhost/TestAssemblyManagementService")) { }
+		public TestAssemblyManagementClient() : base(CreateBinding(), new EndpointAddress($"net.pipe://localhost/TestAssemblyManagementService")) { }
+
+		private static NetNamedPipeBinding CreateBinding()
+		{
+			return new NetNamedPipeBinding { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
+		}
 
 		public Task<CreateAssemblySessionResultDTO> CreateAssemblySessionAsync(string workspaceFolderPath, string templateFileName, string answers, bool presentInterview)
 		{
