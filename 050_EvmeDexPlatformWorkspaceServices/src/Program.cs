@@ -233,6 +233,10 @@ namespace EvmeDex.Platform.WorkspaceServices
                 //also gives processes time to unload their snapshot connections, so that we don't see potential prompts when closing workspaces.
                 await Task.Delay(1000);
             }
+            catch (Exception ex)
+            {
+                Logger.Log.Exception(ex);
+            }
             finally
             {
                 //if we abort too early and leave open workspaces, don't prompt to save on close.
