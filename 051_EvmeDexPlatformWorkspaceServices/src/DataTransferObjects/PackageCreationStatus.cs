@@ -183,7 +183,7 @@ namespace EvmeDex.Platform.WorkspaceServices.DataTransferObjects {
         public override int GetHashCode() {
             // Only the identity fields feed the hash, so the Report methods never change it while
             // the object sits in a hashed collection.
-            return (this.WorkspaceFolderPath == null ? 0 : this.WorkspaceFolderPath.GetHashCode()) ^ (this.JobId == null ? 0 : this.JobId.GetHashCode());
+            return (this.WorkspaceFolderPath == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.WorkspaceFolderPath)) ^ (this.JobId == null ? 0 : this.JobId.GetHashCode());
         }
         /// <summary>
         /// Compares two objects for equality.
