@@ -227,6 +227,25 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public async Task ComputationField_WrittenWithoutItsParameter_LoadsIntoTheEditor()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				IComponentRepositoryContext context = await CreateComponentsAsync(content);
+				var twice = new ComputedVariable("Twice", ValType.Number) { Script = "Amount * 2" };
+				twice.AddParameter("Amount", ValType.Number);
+				context.Repository.Add(twice);
+				var components = new FieldEditorComponentContext(new EditorComponentContext(context));
+				new FieldReader(components).TryParseField("Twice", "1", out Field field);
+
+				var editor = new FieldSpecification(components, new FieldEditorRegistry());
+				editor.WriteFieldToDecisionTree(field);
+
+				Assert.Equal("Twice", editor.VariableFieldSpec.VariableName.ResolvedChoice);
+			}
+		}
+
+		[Fact]
 		public async Task ComputationWithoutParameters_Validated_CountsAsValid()
 		{
 			var parameters = new EvmeDex.Platform.Views.Developer.FieldEditor.PlaceholderComputationParametersVM(null, null, null, null, null);
