@@ -174,6 +174,54 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public async Task VariableField_InsertedWhileItsNameHasAnError_IsNotInserted()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				IComponentRepositoryContext context = await CreateComponentsAsync(content);
+				context.Repository.Add(new TextVariable("Client Name"));
+				var editorContext = new EditorComponentContext(context);
+				var editor = new FieldSpecification(new FieldEditorComponentContext(editorContext), new FieldEditorRegistry());
+				_ = Dispatcher.CurrentDispatcher;
+				var events = new EventAggregator();
+				var host = new EditorHost();
+				var document = new CallLog(typeof(IFindReplaceModel));
+				var repository = new VariableFieldRepositoryHelper(editorContext, events);
+				var spec = editor.VariableFieldSpec;
+				var variableType = new FieldProperty<CompType>(CompType.expressionType, null, editor, "VariableType");
+				var names = new VariableComponentNameSelectorVM(spec.VariableName, variableType, repository, host, events, host, new SchedulerProvider());
+				var advanced = new AdvancedMergeFieldPropsVM(new AdvancedMergeFieldService(), spec.VariableName, variableType, editorContext, spec.VariableFormat, spec.MergeSelectionListFormat,
+					editor.UnansweredText, editor.FontName, editor.FieldWidth, editor.Alignment, editor.FillCharacter);
+				var variableEditor = new VariableFieldEditorVM(editor, variableType, spec.VariableFormat, names, null, advanced,
+					new AdvancedCommonFieldPropsVM(spec.FieldSpec.Comment, spec.FieldSpec.PreserveEmptyParagraph), null,
+					(IFindReplaceModel)document.GetTransparentProxy(), repository, editor, host, events, host);
+
+				// A number variable named after the text variable: the name selector reports the type clash.
+				variableType.Choice = CompType.numberVarType;
+				spec.VariableName.Choice = "Client Name";
+				names.Validate();
+				Assert.False(names.HasNoErrors);
+
+				// What the editor's insert shortcut runs.
+				await variableEditor.InsertCommand.Execute();
+
+				Assert.DoesNotContain(nameof(IFindReplaceModel.ReplaceSelectionWithField), document.Calls);
+			}
+		}
+
+		[Fact]
+		public void ExpressionPopOut_ConfirmedWithNoFormulaYet_WritesBackTheEmptyFormula()
+		{
+			var dialogs = new ConfirmingDialogs();
+			var requester = new PopOutExpressionEditorRequester(ValType.Text, dialogs);
+			bool written = false;
+
+			requester.EditExpressionPopup(() => null, text => written = text == null, new EventAggregator(), dialogs);
+
+			Assert.True(written);
+		}
+
+		[Fact]
 		public async Task ListMarkerEditor_RefreshedAfterAComponentFileChange_OffersTheListFormatsNowSaved()
 		{
 			using (var content = new FileSystemContentRepository())
@@ -309,6 +357,36 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
 				object value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		/// <summary>An interface whose members return defaults ("1" for a string); the names of the calls made on it are kept.</summary>
+		private sealed class CallLog : System.Runtime.Remoting.Proxies.RealProxy
+		{
+			public readonly List<string> Calls = new List<string>();
+			public CallLog(Type type) : base(type) { }
+
+			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+			{
+				var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+				Calls.Add(call.MethodName);
+				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+				object value = type == typeof(string) ? "1" : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		/// <summary>Each dialog is closed with OK, untouched; its script edit context does nothing.</summary>
+		private sealed class ConfirmingDialogs : Prism.Services.Dialogs.IDialogService, IScriptEditContextFactory
+		{
+			public IScriptEditContext CreateScriptEditContext(ValType resultValueType) => (IScriptEditContext)new CallLog(typeof(IScriptEditContext)).GetTransparentProxy();
+			public void Show(string name, Prism.Services.Dialogs.IDialogParameters parameters, Action<Prism.Services.Dialogs.IDialogResult> callback) => throw new NotSupportedException();
+			public void Show(string name, Prism.Services.Dialogs.IDialogParameters parameters, Action<Prism.Services.Dialogs.IDialogResult> callback, string windowName) => throw new NotSupportedException();
+			public void ShowDialog(string name, Prism.Services.Dialogs.IDialogParameters parameters, Action<Prism.Services.Dialogs.IDialogResult> callback, string windowName) => ShowDialog(name, parameters, callback);
+			public void ShowDialog(string name, Prism.Services.Dialogs.IDialogParameters parameters, Action<Prism.Services.Dialogs.IDialogResult> callback)
+			{
+				parameters.GetValue<EvmeDex.Platform.Views.Common.Interfaces.IRequestContext>("Context").Confirmed = true;
+				callback(new Prism.Services.Dialogs.DialogResult(Prism.Services.Dialogs.ButtonResult.OK));
 			}
 		}
 
