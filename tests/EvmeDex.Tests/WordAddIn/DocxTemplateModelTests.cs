@@ -100,6 +100,16 @@ namespace EvmeDex.Tests.WordAddIn
 			}
 		}
 
+		[Fact]
+		public void EnumeratingTheDocumentsCustomProperties_ReadsEachNameAndValue()
+		{
+			var word = new Microsoft.Office.Interop.Word.Application();
+			var document = new WordDocument(new Microsoft.Office.Tools.Word.ApplicationFactory().GetVstoObject(word.Documents.Add()));
+			document.CustomDocumentProperties.Add("Client", "Smith");
+
+			Assert.Equal(new[] { "Client=Smith" }, document.CustomDocumentProperties.Select(p => p.Name + "=" + p.Value));
+		}
+
 		/// <summary>
 		/// Writes Letter.docx with one paragraph holding the opening text and the fields (content controls tagged as fields whose placeholder holds
 		/// the field's text) and Letter.cmp with the variable; opens the template in Word and builds its model as the
