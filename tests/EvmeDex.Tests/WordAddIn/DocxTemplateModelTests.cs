@@ -63,6 +63,19 @@ namespace EvmeDex.Tests.WordAddIn
 		}
 
 		[Fact]
+		public void ReplacingAFieldsText_KeepsItsID()
+		{
+			using (var content = new FileSystemContentRepository())
+			using (var model = OpenTemplate(content, "Dear ", ("f1", "Client Name")))
+			{
+				model.ReplaceField(model.GetField(0), "END IF");
+
+				Assert.Equal("END IF", model.GetField(0).ToString());
+				Assert.Equal("f1", model.GetField(0).ID);
+			}
+		}
+
+		[Fact]
 		public void InsertingAField_GivesItAContentRangeOverItsText()
 		{
 			using (var content = new FileSystemContentRepository())
