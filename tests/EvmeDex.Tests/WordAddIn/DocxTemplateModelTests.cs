@@ -63,6 +63,19 @@ namespace EvmeDex.Tests.WordAddIn
 		}
 
 		[Fact]
+		public void ReplacingAFieldsText_KeepsItsID()
+		{
+			using (var content = new FileSystemContentRepository())
+			using (var model = OpenTemplate(content, "Dear ", ("f1", "Client Name")))
+			{
+				model.ReplaceField(model.GetField(0), "END IF");
+
+				Assert.Equal("END IF", model.GetField(0).ToString());
+				Assert.Equal("f1", model.GetField(0).ID);
+			}
+		}
+
+		[Fact]
 		public void InsertingAField_GivesItAContentRangeOverItsText()
 		{
 			using (var content = new FileSystemContentRepository())
@@ -98,6 +111,16 @@ namespace EvmeDex.Tests.WordAddIn
 				Assert.False(findReplace.FindNextReplacementLocation());
 				Assert.Equal(4, model.GetFieldCount());
 			}
+		}
+
+		[Fact]
+		public void EnumeratingTheDocumentsCustomProperties_ReadsEachNameAndValue()
+		{
+			var word = new Microsoft.Office.Interop.Word.Application();
+			var document = new WordDocument(new Microsoft.Office.Tools.Word.ApplicationFactory().GetVstoObject(word.Documents.Add()));
+			document.CustomDocumentProperties.Add("Client", "Smith");
+
+			Assert.Equal(new[] { "Client=Smith" }, document.CustomDocumentProperties.Select(p => p.Name + "=" + p.Value));
 		}
 
 		/// <summary>
