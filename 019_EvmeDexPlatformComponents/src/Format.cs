@@ -1,231 +1,199 @@
-using EvmeDex.Platform.Language;
-using EvmeDex.Platform.Utility;
+using System.ComponentModel;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace EvmeDex.Platform.Components
 {
-    /// <summary>
-    /// A component that represents a text standard.
-    /// </summary>
-    public class TextFormat : Format
+  using Language;
+  using Utility;
+
+  public abstract class Format : Component
+  {
+    #region Fields
+    private string _text;
+    #endregion
+
+    #region Construction
+    public Format() : base()
     {
-        /// <summary>
-        /// Initializes a new instance of the TextFormat class.
-        /// </summary>
-        public TextFormat() { }
-        /// <summary>
-        /// Initializes a new instance of the TextFormat class, using the given name.
-        /// </summary>
-        /// <param name="name">The name of this text standard.</param>
-        public TextFormat(string name) : base(name) { }
-        /// <summary>
-        /// Initializes a new instance of the TextFormat class, using the given name and text.
-        /// </summary>
-        /// <param name="name">The name of this text standard.</param>
-        /// <param name="text">The text value of this text standard.</param>
-        public TextFormat(string name, string text) : base(name, text) { }
-
-        /// <summary>
-        /// Initializes a new instance of the TextFormat class, copying from the given TextFormat.
-        /// </summary>
-        /// <param name="fmt">The instance of TextFormat to copy from.</param>
-        public TextFormat(TextFormat fmt, bool readOnly = false) : base(fmt, readOnly) { }
-
-        /// <summary>
-        /// Returns a deep copy of this instance.
-        /// </summary>
-        public override Component DeepCopy(bool readOnly = false)
-        {
-            // Goes through the TextFormat copy constructor so the copy keeps its concrete type and
-            // still reports textFormatType. readOnly passes straight to Format's copy constructor.
-            // Callers get a Component and must cast to reach TextFormat members.
-            return new TextFormat(this, readOnly);
-        }
-
-        /// <summary>
-        /// Indicates what type of component this is.
-        /// </summary>
-        public override CompType CompType { get { return CompType.textFormatType; } }
-
+      _text = string.Empty;
     }
 
-    /// <summary>
-    /// A component that represents a numeric standard.
-    /// </summary>
-    public class NumberFormat : Format
+    public Format(string name) : base(name)
     {
-        /// <summary>
-        /// Initializes a new instance of the NumberFormat class.
-        /// </summary>
-        public NumberFormat() { }
-        /// <summary>
-        /// Initializes a new instance of the NumberFormat class, using the given name.
-        /// </summary>
-        /// <param name="name">The name of this numeric standard.</param>
-        public NumberFormat(string name) : base(name) { }
-        /// <summary>
-        /// Initializes a new instance of the NumberFormat class, using the given name and text.
-        /// </summary>
-        /// <param name="name">The name of this numeric standard.</param>
-        /// <param name="text">The text value of this numeric standard.</param>
-        public NumberFormat(string name, string text) : base(name, text) { }
-
-        /// <summary>
-        /// Initializes a new instance of the NumberFormat class, copying from the given NumberFormat.
-        /// </summary>
-        /// <param name="fmt">The instance of NumberFormat to copy from.</param>
-        public NumberFormat(NumberFormat fmt, bool readOnly = false) : base(fmt, readOnly) { }
- 
-         /// <summary>
-        /// Returns a deep copy of this instance.
-        /// </summary>
-        public override Component DeepCopy(bool readOnly = false)
-        {
-            // The NumberFormat copy constructor keeps the concrete type, so the copy reports
-            // numberFormatType rather than some other format kind. The readOnly flag is handed to
-            // Format unchanged. The result is typed as Component, so a cast is needed to use it as
-            // a NumberFormat.
-            return new NumberFormat(this, readOnly);
-        }
-
-        /// <summary>
-        /// Indicates what type of component this is.
-        /// </summary>
-        public override CompType CompType { get { return CompType.numberFormatType; } }
-
+      _text = string.Empty;
     }
 
-    /// <summary>
-    /// A component that represents a date standard.
-    /// </summary>
-    public class DateFormat : Format
+    public Format(string name, string text) : base(name)
     {
-        /// <summary>
-        /// Initializes a new instance of the DateFormat class.
-        /// </summary>
-        public DateFormat() { }
-        /// <summary>
-        /// Initializes a new instance of the DateFormat class, using the given name.
-        /// </summary>
-        /// <param name="name">The name of this date standard.</param>
-        public DateFormat(string name) : base(name) { }
-        /// <summary>
-        /// Initializes a new instance of the DateFormat class, using the given name and text.
-        /// </summary>
-        /// <param name="name">The name of this date standard.</param>
-        /// <param name="text">The text value of this date standard.</param>
-        public DateFormat(string name, string text) : base(name, text) { }
-
-        /// <summary>
-        /// Initializes a new instance of the DateFormat class, copying from the given DateFormat.
-        /// </summary>
-        /// <param name="fmt">The instance of DateFormat to copy from.</param>
-        public DateFormat(DateFormat fmt, bool readOnly = false) : base(fmt, readOnly) { }
-
-        /// <summary>
-        /// Returns a deep copy of this instance.
-        /// </summary>
-        public override Component DeepCopy(bool readOnly = false)
-        {
-            // Copying through the DateFormat constructor keeps the result a DateFormat reporting
-            // dateFormatType. Whether the copy is read-only depends only on the argument, not on
-            // the source instance.
-            return new DateFormat(this, readOnly);
-        }
-
-        /// <summary>
-        /// Indicates what type of component this is.
-        /// </summary>
-        public override CompType CompType { get { return CompType.dateFormatType; } }
-
+      _text = text;
     }
 
-    /// <summary>
-    /// A component that represents a true/false standard.
-    /// </summary>
-    public class TrueFalseFormat : Format
+    public Format(Format other, bool readOnly = false) : base(other, readOnly)
     {
-        /// <summary>
-        /// Initializes a new instance of the TrueFalseFormat class.
-        /// </summary>
-        public TrueFalseFormat() { }
-        /// <summary>
-        /// Initializes a new instance of the TrueFalseFormat class, using the given name.
-        /// </summary>
-        /// <param name="name">The name of this true/false standard.</param>
-        public TrueFalseFormat(string name) : base(name) { }
-        /// <summary>
-        /// Initializes a new instance of the TrueFalseFormat class, using the given name and text.
-        /// </summary>
-        /// <param name="name">The name of this true/false standard.</param>
-        /// <param name="text">The text value of this true/false standard.</param>
-        public TrueFalseFormat(string name, string text) : base(name, text) { }
+      _text = other._text;
+    }
+    #endregion
 
-        /// <summary>
-        /// Initializes a new instance of the TrueFalseFormat class, copying from the given TrueFalseFormat.
-        /// </summary>
-        /// <param name="fmt">The instance of TrueFalseFormat to copy from.</param>
-        public TrueFalseFormat(TrueFalseFormat fmt, bool readOnly = false) : base(fmt, readOnly) { }
+    #region Properties
+    [Browsable(false)]
+    public string Text
+    {
+      get { return _text; }
+      set { SetValue(ref _text, value); }
+    }
+    #endregion
+  }
 
-        /// <summary>
-        /// Returns a deep copy of this instance.
-        /// </summary>
-        public override Component DeepCopy(bool readOnly = false)
-        {
-            // The TrueFalseFormat copy constructor keeps the concrete type, so the copy reports
-            // trueFalseFormatType. readOnly goes to Format unchanged, so a read-only source can
-            // yield a writable copy.
-            return new TrueFalseFormat(this, readOnly);
-        }
+  public class MultipleChoiceFormat : Format, IEnumerable<string>
+  {
+    #region Fields
+    private UndoableCollection<string> _choices;
+    #endregion
 
-        /// <summary>
-        /// Indicates what type of component this is.
-        /// </summary>
-        public override CompType CompType { get { return CompType.trueFalseFormatType; } }
+    #region Construction
+    public MultipleChoiceFormat() : base()
+    { }
 
+    public MultipleChoiceFormat(string name) : base(name)
+    { }
+
+    public MultipleChoiceFormat(string name, string text, IEnumerable<string> choices = null)
+      : base(name, text)
+    {
+      if (choices != null)
+        _choices = new UndoableCollection<string>(choices) { Owner = this };
     }
 
-    /// <summary>
-    /// A component that represents a group standard.
-    /// </summary>
-    public class GroupFormat : Format
+    public MultipleChoiceFormat(MultipleChoiceFormat fmt, bool readOnly = false) : base(fmt, readOnly)
     {
-        /// <summary>
-        /// Initializes a new instance of the GroupFormat class.
-        /// </summary>
-        public GroupFormat() { }
-        /// <summary>
-        /// Initializes a new instance of the GroupFormat class, using the given name.
-        /// </summary>
-        /// <param name="name">The name of this group standard.</param>
-        public GroupFormat(string name) : base(name) { }
-        /// <summary>
-        /// Initializes a new instance of the GroupFormat class, using the given name and text.
-        /// </summary>
-        /// <param name="name">The name of this group standard.</param>
-        /// <param name="text">The text value of this group standard.</param>
-        public GroupFormat(string name, string text) : base(name, text) { }
+      // A read-only copy reuses the source's snapshot instead of copying again; a writable copy
+      // gets its own collection owned by this format.
+      _choices = fmt._choices == null ? null :
+        readOnly ? fmt._choices.Snapshot() :
+          new UndoableCollection<string>(fmt._choices, readOnly) { Owner = this };
+    }
 
-        /// <summary>
-        /// Initializes a new instance of the GroupFormat class, copying from the given GroupFormat.
-        /// </summary>
-        /// <param name="fmt">The instance of GroupFormat to copy from.</param>
-        public GroupFormat(GroupFormat fmt, bool readOnly = false) : base(fmt, readOnly) { }
+    public override Component DeepCopy(bool readOnly = false)
+    {
+      return new MultipleChoiceFormat(this, readOnly);
+    }
+    #endregion
 
-        /// <summary>
-        /// Returns a deep copy of this instance.
-        /// </summary>
-        public override Component DeepCopy(bool readOnly = false)
+    #region Properties
+    [Browsable(false)]
+    public int ChoicesCount
+    {
+      get { return _choices == null ? 0 : _choices.Count; }
+    }
+    public int GetChoicesCount()
+    {
+      return ChoicesCount;
+    }
+
+    public int GetNumChoices()
+    {
+      return ChoicesCount;
+    }
+
+    [LocalizedDisplayName("MCFormat_Choices_DisplayName")]
+    [LocalizedDescription("MCFormat_Choices_Description")]
+    [LocalizedCategory("Behavior_Category")]
+    public UndoableCollection<string> Choices
+    {
+      get
+      {
+        if (_choices == null)
         {
-            // The copy is built by the GroupFormat constructor so it stays a GroupFormat with
-            // groupFormatType. readOnly is forwarded to Format as given. The Component return type
-            // means callers cast before using GroupFormat members.
-            return new GroupFormat(this, readOnly);
+          // A read-only format hands out the shared empty collection and must not become its
+          // owner, so Owner is set only on a collection created for this format.
+          _choices = _isReadOnly ? UndoableCollection<string>.Empty : new UndoableCollection<string>();
+
+          if (!_isReadOnly)
+            _choices.Owner = this;
         }
 
-        /// <summary>
-        /// Indicates what type of component this is.
-        /// </summary>
-        public override CompType CompType { get { return CompType.groupFormatType; } }
-
+        return _choices;
+      }
+      // Assigning copies the items into the existing collection rather than replacing it, so the
+      // collection keeps its owner.
+      set { Choices.AssignItems(value); }
     }
+
+    [Browsable(false)]
+    public override string Title
+    {
+      get { return base.Title; }
+      set { base.Title = value; }
+    }
+    #endregion
+
+    #region Methods
+    public string GetChoice(int i)
+    {
+      // An index at or past the end returns an empty string instead of throwing.
+      return (i >= ChoicesCount) ? string.Empty : Choices[i];
+    }
+
+    public void SetChoice(int i, string choice)
+    {
+      if (i < ChoicesCount)
+        Choices[i] = choice;
+      else if (i == ChoicesCount)
+        AddChoice(choice);
+      else
+      {
+        // Growing past the end pads with empty strings, grouped so one undo removes the padding
+        // and the new choice together. For example, with 2 choices, SetChoice(4, "x") adds "", ""
+        // and then "x".
+        using (UndoGroup())
+        {
+          while (i > ChoicesCount)
+            AddChoice(string.Empty);
+
+          AddChoice(choice);
+        }
+      }
+    }
+
+    public void SetChoices(IEnumerable<string> choices)
+    {
+      Choices = choices != null ? new UndoableCollection<string>(choices) : null;
+    }
+
+    public void ClearChoices()
+    {
+      // The count check avoids touching a null collection.
+      if (ChoicesCount > 0)
+        _choices.Clear();
+    }
+
+    public void AddChoice(string choice)
+    {
+      Choices.Add(choice);
+    }
+    #endregion
+
+    #region Component Overrides
+    public override CompType CompType
+    {
+      get { return CompType.multChoiceFormatType; }
+    }
+    #endregion
+
+    #region IEnumerable<string> Implementation
+    public IEnumerator<string> GetEnumerator()
+    {
+      // With no collection yet, this enumerates nothing, and unlike Choices it creates no
+      // collection.
+      return _choices != null ? _choices.GetEnumerator() : Enumerable.Empty<string>().GetEnumerator();
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+      return _choices != null ? _choices.GetEnumerator() : Enumerable.Empty<string>().GetEnumerator();
+    }
+    #endregion
+  }
 }
