@@ -663,7 +663,7 @@ namespace EvmeDex.Platform.Components
                 // read later in the file replaces it.
                 if (pref.Name == "(POINTED TO CMP)" && collection.ContainsComponent(pref.Name))
                 {
-                    // DE 5909 - an old bug causes a new "(POINTED TO CMP)" to be added instead of replacing the existing one
+                    // An old bug causes a new "(POINTED TO CMP)" to be added instead of replacing the existing one
                     collection.RemovePref(pref.Name);
                 }
                 collection.AddComponentInternal(pref, false);
@@ -688,7 +688,7 @@ namespace EvmeDex.Platform.Components
 
                 if (pref.Name == "(POINTED TO CMP)" && collection.ContainsComponent(pref.Name))
                 {
-                    // DE 5909 - an old bug causes a new "(POINTED TO CMP)" to be added instead of replacing the existing one
+                    // An old bug causes a new "(POINTED TO CMP)" to be added instead of replacing the existing one
                     collection.RemovePref(pref.Name);
                 }
                 collection.AddComponentInternal(pref, false);
