@@ -759,9 +759,9 @@ namespace EvmeDex.Platform.Components
             // Called when the reader is on the dialogElement tag.
 
             // First read the attributes
-            Platform.Components.DialogElements.TextDialogElement text1 = new Platform.Components.DialogElements.TextDialogElement();
-            Component compAdd = text1;
-            ReadXmlDialogElementAttributes(reader, text1);
+            Platform.Components.DialogElements.TextDialogElement textElement = new Platform.Components.DialogElements.TextDialogElement();
+            Component compAdd = textElement;
+            ReadXmlDialogElementAttributes(reader, textElement);
 
             // An empty dialog element returns here, before anything is added to the collection.
             if (reader.IsEmptyElement)
@@ -773,16 +773,16 @@ namespace EvmeDex.Platform.Components
             ReadToNextElement(reader);
 
             // Next read the title, if any
-            ReadXmlTitle(reader, text1);
+            ReadXmlTitle(reader, textElement);
 
-            ReadXmlMetaDataElements(reader, text1);
+            ReadXmlMetaDataElements(reader, textElement);
 
             if (reader.Prefix == NsPrefix)
             {
                 if (reader.LocalName == CMPX_DE_TEXT)
                 {
                     // Read old version 5.0 text elements which could only be "caption"
-                    Platform.Components.DialogElements.TextDialogElement text2 = text1;
+                    Platform.Components.DialogElements.TextDialogElement text2 = textElement;
                     ReadXml(reader, text2);
                     compAdd = text2;
                 }
@@ -790,7 +790,7 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.0 divider elements
                     Platform.Components.DialogElements.HorizontalDividerDialogElement divider = new Platform.Components.DialogElements.HorizontalDividerDialogElement();
-                    AssignCommonDialogElementProperties(divider, text1);
+                    AssignCommonDialogElementProperties(divider, textElement);
                     ReadXml(reader, divider);
                     compAdd = divider;
                 }
@@ -798,7 +798,7 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.1 vertical spacing elements
                     Platform.Components.DialogElements.VerticalSpacingDialogElement vs = new Platform.Components.DialogElements.VerticalSpacingDialogElement();
-                    AssignCommonDialogElementProperties(vs, text1);
+                    AssignCommonDialogElementProperties(vs, textElement);
                     ReadXml(reader, vs);
                     compAdd = vs;
                 }
@@ -806,7 +806,7 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.0 script link elements
                     Platform.Components.DialogElements.ScriptLinkDialogElement link = new Platform.Components.DialogElements.ScriptLinkDialogElement();
-                    AssignCommonDialogElementProperties(link, text1);
+                    AssignCommonDialogElementProperties(link, textElement);
                     ReadXml(reader, link);
                     compAdd = link;
                 }
@@ -814,7 +814,7 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.0 interview event elements
                     Platform.Components.DialogElements.InterviewEventDialogElement eve = new Platform.Components.DialogElements.InterviewEventDialogElement();
-                    AssignCommonDialogElementProperties(eve, text1);
+                    AssignCommonDialogElementProperties(eve, textElement);
                     ReadXml(reader, eve);
                     compAdd = eve;
                 }
@@ -822,7 +822,7 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.1 application link elements
                     Platform.Components.DialogElements.ApplicationLinkDialogElement link = new Platform.Components.DialogElements.ApplicationLinkDialogElement();
-                    AssignCommonDialogElementProperties(link, text1);
+                    AssignCommonDialogElementProperties(link, textElement);
                     ReadXml(reader, link);
                     compAdd = link;
                 }
@@ -830,14 +830,14 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.1 web link elements
                     Platform.Components.DialogElements.WebLinkDialogElement link = new Platform.Components.DialogElements.WebLinkDialogElement();
-                    AssignCommonDialogElementProperties(link, text1);
+                    AssignCommonDialogElementProperties(link, textElement);
                     ReadXml(reader, link);
                     compAdd = link;
                 }
                 else if (reader.LocalName == "image")
                 {
                     Platform.Components.DialogElements.ImageDialogElement image = new Platform.Components.DialogElements.ImageDialogElement();
-                    AssignCommonDialogElementProperties(image, text1);
+                    AssignCommonDialogElementProperties(image, textElement);
                     ReadXml(reader, image);
                     compAdd = image;
                 }
@@ -869,10 +869,10 @@ namespace EvmeDex.Platform.Components
 
         private static async System.Threading.Tasks.Task ReadXmlDialogElementAsync(System.Xml.XmlReader reader, ComponentCollection collection)
         {
-            Platform.Components.DialogElements.TextDialogElement comp0 = new Platform.Components.DialogElements.TextDialogElement();
-            Component compAdd = comp0;
+            Platform.Components.DialogElements.TextDialogElement textElement = new Platform.Components.DialogElements.TextDialogElement();
+            Component compAdd = textElement;
             // Read the attributes
-            ReadXmlDialogElementAttributes(reader, comp0);
+            ReadXmlDialogElementAttributes(reader, textElement);
 
             if (reader.IsEmptyElement)
             {
@@ -883,16 +883,16 @@ namespace EvmeDex.Platform.Components
             await ReadToNextElementAsync(reader);
 
             // Next read the title, if any
-            await ReadXmlTitleAsync(reader, comp0);
+            await ReadXmlTitleAsync(reader, textElement);
 
-            await ReadXmlMetaDataElementsAsync(reader, comp0);
+            await ReadXmlMetaDataElementsAsync(reader, textElement);
 
             if (reader.Prefix == NsPrefix)
             {
                 if (reader.LocalName == CMPX_DE_TEXT)
                 {
                     // Read old version 5.0 text elements which could only be "caption"
-                    Platform.Components.DialogElements.TextDialogElement comp = comp0;
+                    Platform.Components.DialogElements.TextDialogElement comp = textElement;
                     await ReadXmlAsync(reader, comp);
                     compAdd = comp;
                 }
@@ -900,14 +900,14 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.0 divider elements
                     Platform.Components.DialogElements.HorizontalDividerDialogElement comp = new Platform.Components.DialogElements.HorizontalDividerDialogElement();
-                    AssignCommonDialogElementProperties(comp, comp0);
+                    AssignCommonDialogElementProperties(comp, textElement);
                     await ReadXmlAsync(reader, comp);
                     compAdd = comp;
                 }
                 else if (reader.LocalName == CMPX_DE_VERTSPACE)
                 {
                     Platform.Components.DialogElements.VerticalSpacingDialogElement comp = new Platform.Components.DialogElements.VerticalSpacingDialogElement();
-                    AssignCommonDialogElementProperties(comp, comp0);
+                    AssignCommonDialogElementProperties(comp, textElement);
                     await ReadXmlAsync(reader, comp);
                     compAdd = comp;
                 }
@@ -915,7 +915,7 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.0 script link elements
                     Platform.Components.DialogElements.ScriptLinkDialogElement comp = new Platform.Components.DialogElements.ScriptLinkDialogElement();
-                    AssignCommonDialogElementProperties(comp, comp0);
+                    AssignCommonDialogElementProperties(comp, textElement);
                     await ReadXmlAsync(reader, comp);
                     compAdd = comp;
                 }
@@ -923,7 +923,7 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.0 interview event elements
                     Platform.Components.DialogElements.InterviewEventDialogElement comp = new Platform.Components.DialogElements.InterviewEventDialogElement();
-                    AssignCommonDialogElementProperties(comp, comp0);
+                    AssignCommonDialogElementProperties(comp, textElement);
                     await ReadXmlAsync(reader, comp);
                     compAdd = comp;
                 }
@@ -931,7 +931,7 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.1 application link elements
                     Platform.Components.DialogElements.ApplicationLinkDialogElement comp = new Platform.Components.DialogElements.ApplicationLinkDialogElement();
-                    AssignCommonDialogElementProperties(comp, comp0);
+                    AssignCommonDialogElementProperties(comp, textElement);
                     await ReadXmlAsync(reader, comp);
                     compAdd = comp;
                 }
@@ -939,14 +939,14 @@ namespace EvmeDex.Platform.Components
                 {
                     // Read old version 5.1 web link elements
                     Platform.Components.DialogElements.WebLinkDialogElement comp = new Platform.Components.DialogElements.WebLinkDialogElement();
-                    AssignCommonDialogElementProperties(comp, comp0);
+                    AssignCommonDialogElementProperties(comp, textElement);
                     await ReadXmlAsync(reader, comp);
                     compAdd = comp;
                 }
                 else if (reader.LocalName == "image")
                 {
                     Platform.Components.DialogElements.ImageDialogElement comp = new Platform.Components.DialogElements.ImageDialogElement();
-                    AssignCommonDialogElementProperties(comp, comp0);
+                    AssignCommonDialogElementProperties(comp, textElement);
                     await ReadXmlAsync(reader, comp);
                     compAdd = comp;
                 }
