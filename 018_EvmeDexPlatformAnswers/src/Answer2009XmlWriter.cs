@@ -888,8 +888,7 @@ namespace EvmeDex.Platform.Answers
         {
             var supported = true;
             var sTag = string.Empty;
-            var tmpType = ansType;
-            switch (tmpType)
+            switch (ansType)
             {
                 case ValType.Text:
                     sTag = "TextValue";

@@ -782,9 +782,8 @@ namespace EvmeDex.Platform.Components
                 if (reader.LocalName == CMPX_DE_TEXT)
                 {
                     // Read old version 5.0 text elements which could only be "caption"
-                    Platform.Components.DialogElements.TextDialogElement text2 = textElement;
-                    ReadXml(reader, text2);
-                    compAdd = text2;
+                    ReadXml(reader, textElement);
+                    compAdd = textElement;
                 }
                 else if (reader.LocalName == CMPX_DE_DIVIDER)
                 {
@@ -892,9 +891,8 @@ namespace EvmeDex.Platform.Components
                 if (reader.LocalName == CMPX_DE_TEXT)
                 {
                     // Read old version 5.0 text elements which could only be "caption"
-                    Platform.Components.DialogElements.TextDialogElement comp = textElement;
-                    await ReadXmlAsync(reader, comp);
-                    compAdd = comp;
+                    await ReadXmlAsync(reader, textElement);
+                    compAdd = textElement;
                 }
                 else if (reader.LocalName == CMPX_DE_DIVIDER)
                 {

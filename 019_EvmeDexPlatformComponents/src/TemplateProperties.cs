@@ -995,8 +995,7 @@ namespace EvmeDex.Platform.Components {
 		/// </summary>
 		public string TemplateTitle {
 			get {
-				var s = GetString(TemplateProperties.TemplateTitleName, "");
-				return s;
+				return GetString(TemplateProperties.TemplateTitleName, "");
 			}
 			set {
 				SetString(TemplateProperties.TemplateTitleName, value);
