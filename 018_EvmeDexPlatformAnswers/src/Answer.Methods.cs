@@ -182,7 +182,7 @@ namespace EvmeDex.Platform.Answers
             var valType = _value.Type();
             if (valType == ValType.MultipleChoice)
             {
-                MultipleChoiceValue pMC = (MultipleChoiceValue)(object)newValue;
+                MultipleChoiceValue pMC = (MultipleChoiceValue)newValue;
                 // A multiple-choice value with no var name clears the updated flag, so the next
                 // UpdateMCValVarNames call applies the name again.
                 if (string.IsNullOrEmpty(pMC.GetVarName()))
@@ -190,7 +190,7 @@ namespace EvmeDex.Platform.Answers
             }
             else if (valType == ValType.Repeat)
             {
-                RepeatValue pRptVal = (RepeatValue)(object)newValue;
+                RepeatValue pRptVal = (RepeatValue)newValue;
                 if (pRptVal.GetRepeatType() == ValType.MultipleChoice)
                     _state &= ~AnswerState.MCValVarNamesUpdated;
 
@@ -287,7 +287,7 @@ namespace EvmeDex.Platform.Answers
             IterateValues((string _, ValType __, string ___, Value val) =>
             {
                 if (val.Type() == ValType.MultipleChoice)
-                    ((MultipleChoiceValue)(object)val).SetVarName(varName);
+                    ((MultipleChoiceValue)val).SetVarName(varName);
             });
         }
 
@@ -339,7 +339,7 @@ namespace EvmeDex.Platform.Answers
         public int GetMaxRepeatDepth()
         {
             return _value != null && _value.Type() == ValType.Repeat
-                ? ((RepeatValue)(object)_value).GetMaxRepeatDepth(0)
+                ? ((RepeatValue)_value).GetMaxRepeatDepth(0)
                 : 0;
         }
 
@@ -354,11 +354,11 @@ namespace EvmeDex.Platform.Answers
             if (indexInfo != null && indexInfo.IsRepeated())
             {
                 MakeRepeated(valType);
-                value = (RepeatValue)(object)_value;
+                value = (RepeatValue)_value;
             }
             else if (_value != null && _value.Type() == ValType.Repeat)
             {
-                value = (RepeatValue)(object)_value;
+                value = (RepeatValue)_value;
                 // A repeat value with no type yet takes the requested type; a type that is already
                 // set is never overwritten here.
                 if (valType != ValType.Unanswered && value.GetRepeatType() == ValType.Unanswered)
@@ -402,7 +402,7 @@ namespace EvmeDex.Platform.Answers
                 return;
             if (value.Type() == ValType.Repeat)
             {
-                RepeatValue pRepeatValue = (RepeatValue)(object)value;
+                RepeatValue pRepeatValue = (RepeatValue)value;
                 // Paths are 1-based and built by appending one segment per level; for example, the
                 // second entry inside the first entry gives ".1.2".
                 for (int i = 0; i < pRepeatValue.GetNumValues(); i++)

@@ -869,7 +869,7 @@ namespace EvmeDex.Platform.Answers
             // Unanswered entries then become empty repeat elements instead of nil value elements.
             // For example, a nested repeat holding [repeat, unanswered] writes the second entry as
             // an empty repeat element.
-            if (repeatValue.Any((Func<Value, bool>)(v => v.Type() == ValType.Repeat)))
+            if (repeatValue.Any(v => v.Type() == ValType.Repeat))
                 repeatType = ValType.Repeat;
             // When no entry is a repeat, the answer's own type picks the tag for unanswered
             // entries. For a Text answer, ["a", unanswered] becomes a "value" element holding "a"
@@ -883,7 +883,7 @@ namespace EvmeDex.Platform.Answers
         {
             await _writer.WriteStartElementAsync(HdNsPrefix, "repeat", null);
             ValType repeatType = answerType;
-            if (repeatValue.Any((Func<Value, bool>)(v => v.Type() == ValType.Repeat)))
+            if (repeatValue.Any(v => v.Type() == ValType.Repeat))
                 repeatType = ValType.Repeat;
             foreach (Value repeatEntry in repeatValue)
                 await WriteValueAsync(repeatEntry, repeatType, answerType);

@@ -613,7 +613,7 @@ namespace EvmeDex.Platform.Answers
 			var newValue = sourceAnswer.GetValue().ValueCopy(); // from source
 			
 			// An answer with a null value, used only as a key by name and type.
-			var keyAnswer = new Answer(sourceAnswer.Name, sourceAnswer.ValueType, (Value)null); // for locating the answer
+			var keyAnswer = new Answer(sourceAnswer.Name, sourceAnswer.ValueType, null); // for locating the answer
 			
 			Answer memberAnswer = answerCollection.Find(keyAnswer);
 			

@@ -46,7 +46,7 @@ namespace EvmeDex.Platform.Answers
         /// <param name="val"></param>
         public NumberValue(int val)
         {
-            _number = new Number((double)val);
+            _number = new Number(val);
         }
         /// <summary>
         /// constructor

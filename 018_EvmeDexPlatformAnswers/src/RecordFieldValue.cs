@@ -28,7 +28,7 @@ namespace EvmeDex.Platform.Answers
                 throw new ArgumentException("Record field name cannot be white space.", "fieldName");
             }
 
-            if (value == (Value)null)
+            if (value == null)
             {
                 throw new ArgumentNullException("value");
             }

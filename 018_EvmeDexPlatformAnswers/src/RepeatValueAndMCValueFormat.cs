@@ -111,7 +111,7 @@ namespace EvmeDex.Platform.Answers
 				}
 			}
 
-            return (Value)rptVal;
+            return rptVal;
         }
 
         public void SetRepeatType(ValType rType)

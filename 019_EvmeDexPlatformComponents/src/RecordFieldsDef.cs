@@ -133,7 +133,7 @@ namespace EvmeDex.Platform.Components {
 			var nameTypes = new List<Tuple<string, Value>>();
 			foreach(var fieldDef in this) {
 				if(fieldDef.IsKey)
-					nameTypes.Add(Tuple.Create(fieldDef.Name, (Value)Value.DummyValue(fieldDef.Type)));
+					nameTypes.Add(Tuple.Create(fieldDef.Name, Value.DummyValue(fieldDef.Type)));
 			}
 
 			return new RecordValue(nameTypes);

@@ -491,7 +491,7 @@ namespace EvmeDex.Platform.Content
 
     public Component FindComponent(string name)
     {
-      return FindComponent(name, unchecked(CompMask.M_ALL_COMPONENTS));
+      return FindComponent(name, CompMask.M_ALL_COMPONENTS);
     }
 
     public Component FindComponentOrThrow(string name)
