@@ -22,7 +22,7 @@ namespace EvmeDex.Platform.Answers
            public AnswerKey(string name, ValType valType, bool nameFromCmpFile = false)
                   {    // AnswerKey
                   // Names are capped at 100 characters here, as in SetName.
-                  _name = Util.Clip(name, 100);
+                  _name = Util.Clip(name, Answer.ANSWER_KEY_LENGTH);
                   _valType = valType;
                   _nameFromCmpFile = false;
                   _shortName = string.Empty;
@@ -160,7 +160,7 @@ namespace EvmeDex.Platform.Answers
 
            public void SetName(string answerName, bool nameFromCmpFile = false)
                   {
-                  _name = Util.Clip(answerName, 100);  // Answer names have a non-trivial per-project cost,
+                  _name = Util.Clip(answerName, Answer.ANSWER_KEY_LENGTH);  // Answer names have a non-trivial per-project cost,
                   _nameFromCmpFile = nameFromCmpFile;			// so we restrict their size.
                   // Clearing the short name and its flag makes the next Compare derive the short
                   // name from the new name instead of reusing the old one.
@@ -197,7 +197,7 @@ namespace EvmeDex.Platform.Answers
                   if (!Util.IsAnsiOnly(_name))
                          return;
                   //
-                  if (_name.Length <= 30)
+                  if (_name.Length <= Answer.OLD_ANSWER_KEY_LENGTH)
                          return;
 
                   _shortName = string.Empty;

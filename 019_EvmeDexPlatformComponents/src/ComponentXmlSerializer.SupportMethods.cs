@@ -661,7 +661,7 @@ namespace EvmeDex.Platform.Components
             // fill character of NUL or space both count as no fill.
             if (!string.IsNullOrEmpty(defUnansText)
                 || lDefFieldWidth > 0
-                || (int)lDefFieldAlign != 0
+                || lDefFieldAlign != MergeAlignment.Left
                 || (chDefFillChar != '\0' && chDefFillChar != ' '))
             {
                 WriteStartElement(writer, CMPX_VAR_DEFMERGE);
@@ -671,7 +671,7 @@ namespace EvmeDex.Platform.Components
                 }
                 // Any nonzero alignment is written as "right". On reading, "right" gives Right and
                 // anything else gives Left, so only those two values round-trip.
-                if ((int)lDefFieldAlign != 0)
+                if (lDefFieldAlign != MergeAlignment.Left)
                 {
                     WriteAttribute(writer, CMPX_VAR_ALIGN, "right");
                 }
@@ -697,7 +697,7 @@ namespace EvmeDex.Platform.Components
 
             if (!string.IsNullOrEmpty(defUnansText)
                 || lDefFieldWidth > 0
-                || (int)lDefFieldAlign != 0
+                || lDefFieldAlign != MergeAlignment.Left
                 || (chDefFillChar != '\0' && chDefFillChar != ' '))
             {
                 await WriteStartElementAsync(writer, CMPX_VAR_DEFMERGE);
@@ -705,7 +705,7 @@ namespace EvmeDex.Platform.Components
                 {
                     await WriteAttributeAsync(writer, "width", lDefFieldWidth);
                 }
-                if ((int)lDefFieldAlign != 0)
+                if (lDefFieldAlign != MergeAlignment.Left)
                 {
                     await WriteAttributeAsync(writer, CMPX_VAR_ALIGN, "right");
                 }

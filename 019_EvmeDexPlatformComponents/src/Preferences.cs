@@ -34,14 +34,14 @@ namespace EvmeDex.Platform.Components {
 		public int MaximumRepeatCount {
 			// 500 applies only while no value is stored. Storing 500 explicitly looks the same on
 			// read.
-			get { return GetInt(MaximumRepeatCountName, 500); }
+			get { return GetInt(MaximumRepeatCountName, Preference.DEF_MAX_REPEAT_COUNT); }
 			set { SetInt(MaximumRepeatCountName, value); }
 		}
 
 		public const string MaximumRepeatCountName = "(MAX_REPEAT_COUNT)";
 
 		public int MaximumStackDepth {
-			get { return GetInt(MaximumStackDepthName, 500); }
+			get { return GetInt(MaximumStackDepthName, Preference.DEF_MAX_STACK_DEPTH); }
 			set { SetInt(MaximumStackDepthName, value); }
 		}
 
