@@ -672,7 +672,7 @@ namespace EvmeDex.Platform.Views.Developer
         }
 
         // _keyboardNavigation is to know when we can allow for focus based on the current item after
-        // gaining focus (focus doesn't itself indicate how we got focus).  This handles part of task #795.
+        // gaining focus (focus doesn't itself indicate how we got focus).
         private bool _keyboardNavigation = true;
 
         /// <summary>

@@ -717,7 +717,6 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
             }
             else if (viewInfo.ExpanderTag == ExpanderTag.ChildFieldEditorTab)
             {
-                // case 29198
                 if (this.DataContext is SelectionVariableVM)
                 {
                     // The content is shown only when the field editor is active and this tab is
