@@ -95,55 +95,55 @@ namespace EvmeDex.Platform.SourceControl.SubversionPlugin
         /// </summary>
         public bool ShowDialog(IntPtr hWndOwner)
         {
-            uint num = 0;
+            uint adviseCookie = 0;
             bool result = false;
-            Type type = typeof(FileDialog);
-            Reflector reflector = new Reflector(type.Namespace);
-            Type type2 = reflector.GetType("FileDialogNative.IFileDialog");
+            Type fileDialogType = typeof(FileDialog);
+            Reflector reflector = new Reflector(fileDialogType.Namespace);
+            Type iFileDialogType = reflector.GetType("FileDialogNative.IFileDialog");
             object dialog = reflector.Call(_dialog, "CreateVistaDialog", new object[0]);
             reflector.Call(_dialog, "OnBeforeVistaDialog", new object[]
             {
                 dialog
             });
-            uint options = (uint)reflector.CallAs(type, _dialog, "GetOptions", new object[0]);
+            uint options = (uint)reflector.CallAs(fileDialogType, _dialog, "GetOptions", new object[0]);
             // Folder picking is added to the options the dialog would already use, so none of them
             // are lost.
             options |= (uint)reflector.GetEnum("FileDialogNative.FOS", "FOS_PICKFOLDERS");
-            reflector.CallAs(type2, dialog, "SetOptions", new object[]
+            reflector.CallAs(iFileDialogType, dialog, "SetOptions", new object[]
             {
                 options
             });
-            object value = reflector.New("FileDialog.VistaDialogEvents", new object[]
+            object dialogEvents = reflector.New("FileDialog.VistaDialogEvents", new object[]
             {
                 _dialog
             });
-            object[] array = new object[]
+            object[] adviseArguments = new object[]
             {
-                value,
-                num
+                dialogEvents,
+                adviseCookie
             };
             // The advise cookie comes back through the argument array, which is why the second
             // element is read after the call.
-            reflector.CallAs2(type2, dialog, "Advise", array);
-            num = (uint)array[1];
+            reflector.CallAs2(iFileDialogType, dialog, "Advise", adviseArguments);
+            adviseCookie = (uint)adviseArguments[1];
             try
             {
-                int num2 = (int)reflector.CallAs(type2, dialog, "Show", new object[]
+                int hresult = (int)reflector.CallAs(iFileDialogType, dialog, "Show", new object[]
                 {
                     hWndOwner
                 });
                 // Show returns 0 only when the user confirms. Cancelling returns a non-zero code.
-                result = (num2 == 0);
+                result = (hresult == 0);
             }
             finally
             {
                 // Unadvise runs even if Show throws. KeepAlive holds the event sink until it has
                 // been detached.
-                reflector.CallAs(type2, dialog, "Unadvise", new object[]
+                reflector.CallAs(iFileDialogType, dialog, "Unadvise", new object[]
                 {
-                    num
+                    adviseCookie
                 });
-                GC.KeepAlive(value);
+                GC.KeepAlive(dialogEvents);
             }
             return result;
         }

@@ -27,21 +27,21 @@ namespace EvmeDex.Platform.Views.Common {
         }
         public static IntPtr GetTopLevelWindowHandle(this Visual visual) {
             var hwndSource = (HwndSource)PresentationSource.FromVisual(visual);
-            IntPtr intPtr = IntPtr.Zero;
+            IntPtr handle = IntPtr.Zero;
 
             if (hwndSource != null) {
-                intPtr = hwndSource.Handle;
+                handle = hwndSource.Handle;
 
                 // Follows Win32 parents until none is left, so a hosted window yields the
                 // outermost window handle.
-                for (IntPtr parent = NativeMethods.GetParent(intPtr);
+                for (IntPtr parent = NativeMethods.GetParent(handle);
                      parent != IntPtr.Zero;
                      parent = NativeMethods.GetParent(parent))
-                    intPtr = parent;
+                    handle = parent;
             }
 
             // IntPtr.Zero when the visual is not shown in an HwndSource.
-            return intPtr;
+            return handle;
         }
     }
 

@@ -93,25 +93,25 @@ namespace EvmeDex.Platform.Views.Developer
         public static string Serialize(IFieldAppearanceModel model)
         {
             using (StringWriter writer = new StringWriter())
-            using (XmlWriter writer2 = XmlWriter.Create(writer, s_writerSettings))
+            using (XmlWriter xmlWriter = XmlWriter.Create(writer, s_writerSettings))
             {
-                writer2.WriteStartDocument();
+                xmlWriter.WriteStartDocument();
                 // StringWriter is UTF-16, so the declaration says encoding="utf-16". Deserialize
                 // strips that attribute before parsing.
-                writer2.WriteStartElement(s_prefix, s_fieldAppearanceElem, s_fieldApperanceNamespaceUri);
+                xmlWriter.WriteStartElement(s_prefix, s_fieldAppearanceElem, s_fieldApperanceNamespaceUri);
 
-                writer2.WriteAttributeString(null, s_hasVariableType, null, model.HasVariableType ? s_trueString : s_falseString);
-                writer2.WriteAttributeString(null, s_hasFormats, null, model.HasFormats ? s_trueString : s_falseString);
-                writer2.WriteAttributeString(null, s_hasAbbreviatedPlaceholderFields, null, model.HasAbbreviatedPlaceholderFields ? s_trueString : s_falseString);
-                writer2.WriteAttributeString(null, s_hasComments, null, model.HasComments ? s_trueString : s_falseString);
-                writer2.WriteAttributeString(null, s_hasAbbreviatedInstructionFields, null, model.HasAbbreviatedInstructionFields ? s_trueString : s_falseString);
-                writer2.WriteAttributeString(null, s_hasRepeatFormat, null, model.HasRepeatFormat ? s_trueString : s_falseString);
-                writer2.WriteAttributeString(null, s_leftDelimiter, null, model.LeftDelimiter);
-                writer2.WriteAttributeString(null, s_rightDelimiter, null, model.RightDelimiter);
+                xmlWriter.WriteAttributeString(null, s_hasVariableType, null, model.HasVariableType ? s_trueString : s_falseString);
+                xmlWriter.WriteAttributeString(null, s_hasFormats, null, model.HasFormats ? s_trueString : s_falseString);
+                xmlWriter.WriteAttributeString(null, s_hasAbbreviatedPlaceholderFields, null, model.HasAbbreviatedPlaceholderFields ? s_trueString : s_falseString);
+                xmlWriter.WriteAttributeString(null, s_hasComments, null, model.HasComments ? s_trueString : s_falseString);
+                xmlWriter.WriteAttributeString(null, s_hasAbbreviatedInstructionFields, null, model.HasAbbreviatedInstructionFields ? s_trueString : s_falseString);
+                xmlWriter.WriteAttributeString(null, s_hasRepeatFormat, null, model.HasRepeatFormat ? s_trueString : s_falseString);
+                xmlWriter.WriteAttributeString(null, s_leftDelimiter, null, model.LeftDelimiter);
+                xmlWriter.WriteAttributeString(null, s_rightDelimiter, null, model.RightDelimiter);
 
-                writer2.WriteEndElement();
-                writer2.WriteEndDocument();
-                writer2.Flush();
+                xmlWriter.WriteEndElement();
+                xmlWriter.WriteEndDocument();
+                xmlWriter.Flush();
                 return writer.ToString();
             }
         }

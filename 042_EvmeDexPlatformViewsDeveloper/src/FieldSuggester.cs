@@ -310,15 +310,15 @@ namespace EvmeDex.Platform.Views.Developer {
                     }
                 }
                 else {
-                    string format2;
+                    string numberFormat;
 
-                    if(SelectionMatchesNumber(selText, out format2)) {
-                        _detectedNumberFormat = format2;
+                    if(SelectionMatchesNumber(selText, out numberFormat)) {
+                        _detectedNumberFormat = numberFormat;
                     }
 
-                    string format3;
-                    if(SelectionMatchesDate(selText, out format3)) {
-                        _detectedDateFormat = format3;
+                    string dateFormat;
+                    if(SelectionMatchesDate(selText, out dateFormat)) {
+                        _detectedDateFormat = dateFormat;
                     }
                 }
             }

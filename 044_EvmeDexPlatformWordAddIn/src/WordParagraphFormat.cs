@@ -33,8 +33,8 @@ namespace EvmeDex.Platform.WordAddIn
 		public void Set_Style(string styleName)
 		{
 			// The interop setter takes the style by ref object, so the name is boxed first.
-			object obj = styleName;
-			this.CoreFormat.set_Style(ref obj);
+			object style = styleName;
+			this.CoreFormat.set_Style(ref style);
 		}
 	}
 }

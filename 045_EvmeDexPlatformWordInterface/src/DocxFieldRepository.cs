@@ -956,16 +956,16 @@ namespace EvmeDex.Platform.WordInterface
 					}
 
 					// The location node is past the section range.  Insert after the location index.
-					var result2 = new DocxHeadersFootersRefNode(shf.Section);
-					_rootContainer.Insert(location.Index + 1, result2);
-					return result2;
+					var nodeAfterLocation = new DocxHeadersFootersRefNode(shf.Section);
+					_rootContainer.Insert(location.Index + 1, nodeAfterLocation);
+					return nodeAfterLocation;
 				}
 
 				// There is no header descendant node.  Insert before the first node in the container.
-				var result3 = new DocxHeadersFootersRefNode(shf.Section);
+				var firstNode = new DocxHeadersFootersRefNode(shf.Section);
 				// Every top-level node starts after the section, so the new node goes first.
-				_rootContainer.Insert(0, result3);
-				return result3;
+				_rootContainer.Insert(0, firstNode);
+				return firstNode;
 			}
 
 			///

@@ -19,17 +19,17 @@ namespace EvmeDex.Platform.Views.Common.Converters {
 			var isKey = (bool)value;
 			var image = isKey ? "KeyVariableSelected.png" : "KeyVariableUnselected.png";
 			var imagePath = new Uri("/EvmeDex.Platform.Views;component/Images/Components/" + image, UriKind.Relative);
-			BitmapImage image1;
+			BitmapImage bitmap;
 			// The cache is shared with the other key-image converters, so each image is decoded
 			// only once.
-			if (UriToImageConverter.bitmapImageCache.TryGetValue(imagePath.OriginalString, out image1))
-				return image1;
-			image1 = new BitmapImage();
-			image1.BeginInit();
-			image1.UriSource = imagePath;
-			image1.EndInit();
-			UriToImageConverter.bitmapImageCache.Add(imagePath.OriginalString, image1);
-			return image1;
+			if (UriToImageConverter.bitmapImageCache.TryGetValue(imagePath.OriginalString, out bitmap))
+				return bitmap;
+			bitmap = new BitmapImage();
+			bitmap.BeginInit();
+			bitmap.UriSource = imagePath;
+			bitmap.EndInit();
+			UriToImageConverter.bitmapImageCache.Add(imagePath.OriginalString, bitmap);
+			return bitmap;
 		}
 	}
 }

@@ -85,10 +85,10 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         void UpdateErrorState()
         {
             var errText = CalcError();
-            var val = errText == "";
-            if (val != _canProceed)
+            var canProceed = errText == "";
+            if (canProceed != _canProceed)
             {
-                _canProceed = val;
+                _canProceed = canProceed;
                 OkCommand.RaiseCanExecuteChanged();
             }
             ErrorText = errText;
