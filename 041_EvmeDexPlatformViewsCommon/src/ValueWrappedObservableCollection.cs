@@ -226,7 +226,7 @@ namespace EvmeDex.Platform.Views.Common
             if (_newRow.Value is INotifyPropertyChanged)
             {
                 // Wait until PropertyChanged is raised then add this row to source collection
-                ((INotifyPropertyChanged)(object)_newRow.Value).PropertyChanged += ValueWrappedObservableCollection_PropertyChanged;
+                ((INotifyPropertyChanged)_newRow.Value).PropertyChanged += ValueWrappedObservableCollection_PropertyChanged;
             }
             _wrappedCollection.Add(_newRow);
         }

@@ -214,7 +214,7 @@ namespace EvmeDex.Platform.Views.Developer
                 this.RaisePropertyChanged(nameof(this.IsExpressionEditorVisible));
             }));
             // Source error events are forwarded to OnHasErrorUpdated only when it has subscribers.
-            this.ComparisonEditorVM.OnHasErrorUpdated += new Common.Interfaces.ComponentSelectionValidationEvent((sender, e) => this.OnHasErrorUpdated?.Invoke((object)this, (EventArgs)e));
+            this.ComparisonEditorVM.OnHasErrorUpdated += new Common.Interfaces.ComponentSelectionValidationEvent((sender, e) => this.OnHasErrorUpdated?.Invoke(this, e));
             // scriptEditContext must be non-null at this point, or this subscription throws
             // NullReferenceException.
             this.ScriptEditContext.ErrorChanged += (sender, e) => OnHasErrorUpdated?.Invoke(this, e);

@@ -114,7 +114,7 @@ namespace EvmeDex.Platform.Views.Developer
         public bool IsInTemplate(PlainTextTemplateModel template)
         {
             // Compares by reference, so only the owning template instance matches.
-            return (object)this._template == (object)template;
+            return this._template == template;
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor.Converters
 
       // None shows as no selection. Single throws when no entry, or more than one entry, has the
       // given Option, so each value other than None must occur exactly once in the list.
-      return markerFieldType != FormatMarkerFieldType.None ? FormatMarkerFieldVM.AllFormatMarkerFieldTypeOptions.Single(o => o.Option == markerFieldType) : (object)null;
+      return markerFieldType != FormatMarkerFieldType.None ? FormatMarkerFieldVM.AllFormatMarkerFieldTypeOptions.Single(o => o.Option == markerFieldType) : null;
     }
 
     public override object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
