@@ -20,19 +20,16 @@ namespace EvmeDex.Platform.Views {
         private MessageBoxImage _imageType;
 
         public MessageBoxInteractionRequest(string title, string message, string regName) {
-            var t = title;
-            var m = message;
-            var r = regName;
             // Only the exact string "true" counts as suppressed, so a missing or other value
             // leaves the warning enabled.
-            var b = (Util.GetHDRegString("Suppressed Warnings", r, null) == "true");
-            Title = t;
+            var suppressed = (Util.GetHDRegString("Suppressed Warnings", regName, null) == "true");
+            Title = title;
             // Defaults to YesNoCancel; set ButtonType before the dialog opens to change the
             // buttons.
             _buttonType = MessageBoxButton.YesNoCancel;
-            _message = m;
-            _regName = r;
-            _dontWarnAgain = b;
+            _message = message;
+            _regName = regName;
+            _dontWarnAgain = suppressed;
         }
 
         /// <summary>

@@ -12,10 +12,7 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor.Converters
   {
     public override object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      H.Align align;
-      if (value is H.Align a)
-        align = a;
-      else
+      if (!(value is H.Align align))
       {
         throw new ArgumentException("Unsupported source type.", nameof(value));
       }
@@ -32,10 +29,7 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor.Converters
     /// </summary>
     public override object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      string s = value as string;
-      if (value is string s2)
-        s = s2;
-      else
+      if (!(value is string s))
       {
         throw new ArgumentException("Unsupported source type.", nameof(value));
       }
