@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Threading;
 
-using Langauge = EvmeDex.Platform.Language;
 using Common = EvmeDex.Platform.Views.Developer.Common;
 
 using EvmeDex.Platform.Components;

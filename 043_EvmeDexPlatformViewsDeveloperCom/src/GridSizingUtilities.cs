@@ -1,7 +1,7 @@
 using EvmeDex.Platform.Utility;
 using System;
 using System.Windows;
-using dllDatabase = EvmeDex.Platform.Utility.Util;
+using Util = EvmeDex.Platform.Utility.Util;
 
 namespace EvmeDex.Platform.Views.Developer.Common
 {
@@ -18,7 +18,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
             }
 
             // Stored as "left/right". For example, 2 and 1 give "2/1".
-            dllDatabase.WriteHDRegString("Window", windowEntry, $"{leftWidth.Value}/{rightWidth.Value}");
+            Util.WriteHDRegString("Window", windowEntry, $"{leftWidth.Value}/{rightWidth.Value}");
 
         }
 
@@ -30,7 +30,7 @@ namespace EvmeDex.Platform.Views.Developer.Common
             }
 
             // Null comes back when nothing has been stored yet.
-            string gridItemWidths = dllDatabase.GetHDRegString("Window", windowEntry, null);
+            string gridItemWidths = Util.GetHDRegString("Window", windowEntry, null);
 
             if (!string.IsNullOrWhiteSpace(gridItemWidths))
             {
