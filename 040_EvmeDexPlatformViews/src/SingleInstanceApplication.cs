@@ -319,7 +319,7 @@ namespace EvmeDex.Platform.Views
                 ContentRepository = new FileSystemContentRepository();
 
                 // Keep tooltips open for almost the longest duration possible.
-                ToolTipService.ShowDurationProperty.OverrideMetadata(typeof(DependencyObject), new FrameworkPropertyMetadata(2147483647 - 100));
+                ToolTipService.ShowDurationProperty.OverrideMetadata(typeof(DependencyObject), new FrameworkPropertyMetadata(int.MaxValue - 100));
 
                 app.InitializeApplication();
                 cleanUp = SingleInstance<TApp>.Cleanup;

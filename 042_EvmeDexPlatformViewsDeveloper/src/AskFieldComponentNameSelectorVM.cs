@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// Flag masks are combined with | when looking up by name and when checking the type of an
         /// existing item, so both must stay valid CompMask bit sets.
         /// </summary>
-        private readonly static CompMask PrimaryDesiredTypes = (CompMask)4194304;
+        private readonly static CompMask PrimaryDesiredTypes = CompMask.M_VARIABLE_LIST;
 
         private readonly static CompMask SecondaryAllowedTypes = (CompMask)7199;
 
@@ -115,7 +115,7 @@ namespace EvmeDex.Platform.Views.Developer
                 // name is reused as is.
                 if (HasNoErrors && !VerifyDoesComponentExist())
                 {
-                    _repositoryHelper.CreateVariable(name, (CompType)31, string.Empty);
+                    _repositoryHelper.CreateVariable(name, CompType.variableListType, string.Empty);
                 }
 
                 // The lookup uses both masks together, so an item of a disallowed type yields null

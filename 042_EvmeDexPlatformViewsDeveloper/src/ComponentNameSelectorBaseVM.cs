@@ -58,7 +58,7 @@ namespace EvmeDex.Platform.Views.Developer
 
       // Name changes are throttled so validation runs once the typing pauses, 500 ms under the
       // throttler's own rules, rather than on every keystroke.
-      _fieldPropertyThrottler = new FieldPropertyThrottler(_componentName, 500, _componentName.FieldGovernor, schedulerProvider);
+      _fieldPropertyThrottler = new FieldPropertyThrottler(_componentName, FieldEditorConstants.FIELD_VALIDATION_THROTTLE_DELAY, _componentName.FieldGovernor, schedulerProvider);
 
       _exceptionNotification = exceptionNotification;
       _selectionMonitor = selectionMonitor;

@@ -506,7 +506,7 @@ namespace EvmeDex.Platform.Views.Developer
                     fieldChangeHandler => _fieldSpec.WriteablePropertyResolvedChoiceChanged += fieldChangeHandler,
                     fieldChangeHandler => _fieldSpec.WriteablePropertyResolvedChoiceChanged -= fieldChangeHandler
                 )
-                .Throttle(TimeSpan.FromMilliseconds(500), schedulerProvider.ThreadPool)
+                .Throttle(TimeSpan.FromMilliseconds(FieldEditorConstants.FIELD_PERSISTENCE_THROTTLE_DELAY), schedulerProvider.ThreadPool)
                 .ObserveOn(schedulerProvider.Dispatcher)
                 .Subscribe(OnWriteablePropertyResolvedChoiceChanged);
         }
