@@ -1568,13 +1568,13 @@ namespace EvmeDex.Platform.WordInterface {
 			if (control.Type == WordContentControlType.Picture) {
 				return;
 			}
-			string iconPath, fieldText2;
+			string iconPath, fieldText;
 			int iconOffset;
-			fieldText2 = CreateFieldText(field, out iconPath, out iconOffset);
+			fieldText = CreateFieldText(field, out iconPath, out iconOffset);
 			// Display is only flagged as user-modified when the text matches neither the freshly
 			// rendered markers-plus-text nor the text last written into the field, so re-rendering
 			// under new appearance settings alone does not count as an edit.
-			if (!String.Format("{0}{1}{2}", GetStartFieldMarker(field), fieldText2, GetEndFieldMarker(field)).Equals(control.Range.Text, StringComparison.Ordinal) && !field.FieldDisplayText.Equals(control.Range.Text, StringComparison.Ordinal)) {
+			if (!String.Format("{0}{1}{2}", GetStartFieldMarker(field), fieldText, GetEndFieldMarker(field)).Equals(control.Range.Text, StringComparison.Ordinal) && !field.FieldDisplayText.Equals(control.Range.Text, StringComparison.Ordinal)) {
 				OnFieldDisplayModified(fieldEvent);
 			}
 		}
