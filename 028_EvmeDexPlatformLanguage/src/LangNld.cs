@@ -13,23 +13,23 @@ namespace EvmeDex.Platform.Language
         {
             switch (id)
             {
-                case 111: s = DAY_NUM_ORDINAL; break;
-                case 112: s = DAY_ALPHA_ORDINAL; break;
-                case 113: s = DAY_ALPHA_ORDINAL1; break;
-                case 114: s = MONTH_LONG; break;
-                case 115: s = MONTH_SHORT; break;
-                case 116: s = WEEKDAY_LONG; break;
-                case 117: s = WEEKDAY_SHORT; break;
-                case 118: s = YEAR_ONE; break;
-                case 119: s = AND_STR; break;
-                case 120: s = OR_STR; break;
-                case 121: s = NUM_MINUS; break;
-                case 122: s = NUM_PERCENT; break;
-                case 123: s = THOUSANDS_SEP; break;
-                case 124: s = DECIMAL_PNT; break;
-                case 125: s = NUM_FIRST_LETTERS; break;
-                case 126: s = DEFAULT_DATE_FORMAT; break;
-                case 127: s = DEFAULT_DATE_ENTRY_FORMAT; break;
+                case LangInfo.DAY_NUM_ORDINAL: s = DAY_NUM_ORDINAL; break;
+                case LangInfo.DAY_ALPHA_ORDINAL: s = DAY_ALPHA_ORDINAL; break;
+                case LangInfo.DAY_ALPHA_ORDINAL1: s = DAY_ALPHA_ORDINAL1; break;
+                case LangInfo.MONTH_LONG: s = MONTH_LONG; break;
+                case LangInfo.MONTH_SHORT: s = MONTH_SHORT; break;
+                case LangInfo.WEEKDAY_LONG: s = WEEKDAY_LONG; break;
+                case LangInfo.WEEKDAY_SHORT: s = WEEKDAY_SHORT; break;
+                case LangInfo.YEAR_ONE: s = YEAR_ONE; break;
+                case LangInfo.AND_STR: s = AND_STR; break;
+                case LangInfo.OR_STR: s = OR_STR; break;
+                case LangInfo.NUM_MINUS: s = NUM_MINUS; break;
+                case LangInfo.NUM_PERCENT: s = NUM_PERCENT; break;
+                case LangInfo.THOUSANDS_SEP: s = THOUSANDS_SEP; break;
+                case LangInfo.DECIMAL_PNT: s = DECIMAL_PNT; break;
+                case LangInfo.NUM_FIRST_LETTERS: s = NUM_FIRST_LETTERS; break;
+                case LangInfo.DEFAULT_DATE_FORMAT: s = DEFAULT_DATE_FORMAT; break;
+                case LangInfo.DEFAULT_DATE_ENTRY_FORMAT: s = DEFAULT_DATE_ENTRY_FORMAT; break;
                 default: s = string.Empty; break;
             }
         }

@@ -310,55 +310,55 @@ namespace EvmeDex.Platform.Language {
         /// </summary>
         public static void LoadString(int id, out string s) {
             switch (id) {
-                case 111:
+                case LangInfo.DAY_NUM_ORDINAL:
                     s = DAY_NUM_ORDINAL;
                     break;
-                case 112:
+                case LangInfo.DAY_ALPHA_ORDINAL:
                     s = DAY_ALPHA_ORDINAL;
                     break;
-                case 113:
+                case LangInfo.DAY_ALPHA_ORDINAL1:
                     s = DAY_ALPHA_ORDINAL1;
                     break;
-                case 114:
+                case LangInfo.MONTH_LONG:
                     s = MONTH_LONG;
                     break;
-                case 115:
+                case LangInfo.MONTH_SHORT:
                     s = MONTH_SHORT;
                     break;
-                case 116:
+                case LangInfo.WEEKDAY_LONG:
                     s = WEEKDAY_LONG;
                     break;
-                case 117:
+                case LangInfo.WEEKDAY_SHORT:
                     s = WEEKDAY_SHORT;
                     break;
-                case 118:
+                case LangInfo.YEAR_ONE:
                     s = YEAR_ONE;
                     break;
-                case 119:
+                case LangInfo.AND_STR:
                     s = AND_STR;
                     break;
-                case 120:
+                case LangInfo.OR_STR:
                     s = OR_STR;
                     break;
-                case 121:
+                case LangInfo.NUM_MINUS:
                     s = NUM_MINUS;
                     break;
-                case 122:
+                case LangInfo.NUM_PERCENT:
                     s = NUM_PERCENT;
                     break;
-                case 123:
+                case LangInfo.THOUSANDS_SEP:
                     s = THOUSANDS_SEP;
                     break;
-                case 124:
+                case LangInfo.DECIMAL_PNT:
                     s = DECIMAL_PNT;
                     break;
-                case 125:
+                case LangInfo.NUM_FIRST_LETTERS:
                     s = NUM_FIRST_LETTERS;
                     break;
-                case 126:
+                case LangInfo.DEFAULT_DATE_FORMAT:
                     s = DEFAULT_DATE_FORMAT;
                     break;
-                case 127:
+                case LangInfo.DEFAULT_DATE_ENTRY_FORMAT:
                     s = DEFAULT_DATE_ENTRY_FORMAT;
                     break;
                 default:
