@@ -973,8 +973,8 @@ namespace EvmeDex.Platform.Author.Models {
 								};
 							}
 
-							var package2 = await hubClient.UploadPackageAsync(packageData, accessToken, cancellationToken);
-							uploadedIds.Add(Tuple.Create(package2.Id, Path.GetFileName(packageFilePath)));
+							var uploadedPackage = await hubClient.UploadPackageAsync(packageData, accessToken, cancellationToken);
+							uploadedIds.Add(Tuple.Create(uploadedPackage.Id, Path.GetFileName(packageFilePath)));
 							progressReport.Count++;
 							progressReport.Message = String.Format(s_publishResourceAccessor.GetLocalizedString("ProgressText_PackageUploaded"), Path.GetFileName(packageFilePath));
 							progress.Report(progressReport);
@@ -992,13 +992,13 @@ namespace EvmeDex.Platform.Author.Models {
 					await Task.WhenAll(uploadedIds.Select(async upload => {
 							await hubClient.RemoveUploadAsync(sessionId, upload.Item1, "<upload-access-key>");
 							
-							var progressReport2 = new UploadProgressReport {
+							var removalReport = new UploadProgressReport {
 								HasError = true,
 								Count = progressReport.Count,
 								Header = progressReport.Header,
 								Message = String.Format(s_publishResourceAccessor.GetLocalizedString("ProgressText_UploadRemoved"), Path.GetFileName(upload.Item2))
 							};
-							progress.Report(progressReport2);
+							progress.Report(removalReport);
 						}));
 					throw ex;
 				}
@@ -1453,23 +1453,23 @@ namespace EvmeDex.Platform.Author.Models {
 			if (TemplateFileCollision(destTemplateFilePath, conversionLog)) {
 				return null;
 			}
-			String destTemplateFilePath2 = null;
+			String workspaceTemplateFilePath = null;
 			String destConfigFilePath = null;
 			String destComponentFilePath = null;
 			try {
 				var localDependencies = new HashSet<FileDependency>();
-				destTemplateFilePath2 = Path.Combine(WorkspaceFolderPath, Path.GetFileName(destTemplateFilePath));
+				workspaceTemplateFilePath = Path.Combine(WorkspaceFolderPath, Path.GetFileName(destTemplateFilePath));
 				// Blocks translation of the generated template before it is written, so the
 				// service does not translate the placeholder body.
-				await _importBlockedTranslationList.AddTemplateToBlockedListAsync(Path.GetFileName(destTemplateFilePath2));
+				await _importBlockedTranslationList.AddTemplateToBlockedListAsync(Path.GetFileName(workspaceTemplateFilePath));
 				// Writes a minimal intake template body. The interview itself comes from the
 				// configuration and component files written next.
-				Util.WriteAllText(destTemplateFilePath2,
+				Util.WriteAllText(workspaceTemplateFilePath,
 "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<hd:intakeTemplate xmlns:hd=\"http://www.evmedex.com/schemas/intake_template/2015\">\r\n</hd:intakeTemplate>\r\n");
 				// The pointed-to collection, when present, supplies the component file that the
 				// new template uses.
 				var effectiveDescriptor = pointedToDescriptor ?? primaryDescriptor;
-				destConfigFilePath = Util.GetTemplateConfigFilePath(destTemplateFilePath2);
+				destConfigFilePath = Util.GetTemplateConfigFilePath(workspaceTemplateFilePath);
 				await WriteTemplateConfigFileAsync(destConfigFilePath, primaryDescriptor, pointedToDescriptor, effectiveDescriptor, localDependencies, sourceFolderPath, conversionLog);
 				destComponentFilePath = Path.Combine(WorkspaceFolderPath, Path.GetFileName(effectiveDescriptor.FilePath));
 				// An existing component file in the workspace is left as is. Its path is then
@@ -1484,9 +1484,9 @@ namespace EvmeDex.Platform.Author.Models {
 				conversionLog.AddErrorEntry(String.Format(WorkspaceViewResources.Import_UnexpectedError, sourceComponentFilePath, ex.Message));
 				Logger.Log.Exception(ex);
 			} finally {
-				FinalizeTemplateFileImport(report, conversionLog, destTemplateFilePath2, destConfigFilePath, destComponentFilePath);
+				FinalizeTemplateFileImport(report, conversionLog, workspaceTemplateFilePath, destConfigFilePath, destComponentFilePath);
 			}
-			return destTemplateFilePath2;
+			return workspaceTemplateFilePath;
 		} // method ImportLegacyInterviewTemplateFileAsync
 
 		/// <summary>

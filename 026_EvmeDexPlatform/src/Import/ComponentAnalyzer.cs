@@ -49,25 +49,25 @@ namespace EvmeDex.Platform.Import
         }
 
       TranslatedComponents tc;
-      var fixed2 = true;
+      var anyFixed = true;
 
       // repeated analysis, in case one fix causes another problem
-      while (fixed2)
+      while (anyFixed)
         {
         // Each pass retranslates from the current collection, so the errors reflect the fixes from
         // earlier passes. The loop ends only when a full pass fixes nothing. A fix that kept
         // reporting success would never let the loop end.
         tc = Translate(componentCollection, folderPath);
 
-        fixed2 = false;
+        anyFixed = false;
 
         if (FixComputationsWithoutScriptSettingTheResult(componentCollection, tc, reportLog))
           {
-          fixed2 = true;
+          anyFixed = true;
           }
         if (FixSetNumVarToText(componentCollection, tc, reportLog))
           {
-          fixed2 = true;
+          anyFixed = true;
           }
         }
       }

@@ -50,8 +50,8 @@ namespace EvmeDex.Platform.Import
             // The span list is copied with ToList before removal, because removing components
             // while enumerating the live collection would invalidate the enumerator. The same
             // reason applies to every other ToList before a removal or add in this class.
-            List<Component> list1 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.spanType)).ToList<Component>();
-            foreach (Component component in list1)
+            List<Component> spanComponents = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.spanType)).ToList<Component>();
+            foreach (Component component in spanComponents)
             {
                 _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedSpanComponent, (object)component.Name));
                 _componentCollection.RemoveComponent(component);
@@ -64,8 +64,8 @@ namespace EvmeDex.Platform.Import
             // Application links are dropped, and each is replaced by a text element with the same
             // name, so dialogs that list the name still resolve to a component. Its settings are
             // kept both in the log and in the new element's notes.
-            List<ApplicationLinkDialogElement> list2 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is ApplicationLinkDialogElement)).OfType<ApplicationLinkDialogElement>().ToList<ApplicationLinkDialogElement>();
-            foreach (ApplicationLinkDialogElement applicationLinkDialogElement in list2)
+            List<ApplicationLinkDialogElement> applicationLinks = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is ApplicationLinkDialogElement)).OfType<ApplicationLinkDialogElement>().ToList<ApplicationLinkDialogElement>();
+            foreach (ApplicationLinkDialogElement applicationLinkDialogElement in applicationLinks)
             {
                 IConversionLog reportLog = this._reportLog;
                 // The warning is built from 15 parts in a fixed order: message, executable,
@@ -95,10 +95,10 @@ namespace EvmeDex.Platform.Import
                 strArray[index3] = str3;
                 strArray[11] = "\n";
                 linkDisplayType = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType;
-                string str4;
+                string buttonSize;
                 if (linkDisplayType != LinkDisplayType.Button)
                 {
-                    str4 = "";
+                    buttonSize = "";
                 }
                 else
                 {
@@ -107,9 +107,9 @@ namespace EvmeDex.Platform.Import
             (object) ((LinkDialogElement) applicationLinkDialogElement).ButtonWidth,
             (object) ((LinkDialogElement) applicationLinkDialogElement).ButtonHeight
                     };
-                    str4 = string.Format("***Width: {0}\n***Height: {1}\n", objArray);
+                    buttonSize = string.Format("***Width: {0}\n***Height: {1}\n", objArray);
                 }
-                strArray[12] = str4;
+                strArray[12] = buttonSize;
                 linkDisplayStyle = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle;
                 strArray[13] = linkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + ((LinkDialogElement)applicationLinkDialogElement).ImageFile + "\n" : "";
                 strArray[14] = string.IsNullOrEmpty(((Component)applicationLinkDialogElement).Annotation) ? "" : "***Notes:\n" + ((Component)applicationLinkDialogElement).Annotation;
@@ -127,8 +127,8 @@ namespace EvmeDex.Platform.Import
             }
             // Only web, script and interview event links set to display in the answer file are
             // warned about. They are kept unchanged.
-            List<LinkDialogElement> list3 = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is WebLinkDialogElement || c is ScriptLinkDialogElement || c is InterviewEventDialogElement)).Cast<LinkDialogElement>().Where<LinkDialogElement>((Func<LinkDialogElement, bool>)(c => c.LinkDisplayEnvironment == LinkDisplayEnvironment.InAnswerFile)).ToList<LinkDialogElement>();
-            foreach (LinkDialogElement linkDialogElement in list3)
+            List<LinkDialogElement> answerFileLinks = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is WebLinkDialogElement || c is ScriptLinkDialogElement || c is InterviewEventDialogElement)).Cast<LinkDialogElement>().Where<LinkDialogElement>((Func<LinkDialogElement, bool>)(c => c.LinkDisplayEnvironment == LinkDisplayEnvironment.InAnswerFile)).ToList<LinkDialogElement>();
+            foreach (LinkDialogElement linkDialogElement in answerFileLinks)
                 _reportLog.AddWarningEntry(string.Format(ImportReportMessages.LinkDisplayEnvironmentWarning, (object)((Component)linkDialogElement).Name));
             // Answer sources are cleared after the warning, so the dialog keeps no reference to
             // the old source.
@@ -140,30 +140,30 @@ namespace EvmeDex.Platform.Import
             // This is a single pass that converts every piece of field-bearing text. It runs after
             // all removals and replacements above, so removed components are not converted and
             // replacement text elements are included.
-            foreach (Component allComponent in _componentCollection)
+            foreach (Component component in _componentCollection)
             {
-                allComponent.Title = ConvertTextContainingFields(allComponent.Title, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.ComponentTitle_DisplayName));
-                if (allComponent is Variable variable)
+                component.Title = ConvertTextContainingFields(component.Title, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.ComponentTitle_DisplayName));
+                if (component is Variable variable)
                 {
                     // Legacy help resources are stripped before the resource text is converted, so
                     // only the kept text and URL resources are converted.
                     RemoveLegacyResourceFromVariable(variable);
-                    variable.Prompt = ConvertTextContainingFields(variable.Prompt, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.VariablePrompt_DisplayName));
+                    variable.Prompt = ConvertTextContainingFields(variable.Prompt, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.VariablePrompt_DisplayName));
                     if (variable.HasResource())
-                        variable.Resource.Text = ConvertTextContainingFields(variable.Resource.Text, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.VariableResource_DisplayName));
+                        variable.Resource.Text = ConvertTextContainingFields(variable.Resource.Text, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.VariableResource_DisplayName));
                     // A default format that names a format component is swapped for that format's
                     // text. This must happen before RemoveLecacyFormatComponents deletes those
                     // components, or the lookup would fail.
-                    if (!string.IsNullOrEmpty(variable.DefFormat) && _componentCollection.FindComponent(variable.DefFormat, CompMask.M_TEXT_FORMAT | CompMask.M_NUMBER_FORMAT | CompMask.M_DATE_FORMAT | CompMask.M_TRUE_FALSE_FORMAT | CompMask.M_GROUP_FORMAT) is Format format3)
-                        variable.DefFormat = format3.Text;
+                    if (!string.IsNullOrEmpty(variable.DefFormat) && _componentCollection.FindComponent(variable.DefFormat, CompMask.M_TEXT_FORMAT | CompMask.M_NUMBER_FORMAT | CompMask.M_DATE_FORMAT | CompMask.M_TRUE_FALSE_FORMAT | CompMask.M_GROUP_FORMAT) is Format defaultFormat)
+                        variable.DefFormat = defaultFormat.Text;
                     if (variable is MultipleChoiceVariable mcVar)
                     {
                         foreach (Option option in (Collection<Option>)mcVar.Options)
                         {
                             RemoveLegacyResourcesFromMCOptions(mcVar, option);
-                            option.Prompt = ConvertTextContainingFields(option.Prompt, GetLocation(allComponent, "Option '" + option.Name + "' " + EvmeDex.Platform.Components.Properties.Resources.VariablePrompt_DisplayName));
+                            option.Prompt = ConvertTextContainingFields(option.Prompt, GetLocation(component, "Option '" + option.Name + "' " + EvmeDex.Platform.Components.Properties.Resources.VariablePrompt_DisplayName));
                             if (option.HasResource())
-                                option.Resource.Text = ConvertTextContainingFields(option.Resource.Text, GetLocation(allComponent, "Option '" + option.Name + "' " + EvmeDex.Platform.Components.Properties.Resources.VariableResource_DisplayName));
+                                option.Resource.Text = ConvertTextContainingFields(option.Resource.Text, GetLocation(component, "Option '" + option.Name + "' " + EvmeDex.Platform.Components.Properties.Resources.VariableResource_DisplayName));
                         }
                     }
                     if (variable is ComputedVariable computedVariable)
@@ -174,39 +174,39 @@ namespace EvmeDex.Platform.Import
                         // converter scans the script with those lines already disabled.
                         CommentOutOMIT(componentDialog);
                         ConvertVariableScript((IScriptComponent)componentDialog);
-                        componentDialog.RepeatTitle = ConvertTextContainingFields(componentDialog.RepeatTitle, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DI_RepeatTitle_DisplayName));
-                        componentDialog.AddIterationButtonText = ConvertTextContainingFields(componentDialog.AddIterationButtonText, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DI_AddIterationButtonText_DisplayName));
-                        componentDialog.ChildPrompt = ConvertTextContainingFields(componentDialog.ChildPrompt, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DI_ChildPrompt_DisplayName));
+                        componentDialog.RepeatTitle = ConvertTextContainingFields(componentDialog.RepeatTitle, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DI_RepeatTitle_DisplayName));
+                        componentDialog.AddIterationButtonText = ConvertTextContainingFields(componentDialog.AddIterationButtonText, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DI_AddIterationButtonText_DisplayName));
+                        componentDialog.ChildPrompt = ConvertTextContainingFields(componentDialog.ChildPrompt, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DI_ChildPrompt_DisplayName));
                     }
                 }
-                if (allComponent is DialogElement dialogElement)
+                if (component is DialogElement dialogElement)
                 {
                     if (dialogElement is TextDialogElement textDialogElement)
-                        textDialogElement.Text = ConvertTextContainingFields(textDialogElement.Text, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Text_DisplayName));
+                        textDialogElement.Text = ConvertTextContainingFields(textDialogElement.Text, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DE_Text_DisplayName));
                     if (dialogElement is HorizontalDividerDialogElement dividerDialogElement)
-                        dividerDialogElement.Caption = ConvertTextContainingFields(dividerDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
+                        dividerDialogElement.Caption = ConvertTextContainingFields(dividerDialogElement.Caption, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
                     // Script, web and interview event links (application links were replaced
                     // above) are cast to LinkDialogElement; all three are link elements.
                     if (dialogElement.Type == DialogItemType.ScriptLinkDialogElement || dialogElement.Type == DialogItemType.WebLinkDialogElement || dialogElement.Type == DialogItemType.InterviewEventDialogElement)
                     {
                         LinkDialogElement linkDialogElement = (LinkDialogElement)dialogElement;
-                        linkDialogElement.Caption = ConvertTextContainingFields(linkDialogElement.Caption, GetLocation(allComponent, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
+                        linkDialogElement.Caption = ConvertTextContainingFields(linkDialogElement.Caption, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DE_Caption_DisplayName));
                         if (!string.IsNullOrEmpty(linkDialogElement.ImageFile))
-                            linkDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(linkDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.InterviewImage, _dependencies, _sourceFolderPath, _reportLog);
+                            linkDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(linkDialogElement.ImageFile, GetLocation(component) + ": ", FileDependencyType.InterviewImage, _dependencies, _sourceFolderPath, _reportLog);
                     }
                     else if (dialogElement.Type == DialogItemType.ImageDialogElement)
                     {
                         ImageDialogElement imageDialogElement = (ImageDialogElement)dialogElement;
                         if (!string.IsNullOrEmpty(imageDialogElement.ImageFile))
-                            imageDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(imageDialogElement.ImageFile, GetLocation(allComponent) + ": ", FileDependencyType.InterviewImage, _dependencies, _sourceFolderPath, _reportLog);
+                            imageDialogElement.ImageFile = LegacyFileReference.ResolveWithoutSwitches(imageDialogElement.ImageFile, GetLocation(component) + ": ", FileDependencyType.InterviewImage, _dependencies, _sourceFolderPath, _reportLog);
                     }
                 }
-                if (allComponent is MultipleChoiceFormat multipleChoiceFormat)
+                if (component is MultipleChoiceFormat multipleChoiceFormat)
                 {
                     // Choice numbers in the location are 1-based, so the first choice is reported
                     // as "Choice 1".
                     for (int index = 0; index < multipleChoiceFormat.ChoicesCount; ++index)
-                        multipleChoiceFormat.Choices[index] = ConvertTextContainingFields(multipleChoiceFormat.Choices[index], GetLocation(allComponent, string.Format("Choice {0}", (object)(index + 1))));
+                        multipleChoiceFormat.Choices[index] = ConvertTextContainingFields(multipleChoiceFormat.Choices[index], GetLocation(component, string.Format("Choice {0}", (object)(index + 1))));
                 }
             }
             // Formats are removed only after the DefFormat lookup above has copied their text into
@@ -216,8 +216,8 @@ namespace EvmeDex.Platform.Import
             // Brace checking runs last, on the final names, and only logs errors; no name is
             // changed here.
             CheckNamesForBraceChars();
-            foreach (string hD11PreferenceName in TemplateProperties.GetObsoleteHD11PreferenceNames())
-                _componentCollection.RemovePref(hD11PreferenceName);
+            foreach (string preferenceName in TemplateProperties.GetObsoleteHD11PreferenceNames())
+                _componentCollection.RemovePref(preferenceName);
             // The register preference is removed only when it exists and its value is empty; a set
             // value is kept.
             if (_componentCollection.ContainsPref("(REGISTER)") && string.IsNullOrEmpty(_componentCollection.GetPrefString("(REGISTER)", "")))
@@ -272,35 +272,35 @@ namespace EvmeDex.Platform.Import
             // return unchanged.
             if (variable.CompType != CompType.compVarType && variable.CompType != CompType.variableListType)
                 return;
-            string str = variable.Script ?? string.Empty;
-            if (string.IsNullOrWhiteSpace(str))
+            string script = variable.Script ?? string.Empty;
+            if (string.IsNullOrWhiteSpace(script))
                 return;
-            string location1 = GetLocation((IComponent)variable);
+            string location = GetLocation((IComponent)variable);
             // The shared scanner is reset here, so this method must not run while another method
             // is still scanning.
-            _scanner.SetSourceText(str);
+            _scanner.SetSourceText(script);
             for (Token token = _scanner.GetToken(true); token != Token.endOfSrcTkn; token = _scanner.GetToken(true))
             {
                 switch (token)
                 {
                     case Token.assembleTkn:
-                        _instructionImporter.ConvertAssembleInstruction(_scanner, _reportLog, false, location1);
+                        _instructionImporter.ConvertAssembleInstruction(_scanner, _reportLog, false, location);
                         continue;
                     case Token.insertTkn:
-                        _instructionImporter.ConvertInsertInstruction(_scanner, _reportLog, false, location1);
+                        _instructionImporter.ConvertInsertInstruction(_scanner, _reportLog, false, location);
                         continue;
                     case Token.askTkn:
-                        InstructionImporter.ConvertAskInstruction(_scanner, _reportLog, false, location1);
+                        InstructionImporter.ConvertAskInstruction(_scanner, _reportLog, false, location);
                         continue;
                     case Token.textTkn:
                         string unescapedToken = _scanner.GetTokenText();
                         // The reported line is 1-based, hence the +1 on the 0-based line number.
-                        string str2 = ConvertTextContainingFields(unescapedToken, string.Format("{0}, text literal on line {1}", (object)location1, (object)(Util.GetLineNumber(_scanner.GetSourceText(), _scanner.GetTokenStart()) + 1)));
-                        if (unescapedToken != str2)
+                        string convertedText = ConvertTextContainingFields(unescapedToken, string.Format("{0}, text literal on line {1}", (object)location, (object)(Util.GetLineNumber(_scanner.GetSourceText(), _scanner.GetTokenStart()) + 1)));
+                        if (unescapedToken != convertedText)
                         {
                             // Changed literals are re-escaped as script literals; unchanged ones
                             // are left untouched so the script is not marked as modified.
-                            _scanner.SetTokenText(Util.StrToHDScriptLiteral(str2));
+                            _scanner.SetTokenText(Util.StrToHDScriptLiteral(convertedText));
                             continue;
                         }
                         continue;
@@ -320,74 +320,74 @@ namespace EvmeDex.Platform.Import
         /// </summary>
         private void CommentOutOMIT(Dialog dialog)
         {
-            string str1 = dialog.Script ?? string.Empty;
-            // num1 marks the end of the source text already copied into the builder; each copy
-            // uses the range from num1 up to a token start.
-            StringBuilder stringBuilder = new StringBuilder(str1.Length);
-            bool flag = false;
-            int num1 = 0;
-            if (string.IsNullOrWhiteSpace(str1))
+            string script = dialog.Script ?? string.Empty;
+            // copiedTo marks the end of the source text already copied into the builder; each copy
+            // uses the range from copiedTo up to a token start.
+            StringBuilder stringBuilder = new StringBuilder(script.Length);
+            bool commented = false;
+            int copiedTo = 0;
+            if (string.IsNullOrWhiteSpace(script))
                 return;
-            _scanner.SetSourceText(str1);
-            Token token1 = _scanner.GetToken(true);
-            while (token1 != Token.endOfSrcTkn)
+            _scanner.SetSourceText(script);
+            Token token = _scanner.GetToken(true);
+            while (token != Token.endOfSrcTkn)
             {
-                Token token2;
-                if (token1 == Token.toTkn || token1 == Token.omitTkn || token1 == Token.askTkn || token1 == Token.valueTkn)
+                Token nextToken;
+                if (token == Token.toTkn || token == Token.omitTkn || token == Token.askTkn || token == Token.valueTkn)
                 {
-                    int tokenStart = _scanner.GetTokenStart();
-                    string tokenText1 = _scanner.GetTokenText();
-                    Token token3 = _scanner.GetToken(true);
-                    if (token3 == Token.identTkn || token3 == Token.textTkn || token3 == Token.equalTkn)
+                    int keywordStart = _scanner.GetTokenStart();
+                    string keywordText = _scanner.GetTokenText();
+                    Token operandToken = _scanner.GetToken(true);
+                    if (operandToken == Token.identTkn || operandToken == Token.textTkn || operandToken == Token.equalTkn)
                     {
-                        flag = true;
-                        int num2 = _scanner.GetTokenStart();
-                        string tokenText2 = _scanner.GetTokenText();
-                        stringBuilder.Append(str1.Substring(num1, tokenStart - num1));
-                        num1 = tokenStart;
+                        commented = true;
+                        int operandStart = _scanner.GetTokenStart();
+                        string operandText = _scanner.GetTokenText();
+                        stringBuilder.Append(script.Substring(copiedTo, keywordStart - copiedTo));
+                        copiedTo = keywordStart;
                         stringBuilder.Append("//");
-                        stringBuilder.Append(str1.Substring(num1, num2 - num1));
-                        num1 = num2;
-                        int lineNumber1 = Util.GetLineNumber(str1, tokenStart);
-                        int lineNumber2 = Util.GetLineNumber(str1, num2);
+                        stringBuilder.Append(script.Substring(copiedTo, operandStart - copiedTo));
+                        copiedTo = operandStart;
+                        int keywordLine = Util.GetLineNumber(script, keywordStart);
+                        int operandLine = Util.GetLineNumber(script, operandStart);
                         // When the keyword and its operand are on different lines, a second "//"
                         // is needed so the operand line is commented too.
-                        if (lineNumber1 != lineNumber2)
+                        if (keywordLine != operandLine)
                             stringBuilder.Append("//");
-                        Token token4 = _scanner.GetToken(true);
-                        if (token4 != Token.endOfSrcTkn && token4 != Token.commentTkn)
+                        Token followingToken = _scanner.GetToken(true);
+                        if (followingToken != Token.endOfSrcTkn && followingToken != Token.commentTkn)
                         {
-                            int tokenStart2 = _scanner.GetTokenStart();
-                            int lineNumber3 = Util.GetLineNumber(str1, tokenStart2);
+                            int followingStart = _scanner.GetTokenStart();
+                            int followingLine = Util.GetLineNumber(script, followingStart);
                             // When the next instruction shares the operand's line, a line break is
                             // inserted before it, so that instruction is not swallowed by the
                             // comment.
-                            if (lineNumber2 == lineNumber3)
+                            if (operandLine == followingLine)
                             {
-                                stringBuilder.Append(str1.Substring(num1, tokenStart2 - num1));
-                                num1 = tokenStart2;
+                                stringBuilder.Append(script.Substring(copiedTo, followingStart - copiedTo));
+                                copiedTo = followingStart;
                                 stringBuilder.AppendLine();
                             }
                             // The token just read is reused as the next loop token, so it is not
                             // skipped.
-                            token2 = token4;
+                            nextToken = followingToken;
                         }
                         else
-                            token2 = token4;
-                        _reportLog.AddInfoEntry(string.Format(ImportReportMessages.CommentedOutOMIT, (object)Component.CompTypeNameFull(dialog.CompType), (object)dialog.Name, (object)(lineNumber1 + 1), (object)(tokenText1 + " " + tokenText2)));
+                            nextToken = followingToken;
+                        _reportLog.AddInfoEntry(string.Format(ImportReportMessages.CommentedOutOMIT, (object)Component.CompTypeNameFull(dialog.CompType), (object)dialog.Name, (object)(keywordLine + 1), (object)(keywordText + " " + operandText)));
                     }
                     else
-                        token2 = _scanner.GetToken(true);
+                        nextToken = _scanner.GetToken(true);
                 }
                 else
-                    token2 = _scanner.GetToken(true);
-                token1 = token2;
+                    nextToken = _scanner.GetToken(true);
+                token = nextToken;
             }
-            if (!flag)
+            if (!commented)
                 return;
             // Appends the tail after the last commented instruction; if nothing was changed, the
             // method returned above and the script is untouched.
-            stringBuilder.Append(str1.Substring(num1));
+            stringBuilder.Append(script.Substring(copiedTo));
             dialog.Script = stringBuilder.ToString();
         }
         private string ConvertTextContainingFields(string text, string location)
@@ -450,14 +450,14 @@ namespace EvmeDex.Platform.Import
             // exact text comparison.
             if (langInfo == null)
                 return formats;
-            string Date1String = Util.GetHD11RegString("Assembly", "Default Date Format", "June 3, 1990");
-            if (string.IsNullOrEmpty(Date1String))
-                Date1String = "June 3, 1990";
-            DateTime? nullable = new DateTime?(DateTime.Today);
+            string defaultDateText = Util.GetHD11RegString("Assembly", "Default Date Format", "June 3, 1990");
+            if (string.IsNullOrEmpty(defaultDateText))
+                defaultDateText = "June 3, 1990";
+            DateTime? sampleDate = new DateTime?(DateTime.Today);
             // If the default date string cannot be decoded, the sample falls back to 3 June 1990,
             // so every format is still rendered against a fixed date instead of today.
-            if (!Lang.DecodeDate(Date1String, langInfo, ref nullable, null))
-                nullable = Util.CreateDate(3, 6, 1990);
+            if (!Lang.DecodeDate(defaultDateText, langInfo, ref sampleDate, null))
+                sampleDate = Util.CreateDate(3, 6, 1990);
             foreach (string format in formats)
             {
                 if (!string.IsNullOrEmpty(format))
@@ -465,9 +465,9 @@ namespace EvmeDex.Platform.Import
                     // Each legacy format is reduced to its pattern and then re-rendered with the
                     // sample date, so "6/3/90" under US English stays "6/3/90" but may differ
                     // under UK English; empty entries are skipped and never added to the set.
-                    Lang.ExtractDateFormat(format, out string str1, langInfo, out inputDateWords);
-                    Lang.FormatDate(str1, nullable, out string str2, langInfo, inputDateWords);
-                    stringList.Add(str2);
+                    Lang.ExtractDateFormat(format, out string dateFormat, langInfo, out inputDateWords);
+                    Lang.FormatDate(dateFormat, sampleDate, out string formattedDate, langInfo, inputDateWords);
+                    stringList.Add(formattedDate);
                 }
             }
             return (IEnumerable<string>)stringList;
@@ -477,52 +477,52 @@ namespace EvmeDex.Platform.Import
             // These sets list the built-in sample formats; a format whose text is in its set is
             // removed without an info entry, any other is removed with one. Every format component
             // of these five types is removed either way.
-            string[] strArray1 = "LIKE THIS~Like This~Like this~like this~Like a This".Split('~');
-            string[] strArray2 = "9999~9,999.00~9.9~9.9.a~abc~IX~9th~9 1/8~ninth~Nine Dollars and Twelve Cents~NINE~09~NONE~ZERO".Split('~');
-            string[] strArray3 = "June 3, 1990~3 June 1990~03 JUN 90~6/3/90~06/03/90~3rd day of June, 1990~Third day of June, 1990~June Third, One Thousand Nine Hundred and Ninety~June 3rd~Sunday~Sunday, June 3, 1990".Split('~');
-            string[] strArray4 = "yes/no~true/false~x/~/x".Split('~');
-            string[] strArray5 = "a, b and c~A, b and c~A, B and C~A, B AND C~a, b or c~a, b, and c~a; b; and c~a, and b~a, b".Split('~');
-            HashSet<string> harshSet1 = new HashSet<string>((IEnumerable<string>)strArray1);
-            HashSet<string> harshSet2 = new HashSet<string>((IEnumerable<string>)strArray2);
+            string[] textSamples = "LIKE THIS~Like This~Like this~like this~Like a This".Split('~');
+            string[] numberSamples = "9999~9,999.00~9.9~9.9.a~abc~IX~9th~9 1/8~ninth~Nine Dollars and Twelve Cents~NINE~09~NONE~ZERO".Split('~');
+            string[] dateSamples = "June 3, 1990~3 June 1990~03 JUN 90~6/3/90~06/03/90~3rd day of June, 1990~Third day of June, 1990~June Third, One Thousand Nine Hundred and Ninety~June 3rd~Sunday~Sunday, June 3, 1990".Split('~');
+            string[] trueFalseSamples = "yes/no~true/false~x/~/x".Split('~');
+            string[] groupSamples = "a, b and c~A, b and c~A, B and C~A, B AND C~a, b or c~a, b, and c~a; b; and c~a, and b~a, b".Split('~');
+            HashSet<string> textSampleSet = new HashSet<string>((IEnumerable<string>)textSamples);
+            HashSet<string> numberSampleSet = new HashSet<string>((IEnumerable<string>)numberSamples);
             // Date formats are matched after being rendered through GetActualDateFormats, because
             // stored date format text is the sample date as it was displayed, which depends on the
             // date detection order and default date settings.
-            HashSet<string> harshSet3 = new HashSet<string>(this.GetActualDateFormats((IEnumerable<string>)strArray3));
-            HashSet<string> harshSet4 = new HashSet<string>((IEnumerable<string>)strArray4);
-            HashSet<string> harshSet5 = new HashSet<string>((IEnumerable<string>)strArray5);
+            HashSet<string> dateSampleSet = new HashSet<string>(this.GetActualDateFormats((IEnumerable<string>)dateSamples));
+            HashSet<string> trueFalseSampleSet = new HashSet<string>((IEnumerable<string>)trueFalseSamples);
+            HashSet<string> groupSampleSet = new HashSet<string>((IEnumerable<string>)groupSamples);
             foreach (TextFormat textFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.textFormatType)).Cast<TextFormat>().ToList<TextFormat>())
             {
-                string str1 = Component.CompTypeNameFull(((Component)textFormat).CompType);
-                if (!harshSet1.Contains(((Format)textFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)textFormat).Text == ((Component)textFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str1, (object)((Format)textFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str1, (object)((Format)textFormat).Text, (object)((Component)textFormat).Name));
+                string typeName = Component.CompTypeNameFull(((Component)textFormat).CompType);
+                if (!textSampleSet.Contains(((Format)textFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)textFormat).Text == ((Component)textFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)textFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)textFormat).Text, (object)((Component)textFormat).Name));
                 this._componentCollection.RemoveComponent((Component)textFormat);
             }
             foreach (NumberFormat numberFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.numberFormatType)).Cast<NumberFormat>().ToList<NumberFormat>())
             {
-                string str2 = Component.CompTypeNameFull(((Component)numberFormat).CompType);
-                if (!harshSet2.Contains(((Format)numberFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)numberFormat).Text == ((Component)numberFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str2, (object)((Format)numberFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str2, (object)((Format)numberFormat).Text, (object)((Component)numberFormat).Name));
+                string typeName = Component.CompTypeNameFull(((Component)numberFormat).CompType);
+                if (!numberSampleSet.Contains(((Format)numberFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)numberFormat).Text == ((Component)numberFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)numberFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)numberFormat).Text, (object)((Component)numberFormat).Name));
                 this._componentCollection.RemoveComponent((Component)numberFormat);
             }
             foreach (DateFormat dateFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.dateFormatType)).Cast<DateFormat>().ToList<DateFormat>())
             {
-                string str3 = Component.CompTypeNameFull(((Component)dateFormat).CompType);
-                if (!harshSet3.Contains(((Format)dateFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)dateFormat).Text == ((Component)dateFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str3, (object)((Format)dateFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str3, (object)((Format)dateFormat).Text, (object)((Component)dateFormat).Name));
+                string typeName = Component.CompTypeNameFull(((Component)dateFormat).CompType);
+                if (!dateSampleSet.Contains(((Format)dateFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)dateFormat).Text == ((Component)dateFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)dateFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)dateFormat).Text, (object)((Component)dateFormat).Name));
                 this._componentCollection.RemoveComponent((Component)dateFormat);
             }
             foreach (TrueFalseFormat trueFalseFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.trueFalseFormatType)).Cast<TrueFalseFormat>().ToList<TrueFalseFormat>())
             {
-                string str4 = Component.CompTypeNameFull(((Component)trueFalseFormat).CompType);
-                if (!harshSet4.Contains(((Format)trueFalseFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)trueFalseFormat).Text == ((Component)trueFalseFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str4, (object)((Format)trueFalseFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str4, (object)((Format)trueFalseFormat).Text, (object)((Component)trueFalseFormat).Name));
+                string typeName = Component.CompTypeNameFull(((Component)trueFalseFormat).CompType);
+                if (!trueFalseSampleSet.Contains(((Format)trueFalseFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)trueFalseFormat).Text == ((Component)trueFalseFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)trueFalseFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)trueFalseFormat).Text, (object)((Component)trueFalseFormat).Name));
                 this._componentCollection.RemoveComponent((Component)trueFalseFormat);
             }
             foreach (GroupFormat groupFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.groupFormatType)).Cast<GroupFormat>().ToList<GroupFormat>())
             {
-                string str5 = Component.CompTypeNameFull(((Component)groupFormat).CompType);
-                if (!harshSet5.Contains(((Format)groupFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)groupFormat).Text == ((Component)groupFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)str5, (object)((Format)groupFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)str5, (object)((Format)groupFormat).Text, (object)((Component)groupFormat).Name));
+                string typeName = Component.CompTypeNameFull(((Component)groupFormat).CompType);
+                if (!groupSampleSet.Contains(((Format)groupFormat).Text))
+                    this._reportLog.AddInfoEntry(((Format)groupFormat).Text == ((Component)groupFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)groupFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)groupFormat).Text, (object)((Component)groupFormat).Name));
                 this._componentCollection.RemoveComponent((Component)groupFormat);
             }
         }
@@ -530,12 +530,12 @@ namespace EvmeDex.Platform.Import
         {
             // Text patterns are matched by name, not text; every text validation component is
             // removed, and only names outside this list produce an info entry.
-            string[] strArray = "999-99-9999~(999) 999-9999~99:99 am~99:99 a.m.~99:99".Split('~');
-            HashSet<string> harshSet = new HashSet<string>((IEnumerable<string>)strArray);
+            string[] patternSamples = "999-99-9999~(999) 999-9999~99:99 am~99:99 a.m.~99:99".Split('~');
+            HashSet<string> patternSampleSet = new HashSet<string>((IEnumerable<string>)patternSamples);
             foreach (TextValidation textValidation in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.textValidationType)).Cast<TextValidation>().ToList<TextValidation>())
             {
                 string typeName = "Text Pattern";
-                if (!harshSet.Contains(((Component)textValidation).Name))
+                if (!patternSampleSet.Contains(((Component)textValidation).Name))
                     this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Component)textValidation).Name));
                 this._componentCollection.RemoveComponent((Component)textValidation);
             }
@@ -548,7 +548,7 @@ namespace EvmeDex.Platform.Import
         }
         private void RenameDialogElement(Component comp, string newName)
         {
-            string str1 = comp.Name;
+            string oldName = comp.Name;
             // The element is re-created as a copy under the new name, because the collection is
             // keyed by name; the old element is removed before the copy is added.
             Component component = comp.DeepCopy(false);
@@ -562,54 +562,54 @@ namespace EvmeDex.Platform.Import
             {
                 foreach (DialogItemInfo dialogItemInfo in (Collection<DialogItemInfo>)dialog.Items)
                 {
-                    if (dialogItemInfo.Name == str1)
+                    if (dialogItemInfo.Name == oldName)
                         dialogItemInfo.Name = newName;
                 }
                 this._scanner.SetSourceText(dialog.Script);
-                Token token1 = default(Token);
-                Token token2;
-                for (Token token3 = this._scanner.GetToken(true); token3 != Token.endOfSrcTkn; token3 = token2)
+                Token previousToken = default(Token);
+                Token nextToken;
+                for (Token token = this._scanner.GetToken(true); token != Token.endOfSrcTkn; token = nextToken)
                 {
-                    if (token3 == Token.identTkn && this._scanner.GetTokenText() == str1)
+                    if (token == Token.identTkn && this._scanner.GetTokenText() == oldName)
                         this._scanner.SetTokenText(newName);
-                    else if (token3 == Token.textTkn && (token1 == Token.createTkn || token1 == Token.curTkn || token1 == Token.hideTkn || token1 == Token.commentTkn || token1 == Token.showTkn || token1 == Token.omitTkn || token1 == Token.toTkn || token1 == Token.askTkn || token1 == Token.valueTkn) && this._scanner.GetTokenText() == str1)
+                    else if (token == Token.textTkn && (previousToken == Token.createTkn || previousToken == Token.curTkn || previousToken == Token.hideTkn || previousToken == Token.commentTkn || previousToken == Token.showTkn || previousToken == Token.omitTkn || previousToken == Token.toTkn || previousToken == Token.askTkn || previousToken == Token.valueTkn) && this._scanner.GetTokenText() == oldName)
                         this._scanner.SetTokenText(Util.StrToHDScriptLiteral(newName));
                     // The previous token is tracked so that a literal is renamed only when it
                     // directly follows a keyword.
-                    token1 = token3;
-                    token2 = this._scanner.GetToken(true);
+                    previousToken = token;
+                    nextToken = this._scanner.GetToken(true);
                 }
                 if (this._scanner.SourceTextModified())
                     dialog.Script = this._scanner.GetSourceText();
             }
         }
-        private static string FindUniqueName(IComponentCollection collection, string oldName)
+        private static string FindUniqueName(IComponentCollection collection, string wantedName)
         {
-            string str1 = oldName;
-            int num = 2;
-            while (collection.FindComponent(str1) != null)
+            string name = wantedName;
+            int suffixNumber = 2;
+            while (collection.FindComponent(name) != null)
             {
                 // Suffixes start at _2 and the name is clipped so the result stays within 100
                 // characters, such as a 99-character name plus "_2" giving 97 characters plus
                 // "_2".
-                string str2 = string.Format("_{0}", (object)num++);
-                str1 = Util.Clip(oldName, 100 - str2.Length) + str2;
+                string suffix = string.Format("_{0}", (object)suffixNumber++);
+                name = Util.Clip(wantedName, 100 - suffix.Length) + suffix;
             }
-            return str1;
+            return name;
         }
         private void RenameDialogElementsWithIllegalChars()
         {
             foreach (Component component in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).ToList<Component>())
             {
-                string newName = component.Name;
+                string name = component.Name;
                 // The valid name is made unique first; the log records the original name and the
                 // name it ended up with.
-                string str = NameChecker.FindValidName(newName);
-                if (newName != str)
+                string validName = NameChecker.FindValidName(name);
+                if (name != validName)
                 {
-                    string oldName = FindUniqueName(this._componentCollection, str);
-                    this.RenameDialogElement(component, oldName);
-                    this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RenamedDialogElementWithIllegalChars, (object)Component.CompTypeNameFull(component.CompType), (object)newName, (object)oldName));
+                    string uniqueName = FindUniqueName(this._componentCollection, validName);
+                    this.RenameDialogElement(component, uniqueName);
+                    this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RenamedDialogElementWithIllegalChars, (object)Component.CompTypeNameFull(component.CompType), (object)name, (object)uniqueName));
                 }
             }
         }

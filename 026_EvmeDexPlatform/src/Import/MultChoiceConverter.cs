@@ -375,10 +375,10 @@ namespace EvmeDex.Platform.Import
 				string prompt = TryGetCellValue(row, promptColIndex, out string pv) ? pv : row.Cells[0];
 				sbText.AppendFormat("«.i»{0}«.ie»\r\n\t", prompt);
 
-				if (TryGetCellValue(row, txtColIndex, out string text2))
-					sbText.AppendFormat("{0}\r\n", text2);
-				else if (TryGetCellValue(row, urlColIndex, out string url2))
-					sbText.AppendFormat("«.w \"{0}\"»{1}«.we»\r\n", url2, this.GetDomainFromUrl(url2));
+				if (TryGetCellValue(row, txtColIndex, out string rowText))
+					sbText.AppendFormat("{0}\r\n", rowText);
+				else if (TryGetCellValue(row, urlColIndex, out string rowUrl))
+					sbText.AppendFormat("«.w \"{0}\"»{1}«.we»\r\n", rowUrl, this.GetDomainFromUrl(rowUrl));
 			}
 
 			mcVarResource.Text = sbText.ToString();

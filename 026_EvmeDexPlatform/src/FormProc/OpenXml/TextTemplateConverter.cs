@@ -510,10 +510,10 @@ namespace EvmeDex.Platform.FormProc.OpenXml
           var fmt = _componentCollection.FindComponent(str, CompMask.M_ALL_FORMATS) as Format;
           // Known formats are replaced by their escaped text. Unknown names are escaped as they
           // stand. The token is rewritten only when escaping changed it.
-          var str2 = FormatUtil.EscapeFormatString(fmt == null ? str : fmt.Text);
-          if (str != str2)
+          var escapedText = FormatUtil.EscapeFormatString(fmt == null ? str : fmt.Text);
+          if (str != escapedText)
             {
-            _scanner.SetTokenText(str2);
+            _scanner.SetTokenText(escapedText);
             }
           }
         }
