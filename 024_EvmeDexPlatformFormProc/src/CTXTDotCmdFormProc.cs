@@ -8,7 +8,7 @@ namespace EvmeDex.Platform.FormProc
     /// Plain-text processor over a TCharVFile. _curPos holds the last character read, its position,
     /// its size and the forced formatting state.
     /// </summary>
-    public class CTXTDotCmdFormProc : CBaseDotCmdFormProc, ITextFromProcExtender
+    public class CTXTDotCmdFormProc : CBaseDotCmdFormProc, ITextFormProcExtender
     {
         /// <summary>
         /// After a read, the file position is one past _curPos, because ReadCode sets the marker to
@@ -33,7 +33,7 @@ namespace EvmeDex.Platform.FormProc
 
         private TCharVFile GetVFile() { return _pVF; }
 
-        TCharVFile ITextFromProcExtender.GetVFile()
+        TCharVFile ITextFormProcExtender.GetVFile()
         {
             return GetVFile();
         }

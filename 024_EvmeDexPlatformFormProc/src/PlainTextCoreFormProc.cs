@@ -9,7 +9,7 @@ namespace EvmeDex.Platform.FormProc
 	/// <summary>
 	/// Form processor for plain text documents.
 	/// </summary>
-	public class PlainTextCoreFormProc : CTextFormProc, ITextFromProcExtender
+	public class PlainTextCoreFormProc : CTextFormProc, ITextFormProcExtender
 	{
         /// <summary>
         /// Mode the processor was built with, as kept by the base type.
@@ -1209,7 +1209,7 @@ namespace EvmeDex.Platform.FormProc
 			return(_f);
 		}
 
-		TCharVFile ITextFromProcExtender.GetVFile()
+		TCharVFile ITextFormProcExtender.GetVFile()
 		{
 			return(GetVFile());
 		}

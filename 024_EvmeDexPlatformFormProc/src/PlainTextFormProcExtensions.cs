@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.FormProc
 		/// A supplied pChar marks reads outside the original text, where hard returns, page breaks,
 		/// hyphens and tabs count as ordinary characters unless bForceFullCodeSet is set.
 		/// </summary>
-		internal static TEXT_CODE ReadNextCode(this ITextFromProcExtender fp, CharRef pChar, bool bForceFullCodeSet = false)
+		internal static TEXT_CODE ReadNextCode(this ITextFormProcExtender fp, CharRef pChar, bool bForceFullCodeSet = false)
 		{
 			char szCh;
 			fp.GetVFile().ReadTChar(out szCh);
@@ -58,7 +58,7 @@ namespace EvmeDex.Platform.FormProc
 		/// Same classification as ReadNextCode with the full code set, but the file position is
 		/// restored afterwards, except on end of file.
 		/// </summary>
-		internal static TEXT_CODE PeekAtNextCode(this ITextFromProcExtender fp, CharRef pChar)
+		internal static TEXT_CODE PeekAtNextCode(this ITextFormProcExtender fp, CharRef pChar)
 		{
 			long lCharPos = fp.GetVFile().GetTCharPos();
 
@@ -91,7 +91,7 @@ namespace EvmeDex.Platform.FormProc
 		/// Reads backwards; for a pair the preceding character is checked, so "\r\n" read from its
 		/// end still yields one hard return.
 		/// </summary>
-		internal static TEXT_CODE PeekAtPrevCode(this ITextFromProcExtender fp, CharRef pChar)
+		internal static TEXT_CODE PeekAtPrevCode(this ITextFormProcExtender fp, CharRef pChar)
 		{
 			long lCharPos = fp.GetVFile().GetTCharPos();
 
@@ -120,7 +120,7 @@ namespace EvmeDex.Platform.FormProc
 			return type;
 		}
 
-		internal static TEXT_CODE CharToType(this ITextFromProcExtender fp, char ch)
+		internal static TEXT_CODE CharToType(this ITextFormProcExtender fp, char ch)
 		{
 			return CharToType(ch);
 		}
@@ -152,7 +152,7 @@ namespace EvmeDex.Platform.FormProc
 			}
 		}
 
-		internal static long CodeSize(this ITextFromProcExtender fp, TEXT_CODE code)
+		internal static long CodeSize(this ITextFormProcExtender fp, TEXT_CODE code)
 		{
 			return CodeSize(code);
 		}

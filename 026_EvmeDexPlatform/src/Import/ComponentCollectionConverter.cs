@@ -152,7 +152,7 @@ namespace EvmeDex.Platform.Import
                     if (variable.HasResource())
                         variable.Resource.Text = ConvertTextContainingFields(variable.Resource.Text, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.VariableResource_DisplayName));
                     // A default format that names a format component is swapped for that format's
-                    // text. This must happen before RemoveLecacyFormatComponents deletes those
+                    // text. This must happen before RemoveLegacyFormatComponents deletes those
                     // components, or the lookup would fail.
                     if (!string.IsNullOrEmpty(variable.DefFormat) && _componentCollection.FindComponent(variable.DefFormat, CompMask.M_TEXT_FORMAT | CompMask.M_NUMBER_FORMAT | CompMask.M_DATE_FORMAT | CompMask.M_TRUE_FALSE_FORMAT | CompMask.M_GROUP_FORMAT) is Format defaultFormat)
                         variable.DefFormat = defaultFormat.Text;
@@ -211,8 +211,8 @@ namespace EvmeDex.Platform.Import
             }
             // Formats are removed only after the DefFormat lookup above has copied their text into
             // the variables.
-            RemoveLecacyFormatComponents();
-            RemoveLecacyTextPatternComponents();
+            RemoveLegacyFormatComponents();
+            RemoveLegacyTextPatternComponents();
             // Brace checking runs last, on the final names, and only logs errors; no name is
             // changed here.
             CheckNamesForBraceChars();
@@ -472,7 +472,7 @@ namespace EvmeDex.Platform.Import
             }
             return (IEnumerable<string>)stringList;
         }
-        private void RemoveLecacyFormatComponents()
+        private void RemoveLegacyFormatComponents()
         {
             // These sets list the built-in sample formats; a format whose text is in its set is
             // removed without an info entry, any other is removed with one. Every format component
@@ -526,7 +526,7 @@ namespace EvmeDex.Platform.Import
                 this._componentCollection.RemoveComponent((Component)groupFormat);
             }
         }
-        private void RemoveLecacyTextPatternComponents()
+        private void RemoveLegacyTextPatternComponents()
         {
             // Text patterns are matched by name, not text; every text validation component is
             // removed, and only names outside this list produce an info entry.

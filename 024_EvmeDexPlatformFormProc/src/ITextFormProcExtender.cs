@@ -5,7 +5,7 @@ namespace EvmeDex.Platform.FormProc
     /// <summary>
     /// Gives callers the underlying character file of a text processor.
     /// </summary>
-    internal interface ITextFromProcExtender
+    internal interface ITextFormProcExtender
     {
         TCharVFile GetVFile();
     }
