@@ -67,7 +67,6 @@ namespace EvmeDex.Platform.Import
             List<ApplicationLinkDialogElement> applicationLinks = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is ApplicationLinkDialogElement)).OfType<ApplicationLinkDialogElement>().ToList<ApplicationLinkDialogElement>();
             foreach (ApplicationLinkDialogElement applicationLinkDialogElement in applicationLinks)
             {
-                IConversionLog reportLog = this._reportLog;
                 // The warning is built from 15 parts in a fixed order: message, executable,
                 // optional caption, display type, style and environment, then width and height
                 // only for buttons, image file only for image style, and the notes only when they
@@ -79,22 +78,15 @@ namespace EvmeDex.Platform.Import
                 strArray[3] = "\n";
                 strArray[4] = string.IsNullOrEmpty(((LinkDialogElement)applicationLinkDialogElement).Caption) ? string.Empty : "***Link text:\n" + ((LinkDialogElement)applicationLinkDialogElement).Caption + "\n";
                 strArray[5] = "***Display as: ";
-                int index1 = 6;
                 LinkDisplayType linkDisplayType = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType;
-                string str1 = linkDisplayType.ToString();
-                strArray[index1] = str1;
+                strArray[6] = linkDisplayType.ToString();
                 strArray[7] = "\n***Display using: ";
-                int index2 = 8;
                 LinkDisplayStyle linkDisplayStyle = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle;
-                string str2 = linkDisplayStyle.ToString();
-                strArray[index2] = str2;
+                strArray[8] = linkDisplayStyle.ToString();
                 strArray[9] = "\n***Display in: ";
-                int index3 = 10;
                 LinkDisplayEnvironment linkDisplayEnvironment = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayEnvironment;
-                string str3 = linkDisplayEnvironment.ToString();
-                strArray[index3] = str3;
+                strArray[10] = linkDisplayEnvironment.ToString();
                 strArray[11] = "\n";
-                linkDisplayType = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType;
                 string buttonSize;
                 if (linkDisplayType != LinkDisplayType.Button)
                 {
@@ -102,28 +94,20 @@ namespace EvmeDex.Platform.Import
                 }
                 else
                 {
-                    object[] objArray = new object[2]
-                    {
-            (object) ((LinkDialogElement) applicationLinkDialogElement).ButtonWidth,
-            (object) ((LinkDialogElement) applicationLinkDialogElement).ButtonHeight
-                    };
-                    buttonSize = string.Format("***Width: {0}\n***Height: {1}\n", objArray);
+                    buttonSize = string.Format("***Width: {0}\n***Height: {1}\n", (object)((LinkDialogElement)applicationLinkDialogElement).ButtonWidth, (object)((LinkDialogElement)applicationLinkDialogElement).ButtonHeight);
                 }
                 strArray[12] = buttonSize;
-                linkDisplayStyle = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle;
                 strArray[13] = linkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + ((LinkDialogElement)applicationLinkDialogElement).ImageFile + "\n" : "";
                 strArray[14] = string.IsNullOrEmpty(((Component)applicationLinkDialogElement).Annotation) ? "" : "***Notes:\n" + ((Component)applicationLinkDialogElement).Annotation;
-                string str5 = string.Concat(strArray);
-                reportLog.AddWarningEntry(str5);
+                _reportLog.AddWarningEntry(string.Concat(strArray));
                 // The old element is removed before the replacement is added, because both share
                 // one name and the collection looks components up by name.
                 _componentCollection.RemoveComponent((Component)applicationLinkDialogElement);
-                Component component1 = (Component)new TextDialogElement(((Component)applicationLinkDialogElement).Name);
+                Component textElement = (Component)new TextDialogElement(((Component)applicationLinkDialogElement).Name);
                 // The annotation repeats the logged details under a note header, so the settings
                 // stay visible in the converted file after the warning log is gone.
-                component1.Annotation = ImportReportMessages.RemoveUnsupportedAppLink_Note + "***Executable file: " + applicationLinkDialogElement.ExecutableFile + "\n" + (string.IsNullOrEmpty(((LinkDialogElement)applicationLinkDialogElement).Caption) ? string.Empty : "***Link text:\n" + ((LinkDialogElement)applicationLinkDialogElement).Caption + "\n") + "***Display as: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType + "\n***Display using: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle + "\n***Display in: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayEnvironment + "\n" + (((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType == LinkDisplayType.Button ? string.Format("***Width: {0}\n***Height: {1}\n", (object)((LinkDialogElement)applicationLinkDialogElement).ButtonWidth, (object)((LinkDialogElement)applicationLinkDialogElement).ButtonHeight) : string.Empty) + (((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + ((LinkDialogElement)applicationLinkDialogElement).ImageFile + "\n" : "") + (string.IsNullOrEmpty(((Component)applicationLinkDialogElement).Annotation) ? string.Empty : "***Notes:\n" + ((Component)applicationLinkDialogElement).Annotation);
-                Component component2 = component1;
-                this._componentCollection.AddComponent(component2);
+                textElement.Annotation = ImportReportMessages.RemoveUnsupportedAppLink_Note + "***Executable file: " + applicationLinkDialogElement.ExecutableFile + "\n" + (string.IsNullOrEmpty(((LinkDialogElement)applicationLinkDialogElement).Caption) ? string.Empty : "***Link text:\n" + ((LinkDialogElement)applicationLinkDialogElement).Caption + "\n") + "***Display as: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType + "\n***Display using: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle + "\n***Display in: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayEnvironment + "\n" + (((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType == LinkDisplayType.Button ? string.Format("***Width: {0}\n***Height: {1}\n", (object)((LinkDialogElement)applicationLinkDialogElement).ButtonWidth, (object)((LinkDialogElement)applicationLinkDialogElement).ButtonHeight) : string.Empty) + (((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + ((LinkDialogElement)applicationLinkDialogElement).ImageFile + "\n" : "") + (string.IsNullOrEmpty(((Component)applicationLinkDialogElement).Annotation) ? string.Empty : "***Notes:\n" + ((Component)applicationLinkDialogElement).Annotation);
+                this._componentCollection.AddComponent(textElement);
             }
             // Only web, script and interview event links set to display in the answer file are
             // warned about. They are kept unchanged.
@@ -420,9 +404,8 @@ namespace EvmeDex.Platform.Import
             // The topic label depends on the type (Topic, Link or Parameters), and custom view is
             // shown only for HTML Help and Folio infobase.
             _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResource_LogMsg, (object)((Component)variable).Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
-            Component componentBase = (Component)variable;
             // Existing notes are kept and the removed resource details are appended on a new line.
-            componentBase.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + ImportReportMessages.RemoveUnsupportedResource_Note + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
+            variable.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + ImportReportMessages.RemoveUnsupportedResource_Note + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
             // The resource is replaced with an empty Resource rather than null.
             variable.Resource = new Resource();
         }
@@ -434,8 +417,7 @@ namespace EvmeDex.Platform.Import
                 return;
             Resource resource = o.Resource;
             _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_LogMsg, (object)((Component)variable).Name, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
-            Component componentBase = (Component)variable;
-            componentBase.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_Note, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
+            variable.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_Note, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
             o.Resource = new Resource();
         }
         private IEnumerable<string> GetActualDateFormats(IEnumerable<string> formats)
