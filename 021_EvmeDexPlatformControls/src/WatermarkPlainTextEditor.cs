@@ -46,7 +46,7 @@ namespace EvmeDex.Platform.Controls
 
 		public object Watermark {
 			get {
-				return (object)GetValue(WatermarkProperty);
+				return GetValue(WatermarkProperty);
 			}
 			set {
 				SetValue(WatermarkProperty, value);

@@ -1390,8 +1390,8 @@ namespace EvmeDex.Platform.Author.Models {
 			var useInterviewComputation = compCollection.GetPrefBool("(USE_INTERVIEW_COMPUTATION)", false);
 			if (useInterviewComputation) {
 				var interviewComputationName = compCollection.GetPrefString("(CUSTOM_INTERVIEW)", "INTERVIEW");
-				interviewComputation = (ComputedVariable)(object)compCollection.FindComponent(interviewComputationName, CompMask.M_COMPUTED_VAR);
-				interviewComputation = interviewComputation ?? (ComputedVariable)(object)compCollection.FindComponent("STARTUP", CompMask.M_COMPUTED_VAR);
+				interviewComputation = (ComputedVariable)compCollection.FindComponent(interviewComputationName, CompMask.M_COMPUTED_VAR);
+				interviewComputation = interviewComputation ?? (ComputedVariable)compCollection.FindComponent("STARTUP", CompMask.M_COMPUTED_VAR);
 			}
 			return interviewComputation;
 		} // method GetInterviewComputation

@@ -42,21 +42,21 @@ namespace EvmeDex.Platform.Import
             // version would reject; both strings are concatenated into a single warning.
             _componentCollection.GetComponentFileConversionErrorsAndWarnings(SaveAsVersion.EVMEDEX12, out invalidComponentNames, out invalidComponentNamesAsLegacyReferences);
             if (!string.IsNullOrEmpty(invalidComponentNames) || !string.IsNullOrEmpty(invalidComponentNamesAsLegacyReferences))
-                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.Invalid_Component_Names, (object)(invalidComponentNames + invalidComponentNamesAsLegacyReferences)));
-            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.clauseVarType)))
+                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.Invalid_Component_Names, invalidComponentNames + invalidComponentNamesAsLegacyReferences));
+            if (_componentCollection.Any<Component>(c => c.CompType == CompType.clauseVarType))
                 _reportLog.AddErrorEntry(ImportReportMessages.UnsupportedClauseComponent);
-            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.dataBaseType)))
+            if (_componentCollection.Any<Component>(c => c.CompType == CompType.dataBaseType))
                 _reportLog.AddErrorEntry(ImportReportMessages.UnsupportedDatabaseComponent);
             // The span list is copied with ToList before removal, because removing components
             // while enumerating the live collection would invalidate the enumerator. The same
             // reason applies to every other ToList before a removal or add in this class.
-            List<Component> spanComponents = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.spanType)).ToList<Component>();
+            List<Component> spanComponents = _componentCollection.Where<Component>(c => c.CompType == CompType.spanType).ToList<Component>();
             foreach (Component component in spanComponents)
             {
-                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedSpanComponent, (object)component.Name));
+                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedSpanComponent, component.Name));
                 _componentCollection.RemoveComponent(component);
             }
-            if (_componentCollection.Any<Component>((Func<Component, bool>)(c => c.CompType == CompType.multChoiceVarType)))
+            if (_componentCollection.Any<Component>(c => c.CompType == CompType.multChoiceVarType))
                 _reportLog.AddWarningEntry(ImportReportMessages.MultipleChoiceDeprecatedWarning);
             // Renaming runs before the text and script conversions below, so those conversions see
             // the new names and the dialog scripts already refer to them.
@@ -64,7 +64,7 @@ namespace EvmeDex.Platform.Import
             // Application links are dropped, and each is replaced by a text element with the same
             // name, so dialogs that list the name still resolve to a component. Its settings are
             // kept both in the log and in the new element's notes.
-            List<ApplicationLinkDialogElement> applicationLinks = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is ApplicationLinkDialogElement)).OfType<ApplicationLinkDialogElement>().ToList<ApplicationLinkDialogElement>();
+            List<ApplicationLinkDialogElement> applicationLinks = _componentCollection.Where<Component>(c => c.CompType == CompType.staticTextType).Where<Component>(c => c is ApplicationLinkDialogElement).OfType<ApplicationLinkDialogElement>().ToList<ApplicationLinkDialogElement>();
             foreach (ApplicationLinkDialogElement applicationLinkDialogElement in applicationLinks)
             {
                 // The warning is built from 15 parts in a fixed order: message, executable,
@@ -72,19 +72,19 @@ namespace EvmeDex.Platform.Import
                 // only for buttons, image file only for image style, and the notes only when they
                 // are not empty.
                 string[] strArray = new string[15];
-                strArray[0] = string.Format(ImportReportMessages.RemoveUnsupportedAppLink_LogMsg, (object)applicationLinkDialogElement.Name);
+                strArray[0] = string.Format(ImportReportMessages.RemoveUnsupportedAppLink_LogMsg, applicationLinkDialogElement.Name);
                 strArray[1] = "***Executable file: ";
                 strArray[2] = applicationLinkDialogElement.ExecutableFile;
                 strArray[3] = "\n";
-                strArray[4] = string.IsNullOrEmpty(((LinkDialogElement)applicationLinkDialogElement).Caption) ? string.Empty : "***Link text:\n" + ((LinkDialogElement)applicationLinkDialogElement).Caption + "\n";
+                strArray[4] = string.IsNullOrEmpty(applicationLinkDialogElement.Caption) ? string.Empty : "***Link text:\n" + applicationLinkDialogElement.Caption + "\n";
                 strArray[5] = "***Display as: ";
-                LinkDisplayType linkDisplayType = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType;
+                LinkDisplayType linkDisplayType = applicationLinkDialogElement.LinkDisplayType;
                 strArray[6] = linkDisplayType.ToString();
                 strArray[7] = "\n***Display using: ";
-                LinkDisplayStyle linkDisplayStyle = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle;
+                LinkDisplayStyle linkDisplayStyle = applicationLinkDialogElement.LinkDisplayStyle;
                 strArray[8] = linkDisplayStyle.ToString();
                 strArray[9] = "\n***Display in: ";
-                LinkDisplayEnvironment linkDisplayEnvironment = ((LinkDialogElement)applicationLinkDialogElement).LinkDisplayEnvironment;
+                LinkDisplayEnvironment linkDisplayEnvironment = applicationLinkDialogElement.LinkDisplayEnvironment;
                 strArray[10] = linkDisplayEnvironment.ToString();
                 strArray[11] = "\n";
                 string buttonSize;
@@ -94,31 +94,31 @@ namespace EvmeDex.Platform.Import
                 }
                 else
                 {
-                    buttonSize = string.Format("***Width: {0}\n***Height: {1}\n", (object)((LinkDialogElement)applicationLinkDialogElement).ButtonWidth, (object)((LinkDialogElement)applicationLinkDialogElement).ButtonHeight);
+                    buttonSize = string.Format("***Width: {0}\n***Height: {1}\n", applicationLinkDialogElement.ButtonWidth, applicationLinkDialogElement.ButtonHeight);
                 }
                 strArray[12] = buttonSize;
-                strArray[13] = linkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + ((LinkDialogElement)applicationLinkDialogElement).ImageFile + "\n" : "";
-                strArray[14] = string.IsNullOrEmpty(((Component)applicationLinkDialogElement).Annotation) ? "" : "***Notes:\n" + ((Component)applicationLinkDialogElement).Annotation;
+                strArray[13] = linkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + applicationLinkDialogElement.ImageFile + "\n" : "";
+                strArray[14] = string.IsNullOrEmpty(applicationLinkDialogElement.Annotation) ? "" : "***Notes:\n" + applicationLinkDialogElement.Annotation;
                 _reportLog.AddWarningEntry(string.Concat(strArray));
                 // The old element is removed before the replacement is added, because both share
                 // one name and the collection looks components up by name.
-                _componentCollection.RemoveComponent((Component)applicationLinkDialogElement);
-                Component textElement = (Component)new TextDialogElement(((Component)applicationLinkDialogElement).Name);
+                _componentCollection.RemoveComponent(applicationLinkDialogElement);
+                Component textElement = new TextDialogElement(applicationLinkDialogElement.Name);
                 // The annotation repeats the logged details under a note header, so the settings
                 // stay visible in the converted file after the warning log is gone.
-                textElement.Annotation = ImportReportMessages.RemoveUnsupportedAppLink_Note + "***Executable file: " + applicationLinkDialogElement.ExecutableFile + "\n" + (string.IsNullOrEmpty(((LinkDialogElement)applicationLinkDialogElement).Caption) ? string.Empty : "***Link text:\n" + ((LinkDialogElement)applicationLinkDialogElement).Caption + "\n") + "***Display as: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType + "\n***Display using: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle + "\n***Display in: " + (object)((LinkDialogElement)applicationLinkDialogElement).LinkDisplayEnvironment + "\n" + (((LinkDialogElement)applicationLinkDialogElement).LinkDisplayType == LinkDisplayType.Button ? string.Format("***Width: {0}\n***Height: {1}\n", (object)((LinkDialogElement)applicationLinkDialogElement).ButtonWidth, (object)((LinkDialogElement)applicationLinkDialogElement).ButtonHeight) : string.Empty) + (((LinkDialogElement)applicationLinkDialogElement).LinkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + ((LinkDialogElement)applicationLinkDialogElement).ImageFile + "\n" : "") + (string.IsNullOrEmpty(((Component)applicationLinkDialogElement).Annotation) ? string.Empty : "***Notes:\n" + ((Component)applicationLinkDialogElement).Annotation);
+                textElement.Annotation = ImportReportMessages.RemoveUnsupportedAppLink_Note + "***Executable file: " + applicationLinkDialogElement.ExecutableFile + "\n" + (string.IsNullOrEmpty(applicationLinkDialogElement.Caption) ? string.Empty : "***Link text:\n" + applicationLinkDialogElement.Caption + "\n") + "***Display as: " + applicationLinkDialogElement.LinkDisplayType + "\n***Display using: " + applicationLinkDialogElement.LinkDisplayStyle + "\n***Display in: " + applicationLinkDialogElement.LinkDisplayEnvironment + "\n" + (applicationLinkDialogElement.LinkDisplayType == LinkDisplayType.Button ? string.Format("***Width: {0}\n***Height: {1}\n", applicationLinkDialogElement.ButtonWidth, applicationLinkDialogElement.ButtonHeight) : string.Empty) + (applicationLinkDialogElement.LinkDisplayStyle == LinkDisplayStyle.Image ? "***Image file: " + applicationLinkDialogElement.ImageFile + "\n" : "") + (string.IsNullOrEmpty(applicationLinkDialogElement.Annotation) ? string.Empty : "***Notes:\n" + applicationLinkDialogElement.Annotation);
                 this._componentCollection.AddComponent(textElement);
             }
             // Only web, script and interview event links set to display in the answer file are
             // warned about. They are kept unchanged.
-            List<LinkDialogElement> answerFileLinks = _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).Where<Component>((Func<Component, bool>)(c => c is WebLinkDialogElement || c is ScriptLinkDialogElement || c is InterviewEventDialogElement)).Cast<LinkDialogElement>().Where<LinkDialogElement>((Func<LinkDialogElement, bool>)(c => c.LinkDisplayEnvironment == LinkDisplayEnvironment.InAnswerFile)).ToList<LinkDialogElement>();
+            List<LinkDialogElement> answerFileLinks = _componentCollection.Where<Component>(c => c.CompType == CompType.staticTextType).Where<Component>(c => c is WebLinkDialogElement || c is ScriptLinkDialogElement || c is InterviewEventDialogElement).Cast<LinkDialogElement>().Where<LinkDialogElement>(c => c.LinkDisplayEnvironment == LinkDisplayEnvironment.InAnswerFile).ToList<LinkDialogElement>();
             foreach (LinkDialogElement linkDialogElement in answerFileLinks)
-                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.LinkDisplayEnvironmentWarning, (object)((Component)linkDialogElement).Name));
+                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.LinkDisplayEnvironmentWarning, linkDialogElement.Name));
             // Answer sources are cleared after the warning, so the dialog keeps no reference to
             // the old source.
-            foreach (Dialog dialog in _componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.variableListType)).Cast<Dialog>().Where<Dialog>((Func<Dialog, bool>)(c => !string.IsNullOrEmpty(c.AnswerSource))).ToList<Dialog>())
+            foreach (Dialog dialog in _componentCollection.Where<Component>(c => c.CompType == CompType.variableListType).Cast<Dialog>().Where<Dialog>(c => !string.IsNullOrEmpty(c.AnswerSource)).ToList<Dialog>())
             {
-                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.AnswerSourceWarning, (object)((Component)dialog).Name, (object)dialog.AnswerSource));
+                _reportLog.AddWarningEntry(string.Format(ImportReportMessages.AnswerSourceWarning, dialog.Name, dialog.AnswerSource));
                 dialog.AnswerSource = string.Empty;
             }
             // This is a single pass that converts every piece of field-bearing text. It runs after
@@ -151,13 +151,13 @@ namespace EvmeDex.Platform.Import
                         }
                     }
                     if (variable is ComputedVariable computedVariable)
-                        ConvertVariableScript((IScriptComponent)computedVariable);
+                        ConvertVariableScript(computedVariable);
                     else if (variable is Dialog componentDialog)
                     {
                         // OMIT-style lines are commented out before the script conversion, so the
                         // converter scans the script with those lines already disabled.
                         CommentOutOMIT(componentDialog);
-                        ConvertVariableScript((IScriptComponent)componentDialog);
+                        ConvertVariableScript(componentDialog);
                         componentDialog.RepeatTitle = ConvertTextContainingFields(componentDialog.RepeatTitle, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DI_RepeatTitle_DisplayName));
                         componentDialog.AddIterationButtonText = ConvertTextContainingFields(componentDialog.AddIterationButtonText, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DI_AddIterationButtonText_DisplayName));
                         componentDialog.ChildPrompt = ConvertTextContainingFields(componentDialog.ChildPrompt, GetLocation(component, EvmeDex.Platform.Components.Properties.Resources.DI_ChildPrompt_DisplayName));
@@ -190,7 +190,7 @@ namespace EvmeDex.Platform.Import
                     // Choice numbers in the location are 1-based, so the first choice is reported
                     // as "Choice 1".
                     for (int index = 0; index < multipleChoiceFormat.ChoicesCount; ++index)
-                        multipleChoiceFormat.Choices[index] = ConvertTextContainingFields(multipleChoiceFormat.Choices[index], GetLocation(component, string.Format("Choice {0}", (object)(index + 1))));
+                        multipleChoiceFormat.Choices[index] = ConvertTextContainingFields(multipleChoiceFormat.Choices[index], GetLocation(component, string.Format("Choice {0}", index + 1)));
                 }
             }
             // Formats are removed only after the DefFormat lookup above has copied their text into
@@ -217,7 +217,7 @@ namespace EvmeDex.Platform.Import
         {
             // FileVersion is set through reflection because it is not publicly settable;
             // GetProperty returns null if it is not found, and the call then throws.
-            componentCollection.GetType().GetProperty("FileVersion", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public).SetValue((object)componentCollection, (object)fileVersion, (object[])null);
+            componentCollection.GetType().GetProperty("FileVersion", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public).SetValue(componentCollection, fileVersion, null);
         }
         private static string GetReadableResourceType(ResourceType type)
         {
@@ -259,7 +259,7 @@ namespace EvmeDex.Platform.Import
             string script = variable.Script ?? string.Empty;
             if (string.IsNullOrWhiteSpace(script))
                 return;
-            string location = GetLocation((IComponent)variable);
+            string location = GetLocation(variable);
             // The shared scanner is reset here, so this method must not run while another method
             // is still scanning.
             _scanner.SetSourceText(script);
@@ -279,7 +279,7 @@ namespace EvmeDex.Platform.Import
                     case Token.textTkn:
                         string unescapedToken = _scanner.GetTokenText();
                         // The reported line is 1-based, hence the +1 on the 0-based line number.
-                        string convertedText = ConvertTextContainingFields(unescapedToken, string.Format("{0}, text literal on line {1}", (object)location, (object)(Util.GetLineNumber(_scanner.GetSourceText(), _scanner.GetTokenStart()) + 1)));
+                        string convertedText = ConvertTextContainingFields(unescapedToken, string.Format("{0}, text literal on line {1}", location, Util.GetLineNumber(_scanner.GetSourceText(), _scanner.GetTokenStart()) + 1));
                         if (unescapedToken != convertedText)
                         {
                             // Changed literals are re-escaped as script literals; unchanged ones
@@ -358,7 +358,7 @@ namespace EvmeDex.Platform.Import
                         }
                         else
                             nextToken = followingToken;
-                        _reportLog.AddInfoEntry(string.Format(ImportReportMessages.CommentedOutOMIT, (object)Component.CompTypeNameFull(dialog.CompType), (object)dialog.Name, (object)(keywordLine + 1), (object)(keywordText + " " + operandText)));
+                        _reportLog.AddInfoEntry(string.Format(ImportReportMessages.CommentedOutOMIT, Component.CompTypeNameFull(dialog.CompType), dialog.Name, keywordLine + 1, keywordText + " " + operandText));
                     }
                     else
                         nextToken = _scanner.GetToken(true);
@@ -403,9 +403,9 @@ namespace EvmeDex.Platform.Import
             Resource resource = variable.Resource;
             // The topic label depends on the type (Topic, Link or Parameters), and custom view is
             // shown only for HTML Help and Folio infobase.
-            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResource_LogMsg, (object)((Component)variable).Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
+            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResource_LogMsg, variable.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
             // Existing notes are kept and the removed resource details are appended on a new line.
-            variable.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + ImportReportMessages.RemoveUnsupportedResource_Note + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
+            variable.Annotation = (string.IsNullOrEmpty(variable.Annotation) ? string.Empty : variable.Annotation + "\n") + ImportReportMessages.RemoveUnsupportedResource_Note + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
             // The resource is replaced with an empty Resource rather than null.
             variable.Resource = new Resource();
         }
@@ -416,8 +416,8 @@ namespace EvmeDex.Platform.Import
             if (!o.HasResource() || o.Resource.ResourceType != ResourceType.HtmlHelp && o.Resource.ResourceType != ResourceType.CustomProgram && o.Resource.ResourceType != ResourceType.FolioInfobase && o.Resource.ResourceType != ResourceType.WindowsHelp)
                 return;
             Resource resource = o.Resource;
-            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_LogMsg, (object)((Component)variable).Name, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
-            variable.Annotation = (string.IsNullOrEmpty(((Component)variable).Annotation) ? string.Empty : ((Component)variable).Annotation + "\n") + string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_Note, (object)o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
+            _reportLog.AddWarningEntry(string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_LogMsg, variable.Name, o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n");
+            variable.Annotation = (string.IsNullOrEmpty(variable.Annotation) ? string.Empty : variable.Annotation + "\n") + string.Format(ImportReportMessages.RemoveUnsupportedResourceMC_Note, o.Name) + "***Type: " + GetReadableResourceType(resource.ResourceType) + "\n***File: " + resource.FileName + "\n" + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.FolioInfobase ? "***Custom View: " + resource.CustomView + "\n" : string.Empty) + (resource.ResourceType == ResourceType.HtmlHelp || resource.ResourceType == ResourceType.WindowsHelp ? "***Topic: " : string.Empty) + (resource.ResourceType == ResourceType.FolioInfobase ? "***Link: " : string.Empty) + (resource.ResourceType == ResourceType.CustomProgram ? "***Parameters: " : string.Empty) + resource.Topic + "\n";
             o.Resource = new Resource();
         }
         private IEnumerable<string> GetActualDateFormats(IEnumerable<string> formats)
@@ -452,7 +452,7 @@ namespace EvmeDex.Platform.Import
                     stringList.Add(formattedDate);
                 }
             }
-            return (IEnumerable<string>)stringList;
+            return stringList;
         }
         private void RemoveLegacyFormatComponents()
         {
@@ -464,48 +464,48 @@ namespace EvmeDex.Platform.Import
             string[] dateSamples = "June 3, 1990~3 June 1990~03 JUN 90~6/3/90~06/03/90~3rd day of June, 1990~Third day of June, 1990~June Third, One Thousand Nine Hundred and Ninety~June 3rd~Sunday~Sunday, June 3, 1990".Split('~');
             string[] trueFalseSamples = "yes/no~true/false~x/~/x".Split('~');
             string[] groupSamples = "a, b and c~A, b and c~A, B and C~A, B AND C~a, b or c~a, b, and c~a; b; and c~a, and b~a, b".Split('~');
-            HashSet<string> textSampleSet = new HashSet<string>((IEnumerable<string>)textSamples);
-            HashSet<string> numberSampleSet = new HashSet<string>((IEnumerable<string>)numberSamples);
+            HashSet<string> textSampleSet = new HashSet<string>(textSamples);
+            HashSet<string> numberSampleSet = new HashSet<string>(numberSamples);
             // Date formats are matched after being rendered through GetActualDateFormats, because
             // stored date format text is the sample date as it was displayed, which depends on the
             // date detection order and default date settings.
-            HashSet<string> dateSampleSet = new HashSet<string>(this.GetActualDateFormats((IEnumerable<string>)dateSamples));
-            HashSet<string> trueFalseSampleSet = new HashSet<string>((IEnumerable<string>)trueFalseSamples);
-            HashSet<string> groupSampleSet = new HashSet<string>((IEnumerable<string>)groupSamples);
-            foreach (TextFormat textFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.textFormatType)).Cast<TextFormat>().ToList<TextFormat>())
+            HashSet<string> dateSampleSet = new HashSet<string>(this.GetActualDateFormats(dateSamples));
+            HashSet<string> trueFalseSampleSet = new HashSet<string>(trueFalseSamples);
+            HashSet<string> groupSampleSet = new HashSet<string>(groupSamples);
+            foreach (TextFormat textFormat in this._componentCollection.Where<Component>(c => c.CompType == CompType.textFormatType).Cast<TextFormat>().ToList<TextFormat>())
             {
-                string typeName = Component.CompTypeNameFull(((Component)textFormat).CompType);
-                if (!textSampleSet.Contains(((Format)textFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)textFormat).Text == ((Component)textFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)textFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)textFormat).Text, (object)((Component)textFormat).Name));
-                this._componentCollection.RemoveComponent((Component)textFormat);
+                string typeName = Component.CompTypeNameFull(textFormat.CompType);
+                if (!textSampleSet.Contains(textFormat.Text))
+                    this._reportLog.AddInfoEntry(textFormat.Text == textFormat.Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, typeName, textFormat.Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, typeName, textFormat.Text, textFormat.Name));
+                this._componentCollection.RemoveComponent(textFormat);
             }
-            foreach (NumberFormat numberFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.numberFormatType)).Cast<NumberFormat>().ToList<NumberFormat>())
+            foreach (NumberFormat numberFormat in this._componentCollection.Where<Component>(c => c.CompType == CompType.numberFormatType).Cast<NumberFormat>().ToList<NumberFormat>())
             {
-                string typeName = Component.CompTypeNameFull(((Component)numberFormat).CompType);
-                if (!numberSampleSet.Contains(((Format)numberFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)numberFormat).Text == ((Component)numberFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)numberFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)numberFormat).Text, (object)((Component)numberFormat).Name));
-                this._componentCollection.RemoveComponent((Component)numberFormat);
+                string typeName = Component.CompTypeNameFull(numberFormat.CompType);
+                if (!numberSampleSet.Contains(numberFormat.Text))
+                    this._reportLog.AddInfoEntry(numberFormat.Text == numberFormat.Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, typeName, numberFormat.Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, typeName, numberFormat.Text, numberFormat.Name));
+                this._componentCollection.RemoveComponent(numberFormat);
             }
-            foreach (DateFormat dateFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.dateFormatType)).Cast<DateFormat>().ToList<DateFormat>())
+            foreach (DateFormat dateFormat in this._componentCollection.Where<Component>(c => c.CompType == CompType.dateFormatType).Cast<DateFormat>().ToList<DateFormat>())
             {
-                string typeName = Component.CompTypeNameFull(((Component)dateFormat).CompType);
-                if (!dateSampleSet.Contains(((Format)dateFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)dateFormat).Text == ((Component)dateFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)dateFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)dateFormat).Text, (object)((Component)dateFormat).Name));
-                this._componentCollection.RemoveComponent((Component)dateFormat);
+                string typeName = Component.CompTypeNameFull(dateFormat.CompType);
+                if (!dateSampleSet.Contains(dateFormat.Text))
+                    this._reportLog.AddInfoEntry(dateFormat.Text == dateFormat.Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, typeName, dateFormat.Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, typeName, dateFormat.Text, dateFormat.Name));
+                this._componentCollection.RemoveComponent(dateFormat);
             }
-            foreach (TrueFalseFormat trueFalseFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.trueFalseFormatType)).Cast<TrueFalseFormat>().ToList<TrueFalseFormat>())
+            foreach (TrueFalseFormat trueFalseFormat in this._componentCollection.Where<Component>(c => c.CompType == CompType.trueFalseFormatType).Cast<TrueFalseFormat>().ToList<TrueFalseFormat>())
             {
-                string typeName = Component.CompTypeNameFull(((Component)trueFalseFormat).CompType);
-                if (!trueFalseSampleSet.Contains(((Format)trueFalseFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)trueFalseFormat).Text == ((Component)trueFalseFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)trueFalseFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)trueFalseFormat).Text, (object)((Component)trueFalseFormat).Name));
-                this._componentCollection.RemoveComponent((Component)trueFalseFormat);
+                string typeName = Component.CompTypeNameFull(trueFalseFormat.CompType);
+                if (!trueFalseSampleSet.Contains(trueFalseFormat.Text))
+                    this._reportLog.AddInfoEntry(trueFalseFormat.Text == trueFalseFormat.Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, typeName, trueFalseFormat.Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, typeName, trueFalseFormat.Text, trueFalseFormat.Name));
+                this._componentCollection.RemoveComponent(trueFalseFormat);
             }
-            foreach (GroupFormat groupFormat in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.groupFormatType)).Cast<GroupFormat>().ToList<GroupFormat>())
+            foreach (GroupFormat groupFormat in this._componentCollection.Where<Component>(c => c.CompType == CompType.groupFormatType).Cast<GroupFormat>().ToList<GroupFormat>())
             {
-                string typeName = Component.CompTypeNameFull(((Component)groupFormat).CompType);
-                if (!groupSampleSet.Contains(((Format)groupFormat).Text))
-                    this._reportLog.AddInfoEntry(((Format)groupFormat).Text == ((Component)groupFormat).Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Format)groupFormat).Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, (object)typeName, (object)((Format)groupFormat).Text, (object)((Component)groupFormat).Name));
-                this._componentCollection.RemoveComponent((Component)groupFormat);
+                string typeName = Component.CompTypeNameFull(groupFormat.CompType);
+                if (!groupSampleSet.Contains(groupFormat.Text))
+                    this._reportLog.AddInfoEntry(groupFormat.Text == groupFormat.Name ? string.Format(ImportReportMessages.RemovedLegacyFormat, typeName, groupFormat.Text) : string.Format(ImportReportMessages.RemovedLegacyFormat2, typeName, groupFormat.Text, groupFormat.Name));
+                this._componentCollection.RemoveComponent(groupFormat);
             }
         }
         private void RemoveLegacyTextPatternComponents()
@@ -513,13 +513,13 @@ namespace EvmeDex.Platform.Import
             // Text patterns are matched by name, not text; every text validation component is
             // removed, and only names outside this list produce an info entry.
             string[] patternSamples = "999-99-9999~(999) 999-9999~99:99 am~99:99 a.m.~99:99".Split('~');
-            HashSet<string> patternSampleSet = new HashSet<string>((IEnumerable<string>)patternSamples);
-            foreach (TextValidation textValidation in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.textValidationType)).Cast<TextValidation>().ToList<TextValidation>())
+            HashSet<string> patternSampleSet = new HashSet<string>(patternSamples);
+            foreach (TextValidation textValidation in this._componentCollection.Where<Component>(c => c.CompType == CompType.textValidationType).Cast<TextValidation>().ToList<TextValidation>())
             {
                 string typeName = "Text Pattern";
-                if (!patternSampleSet.Contains(((Component)textValidation).Name))
-                    this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RemovedLegacyFormat, (object)typeName, (object)((Component)textValidation).Name));
-                this._componentCollection.RemoveComponent((Component)textValidation);
+                if (!patternSampleSet.Contains(textValidation.Name))
+                    this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RemovedLegacyFormat, typeName, textValidation.Name));
+                this._componentCollection.RemoveComponent(textValidation);
             }
         }
         private static bool ContainsBraceChar(string s)
@@ -540,7 +540,7 @@ namespace EvmeDex.Platform.Import
             // Every dialog's item list and script are updated to the new name. Text literals are
             // renamed only when they follow one of these keywords, so unrelated strings that match
             // the name are left alone.
-            foreach (Dialog dialog in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.variableListType)).Cast<Dialog>().ToList<Dialog>())
+            foreach (Dialog dialog in this._componentCollection.Where<Component>(c => c.CompType == CompType.variableListType).Cast<Dialog>().ToList<Dialog>())
             {
                 foreach (DialogItemInfo dialogItemInfo in (Collection<DialogItemInfo>)dialog.Items)
                 {
@@ -574,14 +574,14 @@ namespace EvmeDex.Platform.Import
                 // Suffixes start at _2 and the name is clipped so the result stays within 100
                 // characters, such as a 99-character name plus "_2" giving 97 characters plus
                 // "_2".
-                string suffix = string.Format("_{0}", (object)suffixNumber++);
+                string suffix = string.Format("_{0}", suffixNumber++);
                 name = Util.Clip(wantedName, 100 - suffix.Length) + suffix;
             }
             return name;
         }
         private void RenameDialogElementsWithIllegalChars()
         {
-            foreach (Component component in this._componentCollection.Where<Component>((Func<Component, bool>)(c => c.CompType == CompType.staticTextType)).ToList<Component>())
+            foreach (Component component in this._componentCollection.Where<Component>(c => c.CompType == CompType.staticTextType).ToList<Component>())
             {
                 string name = component.Name;
                 // The valid name is made unique first; the log records the original name and the
@@ -591,7 +591,7 @@ namespace EvmeDex.Platform.Import
                 {
                     string uniqueName = FindUniqueName(this._componentCollection, validName);
                     this.RenameDialogElement(component, uniqueName);
-                    this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RenamedDialogElementWithIllegalChars, (object)Component.CompTypeNameFull(component.CompType), (object)name, (object)uniqueName));
+                    this._reportLog.AddInfoEntry(string.Format(ImportReportMessages.RenamedDialogElementWithIllegalChars, Component.CompTypeNameFull(component.CompType), name, uniqueName));
                 }
             }
         }
@@ -602,7 +602,7 @@ namespace EvmeDex.Platform.Import
                 if (ContainsBraceChar(component.Name))
                 {
                     string compTypeNameFull = Component.CompTypeNameFull(component.CompType);
-                    this._reportLog.AddErrorEntry(string.Format(ImportReportMessages.ComponentNameContainsBrace, (object)compTypeNameFull, (object)component.Name));
+                    this._reportLog.AddErrorEntry(string.Format(ImportReportMessages.ComponentNameContainsBrace, compTypeNameFull, component.Name));
                 }
             }
         }
