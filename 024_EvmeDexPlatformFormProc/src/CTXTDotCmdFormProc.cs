@@ -51,8 +51,8 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         public override bool DeleteField(out string pFldText, DestDepthOption destDepthOption)
         {
-            CTXTDotCmdMkr prevPos1 = new CTXTDotCmdMkr();
-            GetPos(prevPos1);
+            CTXTDotCmdMkr prevPos = new CTXTDotCmdMkr();
+            GetPos(prevPos);
             StringBuilder pchFldText = new StringBuilder();
             long startPos = this._curPos.GetPos();
             while (this.ReadCode())
@@ -67,11 +67,11 @@ namespace EvmeDex.Platform.FormProc
             // The previous character is restored from before the read, so it stays what preceded
             // the field; _ch is cleared and size set to 0 so that SetPos resumes at startPos, not
             // past it.
-            this._curPos._chPrev = prevPos1._chPrev;
+            this._curPos._chPrev = prevPos._chPrev;
             this._curPos._size = (long)0;
             this._curPos.SetPos(startPos);
-            bool flag = !this.HasError();
-            return flag;
+            bool succeeded = !this.HasError();
+            return succeeded;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         public override bool GetPrevEntity(out bool pbIsChar, out int pnChar)
         {
-            bool flag;
+            bool succeeded;
             pbIsChar = false;
             pnChar = 0;
             if (this._pVF.GetTCharPos() != (long)0)
@@ -102,11 +102,11 @@ namespace EvmeDex.Platform.FormProc
                 pbIsChar = this._curPos._chPrev != (char)13 && this._curPos._chPrev != (char)10;
                 if (pbIsChar)
                     pnChar = (int)this._curPos._chPrev;
-                flag = true;
+                succeeded = true;
             }
             else
-                flag = false;
-            return flag;
+                succeeded = false;
+            return succeeded;
         }
 
         /// <summary>
@@ -115,11 +115,11 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         public override bool GetNextEntity(out bool pbIsChar, out int pChar, bool bSkipSpace)
         {
-            bool flag;
+            bool succeeded;
             pbIsChar = false;
             pChar = 0;
             if (this._pVF.Eof())
-                flag = false;
+                succeeded = false;
             else
             {
                 long lPos = this._pVF.GetTCharPos();
@@ -138,9 +138,9 @@ namespace EvmeDex.Platform.FormProc
                 if (pbIsChar)
                     pChar = (int)this._curPos._ch;
                 this._pVF.SetTCharPos(lPos);
-                flag = true;
+                succeeded = true;
             }
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -149,17 +149,17 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         public override bool SetEntityChar(int c)
         {
-            bool flag;
+            bool succeeded;
             this._pVF.ReplaceTChar(this._pVF.GetTCharPos() - 1L, (char)c);
             this._curPos._ch = c;
             if (this._pVF.LastResult != 0)
             {
                 this.SetError("Error replacing text.");
-                flag = false;
+                succeeded = false;
             }
             else
-                flag = true;
-            return flag;
+                succeeded = true;
+            return succeeded;
         }
 
         /// <summary>
@@ -322,12 +322,12 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         public override bool Insert(string szText)
         {
-            bool flag;
+            bool succeeded;
             this._pVF.InsertTStr(szText);
             if (this._pVF.LastResult != 0)
             {
                 this.SetError("Text insertion error.");
-                flag = false;
+                succeeded = false;
             }
             else
             {
@@ -335,9 +335,9 @@ namespace EvmeDex.Platform.FormProc
                 this._curPos._ch = '\0';
                 this._curPos._chPrev = '\0';
                 this._curPos._size = 0L;
-                flag = true;
+                succeeded = true;
             }
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -450,10 +450,10 @@ namespace EvmeDex.Platform.FormProc
             // only when the processor is not read-only.
             if (!this.IsReadOnly())
             {
-                bool bForceCorrectPos1 = false;
+                bool bForceCaps = false;
                 if (this._curPos.GetState().GetForcedCapsDepth() > 0 && char.IsLower((char)this._curPos._ch))
-                    bForceCorrectPos1 = true;
-                if (bForceCorrectPos1)
+                    bForceCaps = true;
+                if (bForceCaps)
                 {
                     this._curPos._ch = (int)char.ToUpper((char)this._curPos._ch);
                     // Steps back to the character just read so that the replacement lands on it.
@@ -479,20 +479,20 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         public override bool GetText(out string pBuff)
         {
-            bool flag;
+            bool succeeded;
             if (this._pVF.TCharLength() > (long)int.MaxValue)
             {
                 pBuff = string.Empty;
-                flag = false;
+                succeeded = false;
             }
             else
             {
                 // Reset moves the file position; _curPos is not updated here.
                 this._pVF.Reset();
                 pBuff = this._pVF.ToString();
-                flag = this._pVF.LastResult == 0;
+                succeeded = this._pVF.LastResult == 0;
             }
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -503,13 +503,13 @@ namespace EvmeDex.Platform.FormProc
         {
             this._pVF.DeleteTChars(0L, long.MaxValue);
             this._pVF.InsertTStr(pData);
-            bool flag = this._pVF.LastResult == 0;
+            bool succeeded = this._pVF.LastResult == 0;
             this._pVF.Reset();
             this._curPos.SetPos(this._pVF.GetTCharPos());
             this._curPos._ch = '\0';
             this._curPos._chPrev = '\0';
             this._curPos._size = 0L;
-            return flag;
+            return succeeded;
         }
 
         public override bool ProcessAmpersandsForDisplay(uint af)

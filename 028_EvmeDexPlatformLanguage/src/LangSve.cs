@@ -586,7 +586,7 @@ namespace EvmeDex.Platform.Language {
                 numStr = "groter dan honderd miljard";
             }
             else {
-                var ixOnes1 = ordinal;
+                var ordered = ordinal;
                 var count = 0;
                 while ((int)iNum != 0) {
                     double quo;
@@ -595,9 +595,9 @@ namespace EvmeDex.Platform.Language {
                     iNum = iNum / 1000.0;
                     if (parts > 0) {
                         str = string.Empty;
-                        // Only the lowest non-zero group takes ordinal endings, because ixOnes1 is
+                        // Only the lowest non-zero group takes ordinal endings, because ordered is
                         // cleared after the first group is written.
-                        var ordFlag = ixOnes1 && count == 0;
+                        var ordFlag = ordered && count == 0;
                         // The plural power word is used when the group count is above 1, so 1000
                         // gives "tusen" and 2 000 000 gives "miljoner".
                         var multFlag = parts > 1;
@@ -633,13 +633,13 @@ namespace EvmeDex.Platform.Language {
                             }
                         }
                         else if (parts > 9) {
-                            var ixTeens1 = parts - 10;
-                            str += ordFlag ? s_ord_Teens[ixTeens1] : s_alp_Teens[ixTeens1];
+                            var ixTeens = parts - 10;
+                            str += ordFlag ? s_ord_Teens[ixTeens] : s_alp_Teens[ixTeens];
                         }
 
                         if (count != 0) {
                             string pwr;
-                            if (ixOnes1) {
+                            if (ordered) {
                                 // count - 1 selects the power word, since count 1 is thousands.
                                 pwr = s_ord_Powers_Of_Ten[count - 1];
                             }
@@ -653,7 +653,7 @@ namespace EvmeDex.Platform.Language {
                         retStr = numStr;
                         numStr = str;
                         numStr += retStr;
-                        ixOnes1 = false;
+                        ordered = false;
                     }
 
                     count++;
