@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.FormProc
             long startPos = this._curPos.GetPos();
             while (this.ReadCode())
             {
-                if ((int)this._curPos._ch == 187)
+                if (this._curPos._ch == 187)
                     break;
                 pchFldText.Append((char)this._curPos._ch);
             }
@@ -68,7 +68,7 @@ namespace EvmeDex.Platform.FormProc
             // the field; _ch is cleared and size set to 0 so that SetPos resumes at startPos, not
             // past it.
             this._curPos._chPrev = prevPos._chPrev;
-            this._curPos._size = (long)0;
+            this._curPos._size = 0L;
             this._curPos.SetPos(startPos);
             bool succeeded = !this.HasError();
             return succeeded;
@@ -84,7 +84,7 @@ namespace EvmeDex.Platform.FormProc
             this._pVF.DeleteTChars(startPos, this._pVF.GetTCharPos() - startPos);
             this._curPos._ch = '\0';
             this._curPos._chPrev = '\0';
-            this._curPos._size = (long)0;
+            this._curPos._size = 0L;
             return true;
         }
 
@@ -97,11 +97,11 @@ namespace EvmeDex.Platform.FormProc
             bool succeeded;
             pbIsChar = false;
             pnChar = 0;
-            if (this._pVF.GetTCharPos() != (long)0)
+            if (this._pVF.GetTCharPos() != 0L)
             {
-                pbIsChar = this._curPos._chPrev != (char)13 && this._curPos._chPrev != (char)10;
+                pbIsChar = this._curPos._chPrev != '\r' && this._curPos._chPrev != '\n';
                 if (pbIsChar)
-                    pnChar = (int)this._curPos._chPrev;
+                    pnChar = this._curPos._chPrev;
                 succeeded = true;
             }
             else
@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.FormProc
                 while (bSkipSpace && char.IsWhiteSpace((char)this._curPos._ch));
                 pbIsChar = this._curPos._ch != '\r' && this._curPos._ch != '\n';
                 if (pbIsChar)
-                    pChar = (int)this._curPos._ch;
+                    pChar = this._curPos._ch;
                 this._pVF.SetTCharPos(lPos);
                 succeeded = true;
             }
@@ -455,13 +455,13 @@ namespace EvmeDex.Platform.FormProc
                     bForceCaps = true;
                 if (bForceCaps)
                 {
-                    this._curPos._ch = (int)char.ToUpper((char)this._curPos._ch);
+                    this._curPos._ch = char.ToUpper((char)this._curPos._ch);
                     // Steps back to the character just read so that the replacement lands on it.
                     this._pVF.SetTCharPos(this._pVF.GetTCharPos() - 1L);
                     this._pVF.ReplaceTChar(this._pVF.GetTCharPos(), (char)this._curPos._ch);
                 }
             }
-            pc = (int)this._curPos._ch;
+            pc = this._curPos._ch;
             // Codes 171 and 187 are both reported as field boundaries; the character is still
             // returned.
             if (pc == 171 || pc == 187)
@@ -480,7 +480,7 @@ namespace EvmeDex.Platform.FormProc
         public override bool GetText(out string pBuff)
         {
             bool succeeded;
-            if (this._pVF.TCharLength() > (long)int.MaxValue)
+            if (this._pVF.TCharLength() > int.MaxValue)
             {
                 pBuff = string.Empty;
                 succeeded = false;
