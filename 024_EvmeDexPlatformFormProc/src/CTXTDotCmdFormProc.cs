@@ -70,8 +70,7 @@ namespace EvmeDex.Platform.FormProc
             this._curPos._chPrev = prevPos._chPrev;
             this._curPos._size = 0L;
             this._curPos.SetPos(startPos);
-            bool succeeded = !this.HasError();
-            return succeeded;
+            return !this.HasError();
         }
 
         /// <summary>
