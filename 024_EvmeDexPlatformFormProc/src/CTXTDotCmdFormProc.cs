@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.FormProc
             long startPos = this._curPos.GetPos();
             while (this.ReadCode())
             {
-                if (this._curPos._ch == 187)
+                if (this._curPos._ch == Util.TEXT_RIGHT_CHEV)
                     break;
                 pchFldText.Append((char)this._curPos._ch);
             }
@@ -463,7 +463,7 @@ namespace EvmeDex.Platform.FormProc
             pc = this._curPos._ch;
             // Codes 171 and 187 are both reported as field boundaries; the character is still
             // returned.
-            if (pc == 171 || pc == 187)
+            if (pc == Util.TEXT_LEFT_CHEV || pc == Util.TEXT_RIGHT_CHEV)
                 pBoundaryType = BoundaryType.FieldBoundary;
             return true;
         }
