@@ -35,7 +35,7 @@ namespace EvmeDex.Platform.Parser
             // Make sure the item is undefined before we enter and start emitting the data items
             // that make up the list literal so that we get a "RECURSION" error correctly and
             // don't end up generating code that uses the external item instead of its own local
-            // results for defining itself. HD-2038
+            // results for defining itself.
             EmitLocalVariable(Result);
 
             // The push here is paired with the "$.PpU();" written in EndListLiteralExpression; the
@@ -311,7 +311,7 @@ namespace EvmeDex.Platform.Parser
         protected override void EmitBeginInterview()
         {
             _invStrm.Append("(function($){", NEWL(), NEWL());
-            // !is.Templates HD-1629, this is helpful in situations where multiple templates are compiled togehter, outside of Server.
+            // !is.Templates, this is helpful in situations where multiple templates are compiled togehter, outside of Server.
             _invStrm.Append("if(!$.Templates)", NEWL());
             _invStrm.Append(BeginBlock("{"));
             _invStrm.Append("$.Templates={};", NEWL());

@@ -620,7 +620,7 @@ namespace EvmeDex.Platform.Parser
             }
 
             // "ENU" becomes the ENG token so that it reaches the language case list below.
-            if (_token == Token.identTkn && GetTokenText() == "ENU")   // ENU is an alias for ENG, see 50098
+            if (_token == Token.identTkn && GetTokenText() == "ENU")   // ENU is an alias for ENG
                 _token = Token.engTkn;
 
             switch (_token)

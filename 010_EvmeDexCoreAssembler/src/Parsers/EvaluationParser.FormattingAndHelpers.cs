@@ -215,7 +215,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
             else
             {
-                // [case 9204] if this is a FormProcDocument and it's FPST_HT_5X, encode the literal text for XML.
+                // if this is a FormProcDocument and it's FPST_HT_5X, encode the literal text for XML.
                 formattedVal = val.Format(vf, pLangInfo, (_formProc != null ? _formProc.GetSpecificType() : FORMPROC_SPECIFIC_TYPE.FST_RTF), insertText);
             }
 
@@ -615,7 +615,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     {
                         // Notify FormProc we're in a delete block. The FormProc (or HTMLTextFormProc) is responsible for
                         // figuring out how much content the contiguous delete should remove.
-                        // [case 11992] In A5+ form markers are contiguous and it causes the document
+                        // In A5+ form markers are contiguous and it causes the document
                         // to become corrupt if we do this inside a table.
                         if (!InHiddenFieldInsertMode() ||
                             !((ITextFormProc)_formProc).InTable())
@@ -805,7 +805,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                             return;
                         }
 
-                        // [case: 9421] Determine whether the token refers to an file with a known type (.cl or .ct)
+                        // Determine whether the token refers to an file with a known type (.cl or .ct)
                         HDCmdLine templCmdLine = new HDCmdLine(insertText);
                         bool bHasFileExt = templCmdLine.GetExtension(out string pcFileExt);
 

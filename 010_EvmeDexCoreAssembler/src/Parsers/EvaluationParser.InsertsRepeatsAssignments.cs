@@ -684,7 +684,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                     /*
                         * Special case: Always take new LHS value of text variables.
                         * This ensures that closing and reopening a document causes callback
-                        * interview to reappear (bug 4411).
+                        * interview to reappear.
                         */
                     if(val.Type() == ValType.Text && tempVal.Type() == ValType.Text)
                     {

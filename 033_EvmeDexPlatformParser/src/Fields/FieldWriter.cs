@@ -866,20 +866,20 @@ namespace EvmeDex.Platform.Parser.Fields
                 switch (componentType)
                 {
                     case CompType.textVarType:
-                        return "T*"; // bug 14141, only use name letter prefix
+                        return "T*"; // only use name letter prefix
                     case CompType.dateVarType:
-                        return "D*"; // bug 14141, only use name letter prefix
+                        return "D*"; // only use name letter prefix
                     case CompType.numberVarType:
-                        return "N*"; // bug 14141, only use name letter prefix
+                        return "N*"; // only use name letter prefix
                     case CompType.trueFalseVarType:
-                        return "TF*"; // bug 14141, only use name letter prefix
+                        return "TF*"; // only use name letter prefix
                     case CompType.imageVarType:
-                        return "M*"; // bug 14141, only use name letter prefix
+                        return "M*"; // only use name letter prefix
                 }
             }
             else if (!string.IsNullOrEmpty(componentName) && componentName[componentName.Length - 1] != '*')
             {
-                return componentName + "*"; // bug 16152 - append a star to end of component name format //bug 14141 - don't add a '*' to the end of a '*' already has one
+                return componentName + "*"; // append a star to end of component name format // don't add a '*' to the end of a '*' already has one
             }
             return componentName;
         }
