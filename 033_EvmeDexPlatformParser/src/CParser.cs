@@ -1244,9 +1244,9 @@ namespace EvmeDex.Platform.Parser
 
 						// Get the field text
 						String fieldText;
-						if (!((IFormProc)txtForm).GetFieldText(out fieldText))
+						if (!txtForm.GetFieldText(out fieldText))
 						{
-							SetError(((IFormProc)txtForm).GetErrorText(), GetTokenRange());
+							SetError(txtForm.GetErrorText(), GetTokenRange());
 							break;
 						}
 						// If parsing a literal text string, signal OnBeginScript
@@ -1281,20 +1281,20 @@ namespace EvmeDex.Platform.Parser
 				{
 					if (ch == 'r' || ch == 't')
 					{
-						IFormMarker pMarkBegin = ((IFormProc)txtForm).AllocMarker();
+						IFormMarker pMarkBegin = txtForm.AllocMarker();
 						if (pMarkBegin != null)
 						{
 							// The begin marker is placed at the backslash and the end marker after
 							// the escape letter, so Delete removes exactly those two characters
 							// before the single code is inserted.
 							txtForm.ReadPrevCode();
-							((IFormProc)txtForm).GetPos(pMarkBegin);
+							txtForm.GetPos(pMarkBegin);
 							txtForm.ReadNextCode();
 							txtForm.ReadNextCode();
-							IFormMarker pMarkEnd = ((IFormProc)txtForm).AllocMarker();
+							IFormMarker pMarkEnd = txtForm.AllocMarker();
 							if (pMarkEnd != null)
 							{
-								((IFormProc)txtForm).GetPos(pMarkEnd);
+								txtForm.GetPos(pMarkEnd);
 								txtForm.Delete(pMarkBegin, pMarkEnd);
 								if (ch == 'r')
 								{
@@ -1304,13 +1304,13 @@ namespace EvmeDex.Platform.Parser
 								{
 									txtForm.Insert(TEXT_CODE._TAB);
 								}
-								((IFormProc)txtForm).FreeMarker(pMarkEnd);
+								txtForm.FreeMarker(pMarkEnd);
 							}
 							else
 							{
 								SetError(Resources.OUT_OF_MEMORY, NO_SCANNER_POS);
 							}
-							((IFormProc)txtForm).FreeMarker(pMarkBegin);
+							txtForm.FreeMarker(pMarkBegin);
 						}
 						else
 						{
@@ -1658,7 +1658,7 @@ namespace EvmeDex.Platform.Parser
 			int cNonDerived = 0;
 			// Record, multiple choice and undefined types are left out of the message, unless
 			// removing them would leave nothing to list.
-			compMask &= (CompMask)(~(CompMask.M_RECORD_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_NULL_MASK));
+			compMask &= ~(CompMask.M_RECORD_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_NULL_MASK);
 			if (compMask == 0)
 				compMask = compMaskOriginal & ~((CompMask.M_NULL_MASK));
 
@@ -4316,15 +4316,15 @@ namespace EvmeDex.Platform.Parser
 			ITextFormProc textFormProc = (ITextFormProc)_formProc;
 			bool found = false;
 			int depth = 1;
-			bool oldInsertMode = ((IFormProc)textFormProc).GetInsertMode();
-			((IFormProc)textFormProc).SetInsertMode(false);
+			bool oldInsertMode = textFormProc.GetInsertMode();
+			textFormProc.SetInsertMode(false);
 			IScanner scanner = ScannerFactory.CreateTextScanner("");
 			while (ContParsing() && !found && textFormProc.GetNextFieldInCell())
 			{
 				String fieldText;
-				if (!((IFormProc)textFormProc).GetFieldText(out fieldText, false))
+				if (!textFormProc.GetFieldText(out fieldText, false))
 				{
-					SetError(((IFormProc)textFormProc).GetErrorText(), NO_SCANNER_POS);
+					SetError(textFormProc.GetErrorText(), NO_SCANNER_POS);
 					break;
 				}
 				scanner.SetSourceText(fieldText);
@@ -4347,7 +4347,7 @@ namespace EvmeDex.Platform.Parser
 					break;
 				}
 			}
-			((IFormProc)textFormProc).SetInsertMode(oldInsertMode);
+			textFormProc.SetInsertMode(oldInsertMode);
 			return found;
 		}
 

@@ -24,7 +24,7 @@ namespace EvmeDex.Platform.Parser
         {
             get
             {
-                return ((EvmeDex.Platform.Components.Component)_textVar).Name;
+                return _textVar.Name;
             }
         }
         public override string GetCompName()
@@ -34,7 +34,7 @@ namespace EvmeDex.Platform.Parser
         public override void SetCompName(string compName)
         {
             // Read-only components are left unchanged. The rename is silently skipped for them.
-            if (!((EvmeDex.Platform.Components.Component)_textVar).IsReadOnly)
+            if (!_textVar.IsReadOnly)
             {
                 _textVar.AnswerSuggestionSourceName = compName;
             }
@@ -62,7 +62,7 @@ namespace EvmeDex.Platform.Parser
         {
             get
             {
-                return ((EvmeDex.Platform.Components.Component)_textVar).Name;
+                return _textVar.Name;
             }
         }
         public override string GetCompName()
@@ -71,7 +71,7 @@ namespace EvmeDex.Platform.Parser
         }
         public override void SetCompName(string compName)
         {
-            if (!((EvmeDex.Platform.Components.Component)_textVar).IsReadOnly)
+            if (!_textVar.IsReadOnly)
             {
                 _textVar.AnswerSuggestionSourceColumn = compName;
             }
@@ -99,7 +99,7 @@ namespace EvmeDex.Platform.Parser
         {
             get
             {
-                return ((EvmeDex.Platform.Components.Component)_mcVar).Name;
+                return _mcVar.Name;
             }
         }
         public override string GetCompName()
@@ -108,7 +108,7 @@ namespace EvmeDex.Platform.Parser
         }
         public override void SetCompName(string compName)
         {
-            if (!((EvmeDex.Platform.Components.Component)_mcVar).IsReadOnly)
+            if (!_mcVar.IsReadOnly)
             {
                 _mcVar.DefaultMergeList = compName;
             }
@@ -136,7 +136,7 @@ namespace EvmeDex.Platform.Parser
         {
             get
             {
-                return ((EvmeDex.Platform.Components.Component)_selVar).Name;
+                return _selVar.Name;
             }
         }
         public override string GetCompName()
@@ -145,7 +145,7 @@ namespace EvmeDex.Platform.Parser
         }
         public override void SetCompName(string compName)
         {
-            if (!((EvmeDex.Platform.Components.Component)_selVar).IsReadOnly)
+            if (!_selVar.IsReadOnly)
             {
                 _selVar.OptionSource = compName;
             }
@@ -172,7 +172,7 @@ namespace EvmeDex.Platform.Parser
         {
             get
             {
-                return ((EvmeDex.Platform.Components.Component)_dialog).Name;
+                return _dialog.Name;
             }
         }
         public override string GetCompName()
@@ -183,7 +183,7 @@ namespace EvmeDex.Platform.Parser
         {
             // Both the owning dialog and the item itself must be writable. If either is read-only,
             // the rename is skipped silently.
-            if (!((EvmeDex.Platform.Components.Component)_dialog).IsReadOnly
+            if (!_dialog.IsReadOnly
             && !_item.IsReadOnly)
             {
                 _item.Name = compName;
@@ -211,7 +211,7 @@ namespace EvmeDex.Platform.Parser
         {
             get
             {
-                return ((EvmeDex.Platform.Components.Component)_database).Name;
+                return _database.Name;
             }
         }
         public override string GetCompName()
@@ -222,7 +222,7 @@ namespace EvmeDex.Platform.Parser
         {
             // The owning database and the filter must both be writable. Otherwise the variable
             // name is left unchanged.
-            if (!((EvmeDex.Platform.Components.Component)_database).IsReadOnly
+            if (!_database.IsReadOnly
             && !_varColCond.IsReadOnly)
             {
                 _varColCond.VarName = compName;
@@ -251,7 +251,7 @@ namespace EvmeDex.Platform.Parser
         {
             get
             {
-                return ((EvmeDex.Platform.Components.Component)_staticText).Name;
+                return _staticText.Name;
             }
         }
         /// <summary>
@@ -264,7 +264,7 @@ namespace EvmeDex.Platform.Parser
         }
         public override void SetCompName(string compName)
         {
-            if (!((EvmeDex.Platform.Components.Component)_staticText).IsReadOnly)
+            if (!_staticText.IsReadOnly)
             {
                 _staticText.ComputedVariableName = compName;
             }
@@ -295,7 +295,7 @@ namespace EvmeDex.Platform.Parser
         {
             get
             {
-                return ((EvmeDex.Platform.Components.Component)_varList).Name;
+                return _varList.Name;
             }
         }
         public override string GetCompName()
@@ -306,7 +306,7 @@ namespace EvmeDex.Platform.Parser
         {
             EvmeDex.Platform.Components.DialogItemInfo dii = _varList.Items[
             _index];
-            if (!((EvmeDex.Platform.Components.Component)_varList).IsReadOnly
+            if (!_varList.IsReadOnly
             && dii != null && !dii.IsReadOnly && dii.HasMapping()
             && !dii.Mapping.IsReadOnly)
             {
@@ -533,7 +533,7 @@ namespace EvmeDex.Platform.Parser
             0;
             // A property ID of zero means no property was given, so the property part is skipped.
             bool bpi = (includeLocs & ParseLocationType.PropertyLocInfo) !=
-            0 && (CompPropID)0 != _compPropID;
+            0 && 0 != _compPropID;
             bool bfi = (includeLocs & ParseLocationType.FileLocInfo) != 0;
             bool bli = (includeLocs & ParseLocationType.FieldLocInfo) != 0
             && !string.IsNullOrEmpty(lst);

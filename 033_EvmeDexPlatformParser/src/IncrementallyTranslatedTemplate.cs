@@ -782,7 +782,7 @@ namespace EvmeDex.Platform.Parser
             IEnumerable<Variable> vars = null;   
 
             //Create a transltedField            
-            var transltedField = new TranslatedTemplateField(questionText, (ITemplateContext)testTemplateContext, usePrettyFormatting, null,
+            var transltedField = new TranslatedTemplateField(questionText, testTemplateContext, usePrettyFormatting, null,
                 compRefs, Enumerable.Empty<FileDependency>(), Enumerable.Empty<DataSource>(), Enumerable.Empty<KeyValuePair<string, DateTime?>>(), Enumerable.Empty<string>(), fieldKind, js, vars);
 
             //Create a transltedFields

@@ -222,7 +222,7 @@ namespace EvmeDex.Platform.Parser {
             CParseItem parseItem;
             if (IsGraphicalFormTemplateType(templateType)) {
                 IGraphicFormProc graphicFormProc =
-                    (IGraphicFormProc)formProcFactory.CreateGraphicTemplateFieldFormProc(templateType, templateFields);
+                    formProcFactory.CreateGraphicTemplateFieldFormProc(templateType, templateFields);
                 // A placeholder session is passed so that building a parse item does not need a
                 // real forms session.
                 IHotFormsSession session = new DummyHotFormsSession();
@@ -239,7 +239,7 @@ namespace EvmeDex.Platform.Parser {
                 templateType == FileType.WP6Template ||
                 templateType == FileType.HtmlTemplate) {
                 ITextFormProc textFormProc =
-                    (ITextFormProc)formProcFactory.CreateTextTemplateFieldFormProc(templateType, templateFields);
+                    formProcFactory.CreateTextTemplateFieldFormProc(templateType, templateFields);
 
                 parseItem = new TextTmplParseItem(templateFilePath, this, textFormProc);
             }
@@ -875,7 +875,7 @@ namespace EvmeDex.Platform.Parser {
             // A cached translation is reused only when it was built from this very component
             // context instance (reference comparison) and with the same formatting flag; a
             // different context for the same file path is a miss and is re-translated.
-            if (translatedComponentsCache != null && translatedComponentsCache.TryGetValue(componentContext.FilePath, out TranslatedComponents cachedComponents) && (object)cachedComponents.ComponentContext == (object)componentContext && cachedComponents.UsePrettyFormatting == usePrettyFormatting) {
+            if (translatedComponentsCache != null && translatedComponentsCache.TryGetValue(componentContext.FilePath, out TranslatedComponents cachedComponents) && cachedComponents.ComponentContext == componentContext && cachedComponents.UsePrettyFormatting == usePrettyFormatting) {
                 // Cache hit
                 translatedComponents = cachedComponents;
             }

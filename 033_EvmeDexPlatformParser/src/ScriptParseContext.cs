@@ -46,7 +46,7 @@ namespace EvmeDex.Platform.Parser
 
 		public override ParseContext DeepCopy(string newItemFilePath = null)
 		{
-			return (ParseContext)new ScriptParseContext (this, newItemFilePath);
+			return new ScriptParseContext (this, newItemFilePath);
 		}
 		
 		public override string GetDescription ()  

@@ -542,7 +542,7 @@ namespace EvmeDex.Platform.Parser {
 				case DialogItemType.ScriptLinkDialogElement:
 				case DialogItemType.WebLinkDialogElement:
 				case DialogItemType.InterviewEventDialogElement: {
-					DialogElement de = (DialogElement)staticTextElement;
+					DialogElement de = staticTextElement;
 					LinkDialogElement hDeLink = (LinkDialogElement)de;
 					if (hDeLink.LinkDisplayType != LinkDisplayType.Button) {
 						this.EmitStringProp("dt", "H", true, true);

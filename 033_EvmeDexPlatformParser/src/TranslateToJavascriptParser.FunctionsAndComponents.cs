@@ -467,7 +467,7 @@ namespace EvmeDex.Platform.Parser
                 VariableListParseContext pc = new VariableListParseContext(
                                                                            _parseItem.ItemFilePath,
                                                                            _parseItem.ComponentContext.GetFilePath(varList),
-                                                                           ((Component)varList).Name,
+                                                                           varList.Name,
                                                                            ParsePurposeType.UndefinedPurpose);
                 // When the context cannot be pushed, the item is skipped and no pop is needed;
                 // PopParseContext below must stay paired with a successful push.
@@ -491,7 +491,7 @@ namespace EvmeDex.Platform.Parser
                     if(var != null)
                         SetError(ParserProperties.DLG_ITEM_UNSUPPORTED_TYPE, NO_SCANNER_POS, Component.CompTypeNameFull(var.CompType), var.Name);
                     else
-                        SetError(ParserProperties.DLG_ITEM_NOT_FOUND, NO_SCANNER_POS, varList.Items[i].Name, ((Component)varList).Name);
+                        SetError(ParserProperties.DLG_ITEM_NOT_FOUND, NO_SCANNER_POS, varList.Items[i].Name, varList.Name);
                 } 
                 else 
                 {
@@ -505,7 +505,7 @@ namespace EvmeDex.Platform.Parser
                     // A child dialog that eventually contains its parent would make emission
                     // recurse without end, so the circle is reported as an error.
                     if(var.CompType == CompType.variableListType && HasChildDialogCircle(varList, (Dialog)var)) 
-                        SetError(ParserProperties.DLG_ITEM_CIRCLE, NO_SCANNER_POS, var.Name, ((Component)varList).Name);
+                        SetError(ParserProperties.DLG_ITEM_CIRCLE, NO_SCANNER_POS, var.Name, varList.Name);
 
                 }
 
@@ -517,7 +517,7 @@ namespace EvmeDex.Platform.Parser
                     {
                         Dialog itemVarList = GetVarList(var);
                         if(itemVarList != null && itemVarList != varList)
-                            SetError(ParserProperties.DLG_ITEM_LINKED_TO_OTHER_DIALOG, NO_SCANNER_POS, var.Name, ((Component)varList).Name, ((Component)itemVarList).Name);
+                            SetError(ParserProperties.DLG_ITEM_LINKED_TO_OTHER_DIALOG, NO_SCANNER_POS, var.Name, varList.Name, itemVarList.Name);
                     }
                 }
 
@@ -565,7 +565,7 @@ namespace EvmeDex.Platform.Parser
 
                 if((_translationOptions & TranslationOptions.UsePrettyFormatting) != 0) 
                 {
-                    _invStrm.Append("// Dialog: ", ((Component)varList).Name, NEWL());
+                    _invStrm.Append("// Dialog: ", varList.Name, NEWL());
                 }
 
                 _invStrm.Append("stack.Push([]);", NEWL(), NEWL());
@@ -588,7 +588,7 @@ namespace EvmeDex.Platform.Parser
                 
                 if(!string.IsNullOrEmpty(varList.Script)) 
                 {
-                    string dotName = "tpl." + EscapeIdent(((Component)varList).Name) + "_Script";
+                    string dotName = "tpl." + EscapeIdent(varList.Name) + "_Script";
                     EmitFuncProp("s", dotName);
                     Script(varList, ParsePurposeType.UndefinedPurpose);
                     CheckIfError();
@@ -803,12 +803,12 @@ namespace EvmeDex.Platform.Parser
                 _invStrm.Append(NEWL());
                 if (EmittedComponentsList != null)
                 {
-                    EmittedComponentsList.Add(((Component)varList).Name);
+                    EmittedComponentsList.Add(varList.Name);
                 }
 
                 // Inside the interview, a dialog is recorded in the variable collection as a
                 // true/false answer.
-                AddToVariableCollection(((Component)varList).Name, IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE);
+                AddToVariableCollection(varList.Name, IVarCollection.AnswerTypeID.TRUE_FALSE_TYPE);
             }
         }
 
@@ -869,16 +869,16 @@ namespace EvmeDex.Platform.Parser
                 EmitParameters(compVar.Parameters);
             }
 
-            EmitStringProp("y", HDToJSValueCode(((Component)compVar).ValType), true, true);
+            EmitStringProp("y", HDToJSValueCode(compVar.ValType), true, true);
 
-            string dotName = "tpl." + EscapeIdent(((Component)compVar).Name) + "_Script";
+            string dotName = "tpl." + EscapeIdent(compVar.Name) + "_Script";
             EmitFuncProp("s", dotName);
 
             // Record-valued computations get an extra "_Sum" function property as well as the
             // script.
-            if(((Component)compVar).ValType == ValType.Record) 
+            if(compVar.ValType == ValType.Record) 
             {
-                dotName = "tpl." + EscapeIdent(((Component)compVar).Name) + "_Sum";
+                dotName = "tpl." + EscapeIdent(compVar.Name) + "_Sum";
                 EmitFuncProp("sd", dotName);
             }
 
@@ -893,7 +893,7 @@ namespace EvmeDex.Platform.Parser
 
             if (EmittedComponentsList != null)
             {
-                EmittedComponentsList.Add(((Component) compVar).Name);
+                EmittedComponentsList.Add(compVar.Name);
             }
         }
 

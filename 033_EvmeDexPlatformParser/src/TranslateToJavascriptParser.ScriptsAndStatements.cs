@@ -94,7 +94,7 @@ namespace EvmeDex.Platform.Parser
 			}
 
 			//Check if all tokens consumed
-			if ((Token)_token != Token.endOfSrcTkn && ErrorSet())
+			if (_token != Token.endOfSrcTkn && ErrorSet())
 			{
 				DetectExtraCompRefs(compVar, GetTokenStart(), parseOrigin);
 			}
@@ -124,7 +124,7 @@ namespace EvmeDex.Platform.Parser
 			_invStrm.Append(NEWL());
 			_invStrm = curInvStrm;
 			//Check if all tokens consumed
-			if ((Token)_token != Token.endOfSrcTkn && ErrorSet())
+			if (_token != Token.endOfSrcTkn && ErrorSet())
 			{
 				DetectExtraCompRefs(varList, GetTokenStart(), parseOrigin);
 			}
@@ -161,7 +161,7 @@ namespace EvmeDex.Platform.Parser
 			_invStrm.Append("return ", GetJSLocalIdent(ValType.Text), ";", NEWL());
             _invStrm.Append(EndBlock("}"));
 			_invStrm.Append(")");
-			if ((Token)_token != Token.toTkn)
+			if (_token != Token.toTkn)
 			{
 				SetSyntaxError(Token.toTkn, "TO");
 				return;
@@ -179,7 +179,7 @@ namespace EvmeDex.Platform.Parser
             int nIndex;
 			// Parameters and local variables of the script cannot be targets of ADD; the message
 			// says which of the two was found.
-			if (_scriptComp != null && (Token)_token == Token.identTkn && InScriptParseContext() &&
+			if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() &&
 				_scriptComp.IsLocalName(GetTokenText(), out lFound, out nIndex))
 			{
 				SetError((lFound) ? Resources.DA_NO_PARAMS_EXPECTED :
@@ -187,7 +187,7 @@ namespace EvmeDex.Platform.Parser
 				return;
 			}
 
-			if (_optSrcComp != null && (Token)_token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out nIndex))
+			if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out nIndex))
 			{
 				SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
 				return;
@@ -238,7 +238,7 @@ namespace EvmeDex.Platform.Parser
 			// A "[" only counts as a manual index when it is on the same text line as the table
 			// name; on a new line it is left for the next statement.
 			if (v.CompType == CompType.tableVarType &&
-				(Token)_token == Token.leftSqrBrktTkn && IsOnSameTextLine(varEnd, GetTokenStart()))
+				_token == Token.leftSqrBrktTkn && IsOnSameTextLine(varEnd, GetTokenStart()))
 			{
 				_invStrm.Append(EscapeName(v), "\",");
 				EmitManualIndex();
@@ -277,7 +277,7 @@ namespace EvmeDex.Platform.Parser
 			GetNextToken(true);
             bool lFound;
             int nIndex;
-			if (_scriptComp != null && (Token)_token == Token.identTkn && InScriptParseContext() &&
+			if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() &&
 				_scriptComp.IsLocalName(GetTokenText(), out lFound, out nIndex))
 			{
 				SetError((lFound) ? Resources.DA_NO_PARAMS_EXPECTED :
@@ -285,7 +285,7 @@ namespace EvmeDex.Platform.Parser
 				return;
 			}
 
-			if (_optSrcComp != null && (Token)_token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out nIndex))
+			if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out nIndex))
 			{
 				SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
 				return;
@@ -304,7 +304,7 @@ namespace EvmeDex.Platform.Parser
 			int varEnd = GetTokenEnd();
 			GetNextToken(true);
 			if (v.CompType == CompType.tableVarType &&
-				(Token)_token == Token.leftSqrBrktTkn && IsOnSameTextLine(varEnd, GetTokenStart()))
+				_token == Token.leftSqrBrktTkn && IsOnSameTextLine(varEnd, GetTokenStart()))
 			{
 				_invStrm.Append(EscapeName(v), "\",");
 				EmitManualIndex();
@@ -336,14 +336,14 @@ namespace EvmeDex.Platform.Parser
             int nIndex;
 			// Unlike ADD and CLEAR, a local name is allowed here: erasing it sets the JS local to
 			// null.
-			if (_scriptComp != null && (Token)_token == Token.identTkn && InScriptParseContext() &&
+			if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() &&
 				_scriptComp.IsLocalName(GetTokenText(), out lFound, out nIndex))
 			{
 				_invStrm.Append(GetLocalIdent(lFound, nIndex), "=null;", NEWL());
 				GetNextToken(true);
 				return;
 			}
-			if (_optSrcComp != null && (Token)_token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out nIndex))
+			if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out nIndex))
 			{
 				SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
 				return;
@@ -498,8 +498,8 @@ namespace EvmeDex.Platform.Parser
                 _invStrm.Append(EndBlock("}"));
 				structureCount++;
 			}
-			while ((Token)_token == Token.elseIfTkn);
-			if ((Token)_token == Token.elseTkn)
+			while (_token == Token.elseIfTkn);
+			if (_token == Token.elseTkn)
 			{
 				_invStrm.Append("else", NEWL());
 				_invStrm.Append(BeginBlock("{"));
@@ -520,11 +520,11 @@ namespace EvmeDex.Platform.Parser
 			_invStrm.Append(EndBlock("}"));
 
 			//Check for ENDIF
-			if ((Token)_token == Token.endIfTkn)
+			if (_token == Token.endIfTkn)
 			{
 				GetNextToken(true);
 			}
-			else if ((Token)_token == Token.endOfSrcTkn)
+			else if (_token == Token.endOfSrcTkn)
 			{
 				SetError(Resources.DA_NO_MATCHING_ENDIF, ifRange);
 			}
@@ -676,14 +676,14 @@ namespace EvmeDex.Platform.Parser
 						_invStrm.Append("$.PpR();", NEWL());
 
 						//Check for endrepeat
-						if ((Token)_token == Token.endRepeatTkn)
+						if (_token == Token.endRepeatTkn)
 						{
 							// PopRepeat runs only on a matching ENDREPEAT; in the error paths the
 							// repeat stays pushed.
 							PopRepeat();
 							GetNextToken(true);
 						}
-						else if ((Token)_token == Token.endOfSrcTkn)
+						else if (_token == Token.endOfSrcTkn)
 						{
 							SetError(Resources.DA_NO_MATCHING_ENDREPEAT, repeatRange);
 						}
@@ -728,15 +728,15 @@ namespace EvmeDex.Platform.Parser
 
         protected override void VariableModifierStatement()
 		{
-			if ((Token)_token == Token.answeredTkn || (Token)_token == Token.concealTkn ||
-				(Token)_token == Token.exposeTkn || (Token)_token == Token.noTkn)
+			if (_token == Token.answeredTkn || _token == Token.concealTkn ||
+				_token == Token.exposeTkn || _token == Token.noTkn)
 			{
 				SetError(Resources.KEYWORD_NO_LONGER_SUPPORTED, GetTokenRange(), GetTokenText());
 				return;
 			}
 			Token token = _token;
 			GetNextToken(true);
-			if ((Token)_token == Token.allTkn)
+			if (_token == Token.allTkn)
 			{
 				// This cast assumes the script belongs to a dialog. ALL emits nothing when the
 				// dialog has no items.
@@ -748,13 +748,13 @@ namespace EvmeDex.Platform.Parser
 			else
 			{
                 //Variable name keywords are always Text instead of Identifier
-                if ((Token)_token == Token.textTkn)
+                if (_token == Token.textTkn)
 				{
 					_token = Token.identTkn;
 				}
                 bool lFound;
                 int nIndex;
-				if (_scriptComp != null && (Token)_token == Token.identTkn && InScriptParseContext() &&
+				if (_scriptComp != null && _token == Token.identTkn && InScriptParseContext() &&
 					_scriptComp.IsLocalName(GetTokenText(), out lFound, out nIndex))
 				{
 					SetError((lFound) ? Resources.DA_NO_PARAMS_EXPECTED :
@@ -762,7 +762,7 @@ namespace EvmeDex.Platform.Parser
 					return;
 				}
 
-				if (_optSrcComp != null && (Token)_token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out nIndex))
+				if (_optSrcComp != null && _token == Token.identTkn && InScriptParseContext() && _optSrcComp.IsLocalName(GetTokenText(), out nIndex))
 				{
 					SetError(Resources.DA_NO_COLUMN_EXPECTED, GetTokenRange());
 					return;
@@ -828,12 +828,12 @@ namespace EvmeDex.Platform.Parser
 
 				_invStrm.Append("while(", blockResult, ");", NEWL());
 
-				if ((Token)_token == Token.endWhileTkn)
+				if (_token == Token.endWhileTkn)
 				{
 					PopWhile();
 					GetNextToken(true);
 				}
-				else if ((Token)_token == Token.endOfSrcTkn)
+				else if (_token == Token.endOfSrcTkn)
 				{
 					SetError(Resources.DA_NO_MATCHING_ENDWHILE, whileRange);
 				}
@@ -891,7 +891,7 @@ namespace EvmeDex.Platform.Parser
 			// evaluating it.
 			int invPos = _invStrm.GetPos();
 			Value val = AndExpression(expectedValType);
-			while (val != null && (Token)_token == Token.orTkn)
+			while (val != null && _token == Token.orTkn)
 			{
 				Token tokOper = _token;
 				ScriptRange opRange = GetTokenRange();
@@ -941,7 +941,7 @@ namespace EvmeDex.Platform.Parser
 			// Built the same way as OrExpression, using $.TF.LAN.
 			int invPos = _invStrm.GetPos();
 			Value val = ComparisonExpression(expectedValType);
-			while (val != null && (Token)_token == Token.andTkn)
+			while (val != null && _token == Token.andTkn)
 			{
 				Token tokOper = _token;
 				ScriptRange opRange = GetTokenRange();

@@ -132,7 +132,7 @@ namespace EvmeDex.Platform.Parser
 
 			// Any column type other than number or date gets the true/false message, since text
 			// columns never reach this method.
-			badLitMsg = (ValType) fieldDef.Type switch 
+			badLitMsg = fieldDef.Type switch 
 			{
 				ValType.Number => Properties.Resources.LITERAL_NUMBER_EXPECTED,
 				ValType.Date => Properties.Resources.LITERAL_DATE_EXPECTED,
@@ -184,7 +184,7 @@ namespace EvmeDex.Platform.Parser
                 // A fresh unanswered result and the column's type give the literal parsers the
                 // same context a variable of that type would have.
                 _compVarResult = new UnansweredValue();
-				_compVarType = (ValType) fieldDef.Type;
+				_compVarType = fieldDef.Type;
 		
 				GetNextToken(true);
 				tokenRange = GetTokenRange();
@@ -198,7 +198,7 @@ namespace EvmeDex.Platform.Parser
                             // A literal of the wrong type, for example a decimal in a date column,
                             // is an error and leaves keyValue null, which stops duplicate checking
                             // for the rest of this row's key.
-                            if ((ValType) litValue.Type() != (ValType) fieldDef.Type)
+                            if (litValue.Type() != fieldDef.Type)
                             {
                                 SetError(badLitMsg, tokenRange);
                             }
@@ -213,7 +213,7 @@ namespace EvmeDex.Platform.Parser
                         litValue = IntegerLitOperand();
                         if (litValue != null)
                         {
-                            if ((ValType)litValue.Type() != (ValType) fieldDef.Type)
+                            if (litValue.Type() != fieldDef.Type)
                             {
                                 SetError(badLitMsg, tokenRange);
                             }
@@ -229,7 +229,7 @@ namespace EvmeDex.Platform.Parser
                         litValue = BooleanLitOperand();
                         if (litValue != null)
                         {
-                            if ((ValType)litValue.Type() != fieldDef.Type)
+                            if (litValue.Type() != fieldDef.Type)
                             {
                                 SetError(badLitMsg, tokenRange);
                             }
@@ -313,10 +313,10 @@ namespace EvmeDex.Platform.Parser
 				_optSrcCompLocation = null;
                 _optSrcCompColumns = null;
                 _compVarResult = new UnansweredValue();
-                _compVarType = (ValType) fieldDef.Type;
+                _compVarType = fieldDef.Type;
                 GetNextToken(true);
 				prevScanPos = GetTokenRange();
-				Expression((ValType) fieldDef.Type);
+				Expression(fieldDef.Type);
 				// Trailing comma-separated parts after the first expression are skipped over, not
 				// parsed as expressions; only the end-of-script check below applies.
 				while (ContParsing() && _token == Token.commaTkn)

@@ -1894,7 +1894,7 @@ namespace EvmeDex.Platform.Parser
                         Component comp = _baseParseItem.ComponentContext.FindComponent(documentTitleComp, CompMask.M_COMPUTED_VAR);
                         if (comp is Component)
                         {
-                            var compComp = ((Component)comp) as ComputedVariable;
+                            var compComp = comp as ComputedVariable;
                             ProcessComponentReference(comp);
                             if (compComp.ResultType != ValType.Text)
                             {

@@ -42,7 +42,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					if (var == variable)
 						iMyPos = iLevelCount;
 
-					if ((GetValuePtr(var as Variable, null, AnswerUsage.NotTested) as TrueFalseValue).GetBool())
+					if ((GetValuePtr(var, null, AnswerUsage.NotTested) as TrueFalseValue).GetBool())
 						++iLevelCount;
 				}
 			}

@@ -97,7 +97,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				indexInfo = curIndices;
 			}
 
-			return Answered((Component)comp, indexInfo, recordFieldName, _ansSet, this, false, pbEmptyDlg, bForMaxAnswer);
+			return Answered(comp, indexInfo, recordFieldName, _ansSet, this, false, pbEmptyDlg, bForMaxAnswer);
 		}
 
 		/// <summary>
@@ -144,7 +144,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 								formProc.ReadPrevCode();
 								bool bInserted = true;
 								string fieldText;
-								if (formProc.IsField() && ((IFormProc)formProc).GetFieldText(out fieldText))
+								if (formProc.IsField() && formProc.GetFieldText(out fieldText))
 								{
 									if (_scanner == null)
 									{
@@ -186,7 +186,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					{
 						// get modified text
 						var textBuffer = new StringBuilder();
-						((IFormProc)formProc).Reset();
+						formProc.Reset();
 						// StripFile returns 0 when there is no more text, so the loop joins all
 						// stripped pieces in order.
 						while (true)
@@ -265,7 +265,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		private Value ParseDynamicTextDataCell(string cellText, RecordFieldDef fieldDef)
 		{
-			string text = ParseText(cellText, (BoolRef)null, true);
+			string text = ParseText(cellText, null, true);
 			if (ContParsing() == false)
 			{
 				return null;

@@ -348,7 +348,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 // This restores the stack pushed in PushUnscriptedRepeat when a new hierarchy was
                 // started.
-                _pRptDataStack = (RepeatDataStack)_rptDataStackStack.Pop();
+                _pRptDataStack = _rptDataStackStack.Pop();
             }
         }
 

@@ -115,7 +115,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     // With a field name the count comes from that field's list. Without one it
                     // comes from the answer after ValidateKeys.
-                    Value v = (fieldName != null) ? GetMultiSelectVariableField(m, fieldName, value) : ValidateKeys(m, value) as Value;
+                    Value v = (fieldName != null) ? GetMultiSelectVariableField(m, fieldName, value) : ValidateKeys(m, value);
                     if (v != null)
                     {
                         switch (v.Type())
@@ -358,7 +358,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		Value MonthOfFuncEval(CParameters parameters)
 		{
-			return new NumberValue((int)parameters.GetValParam(0).DateVal().GetDate().Value.Month);
+			return new NumberValue(parameters.GetValParam(0).DateVal().GetDate().Value.Month);
 		}
 
 		Value MonthsFromFuncEval(CParameters parameters)
@@ -388,7 +388,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				// Only the first choice is checked. It is returned when the question's Options do
 				// not contain it, and empty text is returned when they do.
 				string text = ((MultipleChoiceValue)choiceAnswer).GetChoice(0);
-				return (multipleChoiceVariable.Options.IndexOf(text) != -1) ? (Value)new TextValue(string.Empty) : (Value)new TextValue(text);
+				return (multipleChoiceVariable.Options.IndexOf(text) != -1) ? new TextValue(string.Empty) : new TextValue(text);
 			}
 			else if (parameters.GetVarParam(0).VarType() == C.CompType.textVarType)
 			{

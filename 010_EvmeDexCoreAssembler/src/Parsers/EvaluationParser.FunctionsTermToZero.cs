@@ -630,7 +630,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				{
 					return new UnansweredValue();
 				}
-				return (parameters.GetValParam(0).NumberVal() as Value).ValueCopy();
+				return parameters.GetValParam(0).NumberVal().ValueCopy();
 			}
 			if (parameters.GetVarParam(0).VarType() == CompType.numberVarType)
 			{

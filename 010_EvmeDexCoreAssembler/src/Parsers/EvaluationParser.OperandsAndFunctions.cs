@@ -762,7 +762,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // A date parameter with no value makes the age unanswered instead of raising an error.
             return arg.HasValue
                 ? new NumberValue(Util.YearsFrom(DateTime.Today, arg.Value))
-                : (Value) new UnansweredValue();
+                : new UnansweredValue();
         }
     }
 }

@@ -64,17 +64,17 @@ namespace EvmeDex.Core.Assembler.Parsers
 						lPtr = (int)((NumberValue)pVal).GetNumber().GetDouble() - 1;
 						if (lPtr < 0)
 							lPtr = 0;
-						else if (lPtr >= Math.Max((_parseItem as CParseItem).MaxRepeatCount, PARSE_MAX_MANUAL_INDEX))
+						else if (lPtr >= Math.Max(_parseItem.MaxRepeatCount, PARSE_MAX_MANUAL_INDEX))
 						{
 							// The message depends on which limit was passed. If neither the
 							// preference nor the hard limit is reached, the error is still raised,
 							// with empty text.
 							string sError = String.Empty;
-							if (lPtr >= (_parseItem as CParseItem).MaxRepeatCountPref)
+							if (lPtr >= _parseItem.MaxRepeatCountPref)
 							{
 								sError = String.Format(
 									Properties.Resources.MAX_EXPLICIT_INDEX_EXCEEDED1,
-									(_parseItem as CParseItem).MaxRepeatCountPref);
+									_parseItem.MaxRepeatCountPref);
 								sError += Properties.Resources.MAX_EXPLICIT_INDEX_EXCEEDED2;
 							}
 							else if (lPtr >= CParseItem.MaxRepeatCountLimit)

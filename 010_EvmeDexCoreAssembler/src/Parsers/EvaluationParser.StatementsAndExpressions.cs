@@ -38,7 +38,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       }
       else
       {
-        Component comp = this.ParseComponent(CompMask.M_ALL_DLGITEMS, (string) null);
+        Component comp = this.ParseComponent(CompMask.M_ALL_DLGITEMS, null);
         if ((comp != null) && this.EvalOn())
         {
           Answer answer;
@@ -55,18 +55,18 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // A null repeat stack is passed, so the answer is fetched without repeat indexes.
                 // AnswerUsage.NotTested keeps the erase from being counted as a test of the
                 // answer.
-                answer = this.GetAnswer((Variable) var, (RepeatPtrStack) null, AnswerUsage.NotTested);
+                answer = this.GetAnswer((Variable) var, null, AnswerUsage.NotTested);
                 if (answer != null)
                   answer.ClearValue();
               }
             }
-            answer = this.GetAnswer((Variable) dialog, (RepeatPtrStack) null, AnswerUsage.NotTested);
+            answer = this.GetAnswer(dialog, null, AnswerUsage.NotTested);
             if (answer != null)
               answer.ClearValue();
           }
           else
           {
-            answer = this.GetAnswer((Variable) comp, (RepeatPtrStack) null, AnswerUsage.NotTested);
+            answer = this.GetAnswer((Variable) comp, null, AnswerUsage.NotTested);
             if (answer != null)
               answer.ClearValue();
           }
@@ -104,7 +104,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         if (valType != ValType.Unanswered && valType != ValType.TrueFalse && valType != ValType.Number && valType != ValType.Date && valType != ValType.Text && valType != ValType.MultipleChoice)
         {
           this.SetError(Parser_Resources.WRONG_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()));
-          pResult = (Value) null;
+          pResult = null;
         }
         else
         {
@@ -120,8 +120,8 @@ namespace EvmeDex.Core.Assembler.Parsers
           if (valType != ValType.Unanswered && valType != pOutputType)
           {
             if (this.EvalOn())
-              this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(pOutputType));
-            pResult = (Value) null;
+              this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), Value.ValueName(valType), Value.ValueName(pOutputType));
+            pResult = null;
           }
           else if (this._compVarType == ValType.Undefined || this._compVarType == ValType.Unanswered)
           {
@@ -131,12 +131,12 @@ namespace EvmeDex.Core.Assembler.Parsers
               this._compVarType = valType;
             }
             else
-              pResult = (Value) null;
+              pResult = null;
           }
           else if (valType != ValType.Unanswered && valType != this._compVarType)
           {
-            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(this._compVarType));
-            pResult = (Value) null;
+            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), Value.ValueName(valType), Value.ValueName(this._compVarType));
+            pResult = null;
           }
           else
           {
@@ -146,7 +146,7 @@ namespace EvmeDex.Core.Assembler.Parsers
               this._compVarType = valType;
             }
             else
-              pResult = (Value) null;
+              pResult = null;
           }
           // The variable counts as assigned even when evaluation is off, so parse-only paths still
           // count as producing a result.
@@ -154,7 +154,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         }
       }
       else
-        pResult = (Value) null;
+        pResult = null;
     }
 
     /// <summary>
@@ -168,7 +168,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       // When the enclosing code is not being evaluated, the bit is set before the loop so that no
       // branch of this IF is evaluated.
       if (this.EvalOff())
-        this.SetTopCondFlags((byte) 1);
+        this.SetTopCondFlags(1);
       do
       {
         this.SetEval((this.GetTopCondFlags() & 1) == 0);
@@ -181,13 +181,13 @@ namespace EvmeDex.Core.Assembler.Parsers
           // A text condition is true when it is non-empty: "" is false and "x" is true.
           if (valType == ValType.Text)
           {
-            condVal = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
+            condVal = new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
             valType = ValType.TrueFalse;
           }
           if (valType != ValType.TrueFalse && valType != ValType.Unanswered)
           {
-            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(valType), (object) Value.ValueName(ValType.TrueFalse));
-            condVal = (Value) null;
+            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), Value.ValueName(valType), Value.ValueName(ValType.TrueFalse));
+            condVal = null;
           }
           else
           {
@@ -195,7 +195,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // either way, so every branch is syntax-checked.
             if (this.EvalOn())
               this.ProcessBranchCond(condVal);
-            condVal = (Value) null;
+            condVal = null;
             this.Statements();
           }
         }
@@ -227,7 +227,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     protected override void InsertStatement()
     {
       if (this._baseParseItem.ParseItemType == ParseItemType.ScriptItem)
-        this.SetError(Parser_Resources.CPT_COMP_INSERT_NOT_ALLOWED_IN_SERVER, this.GetTokenRange(), (object) this.GetTokenText());
+        this.SetError(Parser_Resources.CPT_COMP_INSERT_NOT_ALLOWED_IN_SERVER, this.GetTokenRange(), this.GetTokenText());
       else if (this.EvalOn() && this._scriptInsertType != EvaluationParser.InsertType.noInsert)
       {
         this.SetError(Parser_Resources.DA_TOO_MANY_INSERTS, this.GetTokenRange());
@@ -294,7 +294,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           this.SetError(Parser_Resources.DA_NO_COLUMN_EXPECTED, this.GetTokenRange());
           return;
         }
-        if (this.ParseComponent(CompMask.M_ALL_VARIABLES, (string) null) == null)
+        if (this.ParseComponent(CompMask.M_ALL_VARIABLES, null) == null)
           return;
 
         optParams[sortKeyNo] += this.GetTokenText();
@@ -317,7 +317,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             this.SetError(Parser_Resources.DA_NO_COLUMN_EXPECTED, this.GetTokenRange());
             return;
           }
-          Component filter = this.ParseComponent(CompMask.M_COMPUTED_VAR, (string) null);
+          Component filter = this.ParseComponent(CompMask.M_COMPUTED_VAR, null);
           if (filter != null)
           {
             // A filter must be a Boolean with no parameters. A computed filter with parameters or
@@ -366,7 +366,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
               if (this._compVarType != ValType.Text)
               {
-                this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, this.GetTokenRange(), (object) Value.ValueName(this._compVarType), (object) Value.ValueName(ValType.Text));
+                this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, this.GetTokenRange(), Value.ValueName(this._compVarType), Value.ValueName(ValType.Text));
               }
               else
               {
@@ -380,7 +380,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                   str = str.Substring(0, length - 2) + strPunct;
                   str += "\r\n";
                 }
-                this._compVarResult = (Value) new TextValue(str);
+                this._compVarResult = new TextValue(str);
               }
             }
           }
@@ -454,10 +454,10 @@ namespace EvmeDex.Core.Assembler.Parsers
         if (condVal != null)
         {
           if (condVal.Type() == ValType.Text)
-            condVal = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
+            condVal = new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) condVal).GetText()));
           if (condVal.Type() != ValType.TrueFalse && condVal.Type() != ValType.Unanswered)
           {
-            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(condStart, this.GetPrevTokenEnd()), (object) Value.ValueName(condVal.Type()), (object) Value.ValueName(ValType.TrueFalse));
+            this.SetError(Parser_Resources.SCR_EXPECTING_OTHER_TYPE, ScriptRange.Create(condStart, this.GetPrevTokenEnd()), Value.ValueName(condVal.Type()), Value.ValueName(ValType.TrueFalse));
           }
           else
           {
@@ -475,11 +475,11 @@ namespace EvmeDex.Core.Assembler.Parsers
                 string empty = string.Empty;
                 if (cntLoop > this._parseItem.MaxRepeatCountPref)
                 {
-                  empty = string.Format(Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED1, (object) this._parseItem.MaxRepeatCountPref);
+                  empty = string.Format(Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED1, _parseItem.MaxRepeatCountPref);
                   empty += Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED2;
                 }
                 else if (cntLoop > CParseItem.MaxRepeatCountLimit)
-                  empty = string.Format(Parser_Resources.MAX_WHILE_COUNT_SETTING_EXCEEDED, (object) CParseItem.MaxRepeatCountLimit);
+                  empty = string.Format(Parser_Resources.MAX_WHILE_COUNT_SETTING_EXCEEDED, CParseItem.MaxRepeatCountLimit);
                 this.SetError(empty, ScriptRange.Create(condStart, this.GetPrevTokenEnd()));
               }
             }
@@ -501,7 +501,7 @@ namespace EvmeDex.Core.Assembler.Parsers
               }
               bExitLoop = true;
             }
-            condVal = (Value) null;
+            condVal = null;
           }
         }
       }
@@ -527,7 +527,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     /// </summary>
     protected override Value Expression(ValType expectedValType)
     {
-      Value pResult = (Value) null;
+      Value pResult = null;
       int startPos = this.GetTokenStart();
       try
       {
@@ -538,14 +538,14 @@ namespace EvmeDex.Core.Assembler.Parsers
           ValType valType = pResult.Type();
           if (!wantFormattable && expectedValType == ValType.TrueFalse && valType == ValType.Text)
           {
-            pResult = (Value) new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) pResult).GetText()));
+            pResult = new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) pResult).GetText()));
             valType = ValType.TrueFalse;
           }
           bool flag = wantFormattable ? !Value.IsFormattableType(valType) : valType != expectedValType;
           // An Undefined expectation accepts any type, and an unanswered result is never
           // reported.
           if (expectedValType != ValType.Undefined && valType != ValType.Unanswered & flag)
-            this.SetError(Parser_Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), (object) Value.ValueName(pResult.Type()), (object) Value.ValueName(expectedValType));
+            this.SetError(Parser_Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), Value.ValueName(pResult.Type()), Value.ValueName(expectedValType));
         }
       }
       catch (EVMEDEX_DIVZERO)
@@ -553,7 +553,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         this.SetError(Parser_Resources.FP_ZERO_DIVIDE, this.GetTokenRange());
       }
       if (!this.ContParsing())
-        pResult = (Value) null;
+        pResult = null;
       return pResult;
     }
 
@@ -582,7 +582,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             this.BinaryOpError(value.Type(), Token.orTkn, rightOperand.Type(), fullRange);
         }
         else
-          opOperand = (Value) null;
+          opOperand = null;
         if (flag)
           this.SetEval(true);
       }
@@ -611,7 +611,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             this.BinaryOpError(value.Type(), Token.andTkn, rightOperand.Type(), fullRange);
         }
         else
-          opOperand = (Value) null;
+          opOperand = null;
         if (flag)
           this.SetEval(true);
       }
@@ -620,7 +620,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
     protected override Value ComparisonExpression(ValType expectedValType)
     {
-      Value value = (Value) null;
+      Value value = null;
       Value compareValue = this.TermExpression(expectedValType);
       if (compareValue != null)
       {
@@ -670,9 +670,9 @@ namespace EvmeDex.Core.Assembler.Parsers
             }
             if (this.ContParsing() && value == null)
               this.BinaryOpError(compareValue.Type(), eOperator, opOperand.Type(), fullRange);
-            opOperand = (Value) null;
+            opOperand = null;
           }
-          compareValue = (Value) null;
+          compareValue = null;
         }
         else
           value = compareValue;
@@ -702,7 +702,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             if (value.Type() == ValType.RecordList && opOperand.Type() == ValType.RecordList && !this.CanConcatRecordListValues((RecordListValue) value, (RecordListValue) opOperand, out strError))
             {
               this.SetError(strError, fullRange);
-              operand = (Value) null;
+              operand = null;
             }
             else
               operand = value.Plus(opOperand);
@@ -711,11 +711,11 @@ namespace EvmeDex.Core.Assembler.Parsers
             operand = value.Minus(opOperand);
           if (this.ContParsing() && operand == null)
             this.BinaryOpError(value.Type(), eOperator, opOperand.Type(), fullRange);
-          opOperand = (Value) null;
+          opOperand = null;
         }
         else
-          operand = (Value) null;
-        value = (Value) null;
+          operand = null;
+        value = null;
       }
       return operand;
     }
@@ -735,11 +735,11 @@ namespace EvmeDex.Core.Assembler.Parsers
           operand = eOperator != Token.multiplyTkn ? value.Divide(opOperand) : value.Multiply(opOperand);
           if (operand == null)
             this.BinaryOpError(value.Type(), eOperator, opOperand.Type(), fullRange);
-          opOperand = (Value) null;
+          opOperand = null;
         }
         else
-          operand = (Value) null;
-        value = (Value) null;
+          operand = null;
+        value = null;
       }
       return operand;
     }

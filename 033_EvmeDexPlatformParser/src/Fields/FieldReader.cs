@@ -1280,7 +1280,7 @@ namespace EvmeDex.Platform.Parser.Fields
 			}
 
 			token = tools._scanner.GetToken(true);
-			return CompleteMergeFieldParse_HD11(personalInfoField as TextualField, ref token, tools);
+			return CompleteMergeFieldParse_HD11(personalInfoField, ref token, tools);
 		}
 
 		/// <summary>

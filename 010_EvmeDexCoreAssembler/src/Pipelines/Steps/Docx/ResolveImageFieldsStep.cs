@@ -248,7 +248,7 @@ namespace EvmeDex.Core.Assembler.Pipelines.Steps.Docx
 			imageField.Remove();
 			// Only the first child of sdtContent is kept; any further children are dropped with
 			// the control.
-			var content = sdtContent.FirstChild as OpenXmlElement;
+			var content = sdtContent.FirstChild;
 			content.Remove(); // detach from sdtContent
 			if (nextSibling == null)
 			{
