@@ -31,11 +31,11 @@ namespace EvmeDex.Core.Assembler
     {
         // CLASS DATA ---------------------------------------------------------------
         private int _topOfStack;
-        private readonly REPEAT_DATA_STRUCT[] _repeatDataVars = new REPEAT_DATA_STRUCT[4];
+        private readonly REPEAT_DATA_STRUCT[] _repeatDataVars = new REPEAT_DATA_STRUCT[(int)Parsers.RepeatConstants.MAX_RPT_NEST_LEVEL];
 
         internal RepeatDataStack()
         {
-            for (var level = 0; level < 4; level++)
+            for (var level = 0; level < (int)Parsers.RepeatConstants.MAX_RPT_NEST_LEVEL; level++)
             {
                 _repeatDataVars[level] = new REPEAT_DATA_STRUCT
                 {

@@ -533,7 +533,7 @@ namespace EvmeDex.Platform.Parser
             0;
             // A property ID of zero means no property was given, so the property part is skipped.
             bool bpi = (includeLocs & ParseLocationType.PropertyLocInfo) !=
-            0 && 0 != _compPropID;
+            0 && CompPropID.Undefined != _compPropID;
             bool bfi = (includeLocs & ParseLocationType.FileLocInfo) != 0;
             bool bli = (includeLocs & ParseLocationType.FieldLocInfo) != 0
             && !string.IsNullOrEmpty(lst);

@@ -2616,7 +2616,7 @@ namespace EvmeDex.Platform.Parser
                 // RETURN and LINE can be combined through bit-OR. IMAGE is accepted only for
                 // inserts that produce merge fields, and it changes a template or variable insert
                 // into the matching image kind.
-                INSERT_FILE_OPTIONS insertOptions = 0;
+                INSERT_FILE_OPTIONS insertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
                 if (_token == Token.noTkn)
                   {
                     do

@@ -34,8 +34,8 @@ namespace EvmeDex.Core.Assembler.Parsers
             // ELSE takes the branch only if no earlier branch of this IF ran; bit 0x01 of the top
             // condition flags records that one did. Setting 0x02 marks that an ELSE has now been
             // seen on this level.
-            SetEval((GetTopCondFlags() & 0x01) == 0);
-            SetTopCondFlags(0x02);
+            SetEval((GetTopCondFlags() & PARSE_EVAL_OFF) == 0);
+            SetTopCondFlags(PARSE_ELSE_PROCESSED);
 
             // Do AP Elements if needed
             if (InMarkupInsertMode())
@@ -51,7 +51,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                         // Bit 0x20 on the condition level records that this conditional switched
                         // intra-row delete mode on, so END IF and END REPEAT know whether they may
                         // switch it off.
-                        SetTopCondFlags(0x20);
+                        SetTopCondFlags(PARSE_IN_TABLE);
                         ((ITextFormProc)_formProc).SetIntraTableDeleteMode(true);
                     }
                 }
@@ -99,11 +99,11 @@ namespace EvmeDex.Core.Assembler.Parsers
                         // Intra-row delete mode is cleared only when no enclosing conditional
                         // (flag 0x20) or repeat still needs it. Clearing it while an outer false
                         // branch is open would leave the rest of that row's content in place.
-                        if ((GetCondStackDepth() <= 0) || ((GetTopCondFlags() & 0x20) == 0))
+                        if ((GetCondStackDepth() <= 0) || ((GetTopCondFlags() & PARSE_IN_TABLE) == 0))
                         {
                             // Only turn off intra-row delete mode if we are actually
                             // inside a repeat that has it turned on.
-                            if ((GetRepeatStackDepth() <= 0) || ((GetTopRepeatFlags() & 0x20) == 0))
+                            if ((GetRepeatStackDepth() <= 0) || ((GetTopRepeatFlags() & PARSE_IN_TABLE) == 0))
                             {
                                 ((ITextFormProc)_formProc).SetIntraTableDeleteMode(false);
                             }
@@ -389,7 +389,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                                         // Bit 0x20 on the repeat level records that this repeat
                                         // turned on intra-row delete mode, so a later END IF or
                                         // END REPEAT will not clear it while the repeat is open.
-                                        SetTopRepeatFlags(0x20);
+                                        SetTopRepeatFlags(PARSE_IN_TABLE);
                                         tfp.SetIntraTableDeleteMode(true);
                                     }
                                     // An END REPEAT field is written at the end of the row, so
@@ -460,11 +460,11 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // Handle intra-row deletes for text forms within a table structure
                     if ((GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY) || (GetFormProcMode() == FormProcMode.Preview))
                     {
-                        if ((GetCondStackDepth() <= 0) || ((GetTopCondFlags() & 0x20) == 0))
+                        if ((GetCondStackDepth() <= 0) || ((GetTopCondFlags() & PARSE_IN_TABLE) == 0))
                         {
                             // Only turn off intra-row delete mode if we are actually
                             // inside a repeat that has it turned on.
-                            if ((GetRepeatStackDepth() <= 0) || ((GetTopRepeatFlags() & 0x20) == 0))
+                            if ((GetRepeatStackDepth() <= 0) || ((GetTopRepeatFlags() & PARSE_IN_TABLE) == 0))
                             {
                                 ((ITextFormProc)_formProc).SetIntraTableDeleteMode(false);
                             }

@@ -296,12 +296,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                 if (fMarkupInsertModeSaver)
                 {
-                    base.SetTopRepeatFlags(1);
+                    base.SetTopRepeatFlags(PARSE_RPT_WAS_MARKUP);
                 }
 
                 if (EvalOn())
                 {
-                    base.SetTopRepeatFlags(16);
+                    base.SetTopRepeatFlags(PARSE_RPT_EVAL_ON);
                 }
 
                 // When the new list is not one repeat level below the current top list, the
@@ -564,17 +564,17 @@ namespace EvmeDex.Core.Assembler.Parsers
         /// </summary>
         private void ProcessBranchCond(Value branchCond)
         {
-            if ((GetTopCondFlags() & 4) == 0)
+            if ((GetTopCondFlags() & PARSE_COND_INS_MARKUP) == 0)
             {
                 if (branchCond.Type() == ValType.Unanswered)
                 {
                     if (CanInsertMarkup())
                     {
-                        SetTopCondFlags(12); // we're in unanswered mode where we can markup.
+                        SetTopCondFlags(PARSE_COND_INS_MARKUP | PARSE_COND_WAS_MARKUP); // we're in unanswered mode where we can markup.
                     }
                     else
                     {
-                        SetTopCondFlags(1); // we're using logic code (we'll indicate its unanswered thru the evalOn value)
+                        SetTopCondFlags(PARSE_EVAL_OFF); // we're using logic code (we'll indicate its unanswered thru the evalOn value)
                         SetEval(false);
                     }
                 }
@@ -585,7 +585,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     TrueFalseValue bVal = (TrueFalseValue)branchCond;
                     if (bVal.GetBool())
                     {
-                        SetTopCondFlags(1); // we're using logic code (we'll indicate its unanswered thru the evalOn value)
+                        SetTopCondFlags(PARSE_EVAL_OFF); // we're using logic code (we'll indicate its unanswered thru the evalOn value)
                     }
                     else
                     {
@@ -605,7 +605,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 if (CanInsertMarkup())
                 {
-                    SetTopRepeatFlags(1);
+                    SetTopRepeatFlags(PARSE_RPT_WAS_MARKUP);
                 }
                 else
                 {
@@ -722,7 +722,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         /// </summary>
         private void ClearParaNums(int level)
         {
-            for (int i = level; i < 9; ++i)
+            for (int i = level; i < PARSE_MAX_PARAGRAPH_NUMBERS; ++i)
             {
                 // We re-init the counter here so that it will be properly
                 // recalculated when needed.

@@ -311,7 +311,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
       }
     }
 
-    protected override Value Script( IScriptComponent scriptComp, ParsePurposeType parsePurpose = 0 ) {
+    protected override Value Script( IScriptComponent scriptComp, ParsePurposeType parsePurpose = ParsePurposeType.UndefinedPurpose ) {
       // Choice parameters run with their own local values. The outer locals are saved and restored
       // around the call so nested scripts see the right scope.
       if ( scriptComp.CompType == CompType.expressionType ) { // We're processing the paramaters of a choice.

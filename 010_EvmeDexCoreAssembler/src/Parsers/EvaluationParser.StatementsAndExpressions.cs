@@ -168,10 +168,10 @@ namespace EvmeDex.Core.Assembler.Parsers
       // When the enclosing code is not being evaluated, the bit is set before the loop so that no
       // branch of this IF is evaluated.
       if (this.EvalOff())
-        this.SetTopCondFlags(1);
+        this.SetTopCondFlags(PARSE_EVAL_OFF);
       do
       {
-        this.SetEval((this.GetTopCondFlags() & 1) == 0);
+        this.SetEval((this.GetTopCondFlags() & PARSE_EVAL_OFF) == 0);
         this.GetNextToken(true);
         int startPos = this.GetTokenStart();
         Value condVal = this.OrExpression(ValType.TrueFalse);
@@ -203,7 +203,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       while (this.ContParsing() && this._token == Token.elseIfTkn);
       if (this.ContParsing() && this._token == Token.elseTkn)
       {
-        this.SetEval((this.GetTopCondFlags() & 1) == 0);
+        this.SetEval((this.GetTopCondFlags() & PARSE_EVAL_OFF) == 0);
         this.GetNextToken(true);
         this.Statements();
       }

@@ -332,7 +332,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
     /**************************************************************************/
     /// <summary>Method that parses the supplied item based on type.</summary>
-    protected virtual bool ParseItem(CParseItem parseItem, IAnswerSet ansSet, ModifiedTextCache modifiedTextCache, ParsePurposeType parsePurpose = 0)
+    protected virtual bool ParseItem(CParseItem parseItem, IAnswerSet ansSet, ModifiedTextCache modifiedTextCache, ParsePurposeType parsePurpose = ParsePurposeType.UndefinedPurpose)
     {
       _ansSet = ansSet;
       _modifiedTextCache = modifiedTextCache;
@@ -603,7 +603,7 @@ namespace EvmeDex.Core.Assembler.Parsers
     /// <summary>Method that pushes a template/insert and corresponding parse
     ///          context onto the respective stack. Template field is added
     ///          if in hidden field insert mode.</summary>
-    protected override bool PushInsertParseContext(TmplParseItem tmplParseItem, ParsePurposeType parsePurpose = 0)
+    protected override bool PushInsertParseContext(TmplParseItem tmplParseItem, ParsePurposeType parsePurpose = ParsePurposeType.UndefinedPurpose)
     {
       // In hidden-field mode each inserted template leaves a hidden TEMPLATE field naming its
       // file. Clause inserts also carry a /cl= switch with the clause identifier. Other items give
