@@ -3228,8 +3228,7 @@ namespace EvmeDex.Platform.Parser
         /// </summary>
         private string ScanDynamicTextDataCell(string cellText, RecordFieldDef fieldDef)
           {
-            string normalized = ParseText(cellText, null, true);
-            return normalized;
+            return ParseText(cellText, null, true);
           }
         /// <summary>
         /// Parses a non-text key cell as one literal of the column's type, using a scanner made

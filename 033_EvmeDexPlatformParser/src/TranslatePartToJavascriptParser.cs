@@ -473,14 +473,13 @@ namespace EvmeDex.Platform.Parser
 			// Only the first entry of one of these template or component context types is used. It
 			// is deep-copied so that later changes to the live parse context do not alter the
 			// location stored with the reference.
-			var pc = _parseContextStack.Where(p => 
+			return _parseContextStack.Where(p => 
 				p.ContextType == ParseContextType.GraphicTmpl || 
 				p.ContextType == ParseContextType.TextTmpl || 
 				p.ContextType == ParseContextType.Clause ||
 				p.ContextType == ParseContextType.VariableList ||
 				p.ContextType == ParseContextType.ComponentScript ||
 				p.ContextType == ParseContextType.ComponentText).Select(p => p.DeepCopy(null)).FirstOrDefault();
-			return pc;
 		}
 
 		protected override void ProcessComponentReference(EvmeDex.Platform.Components.Component targetComponent)

@@ -398,8 +398,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 		{
 			if (string.IsNullOrWhiteSpace(cellText))
 			{
-				var value = new UnansweredValue();
-				return value;
+				return new UnansweredValue();
 			}
 			Value value2 = null;
 			// get rid of the old scanner and store the current token
