@@ -3514,10 +3514,10 @@ namespace EvmeDex.Platform.Parser
 			{
 				if (format.NumEntries() > 0) // swap them to be consistent with the display layers and components
 				{
-					string str1 = format[0];
-					string str2 = format[1];
-					format[0] = str2;
-					format[1] = str1;
+					string first = format[0];
+					string second = format[1];
+					format[0] = second;
+					format[1] = first;
 				}
 			}
 			if (valType == ValType.MultipleChoice || valType == ValType.MultipleChoice)
@@ -4401,10 +4401,10 @@ namespace EvmeDex.Platform.Parser
 					{
 						if (dotCmdFormProc.GetTextLength() > 0)
 						{
-							String s2;
-							if (dotCmdFormProc.GetText(out s2))
+							String resourceText;
+							if (dotCmdFormProc.GetText(out resourceText))
 							{
-								psResource = s2;
+								psResource = resourceText;
 							}
 							else
 							{

@@ -4247,7 +4247,7 @@ namespace EvmeDex.Platform.Parser
                     GetNextToken();
                   }
               }
-            Value result2 = null;
+            Value funcResult = null;
             if (ContParsing())
               {
                 if (funcDef.GetResType() == ValType.Undefined)
@@ -4258,23 +4258,23 @@ namespace EvmeDex.Platform.Parser
                     // record, so the field structure carries through.
                     if (refObject != null && paramType == ValType.RecordList && resType == ValType.Record && refObject.Type() == ValType.RecordList && ((RecordListValue)refObject).Count > 0)
                       {
-                        result2 = ((RecordListValue)refObject)[0].ValueCopy();
+                        funcResult = ((RecordListValue)refObject)[0].ValueCopy();
                       }
                     else
                       {
-                        result2 = Value.DummyValue(resType);
+                        funcResult = Value.DummyValue(resType);
                       }
                   }
                 else if (funcDef.GetResType() == ValType.FileHeader)
                   {
-                    result2 = Value.DummyValue(funcDef.GetResTypeBasedOnValParamTypes(paramTypes));
+                    funcResult = Value.DummyValue(funcDef.GetResTypeBasedOnValParamTypes(paramTypes));
                   }
                 else
                   {
-                    result2 = Value.DummyValue(funcDef.GetResType());
+                    funcResult = Value.DummyValue(funcDef.GetResType());
                   }
               }
-            return result2;
+            return funcResult;
           }
         /// <summary>
         /// Parses [i] up to [i, j, k, l]. A fifth index reports a missing right bracket.

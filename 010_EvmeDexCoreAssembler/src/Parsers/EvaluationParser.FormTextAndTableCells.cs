@@ -400,7 +400,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			{
 				return new UnansweredValue();
 			}
-			Value value2 = null;
+			Value cellValue = null;
 			// get rid of the old scanner and store the current token
 			IScanner tScanner = _scanner;
 			Token tToken = _token;
@@ -424,7 +424,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			_compVarType = fieldDef.Type;
 			GetNextToken(true);
 			GetTokenRange();
-			value2 = Expression(fieldDef.Type);
+			cellValue = Expression(fieldDef.Type);
 			while (ContParsing() && _token == Token.whiteSpaceTkn)
 			{
 				GetNextToken(true);
@@ -447,7 +447,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 			_scanner = tScanner;
 			_token = tToken;
 
-			return value2;
+			return cellValue;
 		}
 
 		/// <summary>
@@ -641,17 +641,17 @@ namespace EvmeDex.Core.Assembler.Parsers
 					return maxAnswerForCOUNT;
 				}
 				PushUnscriptedRepeat(dialog);
-				int maxAnswerForCOUNT2 = GetMaxAnswerForCOUNT(dialog, repeatPtrStack);
+				int maxAnswerInOwnRepeat = GetMaxAnswerForCOUNT(dialog, repeatPtrStack);
 				PopUnscriptedRepeat();
-				return maxAnswerForCOUNT2;
+				return maxAnswerInOwnRepeat;
 			}
 			return 0;
 		}
 
 		private Value ValidateKey(Component tableComp, Component[] location, Value tableVal, Value keyValue)
 		{
-			int num;
-			return ValidateKey(tableComp, location, tableVal, keyValue, out num);
+			int keyRow;
+			return ValidateKey(tableComp, location, tableVal, keyValue, out keyRow);
 		}
 
 		/// <summary>

@@ -452,12 +452,12 @@ namespace EvmeDex.Core.Assembler.Parsers
 
 		Value PositionFuncEval(CParameters parameters)
 		{
-			string string1 = parameters.GetValParam(0).TextVal().GetText();
-			string string2 = parameters.GetValParam(1).TextVal().GetText();
+			string text = parameters.GetValParam(0).TextVal().GetText();
+			string searchText = parameters.GetValParam(1).TextVal().GetText();
 			bool isLast = parameters.GetValParam(2).TrueFalseVal().GetBool();
 
 			// The search ignores case, and the result is 1-based with 0 for no match.
-			int indexOfFirstCharacter = string1.IndexOf(string2, 0, StringComparison.OrdinalIgnoreCase);
+			int indexOfFirstCharacter = text.IndexOf(searchText, 0, StringComparison.OrdinalIgnoreCase);
 			if (isLast)
 			{
 				int oldIndexOfFirstCharacter = indexOfFirstCharacter;
@@ -466,7 +466,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 				while (oldIndexOfFirstCharacter != -1)
 				{
 					indexOfFirstCharacter = oldIndexOfFirstCharacter;
-					oldIndexOfFirstCharacter = (indexOfFirstCharacter < string1.Length) ? string1.IndexOf(string2, indexOfFirstCharacter + 1, StringComparison.OrdinalIgnoreCase) : -1;
+					oldIndexOfFirstCharacter = (indexOfFirstCharacter < text.Length) ? text.IndexOf(searchText, indexOfFirstCharacter + 1, StringComparison.OrdinalIgnoreCase) : -1;
 				}
 			}
 			return new NumberValue((indexOfFirstCharacter == -1) ? 0 : indexOfFirstCharacter + 1);

@@ -230,26 +230,26 @@ namespace EvmeDex.Core.Assembler.Parsers
 									if (manuallyIndexed || (indexInfo.GetTopOfStack() == _pRptDataStack.GetTopOfStack()))
 									{
 										int[] levels = new int[(int)RepeatConstants.MAX_RPT_NEST_LEVEL];
-										int i2;
-										// i2 ends one past the top of the stack, so it is passed
+										int level;
+										// level ends one past the top of the stack, so it is passed
 										// on as the number of levels that were filled.
-										for (i2 = 0; i2 <= indexInfo.GetTopOfStack(); i2++)
+										for (level = 0; level <= indexInfo.GetTopOfStack(); level++)
 										{
-											levels[i2] = indexInfo.GetRepeatPtr(i2);
+											levels[level] = indexInfo.GetRepeatPtr(level);
 										}
-										spanItem.SetRptNdxs(levels, i2);
+										spanItem.SetRptNdxs(levels, level);
 										// Dialog names are recorded only for implicit indexing,
 										// because a manual index may not match the active repeat
 										// dialogs.
 										if (!manuallyIndexed)
 										{
 											string[] dlgNames = new String[(int)RepeatConstants.MAX_RPT_NEST_LEVEL];
-											for (i2 = 0; i2 <= _pRptDataStack.GetTopOfStack(); i2++)
+											for (level = 0; level <= _pRptDataStack.GetTopOfStack(); level++)
 											{
-												REPEAT_DATA_STRUCT rds = _pRptDataStack.GetLevelData(i2);
-												dlgNames[i2] = rds._repeatVarList.Name;
+												REPEAT_DATA_STRUCT rds = _pRptDataStack.GetLevelData(level);
+												dlgNames[level] = rds._repeatVarList.Name;
 											}
-											spanItem.SetDlgList(dlgNames, i2);
+											spanItem.SetDlgList(dlgNames, level);
 										}
 									}
 								}

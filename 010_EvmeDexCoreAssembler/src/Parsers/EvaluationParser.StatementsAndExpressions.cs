@@ -372,15 +372,15 @@ namespace EvmeDex.Core.Assembler.Parsers
               {
                 string text = ((TextValue) this._compVarResult).GetText();
                 int length = text.Length;
-                string str = text + strPunct;
+                string punctuated = text + strPunct;
                 // When the joined text has a newline at index length-1, the two characters before
                 // the original end are cut and the punctuation then "\r\n" is appended in their place.
-                if (length > 1 && str[length - 1] == '\n')
+                if (length > 1 && punctuated[length - 1] == '\n')
                 {
-                  str = str.Substring(0, length - 2) + strPunct;
-                  str += "\r\n";
+                  punctuated = punctuated.Substring(0, length - 2) + strPunct;
+                  punctuated += "\r\n";
                 }
-                this._compVarResult = new TextValue(str);
+                this._compVarResult = new TextValue(punctuated);
               }
             }
           }
@@ -472,15 +472,15 @@ namespace EvmeDex.Core.Assembler.Parsers
               }
               else
               {
-                string empty = string.Empty;
+                string errorText = string.Empty;
                 if (cntLoop > this._parseItem.MaxRepeatCountPref)
                 {
-                  empty = string.Format(Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED1, _parseItem.MaxRepeatCountPref);
-                  empty += Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED2;
+                  errorText = string.Format(Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED1, _parseItem.MaxRepeatCountPref);
+                  errorText += Parser_Resources.MAX_REPEAT_COUNT_EXCEEDED2;
                 }
                 else if (cntLoop > CParseItem.MaxRepeatCountLimit)
-                  empty = string.Format(Parser_Resources.MAX_WHILE_COUNT_SETTING_EXCEEDED, CParseItem.MaxRepeatCountLimit);
-                this.SetError(empty, ScriptRange.Create(condStart, this.GetPrevTokenEnd()));
+                  errorText = string.Format(Parser_Resources.MAX_WHILE_COUNT_SETTING_EXCEEDED, CParseItem.MaxRepeatCountLimit);
+                this.SetError(errorText, ScriptRange.Create(condStart, this.GetPrevTokenEnd()));
               }
             }
             else
@@ -541,10 +541,10 @@ namespace EvmeDex.Core.Assembler.Parsers
             pResult = new TrueFalseValue(!string.IsNullOrEmpty(((TextValue) pResult).GetText()));
             valType = ValType.TrueFalse;
           }
-          bool flag = wantFormattable ? !Value.IsFormattableType(valType) : valType != expectedValType;
+          bool wrongType = wantFormattable ? !Value.IsFormattableType(valType) : valType != expectedValType;
           // An Undefined expectation accepts any type, and an unanswered result is never
           // reported.
-          if (expectedValType != ValType.Undefined && valType != ValType.Unanswered & flag)
+          if (expectedValType != ValType.Undefined && valType != ValType.Unanswered & wrongType)
             this.SetError(Parser_Resources.WRONG_EXPR_TYPE1, ScriptRange.Create(startPos, this.GetPrevTokenEnd()), Value.ValueName(pResult.Type()), Value.ValueName(expectedValType));
         }
       }
@@ -564,26 +564,26 @@ namespace EvmeDex.Core.Assembler.Parsers
       {
         ScriptRange fullRange = this.GetTokenRange();
         this.GetNextToken(true);
-        Value value = opOperand;
+        Value leftOperand = opOperand;
         // Short-circuit: once the left operand is true, or unanswered, the right side is parsed with
         // evaluation off and the left value is kept. Evaluation is switched back on after the
         // right side is parsed.
-        bool flag = this.EvalOn() && (value.Type() == ValType.Unanswered || value.Type() == ValType.TrueFalse && ((TrueFalseValue) value).GetBool());
-        if (flag)
+        bool shortCircuit = this.EvalOn() && (leftOperand.Type() == ValType.Unanswered || leftOperand.Type() == ValType.TrueFalse && ((TrueFalseValue) leftOperand).GetBool());
+        if (shortCircuit)
           this.SetEval(false);
-        Value rightOperand = this.AndExpression(value.Type());
+        Value rightOperand = this.AndExpression(leftOperand.Type());
         if (rightOperand != null)
         {
           // A None right operand skips the shortcut, so Or still decides how a None value is
           // combined.
-          if (flag && rightOperand.Type() != ValType.None)
-            opOperand = value.ValueCopy();
-          else if ((opOperand = value.Or(rightOperand)) == null)
-            this.BinaryOpError(value.Type(), Token.orTkn, rightOperand.Type(), fullRange);
+          if (shortCircuit && rightOperand.Type() != ValType.None)
+            opOperand = leftOperand.ValueCopy();
+          else if ((opOperand = leftOperand.Or(rightOperand)) == null)
+            this.BinaryOpError(leftOperand.Type(), Token.orTkn, rightOperand.Type(), fullRange);
         }
         else
           opOperand = null;
-        if (flag)
+        if (shortCircuit)
           this.SetEval(true);
       }
       return opOperand;
@@ -596,23 +596,23 @@ namespace EvmeDex.Core.Assembler.Parsers
       {
         ScriptRange fullRange = this.GetTokenRange();
         this.GetNextToken(true);
-        Value value = opOperand;
+        Value leftOperand = opOperand;
         // Short-circuit for AND mirrors OR: a false or unanswered left side disables evaluation of
         // the right side.
-        bool flag = this.EvalOn() && (value.Type() == ValType.Unanswered || value.Type() == ValType.TrueFalse && !((TrueFalseValue) value).GetBool());
-        if (flag)
+        bool shortCircuit = this.EvalOn() && (leftOperand.Type() == ValType.Unanswered || leftOperand.Type() == ValType.TrueFalse && !((TrueFalseValue) leftOperand).GetBool());
+        if (shortCircuit)
           this.SetEval(false);
-        Value rightOperand = this.ComparisonExpression(value.Type());
+        Value rightOperand = this.ComparisonExpression(leftOperand.Type());
         if (rightOperand != null)
         {
-          if (flag && rightOperand.Type() != ValType.None)
-            opOperand = value.ValueCopy();
-          else if ((opOperand = value.And(rightOperand)) == null)
-            this.BinaryOpError(value.Type(), Token.andTkn, rightOperand.Type(), fullRange);
+          if (shortCircuit && rightOperand.Type() != ValType.None)
+            opOperand = leftOperand.ValueCopy();
+          else if ((opOperand = leftOperand.And(rightOperand)) == null)
+            this.BinaryOpError(leftOperand.Type(), Token.andTkn, rightOperand.Type(), fullRange);
         }
         else
           opOperand = null;
-        if (flag)
+        if (shortCircuit)
           this.SetEval(true);
       }
       return opOperand;
@@ -620,7 +620,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
     protected override Value ComparisonExpression(ValType expectedValType)
     {
-      Value value = null;
+      Value result = null;
       Value compareValue = this.TermExpression(expectedValType);
       if (compareValue != null)
       {
@@ -642,42 +642,42 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // already have stopped it.
                 if (this.ContParsing())
                 {
-                  value = eOperator == Token.equalTkn ? compareValue.Equal(opOperand) : compareValue.NotEqual(opOperand);
+                  result = eOperator == Token.equalTkn ? compareValue.Equal(opOperand) : compareValue.NotEqual(opOperand);
                   break;
                 }
                 break;
               case Token.lessThanTkn:
-                value = compareValue.LessThan(opOperand);
+                result = compareValue.LessThan(opOperand);
                 break;
               case Token.lessThanEquTkn:
-                value = compareValue.LessThanEqual(opOperand);
+                result = compareValue.LessThanEqual(opOperand);
                 break;
               case Token.greaterThanTkn:
-                value = compareValue.GreaterThan(opOperand);
+                result = compareValue.GreaterThan(opOperand);
                 break;
               case Token.greaterThanEquTkn:
-                value = compareValue.GreaterThanEqual(opOperand);
+                result = compareValue.GreaterThanEqual(opOperand);
                 break;
               case Token.containsTkn:
-                value = compareValue.Contains(opOperand);
+                result = compareValue.Contains(opOperand);
                 break;
               case Token.startsWithTkn:
-                value = compareValue.StartsWith(opOperand);
+                result = compareValue.StartsWith(opOperand);
                 break;
               case Token.endsWithTkn:
-                value = compareValue.EndsWith(opOperand);
+                result = compareValue.EndsWith(opOperand);
                 break;
             }
-            if (this.ContParsing() && value == null)
+            if (this.ContParsing() && result == null)
               this.BinaryOpError(compareValue.Type(), eOperator, opOperand.Type(), fullRange);
             opOperand = null;
           }
           compareValue = null;
         }
         else
-          value = compareValue;
+          result = compareValue;
       }
-      return value;
+      return result;
     }
 
     protected override Value TermExpression(ValType expectedValType)
@@ -688,10 +688,10 @@ namespace EvmeDex.Core.Assembler.Parsers
         Token eOperator = this._token;
         ScriptRange fullRange = this.GetTokenRange();
         this.GetNextToken(true);
-        Value value = operand;
+        Value leftOperand = operand;
         // For date plus or minus, the right side is expected to be a DateSpan, as in a date plus a
         // number of days.
-        Value opOperand = this.FactorExpression(value.Type() == ValType.Date ? ValType.DMY : value.Type());
+        Value opOperand = this.FactorExpression(leftOperand.Type() == ValType.Date ? ValType.DMY : leftOperand.Type());
         if (opOperand != null)
         {
           if (eOperator == Token.plusTkn)
@@ -699,23 +699,23 @@ namespace EvmeDex.Core.Assembler.Parsers
             string strError;
             // Two record lists are concatenated only when CanConcatRecordListValues allows it.
             // Otherwise its message is reported and the result is null.
-            if (value.Type() == ValType.RecordList && opOperand.Type() == ValType.RecordList && !this.CanConcatRecordListValues((RecordListValue) value, (RecordListValue) opOperand, out strError))
+            if (leftOperand.Type() == ValType.RecordList && opOperand.Type() == ValType.RecordList && !this.CanConcatRecordListValues((RecordListValue) leftOperand, (RecordListValue) opOperand, out strError))
             {
               this.SetError(strError, fullRange);
               operand = null;
             }
             else
-              operand = value.Plus(opOperand);
+              operand = leftOperand.Plus(opOperand);
           }
           else
-            operand = value.Minus(opOperand);
+            operand = leftOperand.Minus(opOperand);
           if (this.ContParsing() && operand == null)
-            this.BinaryOpError(value.Type(), eOperator, opOperand.Type(), fullRange);
+            this.BinaryOpError(leftOperand.Type(), eOperator, opOperand.Type(), fullRange);
           opOperand = null;
         }
         else
           operand = null;
-        value = null;
+        leftOperand = null;
       }
       return operand;
     }
@@ -728,18 +728,18 @@ namespace EvmeDex.Core.Assembler.Parsers
         Token eOperator = this._token;
         ScriptRange fullRange = this.GetTokenRange();
         this.GetNextToken(true);
-        Value value = operand;
-        Value opOperand = this.UnaryExpression(value.Type());
+        Value leftOperand = operand;
+        Value opOperand = this.UnaryExpression(leftOperand.Type());
         if (opOperand != null)
         {
-          operand = eOperator != Token.multiplyTkn ? value.Divide(opOperand) : value.Multiply(opOperand);
+          operand = eOperator != Token.multiplyTkn ? leftOperand.Divide(opOperand) : leftOperand.Multiply(opOperand);
           if (operand == null)
-            this.BinaryOpError(value.Type(), eOperator, opOperand.Type(), fullRange);
+            this.BinaryOpError(leftOperand.Type(), eOperator, opOperand.Type(), fullRange);
           opOperand = null;
         }
         else
           operand = null;
-        value = null;
+        leftOperand = null;
       }
       return operand;
     }

@@ -242,10 +242,10 @@ namespace EvmeDex.Core.Assembler.Parsers
     /// <summary>Method to push condition onto the stack.</summary>
     protected override bool PushCondition()
     {
-      var flag = InMarkupInsertMode();
+      var wasInsertingMarkup = InMarkupInsertMode();
       if (base.PushCondition())
       {
-        if (flag) SetTopCondFlags(PARSE_COND_INS_MARKUP | PARSE_COND_WAS_MARKUP);
+        if (wasInsertingMarkup) SetTopCondFlags(PARSE_COND_INS_MARKUP | PARSE_COND_WAS_MARKUP);
         // The evaluation state in force before the IF is stored on the condition entry, so
         // PopCondition can restore it at END IF whatever the branches did to _eval.
         if (EvalOn()) SetTopCondFlags(PARSE_EVAL_ON);
@@ -891,7 +891,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           // This is read before ProcessBranchCond, because the branch result changes the flags
           // InMarkupInsertMode looks at. It shows whether the previous branch was inserting markup
           // and so needs closing.
-          var flag = InMarkupInsertMode();  // cache this before processing the branch condition since the flag will change for repeats
+          var wasInsertingMarkup = InMarkupInsertMode();  // cache this before processing the branch condition since the flag will change for repeats
           ProcessBranchCond(cond);
 
           _formProc.SetInsertMode(EvalOn());
@@ -901,7 +901,7 @@ namespace EvmeDex.Core.Assembler.Parsers
           // insert a conditional text textResult for directed inserts
           if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
           {
-            if (flag)  // this was previously an inserting state, so close off the markup for that block
+            if (wasInsertingMarkup)  // this was previously an inserting state, so close off the markup for that block
               InsertBlockMarkup(Token.elseIfTkn);
             else
             {
