@@ -123,7 +123,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 					// If the end is in the same text node, the length is end offset minus start
 					// offset, so offsets 2 and 7 give 5 characters; a negative length becomes 0.
 					int len = (txt.Node == adjEnd.TopLevel.Node) ?
-						(int)((TextMarkerLevel)adjEnd.TopLevel).TxtOffset - offset : 
+						((TextMarkerLevel)adjEnd.TopLevel).TxtOffset - offset : 
 						nodeText.Length - offset;
 					if (len < 0)
 						len = 0;

@@ -502,7 +502,7 @@ public partial class DocxFormProc : DocxBaseFormProc, INotesBroker, IDisposable
 				var liFirstChild = li.FirstChild;
 				if (liFirstChild == null)
 					break;
-				((OpenXmlElement)liFirstChild).Remove();
+				liFirstChild.Remove();
 				if (liFirstChild.LocalName != "pPr")
 					n.AppendChild(liFirstChild);
 				else

@@ -97,7 +97,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 // Climb from the current node to the nearest ancestor whose type matches the clip
                 // pad's root type. That ancestor is the container the split is confined to; limit
                 // ends up null if no ancestor matches.
-                for (limit = m_curPos.TopLevel.Node; !(limit == null) && limit.GetType() != contTyp; limit = limit.Parent) ;
+                for (limit = m_curPos.TopLevel.Node; limit != null && limit.GetType() != contTyp; limit = limit.Parent) ;
                 // SplitAt splits every level up to and including the root it is given, so the root
                 // is the child of limit that holds the marker: limit itself stays whole.
                 OpenXmlElement splitRoot = m_curPos.TopLevel.Node;
@@ -115,7 +115,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 tgtNode = txtNode;
                 // Climb to the direct child of limit that holds the split point. That child is the
                 // right-hand half of the split, and its previous sibling is the left-hand half.
-                while ((object)tgtNode != null && tgtNode.Parent != limit)
+                while (tgtNode != null && tgtNode.Parent != limit)
                     tgtNode = tgtNode.Parent;
                 tgtParent = tgtNode;
                 tgtNode = tgtNode.PreviousSibling();
@@ -131,7 +131,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                     if (srcNode != null)
                         srcNext = srcNode.NextSibling();
                 }
-                else if ((object)srcNode is Paragraph && (object)tgtNode is Paragraph)
+                else if (srcNode is Paragraph && tgtNode is Paragraph)
                 {
                     // The left half and the first clip node are both paragraphs, so the clip
                     // paragraph's runs are appended to the left half. The left half then takes the
@@ -190,7 +190,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             // The last clip node is a paragraph and is followed by a paragraph, which is the right
             // half of the split. The two are joined so that the paste does not leave an extra
             // paragraph break.
-            if ((object)srcNode is Paragraph && (object)tgtNode is Paragraph)
+            if (srcNode is Paragraph && tgtNode is Paragraph)
             {
                 // Start in front of the right half's first content child, skipping its properties.
                 OpenXmlElement movingNode = tgtNode.FirstChild;
@@ -328,7 +328,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                     TableRow dstRow = this.GetAncestor<TableRow>(m_curPos.TopLevel.Node);
                     // The destination row takes a copy of the first clip row's properties. If the
                     // clip row has none, the destination row's properties are removed.
-                    dstRow.TableRowProperties = ((TableRow)curNode).TableRowProperties != null ? (TableRowProperties)((TableRowProperties)((TableRow)curNode).TableRowProperties).CloneNode(true) : null;
+                    dstRow.TableRowProperties = ((TableRow)curNode).TableRowProperties != null ? (TableRowProperties)((TableRow)curNode).TableRowProperties.CloneNode(true) : null;
                     DocumentFormat.OpenXml.Wordprocessing.TableCell dstCell = this.GetFirstChildOfType<DocumentFormat.OpenXml.Wordprocessing.TableCell>(dstRow);
                     bool bMerged = false;
 
@@ -427,7 +427,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
         {
             // The destination cell takes a copy of the source cell's properties, or loses its own
             // when the source has none.
-            dstCell.TableCellProperties = srcCell.TableCellProperties != null ? (TableCellProperties)((TableCellProperties)srcCell.TableCellProperties).CloneNode(true) : null;
+            dstCell.TableCellProperties = srcCell.TableCellProperties != null ? (TableCellProperties)srcCell.TableCellProperties.CloneNode(true) : null;
             OpenXmlElement movingNode = srcCell.FirstChild;
             OpenXmlElement insNode = dstCell.FirstChild;
             if (!(insNode is TableCellProperties))
@@ -697,22 +697,22 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
                 // When the marker is not on a text node, build the missing run and text node so
                 // that there is a text node to split.
-                if (!((object)m_curPos.TopLevel.Node is DocumentFormat.OpenXml.Wordprocessing.Text))
+                if (!(m_curPos.TopLevel.Node is DocumentFormat.OpenXml.Wordprocessing.Text))
                 {
-                    if ((object)txtLvlMkr.Node is DocumentFormat.OpenXml.Wordprocessing.Paragraph)
+                    if (txtLvlMkr.Node is DocumentFormat.OpenXml.Wordprocessing.Paragraph)
                     {
                         DocumentFormat.OpenXml.Wordprocessing.Run newRun = new DocumentFormat.OpenXml.Wordprocessing.Run() { RunProperties = new DocumentFormat.OpenXml.Wordprocessing.RunProperties() };
                         txtLvlMkr.Node.Append(newRun);
                         txtLvlMkr.Node = newRun;
                     }
-                    if ((object)txtLvlMkr.Node is DocumentFormat.OpenXml.Wordprocessing.Run)
+                    if (txtLvlMkr.Node is DocumentFormat.OpenXml.Wordprocessing.Run)
                     {
                         DocumentFormat.OpenXml.Wordprocessing.Text newText = new DocumentFormat.OpenXml.Wordprocessing.Text();
                         txtLvlMkr.Node.Append(newText);
                         txtLvlMkr.Node = newText;
                     }
 
-                    if (!((object)txtLvlMkr.Node is DocumentFormat.OpenXml.Wordprocessing.Text))
+                    if (!(txtLvlMkr.Node is DocumentFormat.OpenXml.Wordprocessing.Text))
                         DocxUtil.CreateInsertPos(m_curPos);
                 }
                 nodMain = (DocumentFormat.OpenXml.Wordprocessing.Text)txtLvlMkr.Node;
@@ -721,7 +721,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
                 SplitAt(m_curPos, txtLvlMkr.Node.Parent.Parent);
                 DocumentFormat.OpenXml.Wordprocessing.Run fieldRun = (DocumentFormat.OpenXml.Wordprocessing.Run)nodMain.Parent.NextSibling();
-                DocumentFormat.OpenXml.Wordprocessing.Text rightNod = ((OpenXmlElement)fieldRun).FirstChild is DocumentFormat.OpenXml.Wordprocessing.RunProperties ? (DocumentFormat.OpenXml.Wordprocessing.Text)((OpenXmlElement)fieldRun).FirstChild.NextSibling() : (DocumentFormat.OpenXml.Wordprocessing.Text)((OpenXmlElement)fieldRun).FirstChild;
+                DocumentFormat.OpenXml.Wordprocessing.Text rightNod = fieldRun.FirstChild is DocumentFormat.OpenXml.Wordprocessing.RunProperties ? (DocumentFormat.OpenXml.Wordprocessing.Text)fieldRun.FirstChild.NextSibling() : (DocumentFormat.OpenXml.Wordprocessing.Text)fieldRun.FirstChild;
                 // Insert new node right here between left and right nodes.
 
                 // Create a new run with vanish directly after the current run.
@@ -729,9 +729,9 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 // The hidden run is a shallow copy of the current run with deep-copied properties.
                 // It keeps the surrounding formatting, and setting Vanish does not change the
                 // original run.
-                DocumentFormat.OpenXml.Wordprocessing.Run newRunVan = (DocumentFormat.OpenXml.Wordprocessing.Run)((OpenXmlElement)tempRun).CloneNode(false);
+                DocumentFormat.OpenXml.Wordprocessing.Run newRunVan = (DocumentFormat.OpenXml.Wordprocessing.Run)tempRun.CloneNode(false);
                 if (tempRun.RunProperties != null)
-                    newRunVan.RunProperties = (DocumentFormat.OpenXml.Wordprocessing.RunProperties)((OpenXmlElement)tempRun.RunProperties).CloneNode(true);
+                    newRunVan.RunProperties = (DocumentFormat.OpenXml.Wordprocessing.RunProperties)tempRun.RunProperties.CloneNode(true);
                 else
                     newRunVan.RunProperties = new DocumentFormat.OpenXml.Wordprocessing.RunProperties();
                 newRunVan.RunProperties.Vanish = new DocumentFormat.OpenXml.Wordprocessing.Vanish();
@@ -740,7 +740,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 string fieldLit = "«" + sField + "»";
                 DocumentFormat.OpenXml.Wordprocessing.Text newText2 = new DocumentFormat.OpenXml.Wordprocessing.Text(fieldLit);
                 newRunVan.AppendChild(newText2);
-                ((OpenXmlElement)tempRun).InsertAfterSelf(newRunVan);
+                tempRun.InsertAfterSelf(newRunVan);
 
                 // Adjust insertion position to account for insertion.
                 m_mkrRepository.InsertionUpdate(m_curPos, fieldLit.Length, false);

@@ -83,7 +83,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             if (!(o is TextBuilderRunProps))
                 return false;
 
-            TextBuilderRunProps left = (TextBuilderRunProps)this;
+            TextBuilderRunProps left = this;
             TextBuilderRunProps right = (TextBuilderRunProps)o;
             return
                 left._flags == right._flags &&
