@@ -2302,35 +2302,35 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			{
 				SetRunCharProp(run, CharProp.CP_CAPS, bRun);
 			}
-			CharProp props2 = props & (~CharProp.CP_CAPS);
+			props &= ~CharProp.CP_CAPS;
 			bNative = IsRunCharPropOn(run, CharProp.CP_BOLD);
-			bRun = ((props2 & CharProp.CP_BOLD) == CharProp.CP_BOLD);
+			bRun = ((props & CharProp.CP_BOLD) == CharProp.CP_BOLD);
 			if (bNative != bRun)
 			{
 				SetRunCharProp(run, CharProp.CP_BOLD, bRun);
 			}
-			CharProp props3 = props2 & (~CharProp.CP_BOLD);
+			props &= ~CharProp.CP_BOLD;
 			bNative = IsRunCharPropOn(run, CharProp.CP_HIDDEN);
-			bRun = ((props3 & CharProp.CP_HIDDEN) == CharProp.CP_HIDDEN);
+			bRun = ((props & CharProp.CP_HIDDEN) == CharProp.CP_HIDDEN);
 			if (bNative != bRun)
 			{
 				SetRunCharProp(run, CharProp.CP_HIDDEN, bRun);
 			}
-			CharProp props4 = props3 & (~CharProp.CP_HIDDEN);
+			props &= ~CharProp.CP_HIDDEN;
 			bNative = IsRunCharPropOn(run, CharProp.CP_ITALICS);
-			bRun = ((props4 & CharProp.CP_ITALICS) == CharProp.CP_ITALICS);
+			bRun = ((props & CharProp.CP_ITALICS) == CharProp.CP_ITALICS);
 			if (bNative != bRun)
 			{
 				SetRunCharProp(run, CharProp.CP_ITALICS, bRun);
 			}
-			CharProp props5 = props4 & (~CharProp.CP_ITALICS);
+			props &= ~CharProp.CP_ITALICS;
 			bNative = IsRunCharPropOn(run, CharProp.CP_SMALL_CAPS);
-			bRun = ((props5 & CharProp.CP_SMALL_CAPS) == CharProp.CP_SMALL_CAPS);
+			bRun = ((props & CharProp.CP_SMALL_CAPS) == CharProp.CP_SMALL_CAPS);
 			if (bNative != bRun)
 			{
 				SetRunCharProp(run, CharProp.CP_SMALL_CAPS, bRun);
 			}
-			CharProp props6 = props5 & (~CharProp.CP_SMALL_CAPS);
+			props &= ~CharProp.CP_SMALL_CAPS;
 			Underline ul = GetUnderlineProp(run);
 			bNative = IsUnderlineOn(ul);
 			bRun = IsUnderlineOn(_nativeUnderline);
@@ -2341,9 +2341,9 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				else
 					SetRunUnderline(run, (Underline)_nativeUnderline.CloneNode(true));
 			}
-			CharProp props7 = props6 & (~CharProp.CP_UNDERLINE);
+			props &= ~CharProp.CP_UNDERLINE;
 			bNative = IsRunCharPropOn(run, CharProp.CP_STRIKE);
-			bRun = ((props7 & CharProp.CP_STRIKE) == CharProp.CP_STRIKE);
+			bRun = ((props & CharProp.CP_STRIKE) == CharProp.CP_STRIKE);
 			if (bNative != bRun)
 			{
 				SetRunCharProp(run, CharProp.CP_STRIKE, bRun);

@@ -275,7 +275,7 @@ namespace EvmeDex.Platform.Utility
 					// This points at "utf-8" inside the tag. The closing text "\"/>" is 3
 					// characters and "utf-8" is 5, which makes 8.
 					charSetOffset += charSet.Length - 8; // 8 is the length of the trailing utf-8"/>
-					encoding = encoding = (specifiedEncoding == TextFileEncoding.TFE_ANSI) ? @"windows-1252" : Util.TextFileEncodingToStr(specifiedEncoding);
+					encoding = (specifiedEncoding == TextFileEncoding.TFE_ANSI) ? @"windows-1252" : Util.TextFileEncodingToStr(specifiedEncoding);
 					if (specifiedEncoding == TextFileEncoding.TFE_UTF16 && !specifiedBOM)
 						encoding += "LE";
 					// The 5 characters of "utf-8" are swapped for the new name, and the body

@@ -1136,7 +1136,7 @@ internal class TextScanner11 : IScanner
         // Trailing white space is walked back over, so the result is never past the last non-space
         // character.
         while (tokenEnd >= 0 && IsCharSpace(_src.GetSourceText()[tokenEnd])) { --tokenEnd; }
-        return tokenEnd = tokenEnd + 1;
+        return tokenEnd + 1;
     }   // end of GetTokenEnd method
 
     public bool AtSourceEnd()
