@@ -550,13 +550,13 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             string sChildId = sSuggestedChildId;
             if (PartHasChildPart(parentPart, sChildId))
             {
-                var num = 1;
+                var relIdNumber = 1;
                 while (true)
                 {
-                    sChildId = "rId" + num;
+                    sChildId = "rId" + relIdNumber;
                     if (!PartHasChildPart(parentPart, sChildId))
                         return sChildId;
-                    num++;
+                    relIdNumber++;
                 }
             }
             return sChildId;

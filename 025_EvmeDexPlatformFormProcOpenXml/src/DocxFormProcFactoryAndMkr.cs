@@ -275,16 +275,16 @@ namespace EvmeDex.Platform.FormProc.OpenXml
             if (lvl1.AtEnd == false && lvl1.IsTextLevel() && lvl2.IsTextLevel())
             {
                 // For text levels, we should also compare text position
-                MarkerLevels.TextMarkerLevel lvl1_2 = (MarkerLevels.TextMarkerLevel)lvl1;
-                MarkerLevels.TextMarkerLevel lvl2_2 = (MarkerLevels.TextMarkerLevel)lvl2;
+                MarkerLevels.TextMarkerLevel txtLvl1 = (MarkerLevels.TextMarkerLevel)lvl1;
+                MarkerLevels.TextMarkerLevel txtLvl2 = (MarkerLevels.TextMarkerLevel)lvl2;
 
                 // Text levels first compare the offset of the node's text and then the offset
                 // within it; lower offsets come first.
-                if (lvl1_2.NodeTxtOffset != lvl2_2.NodeTxtOffset)
-                    return lvl1_2.NodeTxtOffset <= lvl2_2.NodeTxtOffset ? -1 : 1;
+                if (txtLvl1.NodeTxtOffset != txtLvl2.NodeTxtOffset)
+                    return txtLvl1.NodeTxtOffset <= txtLvl2.NodeTxtOffset ? -1 : 1;
 
-                if (lvl1_2.TxtOffset != lvl2_2.TxtOffset)
-                    return lvl1_2.TxtOffset <= lvl2_2.TxtOffset ? -1 : 1;
+                if (txtLvl1.TxtOffset != txtLvl2.TxtOffset)
+                    return txtLvl1.TxtOffset <= txtLvl2.TxtOffset ? -1 : 1;
             }
 
             // Note: If lvl1 or lvl2 is at end, the return value of this call is meaningless (probably crash)

@@ -2164,15 +2164,15 @@ namespace EvmeDex.Platform.Utility
             int innerlen;
 
             if (len > _length - (rd._start + rd._ix) || len < 0 || buf == null) HSys.Halt(MN, "ReadBytesC", "call error");
-            int num = 0;
+            int bufPos = 0;
             while (len > 0)
             {
                 if (rd._ix < rd._ptr._len)
                 {
                     innerlen = rd._ptr._len - rd._ix;
                     if (innerlen > len) innerlen = len;
-                    Buffer.BlockCopy(rd._ptr._data, rd._ix, buf, num, innerlen);
-                    num += innerlen;
+                    Buffer.BlockCopy(rd._ptr._data, rd._ix, buf, bufPos, innerlen);
+                    bufPos += innerlen;
                     len -= innerlen;
                     rd._ix += (short)innerlen;
                     continue;
@@ -2193,15 +2193,15 @@ namespace EvmeDex.Platform.Utility
         private void AppendC(byte[] buf, int len)
         {
             int innerlen;
-            int num = 0;
+            int bufPos = 0;
             if (len <= 0) return;
             // Fills the free space of _last first, then adds new blocks. It moves neither _cur nor
             // _curpos.
             if ((innerlen = TXF_NOTIFYIMM - _last._len) > 0)
             {
                 if (len < innerlen) innerlen = len;
-                Buffer.BlockCopy(buf, num, _last._data, _last._len, innerlen);
-                num += innerlen;
+                Buffer.BlockCopy(buf, bufPos, _last._data, _last._len, innerlen);
+                bufPos += innerlen;
                 _last._len += (short)innerlen;
                 len -= innerlen;
                 _length += innerlen;
@@ -2213,8 +2213,8 @@ namespace EvmeDex.Platform.Utility
                 BlkPtr p = NewBlkPtr(_last, null, (short)innerlen);
                 _last._next = p;
                 _last = p;
-                Buffer.BlockCopy(buf, num, _last._data, 0, innerlen);
-                num += innerlen;
+                Buffer.BlockCopy(buf, bufPos, _last._data, 0, innerlen);
+                bufPos += innerlen;
                 len -= innerlen;
                 _length += innerlen;
             }
