@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Utility
         }
 
         /// <summary>
-        /// Node of the doubly linked block list. _data always has TXF_NOTIFYIMM capacity (see
+        /// Node of the doubly linked block list. _data always has BlkSize capacity (see
         /// NewBlkPtr), and _len counts the bytes in use.
         /// </summary>
         private class BlkPtr
@@ -212,7 +212,7 @@ namespace EvmeDex.Platform.Utility
             // Writing starts at the current position and never passes the end. E.g. length 5000,
             // position 1000, len TX_MAXLEN writes 4000 bytes and leaves the position at 5000.
             if (len > _length - _curpos) len = _length - _curpos;
-            const int temp1Len = TXF_NOTIFYIMM;
+            const int temp1Len = BlkSize;
             byte[] temp1 = new byte[temp1Len];
             while (len > 0)
             {
@@ -947,7 +947,7 @@ namespace EvmeDex.Platform.Utility
                 // Fast path: the deleted range lies inside the current block behind _ix, and the
                 // block's new length (_len - del + len) fits its capacity. E.g. _len 900, del 10,
                 // len 50 gives 940.
-                if (del <= _cur._ptr._len - _cur._ix && len <= TXF_NOTIFYIMM - (_cur._ptr._len - del))
+                if (del <= _cur._ptr._len - _cur._ix && len <= BlkSize - (_cur._ptr._len - del))
                 {
                     int N;
                     int ldel = (int)del;
@@ -972,21 +972,21 @@ namespace EvmeDex.Platform.Utility
                     int len1;
                     BlkPtr p1 = null;
                     BlkPtr p2 = null;
-                    const int temp1Len = TXF_NOTIFYIMM;
+                    const int temp1Len = BlkSize;
                     byte[] temp1 = new byte[temp1Len];
                     if (len > 0)
                     {
                         int ix1 = 0;
                         int nn = len;
                         // lens is the free space behind _ix, capped at len.
-                        lens = TXF_NOTIFYIMM - _cur._ix;
+                        lens = BlkSize - _cur._ix;
                         if (len < lens) lens = len;
                         Buffer.BlockCopy(buf, ix1, temp1, 0, lens);
                         ix1 += lens;
                         nn -= lens;
-                        if (nn >= TXF_NOTIFYIMM)
+                        if (nn >= BlkSize)
                         {
-                            p1 = NewBlkPtr(null, null, TXF_NOTIFYIMM);
+                            p1 = NewBlkPtr(null, null, BlkSize);
                             p2 = p1;
                             if (p2 == null)
                             {
@@ -994,12 +994,12 @@ namespace EvmeDex.Platform.Utility
                                 res = 5;
                                 return;
                             }
-                            Buffer.BlockCopy(buf, ix1, p2._data, 0, TXF_NOTIFYIMM);
-                            ix1 += TXF_NOTIFYIMM;
-                            nn -= TXF_NOTIFYIMM;
-                            while (nn >= TXF_NOTIFYIMM)
+                            Buffer.BlockCopy(buf, ix1, p2._data, 0, BlkSize);
+                            ix1 += BlkSize;
+                            nn -= BlkSize;
+                            while (nn >= BlkSize)
                             {
-                                p2._next = NewBlkPtr(p2, null, TXF_NOTIFYIMM);
+                                p2._next = NewBlkPtr(p2, null, BlkSize);
                                 p2 = p2._next;
                                 if (p2 == null)
                                 {
@@ -1007,9 +1007,9 @@ namespace EvmeDex.Platform.Utility
                                     res = 5;
                                     return;
                                 }
-                                Buffer.BlockCopy(buf, ix1, p2._data, 0, TXF_NOTIFYIMM);
-                                ix1 += TXF_NOTIFYIMM;
-                                nn -= TXF_NOTIFYIMM;
+                                Buffer.BlockCopy(buf, ix1, p2._data, 0, BlkSize);
+                                ix1 += BlkSize;
+                                nn -= BlkSize;
                             }
                         }
                         if (nn > 0)
@@ -1067,9 +1067,9 @@ namespace EvmeDex.Platform.Utility
             else
             {
                 // At most one chunk is filled with ch and then reused for every call.
-                const int temp1Len = TXF_NOTIFYIMM;
+                const int temp1Len = BlkSize;
                 byte[] temp1 = new byte[temp1Len];
-                int len = (n > TXF_NOTIFYIMM) ? TXF_NOTIFYIMM : n;
+                int len = (n > BlkSize) ? BlkSize : n;
                 for (int i = 0; i < len; ++i) temp1[i] = ch;
                 int lens;
                 do
@@ -1125,7 +1125,7 @@ namespace EvmeDex.Platform.Utility
             }
             if (del > 0 || len > 0)
             {
-                const int temp1Len = TXF_NOTIFYIMM;
+                const int temp1Len = BlkSize;
                 byte[] temp1 = new byte[temp1Len];
 
                 InitChange(at);
@@ -1157,7 +1157,7 @@ namespace EvmeDex.Platform.Utility
                     int len1;
                     BlkPtr p1 = null;
                     BlkPtr p2 = null;
-                    const int temp1Length = TXF_NOTIFYIMM;
+                    const int temp1Length = BlkSize;
                     byte[] temp1a = new byte[temp1Length];
 
                     if (len > 0)
@@ -1167,14 +1167,14 @@ namespace EvmeDex.Platform.Utility
                         BlkRdr sourcecur = new BlkRdr();
                         long nn;
                         nn = len;
-                        lens = TXF_NOTIFYIMM - _cur._ix;
+                        lens = BlkSize - _cur._ix;
                         if (len < lens) lens = (int)len;
                         f.SetPosC(sourcecur, pos);
                         f.ReadBytesC(sourcecur, temp1a, lens);
                         nn -= lens;
                         if (nn >= BlkSize)
                         {
-                            p1 = NewBlkPtr(null, null, TXF_NOTIFYIMM);
+                            p1 = NewBlkPtr(null, null, BlkSize);
                             p2 = p1;
                             if (p2 == null)
                             {
@@ -1182,12 +1182,12 @@ namespace EvmeDex.Platform.Utility
                                 res = 5;
                                 return;
                             }
-                            f.ReadBytesC(sourcecur, temp1, TXF_NOTIFYIMM);
-                            Buffer.BlockCopy(temp1, 0, p2._data, 0, TXF_NOTIFYIMM);
+                            f.ReadBytesC(sourcecur, temp1, BlkSize);
+                            Buffer.BlockCopy(temp1, 0, p2._data, 0, BlkSize);
                             nn -= BlkSize;
                             while (nn >= BlkSize)
                             {
-                                p2._next = NewBlkPtr(p2, null, TXF_NOTIFYIMM);
+                                p2._next = NewBlkPtr(p2, null, BlkSize);
                                 p2 = p2._next;
                                 if (p2 == null)
                                 {
@@ -1195,8 +1195,8 @@ namespace EvmeDex.Platform.Utility
                                     res = 5;
                                     return;
                                 }
-                                f.ReadBytesC(sourcecur, temp1, TXF_NOTIFYIMM);
-                                Buffer.BlockCopy(temp1, 0, p2._data, 0, TXF_NOTIFYIMM);
+                                f.ReadBytesC(sourcecur, temp1, BlkSize);
+                                Buffer.BlockCopy(temp1, 0, p2._data, 0, BlkSize);
                                 nn -= BlkSize;
                             }
                         }
@@ -1244,7 +1244,7 @@ namespace EvmeDex.Platform.Utility
         /// </summary>
         public void ReplaceFile(long at, long del, Stream fHandle, long len = TX_MAXLEN)
         {
-            const int temp1Length = TXF_NOTIFYIMM;
+            const int temp1Length = BlkSize;
             byte[] temp1 = new byte[temp1Length];
             bool samelen = false;
             if (res != 0) return;
@@ -1278,7 +1278,7 @@ namespace EvmeDex.Platform.Utility
             {
                 // Each Read result becomes its own block, which may be shorter than capacity when
                 // the stream returns fewer bytes.
-                int temp = (tempLen > BlkSize) ? TXF_NOTIFYIMM : (int)tempLen;
+                int temp = (tempLen > BlkSize) ? BlkSize : (int)tempLen;
                 temp = OSReadBytes(fHandle, temp1, temp);
                 if (temp < 0)
                 {
@@ -1885,7 +1885,7 @@ namespace EvmeDex.Platform.Utility
 
             BlkRdr leftReader = new BlkRdr();
             BlkRdr rightReader = new BlkRdr();
-            const int bufferSize = TXF_NOTIFYIMM;
+            const int bufferSize = BlkSize;
             byte[] leftBuffer = new byte[bufferSize];
             byte[] rightBuffer = new byte[bufferSize];
 
@@ -2002,10 +2002,10 @@ namespace EvmeDex.Platform.Utility
 
             };
             if (len < 0) HSys.Halt(MN, "NewBlkPtr", "len < 0");
-            if (len > TXF_NOTIFYIMM) HSys.Halt(MN, "NewBlkPtr", "len > BlkSize");
+            if (len > BlkSize) HSys.Halt(MN, "NewBlkPtr", "len > BlkSize");
             // Every block gets a full-capacity array whatever len says, so blocks can grow in
-            // place up to TXF_NOTIFYIMM.
-            item._data = new byte[TXF_NOTIFYIMM];
+            // place up to BlkSize.
+            item._data = new byte[BlkSize];
             return item;
         }
 
@@ -2109,14 +2109,14 @@ namespace EvmeDex.Platform.Utility
             // bytes takes rd with _ix 600, so an insert extends that block.
             if (left)
             {
-                if (pos == rd._start && rd._ptr._prev != null && rd._ptr._prev._len < TXF_NOTIFYIMM)
+                if (pos == rd._start && rd._ptr._prev != null && rd._ptr._prev._len < BlkSize)
                 {
                     do
                     {
                         rd._ptr = rd._ptr._prev;
                         rd._start -= rd._ptr._len;
                     }
-                    while (rd._ptr._len == 0 && rd._ptr._prev != null && rd._ptr._prev._len < TXF_NOTIFYIMM);
+                    while (rd._ptr._len == 0 && rd._ptr._prev != null && rd._ptr._prev._len < BlkSize);
                 }
             }
             rd._ix = (short)(pos - rd._start);
@@ -2197,7 +2197,7 @@ namespace EvmeDex.Platform.Utility
             if (len <= 0) return;
             // Fills the free space of _last first, then adds new blocks. It moves neither _cur nor
             // _curpos.
-            if ((innerlen = TXF_NOTIFYIMM - _last._len) > 0)
+            if ((innerlen = BlkSize - _last._len) > 0)
             {
                 if (len < innerlen) innerlen = len;
                 Buffer.BlockCopy(buf, bufPos, _last._data, _last._len, innerlen);
@@ -2208,7 +2208,7 @@ namespace EvmeDex.Platform.Utility
             }
             while (len > 0)
             {
-                innerlen = TXF_NOTIFYIMM;
+                innerlen = BlkSize;
                 if (len < innerlen) innerlen = len;
                 BlkPtr p = NewBlkPtr(_last, null, (short)innerlen);
                 _last._next = p;
@@ -2288,11 +2288,11 @@ namespace EvmeDex.Platform.Utility
             if (del < _cur._ptr._len - _cur._ix)
             {
                 iDel = _cur._ptr._len - _cur._ix - (int)del;
-                if (p2 != null && iDel + p2._len <= TXF_NOTIFYIMM)
+                if (p2 != null && iDel + p2._len <= BlkSize)
                 {
                     Buffer.BlockCopy(_cur._ptr._data, _cur._ix + (int)del, p2._data, p2._len, iDel);
                     p2._len += (short)iDel;
-                    if (p2._len > TXF_NOTIFYIMM) HSys.Halt(MN, "DoChange", "Append: p2.len > BlkSize");
+                    if (p2._len > BlkSize) HSys.Halt(MN, "DoChange", "Append: p2.len > BlkSize");
                 }
                 else
                 {
@@ -2340,11 +2340,11 @@ namespace EvmeDex.Platform.Utility
                     p = _cur._ptr._next;
                     iDel = (int)n1;
                     if (p == null || iDel >= p._len) HSys.Halt(MN, "DoChange", "cut out: i too big");
-                    if (p2 != null && p._len - iDel <= TXF_NOTIFYIMM - p2._len)
+                    if (p2 != null && p._len - iDel <= BlkSize - p2._len)
                     {
                         Buffer.BlockCopy(p._data, iDel, p2._data, p2._len, p._len - iDel);
                         p2._len += (short)(p._len - iDel);
-                        if (p2._len > TXF_NOTIFYIMM) HSys.Halt(MN, "DoChange", "cut out: p2.len > BlkSize");
+                        if (p2._len > BlkSize) HSys.Halt(MN, "DoChange", "cut out: p2.len > BlkSize");
                         _cur._ptr._next = p._next;
                         if (p._next != null) p._next._prev = _cur._ptr;
                         if (p == _last) _last = _cur._ptr;
@@ -2375,7 +2375,7 @@ namespace EvmeDex.Platform.Utility
                     p._prev = p2;
                     // Merges the chain's last block with the following one when both fit in one
                     // block, which limits short blocks.
-                    if (p2._len + p._len <= TXF_NOTIFYIMM)
+                    if (p2._len + p._len <= BlkSize)
                     {
                         Buffer.BlockCopy(p._data, 0, p2._data, (int)p2._len, (int)p._len);
                         p2._len += p._len;
