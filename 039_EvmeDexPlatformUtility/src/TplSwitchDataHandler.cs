@@ -2,7 +2,6 @@ namespace EvmeDex.Platform.Utility
 {
     /// <summary>
     /// Specifies the setting structure.
-    /// HV 10305
     /// </summary>
     public struct SettingVal
     {
@@ -24,7 +23,6 @@ namespace EvmeDex.Platform.Utility
 
     /// <summary>
     /// Added new Enum for TSV 
-    /// HV 10305
     /// </summary>
     public enum TemplateSwitchEnum
     {

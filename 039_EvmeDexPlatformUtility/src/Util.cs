@@ -458,7 +458,7 @@ public static partial class Util
 	/// <summary>
 	/// During setup or template update, use this to compare against the
 	/// template version/custom data/version property to see if this template
-	/// has been updated before.  Refer to SE3287 for more details
+	/// has been updated before.
 	/// </summary>
 	public const string EvmeDexTemplateVersionPropertyName = "EvmeDex version";
 	/// <summary>
@@ -1077,7 +1077,6 @@ public static partial class Util
 	// 1. {0} is the name of the service (eg. S3, WebDAV)
 	// 2. This is a close match for legacy implementations which 
 	//		if truncated would result in duplicate values.
-	//		see PUB-64.
 	public const string HDIE_PUBLISHING_FOLDER = "Uploading Folder {0}";
 	/// <summary>
 	/// The {0} is filled with the service name, as the note above says. Each service therefore gets
@@ -1116,7 +1115,6 @@ public static partial class Util
 	public const string HDIE_NEXT_DLG_AFTER_INT_OUT = "Next Dialog After Interview Outline";
 
 	public const string HDIE_DATE_FORMAT = "Date Display Format";
-	// change for PUB-302
 	public const string HDIE_DATE_FORMAT_3_JUN_1990 = "1 Jan 2017";
 	public const string HDIE_DATE_FORMAT_6_15_1990 = "6/15/2017";
 	public const string HDIE_DATE_FORMAT_15_6_1990 = "15/6/2017";
