@@ -490,7 +490,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
       {
         // This holds six slots: three header types times three footer types. An empty slot means
         // that reference is not in the document.
-        hdrFtrRefs = new HeaderFooterReferenceType[6];
+        hdrFtrRefs = new HeaderFooterReferenceType[(int)HdrFtrIndexes.Count];
         titlePage = null;
       }
 
