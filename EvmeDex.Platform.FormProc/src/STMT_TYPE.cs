@@ -18,7 +18,7 @@ namespace EvmeDex.Platform.FormProc
         STMT_TEXT_MODIFIED = 64, // 0x00000040
         STMT_CLAUSE = 128, // 0x00000080
         STMT_ALL = 255, // 0x000000FF
-        STMT_INDEX = 256, // index span: its fields merge (010)
-        STMT_MARKUP = 512, // form markup span (010)
+        STMT_INDEX = 256, // index span: its fields merge (EvmeDex.Core.Assembler)
+        STMT_MARKUP = 512, // form markup span (EvmeDex.Core.Assembler)
     }
 }

@@ -72,11 +72,11 @@ namespace EvmeDex.Platform.Utility
         CustomDCX                   = 52,
         ZippedCustomDCX             = 53,
         /// <summary>
-        /// A zipped package that find/replace (033) leaves unimplemented; no extension maps to it.
+        /// A zipped package that find/replace (EvmeDex.Platform.Parser) leaves unimplemented; no extension maps to it.
         /// </summary>
         CPZip                       = 54,
         /// <summary>
-        /// The template and template package kinds the JavaScript translation (033) tests for; no
+        /// The template and template package kinds the JavaScript translation (EvmeDex.Platform.Parser) tests for; no
         /// extension maps to them.
         /// </summary>
         HDTMPL                      = 55,

@@ -2,7 +2,7 @@ namespace EvmeDex.Platform.Utility
 {
 	/// <summary>
 	/// One level of the repeat-data stack (HDContext.RepeatStack): the repeated dialog, the index of its current entry
-	/// and the rest of the level's state, so that an assembly can restart inside the repeat (010 RepeatDataStack).
+	/// and the rest of the level's state, so that an assembly can restart inside the repeat (EvmeDex.Core.Assembler RepeatDataStack).
 	/// </summary>
 	public class RepeatContext
 	{

@@ -274,7 +274,7 @@ namespace EvmeDex.Platform.Utility
         mergeParagraphDotCmdTkn,
         mergeParagraphReverseDotCmdTkn,
 
-        // Draft-11 instructions and dialog-script keywords that the import (026) tests for; no
+        // Draft-11 instructions and dialog-script keywords that the import (EvmeDex.Platform.Import) tests for; no
         // keyword text of the scanners gives them.
         weirnTkn,
         wBelowTkn,
@@ -289,12 +289,12 @@ namespace EvmeDex.Platform.Utility
         createTkn,
         curTkn,
 
-        // Field token kinds that find/replace (033 FindReplaceScanParser) tests for; the scanners do
+        // Field token kinds that find/replace (EvmeDex.Platform.Parser FindReplaceScanParser) tests for; the scanners do
         // not produce them.
         qualifiedFieldStartTkn,
         generalSwitchTkn,
 
-        // Keywords and token kinds that the evaluation parser (010) tests for.
+        // Keywords and token kinds that the evaluation parser (EvmeDex.Core.Assembler) tests for.
         inTkn,
         withTkn,
         modTkn,

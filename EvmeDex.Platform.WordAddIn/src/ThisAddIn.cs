@@ -99,13 +99,13 @@ namespace EvmeDex.Platform.WordAddIn
 		internal IDialogService DialogService => _dialogService ?? (_dialogService = CreateDialogService());
 
 		/// <summary>
-		/// The add-in's dialogs, under the names its template views, their view models and the editors of 042 they host
-		/// show them by (the view's type name, as 042's RegisterDialogs registers them for the programs).
+		/// The add-in's dialogs, under the names its template views, their view models and the editors of EvmeDex.Platform.Views.Developer they host
+		/// show them by (the view's type name, as EvmeDex.Platform.Views.Developer's RegisterDialogs registers them for the programs).
 		/// </summary>
 		DialogService CreateDialogService()
 		{
 			var dialogService = new DialogService();
-			// 042's components pane and script editor show their dialogs through this when no Prism container is set (as here).
+			// EvmeDex.Platform.Views.Developer's components pane and script editor show their dialogs through this when no Prism container is set (as here).
 			WordAddInDialogServiceSingleton.Instance = dialogService;
 			// No container here: TemplatePropertiesView's AutoWireViewModel would make its view model with a parameterless constructor.
 			ViewModelLocationProvider.SetDefaultViewModelFactory(type => type == typeof(TemplatePropertiesViewModel)

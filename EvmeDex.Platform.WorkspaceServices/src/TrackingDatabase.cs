@@ -14,7 +14,7 @@ using EvmeDex.Platform.WorkspaceServices.DataTransferObjects;
 namespace EvmeDex.Platform.WorkspaceServices
 {
     /// <summary>
-    /// The component-tracking database of one workspace (022's context over the workspace's LocalDB file),
+    /// The component-tracking database of one workspace (EvmeDex.Platform.Database's context over the workspace's LocalDB file),
     /// answering the queries TemplateService makes. Each call opens its own context.
     /// </summary>
     internal sealed class TrackingDatabase
@@ -37,7 +37,7 @@ namespace EvmeDex.Platform.WorkspaceServices
             context.Templates.Get().ToList().FirstOrDefault(t => Same(t.FileName, templateFileName));
 
         /// <summary>
-        /// Stores a new template or merges the metadata into the stored one (022's ContextExtensions), then posts the
+        /// Stores a new template or merges the metadata into the stored one (EvmeDex.Platform.Database's ContextExtensions), then posts the
         /// change notices to the authoring programs. Component links are merged only for the parser's metadata, the
         /// only source PreprocessTranslationMetadataDTO builds them for.
         /// </summary>

@@ -14,7 +14,7 @@ namespace EvmeDex.Platform.WorkspaceServices
     /// </summary>
     internal sealed partial class WorkspaceManager
     {
-        /// <summary>022's set-up keeps the connection string of the database it works on in one field for all workspaces.</summary>
+        /// <summary>EvmeDex.Platform.Database's set-up keeps the connection string of the database it works on in one field for all workspaces.</summary>
         private static readonly object s_database = new object();
         private readonly object _sync = new object();
         private readonly List<Task> _inProgressTasks = new List<Task>();

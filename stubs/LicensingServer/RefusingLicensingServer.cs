@@ -1,4 +1,4 @@
-// Stand-in for the licensing server that the licensing client (016 RestClient) asks for authorization tokens,
+// Stand-in for the licensing server that the licensing client (EvmeDex.Licensing.Client RestClient) asks for authorization tokens,
 // deactivations and the product list. It grants nothing: every request is answered 403 with the header
 // "x-hd-license-error: 1" (LicenseError.LicenseNotFound), which the client reads as a refusal.
 using System;

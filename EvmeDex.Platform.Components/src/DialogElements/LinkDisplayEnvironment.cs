@@ -13,7 +13,7 @@ namespace EvmeDex.Platform.Components.DialogElements
 		/// </summary>
 		Desktop = 1,
 		Server = 2,
-		// A draft-11 setting (shown in the interview and kept in the answer file) that the import (026)
+		// A draft-11 setting (shown in the interview and kept in the answer file) that the import (EvmeDex.Platform.Import)
 		// reports; the current serializer neither reads nor writes it.
 		InAnswerFile = 4
 	}

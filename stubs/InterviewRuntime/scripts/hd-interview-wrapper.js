@@ -1,7 +1,7 @@
 // Stand-in for the interview runtime's wrapper (the runtime is a separate web component of the product, not in the
-// repository). The test-interview page (034 GetInterviewController) loads it and calls HD$.AttachSession. It shows what
-// the interview API (012 InterviewController) gives: the session's current interview and a Finish button, then the
-// documents the finish answer lists. It asks no questions; TestBrowser (049) calls HDInvoke, _setError and toggleInterview.
+// repository). The test-interview page (EvmeDex.Platform.Service GetInterviewController) loads it and calls HD$.AttachSession. It shows what
+// the interview API (EvmeDex.Core.InterviewService InterviewController) gives: the session's current interview and a Finish button, then the
+// documents the finish answer lists. It asks no questions; TestBrowser (EvmeDex.Platform.TestBrowser) calls HDInvoke, _setError and toggleInterview.
 var HD$ = {};
 
 (function () {

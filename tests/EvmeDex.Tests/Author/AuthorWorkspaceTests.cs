@@ -239,13 +239,13 @@ namespace EvmeDex.Tests.Author
 			var folder = await NewWorkspaceAsync("Removals");
 			WriteTemplate(folder, "Lease.docx", "Lease");
 			File.WriteAllText(Path.Combine(folder, "notes.txt"), "");
-			// Not disposed: its tracking client (050 over WCF net.pipe) can't be made under Mono, and Dispose aborts it.
+			// Not disposed: its tracking client (EvmeDex.Platform.WorkspaceServices over WCF net.pipe) can't be made under Mono, and Dispose aborts it.
 			var model = await OpenAsync(folder);
 
 			// A file that is no template or component file is refused before anything is removed.
 			await Assert.ThrowsAsync<InvalidOperationException>(() => model.RemoveWorkspaceFilesAsync(new[] { "notes.txt" }));
 
-			// The file goes first; then the tracking service is told, which fails here (no 050, no net.pipe client).
+			// The file goes first; then the tracking service is told, which fails here (no EvmeDex.Platform.WorkspaceServices, no net.pipe client).
 			await Assert.ThrowsAnyAsync<Exception>(() => model.RemoveWorkspaceFilesAsync(new[] { "Lease.docx" }));
 
 			Assert.False(File.Exists(Path.Combine(folder, "Lease.docx")));
@@ -351,7 +351,7 @@ namespace EvmeDex.Tests.Author
 			public void Dispose() => _listener.Close();
 		}
 
-		/// <summary>A package as 050 leaves it in the workspace's local packages folder.</summary>
+		/// <summary>A package as EvmeDex.Platform.WorkspaceServices leaves it in the workspace's local packages folder.</summary>
 		private static void WritePackage(string folder, string templateFileName)
 		{
 			var path = Path.Combine(AuthorWorkspaceUtilities.GetLocalTemplatePackagesPath(folder), templateFileName + ".hdpkg");

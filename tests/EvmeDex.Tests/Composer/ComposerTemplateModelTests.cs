@@ -185,7 +185,7 @@ namespace EvmeDex.Tests.Composer
 		}
 
 		/// <summary>
-		/// PlainTextTemplateModel keeps its text in a TextDocument (021 PlainTextDocument: WPF selection and ranges), which does not
+		/// PlainTextTemplateModel keeps its text in a TextDocument (EvmeDex.Platform.Controls PlainTextDocument: WPF selection and ranges), which does not
 		/// load under Mono. This stands for it one level down: the text of the file and its guillemet fields, saved as the document
 		/// saves; TemplateModelBase, the translation service and the repository context are the product's.
 		/// </summary>

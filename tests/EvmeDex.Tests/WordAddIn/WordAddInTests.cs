@@ -149,7 +149,7 @@ namespace EvmeDex.Tests.WordAddIn
 
 		/// <summary>
 		/// Under Mono the path stops where it loads a WPF type: WordTemplateView (its shortcut popup is a WPF window),
-		/// the template view model of 042, a WPF view, or WindowsBase's DispatcherOperation&lt;T&gt; (missing in Mono).
+		/// the template view model of EvmeDex.Platform.Views.Developer, a WPF view, or WindowsBase's DispatcherOperation&lt;T&gt; (missing in Mono).
 		/// </summary>
 		static void StopsAtWpf(Exception e)
 		{

@@ -41,7 +41,7 @@ using Xunit;
 namespace EvmeDex.Tests.WorkspaceServices
 {
 	/// <summary>
-	/// The jobs of WorkspaceServices that run without the assembly pipeline (010): the WCF operations called on
+	/// The jobs of WorkspaceServices that run without the assembly pipeline (EvmeDex.Core.Assembler): the WCF operations called on
 	/// TemplateService as the host would, the work behind the IPC request to open a workspace, the closing of
 	/// workspaces on exit, and the package-creation and workspace-file rules.
 	/// </summary>
@@ -70,7 +70,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 
 		/// <summary>
 		/// The service as Program.InitializeContainer wires it, with the program's own session classes. Only the
-		/// assembly worker is absent (010's AssemblyWorker is not in the build yet): these jobs never assemble.
+		/// assembly worker is absent (EvmeDex.Core.Assembler's AssemblyWorker is not in the build yet): these jobs never assemble.
 		/// </summary>
 		private TemplateService Service() => new TemplateService(Sessions(), BaseUrl);
 
@@ -174,7 +174,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 			public ICollection<Assembly> GetAssemblies() => new[] { typeof(InterviewController).Assembly };
 		}
 
-		/// <summary>The interview API (012) with its own routes, over the program's session manager, in memory.</summary>
+		/// <summary>The interview API (EvmeDex.Core.InterviewService) with its own routes, over the program's session manager, in memory.</summary>
 		private static HttpClient InterviewApi(AssemblySessionManager<TestMainTemplatePath> sessions)
 		{
 			var container = new ContainerBuilder();
@@ -182,7 +182,7 @@ namespace EvmeDex.Tests.WorkspaceServices
 			return InterviewApi(container);
 		}
 
-		/// <summary>The interview API (012) as StartWebServices configures it (its routes, Autofac resolving the controllers), in memory.</summary>
+		/// <summary>The interview API (EvmeDex.Core.InterviewService) as StartWebServices configures it (its routes, Autofac resolving the controllers), in memory.</summary>
 		internal static HttpClient InterviewApi(ContainerBuilder container)
 		{
 			var configuration = new HttpConfiguration();
