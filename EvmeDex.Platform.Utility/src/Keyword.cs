@@ -334,7 +334,7 @@ namespace EvmeDex.Platform.Utility
                 // PI_TKN_STR and TAU_TKN_STR would throw IndexOutOfRangeException during static
                 // construction, and the type would become unusable.
                 if (ch < 256)
-                    s_isKeywordChar[(int)ch] = true;
+                    s_isKeywordChar[ch] = true;
             }
         }
 
@@ -676,7 +676,7 @@ namespace EvmeDex.Platform.Utility
             // characters are accepted. These are exactly the two non-Latin-1 characters used by
             // registered keywords.
             if (ch < 256)
-                return s_isKeywordChar[(int)ch];
+                return s_isKeywordChar[ch];
             else
                 return ((ch == Keyword.CH_PI) || (ch == Keyword.CH_TAU));
         }

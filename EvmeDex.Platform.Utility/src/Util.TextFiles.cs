@@ -256,11 +256,11 @@ namespace EvmeDex.Platform.Utility {
 				case TextFileEncoding.TFE_UTF16:
 					// UnicodeEncoding(bigEndian, byteOrderMark): (false, false) is little-endian
 					// with no preamble.
-					return useBOM ? UTF16 : (Encoding)new UnicodeEncoding(false, false);
+					return useBOM ? UTF16 : new UnicodeEncoding(false, false);
 				case TextFileEncoding.TFE_UTF16BE:
-					return useBOM ? UTF16BE : (Encoding)new UnicodeEncoding(true, false);
+					return useBOM ? UTF16BE : new UnicodeEncoding(true, false);
 				case TextFileEncoding.TFE_UTF8:
-					return useBOM ? UTF8 : (Encoding)new UTF8Encoding(false);
+					return useBOM ? UTF8 : new UTF8Encoding(false);
 				default:
 					return ANSI;
 			}

@@ -430,7 +430,7 @@ namespace EvmeDex.Platform.Utility
             {
                 if (_cur._ix < _cur._ptr._len)
                 {
-                    b = _cur._ptr._data[(int)_cur._ix++];
+                    b = _cur._ptr._data[_cur._ix++];
                     ++_curpos;
                     eof = false;
                     return;
@@ -2377,7 +2377,7 @@ namespace EvmeDex.Platform.Utility
                     // block, which limits short blocks.
                     if (p2._len + p._len <= BlkSize)
                     {
-                        Buffer.BlockCopy(p._data, 0, p2._data, (int)p2._len, (int)p._len);
+                        Buffer.BlockCopy(p._data, 0, p2._data, p2._len, p._len);
                         p2._len += p._len;
                         p2._next = p._next;
                         if (p._next != null) p._next._prev = p2;
