@@ -80,7 +80,7 @@ namespace EvmeDex.Platform.Answers
 		/// <param name="recordFieldValue">the instance to copy.</param>
 		public RecordFieldValue(RecordFieldValue recordFieldValue)
         {
-            if (recordFieldValue == (RecordFieldValue)null)
+            if (recordFieldValue == null)
             {
                 throw new ArgumentNullException("recordFieldValue");
             }
@@ -232,7 +232,7 @@ namespace EvmeDex.Platform.Answers
         /// <returns>true if EvmeDex.Platform.Answers.TrueFalseValue.True if values are equal.</returns>
         public Value Equal(RecordFieldValue other)
         {
-            if (other == (RecordFieldValue)null)
+            if (other == null)
             {
                 throw new ArgumentNullException("other");
             }
