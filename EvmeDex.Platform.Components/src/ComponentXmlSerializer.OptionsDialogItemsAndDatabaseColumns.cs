@@ -29,7 +29,7 @@ namespace EvmeDex.Platform.Components
 					ValType varType;
 					ReadXmlLocalVarsAttributes(reader, out varName, out varType);
 					if (!String.IsNullOrEmpty(varName))
-						((Collection<LocalVarDef>)def).Add(new LocalVarDef(varName, varType));
+						def.Add(new LocalVarDef(varName, varType));
 					ReadToNextElement(reader);
 				}
 				ReadEndElement(reader, NsPrefix, CMPX_LOCALVARS);
@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Components
 					ValType varType;
 					ReadXmlLocalVarsAttributes(reader, out varName, out varType);
 					if (!String.IsNullOrEmpty(varName))
-						((Collection<LocalVarDef>)def).Add(new LocalVarDef(varName, varType));
+						def.Add(new LocalVarDef(varName, varType));
 					await ReadToNextElementAsync(reader);
 				}
 				await ReadEndElementAsync(reader, NsPrefix, CMPX_LOCALVARS);

@@ -170,21 +170,21 @@ public static partial class ComponentXmlSerializer {
 				tableVar.Annotation = text.Substring(0, i);
 				text = text.Substring(i + TEMP_NOTES_SEPARATOR.Length);
 				var variable = Json.TryParse(text);
-				if ((object)variable != null && variable.IsObject()) {
+				if (variable != null && variable.IsObject()) {
 					var prop = variable.Get("askAutomatically");
-					if ((object)prop != null && prop.IsBool()) {
+					if (prop != null && prop.IsBool()) {
 						tableVar.AskAutomatically = prop.GetBool();
 					}
 					prop = variable.Get(CMPX_VAR_SAVEANS);
-					if ((object)prop != null && prop.IsBool()) {
+					if (prop != null && prop.IsBool()) {
 						tableVar.SaveAnswer = prop.GetBool();
 					}
 					prop = variable.Get(CMPX_VAR_WARNIFUNANS);
-					if ((object)prop != null && prop.IsBool()) {
+					if (prop != null && prop.IsBool()) {
 						tableVar.WarnIfUnanswered = prop.GetBool();
 					}
 					prop = variable.Get(CMPX_VAR_AUTOINTVW);
-					if ((object)prop != null && prop.IsString()) {
+					if (prop != null && prop.IsString()) {
 						string value = prop.GetString();
 						// Any string other than the three known values falls back to None, and a
 						// missing or non-string entry leaves the property as it was.

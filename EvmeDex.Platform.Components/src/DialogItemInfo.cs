@@ -59,7 +59,7 @@ namespace EvmeDex.Platform.Components
             {
                 // Read-only copies take a snapshot with no owner. Writable copies get a separate
                 // map owned by the new item.
-                _mapping = readOnly ? (VariableMap)other._mapping.Snapshot() : new VariableMap(other._mapping, readOnly);
+                _mapping = readOnly ? other._mapping.Snapshot() : new VariableMap(other._mapping, readOnly);
                 if (!readOnly)
                     _mapping.Owner = this;
             }

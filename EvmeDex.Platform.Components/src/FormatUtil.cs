@@ -233,8 +233,8 @@ namespace EvmeDex.Platform.Components {
 
 			// Besides the ASCII apostrophe, 0x91 and 0x92 are accepted as quote characters around
 			// the pad character.
-			if ((str[0] != '\'' && ((int)str[0] != 0x91 && (int)str[0] != 0x92)) ||
-				(str[2] != '\'' && ((int)str[0] != 0x91 && (int)str[2] != 0x92)) ||
+			if ((str[0] != '\'' && (str[0] != 0x91 && str[0] != 0x92)) ||
+				(str[2] != '\'' && (str[0] != 0x91 && str[2] != 0x92)) ||
 				(str[3] != ',') || ((str[4] != '<') && (str[4] != '>'))) {
 				return false;
 			}
