@@ -266,7 +266,7 @@ namespace EvmeDex.Platform.Content
     /// </summary>
     private IDisposable UndoChangeBarrier()
     {
-      return ((UndoableDocument)_repository.ComponentCollection).UndoChangeBarrier();
+      return _repository.ComponentCollection.UndoChangeBarrier();
     }
 
     /// <summary>
@@ -618,14 +618,14 @@ namespace EvmeDex.Platform.Content
       ThrowIfDisposed();
       if (matchString == null)
         throw new ArgumentNullException("matchString");
-      var results = _allRepositories.Select(r => ((IComponentQuery)r).QueryComponents(matchString));
+      var results = _allRepositories.Select(r => r.QueryComponents(matchString));
       return ComposeDescriptors(results, constraints);
     }
 
     public IQueryResult<IComponentDescriptor> QueryComponents(CompMask componentTypes, IQueryConstraints<IComponentDescriptor> constraints = null)
     {
       ThrowIfDisposed();
-      var results = _allRepositories.Select(r => ((IComponentQuery)r).QueryComponents(componentTypes));
+      var results = _allRepositories.Select(r => r.QueryComponents(componentTypes));
       return ComposeDescriptors(results, constraints);
     }
 
@@ -634,28 +634,28 @@ namespace EvmeDex.Platform.Content
       ThrowIfDisposed();
       if (matchString == null)
         throw new ArgumentNullException("matchString");
-      var results = _allRepositories.Select(r => ((IComponentQuery)r).QueryComponents(matchString, componentTypes));
+      var results = _allRepositories.Select(r => r.QueryComponents(matchString, componentTypes));
       return ComposeDescriptors(results, constraints);
     }
 
     public IQueryResult<IComponentDescriptor> QueryComponents(ValueMask valueTypes, IQueryConstraints<IComponentDescriptor> constraints = null)
     {
       ThrowIfDisposed();
-      var results = _allRepositories.Select(r => ((IComponentQuery)r).QueryComponents(valueTypes));
+      var results = _allRepositories.Select(r => r.QueryComponents(valueTypes));
       return ComposeDescriptors(results, constraints);
     }
 
     public IQueryResult<IComponentDescriptor> QueryComponents(CompMask componentTypes, ValueMask valueTypes, IQueryConstraints<IComponentDescriptor> constraints = null)
     {
       ThrowIfDisposed();
-      var results = _allRepositories.Select(r => ((IComponentQuery)r).QueryComponents(componentTypes, valueTypes));
+      var results = _allRepositories.Select(r => r.QueryComponents(componentTypes, valueTypes));
       return ComposeDescriptors(results, constraints);
     }
 
     public IQueryResult<IComponentDescriptor> QueryComponents(string matchString, CompMask componentTypes, ValueMask valueTypes, IQueryConstraints<IComponentDescriptor> constraints = null)
     {
       ThrowIfDisposed();
-      var results = _allRepositories.Select(r => ((IComponentQuery)r).QueryComponents(matchString, componentTypes, valueTypes));
+      var results = _allRepositories.Select(r => r.QueryComponents(matchString, componentTypes, valueTypes));
       return ComposeDescriptors(results, constraints);
     }
 
@@ -664,7 +664,7 @@ namespace EvmeDex.Platform.Content
       ThrowIfDisposed();
       // Repositories are queried without constraints; the constraints apply once to the merged
       // result.
-      var results = await Task.WhenAll(_allRepositories.Select(r => ((IDialogManagement)r).GetRepeatedDialogsAsync(null)))
+      var results = await Task.WhenAll(_allRepositories.Select(r => r.GetRepeatedDialogsAsync(null)))
         .ConfigureAwait(false);
       return ComposeDescriptors(results, constraints);
     }
@@ -672,7 +672,7 @@ namespace EvmeDex.Platform.Content
     public async Task<IQueryResult<IComponentDescriptor>> GetLinkableDialogsAsync(IQueryConstraints<IComponentDescriptor> constraints)
     {
       ThrowIfDisposed();
-      var results = await Task.WhenAll(_allRepositories.Select(r => ((IDialogManagement)r).GetLinkableDialogsAsync(null)))
+      var results = await Task.WhenAll(_allRepositories.Select(r => r.GetLinkableDialogsAsync(null)))
         .ConfigureAwait(false);
       return ComposeDescriptors(results, constraints);
     }
@@ -723,7 +723,7 @@ namespace EvmeDex.Platform.Content
       }
       foreach (var cr in _allRepositories)
       {
-        var success = await ((IDialogManagement)cr).SetVariableLinkedDialogAsync(dialogItemName, dialogName).ConfigureAwait(false);
+        var success = await cr.SetVariableLinkedDialogAsync(dialogItemName, dialogName).ConfigureAwait(false);
         if (success)
           return true;
       }

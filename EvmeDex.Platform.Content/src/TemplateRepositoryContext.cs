@@ -50,10 +50,9 @@ namespace EvmeDex.Platform.Content {
 			// If there were no template properties, synthesize them from the (probably) HD11-format Template.cmp file.
 			if (_templateProperties == null) {
 				TemplateProperties tmpProperties = TemplateProperties.FromHD11(componentRepositoryContext.Repository.ComponentCollection, null);
-				// The cast requires the component repository context to also be an
-				// IComponentContext. PointedToCmp gets the bare file name, so "X\Template.cmp"
+				// PointedToCmp gets the bare file name, so "X\Template.cmp"
 				// gives "Template".
-				tmpProperties.PointedToCmp = Path.GetFileNameWithoutExtension(((IComponentContext)_componentRepositoryContext).FilePath);
+				tmpProperties.PointedToCmp = Path.GetFileNameWithoutExtension(_componentRepositoryContext.FilePath);
 
 				// When accessing a template in read-only mode, any attempt to save changes ("save as",
 				// "extract to dir", etc.) will make a deep copy anyway, so we make a deep copy in advance to
