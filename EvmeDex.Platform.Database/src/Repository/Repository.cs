@@ -180,7 +180,7 @@ namespace EvmeDex.Platform.Database.Repository
 
         public virtual void Update(TEntity entityToUpdate)
         {
-            var entry = _context.Entry((TEntity)entityToUpdate);
+            var entry = _context.Entry(entityToUpdate);
             // The entry object stays in step with the state change, so its State is read again
             // below.
             if (entry.State == EntityState.Detached) _dbSet.Attach(entityToUpdate);
