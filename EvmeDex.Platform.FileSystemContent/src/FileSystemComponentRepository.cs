@@ -30,7 +30,7 @@ namespace EvmeDex.Platform.FileSystemContent
 			AccessMode = accessMode;
 			ComponentCollectionMode = componentCollectionMode;
 			Attach(collection);
-			TimeStamp = File.Exists(filePath) ? File.GetLastWriteTimeUtc(filePath) : (DateTime?)null;
+			TimeStamp = File.Exists(filePath) ? File.GetLastWriteTimeUtc(filePath) : null;
 		}
 
 		internal static FileSystemComponentRepository Load(string componentFilePath, AccessMode accessMode, ComponentCollectionMode componentCollectionMode)
@@ -165,7 +165,7 @@ namespace EvmeDex.Platform.FileSystemContent
 		public void Refresh()
 		{
 			Attach(ReadCollection(FilePath));
-			TimeStamp = File.Exists(FilePath) ? File.GetLastWriteTimeUtc(FilePath) : (DateTime?)null;
+			TimeStamp = File.Exists(FilePath) ? File.GetLastWriteTimeUtc(FilePath) : null;
 			Changed?.Invoke(this, EventArgs.Empty);
 		}
 
