@@ -312,7 +312,7 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         public override SDotCmdCharProps GetCharProps(IDotCmdMkr pPos)
         {
-            return (SDotCmdCharProps)(((CTXTDotCmdMkr)pPos).GetState());
+            return ((CTXTDotCmdMkr)pPos).GetState();
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace EvmeDex.Platform.FormProc
 
         public CTxtFormProc(CTxtFormProc formProc)
         {
-			this._coreFormProc = new PlainTextCoreFormProc((PlainTextCoreFormProc)formProc._coreFormProc);
+			this._coreFormProc = new PlainTextCoreFormProc(formProc._coreFormProc);
 		}
 
         public CTxtFormProc(PlainTextCoreFormProc formProc)
@@ -366,7 +366,7 @@ namespace EvmeDex.Platform.FormProc
                 return false;
             }
 
-            return ((CTextFormProc)_coreFormProc).Insert(strPtr);
+            return _coreFormProc.Insert(strPtr);
         }
 
         public void AssociateDataWithField(string data)
@@ -441,7 +441,7 @@ namespace EvmeDex.Platform.FormProc
                 return false;
             }
 
-            return _coreFormProc.Insert((ITextFormProc)pFormProcT.CoreFormProc, options);
+            return _coreFormProc.Insert(pFormProcT.CoreFormProc, options);
         }
 
         public bool Insert(TEXT_CODE code)
@@ -451,7 +451,7 @@ namespace EvmeDex.Platform.FormProc
                 return false;
             }
 
-            return ((CTextFormProc)_coreFormProc).Insert(code);
+            return _coreFormProc.Insert(code);
         }
 
         public virtual bool Insert(EvmeDex.Platform.Utility.TCharVFile pvf)
@@ -546,7 +546,7 @@ namespace EvmeDex.Platform.FormProc
                 throw new ArgumentException("Invalid marker type used.");
             }
 
-            _coreFormProc.Delete((IFormMarker)pnAt.Pos(), (pnEnd == null) ? null : (IFormMarker)pnEnd.Pos());
+            _coreFormProc.Delete(pnAt.Pos(), (pnEnd == null) ? null : (IFormMarker)pnEnd.Pos());
 		}
 
 		public virtual void Clear()
