@@ -349,7 +349,7 @@ namespace EvmeDex.Platform.Language
             bool retBool = true, done = false, sawWhiteSpace = false;
             ordinal = false;
             spaceChar = (char)0;
-            gender = (int)0;
+            gender = 0;
             char prevSpace = (char)0;
             AlpToken prevTkn = AlpToken.noneTkn;
 
