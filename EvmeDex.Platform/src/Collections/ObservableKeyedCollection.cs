@@ -41,7 +41,7 @@ namespace EvmeDex.Platform.Collections
         /// A null comparer makes KeyedCollection use the default equality comparer for TKey.
         /// </summary>
         public ObservableKeyedCollection(Func<TItem, TKey> keyFunction) :
-            this(keyFunction, (IEqualityComparer<TKey>)null, null)
+            this(keyFunction, null, null)
         {
         }
 
