@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Controls {
 				fieldInline.Inlines.Add(fieldRun);
 			}
 
-			return new FieldTextContent((Bold)fieldInline, fieldRun, fieldBeginTag, fieldEndTag);
+			return new FieldTextContent(fieldInline, fieldRun, fieldBeginTag, fieldEndTag);
 		}
 
 		private FieldTextContent(Inline fieldInline, Run fieldTextRun, Inline fieldBeginTag, Inline fieldEndTag) {

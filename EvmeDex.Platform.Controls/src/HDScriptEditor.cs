@@ -710,7 +710,7 @@ namespace EvmeDex.Platform.Controls
 
             if (this.EditComponentCommand != null)
             {
-                var tk = token as TokenClassificationTag;
+                var tk = token;
                 if (tk != null && tk.ClassificationType == HDTokenTagger.CT_COMPONENT)
                 {
                     if (this.EditComponentCommand.CanExecute(this.Document.CurrentSnapshot.GetSubstring(tk.Token.TextRange)))

@@ -148,7 +148,7 @@ namespace EvmeDex.Platform.Controls {
 			_session.Items.Add(new SignatureItem(new PlainTextContentProvider(hintText)));
 
 			view.Scroller.ScrollToCaret();
-			_session.Open(view as IEditorView, new TextRange(view.Selection.FirstOffset));
+			_session.Open(view, new TextRange(view.Selection.FirstOffset));
 
 		}
 

@@ -178,7 +178,7 @@ namespace EvmeDex.Platform.Controls
             }
 
             if ( s_hotFormsApp != null )
-                HotFormsSession.SetAppCallbacks(s_hotFormsApp as IHotFormsApp);
+                HotFormsSession.SetAppCallbacks(s_hotFormsApp);
 
             // The session is destroyed when the application exits, however many windows were open.
             Application.Current.Exit += ( o, e ) => { CondCloseSession(); };
