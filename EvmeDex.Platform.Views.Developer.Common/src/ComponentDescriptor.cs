@@ -41,14 +41,13 @@ namespace EvmeDex.Platform.Views.Developer.Common
 		/// </summary>
 		public Task<Component> GetComponentAsync(bool attachToCollection = true)
 		{
-			// The repository must also implement IComponentCollection or the cast throws;
 			// attachToCollection is not used.
-			return System.Threading.Tasks.Task.FromResult(((IComponentCollection)_componentRepository).FindComponent(Name, Type));
+			return System.Threading.Tasks.Task.FromResult(_componentRepository.FindComponent(Name, Type));
 		}
 
 		public Component GetComponent(bool attachToCollection = true)
 		{
-			return ((IComponentCollection)_componentRepository).FindComponent(Name, Type);
+			return _componentRepository.FindComponent(Name, Type);
 		}
 	}
 }
