@@ -12,7 +12,7 @@ namespace EvmeDex.Platform.Views.Behaviors
     {
       // GetAdornerLayer returns null when no ancestor supplies an adorner layer, and the Add below
       // would then throw. Construct this only for elements inside a Window or an AdornerDecorator.
-      this._adornerLayer = AdornerLayer.GetAdornerLayer(this.AdornedElement as Visual);
+      this._adornerLayer = AdornerLayer.GetAdornerLayer(this.AdornedElement);
       this._adornerLayer.Add(this);
     }
 

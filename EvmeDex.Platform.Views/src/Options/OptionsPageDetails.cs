@@ -58,8 +58,7 @@ namespace EvmeDex.Platform.Views.Options
                         // the new model's state differs from it.
                         hadError = _vm.HasErrors;
                     }
-                    // The cast is a no-op, because value already has this type.
-                    _vm = value as IOptionsPageViewModel;
+                    _vm = value;
                     if(_vm != null) {
                         _vm.ErrorsChanged += HandleErrorsChanged;
                         // A null new model leaves hadError equal to the old state, so clearing a
