@@ -434,7 +434,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		private void RaiseCanExcuteChanged()
 		{
-			(OkCommand as Prism.Commands.DelegateCommandBase).RaiseCanExecuteChanged();
+			OkCommand.RaiseCanExecuteChanged();
 		}
 
 		private string AddFileExtension(string value)

@@ -17,8 +17,8 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		public IEnumerable<IComponentDescriptor> GetFilteredComponents(string hintText)
 		{
-			const CompMask Mask = (CompMask)(CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST |
-				CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_TEXT_VAR);
+			const CompMask Mask = CompMask.M_COMPUTED_VAR | CompMask.M_VARIABLE_LIST |
+				CompMask.M_TRUE_FALSE_VAR | CompMask.M_NUMBER_VAR | CompMask.M_TEXT_VAR;
 
 			// The hint text is passed straight through as the query filter.
 			return ComponentRepositoryContext.QueryComponents(hintText, Mask, new EvmeDex.Platform.QueryConstraints<IComponentDescriptor>().SortBy("Name")).Items;

@@ -57,12 +57,12 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public IQueryResult<IComponentDescriptor> GetComponentDescriptorsByType(CompMask typeMask, string sortBy)
 		{
-			return ((IComponentQuery)ComponentContext).QueryComponents(typeMask, new QueryConstraints<IComponentDescriptor>().SortBy(sortBy));
+			return ComponentContext.QueryComponents(typeMask, new QueryConstraints<IComponentDescriptor>().SortBy(sortBy));
 		}
 
 		public IQueryResult<IComponentDescriptor> GetComponentDescriptorsByTypeAndValueType(CompMask typeMask, ValueMask valueMask, string sortBy)
 		{
-			return ((IComponentQuery)ComponentContext).QueryComponents(typeMask, valueMask, new QueryConstraints<IComponentDescriptor>().SortBy(sortBy));
+			return ComponentContext.QueryComponents(typeMask, valueMask, new QueryConstraints<IComponentDescriptor>().SortBy(sortBy));
 		}
 
 		public IComponentDescriptor GetComponentDescriptorByNameAndType(string name, CompType compType)
@@ -77,7 +77,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		public IComponentDescriptor GetComponentDescriptorByNameAndType(string name, CompMask typeMask)
 		{
-			var component = !string.IsNullOrEmpty(name) ? ((IComponentCollection)ComponentContext).FindComponent(name, typeMask) : null;
+			var component = !string.IsNullOrEmpty(name) ? ComponentContext.FindComponent(name, typeMask) : null;
 			if (component == null)
 			{
 				// component not found
@@ -100,7 +100,7 @@ namespace EvmeDex.Platform.Views.Developer
 			for (int varCount = 0; varCount < varList.Count;)
 			{
 				var varName = varList[varCount];
-				var dlg = await ((IDialogManagement)ComponentContext).GetVariableLinkedDialogAsync(varName);
+				var dlg = await ComponentContext.GetVariableLinkedDialogAsync(varName);
 				if (dlg != null)
 				{
 					// the variable is linked, so remove it
@@ -149,7 +149,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		public Dialog FindComponentAndVerifyIsDialog(string name)
 		{
-			var lookedUpComponent = ((IComponentCollection)ComponentContext).FindComponent(name);
+			var lookedUpComponent = ComponentContext.FindComponent(name);
 			if (lookedUpComponent != null)
 			{
 				if (lookedUpComponent.CompType != CompType.variableListType)
@@ -194,7 +194,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// </summary>
 		public Tuple<bool, CompType> DoesNameConflictWithOtherComponentType(string name, params CompType[] compTypes)
 		{
-			    var conflictingComponent = ((IComponentCollection)ComponentContext).FindComponent(name);
+			    var conflictingComponent = ComponentContext.FindComponent(name);
 				if ((conflictingComponent != null) && !compTypes.Any(type => conflictingComponent.CompType == type))
 					return new Tuple<bool, CompType>(true, conflictingComponent.CompType);
 				return new Tuple<bool, CompType>(false, CompType.lastType);
@@ -202,12 +202,12 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public bool DoesComponentNameAlreadyExist(string name)
 		{
-			return ((IComponentCollection)ComponentContext).FindComponent(name) != null;
+			return ComponentContext.FindComponent(name) != null;
 		}
 
 		public string GetDefFormat(string name)
 		{
-			var result = ((IComponentCollection)ComponentContext).FindComponent(name) as Variable;
+			var result = ComponentContext.FindComponent(name) as Variable;
 			if (result != null)
 				return result.DefFormat;
 			else
@@ -216,23 +216,23 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public bool IsMultipleSelect(string name)
 		{
-			var result = ((IComponentCollection)ComponentContext).FindComponent(name) as MultipleChoiceVariable;
+			var result = ComponentContext.FindComponent(name) as MultipleChoiceVariable;
 			return result != null && result.MultipleSelect;
 		}
 
 		public Dialog FindDialog(string name)
 		{
-			return ((IComponentCollection)ComponentContext).FindComponent(name, CompMask.M_VARIABLE_LIST) as Dialog;
+			return ComponentContext.FindComponent(name, CompMask.M_VARIABLE_LIST) as Dialog;
 		}
 
 		public Task<bool> SetVariableLinkedDialogAsync(string varName, string dlgName)
 		{
-			return ((IDialogManagement)ComponentContext).SetVariableLinkedDialogAsync(varName, dlgName);
+			return ComponentContext.SetVariableLinkedDialogAsync(varName, dlgName);
 		}
 
 		public IComponentDescriptor GetVariableLinkedDialog(string dialogItemName)
 		{
-			return ((IDialogManagement)ComponentContext).GetVariableLinkedDialog(dialogItemName);
+			return ComponentContext.GetVariableLinkedDialog(dialogItemName);
 		}
 
 		#endregion ILinkableDialogsRepositoryHelper members
@@ -241,7 +241,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public bool IsRepositoryWritable()
 		{
-			return !((IComponentCollection)ComponentContext).IsReadOnly;
+			return !ComponentContext.IsReadOnly;
 		}
 
 		public IScriptEditContext CreateScriptEditContext(ValType resultValueType)
@@ -264,7 +264,7 @@ namespace EvmeDex.Platform.Views.Developer
 			var allComputationValuesExceptedValueTypeMask = allChoiceAndComputation ^ Value.ValueTypeToMask(valueType);
 			// The name is not passed to this query, so any variable with a differing value type
 			// counts as a conflict.
-			var conflictingComponent = ((IComponentQuery)ComponentContext).QueryComponents(CompMask.M_ALL_VARIABLES, allComputationValuesExceptedValueTypeMask, null);
+			var conflictingComponent = ComponentContext.QueryComponents(CompMask.M_ALL_VARIABLES, allComputationValuesExceptedValueTypeMask, null);
 			if (conflictingComponent.Items.Any())
 			{
 				return new Tuple<bool, ValType>(true, conflictingComponent.Items.First().ValueType);
@@ -277,7 +277,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public string GetSelectionVariableOptionSource(string selectionVariableName)
 		{
-			var comps = ((IComponentQuery)ComponentContext).QueryComponents(selectionVariableName, CompMask.M_MULT_CHOICE_VAR | CompMask.M_SINGLE_SELECT_VAR, null);
+			var comps = ComponentContext.QueryComponents(selectionVariableName, CompMask.M_MULT_CHOICE_VAR | CompMask.M_SINGLE_SELECT_VAR, null);
 			// A result counts as empty if either the reported total or the item sequence is empty.
 			if ((comps.TotalCount.HasValue && comps.TotalCount <= 0) || comps.Items.Count() == 0)
 			{
@@ -304,7 +304,7 @@ namespace EvmeDex.Platform.Views.Developer
 		public bool SetSelectionVariableOptionSource(string selectionVariableName, string optionSourceName)
 		{
 
-			var comps = ((IComponentQuery)ComponentContext).QueryComponents(selectionVariableName, CompMask.M_MULT_CHOICE_VAR | CompMask.M_SINGLE_SELECT_VAR, null);
+			var comps = ComponentContext.QueryComponents(selectionVariableName, CompMask.M_MULT_CHOICE_VAR | CompMask.M_SINGLE_SELECT_VAR, null);
 
 			if ((comps.TotalCount.HasValue && comps.TotalCount <= 0) || comps.Items.Count() == 0)
 			{
@@ -325,7 +325,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public Component FindComponent(string name, CompMask mask)
 		{
-			return ((IComponentCollection)ComponentContext).FindComponent(name, mask);
+			return ComponentContext.FindComponent(name, mask);
 		}
 
 		protected static readonly ResourceAccessor s_resourceAccessor = new ResourceAccessor("FieldEditorLocResources");

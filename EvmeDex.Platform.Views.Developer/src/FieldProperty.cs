@@ -338,9 +338,8 @@ namespace EvmeDex.Platform.Views.Developer
 
                     // The resolved value only follows the suggestion when there is no choice and
                     // auto-choose is on; otherwise it is unchanged and no ResolvedChoice
-                    // notification is needed. The cast throws InvalidCastException if the governor
-                    // does not implement IAutoChoose.
-                    if (!HasChoice && ((IAutoChoose)_fieldPropertyGovernor).AutoChoose)
+                    // notification is needed.
+                    if (!HasChoice && _fieldPropertyGovernor.AutoChoose)
                     {
                         RaisePropertyChanged("ResolvedChoice");
                         if (ResolvedChoiceChanged != null)
@@ -497,8 +496,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         private ValueT GetResolvedChoice()
         {
-            // The cast throws InvalidCastException if the governor does not implement IAutoChoose.
-            return GetResolvedChoice(((IAutoChoose)_fieldPropertyGovernor).AutoChoose);
+            return GetResolvedChoice(_fieldPropertyGovernor.AutoChoose);
         }
 
         /// <summary>

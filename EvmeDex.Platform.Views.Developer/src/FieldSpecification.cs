@@ -346,8 +346,8 @@ namespace EvmeDex.Platform.Views.Developer {
 		/// Copies src into dst, then clears the changed-since-snapshot flag on src, not on dst.
 		/// </summary>
 		static public void CopySnapshot(IFieldSpecification src, IFieldSpecification dst) {
-			((IDecisionNode)dst).CopyToSelf(src);
-			((IDecisionNode)src).HaveChoicesChangedSinceSnapshot = false;
+			dst.CopyToSelf(src);
+			src.HaveChoicesChangedSinceSnapshot = false;
 		}
 
 		/// <summary>

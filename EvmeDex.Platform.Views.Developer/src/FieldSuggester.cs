@@ -1057,7 +1057,7 @@ namespace EvmeDex.Platform.Views.Developer {
         private string GetSuggestedComponentName(CompType compType) {
             // With a read-only repository no new component can be created, so no name is
             // suggested.
-            if(((IComponentCollection)ComponentContext).IsReadOnly)
+            if(ComponentContext.IsReadOnly)
                 return String.Empty;
 
             // Name suggestions can be switched off through a registry setting.

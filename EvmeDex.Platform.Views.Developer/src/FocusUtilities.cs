@@ -310,12 +310,12 @@ namespace EvmeDex.Platform.Views.Developer
 					if (args.Target is Option)
 					{
 						//If the target is a option， focus on the option grid
-						if (SetFocusInOptionGrid(args, rootObject as DependencyObject)) return;
+						if (SetFocusInOptionGrid(args, rootObject)) return;
 					}
 					else if (args.Target is UndoableCollection<string>)
 					{
 						//If the target is a format,  focus on the format grid
-						if (SetFocusInFormatGrid(args, rootObject as DependencyObject)) return;
+						if (SetFocusInFormatGrid(args, rootObject)) return;
 					}
 					else if (item != null && item.Name == _focusProperty?.ContainerTag.ToString())
 					{
@@ -343,7 +343,7 @@ namespace EvmeDex.Platform.Views.Developer
 			{
 				// When no bound control is found, the fallback is an element whose Name equals the
 				// property name.
-				var elementvisuals = FindVisualChildren<FrameworkElement>(rootObject as DependencyObject, _focusProperty.PropertyName);
+				var elementvisuals = FindVisualChildren<FrameworkElement>(rootObject, _focusProperty.PropertyName);
 				//Set the focus on the first focsusable matching child of a type FrameworkElement;
 				if (elementvisuals.Count() > 0)
 					GotoElement(elementvisuals.FirstOrDefault());

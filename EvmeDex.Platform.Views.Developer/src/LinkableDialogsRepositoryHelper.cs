@@ -37,9 +37,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public Task<IQueryResult<IComponentDescriptor>> GetLinkableDialogsAsync(IQueryConstraints<IComponentDescriptor> constraints)
 		{
-			// The cast throws InvalidCastException when the repository context does not implement
-			// IDialogManagement.
-			return ((IDialogManagement)ComponentContext).GetLinkableDialogsAsync(constraints);
+			return ComponentContext.GetLinkableDialogsAsync(constraints);
 		}
 	}
 }

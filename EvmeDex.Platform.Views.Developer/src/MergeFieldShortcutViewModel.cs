@@ -32,7 +32,7 @@ namespace EvmeDex.Platform.Views.Developer
         public MergeFieldShortcutViewModel(ITextTemplateModel model)
         {
             _model = new FieldEditorTemplateModel(model);
-            _context = new FastMergeFieldComponentContext(((ITemplateModel)model).TemplateRepositoryContext.GetEditorContext());
+            _context = new FastMergeFieldComponentContext(model.TemplateRepositoryContext.GetEditorContext());
         
             CloseCommand = new DelegateCommand(Close);
             ComponentSelectedCommand = new DelegateCommand(ExecuteComponentSelectedCommand);

@@ -56,7 +56,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public static readonly DependencyProperty ChoiceProperty =
             DependencyProperty.Register("Choice", typeof (IOptionsItem), typeof (OptionListBox),
-                new PropertyMetadata((IOptionsItem) null, OnChoiceChanged));
+                new PropertyMetadata(null, OnChoiceChanged));
 
         public IOptionsItem Choice
         {
@@ -144,7 +144,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public static readonly DependencyProperty SuggestionProperty =
             DependencyProperty.Register("Suggestion", typeof (IOptionsItem), typeof (OptionListBox),
-                new PropertyMetadata((IOptionsItem) null, OnSuggestionChanged));
+                new PropertyMetadata(null, OnSuggestionChanged));
 
         public IOptionsItem Suggestion
         {
@@ -260,7 +260,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public static readonly DependencyProperty CurrentItemProperty =
             DependencyProperty.Register("CurrentItem", typeof (IOptionsItem), typeof (OptionListBox),
-                new PropertyMetadata((IOptionsItem) null, OnCurrentItemChanged));
+                new PropertyMetadata(null, OnCurrentItemChanged));
 
         public IOptionsItem CurrentItem
         {

@@ -267,7 +267,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // Search component by name.
             var component = !string.IsNullOrEmpty(parameter)
-                ? ((IComponentCollection)ScriptEditContext.ComponentRepositoryContext).FindComponent(parameter)
+                ? ScriptEditContext.ComponentRepositoryContext.FindComponent(parameter)
                 : null;
 
             // If found, open the component

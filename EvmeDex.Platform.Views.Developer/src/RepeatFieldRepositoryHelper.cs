@@ -89,7 +89,7 @@ namespace EvmeDex.Platform.Views.Developer
             //walk the repetition list adding columns that does not exist.
             if (repeatedVariables != null && repeatedVariables.Any())
             {
-                using (dlg.UndoGroup((string)null))
+                using (dlg.UndoGroup(null))
                 {
                     int index = 0;
                     foreach (RepeatedVariableItem item in repeatedVariables)
@@ -102,7 +102,7 @@ namespace EvmeDex.Platform.Views.Developer
                         {
                             bool existsInDialog;
                             //If the index is already present in the list.
-                            if (index < (int)dlg.ItemsCount)
+                            if (index < dlg.ItemsCount)
                             {
                                 // On a name mismatch the tail is removed instead of the one item
                                 // being replaced. That keeps the later items in the same order as
@@ -111,7 +111,7 @@ namespace EvmeDex.Platform.Views.Developer
                                 if (dlg.Items[index].Name != choice)
                                 {
                                     //Trim off any other existing parameters for the title.
-                                    while (index < (int)dlg.ItemsCount)
+                                    while (index < dlg.ItemsCount)
                                     {
                                         dlg.Items.RemoveAt(index);
                                     }

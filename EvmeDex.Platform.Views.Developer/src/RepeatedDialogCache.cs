@@ -62,7 +62,7 @@ namespace EvmeDex.Platform.Views.Developer
             var comparer = new ComparerOfIComponentDescriptor();
             // These are the interview components minus the repeated ones, matched with the
             // descriptor comparer rather than by reference.
-            var nonRepeatedDlgs = ((IFieldEditorRepositoryHelper)_repositoryHelper).GetComponentDescriptorsByType(EvmeDex.Platform.Components.CompMask.M_VARIABLE_LIST, "Name").Items.Except(RepeatedDialogs, comparer);
+            var nonRepeatedDlgs = _repositoryHelper.GetComponentDescriptorsByType(EvmeDex.Platform.Components.CompMask.M_VARIABLE_LIST, "Name").Items.Except(RepeatedDialogs, comparer);
 
             return nonRepeatedDlgs.Any(x => x.Name == dlgName);
         }

@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Views.Developer.Actions
                 var eventData = new EventData()
                 {
                     DataContext = window?.DataContext,
-                    Window = window as DockingWindow
+                    Window = window
                 };
 
                 // The command sees the same EventData in CanExecute and Execute, so it can judge

@@ -14,7 +14,7 @@ namespace EvmeDex.Platform.Views.Developer.Actions
 		/// </summary>
 		protected override void Invoke(object parameter)
 		{
-			var UIElement = AssociatedObject as UserControl;
+			var UIElement = AssociatedObject;
 			if (UIElement != null)
 			{
 				FocusUtilities.SetKeyboardFocus(UIElement);

@@ -16,7 +16,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio {
 
 			// Without a Prism container, for example when hosted in the Word add-in, the singleton
 			// dialog service is used instead.
-			var dialogService = ContainerLocator.Current != null ? ContainerLocator.Current.Resolve<IDialogService>() : (IDialogService)WordAddInDialogServiceSingleton.Instance;
+			var dialogService = ContainerLocator.Current != null ? ContainerLocator.Current.Resolve<IDialogService>() : WordAddInDialogServiceSingleton.Instance;
 
 			scriptToolbar.DataContext = new ScriptToolbarViewModel(syntaxEditor, dialogService, new ClipboardManager());
 

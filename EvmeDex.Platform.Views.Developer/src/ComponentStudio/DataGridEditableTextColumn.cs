@@ -72,7 +72,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			cell.GotKeyboardFocus += (s, e) =>
 			{
 				var srcCell = e.OriginalSource as DataGridCell;
-				ExpressionOrTextEditor exprEditor = srcCell.GetFirstVisualChild<ExpressionOrTextEditor>() as ExpressionOrTextEditor;
+				ExpressionOrTextEditor exprEditor = srcCell.GetFirstVisualChild<ExpressionOrTextEditor>();
 				if (exprEditor != null)
 				{
 					FrameworkElement fwEditor = exprEditor.Content as FrameworkElement;

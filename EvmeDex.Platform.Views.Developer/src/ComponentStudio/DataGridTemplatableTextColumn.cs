@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			cell.GotKeyboardFocus += (s, e) =>
 			{
 				var srcCell = e.OriginalSource as DataGridCell;
-				var editor = srcCell.GetFirstVisualChild<RichTextBox>() as RichTextBox;
+				var editor = srcCell.GetFirstVisualChild<RichTextBox>();
 				if (editor != null)
 				{
 					editor.Focus();

@@ -1069,7 +1069,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		{
 			bool link = !Dialog.LinkVariables;
 
-			using (((Component)Dialog).UndoGroup())
+			using (Dialog.UndoGroup())
 			{
 				if (link)
 				{

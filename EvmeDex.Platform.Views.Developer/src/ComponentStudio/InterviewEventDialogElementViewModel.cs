@@ -279,7 +279,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 				}
 			}
 			// The query may match by prefix, so results are filtered to the exact name.
-			var descriptors = ((IComponentQuery)Context).QueryComponents(SelectedVariable, CompMask.M_ALL_VARIABLES).Items.Where(d => d.Name == SelectedVariable);
+			var descriptors = Context.QueryComponents(SelectedVariable, CompMask.M_ALL_VARIABLES).Items.Where(d => d.Name == SelectedVariable);
 			_eventAggregator.PublishEvent<OpenComponentsEvent, IEnumerable<IComponentDescriptor>>(descriptors);
 		}
 

@@ -51,7 +51,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         {
             get
             {
-                return (this.NumberVariable as Variable).ValType;
+                return this.NumberVariable.ValType;
             }
         }
 

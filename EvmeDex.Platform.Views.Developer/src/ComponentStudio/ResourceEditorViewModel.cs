@@ -21,11 +21,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 	/// </summary>
 	public class ResourceEditorViewModel : BindableBase, IDisposable
 	{
-		/// <summary>
-		/// The Resource cast throws if the variable's resource is not a Resource.
-		/// </summary>
 		public ResourceEditorViewModel(DataBase databaseVariable, ComponentPropertyTemplateModel propertyTemplateModel, ISchedulerProvider schedulerProvider, 
-			IEventAggregator eventAggregator, IDialogService dialogService) : this((Resource)databaseVariable.Resource, propertyTemplateModel, schedulerProvider, eventAggregator, dialogService)
+			IEventAggregator eventAggregator, IDialogService dialogService) : this(databaseVariable.Resource, propertyTemplateModel, schedulerProvider, eventAggregator, dialogService)
 		{
 			// store the value of the component type
 			componentType = databaseVariable.CompType;
@@ -37,7 +34,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		/// This overload leaves the dialog service unset.
 		/// </summary>
 		public ResourceEditorViewModel(Variable variable, ComponentPropertyTemplateModel propertyTemplateModel, ISchedulerProvider schedulerProvider, 
-			IEventAggregator eventAggregator) : this((Resource)variable.Resource, propertyTemplateModel, schedulerProvider, eventAggregator)
+			IEventAggregator eventAggregator) : this(variable.Resource, propertyTemplateModel, schedulerProvider, eventAggregator)
 		{
 			// store the value of the component type
 			componentType = variable.CompType;

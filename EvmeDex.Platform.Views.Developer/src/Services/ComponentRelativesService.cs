@@ -264,7 +264,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 			private void CreateDialogNodes()
 			{
 				// Create a node for each dialog
-				foreach (Dialog dialog in ((IEnumerable<Component>)_context).Where(c => c.CompType == CompType.variableListType).Cast<Dialog>())
+				foreach (Dialog dialog in _context.Where(c => c.CompType == CompType.variableListType).Cast<Dialog>())
 				{
 					DialogNode node = new DialogNode(dialog);
 					node.Items.AddRange(dialog.Items.Select(i => i.Name)

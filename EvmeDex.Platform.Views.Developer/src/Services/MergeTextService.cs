@@ -46,7 +46,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
         {
             if (context == null) throw new ArgumentNullException(nameof(context));
             var wanted = (choices ?? Enumerable.Empty<string>()).ToList();
-            return ((IEnumerable<Component>)context).OfType<MultipleChoiceFormat>()
+            return context.OfType<MultipleChoiceFormat>()
                 .FirstOrDefault(f => f.Choices.SequenceEqual(wanted));
         }
 
