@@ -535,7 +535,7 @@ namespace EvmeDex.Platform.WordAddIn
             using (new WaitCursor())
             {
                 WordTemplateView.InitializeSynchronizationContext();
-                base.ShowComponentStudio((string)null);
+                base.ShowComponentStudio(null);
             }
         }
 
