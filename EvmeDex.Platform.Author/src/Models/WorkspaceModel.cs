@@ -1159,7 +1159,7 @@ namespace EvmeDex.Platform.Author.Models {
 					if (!String.IsNullOrEmpty(destinationTemplatePath) && File.Exists(destinationTemplatePath)) {
 						var generatedFilesPath = AuthorWorkspaceUtilities.GetGeneratedFilesPath(Path.GetDirectoryName(destinationTemplatePath));
 						var translator = new IncrementalTemplateTranslator(IncrementalTranslationOptions.NoTranslationOptions, generatedFilesPath);
-						return (await translator.TranslateTemplateAsync(destinationTemplatePath) as TranslationMetadata);
+						return await translator.TranslateTemplateAsync(destinationTemplatePath);
 					}
 					return null;
 				});

@@ -962,7 +962,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
 
         var templateProps = new TemplateProperties();
         templateProps.SetInitialTemplateProps(FileType.UnknownFileType);
-        var context = new WorkspaceNewTemplateRequestContext(WorkspaceViewModel.s_resourceAccessor.GetLocalizedString("NewTemplateWindowTitle"), this.Model.ContentRepository, templateProps, (IGetOpenDocumentsService)this) { WorkspaceFolderPath = this.WorkspaceFolderPath };
+        var context = new WorkspaceNewTemplateRequestContext(WorkspaceViewModel.s_resourceAccessor.GetLocalizedString("NewTemplateWindowTitle"), this.Model.ContentRepository, templateProps, this) { WorkspaceFolderPath = this.WorkspaceFolderPath };
 
         this._dialogService.ShowNotification("WorkspaceNewTemplateView", context, async r =>
         {
