@@ -176,14 +176,12 @@ namespace EvmeDex.Platform.Automator
 
 
         /// <summary>
-        /// Both services are cast to IDisposable, so any replacement assigned in
-        /// InitializeApplication must implement it. They are disposed before base shutdown, and the
-        /// exit is logged last.
+        /// Both services are disposed before base shutdown, and the exit is logged last.
         /// </summary>
         protected override void OnExit(ExitEventArgs e)
         {
-            ((IDisposable)FormDocument.TemplateTranslationService).Dispose();
-            ((IDisposable)FormDocument.TestBrowserService).Dispose();
+            FormDocument.TemplateTranslationService.Dispose();
+            FormDocument.TestBrowserService.Dispose();
             base.OnExit(e);
             Logger.Log.AutomatorProcessExited();
         }
