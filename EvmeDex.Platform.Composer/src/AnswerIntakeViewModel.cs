@@ -63,9 +63,8 @@ namespace EvmeDex.Platform.Composer
 
 		public ComponentStudioView GetComponentStudioView()
 		{
-			// Passing null opens the studio without selecting a component; the cast assumes the
-			// base returns a ComponentStudioView.
-			return (ComponentStudioView)base.ShowComponentStudioWindow(null);
+			// Passing null opens the studio without selecting a component.
+			return base.ShowComponentStudioWindow(null);
 		}
 
 		#endregion

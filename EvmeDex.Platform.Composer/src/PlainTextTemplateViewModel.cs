@@ -28,9 +28,9 @@ namespace EvmeDex.Platform.Composer
         internal PlainTextTemplateViewModel(IContentRepository contentRepository, PlainTextTemplateModel model, IDialogService dialogService, IMergeTextService mergeTextService, IAdvancedMergeFieldService advancedMergeFieldService, IComponentManagementService componentManagementService, IEventAggregator eventAggregator, IComposerCreateTemplateService createTemplateService, IEditTemplateService editTemplateService, ITemplateTranslationService templateTranslationService, ITestBrowserService testBrowserService) : base(contentRepository, model, dialogService, mergeTextService, advancedMergeFieldService, componentManagementService, eventAggregator, createTemplateService, editTemplateService, templateTranslationService, testBrowserService)
         {
             _model = model;
-            FieldEditorTemplateModel fieldEditorModel = new FieldEditorTemplateModel((ITextTemplateModel)model);
+            FieldEditorTemplateModel fieldEditorModel = new FieldEditorTemplateModel(model);
             FieldsViewModel = new FieldsViewModel(Model, fieldEditorModel, dialogService,
-                                mergeTextService, EventAggregator, advancedMergeFieldService, TemplateTranslationService, (IComponentTranslationService)TemplateTranslationService, TestBrowserService);
+                                mergeTextService, EventAggregator, advancedMergeFieldService, TemplateTranslationService, TemplateTranslationService, TestBrowserService);
             ((IPlainTextDocument)_model.Document).TextChanged += Document_TextChanged;
             EventAggregator.GetEvent<DirectFieldEditorShowEvent>().Subscribe(ProcessDirectFieldEditorShowEvent);
             _model.IsReadOnlyChanged += Model_IsReadOnlyChanged;
@@ -72,7 +72,7 @@ namespace EvmeDex.Platform.Composer
         /// The text document within which the user is editing the template.
         /// </summary>
         public PlainTextDocument Document =>
-            _model.Document as PlainTextDocument;
+            _model.Document;
 
         /// <summary>
         /// View model for the Field Editor
