@@ -209,7 +209,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (s == null || maxsize <= 0)
 			{
-				LastResult = 2;
+				LastResult = TXE_CALLERROR;
 				return 0;
 			}
 
@@ -311,7 +311,7 @@ namespace EvmeDex.Platform.Utility
 			// Larger counts set LastResult to 16 and leave the content unchanged.
 			if (len > 0x3fffffff)
 			{
-				LastResult = 16;
+				LastResult = TXE_TOOLONG;
 				return;
 			}
 			byte[] bytes;
@@ -336,7 +336,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (s_len > 0x3fffffff)
 			{
-				LastResult = 16;
+				LastResult = TXE_TOOLONG;
 				return;
 			}
 			byte[] bytes;
@@ -359,7 +359,7 @@ namespace EvmeDex.Platform.Utility
 		{
 			if (len > 0x3fffffff)
 			{
-				LastResult = 16;
+				LastResult = TXE_TOOLONG;
 				return;
 			}
 
@@ -385,7 +385,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (s_len > 0x3fffffff)
 			{
-				LastResult = 16;
+				LastResult = TXE_TOOLONG;
 				return;
 			}
 
@@ -496,7 +496,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (cnt > 0x3fffffff)
 			{
-				LastResult = 16;
+				LastResult = TXE_TOOLONG;
 				return;
 			}
 
@@ -513,7 +513,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (s.Length > 0x3fffffff)
 			{
-				LastResult = 16;
+				LastResult = TXE_TOOLONG;
 				return;
 			}
 
@@ -583,7 +583,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (cnt > 0x3fffffff)
 			{
-				LastResult = 16;
+				LastResult = TXE_TOOLONG;
 				return;
 			}
 
@@ -600,7 +600,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (s.Length > 0x3fffffff)
 			{
-				LastResult = 16;
+				LastResult = TXE_TOOLONG;
 				return;
 			}
 
@@ -634,7 +634,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (at < 0)
 			{
-				LastResult = 2;
+				LastResult = TXE_CALLERROR;
 				return false;
 			}
 
@@ -737,7 +737,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (at < 0)
 			{
-				LastResult = 2;
+				LastResult = TXE_CALLERROR;
 				return false;
 			}
 
@@ -826,7 +826,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (at < 0)
 			{
-				LastResult = 2;
+				LastResult = TXE_CALLERROR;
 				return false;
 			}
 
@@ -863,7 +863,7 @@ namespace EvmeDex.Platform.Utility
 
 			if (at < 0)
 			{
-				LastResult = 2;
+				LastResult = TXE_CALLERROR;
 				return false;
 			}
 
@@ -1047,7 +1047,7 @@ namespace EvmeDex.Platform.Utility
 				if (n >= int.MaxValue)
 				{
 					DeleteTChars(0L, TX_MAXLEN);
-					LastResult = 16;
+					LastResult = TXE_TOOLONG;
 					return;
 				}
 
@@ -1055,7 +1055,7 @@ namespace EvmeDex.Platform.Utility
 				if (bytes == null)
 				{
 					DeleteTChars(0L, TX_MAXLEN);
-					LastResult = 5; // mem
+					LastResult = TXE_HEAPOVERFLOW; // mem
 					return;
 				}
 				// Reading resumes at byte 2, just past the BOM already consumed by the two
@@ -1096,14 +1096,14 @@ namespace EvmeDex.Platform.Utility
 						if (n >= int.MaxValue)
 						{
 							DeleteTChars(0L, TX_MAXLEN);
-							LastResult = 16;
+							LastResult = TXE_TOOLONG;
 							return;
 						}
 						bytes = new byte[n];
 						if (bytes == null)
 						{
 							DeleteTChars(0L, TX_MAXLEN);
-							LastResult = 5; // mem
+							LastResult = TXE_HEAPOVERFLOW; // mem
 							return;
 						}
 						// Reading starts at byte 3, right after the three-byte BOM, so the BOM
@@ -1135,7 +1135,7 @@ namespace EvmeDex.Platform.Utility
 					if (n >= int.MaxValue)
 					{
 						DeleteTChars(0L, TX_MAXLEN);
-						LastResult = 16;
+						LastResult = TXE_TOOLONG;
 						return;
 					}
 
@@ -1143,7 +1143,7 @@ namespace EvmeDex.Platform.Utility
 					if (bytes == null)
 					{
 						DeleteTChars(0L, TX_MAXLEN);
-						LastResult = 5; // mem
+						LastResult = TXE_HEAPOVERFLOW; // mem
 						return;
 					}
 					// Detection may have consumed two or three bytes, since an EF BB prefix
@@ -1203,7 +1203,7 @@ namespace EvmeDex.Platform.Utility
 			Reset();
 			if (String.IsNullOrEmpty(fname))
 			{
-				LastResult = 10;
+				LastResult = TXE_ILLEGALNAME;
 				return;
 			}
 			if (encoding == null)
@@ -1231,7 +1231,7 @@ namespace EvmeDex.Platform.Utility
 			{
 				if (File.Exists(fname))
 				{
-					LastResult = 6; // dup
+					LastResult = TXE_ALREADYEXISTS; // dup
 					return;
 				}
 			}
@@ -1244,7 +1244,7 @@ namespace EvmeDex.Platform.Utility
 
 				if (s == null)
 				{
-					LastResult = 16; // Too big.
+					LastResult = TXE_TOOLONG; // Too big.
 				}
 				else
 				{
@@ -1256,7 +1256,7 @@ namespace EvmeDex.Platform.Utility
 				s = e.Message;
 				// Any exception from writing, such as access or path errors, ends up as this
 				// single code.
-				LastResult = 1; // open - reused for IO errors
+				LastResult = TXE_NOTDONE; // open - reused for IO errors
 			}
 		}
 

@@ -127,7 +127,7 @@ namespace EvmeDex.Platform.Utility
         public static int GetFileRes()
         {
             // Every I/O failure maps to result code 1.
-            return 1;
+            return TXE_NOTDONE;
         }
 
         private BlkRdr _cur = new BlkRdr();
@@ -195,7 +195,7 @@ namespace EvmeDex.Platform.Utility
         {
             // With flag bit 1 set, the stream data is inserted at the current position. Otherwise
             // it overwrites as many bytes as were read (TX_SAMELEN).
-            ReplaceFile(_curpos, (_flags & 1) != 0 ? 0 : TX_SAMELEN, fHandle, len);
+            ReplaceFile(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : TX_SAMELEN, fHandle, len);
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace EvmeDex.Platform.Utility
             if (res != 0) return;
             if (len < 0 || OSFileNotOpen(fHandle))
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return;
             }
             // Writing starts at the current position and never passes the end. E.g. length 5000,
@@ -227,7 +227,7 @@ namespace EvmeDex.Platform.Utility
                 }
                 if (m != n)
                 {
-                    res = 15;
+                    res = TXE_DISKFULL;
                     break;
                 }
                 len -= n;
@@ -242,22 +242,22 @@ namespace EvmeDex.Platform.Utility
             if (res != 0) return;
             if ((_flags & TXF_NOTIFYING) != 0)
             {
-                res = 3;
+                res = TXE_CONTEXTERROR;
                 return;
             }
-            if ((_flags & 2) != 0)
+            if ((_flags & TXF_READONLY) != 0)
             {
-                res = 4;
+                res = TXE_READONLY;
                 return;
             }
             if (String.IsNullOrEmpty(fname))
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return;
             }
 
             if (! File.Exists(fname)) {
-                res = 14;
+                res = TXE_NOTFOUND;
                 return;
             }
 
@@ -267,7 +267,7 @@ namespace EvmeDex.Platform.Utility
             }
             catch (Exception) {
                 // Any exception while opening or reading maps to res 1.
-                res = 1;
+                res = TXE_NOTDONE;
             }
         }
 
@@ -293,11 +293,11 @@ namespace EvmeDex.Platform.Utility
             if (res != 0) return;
             if (String.IsNullOrEmpty(fileName))
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return;
             }
             if (!replacefile && File.Exists(fileName)) {
-                res = 6;
+                res = TXE_ALREADYEXISTS;
                 return;
             }
 
@@ -313,7 +313,7 @@ namespace EvmeDex.Platform.Utility
                     if (oldLength > _length) file.SetLength(_length);
                 }
             } catch (Exception) {
-                res = 1;
+                res = TXE_NOTDONE;
             }
         }
 
@@ -342,7 +342,7 @@ namespace EvmeDex.Platform.Utility
         {
             if (pos < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return;
             }
             ClipPos(ref pos, _length);
@@ -374,7 +374,7 @@ namespace EvmeDex.Platform.Utility
                     SetPos(_length + pos);
                     break;
                 default:
-                    res = 2;
+                    res = TXE_CALLERROR;
                     break;
             }
         }
@@ -481,7 +481,7 @@ namespace EvmeDex.Platform.Utility
         {
             if (len < 0 || buf == null && len > 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return 0;
             }
             int innerLen;
@@ -539,7 +539,7 @@ namespace EvmeDex.Platform.Utility
         {
             if (s == null || maxsize <= 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return 0;
             }
             int n = 0;
@@ -576,7 +576,7 @@ namespace EvmeDex.Platform.Utility
         {
             if (s == null || maxsize <= 0 || pos < 0 || len < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return 0;
             }
             ClipPosLen(ref pos, ref len, _length);
@@ -713,7 +713,7 @@ namespace EvmeDex.Platform.Utility
             _bytes[0] = b;
             // Flag bit 1 turns the delete count to 0, so the byte is inserted rather than
             // overwritten. The same rule holds for the Write* methods below.
-            ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : 1, _bytes, 1);
+            ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : 1, _bytes, 1);
         }
 
         /// <summary>
@@ -722,15 +722,15 @@ namespace EvmeDex.Platform.Utility
         /// </summary>
         public void WriteBytes(byte[] buf, int len)
         {
-            ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : len, buf, len);
+            ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : len, buf, len);
         }
 
-        public void WriteWord(short w) { HSys.Pack(_bytes, w); ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : 2, _bytes, 2); }
-        public void WriteWord(ushort w) { HSys.Pack(_bytes, w); ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : 2, _bytes, 2); }
-        public void WriteDWord(int dw) { HSys.Pack(_bytes, dw); ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : 4, _bytes, 4); }
-        public void WriteDWord(uint dw) { HSys.Pack(_bytes, dw); ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : 4, _bytes, 4); }
-        public void WriteQWord(long qw) { HSys.Pack(_bytes, qw); ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : 8, _bytes, 8); }
-        public void WriteQWord(ulong qw) { HSys.Pack(_bytes, qw); ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : 8, _bytes, 8); }
+        public void WriteWord(short w) { HSys.Pack(_bytes, w); ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : 2, _bytes, 2); }
+        public void WriteWord(ushort w) { HSys.Pack(_bytes, w); ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : 2, _bytes, 2); }
+        public void WriteDWord(int dw) { HSys.Pack(_bytes, dw); ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : 4, _bytes, 4); }
+        public void WriteDWord(uint dw) { HSys.Pack(_bytes, dw); ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : 4, _bytes, 4); }
+        public void WriteQWord(long qw) { HSys.Pack(_bytes, qw); ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : 8, _bytes, 8); }
+        public void WriteQWord(ulong qw) { HSys.Pack(_bytes, qw); ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : 8, _bytes, 8); }
 
         /// <summary>
         /// Write the given <paramref name="ch"/> n times at current position, overwriting buffer length if there and 
@@ -738,7 +738,7 @@ namespace EvmeDex.Platform.Utility
         /// </summary>
         public void Write(byte ch, int n = 1)
         {
-            ReplaceCh(_curpos, (_flags & 1) != 0 ? 0 : n, ch, n);
+            ReplaceCh(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : n, ch, n);
         }
 
         /// <summary>
@@ -746,7 +746,7 @@ namespace EvmeDex.Platform.Utility
         /// </summary>
         public void Write(byte[] s)
         {
-            ReplaceBuf(_curpos, (_flags & 1) != 0 ? 0 : TX_SAMELEN, s, HSys.Strlen(s));
+            ReplaceBuf(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : TX_SAMELEN, s, HSys.Strlen(s));
         }
 
         /// <summary>
@@ -755,7 +755,7 @@ namespace EvmeDex.Platform.Utility
         /// </summary>
         public void Write(VFile f, long pos = 0, long len = TX_MAXLEN)
         {
-            ReplaceTxt(_curpos, (_flags & 1) != 0 ? 0 : TX_SAMELEN, f, pos, len);
+            ReplaceTxt(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : TX_SAMELEN, f, pos, len);
         }
 
         /// <summary>
@@ -764,7 +764,7 @@ namespace EvmeDex.Platform.Utility
         /// </summary>
         public void WriteFromFile(Stream fHandle, long len = TX_MAXLEN)
         {
-            ReplaceFile(_curpos, (_flags & 1) != 0 ? 0 : TX_SAMELEN, fHandle, len);
+            ReplaceFile(_curpos, (_flags & TXF_INSERT) != 0 ? 0 : TX_SAMELEN, fHandle, len);
         }
 
         /// <summary>
@@ -907,22 +907,22 @@ namespace EvmeDex.Platform.Utility
             }
             if (at < 0 || del < 0 || len < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return;
             }
             if (buf == null && len > 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return;
             }
             if ((_flags & TXF_NOTIFYING) != 0)
             {
-                res = 3;
+                res = TXE_CONTEXTERROR;
                 return;
             }
-            if ((_flags & 2) != 0)
+            if ((_flags & TXF_READONLY) != 0)
             {
-                res = 4;
+                res = TXE_READONLY;
                 return;
             }
             ClipPosLen(ref at, ref del, _length);
@@ -930,7 +930,7 @@ namespace EvmeDex.Platform.Utility
             // pass TX_MAXLEN leaves the buffer untouched with res 16.
             if (_length - del > TX_MAXLEN - len)
             {
-                res = 16;
+                res = TXE_TOOLONG;
                 return;
             }
             if (del > 0 || len > 0)
@@ -940,7 +940,7 @@ namespace EvmeDex.Platform.Utility
                 // fill it.
                 InitChange(at);
                 if (res != 0) return;
-                if (_type > 0 && len > 0 && (_flags & TXF_NOTIFYEOL) != 0 && (_flags & 128) == 0)
+                if (_type > 0 && len > 0 && (_flags & TXF_NOTIFYEOL) != 0 && (_flags & TXF_NOTIFY) == 0)
                 {
                     CheckEOL(buf, len);
                 }
@@ -991,7 +991,7 @@ namespace EvmeDex.Platform.Utility
                             if (p2 == null)
                             {
                                 DisposeBlkPtrList(ref p1);
-                                res = 5;
+                                res = TXE_HEAPOVERFLOW;
                                 return;
                             }
                             Buffer.BlockCopy(buf, ix1, p2._data, 0, BlkSize);
@@ -1004,7 +1004,7 @@ namespace EvmeDex.Platform.Utility
                                 if (p2 == null)
                                 {
                                     DisposeBlkPtrList(ref p1);
-                                    res = 5;
+                                    res = TXE_HEAPOVERFLOW;
                                     return;
                                 }
                                 Buffer.BlockCopy(buf, ix1, p2._data, 0, BlkSize);
@@ -1028,7 +1028,7 @@ namespace EvmeDex.Platform.Utility
                             if (p2 == null)
                             {
                                 DisposeBlkPtrList(ref p1);
-                                res = 5;
+                                res = TXE_HEAPOVERFLOW;
                                 return;
                             }
                             Buffer.BlockCopy(buf, ix1, p2._data, 0, len1);
@@ -1102,17 +1102,17 @@ namespace EvmeDex.Platform.Utility
             }
             if (at < 0 || del < 0 || pos < 0 || len < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return;
             }
             if ((_flags & TXF_NOTIFYING) != 0)
             {
-                res = 3;
+                res = TXE_CONTEXTERROR;
                 return;
             }
-            if ((_flags & 2) != 0)
+            if ((_flags & TXF_READONLY) != 0)
             {
-                res = 4;
+                res = TXE_READONLY;
                 return;
             }
             ClipPosLen(ref pos, ref len, f._length);
@@ -1120,7 +1120,7 @@ namespace EvmeDex.Platform.Utility
             ClipPosLen(ref at, ref del, _length);
             if (_length - del > TX_MAXLEN - len)
             {
-                res = 16;
+                res = TXE_TOOLONG;
                 return;
             }
             if (del > 0 || len > 0)
@@ -1179,7 +1179,7 @@ namespace EvmeDex.Platform.Utility
                             if (p2 == null)
                             {
                                 DisposeBlkPtrList(ref p1);
-                                res = 5;
+                                res = TXE_HEAPOVERFLOW;
                                 return;
                             }
                             f.ReadBytesC(sourcecur, temp1, BlkSize);
@@ -1192,7 +1192,7 @@ namespace EvmeDex.Platform.Utility
                                 if (p2 == null)
                                 {
                                     DisposeBlkPtrList(ref p1);
-                                    res = 5;
+                                    res = TXE_HEAPOVERFLOW;
                                     return;
                                 }
                                 f.ReadBytesC(sourcecur, temp1, BlkSize);
@@ -1216,7 +1216,7 @@ namespace EvmeDex.Platform.Utility
                             if (p2 == null)
                             {
                                 DisposeBlkPtrList(ref p1);
-                                res = 5;
+                                res = TXE_HEAPOVERFLOW;
                                 return;
                             }
                             f.ReadBytesC(sourcecur, temp1, len1);
@@ -1255,17 +1255,17 @@ namespace EvmeDex.Platform.Utility
             }
             if (at < 0 || del < 0 || OSFileNotOpen(fHandle) || len < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return;
             }
             if ((_flags & TXF_NOTIFYING) != 0)
             {
-                res = 3;
+                res = TXE_CONTEXTERROR;
                 return;
             }
-            if ((_flags & 2) != 0)
+            if ((_flags & TXF_READONLY) != 0)
             {
-                res = 4;
+                res = TXE_READONLY;
                 return;
             }
             // The requested part of the stream is read into a detached chain first, so a read
@@ -1300,7 +1300,7 @@ namespace EvmeDex.Platform.Utility
                 if (p2 == null)
                 {
                     DisposeBlkPtrList(ref p1);
-                    res = 5;
+                    res = TXE_HEAPOVERFLOW;
                     return;
                 }
                 Buffer.BlockCopy(temp1, 0, p2._data, 0, temp);
@@ -1312,7 +1312,7 @@ namespace EvmeDex.Platform.Utility
             if (actuallen < len && len != TX_MAXLEN)
             {
                 DisposeBlkPtrList(ref p1);
-                res = 1;
+                res = TXE_NOTDONE;
                 return;
             }
             len = actuallen;
@@ -1321,7 +1321,7 @@ namespace EvmeDex.Platform.Utility
             if (_length - del > TX_MAXLEN - len)
             {
                 DisposeBlkPtrList(ref p1);
-                res = 16;
+                res = TXE_TOOLONG;
                 return;
             }
             if (del > 0 || len > 0)
@@ -1359,7 +1359,7 @@ namespace EvmeDex.Platform.Utility
         {
             if (at < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return 0;
             }
             ClipPos(ref at, _length);
@@ -1397,7 +1397,7 @@ namespace EvmeDex.Platform.Utility
         {
             if (at < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return 0;
             }
             long start, len, eollen;
@@ -1415,7 +1415,7 @@ namespace EvmeDex.Platform.Utility
             long indent = 0;
             if (at < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return 0;
             }
             const byte blank = 32;
@@ -1438,7 +1438,7 @@ namespace EvmeDex.Platform.Utility
         {
             if (at < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 start = at;
                 len = 0;
                 eollen = 0;
@@ -1551,7 +1551,7 @@ namespace EvmeDex.Platform.Utility
             // with s "bc" and at 0 gives at 4. The current position moves as well.
             if (at < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return false;
             }
             int i, n, j;
@@ -1643,7 +1643,7 @@ namespace EvmeDex.Platform.Utility
             // E.g. "abcab" with s "ab" and at 5 gives 3.
             if (at < 0)
             {
-                res = 2;
+                res = TXE_CALLERROR;
                 return false;
             }
             int i, n, j, last;
@@ -1801,7 +1801,7 @@ namespace EvmeDex.Platform.Utility
         {
             if (res != 0) return;
             if ((_flags & TXF_NOTIFYING) != 0) {
-                res = 3;
+                res = TXE_CONTEXTERROR;
                 return;
             }
             if (flag != 0)	// convenience tuning for situation when nothing needs to be done (which is actually quite frequent)
@@ -1985,7 +1985,7 @@ namespace EvmeDex.Platform.Utility
         protected void PostChange(long at, long del, long len) {
             // The raise goes through ToggleFlag, so bit 8 changes only if TXF_USERFLAGS includes
             // it.
-            if ((_flags & 32) != 0) InclFlag(8);
+            if ((_flags & TXF_CHECKMODIFY) != 0) InclFlag(TXF_MODIFIED);
         }
 
         protected void PostChangeFlag(int flag, bool on) { }
@@ -2309,7 +2309,7 @@ namespace EvmeDex.Platform.Utility
                     if (p2 == null)
                     {
                         DisposeBlkPtrList(ref p1);
-                        res = 5;
+                        res = TXE_HEAPOVERFLOW;
                         return;
                     }
                     Buffer.BlockCopy(_cur._ptr._data, _cur._ix + (int)del, p2._data, 0, iDel);
