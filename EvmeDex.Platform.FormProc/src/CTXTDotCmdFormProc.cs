@@ -20,7 +20,7 @@ namespace EvmeDex.Platform.FormProc
         public CTXTDotCmdFormProc()
         {
             _pVF = new TCharVFile();
-            _pVF.InclFlag(1);
+            _pVF.InclFlag(TextDef.TXF_INSERT);
         }
 
         /// <summary>

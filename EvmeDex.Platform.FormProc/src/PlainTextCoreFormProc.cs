@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.FormProc
             _f = new TCharVFile();
 
             // Set before Open so it applies while the file loads.
-            GetVFile().InclFlag(1);
+            GetVFile().InclFlag(TextDef.TXF_INSERT);
 
             Open(filePath);
         }
