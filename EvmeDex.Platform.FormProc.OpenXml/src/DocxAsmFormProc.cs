@@ -981,7 +981,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
         public bool InsertFileBuf(byte[] pBuf, int lBufSize, out IFormMarker ppStartPos)
         {
-            return InsertFileBuf(pBuf, lBufSize, out ppStartPos, 0);
+            return InsertFileBuf(pBuf, lBufSize, out ppStartPos, INSERT_FILE_OPTIONS.KEEP_NONE);
         }
 
         public bool InsertFileBuf(byte[] pBuf, int lBufSize, out IFormMarker ppStartPos, INSERT_FILE_OPTIONS options)
@@ -1099,7 +1099,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
         /// </summary>
         public bool InsertFile(string logicalFilename, string physicalFilename, IFormMarker mkr)
         {
-            return InsertFile(logicalFilename, physicalFilename, mkr, 0);
+            return InsertFile(logicalFilename, physicalFilename, mkr, INSERT_FILE_OPTIONS.KEEP_NONE);
         }
 
         public bool InsertFile(string logicalFilename, string physicalFilename, IFormMarker mkr, INSERT_FILE_OPTIONS options)
@@ -1273,7 +1273,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 
         public bool SaveAs(string fileName)
         {
-            return SaveAs(fileName, 0, null);
+            return SaveAs(fileName, FileType.UnknownFileType, null);
         }
 
         public bool SaveAs(string fileName, FileType fileType)

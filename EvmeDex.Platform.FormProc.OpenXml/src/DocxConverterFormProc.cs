@@ -582,9 +582,9 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			char ch;
 			do
 			{
-			} while (ReadNextChar(ref delMkr, out ch) && ch != 187);
+			} while (ReadNextChar(ref delMkr, out ch) && ch != Util.TEXT_RIGHT_CHEV);
 
-			if (ch != 187)
+			if (ch != Util.TEXT_RIGHT_CHEV)
 				return false;
 			return true;
 		}

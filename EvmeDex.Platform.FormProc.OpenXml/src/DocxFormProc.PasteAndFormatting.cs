@@ -3,6 +3,7 @@ using System.Linq;
 using System;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
+using EvmeDex.Platform.Utility;
 using Table = DocumentFormat.OpenXml.Wordprocessing.Table;
 using TableRow = DocumentFormat.OpenXml.Wordprocessing.TableRow;
 using TableRowProperties = DocumentFormat.OpenXml.Wordprocessing.TableRowProperties;
@@ -642,10 +643,10 @@ namespace EvmeDex.Platform.FormProc.OpenXml
                 // Read forward until the character code checked here is found or the end is
                 // reached. When it is found, the span between the two markers is deleted and
                 // replaced by the new text.
-                while (!revEnd.TopLevel.AtEnd && c != 187)
+                while (!revEnd.TopLevel.AtEnd && c != Util.TEXT_RIGHT_CHEV)
                     if (!ReadNextChar(ref revEnd, out c))
                         return false;
-                if (c != 187)
+                if (c != Util.TEXT_RIGHT_CHEV)
                     return false;
                 if (!Delete(ref revBeg, ref revEnd))
                     return false;
