@@ -71,7 +71,7 @@ namespace EvmeDex.Platform.Parser
 		/// other type follows in enum order. This order is the order in which expected types are
 		/// listed in error messages.
 		/// </summary>
-		private static readonly CompType[] s_sortedCompTypes = s_startingCompTypes.Concat(Enumerable.Range(0, 38).Cast<CompType>()).Distinct().ToArray();
+		private static readonly CompType[] s_sortedCompTypes = s_startingCompTypes.Concat(Enumerable.Range(0, (int)CompType.lastType).Cast<CompType>()).Distinct().ToArray();
 
 		#endregion Constants
 
@@ -119,7 +119,7 @@ namespace EvmeDex.Platform.Parser
 		/// <summary>
 		/// The capacity matches the four-level repeat limit.
 		/// </summary>
-		private Stack<ParseRepeatStackEntry> _repeatStack = new Stack<ParseRepeatStackEntry>(4);
+		private Stack<ParseRepeatStackEntry> _repeatStack = new Stack<ParseRepeatStackEntry>(Util.MAX_REPEAT_LEVELS);
 		private Stack<ParseWhileStackEntry> _whileStack = new Stack<ParseWhileStackEntry>();
 		private Stack<ParseInsertStackEntry> _insertStack = new Stack<ParseInsertStackEntry>(PARSE_MAX_INSERT_LEVELS);
 		private Stack<ParseSpanStackEntry> _spanStack = new Stack<ParseSpanStackEntry>();
@@ -1659,7 +1659,7 @@ namespace EvmeDex.Platform.Parser
 			// Record, multiple choice and undefined types are left out of the message, unless
 			// removing them would leave nothing to list.
 			compMask &= ~(CompMask.M_RECORD_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_NULL_MASK);
-			if (compMask == 0)
+			if (compMask == CompMask.M_NULL_MASK)
 				compMask = compMaskOriginal & ~((CompMask.M_NULL_MASK));
 
 			foreach (CompType compType in s_sortedCompTypes)
@@ -2349,7 +2349,7 @@ namespace EvmeDex.Platform.Parser
 				Value fieldValue = OrExpression(ValType.Unanswered);
 				if (fieldValue == null || !ContParsing())
 					return null;
-				if (!Value.IsValidColumnType(fieldValue.Type()) && fieldValue.Type() != 0)
+				if (!Value.IsValidColumnType(fieldValue.Type()) && fieldValue.Type() != ValType.Unanswered)
 				{
 					SetError(Resources.WRONG_RECORD_FIELD_TYPE, ScriptRange.Create(exprStart, GetPrevTokenEnd()));
 					return null;
@@ -2536,9 +2536,9 @@ namespace EvmeDex.Platform.Parser
 		{
 			// Repeats nest at most 4 deep. FindMatchingEndRepeatInTableCell enforces the same
 			// limit.
-			if (GetRepeatStackDepth() >= 4)
+			if (GetRepeatStackDepth() >= Util.MAX_REPEAT_LEVELS)
 			{
-				SetError(Resources.DA_NO_NESTED_REPEATS, GetTokenRange(), 4);
+				SetError(Resources.DA_NO_NESTED_REPEATS, GetTokenRange(), Util.MAX_REPEAT_LEVELS);
 				return false;
 			}
 			ParseRepeatStackEntry pre = new ParseRepeatStackEntry(GetCondStackDepth(),
@@ -4341,9 +4341,9 @@ namespace EvmeDex.Platform.Parser
 				{
 					found = true;
 				}
-				else if (depth > 4)
+				else if (depth > Util.MAX_REPEAT_LEVELS)
 				{
-					SetError(Resources.DA_NO_NESTED_REPEATS, NO_SCANNER_POS, 4);
+					SetError(Resources.DA_NO_NESTED_REPEATS, NO_SCANNER_POS, Util.MAX_REPEAT_LEVELS);
 					break;
 				}
 			}

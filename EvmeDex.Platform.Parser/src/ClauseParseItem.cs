@@ -16,13 +16,13 @@ namespace EvmeDex.Platform.Parser
 		private FileType					_forcedTmplFileType;
 
 		#region Constructors
-		public ClauseParseItem(string hclPath, TemplateContextFactory templateContextFactory, TemplateCache tmplCache, string clauseIdentifier, FileType forcedTmplFileType = 0, uint itemFlags = 3) :
+		public ClauseParseItem(string hclPath, TemplateContextFactory templateContextFactory, TemplateCache tmplCache, string clauseIdentifier, FileType forcedTmplFileType = FileType.UnknownFileType, uint itemFlags = 3) :
 			base(hclPath, templateContextFactory, tmplCache, itemFlags)
 		{
 			this.InitializeState(clauseIdentifier, forcedTmplFileType);
 		}
 
-		public ClauseParseItem(string hclPath, EvmeDex.Platform.Components.ITemplateContext templateContext, IFormProc formProc, string clauseIdentifier, FileType forcedTmplFileType = 0, uint itemFlags = 3) :
+		public ClauseParseItem(string hclPath, EvmeDex.Platform.Components.ITemplateContext templateContext, IFormProc formProc, string clauseIdentifier, FileType forcedTmplFileType = FileType.UnknownFileType, uint itemFlags = 3) :
 			base(hclPath, templateContext, null, null, formProc, itemFlags)
 		{
 			this.InitializeState(clauseIdentifier, forcedTmplFileType);

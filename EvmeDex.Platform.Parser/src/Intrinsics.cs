@@ -82,11 +82,11 @@ namespace EvmeDex.Platform.Parser
 
 		// Reference parameters
 		public static readonly ParameterDef CountParamDef =
-			new ReferenceParamDef((CompMask)4199440,
+			new ReferenceParamDef(CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_VARIABLE_LIST,
 								  false, true, false, true);
 
 		public static readonly ParameterDef SumNumParamDef =
-			new ReferenceParamDef((CompMask)34,
+			new ReferenceParamDef(CompMask.M_NUMBER_VAR | CompMask.M_COMPUTED_VAR,
 								  false, true, false, false);
 
 		public static readonly ParameterDef AnsweredParamDef =
@@ -99,7 +99,7 @@ namespace EvmeDex.Platform.Parser
 		public static readonly string[] FormatItemDefValues = new string[] { "", "", "0", "", "", "", "" };
 		public static readonly ParameterDef FormatItemParamDef = new ValueParamDef(ValType.Text, FormatItemDefValues);
 		public static readonly ParameterDef OtherParamDef = new ReferenceParamDef(
-																	(CompMask)17,
+																	CompMask.M_TEXT_VAR | CompMask.M_MULT_CHOICE_VAR,
 																	false, true, false, false);
 		/// <summary>
 		/// 2147483647 is Int32.MaxValue, the largest count a 32-bit int can hold, and it is used
@@ -108,10 +108,10 @@ namespace EvmeDex.Platform.Parser
 		private static string[] s_replaceDefValues = new string[] { "", "", "2147483647", "", "", "", "" };
 		public static readonly ParameterDef ReplaceCountParamDef = new ValueParamDef(ValType.Number, s_replaceDefValues);
 		public static readonly ParameterDef SelectionParamDef =
-			new ReferenceParamDef((CompMask)5136,
+			new ReferenceParamDef(CompMask.M_MULT_CHOICE_VAR | CompMask.M_TABLE_VAR | CompMask.M_MULTI_SELECT_VAR,
 								  false, true, false, true);
 		public static readonly ParameterDef ValueParamDef =
-			new ReferenceParamDef((CompMask)287,
+			new ReferenceParamDef(CompMask.M_TEXT_VAR | CompMask.M_NUMBER_VAR | CompMask.M_DATE_VAR | CompMask.M_TRUE_FALSE_VAR | CompMask.M_MULT_CHOICE_VAR | CompMask.M_CLAUSE_VAR,
 								  true, false, false, false);
 		/// <summary>
 		/// This covers several types at once because the parameter type is Unknown. The number slot

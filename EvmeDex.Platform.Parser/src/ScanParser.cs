@@ -2006,7 +2006,7 @@ namespace EvmeDex.Platform.Parser
                         // A year text that does not parse as an int becomes 0, which fails the
                         // range check and reports YEAR_RANGE.
                         intValue = int.TryParse(GetTokenText(), out parsedYear) ? parsedYear : 0;
-                        if (intValue >= 1582 && intValue <= 9999)
+                        if (intValue >= Util.MIN_YEAR && intValue <= Util.MAX_YEAR)
                           {
                             int year = intValue;
                             if (Util.IsValidDate(parsedDay, parsedMonth, year))

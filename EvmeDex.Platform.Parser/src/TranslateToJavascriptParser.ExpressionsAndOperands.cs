@@ -672,7 +672,7 @@ namespace EvmeDex.Platform.Parser
 				else
 					dayOfMonth = 0;
 				// Years outside 1582 to 9999 are rejected before the calendar check.
-				if (dayOfMonth >= 1582 && dayOfMonth <= 9999)
+				if (dayOfMonth >= Util.MIN_YEAR && dayOfMonth <= Util.MAX_YEAR)
 				{
 					int year = dayOfMonth;  // dayOfMonth is really the year!
 					if (Util.IsValidDate(day, month, year))

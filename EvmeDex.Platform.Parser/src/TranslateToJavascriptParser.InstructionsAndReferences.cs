@@ -245,7 +245,7 @@ namespace EvmeDex.Platform.Parser {
 				}
 
 				GetNextToken(true);
-				INSERT_FILE_OPTIONS fileOptions = 0;
+				INSERT_FILE_OPTIONS fileOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
 				if (_token == Token.noTkn) {
 					do {
 						GetNextToken(true);
