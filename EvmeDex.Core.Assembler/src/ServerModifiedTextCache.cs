@@ -26,7 +26,7 @@ namespace EvmeDex.Core.Assembler
                 szInsertTrailer  The insert trailer field text.
         --------------------------------------------------------*/
         public override bool InsertIntoFormProc(ITextFormProc textFormProc, AnswerKey answerKey, DocTextValue docTextValue, FormProcMode formProcMode, 
-            string szInsertTrailer, out IFormMarker ppStartPos, INSERT_FILE_OPTIONS options = 0)
+            string szInsertTrailer, out IFormMarker ppStartPos, INSERT_FILE_OPTIONS options = INSERT_FILE_OPTIONS.KEEP_NONE)
         {
             ppStartPos = null;
             if (textFormProc == null)

@@ -90,7 +90,7 @@ namespace EvmeDex.Core.Assembler
         /// The insert trailer is set only when the insert succeeds and the processor is of the text
         /// class; other classes ignore it.
         /// </summary>
-        public override bool InsertIntoFormProc(IFormProc formProc, TmplParseItem tmplParseItem, FormProcMode formProcMode, IFormMarker pMkr, string szInsertTrailer, INSERT_FILE_OPTIONS options = 0)
+        public override bool InsertIntoFormProc(IFormProc formProc, TmplParseItem tmplParseItem, FormProcMode formProcMode, IFormMarker pMkr, string szInsertTrailer, INSERT_FILE_OPTIONS options = INSERT_FILE_OPTIONS.KEEP_NONE)
         {
             ClearLastError();
 

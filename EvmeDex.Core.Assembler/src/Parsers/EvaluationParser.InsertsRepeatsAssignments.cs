@@ -279,7 +279,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
                 do
                 {
                     if(index < goodValue.Length-1 &&
-                        goodValue[index + 1] == 171)
+                        goodValue[index + 1] == markupChar)
                     {
                         goodValue = goodValue.Remove(index + 1, 1);
                     }

@@ -29,7 +29,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
       // Zero options, together with noInsert, is the state later code checks to see whether this
       // field asked for an insert.
       _scriptInsertType = InsertType.noInsert;
-      _scriptInsertOptions = 0;
+      _scriptInsertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
 
       if ( _spanItem != null && _spanItem.GetStmtType() == STMT_TYPE.STMT_MARKUP ) {
         // Form markup
@@ -138,7 +138,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
 						// Let expression parser figure it out.
 						_scriptInsertObject = string.Empty;
 						_scriptInsertType = InsertType.noInsert;
-						_scriptInsertOptions = 0;
+						_scriptInsertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
           } else if ( _formProc.GetClass() == FORMPROC_CLASS.FC_GRAPHIC ) {
             OnParseFormMergeField( variable, indices );
           }
@@ -262,7 +262,7 @@ namespace EvmeDex.Core.Assembler.Parsers {
           // Reset the insert packet so the next field starts in the "no insert" state.
           _scriptInsertObject = string.Empty;
           _scriptInsertType = InsertType.noInsert;
-          _scriptInsertOptions = 0;
+          _scriptInsertOptions = INSERT_FILE_OPTIONS.KEEP_NONE;
         } else {
           if ( EvalOn() ) {
             // Check validity of merging.

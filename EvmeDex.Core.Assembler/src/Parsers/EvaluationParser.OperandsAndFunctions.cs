@@ -149,7 +149,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 lit = int.TryParse(GetTokenText(), out int temp) ? temp : 0;
                 // Years outside 1582 to 9999 are rejected before any calendar check, so only that
                 // span can reach the date constructor.
-                if (lit < 1582 || lit > 9999) {
+                if (lit < Util.MIN_YEAR || lit > Util.MAX_YEAR) {
                     SetError(Resources.YEAR_RANGE, GetTokenRange());
                     return v;
                 }
