@@ -429,8 +429,8 @@ namespace EvmeDex.Platform.Components
 				switch(ch)
 				{
 					case (char) 9:		// TAB
-					case (char) 10:		// LF
-					case (char) 13:		// CR
+					case Util.LF:		// LF
+					case Util.CR:		// CR
 					case ' ':
 					{
 						break;

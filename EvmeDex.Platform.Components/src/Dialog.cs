@@ -614,7 +614,7 @@ namespace EvmeDex.Platform.Components {
 		[LocalizedDescription("DI_IsRepeated_Description")]
 		public bool IsRepeated {
 			// Any RepeatType other than its zero value counts as repeated.
-			get { return _repeatType != 0; }
+			get { return _repeatType != RepeatType.None; }
 		}
 
 		[Browsable(false)]

@@ -53,7 +53,7 @@ namespace EvmeDex.Platform.Components
         {
           // Items beyond the end of the placements array get placement 0, and items beyond the
           // mappings array get a null mapping, so shorter or null arrays are accepted.
-          var placement = (placements != null && i < placements.Length) ? placements[i] : 0;
+          var placement = (placements != null && i < placements.Length) ? placements[i] : VariablePlacement.Default;
           var mapping = (mappings != null && i < mappings.Length) ? mappings[i] : null;
 
           // Create the new DialogItemInfo

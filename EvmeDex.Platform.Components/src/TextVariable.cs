@@ -82,7 +82,7 @@ namespace EvmeDex.Platform.Components
 		{
 			get { return _maxLength; }
 			// Clamped to 0..15000; 0 is also the constructor default.
-			set { SetValue(ref _maxLength, Math.Max(0, Math.Min(value, 15000)), "MaxLength"); }
+			set { SetValue(ref _maxLength, Math.Max(0, Math.Min(value, Util.MAX_ANSWER)), "MaxLength"); }
 		}
 
 		[LocalizedCategory("Display_Category")]
