@@ -75,7 +75,7 @@ namespace EvmeDex.Platform.Answers
 			return result;
 		}
 
-		public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = 0, string betweenTextValue = null)
+		public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null)
 		{
 			string dateFormat = pValFmt.FormatString;
 			// This runs before the empty check because it may strip a marker and leave an empty

@@ -41,7 +41,7 @@ namespace EvmeDex.Platform.Answers
 
 		public override string ToString() => string.Empty;
 
-		public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = 0, string betweenTextValue = null) => string.Empty;
+		public override string Format(ValueFormat pValFmt, LangInfo pLangInfo, FORMPROC_SPECIFIC_TYPE fst = FORMPROC_SPECIFIC_TYPE.FST_RTF, string betweenTextValue = null) => string.Empty;
 
 		public override Value ValueCopy()
 		{
