@@ -320,104 +320,104 @@ namespace EvmeDex.Platform.Controls
 		/// not follow the order of the methods; for example DeletePages is 210 and InsertPages is
 		/// 211. Check the number, not its position, when adding or moving a pair.
 		/// </summary>
-		public bool CanNew() => IsCmdEnabled(101);
-		public void New() => SendCmd(101);
+		public bool CanNew() => IsCmdEnabled(HotForms.HF_IDM_FILE_NEW);
+		public void New() => SendCmd(HotForms.HF_IDM_FILE_NEW);
 
-		public bool CanOpen() => IsCmdEnabled(102);
+		public bool CanOpen() => IsCmdEnabled(HotForms.HF_IDM_FILE_OPEN);
 		public void Open()
 		{
-			SendCmd(102);
+			SendCmd(HotForms.HF_IDM_FILE_OPEN);
 		}
 
-		public bool CanClose() => IsCmdEnabled(106);
-		public void Close() => SendCmd(106);
+		public bool CanClose() => IsCmdEnabled(HotForms.HF_IDM_FILE_CLOSE);
+		public void Close() => SendCmd(HotForms.HF_IDM_FILE_CLOSE);
 
-		public bool CanCloseAll() => IsCmdEnabled(107);
-		public void CloseAll() => SendCmd(107);
+		public bool CanCloseAll() => IsCmdEnabled(HotForms.HF_IDM_FILE_CLOSEALL);
+		public void CloseAll() => SendCmd(HotForms.HF_IDM_FILE_CLOSEALL);
 
-		public bool CanSave() => IsCmdEnabled(108);
-		public void Save() => SendCmd(108);
+		public bool CanSave() => IsCmdEnabled(HotForms.HF_IDM_FILE_SAVE);
+		public void Save() => SendCmd(HotForms.HF_IDM_FILE_SAVE);
 
-		public bool CanSaveAs() => IsCmdEnabled(109);
-		public void SaveAs() => SendCmd(109);
+		public bool CanSaveAs() => IsCmdEnabled(HotForms.HF_IDM_FILE_SAVEAS);
+		public void SaveAs() => SendCmd(HotForms.HF_IDM_FILE_SAVEAS);
 
-		public bool CanSendDocToMailRecipient() => IsCmdEnabled(115);
-		public void SendDocToMailRecipient() => SendCmd(115);
+		public bool CanSendDocToMailRecipient() => IsCmdEnabled(HotForms.HF_IDM_FILE_SENDTO);
+		public void SendDocToMailRecipient() => SendCmd(HotForms.HF_IDM_FILE_SENDTO);
 
-		public bool CanCopyAddendum() => IsCmdEnabled(205);
-		public void CopyAddendum() => SendCmd(205);
+		public bool CanCopyAddendum() => IsCmdEnabled(HotForms.HF_IDM_EDIT_COPY_ADDENDUM);
+		public void CopyAddendum() => SendCmd(HotForms.HF_IDM_EDIT_COPY_ADDENDUM);
 
 		public bool CanSendAddendumToWordProcessor() => false;
 		public void SendAddendumToWordProcessor() { }
 
-		public bool CanPrint() => IsCmdEnabled(113);
-		public void Print() => SendCmd(113);
+		public bool CanPrint() => IsCmdEnabled(HotForms.HF_IDM_FILE_PRINT);
+		public void Print() => SendCmd(HotForms.HF_IDM_FILE_PRINT);
 
-		public bool CanPrintSetup() => IsCmdEnabled(114);
-		public void PrintSetup() => SendCmd(114);
+		public bool CanPrintSetup() => IsCmdEnabled(HotForms.HF_IDM_FILE_PRINT_SETUP);
+		public void PrintSetup() => SendCmd(HotForms.HF_IDM_FILE_PRINT_SETUP);
 
-		public bool CanFormInterview() => IsCmdEnabled(610);
-		public void FormInterview() => SendCmd(610);
+		public bool CanFormInterview() => IsCmdEnabled(HotForms.HF_IDM_FORM_INTERVIEW);
+		public void FormInterview() => SendCmd(HotForms.HF_IDM_FORM_INTERVIEW);
 
 		public bool CanFormPrinting() => IsCmdEnabled(605);
 		public void FormPrinting() => SendCmd(605);
 
-		public bool CanFormAddendum() => IsCmdEnabled(606);
-		public void FormAddendum() => SendCmd(606);
+		public bool CanFormAddendum() => IsCmdEnabled(HotForms.HF_IDM_FORM_ADDENDUM);
+		public void FormAddendum() => SendCmd(HotForms.HF_IDM_FORM_ADDENDUM);
 
 		/// <summary>
 		/// Forwards id 124 like any other command. This control closes no WPF window itself.
 		/// </summary>
-		public bool CanExit() => IsCmdEnabled(124);
-		public void Exit() => SendCmd(124);
+		public bool CanExit() => IsCmdEnabled(HotForms.HF_IDM_FILE_EXIT);
+		public void Exit() => SendCmd(HotForms.HF_IDM_FILE_EXIT);
 
-		public bool CanUndo() => IsCmdEnabled(201);
-		public void Undo() => SendCmd(201);
+		public bool CanUndo() => IsCmdEnabled(HotForms.HF_IDM_EDIT_UNDO);
+		public void Undo() => SendCmd(HotForms.HF_IDM_EDIT_UNDO);
 
-		public bool CanRedo() => IsCmdEnabled(202);
-		public void Redo() => SendCmd(202);
+		public bool CanRedo() => IsCmdEnabled(HotForms.HF_IDM_EDIT_REDO);
+		public void Redo() => SendCmd(HotForms.HF_IDM_EDIT_REDO);
 
-		public bool CanCut() => IsCmdEnabled(203);
-		public void Cut() => SendCmd(203);
+		public bool CanCut() => IsCmdEnabled(HotForms.HF_IDM_EDIT_CUT);
+		public void Cut() => SendCmd(HotForms.HF_IDM_EDIT_CUT);
 
-		public bool CanCopy() => IsCmdEnabled(204);
-		public void Copy() => SendCmd(204);
+		public bool CanCopy() => IsCmdEnabled(HotForms.HF_IDM_EDIT_COPY);
+		public void Copy() => SendCmd(HotForms.HF_IDM_EDIT_COPY);
 
-		public bool CanPaste() => IsCmdEnabled(206);
-		public void Paste() => SendCmd(206);
+		public bool CanPaste() => IsCmdEnabled(HotForms.HF_IDM_EDIT_PASTE);
+		public void Paste() => SendCmd(HotForms.HF_IDM_EDIT_PASTE);
 
-		public bool CanDelete() => IsCmdEnabled(207);
-		public void Delete() => SendCmd(207);
+		public bool CanDelete() => IsCmdEnabled(HotForms.HF_IDM_EDIT_DELETE);
+		public void Delete() => SendCmd(HotForms.HF_IDM_EDIT_DELETE);
 
-		public bool CanSelectAll() => IsCmdEnabled(208);
-		public void SelectAll() => SendCmd(208);
+		public bool CanSelectAll() => IsCmdEnabled(HotForms.HF_IDM_EDIT_SELECT_ALL);
+		public void SelectAll() => SendCmd(HotForms.HF_IDM_EDIT_SELECT_ALL);
 
-		public bool CanInsertPages() => IsCmdEnabled(211);
-		public void InsertPages() => SendCmd(211);
+		public bool CanInsertPages() => IsCmdEnabled(HotForms.HF_IDM_EDIT_INSERTPAGES);
+		public void InsertPages() => SendCmd(HotForms.HF_IDM_EDIT_INSERTPAGES);
 
-		public bool CanDeletePages() => IsCmdEnabled(210);
-		public void DeletePages() => SendCmd(210);
+		public bool CanDeletePages() => IsCmdEnabled(HotForms.HF_IDM_EDIT_DELETEPAGES);
+		public void DeletePages() => SendCmd(HotForms.HF_IDM_EDIT_DELETEPAGES);
 
-		public bool CanReplaceStaticContent() => IsCmdEnabled(209);
-		public void ReplaceStaticContent() => SendCmd(209);
+		public bool CanReplaceStaticContent() => IsCmdEnabled(HotForms.HF_IDM_EDIT_REPLACECONTENT);
+		public void ReplaceStaticContent() => SendCmd(HotForms.HF_IDM_EDIT_REPLACECONTENT);
 
-		public bool CanFind() => IsCmdEnabled(213);
-		public void Find() => SendCmd(213);
+		public bool CanFind() => IsCmdEnabled(HotForms.HF_IDM_EDIT_FIND);
+		public void Find() => SendCmd(HotForms.HF_IDM_EDIT_FIND);
 
-		public bool CanFindNext() => IsCmdEnabled(214);
-		public void FindNext() => SendCmd(214);
+		public bool CanFindNext() => IsCmdEnabled(HotForms.HF_IDM_EDIT_FIND_NEXT);
+		public void FindNext() => SendCmd(HotForms.HF_IDM_EDIT_FIND_NEXT);
 
-		public bool CanFindPrevious() => IsCmdEnabled(215);
-		public void FindPrevious() => SendCmd(215);
+		public bool CanFindPrevious() => IsCmdEnabled(HotForms.HF_IDM_EDIT_FIND_PREVIOUS);
+		public void FindPrevious() => SendCmd(HotForms.HF_IDM_EDIT_FIND_PREVIOUS);
 
-		public bool CanGoTo() => IsCmdEnabled(305);
-		public void GoTo() => SendCmd(305);
+		public bool CanGoTo() => IsCmdEnabled(HotForms.HF_IDM_VIEW_GOTO_PAGE);
+		public void GoTo() => SendCmd(HotForms.HF_IDM_VIEW_GOTO_PAGE);
 
-		public bool CanToggleToolbar() => IsCmdEnabled(310);
-		public void ToggleToolbar() => SendCmd(310);
+		public bool CanToggleToolbar() => IsCmdEnabled(HotForms.HF_IDM_VIEW_TOOLBAR);
+		public void ToggleToolbar() => SendCmd(HotForms.HF_IDM_VIEW_TOOLBAR);
 
-		public bool CanToggleStatusBar() => IsCmdEnabled(311);
-		public void ToggleStatusBar() => SendCmd(311);
+		public bool CanToggleStatusBar() => IsCmdEnabled(HotForms.HF_IDM_VIEW_STATUSBAR);
+		public void ToggleStatusBar() => SendCmd(HotForms.HF_IDM_VIEW_STATUSBAR);
 
 		/// <summary>
 		/// The setter raises PropertyChanged only on an actual change. CanExecute may write the
@@ -439,8 +439,8 @@ namespace EvmeDex.Platform.Controls
 		/// They follow the viewer only as often as commands are requeried and the command has a
 		/// bound source. Call InvalidateCommands after the viewer changes state on its own.
 		/// </summary>
-		public bool CanToggleHighlightFields() => IsCmdEnabled(307, (bool c) => IsHighlightFieldsChecked = c);
-		public void ToggleHighlightFields() => SendCmd(307);
+		public bool CanToggleHighlightFields() => IsCmdEnabled(HotForms.HF_IDM_VIEW_FIELD_BACKGROUNDS, (bool c) => IsHighlightFieldsChecked = c);
+		public void ToggleHighlightFields() => SendCmd(HotForms.HF_IDM_VIEW_FIELD_BACKGROUNDS);
 
 		bool _isVariablesChecked;
 		public bool IsVariablesChecked {
@@ -453,8 +453,8 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanToggleVariables() => IsCmdEnabled(308, (bool c) => IsVariablesChecked = c);
-		public void ToggleVariables() => SendCmd(308);
+		public bool CanToggleVariables() => IsCmdEnabled(HotForms.HF_IDM_VIEW_FIELD_VARIABLES, (bool c) => IsVariablesChecked = c);
+		public void ToggleVariables() => SendCmd(HotForms.HF_IDM_VIEW_FIELD_VARIABLES);
 		
 		bool _isThumbnailsChecked;
 		public bool IsThumbnailsChecked {
@@ -467,8 +467,8 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanToggleThumbnails() => IsCmdEnabled(309, (bool c) => IsThumbnailsChecked = c);
-		public void ToggleThumbnails() => SendCmd(309);
+		public bool CanToggleThumbnails() => IsCmdEnabled(HotForms.HF_IDM_VIEW_THUMBNAILS, (bool c) => IsThumbnailsChecked = c);
+		public void ToggleThumbnails() => SendCmd(HotForms.HF_IDM_VIEW_THUMBNAILS);
 
 		bool _isFillableFieldsChecked;
 		public bool IsFillableFieldsChecked {
@@ -481,116 +481,116 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanToggleFillableFields() => IsCmdEnabled(325, (bool c) => IsFillableFieldsChecked = c);
-		public void ToggleFillableFields() => SendCmd(325);
+		public bool CanToggleFillableFields() => IsCmdEnabled(HotForms.HF_IDM_VIEW_SHOW_PDF_FIELDS, (bool c) => IsFillableFieldsChecked = c);
+		public void ToggleFillableFields() => SendCmd(HotForms.HF_IDM_VIEW_SHOW_PDF_FIELDS);
 
-		public bool CanNextPage() => IsCmdEnabled(303);
-		public void NextPage() => SendCmd(303);
+		public bool CanNextPage() => IsCmdEnabled(HotForms.HF_IDM_VIEW_NEXT_PAGE);
+		public void NextPage() => SendCmd(HotForms.HF_IDM_VIEW_NEXT_PAGE);
 
-		public bool CanPreviousPage() => IsCmdEnabled(302);
-		public void PreviousPage() => SendCmd(302);
+		public bool CanPreviousPage() => IsCmdEnabled(HotForms.HF_IDM_VIEW_PREVIOUS_PAGE);
+		public void PreviousPage() => SendCmd(HotForms.HF_IDM_VIEW_PREVIOUS_PAGE);
 
-		public bool CanZoomPageWidth() => IsCmdEnabled(402);
-		public void ZoomPageWidth() => SendCmd(402);
+		public bool CanZoomPageWidth() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_FIT_WIDTH);
+		public void ZoomPageWidth() => SendCmd(HotForms.HF_IDM_ZOOM_FIT_WIDTH);
 
-		public bool CanZoomFullPage() => IsCmdEnabled(401);
-		public void ZoomFullPage() => SendCmd(401);
+		public bool CanZoomFullPage() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_FIT_WINDOW);
+		public void ZoomFullPage() => SendCmd(HotForms.HF_IDM_ZOOM_FIT_WINDOW);
 
-		public bool CanZoomIn() => IsCmdEnabled(410);
-		public void ZoomIn() => SendCmd(410);
+		public bool CanZoomIn() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_IN);
+		public void ZoomIn() => SendCmd(HotForms.HF_IDM_ZOOM_IN);
 
-		public bool CanZoomOut() => IsCmdEnabled(411);
-		public void ZoomOut() => SendCmd(411);
+		public bool CanZoomOut() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_OUT);
+		public void ZoomOut() => SendCmd(HotForms.HF_IDM_ZOOM_OUT);
 
-		public bool CanZoom25() => IsCmdEnabled(420);
-		public void Zoom25() => SendCmd(420);
+		public bool CanZoom25() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_25);
+		public void Zoom25() => SendCmd(HotForms.HF_IDM_ZOOM_25);
 
-		public bool CanZoom50() => IsCmdEnabled(421);
-		public void Zoom50() => SendCmd(421);
+		public bool CanZoom50() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_50);
+		public void Zoom50() => SendCmd(HotForms.HF_IDM_ZOOM_50);
 
-		public bool CanZoom75() => IsCmdEnabled(422);
-		public void Zoom75() => SendCmd(422);
+		public bool CanZoom75() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_75);
+		public void Zoom75() => SendCmd(HotForms.HF_IDM_ZOOM_75);
 
-		public bool CanZoom100() => IsCmdEnabled(425);
-		public void Zoom100() => SendCmd(425);
+		public bool CanZoom100() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_100);
+		public void Zoom100() => SendCmd(HotForms.HF_IDM_ZOOM_100);
 
-		public bool CanZoom200() => IsCmdEnabled(427);
-		public void Zoom200() => SendCmd(427);
+		public bool CanZoom200() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_200);
+		public void Zoom200() => SendCmd(HotForms.HF_IDM_ZOOM_200);
 
-		public bool CanZoom400() => IsCmdEnabled(428);
-		public void Zoom400() => SendCmd(428);
+		public bool CanZoom400() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_400);
+		public void Zoom400() => SendCmd(HotForms.HF_IDM_ZOOM_400);
 
-		public bool CanZoomSpecify() => IsCmdEnabled(429);
-		public void ZoomSpecify() => SendCmd(429);
+		public bool CanZoomSpecify() => IsCmdEnabled(HotForms.HF_IDM_ZOOM_SPECIFY);
+		public void ZoomSpecify() => SendCmd(HotForms.HF_IDM_ZOOM_SPECIFY);
 
-		public bool CanFieldResizeMove() => IsCmdEnabled(508);
-		public void FieldResizeMove() => SendCmd(508);
+		public bool CanFieldResizeMove() => IsCmdEnabled(HotForms.HF_IDM_FIELD_RESIZEMOVE);
+		public void FieldResizeMove() => SendCmd(HotForms.HF_IDM_FIELD_RESIZEMOVE);
 
-		public bool CanFieldFill() => IsCmdEnabled(506);
-		public void FieldFill() => SendCmd(506);
+		public bool CanFieldFill() => IsCmdEnabled(HotForms.HF_IDM_FIELD_FILL);
+		public void FieldFill() => SendCmd(HotForms.HF_IDM_FIELD_FILL);
 
-		public bool CanFieldProperties() => IsCmdEnabled(513);
-		public void FieldProperties() => SendCmd(513);
+		public bool CanFieldProperties() => IsCmdEnabled(HotForms.HF_IDM_FIELD_PROPERTIES);
+		public void FieldProperties() => SendCmd(HotForms.HF_IDM_FIELD_PROPERTIES);
 
-		public bool CanFieldFont() => IsCmdEnabled(512);
-		public void FieldFont() => SendCmd(512);
+		public bool CanFieldFont() => IsCmdEnabled(HotForms.HF_IDM_FIELD_FONT);
+		public void FieldFont() => SendCmd(HotForms.HF_IDM_FIELD_FONT);
 
-		public bool CanFieldOverflowStatus() => IsCmdEnabled(511);
-		public void FieldOverflowStatus() => SendCmd(511);
+		public bool CanFieldOverflowStatus() => IsCmdEnabled(HotForms.HF_IDM_FIELD_CHECKOVERFLOW);
+		public void FieldOverflowStatus() => SendCmd(HotForms.HF_IDM_FIELD_CHECKOVERFLOW);
 
-		public bool CanFieldGroup() => IsCmdEnabled(522);
-		public void FieldGroup() => SendCmd(522);
+		public bool CanFieldGroup() => IsCmdEnabled(HotForms.HF_IDM_FIELD_GROUP);
+		public void FieldGroup() => SendCmd(HotForms.HF_IDM_FIELD_GROUP);
 
-		public bool CanFieldGroupAsTable() => IsCmdEnabled(521);
-		public void FieldGroupAsTable() => SendCmd(521);
+		public bool CanFieldGroupAsTable() => IsCmdEnabled(HotForms.HF_IDM_FIELD_GROUP_AS_TABLE);
+		public void FieldGroupAsTable() => SendCmd(HotForms.HF_IDM_FIELD_GROUP_AS_TABLE);
 
-		public bool CanFieldUngroup() => IsCmdEnabled(523);
-		public void FieldUngroup() => SendCmd(523);
+		public bool CanFieldUngroup() => IsCmdEnabled(HotForms.HF_IDM_FIELD_UNGROUP);
+		public void FieldUngroup() => SendCmd(HotForms.HF_IDM_FIELD_UNGROUP);
 
-		public bool CanFieldDetect() => IsCmdEnabled(519);
-		public void FieldDetect() => SendCmd(519);
+		public bool CanFieldDetect() => IsCmdEnabled(HotForms.HF_IDM_FIELD_DETECT);
+		public void FieldDetect() => SendCmd(HotForms.HF_IDM_FIELD_DETECT);
 
-		public bool CanFieldAlign() => IsCmdEnabled(520);
-		public void FieldAlign() => SendCmd(520);
+		public bool CanFieldAlign() => IsCmdEnabled(HotForms.HF_IDM_FIELD_ALIGN);
+		public void FieldAlign() => SendCmd(HotForms.HF_IDM_FIELD_ALIGN);
 
-		public bool CanFieldVariable() => IsCmdEnabled(501);
-		public void FieldVariable() => SendCmd(501);
+		public bool CanFieldVariable() => IsCmdEnabled(HotForms.HF_IDM_FIELD_VARIABLE);
+		public void FieldVariable() => SendCmd(HotForms.HF_IDM_FIELD_VARIABLE);
 
-		public bool CanFieldAsk() => IsCmdEnabled(503);
-		public void FieldAsk() => SendCmd(503);
+		public bool CanFieldAsk() => IsCmdEnabled(HotForms.HF_IDM_FIELD_ASK);
+		public void FieldAsk() => SendCmd(HotForms.HF_IDM_FIELD_ASK);
 
-		public bool CanFieldInsert() => IsCmdEnabled(504);
-		public void FieldInsert() => SendCmd(504);
+		public bool CanFieldInsert() => IsCmdEnabled(HotForms.HF_IDM_FIELD_INSERT);
+		public void FieldInsert() => SendCmd(HotForms.HF_IDM_FIELD_INSERT);
 
-		public bool CanFieldRepeat() => IsCmdEnabled(505);
-		public void FieldRepeat() => SendCmd(505);
+		public bool CanFieldRepeat() => IsCmdEnabled(HotForms.HF_IDM_FIELD_REPEAT);
+		public void FieldRepeat() => SendCmd(HotForms.HF_IDM_FIELD_REPEAT);
 
-		public bool CanFieldEditComponent() => IsCmdEnabled(502);
-		public void FieldEditComponent() => SendCmd(502);
+		public bool CanFieldEditComponent() => IsCmdEnabled(HotForms.HF_IDM_FIELD_EDITCOMPONENT);
+		public void FieldEditComponent() => SendCmd(HotForms.HF_IDM_FIELD_EDITCOMPONENT);
 
-		public bool CanFieldClearVariable() => IsCmdEnabled(518);
-		public void FieldClearVariable() => SendCmd(518);
+		public bool CanFieldClearVariable() => IsCmdEnabled(HotForms.HF_IDM_FIELD_CLEAR_VARIABLE);
+		public void FieldClearVariable() => SendCmd(HotForms.HF_IDM_FIELD_CLEAR_VARIABLE);
 
-		public bool CanFormComponentStudio() => IsCmdEnabled(603);
-		public void FormComponentStudio() => SendCmd(603);
+		public bool CanFormComponentStudio() => IsCmdEnabled(HotForms.HF_IDM_FORM_COMPONENT_STUDIO);
+		public void FormComponentStudio() => SendCmd(HotForms.HF_IDM_FORM_COMPONENT_STUDIO);
 
-		public bool CanFormTemplateProperties() => IsCmdEnabled(614);
-		public void FormTemplateProperties() => SendCmd(614);
+		public bool CanFormTemplateProperties() => IsCmdEnabled(HotForms.HF_IDM_FORM_TEMPLATE_PROPERTIES);
+		public void FormTemplateProperties() => SendCmd(HotForms.HF_IDM_FORM_TEMPLATE_PROPERTIES);
 
-		public bool CanPropertyReplicator() => IsCmdEnabled(212);
-		public void PropertyReplicator() => SendCmd(212);
+		public bool CanPropertyReplicator() => IsCmdEnabled(HotForms.HF_IDM_EDIT_GLOBALCHANGE);
+		public void PropertyReplicator() => SendCmd(HotForms.HF_IDM_EDIT_GLOBALCHANGE);
 
-		public bool CanCheckSpelling() => IsCmdEnabled(602);
-		public void CheckSpelling() => SendCmd(602);
+		public bool CanCheckSpelling() => IsCmdEnabled(HotForms.HF_IDM_FORM_SPELLCHECK);
+		public void CheckSpelling() => SendCmd(HotForms.HF_IDM_FORM_SPELLCHECK);
 
-		public bool CanFormCheckOverflow() => IsCmdEnabled(607);
-		public void FormCheckOverflow() => SendCmd(607);
+		public bool CanFormCheckOverflow() => IsCmdEnabled(HotForms.HF_IDM_FORM_CHECKOVERFLOW);
+		public void FormCheckOverflow() => SendCmd(HotForms.HF_IDM_FORM_CHECKOVERFLOW);
 
-		public bool CanCheckFillableFields() => IsCmdEnabled(612);
-		public void CheckFillableFields() => SendCmd(612);
+		public bool CanCheckFillableFields() => IsCmdEnabled(HotForms.HF_IDM_FORM_CHECKFILLABLEFIELDS);
+		public void CheckFillableFields() => SendCmd(HotForms.HF_IDM_FORM_CHECKFILLABLEFIELDS);
 
-		public bool CanCreateVariables() => IsCmdEnabled(613);
-		public void CreateVariables() => SendCmd(613);
+		public bool CanCreateVariables() => IsCmdEnabled(HotForms.HF_IDM_FORM_CREATEVARIABLES);
+		public void CreateVariables() => SendCmd(HotForms.HF_IDM_FORM_CREATEVARIABLES);
 
 		/// <summary>
 		/// The six tool flags are fed independently from the viewer's status. Nothing here keeps
@@ -607,8 +607,8 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanSetFillTool() => IsCmdEnabled(701, (bool c) => IsFillToolChecked = c);
-		public void SetFillTool() => SendCmd(701);
+		public bool CanSetFillTool() => IsCmdEnabled(HotForms.HF_IDM_TOOLS_FILL, (bool c) => IsFillToolChecked = c);
+		public void SetFillTool() => SendCmd(HotForms.HF_IDM_TOOLS_FILL);
 
 		bool _isSelectToolChecked;
 		public bool IsSelectToolChecked {
@@ -621,8 +621,8 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanSetSelectTool() => IsCmdEnabled(702, (bool c) => IsSelectToolChecked = c);
-		public void SetSelectTool() => SendCmd(702);
+		public bool CanSetSelectTool() => IsCmdEnabled(HotForms.HF_IDM_TOOLS_SELECT, (bool c) => IsSelectToolChecked = c);
+		public void SetSelectTool() => SendCmd(HotForms.HF_IDM_TOOLS_SELECT);
 
 		bool _isTextToolChecked;
 		public bool IsTextToolChecked {
@@ -635,8 +635,8 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanSetTextTool() => IsCmdEnabled(703, (bool c) => IsTextToolChecked = c);
-		public void SetTextTool() => SendCmd(703);
+		public bool CanSetTextTool() => IsCmdEnabled(HotForms.HF_IDM_TOOLS_TEXT, (bool c) => IsTextToolChecked = c);
+		public void SetTextTool() => SendCmd(HotForms.HF_IDM_TOOLS_TEXT);
 
 		bool _isHandToolChecked;
 		public bool IsHandToolChecked {
@@ -649,8 +649,8 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanSetHandTool() => IsCmdEnabled(704, (bool c) => IsHandToolChecked = c);
-		public void SetHandTool() => SendCmd(704);
+		public bool CanSetHandTool() => IsCmdEnabled(HotForms.HF_IDM_TOOLS_HAND, (bool c) => IsHandToolChecked = c);
+		public void SetHandTool() => SendCmd(HotForms.HF_IDM_TOOLS_HAND);
 
 		bool _isZoomInToolChecked;
 		public bool IsZoomInToolChecked {
@@ -663,8 +663,8 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanSetZoomInTool() => IsCmdEnabled(705, (bool c) => IsZoomInToolChecked = c);
-		public void SetZoomInTool() => SendCmd(705);
+		public bool CanSetZoomInTool() => IsCmdEnabled(HotForms.HF_IDM_TOOLS_ZOOM_IN, (bool c) => IsZoomInToolChecked = c);
+		public void SetZoomInTool() => SendCmd(HotForms.HF_IDM_TOOLS_ZOOM_IN);
 
 		bool _isZoomOutToolChecked;
 		public bool IsZoomOutToolChecked {
@@ -677,14 +677,14 @@ namespace EvmeDex.Platform.Controls
 				}
 			}
 		}
-		public bool CanSetZoomOutTool() => IsCmdEnabled(706, (bool c) => IsZoomOutToolChecked = c);
-		public void SetZoomOutTool() => SendCmd(706);
+		public bool CanSetZoomOutTool() => IsCmdEnabled(HotForms.HF_IDM_TOOLS_ZOOM_OUT, (bool c) => IsZoomOutToolChecked = c);
+		public void SetZoomOutTool() => SendCmd(HotForms.HF_IDM_TOOLS_ZOOM_OUT);
 
-		public bool CanNewWindow() => IsCmdEnabled(801);
-		public void NewWindow() => SendCmd(801);
+		public bool CanNewWindow() => IsCmdEnabled(HotForms.HF_IDM_WINDOW_NEW_WINDOW);
+		public void NewWindow() => SendCmd(HotForms.HF_IDM_WINDOW_NEW_WINDOW);
 		
-		public bool CanHelpContents() => IsCmdEnabled(901);
-		public void HelpContents() => SendCmd(901);
+		public bool CanHelpContents() => IsCmdEnabled(HotForms.HF_IDM_HELP_CONTENTS);
+		public void HelpContents() => SendCmd(HotForms.HF_IDM_HELP_CONTENTS);
 
 		#endregion
 

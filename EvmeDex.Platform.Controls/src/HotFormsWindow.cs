@@ -758,7 +758,7 @@ namespace EvmeDex.Platform.Controls
         {
             if ( msg == WM_COMMAND ) {
                 // WM_COMMAND is not marked handled, so it still reaches the default processing.
-                if ( HIWORD(wParam) == 0x0704 && FormView != null ) {
+                if ( HIWORD(wParam) == HotForms.HFN_UPDATE_FIELDINFO && FormView != null ) {
                     FormView.UpdateFieldInfo();
                 }
             } else if ( msg == WM_DROPFILES ) {

@@ -541,7 +541,7 @@ namespace EvmeDex.Platform.Controls
         {
             bool bUpdated = false;
             // The stored value is used as it is, with no range check. Its default is 3.
-            int tabWidth = (int)Util.GetHDRegInt("Development", "Script Tab Width", 3);
+            int tabWidth = (int)Util.GetHDRegInt("Development", "Script Tab Width", Util.HDIE_SCRIPT_EDITOR_TAB_WIDTH_DEFREGINT);
             if (tabWidth != TabWidth)
             {
                 TabWidth = tabWidth;

@@ -117,31 +117,31 @@ namespace EvmeDex.Platform.Controls
             int attr = editContext.GetScriptTokenAttribute(null, null, tok);
             switch (attr)
             {
-                case 0x01:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_INSTRUCTION:
                     return CT_INSTRUCTION;
 
-                case 0x200:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_EXPRESSION:
                     return CT_EXPRESSION;
 
-                case 0x800:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_COMPONENT:
                     return CT_COMPONENT;
 
-                case 0x2000:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_LOCAL:
                     return CT_LOCAL;
 
-                case 32:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_TEXT_VALUE:
                     return CT_TEXT_VALUE;
 
-                case 256:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_OTHER_VALUE:
                     return CT_OTHER_VALUE;
 
-                case 0x1000:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_PLACEHOLDER:
                     return CT_PLACEHOLDER;
 
-                case 0x08:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_OPERATOR:
                     return CT_OPERATOR;
 
-                case 2:
+                case ScriptEditContext.HD_SOURCETEXT_ATTR_COMMENT:
                     return CT_COMMENT;
 
                 default:
