@@ -413,7 +413,7 @@ namespace EvmeDex.Platform.Language {
 								continue;
 							}
 							// With nothing accepted, the noneTkn path returns false.
-							rv = token != 0;
+							rv = token != AlpToken.noneTkn;
 							done = true;
 							continue;
 
