@@ -451,7 +451,7 @@ namespace EvmeDex.Platform.Views.Developer
                 return _advancedMergeFieldService.ConvertAlignment(v.DefAlignment);
 
             // otherwise left
-            return 0;
+            return Parser.Fields.TextualField.Align.Left;
         }
 
         private void UpdateFillCharacter()

@@ -122,7 +122,7 @@ namespace EvmeDex.Platform.Views.Developer {
             }
 
             //set initial type suggestion to empty
-            TopFieldType suggestedRootType = 0;
+            TopFieldType suggestedRootType = TopFieldType.None;
 
             //Must only contain complete fields (no partial field) (can start with endif.)
             //Must be balanced
@@ -210,7 +210,7 @@ namespace EvmeDex.Platform.Views.Developer {
 
             // Zero means nothing was suggested, so any existing suggestion on the tree is left
             // alone.
-            if(suggestedRootType != 0)
+            if(suggestedRootType != TopFieldType.None)
                 decisionTree.TopFieldType.SetSuggestion(suggestedRootType);
 
             // When exactly one kind is available it is suggested automatically, and this overrides
