@@ -341,9 +341,9 @@ namespace EvmeDex.Platform.Author.Views.Workspace
         {
             // Full combined path is limited to 230 characters; the same number is passed into the
             // message.
-            if (workspaceFolderPath.Length > 230)
+            if (workspaceFolderPath.Length > AuthorWorkspaceUtilities.MaxWorkspaceFolderPathLength)
             {
-                return RuleResult.Invalid(string.Format(s_resourceAccessor.GetLocalizedString("WorkspaceFolderPathTooLongError"), 230));
+                return RuleResult.Invalid(string.Format(s_resourceAccessor.GetLocalizedString("WorkspaceFolderPathTooLongError"), AuthorWorkspaceUtilities.MaxWorkspaceFolderPathLength));
             }
             return RuleResult.Valid();
         }
