@@ -130,12 +130,12 @@ namespace EvmeDex.Platform.SourceControl
         {
             // A path of 231 characters fails; exactly 230 passes. The same limit is formatted into
             // the message.
-            if (localWorkspacePath.Length > 230)
+            if (localWorkspacePath.Length > AuthorWorkspaceUtilities.MaxWorkspaceFolderPathLength)
             {
                 var result = new LocalValidationResult
                 {
                     IsLocalPathValid = false,
-                    ValidationErrorMessage = String.Format(Resources.SourceControlResources.LocalWorkspaceFolderExceedsMaxLength, 230)
+                    ValidationErrorMessage = String.Format(Resources.SourceControlResources.LocalWorkspaceFolderExceedsMaxLength, AuthorWorkspaceUtilities.MaxWorkspaceFolderPathLength)
                 };
                 return result;
             }
