@@ -433,7 +433,7 @@ namespace EvmeDex.Platform.FileSystemContent
 			var fileName = Path.GetFileName(docFilePath);
 
 			// Path.Combine(...) seemingly can't handle long paths
-			var logFilePath = docFilePath.Length + Prefix.Length <= 259
+			var logFilePath = docFilePath.Length + Prefix.Length <= AuthorWorkspaceUtilities.MaxFilePathLength
 				? Path.Combine(directoryName, Prefix + fileName)
 				: null;
 
