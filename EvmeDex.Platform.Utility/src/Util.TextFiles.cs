@@ -66,16 +66,16 @@ namespace EvmeDex.Platform.Utility {
 		/// DEF_FIELD_END_TEXT each hold six entries. Growing one without the others leaves them
 		/// with different lengths.
 		/// </summary>
-		public static readonly Color[] DEF_FIELD_COLORS   = new Color[6] {
+		public static readonly Color[] DEF_FIELD_COLORS   = new Color[(int)HDPrettyTplFieldType.FieldTypeCnt] {
 			Color.FromArgb(0, 0, 255), Color.FromArgb(152, 0, 200), Color.FromArgb(0, 128, 0), Color.FromArgb(0, 128, 0), Color.FromArgb(180, 0, 0), Color.FromArgb(0, 0, 255),
         };
-		public static readonly Color[] DEF_FIELD_B_COLORS = new Color[6] {
+		public static readonly Color[] DEF_FIELD_B_COLORS = new Color[(int)HDPrettyTplFieldType.FieldTypeCnt] {
 			Color.FromArgb(255, 255, 255), Color.FromArgb(255, 255, 255), Color.FromArgb(255, 255, 255), Color.FromArgb(255, 255, 255), Color.FromArgb(255, 255, 255), Color.FromArgb(255, 255, 255),
         };
-        public static readonly string[]	CLR_SCHEME_NAMES   = new string[3] { "regular", "nested", "sequential" };
-		public static readonly bool[]	DEF_PROCESS_FIELD  = new bool[6] { true, true, true, true, true, false };
-        public static readonly string[]	DEF_FIELD_BEGIN_TEXT = new string[6] { "[", "[", "[", "][", "[", "[" };
-        public static readonly string[]	DEF_FIELD_END_TEXT = new string[6] { "]", "]", "]", "][", "]", "]" };
+        public static readonly string[]	CLR_SCHEME_NAMES   = new string[(int)HDClrScheme.ClrSchemeCnt] { "regular", "nested", "sequential" };
+		public static readonly bool[]	DEF_PROCESS_FIELD  = new bool[(int)HDPrettyTplFieldType.FieldTypeCnt] { true, true, true, true, true, false };
+        public static readonly string[]	DEF_FIELD_BEGIN_TEXT = new string[(int)HDPrettyTplFieldType.FieldTypeCnt] { "[", "[", "[", "][", "[", "[" };
+        public static readonly string[]	DEF_FIELD_END_TEXT = new string[(int)HDPrettyTplFieldType.FieldTypeCnt] { "]", "]", "]", "][", "]", "]" };
         public static readonly string[] ANNOT_TYPE_NAMES   = {"Footnote", "Endnote"};
 		public static readonly string[] ANNOT_STYLE_NAMES  = {"Numbers",  "Letters"};
 
