@@ -24,7 +24,7 @@ namespace EvmeDex.Platform.WordInterface
         /// Delay in milliseconds between the last selection change and the throttled event. It
         /// defaults to 250.
         /// </summary>
-        private readonly int _selectionChangeTimeoutMS = (int)Util.GetHDRegInt("Development", "Selection Delay", 250);
+        private readonly int _selectionChangeTimeoutMS = (int)Util.GetHDRegInt("Development", "Selection Delay", Util.HDIE_SELECTION_DELAY_DEFREGINT);
         /// <summary>
         /// An empty string means the caret is in no content control.
         /// </summary>
