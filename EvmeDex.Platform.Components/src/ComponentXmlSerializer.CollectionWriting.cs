@@ -312,7 +312,7 @@ namespace EvmeDex.Platform.Components
 		{
 			// Ignore the specified file version if...
 			if (saveAsVersion == SaveAsVersion.CURRENT || saveAsVersion >= SaveAsVersion.EVMEDEX12)
-				return 12;  // V10.0 and subsequent save as the current xml version
+				return ComponentCollection.COMPONENT_FILE_VERSION;  // V10.0 and subsequent save as the current xml version
 			if (saveAsVersion >= SaveAsVersion.EVMEDEX11)
 				return 11;
 			
