@@ -500,8 +500,8 @@ namespace EvmeDex.Platform.Answers
                     if (value != null) WriteXmlValue<TValue>(value, valueTag, writeContent);
                     else
                     {
-                        var unasweredValue = response as UnansweredValue;
-                        if (unasweredValue != null) WriteXmlValue(unasweredValue, valueTag, false);
+                        var unansweredValue = response as UnansweredValue;
+                        if (unansweredValue != null) WriteXmlValue(unansweredValue, valueTag, false);
                     }
                 }
             });
@@ -518,8 +518,8 @@ namespace EvmeDex.Platform.Answers
                         await WriteXmlValueAsync<TValue>(value, valueTag, writeContentAsync);
                     else
                     {
-                        var unasweredValue = response as UnansweredValue;
-                        if (unasweredValue != null) await WriteXmlValueAsync(unasweredValue, valueTag, false);
+                        var unansweredValue = response as UnansweredValue;
+                        if (unansweredValue != null) await WriteXmlValueAsync(unansweredValue, valueTag, false);
                     }
                 }
             });

@@ -607,7 +607,7 @@ namespace EvmeDex.Platform.Answers
 
 		private static void CopyAnswer(Answer sourceAnswer, AnswerCollection answerCollection)
 		{
-			Value exsistingValue;
+			Value existingValue;
 
 			// The value is copied so later edits to the target do not change the source answer.
 			var newValue = sourceAnswer.GetValue().ValueCopy(); // from source
@@ -621,11 +621,11 @@ namespace EvmeDex.Platform.Answers
 			{
 				// already have this answer in target
 				
-				exsistingValue = memberAnswer.GetValuePtr(null);
+				existingValue = memberAnswer.GetValuePtr(null);
 				
 				// An identical value leaves the modified flag alone, so re-overlaying the same
 				// answers does not dirty the set.
-				if (Value.AreValuesDifferent(newValue, exsistingValue))
+				if (Value.AreValuesDifferent(newValue, existingValue))
 				{
 					// new value is different from old: use new and mark as modified
 					

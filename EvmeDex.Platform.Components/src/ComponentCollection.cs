@@ -451,7 +451,7 @@ namespace EvmeDex.Platform.Components
             {
                 List<Component> nestedComps = new List<Component>();
                 foreach (Component curComp in this)
-                    if (CheckCildComponents(nestedComps, curComp, component))
+                    if (CheckChildComponents(nestedComps, curComp, component))
                         return nestedComps.ToArray();
 
                 //Didn't find the component - wasn't in the library.
@@ -459,7 +459,7 @@ namespace EvmeDex.Platform.Components
             }
         }
 
-        private static bool CheckCildComponents(List<Component> list, Component comp, Component component)
+        private static bool CheckChildComponents(List<Component> list, Component comp, Component component)
         {
             list.Add(comp);
 
@@ -468,7 +468,7 @@ namespace EvmeDex.Platform.Components
 
             IEnumerable<Component> childComponents = comp.ChildComponents;
             foreach (Component childComp in childComponents)
-                if (CheckCildComponents(list, childComp, component))
+                if (CheckChildComponents(list, childComp, component))
                     return true;
 
             // couldn't find the component in this branch, so remove the extra

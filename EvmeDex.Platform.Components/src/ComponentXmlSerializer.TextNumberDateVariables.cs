@@ -151,7 +151,7 @@ namespace EvmeDex.Platform.Components
             // This must run before the unknown attributes are written. It refreshes the
             // answer-suggestion entries in UnknownXmlAttributes, and those entries are the only
             // way these settings reach the output.
-            WriteAnswerSuggestionAttriubtes(comp);
+            WriteAnswerSuggestionAttributes(comp);
 
             // The answer-suggestion extension attributes are written here, as part of the unknown
             // attributes, and not under separate attribute names.
@@ -232,7 +232,7 @@ namespace EvmeDex.Platform.Components
 
             // This method is synchronous because it only edits UnknownXmlAttributes in memory. It
             // must still run before the unknown attributes are written.
-            WriteAnswerSuggestionAttriubtes(comp);
+            WriteAnswerSuggestionAttributes(comp);
 
             if (comp.UnknownXmlAttributes != null)
             {
@@ -288,7 +288,7 @@ namespace EvmeDex.Platform.Components
         /// The entries are then rebuilt from the current property values, so a property that was
         /// cleared also drops its attribute.
         /// </summary>
-        private static void WriteAnswerSuggestionAttriubtes(TextVariable comp)
+        private static void WriteAnswerSuggestionAttributes(TextVariable comp)
         {
             // These attributes will appear to the consumer as unknown for the components target
             // namespace, so we need to remove our known values from the unknown attributes so
@@ -391,7 +391,7 @@ namespace EvmeDex.Platform.Components
 
             // This must run after the attribute loop, because it reads values that the loop put
             // into UnknownXmlAttributes.
-            ReadAnswerSuggestionAttriubtes(comp);
+            ReadAnswerSuggestionAttributes(comp);
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace EvmeDex.Platform.Components
         /// The writer removes the list copies before rebuilding them, which keeps a later save from
         /// writing them twice.
         /// </summary>
-        private static void ReadAnswerSuggestionAttriubtes(TextVariable comp)
+        private static void ReadAnswerSuggestionAttributes(TextVariable comp)
         {
             if (comp.UnknownXmlAttributes != null)
             {

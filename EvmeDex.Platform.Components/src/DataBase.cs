@@ -530,8 +530,8 @@ namespace EvmeDex.Platform.Components {
             Filters.Add(filter);
         }
 
-        public void AddFilter(DBLogicalOps logigalOp, string columnName, ValType columnType = ValType.Number, DBComparisonOps comparisonOp = DBComparisonOps.NO_OP) {
-            AddFilter(new DataBaseFilter(logigalOp, columnName, columnType, comparisonOp));
+        public void AddFilter(DBLogicalOps logicalOp, string columnName, ValType columnType = ValType.Number, DBComparisonOps comparisonOp = DBComparisonOps.NO_OP) {
+            AddFilter(new DataBaseFilter(logicalOp, columnName, columnType, comparisonOp));
         }
 
         public string Prompt {

@@ -13,7 +13,7 @@ namespace EvmeDex.Platform.Components
     public class DataBaseFilter : UndoableObject<DataBaseFilter>, IEquatable<DataBaseFilter>
     {
 
-        DBLogicalOps _logigalOp;
+        DBLogicalOps _logicalOp;
         string _columnName;
         ValType _columnType;
         DBComparisonOps _comparisonOp;
@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.Components
 
         public DataBaseFilter()
         {
-            this._logigalOp = DBLogicalOps.NO_OP;
+            this._logicalOp = DBLogicalOps.NO_OP;
             this._columnName = String.Empty;
             this._columnType = ValType.Text;
             this._comparisonOp = DBComparisonOps.NO_OP;
@@ -37,7 +37,7 @@ namespace EvmeDex.Platform.Components
         public DataBaseFilter(bool readOnly)
             : base(readOnly)
         {
-            this._logigalOp = DBLogicalOps.NO_OP;
+            this._logicalOp = DBLogicalOps.NO_OP;
             this._columnName = String.Empty;
             this._columnType = ValType.Text;
             this._comparisonOp = DBComparisonOps.NO_OP;
@@ -47,12 +47,12 @@ namespace EvmeDex.Platform.Components
         }
 
         public DataBaseFilter(
-            DBLogicalOps logigalOp, 
+            DBLogicalOps logicalOp, 
             string columnName, 
             ValType columnType = ValType.Text, 
             DBComparisonOps comparisonOp = DBComparisonOps.NO_OP)
         {
-            this._logigalOp = logigalOp;
+            this._logicalOp = logicalOp;
             this._columnName = columnName ?? String.Empty;
             this._columnType = columnType;
             this._comparisonOp = comparisonOp;
@@ -64,7 +64,7 @@ namespace EvmeDex.Platform.Components
         public DataBaseFilter(DataBaseFilter other, bool readOnly = false)
             : base(other, readOnly)
         {
-            this._logigalOp = other._logigalOp;
+            this._logicalOp = other._logicalOp;
             this._columnName = other._columnName;
             this._columnType = other._columnType;
             this._comparisonOp = other._comparisonOp;
@@ -81,8 +81,8 @@ namespace EvmeDex.Platform.Components
         /// </summary>
         /// <returns>The logical operator</returns>
         public DBLogicalOps LogigalOp {
-            get { return this._logigalOp; }
-            set { this.SetValue(ref this._logigalOp, value); }
+            get { return this._logicalOp; }
+            set { this.SetValue(ref this._logicalOp, value); }
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace EvmeDex.Platform.Components
                 return false;
             if (ReferenceEquals(this, other)) 
                 return true;
-            if (this._logigalOp != other._logigalOp ||
+            if (this._logicalOp != other._logicalOp ||
                 this._columnName != other._columnName ||
                 this._columnType != other._columnType ||
                 this._comparisonOp != other._comparisonOp ||

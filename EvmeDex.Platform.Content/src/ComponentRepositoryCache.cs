@@ -293,9 +293,9 @@ namespace EvmeDex.Platform.Content
 
         private sealed class CacheEntry
         {
-            internal CacheEntry(Task<TRepository> componentRepositortTask, AccessMode accessMode, ComponentCollectionMode componentCollectionMode)
+            internal CacheEntry(Task<TRepository> componentRepositoryTask, AccessMode accessMode, ComponentCollectionMode componentCollectionMode)
             {
-                ComponentRepositoryTask = componentRepositortTask;
+                ComponentRepositoryTask = componentRepositoryTask;
                 AccessMode = accessMode;
                 ComponentCollectionMode = componentCollectionMode;
                 // A new entry counts its creator's reference.

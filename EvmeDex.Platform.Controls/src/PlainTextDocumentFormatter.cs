@@ -49,7 +49,7 @@ namespace EvmeDex.Platform.Controls {
 			if (document == null) {
 				throw new ArgumentNullException("document");
 			}
-			return ContructText(document);
+			return ConstructText(document);
 		}
 
 		public string GetTextFragment(TextRange range) {
@@ -320,7 +320,7 @@ namespace EvmeDex.Platform.Controls {
 		#endregion
 
 		#region Private methods
-		private static string ContructText(FlowDocument document) {
+		private static string ConstructText(FlowDocument document) {
 			var sb = new StringBuilder();
 			BuildBlockCollection(sb, document.Blocks, true);
 			return sb.ToString();

@@ -17,10 +17,10 @@ namespace EvmeDex.Platform.Database
 {
     public class Database
     {
-        private const int MaxDatabaseIndentifierLength = 72;
+        private const int MaxDatabaseIdentifierLength = 72;
         private const int EncodedHashLength = 26;
-        private const int MaxReadableIndentifierLength = 46;
-        private const int MaxPathReadableIndentifierLength = 23;
+        private const int MaxReadableIdentifierLength = 46;
+        private const int MaxPathReadableIdentifierLength = 23;
         private static string s_connString = string.Empty;
         /// <summary>
         /// The check probes fixed LocalDB install folders for versions 120 to 150 once, when the
@@ -259,28 +259,28 @@ namespace EvmeDex.Platform.Database
             // workspace name alone may use up to 45 characters, leaving 1 for the dash.
             if (string.IsNullOrEmpty(workspacePathName))
             {
-                if (workspaceName.Length > MaxReadableIndentifierLength - 1)
+                if (workspaceName.Length > MaxReadableIdentifierLength - 1)
                 {
-                    workspaceName = workspaceName.Substring(0, MaxReadableIndentifierLength - 1);
+                    workspaceName = workspaceName.Substring(0, MaxReadableIdentifierLength - 1);
                 }
 
                 return workspaceName + "-" + workspaceHashEncoded;
             }
 
             workspacePathName = workspacePathName.Replace("'", "").Replace(";", "");
-            // The parent name is capped at 22 characters (MaxPathReadableIndentifierLength - 1),
+            // The parent name is capped at 22 characters (MaxPathReadableIdentifierLength - 1),
             // leaving room for its dash.
-            if (workspacePathName.Length > MaxPathReadableIndentifierLength - 1)
+            if (workspacePathName.Length > MaxPathReadableIdentifierLength - 1)
             {
-                workspacePathName = workspacePathName.Substring(0, MaxPathReadableIndentifierLength - 1);
+                workspacePathName = workspacePathName.Substring(0, MaxPathReadableIdentifierLength - 1);
             }
 
             // The readable part is held to 46 characters in all. For example, a 10-character
             // parent leaves 46 - 10 - 2 = 34 characters for the workspace name; the 2 accounts for
             // the two dashes.
-            if (workspaceName.Length > MaxReadableIndentifierLength - workspacePathName.Length - 2)
+            if (workspaceName.Length > MaxReadableIdentifierLength - workspacePathName.Length - 2)
             {
-                workspaceName = workspaceName.Substring(0, MaxReadableIndentifierLength - workspacePathName.Length - 2);
+                workspaceName = workspaceName.Substring(0, MaxReadableIdentifierLength - workspacePathName.Length - 2);
             }
 
             return workspacePathName + "-" + workspaceName + "-" + workspaceHashEncoded;

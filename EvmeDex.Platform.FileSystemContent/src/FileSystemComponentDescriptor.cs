@@ -115,7 +115,7 @@ namespace EvmeDex.Platform.FileSystemContent
         /// <summary>
         /// Completes synchronously, running the same lookup as GetComponent.
         /// </summary>
-        public Task<Component> GetComponentAsync(bool attachToColection)
+        public Task<Component> GetComponentAsync(bool attachToCollection)
         {
             var component = _componentRepository.FindComponent(Name, Type);
             return Task.FromResult(component);

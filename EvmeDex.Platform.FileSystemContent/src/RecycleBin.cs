@@ -9,7 +9,7 @@ namespace EvmeDex.Platform.FileSystemContent
 		/// <summary>
 		/// Also returns true when the file does not exist. Only a failed delete call returns false.
 		/// </summary>
-		internal static bool MoveFileToRecyleBin(string fileName)
+		internal static bool MoveFileToRecycleBin(string fileName)
 		{
 			bool bOK = true;
 			
@@ -30,7 +30,7 @@ namespace EvmeDex.Platform.FileSystemContent
 
 		internal static void MoveTemplateToRecycleBin(string fileName, bool moveAncillaryFiles)
 		{
-			if (MoveFileToRecyleBin(fileName))
+			if (MoveFileToRecycleBin(fileName))
 			{
 				// Companion files are moved only when the template was moved or was absent. A
 				// failure on one companion does not stop the others.
@@ -38,22 +38,22 @@ namespace EvmeDex.Platform.FileSystemContent
 				{
 					EvmeDex.Platform.Utility.HDFileName hdFileName = new Utility.HDFileName(fileName);
 					hdFileName.SetExtension(Utility.Util.GetFileExt(Utility.FileType.Qleave));
-					MoveFileToRecyleBin(hdFileName.GetPathAndFileName());
+					MoveFileToRecycleBin(hdFileName.GetPathAndFileName());
 					hdFileName.SetExtension(Utility.Util.GetFileExt(Utility.FileType.Ques));
-					MoveFileToRecyleBin(hdFileName.GetPathAndFileName());
+					MoveFileToRecycleBin(hdFileName.GetPathAndFileName());
 					hdFileName.SetExtension(Utility.Util.GetFileExt(Utility.FileType.Qwint));
-					MoveFileToRecyleBin(hdFileName.GetPathAndFileName());
+					MoveFileToRecycleBin(hdFileName.GetPathAndFileName());
 					hdFileName.SetExtension(Utility.Util.GetFileExt(Utility.FileType.Qlog));
-					MoveFileToRecyleBin(hdFileName.GetPathAndFileName());
+					MoveFileToRecycleBin(hdFileName.GetPathAndFileName());
 					hdFileName.SetExtension(Utility.Util.GetFileExt(Utility.FileType.Qhelp));
-					MoveFileToRecyleBin(hdFileName.GetPathAndFileName());
+					MoveFileToRecycleBin(hdFileName.GetPathAndFileName());
 				}
 			}
 
 			// Move the manifest file to the recycle bin.
 			Utility.HDFileName hdManifestFile = new Utility.HDFileName(fileName + ".manifest.xml");
 			// This runs even when the template could not be moved, unlike the companion files.
-			MoveFileToRecyleBin(hdManifestFile.GetPathAndFileName());
+			MoveFileToRecycleBin(hdManifestFile.GetPathAndFileName());
 		}
 	}
 }

@@ -229,23 +229,23 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				GetFollowingCrossStructureNodes(dstMkr.TopLevel.Node, dstTopNodeBound, out crossEnd);
 
 			// The InsertionType determines how the source node gets merged into the destination node (in the next section).
-			DocxFormProc.InsertionType inserType;
+			DocxFormProc.InsertionType insertType;
 			// Replacement needs the marker to span the whole paragraph, with no section break to
 			// preserve on it.
 			if (start && end && parentParaSectProps == null)
 			{
 				ReplaceSourceNodes(end, srcNode, ref latestMergedParent, ref nUpdatePos, ref insertedContent, dstMkr, parentParaSectProps, crossStart, dstTopPara, out srcNode);
-				inserType = InsertionType.Replacement;
+				insertType = InsertionType.Replacement;
 			}
 			else if (!start)
 			{
 				InsertSourceNodes(end, srcNode, ref latestMergedParent, ref nUpdatePos, ref insertedContent, dstMkr, parentParaSectProps, dstTopPara, bChildrenNeedMultParts, out srcNode);
-				inserType = InsertionType.Insertion;
+				insertType = InsertionType.Insertion;
 			}
 			else
 			{
 				PrependSourceNodes(end, srcNode, ref latestMergedParent, ref nUpdatePos, ref insertedContent, dstMkr, parentParaSectProps, crossStart, dstTopNodeBound, out srcNode);
-				inserType = InsertionType.Prepend;
+				insertType = InsertionType.Prepend;
 			}
 
 			// Copy cross-end structure nodes to after the latest copied node.
@@ -272,7 +272,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 			m_mkrRepository.InsertionUpdate(dstMkr, nUpdatePos, false);
 
 			// Remove empty section and fix internal formatting.
-			ReconcileLastMergedNode(dstMkr, inserType, ref srcNode);
+			ReconcileLastMergedNode(dstMkr, insertType, ref srcNode);
 
 			// Now create a new marker that is where the user was asking us to go.
 			DocxFormProcMkr newMkr = new DocxFormProcMkr(dstMkr);

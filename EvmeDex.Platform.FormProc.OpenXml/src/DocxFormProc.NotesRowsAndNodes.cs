@@ -669,7 +669,7 @@ public partial class DocxFormProc : DocxBaseFormProc, INotesBroker, IDisposable
 	/// <summary>
 	/// Returns false when child is parent itself, since the walk starts from child's parent.
 	/// </summary>
-	bool IsDecendent(OpenXmlElement parent, OpenXmlElement child)
+	bool IsDescendant(OpenXmlElement parent, OpenXmlElement child)
 	{
 		var li = child.Parent;
 		while (li != null && li != parent)

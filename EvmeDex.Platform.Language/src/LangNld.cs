@@ -117,7 +117,7 @@ namespace EvmeDex.Platform.Language
                        null };
         private static readonly int[] s_alp_TensLen = new int[] { 7, 6, 7, 7, 6, 8, 7, 8 };
         private const string Alp_Hundred = "honderd";
-        private const int Alp_HunderedLen = 7;
+        private const int Alp_HundredLen = 7;
         private static readonly string[] s_alp_Powers_Of_Ten = new string[]
                        {"duizend",  "miljoen",  "miljard",  "biljoen",  "biljard", 
                        null };

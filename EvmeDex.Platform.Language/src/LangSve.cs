@@ -57,7 +57,7 @@ namespace EvmeDex.Platform.Language {
 
         private const string Alp_Hundred = "hundra";
 
-        private const int Alp_HunderedLen = 6;
+        private const int Alp_HundredLen = 6;
 
         private const string Ord_Zero = "nulde";
 

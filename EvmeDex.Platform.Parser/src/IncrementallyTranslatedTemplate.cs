@@ -781,17 +781,17 @@ namespace EvmeDex.Platform.Parser
             // Keep an empty var collection as we don't need others
             IEnumerable<Variable> vars = null;   
 
-            //Create a transltedField            
-            var transltedField = new TranslatedTemplateField(questionText, testTemplateContext, usePrettyFormatting, null,
+            //Create a translatedField            
+            var translatedField = new TranslatedTemplateField(questionText, testTemplateContext, usePrettyFormatting, null,
                 compRefs, Enumerable.Empty<FileDependency>(), Enumerable.Empty<DataSource>(), Enumerable.Empty<KeyValuePair<string, DateTime?>>(), Enumerable.Empty<string>(), fieldKind, js, vars);
 
-            //Create a transltedFields
-            var transltedFields = new TranslatedTemplateFields(testTemplateContext, usePrettyFormatting, new TranslatedTemplateField[] { transltedField });            
+            //Create a translatedFields
+            var translatedFields = new TranslatedTemplateFields(testTemplateContext, usePrettyFormatting, new TranslatedTemplateField[] { translatedField });            
 
             // Create a "partially-translated template" that contains this one
             // component as its INCLUDE
             var pt = new PartiallyTranslatedTemplate(testTemplateContext, fields, null,
-                translatedTemplateProps, transltedFields, translatedComponents);
+                translatedTemplateProps, translatedFields, translatedComponents);
 
             // Get the interview composer method
             InterviewComposer interviewComposer = new InterviewComposer(TranslateToJavascriptParser.ComposeInterview);

@@ -26,11 +26,11 @@ namespace EvmeDex.Platform.Parser
         /// <summary>
         /// Primary constructor.
         /// </summary>
-        /// <param name="messsage">The error message.</param>
+        /// <param name="message">The error message.</param>
         /// <param name="parserStack">The stack of parser state at the time of the error.</param>
-        public ParserErrorInfo(string messsage, IEnumerable<ParserStackEntry> parserStack)
+        public ParserErrorInfo(string message, IEnumerable<ParserStackEntry> parserStack)
         {
-            this.Message = messsage;
+            this.Message = message;
             // CreateRange copies the entries at construction, so later changes to the source
             // sequence do not alter ErrorStack; a null parserStack fails here.
             this.ErrorStack = ImmutableArray.CreateRange<ParserStackEntry>(parserStack);

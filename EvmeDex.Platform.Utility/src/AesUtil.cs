@@ -39,14 +39,14 @@ namespace EvmeDex.Platform.Utility {
 					ICryptoTransform encryptor = aesAlg.CreateEncryptor(aesAlg.Key, aesAlg.IV);
 
 					// Create the streams used for encryption.
-					using (MemoryStream msEcrypt = new MemoryStream()) {
-						using (CryptoStream csEncrypt = new CryptoStream(msEcrypt, encryptor, CryptoStreamMode.Write)) {
+					using (MemoryStream msEncrypt = new MemoryStream()) {
+						using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write)) {
 							using (StreamWriter swEncrypt = new StreamWriter(csEncrypt)) {
 								//Write all data to the stream.
 								swEncrypt.Write(value);
 							}
 
-							encrypted = msEcrypt.ToArray();
+							encrypted = msEncrypt.ToArray();
 						}
 					}
 				}

@@ -485,7 +485,7 @@ namespace EvmeDex.Platform.Utility
                 return 0;
             }
             int innerLen;
-            int coppied = 0;	// actual number of buf chars
+            int copied = 0;	// actual number of buf chars
             int total = 0;		// total chars read
             // Copies whole runs per block. It returns fewer than len only at the end of the
             // buffer, with eof set.
@@ -495,8 +495,8 @@ namespace EvmeDex.Platform.Utility
                 {
                     innerLen = _cur._ptr._len - _cur._ix;
                     if (innerLen > len) innerLen = len;
-                    Buffer.BlockCopy(_cur._ptr._data, _cur._ix, buf, coppied, innerLen);
-                    coppied += innerLen;
+                    Buffer.BlockCopy(_cur._ptr._data, _cur._ix, buf, copied, innerLen);
+                    copied += innerLen;
                     total += innerLen;
                     len -= innerLen;
                     _cur._ix += (short)innerLen;

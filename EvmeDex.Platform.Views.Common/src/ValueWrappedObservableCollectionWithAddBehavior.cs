@@ -15,7 +15,7 @@ namespace EvmeDex.Platform.Views.Common
     {
         #region Private Members
 
-        private ObservableCollection<TWrappedValue> _wrappededCollection;
+        private ObservableCollection<TWrappedValue> _wrappedCollection;
         private ObservableCollection<TValue> _sourceCollection;
         private Action<IValueWrapper<TValue>> _valueChangedAction;
         private Func<string, IDisposable> _getUndoGroup;
@@ -47,9 +47,9 @@ namespace EvmeDex.Platform.Views.Common
             if (_sourceCollection != null)
                 _sourceCollection.CollectionChanged -= SourceCollection_CollectionChanged;
 
-            if (_wrappededCollection != null)
+            if (_wrappedCollection != null)
             {
-                _wrappededCollection.CollectionChanged -= WrappedCollection_CollectionChanged;
+                _wrappedCollection.CollectionChanged -= WrappedCollection_CollectionChanged;
             } // If not null assume it subscribed.
 
             _sourceCollection = sourceCollection;
@@ -59,7 +59,7 @@ namespace EvmeDex.Platform.Views.Common
             _activator = activator ?? throw new ArgumentNullException(nameof(activator));
 
             // Wrapper index i maps to source index i, plus one trailing blank row for new entries.
-            _wrappededCollection = new ObservableCollection<TWrappedValue>(_sourceCollection.Select(x =>
+            _wrappedCollection = new ObservableCollection<TWrappedValue>(_sourceCollection.Select(x =>
             {
                 return CreateWrappedValue(x);
             }))
@@ -69,12 +69,12 @@ namespace EvmeDex.Platform.Views.Common
             };
 
             // Subscribe to CollectionChanged event
-            _wrappededCollection.CollectionChanged += WrappedCollection_CollectionChanged;
+            _wrappedCollection.CollectionChanged += WrappedCollection_CollectionChanged;
         }
 
         public ObservableCollection<TWrappedValue> WrappedCollection
         {
-            get { return _wrappededCollection; }
+            get { return _wrappedCollection; }
         }
 
         #endregion Public Methods
@@ -101,7 +101,7 @@ namespace EvmeDex.Platform.Views.Common
                 if (index == WrappedCollection.Count - 1 && wrapper.IsValid())
                 {
                     _sourceCollection.Add(wrapper.Value);
-                    _wrappededCollection.Add(CreateWrappedValue());
+                    _wrappedCollection.Add(CreateWrappedValue());
                 }
                 else if (index >= 0 && index < WrappedCollection.Count - 1)
                 {
@@ -237,9 +237,9 @@ namespace EvmeDex.Platform.Views.Common
                     if (_sourceCollection != null)
                         _sourceCollection.CollectionChanged -= SourceCollection_CollectionChanged;
 
-                    if (_wrappededCollection != null)
+                    if (_wrappedCollection != null)
                     {
-                        _wrappededCollection.CollectionChanged -= WrappedCollection_CollectionChanged;
+                        _wrappedCollection.CollectionChanged -= WrappedCollection_CollectionChanged;
                     }
                 }
                 _disposedValue = true;

@@ -19,9 +19,9 @@ namespace EvmeDex.Platform.Views.Developer
     {
         public event EventHandler ParametersValuesChanged;
 
-        public ComputationParametersVM(IFieldPropertyGovernor fieldPropertyGoverner, IFieldEditorRepositoryHelper repositoryHelper, WritableTrimmedStringFieldProperty<IVariableField> variableName, IDialogService dialogService, IEventAggregator eventAggregator)
+        public ComputationParametersVM(IFieldPropertyGovernor fieldPropertyGovernor, IFieldEditorRepositoryHelper repositoryHelper, WritableTrimmedStringFieldProperty<IVariableField> variableName, IDialogService dialogService, IEventAggregator eventAggregator)
         {
-            _fieldPropertyGoverner = fieldPropertyGoverner;
+            _fieldPropertyGovernor = fieldPropertyGovernor;
             _eventAggregator = eventAggregator;
             VariableName = variableName;
             _dialogService = dialogService;
@@ -165,7 +165,7 @@ namespace EvmeDex.Platform.Views.Developer
                             // A row whose name or type no longer matches its definition is
                             // replaced, not edited, so it is rebuilt with the new name and type.
                             if ((Parameters[i].Type != cv.Parameters[i].Type) || (Parameters[i].Name != cv.Parameters[i].Name))
-                                Parameters[i] = new FieldComputationParameter<T>(cv.Parameters[i].Name, cv.Parameters[i].Type, paramExpressions[i], this, RepositoryHelper, _fieldPropertyGoverner, _eventAggregator, _dialogService);
+                                Parameters[i] = new FieldComputationParameter<T>(cv.Parameters[i].Name, cv.Parameters[i].Type, paramExpressions[i], this, RepositoryHelper, _fieldPropertyGovernor, _eventAggregator, _dialogService);
                             else if (Parameters[i].Expression != paramExpressions[i])
                                 Parameters[i].Expression = paramExpressions[i];
                         }
@@ -204,7 +204,7 @@ namespace EvmeDex.Platform.Views.Developer
                     // An index past the definitions gets an unnamed Boolean definition, so every
                     // stored expression still gets a row.
                     var compParamDef = i >= cv.Parameters.Count ? new CompParameterDef { Type = ValType.TrueFalse } : cv.Parameters[i];
-                    Parameters.Add(new FieldComputationParameter<T>(compParamDef.Name, compParamDef.Type, parameterExpression, this, RepositoryHelper, _fieldPropertyGoverner, _eventAggregator, _dialogService));
+                    Parameters.Add(new FieldComputationParameter<T>(compParamDef.Name, compParamDef.Type, parameterExpression, this, RepositoryHelper, _fieldPropertyGovernor, _eventAggregator, _dialogService));
                 }
             }
             else
@@ -215,7 +215,7 @@ namespace EvmeDex.Platform.Views.Developer
                 {
                     Parameters.Clear();
                     foreach (var compParamDef in cv.Parameters)
-                        Parameters.Add(new FieldComputationParameter<T>(compParamDef.Name, compParamDef.Type, string.Empty, this, RepositoryHelper, _fieldPropertyGoverner, _eventAggregator, _dialogService));
+                        Parameters.Add(new FieldComputationParameter<T>(compParamDef.Name, compParamDef.Type, string.Empty, this, RepositoryHelper, _fieldPropertyGovernor, _eventAggregator, _dialogService));
                 }
                 else
                     Parameters.Clear();
@@ -248,7 +248,7 @@ namespace EvmeDex.Platform.Views.Developer
         }
         #endregion
         #endregion
-        private IFieldPropertyGovernor _fieldPropertyGoverner;
+        private IFieldPropertyGovernor _fieldPropertyGovernor;
         readonly IDialogService _dialogService;
         private IEventAggregator _eventAggregator;
 

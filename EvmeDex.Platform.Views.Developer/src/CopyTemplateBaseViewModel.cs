@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Views.Developer
 			Validator.ResultChanged += (s, e) =>
 			{
 				RaisePropertyChanged("ValidationResult");
-				RaiseCanExcuteChanged();
+				RaiseCanExecuteChanged();
 			};
 
 			_dialogService = dialogService;
@@ -278,7 +278,7 @@ namespace EvmeDex.Platform.Views.Developer
 				if (_isTemplateFileNameValidated != value)
 				{
 					_isTemplateFileNameValidated = value;
-					RaiseCanExcuteChanged();
+					RaiseCanExecuteChanged();
 				}
 			}
 		}
@@ -377,7 +377,7 @@ namespace EvmeDex.Platform.Views.Developer
 				if (_isTemplateTitleValidated != value)
 				{
 					_isTemplateTitleValidated = value;
-					RaiseCanExcuteChanged();
+					RaiseCanExecuteChanged();
 				}
 			}
 		}
@@ -429,10 +429,10 @@ namespace EvmeDex.Platform.Views.Developer
 			RaisePropertyChanged("TemplateFilePath");
 			RaisePropertyChanged("CopyComponentFile");
 			RaisePropertyChanged("ValidationResult");
-			RaiseCanExcuteChanged();
+			RaiseCanExecuteChanged();
 		}
 
-		private void RaiseCanExcuteChanged()
+		private void RaiseCanExecuteChanged()
 		{
 			OkCommand.RaiseCanExecuteChanged();
 		}

@@ -7,7 +7,7 @@ namespace EvmeDex.Platform.Views.Developer
     /// </summary>
     public delegate void CreateComponentHandler(object sender, AddComponentEventArg e);
 
-    public delegate void ExternalTemplateChangedHandler(string tmeplateFilePath);
+    public delegate void ExternalTemplateChangedHandler(string templateFilePath);
 
     /// <summary>
     /// Supplies the current expression text on demand.

@@ -40,8 +40,8 @@ namespace EvmeDex.Platform.Views.Developer
 		public ElseFieldEditorVMBase(IFieldEditorTemplateModel model,
 			IFieldProperty<IfFieldTypes> ifFieldType, IFieldSpecification fieldSpec,
 			ISelectionMonitor selectionMonitor, IInstructionInserter inserter, IFieldCreator fieldCreator,
-			IAdvancedCommonFieldPropsVM commonProps, IUserNotification userNotifiction, IEventAggregator eventAggregator)
-			: base(commonProps, userNotifiction, eventAggregator)
+			IAdvancedCommonFieldPropsVM commonProps, IUserNotification userNotification, IEventAggregator eventAggregator)
+			: base(commonProps, userNotification, eventAggregator)
 		{
 			_model = model;
 			_ifFieldType = ifFieldType;

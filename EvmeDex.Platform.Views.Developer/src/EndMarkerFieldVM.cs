@@ -27,7 +27,7 @@ namespace EvmeDex.Platform.Views.Developer
 		static string s_BoldEndTitle = s_resourceAccessor.GetLocalizedString
 			("OPT_ENDMARKER_End_BoldTitle");
 
-		static string s_HiddinEndTitle = s_resourceAccessor.GetLocalizedString
+		static string s_HiddenEndTitle = s_resourceAccessor.GetLocalizedString
 					("OPT_ENDMARKER_EndHidden_Title");
 
 		static string s_ItalicsEndTitle = s_resourceAccessor.GetLocalizedString
@@ -63,7 +63,7 @@ namespace EvmeDex.Platform.Views.Developer
 				// Format conversion End markers
 				{ FieldType.AllCapsEnd, new OptionData { ItemName = s_allCapsEndTitle, ImagePath= new Uri(@"Images\allcapsendmarker.png", UriKind.Relative),  ItemAltName = s_allCapsEndTitle} },
 				{ FieldType.BoldEnd, new OptionData { ItemName = s_BoldEndTitle, ImagePath= new Uri(@"Images\boldendmarker.png", UriKind.Relative), ItemAltName = s_BoldEndTitle } },
-				{ FieldType.HiddenEnd, new OptionData { ItemName = s_HiddinEndTitle, ImagePath= new Uri(@"Images\hiddenendmarker.png", UriKind.Relative), ItemAltName = s_HiddinEndTitle } },
+				{ FieldType.HiddenEnd, new OptionData { ItemName = s_HiddenEndTitle, ImagePath= new Uri(@"Images\hiddenendmarker.png", UriKind.Relative), ItemAltName = s_HiddenEndTitle } },
 				{ FieldType.ItalicsEnd, new OptionData { ItemName = s_ItalicsEndTitle, ImagePath= new Uri(@"Images\italicendmarker.png", UriKind.Relative), ItemAltName = s_ItalicsEndTitle } },
 				{ FieldType.SmallCapsEnd, new OptionData { ItemName = s_SmallCapsEndTitle, ImagePath= new Uri(@"Images\smallcapsendmarker.png", UriKind.Relative), ItemAltName = s_SmallCapsEndTitle} },
 				{ FieldType.UnderlineEnd, new OptionData { ItemName = s_UnderlineEndTitle, ImagePath= new Uri(@"Images\underlineendmarker.png", UriKind.Relative), ItemAltName = s_UnderlineEndTitle }  },

@@ -21,12 +21,12 @@ namespace EvmeDex.Platform.Views.Developer
     #region Constructors
     public ExpressionComputationParametersVM( IIfFieldSpecification fieldSpec,
                       IFindReplaceModel findReplaceModel,
-                      IFieldPropertyGovernor fieldPropertyGoverner,
+                      IFieldPropertyGovernor fieldPropertyGovernor,
                       IFieldEditorRepositoryHelper repositoryHelper,
                       WritableTrimmedStringFieldProperty<IVariableField> variableName,
                       IDialogService dialogService,
                       IEventAggregator eventAggregator )
-      : base( fieldPropertyGoverner, repositoryHelper, variableName, dialogService, eventAggregator )
+      : base( fieldPropertyGovernor, repositoryHelper, variableName, dialogService, eventAggregator )
     {
       if( fieldSpec == null ) { throw new ArgumentNullException( "fieldSpec" ); }
 

@@ -33,7 +33,7 @@ namespace EvmeDex.Platform.Views.Developer
         private static readonly string s_leftDelimiter = s_nameTable.Add("LeftDelimiter");
         private static readonly string s_rightDelimiter = s_nameTable.Add("RightDelimiter");
 
-        private static string s_fieldApperanceNamespaceUri = "http://www.evmedex.com/schemas/field-appearance/2015";
+        private static string s_fieldAppearanceNamespaceUri = "http://www.evmedex.com/schemas/field-appearance/2015";
         private static readonly XmlReaderSettings s_v2015ReaderSettings;
         private static readonly XmlWriterSettings s_writerSettings;
         private static bool s_hasXMLValidationError;
@@ -98,7 +98,7 @@ namespace EvmeDex.Platform.Views.Developer
                 xmlWriter.WriteStartDocument();
                 // StringWriter is UTF-16, so the declaration says encoding="utf-16". Deserialize
                 // strips that attribute before parsing.
-                xmlWriter.WriteStartElement(s_prefix, s_fieldAppearanceElem, s_fieldApperanceNamespaceUri);
+                xmlWriter.WriteStartElement(s_prefix, s_fieldAppearanceElem, s_fieldAppearanceNamespaceUri);
 
                 xmlWriter.WriteAttributeString(null, s_hasVariableType, null, model.HasVariableType ? s_trueString : s_falseString);
                 xmlWriter.WriteAttributeString(null, s_hasFormats, null, model.HasFormats ? s_trueString : s_falseString);

@@ -49,11 +49,11 @@ namespace EvmeDex.Platform.Views.Developer
             }
         }
 
-        public FieldComputationParameter(string name, ValType valType, string expression, IComputationParametersVM<T> computationVariableParameterWatcher, IFieldEditorRepositoryHelper repositorHelper, IFieldPropertyGovernor governor, IEventAggregator eventAggregator, IDialogService dialogService)
+        public FieldComputationParameter(string name, ValType valType, string expression, IComputationParametersVM<T> computationVariableParameterWatcher, IFieldEditorRepositoryHelper repositoryHelper, IFieldPropertyGovernor governor, IEventAggregator eventAggregator, IDialogService dialogService)
         {
             Name = name;
             Type = valType;
-            ScriptEditContext = repositorHelper.CreateScriptEditContext(valType);
+            ScriptEditContext = repositoryHelper.CreateScriptEditContext(valType);
             ScriptEditContext.ErrorChanged += ScriptEditContext_ErrorChanged;
             // The lambda reads _expressionEditorRequester when it runs, so assigning it a few
             // lines later is enough.
@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Views.Developer
                 _computationParametersVM.Parameters.Remove(this);
                 _computationParametersVM.RaiseParametersValuesHaveChanged();
             });
-            _expressionEditorRequester = new PopOutExpressionEditorRequester(valType, repositorHelper);
+            _expressionEditorRequester = new PopOutExpressionEditorRequester(valType, repositoryHelper);
             // The expression is governed by the supplied governor. The watcher is passed as an
             // IDecisionNode, which gives null if it does not implement that interface.
             _expression = new WritableFieldProperty<BranchExpressionField, string>(expression, governor, nameof(Expression), computationVariableParameterWatcher as IDecisionNode);

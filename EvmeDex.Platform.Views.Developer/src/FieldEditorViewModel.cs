@@ -276,7 +276,7 @@ namespace EvmeDex.Platform.Views.Developer
                 var endMarkerFieldEditorVM = new EndMarkerFieldVM(fieldDecisionTreeVMHelper.EndMarkerFieldSpec.EndMarkerFieldType, eventAggregator);
 
                 var beginListMarkerFieldVM = new BeginListMarkerFieldVM(fieldDecisionTreeVMHelper.BeginListMarkerFormat, variableFieldRepositoryHelper, fieldEditorTemplateModel, instructionInserter, fieldDecisionTreeVMHelper, fieldEditorViewModel, eventAggregator, fieldEditorViewModel);
-                var listSeperatorMarkerFieldVM = new ListSeparatorMarkerFieldVM(fieldEditorTemplateModel, instructionInserter, fieldDecisionTreeVMHelper, fieldEditorViewModel, fieldEditorViewModel, eventAggregator);
+                var listSeparatorMarkerFieldVM = new ListSeparatorMarkerFieldVM(fieldEditorTemplateModel, instructionInserter, fieldDecisionTreeVMHelper, fieldEditorViewModel, fieldEditorViewModel, eventAggregator);
 
                 var punctuationEditorVM = new PunctuationMarkerFieldVM(fieldEditorViewModel, fieldEditorTemplateModel, instructionInserter,
                                                                   fieldDecisionTreeVMHelper, fieldDecisionTreeVMHelper.PunctuationMarkerFieldSpec.PunctuationMarkerFieldType, fieldEditorViewModel, eventAggregator);
@@ -319,7 +319,7 @@ namespace EvmeDex.Platform.Views.Developer
                 fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.Assemble, assembleFieldVM);
                 fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.FormattingMarker, formatMarkerFieldVM);
                 fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.BeginListMarker, beginListMarkerFieldVM);
-                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.ListSeparatorMarker, listSeperatorMarkerFieldVM);
+                fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.ListSeparatorMarker, listSeparatorMarkerFieldVM);
                 fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.EndMarker, endMarkerFieldEditorVM);
                 fieldEditorViewModel.AddChildFieldEditor(Common.TopFieldType.Punctuation, punctuationEditorVM);
             }

@@ -566,17 +566,17 @@ namespace EvmeDex.Platform.Views.Developer {
             //the editor is active and the update is running again.
             ifSpec.IfFieldType.ClearSuggestion();
 
-            bool prevExtenstible = false;
+            bool prevExtendible = false;
 
             Field lastPrecField = _model.GetLastFieldPrecedingSelection();
 
             // An endif directly before the selection whose conditional has no else can be extended
             // over the selection.
             if(lastPrecField is EndIfField && !EndIfHasElse((EndIfField)lastPrecField))
-                prevExtenstible = true;
+                prevExtendible = true;
 
             ifSpec.SetAvailableIfFieldTypes(availIfFields, false);
-            ifSpec.HasPrecedingExtendibleEndIf = prevExtenstible;
+            ifSpec.HasPrecedingExtendibleEndIf = prevExtendible;
         }
 
         /// <summary>
@@ -588,16 +588,16 @@ namespace EvmeDex.Platform.Views.Developer {
             // suggestion are left untouched.
             IfFieldTypes availIfFields = GetAllowableIfFieldTypes(allowedStartingEndIf);
 
-            bool prevExtenstible = false;
+            bool prevExtendible = false;
 
             Field lastPrecField = _model.GetLastFieldPrecedingSelection();
 
             if(lastPrecField is EndIfField && !EndIfHasElse((EndIfField)lastPrecField))
-                prevExtenstible = true;
+                prevExtendible = true;
 
 
             ifSpec.SetAvailableIfFieldTypes(availIfFields, false);
-            ifSpec.HasPrecedingExtendibleEndIf = prevExtenstible;
+            ifSpec.HasPrecedingExtendibleEndIf = prevExtendible;
         }
 
         /// <summary>

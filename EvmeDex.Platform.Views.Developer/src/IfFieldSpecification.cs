@@ -26,7 +26,7 @@ namespace EvmeDex.Platform.Views.Developer
 		public ObservableCollection<string> Parameters { get; } = new ObservableCollection<string>();
 		private bool _doesAnyParameterHaveChoice;
 		private bool _areParametersCompleted;
-		private bool _isSelectonVariable;
+		private bool _isSelectionVariable;
         private bool _isSingleSelectVariable;
         private bool _hasPrecedingExtendibleEndIf;
 		private IfFieldTypes _availableIfFieldTypes;
@@ -317,12 +317,12 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public bool IsSelectionVariable
 		{
-			get { return _isSelectonVariable; }
+			get { return _isSelectionVariable; }
 			set
 			{
-				if (value != _isSelectonVariable)
+				if (value != _isSelectionVariable)
 				{
-					_isSelectonVariable = value;
+					_isSelectionVariable = value;
 					RaisePropertyChanged(nameof(IsSelectionVariable));
 				}
 			}

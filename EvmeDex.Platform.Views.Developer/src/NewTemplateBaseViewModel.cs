@@ -62,7 +62,7 @@ namespace EvmeDex.Platform.Views.Developer
                 this.RaisePropertyChanged("ValidationResult");
                 // Both OK and the properties command depend on the validator result, so each
                 // result change has to re-query them.
-                this.RaiseCanExcuteChanged();
+                this.RaiseCanExecuteChanged();
             };
             this._dialogService = dialogService;
         }
@@ -265,7 +265,7 @@ namespace EvmeDex.Platform.Views.Developer
                 if (this._isTemplateFileNameValidated != value)
                 {
                     this._isTemplateFileNameValidated = value;
-                    this.RaiseCanExcuteChanged();
+                    this.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -330,7 +330,7 @@ namespace EvmeDex.Platform.Views.Developer
                 if (this._isTemplateTitleValidated != value)
                 {
                     this._isTemplateTitleValidated = value;
-                    this.RaiseCanExcuteChanged();
+                    this.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -493,10 +493,10 @@ namespace EvmeDex.Platform.Views.Developer
             this.RaisePropertyChanged(nameof(UseExistingFile));
             this.RaisePropertyChanged(nameof(TemplateFilePath));
             this.RaisePropertyChanged(nameof(ValidationResult));
-            this.RaiseCanExcuteChanged();
+            this.RaiseCanExecuteChanged();
         }
 
-        private void RaiseCanExcuteChanged()
+        private void RaiseCanExecuteChanged()
         {
             this.EditTemplatePropertiesCommand.RaiseCanExecuteChanged();
             this.OkCommand.RaiseCanExecuteChanged();

@@ -84,7 +84,7 @@ namespace EvmeDex.Platform.Views.Developer
 
       public override void UpdateComponents() {
          var components = GetComponents();
-         var filteredComponents = FilterCompuationsWithNoParameters(components);
+         var filteredComponents = FilterComputationsWithNoParameters(components);
          UpdateComponents(filteredComponents);
       }
 
@@ -92,7 +92,7 @@ namespace EvmeDex.Platform.Views.Developer
       /// Only computations that take no parameters are kept, since a filter computation is called
       /// with no arguments. Descriptors that are not computations are dropped.
       /// </summary>
-      private IEnumerable<IComponentDescriptor> FilterCompuationsWithNoParameters(IEnumerable<IComponentDescriptor> descriptors) {
+      private IEnumerable<IComponentDescriptor> FilterComputationsWithNoParameters(IEnumerable<IComponentDescriptor> descriptors) {
          List<IComponentDescriptor> filteredCompDescriptors = new List<IComponentDescriptor>();
          foreach (var d in descriptors) {
             var computation = d.GetComponent() as ComputedVariable;

@@ -568,8 +568,8 @@ namespace EvmeDex.Platform.Views.Developer
             bool isInThisProcess = _templateInfo.Values.Any(ti => ti.FilePath.Equals(templateFilePath, StringComparison.OrdinalIgnoreCase));
             // Only changes to a template that some open template references lead to an update; the
             // test reads each model's last stored metadata.
-            bool isReferecenced = _templateInfo.Values.Any(ti => ti.Model.TranslationMetadata.Any(tm => tm.TemplateFilePath.Equals(templateFilePath, StringComparison.OrdinalIgnoreCase)));
-            if (!isInThisProcess && isReferecenced)
+            bool isReferenced = _templateInfo.Values.Any(ti => ti.Model.TranslationMetadata.Any(tm => tm.TemplateFilePath.Equals(templateFilePath, StringComparison.OrdinalIgnoreCase)));
+            if (!isInThisProcess && isReferenced)
             {
                 Logger.Log.OutOfProcessTemplateChange(templateFilePath);
                 UpdateMetadataRecursive(templateFilePath);

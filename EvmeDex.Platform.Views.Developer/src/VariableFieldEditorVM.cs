@@ -187,8 +187,8 @@ namespace EvmeDex.Platform.Views.Developer
 		protected override bool CanExecuteInsert()
 		{
 			bool isSuperClassClickable = base.CanExecuteInsert();
-			bool isSubClassCLickable = (LinkedDialogComponentNameSelector == null || LinkedDialogComponentNameSelector.HasNoErrors);
-			return isSubClassCLickable && isSuperClassClickable;
+			bool isSubClassClickable = (LinkedDialogComponentNameSelector == null || LinkedDialogComponentNameSelector.HasNoErrors);
+			return isSubClassClickable && isSuperClassClickable;
 		}
 
 		/// <summary>

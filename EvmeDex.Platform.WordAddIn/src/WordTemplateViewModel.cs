@@ -77,8 +77,8 @@ namespace EvmeDex.Platform.WordAddIn
             SaveTemplateDialogRequest = new SaveFileDialogRequest();
 
             //Record logging for performance measurement
-            System.Diagnostics.Stopwatch contructorStopWatch = new System.Diagnostics.Stopwatch();
-            contructorStopWatch.Start();
+            System.Diagnostics.Stopwatch constructorStopWatch = new System.Diagnostics.Stopwatch();
+            constructorStopWatch.Start();
             Logger.Log.OpeningWordTemplate(this.Model.TemplateFilePath);
 
             this.CreateTemplateService = createTemplateService;
@@ -120,7 +120,7 @@ namespace EvmeDex.Platform.WordAddIn
 
             //Subscribe to event handlers
             this.SubscribeToEvents();
-            contructorStopWatch.Stop();
+            constructorStopWatch.Stop();
         }
 
         #endregion //Constructor

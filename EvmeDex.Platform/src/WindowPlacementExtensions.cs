@@ -29,11 +29,11 @@ namespace EvmeDex.Platform
         public static void RestoreSizing(this Window window)
         {
             WINDOWPLACEMENT oldPlacement = new WINDOWPLACEMENT();
-            string placemenStr = Util.GetHDRegString("Window", window.Name);
+            string placementStr = Util.GetHDRegString("Window", window.Name);
 
             Rect oldPlacementRect;
-            if (WindowPlacement.PlacementFromString(placemenStr, out oldPlacement) &&
-                WindowPlacement.DIPRectFromString(placemenStr, out oldPlacementRect))
+            if (WindowPlacement.PlacementFromString(placementStr, out oldPlacement) &&
+                WindowPlacement.DIPRectFromString(placementStr, out oldPlacementRect))
             {
                 if (oldPlacementRect.Height > window.Height)
                     window.Height = oldPlacementRect.Height;

@@ -33,7 +33,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             Logger.Log.FormatValue(variable?.Name, val?.ToString(), variable?.CompType.ToString());
 
             // Are we supposed to use Format components?
-            bool bUseFormatCompoments = UseFormatComponents();
+            bool bUseFormatComponents = UseFormatComponents();
 
             string insertText = null;
 
@@ -60,7 +60,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 // from a variable of another type uses the generic path.
                 if (variable == null || variable.CompType == CompType.trueFalseVarType)
                 {
-                    TrueFalseFormat pTFFormat = (bUseFormatCompoments ? (TrueFalseFormat)GetComponent(format[0], CompMask.M_TRUE_FALSE_FORMAT) : null);
+                    TrueFalseFormat pTFFormat = (bUseFormatComponents ? (TrueFalseFormat)GetComponent(format[0], CompMask.M_TRUE_FALSE_FORMAT) : null);
                     string strFormat = (pTFFormat == null ? format[0] : pTFFormat.Text);
                     // A format with no "/" is passed to FormatTFPunctuation. A format containing
                     // "/" (a true/false pair of texts) or an empty format continues to the generic
@@ -96,7 +96,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             {
                 case ValType.Date:
                 {
-                    DateFormat pDateFormat = (bUseFormatCompoments ? (DateFormat)GetComponent(format[0], CompMask.M_DATE_FORMAT) : null);
+                    DateFormat pDateFormat = (bUseFormatComponents ? (DateFormat)GetComponent(format[0], CompMask.M_DATE_FORMAT) : null);
                     if (pDateFormat != null)
                     {
                         vf = new ValueFormat(pDateFormat.Text);
@@ -105,7 +105,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 case ValType.Text:
                 {
-                    TextFormat pTextFormat = (bUseFormatCompoments ? (TextFormat)GetComponent(format[0], CompMask.M_TEXT_FORMAT) : null);
+                    TextFormat pTextFormat = (bUseFormatComponents ? (TextFormat)GetComponent(format[0], CompMask.M_TEXT_FORMAT) : null);
                     if (pTextFormat != null)
                     {
                         vf = new ValueFormat(pTextFormat.Text);
@@ -114,7 +114,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 case ValType.Number:
                 {
-                    NumberFormat pNumberFormat = (bUseFormatCompoments ? (NumberFormat)GetComponent(format[0], CompMask.M_NUMBER_FORMAT) : null);
+                    NumberFormat pNumberFormat = (bUseFormatComponents ? (NumberFormat)GetComponent(format[0], CompMask.M_NUMBER_FORMAT) : null);
                     if (pNumberFormat != null)
                     {
                         vf = new NumberValueFormat(pNumberFormat.Text);
@@ -137,7 +137,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 case ValType.TrueFalse:
                 {
-                    TrueFalseFormat pTFFormat = (bUseFormatCompoments ? (TrueFalseFormat)GetComponent(format[0], CompMask.M_TRUE_FALSE_FORMAT) : null);
+                    TrueFalseFormat pTFFormat = (bUseFormatComponents ? (TrueFalseFormat)GetComponent(format[0], CompMask.M_TRUE_FALSE_FORMAT) : null);
                     if (pTFFormat != null)
                     {
                         vf = new ValueFormat(pTFFormat.Text);
@@ -146,7 +146,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 }
                 case ValType.DocText:
                 {
-                    TextFormat pTextFormat = (bUseFormatCompoments ? (TextFormat)GetComponent(format[0], CompMask.M_TEXT_FORMAT) : null);
+                    TextFormat pTextFormat = (bUseFormatComponents ? (TextFormat)GetComponent(format[0], CompMask.M_TEXT_FORMAT) : null);
                     if (pTextFormat != null)
                     {
                         vf = new ValueFormat(pTextFormat.Text);
@@ -235,7 +235,7 @@ namespace EvmeDex.Core.Assembler.Parsers
         /// <param name="pParent">A pointer to the parent Dialog.</param>
         /// <param name="pDescendant">A pointer to the (potential) descendant Dialog.</param>
         /// <returns><c>true</c> if pDescendant is one level of repeat lower than pParent, <c>false</c> otherwise.</returns>
-        private bool IsOneRptLevelDecendant(Dialog pParent, Dialog pDescendant)
+        private bool IsOneRptLevelDescendant(Dialog pParent, Dialog pDescendant)
         {
             // See if the descendant contains the variable on its own variable
             // list.  If it's not one of the immediate children, it can't be
@@ -268,7 +268,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 
                     if (repeatType != RepeatType.None &&
                         repeatType != RepeatType.None &&
-                        IsOneRptLevelDecendant(pSubDlg, pDescendant))
+                        IsOneRptLevelDescendant(pSubDlg, pDescendant))
                     {
                         return true;
                     }
@@ -313,7 +313,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     // If it's not, we're in a new 'hierarchy' and need to create another
                     // stack.
                     REPEAT_DATA_STRUCT parentLvlData = _pRptDataStack.GetTopLevelData();
-                    if (!IsOneRptLevelDecendant(parentLvlData._repeatVarList, pVarList))
+                    if (!IsOneRptLevelDescendant(parentLvlData._repeatVarList, pVarList))
                     {
                         _rptDataStackStack.Push(_pRptDataStack);
                         _pRptDataStack = new RepeatDataStack();

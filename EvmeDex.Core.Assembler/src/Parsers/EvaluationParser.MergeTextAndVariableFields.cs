@@ -122,7 +122,7 @@ namespace EvmeDex.Core.Assembler.Parsers
 					{
 						// Holds the text used for a "none of the above" answer to a list; it stays
 						// empty outside plain-text output.
-						String noneOfTheAbobeText = String.Empty;
+						String noneOfTheAboveText = String.Empty;
 						if (Value.IsListType(val.Type()))
 						{
 							if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
@@ -142,10 +142,10 @@ namespace EvmeDex.Core.Assembler.Parsers
 								srcText = srcText.Trim(' ');
 								HDStringTable noneOfTheAbovePadInfo = new HDStringTable();
 								noneOfTheAbovePadInfo[0] = srcText;
-								noneOfTheAbobeText = FormatValue(new UnansweredValue(), noneOfTheAbovePadInfo, null, null);
+								noneOfTheAboveText = FormatValue(new UnansweredValue(), noneOfTheAbovePadInfo, null, null);
 							}
 						}
-						mergeText = FormatValue(val, fmt, variable, noneOfTheAbobeText);
+						mergeText = FormatValue(val, fmt, variable, noneOfTheAboveText);
 						int mergeLength = mergeText.Length;
 						// Padding only widens the text and never truncates it. For example, a
 						// width of 8 with "abc" and right alignment gives five fill characters
@@ -270,18 +270,18 @@ namespace EvmeDex.Core.Assembler.Parsers
 					if (variable != null)
 					{
 						MultipleChoiceFormat compFormat = null;
-						string fromatToken = String.Empty;
+						string formatToken = String.Empty;
 						if (variable.CompType == CompType.multChoiceVarType)
 						{
 							// The explicit format wins when fmt[0] is non-empty; otherwise the
 							// variable's default merge list is looked up as the multiple-choice
 							// format component.
-							fromatToken = ((fmt.NumEntries() > 0) && (!String.IsNullOrEmpty(fmt[0]))) ? fmt[0] : ((MultipleChoiceVariable)variable).DefaultMergeList;
-							compFormat = (MultipleChoiceFormat)GetComponent(fromatToken, CompMask.M_MULT_CHOICE_FORMAT);
+							formatToken = ((fmt.NumEntries() > 0) && (!String.IsNullOrEmpty(fmt[0]))) ? fmt[0] : ((MultipleChoiceVariable)variable).DefaultMergeList;
+							compFormat = (MultipleChoiceFormat)GetComponent(formatToken, CompMask.M_MULT_CHOICE_FORMAT);
 						}
 						if (AssembleUsingMarkup())
 						{
-							_markupGenerator.GenerateMergeVarMarkup(variable, compFormat, fromatToken, formatText, defUnansText);
+							_markupGenerator.GenerateMergeVarMarkup(variable, compFormat, formatToken, formatText, defUnansText);
 						}
 						if (InHiddenFieldInsertMode())
 						{

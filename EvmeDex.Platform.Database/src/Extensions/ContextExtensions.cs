@@ -111,7 +111,7 @@ namespace EvmeDex.Platform.Database.Extensions
                 template.MissingFiles.AddRange(templateDTO.MissingFiles.Select(mf => new MissingFile { FileName = System.IO.Path.GetFileName(mf) }));
             }
 
-            await ProccessDependentFiles(context, templateDTO, template, templateInDb, cancellation);
+            await ProcessDependentFiles(context, templateDTO, template, templateInDb, cancellation);
 
             // Component references and component dependencies are built only for metadata from the parser.
             // For other sources these collections stay empty.
@@ -330,7 +330,7 @@ namespace EvmeDex.Platform.Database.Extensions
             template.TranslationError = templateDTO.TranslationError ?? string.Empty;
         }
 
-        private static async Task ProccessDependentFiles(this ComponentTrackingContext context, TranslationMetadataDTO templateDTO, Template template, Template templateInDb, CancellationToken cancellation)
+        private static async Task ProcessDependentFiles(this ComponentTrackingContext context, TranslationMetadataDTO templateDTO, Template template, Template templateInDb, CancellationToken cancellation)
         {
             var templateToTemplateRefsRepository = context.TemplateToTemplateRefs;
             var additionalFilesRepository = context.AdditionalFiles;

@@ -10,7 +10,7 @@ namespace EvmeDex.Platform.Database.Models
     /// </summary>
     public class ErrorComparer : EqualityComparer<Error>
     {
-        ErrorStackEntryComparer _stackEntryComparor = new ErrorStackEntryComparer();
+        ErrorStackEntryComparer _stackEntryComparer = new ErrorStackEntryComparer();
 
         public override bool Equals(Error x, Error y)
         {
@@ -28,7 +28,7 @@ namespace EvmeDex.Platform.Database.Models
                 // If y has no entry with this Ordinal, c is null and the stack entry comparer
                 // returns false.
                 var c = y.StackEntries.FirstOrDefault(st => st.Ordinal == xStackEntry.Ordinal);
-                if (!_stackEntryComparor.Equals(xStackEntry, c))
+                if (!_stackEntryComparer.Equals(xStackEntry, c))
                 {
                     return false;
                 }

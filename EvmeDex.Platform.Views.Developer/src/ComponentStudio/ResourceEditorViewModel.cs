@@ -134,16 +134,16 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 			get { return (_resource.ResourceType == ResourceType.Text); }
 		}
 
-		bool _isReourceEditorExpanded = false;
+		bool _isResourceEditorExpanded = false;
 
 		public bool IsResourceEditorExpanded
 		{
-			get { return _isReourceEditorExpanded; }
+			get { return _isResourceEditorExpanded; }
 			set
 			{
-				if (value != _isReourceEditorExpanded)
+				if (value != _isResourceEditorExpanded)
 				{
-					_isReourceEditorExpanded = value;
+					_isResourceEditorExpanded = value;
 					RaisePropertyChanged(nameof(IsResourceEditorExpanded));
 				}
 			}

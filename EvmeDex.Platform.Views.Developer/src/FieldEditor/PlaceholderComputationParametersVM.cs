@@ -12,11 +12,11 @@ namespace EvmeDex.Platform.Views.Developer.FieldEditor
     {
         #region constructors
 
-        public PlaceholderComputationParametersVM(IFieldPropertyGovernor fieldPropertyGoverner,
+        public PlaceholderComputationParametersVM(IFieldPropertyGovernor fieldPropertyGovernor,
             IFieldEditorRepositoryHelper repositoryHelper,
             WritableTrimmedStringFieldProperty<IVariableField> variableName,
             IDialogService dialogService, IEventAggregator eventAggregator)
-            : base(fieldPropertyGoverner, repositoryHelper, variableName, dialogService, eventAggregator)
+            : base(fieldPropertyGovernor, repositoryHelper, variableName, dialogService, eventAggregator)
         {
         }
 
