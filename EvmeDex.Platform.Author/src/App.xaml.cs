@@ -383,7 +383,7 @@ namespace EvmeDex.Platform.Author
                         if (!string.IsNullOrEmpty(responseString) && Uri.TryCreate(responseString, UriKind.Absolute, out Uri baseUri))
                         {
                             _baseWebServiceUrl = baseUri;
-                            HelpFileHelper.Intialize(this._baseWebServiceUrl);
+                            HelpFileHelper.Initialize(this._baseWebServiceUrl);
                         }
                     }
 
@@ -550,7 +550,7 @@ namespace EvmeDex.Platform.Author
 
             WorkspaceModel.RegisterIPCMessages();
 
-            TrackingDatabaseManager.RegisterIpcListner(Dispatcher);
+            TrackingDatabaseManager.RegisterIpcListener(Dispatcher);
         }
 
         private void EditComponent(IpcMessage message)
@@ -620,7 +620,7 @@ namespace EvmeDex.Platform.Author
 
             WorkspaceModel.UnregisterIPCMessages();
 
-            TrackingDatabaseManager.UnregisterIpcListner();
+            TrackingDatabaseManager.UnregisterIpcListener();
         }
 
         /// <summary>

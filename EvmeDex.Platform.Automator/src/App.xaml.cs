@@ -159,7 +159,7 @@ namespace EvmeDex.Platform.Automator
                     IpcMessage response = await workspaceServicesProcess.PostAndGetResponseAsync(IpcMessageType.GetWorkspaceServicesBaseUrl,
                         string.Empty, IpcMessageType.GetWorkspaceServicesBaseUrlSuccess);
                     if (response.Payload is string url && Uri.TryCreate(url, UriKind.Absolute, out Uri helpBaseUrl))
-                        HelpFileHelper.Intialize(helpBaseUrl);
+                        HelpFileHelper.Initialize(helpBaseUrl);
                     await OpenFileAsync(commandLine, true);
                 } catch (Exception ex) {
                     Logger.Log.Exception(ex);
@@ -195,7 +195,7 @@ namespace EvmeDex.Platform.Automator
                 EditTemplate
             );
 
-            TrackingDatabaseManager.RegisterIpcListner(Dispatcher.CurrentDispatcher);
+            TrackingDatabaseManager.RegisterIpcListener(Dispatcher.CurrentDispatcher);
         }
 
 
@@ -211,7 +211,7 @@ namespace EvmeDex.Platform.Automator
                 EditTemplate
             );
 
-            TrackingDatabaseManager.UnregisterIpcListner();
+            TrackingDatabaseManager.UnregisterIpcListener();
         }
 
 

@@ -21,7 +21,7 @@ namespace EvmeDex.Platform.Components
 			await WriteStartElementAsync(writer, CMPX_DB_FILTER);
 			// AND is the default and is never written; only OR produces a logicalOperator
 			// attribute, and the reader treats any value other than "or" as AND.
-			if (filter.LogigalOp == DBLogicalOps.OR) {
+			if (filter.LogicalOp == DBLogicalOps.OR) {
 				await WriteAttributeAsync(writer, CMPX_DB_LOGOP, CMPX_DB_OR);
 			}
 			await WriteAttributeAsync(writer, CMPX_DB_FIELD, filter.ColumnName);
@@ -122,7 +122,7 @@ namespace EvmeDex.Platform.Components
 				do {
 					if (string.IsNullOrEmpty(reader.Prefix)) {
 						if (reader.LocalName == CMPX_DB_LOGOP) {
-							filter.LogigalOp = reader.Value == CMPX_DB_OR ? DBLogicalOps.OR : DBLogicalOps.AND;
+							filter.LogicalOp = reader.Value == CMPX_DB_OR ? DBLogicalOps.OR : DBLogicalOps.AND;
 						}
 						// field
 						else if (reader.LocalName == CMPX_DB_FIELD) {

@@ -643,7 +643,7 @@ namespace EvmeDex.Platform.Components
 			WriteStartElement(writer, CMPX_DB_FILTER);
 			// AND is the default and is not written; only OR produces the logical-operator
 			// attribute.
-			if (filter.LogigalOp == DBLogicalOps.OR)
+			if (filter.LogicalOp == DBLogicalOps.OR)
 				WriteAttribute(writer, CMPX_DB_LOGOP, CMPX_DB_OR);
 			WriteAttribute(writer, CMPX_DB_FIELD, filter.ColumnName);
 			switch (filter.CondType)

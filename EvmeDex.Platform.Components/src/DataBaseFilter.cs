@@ -80,7 +80,7 @@ namespace EvmeDex.Platform.Components
         /// This property specifies the logical operator used for joining the filter criteria in the query.   
         /// </summary>
         /// <returns>The logical operator</returns>
-        public DBLogicalOps LogigalOp {
+        public DBLogicalOps LogicalOp {
             get { return this._logicalOp; }
             set { this.SetValue(ref this._logicalOp, value); }
         }
@@ -193,7 +193,7 @@ namespace EvmeDex.Platform.Components
                 // One group, so a single undo restores all seven properties.
                 using (this.UndoGroup())
                 {
-                    this.LogigalOp = other.LogigalOp;
+                    this.LogicalOp = other.LogicalOp;
                     this.ColumnName = other.ColumnName;
                     this.ColumnType = other.ColumnType;
                     this.ComparisonOp = other.ComparisonOp;

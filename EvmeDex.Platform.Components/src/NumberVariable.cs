@@ -109,7 +109,7 @@ namespace EvmeDex.Platform.Components
 		/// <summary>
 		/// Unlisted results give an empty string.
 		/// </summary>
-		public static string GetNumberValidationResultMesssage(NumberValidationResult result)
+		public static string GetNumberValidationResultMessage(NumberValidationResult result)
 		{
 			var message = "";
 

@@ -106,9 +106,9 @@ namespace EvmeDex.Platform.Components {
 		/// </summary>
 		public const string NoAnswerFileName = "(NO ANSWER FILE)"; // This preference is obsolete, and may be encountered only within old HD.cmp files.
 		/// <summary>
-		/// "(UNANSWERED VAR PLACEHOLDER)" -- String -- for Template.UnasweredVariablePlaceholder
+		/// "(UNANSWERED VAR PLACEHOLDER)" -- String -- for Template.UnansweredVariablePlaceholder
 		/// </summary>
-		public const string UnasweredVariablePlaceholderName = "(UNANSWERED VAR PLACEHOLDER)";
+		public const string UnansweredVariablePlaceholderName = "(UNANSWERED VAR PLACEHOLDER)";
 		/// <summary>
 		/// "(PROCESS_DLGS_WHILE_ASM_DOCS)" -- Boolean -- true if <see cref="Template.ProcessDialogsWhileAssemblingDocuments"/>
 		/// </summary>
@@ -727,7 +727,7 @@ namespace EvmeDex.Platform.Components {
 			"(NO ANSWER FILE)",
 			"(DEFAULT DLG TITLE)",
 			"(USE NAMES)",
-			TemplateProperties.UnasweredVariablePlaceholderName,
+			TemplateProperties.UnansweredVariablePlaceholderName,
 			TemplateProperties.ProcessDialogsWhileAssemblingDocumentsName,
 			TemplateProperties.MarkAnswerFieldsName,
 			TemplateProperties.EnableEditAnswerName,
@@ -831,7 +831,7 @@ namespace EvmeDex.Platform.Components {
 			cc = pointedTo != null && primary.GetPrefBool("(USE_SHARED_ASSEMBLY_PROPS)", true) ? pointedTo : primary;
 			// The obsolete no-answer-file key is still copied so that its value survives import.
 			TemplateProperties.CopyPreference(ret, cc, TemplateProperties.NoAnswerFileName);
-			TemplateProperties.CopyPreference(ret, cc, TemplateProperties.UnasweredVariablePlaceholderName);
+			TemplateProperties.CopyPreference(ret, cc, TemplateProperties.UnansweredVariablePlaceholderName);
 			TemplateProperties.CopyPreference(ret, cc, TemplateProperties.ProcessDialogsWhileAssemblingDocumentsName);
 			TemplateProperties.CopyPreference(ret, cc, TemplateProperties.MarkAnswerFieldsName);
 			TemplateProperties.CopyPreference(ret, cc, TemplateProperties.EnableEditAnswerName);
@@ -1229,12 +1229,12 @@ namespace EvmeDex.Platform.Components {
 		/// <summary>
 		/// Gets or sets the value to use in a computation to place the value of an unanswered variable in a computation.
 		/// </summary>
-		public string UnasweredVariablePlaceholder {
+		public string UnansweredVariablePlaceholder {
 			get {
-				return GetString(TemplateProperties.UnasweredVariablePlaceholderName, "");
+				return GetString(TemplateProperties.UnansweredVariablePlaceholderName, "");
 			}
 			set {
-				SetString(TemplateProperties.UnasweredVariablePlaceholderName, value);
+				SetString(TemplateProperties.UnansweredVariablePlaceholderName, value);
 			}
 		}
 

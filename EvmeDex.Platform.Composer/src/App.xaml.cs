@@ -280,7 +280,7 @@ namespace EvmeDex.Platform.Composer
 						var url = ((string)response.Payload).ToString();
 						Uri helpBaseUrl;
 						if (String.IsNullOrEmpty(url) == false && Uri.TryCreate(url, UriKind.Absolute, out helpBaseUrl))
-							HelpFileHelper.Intialize(helpBaseUrl);
+							HelpFileHelper.Initialize(helpBaseUrl);
 					}
 
 					UpdateSplashScreenStatus(SplashScreenResources.InitializingComposerWindow);
@@ -336,7 +336,7 @@ namespace EvmeDex.Platform.Composer
 			IpcListener.Register(IpcMessageType.FindReplaceRefsRequest, IpcProcess.GetType<AuthorProcess>(), OnFindReplaceRefsRequest);
 			IpcListener.Register(IpcMessageType.FindReplaceRefsRequest, IpcProcess.GetType<WordProcess>(), OnFindReplaceRefsRequest);
 
-			TrackingDatabaseManager.RegisterIpcListner(Dispatcher.CurrentDispatcher);
+			TrackingDatabaseManager.RegisterIpcListener(Dispatcher.CurrentDispatcher);
 		}
 
 		protected override void OnUnregisterIPCMessages()
@@ -349,7 +349,7 @@ namespace EvmeDex.Platform.Composer
 			IpcListener.Unregister(IpcMessageType.FindReplaceRefsRequest, IpcProcess.GetType<AuthorProcess>(), OnFindReplaceRefsRequest);
 			IpcListener.Unregister(IpcMessageType.FindReplaceRefsRequest, IpcProcess.GetType<WordProcess>(), OnFindReplaceRefsRequest);
 
-			TrackingDatabaseManager.UnregisterIpcListner();
+			TrackingDatabaseManager.UnregisterIpcListener();
 		}
 
 		#region Private Window Generation Methods

@@ -51,7 +51,7 @@ namespace EvmeDex.Platform.Controls {
 		/// <summary>
 		/// The field text must end up as a single run so FieldText can replace it in one step.
 		/// </summary>
-		public static FieldTextContent CreateFromExisitingElements(Bold fieldInline, InlineUIContainer fieldBeginTag, InlineUIContainer fieldEndTag) {
+		public static FieldTextContent CreateFromExistingElements(Bold fieldInline, InlineUIContainer fieldBeginTag, InlineUIContainer fieldEndTag) {
 			Run fieldRun;
 
 			if (fieldInline.Inlines.Count == 1 && fieldInline.Inlines.FirstInline is Run run) {

@@ -11,7 +11,7 @@ namespace EvmeDex.Platform
 	{
 		private static Uri s_baseUrl;
 
-		public static void Intialize(Uri baseWebServiceUrl)
+		public static void Initialize(Uri baseWebServiceUrl)
 		{
 			s_baseUrl = baseWebServiceUrl;
 		}

@@ -281,7 +281,7 @@ namespace EvmeDex.Platform.Controls {
 						(fieldBold, fieldStartElement, fieldEndElement) => {
 							var range = new TextRange(fieldStartElement.ElementStart, fieldEndElement.ElementEnd);
 							if (shouldCreate(range)) {
-								var fieldTextContent = FieldTextContent.CreateFromExisitingElements(fieldBold,
+								var fieldTextContent = FieldTextContent.CreateFromExistingElements(fieldBold,
 									fieldStartElement, fieldEndElement);
 								addAction(fieldTextContent, range);
 							}

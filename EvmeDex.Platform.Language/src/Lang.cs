@@ -77,7 +77,7 @@ namespace EvmeDex.Platform.Language
 			return entry?.Code ?? LanguageCode.noLanguage;
 		}
 
-		public static bool IsOldLangaugeCode(string langID)
+		public static bool IsOldLanguageCode(string langID)
 		{
 			string id = (langID ?? string.Empty).Trim();
 			return s_languages.Any(l => string.Equals(l.Code.ToString(), id, StringComparison.OrdinalIgnoreCase));

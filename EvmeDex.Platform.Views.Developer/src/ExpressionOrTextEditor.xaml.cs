@@ -19,7 +19,7 @@ namespace EvmeDex.Platform.Views.Developer
 		public static readonly DependencyProperty ScriptEditContextProperty =
 			DependencyProperty.Register("ScriptEditContext", typeof(ScriptEditContext), typeof(ExpressionOrTextEditor), new PropertyMetadata(null, ScriptEditContextSetCallBack));
 		public static readonly DependencyProperty ExpressionTextProperty =
-			DependencyProperty.Register("ExpressionText", typeof(string), typeof(ExpressionOrTextEditor), new PropertyMetadata(null, ExpresssionTextSetCallBack));
+			DependencyProperty.Register("ExpressionText", typeof(string), typeof(ExpressionOrTextEditor), new PropertyMetadata(null, ExpressionTextSetCallBack));
 		public static readonly DependencyProperty ErrorTextProperty =
 			DependencyProperty.Register("ErrorText", typeof(string), typeof(ExpressionOrTextEditor));
 		public static readonly DependencyProperty HasErrorProperty =
@@ -119,7 +119,7 @@ namespace EvmeDex.Platform.Views.Developer
 			ToolBarTray.SetIsLocked(singleLineEditor, true);
 			singleLineEditor.IsMultiLine = false;
 			// These bindings are one-way to source: the editor pushes text and errors into this
-			// control, and incoming text is pushed back by ExpresssionTextSetCallBack instead.
+			// control, and incoming text is pushed back by ExpressionTextSetCallBack instead.
 			var currentExpressionText = ExpressionText;
 			var expressionTextBinding = new Binding("ExpressionText")
 			{
@@ -205,7 +205,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// Copies outside changes into whichever child is current; a null value is ignored, so
 		/// clearing ExpressionText leaves the child's text as it is.
 		/// </summary>
-		public static void ExpresssionTextSetCallBack(DependencyObject property, DependencyPropertyChangedEventArgs args)
+		public static void ExpressionTextSetCallBack(DependencyObject property, DependencyPropertyChangedEventArgs args)
 		{
 			ExpressionOrTextEditor editor = property as ExpressionOrTextEditor;
 			var text = args.NewValue as string;

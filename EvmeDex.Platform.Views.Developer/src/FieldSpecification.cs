@@ -565,7 +565,7 @@ namespace EvmeDex.Platform.Views.Developer {
 					var languageField = field as LanguageField;
 					// An old-style language code maps the field as FieldType.None, which
 					// ToTopFieldType resolves through its default branch.
-					if (Lang.IsOldLangaugeCode(languageField != null ? languageField.LanguageCode : null)) {
+					if (Lang.IsOldLanguageCode(languageField != null ? languageField.LanguageCode : null)) {
 						DecisionProperty.Choice = ToTopFieldType(FieldType.None);
 					} else {
 						DecisionProperty.Choice = ToTopFieldType(fieldType);

@@ -419,14 +419,14 @@ namespace EvmeDex.Platform.Views.Developer
         {
             get
             {
-                var result = Preferences?.UnasweredVariablePlaceholder;
+                var result = Preferences?.UnansweredVariablePlaceholder;
                 if(String.IsNullOrEmpty(result))
 	                result = "*** Variable ***";
 	            return result;
             }
             set
             {
-                Preferences.UnasweredVariablePlaceholder = value;
+                Preferences.UnansweredVariablePlaceholder = value;
                 RaisePropertyChanged(nameof(UnasweredVariablePlaceholder));
             }
         }

@@ -36,7 +36,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// Must be called once before any events are raised. A second call without unregistering
 		/// throws.
 		/// </summary>
-		public static void RegisterIpcListner(Dispatcher uiDispatcher)
+		public static void RegisterIpcListener(Dispatcher uiDispatcher)
 		{
 			if (uiDispatcher == null)
 			{
@@ -58,7 +58,7 @@ namespace EvmeDex.Platform.Views.Developer
 		/// The listener is unregistered first, so after the dispatcher is cleared the handlers
 		/// queue nothing new.
 		/// </summary>
-		public static void UnregisterIpcListner()
+		public static void UnregisterIpcListener()
 		{
 			IpcListener.Unregister(IpcMessageType.TrackingDatabaseUpdated, IpcProcess.GetType<WorkspaceServicesProcess>(), Instance.IpcMessageHandler);
 			lock (s_instance)

@@ -74,7 +74,7 @@ namespace EvmeDex.Platform.WordAddIn
 
 			IpcListener.Start();
 			RegisterIpcHandlers(true);
-			TrackingDatabaseManager.RegisterIpcListner(UIDispatcher);
+			TrackingDatabaseManager.RegisterIpcListener(UIDispatcher);
 
 			Application.DocumentOpen += Application_DocumentOpen;
 			Application.WindowActivate += Application_WindowActivate;
@@ -85,7 +85,7 @@ namespace EvmeDex.Platform.WordAddIn
 			Application.DocumentOpen -= Application_DocumentOpen;
 			Application.WindowActivate -= Application_WindowActivate;
 
-			TrackingDatabaseManager.UnregisterIpcListner();
+			TrackingDatabaseManager.UnregisterIpcListener();
 			RegisterIpcHandlers(false);
 			IpcListener.Stop();
 
@@ -260,7 +260,7 @@ namespace EvmeDex.Platform.WordAddIn
 				if (response.Payload is string url && Uri.TryCreate(url, UriKind.Absolute, out var baseUrl))
 				{
 					BaseWebServiceUrl = baseUrl;
-					HelpFileHelper.Intialize(baseUrl);
+					HelpFileHelper.Initialize(baseUrl);
 				}
 			}
 		}

@@ -36,7 +36,7 @@ namespace EvmeDex.Platform
 		/// As of MS Word 2013, the value is forced to be <c>"EvmeDex.Platform.WordAddIn"</c>.
 		/// See the Remarks on <see cref="WordUtil.WordExeName"/> to understand why this is a constant for now.
 		/// </remarks>
-        public static string AddInRegistrytKey => "EvmeDex.Platform.WordAddIn";
+        public static string AddInRegistryKey => "EvmeDex.Platform.WordAddIn";
 
         /// <summary>
         /// The installed version of word.
@@ -190,7 +190,7 @@ namespace EvmeDex.Platform
 		/// <param name="writeAccess">Indicates whether to open the key with write access.</param>
 		static RegistryKey GetAddInKey(bool writeAccess = false)
 		{
-            string keyPath = string.Format(@"Software\Microsoft\Office\Word\Addins\{0}", AddInRegistrytKey);
+            string keyPath = string.Format(@"Software\Microsoft\Office\Word\Addins\{0}", AddInRegistryKey);
 
             // A current-user key wins over a machine-wide one.
             return GetRegistryKey(RegistryHive.CurrentUser, keyPath, writeAccess)
@@ -224,7 +224,7 @@ namespace EvmeDex.Platform
                 using (var word10AddinsKey = baseKey.CreateSubKey(addInPath, writable: true))
                     if (word10AddinsKey != null)
                     {
-                        using (var hdwordKey = word10AddinsKey.CreateSubKey(AddInRegistrytKey, writable: true))
+                        using (var hdwordKey = word10AddinsKey.CreateSubKey(AddInRegistryKey, writable: true))
                         {
                             if (hdwordKey != null)
                             {

@@ -163,7 +163,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                 {
                     // The item format is stored at element 1 of the array for the 2-element
                     // format string of formatted lists.
-                    vf = new ListValueFormat(format[0], new ValueFormat(format[1]), UnansweredValue.StringToUnansweredFormat(_parseItem.TemplateProperties.UnasweredVariablePlaceholder), unansItemText);
+                    vf = new ListValueFormat(format[0], new ValueFormat(format[1]), UnansweredValue.StringToUnansweredFormat(_parseItem.TemplateProperties.UnansweredVariablePlaceholder), unansItemText);
                     break;
                 }
                 // The item format for number lists is a NumberValueFormat, so the item separators
@@ -177,7 +177,7 @@ namespace EvmeDex.Core.Assembler.Parsers
                     nf.ThousandsSeparator = langDesc._chCustomThousandsSeparator;
                     nf.DecimalSeparator = langDesc._chCustomDecimalSeparator;
 
-                    vf = new ListValueFormat(format[0], nf, UnansweredValue.StringToUnansweredFormat(_parseItem.TemplateProperties.UnasweredVariablePlaceholder), unansItemText);
+                    vf = new ListValueFormat(format[0], nf, UnansweredValue.StringToUnansweredFormat(_parseItem.TemplateProperties.UnansweredVariablePlaceholder), unansItemText);
                     break;
                 }
                 // Objects and field sets take no typed format and fall back to the plain
@@ -211,7 +211,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             // instead of val.Format.
             if (val.Type() == ValType.Unanswered)
             {
-                formattedVal = UnansweredValue.FormatUnansweredValue(vf, UnansweredValue.StringToUnansweredFormat(_parseItem.TemplateProperties.UnasweredVariablePlaceholder));
+                formattedVal = UnansweredValue.FormatUnansweredValue(vf, UnansweredValue.StringToUnansweredFormat(_parseItem.TemplateProperties.UnansweredVariablePlaceholder));
             }
             else
             {

@@ -700,7 +700,7 @@ namespace EvmeDex.Core.Assembler.Parsers
             var result = variable.CheckMinMax(val);
             if (result != NumberValidationResult.Valid)
             {
-                var errorMessage = NumberVariable.GetNumberValidationResultMesssage(result);
+                var errorMessage = NumberVariable.GetNumberValidationResultMessage(result);
                 SetError(errorMessage, NO_SCANNER_POS);
             }
         }

@@ -94,8 +94,8 @@ namespace EvmeDex.Tests.Language
 			Assert.Equal(LanguageCode.noLanguage, Lang.GetLanguage("xx-YY"));
 			Assert.Equal("fr-FR", Lang.GetLangID(LanguageCode.fra));
 			Assert.Equal("SVE", Lang.GetOldLangID(LanguageCode.sve));
-			Assert.True(Lang.IsOldLangaugeCode("nld"));
-			Assert.False(Lang.IsOldLangaugeCode("nl-NL"));
+			Assert.True(Lang.IsOldLanguageCode("nld"));
+			Assert.False(Lang.IsOldLanguageCode("nl-NL"));
 		}
 	
 		[Theory]
