@@ -1225,8 +1225,7 @@ namespace EvmeDex.Platform.Controls
                 // Tags are taken for the whole line that contains the offset. Callers then pick
                 // out the token that covers the offset.
                 var rgSnapshot = new NormalizedTextSnapshotRangeCollection(pt.Line.SnapshotRange);
-                var tags = tagger.GetTagger<ITokenTag>(this.Document).GetTags(rgSnapshot, null);
-                return tags;
+                return tagger.GetTagger<ITokenTag>(this.Document).GetTags(rgSnapshot, null);
             }
 
             return null;

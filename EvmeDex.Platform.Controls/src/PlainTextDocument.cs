@@ -177,8 +177,7 @@ namespace EvmeDex.Platform.Controls {
 		public FieldTextContent FieldAtPosition(TextRange range) {
 			// Only range.Start is tested, and the first field in collection order that contains it
 			// wins.
-			var field = Fields.FirstOrDefault(f => f.ContainsTextPosition(range.Start));
-			return field;
+			return Fields.FirstOrDefault(f => f.ContainsTextPosition(range.Start));
 		}
 
 		/// <summary>

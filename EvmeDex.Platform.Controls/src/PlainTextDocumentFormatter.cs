@@ -313,9 +313,8 @@ namespace EvmeDex.Platform.Controls {
 
 		#region CreateFieldTextContent
 		public FieldTextContent CreateFieldTextContent(string fieldText, TextRange range) {
-			var fieldTextContent = FieldTextContent.CreateFieldTextContent(
+			return FieldTextContent.CreateFieldTextContent(
 				fieldText, BeginField, EndField, range.Start, range.End);
-			return fieldTextContent;
 		}
 		#endregion
 

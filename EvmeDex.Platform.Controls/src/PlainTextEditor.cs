@@ -460,8 +460,7 @@ namespace EvmeDex.Platform.Controls {
 		/// <param name="constraint">The available size that this element can give to child elements.</param>
 		/// <returns>The size that the element determines it needs during layout, based on its calculation of child element sizes.</returns>
 		protected override Size MeasureOverride(Size constraint) {
-			var size = base.MeasureOverride(constraint);
-			return size;
+			return base.MeasureOverride(constraint);
 		}
 
 		#region Event handlers
