@@ -745,11 +745,10 @@ namespace EvmeDex.Platform.Author
             SetLastOpenedWorkspaceFolderPath(workspaceFolderPath);
 
 
-            var view = new WorkspaceView()
+            return new WorkspaceView()
             {
                 DataContext = viewModel
             };
-            return view;
         }
 
         private async Task<Uri> GetBaseWebServiceUrl()

@@ -13,10 +13,8 @@ namespace EvmeDex.Platform.Author.Views.Upload
         /// </summary>
         public UploadDestinationConfirmationRequestContext(string title, string destinationName)
         {
-            var confTitle = title;
-            var destName = destinationName;
-            Title = confTitle;
-            DestinationName = destName;
+            Title = title;
+            DestinationName = destinationName;
         }
 
         /// <summary>
@@ -24,15 +22,10 @@ namespace EvmeDex.Platform.Author.Views.Upload
         /// </summary>
         public UploadDestinationConfirmationRequestContext(string title, string destinationName, string applicationSecret, bool isUpdate)
         {
-            var confTitle = title;
-            var destName = destinationName;
-            var isItAnUpdate = isUpdate;
-            var appSecret = applicationSecret;
-
-            Title = confTitle;
-            DestinationName = destName;
-            IsUpdate = isItAnUpdate;
-            ApplicationSecret = appSecret;
+            Title = title;
+            DestinationName = destinationName;
+            IsUpdate = isUpdate;
+            ApplicationSecret = applicationSecret;
         }
 
         public override string Title { get; }
