@@ -652,8 +652,7 @@ namespace EvmeDex.Platform.Logging
 
             // Strip out information on the C# file.
             var fileAndPath = stackTrace.Substring(0, fileExtensionIndex).Split('\\');
-            var fileName = fileAndPath[fileAndPath.Length - 1];
-            return fileName;
+            return fileAndPath[fileAndPath.Length - 1];
         }
 
         /// <summary>
@@ -703,8 +702,7 @@ namespace EvmeDex.Platform.Logging
 
             // The leading digits can be longer than Int32 allows, in which case Convert.ToInt32
             // throws OverflowException. Normal line numbers fit.
-            int lineNumber = Convert.ToInt32(number.Substring(0, index));
-            return lineNumber;
+            return Convert.ToInt32(number.Substring(0, index));
         }
 
         /// <summary>
