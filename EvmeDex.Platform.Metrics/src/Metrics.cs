@@ -68,7 +68,6 @@ namespace EvmeDex.Platform.Metrics
             // defaults.
             JwtSecurityToken advanceJwtData = GetJwt(authTokenHeader);
             var visitorId = GetVisitorId(advanceJwtData);
-            var assembledDocumentOutput = assemblyOutputType;
             var pendoContextData = new PendoContextData
             {
                 TenancyMoniker = GetTenancyMonikerFromJwtTokenOrRequest(advanceJwtData, requestMessage),
@@ -80,7 +79,7 @@ namespace EvmeDex.Platform.Metrics
                     { "core_service", "Core Assembly Service"},
                     { "core_endpoint", requestMessage.RequestUri.ToString()},
                     { "core_assembly_queue_state", queueState},
-                    { "core_assembly_file_format", assembledDocumentOutput}
+                    { "core_assembly_file_format", assemblyOutputType}
                 };
 
             var trackEventData = new PendoTrackEventData
@@ -135,8 +134,7 @@ namespace EvmeDex.Platform.Metrics
         {
             // Matches any claim type containing "sub", not only an exact "sub"; with no token or
             // claim the visitor is the all-zero GUID.
-            string visitorId = advanceJwtData?.Claims.FirstOrDefault(x => x.Type.ToLower().Contains("sub"))?.Value ?? Guid.Empty.ToString();
-            return visitorId;
+            return advanceJwtData?.Claims.FirstOrDefault(x => x.Type.ToLower().Contains("sub"))?.Value ?? Guid.Empty.ToString();
         }
 
         private string GetTenancyMonikerFromJwtTokenOrRequest(JwtSecurityToken advanceJwtData, HttpRequestMessage request)
