@@ -89,11 +89,10 @@ namespace EvmeDex.Platform.Service.Controllers
 				sb.AppendLine("</body>");
 				sb.AppendLine("</html>");
 
-				var httpResponseMessage = new HttpResponseMessage(HttpStatusCode.OK)
+				return new HttpResponseMessage(HttpStatusCode.OK)
 				{
 					Content = new StringContent(sb.ToString(), Encoding.UTF8, "text/html")
 				};
-				return httpResponseMessage;
 			}
 			catch
 			{
