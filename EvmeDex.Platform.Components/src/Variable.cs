@@ -247,10 +247,9 @@ namespace EvmeDex.Platform.Components
 			if (AutoInterviewAction != AutoInterviewAction.Default) return AutoInterviewAction;
 
 			AutoInterviewAction t;
-			string prefVarAction = defaultPref;
-			if (string.Equals(prefVarAction, "hide", StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(defaultPref, "hide", StringComparison.OrdinalIgnoreCase))
 				t = AutoInterviewAction.Hide;
-			else if (string.Equals(prefVarAction, "show", StringComparison.OrdinalIgnoreCase))
+			else if (string.Equals(defaultPref, "show", StringComparison.OrdinalIgnoreCase))
 				t = AutoInterviewAction.Ignore;
 			else
 				t = AutoInterviewAction.Gray;
