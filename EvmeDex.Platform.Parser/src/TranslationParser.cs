@@ -1703,8 +1703,7 @@ namespace EvmeDex.Platform.Parser
             var bytes = Encoding.UTF8.GetBytes(s);
             using (var hash = System.Security.Cryptography.SHA1.Create())
             {
-                var res = Convert.ToBase64String(hash.ComputeHash(bytes));
-                base64SHA1Hash = res;
+                base64SHA1Hash = Convert.ToBase64String(hash.ComputeHash(bytes));
             }
         }
 
@@ -1763,12 +1762,11 @@ namespace EvmeDex.Platform.Parser
                 _dataSourceDependencies.Add(dataSource);
             }
 
-            var _key = key;
-            if (_key == null)
+            if (key == null)
             {
                 SetError(Properties.Resources.OUT_OF_MEMORY, NO_SCANNER_POS); return;
             }
-            _dataSourceIds.Add(_key);
+            _dataSourceIds.Add(key);
 
         }
 
