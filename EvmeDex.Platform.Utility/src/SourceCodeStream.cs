@@ -456,7 +456,6 @@ namespace EvmeDex.Platform.Utility {
 		}
 
 		public string EndBlock(string endToken = "}") {
-			string s = endToken;
 			// The depth is lowered before NEWL, so the following line uses the outer indentation.
 			// An EndBlock without a matching BeginBlock makes the depth negative, and Indent then
 			// throws when it builds the tab string.
@@ -468,9 +467,9 @@ namespace EvmeDex.Platform.Utility {
 						_sb.Remove(--_curpos, 1);
 					}
 				}
-				return s + NEWL();
+				return endToken + NEWL();
 			}
-			return s;
+			return endToken;
 		}
 
 		public string Indent() {
