@@ -132,12 +132,11 @@ namespace EvmeDex.Platform.SourceControl
             // the message.
             if (localWorkspacePath.Length > AuthorWorkspaceUtilities.MaxWorkspaceFolderPathLength)
             {
-                var result = new LocalValidationResult
+                return new LocalValidationResult
                 {
                     IsLocalPathValid = false,
                     ValidationErrorMessage = String.Format(Resources.SourceControlResources.LocalWorkspaceFolderExceedsMaxLength, AuthorWorkspaceUtilities.MaxWorkspaceFolderPathLength)
                 };
-                return result;
             }
 
             // Nesting is rejected in both forms: the folder itself being a workspace and the
