@@ -47,8 +47,7 @@ namespace EvmeDex.Platform.Views
         public IEnumerable<T> GetValues<T>(string key)
         {
             if (false == TryGetValue(key, out T value)) return Enumerable.Empty<T>();
-            var list = new List<T> { value };
-            return list;
+            return new List<T> { value };
 
         }
 
