@@ -703,18 +703,17 @@ namespace EvmeDex.Platform.Views.Developer
 		private async Task UpdateObserverFromDatabaseAsync(ComponentReferenceObserver observer, IEnumerable<string> excludedTemplates)
 		{
 			var trefs = await this.GetTemplateReferencesFromDatabaseAsync(observer.ComponentFilePath, observer.ComponentName, observer.ColumnName, excludedTemplates);
-			var result = trefs;
 
 			if (!IsUIThread())
 			{
 				await this._uiDispatcher.InvokeAsync(() =>
 				{
-					observer.UpdateReferencedByTemplatesFromDatabase(result);
+					observer.UpdateReferencedByTemplatesFromDatabase(trefs);
 				});
 			}
 			else
 			{
-				observer.UpdateReferencedByTemplatesFromDatabase(result);
+				observer.UpdateReferencedByTemplatesFromDatabase(trefs);
 			}
 		}
 

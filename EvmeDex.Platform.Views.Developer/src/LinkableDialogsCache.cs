@@ -58,8 +58,7 @@ namespace EvmeDex.Platform.Views.Developer
         {
             // Names are compared with ordinal case-sensitive equality, and only dialogs already
             // loaded into the cache are found.
-            var isLinkableDialog = _linkableDialogs.FirstOrDefault(d => d.Name == dialogName) != null;
-            return isLinkableDialog;
+            return _linkableDialogs.FirstOrDefault(d => d.Name == dialogName) != null;
         }
     }
 }

@@ -390,9 +390,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         private async Task DoUnLinkDialog(string linkedVariableName)
         {
-            var varName = linkedVariableName;
-
-            await _repositoryHelper.RemoveLinkedVariables(new List<string>() { varName });
+            await _repositoryHelper.RemoveLinkedVariables(new List<string>() { linkedVariableName });
         }
 
         private void LinkedVariableValidationCompleted(object sender, ComponentSelectionValidationEventArgs args)

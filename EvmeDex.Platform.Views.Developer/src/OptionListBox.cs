@@ -841,8 +841,7 @@ namespace EvmeDex.Platform.Views.Developer
                 return "";
             }
             // Matches by Equals and returns the first match's ItemName; "" when nothing matches.
-            var retVal = ViewModel.ItemList.Cast<IOptionsItem>().Where(i => i.Equals(option)).Select(i => i.ItemName).DefaultIfEmpty("").FirstOrDefault();
-            return retVal;
+            return ViewModel.ItemList.Cast<IOptionsItem>().Where(i => i.Equals(option)).Select(i => i.ItemName).DefaultIfEmpty("").FirstOrDefault();
         }
         #endregion UI code
         #endregion

@@ -459,10 +459,9 @@ namespace EvmeDex.Platform.Views.Developer
             // state at the start of the call.
             bool ct = Collapsed;
 
-            string s = input;
-            for (int i = s.Length - 1; i >= 0; i--)
+            for (int i = input.Length - 1; i >= 0; i--)
             {
-                char c = s[i];
+                char c = input[i];
                 bool result = false;
                 if (c == ' ')
                 {

@@ -469,8 +469,7 @@ namespace EvmeDex.Platform.Views.Developer
 			repeatFormatStrings.AddRange(FormatInfo.GetUserFormats(formatKind));
 			LangInfo langInfo = Lang.GetLangInfo(LanguageCode.enu);
 
-			List<FormatInfo> repeatFormats = repeatFormatStrings.Select(fmt => new FormatInfo(fmt, formatKind, langInfo)).ToList();
-			return repeatFormats;
+			return repeatFormatStrings.Select(fmt => new FormatInfo(fmt, formatKind, langInfo)).ToList();
 		}
 
 		private void UpdateRepeatFormats()

@@ -455,9 +455,8 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
           .Distinct()
           .Select(s =>
           {
-            string fileName = s;
             var references = Context?.ComponentReferences.Where(reference => reference.ComponentReferenceType == EvmeDex.Platform.Views.Developer.Common.ComponentReferenceType.Component && reference.FileName == s).ToList();
-            return new ComponentFileReference(fileName, references);
+            return new ComponentFileReference(s, references);
           }).ToList();
       }
       else

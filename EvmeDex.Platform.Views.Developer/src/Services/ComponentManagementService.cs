@@ -41,10 +41,9 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 			if (compType == null) {
 				throw new ArgumentException(nameof(compType));
 			}
-			var componentType = compType;
 			string finalName;
-			if (componentType is CompType) {
-				var type = (CompType)componentType;
+			if (compType is CompType) {
+				var type = (CompType)compType;
 				switch (type) {
 					case CompType.textVarType:
 						finalName = ComponentManagerViewResources.TextVariable;
@@ -116,7 +115,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 				// Any argument that is not a CompType is cast to DialogItemType, so an object of
 				// another type throws InvalidCastException here rather than the ArgumentException
 				// above.
-				switch ((DialogItemType)componentType) {
+				switch ((DialogItemType)compType) {
 					case DialogItemType.TextVariable:
 						finalName = ComponentManagerViewResources.TextVariable;
 						break;
@@ -175,7 +174,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 						finalName = ComponentManagerViewResources.ImageDialogElement;
 						break;
 					default:
-						finalName = ComponentDisplayInfo.DialogItemTypeDataMap[(DialogItemType)componentType].ItemName;
+						finalName = ComponentDisplayInfo.DialogItemTypeDataMap[(DialogItemType)compType].ItemName;
 						break;
 				}
 			}
@@ -212,8 +211,7 @@ namespace EvmeDex.Platform.Views.Developer.Services {
 			Component newComponent;
 			CompType typeToCreate;
 			if (type is CompType) {
-				var baseType = (CompType)type;
-				typeToCreate = baseType;
+				typeToCreate = (CompType)type;
 				switch (typeToCreate) {
 					case CompType.textFormatType:
 						newComponent = new TextFormat();

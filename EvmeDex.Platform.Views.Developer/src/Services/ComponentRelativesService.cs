@@ -520,8 +520,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 
 			private static string NamesToString(IEnumerable<string> names)
 			{
-				string lst = string.Join(", ", names.OrderBy(n => n).Select(n => "'" + n + "'"));
-				return lst;
+				return string.Join(", ", names.OrderBy(n => n).Select(n => "'" + n + "'"));
 			}
 
 			private void TraceSet(HashSet<string> names)
