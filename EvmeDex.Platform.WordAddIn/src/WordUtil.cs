@@ -373,8 +373,7 @@ namespace EvmeDex.Platform.WordAddIn
 
         private static int CountNumBeginRepeatsInTables(int openMarkerPos, int closeMarkerPos)
         {
-            int numb = 0;
-            return numb;
+            return 0;
         }
 
         /// <summary>
