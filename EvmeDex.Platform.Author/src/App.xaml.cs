@@ -383,7 +383,7 @@ namespace EvmeDex.Platform.Author
                         if (!string.IsNullOrEmpty(responseString) && Uri.TryCreate(responseString, UriKind.Absolute, out Uri baseUri))
                         {
                             _baseWebServiceUrl = baseUri;
-                            HelpFileHelper.Intialize(this._baseWebServiceUrl);
+                            HelpFileHelper.Initialize(this._baseWebServiceUrl);
                         }
                     }
 
@@ -550,7 +550,7 @@ namespace EvmeDex.Platform.Author
 
             WorkspaceModel.RegisterIPCMessages();
 
-            TrackingDatabaseManager.RegisterIpcListner(Dispatcher);
+            TrackingDatabaseManager.RegisterIpcListener(Dispatcher);
         }
 
         private void EditComponent(IpcMessage message)
@@ -620,7 +620,7 @@ namespace EvmeDex.Platform.Author
 
             WorkspaceModel.UnregisterIPCMessages();
 
-            TrackingDatabaseManager.UnregisterIpcListner();
+            TrackingDatabaseManager.UnregisterIpcListener();
         }
 
         /// <summary>
@@ -745,11 +745,10 @@ namespace EvmeDex.Platform.Author
             SetLastOpenedWorkspaceFolderPath(workspaceFolderPath);
 
 
-            var view = new WorkspaceView()
+            return new WorkspaceView()
             {
                 DataContext = viewModel
             };
-            return view;
         }
 
         private async Task<Uri> GetBaseWebServiceUrl()

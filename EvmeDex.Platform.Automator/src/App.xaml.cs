@@ -159,7 +159,7 @@ namespace EvmeDex.Platform.Automator
                     IpcMessage response = await workspaceServicesProcess.PostAndGetResponseAsync(IpcMessageType.GetWorkspaceServicesBaseUrl,
                         string.Empty, IpcMessageType.GetWorkspaceServicesBaseUrlSuccess);
                     if (response.Payload is string url && Uri.TryCreate(url, UriKind.Absolute, out Uri helpBaseUrl))
-                        HelpFileHelper.Intialize(helpBaseUrl);
+                        HelpFileHelper.Initialize(helpBaseUrl);
                     await OpenFileAsync(commandLine, true);
                 } catch (Exception ex) {
                     Logger.Log.Exception(ex);
@@ -176,14 +176,12 @@ namespace EvmeDex.Platform.Automator
 
 
         /// <summary>
-        /// Both services are cast to IDisposable, so any replacement assigned in
-        /// InitializeApplication must implement it. They are disposed before base shutdown, and the
-        /// exit is logged last.
+        /// Both services are disposed before base shutdown, and the exit is logged last.
         /// </summary>
         protected override void OnExit(ExitEventArgs e)
         {
-            ((IDisposable)FormDocument.TemplateTranslationService).Dispose();
-            ((IDisposable)FormDocument.TestBrowserService).Dispose();
+            FormDocument.TemplateTranslationService.Dispose();
+            FormDocument.TestBrowserService.Dispose();
             base.OnExit(e);
             Logger.Log.AutomatorProcessExited();
         }
@@ -197,7 +195,7 @@ namespace EvmeDex.Platform.Automator
                 EditTemplate
             );
 
-            TrackingDatabaseManager.RegisterIpcListner(Dispatcher.CurrentDispatcher);
+            TrackingDatabaseManager.RegisterIpcListener(Dispatcher.CurrentDispatcher);
         }
 
 
@@ -213,7 +211,7 @@ namespace EvmeDex.Platform.Automator
                 EditTemplate
             );
 
-            TrackingDatabaseManager.UnregisterIpcListner();
+            TrackingDatabaseManager.UnregisterIpcListener();
         }
 
 

@@ -29,7 +29,7 @@ namespace EvmeDex.Platform.Components
 					ValType varType;
 					ReadXmlLocalVarsAttributes(reader, out varName, out varType);
 					if (!String.IsNullOrEmpty(varName))
-						((Collection<LocalVarDef>)def).Add(new LocalVarDef(varName, varType));
+						def.Add(new LocalVarDef(varName, varType));
 					ReadToNextElement(reader);
 				}
 				ReadEndElement(reader, NsPrefix, CMPX_LOCALVARS);
@@ -47,7 +47,7 @@ namespace EvmeDex.Platform.Components
 					ValType varType;
 					ReadXmlLocalVarsAttributes(reader, out varName, out varType);
 					if (!String.IsNullOrEmpty(varName))
-						((Collection<LocalVarDef>)def).Add(new LocalVarDef(varName, varType));
+						def.Add(new LocalVarDef(varName, varType));
 					await ReadToNextElementAsync(reader);
 				}
 				await ReadEndElementAsync(reader, NsPrefix, CMPX_LOCALVARS);
@@ -643,7 +643,7 @@ namespace EvmeDex.Platform.Components
 			WriteStartElement(writer, CMPX_DB_FILTER);
 			// AND is the default and is not written; only OR produces the logical-operator
 			// attribute.
-			if (filter.LogigalOp == DBLogicalOps.OR)
+			if (filter.LogicalOp == DBLogicalOps.OR)
 				WriteAttribute(writer, CMPX_DB_LOGOP, CMPX_DB_OR);
 			WriteAttribute(writer, CMPX_DB_FIELD, filter.ColumnName);
 			switch (filter.CondType)

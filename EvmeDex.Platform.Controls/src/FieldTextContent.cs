@@ -51,7 +51,7 @@ namespace EvmeDex.Platform.Controls {
 		/// <summary>
 		/// The field text must end up as a single run so FieldText can replace it in one step.
 		/// </summary>
-		public static FieldTextContent CreateFromExisitingElements(Bold fieldInline, InlineUIContainer fieldBeginTag, InlineUIContainer fieldEndTag) {
+		public static FieldTextContent CreateFromExistingElements(Bold fieldInline, InlineUIContainer fieldBeginTag, InlineUIContainer fieldEndTag) {
 			Run fieldRun;
 
 			if (fieldInline.Inlines.Count == 1 && fieldInline.Inlines.FirstInline is Run run) {
@@ -65,7 +65,7 @@ namespace EvmeDex.Platform.Controls {
 				fieldInline.Inlines.Add(fieldRun);
 			}
 
-			return new FieldTextContent((Bold)fieldInline, fieldRun, fieldBeginTag, fieldEndTag);
+			return new FieldTextContent(fieldInline, fieldRun, fieldBeginTag, fieldEndTag);
 		}
 
 		private FieldTextContent(Inline fieldInline, Run fieldTextRun, Inline fieldBeginTag, Inline fieldEndTag) {

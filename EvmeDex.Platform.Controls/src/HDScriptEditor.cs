@@ -710,7 +710,7 @@ namespace EvmeDex.Platform.Controls
 
             if (this.EditComponentCommand != null)
             {
-                var tk = token as TokenClassificationTag;
+                var tk = token;
                 if (tk != null && tk.ClassificationType == HDTokenTagger.CT_COMPONENT)
                 {
                     if (this.EditComponentCommand.CanExecute(this.Document.CurrentSnapshot.GetSubstring(tk.Token.TextRange)))
@@ -1225,8 +1225,7 @@ namespace EvmeDex.Platform.Controls
                 // Tags are taken for the whole line that contains the offset. Callers then pick
                 // out the token that covers the offset.
                 var rgSnapshot = new NormalizedTextSnapshotRangeCollection(pt.Line.SnapshotRange);
-                var tags = tagger.GetTagger<ITokenTag>(this.Document).GetTags(rgSnapshot, null);
-                return tags;
+                return tagger.GetTagger<ITokenTag>(this.Document).GetTags(rgSnapshot, null);
             }
 
             return null;

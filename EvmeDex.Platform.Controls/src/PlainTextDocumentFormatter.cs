@@ -49,7 +49,7 @@ namespace EvmeDex.Platform.Controls {
 			if (document == null) {
 				throw new ArgumentNullException("document");
 			}
-			return ContructText(document);
+			return ConstructText(document);
 		}
 
 		public string GetTextFragment(TextRange range) {
@@ -281,7 +281,7 @@ namespace EvmeDex.Platform.Controls {
 						(fieldBold, fieldStartElement, fieldEndElement) => {
 							var range = new TextRange(fieldStartElement.ElementStart, fieldEndElement.ElementEnd);
 							if (shouldCreate(range)) {
-								var fieldTextContent = FieldTextContent.CreateFromExisitingElements(fieldBold,
+								var fieldTextContent = FieldTextContent.CreateFromExistingElements(fieldBold,
 									fieldStartElement, fieldEndElement);
 								addAction(fieldTextContent, range);
 							}
@@ -313,14 +313,13 @@ namespace EvmeDex.Platform.Controls {
 
 		#region CreateFieldTextContent
 		public FieldTextContent CreateFieldTextContent(string fieldText, TextRange range) {
-			var fieldTextContent = FieldTextContent.CreateFieldTextContent(
+			return FieldTextContent.CreateFieldTextContent(
 				fieldText, BeginField, EndField, range.Start, range.End);
-			return fieldTextContent;
 		}
 		#endregion
 
 		#region Private methods
-		private static string ContructText(FlowDocument document) {
+		private static string ConstructText(FlowDocument document) {
 			var sb = new StringBuilder();
 			BuildBlockCollection(sb, document.Blocks, true);
 			return sb.ToString();

@@ -20,7 +20,7 @@ namespace EvmeDex.Platform.FormProc
         public CTXTDotCmdFormProc()
         {
             _pVF = new TCharVFile();
-            _pVF.InclFlag(1);
+            _pVF.InclFlag(TextDef.TXF_INSERT);
         }
 
         /// <summary>
@@ -312,7 +312,7 @@ namespace EvmeDex.Platform.FormProc
         /// </summary>
         public override SDotCmdCharProps GetCharProps(IDotCmdMkr pPos)
         {
-            return (SDotCmdCharProps)(((CTXTDotCmdMkr)pPos).GetState());
+            return ((CTXTDotCmdMkr)pPos).GetState();
         }
 
         /// <summary>

@@ -346,8 +346,8 @@ namespace EvmeDex.Platform.Views.Developer {
 		/// Copies src into dst, then clears the changed-since-snapshot flag on src, not on dst.
 		/// </summary>
 		static public void CopySnapshot(IFieldSpecification src, IFieldSpecification dst) {
-			((IDecisionNode)dst).CopyToSelf(src);
-			((IDecisionNode)src).HaveChoicesChangedSinceSnapshot = false;
+			dst.CopyToSelf(src);
+			src.HaveChoicesChangedSinceSnapshot = false;
 		}
 
 		/// <summary>
@@ -565,7 +565,7 @@ namespace EvmeDex.Platform.Views.Developer {
 					var languageField = field as LanguageField;
 					// An old-style language code maps the field as FieldType.None, which
 					// ToTopFieldType resolves through its default branch.
-					if (Lang.IsOldLangaugeCode(languageField != null ? languageField.LanguageCode : null)) {
+					if (Lang.IsOldLanguageCode(languageField != null ? languageField.LanguageCode : null)) {
 						DecisionProperty.Choice = ToTopFieldType(FieldType.None);
 					} else {
 						DecisionProperty.Choice = ToTopFieldType(fieldType);

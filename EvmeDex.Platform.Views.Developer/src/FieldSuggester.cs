@@ -122,7 +122,7 @@ namespace EvmeDex.Platform.Views.Developer {
             }
 
             //set initial type suggestion to empty
-            TopFieldType suggestedRootType = 0;
+            TopFieldType suggestedRootType = TopFieldType.None;
 
             //Must only contain complete fields (no partial field) (can start with endif.)
             //Must be balanced
@@ -210,7 +210,7 @@ namespace EvmeDex.Platform.Views.Developer {
 
             // Zero means nothing was suggested, so any existing suggestion on the tree is left
             // alone.
-            if(suggestedRootType != 0)
+            if(suggestedRootType != TopFieldType.None)
                 decisionTree.TopFieldType.SetSuggestion(suggestedRootType);
 
             // When exactly one kind is available it is suggested automatically, and this overrides
@@ -566,17 +566,17 @@ namespace EvmeDex.Platform.Views.Developer {
             //the editor is active and the update is running again.
             ifSpec.IfFieldType.ClearSuggestion();
 
-            bool prevExtenstible = false;
+            bool prevExtendible = false;
 
             Field lastPrecField = _model.GetLastFieldPrecedingSelection();
 
             // An endif directly before the selection whose conditional has no else can be extended
             // over the selection.
             if(lastPrecField is EndIfField && !EndIfHasElse((EndIfField)lastPrecField))
-                prevExtenstible = true;
+                prevExtendible = true;
 
             ifSpec.SetAvailableIfFieldTypes(availIfFields, false);
-            ifSpec.HasPrecedingExtendibleEndIf = prevExtenstible;
+            ifSpec.HasPrecedingExtendibleEndIf = prevExtendible;
         }
 
         /// <summary>
@@ -588,16 +588,16 @@ namespace EvmeDex.Platform.Views.Developer {
             // suggestion are left untouched.
             IfFieldTypes availIfFields = GetAllowableIfFieldTypes(allowedStartingEndIf);
 
-            bool prevExtenstible = false;
+            bool prevExtendible = false;
 
             Field lastPrecField = _model.GetLastFieldPrecedingSelection();
 
             if(lastPrecField is EndIfField && !EndIfHasElse((EndIfField)lastPrecField))
-                prevExtenstible = true;
+                prevExtendible = true;
 
 
             ifSpec.SetAvailableIfFieldTypes(availIfFields, false);
-            ifSpec.HasPrecedingExtendibleEndIf = prevExtenstible;
+            ifSpec.HasPrecedingExtendibleEndIf = prevExtendible;
         }
 
         /// <summary>
@@ -1057,7 +1057,7 @@ namespace EvmeDex.Platform.Views.Developer {
         private string GetSuggestedComponentName(CompType compType) {
             // With a read-only repository no new component can be created, so no name is
             // suggested.
-            if(((IComponentCollection)ComponentContext).IsReadOnly)
+            if(ComponentContext.IsReadOnly)
                 return String.Empty;
 
             // Name suggestions can be switched off through a registry setting.

@@ -264,7 +264,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 			private void CreateDialogNodes()
 			{
 				// Create a node for each dialog
-				foreach (Dialog dialog in ((IEnumerable<Component>)_context).Where(c => c.CompType == CompType.variableListType).Cast<Dialog>())
+				foreach (Dialog dialog in _context.Where(c => c.CompType == CompType.variableListType).Cast<Dialog>())
 				{
 					DialogNode node = new DialogNode(dialog);
 					node.Items.AddRange(dialog.Items.Select(i => i.Name)
@@ -520,8 +520,7 @@ namespace EvmeDex.Platform.Views.Developer.Services
 
 			private static string NamesToString(IEnumerable<string> names)
 			{
-				string lst = string.Join(", ", names.OrderBy(n => n).Select(n => "'" + n + "'"));
-				return lst;
+				return string.Join(", ", names.OrderBy(n => n).Select(n => "'" + n + "'"));
 			}
 
 			private void TraceSet(HashSet<string> names)
