@@ -597,7 +597,7 @@ internal partial class Module1
         // The assembly handle sits 4 bytes past the callback pointer, just after the native
         // interface's first pointer-sized field on 32-bit; changing the native layout requires
         // changing this offset.
-        System.Int32 info = GetAssembly(( NativeSlotOne* )((System.IntPtr)callback + 4)).GetFillerComponentInfo(templatePath, variableName);
+        System.Int32 info = GetAssembly(( AssemblyHandle* )((System.IntPtr)callback + 4)).GetFillerComponentInfo(templatePath, variableName);
         result = info;
         return result;
     }
@@ -609,7 +609,7 @@ internal partial class Module1
         System.Int32 result;
         System.Int32 value;
         // The managed bool is converted to 1 or 0 because the native side expects an integer flag.
-        if (GetAssembly(( NativeSlotOne* )((System.IntPtr)callback + 4)).GetDfltIntvw(str))
+        if (GetAssembly(( AssemblyHandle* )((System.IntPtr)callback + 4)).GetDfltIntvw(str))
         {
             value = 1;
         }
@@ -626,7 +626,7 @@ internal partial class Module1
         HWND__* result;
         // On this callback the application handle is at offset 8 and the session handle at offset
         // 4; these offsets must match the native callback layout.
-        System.IntPtr owner = GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).GetHwndOwner();
+        System.IntPtr owner = GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).GetHwndOwner();
         result = ( HWND__* )owner.ToPointer();
         return result;
     }
@@ -637,7 +637,7 @@ internal partial class Module1
         // The OPENFILENAMEW structure is passed as a raw pointer, so the managed side fills the
         // caller's structure in place.
         System.IntPtr info = new System.IntPtr((void*)lpof);
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).GetOpenFileNameW(info))
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).GetOpenFileNameW(info))
         {
             result = 1;
         }
@@ -652,7 +652,7 @@ internal partial class Module1
     {
         System.Int32 result;
         System.IntPtr info = new System.IntPtr((void*)lpof);
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).GetSaveFileNameW(info))
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).GetSaveFileNameW(info))
         {
             result = 1;
         }
@@ -670,7 +670,7 @@ internal partial class Module1
         System.String str = new System.String(filename);
         // new String(char*) returns an empty string, not null, for a null pointer, so Open never
         // receives null here.
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).Open(str))
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).Open(str))
         {
             result = true;
         }
@@ -688,7 +688,7 @@ internal partial class Module1
         System.IntPtr doc = new System.IntPtr(pdoc);
         // The native document pointer is first mapped to a managed document through the session at
         // offset 4, then passed to the application at offset 8.
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).OpenViewer(GetHotFormsSession(( NativeSlotTwo* )((System.IntPtr)callback + 4)).GetDoc(doc)))
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).OpenViewer(GetHotFormsSession(( HotFormsSessionHandle* )((System.IntPtr)callback + 4)).GetDoc(doc)))
         {
             result = true;
         }
@@ -702,13 +702,13 @@ internal partial class Module1
     internal static unsafe void AppCloseViewer(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, HWND__* hwndCtrl)
     {
         System.IntPtr hwnd = new System.IntPtr((void*)hwndCtrl);
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).CloseViewer(hwnd);
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).CloseViewer(hwnd);
     }
 
     internal static unsafe HWND__* AppGetCurrentViewer(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback)
     {
         HWND__* result;
-        System.IntPtr viewer = GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).GetCurrentViewer();
+        System.IntPtr viewer = GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).GetCurrentViewer();
         result = ( HWND__* )viewer.ToPointer();
         return result;
     }
@@ -716,34 +716,34 @@ internal partial class Module1
     internal static unsafe void AppSetCurrentViewer(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, HWND__* hwndCtrl)
     {
         System.IntPtr hwnd = new System.IntPtr((void*)hwndCtrl);
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).SetCurrentViewer(hwnd);
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).SetCurrentViewer(hwnd);
     }
 
     internal static unsafe void AppCondRestoreViewer(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, HWND__* hwndCtrl)
     {
         System.IntPtr hwnd = new System.IntPtr((void*)hwndCtrl);
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).CondRestore(hwnd);
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).CondRestore(hwnd);
     }
 
     internal static unsafe void AppUpdateViewerTitle(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, HWND__* hwndCtrl, char* shorttitle, char* longtitle)
     {
         System.IntPtr hwnd = new System.IntPtr((void*)hwndCtrl);
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).UpdateTitle(hwnd, new System.String(shorttitle), new System.String(longtitle));
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).UpdateTitle(hwnd, new System.String(shorttitle), new System.String(longtitle));
     }
 
     internal static unsafe void AppUpdateCoordinates(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, char* sx, char* sy)
     {
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).UpdateCoordinates(new System.String(sx), new System.String(sy));
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).UpdateCoordinates(new System.String(sx), new System.String(sy));
     }
 
     internal static unsafe void AppShowHelpContents(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback)
     {
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).ShowHelpContents();
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).ShowHelpContents();
     }
 
     internal static unsafe void AppShowHelpTopic(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, System.Int32 helpid)
     {
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).ShowHelpTopic(helpid);
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).ShowHelpTopic(helpid);
     }
 
     internal static unsafe void AppHelpTableNotImplemented(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, HWND__* hDlg, System.UInt32* helptable, System.Int32 ctrlid)
@@ -755,7 +755,7 @@ internal partial class Module1
 
     internal static unsafe void AppCloseSplashScreen(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback)
     {
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).CloseSplashScreen();
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).CloseSplashScreen();
     }
 
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -763,7 +763,7 @@ internal partial class Module1
     {
         bool result;
         System.IntPtr owner = new System.IntPtr((void*)hwndOwner);
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).StartSpellCheck(owner))
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).StartSpellCheck(owner))
         {
             result = true;
         }
@@ -781,7 +781,7 @@ internal partial class Module1
         // The out pointer is wrapped as it is; the managed side writes the result through it.
         System.IntPtr resultPtr = new System.IntPtr((void*)result);
         System.IntPtr owner = new System.IntPtr((void*)hwndOwner);
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).SpellCheckText(owner, new System.String(text), multiline, resultPtr))
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).SpellCheckText(owner, new System.String(text), multiline, resultPtr))
         {
             checkedOk = true;
         }
@@ -794,14 +794,14 @@ internal partial class Module1
 
     internal static unsafe void AppEndSpellCheck(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback)
     {
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).EndSpellCheck();
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).EndSpellCheck();
     }
 
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool AppIsInstantUpdateOn(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback)
     {
         bool result;
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).IsInstantUpdateOn())
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).IsInstantUpdateOn())
         {
             result = true;
         }
@@ -816,7 +816,7 @@ internal partial class Module1
     internal static unsafe bool AppIsInterviewTabVisible(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback)
     {
         bool result;
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).IsInterviewTabVisible())
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).IsInterviewTabVisible())
         {
             result = true;
         }
@@ -831,7 +831,7 @@ internal partial class Module1
     internal static unsafe bool AppIsDocumentTabActive(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback)
     {
         bool result;
-        if (GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).IsDocumentTabActive())
+        if (GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).IsDocumentTabActive())
         {
             result = true;
         }
@@ -845,42 +845,42 @@ internal partial class Module1
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool AppGoToAnswerInInterview(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, char* tmplPath, char* varName, System.Int32 index)
     {
-        bool result = GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).GoToAnswerInInterview(new System.String(tmplPath), new System.String(varName), index);
+        bool result = GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).GoToAnswerInInterview(new System.String(tmplPath), new System.String(varName), index);
         return result;
     }
 
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool AppInsertRepetition(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, char* tmplPath, char* varName, System.Int32 index)
     {
-        bool result = GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).InsertRepetition(new System.String(tmplPath), new System.String(varName), index);
+        bool result = GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).InsertRepetition(new System.String(tmplPath), new System.String(varName), index);
         return result;
     }
 
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool AppDeleteRepetition(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, char* tmplPath, char* varName, System.Int32 index)
     {
-        bool result = GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).DeleteRepetition(new System.String(tmplPath), new System.String(varName), index);
+        bool result = GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).DeleteRepetition(new System.String(tmplPath), new System.String(varName), index);
         return result;
     }
 
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool AppMoveRepetitionUp(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, char* tmplPath, char* varName, System.Int32 index)
     {
-        bool result = GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).MoveRepetitionUp(new System.String(tmplPath), new System.String(varName), index);
+        bool result = GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).MoveRepetitionUp(new System.String(tmplPath), new System.String(varName), index);
         return result;
     }
 
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool AppMoveRepetitionDown(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, char* tmplPath, char* varName, System.Int32 index)
     {
-        bool result = GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).MoveRepetitionDown(new System.String(tmplPath), new System.String(varName), index);
+        bool result = GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).MoveRepetitionDown(new System.String(tmplPath), new System.String(varName), index);
         return result;
     }
 
     internal static unsafe ITextGrid* AppCreateTextGrid(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback)
     {
         ITextGrid* result;
-        System.IntPtr grid = GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).CreateTextGrid();
+        System.IntPtr grid = GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).CreateTextGrid();
         result = ( ITextGrid* )grid.ToPointer();
         return result;
     }
@@ -888,87 +888,87 @@ internal partial class Module1
     internal static unsafe void AppDestroyTextGrid(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, ITextGrid* pgrid)
     {
         System.IntPtr grid = new System.IntPtr((void*)pgrid);
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).DestroyTextGrid(grid);
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).DestroyTextGrid(grid);
     }
 
     internal static unsafe void AppNotifyDisableModeless(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, HWND__* hwndOwner)
     {
         System.IntPtr owner = new System.IntPtr((void*)hwndOwner);
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).NotifyDisableModeless(owner);
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).NotifyDisableModeless(owner);
     }
 
     internal static unsafe void AppNotifyEnableModeless(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, HWND__* hwndOwner)
     {
         System.IntPtr owner = new System.IntPtr((void*)hwndOwner);
-        GetHotFormsApp(( NativeSlotThree* )((System.IntPtr)callback + 8)).NotifyEnableModeless(owner);
+        GetHotFormsApp(( HotFormsAppHandle* )((System.IntPtr)callback + 8)).NotifyEnableModeless(owner);
     }
 
     internal static unsafe void AppNotifyDocClosed(EvmeDex.Platform.Native.FormView.IHFAppCallback* callback, void* pdoc)
     {
         System.IntPtr doc = new System.IntPtr(pdoc);
         // Notifies the session, at offset 4, rather than the application at offset 8.
-        GetHotFormsSession(( NativeSlotTwo* )((System.IntPtr)callback + 4)).NotifyDocClosed(doc);
+        GetHotFormsSession(( HotFormsSessionHandle* )((System.IntPtr)callback + 4)).NotifyDocClosed(doc);
     }
 
     internal static unsafe HWND__* DocWinGetOwnerHwnd(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
         HWND__* result;
         // Document-window callbacks keep their single managed handle at offset 4.
-        System.IntPtr owner = GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).GetHwndOwner();
+        System.IntPtr owner = GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).GetHwndOwner();
         result = ( HWND__* )owner.ToPointer();
         return result;
     }
 
     internal static unsafe void DocWinInvalidateTitle(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).InvalidateTitle();
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).InvalidateTitle();
     }
 
     internal static unsafe void DocWinInvalidateToolbar(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).InvalidateToolbar();
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).InvalidateToolbar();
     }
 
     internal static unsafe void DocWinUpdateStatusText(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback, char* text)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).UpdateStatusText(new System.String(text));
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).UpdateStatusText(new System.String(text));
     }
 
     internal static unsafe void DocWinUpdateCoordinates(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback, char* sx, char* sy)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).UpdateCoordinates(new System.String(sx), new System.String(sy));
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).UpdateCoordinates(new System.String(sx), new System.String(sy));
     }
 
     internal static unsafe void DocWinUpdateFieldInfo(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).UpdateFieldInfo();
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).UpdateFieldInfo();
     }
 
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool DocWinApply(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
-        bool result = GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).Apply();
+        bool result = GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).Apply();
         return result;
     }
 
     internal static unsafe void DocWinGoToVariable(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).GoToVariable();
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).GoToVariable();
     }
 
     internal static unsafe void DocWinGoToCondition(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).GoToCondition();
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).GoToCondition();
     }
 
     internal static unsafe void DocWinGoToWizard(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).GoToWizard();
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).GoToWizard();
     }
 
     internal static unsafe void DocWinEditComponent(EvmeDex.Platform.Native.FormView.IHFDocWinCallback* callback)
     {
-        GetDocWin(( NativeSlotFour* )((System.IntPtr)callback + 4)).EditComponent();
+        GetDocWin(( DocWinHandle* )((System.IntPtr)callback + 4)).EditComponent();
     }
 
     internal static unsafe System.Int32 EditDocIsTemplateModified(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
@@ -977,7 +977,7 @@ internal partial class Module1
         System.Int32 value;
         // Edit-document callbacks keep their managed handle at offset 4; the bool is returned as 1
         // or 0 for the native integer flag.
-        if (GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).IsTemplateModified())
+        if (GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).IsTemplateModified())
         {
             value = 1;
         }
@@ -991,25 +991,25 @@ internal partial class Module1
 
     internal static unsafe System.Int32 EditDocSaveTemplate(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).SaveTemplate();
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).SaveTemplate();
         return result;
     }
 
     internal static unsafe System.Int32 EditDocCloseTemplate(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).CloseTemplate();
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).CloseTemplate();
         return result;
     }
 
     internal static unsafe System.Int32 EditDocCreateTemplate(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback, char* filename)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).CreateTemplate(new System.String(filename));
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).CreateTemplate(new System.String(filename));
         return result;
     }
 
     internal static unsafe System.Int32 EditDocSetIntvwName(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback, char* szIntvw)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).SetIntvwName(new System.String(szIntvw));
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).SetIntvwName(new System.String(szIntvw));
         return result;
     }
 
@@ -1025,14 +1025,14 @@ internal partial class Module1
         {
             flag = 0;
         }
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).SetDfltIntvw(flag != 0);
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).SetDfltIntvw(flag != 0);
         return result;
     }
 
     internal static unsafe System.Int32 EditDocGetDfltIntvw(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
         System.Int32 result;
-        if (GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).GetDfltIntvw())
+        if (GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).GetDfltIntvw())
         {
             result = 1;
         }
@@ -1046,7 +1046,7 @@ internal partial class Module1
     internal static unsafe System.Int32 EditDocIsHD2005OrEarlier(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
         System.Int32 result;
-        if (GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).IsHD2005OrEarlierFormat())
+        if (GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).IsHD2005OrEarlierFormat())
         {
             result = 1;
         }
@@ -1059,7 +1059,7 @@ internal partial class Module1
 
     internal static unsafe void EditDocInvalidateIntvw(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
-        GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).InvalidateIntvw();
+        GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).InvalidateIntvw();
     }
 
     internal static unsafe System.Int32 EditDocDisplayVariableDlg(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback, char* selectedText)
@@ -1075,19 +1075,19 @@ internal partial class Module1
         {
             str = null;
         }
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayVariableDlg(str);
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayVariableDlg(str);
         return result;
     }
 
     internal static unsafe System.Int32 EditDocDisplayAskDlg(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayAskDlg();
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayAskDlg();
         return result;
     }
 
     internal static unsafe System.Int32 EditDocDisplayRepeatDlg(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayRepeatDlg();
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayRepeatDlg();
         return result;
     }
 
@@ -1103,13 +1103,13 @@ internal partial class Module1
         {
             str = null;
         }
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayIfDlg(str);
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayIfDlg(str);
         return result;
     }
 
     internal static unsafe System.Int32 EditDocDisplayInsertDlg(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayInsertDlg();
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayInsertDlg();
         return result;
     }
 
@@ -1125,7 +1125,7 @@ internal partial class Module1
         {
             str = null;
         }
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayFieldDlg(str);
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayFieldDlg(str);
         return result;
     }
 
@@ -1141,7 +1141,7 @@ internal partial class Module1
         {
             str = null;
         }
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayWizardDlg(str);
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayWizardDlg(str);
         return result;
     }
 
@@ -1157,19 +1157,19 @@ internal partial class Module1
         {
             str = null;
         }
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayCustomInterviewDlg(str);
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayCustomInterviewDlg(str);
         return result;
     }
 
     internal static unsafe System.Int32 EditDocDisplayComponentStudioDlg(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayComponentStudioDlg();
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayComponentStudioDlg();
         return result;
     }
 
     internal static unsafe System.Int32 EditDocDisplayTemplatePropertiesDlg(EvmeDex.Platform.Native.FormView.IEditDocCallback* callback)
     {
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayTemplatePropertiesDlg();
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayTemplatePropertiesDlg();
         return result;
     }
 
@@ -1185,12 +1185,12 @@ internal partial class Module1
         {
             str = null;
         }
-        System.Int32 result = GetEditDocFromHandle(( NativeSlotFive* )((System.IntPtr)callback + 4)).DisplayEditComponentDlg(str);
+        System.Int32 result = GetEditDocFromHandle(( EditDocHandle* )((System.IntPtr)callback + 4)).DisplayEditComponentDlg(str);
         return result;
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IEditDoc GetEditDocFromHandle(NativeSlotFive* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IEditDoc GetEditDocFromHandle(EditDocHandle* handle)
     {
         EvmeDex.Platform.Utility.IEditDoc result;
         // The first four bytes of the slot hold a GCHandle stored as a 32-bit integer, so this
@@ -1207,9 +1207,9 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe NativeSlotFive* SetEditDocHandle(NativeSlotFive* handle, EvmeDex.Platform.Utility.IEditDoc target)
+    internal static unsafe EditDocHandle* SetEditDocHandle(EditDocHandle* handle, EvmeDex.Platform.Utility.IEditDoc target)
     {
-        NativeSlotFive* result;
+        EditDocHandle* result;
         // Only the target is replaced; the handle itself is reused, so no allocation or free
         // happens here.
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
@@ -1221,7 +1221,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void FreeEditDocHandle(NativeSlotFive* handle)
+    internal static unsafe void FreeEditDocHandle(EditDocHandle* handle)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
         System.Runtime.InteropServices.GCHandle gcHandle = ( System.Runtime.InteropServices.GCHandle )ptr;
@@ -1233,7 +1233,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe NativeSlotFive* CopyEditDocHandle(NativeSlotFive* handle, NativeSlotFive* source)
+    internal static unsafe EditDocHandle* CopyEditDocHandle(EditDocHandle* handle, EditDocHandle* source)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(source) )));
         System.IntPtr ptr2;
@@ -1247,7 +1247,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
-    internal static unsafe NativeSlotFive* AllocEditDocHandle(NativeSlotFive* handle)
+    internal static unsafe EditDocHandle* AllocEditDocHandle(EditDocHandle* handle)
     {
         // The handle starts with a null target, and Set... must fill it before Get... is used;
         // until then Get returns null.
@@ -1257,7 +1257,7 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IHotFormsDocWin GetDocWin(NativeSlotFour* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IHotFormsDocWin GetDocWin(DocWinHandle* handle)
     {
         EvmeDex.Platform.Utility.IHotFormsDocWin result;
         // Same 32-bit slot layout as the edit-document handle: the first four bytes hold the
@@ -1270,7 +1270,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void FreeDocWinHandle(NativeSlotFour* handle)
+    internal static unsafe void FreeDocWinHandle(DocWinHandle* handle)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
         System.Runtime.InteropServices.GCHandle gcHandle = ( System.Runtime.InteropServices.GCHandle )ptr;
@@ -1282,7 +1282,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe NativeSlotFour* CopyDocWinHandle(NativeSlotFour* handle, NativeSlotFour* source)
+    internal static unsafe DocWinHandle* CopyDocWinHandle(DocWinHandle* handle, DocWinHandle* source)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(source) )));
         System.IntPtr ptr2;
@@ -1296,7 +1296,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
-    internal static unsafe NativeSlotFour* AllocDocWinHandle(NativeSlotFour* handle)
+    internal static unsafe DocWinHandle* AllocDocWinHandle(DocWinHandle* handle)
     {
         // Allocated with a null target; SetHotFormsApp and its siblings fill in the target later.
         System.IntPtr ptr = ( System.IntPtr )System.Runtime.InteropServices.GCHandle.Alloc(null);
@@ -1305,7 +1305,7 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IHotFormsApp GetHotFormsApp(NativeSlotThree* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IHotFormsApp GetHotFormsApp(HotFormsAppHandle* handle)
     {
         EvmeDex.Platform.Utility.IHotFormsApp result;
         // Reads the 32-bit GCHandle stored in the first four bytes of the slot.
@@ -1317,9 +1317,9 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe NativeSlotThree* SetHotFormsApp(NativeSlotThree* handle, EvmeDex.Platform.Utility.IHotFormsApp target)
+    internal static unsafe HotFormsAppHandle* SetHotFormsApp(HotFormsAppHandle* handle, EvmeDex.Platform.Utility.IHotFormsApp target)
     {
-        NativeSlotThree* result;
+        HotFormsAppHandle* result;
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
         System.Runtime.InteropServices.GCHandle gcHandle = ( System.Runtime.InteropServices.GCHandle )ptr;
         gcHandle.Target = ( System.Object )target;
@@ -1329,7 +1329,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void FreeHotFormsAppHandle(NativeSlotThree* handle)
+    internal static unsafe void FreeHotFormsAppHandle(HotFormsAppHandle* handle)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
         System.Runtime.InteropServices.GCHandle gcHandle = ( System.Runtime.InteropServices.GCHandle )ptr;
@@ -1339,7 +1339,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe NativeSlotThree* CopyHotFormsAppHandle(NativeSlotThree* handle, NativeSlotThree* source)
+    internal static unsafe HotFormsAppHandle* CopyHotFormsAppHandle(HotFormsAppHandle* handle, HotFormsAppHandle* source)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(source) )));
         System.IntPtr ptr2;
@@ -1352,7 +1352,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
-    internal static unsafe NativeSlotThree* AllocHotFormsAppHandle(NativeSlotThree* handle)
+    internal static unsafe HotFormsAppHandle* AllocHotFormsAppHandle(HotFormsAppHandle* handle)
     {
         System.IntPtr ptr = ( System.IntPtr )System.Runtime.InteropServices.GCHandle.Alloc(null);
         *( (System.Int32* )(handle) ) = ptr.ToInt32();
@@ -1360,7 +1360,7 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IHotFormsSession GetHotFormsSession(NativeSlotTwo* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IHotFormsSession GetHotFormsSession(HotFormsSessionHandle* handle)
     {
         EvmeDex.Platform.Utility.IHotFormsSession result;
         // Reads the 32-bit GCHandle stored in the first four bytes of the slot.
@@ -1372,9 +1372,9 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe NativeSlotTwo* SetHotFormsSession(NativeSlotTwo* handle, EvmeDex.Platform.Utility.IHotFormsSession target)
+    internal static unsafe HotFormsSessionHandle* SetHotFormsSession(HotFormsSessionHandle* handle, EvmeDex.Platform.Utility.IHotFormsSession target)
     {
-        NativeSlotTwo* result;
+        HotFormsSessionHandle* result;
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
         System.Runtime.InteropServices.GCHandle gcHandle = ( System.Runtime.InteropServices.GCHandle )ptr;
         gcHandle.Target = ( System.Object )target;
@@ -1384,7 +1384,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void FreeHotFormsSessionHandle(NativeSlotTwo* handle)
+    internal static unsafe void FreeHotFormsSessionHandle(HotFormsSessionHandle* handle)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
         System.Runtime.InteropServices.GCHandle gcHandle = ( System.Runtime.InteropServices.GCHandle )ptr;
@@ -1394,7 +1394,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe NativeSlotTwo* CopyHotFormsSessionHandle(NativeSlotTwo* handle, NativeSlotTwo* source)
+    internal static unsafe HotFormsSessionHandle* CopyHotFormsSessionHandle(HotFormsSessionHandle* handle, HotFormsSessionHandle* source)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(source) )));
         System.IntPtr ptr2;
@@ -1407,7 +1407,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
-    internal static unsafe NativeSlotTwo* AllocHotFormsSessionHandle(NativeSlotTwo* handle)
+    internal static unsafe HotFormsSessionHandle* AllocHotFormsSessionHandle(HotFormsSessionHandle* handle)
     {
         System.IntPtr ptr = ( System.IntPtr )System.Runtime.InteropServices.GCHandle.Alloc(null);
         *( (System.Int32* )(handle) ) = ptr.ToInt32();
@@ -1415,7 +1415,7 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IAssembly GetAssembly(NativeSlotOne* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IAssembly GetAssembly(AssemblyHandle* handle)
     {
         EvmeDex.Platform.Utility.IAssembly result;
         // Reads the 32-bit GCHandle stored in the first four bytes of the slot.
@@ -1427,9 +1427,9 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe NativeSlotOne* SetAssembly(NativeSlotOne* handle, EvmeDex.Platform.Utility.IAssembly target)
+    internal static unsafe AssemblyHandle* SetAssembly(AssemblyHandle* handle, EvmeDex.Platform.Utility.IAssembly target)
     {
-        NativeSlotOne* result;
+        AssemblyHandle* result;
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
         System.Runtime.InteropServices.GCHandle gcHandle = ( System.Runtime.InteropServices.GCHandle )ptr;
         gcHandle.Target = ( System.Object )target;
@@ -1439,7 +1439,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void FreeAssemblyHandle(NativeSlotOne* handle)
+    internal static unsafe void FreeAssemblyHandle(AssemblyHandle* handle)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
         System.Runtime.InteropServices.GCHandle gcHandle = ( System.Runtime.InteropServices.GCHandle )ptr;
@@ -1449,7 +1449,7 @@ internal partial class Module1
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe NativeSlotOne* CopyAssemblyHandle(NativeSlotOne* handle, NativeSlotOne* source)
+    internal static unsafe AssemblyHandle* CopyAssemblyHandle(AssemblyHandle* handle, AssemblyHandle* source)
     {
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(source) )));
         System.IntPtr ptr2;
@@ -1462,7 +1462,7 @@ internal partial class Module1
 
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
-    internal static unsafe NativeSlotOne* AllocAssemblyHandle(NativeSlotOne* handle)
+    internal static unsafe AssemblyHandle* AllocAssemblyHandle(AssemblyHandle* handle)
     {
         System.IntPtr ptr = ( System.IntPtr )System.Runtime.InteropServices.GCHandle.Alloc(null);
         *( (System.Int32* )(handle) ) = ptr.ToInt32();
@@ -1474,7 +1474,7 @@ internal partial class Module1
     /// each handle type.
     /// </summary>
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IEditDoc ReadEditDoc(NativeSlotFive* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IEditDoc ReadEditDoc(EditDocHandle* handle)
     {
         EvmeDex.Platform.Utility.IEditDoc result;
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
@@ -1484,7 +1484,7 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IHotFormsDocWin ReadDocWin(NativeSlotFour* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IHotFormsDocWin ReadDocWin(DocWinHandle* handle)
     {
         EvmeDex.Platform.Utility.IHotFormsDocWin result;
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
@@ -1494,7 +1494,7 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IHotFormsApp ReadHotFormsApp(NativeSlotThree* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IHotFormsApp ReadHotFormsApp(HotFormsAppHandle* handle)
     {
         EvmeDex.Platform.Utility.IHotFormsApp result;
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
@@ -1504,7 +1504,7 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IHotFormsSession ReadHotFormsSession(NativeSlotTwo* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IHotFormsSession ReadHotFormsSession(HotFormsSessionHandle* handle)
     {
         EvmeDex.Platform.Utility.IHotFormsSession result;
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));
@@ -1514,7 +1514,7 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe EvmeDex.Platform.Utility.IAssembly ReadAssembly(NativeSlotOne* handle)
+    internal static unsafe EvmeDex.Platform.Utility.IAssembly ReadAssembly(AssemblyHandle* handle)
     {
         EvmeDex.Platform.Utility.IAssembly result;
         System.IntPtr ptr = new System.IntPtr(( void* )(*( (System.Int32* )(handle) )));

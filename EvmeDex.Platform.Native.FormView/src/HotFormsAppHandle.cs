@@ -5,10 +5,10 @@ using System.Runtime.InteropServices;
 /// Four-byte native handle holder; closing it frees the app handle.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size=4), NativeCppClass]
-internal struct NativeSlotThree
+internal struct HotFormsAppHandle
 {
     [SpecialName]
-    public static unsafe void CloseNative(NativeSlotThree* native)
+    public static unsafe void CloseNative(HotFormsAppHandle* native)
     {
         Module1.FreeHotFormsAppHandle(native);
     }

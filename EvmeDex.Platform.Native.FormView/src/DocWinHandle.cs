@@ -5,10 +5,10 @@ using System.Runtime.InteropServices;
 /// Four-byte native handle holder; freeing it releases the document window handle.
 /// </summary>
 [NativeCppClass, StructLayout(LayoutKind.Sequential, Size=4)]
-internal struct NativeSlotFour
+internal struct DocWinHandle
 {
     [SpecialName]
-    public static unsafe void FreeNative(NativeSlotFour* native)
+    public static unsafe void FreeNative(DocWinHandle* native)
     {
         Module1.FreeDocWinHandle(native);
     }

@@ -5,10 +5,10 @@ using System.Runtime.InteropServices;
 /// Four-byte native handle holder; disposing it frees the edit document handle.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size=4), NativeCppClass]
-internal struct NativeSlotFive
+internal struct EditDocHandle
 {
     [SpecialName]
-    public static unsafe void DisposeNative(NativeSlotFive* native)
+    public static unsafe void DisposeNative(EditDocHandle* native)
     {
         Module1.FreeEditDocHandle(native);
     }

@@ -5,10 +5,10 @@ using System.Runtime.InteropServices;
 /// Four-byte native handle holder; destroying it frees the session handle.
 /// </summary>
 [NativeCppClass, StructLayout(LayoutKind.Sequential, Size=4)]
-internal struct NativeSlotTwo
+internal struct HotFormsSessionHandle
 {
     [SpecialName]
-    public static unsafe void DestroyNative(NativeSlotTwo* native)
+    public static unsafe void DestroyNative(HotFormsSessionHandle* native)
     {
         Module1.FreeHotFormsSessionHandle(native);
     }

@@ -5,10 +5,10 @@ using System.Runtime.InteropServices;
 /// Four-byte native handle holder; releasing it frees the assembly handle.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size=4), NativeCppClass]
-internal struct NativeSlotOne
+internal struct AssemblyHandle
 {
     [SpecialName]
-    public static unsafe void ReleaseNative(NativeSlotOne* native)
+    public static unsafe void ReleaseNative(AssemblyHandle* native)
     {
         Module1.FreeAssemblyHandle(native);
     }
