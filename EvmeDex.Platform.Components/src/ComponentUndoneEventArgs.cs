@@ -36,13 +36,13 @@ namespace EvmeDex.Platform.Components
                 switch (args.Action)
                 {
                     case NotifyCollectionChangedAction.Add:
-                        // Undoing an add takes the item out again, so the reported kind is the
-                        // opposite of the recorded action: an undone Add gives RemoveItem, and a
-                        // redone Add gives AddItem.
-                        Kind = args.IsUndone ? ComponentUndoneKind.ItemAdd : ComponentUndoneKind.ItemRemove;
+                        // The record holds the change that applying it reverses, on undo and redo
+                        // alike (undoing an add records a Remove for its redo), so the reported
+                        // kind is the opposite of the recorded action: an applied Add gives RemoveItem.
+                        Kind = ComponentUndoneKind.ItemRemove;
                         break;
                     case NotifyCollectionChangedAction.Remove:
-                        Kind = args.IsUndone ? ComponentUndoneKind.ItemRemove : ComponentUndoneKind.ItemAdd;
+                        Kind = ComponentUndoneKind.ItemAdd;
                         break;
                     case NotifyCollectionChangedAction.Replace:
                         Kind = ComponentUndoneKind.ItemReplace;
@@ -100,12 +100,12 @@ namespace EvmeDex.Platform.Components
                 switch ((ComponentUndoneKind)args.Hint.Value)
                 {
                     case ComponentUndoneKind.AddComponent:
-                        // As with item changes, undo reverses the recorded action: an undone
-                        // AddComponent reports RemoveComponent.
-                        Kind = args.IsUndone ? ComponentUndoneKind.RemoveComponent : ComponentUndoneKind.AddComponent;
+                        // As with item changes, applying the record reverses the recorded action:
+                        // an applied AddComponent reports RemoveComponent.
+                        Kind = ComponentUndoneKind.RemoveComponent;
                         break;
                     case ComponentUndoneKind.RemoveComponent:
-                        Kind = args.IsUndone ? ComponentUndoneKind.AddComponent : ComponentUndoneKind.RemoveComponent;
+                        Kind = ComponentUndoneKind.AddComponent;
                         break;
                 }
 

@@ -23,6 +23,7 @@ namespace EvmeDex.Tests.Components
 
 			collection.Redo();
 			Assert.NotNull(collection.FindComponent("Client Name", CompType.textVarType));
+			Assert.Equal(ComponentUndoneKind.AddComponent, kinds[1]);
 		}
 
 		[Fact]
@@ -37,6 +38,28 @@ namespace EvmeDex.Tests.Components
 
 			collection.Undo();
 			Assert.NotNull(collection.FindComponent("Fee", CompType.numberVarType));
+		}
+
+		[Fact]
+		public void UndoingAnAddedOption_ReportsItsRemoval_RedoOrUndoingARemovedOne_ReportsTheAdd()
+		{
+			var collection = new ComponentCollection();
+			var choice = new MultipleChoiceVariable("Colour");
+			choice.AddOption("Red", "Red");
+			collection.AddComponent(choice);
+			collection.UndoEnabled = true;
+			var kinds = new List<ComponentUndoneKind>();
+			collection.ComponentsUndone += (s, e) => kinds.Add(e.Kind);
+
+			choice.AddOption("Blue", "Blue");
+			collection.Undo();
+			Assert.Equal(1, choice.OptionsCount);
+			collection.Redo();
+			Assert.Equal(2, choice.OptionsCount);
+			choice.Options.RemoveAt(0);
+			collection.Undo();
+			Assert.Equal(2, choice.OptionsCount);
+			Assert.Equal(new List<ComponentUndoneKind> { ComponentUndoneKind.ItemRemove, ComponentUndoneKind.ItemAdd, ComponentUndoneKind.ItemAdd }, kinds);
 		}
 	}
 }
