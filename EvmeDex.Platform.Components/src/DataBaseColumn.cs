@@ -226,16 +226,12 @@ namespace EvmeDex.Platform.Components
             );
 
         /// <summary>
-        /// Hash codes are only available for read-only instances.
+        /// A constant hash code.
         /// </summary>
         public override int GetHashCode()
         {
-            // Every mutable instance hashes to 0, so a column edited while used as a key stays in
-            // the same bucket. Read-only instances hash on the name alone. Equal columns always
-            // share a name, so equal read-only columns share a hash.
-            if (!this._isReadOnly)
-                return 0;
-            return _name.GetHashCode();
+            // A constant: the fields can change, and a read-only object must hash like an equal mutable one.
+            return 0;
         }
 
         /// <summary>

@@ -179,11 +179,8 @@ namespace EvmeDex.Platform.Components
 
         public override int GetHashCode()
         {
-            // Writable items all hash to 0 so the hash cannot change while their fields are
-            // edited. Only read-only items hash by name.
-            if (!_isReadOnly)
-                return 0;
-            return _name.GetHashCode();
+            // A constant: the fields can change, and a read-only object must hash like an equal mutable one.
+            return 0;
         }
 
         public static bool Equals(DialogItemInfo a, DialogItemInfo b)

@@ -193,12 +193,8 @@ namespace EvmeDex.Platform.Components {
 		}
 
 		public override int GetHashCode() {
-			// A mutable instance can change after being hashed, so it always returns one constant.
-			if (!_isReadOnly)
-				return 0;  // Multiple calls to GetHashCode should return the same value.
-			// Type in the upper bits and location in the low four. For example, type 2 with
-			// location 1 gives (2 << 4) | 1 = 33.
-			return (((int)_resourceType) << 4) | (int)_resourceLocation;
+			// A constant: the fields can change, and a read-only object must hash like an equal mutable one.
+			return 0;
 		}
 
 		[Browsable(false)]

@@ -96,5 +96,15 @@ namespace EvmeDex.Tests.Components
 			Assert.Equal("Pick the client.", database.Resource.Text);
 			Assert.Equal("Pick a client record.", copy.Resource.Text);
 		}
+
+		[Fact]
+		public void ReadOnlyColumnOrDialogItemInASet_IsFoundByAnEqualEditableCopy()
+		{
+			var column = new DataBaseColumn("Client Name");
+			var item = new DialogItemInfo("Client Name");
+
+			Assert.True(new System.Collections.Generic.HashSet<DataBaseColumn> { column.DeepCopy(true) }.Contains(column));
+			Assert.True(new System.Collections.Generic.HashSet<DialogItemInfo> { item.DeepCopy(true) }.Contains(item));
+		}
 	}
 }
