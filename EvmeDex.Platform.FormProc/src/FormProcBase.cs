@@ -109,7 +109,7 @@ namespace EvmeDex.Platform.FormProc {
 		}
 
 		public virtual void AssociateDataWithField(string data) {
-			new NotImplementedException("AssociateDataWithField");
+			throw new NotImplementedException("AssociateDataWithField");
 		}
 
 		public virtual bool InsertFile(string logicalFilename, string physicalFilename, IFormMarker mkr) {

@@ -40,5 +40,12 @@ namespace EvmeDex.Tests.FormProc
 				Assert.Equal("Total: \u00ABAmount\u00BB due", fp.GetText());
 			}
 		}
+
+		[Fact]
+		public void AProcessorThatDoesNotOverrideAssociateDataWithField_SaysSo()
+		{
+			var fp = new TextFormProcBase(EvmeDex.Platform.Utility.FileType.PlainTextTemplate);
+			Assert.Throws<System.NotImplementedException>(() => fp.AssociateDataWithField("Smith"));
+		}
 	}
 }
