@@ -330,8 +330,8 @@ namespace EvmeDex.Platform.Import
         // The line is captured before and after the change so the report can show both.
         var origStatement = GetStatement(script, pos);
 
-        // The token is replaced by its own text, or by "0" when that text was blank.
-        s.SetTokenText(txt);
+        // The number is replaced by a text literal of its own text, or of "0" when that text was blank.
+        s.SetTokenText("\"" + txt + "\"");
         script = s.GetSourceText();
 
         var newStatement = GetStatement(script, pos);

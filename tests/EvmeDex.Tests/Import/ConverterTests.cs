@@ -109,5 +109,18 @@ namespace EvmeDex.Tests.Import
 				Directory.Delete(folder, true);
 			}
 		}
+
+		[Fact]
+		public void Analyze_MakesANumberGivenToReplaceText_AndEnds()
+		{
+			var components = new ComponentCollection();
+			components.AddComponent(new NumberVariable("Temp"));
+			var calc = new ComputedVariable("Calc") { Script = "Temp = REPLACE(1.5, \"1\", \"2\")" };
+			components.AddComponent(calc);
+
+			var run = System.Threading.Tasks.Task.Run(() => ComponentAnalyzer.Analyze(components, new Log(), Path.GetTempPath()));
+			Assert.True(run.Wait(System.TimeSpan.FromSeconds(30)));
+			Assert.Equal("Temp = REPLACE(\"1.5\", \"1\", \"2\")", calc.Script);
+		}
 	}
 }
