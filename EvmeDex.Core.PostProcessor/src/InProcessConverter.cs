@@ -168,7 +168,7 @@ namespace EvmeDex.Core.PostProcessor
         }
 
         /// <summary>
-        /// Every compressed-document type is saved as DOCX, while RTF output is saved as RTF.
+        /// DOCX and every compressed-document type are saved as DOCX, while RTF output is saved as RTF.
         /// </summary>
         private static void ConvertHtmlFile(Stream source, string outFile, HDConvOpt convOpt, FileType outputType, bool compress)
         {
@@ -176,7 +176,7 @@ namespace EvmeDex.Core.PostProcessor
             {
                 case FileType.RichTextDocument:
                 case FileType.MSWordDocumentX:
-                    ConvertHtmlToRtfDocx(source, outFile, false);
+                    ConvertHtmlToRtfDocx(source, outFile, outputType == FileType.MSWordDocumentX);
                     break;
 
                 case FileType.DCX:
