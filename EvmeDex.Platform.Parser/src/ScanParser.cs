@@ -1377,7 +1377,7 @@ namespace EvmeDex.Platform.Parser
                     result = new TrueFalseValue();
                     resultType = ValType.TrueFalse;
                   }
-                if (expectedValType != ValType.Undefined && resultType != ValType.Unanswered && resultType != expectedValType)
+                if (expectedValType != ValType.Undefined && resultType != ValType.Unanswered && (expectedValType == ValType.Formattable ? !Value.IsFormattableType(resultType) : resultType != expectedValType))
                   {
                     SetError(I18N.WRONG_EXPR_TYPE1, new ScriptRange(exprStart, GetPrevTokenEnd()), Value.ValueName(result.Type()), Value.ValueName(expectedValType));
                     result = null;

@@ -868,7 +868,7 @@ namespace EvmeDex.Platform.Parser
                 }
 				else if (expectedValType != ValType.Undefined &&
 					valType != ValType.Undefined &&
-					valType != expectedValType)
+					(expectedValType == ValType.Formattable ? !Value.IsFormattableType(valType) : valType != expectedValType))
 				{
 					SetError(Resources.WRONG_EXPR_TYPE1,
 						ScriptRange.Create(pos, GetPrevTokenEnd()),

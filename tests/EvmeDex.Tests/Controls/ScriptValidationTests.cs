@@ -50,6 +50,14 @@ namespace EvmeDex.Tests.Controls
 		}
 
 		[Fact]
+		public void ComputationScript_FormattingANumber_IsValidAndGivesText()
+		{
+			var parser = new ValidationScanParser();
+			Assert.True(parser.Validate(ParseItem("FORMAT(Fee, \"9,999.00\")", new NumberVariable("Fee", 0)), out ValType resultType), parser.GetParseErrorText());
+			Assert.Equal(ValType.Text, resultType);
+		}
+
+		[Fact]
 		public void ComputationScript_SettingRecordsClearingErasingAskingAClauseFilteringARepeatAndAFormattedMerge_IsValid()
 		{
 			var home = new RecordVariable("Home");

@@ -68,6 +68,20 @@ namespace EvmeDex.Tests.Parser
 		}
 
 		[Fact]
+		public void ComputationScript_FormattingANumber_Translates()
+		{
+			var computation = new ComputedVariable("Amount", ValType.Text);
+			computation.Script = "FORMAT(Fee, \"9,999.00\")";
+			IComponentContext context = Context(new NumberVariable("Fee", 0), computation);
+
+			TranslatedComponent translated = TranslatePartToJavascriptParser.TranslateComponent(
+				context.FindComponent("Amount"), context, false);
+
+			Assert.False(translated.HasErrors, string.Join("; ", translated.Errors.Select(e => e.ToString())));
+			Assert.Contains("Fmt", translated.EmittedMethods);
+		}
+
+		[Fact]
 		public void ComputationScript_ReadingSelectionColumns_TranslatesToColumnReads()
 		{
 			// ".X" after a name scans as the strike dot command, which the parser takes as the column X;
