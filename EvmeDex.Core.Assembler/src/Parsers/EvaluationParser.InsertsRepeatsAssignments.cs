@@ -301,7 +301,7 @@ internal abstract partial class EvaluationParser : CParser, ITextMarkupBuilder
         // destination format is text, inserted strings are prepared by avoiding
         // cr/lf display characters and by inserting a blank if a null value was inserted
 
-        if(_formProc.GetSpecificType() != FORMPROC_SPECIFIC_TYPE.FST_RTF &&
+        if(_formProc.GetSpecificType() == FORMPROC_SPECIFIC_TYPE.FST_RTF ||
             _formProc.GetClass() == FORMPROC_CLASS.FC_TEXT &&
             (GetFormProcMode() == FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY || GetFormProcMode() == FormProcMode.Preview))
         {
