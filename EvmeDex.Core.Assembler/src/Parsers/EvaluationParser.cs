@@ -496,7 +496,7 @@ namespace EvmeDex.Core.Assembler.Parsers
       Logger.Log.EndParseTemplateField();
       if (_formProc.GetClass() == FORMPROC_CLASS.FC_TEXT)
       {
-        // delete EOP before field if template had field followed by "|", if evaluating, and no non-empty file was inserted by field
+        // delete EOP before field if template had field not followed by "|", if evaluating, and no non-empty file was inserted by field
         // we don't delete the EOP for insert or endrepeat since they could be on lines by themselves.
         if (_deleteEndOfPara &&
             fieldToken != Token.insertTkn && fieldToken != Token.endRepeatTkn &&
