@@ -186,7 +186,7 @@ namespace EvmeDex.Platform.Views.Common
                     // No detach here, so the source raises Remove and Add, which the source
                     // handler applies back to the wrapped list.
                     _sourceCollection.RemoveAt(e.OldStartingIndex);
-                    _sourceCollection.Insert(e.NewStartingIndex, (TValue)e.NewItems[0]);
+                    _sourceCollection.Insert(e.NewStartingIndex, ((TValueWrapper)e.NewItems[0]).Value);
                     break;
 
                 case NotifyCollectionChangedAction.Add:

@@ -82,6 +82,11 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			columns.DeleteItemCommand.Execute();
 			Assert.Equal(new[] { "Age", "Name" }, table.Fields.Select(f => f.Name));
 			Assert.False(columns.FieldsWithValidation[0].HasErrors);
+
+			// The grid replacing a row hands the new row's column to the table.
+			columns.FieldsWithValidation[0] = new RecordDefinitionValidation(NameKind.RecordField) { Value = new RecordFieldDef("Surname", ValType.Text) };
+			Assert.Equal(new[] { "Surname", "Name" }, table.Fields.Select(f => f.Name));
+			Assert.Equal(3, columns.FieldsWithValidation.Count);
 		}
 
 		[Fact]
