@@ -579,6 +579,11 @@ namespace EvmeDex.Platform.Author.Views.Templates {
         // HasContent then stays false and the panel is reset below instead of showing half-loaded
         // data.
         var td = await Model.GetTemplateDetailsAsync(templatePath);
+        // A later selection, or a cleared panel, has moved TemplateFileName on while this load ran:
+        // its details are dropped so they don't overwrite the newer panel.
+        if (!templatePath.Equals(TemplateFileName, StringComparison.OrdinalIgnoreCase)) {
+          return;
+        }
         if (td != null) {
           TemplateIcon = "pack://application:,,,/Images/doc_text_lrg.png"; // local default
           if (string.IsNullOrWhiteSpace(td.Title)) {
