@@ -63,7 +63,7 @@ namespace EvmeDex.Platform.Views.Developer
         /// <param name="varField"><see cref="IVariableField"/> variable field instance</param>
         public CompType ApplyUpperPropertiesToDecisionTree(IVariableField varField, IFieldEditorComponentContext _componentContext)
         {
-            var comp = _componentContext.FindComponent(varField.VariableName);
+            var comp = varField != null ? _componentContext.FindComponent(varField.VariableName) : null;
             // A name that matches no component is treated as CompType.None, which maps to an
             // Undefined field type.
             var compType = comp == null ? CompType.lastType : comp.CompType;

@@ -327,6 +327,18 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			}
 		}
 
+		[Fact]
+		public async Task MergeVariable_AppliedWithNoField_IsLeftUndefined()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var components = new FieldEditorComponentContext(new EditorComponentContext(await CreateComponentsAsync(content)));
+				var spec = new FieldSpecification(components, new FieldEditorRegistry()).VariableFieldSpec;
+
+				Assert.Equal(CompType.lastType, spec.ApplyUpperPropertiesToDecisionTree(null, components));
+			}
+		}
+
 		/// <summary>A template model with no selection and no fields: every member returns its default.</summary>
 		private sealed class NoSelectionModel : System.Runtime.Remoting.Proxies.RealProxy
 		{
