@@ -1148,8 +1148,7 @@ namespace EvmeDex.Platform.Views.Developer {
             //if there are existing fields inside the selection, allow a restore neither to unbalanced fields nor to non-paired field types
             if(rangeFields.Count > 0) {
                 TopFieldType choice = tree.TopFieldType.Choice;
-                // Only paired kinds can wrap existing fields. A Variable choice is refused here,
-                // and any other kind throws from IsFieldTypePaired.
+                // Only paired kinds can wrap existing fields; any other choice is refused here.
                 if(!IsFieldTypePaired(choice)) {
                     errMsg = "Cannot insert a non-paired field when existing fields are selected.";
                     return false;
@@ -1164,8 +1163,7 @@ namespace EvmeDex.Platform.Views.Developer {
         }
 
         /// <summary>
-        /// Any kind other than ConditionalRegion, Repeat or Merge throws, so callers must only
-        /// pass those three.
+        /// Only ConditionalRegion and Repeat may wrap selected fields; any other kind returns false.
         /// </summary>
         bool IsFieldTypePaired(TopFieldType fieldType) {
             if(fieldType == TopFieldType.ConditionalRegion ||
@@ -1175,7 +1173,7 @@ namespace EvmeDex.Platform.Views.Developer {
             if(fieldType == TopFieldType.Merge)
                 return false;
 
-            throw new Exception("TopFieldType not supported in IsFieldTypePaired.");
+            return false;
         }
 
         /// <summary>

@@ -328,6 +328,22 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public async Task SavedElseChoice_RestoredOverSelectedFields_IsRefusedWithItsReason()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var editorContext = new EditorComponentContext(await CreateComponentsAsync(content));
+				var tree = new FieldSpecification(new FieldEditorComponentContext(editorContext), new FieldEditorRegistry());
+				tree.TopFieldType.Choice = TopFieldType.ModifyConditionalRegion;
+				var model = new NoSelectionModel { SelectedFields = new List<Field> { new TextualVariableField("1") } };
+				var suggester = new FieldSuggester((IFieldEditorTemplateModel)model.GetTransparentProxy(), editorContext, new FieldEditorRegistry(), null);
+
+				Assert.False(suggester.IsDecisionTreeRestorationAllowedForSelection(tree, out string reason));
+				Assert.Equal("Cannot insert a non-paired field when existing fields are selected.", reason);
+			}
+		}
+
+		[Fact]
 		public async Task MergeVariable_AppliedWithNoField_IsLeftUndefined()
 		{
 			using (var content = new FileSystemContentRepository())
@@ -339,14 +355,17 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			}
 		}
 
-		/// <summary>A template model with no selection and no fields: every member returns its default.</summary>
+		/// <summary>A template model whose selection starts and ends outside any field: every member returns its default, but for the selected fields when set.</summary>
 		private sealed class NoSelectionModel : System.Runtime.Remoting.Proxies.RealProxy
 		{
+			public List<Field> SelectedFields;
 			public NoSelectionModel() : base(typeof(IFieldEditorTemplateModel)) { }
 
 			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
 			{
 				var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+				if (call.MethodName == nameof(IFieldEditorTemplateModel.GetSelectedFields))
+					return new System.Runtime.Remoting.Messaging.ReturnMessage(SelectedFields, null, 0, call.LogicalCallContext, call);
 				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
 				object value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
