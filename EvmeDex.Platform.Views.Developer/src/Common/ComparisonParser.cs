@@ -356,8 +356,8 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
                 while (token != Token.rightParenTkn && token != Token.endOfSrcTkn) {
 
-                    // Surplus arguments stop the loop, and the count check below then fails.
-                    if (currentNum >= compVar.Parameters.Count) break;
+                    // Surplus arguments stop the loop and fail the parse.
+                    if (currentNum >= compVar.Parameters.Count) { result = false; break; }
 
                     var expectedParm = compVar.Parameters[currentNum];
 

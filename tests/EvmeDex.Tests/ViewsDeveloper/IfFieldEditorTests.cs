@@ -275,7 +275,7 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
-		public async Task ComputationField_WrittenWithoutItsParameter_LoadsIntoTheEditor()
+		public async Task ComputationField_WrittenWithoutItsParameterOrWithOneTooMany_IsReadAsWritten()
 		{
 			using (var content = new FileSystemContentRepository())
 			{
@@ -290,6 +290,10 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				editor.WriteFieldToDecisionTree(field);
 
 				Assert.Equal("Twice", editor.VariableFieldSpec.VariableName.ResolvedChoice);
+				// Read as the one-parameter computation, a condition's second argument would be dropped when the field is written.
+				var parser = new ComparisonParser(components);
+				Assert.Equal(ExpressionValueFieldType.compVarType, parser.ParseExpression("Twice(1)"));
+				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1, 2)"));
 			}
 		}
 
