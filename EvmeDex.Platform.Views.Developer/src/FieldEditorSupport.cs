@@ -36,6 +36,8 @@ namespace EvmeDex.Platform.Views.Developer
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.LessThanOrEqual, ValType = Answers.ValType.Date, Text = s_resourceAccessor.GetLocalizedString("comp_dateOnOrBefore"), Token = Utility.Token.lessThanEquTkn, PairedToken = Utility.Token.noTkn},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.IsTrue, ValType = Answers.ValType.TrueFalse, Text = s_resourceAccessor.GetLocalizedString("comp_IsTrue"), Token = Utility.Token.noTkn, PairedToken = Utility.Token.noTkn},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.IsNotTrue, ValType = Answers.ValType.TrueFalse, Text = s_resourceAccessor.GetLocalizedString("comp_IsNotTrue"), Token = Utility.Token.notTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.Equal, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_textEqual"), Token = Utility.Token.equalTkn, PairedToken = Utility.Token.noTkn},
+                                                     new OperatorTextToken() { Operator = Common.ComparisonOperator.NotEqual, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_textNotEqual"), Token = Utility.Token.notEqualTkn, PairedToken = Utility.Token.noTkn},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.noTkn},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.NotContains, ValType = Answers.ValType.MultipleChoice, Text = s_resourceAccessor.GetLocalizedString("comp_msDoNotContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.notTkn},
                                                      new OperatorTextToken() { Operator = Common.ComparisonOperator.Contains, ValType = Answers.ValType.TextList, Text = s_resourceAccessor.GetLocalizedString("comp_msContain"), Token = Utility.Token.containsTkn, PairedToken = Utility.Token.noTkn},
@@ -164,7 +166,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public static IEnumerable<OperatorTextToken> GetMultipleSelectOperators()
         {
-            return _listEx.Where(info => info.ValType == Answers.ValType.MultipleChoice);
+            return _listEx.Where(info => info.ValType == Answers.ValType.MultipleChoice && info.Token == Utility.Token.containsTkn);
         }
 
         /// <summary>

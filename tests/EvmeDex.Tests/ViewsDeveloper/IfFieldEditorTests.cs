@@ -332,6 +332,24 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public async Task Condition_OnAMultipleChoiceVariable_OffersTheOperatorsOfItsKindOfSelection()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				IComponentRepositoryContext context = await CreateComponentsAsync(content);
+				context.Repository.Add(new MultipleChoiceVariable("Colour"));
+				context.Repository.Add(new MultipleChoiceVariable("Colours") { Style = MultipleChoiceStyle.Checkboxes });
+				var components = new FieldEditorComponentContext(new EditorComponentContext(context));
+
+				Assert.Equal(new[] { ComparisonOperator.Equal, ComparisonOperator.NotEqual },
+					ComparisonOperatorInfo.GetOperators(ValType.MultipleChoice, "Colour", components).Select(o => o.Operator).ToArray());
+				Assert.Equal(new[] { ComparisonOperator.Contains, ComparisonOperator.NotContains },
+					ComparisonOperatorInfo.GetOperators(ValType.MultipleChoice, "Colours", components).Select(o => o.Operator).ToArray());
+				Assert.Equal(new[] { ComparisonOperator.Contains, ComparisonOperator.NotContains }, ComparisonOperatorInfo.GetMultipleSelectOperators().Select(o => o.Operator).ToArray());
+			}
+		}
+
+		[Fact]
 		public async Task SavedElseChoice_RestoredOverSelectedFields_IsRefusedWithItsReason()
 		{
 			using (var content = new FileSystemContentRepository())
