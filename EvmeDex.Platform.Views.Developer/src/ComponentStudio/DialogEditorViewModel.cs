@@ -930,7 +930,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		private void SetRepeatType(RepeatType? j)
 		{
-			Dialog.RepeatType = j.HasValue ? j.Value : RepeatType.None;
+			RepeatType = j.HasValue ? j.Value : RepeatType.None;
 			RaisePropertyChanged("RepeatType");
 		}
 
