@@ -23,7 +23,7 @@ namespace EvmeDex.Platform.Views.Developer
 					return new InsertFieldView();
 
 				case InsertExternalContentOptionType.Image:
-					return new InsertFromExternalFileView();
+					return new InsertImageFieldView();
 
 				default:
 					// Unknown options produce no child view.
