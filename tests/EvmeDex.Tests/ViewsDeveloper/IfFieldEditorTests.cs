@@ -275,7 +275,7 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
-		public async Task ComputationField_WrittenWithoutItsParameter_LoadsIntoTheEditor()
+		public async Task ComputationField_WrittenWithoutItsParameterOrWithOneTooMany_IsReadAsWritten()
 		{
 			using (var content = new FileSystemContentRepository())
 			{
@@ -290,6 +290,10 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				editor.WriteFieldToDecisionTree(field);
 
 				Assert.Equal("Twice", editor.VariableFieldSpec.VariableName.ResolvedChoice);
+				// Read as the one-parameter computation, a condition's second argument would be dropped when the field is written.
+				var parser = new ComparisonParser(components);
+				Assert.Equal(ExpressionValueFieldType.compVarType, parser.ParseExpression("Twice(1)"));
+				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1, 2)"));
 			}
 		}
 
@@ -327,14 +331,63 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			}
 		}
 
-		/// <summary>A template model with no selection and no fields: every member returns its default.</summary>
+		[Fact]
+		public async Task Condition_OnAMultipleChoiceVariable_OffersTheOperatorsOfItsKindOfSelection()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				IComponentRepositoryContext context = await CreateComponentsAsync(content);
+				context.Repository.Add(new MultipleChoiceVariable("Colour"));
+				context.Repository.Add(new MultipleChoiceVariable("Colours") { Style = MultipleChoiceStyle.Checkboxes });
+				var components = new FieldEditorComponentContext(new EditorComponentContext(context));
+
+				Assert.Equal(new[] { ComparisonOperator.Equal, ComparisonOperator.NotEqual },
+					ComparisonOperatorInfo.GetOperators(ValType.MultipleChoice, "Colour", components).Select(o => o.Operator).ToArray());
+				Assert.Equal(new[] { ComparisonOperator.Contains, ComparisonOperator.NotContains },
+					ComparisonOperatorInfo.GetOperators(ValType.MultipleChoice, "Colours", components).Select(o => o.Operator).ToArray());
+				Assert.Equal(new[] { ComparisonOperator.Contains, ComparisonOperator.NotContains }, ComparisonOperatorInfo.GetMultipleSelectOperators().Select(o => o.Operator).ToArray());
+			}
+		}
+
+		[Fact]
+		public async Task SavedElseChoice_RestoredOverSelectedFields_IsRefusedWithItsReason()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var editorContext = new EditorComponentContext(await CreateComponentsAsync(content));
+				var tree = new FieldSpecification(new FieldEditorComponentContext(editorContext), new FieldEditorRegistry());
+				tree.TopFieldType.Choice = TopFieldType.ModifyConditionalRegion;
+				var model = new NoSelectionModel { SelectedFields = new List<Field> { new TextualVariableField("1") } };
+				var suggester = new FieldSuggester((IFieldEditorTemplateModel)model.GetTransparentProxy(), editorContext, new FieldEditorRegistry(), null);
+
+				Assert.False(suggester.IsDecisionTreeRestorationAllowedForSelection(tree, out string reason));
+				Assert.Equal("Cannot insert a non-paired field when existing fields are selected.", reason);
+			}
+		}
+
+		[Fact]
+		public async Task MergeVariable_AppliedWithNoField_IsLeftUndefined()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var components = new FieldEditorComponentContext(new EditorComponentContext(await CreateComponentsAsync(content)));
+				var spec = new FieldSpecification(components, new FieldEditorRegistry()).VariableFieldSpec;
+
+				Assert.Equal(CompType.lastType, spec.ApplyUpperPropertiesToDecisionTree(null, components));
+			}
+		}
+
+		/// <summary>A template model whose selection starts and ends outside any field: every member returns its default, but for the selected fields when set.</summary>
 		private sealed class NoSelectionModel : System.Runtime.Remoting.Proxies.RealProxy
 		{
+			public List<Field> SelectedFields;
 			public NoSelectionModel() : base(typeof(IFieldEditorTemplateModel)) { }
 
 			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
 			{
 				var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+				if (call.MethodName == nameof(IFieldEditorTemplateModel.GetSelectedFields))
+					return new System.Runtime.Remoting.Messaging.ReturnMessage(SelectedFields, null, 0, call.LogicalCallContext, call);
 				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
 				object value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
