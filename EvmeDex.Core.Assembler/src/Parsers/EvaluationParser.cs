@@ -451,11 +451,11 @@ namespace EvmeDex.Core.Assembler.Parsers
             if (InHiddenFieldInsertMode())
             {
               // In hidden-field mode a non-evaluated field is still kept hidden inside tables. It
-              // is also kept when it is the END IF or REPEAT that closes a block entered while
+              // is also kept when it is the END IF or END REPEAT that closes a block entered while
               // evaluating, so the output keeps its matching control field.
               if (tpf.InTable()) fa = FieldAction.HideField;
               else if ((_token == Token.endIfTkn && GetCondStackDepth() > 0 && (GetTopCondFlags() & PARSE_EVAL_ON) != 0) ||
-                       (_token == Token.repeatTkn && GetRepeatStackDepth() > 0 && (GetTopRepeatFlags() & PARSE_RPT_EVAL_ON) != 0)) fa = FieldAction.HideField;
+                       (_token == Token.endRepeatTkn && GetRepeatStackDepth() > 0 && (GetTopRepeatFlags() & PARSE_RPT_EVAL_ON) != 0)) fa = FieldAction.HideField;
               else fa = FieldAction.DeleteField;
             }
             else fa = FieldAction.DeleteField;
