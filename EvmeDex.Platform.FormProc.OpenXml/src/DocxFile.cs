@@ -26,6 +26,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 	{
 		private WordprocessingDocument _doc;
 		private Stream _stream;
+		private Stream _callerStream;
 		private bool _editable;
 
 		public bool New()
@@ -102,7 +103,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				// A read-only stream opens the package read-only; the caller keeps ownership of
 				// the stream passed in.
 				_editable = source.CanWrite;
-				_stream = source;
+				_stream = _callerStream = source;
 				_doc = WordprocessingDocument.Open( _stream, _editable );
 				_fileName = string.Empty;
 
@@ -186,7 +187,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 					_stream.Position = 0;
 					_stream.CopyTo( file );
 				}
-				_stream.Dispose();
+				if ( _stream != _callerStream ) _stream.Dispose();
 				_stream = null;
 				_fileName = null;
 			}
@@ -207,7 +208,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 				_doc = null;
 				if ( _stream != null )
 				{
-					_stream.Dispose();
+					if ( _stream != _callerStream ) _stream.Dispose();
 					_stream = null;
 				}
 				_fileName = null;
@@ -391,7 +392,7 @@ namespace EvmeDex.Platform.FormProc.OpenXml
 					}
 					if ( _stream != null )
 					{
-						_stream.Dispose();
+						if ( _stream != _callerStream ) _stream.Dispose();
 						_stream = null;
 					}
 				}

@@ -243,5 +243,23 @@ namespace EvmeDex.Tests.FormProc
 			Assert.True(((IFormProc)fp).HasError());
 			Assert.NotEqual("", ((IFormProc)fp).GetErrorText());
 		}
+
+		[Fact]
+		public void DocxFileLeavesACallersStreamOpen()
+		{
+			byte[] bytes = File.ReadAllBytes(MakeDocx("own.docx", Para("Mine")));
+			var closed = new MemoryStream(bytes);
+			var file = new DocxFile();
+			Assert.True(file.Open(closed), file.Error);
+			file.Close();
+			var disposed = new MemoryStream(bytes);
+			using (var other = new DocxFile())
+				Assert.True(other.Open(disposed), other.Error);
+			var written = new MemoryStream(bytes);
+			var third = new DocxFile();
+			Assert.True(third.Open(written), third.Error);
+			Assert.True(third.WriteTo(Path.Combine(_dir, "copy.docx")), third.Error);
+			Assert.True(closed.CanRead && disposed.CanRead && written.CanRead);
+		}
 	}
 }
