@@ -218,11 +218,11 @@ namespace EvmeDex.Core.Assembler.Parsers
       {
         bool b;
         // format holds the repeat options: [0] group parts, [1] and [2] sort arguments, [3]
-        // filter, [4] order. For example, "S" in [4] filters the list first and then sorts it. Any
-        // other value sorts first and then filters.
-        if (format[4] == "S")  // sort after
+        // filter, [4] order. For example, "S" in [4] sorts the list first and then filters it. Any
+        // other value filters first and then sorts.
+        if (format[4] == "S")  // sort first
           b = SortRepeatList(format[1], format[2]) && FilterRepeatList(format[3]);
-        else // sort before(default)
+        else // sort after (default)
           b = FilterRepeatList(format[3]) && SortRepeatList(format[1], format[2]);
 
         if (b)
