@@ -415,12 +415,15 @@ namespace EvmeDex.Platform.Components
             sWrapper.Append("\" ");
             sWrapper.Append(CMPX_VERSION);
             sWrapper.Append("=\"");
-            // Raised to at least 12 so the wrapper passes the 10 to 12 version check. For example,
-            // an outer FileVersion of 10 is written as 12.
-            sWrapper.Append(Math.Max(12, collection.FileVersion));
+            // The outer version, already checked, so the inner sections are read as they were written.
+            sWrapper.Append(collection.FileVersion);
             sWrapper.Append("\"");
             // The inner load starts with ResetCollection. Anything kept from the outer element
-            // therefore has to be carried through these wrapper attributes.
+            // therefore has to be carried through the wrapper: these attributes and the metadata.
+            if (collection.SaveAsVersion != SaveAsVersion.CURRENT)
+                sWrapper.Append(" " + CMPX_SAVEASVERSION + "=\"" + (int)collection.SaveAsVersion + "\"");
+            if (!string.IsNullOrEmpty(GetPointedToCmp(collection)))
+                sWrapper.Append(" " + CMPX_POINTED_CMP + "=\"" + LibraryBuilder.EncodeXmlAttribute(GetPointedToCmp(collection)) + "\"");
             if (collection.UnknownXmlAttributes != null)
             {
                 foreach (var a in collection.UnknownXmlAttributes)
@@ -440,6 +443,8 @@ namespace EvmeDex.Platform.Components
                 }
             }
             sWrapper.Append(">\r\n");
+            if (!string.IsNullOrEmpty(collection.MetaDataXml))
+                sWrapper.Append("<" + NsPrefix + ":" + CMPX_METADATA + ">" + collection.MetaDataXml + "</" + NsPrefix + ":" + CMPX_METADATA + ">");
             sWrapper.Append(sDecrypted);
             sWrapper.Append("</");
             sWrapper.Append(NsPrefix);

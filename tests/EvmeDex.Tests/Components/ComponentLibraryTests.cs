@@ -69,6 +69,22 @@ namespace EvmeDex.Tests.Components
 		}
 
 		[Fact]
+		public void LockedComponentLibrary_SavedForAnOlderVersion_KeepsItsVersionsPreferencesAndMetadata()
+		{
+			var collection = new ComponentCollection();
+			collection.SetPrefString("(ADDITIONAL_TEMPLATES)", "a.docx|b.docx");
+			collection.SecurityFlags = SecurityOption.LOCK_FILE;
+			collection.SaveAsVersion = SaveAsVersion.EVMEDEX2009;
+			string xml = Save(collection).Replace("<hd:data", "<hd:metadata><note /></hd:metadata><hd:data");
+
+			ComponentCollection loaded = ComponentXmlSerializer.DeserializeComponentCollection(new StringReader(xml));
+			Assert.Equal(SaveAsVersion.EVMEDEX2009, loaded.SaveAsVersion);
+			Assert.Equal(10, loaded.FileVersion);
+			Assert.Equal("a.docx|b.docx", loaded.GetPrefString("(ADDITIONAL_TEMPLATES)", null));
+			Assert.Contains("<note />", Save(loaded));
+		}
+
+		[Fact]
 		public void ComponentLibrary_WithAnUnknownComponentType_IsRejected()
 		{
 			var collection = new ComponentCollection();
