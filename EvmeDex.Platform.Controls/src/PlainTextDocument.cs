@@ -424,9 +424,9 @@ namespace EvmeDex.Platform.Controls {
 		public bool ReplaceCurrentAndFindNext(string searchText, string replaceText, TextPointer endPosition, bool matchCase, bool matchWholeWord) {
 			if (!Selection.IsEmpty) {
 				var selectionText = Selection.Text;
-				if (MatchText(selectionText, searchText, matchCase, matchWholeWord) != -1) {
-					// The whole selection is replaced, not just the matched part. FindNext then
-					// continues from the end of the new selection.
+				if (MatchText(selectionText, searchText, matchCase, matchWholeWord) != -1 && FindMatch(Selection.Start, Selection.End, searchText, matchCase, matchWholeWord)) {
+					// The match within the selection is selected and replaced, not the rest of the
+					// selection. FindNext then continues from the end of the new selection.
 					Selection.Text = replaceText;
 				}
 			}
