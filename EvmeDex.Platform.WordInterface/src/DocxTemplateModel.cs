@@ -1158,10 +1158,8 @@ namespace EvmeDex.Platform.WordInterface {
 			IWordParagraph sourceParagraph = GetParagraph(source);
 			IWordParagraph destinationParagraph = GetParagraph(destination);
 			if ((sourceParagraph != null) && (destinationParagraph != null)) {
-				IWordParagraphFormat ss = destinationParagraph.Format.Duplicate;
-				// The source paragraph receives a copy of the destination's format, the reverse of
-				// the comment above this method.
-				sourceParagraph.Format = (ss);
+				IWordParagraphFormat ss = sourceParagraph.Format.Duplicate;
+				destinationParagraph.Format = (ss);
 			}
 		}
 		public void ClearParagraphStyle(ITextRange pos) {
