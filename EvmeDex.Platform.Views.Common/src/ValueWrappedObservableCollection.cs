@@ -306,9 +306,10 @@ namespace EvmeDex.Platform.Views.Common
 
                 case NotifyCollectionChangedAction.Reset:
                     // A Reset carries no item details, so the whole wrapped list is rebuilt from
-                    // the source.
+                    // the source. Initialize subscribes the new list and validates, so the steps
+                    // below are not repeated.
                     Initialize(_sourceCollection, OwnerValidation);
-                    break;
+                    return;
             }
             // Validate after each change - just to populate errors
             WrappedCollection.CollectionChanged += WrappedCollection_CollectionChanged;

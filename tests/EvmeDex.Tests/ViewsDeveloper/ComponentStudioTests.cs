@@ -87,6 +87,13 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			columns.FieldsWithValidation[0] = new RecordDefinitionValidation(NameKind.RecordField) { Value = new RecordFieldDef("Surname", ValType.Text) };
 			Assert.Equal(new[] { "Surname", "Name" }, table.Fields.Select(f => f.Name));
 			Assert.Equal(3, columns.FieldsWithValidation.Count);
+
+			// Clearing the table rebuilds the grid; a row the grid then deletes leaves the table once.
+			table.ClearFields();
+			table.AddField("Name", ValType.Text);
+			table.AddField("Age", ValType.Number);
+			columns.FieldsWithValidation.RemoveAt(0);
+			Assert.Equal(new[] { "Age" }, table.Fields.Select(f => f.Name));
 		}
 
 		[Fact]
