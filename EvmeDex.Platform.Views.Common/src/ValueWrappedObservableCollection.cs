@@ -154,12 +154,17 @@ namespace EvmeDex.Platform.Views.Common
 
             // Only writes when the wrapper differs, so an unchanged edit raises no change on the
             // source.
-            if (!WrappedCollection[index].IsEqualTo(_sourceCollection[index]))
+            if (index < _sourceCollection.Count && !WrappedCollection[index].IsEqualTo(_sourceCollection[index]))
             {
                 _sourceCollection[index] = WrappedCollection[index].Value;
             }
 
             _sourceCollection.CollectionChanged += SourceCollection_CollectionChanged;
+
+            // The blank row's value joins the source once the handler is back, so the source
+            // handler keeps that row and appends a new blank one.
+            if (index == _sourceCollection.Count)
+                (AddToSourceCollectionCallback ?? _sourceCollection.Add)(wrapper.Value);
         }
 
         /// <summary>

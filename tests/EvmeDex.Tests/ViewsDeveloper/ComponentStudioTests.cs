@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -7,6 +8,8 @@ using EvmeDex.Platform.Components;
 using EvmeDex.Platform.Content;
 using EvmeDex.Platform.FileSystemContent;
 using EvmeDex.Platform.Utility;
+using EvmeDex.Platform.Views;
+using EvmeDex.Platform.Views.Common;
 using EvmeDex.Platform.Views.Developer;
 using EvmeDex.Platform.Views.Developer.ComponentStudio;
 using Prism.Services.Dialogs;
@@ -94,6 +97,19 @@ namespace EvmeDex.Tests.ViewsDeveloper
 			table.AddField("Age", ValType.Number);
 			columns.FieldsWithValidation.RemoveAt(0);
 			Assert.Equal(new[] { "Age" }, table.Fields.Select(f => f.Name));
+		}
+
+		[Fact]
+		public void StringRows_TheBlankRowFilledIn_JoinsTheSourceAndANewBlankRowFollows()
+		{
+			var source = new ObservableCollection<string> { "Red" };
+			var rows = new ValueWrappedObservableCollection<string, StringValueWrapper>(() => new StringValueWrapper());
+			rows.Initialize(source, null);
+
+			rows.WrappedCollection[1].Value = "Green";
+			Assert.Equal(new[] { "Red", "Green" }, source);
+			source.RemoveAt(0);
+			Assert.Equal(new[] { "Green", null }, rows.WrappedCollection.Select(r => r.Value));
 		}
 
 		[Fact]
