@@ -543,6 +543,12 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 }
             }
 
+            // Cancel at a prompt stops the whole paste.
+            if (cancelled)
+            {
+                return;
+            }
+
             // Do we have anything to do?
             var componentCount = componentsToAdd.Count + existingToReplace.Count;
             // All additions and replacements form one undo step, whose caption gives the count
