@@ -964,7 +964,7 @@ namespace EvmeDex.Platform.Views.Developer
             string oldPointedToCmp = templateContext.TemplateProperties.PointedToCmp;
             string newPointedToCmp = properties.PointedToCmp;
 
-            string oldComponentFileName = oldComponentRepositoryContext.FilePath, newComponentFileName = null;
+            string oldComponentFileName = oldComponentRepositoryContext?.FilePath, newComponentFileName = null;
 
             bool closeComponentStudio = false;
 
@@ -1035,7 +1035,7 @@ namespace EvmeDex.Platform.Views.Developer
             if (newComponentRepositoryContext != null)
             {
                 // Release the old context.  If this is the last external reference, prompt to save unsaved changes and close the old ComponentStudio
-                if (contentRepository.GetComponentRepositoryContextReferenceCount(oldComponentRepositoryContext) == 1)
+                if (oldComponentRepositoryContext != null && contentRepository.GetComponentRepositoryContextReferenceCount(oldComponentRepositoryContext) == 1)
                 {
                     if (oldComponentRepositoryContext.IsModified)
                     {
@@ -1097,7 +1097,8 @@ namespace EvmeDex.Platform.Views.Developer
                     TemplateTranslationService?.ReleaseComponentTracker(oldComponentRepositoryContext);
                 }
 
-                contentRepository.ReleaseComponentRepositoryContext(oldComponentRepositoryContext);
+                if (oldComponentRepositoryContext != null)
+                    contentRepository.ReleaseComponentRepositoryContext(oldComponentRepositoryContext);
 
                 // Only raised after a completed switch. Every cancelled or failed path returns or
                 // skips before this point.
