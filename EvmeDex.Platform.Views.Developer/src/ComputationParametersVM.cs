@@ -195,15 +195,15 @@ namespace EvmeDex.Platform.Views.Developer
                     }
                 }
 
-                // Reached with cv null as well. FieldParameters is then left as it was, and
-                // cv.Parameters is read only if that list has any entries.
+                // Reached with cv null as well. FieldParameters is then left as it was, and each
+                // stored expression gets an unnamed Boolean row.
                 Parameters.Clear();
                 for (var i = 0; i < FieldParameters.Count; i++)
                 {
                     var parameterExpression = FieldParameters[i];
                     // An index past the definitions gets an unnamed Boolean definition, so every
                     // stored expression still gets a row.
-                    var compParamDef = i >= cv.Parameters.Count ? new CompParameterDef { Type = ValType.TrueFalse } : cv.Parameters[i];
+                    var compParamDef = cv == null || i >= cv.Parameters.Count ? new CompParameterDef { Type = ValType.TrueFalse } : cv.Parameters[i];
                     Parameters.Add(new FieldComputationParameter<T>(compParamDef.Name, compParamDef.Type, parameterExpression, this, RepositoryHelper, _fieldPropertyGovernor, _eventAggregator, _dialogService));
                 }
             }

@@ -309,6 +309,23 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public void ComputationField_WhoseComputationCannotBeRead_KeepsARowForEachStoredParameter()
+		{
+			var helper = new CallLog(typeof(IFieldEditorRepositoryHelper));
+			// The descriptor found for the name gives no computation.
+			helper.Returns[nameof(IFieldEditorRepositoryHelper.GetComponentDescriptorByNameAndType)] = new CallLog(typeof(IComponentDescriptor)).GetTransparentProxy();
+			helper.Returns[nameof(IScriptEditContextFactory.CreateScriptEditContext)] = new CallLog(typeof(IScriptEditContext)).GetTransparentProxy();
+			var parameters = new EvmeDex.Platform.Views.Developer.FieldEditor.PlaceholderComputationParametersVM(null, (IFieldEditorRepositoryHelper)helper.GetTransparentProxy(), null, null, null);
+			var field = new ComputationField("1");
+			field.Parameters.Add("Amount");
+			parameters.SelectedField = field;
+
+			parameters.UpdateParametersForView("Twice");
+
+			Assert.Equal(new[] { "Amount" }, parameters.Parameters.Select(p => p.Expression));
+		}
+
+		[Fact]
 		public async Task EndRepeatField_AnUpdateThatFails_StillClosesItsUndoGroup()
 		{
 			using (var content = new FileSystemContentRepository())
@@ -417,6 +434,7 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		private sealed class CallLog : System.Runtime.Remoting.Proxies.RealProxy
 		{
 			public readonly List<string> Calls = new List<string>();
+			public readonly Dictionary<string, object> Returns = new Dictionary<string, object>();
 			public CallLog(Type type) : base(type) { }
 
 			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
@@ -424,7 +442,7 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
 				Calls.Add(call.MethodName);
 				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
-				object value = type == typeof(string) ? "1" : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+				object value = Returns.TryGetValue(call.MethodName, out object set) ? set : type == typeof(string) ? "1" : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
 			}
 		}
