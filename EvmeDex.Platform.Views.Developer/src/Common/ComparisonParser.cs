@@ -255,6 +255,8 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             var token = scanner.GetToken(true);
 
             var parsingParamsSucceeded = ParseParameters(ref token, compVar, scanner);
+            // A bare computation is one where nothing follows its parameters.
+            var endsAfterParams = token == Token.endOfSrcTkn;
 
             bool valueParsed = false;
             ParseValueType(scanner, computationResultType, ref token, ref valueParsed);
@@ -263,7 +265,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
             if (token == Token.endOfSrcTkn && valueParsed) {
                 return ExpressionValueFieldType.compVarType;
             }
-            else if (parsingParamsSucceeded && token == Token.endOfSrcTkn) {
+            else if (parsingParamsSucceeded && endsAfterParams) {
                 Operator = ComparisonOperator.none;
                 Value = "";
                 return ExpressionValueFieldType.compVarType;

@@ -294,6 +294,8 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				var parser = new ComparisonParser(components);
 				Assert.Equal(ExpressionValueFieldType.compVarType, parser.ParseExpression("Twice(1)"));
 				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1, 2)"));
+				// A comparison whose value does not parse is no bare computation.
+				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1) = \"ten\""));
 			}
 		}
 
