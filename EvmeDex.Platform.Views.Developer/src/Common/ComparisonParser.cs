@@ -284,19 +284,18 @@ namespace EvmeDex.Platform.Views.Developer.Common {
 
         private void ParseValueType(IScanner scanner, EvmeDex.Platform.Answers.ValType computationResultType, ref Token token, ref bool valueParsed, bool requireRightParen) {
 
-            // This only resets the flag. The switch still runs, so an invalid operator is caught
-            // only when the value parse itself fails.
-            if (!ComparisonOperatorInfo.IsTokenValidForType(computationResultType, token))
-                valueParsed = false;
+            // For a date, number or text the current token is the operator, so its value is read
+            // only after an operator valid for the type.
+            var operatorValid = ComparisonOperatorInfo.IsTokenValidForType(computationResultType, token);
 
             switch (computationResultType) {
 
                 case EvmeDex.Platform.Answers.ValType.Date:
-                    if (ParseDateValues(ref token, scanner)) valueParsed = true;
+                    if (operatorValid && ParseDateValues(ref token, scanner)) valueParsed = true;
                     break;
 
                 case EvmeDex.Platform.Answers.ValType.Number:
-                    if (ParseNumberValues(ref token, scanner)) valueParsed = true;
+                    if (operatorValid && ParseNumberValues(ref token, scanner)) valueParsed = true;
                     break;
 
                 case EvmeDex.Platform.Answers.ValType.TrueFalse:
@@ -304,7 +303,7 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                     break;
 
                 case EvmeDex.Platform.Answers.ValType.Text:
-                    if (ParseTextValues(ref token, scanner)) valueParsed = true;
+                    if (operatorValid && ParseTextValues(ref token, scanner)) valueParsed = true;
                     break;
 
                 case EvmeDex.Platform.Answers.ValType.DateList:

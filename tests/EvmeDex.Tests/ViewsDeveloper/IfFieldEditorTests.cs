@@ -296,6 +296,8 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1, 2)"));
 				// A comparison whose value does not parse is no bare computation.
 				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1) = \"ten\""));
+				Assert.Equal(ExpressionValueFieldType.compVarType, parser.ParseExpression("Twice(1) > 10"));
+				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1) CONTAINS 10"));
 			}
 		}
 
