@@ -1071,8 +1071,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                     if (cvm is not null)
                     {
                         // The value type is queried again from the repository. When the
-                        // Date|Computed query finds nothing, ValType.None is set.
-                        var descriptor = ComponentRepositoryContext.QueryComponents(e.Item.Name, CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault();
+                        // select and computed query finds nothing, ValType.None is set.
+                        var descriptor = ComponentRepositoryContext.QueryComponents(e.Item.Name, CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault(d => d.Name == e.Item.Name);
                         cvm.ValueType = descriptor is not null ? descriptor.ValueType : ValType.None;
                     }
                 }
@@ -1086,7 +1086,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
                         if (tv is not null)
                         {
-                            var descriptor = ComponentRepositoryContext.QueryComponents(tableItem.Name, CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault();
+                            var descriptor = ComponentRepositoryContext.QueryComponents(tableItem.Name, CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault(d => d.Name == tableItem.Name);
                             tv.ValueType = descriptor is not null ? descriptor.ValueType : ValType.None;
                         }
                     }
