@@ -509,10 +509,9 @@ namespace EvmeDex.Platform.Views.Developer {
             IfFieldTypes availFieldTypes = IfFieldTypes.None;
             IfFieldTypes suggestedFieldType = IfFieldTypes.None;
 
-            // The endif branch leaves the available set at None, so nothing is offered even though
-            // EndIf is suggested.
             if(curField is EndIfField) {
                 suggestedFieldType = IfFieldTypes.EndIf;
+                availFieldTypes = IfFieldTypes.EndIf;
             }
             else if(curField is ElseField) {
                 suggestedFieldType = IfFieldTypes.Else;

@@ -387,6 +387,22 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public async Task EndIfField_LoadedIntoTheConditionalRegionEditor_OffersEndIf()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var editorContext = new EditorComponentContext(await CreateComponentsAsync(content));
+				var tree = new FieldSpecification(new FieldEditorComponentContext(editorContext), new FieldEditorRegistry());
+				var suggester = new FieldSuggester((IFieldEditorTemplateModel)new NoSelectionModel().GetTransparentProxy(), editorContext, new FieldEditorRegistry(), null);
+
+				// As ConditionalRegionSplitterVM.OnLoadedPropertiesFromField does.
+				suggester.UpdateConditionalRegionDecisionTree(tree.IfFieldSpec, new EndIfField("1"));
+
+				Assert.Equal(IfFieldTypes.EndIf, tree.IfFieldSpec.AvailableIfFieldTypes);
+			}
+		}
+
+		[Fact]
 		public async Task MergeVariable_AppliedWithNoField_IsLeftUndefined()
 		{
 			using (var content = new FileSystemContentRepository())
