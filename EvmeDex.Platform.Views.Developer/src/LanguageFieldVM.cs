@@ -159,9 +159,9 @@ namespace EvmeDex.Platform.Views.Developer
                 if (value != _language)
                 {
                     _language = value;
-                    // The placeholders keep their display name as the choice, for example
-                    // "DEFAULT"; real languages store the language ID.
-                    _languageProperty.Choice = (value._code == LanguageCode.noLanguage) ? value._name : Lang.GetLangID(value._code);
+                    // The first placeholder stores no language; "DEFAULT" keeps its display name
+                    // as the choice; real languages store the language ID.
+                    _languageProperty.Choice = (value == Languages.First()) ? string.Empty : (value._code == LanguageCode.noLanguage) ? value._name : Lang.GetLangID(value._code);
                     RaisePropertyChanged(nameof(Language));
 
                     // Insert is allowed only when a language is resolved, so a change of language

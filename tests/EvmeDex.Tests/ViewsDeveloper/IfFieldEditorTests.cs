@@ -403,6 +403,23 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public async Task LanguageField_WithTheNoneEntryLeftSelected_CannotBeInserted()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var tree = new FieldSpecification(new FieldEditorComponentContext(new EditorComponentContext(await CreateComponentsAsync(content))), new FieldEditorRegistry());
+				var host = new EditorHost();
+				// As FieldEditorViewModel builds it (the class is internal).
+				var language = (EvmeDex.Platform.Views.Developer.FieldEditor.FieldEditorLeafVM)Activator.CreateInstance(typeof(FieldEditorNodeVM).Assembly.GetType("EvmeDex.Platform.Views.Developer.LanguageFieldVM"),
+					System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null, new object[] { tree.Language, tree.ThousandsSeparator, tree.DecimalSeparator,
+					new AdvancedCommonFieldPropsVM(tree.Comment, tree.PreserveEmptyParagraph), new NoSelectionModel().GetTransparentProxy(), tree, new InstructionInserter(null), host, host, new EventAggregator() }, null);
+
+				Assert.Equal("", tree.Language.ResolvedChoice);
+				Assert.False(language.InsertCommand.CanExecute());
+			}
+		}
+
+		[Fact]
 		public async Task MergeVariable_AppliedWithNoField_IsLeftUndefined()
 		{
 			using (var content = new FileSystemContentRepository())
