@@ -151,12 +151,12 @@ namespace EvmeDex.Platform.Composer
 		/// <summary>Unsubscribe from all events in this View Model.  This is typically called by the Dispose method.</summary>
 		public override void UnSubscribeFromEvents()
 		{
-			_eventAggregator.UnSubscribeFromEvent<CreateInsertedTemplateEventParam>(this.CreateInsertedTemplate, ref _refCount);
-			_eventAggregator.UnSubscribeFromEvent<string>(this.EditTemplate, ref _refCount);
-			_eventAggregator.UnSubscribeFromEvent<string>(this.EditTemplatePropertiesForPath, ref _refCount);
-			_eventAggregator.UnSubscribeFromEvent<string>(this.ShowComponentStudio, ref _refCount);
-			_eventAggregator.UnSubscribeFromEvent<ParserStackEntry>(this.InProcessGoToErrorLocation, ref _refCount);
-			_eventAggregator.UnSubscribeFromEvent<string>(this.DisplayTranslationError, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<CreateInsertedTemplateEvent, CreateInsertedTemplateEventParam>(this.CreateInsertedTemplate, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<EditTemplateEvent, string>(this.EditTemplate, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<EditTemplatePropertiesEvent, string>(this.EditTemplatePropertiesForPath, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<ActivateComponentStudioEvent, string>(this.ShowComponentStudio, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<GoToErrorLocationEvent, ParserStackEntry>(this.InProcessGoToErrorLocation, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<DisplayTranslationErrorEvent, string>(this.DisplayTranslationError, ref _refCount);
 
 			TrackingDatabaseManager.Instance.WorkspaceUpdated -= WorkspaceUpdated;
 

@@ -285,7 +285,7 @@ namespace EvmeDex.Platform.Views.Developer
 
     public override void UnSubscribeFromEvents()
     {
-      EventAggregatorExtensions.UnSubscribeFromEvent( _eventAggregator, Refresh, ref _refCount );
+      EventAggregatorExtensions.UnSubscribeFromEvent<FieldEditorRefreshEvent>( _eventAggregator, Refresh, ref _refCount );
     }
 
     public override void Update()

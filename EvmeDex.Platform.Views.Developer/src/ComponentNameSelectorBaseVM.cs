@@ -79,7 +79,7 @@ namespace EvmeDex.Platform.Views.Developer
 
     public override void UnSubscribeFromEvents()
     {
-      _eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEventArgs>(OnRepositoryComponentCollectionChanged, ref _refCount);
+      _eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEvent, ComponentCollectionChangedEventArgs>(OnRepositoryComponentCollectionChanged, ref _refCount);
     }
 
     protected IFieldProperty<string> _componentName { get; set; }

@@ -713,7 +713,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 // edited listens to those events.
                 if (_component != null && _component.CompType == CompType.variableListType)
                 {
-                    EventAggregator.UnSubscribeFromEvent<string>(RefreshListAsync);
+                    EventAggregator.UnSubscribeFromEvent<DialogContentsChangedEvent, string>(RefreshListAsync);
                 }
 
                 _component = value;
@@ -1683,9 +1683,9 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
     public override void UnSubscribeFromEvents()
     {
-        EventAggregator.UnSubscribeFromEvent<EvmeDex.Platform.Views.Common.EventArgs.ComponentCreatedEventArg>(ComponentCreated, ref _refCount);
-        EventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEventArgs>(ComponentsViewModel_ComponentCollectionChanged, ref _refCount);
-        EventAggregator.UnSubscribeFromEvent<EvmeDex.Platform.Views.Developer.Common.EventArgs.SortChangedEventArgs>(ComponentSortChanged, ref _refCount);
+        EventAggregator.UnSubscribeFromEvent<ComponentCreatedEvent, EvmeDex.Platform.Views.Common.EventArgs.ComponentCreatedEventArg>(ComponentCreated, ref _refCount);
+        EventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEvent, ComponentCollectionChangedEventArgs>(ComponentsViewModel_ComponentCollectionChanged, ref _refCount);
+        EventAggregator.UnSubscribeFromEvent<ComponentSortChangedEvent, EvmeDex.Platform.Views.Developer.Common.EventArgs.SortChangedEventArgs>(ComponentSortChanged, ref _refCount);
     }
     #endregion
 

@@ -306,7 +306,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public override void UnSubscribeFromEvents()
 		{
-			_eventAggregator.UnSubscribeFromEvent(UpdateErrorState, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<FieldEditorRefreshEvent>(UpdateErrorState, ref _refCount);
 		}
 
 		public override void Update()

@@ -831,7 +831,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public override void UnSubscribeFromEvents()
 		{
-			_eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEventArgs>(_context_Changed, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEvent, ComponentCollectionChangedEventArgs>(_context_Changed, ref _refCount);
 		}
 
 		/// <summary>

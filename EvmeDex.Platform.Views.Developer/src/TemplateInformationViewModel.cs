@@ -303,7 +303,7 @@ namespace EvmeDex.Platform.Views.Developer
 
 		public override void UnSubscribeFromEvents()
 		{
-			this.EventAggregator.UnSubscribeFromEvent(
+			this.EventAggregator.UnSubscribeFromEvent<ExpandErrorListEvent>(
 				this.ExpandErrorList, ref _refCount);
 			_model.TranslationMetadataUpdated -= this.model_TranslationMetadataUpdated;
 		}

@@ -449,8 +449,8 @@ namespace EvmeDex.Platform.Views.Developer
 
         public override void UnSubscribeFromEvents()
         {
-            _eventAggregator.UnSubscribeFromEvent<bool>(UpdateInsertableTemplates, ref _refCount);
-            _eventAggregator.UnSubscribeFromEvent(eventAggregator_SCFileStatusChanged, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<UpdateTemplatesListEvent, bool>(UpdateInsertableTemplates, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<SCFileStatusChangedEvent>(eventAggregator_SCFileStatusChanged, ref _refCount);
         }
 
     }

@@ -800,7 +800,7 @@ namespace EvmeDex.Platform.Views.Developer
 
         public override void UnSubscribeFromEvents()
         {
-            _eventAggregator.UnSubscribeFromEvent<Component>(EditComponentModally, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<EditComponentModallyEvent, Component>(EditComponentModally, ref _refCount);
         }
 
         protected override void Dispose(bool disposing)

@@ -44,8 +44,8 @@ namespace EvmeDex.Platform.Views.Developer
 
     public override void UnSubscribeFromEvents( )
     {
-      _eventAggregator.UnSubscribeFromEvent<string>(s => StatusMessage = s, ref _refCount);
-      _eventAggregator.UnSubscribeFromEvent<string>(s => StatusMessage += s, ref _refCount);
+      _eventAggregator.UnSubscribeFromEvent<SplashStatusUpdateMessageEvent, string>(s => StatusMessage = s, ref _refCount);
+      _eventAggregator.UnSubscribeFromEvent<SplashStatusUpdateMessageAppendEvent, string>(s => StatusMessage += s, ref _refCount);
     }
   }
 }

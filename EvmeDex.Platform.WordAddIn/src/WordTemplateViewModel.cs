@@ -389,14 +389,14 @@ namespace EvmeDex.Platform.WordAddIn
 
         public override void UnSubscribeFromEvents()
         {
-            _eventAggregator.UnSubscribeFromEvent<CreateInsertedTemplateEventParam>(CreateInsertedTemplate, ref _refCount);
-            _eventAggregator.UnSubscribeFromEvent<string>(this.EditTemplate, ref _refCount);
-            _eventAggregator.UnSubscribeFromEvent<string>(this.EditTemplatePropertiesForPath, ref _refCount);
-            _eventAggregator.UnSubscribeFromEvent<string>(this.ShowComponentStudio, ref _refCount);
-            _eventAggregator.UnSubscribeFromEvent<ParserStackEntry>(this.InProcessGoToErrorLocation, ref _refCount);
-            _eventAggregator.UnSubscribeFromEvent<string>(this.DisplayTranslationError, ref _refCount);
-            _eventAggregator.UnSubscribeFromEvent<string>(this.EditTemplate, ref _refCount);
-            _eventAggregator.UnSubscribeFromEvent<DirectFieldEditorRequestContext>(this.ShowSizedDirectFieldEditor, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<CreateInsertedTemplateEvent, CreateInsertedTemplateEventParam>(CreateInsertedTemplate, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<EditTemplateEvent, string>(this.EditTemplate, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<EditTemplatePropertiesEvent, string>(this.EditTemplatePropertiesForPath, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<ActivateComponentStudioEvent, string>(this.ShowComponentStudio, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<GoToErrorLocationEvent, ParserStackEntry>(this.InProcessGoToErrorLocation, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<DisplayTranslationErrorEvent, string>(this.DisplayTranslationError, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<CleanTemplateInstalledEvent, string>(this.EditTemplate, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<DirectFieldEditorShowEvent, DirectFieldEditorRequestContext>(this.ShowSizedDirectFieldEditor, ref _refCount);
 
             Model.FieldAppearanceSettingChanged -= Model_FieldAppearanceSettingChanged;
             Model.BeginProgramaticSave -= Model_BeginProgramaticSave;

@@ -1433,7 +1433,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 		public override void UnSubscribeFromEvents()
 		{
 			//Unsubscribe from events
-			_eventAggregator.UnSubscribeFromEvent(OnThrottledComponentDataRequested, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<ThrottledComponentDataRequestedEvent>(OnThrottledComponentDataRequested, ref _refCount);
 		}
 
 		public virtual bool IsReadOnly

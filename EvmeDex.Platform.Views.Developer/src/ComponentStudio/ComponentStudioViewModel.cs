@@ -1187,27 +1187,27 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
         /// </summary>
         public override void UnSubscribeFromEvents()
         {
-            this.EventAggregator.UnSubscribeFromEvent<IEnumerable<IComponentDescriptor>>(this.EditComponents, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<OpenComponentsWithTaskEventArgs>(this.EditComponents, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<IComponentDescriptor>(this.PreviewComponent, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<IComponentDescriptor>(this.ComponentSelected, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<RenameComponentsEventParam>(this.RenameComponents, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<RenameComponentsEventParam>(this.ConvertComponent, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<IEnumerable<IComponentDescriptor>>(this.DuplicateComponents, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<IEnumerable<IComponentDescriptor>>(this.DeleteComponents, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<AddComponentEventArg>(this.AddComponent, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<ComponentCreatedEventArg>(this.ComponentCreated, ref this._refCount);
-			this.EventAggregator.UnSubscribeFromEvent<Component>(this.ActivateComponent, ref this._refCount);
-			this.EventAggregator.UnSubscribeFromEvent<ComponentScriptParserStackEntry>(this.GoToComponentScriptLocation, ref this._refCount);
-			this.EventAggregator.UnSubscribeFromEvent<ComponentTextParserStackEntry>(this.GoToComponentTextLocation, ref this._refCount);
-			this.EventAggregator.UnSubscribeFromEvent<VariableListParserStackEntry>(this.GoToVariableListLocation, ref this._refCount);
-			this.EventAggregator.UnSubscribeFromEvent<ParserStackEntry>(this.GoToErrorLocation, ref this._refCount);
-			this.EventAggregator.UnSubscribeFromEvent<string>(this.EditTemplate, ref this._refCount);
-			this.EventAggregator.UnSubscribeFromEvent<Component>(this.TestComponent, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<Component>(this.EditComponentModally, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<Component>(this.EditComponentInBackground, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<string>(this.ActivateComponentStudio, ref this._refCount);
-            this.EventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEventArgs>(this.ComponentCollectionChanged, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<OpenComponentsEvent, IEnumerable<IComponentDescriptor>>(this.EditComponents, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<OpenComponentsWithTaskEvent, OpenComponentsWithTaskEventArgs>(this.EditComponents, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<PreviewComponentEvent, IComponentDescriptor>(this.PreviewComponent, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<ComponentSelectedEvent, IComponentDescriptor>(this.ComponentSelected, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<RenameComponentsEvent, RenameComponentsEventParam>(this.RenameComponents, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<ConvertComponentEvent, RenameComponentsEventParam>(this.ConvertComponent, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<DuplicateComponentsEvent, IEnumerable<IComponentDescriptor>>(this.DuplicateComponents, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<DeleteComponentsEvent, IEnumerable<IComponentDescriptor>>(this.DeleteComponents, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<AddComponentEvent, AddComponentEventArg>(this.AddComponent, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<ComponentCreatedEvent, ComponentCreatedEventArg>(this.ComponentCreated, ref this._refCount);
+			this.EventAggregator.UnSubscribeFromEvent<ActivateComponentEditorEvent, Component>(this.ActivateComponent, ref this._refCount);
+			this.EventAggregator.UnSubscribeFromEvent<GoToComponentScriptErrorLocation, ComponentScriptParserStackEntry>(this.GoToComponentScriptLocation, ref this._refCount);
+			this.EventAggregator.UnSubscribeFromEvent<GoToComponentTextErrorLocation, ComponentTextParserStackEntry>(this.GoToComponentTextLocation, ref this._refCount);
+			this.EventAggregator.UnSubscribeFromEvent<GoToVariableListErrorLocation, VariableListParserStackEntry>(this.GoToVariableListLocation, ref this._refCount);
+			this.EventAggregator.UnSubscribeFromEvent<GoToErrorLocationEvent, ParserStackEntry>(this.GoToErrorLocation, ref this._refCount);
+			this.EventAggregator.UnSubscribeFromEvent<EditTemplateEvent, string>(this.EditTemplate, ref this._refCount);
+			this.EventAggregator.UnSubscribeFromEvent<TestComponentEvent, Component>(this.TestComponent, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<EditComponentModallyEvent, Component>(this.EditComponentModally, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<EditComponentInBackgroundEvent, Component>(this.EditComponentInBackground, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<ActivateComponentStudioEvent, string>(this.ActivateComponentStudio, ref this._refCount);
+            this.EventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEvent, ComponentCollectionChangedEventArgs>(this.ComponentCollectionChanged, ref this._refCount);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		public override void UnSubscribeFromEvents()
 		{
-			_eventAggregator.UnSubscribeFromEvent<ComponentCreatedEventArg>(ComponentCreated, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<ComponentCreatedEvent, ComponentCreatedEventArg>(ComponentCreated, ref _refCount);
 			base.UnSubscribeFromEvents();
 		}
 

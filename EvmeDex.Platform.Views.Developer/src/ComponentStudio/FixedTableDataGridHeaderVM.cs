@@ -31,7 +31,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
         public override void UnSubscribeFromEvents()
         {
-            _eventAggregator.UnSubscribeFromEvent<RecordFieldDef>(StartColumnRename, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<ColumnRenameEvent, RecordFieldDef>(StartColumnRename, ref _refCount);
         }
 
         public RecordFieldDef Definition { get; }

@@ -205,7 +205,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		public override void UnSubscribeFromEvents()
 		{
-			_eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEventArgs>(_componentCollection_ComponentCollectionChanged, ref _refCount);
+			_eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEvent, ComponentCollectionChangedEventArgs>(_componentCollection_ComponentCollectionChanged, ref _refCount);
 		}
 
 		private bool CanEditComponent()

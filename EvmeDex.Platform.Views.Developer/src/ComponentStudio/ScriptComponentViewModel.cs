@@ -1134,7 +1134,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
                     {
                         ((ComputedVariable)this.Component).Parameters.CollectionChanged -= Parameters_CollectionChanged;
                         ((ComputedVariable)this.Component).LocalVars.CollectionChanged -= LocalVars_CollectionChanged;
-                        _eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEventArgs>(ScriptComponentViewModel_ComponentCollectionChanged, ref _refCount);
+                        _eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEvent, ComponentCollectionChangedEventArgs>(ScriptComponentViewModel_ComponentCollectionChanged, ref _refCount);
                     }
                     else if (this.Component is Dialog)
                     {

@@ -78,7 +78,7 @@ namespace EvmeDex.Platform.Views.Developer.ComponentStudio
 
 		public override void UnSubscribeFromEvents()
 		{
-			_eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEventArgs>(VariableComponentViewModel_ComponentCollectionChanged,
+			_eventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEvent, ComponentCollectionChangedEventArgs>(VariableComponentViewModel_ComponentCollectionChanged,
 				ref _refCount);
 
 			base.UnSubscribeFromEvents();

@@ -246,6 +246,11 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				{
 					FormatInfo.RemoveFromMyFormats(listMarker.ListMarkerFormats, format, FormatKind.List);
 				}
+
+				// Once the editor is disposed, a refresh no longer reaches it: it keeps the list it had.
+				listMarker.Dispose();
+				events.GetEvent<FieldEditorRefreshEvent>().Publish();
+				Assert.Contains(format, listMarker.ListMarkerFormats.Select(f => f.Format));
 			}
 		}
 

@@ -90,7 +90,7 @@ namespace EvmeDex.Platform.Author.Views.Templates
         }
         public override void UnSubscribeFromEvents()
         {
-            _eventAggregator.UnSubscribeFromEvent<string>(UploadSiteChanged, ref _refCount);
+            _eventAggregator.UnSubscribeFromEvent<ChangeUploadSiteEvent, string>(UploadSiteChanged, ref _refCount);
         }
 
         public string UploadTemplateCommandLabel

@@ -816,9 +816,9 @@ namespace EvmeDex.Platform.Author.Views.Templates {
     }
 
     public override void UnSubscribeFromEvents() {
-      _eventAggregator.UnSubscribeFromEvent<TemplateIdentifier>(SelectedTemplateChanged, ref _refCount);
-      _eventAggregator.UnSubscribeFromEvent<string>(UploadSiteChanged, ref _refCount);
-      _eventAggregator.UnSubscribeFromEvent<SortChangedEventArgs>(TemplateSortChanged, ref _refCount);
+      _eventAggregator.UnSubscribeFromEvent<TemplateSelectedEvent, TemplateIdentifier>(SelectedTemplateChanged, ref _refCount);
+      _eventAggregator.UnSubscribeFromEvent<ChangeUploadSiteEvent, string>(UploadSiteChanged, ref _refCount);
+      _eventAggregator.UnSubscribeFromEvent<TemplateSortChangedEvent, SortChangedEventArgs>(TemplateSortChanged, ref _refCount);
     }
   }
 }

@@ -216,19 +216,19 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
 
     public override void UnSubscribeFromEvents()
     {
-        this._eventAggregator.UnSubscribeFromEvent<string>(this.EditTemplate, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<string>(this.CopyTemplate, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<string>(this.RenameTemplate, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<string>(this.EditTemplateProperties, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<string>(this.EditComponentFile, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<ParserStackEntry>(this.GotoError, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<string>(this.DisplayTranslationError, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<IEnumerable<string>>(this.RemoveTemplates, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<IEnumerable<string>>(this.PublishTemplates, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<string>(this.RaiseErrorMessageBox, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<Events.SourceControlCommandArgs>(this.ExecuteFileSrcCtrlCommand, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent(() => this.IsTutorialPaneVisible = false, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<IEnumerable<string>>(this.ExtendSelection, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<EditTemplateEvent, string>(this.EditTemplate, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<CopyTemplateEvent, string>(this.CopyTemplate, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<RenameTemplateEvent, string>(this.RenameTemplate, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<EditTemplatePropertiesEvent, string>(this.EditTemplateProperties, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<ActivateComponentStudioEvent, string>(this.EditComponentFile, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<GoToErrorLocationEvent, ParserStackEntry>(this.GotoError, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<DisplayTranslationErrorEvent, string>(this.DisplayTranslationError, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<RemoveTemplatesEvent, IEnumerable<string>>(this.RemoveTemplates, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<PublishTemplatesEvent, IEnumerable<string>>(this.PublishTemplates, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<Events.RaiseErrorMessageBoxEvent, string>(this.RaiseErrorMessageBox, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<Events.RaiseSourceControlCommandEvent, Events.SourceControlCommandArgs>(this.ExecuteFileSrcCtrlCommand, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<CloseTutorialPaneEvent>(() => this.IsTutorialPaneVisible = false, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<ExtendSelectionEvent, IEnumerable<string>>(this.ExtendSelection, ref this._refCount);
     }
 
     /// <summary>

@@ -98,31 +98,33 @@ namespace Prism.Events
     /// <summary>
     /// Unsubscribes from a <see cref="PubSubEvent{TPayload}"/> using the subscriber's <paramref name="action"/>.
     /// </summary>
+    /// <typeparam name="TEventType">The <see cref="PubSubEvent{TPayload}"/> type.</typeparam>
     /// <typeparam name="TPayload">The payload type.</typeparam>
     /// <param name="eventAggregator">The event aggregator.</param>
     /// <param name="action">The action to invoke when the <see cref="PubSubEvent{TPayload}"/> gets published.</param>
-    public static void UnSubscribeFromEvent<TPayload>(this IEventAggregator eventAggregator, Action<TPayload> action)
+    public static void UnSubscribeFromEvent<TEventType, TPayload>(this IEventAggregator eventAggregator, Action<TPayload> action) where TEventType : PubSubEvent<TPayload>, new()
     {
       if (action == null)
         throw new ArgumentNullException("action");
 
-      // This resolves the plain PubSubEvent<TPayload> type, not a derived event class, so it
-      // reaches only subscriptions made on that exact event type.
-      eventAggregator.GetEvent<PubSubEvent<TPayload>>().Unsubscribe(action);
+      // TEventType must be the event class the handler was subscribed on: each event type is its
+      // own event instance, so another type removes nothing.
+      eventAggregator.GetEvent<TEventType>().Unsubscribe(action);
     }
 
     /// <summary>
     /// Unsubscribes from a <see cref="PubSubEvent{TPayload}"/> using the subscriber's <paramref name="action"/>.
     /// </summary>
+    /// <typeparam name="TEventType">The <see cref="PubSubEvent{TPayload}"/> type.</typeparam>
     /// <typeparam name="TPayload">The payload type.</typeparam>
     /// <param name="eventAggregator">The event aggregator.</param>
     /// <param name="action">The action to invoke when the <see cref="PubSubEvent{TPayload}"/> gets published.</param>
-    public static void UnSubscribeFromEvent<TPayload>(this IEventAggregator eventAggregator, Action<TPayload> action, ref int refCount)
+    public static void UnSubscribeFromEvent<TEventType, TPayload>(this IEventAggregator eventAggregator, Action<TPayload> action, ref int refCount) where TEventType : PubSubEvent<TPayload>, new()
     {
       if (action == null)
         throw new ArgumentNullException("action");
 
-      eventAggregator.GetEvent<PubSubEvent<TPayload>>().Unsubscribe(action);
+      eventAggregator.GetEvent<TEventType>().Unsubscribe(action);
       // The count drops even when the action was never subscribed, so the caller must pair each
       // call with a successful subscribe to keep the tally in step.
       --refCount;
@@ -131,29 +133,30 @@ namespace Prism.Events
     /// <summary>
     /// Unsubscribes from a <see cref="PubSubEvent"/> using the subscriber's <paramref name="action"/>.
     /// </summary>
+    /// <typeparam name="TEventType">The <see cref="PubSubEvent"/> type.</typeparam>
     /// <param name="eventAggregator">The event aggregator.</param>
     /// <param name="action">The action to invoke when the <see cref="PubSubEvent"/> gets published.</param>
-    public static void UnSubscribeFromEvent(this IEventAggregator eventAggregator, Action action)
+    public static void UnSubscribeFromEvent<TEventType>(this IEventAggregator eventAggregator, Action action) where TEventType : PubSubEvent, new()
     {
       if (action == null)
         throw new ArgumentNullException("action");
 
-      // Looks up the base PubSubEvent type, so a handler subscribed through a derived event class
-      // is not found here.
-      eventAggregator.GetEvent<PubSubEvent>().Unsubscribe(action);
+      // As with the payload overloads, TEventType must be the event class used to subscribe.
+      eventAggregator.GetEvent<TEventType>().Unsubscribe(action);
     }
 
     /// <summary>
     /// Unsubscribes from a <see cref="PubSubEvent"/> using the subscriber's <paramref name="action"/>.
     /// </summary>
+    /// <typeparam name="TEventType">The <see cref="PubSubEvent"/> type.</typeparam>
     /// <param name="eventAggregator">The event aggregator.</param>
     /// <param name="action">The action to invoke when the <see cref="PubSubEvent"/> gets published.</param>
-    public static void UnSubscribeFromEvent(this IEventAggregator eventAggregator, Action action, ref int refCount)
+    public static void UnSubscribeFromEvent<TEventType>(this IEventAggregator eventAggregator, Action action, ref int refCount) where TEventType : PubSubEvent, new()
     {
       if (action == null)
         throw new ArgumentNullException("action");
 
-      eventAggregator.GetEvent<PubSubEvent>().Unsubscribe(action);
+      eventAggregator.GetEvent<TEventType>().Unsubscribe(action);
       // Decremented without checking whether anything was removed; the count can go below zero on
       // unmatched calls.
       --refCount;
