@@ -543,6 +543,12 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 }
             }
 
+            // Cancel at a prompt stops the whole paste.
+            if (cancelled)
+            {
+                return;
+            }
+
             // Do we have anything to do?
             var componentCount = componentsToAdd.Count + existingToReplace.Count;
             // All additions and replacements form one undo step, whose caption gives the count
@@ -707,7 +713,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                 // edited listens to those events.
                 if (_component != null && _component.CompType == CompType.variableListType)
                 {
-                    EventAggregator.UnSubscribeFromEvent<string>(RefreshListAsync);
+                    EventAggregator.UnSubscribeFromEvent<DialogContentsChangedEvent, string>(RefreshListAsync);
                 }
 
                 _component = value;
@@ -1065,8 +1071,8 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
                     if (cvm is not null)
                     {
                         // The value type is queried again from the repository. When the
-                        // Date|Computed query finds nothing, ValType.None is set.
-                        var descriptor = ComponentRepositoryContext.QueryComponents(e.Item.Name, CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault();
+                        // select and computed query finds nothing, ValType.None is set.
+                        var descriptor = ComponentRepositoryContext.QueryComponents(e.Item.Name, CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault(d => d.Name == e.Item.Name);
                         cvm.ValueType = descriptor is not null ? descriptor.ValueType : ValType.None;
                     }
                 }
@@ -1080,7 +1086,7 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
                         if (tv is not null)
                         {
-                            var descriptor = ComponentRepositoryContext.QueryComponents(tableItem.Name, CompMask.M_DATE_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault();
+                            var descriptor = ComponentRepositoryContext.QueryComponents(tableItem.Name, CompMask.M_SINGLE_SELECT_VAR | CompMask.M_MULTI_SELECT_VAR | CompMask.M_COMPUTED_VAR).Items.FirstOrDefault(d => d.Name == tableItem.Name);
                             tv.ValueType = descriptor is not null ? descriptor.ValueType : ValType.None;
                         }
                     }
@@ -1677,9 +1683,9 @@ public class ComponentsViewModel : MultiSelectableList<IComponentDescriptorEx>, 
 
     public override void UnSubscribeFromEvents()
     {
-        EventAggregator.UnSubscribeFromEvent<EvmeDex.Platform.Views.Common.EventArgs.ComponentCreatedEventArg>(ComponentCreated, ref _refCount);
-        EventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEventArgs>(ComponentsViewModel_ComponentCollectionChanged, ref _refCount);
-        EventAggregator.UnSubscribeFromEvent<EvmeDex.Platform.Views.Developer.Common.EventArgs.SortChangedEventArgs>(ComponentSortChanged, ref _refCount);
+        EventAggregator.UnSubscribeFromEvent<ComponentCreatedEvent, EvmeDex.Platform.Views.Common.EventArgs.ComponentCreatedEventArg>(ComponentCreated, ref _refCount);
+        EventAggregator.UnSubscribeFromEvent<ComponentCollectionChangedEvent, ComponentCollectionChangedEventArgs>(ComponentsViewModel_ComponentCollectionChanged, ref _refCount);
+        EventAggregator.UnSubscribeFromEvent<ComponentSortChangedEvent, EvmeDex.Platform.Views.Developer.Common.EventArgs.SortChangedEventArgs>(ComponentSortChanged, ref _refCount);
     }
     #endregion
 

@@ -246,6 +246,11 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				{
 					FormatInfo.RemoveFromMyFormats(listMarker.ListMarkerFormats, format, FormatKind.List);
 				}
+
+				// Once the editor is disposed, a refresh no longer reaches it: it keeps the list it had.
+				listMarker.Dispose();
+				events.GetEvent<FieldEditorRefreshEvent>().Publish();
+				Assert.Contains(format, listMarker.ListMarkerFormats.Select(f => f.Format));
 			}
 		}
 
@@ -294,6 +299,10 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				var parser = new ComparisonParser(components);
 				Assert.Equal(ExpressionValueFieldType.compVarType, parser.ParseExpression("Twice(1)"));
 				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1, 2)"));
+				// A comparison whose value does not parse is no bare computation.
+				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1) = \"ten\""));
+				Assert.Equal(ExpressionValueFieldType.compVarType, parser.ParseExpression("Twice(1) > 10"));
+				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1) CONTAINS 10"));
 			}
 		}
 
@@ -306,6 +315,23 @@ namespace EvmeDex.Tests.ViewsDeveloper
 
 			// The computation field editor inserts and writes outside a field only while this is true.
 			Assert.True(parameters.AreParametersValid);
+		}
+
+		[Fact]
+		public void ComputationField_WhoseComputationCannotBeRead_KeepsARowForEachStoredParameter()
+		{
+			var helper = new CallLog(typeof(IFieldEditorRepositoryHelper));
+			// The descriptor found for the name gives no computation.
+			helper.Returns[nameof(IFieldEditorRepositoryHelper.GetComponentDescriptorByNameAndType)] = new CallLog(typeof(IComponentDescriptor)).GetTransparentProxy();
+			helper.Returns[nameof(IScriptEditContextFactory.CreateScriptEditContext)] = new CallLog(typeof(IScriptEditContext)).GetTransparentProxy();
+			var parameters = new EvmeDex.Platform.Views.Developer.FieldEditor.PlaceholderComputationParametersVM(null, (IFieldEditorRepositoryHelper)helper.GetTransparentProxy(), null, null, null);
+			var field = new ComputationField("1");
+			field.Parameters.Add("Amount");
+			parameters.SelectedField = field;
+
+			parameters.UpdateParametersForView("Twice");
+
+			Assert.Equal(new[] { "Amount" }, parameters.Parameters.Select(p => p.Expression));
 		}
 
 		[Fact]
@@ -366,6 +392,39 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		}
 
 		[Fact]
+		public async Task EndIfField_LoadedIntoTheConditionalRegionEditor_OffersEndIf()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var editorContext = new EditorComponentContext(await CreateComponentsAsync(content));
+				var tree = new FieldSpecification(new FieldEditorComponentContext(editorContext), new FieldEditorRegistry());
+				var suggester = new FieldSuggester((IFieldEditorTemplateModel)new NoSelectionModel().GetTransparentProxy(), editorContext, new FieldEditorRegistry(), null);
+
+				// As ConditionalRegionSplitterVM.OnLoadedPropertiesFromField does.
+				suggester.UpdateConditionalRegionDecisionTree(tree.IfFieldSpec, new EndIfField("1"));
+
+				Assert.Equal(IfFieldTypes.EndIf, tree.IfFieldSpec.AvailableIfFieldTypes);
+			}
+		}
+
+		[Fact]
+		public async Task LanguageField_WithTheNoneEntryLeftSelected_CannotBeInserted()
+		{
+			using (var content = new FileSystemContentRepository())
+			{
+				var tree = new FieldSpecification(new FieldEditorComponentContext(new EditorComponentContext(await CreateComponentsAsync(content))), new FieldEditorRegistry());
+				var host = new EditorHost();
+				// As FieldEditorViewModel builds it (the class is internal).
+				var language = (EvmeDex.Platform.Views.Developer.FieldEditor.FieldEditorLeafVM)Activator.CreateInstance(typeof(FieldEditorNodeVM).Assembly.GetType("EvmeDex.Platform.Views.Developer.LanguageFieldVM"),
+					System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public, null, new object[] { tree.Language, tree.ThousandsSeparator, tree.DecimalSeparator,
+					new AdvancedCommonFieldPropsVM(tree.Comment, tree.PreserveEmptyParagraph), new NoSelectionModel().GetTransparentProxy(), tree, new InstructionInserter(null), host, host, new EventAggregator() }, null);
+
+				Assert.Equal("", tree.Language.ResolvedChoice);
+				Assert.False(language.InsertCommand.CanExecute());
+			}
+		}
+
+		[Fact]
 		public async Task MergeVariable_AppliedWithNoField_IsLeftUndefined()
 		{
 			using (var content = new FileSystemContentRepository())
@@ -417,6 +476,7 @@ namespace EvmeDex.Tests.ViewsDeveloper
 		private sealed class CallLog : System.Runtime.Remoting.Proxies.RealProxy
 		{
 			public readonly List<string> Calls = new List<string>();
+			public readonly Dictionary<string, object> Returns = new Dictionary<string, object>();
 			public CallLog(Type type) : base(type) { }
 
 			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
@@ -424,7 +484,7 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
 				Calls.Add(call.MethodName);
 				Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
-				object value = type == typeof(string) ? "1" : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+				object value = Returns.TryGetValue(call.MethodName, out object set) ? set : type == typeof(string) ? "1" : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
 			}
 		}
