@@ -678,8 +678,9 @@ namespace EvmeDex.Platform.FormProc
                     success = true;
                     break;
             }
-            // An unhandled code fails and marks the processor as having no content.
-            _hasNoContent = !success;
+            // An unhandled code fails and leaves the no-content flag as it was.
+            if (success)
+                _hasNoContent = false;
             return success;
         }
 

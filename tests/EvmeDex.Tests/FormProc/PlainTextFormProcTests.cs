@@ -42,6 +42,23 @@ namespace EvmeDex.Tests.FormProc
 		}
 
 		[Fact]
+		public void TextFollowedByAnUnhandledCode_IsStillInsertedIntoAnotherProcessor()
+		{
+			var inserted = new PlainTextCoreFormProc(FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY);
+			Assert.True(inserted.Insert("Hello"));
+			Assert.False(inserted.Insert(TEXT_CODE._ASC));
+
+			var target = new PlainTextCoreFormProc(FormProcMode.BASED_ON_TEMPLATE_ASSEMBLY);
+			bool insertedContent;
+			Assert.True(target.InsertFormProc(null, inserted, out insertedContent));
+			Assert.True(insertedContent);
+			target.SetTCharPos(0);
+			string text;
+			target.StripFile(out text);
+			Assert.Equal("Hello", text);
+		}
+
+		[Fact]
 		public void AProcessorThatDoesNotOverrideAssociateDataWithField_SaysSo()
 		{
 			var fp = new TextFormProcBase(EvmeDex.Platform.Utility.FileType.PlainTextTemplate);
