@@ -677,6 +677,9 @@ namespace EvmeDex.Platform.Views.Developer.Common {
                         parm = tokenText;
                         break;
                     }
+
+                default:
+                    return false; // Any other token, such as TODAY, is no argument read here.
             }
 
             return true;

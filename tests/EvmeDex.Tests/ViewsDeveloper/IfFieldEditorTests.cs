@@ -288,6 +288,9 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				var twice = new ComputedVariable("Twice", ValType.Number) { Script = "Amount * 2" };
 				twice.AddParameter("Amount", ValType.Number);
 				context.Repository.Add(twice);
+				var due = new ComputedVariable("Due", ValType.TrueFalse) { Script = "When > TODAY" };
+				due.AddParameter("When", ValType.Date);
+				context.Repository.Add(due);
 				var components = new FieldEditorComponentContext(new EditorComponentContext(context));
 				new FieldReader(components).TryParseField("Twice", "1", out Field field);
 
@@ -303,6 +306,8 @@ namespace EvmeDex.Tests.ViewsDeveloper
 				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1) = \"ten\""));
 				Assert.Equal(ExpressionValueFieldType.compVarType, parser.ParseExpression("Twice(1) > 10"));
 				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Twice(1) CONTAINS 10"));
+				// An argument the computation reader has no case for, such as TODAY, would be written back empty.
+				Assert.Equal(ExpressionValueFieldType.expressionType, parser.ParseExpression("Due(TODAY)"));
 			}
 		}
 
