@@ -36,16 +36,20 @@ namespace EvmeDex.Platform.Views.Developer
 
     public override void SubscribeToEvents( )
     {
-      _eventAggregator.SubscribeToEvent<SplashStatusUpdateMessageEvent, string>(s => StatusMessage = s, ref _refCount);
+      _eventAggregator.SubscribeToEvent<SplashStatusUpdateMessageEvent, string>(SetStatusMessage, ref _refCount);
       // Appending goes through the setter, so text is added to whatever the screen currently
       // shows, and an empty string raises no change notification.
-      _eventAggregator.SubscribeToEvent<SplashStatusUpdateMessageAppendEvent, string>(s => StatusMessage += s, ref _refCount);
+      _eventAggregator.SubscribeToEvent<SplashStatusUpdateMessageAppendEvent, string>(AppendStatusMessage, ref _refCount);
     }
 
     public override void UnSubscribeFromEvents( )
     {
-      _eventAggregator.UnSubscribeFromEvent<SplashStatusUpdateMessageEvent, string>(s => StatusMessage = s, ref _refCount);
-      _eventAggregator.UnSubscribeFromEvent<SplashStatusUpdateMessageAppendEvent, string>(s => StatusMessage += s, ref _refCount);
+      _eventAggregator.UnSubscribeFromEvent<SplashStatusUpdateMessageEvent, string>(SetStatusMessage, ref _refCount);
+      _eventAggregator.UnSubscribeFromEvent<SplashStatusUpdateMessageAppendEvent, string>(AppendStatusMessage, ref _refCount);
     }
+
+    // Named handlers, so that unsubscribing removes the very delegates subscribed.
+    private void SetStatusMessage(string s) => StatusMessage = s;
+    private void AppendStatusMessage(string s) => StatusMessage += s;
   }
 }

@@ -58,5 +58,20 @@ namespace EvmeDex.Tests.ViewsDeveloper
 
 			Assert.Contains("\".docx\"", e.Message);
 		}
+
+		[Fact]
+		public void WordTemplateSplash_ShowsTheStatusSentToIt_UntilDisposed()
+		{
+			var events = new Prism.Events.EventAggregator();
+			var splash = new WordAddInSplashViewModel(events);
+
+			events.GetEvent<EvmeDex.Platform.Views.SplashStatusUpdateMessageEvent>().Publish("Loading");
+			events.GetEvent<EvmeDex.Platform.Views.SplashStatusUpdateMessageAppendEvent>().Publish(".");
+			Assert.Equal("Loading.", splash.StatusMessage);
+
+			splash.Dispose();
+			events.GetEvent<EvmeDex.Platform.Views.SplashStatusUpdateMessageEvent>().Publish("Ready");
+			Assert.Equal("Loading.", splash.StatusMessage);
+		}
 	}
 }

@@ -210,7 +210,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         this._eventAggregator.SubscribeToEvent<PublishTemplatesEvent, IEnumerable<string>>(this.PublishTemplates, ref this._refCount);
         this._eventAggregator.SubscribeToEvent<Events.RaiseErrorMessageBoxEvent, string>(this.RaiseErrorMessageBox, ref this._refCount);
         this._eventAggregator.SubscribeToEvent<Events.RaiseSourceControlCommandEvent, Events.SourceControlCommandArgs>(this.ExecuteFileSrcCtrlCommand, ref this._refCount);
-        this._eventAggregator.SubscribeToEvent<CloseTutorialPaneEvent>(() => this.IsTutorialPaneVisible = false, ref this._refCount);
+        this._eventAggregator.SubscribeToEvent<CloseTutorialPaneEvent>(this.CloseTutorialPane, ref this._refCount);
         this._eventAggregator.SubscribeToEvent<ExtendSelectionEvent, IEnumerable<string>>(this.ExtendSelection, ref this._refCount);
     }
 
@@ -227,7 +227,7 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
         this._eventAggregator.UnSubscribeFromEvent<PublishTemplatesEvent, IEnumerable<string>>(this.PublishTemplates, ref this._refCount);
         this._eventAggregator.UnSubscribeFromEvent<Events.RaiseErrorMessageBoxEvent, string>(this.RaiseErrorMessageBox, ref this._refCount);
         this._eventAggregator.UnSubscribeFromEvent<Events.RaiseSourceControlCommandEvent, Events.SourceControlCommandArgs>(this.ExecuteFileSrcCtrlCommand, ref this._refCount);
-        this._eventAggregator.UnSubscribeFromEvent<CloseTutorialPaneEvent>(() => this.IsTutorialPaneVisible = false, ref this._refCount);
+        this._eventAggregator.UnSubscribeFromEvent<CloseTutorialPaneEvent>(this.CloseTutorialPane, ref this._refCount);
         this._eventAggregator.UnSubscribeFromEvent<ExtendSelectionEvent, IEnumerable<string>>(this.ExtendSelection, ref this._refCount);
     }
 
@@ -2097,6 +2097,10 @@ internal class WorkspaceViewModel : ManagedEventsBaseViewModel, IGetOpenDocument
 
         return token;
     }
+
+    // A named handler, so that unsubscribing removes the very delegate subscribed.
+    private void CloseTutorialPane() => this.IsTutorialPaneVisible = false;
+
     /// <summary>
     /// Every listed template is set checked or unchecked, so the selection becomes exactly the
     /// templates that use the given ones; names match without regard to case.
